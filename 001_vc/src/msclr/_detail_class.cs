@@ -1,0 +1,17 @@
+namespace msclr
+{
+    internal struct _detail_class
+    {
+        /// <summary>
+        /// Reading dummy_struct.dummy_string runs that struct's static initialiser before this
+        /// copy.
+        /// </summary>
+        public static string _safe_true = _detail_class.dummy_struct.dummy_string;
+        public static string _safe_false = null;
+
+        public struct dummy_struct
+        {
+            public static readonly string dummy_string = "";
+        }
+    }
+}

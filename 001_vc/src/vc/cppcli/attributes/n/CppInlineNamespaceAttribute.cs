@@ -1,0 +1,15 @@
+namespace vc.cppcli.attributes.n
+{
+    using System;
+
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple=true)]
+    internal class CppInlineNamespaceAttribute : Attribute
+    {
+        /// <summary>
+        /// The argument is accepted but not stored; instances expose nothing.
+        /// </summary>
+        public CppInlineNamespaceAttribute(string inlineNamespace)
+        {
+        }
+    }
+}

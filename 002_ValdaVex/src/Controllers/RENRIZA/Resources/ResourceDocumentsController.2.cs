@@ -1,0 +1,168 @@
+using ValdaVex.Others.Authorization;
+using ValdaVex.Others.Routing;
+using ValdaVex.Others.Shared;
+using BriletroBusiness.Models.Permission;
+using BriletroBusiness.Services.Repositories.Entities;
+using Microsoft.AspNetCore.Http.HttpResults;
+using Microsoft.AspNetCore.Mvc;
+
+namespace ValdaVex.Controllers.RENRIZA.Resources;
+
+/// <summary>
+/// File attachments for resource <c>Documents</c> tab.
+///
+/// Endpoints:
+///   POST   /api/renriza/resources/{aplatzId}/documents         (multipart upload)
+///   GET    /api/renriza/resources/{aplatzId}/documents/{fileName}
+///   DELETE /api/renriza/resources/{aplatzId}/documents/{fileName}
+///
+/// All three sit behind the same RequirePermission policy as the existing
+/// resource read API — read for GET, write for POST/DELETE.
+/// </summary>
+[ApiController]
+[Route("api/renriza/Resources/{aplatzId}/documents")]
+[Tags("Resource Documents")]
+[RequirePermission("resources", AccessLevel.Read)]
+public class ResourceDocumentsController : ControllerBase
+{
+    private readonly IResourceDocumentsFileRepository documentsFileService;
+
+    public ResourceDocumentsController(IResourceDocumentsFileRepository documentsFileService)
+    {
+        this.documentsFileService = documentsFileService;
+    }
+
+    /// <summary>
+    /// Uploads a file. Form field name is <c>file</c>. Returns the saved
+    /// filename + the URL of the stored file.
+    /// </summary>
+    [HttpPost]
+    [RequirePermission("resources", AccessLevel.Write)]
+    [RequestSizeLimit(10 * 1024 * 1024)]   // 10 MB cap
+    [ProducesResponseType(typeof(UploadResult), StatusCodes.Status201Created)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    public async Task<ActionResult> Upload(
+        [FromRoute] string aplatzId,
+        IFormFile file)
+    {
+        // A missing form field and a zero-byte file both give the same 400, so the repository
+        // never receives an empty upload.
+        if (file == null || file.Length == 0)
+        {
+            return BadRequest(new
+            {
+                error = new
+                {
+                    code = StatusCodes.Status400BadRequest,
+                    message = "No file provided.",
+                },
+            });
+        }
+
+        // The stream is disposed when the action ends, so the repository has to finish reading it
+        // before its task completes.
+        using var stream = file.OpenReadStream();
+        // The client's file name is passed on, but the response reports the name the repository
+        // actually saved under, which may differ.
+        var (savedName, url) = await documentsFileService.UploadAsync(aplatzId, file.FileName, stream);
+
+        return new JsonResult(new UploadResult
+        {
+            FileName = savedName,
+            Url = url,
+        }, RenrizaJsonOptions.PascalCase)
+        {
+            // Overrides JsonResult's default 200 so the upload answers 201 while keeping the
+            // PascalCase serializer.
+            StatusCode = StatusCodes.Status201Created,
+        };
+    }
+
+    /// <summary>
+    /// Streams a file with its MIME type guessed from the extension. Permission
+    /// is resource-read so the documents tab can render in read-only mode for
+    /// users without write access.
+    /// </summary>
+    [HttpGet("{**fileName}")]
+    [ProducesResponseType(StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
+    public async Task<ActionResult> GetFile(
+        [FromRoute] string aplatzId,
+        [FromRoute] string fileName)
+    {
+        // The catch-all route lets fileName contain slashes; turning it into a path, and any
+        // checks on it, is left to the repository.
+        var path = await documentsFileService.GetFilePathAsync(aplatzId, fileName);
+        // A null path is the only not-found signal; the 404 names both the file and the resource.
+        if (path == null)
+        {
+            return NotFound(new
+            {
+                error = new
+                {
+                    code = StatusCodes.Status404NotFound,
+                    message = $"Document '{fileName}' not found for resource '{aplatzId}'.",
+                },
+            });
+        }
+
+        // Map common document/image extensions to MIME types. Unknown extensions
+        // fall back to application/octet-stream so the browser downloads them.
+        var extension = Path.GetExtension(fileName).ToLowerInvariant();
+        // The extension is lowercased first, so ".PDF" and ".pdf" map to the same type.
+        var contentType = extension switch
+        {
+            ".pdf" => "application/pdf",
+            ".png" => "image/png",
+            ".jpg" or ".jpeg" => "image/jpeg",
+            ".svg" => "image/svg+xml",
+            ".webp" => "image/webp",
+            ".gif" => "image/gif",
+            ".bmp" => "image/bmp",
+            ".txt" => "text/plain",
+            ".csv" => "text/csv",
+            ".json" => "application/json",
+            ".xml" => "application/xml",
+            ".doc" => "application/msword",
+            ".docx" => "application/vnd.openxmlformats-officedocument.wordprocessingml.document",
+            ".xls" => "application/vnd.ms-excel",
+            ".xlsx" => "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
+            ".ppt" => "application/vnd.ms-powerpoint",
+            ".pptx" => "application/vnd.openxmlformats-officedocument.presentationml.presentation",
+            _ => "application/octet-stream",
+        };
+
+        // SVG is raw XML and may carry embedded <script>; the CSP header
+        // below blocks scripts and plugins in it.
+        if (extension == ".svg")
+        {
+            // The header is set only for .svg, since that is the only mapped type that can carry a
+            // script.
+            Response.Headers["Content-Security-Policy"] = "script-src 'none'; object-src 'none'";
+        }
+
+        // The file is streamed from disk by its path instead of being read into memory.
+        return PhysicalFile(path, contentType);
+    }
+
+    /// <summary>
+    /// Deletes a file and returns 204 without a body.
+    /// </summary>
+    [HttpDelete("{**fileName}")]
+    [RequirePermission("resources", AccessLevel.Write)]
+    [ProducesResponseType(StatusCodes.Status204NoContent)]
+    public async Task<ActionResult> Delete(
+        [FromRoute] string aplatzId,
+        [FromRoute] string fileName)
+    {
+        // Always answers 204; whether a missing file is an error is left to the repository.
+        await documentsFileService.DeleteAsync(aplatzId, fileName);
+        return NoContent();
+    }
+
+    public class UploadResult
+    {
+        public required string FileName { get; set; }
+        public required string Url      { get; set; }
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using Microsoft.EntityFrameworkCore;
+
+namespace BeasBusiness.Models.BeasStatus;
+
+/// <summary>
+/// Abstract, so EF Core works with derived types rather than this class itself; rows are keyed by
+/// the one-character type together with the status id.
+/// </summary>
+[Table("BEAS_PRJSTATUS")]
+[PrimaryKey(nameof(Type), nameof(StatusId))]
+internal abstract class BeasStatusDB {
+
+    [Column("TYP")]
+    [StringLength(1)]
+    public string? Type { get; set; }
+
+    [Column("STATUS_ID")]
+    [StringLength(20)]
+    public required string StatusId { get; set; }
+
+    [Column("DESCRIPTION")]
+    [StringLength(100)]
+    public string? Description { get; set; }
+
+    /// <summary>
+    /// PercentId, Locked, SortId and SetLocked are plain nullable integers; any meaning beyond the
+    /// stored number is applied elsewhere.
+    /// </summary>
+    [Column("PERCENT_ID")]
+    public int? PercentId { get; set; }
+
+    [Column("Locked")]
+    public int? Locked { get; set; }
+
+    [Column("SortId")]
+    public int? SortId { get; set; }
+
+    [Column("SETLOCKED")]
+    public int? SetLocked { get; set; }
+
+    /// <summary>
+    /// At most 200 characters.
+    /// </summary>
+    [Column("SETLOCKED_REASON")]
+    [StringLength(200)]
+    public string? SetLockedReason { get; set; }
+
+    [Column("ERFTSTAMP")]
+    public DateTime? CreatedTimestamp { get; set; }
+
+    [Column("ERFUSER")]
+    [StringLength(25)]
+    public string? CreatedUser { get; set; }
+
+    [Column("ANDTSTAMP")]
+    public DateTime? ModifiedTimestamp { get; set; }
+
+    [Column("ANDUSER")]
+    [StringLength(25)]
+    public string? ModifiedUser { get; set; }
+
+}

@@ -1,0 +1,14 @@
+namespace BeasBusiness.Models.BinLocation;
+
+/// <summary>
+/// WhsCode and BinCode are required here though nullable on the table model.
+/// </summary>
+public class BinLocationDto {
+
+    public required string WhsCode { get; set; }
+    public required string BinCode { get; set; }
+    public string? Description { get; set; }
+    public string? Active { get; set; }
+    public int? AbsEntry { get; set; }
+
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace BeasBusiness.Models.Item.ScrapTable
+{
+    /// <summary>
+    /// Keeps the double From and decimal To exactly as in the DB shape, so mapping copies them
+    /// without conversion.
+    /// </summary>
+    internal class ScrapTableValueDomain
+    {
+        public required string ScrapTableCode { get; set; }
+        public double From { get; set; }
+        public decimal To { get; set; }
+        public decimal Quantity { get; set; }
+        public decimal Percent { get; set; }
+        public DateTime? CreatedTimestamp { get; set; }
+        public string? CreatedUser { get; set; }
+        public DateTime? ModifiedTimestamp { get; set; }
+        public string? ModifiedUser { get; set; }
+    }
+}

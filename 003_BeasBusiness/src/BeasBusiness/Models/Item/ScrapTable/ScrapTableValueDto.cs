@@ -1,0 +1,20 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace BeasBusiness.Models.Item.ScrapTable
+{
+    /// <summary>
+    /// Transfer shape for one quantity range; From is sent as a double and To as a decimal.
+    /// </summary>
+    public class ScrapTableValueDto
+    {
+        public required string ScrapTableCode { get; set; }
+        public double From { get; set; }
+        public decimal To { get; set; }
+        public decimal Quantity { get; set; }
+        public decimal Percent { get; set; }
+        public DateTime? CreatedTimestamp { get; set; }
+        public string? CreatedUser { get; set; }
+        public DateTime? ModifiedTimestamp { get; set; }
+        public string? ModifiedUser { get; set; }
+    }
+}

@@ -1,0 +1,112 @@
+using System.ComponentModel.DataAnnotations;
+using BeasBusiness.Models.Validation;
+
+namespace BeasBusiness.Models.Personnel;
+
+/// <summary>
+/// Transfer shape for the API; every field is optional here, and required-ness is enforced later by
+/// PersonnelDomain.
+/// </summary>
+public class PersonnelDto
+{
+    /// <summary>
+    /// Checked by model binding when present; null passes this attribute, leaving the required
+    /// check to the domain.
+    /// </summary>
+    [BeasIdentifier]
+    public string? PersId { get; set; }
+    public string? Name1 { get; set; }
+    public string? Name2 { get; set; }
+    public string? Name3 { get; set; }
+    public string? DisplayName { get; set; }
+    public string? KststId { get; set; }
+    public string? PersgrpId { get; set; }
+    public short? Aktiv { get; set; }
+    public DateTime? BirthDate { get; set; }
+    public DateTime? EntryDate { get; set; }
+    public DateTime? ExitDate { get; set; }
+    public int? EmpId { get; set; }
+    public string? UDF1 { get; set; }
+    public string? UDF2 { get; set; }
+    public string? UDF3 { get; set; }
+    public string? UDF4 { get; set; }
+    public string? CardNumber { get; set; }
+    public int? FlagError { get; set; }
+    public int? BplId { get; set; }
+    public string? BplName { get; set; }
+    public string? BplIds { get; set; }
+
+    /// <summary>Language (SPR_ID).</summary>
+    public string? SprId { get; set; }
+
+    public int? InternalK { get; set; }
+
+    /// <summary>
+    /// Rejects negative vacation at binding; null is not range-checked.
+    /// </summary>
+    [Range(0, double.MaxValue)]
+    public decimal? Vacation { get; set; }
+
+    public string? Shift1Id { get; set; }
+    public string? StdRglId { get; set; }
+    public short? Maart { get; set; }
+    public string? Standort { get; set; }
+    public short? AngestelltenStatus { get; set; }
+    public string? ZeitEditierung { get; set; }
+    public string? ReportName { get; set; }
+    public string? WageType { get; set; }
+    public string? AplatzId { get; set; }
+
+    /// <summary>FDC resources 2–6; resource 1 (AplatzId) is the leading one.</summary>
+    public string? AplatzId2 { get; set; }
+
+    public string? AplatzId3 { get; set; }
+    public string? AplatzId4 { get; set; }
+    public string? AplatzId5 { get; set; }
+    public string? AplatzId6 { get; set; }
+    public string? AsResource { get; set; }
+    public decimal? Kostenfaktor { get; set; }
+    public int? KostensatzVerwenden { get; set; }
+    public decimal? Kostensatz { get; set; }
+
+    public int? MachineGrouping { get; set; }
+
+    public int? WorkOrderGrouping { get; set; }
+    public int? AllPoolsLoggable { get; set; }
+    public int? ResourceSelectable { get; set; }
+    public int? CostCenterSelectable { get; set; }
+    public int? CostElementSelectable { get; set; }
+    public int? QcMeasurementRelease { get; set; }
+
+    public int? TimeTypeSetup { get; set; }
+
+    public int? TimeTypeProcessing { get; set; }
+
+    public int? TimeTypeQualityControl { get; set; }
+
+    public int? TimeTypeRework { get; set; }
+
+    public string? Info { get; set; }
+    public string? MenuGroup { get; set; }
+    public string? MenuGroupWeb { get; set; }
+    public string? WebUser { get; set; }
+    public string? WebPwd { get; set; }
+    public DateTime? WebPwdDateTo { get; set; }
+    /// <summary>
+    /// Audit fields are carried for display; PersonnelDomain has no such members.
+    /// </summary>
+    public DateTime? CreatedTimestamp { get; set; }
+    public string? CreatedUser { get; set; }
+    public DateTime? ModifiedTimestamp { get; set; }
+    public string? ModifiedUser { get; set; }
+
+    /// <summary>
+    /// SchichtId and the stamp and presence fields below have no column in PersonnelDB and are
+    /// filled from other sources for listings.
+    /// </summary>
+    public string? SchichtId { get; set; }
+
+    public DateTime? StampDateTime { get; set; }
+    public string? PresenceType { get; set; }
+    public string? PresenceDescription { get; set; }
+}

@@ -1,0 +1,62 @@
+namespace BeasBusiness.Models.WorkOrder.WorkOrderPositionList
+{
+
+    /// <summary>
+    /// Lean projection of an open order position for the open-position list report.
+    /// </summary>
+    public class WorkOrderPositionListDto
+    {
+        public int DocEntry { get; set; }
+        public int LineNumber { get; set; }
+        public string? ItemCode { get; set; }
+        public string? ItemName { get; set; }
+        public string? StatusId { get; set; }
+        public decimal? QuantityPlanned { get; set; }
+        public decimal? QuantityMade { get; set; }
+        public string? UnitOfMeasure { get; set; }
+        public DateTime? StartDate { get; set; }
+        public DateTime? DeliveryDate { get; set; }
+        public string? WarehouseCode { get; set; }
+        public string? Project { get; set; }
+
+        /// <summary>
+        /// Defaults to "Open".
+        /// </summary>
+        public string Status { get; set; } = "Open";
+        /// <summary>
+        /// Status is a display string defaulting to "Open", while Closed is the separate flag, so
+        /// the two can be set independently by the mapping.
+        /// </summary>
+        public bool Closed { get; set; }
+        public string? CustomerId { get; set; }
+        public string? CustomerName { get; set; }
+        public DateTime? WoDeliveryDate { get; set; }
+        public bool IsDelayed { get; set; }
+        public bool IsStartingToday { get; set; }
+        /// <summary>
+        /// Single overall progress value as an int; the per-operation values sit in
+        /// OperationProgressions, which defaults to empty.
+        /// </summary>
+        public int OperationProgressPercent { get; set; }
+        public List<int> OperationProgressions { get; set; } = [];
+
+        /// <summary>
+        /// User-defined fields UDF1-UDF15.
+        /// </summary>
+        public string? UDF1 { get; set; }
+        public string? UDF2 { get; set; }
+        public string? UDF3 { get; set; }
+        public string? UDF4 { get; set; }
+        public string? UDF5 { get; set; }
+        public string? UDF6 { get; set; }
+        public string? UDF7 { get; set; }
+        public string? UDF8 { get; set; }
+        public string? UDF9 { get; set; }
+        public string? UDF10 { get; set; }
+        public string? UDF11 { get; set; }
+        public string? UDF12 { get; set; }
+        public string? UDF13 { get; set; }
+        public string? UDF14 { get; set; }
+        public string? UDF15 { get; set; }
+    }
+}

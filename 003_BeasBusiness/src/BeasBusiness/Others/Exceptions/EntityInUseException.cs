@@ -1,0 +1,21 @@
+namespace BeasBusiness.Others.Exceptions;
+
+/// <summary>
+/// Names the record a public operation could not delete while other objects referenced it, and
+/// extends the generic delete fault with the referencing objects.
+/// </summary>
+public sealed class EntityInUseException : InvalidOperationException
+{
+    /// <summary>The record the operation asked to remove.</summary>
+    public EntityReference Record { get; }
+
+    /// <summary>
+    /// The referencing objects by the names they are known by.
+    /// </summary>
+    public IReadOnlyList<string> UsedBy { get; }
+
+    /// <summary>
+    /// The translation key of a short next step for an operator, or null when there is none.
+    /// </summary>
+    public string? AdviceKey { get; init; }
+}

@@ -1,0 +1,15 @@
+namespace BeasBusiness.Others.Exceptions;
+
+/// <summary>
+/// Names the row a public operation could not find.
+///
+/// <para>
+/// It remains a <see cref="KeyNotFoundException"/>, so every site that catches the generic type keeps
+/// working.
+/// </para>
+/// </summary>
+public sealed class EntityNotFoundException : KeyNotFoundException
+{
+    /// <summary>The row the caller named.</summary>
+    public EntityReference Record { get; }
+}

@@ -1,0 +1,22 @@
+using BeasBusiness.Data;
+using BeasBusiness.Models.BeasKalender;
+using BeasBusiness.Services.Clients.BeasSapXI;
+using BeasBusiness.Services.Repositories.Entities;
+
+namespace BeasBusiness.Services.Implementations.Entities.BeasKalenders
+{
+
+    public class BeasKalendersService : IBeasKalendersRepository
+    {
+        /// <summary>
+        /// The injected context is never disposed by this class.
+        /// </summary>
+        private readonly BeasDbContext beasContext;
+
+        // Constructor met dependency injection
+        public BeasKalendersService(BeasDbContext beasContext)
+        {
+            this.beasContext = beasContext;
+        }
+    }
+}

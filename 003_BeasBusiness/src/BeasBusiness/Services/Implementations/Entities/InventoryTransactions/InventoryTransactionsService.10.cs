@@ -1,0 +1,103 @@
+using BeasBusiness.Authorization;
+using BeasBusiness.Logic.Auth;
+using BeasBusiness.Models.Batch;
+using BeasBusiness.Models.Bin;
+using BeasBusiness.Models.Common;
+using BeasBusiness.Models.ExpenseCategory;
+using BeasBusiness.Models.InventoryTransaction;
+using BeasBusiness.Models.PurchaseOrder;
+using BeasBusiness.Models.Serial;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Numbering;
+using BeasBusiness.Services.Interfaces.Entities.InventoryTransactions;
+using BeasBusiness.Services.Repositories;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Entities.ExpensesCategories;
+using BeasBusiness.Services.Repositories.SAP;
+using BeasBuss.Models;
+using Microsoft.EntityFrameworkCore;
+
+namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
+{
+    public partial class InventoryTransactionsService : IInventoryTransactionsRepository
+    {
+        /// <summary>
+        /// Finds one receivable line of a purchase order by document number and the 1-based line
+        /// number shown to users, then fills in blanks from the item's defaults. Throws
+        /// EntityNotFoundException when no such line exists.
+        /// </summary>
+        public async Task<PurchaseOrderLineInfoDto> GetPurchaseOrderLineAsync(int docNum, int lineNumber, CancellationToken ct = default)
+        {
+            // Line numbers shown to users start at 1 while VisOrder starts at 0, so line 3 is
+            // VisOrder 2.
+            var visOrder = lineNumber - 1;
+
+            // DocNum alone may match more than one order, so the highest DocEntry is taken to
+            // return a single, predictable row.
+            var header = await ReceivableOrderLines()
+                .Join(
+                    beasContext.PurchaseOrders.AsNoTracking(),
+                    line => line.DocEntry,
+                    order => order.DocEntry,
+                    (line, order) => new { line, order })
+                .Where(x => x.order.DocNum == docNum && x.line.VisOrder == visOrder)
+                .OrderByDescending(x => x.order.DocEntry)
+                .Select(x => new
+                {
+                    x.order.DocEntry,
+                    x.order.DocNum,
+                    x.order.CardCode,
+                    x.order.CardName,
+                    x.order.NumAtCard,
+                    x.line.LineNum,
+                    x.line.VisOrder,
+                    x.line.ItemCode,
+                    x.line.ItemDescription,
+                    x.line.Quantity,
+                    x.line.OpenQuantity,
+                    x.line.UnitMeasure,
+                    x.line.Version,
+                    x.line.WarehouseCode
+                })
+                .FirstOrDefaultAsync(ct);
+
+            if (header == null)
+            {
+                throw new EntityNotFoundException("PURCHASE_ORDER", new object[] { docNum, lineNumber });
+            }
+
+            // Item defaults supply the canonical item code and the fallbacks used when the line
+            // leaves a field blank.
+            var defaults = await GetItemDefaultsAsync(header.ItemCode, ct, false);
+            // A blank warehouse on the line counts as missing, so the item's default warehouse
+            // applies; if both are blank, WarehouseCode stays null and no receipt warehouse is
+            // resolved.
+            var warehouse = EmptyToNull(header.WarehouseCode) ?? EmptyToNull(defaults.DefaultWarehouse);
+            // Version is only reported for version-managed items; for other items it stays null
+            // even when the line carries one.
+            var version = defaults.VersionManaged ? (EmptyToNull(header.Version) ?? EmptyToNull(defaults.DefaultVersion)) : null;
+
+            return new PurchaseOrderLineInfoDto
+            {
+                DocEntry = header.DocEntry,
+                DocNum = header.DocNum,
+                LineNum = header.LineNum,
+                LineNumber = header.VisOrder + 1,
+                CardCode = (header.CardCode ?? "").Trim(),
+                CardName = header.CardName,
+                VendorReference = EmptyToNull(header.NumAtCard),
+                ItemCode = defaults.ItemCode,
+                ItemDescription = EmptyToNull(header.ItemDescription) ?? defaults.ItemName,
+                OrderedQuantity = header.Quantity ?? 0m,
+                OpenQuantity = header.OpenQuantity ?? 0m,
+                UoM = EmptyToNull(header.UnitMeasure) ?? EmptyToNull(defaults.InventoryUoM),
+                Version = version,
+                WarehouseCode = warehouse == null ? null : await ReceiptWarehouseAsync(defaults.ItemCode, warehouse, ct),
+                VersionManaged = defaults.VersionManaged,
+                BatchManaged = defaults.BatchManaged,
+                SerialManaged = defaults.SerialManaged,
+                Pricing = defaults.Pricing
+            };
+        }
+    }
+}

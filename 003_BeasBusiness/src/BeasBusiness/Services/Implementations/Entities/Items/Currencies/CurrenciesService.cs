@@ -1,0 +1,38 @@
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Item.Currency;
+using BeasBusiness.Models.Item.Currency;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasWorker.Services.Implementations.Entities;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace BeasBusiness.Services.Implementations.Entities.Items.Currencies
+{
+    public class CurrenciesService : ICurrenciesRepository
+    {
+        private readonly BeasDbContext beasContext;
+
+        public CurrenciesService(BeasDbContext beasContext)
+        {
+            this.beasContext = beasContext;
+        }
+
+        /// <summary>
+        /// Returns null when no currency has the given code; the match is an exact comparison done
+        /// by the database.
+        /// </summary>
+        public async Task<CurrencyDto?> GetByKeyAsync(string code)
+        {
+            var c = await beasContext.Currencies
+                .AsNoTracking()
+                .FirstOrDefaultAsync(x => x.Code == code);
+
+            if (c == null) return null;
+            // The mapping expression is compiled once through the cache and reused, rather than
+            // compiled on every lookup.
+            return ExpressionCompileCache.CompileCached<Func<CurrencyDB, CurrencyDto>>(CurrencyMapper.FromDbToDto).Invoke(c);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
+using LinqKit;
+using Microsoft.EntityFrameworkCore;
+
+namespace BeasBusiness.Services.Implementations.Entities.Items.ItemPriceLists
+{
+    /// <summary>
+    /// Implements IItemPriceListsRepository with only the injected BeasDbContext stored; no members
+    /// are defined in this class.
+    /// </summary>
+    public class ItemPriceListsService(BeasDbContext beasContext) : IItemPriceListsRepository
+    {
+        private readonly BeasDbContext beasContext = beasContext;
+    }
+}

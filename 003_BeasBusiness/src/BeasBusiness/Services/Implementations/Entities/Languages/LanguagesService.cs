@@ -1,0 +1,31 @@
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
+using System.Linq.Expressions;
+using BeasBusiness.Models.Language;
+
+namespace BeasBusiness.Services.Implementations.Entities.Languages
+{
+    /// <summary>
+    /// Holds the predicate that decides which languages count as installed.
+    /// </summary>
+    public class LanguagesService : ILanguagesRepository
+    {
+        /// <summary>
+        /// GUI status value for an installed language.
+        /// </summary>
+        private const string InstalledLanguage = "J";
+
+        private readonly BeasDbContext beasContext;
+
+        public LanguagesService(BeasDbContext beasContext)
+        {
+            this.beasContext = beasContext;
+        }
+
+        /// <summary>
+        /// Predicate for installed languages (GUI == "J").
+        /// </summary>
+        internal static readonly Expression<Func<LanguageDB, bool>> InstalledLanguages =
+            language => language.Gui == InstalledLanguage;
+    }
+}

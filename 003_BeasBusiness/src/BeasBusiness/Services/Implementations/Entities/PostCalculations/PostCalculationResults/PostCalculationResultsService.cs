@@ -1,0 +1,27 @@
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
+
+namespace BeasBusiness.Services.Implementations.Entities.PostCalculations.PostCalculationResults;
+
+/// <summary>
+/// Implementation of <see cref="IPostCalculationResultsRepository"/>
+/// </summary>
+public class PostCalculationResultsService : IPostCalculationResultsRepository
+{
+    /// <summary>
+    /// BEAS's context
+    /// </summary>
+    private readonly BeasDbContext beasContext;
+
+    /// <summary>
+    /// Builds an instance to access the post calculation result data.
+    /// Dependency injection takes care of the provided parameters.
+    /// </summary>
+    /// <param name="beasContext">BEAS's context</param>
+    public PostCalculationResultsService(BeasDbContext beasContext)
+    {
+        // The context comes from dependency injection and its lifetime is owned by the container.
+        this.beasContext = beasContext;
+    }
+
+}

@@ -1,0 +1,19 @@
+using Microsoft.EntityFrameworkCore;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Precalculation;
+
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
+
+public class PrecalculationStructuresService : IPrecalculationStructuresRepository
+{
+    /// <summary>
+    /// This context is the only state the service holds.
+    /// </summary>
+    private readonly BeasDbContext beasContext;
+
+    public PrecalculationStructuresService(BeasDbContext beasContext)
+    {
+        this.beasContext = beasContext;
+    }
+}

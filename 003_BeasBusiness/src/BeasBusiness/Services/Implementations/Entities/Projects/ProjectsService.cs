@@ -1,0 +1,12 @@
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
+
+namespace BeasBusiness.Services.Implementations.Entities.Projects;
+
+/// <summary>
+/// Holds the shared database context; it declares no queries or members of its own yet.
+/// </summary>
+public class ProjectsService(BeasDbContext beasContext) : IProjectsRepository
+{
+    private readonly BeasDbContext beasContext = beasContext;
+}

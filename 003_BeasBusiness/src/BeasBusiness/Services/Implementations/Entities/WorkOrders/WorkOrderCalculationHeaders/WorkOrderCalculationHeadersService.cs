@@ -1,0 +1,17 @@
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
+
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderCalculationHeaders;
+
+/// <summary>
+/// Holds the database context and declares no members of its own.
+/// </summary>
+public class WorkOrderCalculationHeadersService : IWorkOrderCalculationHeadersRepository
+{
+    private readonly BeasDbContext beasContext;
+
+    public WorkOrderCalculationHeadersService(BeasDbContext beasContext)
+    {
+        this.beasContext = beasContext;
+    }
+}

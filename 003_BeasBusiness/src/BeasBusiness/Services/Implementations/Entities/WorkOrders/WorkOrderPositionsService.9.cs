@@ -1,0 +1,306 @@
+using BeasBusiness.Contracts.Common;
+using BeasBusiness.Data;
+using BeasBusiness.Exceptions;
+using BeasBusiness.Models.Account;
+using BeasBusiness.Models.Counter;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemPost;
+using BeasBusiness.Models.BeasJournal;
+using BeasBusiness.Models.BinLocation;
+using BeasBusiness.Models.Issue;
+using BeasBusiness.Models.Project;
+using BeasBusiness.Models.Station;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderOperation;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Others.Documents;
+using BeasBusiness.Others.Documents.Issues;
+using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Services.Implementations.Documents;
+using BeasBusiness.Services.Implementations.Entities.GlAccounts;
+using BeasBusiness.Services.Implementations.Entities.Items;
+using BeasBusiness.Services.Interfaces.Entities.Counter;
+using BeasBusiness.Services.Interfaces.Entities.Issue;
+using BeasBusiness.Services.Interfaces.BeasJournal;
+using BeasBusiness.Services.Repositories.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
+
+public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
+{
+    /// <summary>
+    /// SAP side of the material-movements grid for a batch of stock transfer drafts: each
+    /// bin allocation joined to its bin location for the bin code. ActionType = 2 marks the
+    /// receiving leg; the allocation's batch / serial entry rides along.
+    /// </summary>
+    internal IQueryable<TransferBinRow> BuildSapTransferBinsQuery(IReadOnlyCollection<int> docEntries)
+        => from allocation in beasContext.StockTransferBinAllocations.AsNoTracking()
+            join bin in beasContext.BinLocations.AsNoTracking() on allocation.BinAbs equals bin.AbsEntry
+            where docEntries.Contains(allocation.DocEntry)
+            select new TransferBinRow(
+                allocation.DocEntry,
+                allocation.LineNum,
+                allocation.ActionType == 2,
+                bin.BinCode,
+                allocation.BatchOrSerialAbsEntry,
+                null);
+
+    /// <summary>
+    /// Beas side: the inventory journal's stock transfer movements (TransType = 67) with the
+    /// draft's DocEntry in CreatedBy, joined to their bin journal lines (InOrOut = 1 is the
+    /// receiving leg). The batch comes from the bin journal.
+    /// </summary>
+    internal IQueryable<TransferBinRow> BuildBeasTransferBinsQuery(IReadOnlyCollection<int> docEntries)
+        => from movement in beasContext.InventoryJournal.AsNoTracking()
+            join journal in beasContext.BeasBinJournal.AsNoTracking() on movement.TransNum equals journal.TransNum
+            where movement.TransType == StockTransferObjectType
+                  && movement.CreatedBy != null
+                  && docEntries.Contains(movement.CreatedBy.Value)
+            select new TransferBinRow(
+                movement.CreatedBy!.Value,
+                movement.DocLineNum ?? 0,
+                journal.InOrOut == 1,
+                journal.BinCode,
+                (int?)null,
+                journal.BatchNumber);
+
+    /// <summary>
+    /// Accounts of a journal entry's lines, matched case-insensitively by their lower-cased
+    /// codes and projected to GlAccountDto.
+    /// </summary>
+    internal IQueryable<Models.Account.GlAccountDto> BuildJournalAccountsQuery(List<string> lowerCaseCodes)
+        => GlAccountsService.Project(
+            beasContext,
+            beasContext.GlAccounts
+                .AsNoTracking()
+                .Where(a => a.AcctCode != null && lowerCaseCodes.Contains(a.AcctCode.ToLower())));
+
+    /// <summary>
+    /// Shows the code a user recognises for a posted account. With no matching account the posted
+    /// code is shown as it was posted. For accounts whose code starts with "_SYS" (any case), the
+    /// display code is shown instead, but only when it is not blank.
+    /// </summary>
+    internal static string JournalAccountDisplay(string postedAccount, GlAccountDto? account)
+    {
+        if (account == null)
+            return postedAccount;
+
+        return account.AcctCode.StartsWith("_SYS", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrWhiteSpace(account.DisplayCode)
+            ? account.DisplayCode
+            : account.AcctCode;
+    }
+    /// <summary>
+    /// The position's beas_journal lines, newest first.
+    /// </summary>
+    internal IQueryable<WorkOrderPositionBeasJournalDto> BuildBeasJournalQuery(int docEntry, int lineNumber)
+        => beasContext.BeasJournals
+            .AsNoTracking()
+            .Where(j => j.DocEntryRef == docEntry && j.PositionId == lineNumber)
+            .OrderByDescending(j => j.DocEntry)
+            .Select(j => new WorkOrderPositionBeasJournalDto
+            {
+                DocEntry     = j.DocEntry,
+                DocDate      = j.DocDate,
+                Type         = j.Type,
+                SubType      = j.UserField1,
+                PosId        = j.PosId,
+                TransactionId = j.TransactionId,
+            });
+    /// <summary>
+    /// A null uid returns null without a query. An unknown uid also returns null.
+    /// </summary>
+    public async Task<string?> GetTaskNumberAsync(int? projectTaskUid)
+    {
+        if (!projectTaskUid.HasValue)
+            return null;
+
+        return await beasContext.ProjectTasks
+            .AsNoTracking()
+            .Where(l => l.Prjuid == projectTaskUid)
+            .Select(l => l.Task)
+            .FirstOrDefaultAsync();
+    }
+
+    /// <summary>
+    /// Returns the first candidate that is not null, empty or whitespace, or null when there is
+    /// none.
+    /// </summary>
+    private static string? FirstNonBlank(params string?[] candidates)
+        => candidates.FirstOrDefault(c => !string.IsNullOrWhiteSpace(c));
+
+    /// <summary>
+    /// Add-form start values for an operation that already exists - resource, planned
+    /// quantity and remark carry over.
+    /// </summary>
+    public async Task<WorkOrderPositionDto> GetCreateDefaultsAsync(
+        int docEntry, CancellationToken ct = default)
+    {
+        // Copies values from the most recently created position of the same work order. With no
+        // positions yet, the work center is empty and the quantity and remark are null.
+        var row = await beasContext.WorkOrderPositions
+            .AsNoTracking()
+            .Where(p => p.DocEntry == docEntry)
+            .OrderByDescending(p => p.CreatedAt)
+            .Select(p => new { p.WorkCenter, p.QuantityPlanned, p.Remark })
+            .FirstOrDefaultAsync(ct);
+
+        var dto = new WorkOrderPositionDto
+        {
+            DocEntry        = docEntry,
+            WorkCenter      = row?.WorkCenter ?? "",
+            QuantityPlanned = row?.QuantityPlanned,
+            Remark          = row?.Remark,
+        };
+
+        // Item-based defaults are applied on top of the carried-over values.
+        return await ApplyItemDefaultsAsync(dto, ct);
+    }
+
+    /// <summary>
+    /// Uses the work order of the position itself, with refuseSchema off.
+    /// </summary>
+    public Task<WorkOrderPositionDto> ApplyItemDefaultsAsync(
+        WorkOrderPositionDto dto, CancellationToken ct = default)
+        => ApplyItemDefaultsAsync(dto, dto.DocEntry, refuseSchema: false, ct);
+
+    /// <summary>
+    /// Fills the WIP and variance accounts that are still blank from the accounts resolved
+    /// for the item, warehouse, G/L method and item group.
+    /// </summary>
+    private async Task ApplyWipAccountsAsync(
+        WorkOrderPositionDto dto, string? itemGlMethod, short? itemGroupCode, CancellationToken ct)
+    {
+        // The accounts are resolved only when at least one of the two is blank. Values already on
+        // the position are never overwritten.
+        if (!string.IsNullOrWhiteSpace(dto.AccountWip) && !string.IsNullOrWhiteSpace(dto.AccountVariance))
+            return;
+
+        var resolved = await WorkOrderWipAccounts.ResolveAsync(
+            beasContext, dto.ItemCode, dto.WarehouseCode, itemGlMethod, itemGroupCode, ct);
+        string? wip = resolved.Wip;
+        string? variance = resolved.Variance;
+
+        if (string.IsNullOrWhiteSpace(dto.AccountWip))
+            dto.AccountWip = wip;
+        if (string.IsNullOrWhiteSpace(dto.AccountVariance))
+            dto.AccountVariance = variance;
+    }
+
+    /// <summary>
+    /// Quantity/UOM changed: the quality plan resolves from item + customer + planned quantity +
+    /// version - the customer read off the header's work order. A newly found plan re-resolves
+    /// the default warehouse, and a changed warehouse refreshes its dependent fields.
+    /// </summary>
+    public async Task<WorkOrderPositionDto> ApplyQuantityDefaultsAsync(
+        WorkOrderPositionDto dto, CancellationToken ct = default)
+    {
+        // Without an item code no plan can be found, so the position is returned unchanged.
+        var itemCode = dto.ItemCode?.Trim() ?? "";
+        if (itemCode == "")
+            return dto;
+
+        var docEntry = dto.DocEntry;
+        // A missing work order or a null customer becomes an empty string, so plan lookup and
+        // warehouse resolution always receive a non-null customer.
+        var customer = (await beasContext.WorkOrders.AsNoTracking()
+                .Where(w => w.DocEntry == docEntry)
+                .Select(w => w.CustomerId)
+                .FirstOrDefaultAsync(ct) ?? "").Trim();
+        var project = (dto.Project ?? "").Trim();
+
+        var previousPlan = dto.QcInspectionPlanId?.Trim() ?? "";
+        var previousWarehouse = dto.WarehouseCode?.Trim() ?? "";
+
+        var cutoff = await WorkOrderQcInspectionPlan.FindAsync(
+            beasContext, itemCode, customer, dto.QuantityPlanned ?? 0m, dto.Version?.Trim() ?? "", ct);
+        // An empty result from the plan lookup clears the plan to null rather than leaving an
+        // empty string on the position.
+        dto.QcInspectionPlanId = cutoff == "" ? null : cutoff;
+
+        // The warehouse is re-resolved only when a plan is found now and there was none before.
+        // Changing from one plan to another keeps the current warehouse, and losing the plan
+        // leaves the warehouse as it was.
+        if (cutoff != "" && previousPlan == "")
+            dto.WarehouseCode = await ResolveDefaultWarehouseAsync(itemCode, previousWarehouse, customer, project, ct);
+
+        // Compared with the trimmed previous code, so a warehouse that only gains or loses
+        // surrounding spaces still counts as changed and its fields are refreshed.
+        if ((dto.WarehouseCode ?? "") != previousWarehouse)
+            await ApplyWarehouseChangeAsync(dto, ct);
+
+        return dto;
+    }
+
+    /// <summary>
+    /// The item's fusion category picks its default warehouse; the current warehouse stays
+    /// when none is found.
+    /// </summary>
+    private async Task<string> ResolveDefaultWarehouseAsync(
+        string itemCode, string currentWarehouse, string customer, string project, CancellationToken ct)
+    {
+        // Item and group are resolved in one query. If the item is unknown or its group has no
+        // fusion category, the result is null and the current warehouse is kept.
+        var fusionCategory = await beasContext.ItemGroups.AsNoTracking()
+            .Where(g => g.GroupCode == (
+                from i in beasContext.Items.AsNoTracking()
+                where i.ItemCode == itemCode
+                select i.ItemGroup).FirstOrDefault())
+            .Select(g => g.FusionCategory!.WcatCode)
+            .FirstOrDefaultAsync(ct);
+        if (fusionCategory == null)
+            return currentWarehouse;
+
+        // Only the four known fusion categories have a default-warehouse rule. Any other category
+        // yields null, and the current warehouse stays.
+        var warehouse = fusionCategory switch
+        {
+            FusionIntegrationConsts.CatIDRof => await WorkOrderQcInspectionPlan.RoffnGetDefaultWarehouseAsync(beasContext, customer, project, ct),
+            FusionIntegrationConsts.CatIDBuc => await WorkOrderQcInspectionPlan.BugeaGetDefaultWarehouseAsync(beasContext, customer, project, ct),
+            FusionIntegrationConsts.CatIDAlG => await WorkOrderQcInspectionPlan.BugagGetDefaultWarehouseAsync(beasContext, customer, project, ct),
+            FusionIntegrationConsts.CatIDFox => await WorkOrderQcInspectionPlan.FoxunGetDefaultWarehouseAsync(beasContext, customer, project, ct),
+            _                                      => null
+        };
+        // An empty or null result from a category rule falls back to the current warehouse, so
+        // resolution never blanks a warehouse that was set.
+        return !string.IsNullOrEmpty(warehouse) ? warehouse : currentWarehouse;
+    }
+    /// <summary>
+    /// Refreshes the name, default status and status description after a warehouse change. A blank
+    /// code clears all three. An unknown code leaves them untouched, so values from the previous
+    /// warehouse remain.
+    /// </summary>
+    private async Task ApplyWarehouseChangeAsync(WorkOrderPositionDto dto, CancellationToken ct)
+    {
+        var warehouse = (dto.WarehouseCode ?? "").Trim();
+
+        if (warehouse == "")
+        {
+            dto.WarehouseName = null;
+            dto.WarehouseDefaultStatus = null;
+            dto.WarehouseDefaultStatusDescription = null;
+        }
+        else if (await beasContext.Warehouses.AsNoTracking()
+                     .FirstOrDefaultAsync(w => w.WhsCode == warehouse, ct) is {} found)
+        {
+            dto.WarehouseName = found.WhsName;
+            dto.WarehouseDefaultStatus = found.DefaultStatus;
+            // The status description is looked up by matching a station name to the warehouse's
+            // default status. It is null when no station has that name.
+            dto.WarehouseDefaultStatusDescription = await beasContext.Stations.AsNoTracking()
+                .Where(s => s.Name == found.DefaultStatus)
+                .Select(s => s.Description)
+                .FirstOrDefaultAsync(ct);
+        }
+    }
+
+    /// <summary>
+    /// Null counts as valid. Only a value below zero is rejected, with the field name in the
+    /// message.
+    /// </summary>
+    private static void EnsureNotNegative(decimal? value, string fieldName)
+    {
+        if (value.HasValue && value.Value < 0)
+            throw new ArgumentException($"{fieldName} must not be negative.");
+    }
+}

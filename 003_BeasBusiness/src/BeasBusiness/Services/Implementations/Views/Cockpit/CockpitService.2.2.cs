@@ -1,0 +1,147 @@
+using BeasBusiness.Helpers;
+using BeasBusiness.Models.AssignedMiscMaterial;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.Customer;
+using BeasBusiness.Models.FeasibilityStudy;
+using BeasBusiness.Models.Feedback;
+using BeasBusiness.Models.Fleets;
+using BeasBusiness.Models.Interruption;
+using BeasBusiness.Models.Interview;
+using BeasBusiness.Models.Login;
+using BeasBusiness.Models.MaterialRequirementsHeader;
+using BeasBusiness.Models.MaterialsConsumptionHeader;
+using BeasBusiness.Models.MaterialsMovement;
+using BeasBusiness.Models.MealBal;
+using BeasBusiness.Models.Menu;
+using BeasBusiness.Models.NoProductionReason;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ProductionDistribution;
+using BeasBusiness.Models.ProductionOrder;
+using BeasBusiness.Models.SsCockpit.Report;
+using BeasBusiness.Models.ServiceCall;
+using BeasBusiness.Models.Shared;
+using BeasBusiness.Models.WOOperation;
+using BeasBusiness.Models.Location;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WOPosition;
+using BeasBusiness.Models.WOPositionGroup;
+using BeasBusiness.Models.SsCockpit;
+using BeasBusiness.Models.WorkShift;
+using BeasBusiness.Models.OperationLog;
+using BeasBusiness.Others.Helpers;
+using BeasBusiness.Models.OperationReview;
+using BeasBusiness.Others.Operations;
+using BeasBusiness.Models.Shared.Sap;
+using BeasBusiness.Models.Warehouse;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Login;
+using BeasBusiness.Services.Repositories.Shared;
+using BeasBusiness.Services.Repositories.Views;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Http;
+using Microsoft.Extensions.Options;
+using Sap.Data.Hana;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Net.Http.Json;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
+{
+	public partial class CockpitService : ICockpitRepository
+	{
+		public async Task<InterruptionStatusInfo> ResourceInterruptionInformation(string resourceId, CancellationToken cancellationToken)
+		{
+			// The inner join drops any interruption whose PersonId has no Personnel row, so such a
+			// resource reads as not interrupted. With no ordering, if several rows match the
+			// resource, which one is returned is not fixed.
+			var interruptionInformation = await beasContext.Interruptions.
+				AsNoTracking().
+				Join(beasContext.Personnel,
+				i => i.PersonId,
+				p => p.PersId,
+				(i, p) => new
+				{
+					i,
+					p
+				}).
+				Where(ip => ip.i.AplatzId == resourceId).
+				Select(ip => new InterruptionStatusInfo
+				{
+					Employee = ip.p.DisplayName ?? string.Empty,
+					StartDate = ip.i.DateFrom ?? default,
+					InterruptionID = ip.i.ReasonId ?? string.Empty,
+					InterruptionReason = ip.i.ReasonInfo ?? string.Empty
+				}).
+				FirstOrDefaultAsync(cancellationToken);
+			// An uninterrupted resource gets an all-empty record with a default StartDate instead
+			// of null, so callers test for empty fields rather than null.
+			if (interruptionInformation is null)
+			{
+				interruptionInformation = new InterruptionStatusInfo
+				{
+					Employee = string.Empty,
+					StartDate = default,
+					InterruptionID = string.Empty,
+					InterruptionReason = string.Empty
+				};
+			}
+			return interruptionInformation;
+		}
+
+		public async Task<MaterialRequirementsHeaderDto?> LastMaterialRequirements(CancellationToken cancellationToken)
+		{
+			// The latest run is taken as the one with the highest DocEntry, not the latest
+			// CalculationDate.
+			var latest = await beasContext.MaterialRequirementsHeaders
+				.AsNoTracking()
+				.OrderByDescending(h => h.DocEntry)
+				.Select(h => new { h.DocEntry, h.CalculationDate })
+				.FirstOrDefaultAsync(cancellationToken);
+
+			// With no run at all the caller gets null, unlike the interruption lookup, which never
+			// returns null.
+			if (latest == null)
+				return null;
+
+			// Counted in a separate query, so lines written between the two queries can make Total
+			// differ from the header read.
+			var total = await beasContext.MaterialRequirementsLines
+				.CountAsync(l => l.DocEntry == latest.DocEntry, cancellationToken);
+
+			return new MaterialRequirementsHeaderDto
+			{
+				Id = latest.DocEntry,
+				CalculationDate = latest.CalculationDate ?? default,
+				Total = total
+			};
+		}
+
+		public async Task<List<MaterialRequirementsDto>> MaterialRequirementsLines(int docEntry, GridQuery gridQuery)
+		{
+			var res = await beasContext.MaterialRequirementsLines
+				.AsNoTracking()
+				.Where(l => l.DocEntry == docEntry)
+				.Select(l => new MaterialRequirementsDto
+				{
+					Id = l.LineId,
+					ItemCode = l.ItemCode,
+					ProdOrder = l.ProdOrder,
+					Quantity = l.Quantity,
+					Warehouse = l.ItemInfo != null ? l.ItemInfo.DefaultWarehouse : null,
+					OnHand = l.ItemInfo != null ?
+						l.ItemInfo.WarehouseInfo.Sum(wi => wi.OnHand) : 0,
+					AvailableForRequest = l.AvailableQuantity < 0 ? 0 : l.AvailableQuantity,
+				})
+				.SortByMultipleColumns(gridQuery.Sortings, additionalSorts: gridQuery.AdditionalSorts)
+				.ToListAsync();
+
+			return res;
+		}
+	}
+}

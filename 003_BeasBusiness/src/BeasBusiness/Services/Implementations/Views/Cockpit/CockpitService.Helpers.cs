@@ -1,0 +1,14 @@
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.Entry;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderStates;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using Microsoft.EntityFrameworkCore;
+
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
+{
+   public partial class CockpitService
+   {
+   }
+}

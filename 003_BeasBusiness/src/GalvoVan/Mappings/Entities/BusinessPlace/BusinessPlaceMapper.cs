@@ -1,0 +1,16 @@
+using System.Linq.Expressions;
+using GalvoVan.Models.BusinessPlace;
+
+namespace GalvoVan.Mappings.Entities.BusinessPlace;
+
+internal static class BusinessPlaceMapper
+{
+    /// <summary>
+    /// Query expression so the provider can translate branch id and name into the select.
+    /// </summary>
+    public static readonly Expression<Func<BusinessPlaceDB, BusinessPlaceDto>> FromDbToDto = db => new BusinessPlaceDto
+    {
+        BranchId = db.BranchId,
+        BranchName = db.BranchName
+    };
+}

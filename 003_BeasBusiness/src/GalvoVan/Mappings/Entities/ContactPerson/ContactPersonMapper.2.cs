@@ -1,0 +1,22 @@
+using System.Linq.Expressions;
+using GalvoVan.Models.ContactPerson;
+
+namespace GalvoVan.Mappings.Entities.ContactPerson;
+
+internal static class ContactPersonMapper
+{
+    /// <summary>
+    /// Any value other than "N" counts as active, so null or unexpected flags map to true.
+    /// </summary>
+    public static readonly Expression<Func<ContactPersonDB, ContactPersonDto>> FromDbToDto = db => new ContactPersonDto
+    {
+        Code = db.Code,
+        CardCode = db.CardCode,
+        Name = db.Name,
+        Position = db.Position,
+        Phone = db.Phone,
+        MobilePhone = db.MobilePhone,
+        Email = db.Email,
+        Active = db.Active != "N"
+    };
+}

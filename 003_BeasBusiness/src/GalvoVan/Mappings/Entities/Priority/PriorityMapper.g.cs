@@ -1,0 +1,23 @@
+using System;
+using System.Linq.Expressions;
+using GalvoVan.Models.Priority;
+
+namespace GalvoVan.Mappings.Entities.Priority;
+
+internal static class PriorityMapper
+{
+    public static readonly Expression<Func<PriorityDB, PriorityDto>> FromDbToDto =
+        db => new PriorityDto
+        {
+            PriorityId = db.PriorityId.Trim(),
+            Description = db.Description,
+            CapacityUtilizationPercent = db.CapacityUtilizationPercent,
+            TransitionTimePercent = db.TransitionTimePercent,
+            PoolFactor = db.PoolFactor,
+            ImmediateOrder = db.ImmediateOrder,
+            CreatedTimestamp = db.CreatedTimestamp,
+            CreatedUser = db.CreatedUser,
+            ModifiedTimestamp = db.ModifiedTimestamp,
+            ModifiedUser = db.ModifiedUser
+        };
+}

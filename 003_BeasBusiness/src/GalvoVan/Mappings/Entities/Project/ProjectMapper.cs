@@ -1,0 +1,16 @@
+using System.Linq.Expressions;
+using GalvoVan.Models.Project;
+
+namespace GalvoVan.Mappings.Entities.Project;
+
+internal static class ProjectMapper {
+    /// <summary>
+    /// Active is true only for "Y"; any other value, null included, is false.
+    /// </summary>
+    public static readonly Expression<Func<ProjectDB, ProjectDto>> FromDbToDto = db =>
+        new ProjectDto {
+            Code = db.Code,
+            Name = db.Name,
+            Active = db.Active == "Y",
+        };
+}

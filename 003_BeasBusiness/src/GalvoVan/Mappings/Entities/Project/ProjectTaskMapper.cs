@@ -1,0 +1,22 @@
+using System.Linq.Expressions;
+
+using GalvoVan.Mappings.Common;
+using GalvoVan.Models.Project;
+
+namespace GalvoVan.Mappings.Entities.Project;
+
+/// <summary>
+/// Straight read-only projection with no trimming or flag decoding; every field, including
+/// LinkWorkorder, keeps its stored value and type.
+/// </summary>
+internal static class ProjectTaskMapper {
+    public static readonly Expression<Func<ProjectTaskDB, ProjectTaskDto>> FromDbToDto =
+        db => new ProjectTaskDto {
+            Prjuid = db.Prjuid,
+            PrjCode = db.PrjCode,
+            Task = db.Task,
+            Description = db.Description,
+            LinkWorkorder = db.LinkWorkorder,
+            SortId = db.SortId,
+        };
+}

@@ -1,0 +1,25 @@
+using System.Linq.Expressions;
+using GalvoVan.Models.QcOrder;
+
+namespace GalvoVan.Mappings.Entities.QcOrder;
+
+internal static class QcOrderMapper
+{
+  /// <summary>
+  /// Besides the entity, takes numbering settings: leading zero count, length, minimum length,
+  /// optional starting number, prefix and suffix.
+  /// </summary>
+  public static readonly Expression<Func<QcOrderDB, int, int, int, int?, string, string, QcOrderDto>> FromDbToDto = (x, leadingZerosCount, lenghtNumbering, minLenghtNumbering, startingNumber, prefixSetting, suffixSetting) => new QcOrderDto()
+  {
+    AbsEntry = x.DocEntry,
+    Code = QcOrderMappingHelper.PadWithLeadingZeros(leadingZerosCount, x.DocEntry.ToString()),
+    SettingsCode = x.DocNum,
+    NumberingDocName = x.DocType.Type == QcOrderType.INCOMING ? Constants.ByQuotation : Constants.ByOrder,
+    SetsSerialNumber = x.DocEntry,
+    TypeOfDocument = x.DocType.Value,
+    NumberingLenght = lenghtNumbering,
+    StartingNumber = startingNumber,
+    ValuePrefixSettings = QcOrderMappingHelper.BuildPrefixDto(x.DocType.Type, x.WarehouseCode, lenghtNumbering, minLenghtNumbering, prefixSetting, x.ProductionOrder!),
+    ValueSufixSettings = suffixSetting
+  };
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Linq.Expressions;
+using GalvoVan.Models.WorkOrder.WorkOrderOperation;
+
+namespace GalvoVan.Mappings.Entities.WorkOrder.WorkOrderOperation;
+
+internal static class WorkOrderOperationMapper
+{
+    /// <summary>
+    /// Kept as an expression tree so Entity Framework Core can translate it into the SQL
+    /// projection; only translatable member assignments belong here, and unlisted columns are not
+    /// loaded.
+    /// </summary>
+    public static readonly Expression<Func<WorkOrderOperationDB, WorkOrderOperationDto>> FromDbToDto = db => new WorkOrderOperationDto
+    {
+        DocEntry = db.DocEntry,
+        LineNumber = db.LineNumber,
+        PosId = db.PosId,
+        Description = db.Description,
+        Active = db.Active,
+        Bde = db.Bde,
+        StartDate = db.StartDate,
+        ResourceId = db.ResourceId,
+        PlannedSetupTime = db.PlannedSetupTime,
+        PlannedRunTime = db.PlannedRunTime
+    };
+}

@@ -1,0 +1,133 @@
+using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using System.Linq.Expressions;
+
+namespace GalvoVan.Mappings.Entities.WorkOrder.WorkOrderPosition
+{
+    /// <summary>
+    /// Holds one shared projection from a stored work-order line, with its header fields, to the
+    /// client transfer object. Because it is applied inside queries, rows are shaped in the
+    /// database rather than after the entities are loaded.
+    /// </summary>
+    internal static class WorkOrderPositionMapper
+    {
+        /// <summary>
+        /// Kept as an expression tree, not a delegate, so Entity Framework Core can translate it
+        /// into the SQL of the query that uses it. Anything added here must be something the SAP
+        /// HANA provider can translate, so no calls to custom methods. A print flag is true only
+        /// when the trimmed code is exactly "J": " J" gives true, while "N", "j", empty or null
+        /// give false. Each integer flag is true only for the value 1, so 0, 2 or a missing value
+        /// give false. The ! on Header only silences the compiler's null warning and adds no
+        /// runtime check.
+        /// </summary>
+        public static readonly Expression<Func<WorkOrderPositionDB, WorkOrderPositionDto>> FromDbToDto =
+            db => new WorkOrderPositionDto
+            {
+                DocEntry = db.DocEntry,
+                LineNumber = db.LineNumber,
+                Closed = db.Closed,
+                BaseEntry = db.BaseEntry,
+                BaseDocNum = db.BaseDocNum,
+                BaseLine = db.BaseLine,
+                BaseLine2 = db.BaseLine2,
+                BaseType = db.BaseType,
+                ItemCode = db.ItemCode,
+                ItemName = db.ItemName,
+                Version = db.Version,
+                ShortVariant = db.ShortVariant,
+                DrawingNumber = db.DrawingNumber,
+                StatusId = db.StatusId,
+                StartDate = db.StartDate,
+                EndDate = db.EndDate,
+                DeliveryDate = db.DeliveryDate,
+                PrintFlag = (db.PrintFlag != null && db.PrintFlag.Trim() == "J") ? true : false,
+                PrintDate = db.PrintDate,
+                QuantityPlanned = db.QuantityPlanned,
+                QuantityMade = db.QuantityMade,
+                QuantityOrdered = db.QuantityOrdered,
+                QuantityConsumption = db.QuantityConsumption,
+                UnitOfMeasure = db.UnitOfMeasureCode,
+                WarehouseCode = db.WarehouseCode,
+                Barcode = db.Barcode,
+                Project = db.Project,
+                ProjectTaskUid = db.ProjectTaskUid,
+                AdditionalText = db.AdditionalText,
+                Approved = db.Confirmed == 1,
+                AllowChanges = db.CanModifyWo == 1,
+                CapacityPlanning = db.StartCapacityPlanning == 1,
+                MaterialPlanning = db.StartDisposition == 1,
+                StartBooking = db.StartBooking == 1,
+                StartTimeRequest = db.StartTimeRequest == 1,
+                BatchId = db.BatchId,
+                SortOrder = db.SortOrder,
+                ParentLineNumber = db.ParentLineNumber,
+                Stage = (int?)db.Stage,
+                RawMaterialId = db.RawMaterialId,
+                MatchCode = db.MatchCode,
+                RevisionLevel = db.RevisionLevel,
+                RoutingId = db.RoutingId,
+                StlItemCode = db.StlItemCode,
+                Configuration = db.Configuration,
+                VariantRoutingIndex = db.VariantRoutingIndex,
+                StartStructureDate = db.StartStructureDate,
+                StartDatePlanned = db.StartDatePlanned,
+                LastMessage = db.IstZeit,
+                Complete = db.Complete,
+                Din = db.Din,
+                GroupCode = db.GroupCode,
+                BranchId = db.BranchId,
+                SalesOrderLine = db.SalesOrderLine,
+                StockUnitOfMeasure = db.StockUnitOfMeasureCode,
+                QuantityWaste = db.QuantityWaste,
+                UnitConversionFactor = db.UnitConversionFactor,
+                ManualFinishedQty = db.ManualFinishedQty,
+                QcInspectionPlanId = db.QcInspectionPlanId,
+                SchemaId = db.SchemaId,
+                SalesPrice = db.SalesPrice,
+                AccountWip = db.AccountWip,
+                AccountVariance = db.AccountVariance,
+                StandardCostId = db.StandardCostId,
+                AlwaysBreakdownSubassemblies = db.AlwaysBreakdownSubassemblies == 1,
+                PrecalculationId = db.PrecalculationId,
+                Documents = db.Documents,
+                ClosedDate = db.ClosedDate,
+                ClosedUser = db.ClosedUser,
+                UDF1 = db.UDF1,
+                UDF2 = db.UDF2,
+                UDF3 = db.UDF3,
+                UDF4 = db.UDF4,
+                UDF5 = db.UDF5,
+                UDF6 = db.UDF6,
+                UDF7 = db.UDF7,
+                UDF8 = db.UDF8,
+                UDF9 = db.UDF9,
+                UDF10 = db.UDF10,
+                UDF11 = db.UDF11,
+                UDF12 = db.UDF12,
+                UDF13 = db.UDF13,
+                UDF14 = db.UDF14,
+                UDF15 = db.UDF15,
+                CreatedTimestamp = db.CreatedTimestamp,
+                CreatedUser = db.CreatedUser,
+                ModifiedTimestamp = db.ModifiedTimestamp,
+                ModifiedUser = db.ModifiedUser,
+
+                // Work Order Header
+                WoDeliveryDate = db.Header!.DeliveryDate,
+                WoOrderDate = db.Header.OrderDate,
+                WoStartDate = db.Header.StartDate,
+                WoEndDate = db.Header.EndDate,
+                WoClosed = db.Header.Closed,
+                WoLocked = db.Header.Locked,
+                WoSalesOrder = db.Header.SalesOrder,
+                WoCustomerId = db.Header.CustomerId,
+                WoCustomerName = db.Header.CustomerName,
+                WoType = db.Header.Type,
+                WoAdditionalText = db.Header.AdditionalText,
+                WoProject = db.Header.Project,
+                WoStatusId = db.Header.StatusId,
+                WoPrintFlag = (db.Header.PrintFlag != null && db.Header.PrintFlag.Trim() == "J") ? true : false,
+                WoCollectiveOrder = db.Header.CollectiveOrder == 1,
+                WoApsPlanned = db.Header.ApsStatus == 1
+            };
+    }
+}

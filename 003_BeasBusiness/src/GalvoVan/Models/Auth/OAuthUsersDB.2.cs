@@ -1,0 +1,48 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+using GalvoVan.Models.Audit;
+using GalvoVan.Models.Permission;
+
+using Microsoft.EntityFrameworkCore;
+
+namespace GalvoVan.Models.Auth;
+
+// Backing entity for the @BRILETRO_OAUTH_USERS table: mapping between an external
+// OAuth provider identity and a native SAP B1 user.
+[Table("@BRILETRO_OAUTH_USERS")]
+[PrimaryKey(nameof(Code))]
+[Auditable("OAuthUser", Category = "System")]
+[NoPermissionResource("OAuth user mapping for SSO; not exposed via permission system")]
+internal class OAuthUsersDB
+{
+    // Table Code column — the primary key.
+    [Key]
+    [Column("Code")]
+    [StringLength(50)]
+    public required string Code { get; set; }
+
+    // Table Name column.
+    [Column("Name")]
+    [StringLength(100)]
+    public required string Name { get; set; }
+
+    // U_briletro_provider = the external provider, e.g. "Google" | "Microsoft".
+    [Column("U_briletro_provider")]
+    [StringLength(20)]
+    public required string Provider { get; set; }
+
+    // The user's id at the external provider.
+    [Column("U_briletro_provider_id")]
+    [StringLength(100)]
+    public required string ProviderUserId { get; set; }
+
+    // Snapshot of the provider email at mapping time.
+    [Column("U_briletro_email")]
+    [StringLength(255)]
+    public required string Email { get; set; }
+
+    // The native SAP User Code.
+    [Column("U_briletro_sap_user")]
+    public required int SapUserCode { get; set; }
+}

@@ -1,0 +1,34 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using GalvoVan.Models.Audit;
+using GalvoVan.Models.Permission;
+using Microsoft.EntityFrameworkCore;
+
+namespace GalvoVan.Models.BusinessPlace;
+
+/// <summary>
+/// A branch appearance extension (BRILETRO_OBPL), keyed by the branch's BPLId.
+/// </summary>
+[Table("BRILETRO_OBPL")]
+[PrimaryKey(nameof(BranchId))]
+[NotAuditable("Read-only BRILETRO branch appearance extension; written by BRILETRO backend, not this service")]
+[NoPermissionResource("Covered by 'business-places'")]
+internal class GalvoVanPlaceDB
+{
+    /// <summary>
+    /// Shares its key with OBPL, so one branch has at most one appearance row.
+    /// </summary>
+    [Key]
+    [Column("BPLId")]
+    public required int BranchId { get; set; }
+
+    [Column("BITMAPNAME")]
+    [StringLength(100)]
+    public string? BitmapName { get; set; }
+
+    /// <summary>
+    /// Null means no colour is set for the branch.
+    /// </summary>
+    [Column("COLORID")]
+    public int? ColorId { get; set; }
+}

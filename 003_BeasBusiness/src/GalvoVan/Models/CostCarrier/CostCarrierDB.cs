@@ -1,0 +1,29 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using GalvoVan.Models.Audit;
+using GalvoVan.Models.Permission;
+using Microsoft.EntityFrameworkCore;
+
+namespace GalvoVan.Models.CostCarrier;
+
+/// <summary>
+/// Custom table rather than an ERP one, while still read-only here.
+/// </summary>
+[Table("BRILETRO_COSTCARRIER")]
+[PrimaryKey(nameof(Code))]
+[NotAuditable("Read-only lookup — no CUD")]
+[PermissionResource("cost-carriers", ReadOnly = true, Module = "Attendance", Category = "Master Data")]
+internal class CostCarrierDB
+{
+	[Key]
+	[Column("COSTCARRIER")]
+	[StringLength(20)]
+	public required string Code { get; set; }
+
+	/// <summary>
+	/// At most 255 characters, longer than the ERP lookup names.
+	/// </summary>
+	[Column("DESCRIPTION")]
+	[StringLength(255)]
+	public string? Description { get; set; }
+}

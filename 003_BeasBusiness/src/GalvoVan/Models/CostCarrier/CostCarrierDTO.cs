@@ -1,0 +1,10 @@
+namespace GalvoVan.Models.CostCarrier;
+
+/// <summary>
+/// Mirrors the entity one-to-one.
+/// </summary>
+public class CostCarrierDto
+{
+	public required string Code { get; set; }
+	public string? Description { get; set; }
+}

@@ -1,0 +1,33 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using GalvoVan.Models.Audit;
+using GalvoVan.Models.Permission;
+using Microsoft.EntityFrameworkCore;
+
+namespace GalvoVan.Models.Country;
+
+[Table("OCRY")]
+[PrimaryKey(nameof(Code))]
+[NotAuditable("Reference table — read-only country lookup")]
+[PermissionResource("countries", ReadOnly = true, Module = "SAP Lookups", Category = "Master Data")]
+internal class CountryDB
+{
+	/// <summary>
+	/// [Key] and [PrimaryKey] both name Code, so the key stays single-column.
+	/// </summary>
+	[Key]
+	[Column("Code")]
+	[StringLength(3)]
+	public required string Code { get; set; }
+
+	[Column("Name")]
+	[StringLength(100)]
+	public string? Name { get; set; }
+
+	/// <summary>
+	/// One-letter flag from the IsEC column, exposed as IsEu.
+	/// </summary>
+	[Column("IsEC")]
+	[StringLength(1)]
+	public string? IsEu { get; set; }
+}

@@ -1,0 +1,16 @@
+namespace GalvoVan.Models.MaterialRequirement;
+
+/// <summary>
+/// Whether a work order material requirement is fulfilled (<c>BriletroOkay</c>).
+/// A closed GalvoVan.Enums.enum would not accept the raw SAP code `"N"` here, so the
+/// stored value is translated by range in GalvoVan.Mappings.MaterialRequirementMapper
+/// instead.
+/// </summary>
+public enum MaterialStatus
+{
+    /// <summary>Material is covered — no action needed.</summary>
+    Ok = 0,
+
+    /// <summary>Material is not covered.</summary>
+    NotOk = 1,
+}

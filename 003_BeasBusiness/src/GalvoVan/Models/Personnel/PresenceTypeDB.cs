@@ -1,0 +1,32 @@
+/// <summary>
+/// Entity Framework Core database model for presence types (attendance code catalog).
+/// </summary>
+namespace GalvoVan.Models.Personnel
+{
+    using GalvoVan.Models.Audit;
+    using GalvoVan.Models.Permission;
+    using System.ComponentModel.DataAnnotations;
+    using System.ComponentModel.DataAnnotations.Schema;
+
+    [Table("BRILETRO_PRESENCETYPE")]
+    [NoPermissionResource("Covered by 'personnel'")]
+    [Auditable("PresenceType", Category = "Attendance")]
+    internal class PresenceTypeDB
+    {
+        /// <summary>
+        /// The code alone is the primary key, so each presence type appears only once.
+        /// </summary>
+        [Key]
+        [Column("PRESENCETYPE")]
+        [StringLength(20)]
+        public string Code { get; set; } = null!;
+
+        [Column("DESCRIPTION")]
+        [StringLength(255)]
+        public string? Description { get; set; }
+
+        [Column("WAGETYPE")]
+        [StringLength(20)]
+        public string? WageType { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GalvoVan.Models.Personnel;
+
+/// <summary>
+/// Calculated end workday; null when it could not be reached.
+/// </summary>
+public record WorkdayEndDateResult(DateTime? To);

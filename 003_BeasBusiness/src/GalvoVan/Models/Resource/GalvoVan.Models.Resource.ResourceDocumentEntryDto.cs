@@ -1,0 +1,21 @@
+using System;
+
+namespace GalvoVan.Models.Resource;
+
+/// <summary>
+/// Available is nullable, so null means unknown, not false.
+/// </summary>
+public class ResourceDocumentEntryDto
+{
+    public string? Info { get; set; }
+
+    public string? Version { get; set; }
+
+    public string? CrossRef { get; set; }
+
+    public string? EntryBy { get; set; }
+
+    public DateTime? EntryOn { get; set; }
+
+    public bool? Available { get; set; }
+}

@@ -1,0 +1,11 @@
+namespace GalvoVan.Models.Resource.TransitTime
+{
+    /// <summary>
+    /// Both values are non-nullable and read as 0 when unset.
+    /// </summary>
+    public class TransitTimeDefaultDto
+    {
+        public decimal DefaultTransitTime { get; set; }
+        public decimal MinimumTransitTime { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalvoVan.Models.TimeOperator;
+
+public class TimeOperatorDto
+{
+    public required string Code {get; set;}
+    public string? Name {get; set;}
+}

@@ -1,0 +1,40 @@
+using System.ComponentModel.DataAnnotations.Schema;
+using Microsoft.EntityFrameworkCore;
+using GalvoVan.Models.Permission;
+using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+
+namespace GalvoVan.Models.UnitOfMeasure.UomGroup;
+
+/// <summary>
+/// ERP unit group header; the permission for units of measure also governs it.
+/// </summary>
+[Table("OUGP")]
+[PrimaryKey(nameof(UgpEntry))]
+[NoPermissionResource("Covered by 'units-of-measure'")]
+internal class UomGroupDB
+{
+    [System.ComponentModel.DataAnnotations.Key]
+    [Column("UgpEntry")]
+    public required int UgpEntry { get; set; }
+
+    /// <summary>
+    /// Both entry and code carry Key attributes, but the PrimaryKey attribute names only UgpEntry.
+    /// </summary>
+    [System.ComponentModel.DataAnnotations.Key]
+    [Column("UgpCode")]
+    [System.ComponentModel.DataAnnotations.StringLength(20)]
+    public required string UgpCode { get; set; }
+
+    [Column("UgpName")]
+    [System.ComponentModel.DataAnnotations.StringLength(100)]
+    public string? UgpName { get; set; }
+
+    /// <summary>
+    /// Holds the entry number of the base unit, not its code.
+    /// </summary>
+    [Column("BaseUom")]
+    public int? BaseUomEntry { get; set; }
+
+    [InverseProperty("Group")]
+    public virtual ICollection<UomGroupLineDB> Lines { get; set; } = new HashSet<UomGroupLineDB>();
+}

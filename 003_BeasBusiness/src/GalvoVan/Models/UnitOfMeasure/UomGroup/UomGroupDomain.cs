@@ -1,0 +1,15 @@
+using GalvoVan.Models.UnitOfMeasure;
+using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+
+namespace GalvoVan.Models.UnitOfMeasure.UomGroup;
+
+/// <summary>
+/// In-memory group with its lines; Lines starts empty rather than null.
+/// </summary>
+internal class UomGroupDomain
+{
+    public required int UgpEntry { get; set; }
+    public required string UgpCode { get; set; }
+    public string? UgpName { get; set; }
+    internal List<UomGroupLineDomain> Lines { get; set; } = new();
+}

@@ -1,0 +1,13 @@
+namespace GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+
+/// <summary>
+/// Flat line shape carrying only keys and quantities, with no parent objects.
+/// </summary>
+public class UomGroupLineDto
+{
+    public required int UgpEntry { get; set; }
+    public required int LineNumber { get; set; }
+    public required int UomEntry { get; set; }
+    public decimal? UnitQuantity { get; set; }
+    public decimal? BaseQuantity { get; set; }
+}

@@ -1,0 +1,11 @@
+using GalvoVan.Data;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Caching.Memory;
+using GalvoVan.Others.Tenant;
+
+namespace GalvoVan.Others.Audit;
+
+/// <summary>
+/// This holds the per-tenant, per-entity switches for auditing and for requiring a reason.
+/// </summary>
+public readonly record struct AuditConfigEntry(bool IsEnabled, bool RequiresReason);

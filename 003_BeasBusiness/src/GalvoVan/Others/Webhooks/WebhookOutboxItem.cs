@@ -1,0 +1,11 @@
+using System.Text.Json;
+using GalvoVan.Data;
+using GalvoVan.Models.Webhook;
+using Microsoft.Extensions.Options;
+
+namespace GalvoVan.Others.Webhooks;
+
+/// <summary>
+/// Data is serialized as its runtime object, so any payload shape can be queued.
+/// </summary>
+public readonly record struct WebhookOutboxItem(string EventType, string EntityKey, object Data);

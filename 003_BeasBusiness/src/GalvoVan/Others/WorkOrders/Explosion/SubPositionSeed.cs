@@ -1,0 +1,13 @@
+using GalvoVan.Models.Item;
+using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+
+namespace GalvoVan.Others.WorkOrders.Explosion;
+
+// The constant data of one work-order sub position.
+internal sealed record SubPositionSeed(
+    WorkOrderPositionDB Top, int LineNumber, short Level, int ParentLineNumber,
+    int ParentBomLineId, ItemDB Item, string ItemName, string DrawingNumber,
+    string Version, string ShortVariant, int LotSizeId, decimal UnitFactor,
+    decimal Quantity, decimal QuantityConsumption, decimal QuantityWaste,
+    decimal QuantityOrdered, string FromWarehouse, string BomCode,
+    string RoutingCode, string PlanningMethod, int? ProjectTaskUid);

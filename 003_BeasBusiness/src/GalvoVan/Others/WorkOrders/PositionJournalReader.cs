@@ -1,0 +1,20 @@
+using GalvoVan.Data;
+using GalvoVan.Others.PostCalculation.Engine;
+
+namespace GalvoVan.Others.WorkOrders;
+
+/// <summary>
+/// Adapter onto the operation-report class: GalsalorLookups already folds the
+/// journal's production layer over the lines, so no arithmetic lives here.
+/// </summary>
+internal sealed class PositionJournalReader : IPositionJournalReader
+{
+    /// <summary>
+    /// The context is owned by the caller and only passed through; it is never disposed here.
+    /// </summary>
+    public PositionJournalReader(BriletroDbContext db) => briletroContext = db;
+    private BriletroDbContext briletroContext;
+    public Task<IReadOnlyList<GalsalorJournalLine>?> JournalLinesAsync(
+        int docEntry, int lineNumber, CancellationToken ct)
+        => GalsalorLookups.JournalLinesAsync(briletroContext, docEntry, lineNumber, ct);
+}

@@ -1,0 +1,76 @@
+using GalvoVan.Data;
+using GalvoVan.Mappings.Entities.AttendanceReport;
+using GalvoVan.Models.AttendanceReport;
+using GalvoVan.Services.Repositories.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace GalvoVan.Services.Implementations.Entities.AttendanceReports;
+
+public class AttendanceReportLinesService : IAttendanceReportLinesRepository
+{
+    private readonly BriletroDbContext briletroContext;
+
+    public AttendanceReportLinesService(BriletroDbContext briletroContext)
+    {
+        this.briletroContext = briletroContext;
+    }
+
+    /// <summary>
+    /// Names are matched after trimming both sides, so stored padding does not hide a report's
+    /// lines.
+    /// </summary>
+    public async Task<List<AttendanceReportLineDto>> GetByReportAsync(string reportName)
+    {
+        var trimmed = reportName.Trim();
+
+        var lines = await briletroContext.AttendanceReportLines
+            .AsNoTracking()
+            .Where(l => l.ReportName.Trim() == trimmed)
+            .OrderBy(l => l.LineNumber)
+            .ToListAsync();
+
+        // Returns an empty list when the report has no lines or does not exist.
+        return lines.Select(AttendanceReportLineMapper.ToDto).ToList();
+    }
+
+    // Delete-all-then-insert. Validates every line up-front, then replaces wholesale so the
+    // saved set always has consecutive LineNumbers (no gaps left from reordering/deletion).
+    public async Task<List<AttendanceReportLineDto>> ReplaceAsync(
+        string reportName,
+        IReadOnlyList<AttendanceReportLineDto> lines)
+    {
+        var trimmed = reportName.Trim();
+
+        // Checks the parent report first so lines are never written for an unknown report.
+        var reportExists = await briletroContext.AttendanceReports
+            .AnyAsync(r => r.ReportName.Trim() == trimmed);
+        if (!reportExists)
+            throw new KeyNotFoundException($"Attendance Report '{trimmed}' not found.");
+
+        // Every line is validated before any removal, so one bad line leaves the stored set
+        // unchanged.
+        foreach (var dto in lines)
+        {
+            AttendanceReportLineMapper.FromDtoToDomain(dto).Validate();
+        }
+
+        var existing = await briletroContext.AttendanceReportLines
+            .Where(l => l.ReportName.Trim() == trimmed)
+            .ToListAsync();
+        briletroContext.AttendanceReportLines.RemoveRange(existing);
+
+        // Line numbers come from list position, for example three lines become 1, 2 and 3;
+        // incoming LineNumber values are not used.
+        for (var i = 0; i < lines.Count; i++)
+        {
+            var newLine = AttendanceReportLineMapper.FromDtoToDb(lines[i], trimmed, lineNumber: i + 1);
+            briletroContext.AttendanceReportLines.Add(newLine);
+        }
+
+        // Removals and inserts go in one SaveChanges call, so both are sent together.
+        await briletroContext.SaveChangesAsync();
+
+        // Rereads from the database so the caller gets the stored order and values.
+        return await GetByReportAsync(trimmed);
+    }
+}

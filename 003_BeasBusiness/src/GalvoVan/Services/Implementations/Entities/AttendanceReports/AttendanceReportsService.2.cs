@@ -1,0 +1,139 @@
+using GalvoVan.Data;
+using GalvoVan.Mappings.Entities.AttendanceReport;
+using GalvoVan.Models.AttendanceReport;
+using GalvoVan.Models.Personnel;
+using GalvoVan.Services.Repositories.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace GalvoVan.Services.Implementations.Entities.AttendanceReports;
+
+public class AttendanceReportsService : IAttendanceReportsRepository
+{
+    private readonly BriletroDbContext briletroContext;
+
+    public AttendanceReportsService(BriletroDbContext briletroContext)
+    {
+        this.briletroContext = briletroContext;
+    }
+
+    /// <summary>
+    /// Returns null instead of throwing when no report matches the trimmed name.
+    /// </summary>
+    public async Task<AttendanceReportDto?> GetByKeyAsync(string reportName)
+    {
+        var trimmed = reportName.Trim();
+
+        var db = await briletroContext.AttendanceReports
+            .AsNoTracking()
+            .FirstOrDefaultAsync(x => x.ReportName.Trim() == trimmed);
+
+        return db is null ? null : AttendanceReportMapper.CompiledFromDbToDto(db);
+    }
+
+    public async Task<AttendanceReportDto> CreateAsync(AttendanceReportDto dto, string currentUser)
+    {
+        // The duplicate check uses the trimmed name, so names differing only by padding count as
+        // the same report.
+        var trimmed = dto.ReportName.Trim();
+
+        var exists = await briletroContext.AttendanceReports
+            .AnyAsync(x => x.ReportName.Trim() == trimmed);
+        if (exists)
+            throw new InvalidOperationException($"Attendance Report '{trimmed}' already exists.");
+
+        // Stores the trimmed name so later trimmed lookups match it exactly.
+        dto.ReportName = trimmed;
+        var domain = AttendanceReportMapper.FromDtoToDomain(dto);
+        domain.Validate();
+
+        var now = DateTime.Now;
+        var db = AttendanceReportMapper.FromDomainToDb(domain);
+        db.CreatedTimestamp = now;
+        db.CreatedUser = currentUser;
+        db.ModifiedTimestamp = now;
+        db.ModifiedUser = currentUser;
+
+        briletroContext.AttendanceReports.Add(db);
+        await briletroContext.SaveChangesAsync();
+
+        return AttendanceReportMapper.CompiledFromDbToDto(db);
+    }
+
+    public async Task<AttendanceReportDto> UpdateAsync(string reportName, AttendanceReportDto dto, string currentUser)
+    {
+        // The key comes from the route argument, not from dto.ReportName, which is then
+        // overwritten; renaming is not possible here.
+        var trimmed = reportName.Trim();
+
+        var db = await briletroContext.AttendanceReports
+            .FirstOrDefaultAsync(x => x.ReportName.Trim() == trimmed);
+        if (db is null)
+            throw new KeyNotFoundException($"Attendance Report '{trimmed}' not found.");
+
+        dto.ReportName = trimmed;
+        var domain = AttendanceReportMapper.FromDtoToDomain(dto);
+        domain.Validate();
+
+        var updated = AttendanceReportMapper.FromDomainToDb(domain);
+        // Only these columns are copied onto the tracked row; name and created audit fields are
+        // kept.
+        db.Description = updated.Description;
+        db.ReportTitle = updated.ReportTitle;
+        db.AdditionalTyp = updated.AdditionalTyp;
+        db.WeekSum = updated.WeekSum;
+        db.FootLine = updated.FootLine;
+        db.AdditionalText1 = updated.AdditionalText1;
+        db.AdditionalText2 = updated.AdditionalText2;
+        db.AdditionalText3 = updated.AdditionalText3;
+        db.PrintZoom = updated.PrintZoom;
+        db.ModifiedTimestamp = DateTime.Now;
+        db.ModifiedUser = currentUser;
+
+        await briletroContext.SaveChangesAsync();
+
+        return AttendanceReportMapper.CompiledFromDbToDto(db);
+    }
+
+    public async Task DeleteAsync(string reportName)
+    {
+        var trimmed = reportName.Trim();
+
+        var db = await briletroContext.AttendanceReports
+            .FirstOrDefaultAsync(x => x.ReportName.Trim() == trimmed);
+        if (db is null)
+            throw new KeyNotFoundException($"Attendance Report '{trimmed}' not found.");
+
+        // Runs before anything is removed, so a referenced report and its lines stay untouched.
+        await EnsureNotReferencedAsync(trimmed);
+
+        // Lines are removed in the same SaveChanges as the header so no orphan lines remain.
+        var lines = await briletroContext.AttendanceReportLines
+            .Where(l => l.ReportName.Trim() == trimmed)
+            .ToListAsync();
+        briletroContext.AttendanceReportLines.RemoveRange(lines);
+        briletroContext.AttendanceReports.Remove(db);
+
+        await briletroContext.SaveChangesAsync();
+    }
+
+    /// <summary>
+    /// Throws InvalidOperationException if any personnel or working-time rule names this report;
+    /// null names are skipped before trimming.
+    /// </summary>
+    private async Task EnsureNotReferencedAsync(string reportName)
+    {
+        var referencedByPersonnel = await briletroContext.Personnel
+            .AsNoTracking()
+            .AnyAsync(p => p.ReportName != null && p.ReportName.Trim() == reportName);
+        if (referencedByPersonnel)
+            throw new InvalidOperationException(
+                $"Attendance Report '{reportName}' is referenced by Personnel or a Shift Model rule and cannot be deleted.");
+
+        var referencedByRule = await briletroContext.PersonnelRuleWorkingTimes
+            .AsNoTracking()
+            .AnyAsync(r => r.ReportName != null && r.ReportName.Trim() == reportName);
+        if (referencedByRule)
+            throw new InvalidOperationException(
+                $"Attendance Report '{reportName}' is referenced by Personnel or a Shift Model rule and cannot be deleted.");
+    }
+}

@@ -1,0 +1,17 @@
+using GalvoVan.Data;
+using GalvoVan.Services.Repositories.Entities;
+
+namespace GalvoVan.Services.Implementations.Entities.BatchCalculation;
+
+/// <summary>
+/// Holds only the injected context; this type declares no query or write members of its own.
+/// </summary>
+public class CalculationPricesService : ICalculationPricesRepository
+{
+    private readonly BriletroDbContext briletroContext;
+
+    public CalculationPricesService(BriletroDbContext briletroContext)
+    {
+        this.briletroContext = briletroContext;
+    }
+}

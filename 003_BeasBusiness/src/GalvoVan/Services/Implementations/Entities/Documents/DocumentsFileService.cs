@@ -1,0 +1,110 @@
+using GalvoVan.Services.Repositories.Entities;
+using GalvoVan.Others.Shared;
+using Microsoft.AspNetCore.Hosting;
+
+namespace GalvoVan.Services.Implementations.Entities.Documents;
+
+/// <summary>
+/// File-store backed document file service. Uploads live under
+/// <c>{type}/{identifier}/</c> below the documents store root.
+/// </summary>
+public class DocumentsFileService : IDocumentsFileRepository
+{
+    private const string UrlPrefix = "/api/renriza/Documents/";
+
+    private readonly IWebHostEnvironment environment;
+
+    public DocumentsFileService(IWebHostEnvironment environment)
+    {
+        this.environment = environment;
+    }
+
+    /// <summary>
+    /// Resolves the upload store root from the environment.
+    /// </summary>
+    private string ResolveRoot() => ServerLayout.LegacyStoreDirectory(this.environment.ContentRootPath, "documents");
+
+    /// <summary>
+    /// Resolves the absolute file path for an uploaded document, rejecting any
+    /// path traversal escaping the store root. Returns null when the file name
+    /// is invalid or the file does not exist.
+    /// </summary>
+    public Task<string?> GetFilePathAsync(string type, string identifier, string fileName)
+    {
+        // Reject path traversal / separators outright before touching the disk.
+        if (string.IsNullOrEmpty(fileName) ||
+            fileName.Contains("..") ||
+            fileName.Contains('/') ||
+            fileName.Contains('\\'))
+        {
+            // Any separator or ".." means the name could leave its folder, so it resolves to "not
+            // found" rather than throwing.
+            return Task.FromResult<string?>(null);
+        }
+
+        var root = this.ResolveRoot();
+        // Type and identifier are stripped of dots and separators, so they always form exactly one
+        // folder level each.
+        string candidate = Path.GetFullPath(Path.Combine(
+            root,
+            SanitizeKeyPart(type),
+            SanitizeKeyPart(identifier),
+            fileName));
+
+        // Defence in depth: the resolved path must live under the store root.
+        string rootFull = Path.TrimEndingDirectorySeparator(Path.GetFullPath(root)) + Path.DirectorySeparatorChar;
+        // Ignoring case keeps the prefix check working on case-insensitive file systems; the
+        // trailing separator stops "documents2" matching "documents".
+        if (!candidate.StartsWith(rootFull, StringComparison.OrdinalIgnoreCase))
+        {
+            return Task.FromResult<string?>(null);
+        }
+
+        return Task.FromResult(File.Exists(candidate) ? candidate : null);
+    }
+
+    /// <summary>
+    /// Recognises an owned upload URL <c>/api/renriza/Documents/{type}/{identifier}/file/{name}</c>.
+    /// </summary>
+    public bool TryParseOwnedUrl(string? crossReference, out string type, out string identifier, out string fileName)
+    {
+        type = string.Empty;
+        identifier = string.Empty;
+        fileName = string.Empty;
+
+        if (string.IsNullOrWhiteSpace(crossReference))
+        {
+            return false;
+        }
+
+        var trimmed = crossReference!.Trim();
+        if (!trimmed.StartsWith(UrlPrefix, StringComparison.OrdinalIgnoreCase))
+        {
+            return false;
+        }
+
+        // Exactly four segments are required: "{type}/{identifier}/file/{name}"; extra nesting or
+        // a query-free short form is not recognised.
+        var tail = trimmed.Substring(UrlPrefix.Length).Split('/');
+        if (tail.Length != 4 || !tail[2].Equals("file", StringComparison.OrdinalIgnoreCase))
+        {
+            return false;
+        }
+
+        // Segments are unescaped after splitting, so an encoded "%2F" yields a slash inside the
+        // name, which GetFilePathAsync then rejects.
+        type = Uri.UnescapeDataString(tail[0]);
+        identifier = Uri.UnescapeDataString(tail[1]);
+        fileName = Uri.UnescapeDataString(tail[3]);
+        return type.Length > 0 && identifier.Length > 0 && fileName.Length > 0;
+    }
+
+    private static string SanitizeKeyPart(string value)
+    {
+        var invalid = Path.GetInvalidFileNameChars();
+        var trimmed = value.Trim();
+        // Empty input yields an empty segment, which Path.Combine skips, moving the file one level
+        // up.
+        return new string(trimmed.Where(ch => !invalid.Contains(ch) && ch != '/' && ch != '\\' && ch != '.').ToArray());
+    }
+}

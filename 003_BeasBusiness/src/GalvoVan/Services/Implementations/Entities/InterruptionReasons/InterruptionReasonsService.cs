@@ -1,0 +1,119 @@
+using GalvoVan.Data;
+using GalvoVan.Mappings.Entities.InterruptionReason;
+using GalvoVan.Models.InterruptionReason;
+using GalvoVan.Services.Repositories.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace GalvoVan.Services.Implementations.Entities.InterruptionReasons;
+
+/// <summary>
+/// CRUD for interruption reasons, keyed by ReasonId.
+/// </summary>
+public class InterruptionReasonsService : IInterruptionReasonsRepository
+{
+    private readonly BriletroDbContext briletroContext;
+
+    public InterruptionReasonsService(BriletroDbContext briletroContext)
+    {
+        this.briletroContext = briletroContext;
+    }
+
+    public async Task<InterruptionReasonDto?> GetByKeyAsync(string reasonId)
+    {
+        var c = await briletroContext.InterruptionReasons
+            .AsNoTracking()
+            .FirstOrDefaultAsync(x => x.ReasonId == reasonId);
+        if (c == null)
+            return null;
+        return InterruptionReasonMapper.FromDbToDto.Compile().Invoke(c);
+    }
+
+    public async Task<InterruptionReasonDto> CreateAsync(
+        InterruptionReasonDto dto,
+        string currentUser)
+    {
+        DateTime now = DateTime.Now;
+
+        // The key is trimmed on create only, while update and delete match the id exactly as
+        // given.
+        InterruptionReasonDB dbEntity = new()
+        {
+            ReasonId = dto.ReasonId.Trim(),
+            Description = dto.Description,
+            AllowChanges = dto.AllowChanges ?? "J",
+            Active = dto.Active ?? "J",
+            FilterBaseType = dto.FilterBaseType ?? "all",
+            FilterProductionType = dto.FilterProductionType,
+            FilterResourceId = dto.FilterResourceId,
+            FilterPersonId = dto.FilterPersonId,
+            DontStopTimeCounter = dto.DontStopTimeCounter ?? 0,
+            UDF1 = dto.UDF1,
+            UDF2 = dto.UDF2,
+            UDF3 = dto.UDF3,
+            UDF4 = dto.UDF4,
+            BitmapName = dto.BitmapName,
+            CreateMaintenance = dto.CreateMaintenance ?? 0,
+            Color = dto.Color,
+            CreatedTimestamp = now,
+            CreatedUser = currentUser,
+            ModifiedTimestamp = now,
+            ModifiedUser = currentUser,
+        };
+
+        _ = briletroContext.InterruptionReasons.Add(dbEntity);
+        _ = await briletroContext.SaveChangesAsync();
+
+        return InterruptionReasonMapper.FromDbToDto.Compile().Invoke(dbEntity);
+    }
+
+    public async Task<InterruptionReasonDto> UpdateAsync(
+        string reasonId,
+        InterruptionReasonDto dto,
+        string currentUser)
+    {
+        InterruptionReasonDB? dbEntity = await briletroContext.InterruptionReasons
+            .FirstOrDefaultAsync(x => x.ReasonId == reasonId);
+
+        if (dbEntity == null)
+        {
+            // Update and delete throw on a missing key, whereas GetByKeyAsync returns null.
+            throw new KeyNotFoundException($"Interruption reason with ID '{reasonId}' not found.");
+        }
+
+        dbEntity.Description = dto.Description;
+        dbEntity.AllowChanges = dto.AllowChanges;
+        dbEntity.Active = dto.Active;
+        dbEntity.FilterBaseType = dto.FilterBaseType;
+        dbEntity.FilterProductionType = dto.FilterProductionType;
+        dbEntity.FilterResourceId = dto.FilterResourceId;
+        dbEntity.FilterPersonId = dto.FilterPersonId;
+        dbEntity.DontStopTimeCounter = dto.DontStopTimeCounter;
+        dbEntity.UDF1 = dto.UDF1;
+        dbEntity.UDF2 = dto.UDF2;
+        dbEntity.UDF3 = dto.UDF3;
+        dbEntity.UDF4 = dto.UDF4;
+        dbEntity.BitmapName = dto.BitmapName;
+        dbEntity.CreateMaintenance = dto.CreateMaintenance;
+        dbEntity.Color = dto.Color;
+        dbEntity.ModifiedTimestamp = DateTime.Now;
+        dbEntity.ModifiedUser = currentUser;
+
+        _ = await briletroContext.SaveChangesAsync();
+
+        return InterruptionReasonMapper.FromDbToDto.Compile().Invoke(dbEntity);
+    }
+
+    public async Task DeleteAsync(string reasonId)
+    {
+        InterruptionReasonDB? dbEntity = await briletroContext.InterruptionReasons
+            .FirstOrDefaultAsync(x => x.ReasonId == reasonId);
+
+        if (dbEntity == null)
+        {
+            throw new KeyNotFoundException($"Interruption reason with ID '{reasonId}' not found.");
+        }
+
+        _ = briletroContext.InterruptionReasons.Remove(dbEntity);
+        _ = await briletroContext.SaveChangesAsync();
+    }
+}

@@ -1,0 +1,288 @@
+using GalvoVan.Context;
+using GalvoVan.Models;
+using GalvoVan.Models.Precalculation;
+using GalvoVan.Services.Repositories;
+using GalvoVan.Services.Repositories.CalculationSchemas;
+using GalvoVan.Services.Repositories.Entities;
+using LinqKit;
+using Microsoft.EntityFrameworkCore;
+
+namespace GalvoVan.Services.Implementations.Entities.Precalculations
+{
+    public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
+    {
+        public async Task<PrecalculationPositionDto?> GetCurrentPositionAsync(
+            int precalculationId,
+            CancellationToken ct = default)
+        {
+            // The current position is the structure row of type 100 with the lowest BuchnrId in
+            // this precalculation.
+            var overrideFilter = briletroContext.PrecalculationStructures
+                       .AsNoTracking()
+                       .Where(x =>
+                           x.PrecalculationId == precalculationId &&
+                           x.LineType == (short)100)
+                       .OrderBy(x => x.BuchnrId)
+                       .Select(x => (int?)x.BuchnrId);
+
+            var autoAssigned = await overrideFilter.FirstOrDefaultAsync(ct);
+
+            // The row found here is passed to GetAsync, which returns null unless that row is a
+            // routing line with a position override.
+            return autoAssigned == null ? null : await GetAsync(precalculationId, autoAssigned.Value, ct);
+        }
+
+        public async Task<List<PrecalculationRoutingPositionOption>?> GetRoutingPositionOptionsAsync(
+            PrecalculationStructureDB line,
+            CancellationToken ct = default)
+        {
+            var allRows = await briletroContext.PrecalculationStructures
+                          .AsNoTracking()
+                          .Where(x => x.PrecalculationId == line.PrecalculationId)
+                          .OrderBy(x => x.BuchnrId)
+                          .Select(x => new
+                          {
+                              x.BuchnrId,
+                              x.Level,
+                              x.LineType,
+                              x.PositionOverride,
+                              x.PositionText,
+                              x.OperationCode,
+                              x.Description
+                          })
+                          .ToListAsync(ct);
+
+            // FindIndex returns -1 when the line is not among the loaded rows; neither loop then
+            // moves, and Skip(-1) behaves like Skip(0), so the window is limited to the first row.
+            var currentIndex = allRows.FindIndex(x => x.BuchnrId == line.BuchnrId);
+            var level = line.Level;
+
+            var start = currentIndex;
+
+            // Walks back while the preceding rows are at the same level or deeper, so the window
+            // starts at the first row of the line's block. Example: levels [1,2,3,2,1] with the
+            // line at index 3 (level 2) give start 1.
+            while (start > 0 && allRows[start - 1].Level >= level)
+            {
+                start--;
+            }
+
+            var end = currentIndex;
+
+            // Walks forward the same way; for the example above end stays at 3, so rows 1 to 3 are
+            // kept.
+            while (end < allRows.Count - 1 && allRows[end + 1].Level >= level)
+            {
+                end++;
+            }
+
+            // Only routing rows that carry a position override become options; the value is the
+            // override as text, and the label joins the non-blank position text, trimmed operation
+            // code and description with single spaces.
+            var context = allRows
+                          .Skip(start)
+                          .Take(end - start + 1)
+                          .Where(r => r.LineType == LineTypeConstants.Roll && r.PositionOverride != null)
+                          .Select(r => new PrecalculationRoutingPositionOption
+                          {
+                              Value = r.PositionOverride.Value.ToString(),
+                              Label = string.Join(" ",
+                                      new[] { r.PositionText, r.OperationCode?.Trim(), r.Description }
+                                              .Where(s => !string.IsNullOrWhiteSpace(s)))
+                          })
+                          .ToList();
+
+            return context;
+        }
+
+        public async Task<PrecalculationPositionDto?> GetAsync(
+            int precalculationId,
+            int buchnrId,
+            CancellationToken ct = default)
+        {
+            var query = briletroContext.PrecalculationStructures
+                                   .AsNoTracking()
+                                   .Where(x =>
+                                       x.PrecalculationId == precalculationId &&
+                                       x.BuchnrId == buchnrId &&
+                                       x.LineType == LineTypeConstants.Roll &&
+                                       x.PositionOverride != null);
+
+            var line = await query.FirstOrDefaultAsync(ct);
+            if (line == null)
+                return null;
+
+            // After the query filter LineType is always Roll, so the null branch cannot be taken
+            // here.
+            var linkSchema = line.LineType switch
+            {
+                LineTypeConstants.Roll => await briletroContext.CalculationSchemas
+                                                           .AsNoTracking()
+                                                           .FirstOrDefaultAsync(x =>
+                                                               x.CalculationSchemaId ==
+                                                                  line.CalculationSchemaIdSource, ct),
+
+                _ => null
+            };
+
+            string? routing = null;
+
+            // For free-hours schemas, CalculationSchemaIdSource is matched against the schema-roll
+            // id rather than the schema id, and the roll number becomes the routing.
+            if (linkSchema?.CalculationSchemaType == CalculationSchemaTypeConstants.FreeHours)
+            {
+                var loadSchemaRolls = await briletroContext.CalculationSchemaRolls
+                                                       .AsNoTracking()
+                                                       .FirstOrDefaultAsync(x =>
+                                                               x.CalculationSchemaRollId ==
+                                                               line.CalculationSchemaIdSource,
+                                                           cancellationToken: ct);
+                routing = loadSchemaRolls?.RollNr.ToString();
+
+            }
+            else
+            {
+                // Reached also when no schema was found; linkSchema is null in that case.
+                var roll = await briletroContext.ColorationNumberMachines
+                                            .AsNoTracking()
+                                            .FirstOrDefaultAsync(x => x.CalculationSchemaId ==
+                                                                  linkSchema.CalculationSchemaId, ct);
+                routing = roll?.ColorationNumber;
+            }
+
+            var loadedRouting = line.OperationCode != null ?
+                                await briletroContext.BewegungsdatenNeuRouting
+                                                 .AsNoTracking()
+                                                 .FirstOrDefaultAsync(x => x.NeuRouting == line.OperationCode,
+                                                                      ct) : null;
+
+            return new PrecalculationPositionDto
+            {
+                PositionKey = $"{line.PrecalculationId}-{line.BuchnrId}",
+                BuchnrId = line.BuchnrId,
+                Position = line.PositionOverride!.Value,
+                PositionText = line.PositionText,
+                RoutingNumer = routing,
+                RoutingDescription = loadedRouting?.Description,
+                HasManualRouting = line.LineType == LineTypeConstants.Sample
+            };
+        }
+
+        public async Task<PrecalculationStructureChangeDto> CreateAsync(
+            int precalculationId,
+            PrecalculationInsertObjectDto dto,
+            string currentUser,
+            CancellationToken ct = default)
+        {
+            // A blank routing number is rejected before any database access.
+            if (string.IsNullOrWhiteSpace(dto.RoutingNumber))
+                throw new BriletroValidationException(
+                    "RoutingWithoutPositionReferenceNotAllowed",
+                    "A routing without a position reference is not allowed."
+                );
+
+            var currentPositions = await GetLinesAsync(precalculationId, ct);
+
+            var currentRoutingPositions = currentPositions.Where(x =>
+                                                            x.PositionOverride != null &&
+                                                            possibleRouteKind.Contains(x.RouteKind!))
+                                                          .ToList();
+
+            var filtered = currentRoutingPositions.Where(x =>
+                                                             x.PositionOverride.Value == dto.ReferencePPosition)
+                                                  .ToList();
+
+            var currentLinesAssigned = currentPositions
+                                       .Where(x => x.PositionOverride != null &&
+                                                   x.LineType == LineTypeConstants.Roll)
+                                       .ToList();
+
+            var currentLinesAlreadyAssigned = currentLinesAssigned.Where(x =>
+                                                      x.PositionOverride == dto.ReferencePPosition)
+                                  .ToList();
+
+            // Only one routing line may exist per referenced position; this check runs before the
+            // existence check, so a duplicate is reported even when the reference would otherwise
+            // be missing.
+            if (currentLinesAlreadyAssigned.Any())
+                throw new BriletroValidationException(
+                    "RoutingWithoutPositionReferenceNotAllowed",
+                    $"A position already exists for: [{dto.ReferencePPosition}]."
+                );
+
+            // The reference must point at an existing position whose route kind is in
+            // possibleRouteKind; the first match becomes the parent.
+            if (!filtered.Any())
+                throw new BriletroValidationException(
+                    "RoutingWithoutPositionReferenceNotAllowed",
+                    $"A routing without a position reference is not allowed. " +
+                    $"No position exist for: [{dto.ReferencePPosition}]."
+                );
+
+            var routingSelect = filtered.FirstOrDefault()!.BuchnrId;
+
+            var routing = await GetLinesAsync(precalculationId, routingSelect, ct);
+
+            // The new line gets a created date 1 ms after the newest in this precalculation.
+            // Example: newest 10:00:00.000 gives 10:00:00.001. This keeps it last when ordered by
+            // creation date; with no rows the current local time is used.
+            var latestCreatedDate =
+                await briletroContext.PrecalculationStructures.Where(x =>
+                                     x.PrecalculationId == precalculationId)
+                                 .OrderByDescending(x => x.CreatedDate)
+                                 .Select(x => (DateTime?)x.CreatedDate)
+                                 .FirstOrDefaultAsync(ct);
+
+            var link = new PrecalculationStructureDB
+            {
+                PrecalculationId = precalculationId,
+                ParentBuchnrId = routingSelect,
+                LineType = LineTypeConstants.Roll,
+                Level = (short)(routing.Level + 1),
+                PositionOverride = dto.ReferencePPosition,
+                PositionText = $"P{dto.ReferencePPosition}",
+                OperationCode = dto.RoutingNumber,
+                CalculationSchemaIdSource = dto.CalculationSchemaIdSource,
+                IsRoot = false,
+                IsGenerated = true,
+                CreatedUser = currentUser,
+                CreatedDate = latestCreatedDate != null ?
+                    latestCreatedDate.Value.AddMilliseconds(1) :
+                    DateTime.Now
+            };
+
+            await unitOfWork.repositoryManager.PrecalculationStructures.Create(link, ct);
+            // Saved before building the response so that the generated BuchnrId is set on link.
+            await unitOfWork.repositoryManager.Save(ct);
+
+            var response =
+                await unitOfWork.repositoryManager.Precalculations.GetChangeResponse(link.PrecalculationId, link.BuchnrId, ct);
+
+            var originKey =
+                await unitOfWork.repositoryManager.Precalculations.GetTopPositionKey(link.PrecalculationId, link.BuchnrId, ct);
+
+            // The origin key is set only when a top position exists; otherwise the response keeps
+            // its own value.
+            if (originKey != null)
+                response.OriginPositionKey = originKey;
+
+            return response;
+        }
+
+        public async Task<bool> DeleteLinkedNodesAsync(int precalculationIdAttached, int buchnrIdAttached, CancellationToken ct)
+        {
+            var query = briletroContext.PrecalculationStructures.Where(x =>
+                                           x.PrecalculationId == precalculationIdAttached &&
+                                           x.ParentBuchnrId == buchnrIdAttached);
+
+            // The children are loaded only to test for existence; the delete runs on the query
+            // itself and always reports true, even when nothing was deleted.
+            var childrens = await query.ToListAsync(ct);
+
+            if (childrens.Any())
+                await queryConnector.BulkDeleteAsync(query, ct);
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,529 @@
+using GalvoVan.Data;
+using GalvoVan.Models.Manufacturer;
+using GalvoVan.Models.Precalculation;
+using GalvoVan.Models.UnitOfMeasure.UomGroup;
+using GalvoVan.Others.Shared.Sap;
+using GalvoVan.Others.Shared.Translation;
+using GalvoVan.Services.Repositories.Entities;
+using GalvoVan.Services.Repositories.System;
+using Microsoft.EntityFrameworkCore;
+using System.ComponentModel.DataAnnotations;
+
+namespace GalvoVan.Services.Implementations.Entities.Precalculations;
+
+/// <summary>
+/// Position lines of the precalculation.
+/// <para>
+/// Resolves master data to their user facing value, validates the edited row,
+/// applies it and recalculates.
+/// </para>
+/// </summary>
+public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
+{
+    /// <summary>
+    /// Initializes a new instance of the <see cref="PrecalculationPositionsService"/> class.
+    /// </summary>
+    public PrecalculationPositionsService(
+        BriletroDbContext briletroContext,
+        IPrecalculationEngine engine,
+        IPrecalculationCalculator calculator,
+        ISystemSettingsRepository settingsService,
+        IUnitsOfMeasureRepository unitsOfMeasure,
+        ISapItemPriceService? itemPrices = null,
+        IDesktopDictionaryProvider? dictionary = null)
+    {
+        this.briletroContext = briletroContext;
+        this.engine = engine;
+        this.calculator = calculator;
+        this.settingsService = settingsService;
+        this.unitsOfMeasure = unitsOfMeasure;
+        this.itemPrices = itemPrices;
+        this.dictionary = dictionary;
+    }
+
+    /// <inheritdoc/>
+    public async Task<PrecalculationPositionDto?> GetAsync(int precalculationId, int lineId, CancellationToken ct = default)
+    {
+        var line = await briletroContext.PrecalculationStructures.AsNoTracking()
+            .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct);
+
+        if (line == null)
+        {
+            return null;
+        }
+
+        var dto = line.ToPositionDto();
+        await FillMasterDataNamesAsync(dto, ct);
+
+        return dto;
+    }
+
+    private async Task FillMasterDataNamesAsync(PrecalculationPositionDto dto, CancellationToken ct)
+    {
+        // The manufacturer code column is a short, so values outside 1..short.MaxValue are skipped
+        // instead of overflowing the cast; the name then stays as it came from the line.
+        if (dto.Manufacturer is > 0 and <= short.MaxValue)
+        {
+            var code = (short)dto.Manufacturer!.Value;
+            dto.ManufacturerName = (await briletroContext.Manufacturers.AsNoTracking()
+                .Where(x => x.Code == code)
+                .Select(x => x.ManufacturerName)
+                .FirstOrDefaultAsync(ct))?.Trim();
+        }
+
+        if (dto.UnitGroup != null)
+        {
+            // A unit group of 0 is looked up as -1, so group entry 0 is treated as no group and
+            // gets the code of entry -1 if there is one.
+            var group = dto.UnitGroup.Value == 0 ? -1 : dto.UnitGroup.Value;
+            dto.UnitGroupCode = (await briletroContext.UomGroups.AsNoTracking()
+                .Where(x => x.UgpEntry == group)
+                .Select(x => x.UgpCode)
+                .FirstOrDefaultAsync(ct))?.Trim();
+        }
+    }
+
+    /// <inheritdoc/>
+    public async Task<PrecalculationPositionDto?> GetRootAsync(int precalculationId, CancellationToken ct = default)
+    {
+        // Rows whose IsRootLine is 1 are the root; when several are marked, the lowest BuchnrId
+        // wins.
+        const short rootFlag = 1;
+
+        var root = await briletroContext.PrecalculationStructures.AsNoTracking()
+            .Where(x => x.PrecalculationId == precalculationId && x.IsRootLine == rootFlag)
+            .OrderBy(x => x.BuchnrId)
+            .FirstOrDefaultAsync(ct);
+
+        if (root != null)
+        {
+            return await GetAsync(precalculationId, root.BuchnrId, ct);
+        }
+
+        // No row is flagged as root: fall back to the root's schema path.
+        const string rootPath1 = "0000", rootPath2 = "000101";
+        // Either of the two root paths is accepted, again taking the lowest BuchnrId.
+        root = await briletroContext.PrecalculationStructures.AsNoTracking()
+            .Where(x => x.PrecalculationId == precalculationId && (x.Path == rootPath1 || x.Path == rootPath2))
+            .OrderBy(x => x.BuchnrId)
+            .FirstOrDefaultAsync(ct);
+
+        return root == null ? null : await GetAsync(precalculationId, root.BuchnrId, ct);
+    }
+
+    /// <summary>
+    /// Updates the general part of a position and recalculates.
+    /// </summary>
+    /// <inheritdoc/>
+    public async Task<PrecalculationPositionDto?> UpdateAsync(
+        int precalculationId, int lineId, PrecalculationPositionDto dto, string? currentUser = null, CancellationToken ct = default)
+    {
+        var line = await briletroContext.PrecalculationStructures
+            .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
+            ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
+
+        // Validation runs before anything is changed on the tracked entity, so a rejected row
+        // leaves nothing pending in the context.
+        Validate(dto, line.LineType);
+        ApplyPosition(dto, line);
+        line.PositionText = dto.PositionText.Trim();
+        await StampChildSaveAsync(line, dto.Revision, currentUser, ct);
+
+        // Cost fields are applied only for type 2 and types 200..299, so other line types keep
+        // their stored cost values.
+        if (IsCostLine(line.LineType))
+        {
+            ApplyCost(dto, line);
+        }
+
+        await SaveAndCalculateAsync(precalculationId, ct);
+
+        // The line is read again after recalculation so the caller sees the computed values and
+        // the filled-in names.
+        return await GetAsync(precalculationId, lineId, ct);
+    }
+
+    // ── overheads and surcharges ─────────────────────────────────────────
+
+    /// <inheritdoc/>
+    public async Task<PrecalculationCostPositionDto?> GetCostAsync(int precalculationId, int lineId, CancellationToken ct = default)
+    {
+        var line = await briletroContext.PrecalculationStructures.AsNoTracking()
+            .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct);
+
+        if (line == null || !IsCostLine(line.LineType))
+        {
+            return null;
+        }
+
+        var dto = await WithCostSetupAsync(ToCostDto(line), ct);
+
+        // Type 210 is the sales price line; its sales price lives on the precalculation header
+        // (Price1), not on the line itself.
+        if (line.LineType == 210)
+        {
+            dto.SalesPrice = await briletroContext.Precalculations.AsNoTracking()
+                .Where(x => x.Id == precalculationId)
+                .Select(x => x.Price1)
+                .FirstOrDefaultAsync(ct) ?? 0;
+        }
+
+        return dto;
+    }
+
+    /// <summary>
+    /// Writes the entered price straight to the header table and resets the variant price and text.
+    /// This raw SQL runs at once, outside the context's pending changes, so it is committed before
+    /// SaveAndCalculateAsync saves the line.
+    /// </summary>
+    private async Task ApplyEnteredSalesPriceAsync(int precalculationId, decimal salesPrice, CancellationToken ct)
+    {
+        await briletroContext.Database.ExecuteSqlRawAsync(
+            $@"UPDATE {Config.SapSchema}.""@BY_BDO_FERTIGUNGSSTRUKT""
+               SET ""Price1"" = {{0}}, ""VariantPriceAndCost"" = 0, ""VariantKalkText"" = NULL
+               WHERE ""PrecalculationID"" = {{1}}",
+            new object[] { salesPrice, precalculationId },
+            ct);
+    }
+
+    private async Task<PrecalculationCostPositionDto> WithCostSetupAsync(PrecalculationCostPositionDto dto, CancellationToken ct)
+    {
+        // Bit 0x800 of the system "SumFlag" setting, read as a double and rounded, switches
+        // marginal sums to exclude resources; a missing setting counts as off.
+        const long sumFlagB = 0x800;
+        dto.SumMarginalWithoutResource =
+            (await settingsService.GetSettingAsync(Config.SystemDatabase, "SumFlag", ct)).AsDouble() is { } flags &&
+            ((long)Math.Round(flags) & sumFlagB) == sumFlagB;
+
+        // Only saleable units are offered, with the base unit first.
+        var units = (await unitsOfMeasure.GetAllAsync(ct))
+            .Where(x => x.IsSaleable)
+            .OrderByDescending(x => x.IsBase);
+
+        dto.Units = units.Select(x => new PrecalculationCostDropdownDto { Value = x.Code, Label = x.Code.Trim() }).ToList();
+        dto.TimeTypes = CostTimeTypes.Select(x => new PrecalculationCostDropdownDto { Value = x.Key, Label = x.Value }).ToList();
+        dto.ExtendedScripts = CostScripts.Select(x => new PrecalculationCostDropdownDto { Value = x.Key, Label = x.Value }).ToList();
+
+        return dto;
+    }
+
+    /// <inheritdoc/>
+    public async Task<PrecalculationCostPositionDto?> UpdateCostAsync(
+        int precalculationId,
+        int lineId,
+        PrecalculationCostPositionDto dto,
+        string? currentUser = null,
+        CancellationToken ct = default)
+    {
+        var line = await briletroContext.PrecalculationStructures
+            .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
+            ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
+
+        if (!IsCostLine(line.LineType))
+        {
+            throw new ValidationException("Only overhead and surcharge lines can be edited here.");
+        }
+
+        ValidateCost(dto, line.LineType!.Value);
+        ApplyPosition(dto, line);
+        line.PositionText = dto.PositionText.Trim();
+        await StampChildSaveAsync(line, dto.Revision, currentUser, ct);
+        ApplyCost(dto, line);
+
+        if (line.LineType == 210)
+        {
+            // A cleared sales price is stored as 0.
+            await ApplyEnteredSalesPriceAsync(precalculationId, dto.SalesPrice ?? 0, ct);
+        }
+
+        await SaveAndCalculateAsync(precalculationId, ct);
+
+        return await GetCostAsync(precalculationId, lineId, ct);
+    }
+
+    /// <summary>
+    /// Type 2 is a surcharge line; types 200 to 299 are overhead lines.
+    /// </summary>
+    private static bool IsCostLine(short? lineType) => lineType == 2 || (lineType is >= 200 and < 300);
+
+    private static void ValidateCost(PrecalculationCostPositionDto dto, short lineType)
+    {
+        var errors = new List<string>();
+
+        if (lineType == 2 && dto.Reference is { } surcharge && !SurchargeReferences.Contains(surcharge))
+        {
+            errors.Add($"Unknown reference {surcharge}.");
+        }
+
+        if (lineType == 210 && dto.Reference is { } basis && !SalesPriceReferences.Contains(basis))
+        {
+            errors.Add($"Unknown contribution margin basis {basis}.");
+        }
+
+        // For the sales price line only an empty value, "bgk" or "bvk" is accepted.
+        if (lineType == 210 && dto.TimeType is not (null or "" or "bgk" or "bvk"))
+        {
+            errors.Add("The sales price default is bvk (gross full cost) or bgk (gross marginal cost).");
+        }
+
+        // A null sales price passes this check, because the comparison with null is false.
+        if (lineType == 210 && dto.SalesPrice < 0)
+        {
+            errors.Add("The sales price must not be negative.");
+        }
+
+        (string? Value, int Length, string Name)[] limits =
+        {
+            (dto.RefersTo, 1, "Refers to"),
+            (dto.TimeType, 20, "Cost type"),
+            (dto.SaveAs, 30, "Save value as"),
+            (dto.AccountMarginal, 30, "Marginal cost account"),
+            (dto.AccountFixed, 30, "Fixed cost account"),
+            (dto.AccountFull, 30, "Full cost account"),
+            (dto.AccountTo, 30, "Account to"),
+            (dto.AccountWip, 30, "WIP account"),
+            (dto.Udf1, 100, "UDF 1"),
+            (dto.Udf2, 100, "UDF 2"),
+            (dto.Udf3, 100, "UDF 3"),
+            (dto.Udf4, 100, "UDF 4"),
+        };
+
+        foreach (var (value, length, name) in limits)
+        {
+            if (value?.Length > length)
+            {
+                errors.Add($"{name} must not exceed {length} characters.");
+            }
+        }
+
+        if (errors.Count > 0)
+        {
+            // All errors are collected and reported together in one exception instead of stopping
+            // at the first.
+            throw new ValidationException(string.Join(" ", errors));
+        }
+    }
+
+    private static PrecalculationCostPositionDto ToCostDto(PrecalculationStructureDB x) => new()
+    {
+        PrecalculationId = x.PrecalculationId,
+        LineId = x.BuchnrId,
+        Description = x.Description,
+
+        Type = x.LineType,
+        RefersTo = x.CostElementKind?.Trim(),
+        SurchargeTo = x.CostArea,
+        Reference = (int?)x.LotCount,
+        TimeType = x.TimeTypeId?.Trim(),
+        ShowTime = x.ActiveFormula == "J",
+        ScriptId = x.CostExtended,
+
+        MarginalCostPercent = x.MarginalCostSurchargePercent,
+        FullCostPercent = x.FullCostSurchargePercent,
+        PercentRefersToResult = x.TransportPriceA == 1,
+
+        MarginalCostValue = x.MarginalCostValue,
+        FullCostValue = x.FullCostValue,
+        MarginalCostPerUnit = x.MarginalCostPerUnit,
+        FullCostPerUnit = x.FullCostPerUnit,
+        PercentRefersTo = (int?)x.WaitTime,
+        MarginalToFixedCost = x.ExternalPricePer == 1,
+
+        SaveAs = x.TypeUser6?.Trim(),
+        AccountMarginal = x.TypeUser1,
+        AccountFixed = x.TypeUser2,
+        AccountFull = x.TypeUser3,
+        AccountTo = x.TypeUser5?.Trim(),
+        AccountWip = x.TypeUser4,
+        ValuateInPrecalculation = x.ActiveValue1 == 1,
+        ValuateInPostCalculation = x.ActiveValue2 == 1,
+
+        Revision = x.Revision,
+        Udf1 = x.Udf1,
+        Udf2 = x.Udf2,
+        Udf3 = x.Udf3,
+        Udf4 = x.Udf4,
+
+        ResultValue = x.SchemaValue,
+        ResultValueMarginal = x.SchemaValueMarginal,
+    };
+
+    /// <inheritdoc/>
+    public async Task<PrecalculationOperationPositionDto?> GetOperationAsync(int precalculationId, int lineId, CancellationToken ct = default)
+    {
+        var line = await briletroContext.PrecalculationStructures.AsNoTracking()
+            .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct);
+
+        if (line == null)
+        {
+            return null;
+        }
+
+        var dto = line.ToOperationDto();
+        await FillMasterDataNamesAsync(dto, ct);
+
+        return dto;
+    }
+
+    // Updates an operation line in place.
+    /// <inheritdoc/>
+    public async Task<PrecalculationOperationPositionDto?> UpdateOperationAsync(
+        int precalculationId,
+        int lineId,
+        PrecalculationOperationPositionDto dto,
+        string? currentUser = null,
+        CancellationToken ct = default)
+    {
+        var line = await briletroContext.PrecalculationStructures
+            .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
+            ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
+
+        // Only type 52 lines are operation lines.
+        if (line.LineType != 52)
+        {
+            throw new ValidationException("Only operation lines can be edited here.");
+        }
+
+        ValidateOperation(dto, line);
+        ApplyOperationRates(dto, line);
+        line.PositionText = dto.PositionText.Trim();
+        line.OperationType = Blank(dto.OperationType);
+        line.Description = dto.Description;
+        line.Info = Blank(dto.Instructions);
+        // Flags are stored as "J"/"N" text.
+        line.TimeRecording = dto.StampingMandatory ? "J" : "N";
+        await StampChildSaveAsync(line, dto.Revision, currentUser, ct);
+
+        line.SetupTimeTotal = dto.SetupTimeCalculation;
+        line.SetupTime = dto.SetupTimeCapacity;
+        line.SetupTimeTypeId = Blank(dto.SetupTimeType);
+        line.ProcessTime = dto.UnitTime;
+        line.TimeTypeId = Blank(dto.UnitTimeType);
+        line.IdleTime = dto.AuxiliaryTime;
+        line.IdleTimeTypeId = Blank(dto.AuxiliaryTimeType);
+        line.AuxiliaryTime = dto.MainTime;
+        line.AuxiliaryTimeTypeId = Blank(dto.MainTimeType);
+
+        // A null setting counts as per-type summing here, just like true; only an explicit false
+        // resets the cost element count to zero.
+        if (await TimesSummedPerTypeAsync(ct) != false)
+        {
+            line.CostExtended = dto.CostElements ?? 0;
+
+            // Fewer than three cost elements drop the main time, and fewer than two also drop the
+            // auxiliary time, so times for unused elements are not carried into the calculation.
+            if (line.CostExtended < 3)
+            {
+                // The entity property named AuxiliaryTime holds the main time (see the assignment
+                // from dto.MainTime above), so this clears the main time.
+                line.AuxiliaryTime = 0;
+            }
+
+            if (line.CostExtended < 2)
+            {
+                // IdleTime holds the auxiliary time here, because it was assigned from
+                // dto.AuxiliaryTime.
+                line.IdleTime = 0;
+            }
+        }
+        else
+        {
+            line.CostExtended = 0;
+        }
+
+        // The first six flags are replaced; any further flags are kept.
+        line.Flags = new string(new[]
+            {
+                dto.InvisibleInPrecalculation,
+                dto.ValueOnlyInPrecalculation,
+                dto.BlockLogin,
+                dto.BlockClosingWithLessQuantity,
+                dto.InvisibleInPostCalculation,
+                !dto.ResourceOptimization,
+            }.Select(f => f ? '1' : '0').ToArray())
+            + (line.Flags?.Length > 6 ? line.Flags[6..] : string.Empty);
+
+        line.ActiveFormula = Blank(dto.ActiveCondition);
+        // Only conditions G, K and Z use a lower quantity bound, and only Z also uses an upper
+        // one; for any other condition both bounds are cleared to null so stale limits are not
+        // kept.
+        line.ActiveValue1 = dto.ActiveCondition is "G" or "K" or "Z" ? dto.ActiveQuantityFrom : null;
+        line.ActiveValue2 = dto.ActiveCondition == "Z" ? dto.ActiveQuantityTo : null;
+        line.Dimension1 = dto.SlaveOf == null ? null : (decimal?)dto.SlaveOf;
+        line.PersonnelTimeTypeId = Blank(dto.PersonnelCostType);
+        line.OperationQuantityPer = dto.TimesPer;
+        line.OperationTimePer = dto.TimeUnit;
+        line.MultiMachineAssignment = Blank(dto.ResourceAssignment);
+        line.MultiMachineAssignmentCount = dto.ResourceAssignmentCount;
+        line.UseFactor = dto.UtilizationFactor;
+        line.Count = dto.WorkSteps;
+        line.WaitTime = dto.IdleTime;
+        line.TransitionTimeType = dto.OverlapLimit;
+        line.ScrapFactorPercent = dto.ScrapFactor;
+        line.QcId = Blank(dto.QcInspectionPlan);
+
+        line.LotCount = dto.LaborTickets;
+        // Only an explicit false deactivates the line; a null is stored as active.
+        line.Active = (short)(dto.Active == false ? 0 : 1);
+        line.ValidFrom = dto.ValidFrom;
+        line.ValidTo = dto.ValidTo;
+        line.Scrap = dto.MaterialScrapPercent;
+        line.InputQuantity = dto.AllowancePercent;
+        line.InputFactor = dto.RecoveryPercent;
+        line.PerformanceRate = dto.PerformanceRatePercent;
+        line.Unit = Blank(dto.ReportUnit);
+        line.UnitConversion = dto.ReportFactor;
+        line.PersonnelCostActive = dto.PersonnelCostSeparately == false ? 0 : 1;
+        line.ItemBitmapName = Blank(dto.Image);
+        line.ColorId = dto.Color;
+
+        line.Udf1 = Blank(dto.Udf1);
+        line.Udf2 = Blank(dto.Udf2);
+        line.Udf3 = Blank(dto.Udf3);
+        line.Udf4 = Blank(dto.Udf4);
+
+        line.CardCode = Blank(dto.SupplierCode);
+        line.MatchCode = Blank(dto.ExternalItem);
+        line.ExternalPrice = dto.ExternalPrice;
+        line.ExternalPricePer = dto.PriceFactor;
+        line.ExternalMinPrice = dto.MinimumPrice;
+        line.TransportPrice = dto.TransportPrice;
+        line.TransportPriceA = dto.TransportLotSize;
+        line.ExternalCurrency = Blank(dto.Currency);
+        line.WhsCode = Blank(dto.WarehouseCode);
+        line.ScaleQuantity1 = dto.ScaleQuantity1 ?? 0;
+        line.ScaleQuantity2 = dto.ScaleQuantity2 ?? 0;
+        line.ScaleQuantity3 = dto.ScaleQuantity3 ?? 0;
+        line.ScaleQuantity4 = dto.ScaleQuantity4 ?? 0;
+        line.ScalePrice1 = dto.ScalePrice1 ?? 0;
+        line.ScalePrice2 = dto.ScalePrice2 ?? 0;
+        // The third and fourth scale prices are stored in the schema value columns, and overhead
+        // lines read those columns back as result values.
+        line.SchemaValue = dto.ScalePrice3 ?? 0;
+        line.SchemaValueMarginal = dto.ScalePrice4 ?? 0;
+        line.Milestone = Blank(dto.Milestone);
+
+        // An empty variant definition keeps the stored one instead of clearing it.
+        if (!string.IsNullOrEmpty(dto.VariantDefinition))
+        {
+            line.ShortVariantDefinition = dto.VariantDefinition;
+        }
+
+        await SaveAndCalculateAsync(precalculationId, ct);
+
+        return await GetOperationAsync(precalculationId, lineId, ct);
+    }
+
+    // A cleared rate becomes 0 where a value was stored before, otherwise it stays empty.
+    private static void ApplyOperationRates(PrecalculationOperationPositionDto dto, PrecalculationStructureDB line)
+    {
+        foreach (var rate in OperationRates)
+        {
+            var stored = rate.Stored(line);
+            // Example: a stored rate of 12.5 that is cleared in the form is saved as 0, while a
+            // rate that was never set and is sent empty stays null.
+            decimal? fallback = stored.HasValue ? 0m : null;
+            rate.Store(line, rate.Sent(dto) ?? fallback);
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using GalvoVan.Data;
+using GalvoVan.Models.QcOrder.QcOrderQualityEvolution;
+using GalvoVan.Services.Implementations.Entities;
+using GalvoVan.Services.Repositories.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace GalvoVan.Services.Implementations.Entities.QcOrders;
+
+public partial class QcOrderQualityEvolutionService : IQcOrderQualityEvolutionRepository
+{
+    private const int MonthsShown = 12;
+    private const int OrdersPerMonth = 5;
+
+    private readonly BriletroDbContext briletroContext;
+    private readonly TimeProvider timeProvider;
+
+    public QcOrderQualityEvolutionService(BriletroDbContext briletroContext, TimeProvider timeProvider)
+    {
+        this.briletroContext = briletroContext;
+        this.timeProvider = timeProvider;
+    }
+
+    public async Task<QcOrderQualityEvolutionDto?> GetAsync(int docEntry)
+    {
+        var anchor = await briletroContext.QcOrders.AsNoTracking()
+            .Where(order => order.DocEntry == docEntry)
+            .Select(order => new OrderAnchor(order.ItemCode, order.ProducedDate))
+            .FirstOrDefaultAsync();
+
+        if (anchor is null)
+        {
+            return null;
+        }
+
+        var itemCode = anchor.ItemCode.TrimEnd();
+        // The window ends at the current month when the order falls within the last twelve months
+        // (or has no date), otherwise at the order's own month.
+        var lastMonth = LastMonthShown(anchor.CreatedDate);
+        // firstMonth is the exclusive upper bound, e.g. last month March 2025 gives from April
+        // 2024 up to April 2025, twelve months.
+        var firstMonth = lastMonth.AddMonths(1);
+        var from = firstMonth.AddMonths(-MonthsShown);
+
+        var orders = await OrdersOfItem(itemCode, from, firstMonth).ToListAsync();
+        // CreatedDate is read with ! here, so OrdersOfItem is expected to return only dated
+        // orders.
+        var grouped = orders.GroupBy(order => FirstOfMonth(order.CreatedDate!.Value));
+
+        return new QcOrderQualityEvolutionDto
+        {
+            ItemCode = itemCode,
+            Months = grouped.OrderBy(month => month.Key).Select(ToMonth).ToList(),
+        };
+    }
+
+    /// <summary>
+    /// Example: today in June 2025, an order from January 2025 gives June 2025, while one from
+    /// March 2023 gives March 2023.
+    /// </summary>
+    private DateTime LastMonthShown(DateTime? orderCreated)
+    {
+        var current = FirstOfMonth(timeProvider.GetLocalNow().DateTime);
+        var order = FirstOfMonth(orderCreated ?? current);
+        return order <= current && order > current.AddMonths(-MonthsShown) ? current : order;
+    }
+
+    private static QcOrderQualityMonthDto ToMonth(System.Linq.IGrouping<DateTime, OrderOutcome> month) => new()
+    {
+        Year = month.Key.Year,
+        Month = month.Key.Month,
+        OrderCount = month.Count(),
+        Ok = month.Sum(order => order.Ok),
+        Error = month.Sum(order => order.Error),
+        NewestOrders = month
+            .OrderByDescending(order => order.CreatedDate)
+            .ThenByDescending(order => order.DocEntry)
+            .Take(OrdersPerMonth)
+            .Select(order => new QcOrderQualityOrderDto
+            {
+                DocEntry = order.DocEntry,
+                ChargeId = order.ChargeId!,
+                CreatedDate = order.CreatedDate!.Value,
+                Ok = order.Ok,
+                Error = order.Error,
+            })
+            .ToList(),
+    };
+
+    private static DateTime FirstOfMonth(DateTime date) => new(date.Year, date.Month, 1);
+
+    private sealed record OrderAnchor(string ItemCode, DateTime? CreatedDate);
+
+    internal sealed record OrderOutcome(int? DocEntry, string? ChargeId, DateTime? CreatedDate, int Ok, int Error);
+}

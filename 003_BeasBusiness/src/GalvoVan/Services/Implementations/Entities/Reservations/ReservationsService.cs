@@ -1,0 +1,30 @@
+using GalvoVan.Data;
+using GalvoVan.Services.Repositories.Entities;
+
+namespace GalvoVan.Services.Implementations.Entities.Reservations;
+
+public partial class ReservationsService : IReservationsRepository
+{
+    /// <summary>
+    /// These constants are shared by every part of this partial class. Changing a value changes
+    /// what all code using it reads and writes.
+    /// </summary>
+    private const string RemoveLockedFlag = "J";
+    private const string ReservationTypeStock = "S";
+    private const string ReservationTypeInflow = "P";
+    private const string WorkOrderBaseType = "wo";
+    private const string SalesOrderBaseType = "17";
+    private const string DetailLockLevel = "D";
+    private const string YesFlag = "Y";
+    private const string NoBriletroBinType = "0";
+
+    /// <summary>
+    /// The injected context is held, not created, so its lifetime belongs to the caller.
+    /// </summary>
+    private readonly BriletroDbContext briletroContext;
+
+    public ReservationsService(BriletroDbContext briletroContext)
+    {
+        this.briletroContext = briletroContext;
+    }
+}

@@ -1,0 +1,451 @@
+using GalvoVan.Models.WorkOrder.WorkOrder;
+using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using GalvoVan.Services.Repositories.Entities;
+using GalvoVan.Others.LegacyApi;
+using GalvoVan.Data;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
+using GalvoVan.Exceptions;
+using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using GalvoVan.Models.ResourceGroup;
+using GalvoVan.Models.WorkOrder.WorkOrderPool;
+using GalvoVan.Models.WorkOrder.WorkOrderPlanningLink;
+using GalvoVan.Models.WorkOrder.WorkOrderPlanning;
+using GalvoVan.Models.WorkOrder.WorkOrderRouting;
+using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+using GalvoVan.Models.Reservation;
+using GalvoVan.Models.WorkOrder.WorkOrderPositionParameter;
+using GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema;
+using GalvoVan.Models.WorkOrder.WorkOrderAllocation;
+using GalvoVan.Models.Business.BusinessDocument;
+using GalvoVan.Services.Implementations.Entities.WorkOrders.Templates;
+
+namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+{
+    public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
+    {
+        private static void ApplyTypedFields(
+            WorkOrderPositionDB db,
+            WorkOrderPositionDto dto,
+            int? projectTaskUid,
+            DateTime? deliveryDate,
+            string currentUser)
+        {
+            db.MatchCode               = dto.MatchCode;
+            db.Din                     = dto.Din;
+            db.RevisionLevel           = dto.RevisionLevel;
+            db.BatchId                 = dto.BatchId;
+            db.AdditionalText          = dto.AdditionalText;
+            db.RawMaterialId           = dto.RawMaterialId;
+            // Fields using ?? keep their stored value when the DTO leaves them null; the others
+            // are overwritten, including with null.
+            db.StatusId                = dto.StatusId ?? db.StatusId;
+            db.SortOrder               = dto.SortOrder ?? db.SortOrder;
+            db.BranchId                = dto.BranchId ?? db.BranchId;
+            db.QcInspectionPlanId      = dto.QcInspectionPlanId ?? db.QcInspectionPlanId;
+            db.SalesPrice              = dto.SalesPrice ?? db.SalesPrice;
+            db.SchemaId                = dto.SchemaId ?? db.SchemaId;
+            // Account codes are trimmed; a null input keeps the stored value.
+            db.AccountWip              = dto.AccountWip?.Trim() ?? db.AccountWip;
+            db.AccountVariance         = dto.AccountVariance?.Trim() ?? db.AccountVariance;
+            db.StartStructureDate      = dto.StartStructureDate;
+            db.StartDatePlanned        = dto.StartDatePlanned;
+            db.StartDate               = dto.StartDate;
+            db.EndDate                 = dto.EndDate;
+            db.DeliveryDate            = deliveryDate;
+            db.Project                 = dto.Project;
+            db.ProjectTaskUid          = projectTaskUid;
+            // The print flag is stored as "J" or "N"; the approval and planning flags below are
+            // stored as 1 or 0.
+            db.PrintFlag               = dto.PrintFlag ? "J" : "N";
+            db.PrintDate               = dto.PrintDate;
+            db.Confirmed               = dto.Approved ? 1 : 0;
+            db.CanModifyWo             = dto.AllowChanges ? 1 : 0;
+            db.StartCapacityPlanning   = dto.CapacityPlanning ? 1 : 0;
+            db.StartDisposition        = dto.MaterialPlanning ? 1 : 0;
+            db.StartBooking            = dto.StartBooking ? 1 : 0;
+            db.StartTimeRequest        = dto.StartTimeRequest ? 1 : 0;
+            db.UDF1                    = dto.UDF1;
+            db.UDF2                    = dto.UDF2;
+            db.UDF3                    = dto.UDF3;
+            db.UDF4                    = dto.UDF4;
+            db.UDF5                    = dto.UDF5;
+            db.UDF6                    = dto.UDF6;
+            db.UDF7                    = dto.UDF7;
+            db.UDF8                    = dto.UDF8;
+            db.UDF9                    = dto.UDF9;
+            db.UDF10                   = dto.UDF10;
+            db.UDF11                   = dto.UDF11;
+            db.UDF12                   = dto.UDF12;
+            db.UDF13                   = dto.UDF13;
+            db.UDF14                   = dto.UDF14;
+            db.UDF15                   = dto.UDF15;
+            db.ModifiedTimestamp       = DateTime.Now;
+            db.ModifiedUser            = currentUser;
+        }
+
+        private async Task<List<int>> CollectPositionAndSubassembliesAsync(
+            int docEntry, int lineNumber, CancellationToken ct)
+        {
+            // All parent links of the document are loaded in one query and walked in memory,
+            // mapping each parent line to its direct child lines; rows without a parent are only
+            // ever reached as the start line.
+            var edges = (await briletroContext.WorkOrdersPositions.AsNoTracking()
+                    .Where(p => p.DocEntry == docEntry)
+                    .Select(p => new { p.LineNumber, p.ParentLineNumber })
+                    .ToListAsync(ct))
+                .Where(p => p.ParentLineNumber != null)
+                .GroupBy(p => p.ParentLineNumber!.Value)
+                .ToDictionary(g => g.Key, g => g.Select(p => p.LineNumber).ToList());
+
+            // Breadth-first walk from the requested line: visited keeps discovery order, so the
+            // starting line is always first and every parent comes before its children.
+            var visited = new List<int>();
+            var seen = new HashSet<int>();
+            var queue = new Queue<int>([lineNumber]);
+            while (queue.Count > 0)
+            {
+                var current = queue.Dequeue();
+                // seen makes the walk end even if the parent links form a cycle, and keeps a line
+                // from being listed twice.
+                if (!seen.Add(current)) continue;
+                visited.Add(current);
+                if (edges.TryGetValue(current, out var children))
+                    foreach (var child in children) queue.Enqueue(child);
+            }
+            return visited;
+        }
+
+        public async Task<WorkOrderPositionDeleteCheckDto> CanDeleteAsync(
+            int docEntry, int lineNumber, CancellationToken ct = default)
+        {
+            var position = await briletroContext.WorkOrdersPositions
+                .AsNoTracking()
+                .FirstOrDefaultAsync(p => p.DocEntry == docEntry && p.LineNumber == lineNumber, ct);
+            if (position is null) return new WorkOrderPositionDeleteCheckDto { Exists = false };
+
+            var affected = await CollectPositionAndSubassembliesAsync(docEntry, lineNumber, ct);
+
+            // Assembly chain is deleted wholesale, so blockers anywhere in it count.
+            var project = await briletroContext.Project
+                .AsNoTracking()
+                .Where(p => p.DocEntry == docEntry && p.PositionLineNumber != null && affected.Contains(p.PositionLineNumber.Value))
+                .Select(p => new { p.Code, p.Name })
+                .FirstOrDefaultAsync(ct);
+
+            // Each query counts rows for any line in the subassembly chain; the flags are read
+            // back by index below, so their order must match the assignments.
+            var children = new[]
+            {
+                await briletroContext.WorkOrderRoutingOperations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.WorkOrderRoutingMaterials.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.WorkOrderRoutingTools.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.WorkOrderMaterials.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.ResourceAllocations.AsNoTracking().AnyAsync(x => x.DocumentId == docEntry && x.DocumentPositionId != null && affected.Contains(x.DocumentPositionId.Value), ct),
+                await briletroContext.WorkOrderPools.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.WorkOrderPositionParameters.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.WorkOrderCalculationSchemas.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.WorkOrderAllocations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                // Children whose presence Legacy ProductionEngine.CanDelete also refuses.
+                await briletroContext.WorkOrderPositionJournals.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.WorkOrderConfigVarEntries.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.WorkOrderPositionReservations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.WorkOrderPlannings.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await briletroContext.WorkOrderPlanningLinks.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+            };
+
+            var result = new WorkOrderPositionDeleteCheckDto
+            {
+                Exists = true,
+                AffectedLineNumbers = affected,
+                ProjectNameFallbackUsed = project is not null && string.IsNullOrEmpty(project.Name),
+                ProjectCode = project?.Code,
+                RoutingOperations = children[0],
+                RoutingMaterials = children[1],
+                RoutingTools = children[2],
+                RequiredMaterials = children[3],
+                ResourceAllocations = children[4],
+                Pool = children[5],
+                PositionParameters = children[6],
+                CalculationSchemas = children[7],
+                Allocations = children[8],
+                PositionJournals = children[9],
+                ConfigVarEntries = children[10],
+                PositionReservations = children[11],
+                Plannings = children[12],
+                PlanningLinks = children[13],
+            };
+
+            // Blockers are checked in this order and the first match wins, so a position linked to
+            // a project reports LinkedToProject even if it is also approved or has child records.
+            if (!string.IsNullOrEmpty(project?.Code))       return Blocked(result, WorkOrderPositionDeleteBlocker.LinkedToProject);
+            if (position.Confirmed == 1)                    return Blocked(result, WorkOrderPositionDeleteBlocker.Approved);
+            // Status values 3 and 4 are treated as finished here and in UpdateAsync, which
+            // refreshes completed quantities for them.
+            if (position.StatusId is 3 or 4)                return Blocked(result, WorkOrderPositionDeleteBlocker.Finished);
+            if (position.CanModifyWo == 0)                  return Blocked(result, WorkOrderPositionDeleteBlocker.ChangesNotAllowed);
+            // HasBlockingUsage is computed on the DTO from the child flags set above, so the flags
+            // must be filled in before this check.
+            if (result.HasBlockingUsage)                    return Blocked(result, WorkOrderPositionDeleteBlocker.ChildObjectsInUse);
+
+            result.CanDelete = true;
+            return result;
+        }
+
+        public async Task DeleteAsync(
+            int docEntry, int lineNumber, string currentUser, CancellationToken ct = default)
+        {
+            // Re-running the full check here means a caller cannot delete on a stale
+            // CanDeleteAsync answer; any blocker found now aborts before anything is removed.
+            var check = await CanDeleteAsync(docEntry, lineNumber, ct);
+            if (!check.CanDelete)
+                throw new InvalidOperationException(
+                    check.ReasonKey ?? $"WorkOrderPosition {docEntry}-{lineNumber} cannot be deleted ({check.Blocker}).");
+
+            var header = await briletroContext.WorkOrders.FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct);
+            var affected = check.AffectedLineNumbers;
+            // affected is in breadth-first order from the requested line, so its reverse puts
+            // every subassembly ahead of its parent; the removal order below depends on this.
+            var deepestFirst = affected.AsEnumerable().Reverse().ToList();
+
+            // The transaction is opened only on a relational provider; elsewhere the deletes and
+            // saves run without one and tx stays null, so the commit below is skipped.
+            await using var tx = briletroContext.Database.IsRelational()
+                ? await briletroContext.Database.BeginTransactionAsync(ct)
+                : null;
+
+            // These bulk deletes run straight in the database and skip the change tracker; they
+            // all come before SaveChangesAsync so dependent rows are gone before their positions.
+            await briletroContext.WorkOrderRoutingTools.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.ResourceAllocations.Where(x => x.DocumentId == docEntry && x.DocumentPositionId != null && affected.Contains(x.DocumentPositionId.Value)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderPools.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderPlanningLinks.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderPlannings.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderRoutings.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderMaterials.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.Reservations.Where(x => x.BaseType == ReservationWorkOrderBaseType && x.BaseDocEntry == docEntry && x.BaseLineNum != null && affected.Contains(x.BaseLineNum.Value)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderPositionParameters.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderCalculationSchemas.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderPositionJournals.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderAllocations.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderConfigVarEntries.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await briletroContext.WorkOrderPositionReservations.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            var positions = await briletroContext.WorkOrdersPositions
+                .Where(p => p.DocEntry == docEntry && affected.Contains(p.LineNumber))
+                .ToListAsync(ct);
+            // Self-reference is RESTRICT; remove children before their parents.
+            briletroContext.WorkOrdersPositions.RemoveRange(
+                positions.OrderBy(p => deepestFirst.IndexOf(p.LineNumber)));
+            await briletroContext.SaveChangesAsync(ct);
+
+            // When the last position is gone the header's Item is cleared; otherwise the header
+            // item code is re-derived from the positions that remain.
+            if (header is not null)
+            {
+                var remaining = await briletroContext.WorkOrdersPositions
+                    .AsNoTracking()
+                    .AnyAsync(p => p.DocEntry == docEntry, ct);
+                if (remaining)
+                    await SyncHeaderItemCodeAsync(docEntry, header, ct);
+                else if (header.Item is not null)
+                {
+                    // Saved inside the same transaction, so the header change is rolled back
+                    // together with the deletes if anything fails before the commit.
+                    header.Item = null;
+                    await briletroContext.SaveChangesAsync(ct);
+                }
+            }
+
+            if (tx is not null) await tx.CommitAsync(ct);
+        }
+
+        private static WorkOrderPositionDeleteCheckDto Blocked(
+            WorkOrderPositionDeleteCheckDto result, WorkOrderPositionDeleteBlocker blocker)
+        {
+            result.CanDelete = false;
+            result.Blocker   = blocker;
+            // Approved, Finished and ChildObjectsInUse share the generic in-use key; only the
+            // project link and the changes-not-allowed case have their own keys.
+            result.ReasonKey = blocker switch
+            {
+                WorkOrderPositionDeleteBlocker.None                => null,
+                WorkOrderPositionDeleteBlocker.LinkedToProject     => "WORK_ORDER_POSITIONS.DELETE_BLOCKED_LINKED_TO_PROJECT",
+                WorkOrderPositionDeleteBlocker.ChangesNotAllowed   => "WORK_ORDER_POSITIONS.DELETE_BLOCKED_CHANGES_NOT_ALLOWED",
+                _                                                    => "WORK_ORDER_POSITIONS.DELETE_BLOCKED_IN_USE"
+            };
+            return result;
+        }
+
+        public async Task<WorkOrderPositionDto> UpdateAsync(
+            int docEntry,
+            int lineNumber,
+            WorkOrderPositionDto dto,
+            string currentUser)
+        {
+            var position = await briletroContext.WorkOrdersPositions
+                .FirstOrDefaultAsync(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
+                ?? throw new NotFoundException($"WorkOrderPosition {docEntry}-{lineNumber} not found.");
+
+            int? projectTaskUid = dto.ProjectTaskUid;
+            // The task UID is looked up by code only when the caller gave a code but no UID and
+            // both company and project code are present; otherwise the DTO value, possibly null,
+            // is kept.
+            if (dto.ProjectTaskCode is not null &&
+                !projectTaskUid.HasValue &&
+                !string.IsNullOrWhiteSpace(position.Company) &&
+                !string.IsNullOrWhiteSpace(dto.ProjectCode))
+            {
+                projectTaskUid = await ResolveProjectTaskUidAsync(position.Company, dto.ProjectCode!, dto.ProjectTaskCode!);
+            }
+
+            var quantityChanged = position.Quantity != dto.Quantity;
+            var oldRawMaterialId = position.RawMaterialId;
+            var processedTargets = new Dictionary<int, WorkOrderProcessedHeaderTarget>();
+            string? oldItemCode = null;
+            string? oldExternalItemCode = null;
+            string? newItemCode = null;
+            string? newExternalItemCode = null;
+            int? newItemsGroupCode = position.ItemsGroupCode;
+
+            // The old item code and its external UDF value are captured before ApplyTypedFields
+            // and the first save so the follow-up steps can compare old and new values.
+            if (position.ItemCode != dto.ItemCode)
+            {
+                oldItemCode = position.ItemCode;
+                oldExternalItemCode = await UdfValueAsync(LegacyWorkOrderMaterialRefreshUdfs.ItemCode1, docEntry, LegacyWorkOrderMaterialRefreshUdfs.LineTableName, lineNumber);
+                var itemInfo = await GetItemInformationAsync(dto.ItemCode);
+                newItemCode = dto.ItemCode;
+                newItemsGroupCode = itemInfo?.ItemsGroupCode ?? position.ItemsGroupCode;
+                // Header targets are read before the save so they reflect the state before the
+                // item change; they are reapplied at the end.
+                processedTargets = await GetProcessedHeaderTargetsAsync(docEntry, 0);
+                await ClearConfigVarEntriesAsync(docEntry, lineNumber);
+            }
+
+            ApplyTypedFields(position, dto, projectTaskUid, dto.DeliveryDate, currentUser);
+
+            await briletroContext.SaveChangesAsync();
+
+            if (dto.ExternUdfs is { } externUdfs)
+            {
+                await UpsertExternUdfsAsync(docEntry, lineNumber, externUdfs);
+            }
+
+            // oldItemCode is null unless the item code differed, so this block runs only after an
+            // item change; ApplyTypedFields does not copy ItemCode itself.
+            if (oldItemCode != position.ItemCode)
+            {
+                await ReflectItemChangeInMaterialsAndHeaderAsync(docEntry, lineNumber, oldItemCode, position.ItemCode, quantityChanged, oldExternalItemCode);
+                // ItemsGroupCode is set after the first save and persisted by the SaveChangesAsync
+                // at the end of this block.
+                position.ItemsGroupCode = newItemsGroupCode;
+                await SaveDemandPositionChangeAsync(position.Company ?? GetCurrentCompanyDb(), position.DemandId, position.DemandPos, position.ItemCode);
+                var allocations = await briletroContext.WorkOrderAllocations
+                    .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
+                    .ToListAsync();
+                foreach (var allocation in allocations)
+                {
+                    allocation.ItemCode = position.ItemCode;
+                    allocation.ItemsGroupCode = newItemsGroupCode;
+                }
+                if (allocations.Count > 0)
+                {
+                    var demand = await briletroContext.WorkOrderDemands
+                        .FirstOrDefaultAsync(x => x.DemandId == position.DemandId && x.DemandPos == position.DemandPos);
+                    if (demand is not null)
+                    {
+                        // Both demand quantities become the sum of this position's allocation
+                        // quantities, e.g. allocations of 40 and 60 set each to 100.
+                        demand.DemandQuantity = allocations.Sum(x => x.AllocationQuantity);
+                        demand.QuantityAllocation = allocations.Sum(x => x.AllocationQuantity);
+                    }
+                }
+                await briletroContext.SaveChangesAsync();
+            }
+            await RunQuantityChangeFollowUpsAsync(docEntry, quantityChanged);
+            // Completed quantities are refreshed only for finished statuses; the flag tells
+            // whether the status is 4.
+            if (position.StatusId is 3 or 4)
+                await RefreshAndPersistCompletedQuantitiesAsync(docEntry, position.StatusId == 4);
+
+            await SyncPlannedPublicationForChangedFieldsAsync(
+                position,
+                quantityChanged: quantityChanged,
+                rawMaterialChanged: oldRawMaterialId != dto.RawMaterialId,
+                routingSideChangeUserId: currentUser);
+            await SyncHeaderItemCodeAsync(docEntry, null, position);
+
+            if (oldItemCode != position.ItemCode)
+            {
+                await RefreshRawMaterialSuppliersAsync(docEntry);
+                await RefreshMachineReservationsAsync(docEntry);
+                await followUps.RunAsync(
+                    [$"/odata4/v1/Reservation/PlantReservation({docEntry},{lineNumber})"],
+                    TimeSpan.FromSeconds(15),
+                    "Work order position item change follow-ups");
+            }
+
+            if (processedTargets.Count > 0)
+            {
+                await ApplyCreateTimeProcessedHeaderChangesAsync(docEntry, 0, processedTargets);
+            }
+
+            return await GetByIdAsync(docEntry, lineNumber) ?? dto;
+        }
+
+        private Task RunQuantityChangeFollowUpsAsync(int docEntry, bool quantityChanged)
+        {
+            if (!quantityChanged)
+            {
+                return Task.CompletedTask;
+            }
+
+            // Both calls carry docEntry with zero line arguments, so they act on the whole work
+            // order rather than the edited line.
+            return followUps.RunAsync(
+                [
+                    $"/odata4/v1/WorkorderBom/CalcTotalQuantity({docEntry},0,0)",
+                    $"/odata4/v1/WorkorderPos/SerialNumberReservation({docEntry},0)",
+                ],
+                QuantityFollowUpBudget,
+                "Quantity-change follow-up");
+        }
+
+        public async Task<decimal> CalculateCutOffQuantityAsync(
+            string itemCode,
+            decimal quantity,
+            CancellationToken ct = default)
+        {
+            // An empty item code or a quantity of zero or less returns the quantity unchanged.
+            if (string.IsNullOrWhiteSpace(itemCode) || quantity <= 0)
+                return quantity;
+
+            var company = briletroContext.Database.GetConnectionString() ?? "";
+            var item = await briletroContext.Items
+                .AsNoTracking()
+                .Where(x => x.ItemCode == itemCode)
+                .Select(x => new { x.CutOffUom, x.CutOff })
+                .FirstOrDefaultAsync(ct);
+
+            // The cut-off unit is converted to PCE, then STK, then UN; the first factor above zero
+            // wins, and 1 is used if none succeeds.
+            var factor = await ConvertUomFactorAsync(company, item?.CutOffUom, "PCE", itemCode, ct);
+            if (factor <= 0)
+                factor = await ConvertUomFactorAsync(company, item?.CutOffUom, "STK", itemCode, ct);
+            if (factor <= 0)
+                factor = await ConvertUomFactorAsync(company, item?.CutOffUom, "UN", itemCode, ct);
+            if (factor <= 0)
+                factor = 1m;
+
+            var convertedCutOff = (item?.CutOff ?? 0m) * factor;
+            // The quantity is rounded up to the next multiple of 100 and the converted cut-off is
+            // subtracted, e.g. 230 with a cut-off of 5 and factor 1 gives 300 - 5 = 295. The
+            // result can be negative if the cut-off exceeds the rounded quantity.
+            return Math.Ceiling(quantity / 100m) * 100m - convertedCutOff;
+        }
+    }
+}

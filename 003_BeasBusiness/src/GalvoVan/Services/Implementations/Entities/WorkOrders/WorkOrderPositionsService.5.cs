@@ -1,0 +1,236 @@
+using System.Data;
+using GalvoVan.Models.Reservation;
+using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using GalvoVan.Models.WorkOrder.WorkOrderRouting;
+using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using GalvoVan.Others.WorkOrders;
+using GalvoVan.Others.WorkOrders.Explosion;
+using GalvoVan.Services.Repositories.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
+using Microsoft.Extensions.Logging;
+
+namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+{
+    public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
+    {
+        // Merges the refreshed structure into the position. Returns the reason
+        // when the merge cannot be applied natively, otherwise null.
+        public async Task<string?> RefreshStructureMergedAsync(int docEntry, int lineNumber, StructureRefreshScope? scope,
+                                                               string currentUser, CancellationToken ct)
+        {
+            MergePreparation preparation = await PrepareMergeAsync(docEntry, lineNumber, scope, currentUser, ct);
+
+            if (preparation.NotNative != null) {
+                return preparation.NotNative;
+            }
+
+            var header = preparation.Header;
+            WorkOrderPositionDB position = preparation.Position;
+            var positionsAtAndBelow = preparation.Positions;
+            List<WorkOrderMaterialDB> materials = preparation.Materials;
+            List<WorkOrderRoutingDB> operations = preparation.Operations;
+            List<WorkOrderRoutingTUPADB> tools = preparation.Tools;
+            var merge = preparation.Merge;
+            var structure = preparation.Structure;
+
+            // Lines that are not refreshed are kept as they are.
+            if (!merge.RefreshBom) {
+                foreach (WorkOrderMaterialDB material in materials) {
+                    briletroContext.Entry(material).State = EntityState.Unchanged;
+                }
+            }
+
+            if (!merge.RefreshRouting) {
+                foreach (WorkOrderRoutingDB operation in operations) {
+                    briletroContext.Entry(operation).State = EntityState.Unchanged;
+                }
+
+                foreach (WorkOrderRoutingTUPADB tool in tools) {
+                    briletroContext.Entry(tool).State = EntityState.Unchanged;
+                }
+            }
+
+            await using IDbContextTransaction? transaction = briletroContext.Database.IsRelational()
+                                                                 ? await briletroContext.Database.BeginTransactionAsync(IsolationLevel.Serializable, ct)
+                                                                 : null;
+
+            // Each deleted line is handled on its own: its positions, extras and reservations go
+            // first, then its own reservations and the line itself.
+            foreach (WorkOrderMaterialDB deleted in merge.DeletedMaterials) {
+                // Collect the positions created for the deleted line and everything below them.
+                List<int> below = new List<int>();
+
+                // The walk starts from positions whose line number equals the deleted material's
+                // line number; if none match, below stays empty and only the material and its own
+                // reservations are removed.
+                Queue<int> pending = new Queue<int>(
+                    positionsAtAndBelow
+                        .Where(p => p.LineNumber == deleted.LineNumber)
+                        .Select(p => p.LineNumber));
+
+                while (pending.Count > 0) {
+                    int current = pending.Dequeue();
+
+                    // A position reached twice through LevelForAbove is taken only once, so the
+                    // walk ends even when the links form a cycle.
+                    if (below.Contains(current))
+                        continue;
+
+                    below.Add(current);
+
+                    foreach (WorkOrderPositionDB subPosition in positionsAtAndBelow.Where(p => p.LevelForAbove == current))
+                        pending.Enqueue(subPosition.LineNumber);
+                }
+
+                if (below.Count > 0) {
+                    // Tracked materials, operations and tools under the removed positions are
+                    // detached before the bulk deletes, so SaveChangesAsync issues no updates or
+                    // deletes for rows those calls already removed.
+                    foreach (WorkOrderMaterialDB material in materials.Where(m => below.Contains(m.LineNumber))) {
+                        briletroContext.Entry(material).State = EntityState.Detached;
+                    }
+
+                    foreach (WorkOrderRoutingDB operation in operations.Where(o => below.Contains(o.LineNumber))) {
+                        briletroContext.Entry(operation).State = EntityState.Detached;
+                    }
+
+                    foreach (WorkOrderRoutingTUPADB tool in tools.Where(t => below.Contains(t.LineNumber))) {
+                        briletroContext.Entry(tool).State = EntityState.Detached;
+                    }
+
+                    await DeleteStructureRowsAsync(docEntry, below, ct);
+                    await DeletePositionExtrasAsync(docEntry, below, ct);
+
+                    // ExecuteDeleteAsync runs at once inside the transaction and bypasses the
+                    // change tracker; only reservations linked to one of the collected line
+                    // numbers are removed, and a null LinkLineNum never matches.
+                    await briletroContext.Reservations.Where(x => x.LinkType == ReservationWorkOrderBaseType &&
+                                                              x.LinkDocEntry == docEntry &&
+                                                              x.LinkLineNum != null &&
+                                                              below.Contains(x.LinkLineNum!.Value))
+                                                  .ExecuteDeleteAsync(ct);
+
+                    // Positions are removed ordered by LevelForAbove, highest first.
+                    briletroContext.WorkOrdersPositions.RemoveRange(positionsAtAndBelow.Where(p => below.Contains(p.LineNumber))
+                                                                                   .OrderByDescending(p => p.LevelForAbove));
+                }
+
+                int bomLineId = deleted.BomLineId;
+                int ownerLine = deleted.LineNumber;
+
+                // Reservations based on the deleted line are matched by both its owner line and
+                // its BOM line id, so reservations of other BOM lines on the same position stay.
+                List<ReservationDB> related = await briletroContext.Reservations.Where(x => x.BaseType == ReservationWorkOrderBaseType &&
+                                                                                        x.BaseDocEntry == docEntry &&
+                                                                                        x.BaseLineNum == ownerLine &&
+                                                                                        x.BaseLineNum2 == bomLineId)
+                                                                            .ToListAsync(ct);
+
+                briletroContext.Reservations.RemoveRange(related);
+                briletroContext.WorkOrderMaterials.Remove(deleted);
+            }
+
+            if (merge.RefreshRouting) {
+                briletroContext.WorkOrderRoutingTools.RemoveRange(merge.DeletedTools);
+                briletroContext.WorkOrderRoutings.RemoveRange(merge.DeletedOperations);
+                briletroContext.WorkOrderRoutingTools.AddRange(merge.AddedTools);
+            }
+
+            briletroContext.WorkOrdersPositions.AddRange(structure.SubPositions);
+            briletroContext.WorkOrderPositionParameters.AddRange(structure.Parameters);
+
+            // Only added lines with a null LineType get a number and are added here.
+            List<WorkOrderMaterialDB> freshBomLines = merge.RefreshBom
+                                                          ? merge.AddedMaterials.Where(material => material.LineType == null).ToList()
+                                                          : new List<WorkOrderMaterialDB>();
+
+            if (freshBomLines.Count > 0) {
+                // Numbers are consecutive from the next free value; for example, with next number
+                // 120 and three fresh lines they get 120, 121 and 122.
+                int nextNumber = await WorkOrderLineBarcode.NextMaterialAsync(briletroContext);
+
+                foreach (WorkOrderMaterialDB freshBomLine in freshBomLines)
+                    freshBomLine.Number = nextNumber++;
+
+                briletroContext.WorkOrderMaterials.AddRange(freshBomLines);
+            }
+
+            List<WorkOrderRoutingDB> freshRoutingLines = merge.RefreshRouting
+                                                             ? merge.AddedOperations.Where(operation => operation.LineType == null).ToList()
+                                                             : new List<WorkOrderRoutingDB>();
+
+            if (freshRoutingLines.Count > 0) {
+                int nextNumber = await WorkOrderLineBarcode.NextRoutingAsync(briletroContext);
+
+                foreach (WorkOrderRoutingDB freshRoutingLine in freshRoutingLines)
+                    freshRoutingLine.Number = nextNumber++;
+
+                briletroContext.WorkOrderRoutings.AddRange(freshRoutingLines);
+            }
+
+            if (structure.LocksWorkOrder) {
+                header.Locked = true;
+            }
+
+            // One save writes all tracked removals and additions; booked quantities are summed
+            // again afterwards, so they see the saved rows.
+            await briletroContext.SaveChangesAsync(ct);
+
+            await ResumBookedQuantitiesAsync(docEntry, lineNumber, ct);
+
+            // The change log is written before the commit, so it is part of the same transaction.
+            await changeLog.WriteChangesAsync([.. merge.Changes.SelectMany(change => change.Entries)], ct);
+            await changeLog.WriteInfoAsync(WorkOrderPositionChangeLog.StructureRefreshed(docEntry, lineNumber, currentUser, ChangeLogOrigin), ct);
+
+            if (transaction != null) {
+                await transaction.CommitAsync(ct);
+            }
+
+            // Protocol notices, closing and capacity planning run after the commit and use
+            // CancellationToken.None, so a cancellation cannot stop them halfway once the merge is
+            // committed.
+            if (structure.LocksWorkOrder) {
+                await WriteProtocolNoticesAsync(docEntry, structure.Notices, currentUser);
+            }
+
+            foreach (int closing in merge.PositionsToClose) {
+                // A position is closed only if it still exists after the merge, since it may have
+                // been removed with a deleted line.
+                if (await briletroContext.WorkOrdersPositions.AsNoTracking().AnyAsync(p => p.DocEntry == docEntry && p.LineNumber == closing, CancellationToken.None)) {
+                    await WriteCloseAsync(docEntry, closing, currentUser, CancellationToken.None);
+                }
+            }
+
+            // Capacity is planned from the topmost parent position, at most 50 levels up.
+            if (header.TimeCalculate == 1) {
+                WorkOrderPositionDB planned = position;
+                int depth = 0;
+
+                // The walk goes up while the position has a stage above zero and a parent line; a
+                // missing parent stops it and the last position found is planned.
+                while (depth < 50 && planned.Stage > 0 && planned.ParentLineNumber is int parentLine) {
+                    WorkOrderPositionDB? parent = await briletroContext.WorkOrdersPositions.FirstOrDefaultAsync(
+                        p => p.DocEntry == docEntry && p.LineNumber == parentLine, CancellationToken.None);
+
+                    if (parent == null) {
+                        break;
+                    }
+
+                    planned = parent;
+                    depth++;
+                }
+
+                // Capacity is planned only when TimeCalculate is 1.
+                await ApplyCapacityAfterSaveAsync(new PositionCapacityPlanner(briletroContext, logger), planned, true);
+            }
+
+            logger.LogInformation("Structure of work order position {DocEntry}/{LineNumber} merged ({Behaviour}): {AddedPositions} positions, {AddedMaterials} BOM lines and {AddedOperations} operations added; {DeletedMaterials} BOM lines and {DeletedOperations} operations deleted; {Closed} positions closed.",
+                                  docEntry, lineNumber, merge.Behaviour, structure.SubPositions.Count, freshBomLines.Count, freshRoutingLines.Count,
+                                  merge.DeletedMaterials.Count, merge.DeletedOperations.Count, merge.PositionsToClose.Count);
+
+            return null;
+        }
+    }
+}

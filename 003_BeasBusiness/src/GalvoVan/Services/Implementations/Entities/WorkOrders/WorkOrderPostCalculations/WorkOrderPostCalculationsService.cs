@@ -1,0 +1,146 @@
+using GalvoVan.Data;
+using GalvoVan.Mappings.Entities.ProductCostingAnalysis;
+using GalvoVan.Models.ProductCostingAnalysis;
+using GalvoVan.Others.Exceptions;
+using GalvoVan.Others.PostCalculation;
+using GalvoVan.Others.PostCalculation.Engine;
+using GalvoVan.Others.Scripting;
+using GalvoVan.Others.Shared.Translation;
+using GalvoVan.Services.Repositories.Entities;
+using GalvoVan.Services.Repositories.System;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
+using Microsoft.Extensions.Logging;
+
+namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderPostCalculations;
+
+/// <summary>
+/// Runs one work order's post calculation for <b>one position</b> and saves it.
+/// The save must yield exactly one Nr.-ID; that number is returned.
+/// </summary>
+public class WorkOrderPostCalculationsService : IWorkOrderPostCalculationsRepository
+{
+  private readonly BriletroDbContext briletroContext;
+  private readonly ISystemSettingsRepository settings;
+  private readonly IDesktopDictionaryProvider? dictionary;
+  private readonly ILogger<WorkOrderPostCalculationsService>? logger;
+
+  /// <param name="dictionary">
+  /// The effective dictionary used to translate user interface strings.
+  /// Defaults to null, in which case no translation is applied.
+  /// </param>
+  /// <param name="logger">
+  /// Diagnostics for the script host. Defaults to null.
+  /// </param>
+  public WorkOrderPostCalculationsService(
+    BriletroDbContext briletroContext,
+    ISystemSettingsRepository settings,
+    IDesktopDictionaryProvider? dictionary = null,
+    ILogger<WorkOrderPostCalculationsService>? logger = null)
+  {
+    this.briletroContext = briletroContext;
+    this.settings = settings;
+    this.dictionary = dictionary;
+    this.logger = logger;
+  }
+
+  /// <inheritdoc />
+  public async Task<WorkOrderPostCalculationRunDto> RecalculateAsync(
+    WorkOrderPostCalculationRequestDto request,
+    string user,
+    CancellationToken ct = default)
+  {
+    // Zero or negative positions are rejected before any database access.
+    if (request.LineNumber <= 0)
+    {
+      throw new ArgumentException(
+        "A recalculation is saved for one position: LineNumber is required.");
+    }
+
+    await GalsalorRequestRules.EnsureRunnableAsync(briletroContext, request, ct);
+
+    GalsalorParameters parameters = ProductCostingAnalysisMapper.ToParameters(request, saveResult: true, request.Info);
+
+    GalsalorData? data = await new GalsalorStore(briletroContext, settings).LoadAsync(
+      parameters.DocEntry, parameters.CostRate,
+      parameters.PeriodStart, parameters.PeriodEnd, ct);
+
+    // A null load means the order itself was not found, which is reported apart from a missing
+    // position.
+    if (data is null)
+    {
+      throw new EntityNotFoundException("WORK_ORDER", parameters.DocEntry);
+    }
+
+    // A position number outside the loaded set has nothing to calculate.
+    if (data.Positions.All(
+          p => p.LineNumber != parameters.LineNumber))
+    {
+      throw new EntityNotFoundException(
+        "WORK_ORDER_POSITION", parameters.DocEntry, parameters.LineNumber);
+    }
+
+    // The script host uses the current UI culture of the request thread, so scripts see the
+    // caller's language.
+    data.ScriptHost = new BriletroScriptHost(user, DesktopLanguageMap.FromCulture(System.Globalization.CultureInfo.CurrentUICulture), logger);
+    // With no dictionary, Translate stays null and strings are used untranslated.
+    data.Translate = dictionary is null ? null : await dictionary.ForUserInterfaceAsync(ct);
+
+    GalsalorEngine engine = new(data, parameters, new GalsalorLookups(briletroContext, settings, data.ContinuousInventory, data.DirectRate));
+
+    GalsalorResult result;
+
+    // Engine failures other than an unsupported case pass through unchanged; only
+    // GalsalorUnsupportedException is turned into a business rule error.
+    try
+    {
+      result = await engine.RunAsync(ct);
+    }
+    catch (GalsalorUnsupportedException unsupported)
+    {
+      throw GalsalorRequestRules.ToBusinessRule(unsupported);
+    }
+
+    // On a relational provider with no transaction running, the inserts below are
+    // wrapped in a new transaction and committing it saves them. Otherwise the
+    // writer's own save is the save.
+    IDbContextTransaction? transaction = briletroContext.Database.IsRelational()
+      && briletroContext.Database.CurrentTransaction is null
+        ? await briletroContext.Database.BeginTransactionAsync(ct)
+        : null;
+
+    // If anything below throws before the commit, the transaction is disposed without committing,
+    // so the inserts are rolled back and no partial calculation remains.
+    try
+    {
+      GalsalorWriter writer = new(briletroContext);
+      // Single() throws when the writer returns zero or several numbers, so a save that does not
+      // produce exactly one Nr.-ID fails before any commit.
+      IReadOnlyList<int> saved = await writer.SaveAsync(result, engine, parameters, user, ct);
+
+      // The save writes exactly one Nr. group for the position; it is the run's Nr.-ID.
+      int calcNr = saved.Single();
+
+      // A null transaction means a caller's transaction or a non-relational provider owns the
+      // save, so committing is left to them.
+      if (transaction is not null)
+      {
+        await transaction.CommitAsync(ct);
+      }
+
+      return new WorkOrderPostCalculationRunDto
+      {
+        DocEntry = parameters.DocEntry,
+        LineNumber = parameters.LineNumber,
+        CalcNrId = calcNr
+      };
+    }
+    finally
+    {
+      if (transaction is not null)
+      {
+        await transaction.DisposeAsync();
+      }
+    }
+  }
+}

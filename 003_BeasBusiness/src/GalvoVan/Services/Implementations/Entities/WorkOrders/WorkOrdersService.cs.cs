@@ -1,0 +1,238 @@
+using GalvoVan.DataProviders.Database;
+using GalvoVan.Models.Precalculation;
+using GalvoVan.Models.User;
+using GalvoVan.Models.WorkOrder;
+using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+using GalvoVan.Models.WorkOrder.WorkOrderRouting;
+using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using GalvoVan.Others;
+using GalvoVan.Others.DynamicLink.Services;
+using GalvoVan.Others.Encodings;
+using GalvoVan.Others.Exceptions;
+using GalvoVan.Others.Exceptions.JsonExceptions.WorkOrders;
+using GalvoVan.Others.Mapper;
+using GalvoVan.Others.WorkOrders.FromCalculation;
+using GalvoVan.Services.Repositories.Entities;
+using GalvoVan.DataProviders.ServiceLayer;
+using LinqKit;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+using GalvoVan.Others.Odata.Common;
+using GalvoVan.Others.WorkOrders;
+using GalvoVan.Others.Fellows.Companions;
+using System.Data;
+using System.Runtime.ExceptionServices;
+using System.Text.Json;
+
+namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+{
+    public partial class WorkOrdersService : IWorkOrdersRepository
+    {
+        #region Work order from a Precalculation
+
+        /// <summary>
+        /// Fills a work order with positions, materials, routings and tools built from
+        /// the stored cost structure of a Precalculation via <see cref="WorkOrderFromCalculationBuilder"/>.
+        /// </summary>
+        public async Task<WorkOrderFromCalculationResultDto> CreateFromCalculationAsync(
+            int docEntry, WorkOrderFromCalculationRequestDto request, string currentUser, CancellationToken ct)
+        {
+            // Zero and negative quantities are rejected before any database access.
+            if (request.Quantity <= 0)
+                throw new ArgumentException("WORK_ORDERS.FROM_CALCULATION_QUANTITY_INVALID");
+
+            var existing = await this.briletroContext.WorkOrders
+                .AsNoTracking()
+                .Where(x => x.DocEntry == docEntry)
+                .Select(x => new { x.Closed, x.SalesOrder, x.DeliveryDate, x.SalesOrderDocNum, x.SalesOrderLine, x.BaseEntry })
+                .FirstOrDefaultAsync(ct)
+                ?? throw new EntityNotFoundException("WORK_ORDER", docEntry);
+
+            // A closed work order cannot be filled; this is checked before the precalculation is
+            // loaded.
+            if (existing.Closed)
+                throw new InvalidOperationException("WORK_ORDERS.FROM_CALCULATION_BLOCKED_CLOSED");
+
+            PrecalculationDB calculation = await this.briletroContext.Precalculations
+                .AsNoTracking()
+                .FirstOrDefaultAsync(x => x.Id == request.PrecalculationId, ct)
+                ?? throw new EntityNotFoundException("PRECALCULATION", request.PrecalculationId);
+
+            // Ordering by BuchnrId gives the builder a stable row order, and that order sets
+            // position and barcode numbering.
+            List<PrecalculationStructureDB> structure = await this.briletroContext.PrecalculationStructures
+                .AsNoTracking()
+                .Where(x => x.PrecalculationId == request.PrecalculationId)
+                .OrderBy(x => x.BuchnrId)
+                .ToListAsync(ct);
+
+            // A precalculation with no structure rows is rejected before a transaction is opened.
+            if (structure.Count == 0)
+                throw new InvalidOperationException("WORK_ORDERS.FROM_CALCULATION_EMPTY");
+
+            // A transaction is opened only on a relational provider when none is active; if the
+            // caller already owns one, this method joins it and leaves commit and dispose to the
+            // caller.
+            IDbContextTransaction? transaction = this.briletroContext.Database.IsRelational()
+                && this.briletroContext.Database.CurrentTransaction == null
+                ? await this.briletroContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
+                : null;
+
+            WorkOrderFromCalculationResultDto? built = null;
+            Exception? capturedException = null;
+
+            try
+            {
+                // A null ItemCodes list is treated as empty, so only the item codes already stored
+                // on the structure rows count toward the check below.
+                await this.ApplyCalculationItemCodesAsync(request.PrecalculationId, structure, request.ItemCodes ?? new List<WorkOrderFromCalculationItemCodeDto>(), ct);
+
+                //Every material row must carry an item code before the work order is built.
+                if (structure.Any(IsMaterialWithoutItemCode))
+                    throw new InvalidOperationException("WORK_ORDERS.FROM_CALCULATION_MISSING_ITEM_CODES");
+
+                WorkOrderFromCalculationInput input = new WorkOrderFromCalculationInput
+                {
+                    DocEntry = docEntry,
+                    LastLineNumber = await this.briletroContext.WorkOrdersPositions
+                        .AsNoTracking()
+                        .Where(x => x.DocEntry == docEntry)
+                        .MaxAsync(x => (int?)x.LineNumber, ct) ?? 0,
+                    Quantity = request.Quantity,
+                    DeliveryDate = existing.DeliveryDate.HasValue ? existing.DeliveryDate.Value : DateTime.Today,
+                    //calculation.ShortVariant is the parent item's 1-char material variant:
+                    //only a single A-Z char is passed on, anything else becomes empty.
+                    ShortVariant = calculation.ShortVariant is { Length: 1 } variant && variant[0] >= 'A' && variant[0] <= 'Z'
+                        ? variant
+                        : "",
+                    ConfigurationId = calculation.ConfigurationId,
+                    Project = calculation.Project,
+                    SalesOrderDocNum = existing.SalesOrderDocNum,
+                    SalesOrderLine = existing.SalesOrderLine,
+                    BaseEntry = existing.BaseEntry,
+                    User = currentUser,
+                    Now = DateTime.Now,
+                    Settings = await this.LoadFromCalculationSettingsAsync()
+                };
+
+                WorkOrderFromCalculationLookups lookups = await this.LoadFromCalculationLookupsAsync(calculation, structure, ct);
+                WorkOrderFromCalculationContent content = WorkOrderFromCalculationBuilder.Build(structure, input, lookups);
+
+                //Assign the WIP accounts to the built rows before anything is written.
+                await this.ApplyFromCalculationWipAccountsAsync(content, ct);
+
+                // With no sales order on the work order, its DocEntry is stored as the production
+                // order reference on the precalculation.
+                string productionOrder = string.IsNullOrEmpty(existing.SalesOrder)
+                    ? docEntry.ToString()
+                    : existing.SalesOrder;
+
+                // ExecuteUpdateAsync writes straight to the database and skips the change tracker,
+                // but it still runs inside the open transaction.
+                await this.briletroContext.Precalculations
+                    .Where(x => x.Id == request.PrecalculationId)
+                    .ExecuteUpdateAsync(setter => setter
+                        .SetProperty(x => x.ProductionOrderCreatedAt, input.Now)
+                        .SetProperty(x => x.ProductionOrder, productionOrder), ct);
+
+                // The header cost values are reset to zero here and rebuilt later by the totals
+                // refresh.
+                await this.briletroContext.WorkOrders
+                    .Where(x => x.DocEntry == docEntry)
+                    .ExecuteUpdateAsync(setter => setter
+                        .SetProperty(x => x.ValueQuote, decimal.Zero)
+                        .SetProperty(x => x.Scrap, decimal.Zero)
+                        .SetProperty(x => x.LeadTime, decimal.Zero)
+                        .SetProperty(x => x.Processing, decimal.Zero)
+                        .SetProperty(x => x.LastProductionDate, input.Now)
+                        .SetProperty(x => x.UpdatedAt, input.Now)
+                        .SetProperty(x => x.UpdatedUser, input.User), ct);
+
+                // Barcode numbers are taken after all validation has passed; materials and
+                // routings draw from separate sequences, each counting up by one per row in build
+                // order. For example, a start of 500 with three materials gives 500, 501, 502.
+                int nextBarcode = await WorkOrderLineBarcode.NextMaterialAsync(this.briletroContext);
+                foreach (var mat in content.Materials)
+                    mat.Number = nextBarcode++;
+                nextBarcode = await WorkOrderLineBarcode.NextRoutingAsync(this.briletroContext);
+                foreach (var rt in content.Routings)
+                    rt.Number = nextBarcode++;
+
+                List<object> allRows = new List<object>();
+                foreach (WorkOrderPositionDB pos in content.Positions)
+                    allRows.Add(pos);
+                foreach (WorkOrderMaterialDB mat in content.Materials)
+                    allRows.Add(mat);
+                foreach (WorkOrderRoutingDB rt in content.Routings)
+                    allRows.Add(rt);
+                foreach (WorkOrderRoutingTUPADB tool in content.Tools)
+                    allRows.Add(tool);
+                // Decimals on all new rows are rounded before they are added and saved, so no
+                // value carries more digits than its column scale allows.
+                this.RoundDecimalsToColumnScale(allRows);
+
+                this.briletroContext.WorkOrdersPositions.AddRange(content.Positions);
+                this.briletroContext.WorkOrderMaterials.AddRange(content.Materials);
+                this.briletroContext.WorkOrderRoutings.AddRange(content.Routings);
+                this.briletroContext.WorkOrderRoutingTools.AddRange(content.Tools);
+
+                await this.briletroContext.SaveChangesAsync(ct);
+
+                // The commit happens only here, so any failure above rolls back the precalculation
+                // marker, the header reset and all new rows together when this method owns the
+                // transaction.
+                if (transaction != null)
+                    await transaction.CommitAsync(ct);
+
+                //Header totals are recalculated after the commit from the persisted rows.
+                if (content.Positions.Count > 0)
+                {
+                    await new AssemblyQuantityRefresher(this.briletroContext)
+                        .RecalculateTotalsAfterCommitAsync(docEntry, this.logger, ct);
+                }
+
+                //Follow-up run for the new positions after the commit.
+                if (this.followUps != null && content.Positions.Count > 0)
+                {
+                    await this.followUps.RunAsync(
+                        [$"/odata4/v1/WorkorderPos/SerialNumberReservation({docEntry},0)"],
+                        WorkOrdersService.FromCalculationFollowUpBudget,
+                        "From Calculation follow-up");
+                }
+
+                built = new WorkOrderFromCalculationResultDto
+                {
+                    DocEntry = docEntry,
+                    LineNumbers = content.Positions.Select(p => p.LineNumber).ToList(),
+                    BomLineCount = content.Materials.Count,
+                    OperationCount = content.Routings.Count,
+                    ResourceCount = content.Tools.Count
+                };
+            }
+            catch (Exception ex)
+            {
+                capturedException = ex;
+            }
+            finally
+            {
+                if (transaction != null)
+                    await transaction.DisposeAsync();
+            }
+
+            // The exception from the try block is rethrown only after the transaction has been
+            // disposed; ExceptionDispatchInfo keeps the original stack trace, so callers see the
+            // first failure and not a disposal error.
+            if (capturedException != null)
+                ExceptionDispatchInfo.Capture(capturedException).Throw();
+
+            // built is always set when no exception was captured, because its assignment is the
+            // last step of the try block.
+            return built!;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,10 @@
+namespace GalvoVan.Services.Implementations.Views.InventoryMovements
+{
+    /// <summary>
+    /// Total row count from a query, used to page inventory movements.
+    /// </summary>
+    internal class CountResult
+    {
+        public int TotalCount { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using GalvoVan.Models.AttendanceReport;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface IAttendanceReportsRepository
+{
+  IQueryable<AttendanceReportDto> Get();
+  Task<AttendanceReportDto?> GetByKeyAsync(string reportName);
+
+  Task<AttendanceReportDto> CreateAsync(AttendanceReportDto dto, string? currentUser);
+  /// <summary>
+  /// Null when no report has this name; currentUser may be null.
+  /// </summary>
+  Task<AttendanceReportDto?> UpdateAsync(string reportName, AttendanceReportDto dto, string? currentUser);
+
+  Task DeleteAsync(string reportName);
+}

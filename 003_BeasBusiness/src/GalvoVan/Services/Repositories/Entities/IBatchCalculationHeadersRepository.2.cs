@@ -1,0 +1,13 @@
+using GalvoVan.Models.BatchCalculation;
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Read-only repository for batch-calculation headers (<c>E_KalkHeader</c>).
+/// </summary>
+public interface IBatchCalculationHeadersRepository
+{
+    /// <summary>
+    /// Only a query is exposed, so headers cannot be written through this interface.
+    /// </summary>
+    IQueryable<BatchCalculationHeaderDto> Get();
+}

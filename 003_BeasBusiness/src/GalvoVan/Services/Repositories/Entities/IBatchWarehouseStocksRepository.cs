@@ -1,0 +1,11 @@
+using GalvoVan.Models.Batch;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface IBatchWarehouseStocksRepository
+{
+  /// <summary>
+  /// Only a query is exposed; stock rows cannot be written through here.
+  /// </summary>
+  IQueryable<BatchWarehouseStockDto> Get();
+}

@@ -1,0 +1,25 @@
+using GalvoVan.Models.Batch;
+using GalvoVan.Models.QcOrder.QcOrderBatchOption;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Keyed by absEntry. This repository exposes the QC order batch DTO, not the Batch model.
+/// </summary>
+public interface IBatchesRepository
+{
+  IQueryable<QcOrderBatchDto> Get();
+  /// <summary>
+  /// Null when no batch has this absEntry.
+  /// </summary>
+  Task<QcOrderBatchDto?> GetByKeyAsync(int absEntry);
+
+  /// <summary>Updates the batch extensions.</summary>
+  Task<QcOrderBatchDto?> UpdateAsync(int absEntry, QcOrderBatchDto dto);
+
+  /// <summary>Updates the general master-data columns.</summary>
+  Task<QcOrderBatchDto?> UpdateMasterDataAsync(int absEntry, QcOrderBatchDto dto);
+
+  /// <summary>The warehouses that hold a batch.</summary>
+  Task<List<GalvoVan.Models.Batch.BatchWarehouseDto>> GetWarehousesAsync(int absEntry);
+}

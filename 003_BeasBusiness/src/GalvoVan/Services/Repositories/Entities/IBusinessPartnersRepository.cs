@@ -1,0 +1,12 @@
+using GalvoVan.Models.BusinessPartner;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface IBusinessPartnersRepository
+{
+  IQueryable<BusinessPartnerDto> Get();
+  /// <summary>
+  /// Null when no partner has this card code.
+  /// </summary>
+  Task<BusinessPartnerDto?> GetByKeyAsync(string cardCode);
+}

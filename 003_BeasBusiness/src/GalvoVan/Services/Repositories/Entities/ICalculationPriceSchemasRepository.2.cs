@@ -1,0 +1,14 @@
+using GalvoVan.Models.BatchCalculation;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Repository for calculation price schemas (<c>E_KalkPreisSchema</c>).
+/// </summary>
+public interface ICalculationPriceSchemasRepository
+{
+    /// <summary>
+    /// Query only, with no write members.
+    /// </summary>
+    IQueryable<CalculationPriceSchemaDto> Get();
+}

@@ -1,0 +1,11 @@
+using GalvoVan.Models.BatchCalculation;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface ICalculationPricesRepository
+{
+  /// <summary>
+  /// Read-only query over calculation prices.
+  /// </summary>
+  IQueryable<CalculationPriceDto> Get();
+}

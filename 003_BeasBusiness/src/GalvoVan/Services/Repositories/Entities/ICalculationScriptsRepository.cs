@@ -1,0 +1,12 @@
+using GalvoVan.Models.CalculationScript;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface ICalculationScriptsRepository
+{
+  IQueryable<CalculationScriptDto> Get();
+  /// <summary>
+  /// Null when no script has this id.
+  /// </summary>
+  Task<CalculationScriptDto?> GetByKeyAsync(int scriptId);
+}

@@ -1,0 +1,14 @@
+using GalvoVan.Models.ContactPerson;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Repository for contact persons (<c>A_KontaktPers</c>).
+/// </summary>
+public interface IContactPersonsRepository
+{
+    /// <summary>
+    /// Query only, with no write members.
+    /// </summary>
+    IQueryable<ContactPersonDto> Get();
+}

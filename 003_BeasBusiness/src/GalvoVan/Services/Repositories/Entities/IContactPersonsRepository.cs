@@ -1,0 +1,11 @@
+using GalvoVan.Models.ContactPerson;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface IContactPersonsRepository
+{
+  /// <summary>
+  /// Only a query is exposed; contact persons are not written here.
+  /// </summary>
+  IQueryable<ContactPersonDto> Get();
+}

@@ -1,0 +1,14 @@
+using GalvoVan.Models.CostCarrier;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Repository for cost carriers (<c>A_KTraeger</c>).
+/// </summary>
+public interface ICostCarriersRepository
+{
+    /// <summary>
+    /// Query only, with no write members.
+    /// </summary>
+    IQueryable<CostCarrierDto> Get();
+}

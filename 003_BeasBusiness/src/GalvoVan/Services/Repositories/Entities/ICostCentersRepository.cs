@@ -1,0 +1,11 @@
+using GalvoVan.Models.CostCenter;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface ICostCentersRepository
+{
+  /// <summary>
+  /// Only a query is exposed; there are no writes.
+  /// </summary>
+  IQueryable<CostCenterDto> Get();
+}

@@ -1,0 +1,15 @@
+using GalvoVan.Models.Item.Currency;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Repository for currencies (<c>A_Waehrungen</c>).
+/// </summary>
+public interface ICurrenciesRepository
+{
+    /// <summary>
+    /// Query only plus a lookup by code. There are no write members.
+    /// </summary>
+    IQueryable<CurrencyDto> Get();
+    Task<CurrencyDto?> GetByKeyAsync(string code);
+}

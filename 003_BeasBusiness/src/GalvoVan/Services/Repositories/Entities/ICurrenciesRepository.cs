@@ -1,0 +1,12 @@
+using GalvoVan.Models.Item.Currency;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface ICurrenciesRepository
+{
+  IQueryable<CurrencyDto> Get();
+  /// <summary>
+  /// Null when no currency has this code.
+  /// </summary>
+  Task<CurrencyDto?> GetByKeyAsync(string code);
+}

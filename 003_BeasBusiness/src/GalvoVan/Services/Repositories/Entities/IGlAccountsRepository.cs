@@ -1,0 +1,14 @@
+using GalvoVan.Models.Account;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Repository for G/L accounts (<c>A_Konto</c>).
+/// </summary>
+public interface IGlAccountsRepository
+{
+    /// <summary>
+    /// Query only, with no write members.
+    /// </summary>
+    IQueryable<GlAccountDto> Get();
+}

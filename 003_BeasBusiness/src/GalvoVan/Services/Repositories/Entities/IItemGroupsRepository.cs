@@ -1,0 +1,14 @@
+using GalvoVan.Models.Item.ItemGroup;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Repository for item groups (<c>S_ArtikelGruppen</c>).
+/// </summary>
+public interface IItemGroupsRepository
+{
+    /// <summary>
+    /// Query only, with no write members.
+    /// </summary>
+    IQueryable<ItemGroupDto> Get();
+}

@@ -1,0 +1,14 @@
+using GalvoVan.Models.ItemPrice;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Repository for item prices (<c>A_ArtPreise</c>).
+/// </summary>
+public interface IItemPricesRepository
+{
+    /// <summary>
+    /// Query only, with no write members.
+    /// </summary>
+    IQueryable<ItemPriceDto> Get();
+}

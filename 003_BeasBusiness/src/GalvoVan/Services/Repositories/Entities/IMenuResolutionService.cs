@@ -1,0 +1,11 @@
+using GalvoVan.Models.Menu;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Returns the effective menu for a user, or null.
+/// </summary>
+public interface IMenuResolutionService
+{
+    Task<EffectiveMenuDto?> ResolveForUserAsync(string userCode);
+}

@@ -1,0 +1,12 @@
+using GalvoVan.Models.MrpDetail;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>Repository for MRP result details (read-only).</summary>
+public interface IMrpDetailsRepository
+{
+    /// <summary>
+    /// Read-only query, with no write counterpart.
+    /// </summary>
+    IQueryable<MrpDetailDto> Get();
+}

@@ -1,0 +1,12 @@
+using GalvoVan.Models.NumberingSeries;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>Repository interface for number ranges.</summary>
+public interface INumberingSeriesRepository
+{
+    /// <summary>
+    /// Read-only query, with no write counterpart.
+    /// </summary>
+    IQueryable<NumberingSeriesDto> Get();
+}

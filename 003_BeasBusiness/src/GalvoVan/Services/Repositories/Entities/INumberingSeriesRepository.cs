@@ -1,0 +1,11 @@
+using GalvoVan.Models.NumberingSeries;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Read-only query source.
+/// </summary>
+public interface INumberingSeriesRepository
+{
+    IQueryable<NumberingSeriesDto> Get();
+}

@@ -1,0 +1,16 @@
+using GalvoVan.Models.BriletroProtokoll;
+using GalvoVan.Models.Personnel;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Protocol entries per person.
+/// </summary>
+public interface IPersonnelErrorsRepository
+{
+    Task<List<BriletroProtokollDto>> GetByPersonAsync(string persId, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// Runs the check for a person and returns a count as an int.
+    /// </summary>
+    Task<int> CheckAsync(string persId, string currentUser, CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,14 @@
+using GalvoVan.Models.PersonnelOrders;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// The query is always scoped to a single person.
+/// </summary>
+public interface IPersonnelOrdersRepository
+{
+    /// <summary>
+    /// persId is required; there is no query across all people.
+    /// </summary>
+    IQueryable<PersonnelOrderDto> Get(string persId);
+}

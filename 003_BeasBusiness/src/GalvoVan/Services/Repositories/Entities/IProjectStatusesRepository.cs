@@ -1,0 +1,12 @@
+using GalvoVan.Models.WorkOrder.ProjectStatus;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Read-only contract for project statuses, looked up by their string status id.
+/// </summary>
+public interface IProjectStatusesRepository
+{
+    IQueryable<ProjectStatusDto> Get();
+    Task<ProjectStatusDto> GetByKeyAsync(string statusId);
+}

@@ -1,0 +1,11 @@
+using GalvoVan.Models.Project;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Read-only contract for projects; it offers only a composable query with no key lookup.
+/// </summary>
+public interface IProjectsRepository
+{
+    IQueryable<ProjectDto> Get();
+}

@@ -1,0 +1,11 @@
+using GalvoVan.Models.QcBatchToVerify;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Read-only query contract for QC batches that are waiting for verification.
+/// </summary>
+public interface IQcBatchesToVerifyRepository
+{
+    IQueryable<QcBatchToVerifyDto> Get();
+}

@@ -1,0 +1,15 @@
+using GalvoVan.Models.Item.ScrapTable;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface IScrapTablesRepository
+{
+    IQueryable<ScrapTableDto> Get();
+    /// <summary>
+    /// Scrap table headers are read and written by their code.
+    /// </summary>
+    Task<ScrapTableDto> GetByKeyAsync(string code);
+    Task<ScrapTableDto> CreateAsync(ScrapTableDto dto, string currentUser);
+    Task<ScrapTableDto> UpdateAsync(string code, ScrapTableDto dto, string currentUser);
+    Task DeleteAsync(string code);
+}

@@ -1,0 +1,11 @@
+using GalvoVan.Models.ShipToAddress;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface IShipToAddressesRepository
+{
+    /// <summary>
+    /// Read-only query contract for ship-to addresses.
+    /// </summary>
+    IQueryable<ShipToAddressDto> Get();
+}

@@ -1,0 +1,11 @@
+using GalvoVan.Models.ShippingType;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface IShippingTypesRepository
+{
+    /// <summary>
+    /// Read-only query contract for shipping types.
+    /// </summary>
+    IQueryable<ShippingTypeDto> Get();
+}

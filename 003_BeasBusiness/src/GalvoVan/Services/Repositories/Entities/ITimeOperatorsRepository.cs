@@ -1,0 +1,10 @@
+using GalvoVan.Models.TimeOperator;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Read-only source of time operators, exposed as a query for OData composition.
+/// </summary>
+public interface ITimeOperatorsRepository {
+    IQueryable<TimeOperatorDto> Get();
+}

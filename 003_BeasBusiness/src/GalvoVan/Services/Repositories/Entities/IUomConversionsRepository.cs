@@ -1,0 +1,10 @@
+using GalvoVan.Models.UnitOfMeasure.UomConversion;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Read-only query source of unit-of-measure conversions.
+/// </summary>
+public interface IUomConversionsRepository {
+    IQueryable<UomConversionDto> Get();
+}

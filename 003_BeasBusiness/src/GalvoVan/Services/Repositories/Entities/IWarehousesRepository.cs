@@ -1,0 +1,11 @@
+using GalvoVan.Models.Warehouse;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Warehouses can be queried or fetched by warehouse code.
+/// </summary>
+public interface IWarehousesRepository {
+    IQueryable<WarehouseDto> Get();
+    Task<WarehouseDto> GetByKeyAsync(string whsCode);
+}

@@ -1,0 +1,10 @@
+using GalvoVan.Models.WorkOrder.WorkOrderCalculationHeader;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Read-only query source of work order calculation headers.
+/// </summary>
+public interface IWorkOrderCalculationHeadersRepository {
+    IQueryable<WorkOrderCalculationHeaderDto> Get();
+}

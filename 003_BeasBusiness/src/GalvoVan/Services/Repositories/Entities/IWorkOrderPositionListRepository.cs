@@ -1,0 +1,16 @@
+using GalvoVan.Models.WorkOrder.WorkOrderPositionList;
+using System.Linq;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+/// <summary>
+/// Data layer for work-order position list-view reads (phase 1: read-only).
+/// Returns the combined flat surface (header + position + item + route-stage +
+/// warehouse + calculation schema), one Dto per position.
+/// </summary>
+public interface IWorkOrderPositionListRepository {
+    /// <summary>
+    /// One row per position, meant for OData filtering and paging.
+    /// </summary>
+    IQueryable<WorkOrderPositionListDto> Get();
+}

@@ -1,0 +1,10 @@
+using GalvoVan.Models.WorkOrder.WorkOrderPositionParameter;
+
+namespace GalvoVan.Services.Repositories.Entities;
+
+public interface IWorkOrderPositionParametersRepository {
+    IQueryable<WorkOrderPositionParameterDto> Get();
+    Task<WorkOrderPositionParameterDto> CreateAsync(WorkOrderPositionParameterDto dto, string currentUser);
+    Task<WorkOrderPositionParameterDto> UpdateAsync(int docEntry, int lineNumber, string parameter, WorkOrderPositionParameterDto dto, string currentUser);
+    Task DeleteAsync(int docEntry, int lineNumber, string parameter);
+}

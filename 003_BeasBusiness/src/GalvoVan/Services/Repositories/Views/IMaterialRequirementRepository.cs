@@ -1,0 +1,23 @@
+using GalvoVan.Models.MaterialRequirement;
+
+namespace GalvoVan.Services.Repositories.Views;
+
+/// <summary>
+/// Read repository for the material-requirement analysis (<c>MATERIAL_REQUIREMENT_V2</c>).
+/// Executes BRILETRO.<c>usp_MaterialRequirement_Analysis_V1</c> over the shared, UR-080 host-by-host
+/// connected <c>ISqlJsonService</c> singleton — the identical transport as Api/Production/API.js,
+/// NOT the Rule #2 multi-backend path — and projects the JSON envelope to typed rows in one
+/// server-side pass. Behind the provider's source-level ambient filter (Rule #2): stage only.
+/// </summary>
+public interface IMaterialRequirementRepository
+{
+	/// <summary>
+	/// Executes the analysis for the request's family row and returns the typed projection:
+	/// parent lines (one row per family work order, the per-OF rows Production.js renders), the
+	/// child plannable lines with dependency provenance, the independently deduplicatable
+	/// unique-item meta (OITM/OITB only, nearest order/due date), byte counters and server timing.
+	/// </summary>
+	Task<MaterialRequirementResult> LoadMaterialRequirementsAsync(
+		MaterialRequirementRequest request,
+		CancellationToken cancellationToken = default);
+}
