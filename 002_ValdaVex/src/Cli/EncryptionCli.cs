@@ -1,4 +1,4 @@
-using BriletroBusiness.Others.Utils;
+using BeasBusiness.Others.Utils;
 using System.Runtime.Versioning;
 using System.Text;
 

@@ -1,8 +1,8 @@
 using System.Security.Claims;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Errors;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Others.Exceptions;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Others.Exceptions;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -20,9 +20,7 @@ using System.Globalization;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.RateLimiting;
 using BeasBusiness.Data;
-using BeasBusiness.Models.Hana.SBO;
 using BeasBusiness.Models.Auth;
-using BeasBusiness.Models.Legacy.SBO;
 using BeasBusiness.Others.LegacyApi;
 using BeasBusiness.Others.Mrp;
 using BeasBusiness.Models.LegacyApi;
@@ -37,7 +35,6 @@ using ValdaVex.Workers;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Others.Shared.Translation;
 using BeasBusiness.Others.Tenant;
-using BeasBusiness.Others.Translation;
 using BeasBusiness.Others.Webhooks;
 
 namespace ValdaVex.Extensions;

@@ -15,9 +15,9 @@ using Microsoft.AspNetCore.Authorization;
 namespace ValdaVex.Extensions;
 
 /// <summary>
-/// Registers the optional Model Context Protocol server that exposes Briletro's
+/// Registers the optional Model Context Protocol server that exposes Beas's
 /// OData resources to AI agents. The whole subsystem is gated by the
-/// <c>Mcp:Enabled</c> setting; when disabled <see cref="AddBriletroMcpServer"/> is
+/// <c>Mcp:Enabled</c> setting; when disabled <see cref="AddBeasMcpServer"/> is
 /// a no-op so embedded/offline profiles don't pay any MCP cost.
 /// </summary>
 public static class McpServiceCollectionExtensions
@@ -27,7 +27,7 @@ public static class McpServiceCollectionExtensions
     /// Call after OData / database / auth registration so the self-loop
     /// OData invoker can resolve its dependencies.
     /// </summary>
-    public static IServiceCollection AddBriletroMcpServer(this IServiceCollection services,
+    public static IServiceCollection AddBeasMcpServer(this IServiceCollection services,
         IConfiguration configuration)
     {
         var section = configuration.GetSection("Mcp");
@@ -81,8 +81,8 @@ public static class McpServiceCollectionExtensions
             .WithTools<CostingTools>()
             .WithTools<SchemaTool>()
             .WithTools<AnalyticsTools>()
-            .WithPrompts<BriletroMcpPrompts>()
-            .WithResources<BriletroMcpResources>();
+            .WithPrompts<BeasMcpPrompts>()
+            .WithResources<BeasMcpResources>();
 
         if (options.EnableWriteTools)
         {
@@ -104,13 +104,13 @@ public static class McpServiceCollectionExtensions
     /// Maps the MCP Streamable-HTTP endpoint (POST/GET/DELETE on the configured
     /// path). No-op when MCP is disabled.
     /// </summary>
-    public static WebApplication MapBriletroMcp(this WebApplication app)
+    public static WebApplication MapBeasMcp(this WebApplication app)
     {
         var options = app.Services.GetRequiredService<Microsoft.Extensions.Options.IOptions<McpOptions>>().Value;
         if (!options.Enabled)
             return app;
 
-        // Accept the Briletro session cookie (Cookies) or an MCP API key
+        // Accept the Beas session cookie (Cookies) or an MCP API key
         // (McpApiKey scheme used by service clients).
         var authorize = new AuthorizeAttribute
         {

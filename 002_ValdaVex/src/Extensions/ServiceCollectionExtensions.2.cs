@@ -1,32 +1,32 @@
 using ValdaVex.HostedServices;
-using BriletroBusiness.Data;
-using BriletroBusiness.Models.Analytics;
-using BriletroBusiness.Models.Webhook;
-using BriletroBusiness.Others.Audit;
-using BriletroBusiness.Others.Auth;
-using BriletroBusiness.Others.Permissions;
-using BriletroBusiness.Others.Shared;
-using BriletroBusiness.Others.Webhooks;
-using BriletroBusiness.Services.Implementations.Entities.Items;
-using BriletroBusiness.Services.Implementations.Entities.Sessions;
-using BriletroBusiness.Services.Implementations.System.Attachments;
-using BriletroBusiness.Services.Implementations.System.Audit;
-using BriletroBusiness.Services.Implementations.System.Auth;
-using BriletroBusiness.Services.Implementations.System.BriletroIcons;
-using BriletroBusiness.Services.Implementations.System.BriletroWebSysSetup;
-using BriletroBusiness.Services.Implementations.System.CompanyInfo;
-using BriletroBusiness.Services.Implementations.System.CustomIcons;
-using BriletroBusiness.Services.Implementations.System.Images;
-using BriletroBusiness.Services.Implementations.System.Metadata;
-using BriletroBusiness.Services.Implementations.System.Permissions;
-using BriletroBusiness.Services.Implementations.System.SapUsers;
-using BriletroBusiness.Services.Implementations.System.SystemSettings;
-using BriletroBusiness.Services.Implementations.Views.Analytics;
-using BriletroBusiness.Services.Repositories.Entities;
-using BriletroBusiness.Services.Repositories.System;
-using BriletroBusiness.Services.Repositories.System.Auth;
-using BriletroBusiness.Services.Repositories.System.Permissions;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Analytics;
+using BeasBusiness.Models.Webhook;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Auth;
+using BeasBusiness.Others.Permissions;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Webhooks;
+using BeasBusiness.Services.Implementations.Entities.Items;
+using BeasBusiness.Services.Implementations.Entities.Sessions;
+using BeasBusiness.Services.Implementations.System.Attachments;
+using BeasBusiness.Services.Implementations.System.Audit;
+using BeasBusiness.Services.Implementations.System.Auth;
+using BeasBusiness.Services.Implementations.System.BeasIcons;
+using BeasBusiness.Services.Implementations.System.BeasWebSysSetup;
+using BeasBusiness.Services.Implementations.System.CompanyInfo;
+using BeasBusiness.Services.Implementations.System.CustomIcons;
+using BeasBusiness.Services.Implementations.System.Images;
+using BeasBusiness.Services.Implementations.System.Metadata;
+using BeasBusiness.Services.Implementations.System.Permissions;
+using BeasBusiness.Services.Implementations.System.SapUsers;
+using BeasBusiness.Services.Implementations.System.SystemSettings;
+using BeasBusiness.Services.Implementations.Views.Analytics;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
+using BeasBusiness.Services.Repositories.System.Auth;
+using BeasBusiness.Services.Repositories.System.Permissions;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.Extensions.Options;
 using Scrutor;
 
@@ -61,7 +61,7 @@ internal static class ServiceCollectionExtensions
         _ = services.Scan(scan =>
         {
             _ = scan.FromAssemblyOf<ItemsService>()
-                .AddClasses(c => c.InNamespaces("BriletroBusiness.Services.Implementations.Views")
+                .AddClasses(c => c.InNamespaces("BeasBusiness.Services.Implementations.Views")
                     // Nested repository-helper types are not services, exclude them explicitly
                     .Where(IsRegistrableService))
                 .AsImplementedInterfaces()
@@ -78,7 +78,7 @@ internal static class ServiceCollectionExtensions
         _ = services.Scan(scan =>
         {
             _ = scan.FromAssemblyOf<ItemsService>()
-                .AddClasses(c => c.InNamespaces("BriletroBusiness.Services.Implementations.Entities")
+                .AddClasses(c => c.InNamespaces("BeasBusiness.Services.Implementations.Entities")
                     // Nested repository-helper types are not services, exclude them
                     .Where(IsRegistrableService))
                 .AsImplementedInterfaces()
@@ -98,12 +98,12 @@ internal static class ServiceCollectionExtensions
         services.AddScoped<IAttachmentsRepository, AttachmentsService>();
         services.AddScoped<ISapImagesRepository, SapImagesService>();
         services.AddScoped<ISapAttachmentsRepository, SapAttachmentsService>();
-        services.AddScoped<IBriletroIconsRepository, BriletroIconsService>();
+        services.AddScoped<IBeasIconsRepository, BeasIconsService>();
         // Schema/metadata introspection.
         services.AddScoped<ISchemaConstraintsProvider, SchemaConstraintsProvider>();
         services.AddScoped<IMetadataService, MetadataService>();
         services.AddScoped<ISystemSettingsRepository, SystemSettingsService>();
-        services.AddScoped<IBriletroWebSysSetupRepository, BriletroWebSysSetupService>();
+        services.AddScoped<IBeasWebSysSetupRepository, BeasWebSysSetupService>();
         services.AddScoped<ICompanyInfoRepository, CompanyInfoService>();
 
         // --- Custom field module state ---------------------------------------

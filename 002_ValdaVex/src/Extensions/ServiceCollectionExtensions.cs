@@ -1,5 +1,4 @@
 using System.Reflection;
-using BeasBusiness.Others.Analytics;
 using BeasBusiness.Others.Audit;
 using BeasBusiness.Others.Permissions;
 using BeasBusiness.Others.Telemetry;

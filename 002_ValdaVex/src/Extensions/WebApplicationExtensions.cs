@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 using ValdaVex.Infrastructure.Middlewares;
-using BriletroBusiness.Others.Shared;
+using BeasBusiness.Others.Shared;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.FileProviders;
@@ -62,7 +62,7 @@ internal static partial class WebApplicationExtensions
 	}
 
 	// The rate limiter, with the HANA cancellation guard placed around it when enabled.
-	internal static IApplicationBuilder UseBriletroRateLimiter(this IApplicationBuilder app, bool hanaCancellationGuard)
+	internal static IApplicationBuilder UseBeasRateLimiter(this IApplicationBuilder app, bool hanaCancellationGuard)
 	{
 		if (!hanaCancellationGuard)
 		{
@@ -130,7 +130,7 @@ internal static partial class WebApplicationExtensions
 		}
 	}
 
-	internal static WebApplication UseBriletroRequestLocalization(this WebApplication app)
+	internal static WebApplication UseBeasRequestLocalization(this WebApplication app)
 	{
 		// Formatting culture is fixed to "en"; only the UI culture follows the request, from
 		// SupportedCultures.
@@ -188,7 +188,7 @@ internal static partial class WebApplicationExtensions
 		// Help docs come from the configured help directory; in Development they fall back to the
 		// help project's build output next to the source tree. Otherwise the copy under the web
 		// directory is served.
-		string repoRootBuildPath = Path.GetFullPath(Path.Combine(app.Environment.ContentRootPath, "..", "..", "..", "Briletro.UserHelpManual", "build"));
+		string repoRootBuildPath = Path.GetFullPath(Path.Combine(app.Environment.ContentRootPath, "..", "..", "..", "Beas.UserHelpManual", "build"));
 
 		string? helpDirectory = ServerLayout.HelpDirectory ?? (app.Environment.IsDevelopment() ? repoRootBuildPath : null);
 

@@ -1,5 +1,5 @@
 using System.Security.Claims;
-using BriletroBusiness.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.AspNetCore.Authorization;
 using ModelContextProtocol;
 using ModelContextProtocol.Server;

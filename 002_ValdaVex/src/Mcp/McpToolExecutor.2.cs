@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.Data.Common;
 using System.Net.Http;
-using BriletroBusiness.Others.Audit;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Others.LegacyApi;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.LegacyApi;
 using ValdaVex.Others.Shared;
 using Microsoft.EntityFrameworkCore;
 using ModelContextProtocol;
@@ -17,7 +17,7 @@ namespace ValdaVex.Mcp;
 /// strings, stack traces, and framework detail belong in the server log, not in an LLM's
 /// context window.
 /// </summary>
-public static class McpToolExecutor
+public static partial class McpToolExecutor
 {
     /// <summary>
     /// Executes <paramref name="action"/> and serializes its result for MCP transport.
@@ -139,7 +139,7 @@ public static class McpToolExecutor
                 break;
 
             case LegacyApiException e:
-                message = "The Briletro legacy API is unavailable: " + e.Message;
+                message = "The Beas legacy API is unavailable: " + e.Message;
                 handled = false;
                 break;
 

@@ -1,7 +1,7 @@
-using BriletroBusiness.Models.Analytics;
-using BriletroBusiness.Models.ErrorLog;
-using BriletroBusiness.Others.Shared;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.Analytics;
+using BeasBusiness.Models.ErrorLog;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.Extensions.Options;
 
 namespace ValdaVex.Middlewares;

@@ -14,7 +14,7 @@ public class HanaCancellationGuardMiddleware(RequestDelegate next)
     /// Item holding the request's original cancellation token, so code beneath
     /// this middleware can still tell a genuinely departed caller.
     /// </summary>
-    private const string OriginalTokenKey = "Briletro.OriginalRequestAborted";
+    private const string OriginalTokenKey = "Beas.OriginalRequestAborted";
 
     /// <summary>
     /// Must run before any middleware or endpoint that reads RequestAborted for database calls;

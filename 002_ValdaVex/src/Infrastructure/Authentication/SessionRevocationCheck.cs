@@ -1,10 +1,10 @@
 using System.Runtime.CompilerServices;
 using System.Security.Claims;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Others.Tenant;
-using BriletroBusiness.Services.Repositories.Entities;
-using BriletroBusiness.Services.Repositories.System.Auth;
-using BriletroBusiness.Services.Repositories.System.Permissions;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System.Auth;
+using BeasBusiness.Services.Repositories.System.Permissions;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.Extensions.Caching.Memory;
@@ -339,6 +339,6 @@ public sealed class SessionRevocationCheck
     {
         // The company is part of the key, so equal session ids in two company databases never
         // share an entry.
-        return "briletro-session-active|" + companyDB + "|" + sessionId;
+        return "beas-session-active|" + companyDB + "|" + sessionId;
     }
 }

@@ -1,10 +1,10 @@
-using BriletroBusiness.Models.Permission;
+using BeasBusiness.Models.Permission;
 
 namespace ValdaVex.Infrastructure.Authorization;
 
 /// <summary>
 /// Which users — by their effective levels — stand on the administrative side
-/// of the Briletro system: superusers and those with write access to an admin
+/// of the Beas system: superusers and those with write access to an admin
 /// resource.
 /// </summary>
 internal static class AutoLoginAdministrators

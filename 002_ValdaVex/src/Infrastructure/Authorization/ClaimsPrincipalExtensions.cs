@@ -1,4 +1,4 @@
-using BriletroBusiness.Models.Permission;
+using BeasBusiness.Models.Permission;
 using System.Security.Claims;
 
 namespace ValdaVex.Infrastructure.Authorization;
@@ -49,7 +49,7 @@ internal static class ClaimsPrincipalExtensions
     }
 
     /// <summary>
-    /// The signed-in user's code from the claims written at sign-in, or the Briletro
+    /// The signed-in user's code from the claims written at sign-in, or the Beas
     /// system code when the token carried none.
     /// </summary>
     public static string UserCode(this ClaimsPrincipal user) =>

@@ -1,10 +1,10 @@
 using ValdaVex.Infrastructure.Data;
-using BriletroBusiness.Models.CustomField;
-using BriletroBusiness.Others.Audit;
-using BriletroBusiness.Others.Configurator;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Others.LegacyApi;
-using BriletroBusiness.Others.Webhooks;
+using BeasBusiness.Models.CustomField;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Configurator;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.LegacyApi;
+using BeasBusiness.Others.Webhooks;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
@@ -24,7 +24,7 @@ namespace ValdaVex.Infrastructure.Errors;
 /// The single translation point for errors — but not the single decision point.
 /// Some outcomes only the controller knows (a conflict discovered while the
 /// operation runs) raise their own exceptions from
-/// <see cref="BriletroBusiness.Others.Exceptions"/>; the public methods below give those
+/// <see cref="BeasBusiness.Others.Exceptions"/>; the public methods below give those
 /// callers the SAME text and code the middleware produces for the equivalent
 /// failure, so both paths read alike and stay localised in one place.
 /// </para>
@@ -66,10 +66,10 @@ internal sealed class ExceptionClassifier
             EntityNotFoundException entityNotFound
                 => EntityNotFound(entityNotFound.Record),
 
-            // A Briletro KeyNotFoundException reaching here is one the service chose
+            // A Beas KeyNotFoundException reaching here is one the service chose
             // to raise; a BCL one — missing dictionary key — is not a record that
             // isn't there
-            KeyNotFoundException notFound when IsThrownByBriletro(notFound)
+            KeyNotFoundException notFound when IsThrownByBeas(notFound)
                 => new ApiError(StatusCodes.Status404NotFound, ErrorCodes.NotFound, notFound.Message),
 
             // A change the audit trail records needs a reason the caller didn't give
@@ -140,11 +140,11 @@ internal sealed class ExceptionClassifier
                     inUse.UsedBy),
                     inUse.AdviceKey),
 
-            ArgumentException invalidRequest when IsThrownByBriletro(invalidRequest)
+            ArgumentException invalidRequest when IsThrownByBeas(invalidRequest)
                 => new ApiError(StatusCodes.Status400BadRequest, ErrorCodes.InvalidRequest, invalidRequest.Message),
 
             // The service's own state guards, which never reach the database
-            InvalidOperationException conflicted when IsThrownByBriletro(conflicted)
+            InvalidOperationException conflicted when IsThrownByBeas(conflicted)
                 => new ApiError(StatusCodes.Status409Conflict, ErrorCodes.Conflict, conflicted.Message),
 
             // Two people read the same version and both saved — a conflict to
@@ -187,13 +187,13 @@ internal sealed class ExceptionClassifier
             },
 
             // The service's own refusal is a 401; the runtime's is a server fault
-            UnauthorizedAccessException denied => IsThrownByBriletro(denied)
+            UnauthorizedAccessException denied => IsThrownByBeas(denied)
                 ? new ApiError(StatusCodes.Status401Unauthorized, ErrorCodes.Unauthenticated, denied.Message)
                 : InternalError("SYSTEM.MESSAGES.ERRORS.ACCESS_DENIED_RESOURCE"),
 
             // A NotSupportedException reaching here without the service's own
             // text behind it is the runtime's, not the caller's
-            NotSupportedException blocked when IsThrownByBriletro(blocked)
+            NotSupportedException blocked when IsThrownByBeas(blocked)
                 => new ApiError(StatusCodes.Status422UnprocessableEntity, ErrorCodes.NotSupported, blocked.Message),
 
             // A body the endpoint can't read is the client's — its own status,
@@ -593,12 +593,12 @@ internal sealed class ExceptionClassifier
     }
 
     /// <summary>
-    /// Whether the throw site is Briletro's own code — an exception the framework
+    /// Whether the throw site is Beas's own code — an exception the framework
     /// raises (a dictionary lookup, a format error, an enum parse) isn't a
     /// considered statement about the request and should surface as the server
     /// fault it is rather than a 400/404 that misreports it.
     /// </summary>
-    private static bool IsThrownByBriletro(Exception exception)
+    private static bool IsThrownByBeas(Exception exception)
     {
         // The first frame whose method isn't declared on an exception type names the real throw
         // site, so constructors and throw helpers in exception classes are skipped over.

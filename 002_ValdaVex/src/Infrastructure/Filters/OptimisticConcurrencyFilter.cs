@@ -1,6 +1,6 @@
 using ValdaVex.Infrastructure.Errors;
-using BriletroBusiness.Data;
-using BriletroBusiness.Others.Tenant;
+using BeasBusiness.Data;
+using BeasBusiness.Others.Tenant;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
@@ -24,7 +24,7 @@ namespace ValdaVex.Infrastructure.Filters
     /// </summary>
     sealed class OptimisticConcurrencyFilter : IAsyncActionFilter
     {
-        BriletroDbContext db;
+        BeasDbContext db;
         TenantProvider tenants;
         ExceptionClassifier classifier;
 
@@ -50,7 +50,7 @@ namespace ValdaVex.Infrastructure.Filters
         /// <param name="keyArguments">The action's parameters that make up the whole key of the record after ALL of them are taken into account.</param>
         /// <param name="table">The record's table.</param>
         /// <param name="tenants">Provides the tenant of the request.</param>
-        public OptimisticConcurrencyFilter(BriletroDbContext db, TenantProvider tenants, ExceptionClassifier classifier, string table, string[] keyArguments, string[] ignoredProperties, string[] includedTables)
+        public OptimisticConcurrencyFilter(BeasDbContext db, TenantProvider tenants, ExceptionClassifier classifier, string table, string[] keyArguments, string[] ignoredProperties, string[] includedTables)
         {
             this.db = db;
             this.tenants = tenants;

@@ -1,10 +1,10 @@
 using System.Diagnostics;
 using ValdaVex.Infrastructure.Authentication;
-using BriletroBusiness.Models.Analytics;
-using BriletroBusiness.Models.ErrorLog;
-using BriletroBusiness.Others.Shared;
-using BriletroBusiness.Services.Repositories.Views;
-using BriletroBusiness.Data;
+using BeasBusiness.Models.Analytics;
+using BeasBusiness.Models.ErrorLog;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Views;
+using BeasBusiness.Data;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Options;
 using ValdaVex.Workers;
@@ -150,7 +150,7 @@ internal class AnalyticsMiddleware
             IpAddress = ipAddress,
             UserAgent = userAgent,
             ErrorCode = context.Items["ErrorCode"] as string ?? "",
-            Version = BriletroBusiness.Others.Shared.AppVersion.Current
+            Version = BeasBusiness.Others.Shared.AppVersion.Current
         });
     }
 

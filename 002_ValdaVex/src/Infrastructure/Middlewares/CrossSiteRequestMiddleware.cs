@@ -54,7 +54,7 @@ internal static class CrossSiteRequestPolicy
     /// Header the frontend sends with its own XHR traffic. A cookie-session request that carries
     /// it is let through.
     /// </summary>
-    public const string RequestHeader = "X-Briletro-Request";
+    public const string RequestHeader = "X-Beas-Request";
 
     /// <summary>
     /// Blank entries and the literal "null" origin, which sandboxed or file pages send, are never

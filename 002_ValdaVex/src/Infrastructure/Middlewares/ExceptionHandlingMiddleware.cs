@@ -1,6 +1,5 @@
 using ValdaVex.Infrastructure.Errors;
-using BriletroBusiness.Services.HanaDbAdmin;
-using BriletroBusiness.Data;
+using BeasBusiness.Data;
 using Microsoft.AspNetCore.Http;
 
 namespace ValdaVex.Infrastructure.Middlewares;

@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Http;
 namespace ValdaVex.Infrastructure.Middlewares;
 
 /// <summary>
-/// Exposes the real "is the client still connected" signal as <c>HttpContext.Items["Briletro.OriginalRequestAborted"]</c>
+/// Exposes the real "is the client still connected" signal as <c>HttpContext.Items["Beas.OriginalRequestAborted"]</c>
 /// and disconnects the live <c>RequestAborted</c> token, so work that reads the request token is
 /// not cancelled underneath the request.
 /// </summary>
@@ -11,7 +11,7 @@ internal class HanaCancellationGuardMiddleware
 {
     private readonly RequestDelegate next;
 
-    internal const string OriginalTokenKey = "Briletro.OriginalRequestAborted";
+    internal const string OriginalTokenKey = "Beas.OriginalRequestAborted";
 
     public HanaCancellationGuardMiddleware(RequestDelegate next)
     {

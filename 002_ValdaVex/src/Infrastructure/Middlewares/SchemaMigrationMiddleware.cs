@@ -1,6 +1,6 @@
 using ValdaVex.Infrastructure.Data;
 using ValdaVex.Infrastructure.Errors;
-using BriletroBusiness.Data;
+using BeasBusiness.Data;
 using Microsoft.AspNetCore.Http;
 
 namespace ValdaVex.Infrastructure.Middlewares;

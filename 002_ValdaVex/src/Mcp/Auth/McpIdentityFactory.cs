@@ -1,7 +1,7 @@
 using System.Security.Claims;
-using BriletroBusiness.Others.Tenant;
-using BriletroBusiness.Services.Repositories.System.Auth;
-using BriletroBusiness.Services.Repositories.System.Permissions;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.System.Auth;
+using BeasBusiness.Services.Repositories.System.Permissions;
 using Microsoft.Extensions.Caching.Memory;
 
 namespace ValdaVex.Mcp.Auth;

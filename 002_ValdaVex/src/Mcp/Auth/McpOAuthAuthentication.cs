@@ -17,7 +17,7 @@ internal static class McpOAuthAuthentication
     /// <summary>The <c>.well-known</c> prefix of the protected-resource metadata endpoint.</summary>
     private const string ResourceMetadataPath = "/.well-known/oauth-protected-resource";
 
-    internal static AuthenticationBuilder AddBriletroMcpOAuth(
+    internal static AuthenticationBuilder AddBeasMcpOAuth(
         this AuthenticationBuilder authentication, McpOAuthOptions options, string mcpPath)
     {
         EnsureConfigured(options);
@@ -59,7 +59,7 @@ internal static class McpOAuthAuthentication
             mcp.ForwardAuthenticate = SchemeName;
             mcp.ResourceMetadata = new()
             {
-                ResourceName = "Briletro Manufacturing MCP server",
+                ResourceName = "Beas Manufacturing MCP server",
                 AuthorizationServers = [options.Authority],
                 ScopesSupported = [options.RequiredScope],
                 BearerMethodsSupported = ["header"]

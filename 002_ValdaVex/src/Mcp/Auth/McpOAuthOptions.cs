@@ -3,7 +3,7 @@ namespace ValdaVex.Mcp.Auth;
 /// <summary>
 /// Options of the <c>Mcp:OAuth</c> section: MCP clients authenticate against the SAP B1 IAM realm, and this API
 /// validates the realm's access tokens as resource server. The user is taken from <see cref="UserCodeClaim"/>,
-/// the company from the <c>X-Briletro-CompanyDB</c> header, <see cref="CompanyClaim"/> or <see cref="DefaultCompanyDB"/>.
+/// the company from the <c>X-Beas-CompanyDB</c> header, <see cref="CompanyClaim"/> or <see cref="DefaultCompanyDB"/>.
 /// </summary>
 public class McpOAuthOptions
 {
@@ -20,7 +20,7 @@ public class McpOAuthOptions
     public string Audience { get; set; } = string.Empty;
 
     /// <summary>The scope the access token must carry.</summary>
-    public string RequiredScope { get; set; } = "briletro_mcp:access";
+    public string RequiredScope { get; set; } = "beas_mcp:access";
 
     /// <summary>The access-token claim holding the user identity ("preferred_username" by default).</summary>
     public string UserCodeClaim { get; set; } = "preferred_username";

@@ -5,7 +5,7 @@ namespace ValdaVex.Mcp.Auth;
 
 /// <summary>
 /// Turns a validated SAP B1 IAM access token into the MCP request <see cref="ClaimsIdentity"/>: the token must carry
-/// the required scope, the user is taken from its identity claim, the company from the <c>X-Briletro-CompanyDB</c>
+/// the required scope, the user is taken from its identity claim, the company from the <c>X-Beas-CompanyDB</c>
 /// header, the configured company claim or <c>Mcp:OAuth:DefaultCompanyDB</c>. Identity, company/user knowledge and
 /// the permission claims are produced by <see cref="McpIdentityFactory"/>.
 /// </summary>
@@ -47,7 +47,7 @@ public class McpOAuthPrincipalResolver
         var companyDB = ResolveCompanyDB(context.HttpContext.Request, token, options);
         if (string.IsNullOrEmpty(companyDB))
         {
-            context.Fail("No company selected: send the X-Briletro-CompanyDB header or configure Mcp:OAuth:DefaultCompanyDB.");
+            context.Fail("No company selected: send the X-Beas-CompanyDB header or configure Mcp:OAuth:DefaultCompanyDB.");
             return;
         }
 
@@ -111,12 +111,12 @@ public class McpOAuthPrincipalResolver
     }
 
     /// <summary>
-    /// The SAP company: the <c>X-Briletro-CompanyDB</c> header wins, then <see cref="McpOAuthOptions.CompanyClaim"/>, then
+    /// The SAP company: the <c>X-Beas-CompanyDB</c> header wins, then <see cref="McpOAuthOptions.CompanyClaim"/>, then
     /// <see cref="McpOAuthOptions.DefaultCompanyDB"/>.
     /// </summary>
     public static string? ResolveCompanyDB(HttpRequest request, ClaimsPrincipal token, McpOAuthOptions options)
     {
-        var header = request.Headers["X-Briletro-CompanyDB"].ToString();
+        var header = request.Headers["X-Beas-CompanyDB"].ToString();
         if (!string.IsNullOrWhiteSpace(header))
             return header.Trim();
 

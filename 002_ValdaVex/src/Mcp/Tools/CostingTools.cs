@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using ModelContextProtocol.Server;
 

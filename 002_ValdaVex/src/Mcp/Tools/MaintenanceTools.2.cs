@@ -1,8 +1,6 @@
 using System.ComponentModel;
 using System.Text.Json;
 using ValdaVex.Extensions;
-using BeasBusiness.Models.Maintenance.ExternalMaintenance;
-using BeasBusiness.Models.Maintenance.InternalMaintenance;
 using BeasBusiness.Models.Maintenance.MaintenanceStatus;
 using BeasBusiness.Models.Resource.MaintenanceObject;
 using BeasBusiness.Models.Resource.MaintenanceOrder;
@@ -16,7 +14,7 @@ namespace ValdaVex.Mcp.Tools;
 /// Read-only maintenance search tools; each result is capped at 1 to 200 rows, 50 by default.
 /// </summary>
 [McpServerToolType]
-public sealed class MaintenanceTools
+public sealed partial class MaintenanceTools
 {
     [McpServerTool(Name = "maintenance_objects_search"), Description("Searches maintenance objects by maintenance id, status, or item.")]
     public static Task<string> SearchMaintenanceObjectsAsync(

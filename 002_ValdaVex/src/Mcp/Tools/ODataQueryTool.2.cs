@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using ModelContextProtocol;
 using ModelContextProtocol.Server;
-using BriletroBusiness.Data;
+using BeasBusiness.Data;
 using Microsoft.OData.Edm;
 
 namespace ValdaVex.Mcp.Tools;
@@ -27,7 +27,7 @@ public sealed class ODataQueryTool
             .EntitySets()
             .ToDictionary(x => x.Name, x => x.Name, StringComparer.OrdinalIgnoreCase));
 
-    [McpServerTool(Name = "briletro_odata_query")]
+    [McpServerTool(Name = "beas_odata_query")]
     [Description("Runs a read-only OData query against any ValdaVex entity set not covered by a dedicated tool. Supports $filter, $select, and $orderby with standard OData v4 syntax. Requires session-token authentication. Use small $top values and $select to keep responses compact.")]
     public static Task<string> QueryAsync(
         IHttpClientFactory httpClientFactory,
@@ -39,7 +39,7 @@ public sealed class ODataQueryTool
         [Description("OData $orderby expression, e.g. 'DocEntry desc'.")] string? orderby = null,
         [Description("Maximum rows to return (1-200, default 50).")] int? top = null,
         CancellationToken cancellationToken = default)
-        => McpToolExecutor.ExecuteAsync(logger, "briletro_odata_query", async () =>
+        => McpToolExecutor.ExecuteAsync(logger, "beas_odata_query", async () =>
         {
             // The name is looked up in the EDM dictionary before any URL is built, so only names
             // that exist in the model reach the path; the canonical casing returned here is what

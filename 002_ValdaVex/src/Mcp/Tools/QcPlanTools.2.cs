@@ -1,14 +1,14 @@
 using System.ComponentModel;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using BriletroBusiness.Models.QcBatchToVerify;
-using BriletroBusiness.Models.QcBlockageReason;
-using BriletroBusiness.Models.QcGroup;
-using BriletroBusiness.Models.QcInspectionPlan;
-using BriletroBusiness.Models.QcSample;
-using BriletroBusiness.Models.QcTemplate;
-using BriletroBusiness.Models.QcValuation;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.QcBatchToVerify;
+using BeasBusiness.Models.QcBlockageReason;
+using BeasBusiness.Models.QcGroup;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcSample;
+using BeasBusiness.Models.QcTemplate;
+using BeasBusiness.Models.QcValuation;
+using BeasBusiness.Services.Repositories.Entities;
 using ModelContextProtocol.Server;
 
 namespace ValdaVex.Mcp.Tools;
@@ -18,7 +18,7 @@ namespace ValdaVex.Mcp.Tools;
 /// (default 50) and orders by a fixed key so results are repeatable.
 /// </summary>
 [McpServerToolType]
-public sealed class QcPlanTools
+public sealed partial class QcPlanTools
 {
     [McpServerTool(Name = "qc_inspection_plans_search")]
     [Description("Searches QC inspection plans by item, group, or customer.")]

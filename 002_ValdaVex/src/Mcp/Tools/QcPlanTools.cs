@@ -18,7 +18,7 @@ namespace ValdaVex.Mcp.Tools;
 
 /// <summary>Quality-control reference data: inspection plans, templates, groups, valuations, samples. Read-only.</summary>
 [McpServerToolType]
-public sealed class QcPlanTools
+public sealed partial class QcPlanTools
 {
     /// <summary>
     /// Every filter is optional and they combine with AND, so a call with no arguments pages

@@ -1,8 +1,8 @@
 using System.ComponentModel;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using BriletroBusiness.Models.QcOrder;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Services.Repositories.Entities;
 using ModelContextProtocol.Server;
 
 namespace ValdaVex.Mcp.Tools;

@@ -17,7 +17,7 @@ namespace ValdaVex.Mcp.Tools;
 /// consent switch, a PUT-level permission, and the connector approval prompt.
 /// </summary>
 [McpServerToolType]
-public sealed class ResourceWriteTools
+public sealed partial class ResourceWriteTools
 {
     [McpServerTool(
         Name = "resource_downtimes_create",

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.Extensions.Logging;
 using ModelContextProtocol.Protocol;
 using ModelContextProtocol.Server;
@@ -10,7 +10,7 @@ namespace ValdaVex.Mcp.Tools;
 
 /// <summary>Read-only tools over the routing catalog (operations, operation types, routing headers, and operation resources).</summary>
 [McpServerToolType]
-public sealed class RoutingTools
+public sealed partial class RoutingTools
 {
     /// <summary>
     /// Each search tool builds one query from its filters and pages it. Every filter is optional,

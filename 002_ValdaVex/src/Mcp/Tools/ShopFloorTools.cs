@@ -137,7 +137,7 @@ public sealed class ShopFloorTools
 }
 
 [McpServerToolType]
-public sealed class WorkOrderTimeTools
+public sealed partial class WorkOrderTimeTools
 {
 	[RequirePermission("active-work-order-times", AccessLevel.READ)]
 	[McpServerTool(

@@ -12,7 +12,7 @@ using ModelContextProtocol.Server;
 namespace ValdaVex.Mcp.Tools;
 
 [McpServerToolType]
-public sealed class WorkOrderTimeWriteTools
+public sealed partial class WorkOrderTimeWriteTools
 {
 	[RequirePermission("mcp.write-tools", AccessLevel.READ)]
 	[RequirePermission("production-times", AccessLevel.WRITE)]

@@ -1,4 +1,4 @@
-using BriletroBusiness.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Options;
 

@@ -1,4 +1,4 @@
-using BriletroBusiness.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.AspNetCore.Authorization;
 
 namespace ValdaVex.Others.Authorization;

@@ -15,7 +15,7 @@ namespace BeasBusiness.Data;
 /// OData metadata definition for BeasERP system/config tables.
 /// This component defines entity container routes and key bindings for OData operations.
 /// </summary>
-public static class ODataEdmModel {
+public static partial class ODataEdmModel {
     /// <summary>
     /// Builds the Edm model that defines the system entities and keys for EF context query.
     /// </summary>

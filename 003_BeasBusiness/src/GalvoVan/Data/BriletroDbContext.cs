@@ -1,188 +1,188 @@
-using GalvoVan.Models.Item;
-using GalvoVan.Models;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Document;
-using GalvoVan.Models.Item.ItemMaterial;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Item.ItemVersion;
-using GalvoVan.Models.Item.ItemParameter;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionParameter;
-using GalvoVan.Models.Account;
-using GalvoVan.Models.Maintenance.MaintenanceStatus;
-using GalvoVan.Models.WorkOrder.WorkOrderStatus;
-using GalvoVan.Models.WorkOrder.ProjectStatus;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.Operation;
-using GalvoVan.Models.Operation.OperationDALROREL;
-using GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL;
-using GalvoVan.Models.Reservation;
-using GalvoVan.Models.Item.RawMaterial;
-using GalvoVan.Models.Item.OperationType;
-using GalvoVan.Models.Item.Currency;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.PostingPeriod;
-using GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema;
-using GalvoVan.Models.WorkOrder.WorkOrderCalculationHeader;
-using GalvoVan.Models.BusinessPlace;
-using GalvoVan.Models.Project;
-using GalvoVan.Models.ShipToAddress;
-using GalvoVan.Models.MrpOrder;
-using GalvoVan.Models.PurchaseOrder;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Models.LengthUnit;
-using GalvoVan.Models.WeightUnit;
-using GalvoVan.Models.UnitOfMeasure.UomGroup;
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
-using GalvoVan.Models.UnitOfMeasure.UomConversion;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.ShortVariant;
-using GalvoVan.Models.ProductConfiguration;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeStamp;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.ItemPrice;
-using GalvoVan.Models.CalculationSchema;
-using GalvoVan.Models.ItemAlternative;
-using GalvoVan.Models.Warehouse;
-using GalvoVan.Models.WorkOrder.WorkOrderPool;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionReservation;
-using GalvoVan.Models.WorkOrder.WorkOrderPlanning;
-using GalvoVan.Models.WorkOrder.WorkOrderAllocation;
-using GalvoVan.Models.WorkOrder.WorkOrderConfigVarEntry;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
-using GalvoVan.Models.WorkOrder.WorkOrderPlanningLink;
-using GalvoVan.Models.Configurator.ConfiguratorFormula;
-using GalvoVan.Models.Configurator.ConfiguratorFormulaVariable;
-using GalvoVan.Models.Configurator.ConfiguratorVariable;
-using GalvoVan.Models.Configurator.ConfiguratorVariableOrigin;
-using GalvoVan.Models.Configurator.ConfiguratorVariantParameter;
-using GalvoVan.Models.PurchaseInvoice;
-using GalvoVan.Models.BatchCalculation;
-using GalvoVan.Models.Item.ScrapTable;
-using GalvoVan.Models.Auth;
-using GalvoVan.Models.ResourceGroup;
-using GalvoVan.Models.CustomField;
-using GalvoVan.Models.Webhook;
-using GalvoVan.Models.Views.WorkOrderRoutingStatus;
-using GalvoVan.Models.GridView;
-using GalvoVan.Models.BriletroJournal;
-using GalvoVan.Models.UserHomeConfig;
-using GalvoVan.Models.UserGridState;
-using GalvoVan.Models.UserState;
-using GalvoVan.Models.Menu;
-using GalvoVan.Models.BriletroKalender;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.QcOrder.QcOrderLine;
-using GalvoVan.Models.QcOrder.QcOrderAttachment;
-using GalvoVan.Models.InterruptionReason;
-using GalvoVan.Models.Interruption;
-using GalvoVan.Models.ReasonForScrap;
-using GalvoVan.Models.BillOfMaterialHeader;
-using GalvoVan.Models.RoutingHeader;
-using GalvoVan.Models.Tool;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Resource.ResourceCostRate;
-using GalvoVan.Models.TimeOperator;
-using GalvoVan.Models.TimeType;
-using GalvoVan.Models.ProductionType;
-using GalvoVan.Models.StatementCycle;
-using GalvoVan.Models.StationSetup;
-using GalvoVan.Models.GoodsReceipt;
-using GalvoVan.Models.QcTemplate;
-using GalvoVan.Models.QcGroup;
-using GalvoVan.Models.QcBlockageReason;
-using GalvoVan.Models.QcOrder.QcOrderMeasurement;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.TimeReceipt;
-using GalvoVan.Models.QcValuation;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.QcReference;
-using GalvoVan.Models.Session;
-using GalvoVan.Models.Priority;
-using GalvoVan.Models.Milestone;
-using GalvoVan.Models.Manufacturer;
-using GalvoVan.Models.Analytics;
+using BeasBusiness.Models.Document;
+using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Item.ItemVersion;
+using BeasBusiness.Models.Item.ItemParameter;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
+using BeasBusiness.Models.Account;
+using BeasBusiness.Models.Maintenance.MaintenanceStatus;
+using BeasBusiness.Models.WorkOrder.WorkOrderStatus;
+using BeasBusiness.Models.WorkOrder.ProjectStatus;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Models.Operation.OperationDALROREL;
+using BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.Item.RawMaterial;
+using BeasBusiness.Models.Item.OperationType;
+using BeasBusiness.Models.Item.Currency;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.PostingPeriod;
+using BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
+using BeasBusiness.Models.WorkOrder.WorkOrderCalculationHeader;
+using BeasBusiness.Models.BusinessPlace;
+using BeasBusiness.Models.Project;
+using BeasBusiness.Models.ShipToAddress;
+using BeasBusiness.Models.MrpOrder;
+using BeasBusiness.Models.PurchaseOrder;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Models.LengthUnit;
+using BeasBusiness.Models.WeightUnit;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Models.UnitOfMeasure.UomConversion;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.ShortVariant;
+using BeasBusiness.Models.ProductConfiguration;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeStamp;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.ItemPrice;
+using BeasBusiness.Models.CalculationSchema;
+using BeasBusiness.Models.ItemAlternative;
+using BeasBusiness.Models.Warehouse;
+using BeasBusiness.Models.WorkOrder.WorkOrderPool;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionReservation;
+using BeasBusiness.Models.WorkOrder.WorkOrderPlanning;
+using BeasBusiness.Models.WorkOrder.WorkOrderAllocation;
+using BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Models.WorkOrder.WorkOrderPlanningLink;
+using BeasBusiness.Models.Configurator.ConfiguratorFormula;
+using BeasBusiness.Models.Configurator.ConfiguratorFormulaVariable;
+using BeasBusiness.Models.Configurator.ConfiguratorVariable;
+using BeasBusiness.Models.Configurator.ConfiguratorVariableOrigin;
+using BeasBusiness.Models.Configurator.ConfiguratorVariantParameter;
+using BeasBusiness.Models.PurchaseInvoice;
+using BeasBusiness.Models.BatchCalculation;
+using BeasBusiness.Models.Item.ScrapTable;
+using BeasBusiness.Models.Auth;
+using BeasBusiness.Models.ResourceGroup;
+using BeasBusiness.Models.CustomField;
+using BeasBusiness.Models.Webhook;
+using BeasBusiness.Models.Views.WorkOrderRoutingStatus;
+using BeasBusiness.Models.GridView;
+using BeasBusiness.Models.BeasJournal;
+using BeasBusiness.Models.UserHomeConfig;
+using BeasBusiness.Models.UserGridState;
+using BeasBusiness.Models.UserState;
+using BeasBusiness.Models.Menu;
+using BeasBusiness.Models.BeasKalender;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcOrder.QcOrderLine;
+using BeasBusiness.Models.QcOrder.QcOrderAttachment;
+using BeasBusiness.Models.InterruptionReason;
+using BeasBusiness.Models.Interruption;
+using BeasBusiness.Models.ReasonForScrap;
+using BeasBusiness.Models.BillOfMaterialHeader;
+using BeasBusiness.Models.RoutingHeader;
+using BeasBusiness.Models.Tool;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Resource.ResourceCostRate;
+using BeasBusiness.Models.TimeOperator;
+using BeasBusiness.Models.TimeType;
+using BeasBusiness.Models.ProductionType;
+using BeasBusiness.Models.StatementCycle;
+using BeasBusiness.Models.StationSetup;
+using BeasBusiness.Models.GoodsReceipt;
+using BeasBusiness.Models.QcTemplate;
+using BeasBusiness.Models.QcGroup;
+using BeasBusiness.Models.QcBlockageReason;
+using BeasBusiness.Models.QcOrder.QcOrderMeasurement;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.TimeReceipt;
+using BeasBusiness.Models.QcValuation;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcReference;
+using BeasBusiness.Models.Session;
+using BeasBusiness.Models.Priority;
+using BeasBusiness.Models.Milestone;
+using BeasBusiness.Models.Manufacturer;
+using BeasBusiness.Models.Analytics;
 using Microsoft.Extensions.Options;
-using GalvoVan.Models.ErrorLog;
-using GalvoVan.Models.SchemaVersion;
-using GalvoVan.Models.SalesOrder;
-using GalvoVan.Models.BusinessPartner;
-using GalvoVan.Models.ShippingType;
-using GalvoVan.Models.Invoice;
-using GalvoVan.Models.SalesCreditMemo;
-using GalvoVan.Models.Delivery;
-using GalvoVan.Models.SalesReturn;
-using GalvoVan.Models.PurchaseCreditMemo;
-using GalvoVan.Models.GoodsReceiptPO;
-using GalvoVan.Models.PurchaseReturn;
-using GalvoVan.Models.Warehouse.WarehouseRule;
-using GalvoVan.Models.GoodsIssue;
-using GalvoVan.Models.StockTransfer;
-using GalvoVan.Models.ProductionOrder;
-using GalvoVan.Models.InventoryRevaluation;
-using GalvoVan.Models.InventoryTransactionLog;
-using GalvoVan.Models.BatchNumber;
-using GalvoVan.Models.Activity;
-using GalvoVan.Models.SerialNumber;
-using GalvoVan.Models.SapUser;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.CompanyInfo;
-using GalvoVan.Models.SapInventoryMovement;
-using GalvoVan.Models.BriletroInventoryMovement;
-using GalvoVan.Models.Country;
-using GalvoVan.Models.NumberingSeries;
-using GalvoVan.Models.TransferRequest;
-using GalvoVan.Models.BriletroStatus;
-using GalvoVan.Models.BriletroSysSetup;
-using GalvoVan.Models.BriletroWebSysSetup;
-using GalvoVan.Models.Item.ItemGroup;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.BinLocation;
-using GalvoVan.Models.WageType;
-using GalvoVan.Models.PersonnelGroup;
-using GalvoVan.Models.CostCarrier;
-using GalvoVan.Models.AbsenceType;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.PeriodRule;
-using GalvoVan.Models.MonthlyFigures;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Models.AttendanceReport;
-using GalvoVan.Models.BriletroEvent;
-using GalvoVan.Models.BriletroProtokoll;
-using GalvoVan.Models.Item.MaterialGroup;
-using GalvoVan.Models.Item.ItemWarehouse;
-using GalvoVan.Models.Item.PriceList;
-using GalvoVan.Models.Item.ItemPriceList;
-using GalvoVan.Models.OverheadCost;
-using GalvoVan.Models.UdfConfig;
-using GalvoVan.Models.ContactPerson;
-using GalvoVan.Models.LegacyApi;
-using GalvoVan.Models.MaterialRequirementsHeader;
-using GalvoVan.Models.MrpScenario;
-using GalvoVan.Models.MrpDetail;
-using GalvoVan.Models.MrpResult;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Others.Audit;
-using GalvoVan.Others.Webhooks;
-using GalvoVan.Others.Shared.Hana;
-using GalvoVan.Models.Resource.ResourceDowntime;
-using GalvoVan.Models.Resource.MaintenanceObject;
-using GalvoVan.Models.Resource.MaintenanceOrder;
-using GalvoVan.Models.Maintenance.MaintenancePlan;
-using GalvoVan.Models.Maintenance.MaintenanceComponent;
-using GalvoVan.Models.Maintenance.MaintenanceHistory;
-using GalvoVan.Models.ChangeLog;
-using GalvoVan.Models.Resource.ResourcePlanning;
-using GalvoVan.Models.Resource.ResourceType;
-using GalvoVan.Models.Resource.FactoryCalendar;
-using GalvoVan.Models.Resource.LayerPlan;
-using GalvoVan.Models.Location;
-using GalvoVan.Models.CostCenter;
-using GalvoVan.Models.Resource.TransitTime;
-using GalvoVan.Others.Utils;
+using BeasBusiness.Models.ErrorLog;
+using BeasBusiness.Models.SchemaVersion;
+using BeasBusiness.Models.SalesOrder;
+using BeasBusiness.Models.BusinessPartner;
+using BeasBusiness.Models.ShippingType;
+using BeasBusiness.Models.Invoice;
+using BeasBusiness.Models.SalesCreditMemo;
+using BeasBusiness.Models.Delivery;
+using BeasBusiness.Models.SalesReturn;
+using BeasBusiness.Models.PurchaseCreditMemo;
+using BeasBusiness.Models.GoodsReceiptPO;
+using BeasBusiness.Models.PurchaseReturn;
+using BeasBusiness.Models.Warehouse.WarehouseRule;
+using BeasBusiness.Models.GoodsIssue;
+using BeasBusiness.Models.StockTransfer;
+using BeasBusiness.Models.ProductionOrder;
+using BeasBusiness.Models.InventoryRevaluation;
+using BeasBusiness.Models.InventoryTransactionLog;
+using BeasBusiness.Models.BatchNumber;
+using BeasBusiness.Models.Activity;
+using BeasBusiness.Models.SerialNumber;
+using BeasBusiness.Models.SapUser;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.CompanyInfo;
+using BeasBusiness.Models.SapInventoryMovement;
+using BeasBusiness.Models.BeasInventoryMovement;
+using BeasBusiness.Models.Country;
+using BeasBusiness.Models.NumberingSeries;
+using BeasBusiness.Models.TransferRequest;
+using BeasBusiness.Models.BeasStatus;
+using BeasBusiness.Models.BeasSysSetup;
+using BeasBusiness.Models.BeasWebSysSetup;
+using BeasBusiness.Models.Item.ItemGroup;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.BinLocation;
+using BeasBusiness.Models.WageType;
+using BeasBusiness.Models.PersonnelGroup;
+using BeasBusiness.Models.CostCarrier;
+using BeasBusiness.Models.AbsenceType;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.PeriodRule;
+using BeasBusiness.Models.MonthlyFigures;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Models.AttendanceReport;
+using BeasBusiness.Models.BeasEvent;
+using BeasBusiness.Models.BeasProtokoll;
+using BeasBusiness.Models.Item.MaterialGroup;
+using BeasBusiness.Models.Item.ItemWarehouse;
+using BeasBusiness.Models.Item.PriceList;
+using BeasBusiness.Models.Item.ItemPriceList;
+using BeasBusiness.Models.OverheadCost;
+using BeasBusiness.Models.UdfConfig;
+using BeasBusiness.Models.ContactPerson;
+using BeasBusiness.Models.LegacyApi;
+using BeasBusiness.Models.MaterialRequirementsHeader;
+using BeasBusiness.Models.MrpScenario;
+using BeasBusiness.Models.MrpDetail;
+using BeasBusiness.Models.MrpResult;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Webhooks;
+using BeasBusiness.Others.Shared.Hana;
+using BeasBusiness.Models.Resource.ResourceDowntime;
+using BeasBusiness.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Resource.MaintenanceOrder;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Models.Maintenance.MaintenanceComponent;
+using BeasBusiness.Models.Maintenance.MaintenanceHistory;
+using BeasBusiness.Models.ChangeLog;
+using BeasBusiness.Models.Resource.ResourcePlanning;
+using BeasBusiness.Models.Resource.ResourceType;
+using BeasBusiness.Models.Resource.FactoryCalendar;
+using BeasBusiness.Models.Resource.LayerPlan;
+using BeasBusiness.Models.Location;
+using BeasBusiness.Models.CostCenter;
+using BeasBusiness.Models.Resource.TransitTime;
+using BeasBusiness.Others.Utils;
 using LinqKit;
 using Sap.EntityFrameworkCore.Hana;
 using Sap.EntityFrameworkCore.Hana.Infrastructure;
@@ -197,17 +197,17 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Microsoft.Extensions.Logging;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Data
+namespace BeasBusiness.Data
 {
     /// <summary>
     /// Entity Framework context for both SQL Server and SAP HANA. Provider-specific mapping is
-    /// chosen from BriletroDbOptions.Provider while the model is built. The connection string and
+    /// chosen from BeasDbOptions.Provider while the model is built. The connection string and
     /// the custom field shadow columns are resolved per tenant through TenantProvider.
     /// </summary>
-    public class BriletroDbContext : DbContext
+    public class BeasDbContext : DbContext
     {
         private readonly TenantProvider tenantProvider;
-        private readonly BriletroDbOptions briletroDbOptions;
+        private readonly BeasDbOptions beasDbOptions;
         private readonly AuditInterceptor auditInterceptor;
         private readonly WebhookEventInterceptor webhookEventInterceptor;
         private readonly CustomFieldModelState customFieldModelState;
@@ -217,16 +217,16 @@ namespace GalvoVan.Data
         /// OnConfiguring does not register it, and custom field shadow properties are not added to
         /// the model.
         /// </summary>
-        public BriletroDbContext(
-            DbContextOptions<BriletroDbContext> options,
+        public BeasDbContext(
+            DbContextOptions<BeasDbContext> options,
             TenantProvider tenantProvider,
-            IOptions<BriletroDbOptions> briletroDbOptions,
+            IOptions<BeasDbOptions> beasDbOptions,
             AuditInterceptor auditInterceptor = null,
             WebhookEventInterceptor webhookEventInterceptor = null,
             CustomFieldModelState customFieldModelState = null) : base(options)
         {
             this.tenantProvider = tenantProvider;
-            this.briletroDbOptions = briletroDbOptions.Value;
+            this.beasDbOptions = beasDbOptions.Value;
             this.auditInterceptor = auditInterceptor;
             this.webhookEventInterceptor = webhookEventInterceptor;
             this.customFieldModelState = customFieldModelState;
@@ -244,9 +244,9 @@ namespace GalvoVan.Data
 
         #region Tables
 
-        internal DbSet<BriletroEventDB> BriletroEvents { get; set; }
+        internal DbSet<BeasEventDB> BeasEvents { get; set; }
 
-        internal DbSet<BriletroProtokollDB> BriletroProtokolls { get; set; }
+        internal DbSet<BeasProtokollDB> BeasProtokolls { get; set; }
 
         // Item
         internal DbSet<ItemDB> Items { get; set; }
@@ -275,7 +275,7 @@ namespace GalvoVan.Data
         // Work Order Status
         internal DbSet<WorkOrderStatusDB> WorkOrderStatuses { get; set; }
 
-        // Project as Workorder  schema: U_briletro_Mastat
+        // Project as Workorder  schema: U_beas_Mastat
         internal DbSet<ProjectStatusDB> ProjectStatuses { get; set; }
 
         // Precalculation
@@ -300,7 +300,7 @@ namespace GalvoVan.Data
         internal DbSet<PostCalcHeaderDB> PostCalcHeaders { get; set; }
         internal DbSet<WorkOrderRoutingDB> WorkOrderRoutings { get; set; }
         internal DbSet<BusinessPlaceDB> BusinessPlaces { get; set; }
-        internal DbSet<GalvoVanPlaceDB> GalvoVanPlaces { get; set; }
+        internal DbSet<BeasBusinessPlaceDB> BeasBusinessPlaces { get; set; }
 
         // Projects
         internal DbSet<ProjectDB> Projects { get; set; }
@@ -316,7 +316,7 @@ namespace GalvoVan.Data
 
         internal DbSet<UnitOfMeasureSapDB> UnitsOfMeasure { get; set; }
 
-        internal DbSet<UnitOfMeasureBriletroDB> UnitsOfMeasureBriletro { get; set; }
+        internal DbSet<UnitOfMeasureBeasDB> UnitsOfMeasureBeas { get; set; }
 
         internal DbSet<LengthUnitDB> LengthUnits { get; set; }
         internal DbSet<WeightUnitDB> WeightUnits { get; set; }
@@ -361,8 +361,8 @@ namespace GalvoVan.Data
 
         // Warehouse
         internal DbSet<WarehouseDB> Warehouses { get; set; }
-        internal DbSet<BriletroWarehouseDB> BriletroWarehouses { get; set; }
-        internal DbSet<BriletroWarehouseAreaDB> BriletroWarehouseAreas { get; set; }
+        internal DbSet<BeasWarehouseDB> BeasWarehouses { get; set; }
+        internal DbSet<BeasWarehouseAreaDB> BeasWarehouseAreas { get; set; }
 
         internal DbSet<WarehouseRuleDB> WarehouseRules { get; set; }
         internal DbSet<ItemWarehouseDB> ItemWarehouses { get; set; }
@@ -398,7 +398,7 @@ namespace GalvoVan.Data
         internal DbSet<ResourceCalendarDB> ResourceCalendars { get; set; }
 
         // Journal
-        internal DbSet<BriletroJournalDB> BriletroJournals { get; set; }
+        internal DbSet<BeasJournalDB> BeasJournals { get; set; }
 
         internal DbSet<PostCalcSchemaHeaderDB> PostCalcSchemaHeaders { get; set; }
 
@@ -420,8 +420,8 @@ namespace GalvoVan.Data
         internal DbSet<MenuAssignmentDB> MenuAssignments { get; set; }
         internal DbSet<MenuUserPrefDB> MenuUserPrefs { get; set; }
 
-        // Briletro Kalender
-        internal DbSet<BriletroKalenderDB> BriletroKalenders { get; set; }
+        // Beas Kalender
+        internal DbSet<BeasKalenderDB> BeasKalenders { get; set; }
 
         // QC Order
         internal DbSet<QcOrderDB> QcOrders { get; set; }
@@ -578,7 +578,7 @@ namespace GalvoVan.Data
 
         // Inventory Movements (Lagerbewegungsdaten)
         internal DbSet<SapInventoryMovementDB> SapInventoryMovements { get; set; }
-        internal DbSet<BriletroInventoryMovementDB> BriletroInventoryMovements { get; set; }
+        internal DbSet<BeasInventoryMovementDB> BeasInventoryMovements { get; set; }
 
         // Purchase Order
         internal DbSet<PurchaseOrderDB> PurchaseOrders { get; set; }
@@ -602,8 +602,8 @@ namespace GalvoVan.Data
         internal DbSet<ItemSpecialPriceQuantityDB> ItemSpecialPriceQuantities { get; set; }
         internal DbSet<ItemAlternativeDB> ItemAlternatives { get; set; }
 
-        internal DbSet<BriletroSysSetupDB> BriletroSysSetup { get; set; }
-        internal DbSet<BriletroWebSysSetupDB> BriletroWebSysSetup { get; set; }
+        internal DbSet<BeasSysSetupDB> BeasSysSetup { get; set; }
+        internal DbSet<BeasWebSysSetupDB> BeasWebSysSetup { get; set; }
 
         internal DbSet<ItemGroupDB> ItemGroups { get; set; }
 
@@ -613,19 +613,19 @@ namespace GalvoVan.Data
         internal DbSet<SerialInWarehouseDB> SerialsInWarehouse { get; set; }
 
         internal DbSet<BinLocationDB> BinLocations { get; set; }
-        internal DbSet<BriletroBinLocationDB> BriletroBinLocations { get; set; }
+        internal DbSet<BeasBinLocationDB> BeasBinLocations { get; set; }
         internal DbSet<BinLocationItemDB> BinLocationItems { get; set; }
-        internal DbSet<BriletroBinLocationItemDB> BriletroBinLocationItems { get; set; }
+        internal DbSet<BeasBinLocationItemDB> BeasBinLocationItems { get; set; }
 
         // Personnel
         internal DbSet<PersonnelDB> Personnel { get; set; }
         internal DbSet<PersonnelEditRightDB> PersonnelEditRights { get; set; }
         internal DbSet<PersonnelAccountPlanDB> PersonnelAccountPlans { get; set; }
-        internal DbSet<BriletroUserDB> BriletroUsers { get; set; }
-        internal DbSet<BriletroWebProgramDB> BriletroWebPrograms { get; set; }
-        internal DbSet<BriletroMenuGroupDB> BriletroMenuGroups { get; set; }
-        internal DbSet<BriletroMenuEntryDB> BriletroMenuEntries { get; set; }
-        internal DbSet<BriletroMenuPersDB> BriletroMenuPers { get; set; }
+        internal DbSet<BeasUserDB> BeasUsers { get; set; }
+        internal DbSet<BeasWebProgramDB> BeasWebPrograms { get; set; }
+        internal DbSet<BeasMenuGroupDB> BeasMenuGroups { get; set; }
+        internal DbSet<BeasMenuEntryDB> BeasMenuEntries { get; set; }
+        internal DbSet<BeasMenuPersDB> BeasMenuPers { get; set; }
         internal DbSet<AttendanceStampDB> AttendanceStamps { get; set; }
         internal DbSet<PresenceTypeDB> PresenceTypes { get; set; }
 
@@ -722,7 +722,7 @@ namespace GalvoVan.Data
                 .HasConversion(v => v == true ? "Y" : "N", v => v == "Y")
                 .HasMaxLength(1);
             // Uses the same Y/N rule as Postable. Only the column name differs.
-            modelBuilder.Entity<GlAccountDB>().Property(x => x.IsWipAccount).HasColumnName("U_briletro_wip")
+            modelBuilder.Entity<GlAccountDB>().Property(x => x.IsWipAccount).HasColumnName("U_beas_wip")
                 .HasConversion(v => v == true ? "Y" : "N", v => v == "Y")
                 .HasMaxLength(1);
 
@@ -753,7 +753,7 @@ namespace GalvoVan.Data
 
                 // Any provider value other than "HANA" takes the INFORMATION_SCHEMA branch,
                 // including values that OnConfiguring would reject.
-                if (briletroDbOptions.Provider == "HANA")
+                if (beasDbOptions.Provider == "HANA")
                 {
                     // SYS.TABLE_COLUMNS uses uppercase column names, so every property is renamed
                     // explicitly.
@@ -827,10 +827,10 @@ namespace GalvoVan.Data
 
             // Links one calendar row to one factory calendar row through the same DateId value on
             // both sides.
-            modelBuilder.Entity<BriletroKalenderDB>()
+            modelBuilder.Entity<BeasKalenderDB>()
                 .HasOne<FactoryCalendarDB>()
                 .WithOne()
-                .HasForeignKey<BriletroKalenderDB>(b => b.DateId)
+                .HasForeignKey<BeasKalenderDB>(b => b.DateId)
                 .HasPrincipalKey<FactoryCalendarDB>(f => f.DateId);
         }
 
@@ -845,13 +845,13 @@ namespace GalvoVan.Data
             modelBuilder.Entity<UnitOfMeasureSapDB>()
                 .HasAlternateKey(u => u.UomCode);
 
-            // The foreign key sits on the SAP unit and points to the Briletro unit's UomCode, so
+            // The foreign key sits on the SAP unit and points to the Beas unit's UomCode, so
             // each code pairs with at most one row on either side.
             modelBuilder.Entity<UnitOfMeasureSapDB>()
-                .HasOne(o => o.UnitOfMeasureBriletro)
+                .HasOne(o => o.UnitOfMeasureBeas)
                 .WithOne(o => o.UnitOfMeasureSap)
                 .HasForeignKey<UnitOfMeasureSapDB>(b => b.UomCode)
-                .HasPrincipalKey<UnitOfMeasureBriletroDB>(o => o.UomCode);
+                .HasPrincipalKey<UnitOfMeasureBeasDB>(o => o.UomCode);
 
             // Uses the default principal key of the unit entity, which is its primary key, not
             // UomCode.
@@ -1108,7 +1108,7 @@ namespace GalvoVan.Data
             // Work order, maintenance and project statuses share one table. The Type letter
             // decides which class a row becomes, so each status set only sees rows carrying its
             // letter.
-            modelBuilder.Entity<BriletroStatusDB>()
+            modelBuilder.Entity<BeasStatusDB>()
                 .HasDiscriminator(x => x.Type)
                 .HasValue<WorkOrderStatusDB>("W")
                 .HasValue<MaintenanceStatusDB>("M")
@@ -1233,7 +1233,7 @@ namespace GalvoVan.Data
             modelBuilder.Entity<SapInventoryMovementDB>().ToView("B1_OinmWithBinTransfer");
 
             modelBuilder.Entity<WorkOrderCalculationHeaderDB>()
-                .ToView("BRILETRO_FTPOS_SCHEMA_HEADER")
+                .ToView("BEAS_FTPOS_SCHEMA_HEADER")
                 .HasNoKey();
 
             // The routing status view is linked to positions by (DocEntry, LineNumber), which lets
@@ -1285,67 +1285,67 @@ namespace GalvoVan.Data
         {
             // Only HANA gets these column names. On SQL Server the names come from the entity
             // mappings.
-            if (briletroDbOptions.Provider != "HANA") return;
+            if (beasDbOptions.Provider != "HANA") return;
 
-            modelBuilder.Entity<ItemDB>().Property(i => i.ScrapTableCode).HasColumnName("U_briletro_verschn");
-            modelBuilder.Entity<ItemDB>().Property(i => i.Scrap).HasColumnName("U_briletro_aussch");
-            modelBuilder.Entity<ItemDB>().Property(i => i.RawMaterialCode).HasColumnName("U_briletro_wst_id");
-            modelBuilder.Entity<ItemDB>().Property(i => i.MaterialGroupCode).HasColumnName("U_briletro_gruppe");
-            modelBuilder.Entity<ItemDB>().Property(i => i.CalculationSchemaCode).HasColumnName("U_briletro_kalksche");
-            modelBuilder.Entity<ItemDB>().Property(i => i.LotSize).HasColumnName("U_briletro_losgr");
-            modelBuilder.Entity<ItemDB>().Property(i => i.CalcLotSize).HasColumnName("U_briletro_losgr_ka");
-            modelBuilder.Entity<ItemDB>().Property(i => i.DinStandard).HasColumnName("U_briletro_din");
-            modelBuilder.Entity<ItemDB>().Property(i => i.DrawingNumber).HasColumnName("U_briletro_znr");
-            modelBuilder.Entity<ItemDB>().Property(i => i.BriletroLeadTime).HasColumnName("U_briletro_wbz");
-            modelBuilder.Entity<ItemDB>().Property(i => i.Disposition).HasColumnName("U_briletro_dispo");
-            modelBuilder.Entity<ItemDB>().Property(i => i.ResponsiblePerson).HasColumnName("U_briletro_sachb_id");
-            modelBuilder.Entity<ItemDB>().Property(i => i.CostCenter).HasColumnName("U_briletro_prccode");
-            modelBuilder.Entity<ItemDB>().Property(i => i.BatchSerialDetermination).HasColumnName("U_briletro_batchroh");
-            modelBuilder.Entity<ItemDB>().Property(i => i.SpecificGravity).HasColumnName("U_briletro_spezgew");
-            modelBuilder.Entity<ItemDB>().Property(i => i.GrossWeight).HasColumnName("U_briletro_brgew");
-            modelBuilder.Entity<ItemDB>().Property(i => i.CountryOfOrigin).HasColumnName("U_briletro_uland");
-            modelBuilder.Entity<ItemDB>().Property(i => i.ShelfLife).HasColumnName("U_briletro_haltbark");
-            modelBuilder.Entity<ItemDB>().Property(i => i.CalculationPrice).HasColumnName("U_briletro_kalk_pr");
-            modelBuilder.Entity<ItemDB>().Property(i => i.ProductionUoM).HasColumnName("U_briletro_me_verbr");
-            modelBuilder.Entity<ItemDB>().Property(i => i.MatchCode).HasColumnName("U_briletro_match");
-            modelBuilder.Entity<ItemDB>().Property(i => i.SA).HasColumnName("U_briletro_sa");
+            modelBuilder.Entity<ItemDB>().Property(i => i.ScrapTableCode).HasColumnName("U_beas_verschn");
+            modelBuilder.Entity<ItemDB>().Property(i => i.Scrap).HasColumnName("U_beas_aussch");
+            modelBuilder.Entity<ItemDB>().Property(i => i.RawMaterialCode).HasColumnName("U_beas_wst_id");
+            modelBuilder.Entity<ItemDB>().Property(i => i.MaterialGroupCode).HasColumnName("U_beas_gruppe");
+            modelBuilder.Entity<ItemDB>().Property(i => i.CalculationSchemaCode).HasColumnName("U_beas_kalksche");
+            modelBuilder.Entity<ItemDB>().Property(i => i.LotSize).HasColumnName("U_beas_losgr");
+            modelBuilder.Entity<ItemDB>().Property(i => i.CalcLotSize).HasColumnName("U_beas_losgr_ka");
+            modelBuilder.Entity<ItemDB>().Property(i => i.DinStandard).HasColumnName("U_beas_din");
+            modelBuilder.Entity<ItemDB>().Property(i => i.DrawingNumber).HasColumnName("U_beas_znr");
+            modelBuilder.Entity<ItemDB>().Property(i => i.BeasLeadTime).HasColumnName("U_beas_wbz");
+            modelBuilder.Entity<ItemDB>().Property(i => i.Disposition).HasColumnName("U_beas_dispo");
+            modelBuilder.Entity<ItemDB>().Property(i => i.ResponsiblePerson).HasColumnName("U_beas_sachb_id");
+            modelBuilder.Entity<ItemDB>().Property(i => i.CostCenter).HasColumnName("U_beas_prccode");
+            modelBuilder.Entity<ItemDB>().Property(i => i.BatchSerialDetermination).HasColumnName("U_beas_batchroh");
+            modelBuilder.Entity<ItemDB>().Property(i => i.SpecificGravity).HasColumnName("U_beas_spezgew");
+            modelBuilder.Entity<ItemDB>().Property(i => i.GrossWeight).HasColumnName("U_beas_brgew");
+            modelBuilder.Entity<ItemDB>().Property(i => i.CountryOfOrigin).HasColumnName("U_beas_uland");
+            modelBuilder.Entity<ItemDB>().Property(i => i.ShelfLife).HasColumnName("U_beas_haltbark");
+            modelBuilder.Entity<ItemDB>().Property(i => i.CalculationPrice).HasColumnName("U_beas_kalk_pr");
+            modelBuilder.Entity<ItemDB>().Property(i => i.ProductionUoM).HasColumnName("U_beas_me_verbr");
+            modelBuilder.Entity<ItemDB>().Property(i => i.MatchCode).HasColumnName("U_beas_match");
+            modelBuilder.Entity<ItemDB>().Property(i => i.SA).HasColumnName("U_beas_sa");
 
             // GoodsReceiptLine
-            modelBuilder.Entity<GoodsReceiptLineDB>().Property(x => x.WoId).HasColumnName("U_briletro_belnrid");
-            modelBuilder.Entity<GoodsReceiptLineDB>().Property(x => x.WoPosId).HasColumnName("U_briletro_belposid");
-            modelBuilder.Entity<GoodsReceiptLineDB>().Property(x => x.WoOperationId).HasColumnName("U_briletro_posid");
+            modelBuilder.Entity<GoodsReceiptLineDB>().Property(x => x.WoId).HasColumnName("U_beas_belnrid");
+            modelBuilder.Entity<GoodsReceiptLineDB>().Property(x => x.WoPosId).HasColumnName("U_beas_belposid");
+            modelBuilder.Entity<GoodsReceiptLineDB>().Property(x => x.WoOperationId).HasColumnName("U_beas_posid");
 
             // PurchaseOrderLine
-            modelBuilder.Entity<PurchaseOrderLineDB>().Property(x => x.WoId).HasColumnName("U_briletro_belnrid");
-            modelBuilder.Entity<PurchaseOrderLineDB>().Property(x => x.WoPosId).HasColumnName("U_briletro_belposid");
-            modelBuilder.Entity<PurchaseOrderLineDB>().Property(x => x.WoOperationId).HasColumnName("U_briletro_posid");
-            modelBuilder.Entity<PurchaseOrderLineDB>().Property(x => x.UnitsPerQuantity).HasColumnName("U_briletro_anz_pack");
+            modelBuilder.Entity<PurchaseOrderLineDB>().Property(x => x.WoId).HasColumnName("U_beas_belnrid");
+            modelBuilder.Entity<PurchaseOrderLineDB>().Property(x => x.WoPosId).HasColumnName("U_beas_belposid");
+            modelBuilder.Entity<PurchaseOrderLineDB>().Property(x => x.WoOperationId).HasColumnName("U_beas_posid");
+            modelBuilder.Entity<PurchaseOrderLineDB>().Property(x => x.UnitsPerQuantity).HasColumnName("U_beas_anz_pack");
 
             // PurchaseReturnLine
-            modelBuilder.Entity<PurchaseReturnLineDB>().Property(x => x.WoId).HasColumnName("U_briletro_belnrid");
-            modelBuilder.Entity<PurchaseReturnLineDB>().Property(x => x.WoPosId).HasColumnName("U_briletro_belposid");
-            modelBuilder.Entity<PurchaseReturnLineDB>().Property(x => x.WoOperationId).HasColumnName("U_briletro_posid");
+            modelBuilder.Entity<PurchaseReturnLineDB>().Property(x => x.WoId).HasColumnName("U_beas_belnrid");
+            modelBuilder.Entity<PurchaseReturnLineDB>().Property(x => x.WoPosId).HasColumnName("U_beas_belposid");
+            modelBuilder.Entity<PurchaseReturnLineDB>().Property(x => x.WoOperationId).HasColumnName("U_beas_posid");
 
             // PurchaseInvoiceLine
-            modelBuilder.Entity<PurchaseInvoiceLineDB>().Property(x => x.WoId).HasColumnName("U_briletro_belnrid");
-            modelBuilder.Entity<PurchaseInvoiceLineDB>().Property(x => x.WoPosId).HasColumnName("U_briletro_belposid");
-            modelBuilder.Entity<PurchaseInvoiceLineDB>().Property(x => x.WoOperationId).HasColumnName("U_briletro_posid");
+            modelBuilder.Entity<PurchaseInvoiceLineDB>().Property(x => x.WoId).HasColumnName("U_beas_belnrid");
+            modelBuilder.Entity<PurchaseInvoiceLineDB>().Property(x => x.WoPosId).HasColumnName("U_beas_belposid");
+            modelBuilder.Entity<PurchaseInvoiceLineDB>().Property(x => x.WoOperationId).HasColumnName("U_beas_posid");
 
             // TransferRequestLine
-            modelBuilder.Entity<TransferRequestLineDB>().Property(x => x.WoId).HasColumnName("U_briletro_belnrid");
-            modelBuilder.Entity<TransferRequestLineDB>().Property(x => x.WoPosId).HasColumnName("U_briletro_belposid");
-            modelBuilder.Entity<TransferRequestLineDB>().Property(x => x.WoOperationId).HasColumnName("U_briletro_posid");
+            modelBuilder.Entity<TransferRequestLineDB>().Property(x => x.WoId).HasColumnName("U_beas_belnrid");
+            modelBuilder.Entity<TransferRequestLineDB>().Property(x => x.WoPosId).HasColumnName("U_beas_belposid");
+            modelBuilder.Entity<TransferRequestLineDB>().Property(x => x.WoOperationId).HasColumnName("U_beas_posid");
 
             // StockTransferLine
-            modelBuilder.Entity<StockTransferLineDB>().Property(x => x.WoId).HasColumnName("U_briletro_belnrid");
-            modelBuilder.Entity<StockTransferLineDB>().Property(x => x.WoPosId).HasColumnName("U_briletro_belposid");
-            modelBuilder.Entity<StockTransferLineDB>().Property(x => x.WoOperationId).HasColumnName("U_briletro_posid");
+            modelBuilder.Entity<StockTransferLineDB>().Property(x => x.WoId).HasColumnName("U_beas_belnrid");
+            modelBuilder.Entity<StockTransferLineDB>().Property(x => x.WoPosId).HasColumnName("U_beas_belposid");
+            modelBuilder.Entity<StockTransferLineDB>().Property(x => x.WoOperationId).HasColumnName("U_beas_posid");
 
             // SalesOrderLine
-            modelBuilder.Entity<SalesOrderLineDB>().Property(x => x.UVonLag).HasColumnName("U_briletro_von_lag");
+            modelBuilder.Entity<SalesOrderLineDB>().Property(x => x.UVonLag).HasColumnName("U_beas_von_lag");
 
             // InvoiceLine
-            modelBuilder.Entity<InvoiceLineDB>().Property(x => x.UVonLag).HasColumnName("U_briletro_von_lag");
+            modelBuilder.Entity<InvoiceLineDB>().Property(x => x.UVonLag).HasColumnName("U_beas_von_lag");
 
             // CANCELED: MSSQL is CHAR(1) 'Y'/'N', HANA is VARCHAR(1) 'Y'/'N'
             modelBuilder.Entity<GoodsReceiptDB>().Property(x => x.Canceled).HasColumnName("CANCELED");
@@ -1368,10 +1368,10 @@ namespace GalvoVan.Data
             // interceptors.
             if (optionsBuilder.IsConfigured) return;
 
-            var provider = briletroDbOptions.Provider;
+            var provider = beasDbOptions.Provider;
             // The connection string is built per tenant, so each context connects to the database
             // of the current tenant.
-            var connectionString = Formatters.BuildConnectionString(provider, briletroDbOptions, tenantProvider.GetTenantId());
+            var connectionString = Formatters.BuildConnectionString(provider, beasDbOptions, tenantProvider.GetTenantId());
 
             // Provider names are compared exactly, so "mssql" or "Hana" falls through to the
             // exception.
@@ -1391,8 +1391,8 @@ namespace GalvoVan.Data
                 {
                     // Only a positive value overrides the provider's default command timeout. Zero
                     // or a negative value keeps the default.
-                    if (briletroDbOptions.HanaCommandTimeoutSeconds > 0)
-                        o.CommandTimeout(briletroDbOptions.HanaCommandTimeoutSeconds);
+                    if (beasDbOptions.HanaCommandTimeoutSeconds > 0)
+                        o.CommandTimeout(beasDbOptions.HanaCommandTimeoutSeconds);
                 });
 
                 // HANA commands and query expressions pass through the shared static interceptors.

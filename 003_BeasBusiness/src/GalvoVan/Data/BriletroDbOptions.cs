@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 
-namespace GalvoVan.Data
+namespace BeasBusiness.Data
 {
     /// <summary>
     /// Holds one tenant's connection settings for either SQL Server or SAP HANA; Provider selects
     /// which, and the Hana-prefixed values apply only to HANA.
     /// </summary>
-    public class BriletroDbOptions
+    public class BeasDbOptions
     {
         public string Provider { get; set; } = string.Empty;
         /// <summary>

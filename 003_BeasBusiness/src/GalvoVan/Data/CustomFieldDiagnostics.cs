@@ -2,9 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using GalvoVan.Models.CustomField;
+using BeasBusiness.Models.CustomField;
 
-namespace GalvoVan.Data
+namespace BeasBusiness.Data
 {
     /// <summary>Per-tenant, in-memory, last-failure-per-(entity, field) cache
     /// of custom-field failures.

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using GalvoVan.Models.Item;
+using BeasBusiness.Models.Item;
 
-namespace GalvoVan.Data
+namespace BeasBusiness.Data
 {
     /// <summary>Single source of truth for custom-field entity ↔ CLR type
     /// resolution. The CLR class is the entity name (or its alias) suffixed

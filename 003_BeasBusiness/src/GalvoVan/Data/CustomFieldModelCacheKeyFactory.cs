@@ -1,12 +1,12 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 
-namespace GalvoVan.Data
+namespace BeasBusiness.Data
 {
     /// <summary>Wires per-tenant shadow-property state into EF Core's compiled-model
     /// cache key. EF invalidates a cached compiled model whenever the token this
     /// factory emits changes — embedding the tenant's current CF signature here
-    /// means the next BriletroDbContext using this tenant triggers a rebuild
+    /// means the next BeasDbContext using this tenant triggers a rebuild
     /// automatically. Companion to <see cref="CustomFieldModelState"/>.</summary>
     public sealed class CustomFieldModelCacheKeyFactory : IModelCacheKeyFactory
     {
@@ -16,8 +16,8 @@ namespace GalvoVan.Data
         /// </summary>
         public object Create(DbContext context, bool designTime)
         {
-            // Non-BriletroDbContext contexts, or a null tenant key, fall back to the empty key.
-            var tenantKey = (context as BriletroDbContext)?.GetTenantKeyForModelCache() ?? string.Empty;
+            // Non-BeasDbContext contexts, or a null tenant key, fall back to the empty key.
+            var tenantKey = (context as BeasDbContext)?.GetTenantKeyForModelCache() ?? string.Empty;
             // When Shared is unset, or the tenant has no shadow columns, the signature is empty,
             // so all such tenants share one model.
             var signature = CustomFieldModelState.Shared?.GetTenantSignature(tenantKey) ?? string.Empty;
@@ -91,7 +91,7 @@ namespace GalvoVan.Data
             var sb = new System.Text.StringBuilder();
             // Ordinal sort on FullName makes the result independent of dictionary order. Example:
             // an ItemDB with one decimal column "CF1" yields
-            // "GalvoVan.Models.Item.ItemDB{CF1:CF1:System.Decimal;}" if that is its full name.
+            // "BeasBusiness.Models.Item.ItemDB{CF1:CF1:System.Decimal;}" if that is its full name.
             foreach (var clrType in System.Linq.Enumerable.OrderBy(map.Keys, t => t.FullName, System.StringComparer.Ordinal))
             {
                 sb.Append(clrType.FullName).Append('{');

@@ -1,40 +1,23 @@
-using GalvoVan.Models.Account;
-using GalvoVan.Models.CalculationSchema;
-using GalvoVan.Models.ProofOfDelivery;
-using GalvoVan.Models.GoodsRetIssCancellation;
-using GalvoVan.Models.GoodsRetIssCancellationInvoice;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.Tax;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.Account;
+using BeasBusiness.Models.CalculationSchema;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using Microsoft.OData.Edm;
 using Microsoft.OData.ModelBuilder;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Item.ItemMaterial;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Item.ItemBuyingRouting;
-using GalvoVan.Models.Person;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.Schedule;
-using GalvoVan.Models.TimeReceipt;
-using GalvoVan.Models.Tool;
-using GalvoVan.Models.Material;
-using GalvoVan.Models.Bin;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Models.PurchaseRequest;
-using GalvoVan.Models.Project;
-using GalvoVan.Models.Quote;
-using GalvoVan.Models.SalesOrder;
-using GalvoVan.Models.PurchaseOrder.PurchaseOrderPosition;
-using GalvoVan.Models.GoodsReceiptPo;
-using GalvoVan.Models.GoodsReceiptPoCancellation;
-using GalvoVan.Models.Consumable;
-using GalvoVan.Models.BusinessPartner;
-using GalvoVan.Models.PriceList;
-using GalvoVan.Models.ProductionAnnouncement;
-using GalvoVan.Models.InventoryCountingPosting;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.TimeReceipt;
+using BeasBusiness.Models.Tool;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Models.PurchaseRequest;
+using BeasBusiness.Models.Project;
+using BeasBusiness.Models.SalesOrder;
+using BeasBusiness.Models.BusinessPartner;
 
-namespace GalvoVan.Data;
+namespace BeasBusiness.Data;
 
 public static partial class ODataEdmModel
 {

@@ -1,22 +1,22 @@
-using GalvoVan.Models.SBOCommon;
-using GalvoVan.Others.Utils;
+using BeasBusiness.Models.SBOCommon;
+using BeasBusiness.Others.Utils;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
 using Sap.EntityFrameworkCore.Hana;
 
-namespace GalvoVan.Data;
+namespace BeasBusiness.Data;
 
 /// <summary>
 /// DbContext for SAP Business One database integration
 /// </summary>
 public class SapDbContext: DbContext
 {
-    private readonly BriletroDbOptions briletroDbOptions;
+    private readonly BeasDbOptions beasDbOptions;
 
-    public SapDbContext(DbContextOptions<SapDbContext> options,IOptions<BriletroDbOptions> briletroDbOptions) : base(options)
+    public SapDbContext(DbContextOptions<SapDbContext> options,IOptions<BeasDbOptions> beasDbOptions) : base(options)
     {
-      this.briletroDbOptions = briletroDbOptions.Value;
+      this.beasDbOptions = beasDbOptions.Value;
     }
 
     /// <summary>
@@ -32,16 +32,16 @@ public class SapDbContext: DbContext
         {
             return;
         }
-        string provider = this.briletroDbOptions.Provider;
-        string connectionString = Formatters.BuildConnectionString(provider, this.briletroDbOptions);
+        string provider = this.beasDbOptions.Provider;
+        string connectionString = Formatters.BuildConnectionString(provider, this.beasDbOptions);
 
         // Provider is compared with ordinal string equality, so a value differing only in case
         // from both known providers ends up in the NotSupportedException branch.
-        if (provider == BriletroDbProviders.MSSQL)
+        if (provider == BeasDbProviders.MSSQL)
         {
           optionsBuilder = optionsBuilder.UseSqlServer(connectionString);
         }
-        else if (provider == BriletroDbProviders.HANA)
+        else if (provider == BeasDbProviders.HANA)
         {
           optionsBuilder = optionsBuilder.UseHana(connectionString);
         }

@@ -3,14 +3,14 @@ using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
-using GalvoVan.Models.SchemaVersion;
-using GalvoVan.Others.Audit;
-using GalvoVan.Others.Shared.Hana;
-using GalvoVan.Others.Tenant;
+using BeasBusiness.Models.SchemaVersion;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Shared.Hana;
+using BeasBusiness.Others.Tenant;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Data;
+namespace BeasBusiness.Data;
 
 /// <summary>
 /// Applies pending SQL schema migrations from <c>Migrations/V{NNN}__{Name}.{dialect}.sql</c>
@@ -73,11 +73,11 @@ END";
 
     public record SchemaStatus(string? CurrentVersion, int PendingCount);
 
-    private readonly BriletroDbContext db;
+    private readonly BeasDbContext db;
     private readonly TenantProvider tenant;
     private readonly ILogger<SchemaMigrator> log;
 
-    public SchemaMigrator(BriletroDbContext db, TenantProvider tenant, ILogger<SchemaMigrator> log)
+    public SchemaMigrator(BeasDbContext db, TenantProvider tenant, ILogger<SchemaMigrator> log)
     {
         this.db = db;
         this.tenant = tenant;
@@ -226,7 +226,7 @@ END";
     {
         // Any dialect other than HANA gets the SQL Server DDL; both scripts create the table only
         // if absent.
-        var sql = dialect == BriletroDbProviders.HANA ? HanaJournalDdl : MssqlJournalDdl;
+        var sql = dialect == BeasDbProviders.HANA ? HanaJournalDdl : MssqlJournalDdl;
         await db.Database.ExecuteSqlRawAsync(sql, ct);
     }
 
@@ -252,13 +252,13 @@ END";
     /// Anything not matching HANA case-insensitively, including null, is treated as SQL Server.
     /// </summary>
     private static string NormalizeDialect(string provider) =>
-        string.Equals(provider, BriletroDbProviders.HANA, StringComparison.OrdinalIgnoreCase)
-            ? BriletroDbProviders.HANA
-            : BriletroDbProviders.MSSQL;
+        string.Equals(provider, BeasDbProviders.HANA, StringComparison.OrdinalIgnoreCase)
+            ? BeasDbProviders.HANA
+            : BeasDbProviders.MSSQL;
 
     private static List<MigrationFile> LoadMigrationFiles(string dialect)
     {
-        var suffix = dialect == BriletroDbProviders.HANA ? ".hana.sql" : ".mssql.sql";
+        var suffix = dialect == BeasDbProviders.HANA ? ".hana.sql" : ".mssql.sql";
         var dir = Path.Combine(AppContext.BaseDirectory, "Migrations");
         // No Migrations folder means nothing to apply, not an error.
         if (!Directory.Exists(dir))
@@ -277,7 +277,7 @@ END";
 
     private static IEnumerable<string> SplitBatches(string sql, string dialect)
     {
-        var separator = dialect == BriletroDbProviders.HANA
+        var separator = dialect == BeasDbProviders.HANA
             ? HanaBatchSeparator
             : MssqlBatchSeparator;
         return separator.Split(sql);

@@ -2,19 +2,19 @@ using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
-using GalvoVan.Models.SchemaVersion;
-using GalvoVan.Others.Audit;
-using GalvoVan.Others.Shared;
-using GalvoVan.Others.Shared.Hana;
-using GalvoVan.Others.Tenant;
+using BeasBusiness.Models.SchemaVersion;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Shared.Hana;
+using BeasBusiness.Others.Tenant;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Data;
+namespace BeasBusiness.Data;
 
 public class SchemaMigrator
 {
-    private readonly BriletroDbContext db;
+    private readonly BeasDbContext db;
     private readonly TenantProvider tenant;
     private readonly ILogger<SchemaMigrator> log;
 
@@ -80,7 +80,7 @@ END";
 
     public record SchemaStatus(string? CurrentVersion, int PendingCount);
 
-    public SchemaMigrator(BriletroDbContext db, TenantProvider tenant, ILogger<SchemaMigrator> log)
+    public SchemaMigrator(BeasDbContext db, TenantProvider tenant, ILogger<SchemaMigrator> log)
     {
         this.db = db;
         this.tenant = tenant;

@@ -1,9 +1,7 @@
-using ValdaVex.Infrastructure.Attributes;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.AbsenceType;
-using BriletroBusiness.Models.AccessRule;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.AbsenceType;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Infrastructure.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -39,7 +37,7 @@ public class AbsenceTypesController : BaseODataController
     /// Get Absence Type by key.
     /// </summary>
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_ABWGRUND")]
+    [OptimisticConcurrency("BEAS_ABWGRUND")]
     [ProducesResponseType(typeof(AbsenceTypeDto), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<AbsenceTypeDto?>> Get([FromRoute] string key)
@@ -78,7 +76,7 @@ public class AbsenceTypesController : BaseODataController
     /// </summary>
     [HttpPut("{key}")]
     [RequirePermission(Permission.Scope.AbsenceTypes, Permission.AccessLevel.Write)]
-    [OptimisticConcurrency("BRILETRO_ABWGRUND")]
+    [OptimisticConcurrency("BEAS_ABWGRUND")]
     [ProducesResponseType(typeof(AbsenceTypeDto), 200)]
     [ProducesResponseType(400)]
     [ProducesResponseType(404)]

@@ -1,8 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.AccessRule;
-using BriletroBusiness.Models.AccessGroup;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.AccessGroup;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,9 +1,7 @@
-using ValdaVex.Infrastructure.Attributes;
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.AccessRule;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Views.ActiveWorkOrderTime;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Views.ActiveWorkOrderTime;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,9 +1,7 @@
-using ValdaVex.Infrastructure.Attributes;
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.AccessRule;
-using BriletroBusiness.Models.ApsScenario;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.ApsScenario;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

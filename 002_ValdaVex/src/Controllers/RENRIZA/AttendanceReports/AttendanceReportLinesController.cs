@@ -1,10 +1,8 @@
-using ValdaVex.Infrastructure.Attributes;
 using ValdaVex.Infrastructure.Serialization;
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.AccessRule;
-using BriletroBusiness.Models.AttendanceReport;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.AttendanceReport;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,10 +1,8 @@
-using ValdaVex.Infrastructure.Attributes;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.AccessRule;
-using BriletroBusiness.Models.AttendanceReport;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.AttendanceReport;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -41,7 +39,7 @@ public class AttendanceReportsController : BaseODataController
     /// Requires 'attendance-reports' permission (Read).
     /// </summary>
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_PERS_ANWREPORT")]
+    [OptimisticConcurrency("BEAS_PERS_ANWREPORT")]
     [ProducesResponseType(typeof(AttendanceReportDto), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<AttendanceReportDto?>> Get([FromRoute] string key)
@@ -82,7 +80,7 @@ public class AttendanceReportsController : BaseODataController
     /// </summary>
     [HttpPut("{key}")]
     [RequirePermission(Permission.Scope.AttendanceReports, Permission.AccessLevel.Write)]
-    [OptimisticConcurrency("BRILETRO_PERS_ANWREPORT")]
+    [OptimisticConcurrency("BEAS_PERS_ANWREPORT")]
     [ProducesResponseType(typeof(AttendanceReportDto), 200)]
     [ProducesResponseType(400)]
     [ProducesResponseType(404)]

@@ -1,17 +1,17 @@
 using ValdaVex.Mcp;
 using ValdaVex.Middlewares;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Data;
-using BriletroBusiness.Models.Auth;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Session;
-using BriletroBusiness.Others.Auth;
-using BriletroBusiness.Others.LegacyApi;
-using BriletroBusiness.Others.Shared;
-using BriletroBusiness.Others.Tenant;
-using BriletroBusiness.Services.Repositories.Entities;
-using BriletroBusiness.Services.Repositories.System.Auth;
-using BriletroBusiness.Services.Repositories.System.Permissions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Auth;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Session;
+using BeasBusiness.Others.Auth;
+using BeasBusiness.Others.LegacyApi;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System.Auth;
+using BeasBusiness.Services.Repositories.System.Permissions;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Http;
@@ -122,7 +122,7 @@ public class AuthController : BaseODataController
             // database.
             tenantProvider.SetTenantOverride(request.CompanyDB);
 
-            var storedKey = await authService.GetBriletroSetupValueAsync("SolnoBexKey");
+            var storedKey = await authService.GetBeasSetupValueAsync("SolnoBexKey");
             // FixedTimeEquals returns false when the UTF-8 lengths differ, and otherwise takes the
             // same time wherever the bytes differ. An empty or missing stored key rejects every
             // API key.
@@ -342,13 +342,13 @@ public class AuthController : BaseODataController
         var dto = new LoginResponseDto
         {
             Success = true,
-            SessionId = HttpContext.Items["BriletroSession"] as string,
+            SessionId = HttpContext.Items["BeasSession"] as string,
             UserCode = userName,
             UserName = userInfo?.UserName ?? userName,
             EmployeeId = userInfo?.EmployeeId,
             EmployeeName = userInfo?.EmployeeName,
             EmployeePicture = userInfo?.EmployeePicture,
-            DisplaySettings = BriletroBusiness.Services.Implementations.System.Auth.AuthService.MapDisplaySettings(displayResult)
+            DisplaySettings = BeasBusiness.Services.Implementations.System.Auth.AuthService.MapDisplaySettings(displayResult)
         };
 
         // 5. Schema-status fields used by the post-login gate.
@@ -501,7 +501,7 @@ public class AuthController : BaseODataController
                 EmployeeId = userInfo?.EmployeeId,
                 EmployeeName = userInfo?.EmployeeName,
                 EmployeePicture = userInfo?.EmployeePicture,
-                DisplaySettings = BriletroBusiness.Services.Implementations.System.Auth.AuthService.MapDisplaySettings(displayResult)
+                DisplaySettings = BeasBusiness.Services.Implementations.System.Auth.AuthService.MapDisplaySettings(displayResult)
             });
         }
 
@@ -630,13 +630,13 @@ public class AuthController : BaseODataController
         return Ok(new LoginResponseDto
         {
             Success = true,
-            SessionId = HttpContext.Items["BriletroSession"] as string,
+            SessionId = HttpContext.Items["BeasSession"] as string,
             UserCode = sapUserCode,
             UserName = sapUserInfo?.UserName ?? sapUserCode,
             EmployeeId = sapUserInfo?.EmployeeId,
             EmployeeName = sapUserInfo?.EmployeeName,
             EmployeePicture = sapUserInfo?.EmployeePicture,
-            DisplaySettings = BriletroBusiness.Services.Implementations.System.Auth.AuthService.MapDisplaySettings(displayResult)
+            DisplaySettings = BeasBusiness.Services.Implementations.System.Auth.AuthService.MapDisplaySettings(displayResult)
         });
     }
 

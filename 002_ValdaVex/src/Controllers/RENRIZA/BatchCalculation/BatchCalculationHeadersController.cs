@@ -1,7 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.BatchCalculation;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.BatchCalculation;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq.Expressions;
 

@@ -1,9 +1,9 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.BatchCalculation;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.BatchCalculation;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq.Expressions;
 
@@ -57,7 +57,7 @@ namespace ValdaVex.Controllers.RENRIZA.BatchCalculation
         /// here is the one Put checks.
         /// </summary>
         [HttpGet("{key}")]
-        [ValdaVex.Infrastructure.Filters.OptimisticConcurrency("BRILETRO_PK_BATCHKALK")]
+        [ValdaVex.Infrastructure.Filters.OptimisticConcurrency("BEAS_PK_BATCHKALK")]
         [ProducesResponseType(typeof(BatchCalculationDto), StatusCodes.Status200OK)]
         [ProducesResponseType(StatusCodes.Status404NotFound)]
         public async Task<ActionResult<BatchCalculationDto>> Get([FromRoute] int key)
@@ -86,7 +86,7 @@ namespace ValdaVex.Controllers.RENRIZA.BatchCalculation
 
         [HttpPut("{key}")]
         [RequirePermission("batch-calculations", AccessLevel.Write)]
-        [ValdaVex.Infrastructure.Filters.OptimisticConcurrency("BRILETRO_PK_BATCHKALK")]
+        [ValdaVex.Infrastructure.Filters.OptimisticConcurrency("BEAS_PK_BATCHKALK")]
         [ProducesResponseType(typeof(BatchCalculationDto), StatusCodes.Status200OK)]
         [ProducesResponseType(StatusCodes.Status400BadRequest)]
         [ProducesResponseType(StatusCodes.Status404NotFound)]

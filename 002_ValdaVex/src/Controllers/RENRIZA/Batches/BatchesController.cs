@@ -1,10 +1,10 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Batch;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.QcOrder.QcOrderBatchOption;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Batch;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.QcOrder.QcOrderBatchOption;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq.Expressions;

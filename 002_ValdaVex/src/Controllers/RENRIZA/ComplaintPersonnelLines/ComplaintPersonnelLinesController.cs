@@ -1,9 +1,9 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using ValdaVex.Controllers.RENRIZA;
-using BriletroBusiness.Models.Complaint.ComplaintPersonnelLine;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Complaint.ComplaintPersonnelLine;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Infrastructure.Authorization;
 
 namespace ValdaVex.Controllers.RENRIZA.ComplaintPersonnelLines;

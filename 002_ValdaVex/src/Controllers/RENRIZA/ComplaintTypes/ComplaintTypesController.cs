@@ -1,9 +1,9 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using ValdaVex.Controllers.RENRIZA;
-using BriletroBusiness.Models.ComplaintType;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.ComplaintType;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 
@@ -36,7 +36,7 @@ public class ComplaintTypesController : BaseODataController
 
     /// <summary>Obtiene un tipo de reclamación por su código.</summary>
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_RECLAMATION_MD_TYP")]
+    [OptimisticConcurrency("BEAS_RECLAMATION_MD_TYP")]
     [ProducesResponseType(typeof(ComplaintTypeDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult<ComplaintTypeDto>> Get([FromRoute] string key)
@@ -73,7 +73,7 @@ public class ComplaintTypesController : BaseODataController
     /// <summary>Actualiza un tipo de reclamación.</summary>
     [HttpPut("{key}")]
     [RequirePermission("complaint-types", AccessLevel.Write)]
-    [OptimisticConcurrency("BRILETRO_RECLAMATION_MD_TYP")]
+    [OptimisticConcurrency("BEAS_RECLAMATION_MD_TYP")]
     [ProducesResponseType(typeof(ComplaintTypeDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]

@@ -1,9 +1,9 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using ValdaVex.Controllers.RENRIZA;
-using BriletroBusiness.Models.Complaint;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Complaint;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
 using ValdaVex.Infrastructure.Filters;
@@ -11,7 +11,7 @@ using ValdaVex.Infrastructure.Filters;
 namespace ValdaVex.Controllers.RENRIZA.Complaints;
 
 /// <summary>
-/// Reclamaciones RENRIZA (BRILETRO_RECLAMATION).
+/// Reclamaciones RENRIZA (BEAS_RECLAMATION).
 /// </summary>
 [Route("api/renriza/Complaints")]
 [Tags("Complaints")]
@@ -36,12 +36,12 @@ public class ComplaintsController : BaseODataController
 
     /// <summary>Obtiene una reclamación por su identificador.</summary>
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_RECLAMATION")]
+    [OptimisticConcurrency("BEAS_RECLAMATION")]
     [ProducesResponseType(typeof(ComplaintDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult<ComplaintDto>> Get([FromRoute] int key)
     {
-        // The OptimisticConcurrency filter for "BRILETRO_RECLAMATION" runs around this read, so
+        // The OptimisticConcurrency filter for "BEAS_RECLAMATION" runs around this read, so
         // this action need not handle the version itself.
         var result = await complaintsService.GetByKeyAsync(key);
         if (result == null)
@@ -71,7 +71,7 @@ public class ComplaintsController : BaseODataController
     /// <summary>Actualiza una reclamación.</summary>
     [HttpPut("{key}")]
     [RequirePermission("complaints", AccessLevel.Write)]
-    [OptimisticConcurrency("BRILETRO_RECLAMATION")]
+    [OptimisticConcurrency("BEAS_RECLAMATION")]
     [ProducesResponseType(typeof(ComplaintDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]

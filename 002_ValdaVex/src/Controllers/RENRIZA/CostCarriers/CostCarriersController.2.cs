@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.CostCarrier;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.CostCarrier;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.CostCarriers;

@@ -1,6 +1,6 @@
 using ValdaVex.Others.Authorization;
-using BriletroBusiness.Models.CostCenter;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.CostCenter;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.CostCenters;

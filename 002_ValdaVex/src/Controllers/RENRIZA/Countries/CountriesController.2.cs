@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Country;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Country;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.Countries;

@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Item.Currency;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item.Currency;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.Currencies;

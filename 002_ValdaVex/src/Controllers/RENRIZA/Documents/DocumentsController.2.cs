@@ -1,8 +1,8 @@
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.Document;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Document;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.Documents;

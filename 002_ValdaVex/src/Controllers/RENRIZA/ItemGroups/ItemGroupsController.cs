@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Item.ItemGroup;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item.ItemGroup;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

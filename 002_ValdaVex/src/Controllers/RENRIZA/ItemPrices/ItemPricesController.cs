@@ -1,7 +1,7 @@
 using ValdaVex.Others.Authorization;
-using BriletroBusiness.Models.ItemPrice;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.ItemPrice;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;
 namespace ValdaVex.Controllers.RENRIZA.ItemPrices;

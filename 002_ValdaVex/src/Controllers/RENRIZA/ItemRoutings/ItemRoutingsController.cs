@@ -1,7 +1,7 @@
 using ValdaVex.Others.Authorization;
-using BriletroBusiness.Models.Item.ItemRouting;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;
 

@@ -7,7 +7,7 @@ namespace ValdaVex.Controllers.RENRIZA.ItemWarehouses
     using BeasBusiness.Models.Permission;
     using BeasBusiness.Services.Repositories.Entities;
     using Microsoft.EntityFrameworkCore;
-    using System.Linq;
+    using global::System.Linq;
 
     /// <summary>
     /// Stock per item and warehouse; the composite key is item code plus warehouse code.

@@ -1,4 +1,3 @@
-using BeasBusiness.Models.Language;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;

@@ -2,13 +2,10 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.OData.Results;
 using Microsoft.AspNetCore.OData.Routing.Controllers;
-using ValdaVex.Infrastructure.Attributes;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using ValdaVex.Infrastructure.OData;
-using BriletroBusiness.Models.ChangeLog;
-using BriletroBusiness.Models.Maintenance.ExternalMaintenance;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.ChangeLog;
+using BeasBusiness.Services.Repositories.Entities;
 
 namespace ValdaVex.Controllers.RENRIZA.Maintenance;
 
@@ -17,7 +14,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance;
 /// </summary>
 [Route("api/renriza/ExternalMaintenances")]
 [Tags("External Maintenances")]
-[RequirePermission("external-maintenance", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("external-maintenance", BeasBusiness.Models.Permission.AccessLevel.Read)]
 public class ExternalMaintenancesController : BaseODataController
 {
     /// <summary>
@@ -46,7 +43,7 @@ public class ExternalMaintenancesController : BaseODataController
     /// Gets a single external maintenance by key.
     /// </summary>
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_MAINTENANCEOBJECT")]
+    [OptimisticConcurrency("BEAS_MAINTENANCEOBJECT")]
     [ProducesResponseType(typeof(ExternalMaintenanceDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult<ExternalMaintenanceDto>> Get([FromRoute] int key)
@@ -62,7 +59,7 @@ public class ExternalMaintenancesController : BaseODataController
     /// Creates a new external maintenance in Business One via Service Layer.
     /// </summary>
     [HttpPost]
-    [RequirePermission("external-maintenance", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+    [RequirePermission("external-maintenance", BeasBusiness.Models.Permission.AccessLevel.Create)]
     [ProducesResponseType(typeof(ExternalMaintenanceDto), StatusCodes.Status201Created)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public async Task<ActionResult<ExternalMaintenanceDto>> Post([FromBody] ExternalMaintenanceDto dto)
@@ -79,15 +76,15 @@ public class ExternalMaintenancesController : BaseODataController
     /// Updates an existing external maintenance in Business One via Service Layer PATCH.
     /// </summary>
     [HttpPut("{key}")]
-    [RequirePermission("external-maintenance", BriletroBusiness.Models.Permission.AccessLevel.Create)]
-    [OptimisticConcurrency("BRILETRO_MAINTENANCEOBJECT")]
+    [RequirePermission("external-maintenance", BeasBusiness.Models.Permission.AccessLevel.Create)]
+    [OptimisticConcurrency("BEAS_MAINTENANCEOBJECT")]
     [ProducesResponseType(typeof(ExternalMaintenanceDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult<ExternalMaintenanceDto>> Put([FromRoute] int key, [FromBody] ExternalMaintenanceDto dto)
     {
         var currentUser = GetCurrentUser();
-        // Read and update share the BRILETRO_MAINTENANCEOBJECT concurrency table name, so a version
+        // Read and update share the BEAS_MAINTENANCEOBJECT concurrency table name, so a version
         // taken from Get is checked against the same source on Put.
         var updated = await externalMaintenancesService.UpdateAsync(key, dto, currentUser);
         return Ok(updated);
@@ -97,7 +94,7 @@ public class ExternalMaintenancesController : BaseODataController
     /// Deletes an external maintenance from Business One via Service Layer DELETE.
     /// </summary>
     [HttpDelete("{key}")]
-    [RequirePermission("external-maintenance", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+    [RequirePermission("external-maintenance", BeasBusiness.Models.Permission.AccessLevel.Create)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> Delete([FromRoute] int key)

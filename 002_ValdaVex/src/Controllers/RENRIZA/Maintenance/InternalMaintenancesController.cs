@@ -1,8 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Maintenance.InternalMaintenance;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -14,7 +13,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
     /// </summary>
     [Route("api/renriza/InternalMaintenances")]
     [Tags("Internal Maintenances")]
-    [RequirePermission("internal-maintenance", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+    [RequirePermission("internal-maintenance", BeasBusiness.Models.Permission.AccessLevel.Read)]
     public class InternalMaintenancesController : BaseODataController
     {
         private readonly IInternalMaintenancesRepository internalMaintenancesService;
@@ -39,7 +38,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
         /// handled under one name.
         /// </summary>
         [HttpGet("{key}")]
-        [OptimisticConcurrency("BRILETRO_MAINTENANCEOBJECT")]
+        [OptimisticConcurrency("BEAS_MAINTENANCEOBJECT")]
         [ProducesResponseType(typeof(InternalMaintenanceDto), 200)]
         [ProducesResponseType(404)]
         public async Task<ActionResult<InternalMaintenanceDto>> Get([FromRoute] int key)
@@ -53,7 +52,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
         }
 
         [HttpPost]
-        [RequirePermission("internal-maintenance", BriletroBusiness.Models.Permission.AccessLevel.WriteCreate)]
+        [RequirePermission("internal-maintenance", BeasBusiness.Models.Permission.AccessLevel.WriteCreate)]
         [ProducesResponseType(typeof(InternalMaintenanceDto), 201)]
         [ProducesResponseType(400)]
         public async Task<ActionResult<InternalMaintenanceDto>> Post([FromBody] InternalMaintenanceDto dto)
@@ -66,8 +65,8 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
         }
 
         [HttpPut("{key}")]
-        [RequirePermission("internal-maintenance", BriletroBusiness.Models.Permission.AccessLevel.WriteCreate)]
-        [OptimisticConcurrency("BRILETRO_MAINTENANCEOBJECT")]
+        [RequirePermission("internal-maintenance", BeasBusiness.Models.Permission.AccessLevel.WriteCreate)]
+        [OptimisticConcurrency("BEAS_MAINTENANCEOBJECT")]
         [ProducesResponseType(typeof(InternalMaintenanceDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -79,7 +78,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
         }
 
         [HttpDelete("{key}")]
-        [RequirePermission("internal-maintenance", BriletroBusiness.Models.Permission.AccessLevel.WriteCreate)]
+        [RequirePermission("internal-maintenance", BeasBusiness.Models.Permission.AccessLevel.WriteCreate)]
         [ProducesResponseType(204)]
         [ProducesResponseType(404)]
         public async Task<ActionResult> Delete([FromRoute] int key)
@@ -93,9 +92,9 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
         /// PascalCase names instead of the default formatter's naming.
         /// </summary>
         [HttpGet("{key}/changelog")]
-        [ProducesResponseType(typeof(List<BriletroBusiness.Models.ChangeLog.ChangeLogEntryDto>), 200)]
+        [ProducesResponseType(typeof(List<BeasBusiness.Models.ChangeLog.ChangeLogEntryDto>), 200)]
         [ProducesResponseType(404)]
-        public async Task<ActionResult<List<BriletroBusiness.Models.ChangeLog.ChangeLogEntryDto>>> GetChangeLog([FromRoute] int key)
+        public async Task<ActionResult<List<BeasBusiness.Models.ChangeLog.ChangeLogEntryDto>>> GetChangeLog([FromRoute] int key)
         {
             var entries = await internalMaintenancesService.GetChangeLogAsync(key);
             return new JsonResult(entries, RenrizaJsonOptions.PascalCase);

@@ -1,8 +1,8 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Maintenance.MaintenanceStatus;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Maintenance.MaintenanceStatus;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
     /// </summary>
     [Route("api/renriza/MaintenanceStatuses")]
     [Tags("Maintenance Statuses")]
-    [RequirePermission("maintenance-statuses", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+    [RequirePermission("maintenance-statuses", BeasBusiness.Models.Permission.AccessLevel.Read)]
     public class MaintenanceStatusesController : BaseODataController
     {
         private readonly IMaintenanceStatusesRepository maintenanceStatusesService;
@@ -50,7 +50,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
         /// possible outcome.
         /// </summary>
         [HttpPost]
-        [RequirePermission("maintenance-statuses", BriletroBusiness.Models.Permission.AccessLevel.WriteCreate)]
+        [RequirePermission("maintenance-statuses", BeasBusiness.Models.Permission.AccessLevel.WriteCreate)]
         [ProducesResponseType(typeof(MaintenanceStatusDto), 201)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -63,7 +63,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
         }
 
         [HttpPut("{key}")]
-        [RequirePermission("maintenance-statuses", BriletroBusiness.Models.Permission.AccessLevel.WriteCreate)]
+        [RequirePermission("maintenance-statuses", BeasBusiness.Models.Permission.AccessLevel.WriteCreate)]
         [ProducesResponseType(typeof(MaintenanceStatusDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -75,7 +75,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
         }
 
         [HttpDelete("{key}")]
-        [RequirePermission("maintenance-statuses", BriletroBusiness.Models.Permission.AccessLevel.WriteCreate)]
+        [RequirePermission("maintenance-statuses", BeasBusiness.Models.Permission.AccessLevel.WriteCreate)]
         [ProducesResponseType(204)]
         [ProducesResponseType(404)]
         public async Task<ActionResult> Delete([FromRoute] string key)

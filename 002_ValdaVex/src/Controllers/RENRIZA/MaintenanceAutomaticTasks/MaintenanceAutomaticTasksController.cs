@@ -3,7 +3,6 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenanceAutomaticTasks
     using Infrastructure.Authorization;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Http;
-    using BeasBusiness.Models.Maintenance.MaintenanceAutomaticTask;
     using BeasBusiness.Models.Permission;
     using BeasBusiness.Services.Repositories.Entities;
 

@@ -3,9 +3,9 @@ using System.Threading.Tasks;
 using ValdaVex.Controllers;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
-using BriletroBusiness.Models.Maintenance.MaintenanceHistory;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Maintenance.MaintenanceHistory;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -62,8 +62,8 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenanceHistories
         }
 
         [HttpGet("interruptions")]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<BriletroBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto>), StatusCodes.Status200OK)]
-        public async Task<ActionResult<System.Collections.Generic.List<BriletroBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto>>> GetInterruptions(
+        [ProducesResponseType(typeof(System.Collections.Generic.List<BeasBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto>), StatusCodes.Status200OK)]
+        public async Task<ActionResult<System.Collections.Generic.List<BeasBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto>>> GetInterruptions(
             [FromQuery] int maintenanceNumber,
             [FromQuery] string? planId = null)
         {

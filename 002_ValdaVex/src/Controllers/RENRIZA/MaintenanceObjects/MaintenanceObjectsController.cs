@@ -2,9 +2,9 @@ using System.Linq;
 using ValdaVex.Controllers;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
-using BriletroBusiness.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Resource.MaintenanceObject;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

@@ -4,10 +4,10 @@ using System.Threading.Tasks;
 using ValdaVex.Controllers;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Maintenance.MaintenancePlan;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Resource.MaintenanceOrder;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Resource.MaintenanceOrder;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,8 +1,8 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Maintenance.MaintenancePlan;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenancePlans
     /// </summary>
     [Route("api/renriza/MaintenancePlans")]
     [Tags("Maintenance Plans")]
-    [RequirePermissionAny(BriletroBusiness.Models.Permission.AccessLevel.Read, "resources", "tools", "internal-maintenance", "external-maintenance")]
+    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Read, "resources", "tools", "internal-maintenance", "external-maintenance")]
     public class MaintenancePlansController : BaseODataController
     {
         private readonly IMaintenancePlansRepository maintenancePlansService;
@@ -52,7 +52,7 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenancePlans
         /// cannot change them.
         /// </summary>
         [HttpPost]
-        [RequirePermissionAny(BriletroBusiness.Models.Permission.AccessLevel.WriteCreate, "internal-maintenance", "external-maintenance")]
+        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.WriteCreate, "internal-maintenance", "external-maintenance")]
         [ProducesResponseType(typeof(MaintenancePlanDto), 201)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -66,7 +66,7 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenancePlans
         }
 
         [HttpPut("{keyMaintenanceNumber}/{keyPlanId}")]
-        [RequirePermissionAny(BriletroBusiness.Models.Permission.AccessLevel.WriteCreate, "internal-maintenance", "external-maintenance")]
+        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.WriteCreate, "internal-maintenance", "external-maintenance")]
         [ProducesResponseType(typeof(MaintenancePlanDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -81,7 +81,7 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenancePlans
         /// Delete declares a 409 as well as a 404, so it can be refused even when the plan exists.
         /// </summary>
         [HttpDelete("{keyMaintenanceNumber}/{keyPlanId}")]
-        [RequirePermissionAny(BriletroBusiness.Models.Permission.AccessLevel.WriteCreate, "internal-maintenance", "external-maintenance")]
+        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.WriteCreate, "internal-maintenance", "external-maintenance")]
         [ProducesResponseType(204)]
         [ProducesResponseType(404)]
         [ProducesResponseType(409)]
@@ -107,7 +107,7 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenancePlans
         /// rights as editing the plan.
         /// </summary>
         [HttpPost("{keyMaintenanceNumber}/{keyPlanId}/schedule")]
-        [RequirePermissionAny(BriletroBusiness.Models.Permission.AccessLevel.WriteCreate, "internal-maintenance", "external-maintenance")]
+        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.WriteCreate, "internal-maintenance", "external-maintenance")]
         [ProducesResponseType(typeof(MaintenancePlanScheduleResultDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -126,7 +126,7 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenancePlans
         /// come from the request body.
         /// </summary>
         [HttpPost("copy")]
-        [RequirePermissionAny(BriletroBusiness.Models.Permission.AccessLevel.WriteCreate, "internal-maintenance", "external-maintenance")]
+        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.WriteCreate, "internal-maintenance", "external-maintenance")]
         [ProducesResponseType(typeof(int), 200)]
         [ProducesResponseType(400)]
         public async Task<ActionResult<int>> Copy([FromBody] MaintenancePlanCopyRequestDto request)

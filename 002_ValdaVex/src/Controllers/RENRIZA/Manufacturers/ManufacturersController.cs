@@ -2,13 +2,11 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.OData.Results;
 using Microsoft.AspNetCore.OData.Routing.Controllers;
-using ValdaVex.Infrastructure.Attributes;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using ValdaVex.Infrastructure.OData;
-using BriletroBusiness.Models.Manufacturer;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Manufacturer;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 
 namespace ValdaVex.Controllers.RENRIZA.Manufacturers;
 

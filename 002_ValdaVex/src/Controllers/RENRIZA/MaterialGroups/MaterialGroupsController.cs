@@ -2,12 +2,10 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.OData.Results;
 using Microsoft.AspNetCore.OData.Routing.Controllers;
-using ValdaVex.Infrastructure.Attributes;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using ValdaVex.Infrastructure.OData;
-using BriletroBusiness.Models.Item.MaterialGroup;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item.MaterialGroup;
+using BeasBusiness.Services.Repositories.Entities;
 
 namespace ValdaVex.Controllers.RENRIZA.MaterialGroups;
 
@@ -16,7 +14,7 @@ namespace ValdaVex.Controllers.RENRIZA.MaterialGroups;
 /// </summary>
 [Route("api/renriza/MaterialGroups")]
 [Tags("Material Groups")]
-[RequirePermission("material-groups", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("material-groups", BeasBusiness.Models.Permission.AccessLevel.Read)]
 public class MaterialGroupsController : BaseODataController
 {
     private readonly IMaterialGroupsRepository materialGroupsService;
@@ -42,7 +40,7 @@ public class MaterialGroupsController : BaseODataController
     /// Gets a single material group by key.
     /// </summary>
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_MATGRP")]
+    [OptimisticConcurrency("BEAS_MATGRP")]
     [ProducesResponseType(typeof(MaterialGroupDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult<MaterialGroupDto>> Get([FromRoute] string key)
@@ -59,7 +57,7 @@ public class MaterialGroupsController : BaseODataController
     /// Creates a new material group in Business One via Service Layer.
     /// </summary>
     [HttpPost]
-    [RequirePermission("material-groups", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+    [RequirePermission("material-groups", BeasBusiness.Models.Permission.AccessLevel.Create)]
     [ProducesResponseType(typeof(MaterialGroupDto), StatusCodes.Status201Created)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public async Task<ActionResult<MaterialGroupDto>> Post([FromBody] MaterialGroupDto dto)
@@ -77,8 +75,8 @@ public class MaterialGroupsController : BaseODataController
     /// Updates an existing material group in Business One via Service Layer PATCH.
     /// </summary>
     [HttpPut("{key}")]
-    [RequirePermission("material-groups", BriletroBusiness.Models.Permission.AccessLevel.Create)]
-    [OptimisticConcurrency("BRILETRO_MATGRP")]
+    [RequirePermission("material-groups", BeasBusiness.Models.Permission.AccessLevel.Create)]
+    [OptimisticConcurrency("BEAS_MATGRP")]
     [ProducesResponseType(typeof(MaterialGroupDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
@@ -95,7 +93,7 @@ public class MaterialGroupsController : BaseODataController
     /// Deletes a material group from Business One via Service Layer DELETE.
     /// </summary>
     [HttpDelete("{key}")]
-    [RequirePermission("material-groups", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+    [RequirePermission("material-groups", BeasBusiness.Models.Permission.AccessLevel.Create)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     [ProducesResponseType(StatusCodes.Status409Conflict)]
@@ -114,7 +112,7 @@ public class MaterialGroupsController : BaseODataController
 /// </summary>
 [Route("api/renriza/MaterialGroupSurcharges")]
 [Tags("Material Group Surcharges")]
-[RequirePermission("material-groups", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("material-groups", BeasBusiness.Models.Permission.AccessLevel.Read)]
 public class MaterialGroupSurchargesController : BaseODataController
 {
     /// <summary>
@@ -139,7 +137,7 @@ public class MaterialGroupSurchargesController : BaseODataController
     }
 
     [HttpPost]
-    [RequirePermission("material-groups", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+    [RequirePermission("material-groups", BeasBusiness.Models.Permission.AccessLevel.Create)]
     [ProducesResponseType(typeof(MaterialGroupSurchargeDto), StatusCodes.Status201Created)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public async Task<ActionResult<MaterialGroupSurchargeDto>> Post([FromBody] MaterialGroupSurchargeDto dto)
@@ -156,7 +154,7 @@ public class MaterialGroupSurchargesController : BaseODataController
     /// or routing rejects the request before this action runs.
     /// </summary>
     [HttpPut("{groupCode}/{schemaId}/{entryNumber}")]
-    [RequirePermission("material-groups", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+    [RequirePermission("material-groups", BeasBusiness.Models.Permission.AccessLevel.Create)]
     [ProducesResponseType(typeof(MaterialGroupSurchargeDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
@@ -174,7 +172,7 @@ public class MaterialGroupSurchargesController : BaseODataController
     }
 
     [HttpDelete("{groupCode}/{schemaId}/{entryNumber}")]
-    [RequirePermission("material-groups", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+    [RequirePermission("material-groups", BeasBusiness.Models.Permission.AccessLevel.Create)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> Delete(

@@ -1,14 +1,14 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.Milestone;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Milestone;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.Milestones;
 
 /// <summary>
-/// CRUD OData dos marcos (BRILETRO_MILESTONE). A chave do marco é o próprio <c>Code</c> (string).
+/// CRUD OData dos marcos (BEAS_MILESTONE). A chave do marco é o próprio <c>Code</c> (string).
 /// </summary>
 [Route("api/renriza/Milestones")]
 [Tags("Milestones")]
@@ -31,7 +31,7 @@ public class MilestonesController : BaseODataController
     /// The concurrency attribute on the single-item GET lets the response carry the row version a
     /// later PUT must match.
     /// </summary>
-    [OptimisticConcurrency("BRILETRO_MILESTONE")]
+    [OptimisticConcurrency("BEAS_MILESTONE")]
     [HttpGet("{key}")]
     [ProducesResponseType(typeof(MilestoneDto), 200)]
     [ProducesResponseType(404)]
@@ -65,7 +65,7 @@ public class MilestonesController : BaseODataController
     /// rejected; both attributes must keep the same name.
     /// </summary>
     [RequirePermission("milestones", AccessLevel.Write)]
-    [OptimisticConcurrency("BRILETRO_MILESTONE")]
+    [OptimisticConcurrency("BEAS_MILESTONE")]
     [HttpPut("{key}")]
     [ProducesResponseType(typeof(MilestoneDto), 200)]
     [ProducesResponseType(400)]

@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
-using BriletroBusiness.Models.MrpDetail;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.MrpDetail;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Others.Authorization;
 
 namespace ValdaVex.Controllers.RENRIZA.MrpDetails

@@ -1,7 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.MrpDetail;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.MrpDetail;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.MrpDetails;

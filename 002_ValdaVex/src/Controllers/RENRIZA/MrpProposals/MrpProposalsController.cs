@@ -2,9 +2,9 @@ using System.Data.Common;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Errors;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.MrpProposal;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.MrpProposal;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.MrpProposals;

@@ -1,7 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.MrpResult;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.MrpResult;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq;
 

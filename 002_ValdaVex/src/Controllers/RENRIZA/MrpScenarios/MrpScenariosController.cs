@@ -2,9 +2,9 @@ using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 using ValdaVex.Infrastructure.Serialization;
 using ValdaVex.Infrastructure.Localization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.MrpScenario;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.MrpScenario;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Localization;
 using System;
@@ -51,7 +51,7 @@ namespace ValdaVex.Controllers.RENRIZA.MrpScenarios
         /// Returns a specific MRP scenario by id.
         /// </summary>
         [HttpGet("{key}")]
-        [OptimisticConcurrency("BRILETRO_MRP_PLANUNG")]
+        [OptimisticConcurrency("BEAS_MRP_PLANUNG")]
         [ProducesResponseType(typeof(MrpScenarioDto), 200)]
         [ProducesResponseType(404)]
         public async Task<ActionResult<MrpScenarioDto>> Get([FromRoute] int key)
@@ -122,7 +122,7 @@ namespace ValdaVex.Controllers.RENRIZA.MrpScenarios
         /// </summary>
         [HttpPut("{key}")]
         [RequirePermission("mrp-scenarios", AccessLevel.Write)]
-        [OptimisticConcurrency("BRILETRO_MRP_PLANUNG")]
+        [OptimisticConcurrency("BEAS_MRP_PLANUNG")]
         [ProducesResponseType(typeof(MrpScenarioDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]

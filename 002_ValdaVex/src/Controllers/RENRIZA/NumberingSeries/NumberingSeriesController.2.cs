@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
-using BriletroBusiness.Models.NumberingSeries;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.NumberingSeries;
+using BeasBusiness.Services.Repositories.Entities;
 
 namespace ValdaVex.Controllers.RENRIZA.NumberingSeries
 {

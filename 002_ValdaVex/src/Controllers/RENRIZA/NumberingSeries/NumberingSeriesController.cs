@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.NumberingSeries;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.NumberingSeries;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq;
 

@@ -1,8 +1,8 @@
 using ValdaVex.Controllers;
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.Operation.OperationDALROREL;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Operation.OperationDALROREL;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq;

@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
-using BriletroBusiness.Models.Operation.OperationDALROREL;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Operation.OperationDALROREL;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Others.Authorization;
 
 namespace ValdaVex.Controllers.RENRIZA.OperationDALROREL

@@ -1,8 +1,8 @@
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Routing;
-using BriletroBusiness.Models.Item.OperationType;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item.OperationType;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq;

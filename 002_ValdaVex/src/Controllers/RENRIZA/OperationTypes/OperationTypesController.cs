@@ -1,9 +1,9 @@
 using ValdaVex.Controllers;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.Item.OperationType;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item.OperationType;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq;
@@ -45,7 +45,7 @@ namespace ValdaVex.Controllers.RENRIZA.OperationTypes
         /// </summary>
         [HttpGet("{key}")]
         [OptimisticConcurrency(
-            "BRILETRO_AGTYP")]
+            "BEAS_AGTYP")]
         [ProducesResponseType(typeof(OperationTypeDto), StatusCodes.Status200OK)]
         [ProducesResponseType(StatusCodes.Status404NotFound)]
         public async Task<ActionResult<OperationTypeDto>> Get([FromRoute] string key)
@@ -86,7 +86,7 @@ namespace ValdaVex.Controllers.RENRIZA.OperationTypes
         [HttpPut("{key}")]
         [RequirePermission("operation-types", AccessLevel.Create)]
         [OptimisticConcurrency(
-            "BRILETRO_AGTYP")]
+            "BEAS_AGTYP")]
         [ProducesResponseType(typeof(OperationTypeDto), StatusCodes.Status200OK)]
         [ProducesResponseType(StatusCodes.Status400BadRequest)]
         [ProducesResponseType(StatusCodes.Status404NotFound)]

@@ -1,8 +1,8 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Operation;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq;
 using System.Threading.Tasks;
@@ -43,7 +43,7 @@ namespace ValdaVex.Controllers.RENRIZA.Operations
     /// Get a specific operation by key
     /// </summary>
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_AG", Including = new[] { "BRILETRO_AG_WKZ(OperationCode)" })]
+    [OptimisticConcurrency("BEAS_AG", Including = new[] { "BEAS_AG_WKZ(OperationCode)" })]
     [ProducesResponseType(typeof(OperationDto), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<OperationDto>> Get([FromRoute] string key)
@@ -79,7 +79,7 @@ namespace ValdaVex.Controllers.RENRIZA.Operations
     /// </summary>
     [HttpPut("{key}")]
     [RequirePermission("operation-catalogs", AccessLevel.Write)]
-    [OptimisticConcurrency("BRILETRO_AG", Including = new[] { "BRILETRO_AG_WKZ(OperationCode)" })]
+    [OptimisticConcurrency("BEAS_AG", Including = new[] { "BEAS_AG_WKZ(OperationCode)" })]
     [ProducesResponseType(typeof(OperationDto), 200)]
     [ProducesResponseType(400)]
     [ProducesResponseType(404)]

@@ -1,15 +1,15 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.OverheadCost;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.OverheadCost;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.OverheadCost;
 
 /// <summary>
-/// CRUD endpoints for Overhead Cost positions (BRILETRO_PK_TYPEN)
+/// CRUD endpoints for Overhead Cost positions (BEAS_PK_TYPEN)
 /// </summary>
 [Route("api/renriza/OverheadCosts")]
 [Tags("Overhead Costs")]
@@ -38,7 +38,7 @@ public class OverheadCostsController : BaseODataController
     /// Gets a specific overhead cost position by buchNrId
     /// </summary>
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_PK_TYPEN")]
+    [OptimisticConcurrency("BEAS_PK_TYPEN")]
     [ProducesResponseType(typeof(OverheadCostDto), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<OverheadCostDto>> Get([FromRoute] int key)
@@ -79,7 +79,7 @@ public class OverheadCostsController : BaseODataController
     /// </summary>
     [HttpPut("{key}")]
     [RequirePermission("calculation-schemas", AccessLevel.Write)]
-    [OptimisticConcurrency("BRILETRO_PK_TYPEN")]
+    [OptimisticConcurrency("BEAS_PK_TYPEN")]
     [ProducesResponseType(typeof(OverheadCostDto), 200)]
     [ProducesResponseType(400)]
     [ProducesResponseType(404)]

@@ -1,8 +1,8 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.PeriodRule;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.PeriodRule;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.PeriodRules;
@@ -38,7 +38,7 @@ public class PeriodRulesController : BaseODataController
     /// Gets a specific period rule by rule code
     /// </summary>
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_STUNDENREGEL")]
+    [OptimisticConcurrency("BEAS_STUNDENREGEL")]
     [ProducesResponseType(typeof(PeriodRuleDto), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<PeriodRuleDto>> Get([FromRoute] string key)
@@ -77,7 +77,7 @@ public class PeriodRulesController : BaseODataController
     /// </summary>
     [HttpPut("{key}")]
     [RequirePermission("period-rules", AccessLevel.Write)]
-    [OptimisticConcurrency("BRILETRO_STUNDENREGEL")]
+    [OptimisticConcurrency("BEAS_STUNDENREGEL")]
     [ProducesResponseType(typeof(PeriodRuleDto), 200)]
     [ProducesResponseType(400)]
     [ProducesResponseType(404)]

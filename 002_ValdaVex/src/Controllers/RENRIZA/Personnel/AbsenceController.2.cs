@@ -1,6 +1,6 @@
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Personnel;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
 using Microsoft.AspNetCore.Mvc;

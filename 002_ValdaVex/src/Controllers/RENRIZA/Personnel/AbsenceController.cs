@@ -4,7 +4,6 @@ using BeasBusiness.Models.Personnel;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
-using static ValdaVex.Controllers.RENRIZA.RenrizaHelpers.RenrizaHelperMethods;
 
 namespace ValdaVex.Controllers.RENRIZA.Personnel
 {

@@ -2,8 +2,8 @@ using System;
 using System.Threading.Tasks;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.Personnel
@@ -29,7 +29,7 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
 
         /// <summary>Alle Buchungen einer Person.</summary>
         [HttpGet]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<BriletroBusiness.Models.Personnel.AttendanceDto>), 200)]
+        [ProducesResponseType(typeof(System.Collections.Generic.List<BeasBusiness.Models.Personnel.AttendanceDto>), 200)]
         public async Task<ActionResult> Get([FromQuery] string persId)
         {
             // The person ID is trimmed before lookup, so padded IDs match stored ones. The persId
@@ -41,7 +41,7 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
         }
 
         [HttpGet("{buchNrId}")]
-        [ProducesResponseType(typeof(BriletroBusiness.Models.Personnel.AttendanceDto), 200)]
+        [ProducesResponseType(typeof(BeasBusiness.Models.Personnel.AttendanceDto), 200)]
         [ProducesResponseType(404)]
         public async Task<ActionResult> Get([FromRoute] double buchNrId)
         {
@@ -56,9 +56,9 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
         /// </summary>
         [HttpPost]
         [RequirePermission("personnel", AccessLevel.Write)]
-        [ProducesResponseType(typeof(BriletroBusiness.Models.Personnel.AttendanceDto), 201)]
+        [ProducesResponseType(typeof(BeasBusiness.Models.Personnel.AttendanceDto), 201)]
         [ProducesResponseType(400)]
-        public async Task<ActionResult> Post([FromBody] BriletroBusiness.Models.Personnel.AttendanceDto dto)
+        public async Task<ActionResult> Post([FromBody] BeasBusiness.Models.Personnel.AttendanceDto dto)
         {
             var user = GetCurrentUser();
             var created = await attendance.CreateAsync(dto, user);
@@ -67,10 +67,10 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
 
         [HttpPut("{buchNrId}")]
         [RequirePermission("personnel", AccessLevel.Write)]
-        [ProducesResponseType(typeof(BriletroBusiness.Models.Personnel.AttendanceDto), 200)]
+        [ProducesResponseType(typeof(BeasBusiness.Models.Personnel.AttendanceDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
-        public async Task<ActionResult> Put([FromRoute] double buchNrId, [FromBody] BriletroBusiness.Models.Personnel.AttendanceDto dto)
+        public async Task<ActionResult> Put([FromRoute] double buchNrId, [FromBody] BeasBusiness.Models.Personnel.AttendanceDto dto)
         {
             var user = GetCurrentUser();
             var updated = await attendance.UpdateAsync(buchNrId, dto, user);
@@ -91,9 +91,9 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
         /// Vorschau für eine (auch noch ungespeicherte) Buchung, ohne zu speichern.
         /// </summary>
         [HttpPost("preview")]
-        [ProducesResponseType(typeof(BriletroBusiness.Models.Personnel.AttendancePreviewDto), 200)]
+        [ProducesResponseType(typeof(BeasBusiness.Models.Personnel.AttendancePreviewDto), 200)]
         [ProducesResponseType(400)]
-        public async Task<ActionResult> Preview([FromBody] BriletroBusiness.Models.Personnel.AttendanceDto draft)
+        public async Task<ActionResult> Preview([FromBody] BeasBusiness.Models.Personnel.AttendanceDto draft)
         {
             // Preview carries only the class-level read permission because nothing is stored. The
             // draft may describe a booking that does not exist yet.

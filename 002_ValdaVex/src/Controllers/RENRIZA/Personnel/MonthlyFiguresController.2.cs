@@ -1,6 +1,6 @@
-using BriletroBusiness.Models.MonthlyFigures;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.MonthlyFigures;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Others.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

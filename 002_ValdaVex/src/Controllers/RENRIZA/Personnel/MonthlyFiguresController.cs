@@ -2,9 +2,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.MonthlyFigures;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.MonthlyFigures;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.Personnel

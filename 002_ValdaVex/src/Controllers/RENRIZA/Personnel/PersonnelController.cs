@@ -3,9 +3,9 @@ using System.Threading.Tasks;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Personnel;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.Personnel
@@ -41,7 +41,7 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
 
         /// <summary>Lädt einen einzelnen Datensatz</summary>
         [HttpGet("{key}")]
-        [OptimisticConcurrency("BRILETRO_PERS")]
+        [OptimisticConcurrency("BEAS_PERS")]
         [ProducesResponseType(typeof(PersonnelDto), 200)]
         [ProducesResponseType(404)]
         public async Task<ActionResult<PersonnelDto>> Get([FromRoute] string key)
@@ -74,7 +74,7 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
         /// <summary>Datensätze aktualisieren</summary>
         [HttpPut("{key}")]
         [RequirePermission("personnel", AccessLevel.Write)]
-        [OptimisticConcurrency("BRILETRO_PERS")]
+        [OptimisticConcurrency("BEAS_PERS")]
         [ProducesResponseType(typeof(PersonnelDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]

@@ -1,8 +1,8 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.BriletroProtokoll;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.BeasProtokoll;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -26,7 +26,7 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
 
         /// <summary>Fehler einer Person (letzter Check)</summary>
         [HttpGet]
-        [ProducesResponseType(typeof(List<BriletroProtokollDto>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(List<BeasProtokollDto>), StatusCodes.Status200OK)]
         public async Task<ActionResult> Get([FromQuery] string persId, CancellationToken cancellationToken = default)
         {
             // The token is passed on so a cancelled request stops the protocol query.

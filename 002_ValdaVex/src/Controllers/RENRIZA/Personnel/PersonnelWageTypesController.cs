@@ -1,8 +1,8 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.PersonnelWageType;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.PersonnelWageType;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.Personnel;

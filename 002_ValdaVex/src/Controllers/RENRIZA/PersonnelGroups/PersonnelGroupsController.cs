@@ -1,14 +1,14 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.PersonnelGroup;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.PersonnelGroup;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.PersonnelGroups;
 
 /// <summary>
-/// CRUD endpoints for Personnel Groups (BRILETRO_PERSGRP table)
+/// CRUD endpoints for Personnel Groups (BEAS_PERSGRP table)
 /// </summary>
 [Route("api/renriza/PersonnelGroups")]
 [Tags("Personnel Groups")]
@@ -38,7 +38,7 @@ public class PersonnelGroupsController : BaseODataController
     /// Gets a specific personnel group by personnel group code
     /// </summary>
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_PERSGRP")]
+    [OptimisticConcurrency("BEAS_PERSGRP")]
     [ProducesResponseType(typeof(PersonnelGroupDto), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<PersonnelGroupDto>> Get([FromRoute] string key)
@@ -77,7 +77,7 @@ public class PersonnelGroupsController : BaseODataController
     /// </summary>
     [HttpPut("{key}")]
     [RequirePermission("personnel-groups", AccessLevel.Write)]
-    [OptimisticConcurrency("BRILETRO_PERSGRP")]
+    [OptimisticConcurrency("BEAS_PERSGRP")]
     [ProducesResponseType(typeof(PersonnelGroupDto), 200)]
     [ProducesResponseType(400)]
     [ProducesResponseType(404)]

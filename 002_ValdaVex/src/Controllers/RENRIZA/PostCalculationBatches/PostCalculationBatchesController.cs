@@ -5,7 +5,6 @@ using BeasBusiness.Models.PostCalculation.PostCalculationBatch;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
-using static ValdaVex.Controllers.RENRIZA.RenrizaHelpers.RenrizaHelperMethods;
 
 
 namespace ValdaVex.Controllers.RENRIZA.PostCalculationBatches

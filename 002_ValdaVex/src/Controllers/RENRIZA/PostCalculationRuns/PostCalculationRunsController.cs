@@ -3,7 +3,6 @@ using BeasBusiness.Models.PostCalculation.PostCalculationRun;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
-using static ValdaVex.Controllers.RENRIZA.RenrizaHelpers.RenrizaHelperMethods;
 
 namespace ValdaVex.Controllers.RENRIZA.PostCalculationRuns
 {

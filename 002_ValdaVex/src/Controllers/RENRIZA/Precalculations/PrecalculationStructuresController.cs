@@ -3,7 +3,6 @@ using BeasBusiness.Models.Permission;
 using BeasBusiness.Models.Precalculation;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
-using static ValdaVex.Controllers.RENRIZA.RenrizaHelpers.RenrizaHelperMethods;
 
 namespace ValdaVex.Controllers.RENRIZA.Precalculations
 {

@@ -1,7 +1,7 @@
 using ValdaVex.Others.Authorization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Precalculation;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.Precalculations;

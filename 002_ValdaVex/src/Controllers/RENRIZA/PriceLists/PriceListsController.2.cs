@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Item.PriceList;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item.PriceList;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.PriceLists;

@@ -1,8 +1,8 @@
 using Microsoft.AspNetCore.Mvc;
 using ValdaVex.Others.Authorization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Priority;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Priority;
+using BeasBusiness.Services.Repositories.Entities;
 
 namespace ValdaVex.Controllers.RENRIZA.Priorities;
 

@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.ProductConfiguration;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.ProductConfiguration;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.ProductConfigurations;

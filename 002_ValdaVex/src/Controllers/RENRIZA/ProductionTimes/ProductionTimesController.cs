@@ -1,7 +1,6 @@
 using System.Linq;
 using ValdaVex.Controllers.RENRIZA;
 using ValdaVex.Infrastructure.Authorization;
-using ValdaVex.Infrastructure.Responses;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using BeasBusiness.Models.ProductionTime;

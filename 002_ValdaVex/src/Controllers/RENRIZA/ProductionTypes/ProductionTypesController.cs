@@ -2,7 +2,6 @@ using System.Linq;
 using ValdaVex.Controllers.RENRIZA;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using ValdaVex.Infrastructure.Responses;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using BeasBusiness.Models.ProductionType;

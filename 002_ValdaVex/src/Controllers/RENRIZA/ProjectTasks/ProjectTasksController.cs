@@ -1,6 +1,5 @@
 using ValdaVex.Controllers.RENRIZA;
 using ValdaVex.Infrastructure.Authorization;
-using ValdaVex.Infrastructure.Responses;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using BeasBusiness.Models.Project;

@@ -3,7 +3,6 @@ using ValdaVex.Controllers.RENRIZA;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 using ValdaVex.Infrastructure.Serialization;
-using ValdaVex.Infrastructure.Responses;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using BeasBusiness.Models.PurchaseRequest;

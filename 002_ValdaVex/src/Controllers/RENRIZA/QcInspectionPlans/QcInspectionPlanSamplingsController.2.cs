@@ -1,8 +1,8 @@
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.QcInspectionPlan;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.RENRIZA.QcInspectionPlans;
 

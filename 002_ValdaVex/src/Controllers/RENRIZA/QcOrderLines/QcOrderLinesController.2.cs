@@ -2,8 +2,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.QcOrder.QcOrderLine;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.QcOrder.QcOrderLine;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrderLines;
 /// </summary>
 [Route("api/renriza/QcOrderLines")]
 [Tags("QC Order Lines")]
-[RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Read)]
 public class QcOrderLinesController : BaseODataController
 {
     private readonly IQcOrderLinesRepository qcOrderLinesService;
@@ -33,7 +33,7 @@ public class QcOrderLinesController : BaseODataController
     }
 
     [HttpPut("by-key")]
-    [RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Write)]
+    [RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Write)]
     [ProducesResponseType(typeof(QcOrderLineDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> UpdateByKey(

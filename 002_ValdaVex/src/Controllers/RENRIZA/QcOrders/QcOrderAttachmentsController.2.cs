@@ -4,8 +4,8 @@ using System.IO;
 using System.Threading.Tasks;
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.QcOrder.QcOrderAttachment;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.QcOrder.QcOrderAttachment;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -17,7 +17,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders;
 /// </summary>
 [Route("api/renriza/QcOrderAttachments")]
 [Tags("QC Order Attachments")]
-[RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Read)]
 public class QcOrderAttachmentsController : BaseODataController
 {
     private readonly IQcOrderAttachmentsRepository attachments;
@@ -49,7 +49,7 @@ public class QcOrderAttachmentsController : BaseODataController
     /// Uploads a file and creates the attachment row. Key fields are sent in the multipart form.
     /// </summary>
     [HttpPost("upload")]
-    [RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Write)]
+    [RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Write)]
     [RequestSizeLimit(10 * 1024 * 1024)]
     [ProducesResponseType(typeof(QcOrderAttachmentDto), StatusCodes.Status201Created)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -91,7 +91,7 @@ public class QcOrderAttachmentsController : BaseODataController
     }
 
     [HttpPut("by-key")]
-    [RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Write)]
+    [RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Write)]
     [ProducesResponseType(typeof(QcOrderAttachmentDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
@@ -114,7 +114,7 @@ public class QcOrderAttachmentsController : BaseODataController
     }
 
     [HttpDelete("by-key")]
-    [RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Write)]
+    [RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Write)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> Delete(

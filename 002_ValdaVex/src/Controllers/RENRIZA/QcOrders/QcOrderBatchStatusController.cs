@@ -1,8 +1,8 @@
 using System.Threading.Tasks;
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.QcOrder;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -15,7 +15,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders;
 [ApiController]
 [Route("api/renriza/QcOrders/by-key")]
 [Tags("QC Orders")]
-[RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Write)]
+[RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Write)]
 public class QcOrderBatchStatusController : ControllerBase
 {
     private readonly IQcOrdersRepository qcOrdersService;

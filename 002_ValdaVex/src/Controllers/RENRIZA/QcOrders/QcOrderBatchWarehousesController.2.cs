@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.QcOrder.QcOrderBatchWarehouse;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.QcOrder.QcOrderBatchWarehouse;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -17,7 +17,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders;
 [ApiController]
 [Route("api/renriza/QcOrders")]
 [Tags("QC Orders")]
-[RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Read)]
 public class QcOrderBatchWarehousesController : ControllerBase
 {
     private readonly IQcOrderBatchWarehousesRepository qcOrderBatchWarehousesService;

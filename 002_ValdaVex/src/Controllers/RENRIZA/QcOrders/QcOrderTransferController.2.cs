@@ -1,8 +1,8 @@
 using System.Threading.Tasks;
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.QcOrder.QcOrderTransfer;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.QcOrder.QcOrderTransfer;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders;
 [ApiController]
 [Route("api/renriza/QcOrders")]
 [Tags("QC Orders")]
-[RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Write)]
+[RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Write)]
 public class QcOrderTransferController : ControllerBase
 {
     private readonly IQcOrderTransferRepository qcOrderTransferService;

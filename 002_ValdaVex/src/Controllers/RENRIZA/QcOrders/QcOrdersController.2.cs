@@ -2,9 +2,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.QcOrder;
-using BriletroBusiness.Models.QcOrder.QcOrderTransfer;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcOrder.QcOrderTransfer;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -17,7 +17,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders;
 /// </summary>
 [Route("api/renriza/QcOrders")]
 [Tags("QC Orders")]
-[RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Read)]
 public class QcOrdersController : BaseODataController
 {
     private readonly IQcOrdersRepository qcOrdersService;
@@ -65,7 +65,7 @@ public class QcOrdersController : BaseODataController
     }
 
     [HttpPut("by-key")]
-    [RequirePermission("qc-orders", BriletroBusiness.Models.Permission.AccessLevel.Write)]
+    [RequirePermission("qc-orders", BeasBusiness.Models.Permission.AccessLevel.Write)]
     [ProducesResponseType(typeof(QcOrderDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> UpdateByKey(

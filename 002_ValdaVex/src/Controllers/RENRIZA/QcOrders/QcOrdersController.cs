@@ -1,5 +1,4 @@
 using ValdaVex.Infrastructure.Authorization;
-using ValdaVex.Infrastructure.RENRIZA;
 using ValdaVex.Infrastructure.Serialization;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Models.QcOrder;

@@ -1,6 +1,6 @@
 namespace ValdaVex.Controllers.RENRIZA.Reservations
 {
-    using System.Text.Json;
+    using global::System.Text.Json;
     using ValdaVex.Controllers;
     using ValdaVex.Infrastructure.Authorization;
     using ValdaVex.Infrastructure.Serialization;

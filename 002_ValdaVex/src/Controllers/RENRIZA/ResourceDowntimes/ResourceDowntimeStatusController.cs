@@ -2,8 +2,8 @@ using System.Net;
 using System.Threading.Tasks;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -29,7 +29,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceDowntimes
 
         /// <summary>Inicia uma interrupção para um recurso</summary>
         [HttpPost("{keyResourceCode}/start")]
-        [ProducesResponseType(typeof(BriletroBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto), (int)HttpStatusCode.OK)]
+        [ProducesResponseType(typeof(BeasBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto), (int)HttpStatusCode.OK)]
         [ProducesResponseType(400)]
         [ProducesResponseType(403)]
         [ProducesResponseType(409)]
@@ -57,7 +57,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceDowntimes
 
         /// <summary>Encerra uma interrupção para um recurso</summary>
         [HttpPost("{keyResourceCode}/stop")]
-        [ProducesResponseType(typeof(BriletroBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto), (int)HttpStatusCode.OK)]
+        [ProducesResponseType(typeof(BeasBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto), (int)HttpStatusCode.OK)]
         [ProducesResponseType(400)]
         [ProducesResponseType(403)]
         [ProducesResponseType(409)]

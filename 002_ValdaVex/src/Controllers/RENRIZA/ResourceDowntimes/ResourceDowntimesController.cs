@@ -3,9 +3,9 @@ using System.Net;
 using System.Threading.Tasks;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Resource.ResourceDowntime;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Resource.ResourceDowntime;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

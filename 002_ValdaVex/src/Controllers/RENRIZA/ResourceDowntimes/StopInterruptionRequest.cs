@@ -1,6 +1,5 @@
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
-using BeasBusiness.Extensions;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;

@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 using ValdaVex.Infrastructure.Serialization;
 using Microsoft.AspNetCore.Mvc;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.ResourceGroup;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.ResourceGroup;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 
@@ -15,7 +15,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceGroups
 {
     [Route("api/renriza/ResourceGroups")]
     [Tags("ResourceGroups")]
-    [Infrastructure.Authorization.RequirePermission("resource-groups", BriletroBusiness.Models.Permission.AccessLevel.ReadOnly)]
+    [Infrastructure.Authorization.RequirePermission("resource-groups", BeasBusiness.Models.Permission.AccessLevel.ReadOnly)]
     public class ResourceGroupsController : BaseODataController
     {
         private readonly IResourceGroupsRepository resourceGroupsService;
@@ -37,7 +37,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceGroups
 
         /// <summary>Gets a resource group by its code.</summary>
         [HttpGet("{key}")]
-        [OptimisticConcurrency("BRILETRO_APLATZGRUPPE")]
+        [OptimisticConcurrency("BEAS_APLATZGRUPPE")]
         [ProducesResponseType(typeof(ResourceGroupDto), (int)HttpStatusCode.OK)]
         [ProducesResponseType((int)HttpStatusCode.NotFound)]
         public async Task<ActionResult<ResourceGroupDto>> Get([FromRoute] string key)
@@ -52,7 +52,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceGroups
 
         /// <summary>Creates a new resource group with optional members.</summary>
         [HttpPost]
-        [Infrastructure.Authorization.RequirePermission("resource-groups", BriletroBusiness.Models.Permission.AccessLevel.FullControl)]
+        [Infrastructure.Authorization.RequirePermission("resource-groups", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
         [ProducesResponseType(typeof(ResourceGroupDto), (int)HttpStatusCode.Created)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -65,8 +65,8 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceGroups
 
         /// <summary>Updates an existing resource group and its members.</summary>
         [HttpPut("{key}")]
-        [Infrastructure.Authorization.RequirePermission("resource-groups", BriletroBusiness.Models.Permission.AccessLevel.FullControl)]
-        [OptimisticConcurrency("BRILETRO_APLATZGRUPPE")]
+        [Infrastructure.Authorization.RequirePermission("resource-groups", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
+        [OptimisticConcurrency("BEAS_APLATZGRUPPE")]
         [ProducesResponseType(typeof(ResourceGroupDto), (int)HttpStatusCode.OK)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -79,7 +79,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceGroups
 
         /// <summary>Deletes a resource group and all its memberships.</summary>
         [HttpDelete("{key}")]
-        [Infrastructure.Authorization.RequirePermission("resource-groups", BriletroBusiness.Models.Permission.AccessLevel.FullControl)]
+        [Infrastructure.Authorization.RequirePermission("resource-groups", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
         [ProducesResponseType((int)HttpStatusCode.NoContent)]
         [ProducesResponseType((int)HttpStatusCode.NotFound)]
         [ProducesResponseType((int)HttpStatusCode.Conflict)]
@@ -91,7 +91,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceGroups
 
         /// <summary>Reorders resource groups by supplying full ordered list of codes.</summary>
         [HttpPost("reorder")]
-        [Infrastructure.Authorization.RequirePermission("resource-groups", BriletroBusiness.Models.Permission.AccessLevel.FullControl)]
+        [Infrastructure.Authorization.RequirePermission("resource-groups", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
         [ProducesResponseType((int)HttpStatusCode.NoContent)]
         [ProducesResponseType(400)]
         public async Task<ActionResult> Reorder([FromBody] ReorderResourceGroupsRequest request)
@@ -126,7 +126,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceGroups
 
         /// <summary>Updates the optimization sequence for a group's resources.</summary>
         [HttpPut("{code}/optimization")]
-        [Infrastructure.Authorization.RequirePermission("resource-groups", BriletroBusiness.Models.Permission.AccessLevel.FullControl)]
+        [Infrastructure.Authorization.RequirePermission("resource-groups", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
         [ProducesResponseType((int)HttpStatusCode.NoContent)]
         [ProducesResponseType(400)]
         public async Task<ActionResult> UpdateOptimization([FromRoute] string code, [FromBody] UpdateOptimizationSequenceRequest request)

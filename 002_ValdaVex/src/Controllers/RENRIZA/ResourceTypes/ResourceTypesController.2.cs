@@ -3,9 +3,9 @@ using Microsoft.AspNetCore.Mvc;
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Routing;
 using System.Linq;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
-using BriletroBusiness.Models.Resource.ResourceType;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Resource.ResourceType;
 
 namespace ValdaVex.Controllers.RENRIZA.ResourceTypes;
 

@@ -1,8 +1,8 @@
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Routing;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.AspNetCore.Mvc;
 

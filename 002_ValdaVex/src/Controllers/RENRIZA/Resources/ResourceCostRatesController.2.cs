@@ -1,9 +1,9 @@
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Routing;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Resource.ResourceCostRate;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Resource.ResourceCostRate;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,6 +1,6 @@
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.RoutingHeader;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.RoutingHeader;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Others.Authorization;
 using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.RENRIZA.RoutingHeaders;

@@ -1,9 +1,9 @@
-using BriletroBusiness.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.AspNetCore.Mvc;
 
 using ValdaVex.Others.Authorization;
-using BriletroBusiness.Models.SalesOrder;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.SalesOrder;
+using BeasBusiness.Services.Repositories.Entities;
 namespace ValdaVex.Controllers.RENRIZA.SalesOrders;
 
 

@@ -1,6 +1,6 @@
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Item.ScrapTable;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Item.ScrapTable;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Others.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;

@@ -1,5 +1,5 @@
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 
@@ -22,13 +22,13 @@ public class UnitDecimalsController : BaseODataController
 
     /// GET api/renriza/UnitDecimals — every UoM master with its current decimals.
     [HttpGet]
-    [ProducesResponseType(typeof(IReadOnlyList<BriletroBusiness.Models.UnitOfMeasure.UnitDecimalsDto>), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(IReadOnlyList<BeasBusiness.Models.UnitOfMeasure.UnitDecimalsDto>), StatusCodes.Status200OK)]
     public async Task<ActionResult> Get(CancellationToken ct)
     {
         // The projection runs in the query, so only the code and decimals columns are read. The
         // cancellation token stops the database call if the client aborts.
         var rows = await unitsOfMeasureService.Get()
-            .Select(unit => new BriletroBusiness.Models.UnitOfMeasure.UnitDecimalsDto
+            .Select(unit => new BeasBusiness.Models.UnitOfMeasure.UnitDecimalsDto
             {
                 UomCode = unit.UomCode,
                 Decimals = unit.Decimals

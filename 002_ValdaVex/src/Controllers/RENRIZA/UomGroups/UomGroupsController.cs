@@ -1,4 +1,4 @@
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.UomGroups;
@@ -18,7 +18,7 @@ public class UomGroupsController : BaseODataController
     }
 
     [HttpGet]
-    public ActionResult<IQueryable<BriletroBusiness.Models.UnitOfMeasure.UomGroup.UomGroupDto>> Get()
+    public ActionResult<IQueryable<BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupDto>> Get()
     {
         // The unexecuted query is returned so the OData layer can compose over it.
         return Ok(uomGroupsService.Get());

@@ -1,7 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.RENRIZA.WageTypes;
@@ -24,8 +24,8 @@ public class WageTypesController : BaseODataController
 
     /// GET api/renriza/WageTypes
     [HttpGet]
-    [ProducesResponseType(typeof(IQueryable<BriletroBusiness.Models.WageType.WageTypeDto>), StatusCodes.Status200OK)]
-    public ActionResult<IQueryable<BriletroBusiness.Models.WageType.WageTypeDto>> Get()
+    [ProducesResponseType(typeof(IQueryable<BeasBusiness.Models.WageType.WageTypeDto>), StatusCodes.Status200OK)]
+    public ActionResult<IQueryable<BeasBusiness.Models.WageType.WageTypeDto>> Get()
     {
         // The query goes back unexecuted, so paging or filtering applied by the OData layer still
         // runs on the data source.
@@ -34,10 +34,10 @@ public class WageTypesController : BaseODataController
 
     /// GET api/renriza/WageTypes/{key}
     [HttpGet("{key}")]
-    [OptimisticConcurrency("BRILETRO_WAGETYPE")]
-    [ProducesResponseType(typeof(BriletroBusiness.Models.WageType.WageTypeDto), StatusCodes.Status200OK)]
+    [OptimisticConcurrency("BEAS_WAGETYPE")]
+    [ProducesResponseType(typeof(BeasBusiness.Models.WageType.WageTypeDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
-    public async Task<ActionResult<BriletroBusiness.Models.WageType.WageTypeDto>> Get([FromRoute] string key)
+    public async Task<ActionResult<BeasBusiness.Models.WageType.WageTypeDto>> Get([FromRoute] string key)
     {
         var item = await wageTypesService.GetByKeyAsync(key);
         // A missing key becomes a 404 naming the entity and key rather than an empty 200.
@@ -49,10 +49,10 @@ public class WageTypesController : BaseODataController
     /// POST api/renriza/WageTypes
     [HttpPost]
     [RequirePermission("wage-types", AccessLevel.Create)]
-    [ProducesResponseType(typeof(BriletroBusiness.Models.WageType.WageTypeDto), StatusCodes.Status201Created)]
+    [ProducesResponseType(typeof(BeasBusiness.Models.WageType.WageTypeDto), StatusCodes.Status201Created)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status409Conflict)]
-    public async Task<ActionResult<BriletroBusiness.Models.WageType.WageTypeDto>> Post([FromBody] BriletroBusiness.Models.WageType.WageTypeDto dto)
+    public async Task<ActionResult<BeasBusiness.Models.WageType.WageTypeDto>> Post([FromBody] BeasBusiness.Models.WageType.WageTypeDto dto)
     {
         var currentUser = GetCurrentUser();
         // The route for the new row is built from the key the repository returns, not from the
@@ -65,11 +65,11 @@ public class WageTypesController : BaseODataController
     /// PUT api/renriza/WageTypes/{key}
     [HttpPut("{key}")]
     [RequirePermission("wage-types", AccessLevel.Create)]
-    [OptimisticConcurrency("BRILETRO_WAGETYPE")]
-    [ProducesResponseType(typeof(BriletroBusiness.Models.WageType.WageTypeDto), StatusCodes.Status200OK)]
+    [OptimisticConcurrency("BEAS_WAGETYPE")]
+    [ProducesResponseType(typeof(BeasBusiness.Models.WageType.WageTypeDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
-    public async Task<ActionResult<BriletroBusiness.Models.WageType.WageTypeDto>> Put([FromRoute] string key, [FromBody] BriletroBusiness.Models.WageType.WageTypeDto dto)
+    public async Task<ActionResult<BeasBusiness.Models.WageType.WageTypeDto>> Put([FromRoute] string key, [FromBody] BeasBusiness.Models.WageType.WageTypeDto dto)
     {
         var currentUser = GetCurrentUser();
         // The route key picks the row, so a key inside the body does not decide which record

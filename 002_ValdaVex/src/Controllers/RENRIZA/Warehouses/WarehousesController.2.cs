@@ -1,9 +1,9 @@
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Exceptions;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Warehouse;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Warehouse;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq;

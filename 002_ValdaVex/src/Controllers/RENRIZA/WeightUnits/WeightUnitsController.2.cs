@@ -1,8 +1,8 @@
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Exceptions;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.WeightUnit;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.WeightUnit;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq;

@@ -1,8 +1,8 @@
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Exceptions;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.WorkOrder.WorkOrderCalculationHeader;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.WorkOrder.WorkOrderCalculationHeader;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq;

@@ -1,9 +1,9 @@
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Exceptions;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;

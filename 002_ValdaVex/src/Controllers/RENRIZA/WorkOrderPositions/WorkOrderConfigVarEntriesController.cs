@@ -1,8 +1,8 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -19,7 +19,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrderPositions
     /// </summary>
     [Route("api/renriza/WorkOrderConfigVarEntries")]
     [Tags("Work Order Position Variables")]
-    [RequirePermission("work-order-positions", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+    [RequirePermission("work-order-positions", BeasBusiness.Models.Permission.AccessLevel.Read)]
     public class WorkOrderConfigVarEntriesController : BaseODataController
     {
         private readonly IWorkOrderConfigVarEntriesRepository workOrderConfigVarEntriesService;
@@ -44,7 +44,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrderPositions
         /// body is not kept by this call, and an empty list is sent on as is.
         /// </summary>
         [HttpPut("{docEntry}/{lineNumber}")]
-        [RequirePermission("work-order-positions", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+        [RequirePermission("work-order-positions", BeasBusiness.Models.Permission.AccessLevel.Create)]
         [ProducesResponseType(typeof(List<WorkOrderConfigVarEntryDto>), StatusCodes.Status200OK)]
         [ProducesResponseType(StatusCodes.Status400BadRequest)]
         [ProducesResponseType(StatusCodes.Status404NotFound)]

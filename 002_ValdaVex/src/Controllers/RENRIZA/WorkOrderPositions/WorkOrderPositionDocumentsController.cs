@@ -1,7 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Files;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -10,7 +10,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrderPositions;
 [ApiController]
 [Route("api/renriza/WorkOrderPositions/{docEntry:int}/{lineNumber:int}/documents")]
 [Tags("Work Order Position Documents")]
-[RequirePermission("work-order-positions", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("work-order-positions", BeasBusiness.Models.Permission.AccessLevel.Read)]
 public class WorkOrderPositionDocumentsController : ControllerBase
 {
     private readonly IWorkOrderPositionDocumentsFileRepository documentsFileService;

@@ -1,6 +1,6 @@
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.WorkOrder.WorkOrderPositionParameter;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -9,7 +9,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrderPositions
 {
     [Route("api/renriza/WorkOrderPositionParameters")]
     [Tags("Work Order Position Parameters")]
-    [RequirePermission("work-order-positions", BriletroBusiness.Models.Permission.AccessLevel.Read)]
+    [RequirePermission("work-order-positions", BeasBusiness.Models.Permission.AccessLevel.Read)]
     public class WorkOrderPositionParametersController : BaseODataController
     {
         private readonly IWorkOrderPositionParametersRepository workOrderPositionParametersService;
@@ -54,7 +54,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrderPositions
         }
 
         [HttpPost]
-        [RequirePermission("work-order-positions", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+        [RequirePermission("work-order-positions", BeasBusiness.Models.Permission.AccessLevel.Create)]
         [ProducesResponseType(typeof(WorkOrderPositionParameterDto), StatusCodes.Status201Created)]
         [ProducesResponseType(StatusCodes.Status400BadRequest)]
         public async Task<ActionResult<WorkOrderPositionParameterDto>> Post([FromBody] WorkOrderPositionParameterDto dto)
@@ -71,7 +71,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrderPositions
         /// repository receives both and decides whether they may differ.
         /// </summary>
         [HttpPut("{keyDocEntry}/{keyLineNumber}/{keyParameter}")]
-        [RequirePermission("work-order-positions", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+        [RequirePermission("work-order-positions", BeasBusiness.Models.Permission.AccessLevel.Create)]
         [ProducesResponseType(typeof(WorkOrderPositionParameterDto), StatusCodes.Status200OK)]
         [ProducesResponseType(StatusCodes.Status400BadRequest)]
         [ProducesResponseType(StatusCodes.Status404NotFound)]
@@ -87,7 +87,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrderPositions
         /// leaves that to the repository, then answers 204 with no body.
         /// </summary>
         [HttpDelete("{keyDocEntry}/{keyLineNumber}/{keyParameter}")]
-        [RequirePermission("work-order-positions", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+        [RequirePermission("work-order-positions", BeasBusiness.Models.Permission.AccessLevel.Create)]
         [ProducesResponseType(StatusCodes.Status204NoContent)]
         [ProducesResponseType(StatusCodes.Status404NotFound)]
         public async Task<ActionResult> Delete([FromRoute] int keyDocEntry, [FromRoute] int keyLineNumber, [FromRoute] string keyParameter)

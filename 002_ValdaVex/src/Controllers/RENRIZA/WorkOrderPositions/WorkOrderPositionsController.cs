@@ -1,6 +1,5 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
-using ValdaVex.Infrastructure.Utilities;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Services.Repositories.Entities;

@@ -1,6 +1,6 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -13,7 +13,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrderPostCalculations;
 [ApiController]
 [Route("api/renriza/WorkOrderPostCalculations")]
 [Tags("Work Order Positions")]
-[RequirePermission("work-order-positions", BriletroBusiness.Models.Permission.AccessLevel.Create)]
+[RequirePermission("work-order-positions", BeasBusiness.Models.Permission.AccessLevel.Create)]
 public class WorkOrderPostCalculationsController : ControllerBase
 {
     private readonly IWorkOrderPostCalculationsRepository workOrderPostCalculationsService;
@@ -24,12 +24,12 @@ public class WorkOrderPostCalculationsController : ControllerBase
     }
 
     [HttpPost]
-    [ProducesResponseType(typeof(BriletroBusiness.Models.ProductCostingAnalysis.WorkOrderPostCalculationRunDto), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(BeasBusiness.Models.ProductCostingAnalysis.WorkOrderPostCalculationRunDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     [ProducesResponseType(StatusCodes.Status422UnprocessableEntity)]
     public async Task<IActionResult> Recalculate(
-        [FromBody] BriletroBusiness.Models.ProductCostingAnalysis.WorkOrderPostCalculationRequestDto request,
+        [FromBody] BeasBusiness.Models.ProductCostingAnalysis.WorkOrderPostCalculationRequestDto request,
         CancellationToken cancellationToken = default)
     {
         // Requests without a "UserCode" claim are attributed to "System" rather than rejected, so

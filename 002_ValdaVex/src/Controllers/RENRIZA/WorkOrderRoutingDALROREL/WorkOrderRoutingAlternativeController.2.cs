@@ -1,7 +1,7 @@
 using ValdaVex.Others.Authorization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
-using BriletroBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.RENRIZA.WorkOrderRoutingDALROREL;

@@ -7,10 +7,10 @@ using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Errors;
 using ValdaVex.Infrastructure.Filters;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.WorkOrder;
-using BriletroBusiness.Models.WorkOrder.WorkOrderMaterial;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -59,7 +59,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrders
         }
 
         [HttpGet("{key}")]
-        [OptimisticConcurrency("BRILETRO_FTHAUPT", new string[] { })]
+        [OptimisticConcurrency("BEAS_FTHAUPT", new string[] { })]
         [ProducesResponseType(typeof(WorkOrderDto), StatusCodes.Status200OK)]
         [ProducesResponseType(StatusCodes.Status404NotFound)]
         public async Task<ActionResult<WorkOrderDto>> Get([FromRoute] int key)
@@ -74,7 +74,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrders
 
         [HttpPut("{key}")]
         [RequirePermission("work-orders", AccessLevel.Write)]
-        [OptimisticConcurrency("BRILETRO_FTHAUPT", new string[] { })]
+        [OptimisticConcurrency("BEAS_FTHAUPT", new string[] { })]
         [ProducesResponseType(typeof(WorkOrderDto), StatusCodes.Status200OK)]
         [ProducesResponseType(StatusCodes.Status409Conflict)]
         [ProducesResponseType(StatusCodes.Status502BadGateway)]

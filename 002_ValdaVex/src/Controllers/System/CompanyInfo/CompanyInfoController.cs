@@ -1,4 +1,3 @@
-using ValdaVex.Infrastructure.Configuration;
 using ValdaVex.Infrastructure.Serialization;
 using BeasBusiness.Services.Repositories.System;
 using Microsoft.AspNetCore.Mvc;

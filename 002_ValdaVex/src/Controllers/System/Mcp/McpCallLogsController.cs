@@ -1,5 +1,4 @@
 using ValdaVex.Infrastructure.Authorization;
-using ValdaVex.Infrastructure.Messages;
 using ValdaVex.Infrastructure.Serialization;
 using BeasBusiness.Models.Mcp;
 using BeasBusiness.Models.Permission;

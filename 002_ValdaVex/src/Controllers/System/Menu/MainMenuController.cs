@@ -1,8 +1,8 @@
 using System.Text.Json;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Menu;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Menu;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

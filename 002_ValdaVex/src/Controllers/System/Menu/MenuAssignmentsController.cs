@@ -1,8 +1,8 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Menu;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Menu;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -61,7 +61,7 @@ public class MenuAssignmentsController(IMenuAssignmentsRepository service) : Bas
         // Only user and group targets name a specific target. The default slot 'D' may leave
         // TargetId empty.
         if (tt != "D" && string.IsNullOrWhiteSpace(dto.TargetId))
-            throw BriletroBusiness.Others.Exceptions.FieldValidationException.Required(nameof(dto.TargetId));
+            throw BeasBusiness.Others.Exceptions.FieldValidationException.Required(nameof(dto.TargetId));
 
         // A missing TargetId is stored as an empty string, which is how the default slot is keyed.
         var saved = await service.UpsertAsync(tt, dto.TargetId ?? "", dto.PresetId, dto.Priority);

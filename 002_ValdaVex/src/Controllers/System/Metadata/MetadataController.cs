@@ -1,7 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.System.Metadata;
-using BriletroBusiness.Services.Repositories.System;
+using BeasBusiness.Models.System.Metadata;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

@@ -1,6 +1,6 @@
 using System.Linq.Expressions;
-using BriletroBusiness.Models.BusinessPartner;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.BusinessPartner;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,6 +1,6 @@
 using System.Linq.Expressions;
-using BriletroBusiness.Models.Maintenance.ExternalMaintenance;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Maintenance.ExternalMaintenance;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,4 +1,3 @@
-using BeasBusiness.Models.Maintenance.ExternalMaintenance;
 using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 

@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Item;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.System.Navigation;
 

@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Item;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq.Expressions;

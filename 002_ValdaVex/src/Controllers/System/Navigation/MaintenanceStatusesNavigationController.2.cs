@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Maintenance.MaintenanceStatus;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Maintenance.MaintenanceStatus;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.System.Navigation;
 

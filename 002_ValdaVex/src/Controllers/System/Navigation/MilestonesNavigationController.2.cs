@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Milestone;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Milestone;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.System.Navigation;
 

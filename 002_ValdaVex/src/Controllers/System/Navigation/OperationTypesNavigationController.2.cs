@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Item.OperationType;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item.OperationType;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.System.Navigation;
 

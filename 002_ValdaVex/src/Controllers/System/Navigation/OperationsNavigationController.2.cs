@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Operation;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.System.Navigation;
 

@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.OverheadCost;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.OverheadCost;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.System.Navigation;
 

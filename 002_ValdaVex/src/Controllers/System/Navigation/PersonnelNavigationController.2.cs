@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Personnel;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 using Tags = Microsoft.AspNetCore.Http.TagsAttribute;
 

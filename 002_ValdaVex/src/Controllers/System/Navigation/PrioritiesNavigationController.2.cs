@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Priority;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Priority;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 using Tags = Microsoft.AspNetCore.Http.TagsAttribute;
 

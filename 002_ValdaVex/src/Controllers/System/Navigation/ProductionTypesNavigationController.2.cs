@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.ProductionType;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.ProductionType;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 using Tags = Microsoft.AspNetCore.Http.TagsAttribute;
 

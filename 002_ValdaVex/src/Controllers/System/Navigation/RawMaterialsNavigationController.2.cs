@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Item.RawMaterial;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Item.RawMaterial;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 using Tags = Microsoft.AspNetCore.Http.TagsAttribute;
 

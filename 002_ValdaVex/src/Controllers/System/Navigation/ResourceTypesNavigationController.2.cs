@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Resource.ResourceType;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Resource.ResourceType;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 using Tags = Microsoft.AspNetCore.Http.TagsAttribute;
 

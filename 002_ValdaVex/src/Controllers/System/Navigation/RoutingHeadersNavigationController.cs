@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.RoutingHeader;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.RoutingHeader;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq.Expressions;

@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Serial;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Serial;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Globalization;

@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.ShiftDefinition;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 using Tags = Microsoft.AspNetCore.Http.TagsAttribute;
 

@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.Warehouse;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Warehouse;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 using Tags = Microsoft.AspNetCore.Http.TagsAttribute;
 

@@ -1,8 +1,8 @@
-using BriletroBusiness.Models.BriletroProtokoll;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.BeasProtokoll;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -10,16 +10,16 @@ namespace ValdaVex.Controllers.System.Notifications;
 
 /// <summary>
 /// Notifications API — HCM-B-002-A.
-/// Returns recent BriletroProtokoll rows for the notification bell icon.
+/// Returns recent BeasProtokoll rows for the notification bell icon.
 /// </summary>
 [Route("api/system/Notifications")]
 [Tags("Notifications")]
 [RequirePermission("home.notifications", AccessLevel.View)]
 public class NotificationsController : BaseODataController
 {
-    private readonly IBriletroProtokollsRepository _service;
+    private readonly IBeasProtokollsRepository _service;
 
-    public NotificationsController(IBriletroProtokollsRepository service)
+    public NotificationsController(IBeasProtokollsRepository service)
     {
         _service = service;
     }
@@ -29,7 +29,7 @@ public class NotificationsController : BaseODataController
     /// Returns the most recent notification-worthy protocol rows.
     /// </summary>
     [HttpGet("recent")]
-    [ProducesResponseType(typeof(IEnumerable<BriletroProtokollDto>), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(IEnumerable<BeasProtokollDto>), StatusCodes.Status200OK)]
     public async Task<ActionResult> GetRecent(
         [FromQuery] int top = 50,
         [FromQuery] int? minPriority = null,
@@ -37,7 +37,7 @@ public class NotificationsController : BaseODataController
     {
         // top and minPriority go to the repository unchanged; any bound on top or meaning of a
         // null minPriority lies there, not here.
-        List<BriletroProtokollDto> result = await _service.GetRecentAsync(top, minPriority, cancellationToken);
+        List<BeasProtokollDto> result = await _service.GetRecentAsync(top, minPriority, cancellationToken);
         // Serialized with PascalCase options, so property names keep their C# casing, not the
         // default camelCase of the pipeline.
         return new JsonResult(result, RenrizaJsonOptions.PascalCase);

@@ -1,7 +1,7 @@
 using ValdaVex.Others.Authorization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.SapUser;
-using BriletroBusiness.Services.Repositories.System;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.SapUser;
+using BeasBusiness.Services.Repositories.System;
 using ValdaVex.Others.Shared;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -10,7 +10,7 @@ namespace ValdaVex.Controllers.System.SapUsers
 {
     /// <summary>
     /// SAP denormalized user groups (maintained by SAP B1 users — not ValdaVex).
-    /// Admin UI only — source: [BRILETRO_MSSQL].[dbo].[BRILETRO_USERS_GROUPS].
+    /// Admin UI only — source: [BEAS_MSSQL].[dbo].[BEAS_USERS_GROUPS].
     /// </summary>
     [Route("api/system/SapUserGroups")]
     [Tags("SapUserGroups")]

@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.SapUser;
-using BriletroBusiness.Services.Repositories.System;
+using BeasBusiness.Models.SapUser;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.System.SapUsers

@@ -1,6 +1,6 @@
 using ValdaVex.Others.Shared;
-using BriletroBusiness.Models.System.SystemSetting;
-using BriletroBusiness.Services.Repositories.System;
+using BeasBusiness.Models.System.SystemSetting;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.System.SystemSettings

@@ -1,9 +1,9 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.System.SystemSetting;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Services.Repositories.System;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.System.SystemSetting;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,7 +1,7 @@
 using System;
-using BriletroBusiness.Models.UdfConfig;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.UdfConfig;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Infrastructure.Serialization;
 using ValdaVex.Infrastructure.Authorization;
 using Microsoft.AspNetCore.Mvc;

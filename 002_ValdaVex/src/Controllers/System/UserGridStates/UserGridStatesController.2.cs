@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.UserGridState;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.UserGridState;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.System.UserGridStates

@@ -1,6 +1,6 @@
 using System.Linq;
-using BriletroBusiness.Models.UserGridState;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.UserGridState;
+using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Infrastructure.Serialization;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.UserHomeConfig;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.UserHomeConfig;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using System.Text;
 

@@ -1,6 +1,6 @@
-using BriletroBusiness.Models.UserHomeConfig;
-using BriletroBusiness.Services.Repositories.Entities;
-using BriletroBusiness.Others.Exceptions;
+using BeasBusiness.Models.UserHomeConfig;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Others.Exceptions;
 using ValdaVex.Infrastructure.Serialization;
 using Microsoft.AspNetCore.Mvc;
 using System.Text;

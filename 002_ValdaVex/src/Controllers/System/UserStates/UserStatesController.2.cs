@@ -1,5 +1,5 @@
-using BriletroBusiness.Models.UserState;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.UserState;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using System.Text;
 

@@ -1,6 +1,6 @@
-using BriletroBusiness.Models.UserState;
-using BriletroBusiness.Services.Repositories.Entities;
-using BriletroBusiness.Others.Exceptions;
+using BeasBusiness.Models.UserState;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Others.Exceptions;
 using ValdaVex.Infrastructure.Serialization;
 using Microsoft.AspNetCore.Mvc;
 using System.Text;

@@ -1,7 +1,7 @@
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Views.Aps;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Views.Aps;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.Aps;

@@ -1,8 +1,8 @@
 using ValdaVex.Infrastructure.Authentication;
 using ValdaVex.Infrastructure.Errors;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.Auth;
-using BriletroBusiness.Services.Repositories.System.Auth;
+using BeasBusiness.Models.Auth;
+using BeasBusiness.Services.Repositories.System.Auth;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Mvc;
 
@@ -25,7 +25,7 @@ public class AuthController : ControllerBase
     /// <summary>Get list of companies for the active licensing provider</summary>
     [HttpGet("get-companies")]
     [NoAuthNeeded]
-    [ProducesResponseType(typeof(IEnumerable<BriletroBusiness.Models.SBOCommon.SBOCompanyDto>), 200)]
+    [ProducesResponseType(typeof(IEnumerable<BeasBusiness.Models.SBOCommon.SBOCompanyDto>), 200)]
     [ProducesResponseType(503)]
     public async Task<IActionResult> GetCompanyDBs(CancellationToken cancellationToken)
     {
@@ -37,7 +37,7 @@ public class AuthController : ControllerBase
     [HttpPost("user-companies")]
     [NoAuthNeeded]
     [Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("login")]
-    [ProducesResponseType(typeof(IEnumerable<BriletroBusiness.Models.SBOCommon.SBOCompanyDto>), 200)]
+    [ProducesResponseType(typeof(IEnumerable<BeasBusiness.Models.SBOCommon.SBOCompanyDto>), 200)]
     [ProducesResponseType(401)]
     [ProducesResponseType(503)]
     public async Task<IActionResult> GetUserCompanies([FromBody] UserCompaniesDto request, CancellationToken cancellationToken)

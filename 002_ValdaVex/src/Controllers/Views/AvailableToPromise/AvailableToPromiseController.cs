@@ -1,9 +1,9 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Errors;
-using BriletroBusiness.Models.AvailableToPromise;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.AvailableToPromise;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.AvailableToPromise;

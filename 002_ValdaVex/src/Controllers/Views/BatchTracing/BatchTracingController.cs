@@ -1,10 +1,10 @@
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Errors;
 using ValdaVex.Infrastructure.Serialization;
-using BriletroBusiness.Models.BatchTracing;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.BatchTracing;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.BatchTracing;

@@ -1,8 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
-using ValdaVex.Infrastructure.Helpers;
-using BriletroBusiness.Models.ExternalProduction;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.ExternalProduction;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.ExternalProduction;

@@ -1,10 +1,9 @@
 using ValdaVex.Infrastructure.Authorization;
-using ValdaVex.Infrastructure.Helpers;
-using BriletroBusiness.Models.InventoryHistory;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Others.Shared;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.InventoryHistory;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.InventoryHistory
@@ -59,8 +58,8 @@ namespace ValdaVex.Controllers.Views.InventoryHistory
         /// <returns>Paginated warehouse stock list with total count</returns>
         /// <response code="200">Returns paginated warehouse stock list</response>
         [HttpPost("{itemCode}/warehouse-stock")]
-        [ProducesResponseType(typeof(BriletroResults<WarehouseStockDto>), StatusCodes.Status200OK)]
-        public async Task<ActionResult<BriletroResults<WarehouseStockDto>>> GetWarehouseStockPaged(
+        [ProducesResponseType(typeof(BeasResults<WarehouseStockDto>), StatusCodes.Status200OK)]
+        public async Task<ActionResult<BeasResults<WarehouseStockDto>>> GetWarehouseStockPaged(
             CancellationToken cancellationToken,
             [FromRoute] string itemCode,
             [FromBody] GridQuery query)
@@ -86,8 +85,8 @@ namespace ValdaVex.Controllers.Views.InventoryHistory
         /// <returns>Paginated production orders list with total count</returns>
         /// <response code="200">Returns paginated production orders list</response>
         [HttpPost("{itemCode}/production-orders")]
-        [ProducesResponseType(typeof(BriletroResults<ProductionOrderSummaryDto>), StatusCodes.Status200OK)]
-        public async Task<ActionResult<BriletroResults<ProductionOrderSummaryDto>>> GetProductionOrders(
+        [ProducesResponseType(typeof(BeasResults<ProductionOrderSummaryDto>), StatusCodes.Status200OK)]
+        public async Task<ActionResult<BeasResults<ProductionOrderSummaryDto>>> GetProductionOrders(
             CancellationToken cancellationToken,
             [FromRoute] string itemCode,
             [FromBody] GridQuery query)
@@ -111,8 +110,8 @@ namespace ValdaVex.Controllers.Views.InventoryHistory
         /// <returns>Paginated sales orders list with total count</returns>
         /// <response code="200">Returns paginated sales orders list</response>
         [HttpPost("{itemCode}/sales-orders")]
-        [ProducesResponseType(typeof(BriletroResults<SalesOrderSummaryDto>), StatusCodes.Status200OK)]
-        public async Task<ActionResult<BriletroResults<SalesOrderSummaryDto>>> GetSalesOrders(
+        [ProducesResponseType(typeof(BeasResults<SalesOrderSummaryDto>), StatusCodes.Status200OK)]
+        public async Task<ActionResult<BeasResults<SalesOrderSummaryDto>>> GetSalesOrders(
             CancellationToken cancellationToken,
             [FromRoute] string itemCode,
             [FromBody] GridQuery query)
@@ -134,8 +133,8 @@ namespace ValdaVex.Controllers.Views.InventoryHistory
         /// <returns>Paginated purchase orders list with total count</returns>
         /// <response code="200">Returns paginated purchase orders list</response>
         [HttpPost("{itemCode}/purchase-orders")]
-        [ProducesResponseType(typeof(BriletroResults<PurchaseOrderSummaryDto>), StatusCodes.Status200OK)]
-        public async Task<ActionResult<BriletroResults<PurchaseOrderSummaryDto>>> GetPurchaseOrders(
+        [ProducesResponseType(typeof(BeasResults<PurchaseOrderSummaryDto>), StatusCodes.Status200OK)]
+        public async Task<ActionResult<BeasResults<PurchaseOrderSummaryDto>>> GetPurchaseOrders(
             CancellationToken cancellationToken,
             [FromRoute] string itemCode,
             [FromBody] GridQuery query)
@@ -157,8 +156,8 @@ namespace ValdaVex.Controllers.Views.InventoryHistory
         /// <returns>Paginated transfer requests list with total count</returns>
         /// <response code="200">Returns paginated transfer requests list</response>
         [HttpPost("{itemCode}/transfer-requests")]
-        [ProducesResponseType(typeof(BriletroResults<TransferRequestSummaryDto>), StatusCodes.Status200OK)]
-        public async Task<ActionResult<BriletroResults<TransferRequestSummaryDto>>> GetTransferRequests(
+        [ProducesResponseType(typeof(BeasResults<TransferRequestSummaryDto>), StatusCodes.Status200OK)]
+        public async Task<ActionResult<BeasResults<TransferRequestSummaryDto>>> GetTransferRequests(
             CancellationToken cancellationToken,
             [FromRoute] string itemCode,
             [FromBody] GridQuery query)
@@ -181,8 +180,8 @@ namespace ValdaVex.Controllers.Views.InventoryHistory
         /// <returns>Paginated MRP details list with total count</returns>
         /// <response code="200">Returns paginated MRP details list</response>
         [HttpPost("{itemCode}/mrp/{mrpId:int}")]
-        [ProducesResponseType(typeof(BriletroResults<MrpDetailDto>), StatusCodes.Status200OK)]
-        public async Task<ActionResult<BriletroResults<MrpDetailDto>>> GetMrpDetails(
+        [ProducesResponseType(typeof(BeasResults<MrpDetailDto>), StatusCodes.Status200OK)]
+        public async Task<ActionResult<BeasResults<MrpDetailDto>>> GetMrpDetails(
             CancellationToken cancellationToken,
             [FromRoute] string itemCode,
             [FromRoute] int mrpId,

@@ -1,9 +1,9 @@
 namespace ValdaVex.Controllers.Views.InventoryMovements;
 
 using ValdaVex.Controllers.Bases;
-using BriletroBusiness.Models.StockMovement;
-using BriletroBusiness.Others.Shared;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.StockMovement;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Mvc;
 
 [ApiController]

@@ -1,10 +1,9 @@
 using ValdaVex.Infrastructure.Authorization;
-using ValdaVex.Infrastructure.Helpers;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.StockMovement;
-using BriletroBusiness.Others.Exceptions;
-using BriletroBusiness.Others.Shared;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.StockMovement;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.InventoryMovements

@@ -3,9 +3,9 @@ namespace ValdaVex.Controllers.Views.LegacyApi;
 using System.Text.Json;
 using ValdaVex.Others.Shared;
 using ValdaVex.Controllers.Bases;
-using BriletroBusiness.Data;
-using BriletroBusiness.Models.LegacyApi;
-using BriletroBusiness.Others.LegacyApi;
+using BeasBusiness.Data;
+using BeasBusiness.Models.LegacyApi;
+using BeasBusiness.Others.LegacyApi;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
@@ -15,18 +15,18 @@ using Microsoft.Extensions.Options;
 public class LegacyApiViewController : BaseViewController
 {
     private readonly LegacyApiProcessManager processManager;
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly LegacyApiConnectionStore connectionStore;
     private readonly LegacyApiSettings legacyApiSettings;
 
     public LegacyApiViewController(
         LegacyApiProcessManager processManager,
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         LegacyApiConnectionStore connectionStore,
         IOptions<LegacyApiSettings> legacyApiSettings)
     {
         this.processManager = processManager;
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.connectionStore = connectionStore;
         this.legacyApiSettings = legacyApiSettings.Value;
     }
@@ -53,7 +53,7 @@ public class LegacyApiViewController : BaseViewController
         var today = DateTime.Today;
         // CreatedAt is compared against local midnight of the server clock, so "today" follows the
         // server's time zone.
-        status.TotalToday = await briletroContext.LegacyApiConnections
+        status.TotalToday = await beasContext.LegacyApiConnections
             .AsNoTracking()
             .CountAsync(c => c.CreatedAt >= today);
 
@@ -75,7 +75,7 @@ public class LegacyApiViewController : BaseViewController
     [ProducesResponseType(typeof(List<LegacyApiConnectionDto>), StatusCodes.Status200OK)]
     public async Task<IActionResult> GetHistory()
     {
-        var dbRecords = await briletroContext.LegacyApiConnections
+        var dbRecords = await beasContext.LegacyApiConnections
             .AsNoTracking()
             .OrderByDescending(c => c.CreatedAt)
             .Take(200)
@@ -118,7 +118,7 @@ public class LegacyApiViewController : BaseViewController
 
         // Every connection row is loaded and bucketed in memory. Those ended before the window are
         // discarded later by the endIdx < startIdx check.
-        var rows = await briletroContext.LegacyApiConnections
+        var rows = await beasContext.LegacyApiConnections
             .AsNoTracking()
             .Where(c => c.CreatedAt != null)
             .Select(c => new

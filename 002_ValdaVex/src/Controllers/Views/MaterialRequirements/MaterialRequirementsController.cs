@@ -1,6 +1,6 @@
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.MaterialRequirement;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.MaterialRequirement;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.Views.MaterialRequirements;
 [ApiController]
 [Route("api/views/material-requirements")]
 [Tags("Material Requirements")]
-[RequirePermission("material-requirements", BriletroBusiness.Models.Permission.AccessLevel.ReadOnly)]
+[RequirePermission("material-requirements", BeasBusiness.Models.Permission.AccessLevel.ReadOnly)]
 public class MaterialRequirementsController : ControllerBase
 {
     private readonly IMaterialRequirementRepository _repository;
@@ -31,7 +31,7 @@ public class MaterialRequirementsController : ControllerBase
     /// Retrieves material requirements for manufacturing processes based on filter criteria.
     /// This endpoint loads work orders (FABORDEM), sales orders (ENCOMPRA), and material
     /// inventory (EMERESTO) to analyze material requirements for one or more manufacturing processes.
-    /// Results are cached in-memory using the same cache key format as BriletroMRP for consistency.
+    /// Results are cached in-memory using the same cache key format as BeasMRP for consistency.
     /// All numeric fields are rounded to 2 decimal places.
     /// Uses POST with JSON body to avoid URL length limitations with large filter values.
     /// </summary>

@@ -2,8 +2,8 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.Mrp
 {
-    using BriletroBusiness.Models.MrpCalculation;
-    using BriletroBusiness.Services.Repositories.Views;
+    using BeasBusiness.Models.MrpCalculation;
+    using BeasBusiness.Services.Repositories.Views;
 
     /// <summary>
     /// MRP calculation kickoff: preflight, calculate and the data-check opt-out.
@@ -12,7 +12,7 @@ namespace ValdaVex.Controllers.Views.Mrp
     [ApiController]
     [Route("api/renriza/MrpScenarios")]
     [Tags("MRP Scenarios")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-scenarios", BriletroBusiness.Models.Permission.AccessLevel.R)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-scenarios", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class MrpCalculationController : BaseODataController
     {
         private readonly IMrpCalculationRepository mrpCalculationService;
@@ -34,8 +34,8 @@ namespace ValdaVex.Controllers.Views.Mrp
         }
 
         [HttpPost("{key}/calculate")]
-        [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-calculate", BriletroBusiness.Models.Permission.AccessLevel.RW)]
-        [ProducesResponseType(typeof(BriletroBusiness.Models.MrpScenario.MrpScenarioDto), 200)]
+        [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-calculate", BeasBusiness.Models.Permission.AccessLevel.RW)]
+        [ProducesResponseType(typeof(BeasBusiness.Models.MrpScenario.MrpScenarioDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
         [ProducesResponseType(409)]
@@ -53,7 +53,7 @@ namespace ValdaVex.Controllers.Views.Mrp
         /// not against a scenario.
         /// </summary>
         [HttpPut("calculate/data-check-opt-out")]
-        [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-calculate", BriletroBusiness.Models.Permission.AccessLevel.RW)]
+        [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-calculate", BeasBusiness.Models.Permission.AccessLevel.RW)]
         [ProducesResponseType(204)]
         public async Task<IActionResult> OptOutDataCheck(CancellationToken ct)
         {

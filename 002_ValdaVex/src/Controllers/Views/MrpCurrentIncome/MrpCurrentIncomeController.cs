@@ -1,8 +1,8 @@
 using ValdaVex.Controllers;
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Views.MrpCurrentIncome;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Views.MrpCurrentIncome;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.Views.MrpCurrentIncome;

@@ -1,7 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Views.MrpDashboard;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Views.MrpDashboard;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

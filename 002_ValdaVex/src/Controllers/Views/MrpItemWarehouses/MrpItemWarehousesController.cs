@@ -1,8 +1,8 @@
 using ValdaVex.Controllers;
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.Views.MrpItemWarehouse;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Views.MrpItemWarehouse;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

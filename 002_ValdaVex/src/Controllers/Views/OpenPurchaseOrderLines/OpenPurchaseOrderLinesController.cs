@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.OpenPurchaseOrderLines
 {
-    using BriletroBusiness.Services.Repositories.Entities;
+    using BeasBusiness.Services.Repositories.Entities;
     using Microsoft.AspNetCore.Http;
 
     /// <summary>
@@ -10,7 +10,7 @@ namespace ValdaVex.Controllers.Views.OpenPurchaseOrderLines
     /// </summary>
     [Route("api/renriza/OpenPurchaseOrderLines")]
     [Tags("Inventory Transactions")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("goods-receipt-po", BriletroBusiness.Models.Permission.AccessLevel.R)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("goods-receipt-po", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class OpenPurchaseOrderLinesController : BaseODataController
     {
         private readonly IInventoryTransactionsRepository inventoryTransactionsService;
@@ -21,8 +21,8 @@ namespace ValdaVex.Controllers.Views.OpenPurchaseOrderLines
         }
 
         [HttpGet]
-        [ProducesResponseType(typeof(IQueryable<BriletroBusiness.Models.InventoryTransaction.OpenPurchaseOrderLineDto>), 200)]
-        public ActionResult<IQueryable<BriletroBusiness.Models.InventoryTransaction.OpenPurchaseOrderLineDto>> Get()
+        [ProducesResponseType(typeof(IQueryable<BeasBusiness.Models.InventoryTransaction.OpenPurchaseOrderLineDto>), 200)]
+        public ActionResult<IQueryable<BeasBusiness.Models.InventoryTransaction.OpenPurchaseOrderLineDto>> Get()
         {
             // The query has no parameters, so every open line the repository returns is sent. Any
             // narrowing depends on what the OData base applies.

@@ -2,17 +2,17 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.PlanningPool
 {
-    using System.Security.Claims;
+    using global::System.Security.Claims;
     using ValdaVex.Infrastructure.Authorization;
-    using BriletroBusiness.Models.Permission;
-    using BriletroBusiness.Models.PlanningPoolScenario;
-    using BriletroBusiness.Models.Views.PlanningPool;
-    using BriletroBusiness.Services.Repositories.Views;
+    using BeasBusiness.Models.Permission;
+    using BeasBusiness.Models.PlanningPoolScenario;
+    using BeasBusiness.Models.Views.PlanningPool;
+    using BeasBusiness.Services.Repositories.Views;
     using Microsoft.AspNetCore.Http;
 
     [Route("api/views/planning-pool")]
     [Tags("Planning Pool")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("planning-pool", BriletroBusiness.Models.Permission.AccessLevel.R)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("planning-pool", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class PlanningPoolController : BaseViewController
     {
         private readonly IPlanningPoolRepository planningPoolService;

@@ -2,15 +2,15 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.SalesOrdersToProductionOrders
 {
-    using BriletroBusiness.Models.SalesOrdersToProductionOrders;
-    using BriletroBusiness.Others.Shared;
-    using BriletroBusiness.Services.Repositories.Views;
+    using BeasBusiness.Models.SalesOrdersToProductionOrders;
+    using BeasBusiness.Others.Shared;
+    using BeasBusiness.Services.Repositories.Views;
     using Microsoft.AspNetCore.Http;
 
     [ApiController]
     [Route("api/views/sales-orders-to-production-orders")]
     [Tags("Views")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("so-to-po", BriletroBusiness.Models.Permission.AccessLevel.R)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("so-to-po", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class SalesOrdersToProductionOrdersController : ControllerBase
     {
         private readonly ISalesOrdersToProductionOrdersRepository salesOrdersToProductionOrdersService;
@@ -28,9 +28,9 @@ namespace ValdaVex.Controllers.Views.SalesOrdersToProductionOrders
         /// POST is used so the grid query can travel in the body.
         /// </summary>
         [HttpPost("grid")]
-        [ProducesResponseType(typeof(BriletroResults<SalesOrdersToProductionOrdersDto>), 200)]
+        [ProducesResponseType(typeof(BeasResults<SalesOrdersToProductionOrdersDto>), 200)]
         [ProducesResponseType(400)]
-        public async Task<ActionResult<BriletroResults<SalesOrdersToProductionOrdersDto>>> GetGrid(CancellationToken cancellationToken, [FromBody] SalesOrdersToProductionOrdersGridQuery query)
+        public async Task<ActionResult<BeasResults<SalesOrdersToProductionOrdersDto>>> GetGrid(CancellationToken cancellationToken, [FromBody] SalesOrdersToProductionOrdersGridQuery query)
         {
             // A missing or unparsable body reaches the action as null here. That case throws
             // rather than returning the declared 400.

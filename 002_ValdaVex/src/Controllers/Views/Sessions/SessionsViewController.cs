@@ -1,12 +1,12 @@
 using ValdaVex.Infrastructure.Authentication;
-using BriletroBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.Sessions
 {
     [Route("api/views/sessions")]
     [Tags("Sessions")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("sessions", BriletroBusiness.Models.Permission.AccessLevel.R)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("sessions", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class SessionsViewController : BaseViewController
     {
         private readonly ISessionsRepository sessionsService;
@@ -19,7 +19,7 @@ namespace ValdaVex.Controllers.Views.Sessions
         }
 
         [HttpGet("active")]
-        [ProducesResponseType(typeof(List<BriletroBusiness.Models.Session.SessionDto>), 200)]
+        [ProducesResponseType(typeof(List<BeasBusiness.Models.Session.SessionDto>), 200)]
         public async Task<IActionResult> GetActive()
         {
             var r = await sessionsService.GetActiveSessionsAsync();
@@ -27,7 +27,7 @@ namespace ValdaVex.Controllers.Views.Sessions
         }
 
         [HttpGet("history")]
-        [ProducesResponseType(typeof(List<BriletroBusiness.Models.Session.SessionDto>), 200)]
+        [ProducesResponseType(typeof(List<BeasBusiness.Models.Session.SessionDto>), 200)]
         public async Task<IActionResult> GetHistory()
         {
             // History is capped at the latest 200 sessions per request.
@@ -36,7 +36,7 @@ namespace ValdaVex.Controllers.Views.Sessions
         }
 
         [HttpGet("kpis")]
-        [ProducesResponseType(typeof(BriletroBusiness.Models.Session.SessionKpiDto), 200)]
+        [ProducesResponseType(typeof(BeasBusiness.Models.Session.SessionKpiDto), 200)]
         public async Task<IActionResult> GetKpis()
         {
             var r = await sessionsService.GetKpisAsync();
@@ -44,7 +44,7 @@ namespace ValdaVex.Controllers.Views.Sessions
         }
 
         [HttpGet("chart")]
-        [ProducesResponseType(typeof(List<BriletroBusiness.Models.Session.SessionChartPointDto>), 200)]
+        [ProducesResponseType(typeof(List<BeasBusiness.Models.Session.SessionChartPointDto>), 200)]
         public async Task<IActionResult> GetChart([FromQuery] int days = 30)
         {
             // days is passed through unchecked, so zero or a negative value reaches the repository
@@ -57,7 +57,7 @@ namespace ValdaVex.Controllers.Views.Sessions
         /// Revokes a session with a forced logout, then drops the session's revocation entry.
         /// </summary>
         [HttpPost("{sessionId}/revoke")]
-        [ValdaVex.Infrastructure.Authorization.RequirePermission("admin.users", BriletroBusiness.Models.Permission.AccessLevel.RW)]
+        [ValdaVex.Infrastructure.Authorization.RequirePermission("admin.users", BeasBusiness.Models.Permission.AccessLevel.RW)]
         [ProducesResponseType(204)]
         [ProducesResponseType(404)]
         public async Task<ActionResult> Revoke([FromRoute] string sessionId, [FromBody] RevokeSessionRequest? request)

@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.UnreservedStocks
 {
-    using BriletroBusiness.Services.Repositories.Entities;
+    using BeasBusiness.Services.Repositories.Entities;
     using Microsoft.AspNetCore.Http;
 
     /// <summary>
@@ -11,7 +11,7 @@ namespace ValdaVex.Controllers.Views.UnreservedStocks
     [Route("api/renriza/UnreservedStocks")]
     [Tags("Unreserved Stocks")]
     [ValdaVex.Infrastructure.Authorization.RequirePermissionAny(
-        BriletroBusiness.Models.Permission.AccessLevel.R,
+        BeasBusiness.Models.Permission.AccessLevel.R,
         "goods-issue", "goods-receipt", "stock-transfer", "goods-receipt-po")]
     public class UnreservedStocksController : BaseODataController
     {
@@ -27,8 +27,8 @@ namespace ValdaVex.Controllers.Views.UnreservedStocks
         /// and evaluated for a requesting work order position.
         /// </summary>
         [HttpGet]
-        [ProducesResponseType(typeof(IQueryable<BriletroBusiness.Models.Reservation.UnreservedStockDto>), 200)]
-        public async Task<ActionResult<IQueryable<BriletroBusiness.Models.Reservation.UnreservedStockDto>>> Get(
+        [ProducesResponseType(typeof(IQueryable<BeasBusiness.Models.Reservation.UnreservedStockDto>), 200)]
+        public async Task<ActionResult<IQueryable<BeasBusiness.Models.Reservation.UnreservedStockDto>>> Get(
             [FromQuery] string? itemCode,
             [FromQuery] string? warehouseCode,
             [FromQuery] int?    workOrderId,
@@ -39,9 +39,9 @@ namespace ValdaVex.Controllers.Views.UnreservedStocks
             // A requester is built only when both the work order and the position are positive.
             // For example, workOrderId=5 with positionId=0 gives no requester. A negative
             // bomLineId is passed as null, while zero is kept.
-            BriletroBusiness.Models.Reservation.WorkOrderReservationOwner? requester =
+            BeasBusiness.Models.Reservation.WorkOrderReservationOwner? requester =
                 workOrderId is > 0 && positionId is > 0
-                    ? new BriletroBusiness.Models.Reservation.WorkOrderReservationOwner(
+                    ? new BeasBusiness.Models.Reservation.WorkOrderReservationOwner(
                         workOrderId.Value,
                         positionId.Value,
                         bomLineId is >= 0 ? bomLineId : null)

@@ -2,8 +2,8 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace ValdaVex.Controllers.Views.WoReservationDemands
 {
-    using BriletroBusiness.Models.Views.WoReservationDemand;
-    using BriletroBusiness.Services.Repositories.Views;
+    using BeasBusiness.Models.Views.WoReservationDemand;
+    using BeasBusiness.Services.Repositories.Views;
     using Microsoft.AspNetCore.Http;
 
     /// <summary>
@@ -11,7 +11,7 @@ namespace ValdaVex.Controllers.Views.WoReservationDemands
     /// </summary>
     [Route("api/renriza/WoReservationDemands")]
     [Tags("Wo Reservation Demands")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("wo-reservation", BriletroBusiness.Models.Permission.AccessLevel.R)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("wo-reservation", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class WoReservationDemandsController : BaseODataController
     {
         private readonly IWoReservationDemandsRepository woReservationDemandsService;

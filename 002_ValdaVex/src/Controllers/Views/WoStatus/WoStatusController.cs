@@ -1,8 +1,8 @@
 using ValdaVex.Infrastructure.Authorization;
-using BriletroBusiness.Models.Permission;
-using BriletroBusiness.Models.WoStatus;
-using BriletroBusiness.Others.Shared;
-using BriletroBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.WoStatus;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -27,9 +27,9 @@ public class WoStatusController : ControllerBase
 	}
 
 	[HttpPost("grid")]
-	[ProducesResponseType(typeof(BriletroResults<WoStatusGridRowDto>), StatusCodes.Status200OK)]
+	[ProducesResponseType(typeof(BeasResults<WoStatusGridRowDto>), StatusCodes.Status200OK)]
 	[ProducesResponseType(StatusCodes.Status400BadRequest)]
-	public async Task<ActionResult<BriletroResults<WoStatusGridRowDto>>> GetGrid(CancellationToken cancellationToken, [FromBody] WoStatusGridQuery query)
+	public async Task<ActionResult<BeasResults<WoStatusGridRowDto>>> GetGrid(CancellationToken cancellationToken, [FromBody] WoStatusGridQuery query)
 	{
 		if (query is null)
 		{
@@ -41,7 +41,7 @@ public class WoStatusController : ControllerBase
 		// values.
 		query.Normalize();
 
-		BriletroResults<WoStatusGridRowDto> results = await this.woStatusService.LoadWoStatusGridAsync(query, cancellationToken);
+		BeasResults<WoStatusGridRowDto> results = await this.woStatusService.LoadWoStatusGridAsync(query, cancellationToken);
 
 		return Ok(results);
 	}

@@ -28,7 +28,7 @@ namespace ValdaVex.Others.Shared.OpenApi
 
             // Document the audit-trail mechanism once per spec so SDK
             // consumers (Kiota, NSwag, …) can discover it from the official
-            // OpenAPI description without reading Briletro-specific docs.
+            // OpenAPI description without reading Beas-specific docs.
             AddAuditReasonNote(document);
 
             return Task.CompletedTask;
@@ -85,7 +85,7 @@ namespace ValdaVex.Others.Shared.OpenApi
                 // breaks the regrouping there.
                 tagGroups.Add(new JsonObject
                 {
-                    ["name"] = "Briletro Service Layer",
+                    ["name"] = "Beas Service Layer",
                     ["tags"] = renrizaTags
                 });
             }
@@ -138,7 +138,7 @@ namespace ValdaVex.Others.Shared.OpenApi
             const string noteSection =
 @"## Audit trail — `X-Audit-Reason` header
 
-Briletro keeps a tamper-evident audit log of every change to business entities flagged as
+Beas keeps a tamper-evident audit log of every change to business entities flagged as
 **auditable** (see `BEASWEB_AUDIT_CONFIG`). Some entities are configured to require a
 **justification** for every modification (column `REQUIRESREASON = 1`). This is
 typical for regulated industries (21 CFR Part 11, GxP, ISO 13485).

@@ -5,15 +5,15 @@ using System.Text.Json.Nodes;
 namespace ValdaVex.Others.Shared.OpenApi
 {
     /// <summary>
-    /// Optimizes the OpenAPI document for RENRIZA (Briletro Service Layer) SDK client generation.
-    /// Hides paths/tags specific to BriletroWEB web application.
+    /// Optimizes the OpenAPI document for RENRIZA (Beas Service Layer) SDK client generation.
+    /// Hides paths/tags specific to BeasWEB web application.
     /// Also reorganizes the x-tagGroups by moving all RENRIZA tags into functional groups
     /// (Items, Work Orders, Resources, Warehouses, Quality Control, Other).
     /// </summary>
     public class RENRIZADocumentTransformer : IOpenApiDocumentTransformer
     {
         /// <summary>
-        /// Top-level tags that are specific to BriletroWEB web application features.
+        /// Top-level tags that are specific to BeasWEB web application features.
         /// </summary>
         private static readonly HashSet<string> HiddenTags = new HashSet<string>
         {
@@ -23,7 +23,7 @@ namespace ValdaVex.Others.Shared.OpenApi
         };
 
         /// <summary>
-        /// Tag group names that are specific to BriletroWEB and should be hidden.
+        /// Tag group names that are specific to BeasWEB and should be hidden.
         /// </summary>
         private static readonly HashSet<string> HiddenTagGroups = new HashSet<string>
         {
@@ -38,7 +38,7 @@ namespace ValdaVex.Others.Shared.OpenApi
         /// </summary>
         public Task TransformAsync(OpenApiDocument document, OpenApiDocumentTransformerContext context, CancellationToken cancellationToken)
         {
-            // Step 1: Remove paths and top-level tags specific to BriletroWEB
+            // Step 1: Remove paths and top-level tags specific to BeasWEB
             RemoveHiddenPaths(document);
 
             // Step 2: Remove hidden tags from the top-level tags array
@@ -92,7 +92,7 @@ namespace ValdaVex.Others.Shared.OpenApi
 
         /// <summary>
         /// Remove hidden tag groups and reorganize RENRIZA tags into functional groups.
-        /// Moves all tags from "Briletro Service Layer" into functional domain groups.
+        /// Moves all tags from "Beas Service Layer" into functional domain groups.
         /// </summary>
         private static void ReorganizeRenrizaTagGroups(OpenApiDocument document)
         {
@@ -116,15 +116,15 @@ namespace ValdaVex.Others.Shared.OpenApi
 
                 var groupName = nameValue.GetValue<string>();
 
-                // Hide specific BriletroWEB groups
+                // Hide specific BeasWEB groups
                 if (HiddenTagGroups.Contains(groupName))
                 {
                     groupsToRemove.Add(groupNode);
                     continue;
                 }
 
-                // Extract tags from Briletro Service Layer group
-                if (groupName == "Briletro Service Layer" && groupNode.TryGetPropertyValue("tags", out var tagsNode))
+                // Extract tags from Beas Service Layer group
+                if (groupName == "Beas Service Layer" && groupNode.TryGetPropertyValue("tags", out var tagsNode))
                 {
                     // The service-layer group is removed only when its tags are an array;
                     // otherwise it stays in place.
@@ -134,7 +134,7 @@ namespace ValdaVex.Others.Shared.OpenApi
                         {
                             renrizaTags.Add(tagValue.GetValue<string>());
                         }
-                        groupsToRemove.Add(groupNode); // Remove "Briletro Service Layer" group
+                        groupsToRemove.Add(groupNode); // Remove "Beas Service Layer" group
                     }
                 }
             }

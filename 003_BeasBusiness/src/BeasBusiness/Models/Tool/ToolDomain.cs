@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using BeasBusiness.Models.Filter;
 using BeasBusiness.Models.Tool.ToolComponent;
 using BeasBusiness.Models.Tool.ToolCostChange;
 

@@ -2,7 +2,7 @@ using System.Text.Json;
 
 namespace BeasBusiness.Others.LegacyApi;
 
-internal static class LegacyApiError
+internal static partial class LegacyApiError
 {
     /// <summary>
     /// Returns the "error.message" text from an SAP-style body. The message may be a plain string

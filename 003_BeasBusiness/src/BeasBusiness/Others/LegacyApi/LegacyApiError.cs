@@ -12,7 +12,7 @@ namespace BeasBusiness.Others.LegacyApi
     /// Every other failure stays a LegacyApiException with the HttpRequestException (and the status)
     /// in the chain.
     /// </summary>
-    internal static class LegacyApiError
+    internal static partial class LegacyApiError
     {
         /// <summary>
         /// Turns a non-success response from beas.exe into the exception every Legacy API caller throws.

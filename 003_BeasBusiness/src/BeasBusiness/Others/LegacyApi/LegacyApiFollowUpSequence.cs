@@ -9,7 +9,7 @@ namespace BeasBusiness.Others.LegacyApi;
 /// A failing step is only logged and must not roll anything back: the save stands. A step that cannot be
 /// called at all stops the remaining steps.
 /// </summary>
-internal static class LegacyApiFollowUpSequence
+internal static partial class LegacyApiFollowUpSequence
 {
     internal static async Task RunAsync(
         ILegacyApiClient client,

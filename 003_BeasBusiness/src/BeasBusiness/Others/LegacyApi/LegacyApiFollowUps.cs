@@ -108,7 +108,7 @@ namespace BeasBusiness.Others.LegacyApi
         }
     }
 
-    internal static class LegacyApiFollowUpSequence
+    internal static partial class LegacyApiFollowUpSequence
     {
         /// <summary>
         /// How long a 404 waits before being asked again. beas.exe can answer 404 while it is still

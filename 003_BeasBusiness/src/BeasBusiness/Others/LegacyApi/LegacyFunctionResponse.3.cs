@@ -5,7 +5,7 @@ namespace BeasBusiness.Others.LegacyApi;
 // Reads a legacy RENRIZA response body in either known shape (see metadata/api-response-shapes.md):
 //   iteration A, a bare UTF-8 text body the DF_F_* functions emit verbatim, and
 //   iteration B, the B01_App status payload { "value": ... }.
-internal static class LegacyFunctionResponse
+internal static partial class LegacyFunctionResponse
 {
     // The function's own failure signal, carried on success=false responses from the correlation-ID
     // branch. Distinct from an HTTP status: the envelope and the HTTP status are healthy; the function

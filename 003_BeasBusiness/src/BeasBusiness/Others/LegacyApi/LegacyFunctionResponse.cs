@@ -5,7 +5,7 @@ namespace BeasBusiness.Others.LegacyApi;
 /// <summary>
 /// Helpers for parsing the raw responses the legacy ValdaVex returns from function endpoints.
 /// </summary>
-public static class LegacyFunctionResponse
+public static partial class LegacyFunctionResponse
 {
     /// <summary>
     /// True when a function response signals failure.

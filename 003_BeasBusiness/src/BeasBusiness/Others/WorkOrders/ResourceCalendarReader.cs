@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using Beas.StartupInitializers;
 using BeasBusiness.Data;
 using BeasBusiness.Models.BeasSysSetup;
 using BeasBusiness.Models.Resource;

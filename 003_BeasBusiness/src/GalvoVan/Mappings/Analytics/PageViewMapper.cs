@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Analytics;
+using BeasBusiness.Models.Analytics;
 
-namespace GalvoVan.Mappings.Analytics;
+namespace BeasBusiness.Mappings.Analytics;
 
 /// <summary>
 /// Static mapping from PageViewDB rows to PageViewDto; holds no state, so one expression serves

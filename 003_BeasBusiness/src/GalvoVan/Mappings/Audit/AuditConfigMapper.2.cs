@@ -1,6 +1,6 @@
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Audit;
 
-namespace GalvoVan.Mappings.Audit
+namespace BeasBusiness.Mappings.Audit
 {
     internal static class AuditConfigMapper
     {

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Audit;
 
-namespace GalvoVan.Mappings.Audit
+namespace BeasBusiness.Mappings.Audit
 {
     internal static class AuditConfigMapper
     {

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Account;
+namespace BeasBusiness.Models.Account;
 
 /// <summary>
 /// Read-only projection over SAP's OACT chart of accounts table.

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace GalvoVan.Models.Account;
+namespace BeasBusiness.Models.Account;
 
 [SuppressMessage("Performance", "CA1819")]
 public class GlAccountDto
@@ -18,7 +18,7 @@ public class GlAccountDto
 }
 
 /// <summary>
-/// Recognised values for the SAP <c>OACT.U_briletro_wip</c> flag column (<c>"1"</c>, <c>"J"</c>,
+/// Recognised values for the SAP <c>OACT.U_beas_wip</c> flag column (<c>"1"</c>, <c>"J"</c>,
 /// <c>"Y"</c>, <c>"T"</c> in either case). Centralising the comparison here keeps every
 /// read/write path in agreement.
 /// </summary>

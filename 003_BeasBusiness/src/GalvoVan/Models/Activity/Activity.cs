@@ -1,8 +1,8 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Activity
+namespace BeasBusiness.Models.Activity
 {
     #region DB Models
 
@@ -56,14 +56,14 @@ namespace GalvoVan.Models.Activity
         public string? Notes { get; set; }
 
         // UDFs
-        [Column("U_briletro_basetype"), StringLength(2)]
-        public string? BriletroBaseType { get; set; }
+        [Column("U_beas_basetype"), StringLength(2)]
+        public string? BeasBaseType { get; set; }
 
-        [Column("U_briletro_prjcode"), StringLength(20)]
-        public string? BriletroProjectCode { get; set; }
+        [Column("U_beas_prjcode"), StringLength(20)]
+        public string? BeasProjectCode { get; set; }
 
-        [Column("U_briletro_prjuid")]
-        public int? BriletroProjectUid { get; set; }
+        [Column("U_beas_prjuid")]
+        public int? BeasProjectUid { get; set; }
     }
 
     /// <summary>

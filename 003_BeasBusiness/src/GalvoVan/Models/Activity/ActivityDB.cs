@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Activity;
+namespace BeasBusiness.Models.Activity;
 
 /// <summary>
 /// Maps the ERP's activity table directly; the permission check is left to the 'qc-orders'
@@ -51,14 +51,14 @@ internal class ActivityDB
     /// Custom add-on columns carry the U_ prefix and are nullable, because activities created
     /// outside the add-on leave them empty.
     /// </summary>
-    [Column("U_briletro_basetype")]
+    [Column("U_beas_basetype")]
     [StringLength(2)]
-    public string? BriletroBaseType { get; set; }
+    public string? BeasBaseType { get; set; }
 
-    [Column("U_briletro_prjcode")]
+    [Column("U_beas_prjcode")]
     [StringLength(20)]
-    public string? BriletroProjectCode { get; set; }
+    public string? BeasProjectCode { get; set; }
 
-    [Column("U_briletro_prjuid")]
-    public int? BriletroProjectUid { get; set; }
+    [Column("U_beas_prjuid")]
+    public int? BeasProjectUid { get; set; }
 }

@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Activity;
+namespace BeasBusiness.Models.Activity;
 
 /// <summary>
 /// Lookup of activity type names, keyed by the same short code that an activity's ContactType

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Analytics;
+namespace BeasBusiness.Models.Analytics;
 
 /// <summary>
 /// Totals for the chosen reporting period; every count is an int, so an overflow would wrap.

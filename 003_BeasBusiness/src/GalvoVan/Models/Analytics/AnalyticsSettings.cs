@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Analytics;
+namespace BeasBusiness.Models.Analytics;
 
 /// <summary>
 /// Analytics switches and the nested sync settings, all in one settings object.

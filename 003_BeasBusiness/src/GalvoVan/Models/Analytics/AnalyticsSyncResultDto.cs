@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Analytics;
+namespace BeasBusiness.Models.Analytics;
 
 /// <summary>
 /// Summary of one sync run across tenants; LastError holds only the most recent failure message.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Analytics;
+namespace BeasBusiness.Models.Analytics;
 
 /// <summary>
 /// Public write shape for recording an API call.
@@ -24,9 +24,9 @@ public class ApiCallDto
     public string EntityKey { get; set; } = string.Empty;
 
     /// <summary>
-    /// Recorder of the call; defaults to <c>"BriletroWeb"</c>.
+    /// Recorder of the call; defaults to <c>"BeasWeb"</c>.
     /// </summary>
-    public string Source { get; set; } = "BriletroWeb";
+    public string Source { get; set; } = "BeasWeb";
 
     public string IpAddress { get; set; } = string.Empty;
     public string UserAgent { get; set; } = string.Empty;

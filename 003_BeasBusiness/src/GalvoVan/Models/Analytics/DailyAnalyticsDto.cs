@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Analytics;
+namespace BeasBusiness.Models.Analytics;
 
 public class DailyAnalyticsDto
 {

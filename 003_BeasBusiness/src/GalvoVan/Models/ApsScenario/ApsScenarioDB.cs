@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.ApsScenario;
+namespace BeasBusiness.Models.ApsScenario;
 
 /// <summary>
 /// Scenario entity read by the web client only; rows are created, edited and calculated elsewhere,
 /// so nothing here is audited.
 /// </summary>
-[Table("BRILETRO_XGANTT_PLANING")]
+[Table("BEAS_XGANTT_PLANING")]
 [PrimaryKey(nameof(Id))]
 [PermissionResource("aps", Category = "Planning", Module = "Material Management")]
 [NotAuditable("Read-only in the web client; APS scenarios are maintained and calculated by the desktop")]

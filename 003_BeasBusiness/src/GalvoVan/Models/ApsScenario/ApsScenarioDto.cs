@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ApsScenario;
+namespace BeasBusiness.Models.ApsScenario;
 
 /// <summary>
 /// Read-only view of a scenario, with the database flag columns turned into bools.

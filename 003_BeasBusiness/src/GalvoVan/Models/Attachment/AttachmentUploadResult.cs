@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Attachment;
+namespace BeasBusiness.Models.Attachment;
 
 /// <summary>
 /// Stored is null when the upload clashed with an existing file, and Conflict is derived from that

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Attachment
+namespace BeasBusiness.Models.Attachment
 {
     public class AttachmentsOptions
     {

@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.AttendanceReport;
+namespace BeasBusiness.Models.AttendanceReport;
 
 /// <summary>
 /// Every column is nullable here even though the domain model requires ReportName and non-null
 /// values; mapping must supply defaults.
 /// </summary>
 [PermissionResource("attendance-reports", Category = "Master Data", Module = "Attendance")]
-[Table("BRILETRO_PERS_ANWREPORT")]
+[Table("BEAS_PERS_ANWREPORT")]
 [Auditable("AttendanceReport", Category = "Attendance")]
 internal class AttendanceReportDB
 {

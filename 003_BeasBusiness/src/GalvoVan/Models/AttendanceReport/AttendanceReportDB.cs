@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.AttendanceReport;
+namespace BeasBusiness.Models.AttendanceReport;
 
 /// <summary>
-/// Entity for a report layout header; its lines live in BRILETRO_PERS_ANWREPORT_LINE under the same
+/// Entity for a report layout header; its lines live in BEAS_PERS_ANWREPORT_LINE under the same
 /// ReportName. Lengths here mirror the column sizes, so a longer value is rejected by the database
 /// rather than truncated.
 /// </summary>
-[Table("BRILETRO_PERS_ANWREPORT")]
+[Table("BEAS_PERS_ANWREPORT")]
 [PermissionResource("attendance-reports", Category = "Master Data", Module = "Attendance")]
 [Auditable("AttendanceReport", Category = "Attendance")]
 internal class AttendanceReportDB

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.AttendanceReport;
+namespace BeasBusiness.Models.AttendanceReport;
 
 /// <summary>
 /// Write-side model for a report header; Validate repeats the column limits so bad input fails with

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.AttendanceReport;
+namespace BeasBusiness.Models.AttendanceReport;
 
 /// <summary>
 /// Shape exchanged with the client; the audit fields are filled from the entity and are not part of

@@ -1,15 +1,15 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.AttendanceReport
+namespace BeasBusiness.Models.AttendanceReport
 {
     /// <summary>
     /// A single line of an attendance report layout.
     /// </summary>
-    [Table("BRILETRO_PERS_ANWREPORT_LINE")]
+    [Table("BEAS_PERS_ANWREPORT_LINE")]
     [PrimaryKey(nameof(ReportName), nameof(LineNumber))]
     [NotAuditable("Bulk-replaced layout detail; no audit columns on the table")]
     [NoPermissionResource("Covered by 'attendance-reports'")]

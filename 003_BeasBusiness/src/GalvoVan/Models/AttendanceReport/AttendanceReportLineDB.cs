@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.AttendanceReport;
+namespace BeasBusiness.Models.AttendanceReport;
 
 /// <summary>
 /// One row per line of a layout, keyed by ReportName plus LineNumber, so a line number can repeat
 /// only across different reports. The lines of a report are replaced as a whole, which is why no
 /// audit columns exist here.
 /// </summary>
-[Table("BRILETRO_PERS_ANWREPORT_LINE")]
+[Table("BEAS_PERS_ANWREPORT_LINE")]
 [PrimaryKey(nameof(ReportName), nameof(LineNumber))]
 [NotAuditable("Bulk-replaced layout detail; no audit columns on the table")]
 [NoPermissionResource("Covered by 'attendance-reports'")]

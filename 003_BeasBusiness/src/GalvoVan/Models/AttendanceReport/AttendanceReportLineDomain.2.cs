@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.AttendanceReport
+namespace BeasBusiness.Models.AttendanceReport
 {
     #region Domain Model
 

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.AttendanceReport;
+namespace BeasBusiness.Models.AttendanceReport;
 
 /// <summary>
 /// Validation view of one line: the cell texts are gathered into a list so the same length rule

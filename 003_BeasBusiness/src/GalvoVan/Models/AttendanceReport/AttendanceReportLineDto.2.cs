@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.AttendanceReport
+namespace BeasBusiness.Models.AttendanceReport
 {
     #region DTO
 

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.AttendanceReport;
+namespace BeasBusiness.Models.AttendanceReport;
 
 /// <summary>
 /// Flat client shape of one line, with one type and text pair per slot matching the nine table

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
 /// <summary>
 /// Result of walking the audit chain in sequence order; Breaks is empty when IsValid is true.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
 /// <summary>
 /// Result of recomputing the hash chain over a sequence range of BEASWEB_AUDIT_LOG.

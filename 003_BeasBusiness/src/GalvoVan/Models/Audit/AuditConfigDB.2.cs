@@ -2,13 +2,13 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
-// BriletroWeb-owned table, not a native SAP B1 table.
+// BeasWeb-owned table, not a native SAP B1 table.
 [Table("BEASWEB_AUDIT_CONFIG")]
 [PrimaryKey(nameof(EntityName))]
 [Auditable("AuditConfig", Category = "Administration")]

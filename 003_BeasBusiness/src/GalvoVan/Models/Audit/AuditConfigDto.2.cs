@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
 public class AuditConfigDto
 {

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
 /// <summary>
 /// API-facing audit-configuration row for one auditable entity.

@@ -2,7 +2,7 @@ using System;
 
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
 public class AuditLogDto
 {

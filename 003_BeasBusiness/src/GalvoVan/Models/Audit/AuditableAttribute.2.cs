@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
 /// <summary>
 /// Marks an audit-managed entity. Entities carrying this attribute participate

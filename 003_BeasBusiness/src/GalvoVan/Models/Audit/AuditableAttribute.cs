@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
 /// <summary>
 /// Marks a Code-First backing class (e.g. the `*DB` classes) as an auditable business/code table

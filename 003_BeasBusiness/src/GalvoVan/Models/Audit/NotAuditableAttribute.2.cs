@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
 /// <summary>
 /// Marks a Models class deliberately exempt from audit registration, with the

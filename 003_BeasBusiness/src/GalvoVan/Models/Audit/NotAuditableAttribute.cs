@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
 /// <summary>
 /// Documents why a Code-First backing class must NOT be audited, so the decision is explicit and

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Audit;
+namespace BeasBusiness.Models.Audit;
 
 /// <summary>
 /// Marks an integer property as a SAP B1 0/1 flag column for the audit interceptor.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// Outcome of an automatic login attempt; only the fields its factory sets are meaningful, the rest

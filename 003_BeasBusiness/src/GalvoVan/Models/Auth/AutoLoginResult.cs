@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// Immutable auto-login result.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// The outcome of an auto-SAP-login attempt (`POST auth/auto-login`).

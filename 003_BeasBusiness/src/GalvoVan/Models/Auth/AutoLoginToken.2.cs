@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// JSON names are short keys, so renaming a property does not change the serialized token.

@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// Auto-login payload identifying the target user.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// Token is set only when IsValid is true; FailureReason only when it is false.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.SBOCommon;
+using BeasBusiness.Models.SBOCommon;
 
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// Companies visible to the signed-in user, or diagnostics when querying failed.

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
-using GalvoVan.Models.SBOCommon;
+using BeasBusiness.Models.SBOCommon;
 
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 // Pre-login check: outcome of probing that the selected DB's server is
 // reachable, that a connection opens and that the company list can be read.

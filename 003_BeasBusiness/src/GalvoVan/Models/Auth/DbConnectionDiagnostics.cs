@@ -1,6 +1,6 @@
 using System.Data.Common;
 
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// Result of the diagnostic checks against one SAP HANA connection.

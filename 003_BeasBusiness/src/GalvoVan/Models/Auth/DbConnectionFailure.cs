@@ -1,6 +1,6 @@
 using System.Data.Common;
 
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// Precise SAP HANA connection failure.

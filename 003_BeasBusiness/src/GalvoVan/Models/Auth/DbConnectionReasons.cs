@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// Classified, user-safe failure reasons for SAP / database connection problems.

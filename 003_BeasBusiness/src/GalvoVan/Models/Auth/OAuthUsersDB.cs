@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// Mapping from an SSO provider user (Google/Microsoft/GitHub) to a SAP business user.
 /// </summary>
-[Table("@BRILETRO_OAUTH_USERS")]
+[Table("@BEAS_OAUTH_USERS")]
 [PrimaryKey(nameof(Code))]
 [Auditable("OAuthUser", Category = "System")]
 [NoPermissionResource("OAuth user mapping for SSO; not exposed via permission system")]
@@ -27,21 +27,21 @@ internal class OAuthUsersDB
     public required string Name { get; set; }
 
     /// <summary>OAuth provider (google/microsoft/github).</summary>
-    [Column("U_briletro_provider")]
+    [Column("U_beas_provider")]
     [StringLength(20)]
     public required string Provider { get; set; }
 
     /// <summary>Provider-side user identifier.</summary>
-    [Column("U_briletro_provider_id")]
+    [Column("U_beas_provider_id")]
     [StringLength(100)]
     public required string ProviderUserId { get; set; }
 
     /// <summary>Email address as reported by the provider.</summary>
-    [Column("U_briletro_email")]
+    [Column("U_beas_email")]
     [StringLength(255)]
     public required string Email { get; set; }
 
     /// <summary>Resolved SAP user code.</summary>
-    [Column("U_briletro_sap_user")]
+    [Column("U_beas_sap_user")]
     public required int SapUserCode { get; set; }
 }

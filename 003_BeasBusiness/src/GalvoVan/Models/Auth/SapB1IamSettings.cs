@@ -1,7 +1,7 @@
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// SAP B1 IAM OAuth settings that must be available before host registration.

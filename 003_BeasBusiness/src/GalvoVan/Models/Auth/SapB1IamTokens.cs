@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Auth;
+namespace BeasBusiness.Models.Auth;
 
 /// <summary>
 /// Result of exchanging an authorization code or refresh token for IAM tokens.

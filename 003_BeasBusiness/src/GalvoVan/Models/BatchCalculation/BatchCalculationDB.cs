@@ -1,13 +1,13 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BatchCalculation;
+namespace BeasBusiness.Models.BatchCalculation;
 
-// BRILETRO_PK_BATCHKALK is the batch calculation header, one row per saved batch precalculation.
-[Table("BRILETRO_PK_BATCHKALK")]
+// BEAS_PK_BATCHKALK is the batch calculation header, one row per saved batch precalculation.
+[Table("BEAS_PK_BATCHKALK")]
 [PrimaryKey(nameof(Id))]
 [Auditable("BatchCalculation", Category = nameof(AuditCategory.Calculation))]
 [PermissionResource("batch-calculations", Category = nameof(PermissionCategory.Calculation), Module = nameof(PermissionModule.Precalculation))]

@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BatchCalculation;
+namespace BeasBusiness.Models.BatchCalculation;
 
 /// <summary>
-/// Batch calculation (BRILETRO_PK_BATCHKALK): the saved criteria of one batch-costing
+/// Batch calculation (BEAS_PK_BATCHKALK): the saved criteria of one batch-costing
 /// configuration. Audited and permission-controlled through the
 /// <c>[Auditable]</c>/<c>[PermissionResource]</c> attributes.
 /// </summary>
-[Table("BRILETRO_PK_BATCHKALK")]
+[Table("BEAS_PK_BATCHKALK")]
 [PrimaryKey(nameof(Id))]
 [Auditable(nameof(BatchCalculation), Category = "Calculation")]
 [PermissionResource("batch-calculations", Module = "Precalculation", Category = "Master Data")]

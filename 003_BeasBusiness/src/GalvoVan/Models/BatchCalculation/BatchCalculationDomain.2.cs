@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.BatchCalculation;
+namespace BeasBusiness.Models.BatchCalculation;
 
 /// <summary>
 /// Editable criteria of a batch calculation, without the key, the audit stamps or

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.BatchCalculation;
+namespace BeasBusiness.Models.BatchCalculation;
 
 // The value part of a calculation header: the saved criterion columns and flags.
 internal class BatchCalculationDomain

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.BatchCalculation;
+namespace BeasBusiness.Models.BatchCalculation;
 
 /// <summary>
 /// Adds Id, ForItemCalculation, LastCalculated and the audit stamps on top of the domain fields.

@@ -1,19 +1,19 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BatchCalculation;
+namespace BeasBusiness.Models.BatchCalculation;
 
 /// <summary>
-/// Batch-calculation run output (BRILETRO_PK_BATCHKALK_HEADER), keyed by <see cref="Id"/> and
+/// Batch-calculation run output (BEAS_PK_BATCHKALK_HEADER), keyed by <see cref="Id"/> and
 /// <see cref="HeaderId"/>. Read-only (<c>[NotAuditable]</c>); permissions are covered by the
 /// <c>batch-calculations</c> resource.
 /// </summary>
-[Table("BRILETRO_PK_BATCHKALK_HEADER")]
+[Table("BEAS_PK_BATCHKALK_HEADER")]
 [PrimaryKey(nameof(Id), nameof(HeaderId))]
-[NotAuditable("Read-only batch-calculation run output; written by the BRILETRO calculation engine, not this service")]
+[NotAuditable("Read-only batch-calculation run output; written by the BEAS calculation engine, not this service")]
 [NoPermissionResource("Covered by 'batch-calculations'")]
 internal class BatchCalculationHeaderDB
 {
@@ -67,7 +67,7 @@ internal class BatchCalculationHeaderDB
 }
 
 /// <summary>
-/// The client's shape for the batch-calculation run output (BRILETRO_PK_BATCHKALK_HEADER),
+/// The client's shape for the batch-calculation run output (BEAS_PK_BATCHKALK_HEADER),
 /// keyed by <see cref="HeaderId"/> plus <see cref="Id"/>.
 /// </summary>
 public class BatchCalculationHeaderDto

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BatchNumber;
+namespace BeasBusiness.Models.BatchNumber;
 
 // Reads B1's OIBT (All Batch Numbers In Warehouse). Keyless, read-only.
 [Table("OIBT")]

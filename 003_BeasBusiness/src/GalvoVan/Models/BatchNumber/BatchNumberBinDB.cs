@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BatchNumber;
+namespace BeasBusiness.Models.BatchNumber;
 
 // Read-only. Never written by this layer, B1's stock engine owns OBBQ.
 [Table("OBBQ")]

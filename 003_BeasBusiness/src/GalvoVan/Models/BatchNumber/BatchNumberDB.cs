@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.BatchNumber;
+namespace BeasBusiness.Models.BatchNumber;
 
 [Table("OBTN")]
 [PermissionResource("batches", Category = "Inventory", Module = "Batches")]
@@ -60,7 +60,7 @@ internal class BatchNumberDB
     public string? Status { get; set; }
 
     // User fields on the batch number: version designation and the self-produced flag.
-    [Column("U_briletro_ver")]
+    [Column("U_beas_ver")]
     [StringLength(20)]
     public string? Version { get; set; }
 
@@ -68,7 +68,7 @@ internal class BatchNumberDB
     /// A one-character flag string, not a bool; mapping code has to decide which characters mean
     /// true.
     /// </summary>
-    [Column("U_briletro_selfprod")]
+    [Column("U_beas_selfprod")]
     [StringLength(1)]
     public string? SelfProduced { get; set; }
 }

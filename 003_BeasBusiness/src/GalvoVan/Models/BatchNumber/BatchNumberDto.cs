@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.BatchNumber;
+namespace BeasBusiness.Models.BatchNumber;
 
 public class BatchNumberDto
 {

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BatchNumber;
+namespace BeasBusiness.Models.BatchNumber;
 
 // Read-only, never write. OBTQ is B1's serial/batch quantity per warehouse.
 [Table("OBTQ")]

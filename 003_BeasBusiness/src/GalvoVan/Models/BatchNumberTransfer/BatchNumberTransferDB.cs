@@ -1,13 +1,13 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.BatchNumberTransfer;
+namespace BeasBusiness.Models.BatchNumberTransfer;
 
 // A batch transfer or split document. Read-only here, the batch tracing reads its document type.
 // It is never written by this layer.
-[Table("BRILETRO_BATCHNUMTRANSFER")]
+[Table("BEAS_BATCHNUMTRANSFER")]
 [NotAuditable("Read-only here: batch tracing only reads the document type of a batch transfer or split the desktop posted")]
 [NoPermissionResource("Read only by batch tracing, covered by 'batch-tracing'")]
 internal class BatchNumberTransferDB

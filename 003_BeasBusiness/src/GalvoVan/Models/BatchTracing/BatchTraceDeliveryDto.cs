@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.BatchTracing;
+namespace BeasBusiness.Models.BatchTracing;
 
 /// <summary>
 /// One delivery line that shipped a traced batch or serial number, keyed by DocEntry and Line.

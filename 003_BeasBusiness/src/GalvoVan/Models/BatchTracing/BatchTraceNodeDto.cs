@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.BatchTracing;
+namespace BeasBusiness.Models.BatchTracing;
 
 public class BatchTraceNodeDto
 {

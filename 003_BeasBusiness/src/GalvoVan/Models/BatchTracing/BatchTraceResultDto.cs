@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.BatchTracing;
+namespace BeasBusiness.Models.BatchTracing;
 
 // The tree walked from one batch or serial number plus its deliveries. Truncated means a cap ran out
 // first and the tree is partial.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.BatchTracing;
+namespace BeasBusiness.Models.BatchTracing;
 
 // The resolved batch or serial number a trace starts from. OnHand is the current quantity.
 public class BatchTraceStartDto

@@ -1,19 +1,19 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BillOfMaterialHeader;
+namespace BeasBusiness.Models.BillOfMaterialHeader;
 
 /// <summary>
-/// One header per ItemCode; unlike the BRILETRO bin tables, this one is audited and
+/// One header per ItemCode; unlike the BEAS bin tables, this one is audited and
 /// permission-checked as 'bill-of-materials'.
 /// </summary>
-[Table("BRILETRO_STL_HEADER")]
+[Table("BEAS_STL_HEADER")]
 [Auditable("BillOfMaterialHeader", Category = "Inventory")]
 [PrimaryKey(nameof(ItemCode))]
-[GalvoVan.Models.Permission.PermissionResource("bill-of-materials", Category = "Inventory", Module = "BOM & Routing")]
+[BeasBusiness.Models.Permission.PermissionResource("bill-of-materials", Category = "Inventory", Module = "BOM & Routing")]
 internal class BillOfMaterialHeaderDB
 {
  /// <summary>

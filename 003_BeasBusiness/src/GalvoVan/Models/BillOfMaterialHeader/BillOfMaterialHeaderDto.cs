@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.BillOfMaterialHeader;
+namespace BeasBusiness.Models.BillOfMaterialHeader;
 
 /// <summary>
 /// Mirrors BillOfMaterialHeaderDB field for field but carries no length limits, so over-long

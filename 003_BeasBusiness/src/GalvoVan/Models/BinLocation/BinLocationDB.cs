@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BinLocation;
+namespace BeasBusiness.Models.BinLocation;
 
 [NoPermissionResource("Covered by 'warehouses'")]
 [Table("OBIN")]
@@ -12,7 +12,7 @@ internal class BinLocationDB
 {
  [Key] [Column("AbsEntry")] public int AbsEntry { get; set; }
  /// <summary>
- /// BinCode allows 228 characters here but only 20 in BriletroBinLocationDB, so longer codes from
+ /// BinCode allows 228 characters here but only 20 in BeasBinLocationDB, so longer codes from
  /// this table do not fit there.
  /// </summary>
  [Column("BinCode")] [StringLength(228)] public string? BinCode { get; set; }

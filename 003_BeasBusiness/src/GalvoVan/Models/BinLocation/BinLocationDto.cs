@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.BinLocation;
+namespace BeasBusiness.Models.BinLocation;
 
 /// <summary>
 /// WhsCode and BinCode are required here, though BinLocationDB allows both to be null.

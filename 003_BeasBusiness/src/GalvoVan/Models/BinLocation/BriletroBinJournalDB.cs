@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BinLocation;
+namespace BeasBusiness.Models.BinLocation;
 
 /// <summary>
-/// One bin stock movement (BRILETRO_WHSBINJOURNAL): a quantity moved at a bin (BINCODE). The table
+/// One bin stock movement (BEAS_WHSBINJOURNAL): a quantity moved at a bin (BINCODE). The table
 /// has no key.
 /// </summary>
-[Table("BRILETRO_WHSBINJOURNAL")]
+[Table("BEAS_WHSBINJOURNAL")]
 [Keyless]
-[NotAuditable("Read-only BRILETRO bin movement journal; written by the BRILETRO backend, not this service")]
+[NotAuditable("Read-only BEAS bin movement journal; written by the BEAS backend, not this service")]
 [NoPermissionResource("Covered by 'warehouses'")]
-internal class BriletroBinJournalDB
+internal class BeasBinJournalDB
 {
     /// <summary>
     /// None of these columns is a key, so rows cannot be tracked or updated, only read.
@@ -71,7 +71,7 @@ internal class BriletroBinJournalDB
     [StringLength(20)]
     public string? PersonnelId { get; set; }
 
-    [Column("BRILETRO_VERSION")]
+    [Column("BEAS_VERSION")]
     [StringLength(20)]
-    public string? BriletroVersion { get; set; }
+    public string? BeasVersion { get; set; }
 }

@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BinLocation;
+namespace BeasBusiness.Models.BinLocation;
 
 /// <summary>
 /// Composite key: BinCode is unique only within a warehouse, so one code may recur under several
 /// WhsCode values.
 /// </summary>
-[NotAuditable("Read-only BRILETRO bin master; written by the BRILETRO backend, not this service")]
+[NotAuditable("Read-only BEAS bin master; written by the BEAS backend, not this service")]
 [NoPermissionResource("Covered by 'warehouses'")]
-[Table("BRILETRO_WHSBIN")]
+[Table("BEAS_WHSBIN")]
 [PrimaryKey(nameof(WhsCode), nameof(BinCode))]
-internal class BriletroBinLocationDB
+internal class BeasBinLocationDB
 {
  [Key, Column("WhsCode", Order = 0)]
  [StringLength(8)]

@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BinLocation;
+namespace BeasBusiness.Models.BinLocation;
 
 /// <summary>
 /// One row per item, batch, RFID, warehouse and bin; all five key parts are non-nullable, so every
 /// row needs a value in each.
 /// </summary>
-[NotAuditable("Read-only BRILETRO bin stock; written by the BRILETRO backend, not this service")]
+[NotAuditable("Read-only BEAS bin stock; written by the BEAS backend, not this service")]
 [NoPermissionResource("Covered by 'warehouses'")]
-[Table("BRILETRO_WHSBINITEM")]
+[Table("BEAS_WHSBINITEM")]
 [PrimaryKey(nameof(ItemCode), nameof(BatchNum), nameof(Rfid), nameof(WhsCode), nameof(BinCode))]
-internal class BriletroBinLocationItemDB
+internal class BeasBinLocationItemDB
 {
  [Key, Column("ItemCode", Order = 0)]
  [StringLength(50)]

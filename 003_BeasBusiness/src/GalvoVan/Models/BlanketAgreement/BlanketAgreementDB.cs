@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BlanketAgreement;
+namespace BeasBusiness.Models.BlanketAgreement;
 
 [Table("OOAT")]
 [PrimaryKey(nameof(AgreementId))]

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BpCatalogNumber;
+namespace BeasBusiness.Models.BpCatalogNumber;
 
 /// <summary>
 /// A business partner's catalog number for an item (OSCN), keyed by item, card and substitute.

@@ -2,15 +2,15 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BriletroStatus;
+namespace BeasBusiness.Models.BeasStatus;
 
 /// <summary>
 /// Abstract, so only derived classes are instantiated; the key pairs Type with StatusId, letting
 /// one StatusId recur under different types.
 /// </summary>
-[Table("BRILETRO_PRJSTATUS")]
+[Table("BEAS_PRJSTATUS")]
 [PrimaryKey(nameof(Type), nameof(StatusId))]
-internal abstract class BriletroStatusDB
+internal abstract class BeasStatusDB
 {
  [Column("TYP")]
  [StringLength(1)]

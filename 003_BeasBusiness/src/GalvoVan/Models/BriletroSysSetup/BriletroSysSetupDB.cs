@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BriletroSysSetup;
+namespace BeasBusiness.Models.BeasSysSetup;
 
 /// <summary>
 /// One value per user and variable; User holds at most 10 characters, and Value is required, up to
 /// 1000.
 /// </summary>
-[Table("BRILETRO_SYS_SETUP")]
-[Auditable("BriletroSysSetup", Category = "System")]
+[Table("BEAS_SYS_SETUP")]
+[Auditable("BeasSysSetup", Category = "System")]
 [PrimaryKey(nameof(User), nameof(VariableId))]
-[NoPermissionResource("BRILETRO system configuration table")]
-internal class BriletroSysSetupDB
+[NoPermissionResource("BEAS system configuration table")]
+internal class BeasSysSetupDB
 {
 	[Key, Column("BENUTZER")]
 	[StringLength(10)]

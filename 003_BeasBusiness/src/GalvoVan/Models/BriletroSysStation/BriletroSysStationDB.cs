@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BriletroSysStation;
+namespace BeasBusiness.Models.BeasSysStation;
 
 [NotAuditable("Read-only here: the web only reads a station's stored DI API login to start a background MRP run; the desktop maintains the rows.")]
 [NoPermissionResource("Internal: the station's DI API login for background runs, never exposed")]
-[Table("BRILETRO_SYS_STATION")]
+[Table("BEAS_SYS_STATION")]
 [PrimaryKey(nameof(StationId))]
-internal class BriletroSysStationDB
+internal class BeasSysStationDB
 {
  /// <summary>
  /// Single-column key: one row per station.

@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BriletroWebSysSetup;
+namespace BeasBusiness.Models.BeasWebSysSetup;
 
 /// <summary>
 /// One setting per Code, with its value stored as text of up to 254 characters; numeric settings
 /// need parsing.
 /// </summary>
 [Table("@BEASWEB_SYS_SETUP")]
-[Auditable("BriletroWebSysSetup", Category = "System")]
+[Auditable("BeasWebSysSetup", Category = "System")]
 [PrimaryKey(nameof(Code))]
-[NoPermissionResource("BriletroWebClient system configuration")]
-internal class BriletroWebSysSetupDB
+[NoPermissionResource("BeasWebClient system configuration")]
+internal class BeasWebSysSetupDB
 {
  [Key, Column("Code")]
  [StringLength(30)]
@@ -24,7 +24,7 @@ internal class BriletroWebSysSetupDB
  [StringLength(100)]
  public string? Name { get; set; }
 
- [Column("U_briletro_value")]
+ [Column("U_beas_value")]
  [StringLength(254)]
  public string? Value { get; set; }
 }

@@ -1,6 +1,6 @@
-namespace GalvoVan.Models.BriletroWebSysSetup;
+namespace BeasBusiness.Models.BeasWebSysSetup;
 
-public class BriletroWebSysSetupDto
+public class BeasWebSysSetupDto
 {
 	/// <summary>
 	/// Non-nullable, so it reads 0 when never assigned.

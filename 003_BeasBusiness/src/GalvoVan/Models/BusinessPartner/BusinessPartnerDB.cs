@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BusinessPartner;
+namespace BeasBusiness.Models.BusinessPartner;
 
 /// <summary>
 /// Read-only lookup of SAP business partners; writes are not exposed through this resource.

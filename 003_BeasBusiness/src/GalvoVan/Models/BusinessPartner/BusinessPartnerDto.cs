@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.BusinessPartner;
+namespace BeasBusiness.Models.BusinessPartner;
 
 public class BusinessPartnerDto
 {

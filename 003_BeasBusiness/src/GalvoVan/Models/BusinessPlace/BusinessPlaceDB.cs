@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BusinessPlace;
+namespace BeasBusiness.Models.BusinessPlace;
 
 /// <summary>
 /// Read-only lookup of SAP branches; the appearance extension relies on this resource for its

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.BusinessPlace;
+namespace BeasBusiness.Models.BusinessPlace;
 
 public class BusinessPlaceDto
 {

@@ -1,19 +1,19 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.BusinessPlace;
+namespace BeasBusiness.Models.BusinessPlace;
 
 /// <summary>
-/// A branch appearance extension (BRILETRO_OBPL), keyed by the branch's BPLId.
+/// A branch appearance extension (BEAS_OBPL), keyed by the branch's BPLId.
 /// </summary>
-[Table("BRILETRO_OBPL")]
+[Table("BEAS_OBPL")]
 [PrimaryKey(nameof(BranchId))]
-[NotAuditable("Read-only BRILETRO branch appearance extension; written by BRILETRO backend, not this service")]
+[NotAuditable("Read-only BEAS branch appearance extension; written by BEAS backend, not this service")]
 [NoPermissionResource("Covered by 'business-places'")]
-internal class GalvoVanPlaceDB
+internal class BeasBusinessPlaceDB
 {
     /// <summary>
     /// Shares its key with OBPL, so one branch has at most one appearance row.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Calculation;
+namespace BeasBusiness.Models.Calculation;
 
 /// <summary>
 /// Input for defining / valuing a material batch calculation.

@@ -3,16 +3,16 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 using Microsoft.EntityFrameworkCore;
 
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.CalculationSchema;
+namespace BeasBusiness.Models.CalculationSchema;
 
 /// <summary>
-/// Database model for a calculation schema. Maps to table <c>BRILETRO_PK_SCHEMA</c>.
+/// Database model for a calculation schema. Maps to table <c>BEAS_PK_SCHEMA</c>.
 /// </summary>
 [PermissionResource("calculation-schemas", Category = "Calculation", Module = "Precalculation")]
-[Table("BRILETRO_PK_SCHEMA")]
+[Table("BEAS_PK_SCHEMA")]
 [PrimaryKey(nameof(Code))]
 [Auditable("CalculationSchema", Category = "Calculation")]
 internal class CalculationSchemaDB

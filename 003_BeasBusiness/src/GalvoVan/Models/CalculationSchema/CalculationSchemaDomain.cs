@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.CalculationSchema;
+namespace BeasBusiness.Models.CalculationSchema;
 
 /// <summary>
 /// Validation and normalization of a standard calculation schema (STANDARD_CALS_SETUP).

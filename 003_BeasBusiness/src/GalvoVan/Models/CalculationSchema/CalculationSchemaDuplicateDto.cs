@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.CalculationSchema;
+namespace BeasBusiness.Models.CalculationSchema;
 
 /// <summary>
 /// The new code and description for a copy of a schema.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.CalculationSchema;
+namespace BeasBusiness.Models.CalculationSchema;
 
 /// <summary>
 /// How many records reference a schema, plus whether that schema is the setup's default.

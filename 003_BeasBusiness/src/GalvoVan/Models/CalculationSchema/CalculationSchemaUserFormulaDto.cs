@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.CalculationSchema;
+namespace BeasBusiness.Models.CalculationSchema;
 
 /// <summary>
 /// One user formula row of a calculation schema.

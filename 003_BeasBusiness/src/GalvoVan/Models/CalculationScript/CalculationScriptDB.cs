@@ -3,13 +3,13 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 using Microsoft.EntityFrameworkCore;
 
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.CalculationScript;
+namespace BeasBusiness.Models.CalculationScript;
 
 /// <summary>
-/// Database model for a precalculation script. Maps to table <c>BRILETRO_PK_SCRIPT</c>.
+/// Database model for a precalculation script. Maps to table <c>BEAS_PK_SCRIPT</c>.
 /// </summary>
 /// <remarks>
 /// Scripts are maintained in the desktop app, so this is a read-only entity:
@@ -17,7 +17,7 @@ namespace GalvoVan.Models.CalculationScript;
 /// </remarks>
 [NotAuditable("Read-only lookup here; scripts are maintained in the desktop")]
 [NoPermissionResource("Covered by 'calculation-schemas'")]
-[Table("BRILETRO_PK_SCRIPT")]
+[Table("BEAS_PK_SCRIPT")]
 [PrimaryKey("ScriptId")]
 internal class CalculationScriptDB
 {

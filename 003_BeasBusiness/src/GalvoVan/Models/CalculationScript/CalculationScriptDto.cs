@@ -1,7 +1,7 @@
-namespace GalvoVan.Models.CalculationScript;
+namespace BeasBusiness.Models.CalculationScript;
 
 /// <summary>
-/// A service-layer record of a precalculation script (the table <c>BRILETRO_PK_SCRIPT</c>).
+/// A service-layer record of a precalculation script (the table <c>BEAS_PK_SCRIPT</c>).
 /// </summary>
 public class CalculationScriptDto
 {

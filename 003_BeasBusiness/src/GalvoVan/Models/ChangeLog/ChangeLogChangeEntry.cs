@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.ChangeLog
+namespace BeasBusiness.Models.ChangeLog
 {
     /// <summary>
     /// Parameter record for writing change log entries.

@@ -1,14 +1,14 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.ChangeLog
+namespace BeasBusiness.Models.ChangeLog
 {
     /// <summary>
     /// No access modifier, so this entity is internal to its assembly.
     /// </summary>
-    [Table("BRILETRO_AENDERUNG")]
+    [Table("BEAS_AENDERUNG")]
     [NotAuditable("Audit log target — auditing the audit log is recursive")]
     [NoPermissionResource("Audit infrastructure — change log")]
     class ChangeLogDB
@@ -75,11 +75,11 @@ namespace GalvoVan.Models.ChangeLog
         public string KeyField1 { get; set; }
 
 
-        //BRILETRO version in the form YEAR.WEEK.REVISION.YYYY-MM-DD_Optional text
+        //BEAS version in the form YEAR.WEEK.REVISION.YYYY-MM-DD_Optional text
         [Column("BEASVERSION"), StringLength(30)]
-        public string BriletroVersion { get; set; }
+        public string BeasVersion { get; set; }
 
-        //BRILETRO StationName
+        //BEAS StationName
         [Column("STATIONNAME"), StringLength(40)]
         public string StationName { get; set; }
 

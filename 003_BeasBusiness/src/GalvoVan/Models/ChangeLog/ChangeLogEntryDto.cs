@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ChangeLog
+namespace BeasBusiness.Models.ChangeLog
 {
     /// <summary>
     /// Every field except ChangeNumber is nullable, so empty source columns arrive as null.

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace GalvoVan.Models.ChangeLog;
+namespace BeasBusiness.Models.ChangeLog;
 
 /// <summary>
 /// Describes a single change to an entity for the change log.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Cockpit
+namespace BeasBusiness.Models.Cockpit
 {
     public class CockpitKpisDto
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.Cockpit
+namespace BeasBusiness.Models.Cockpit
 {
 	/// <summary>
 	/// Each subtype fixes its own one-letter StatusCode, so consumers can branch on the concrete

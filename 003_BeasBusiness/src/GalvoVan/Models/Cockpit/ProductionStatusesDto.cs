@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Cockpit;
+namespace BeasBusiness.Models.Cockpit;
 
 /// <summary>
 /// Counts for the production cockpit; MaxDelayDays is null when there is nothing to measure.

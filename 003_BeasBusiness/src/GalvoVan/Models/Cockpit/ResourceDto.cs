@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Cockpit;
+namespace BeasBusiness.Models.Cockpit;
 
 /// <summary>
 /// Id, Status and Capacity default to empty strings so clients never receive null for them.

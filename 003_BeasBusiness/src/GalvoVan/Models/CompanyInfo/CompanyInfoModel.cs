@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.CompanyInfo;
+namespace BeasBusiness.Models.CompanyInfo;
 
 /// <summary>
 /// Keyless and read-only, so EF Core cannot save changes through it.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ComplaintOrigin;
+namespace BeasBusiness.Models.ComplaintOrigin;
 
 /// <summary>
 /// Code is required; the audit stamps are output only.

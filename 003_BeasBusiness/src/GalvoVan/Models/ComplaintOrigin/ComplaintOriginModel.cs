@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.ComplaintOrigin;
+namespace BeasBusiness.Models.ComplaintOrigin;
 
 /// <summary>
 /// Same layout as the complaint-type table except the code allows 25 characters.

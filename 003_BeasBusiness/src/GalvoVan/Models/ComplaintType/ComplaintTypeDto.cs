@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ComplaintType;
+namespace BeasBusiness.Models.ComplaintType;
 
 /// <summary>
 /// Code is required on construction; the audit stamps are read-only output.

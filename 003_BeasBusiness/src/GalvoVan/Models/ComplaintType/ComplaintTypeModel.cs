@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.ComplaintType;
+namespace BeasBusiness.Models.ComplaintType;
 
 /// <summary>
 /// Sales, purchase and internal flags are stored as nullable integers and exposed as bools on the

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ContactPerson;
+namespace BeasBusiness.Models.ContactPerson;
 
 public class ContactPersonDto
 {

@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.CostCarrier;
+namespace BeasBusiness.Models.CostCarrier;
 
 /// <summary>
 /// Custom table rather than an ERP one, while still read-only here.
 /// </summary>
-[Table("BRILETRO_COSTCARRIER")]
+[Table("BEAS_COSTCARRIER")]
 [PrimaryKey(nameof(Code))]
 [NotAuditable("Read-only lookup — no CUD")]
 [PermissionResource("cost-carriers", ReadOnly = true, Module = "Attendance", Category = "Master Data")]

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.CostCarrier;
+namespace BeasBusiness.Models.CostCarrier;
 
 /// <summary>
 /// Mirrors the entity one-to-one.

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.CostCenter;
+namespace BeasBusiness.Models.CostCenter;
 
 [Table("OPRC")]
 [PrimaryKey(nameof(Code))]

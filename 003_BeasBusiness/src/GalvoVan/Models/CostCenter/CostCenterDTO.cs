@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.CostCenter;
+namespace BeasBusiness.Models.CostCenter;
 
 /// <summary>
 /// Code and name only, with the lock and active state left out.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Country;
+namespace BeasBusiness.Models.Country;
 
 /// <summary>
 /// Lookup shape that leaves out the IsEu flag.

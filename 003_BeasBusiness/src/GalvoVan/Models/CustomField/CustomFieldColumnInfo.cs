@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.CustomField
+namespace BeasBusiness.Models.CustomField
 {
     /// <summary>
     /// Physical column metadata exposed by the Custom Field Catalogue API.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.CustomField
+namespace BeasBusiness.Models.CustomField
 {
     /// <summary>
     /// Native persisted representation of a catalogue column type.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.CustomField
+namespace BeasBusiness.Models.CustomField
 {
     /// <summary>
     /// Operand special supported by formula expressions.

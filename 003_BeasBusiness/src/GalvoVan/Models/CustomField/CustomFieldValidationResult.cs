@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.CustomField
+namespace BeasBusiness.Models.CustomField
 {
     /// <summary>
     /// Result of local or semantic formula validation.

@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.CustomField
+namespace BeasBusiness.Models.CustomField
 {
     /// <summary>
     /// Exception thrown when a formula has invalid syntax.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.CustomField;
+namespace BeasBusiness.Models.CustomField;
 
 /// <summary>
 /// One materialized custom column, fully hinted for the whole pipeline.

@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.CustomerEquipmentCard;
+namespace BeasBusiness.Models.CustomerEquipmentCard;
 
 /// <summary>
 /// SAP equipment cards (OINS).

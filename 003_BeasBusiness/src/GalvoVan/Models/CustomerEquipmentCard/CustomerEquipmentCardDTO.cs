@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.CustomerEquipmentCard;
+namespace BeasBusiness.Models.CustomerEquipmentCard;
 
 /// <summary>
 /// Flat read shape of an equipment card, with EquipmentId the only field that must be set.

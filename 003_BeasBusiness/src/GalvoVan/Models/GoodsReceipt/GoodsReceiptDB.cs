@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.GoodsReceipt;
+namespace BeasBusiness.Models.GoodsReceipt;
 
 // Goods receipt header (OIGN).
 [Table("OIGN")]
@@ -46,17 +46,17 @@ internal class GoodsReceiptDB
     /// <summary>
     /// User-defined columns tying the receipt to the person and station that booked it.
     /// </summary>
-    [Column("U_briletro_pers_id")]
+    [Column("U_beas_pers_id")]
     [StringLength(20)]
     public string? PersonnelId { get; set; }
 
-    [Column("U_briletro_station")]
+    [Column("U_beas_station")]
     [StringLength(40)]
     public string? Station { get; set; }
 
-    [Column("U_briletro_version")]
+    [Column("U_beas_version")]
     [StringLength(20)]
-    public string? BriletroVersion { get; set; }
+    public string? BeasVersion { get; set; }
 
     /// <summary>
     /// Initialized empty so code can add or enumerate lines without null checks; filled only when

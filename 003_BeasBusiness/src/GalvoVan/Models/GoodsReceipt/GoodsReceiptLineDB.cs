@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.GoodsReceipt;
+namespace BeasBusiness.Models.GoodsReceipt;
 
 // Goods receipt line (IGN1).
 [Table("IGN1")]
@@ -67,15 +67,15 @@ internal class GoodsReceiptLineDB
     [StringLength(8)]
     public string? WhsCode { get; set; }
 
-    [Column("U_briletro_basetype")]
+    [Column("U_beas_basetype")]
     [StringLength(20)]
-    public string? BriletroBaseType { get; set; }
+    public string? BeasBaseType { get; set; }
 
-    [Column("U_briletro_basedocentry")]
-    public int? BriletroBaseDocEntry { get; set; }
+    [Column("U_beas_basedocentry")]
+    public int? BeasBaseDocEntry { get; set; }
 
-    [Column("U_briletro_baseline")]
-    public int? BriletroBaseLine { get; set; }
+    [Column("U_beas_baseline")]
+    public int? BeasBaseLine { get; set; }
 
     /// <summary>
     /// Work-order header, position and operation ids stored in user-defined columns.
@@ -89,7 +89,7 @@ internal class GoodsReceiptLineDB
     [Column("U_posid")]
     public int? WoOperationId { get; set; }
 
-    [Column("U_briletro_ver")]
+    [Column("U_beas_ver")]
     [StringLength(50)]
     public string? Version { get; set; }
 

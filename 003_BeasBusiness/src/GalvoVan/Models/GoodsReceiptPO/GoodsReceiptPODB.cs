@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.GoodsReceiptPO;
+namespace BeasBusiness.Models.GoodsReceiptPO;
 
 // Goods receipt PO header (OPDN).
 [Table("OPDN")]
@@ -56,15 +56,15 @@ internal class GoodsReceiptPODB
     [StringLength(254)]
     public string? Comments { get; set; }
 
-    [Column("U_briletro_pers_id")]
+    [Column("U_beas_pers_id")]
     [StringLength(20)]
     public string? PersonnelId { get; set; }
 
-    [Column("U_briletro_station")]
+    [Column("U_beas_station")]
     [StringLength(40)]
     public string? Station { get; set; }
 
-    [Column("U_briletro_version")]
+    [Column("U_beas_version")]
     [StringLength(20)]
-    public string? BriletroVersion { get; set; }
+    public string? BeasVersion { get; set; }
 }

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.GoodsReceiptPO;
+namespace BeasBusiness.Models.GoodsReceiptPO;
 
 // Goods receipt PO line (PDN1).
 [Table("PDN1")]
@@ -43,7 +43,7 @@ internal class GoodsReceiptPOLineDB
     public string? LineStatus { get; set; }
 
     /// <summary>
-    /// ERP base-document link as integers, separate from the string-typed Briletro base fields.
+    /// ERP base-document link as integers, separate from the string-typed Beas base fields.
     /// </summary>
     [Column("BaseType")]
     public int? BaseType { get; set; }
@@ -78,21 +78,21 @@ internal class GoodsReceiptPOLineDB
     [Column("U_posid")]
     public int? WoOperationId { get; set; }
 
-    [Column("U_briletro_basetype")]
+    [Column("U_beas_basetype")]
     [StringLength(20)]
-    public string? BriletroBaseType { get; set; }
+    public string? BeasBaseType { get; set; }
 
-    [Column("U_briletro_basedocentry")]
-    public int? BriletroBaseDocEntry { get; set; }
+    [Column("U_beas_basedocentry")]
+    public int? BeasBaseDocEntry { get; set; }
 
-    [Column("U_briletro_ver")]
+    [Column("U_beas_ver")]
     [StringLength(50)]
     public string? Version { get; set; }
 
     /// <summary>
     /// Work-order produce quantity kept in a user-defined column with the same 19,6 precision.
     /// </summary>
-    [Column("U_briletro_fpq")]
+    [Column("U_beas_fpq")]
     [Precision(19, 6)]
     public decimal? WoProduceQuantity { get; set; }
 }

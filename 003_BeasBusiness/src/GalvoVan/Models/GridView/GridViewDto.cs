@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.GridView;
+namespace BeasBusiness.Models.GridView;
 
 /// <summary>
 /// CanEdit and CanManage are computed per caller and have no column.

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Interruption;
+namespace BeasBusiness.Models.Interruption;
 
 /// <summary>
 /// Composite key of resource id and interruption number; the same number may repeat on other
 /// resources. Rows are appended and not audited.
 /// </summary>
-[Table("BRILETRO_APLATZ_STILLSTAND")]
+[Table("BEAS_APLATZ_STILLSTAND")]
 [PrimaryKey(nameof(AplatzId), nameof(IntNr))]
 [NotAuditable("Append-only resource downtime events")]
 [PermissionResource("interruptions",

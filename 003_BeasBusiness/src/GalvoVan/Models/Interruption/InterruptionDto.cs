@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Others.Shared;
 
-namespace GalvoVan.Models.Interruption;
+namespace BeasBusiness.Models.Interruption;
 
 /// <summary>
 /// API shape of an interruption; dates go through the wall-clock converter while the audit

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.InterruptionReason;
+namespace BeasBusiness.Models.InterruptionReason;
 
 /// <summary>
 /// Reason master data, keyed by reason id alone and audited, unlike the interruption events that
 /// reference it.
 /// </summary>
-[Table("BRILETRO_STILLSTANDGRUND")]
+[Table("BEAS_STILLSTANDGRUND")]
 [PrimaryKey(nameof(ReasonId))]
 [PermissionResource("interruption-reasons", Category = "Production", Module = "Master Data", ReadOnly = true)]
 [Auditable("InterruptionReason", Category = "Production")]

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.InterruptionReason;
+namespace BeasBusiness.Models.InterruptionReason;
 
 /// <summary>
 /// Flags that are char or int columns in the database are bools here.

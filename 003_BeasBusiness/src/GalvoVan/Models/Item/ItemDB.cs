@@ -1,24 +1,24 @@
-using GalvoVan.Models.BusinessPartner;
-using GalvoVan.Models.CalculationSchema;
-using GalvoVan.Models.ExpirationDefinition;
-using GalvoVan.Models.Item.ItemMaterial;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Item.ItemVersion;
-using GalvoVan.Models.Item.ItemWarehouse;
-using GalvoVan.Models.Item.MaterialGroup;
-using GalvoVan.Models.Item.RawMaterial;
-using GalvoVan.Models.Item.ScrapTable;
-using GalvoVan.Models.LengthUnit;
-using GalvoVan.Models.Manufacturer;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Models.Warehouse.WarehouseRule;
-using GalvoVan.Models.WeightUnit;
+using BeasBusiness.Models.BusinessPartner;
+using BeasBusiness.Models.CalculationSchema;
+using BeasBusiness.Models.ExpirationDefinition;
+using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Item.ItemVersion;
+using BeasBusiness.Models.Item.ItemWarehouse;
+using BeasBusiness.Models.Item.MaterialGroup;
+using BeasBusiness.Models.Item.RawMaterial;
+using BeasBusiness.Models.Item.ScrapTable;
+using BeasBusiness.Models.LengthUnit;
+using BeasBusiness.Models.Manufacturer;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Models.Warehouse.WarehouseRule;
+using BeasBusiness.Models.WeightUnit;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Item
+namespace BeasBusiness.Models.Item
 {
     /// <summary>
     /// Entity for table OITM, one row per item, keyed by ItemCode. All other columns are nullable,

@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 
-namespace GalvoVan.Models.Item
+namespace BeasBusiness.Models.Item
 {
     /// <summary>
     /// Business-side item shape. Its properties carry no attribute checks, so Validate is the only
@@ -75,7 +75,7 @@ namespace GalvoVan.Models.Item
         public decimal? CalcLotSizeProductionUnit { get; set; }
         public string DinStandard { get; set; }
         public string DrawingNumber { get; set; }
-        public int? BriletroLeadTime { get; set; }
+        public int? BeasLeadTime { get; set; }
         public string Disposition { get; set; }
 
         public string ResponsiblePerson { get; set; }

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Item;
+namespace BeasBusiness.Models.Item;
 
 /// <summary>
 /// Item shape exchanged with the web interface. Several names differ from ItemDomain (ScrapTable,
@@ -153,7 +153,7 @@ public class ItemDto
     public decimal? CalcLotSizeProductionUnit { get; set; }
     public string? DinStandard { get; set; }
     public string? DrawingNumber { get; set; }
-    public int? BriletroLeadTime { get; set; }
+    public int? BeasLeadTime { get; set; }
     /// <summary>
     /// No attribute limits this here. The allowed breakdown codes are enforced by
     /// ItemDomain.Validate against ProcurementMethod.

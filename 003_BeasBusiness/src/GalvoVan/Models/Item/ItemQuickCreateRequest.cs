@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Item;
+namespace BeasBusiness.Models.Item;
 
 public class ItemQuickCreateRequest
 {

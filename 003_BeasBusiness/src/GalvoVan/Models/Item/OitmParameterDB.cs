@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Item;
+namespace BeasBusiness.Models.Item;
 
 /// <summary>
 /// Access is checked through 'items'. The key is ItemCode plus Parameter, so one item can carry
 /// each parameter only once.
 /// </summary>
 [NoPermissionResource("Covered by 'items'")]
-[Table("BRILETRO_OITM_PARAMETER")]
+[Table("BEAS_OITM_PARAMETER")]
 [PrimaryKey(nameof(ItemCode), nameof(Parameter))]
 [Auditable("OitmParameter", Category = "MasterData")]
 internal class OitmParameterDB

@@ -1,8 +1,8 @@
-using GalvoVan.Others.Shared;
+using BeasBusiness.Others.Shared;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace GalvoVan.Models.MaterialRequirement;
+namespace BeasBusiness.Models.MaterialRequirement;
 
 /// <summary>
 /// Query for material requirement lines; call Normalize before use so paging values are in range.

@@ -1,9 +1,9 @@
-namespace GalvoVan.Models.MaterialRequirement;
+namespace BeasBusiness.Models.MaterialRequirement;
 
 /// <summary>
-/// Whether a work order material requirement is fulfilled (<c>BriletroOkay</c>).
-/// A closed GalvoVan.Enums.enum would not accept the raw SAP code `"N"` here, so the
-/// stored value is translated by range in GalvoVan.Mappings.MaterialRequirementMapper
+/// Whether a work order material requirement is fulfilled (<c>BeasOkay</c>).
+/// A closed BeasBusiness.Enums.enum would not accept the raw SAP code `"N"` here, so the
+/// stored value is translated by range in BeasBusiness.Mappings.MaterialRequirementMapper
 /// instead.
 /// </summary>
 public enum MaterialStatus

@@ -2,16 +2,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Mcp;
+namespace BeasBusiness.Models.Mcp;
 
 /// <summary>
-/// Database entity for a BRILETRO Web MCP call log entry, mapped to the table
+/// Database entity for a BEAS Web MCP call log entry, mapped to the table
 /// 'BEASWEB_MCP_CALL_LOG'.
 /// </summary>
-[GalvoVan.Models.Audit.NotAuditable("MCP call telemetry; the changes a call makes are audited on their own entities")]
+[BeasBusiness.Models.Audit.NotAuditable("MCP call telemetry; the changes a call makes are audited on their own entities")]
 [NoPermissionResource("MCP call logging")]
 [Table("BEASWEB_MCP_CALL_LOG")]
 [PrimaryKey(nameof(Id))]
@@ -79,7 +79,7 @@ class McpCallLogDB
 }
 
 /// <summary>
-/// A data-transfer object for a BRILETRO Web MCP call log entry.
+/// A data-transfer object for a BEAS Web MCP call log entry.
 /// </summary>
 public class McpCallLogDto
 {

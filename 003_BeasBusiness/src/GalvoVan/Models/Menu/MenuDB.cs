@@ -1,11 +1,11 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Menu;
+namespace BeasBusiness.Models.Menu;
 
 /// <summary>
 /// Web-server assignment of a menu preset to a user or group (BEASWEB_MENU_ASSIGNMENT). Tier 2:

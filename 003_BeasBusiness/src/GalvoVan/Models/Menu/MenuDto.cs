@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Menu;
+namespace BeasBusiness.Models.Menu;
 
 // DTO shapes for the menu presets / assignment / per-user override (web-server stored).
 

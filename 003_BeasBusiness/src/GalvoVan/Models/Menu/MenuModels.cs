@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Audit;
 
-namespace GalvoVan.Models.Menu;
+namespace BeasBusiness.Models.Menu;
 
 // ---- Entities (DB names are BEASWEB_ prefixed) ----
 
 [Table("BEASWEB_MENU_PRESET")]
 [PrimaryKey(nameof(PresetId))]
 [Auditable("MenuPreset", Category = "Administration")]
-[GalvoVan.Models.Permission.PermissionResource(
+[BeasBusiness.Models.Permission.PermissionResource(
     "menu-management",
     Module = "Menu",
     Category = "Administration",
@@ -49,7 +49,7 @@ class MenuPresetDB
 [Table("BEASWEB_MENU_ASSIGNMENT")]
 [PrimaryKey(nameof(TargetType), nameof(TargetId))]
 [Auditable("MenuAssignment", Category = "Administration")]
-[GalvoVan.Models.Permission.NoPermissionResource("Gated via controller (menu-management)")]
+[BeasBusiness.Models.Permission.NoPermissionResource("Gated via controller (menu-management)")]
 class MenuAssignmentDB
 {
     /// <summary>U = user, G = group.</summary>
@@ -80,7 +80,7 @@ class MenuAssignmentDB
 [Table("BEASWEB_MENU_USER_PREF")]
 [PrimaryKey(nameof(UserCode))]
 [NotAuditable("UI preferences (per-user menu overlay)")]
-[GalvoVan.Models.Permission.NoPermissionResource("Per-user menu personalisation; user-owned")]
+[BeasBusiness.Models.Permission.NoPermissionResource("Per-user menu personalisation; user-owned")]
 class MenuUserPrefDB
 {
     /// <summary>

@@ -1,16 +1,16 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Milestone;
+namespace BeasBusiness.Models.Milestone;
 
 /// <summary>
 /// Exposed as a read-only permission resource, yet writes are still audited under "Milestone".
 /// </summary>
 [PermissionResource("milestones", Category = "Master Data", Module = "Lookups", ReadOnly = true)]
-[Table("BRILETRO_MILESTONE")]
+[Table("BEAS_MILESTONE")]
 [PrimaryKey(nameof(Code))]
 [Auditable("Milestone", Category = "MasterData")]
 internal class MilestoneDB

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Milestone;
+namespace BeasBusiness.Models.Milestone;
 
 public class MilestoneDto
 {

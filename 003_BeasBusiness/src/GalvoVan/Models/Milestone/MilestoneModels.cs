@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Milestone;
+namespace BeasBusiness.Models.Milestone;
 
 /// <summary>
 /// Database entity for Milestone. This is the authoritative
-/// EF Core mapping for the database table `BRILETRO_MILESTONE`.
+/// EF Core mapping for the database table `BEAS_MILESTONE`.
 /// </summary>
-[Table("BRILETRO_MILESTONE")]
+[Table("BEAS_MILESTONE")]
 [PrimaryKey(nameof(Code))]
 [Auditable("Milestone", Category = "MasterData")]
 [PermissionResource("milestones", Module = "Lookups", Category = "Master Data", ReadOnly = true)]

@@ -1,16 +1,16 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.MonthlyFigures;
+namespace BeasBusiness.Models.MonthlyFigures;
 
 /// <summary>
 /// Read-only monthly figures row per person, year and month; the composite key means one row per
 /// person per calendar month, and a duplicate (PersId, Jahr, Monat) cannot be stored.
 /// </summary>
-[Table("BRILETRO_PERS_MONAT")]
+[Table("BEAS_PERS_MONAT")]
 [PrimaryKey(nameof(PersId), nameof(Jahr), nameof(Monat))]
 [NotAuditable("Read-only projection — monthly quota figures, no web CUD")]
 [NoPermissionResource("Covered by 'personnel'")]

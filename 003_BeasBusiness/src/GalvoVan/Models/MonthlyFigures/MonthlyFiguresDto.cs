@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.MonthlyFigures;
+namespace BeasBusiness.Models.MonthlyFigures;
 
 /// <summary>
 /// API shape of a monthly figures row; adds name, group and cost-centre fields that are not columns

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.MonthlyFigures
+namespace BeasBusiness.Models.MonthlyFigures
 {
     /// <summary>
     /// Domain object for MonthlyFigures.

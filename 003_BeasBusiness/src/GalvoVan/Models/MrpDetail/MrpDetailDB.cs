@@ -1,10 +1,10 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.MrpDetail
+namespace BeasBusiness.Models.MrpDetail
 {
     /// <summary>
     /// Hand-written entity for the MRP detail calculation result table.
@@ -12,7 +12,7 @@ namespace GalvoVan.Models.MrpDetail
     /// <para/>
     /// Quantity columns are <c>decimal(19,6)</c>.
     /// </summary>
-    [Table("BRILETRO_MRP_DETAIL")]
+    [Table("BEAS_MRP_DETAIL")]
     [PrimaryKey(nameof(ScenarioId), nameof(ItemCode), nameof(Version), nameof(Position))]
     [NotAuditable("MRP run results; replaced on every MRP execution")]
     [NoPermissionResource("Covered by 'material-requirements'")]

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.MrpDetail
+namespace BeasBusiness.Models.MrpDetail
 {
     /// <summary>One line of the MRP detail calculation result (one demand/supply bucket).</summary>
     public class MrpDetailDto

@@ -1,18 +1,18 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.MrpOrder
+namespace BeasBusiness.Models.MrpOrder
 {
     /// <summary>
-    /// One line from BRILETRO_MRP_ORDER, the MRP-generated planned orders.
+    /// One line from BEAS_MRP_ORDER, the MRP-generated planned orders.
     /// The identity column is named «INTNR».
     ///
     /// MRP regenerates these rows, so the audit stream stays out.
     /// </summary>
-    [Table("BRILETRO_MRP_ORDER")]
+    [Table("BEAS_MRP_ORDER")]
     [PrimaryKey(nameof(Id))]
     [NotAuditable("MRP-generated planned orders; transient")]
     [NoPermissionResource("Covered by 'material-requirements'")]

@@ -1,13 +1,13 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.MrpResult
+namespace BeasBusiness.Models.MrpResult
 {
     /// <summary>
-    /// One result row of an MRP run, read from BRILETRO_MRP. Re-created on every run, therefore
+    /// One result row of an MRP run, read from BEAS_MRP. Re-created on every run, therefore
     /// rated not auditable.
     ///
     /// The table's column names are German (AUFTRAEGE, LIEFERDATUM, BEDARFSDATUM, KW1,
@@ -16,7 +16,7 @@ namespace GalvoVan.Models.MrpResult
     ///
     /// KW1..KW18 are the 18 week columns.
     /// </summary>
-    [Table("BRILETRO_MRP")]
+    [Table("BEAS_MRP")]
     [PrimaryKey(nameof(ScenarioId), nameof(ItemCode), nameof(ItemVersion))]
     [NotAuditable("MRP run result rows; rewritten on every MRP run")]
     [NoPermissionResource("Covered by 'mrp-scenarios' (MRP Wizard results view)")]

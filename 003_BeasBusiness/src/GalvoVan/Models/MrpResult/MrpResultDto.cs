@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.MrpResult
+namespace BeasBusiness.Models.MrpResult
 {
     /// <summary>One MRP result row (one item of one run).</summary>
     public class MrpResultDto

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.MrpScenario;
+namespace BeasBusiness.Models.MrpScenario;
 
 /// <summary>
 /// Result of the planning-end date computation: the new horizon's end date, the factory

@@ -1,20 +1,20 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.MrpScenario;
+namespace BeasBusiness.Models.MrpScenario;
 
 /// <summary>
-/// Entity for one MRP planning scenario header, stored in BRILETRO_MRP_PLANUNG with the integer NR
+/// Entity for one MRP planning scenario header, stored in BEAS_MRP_PLANUNG with the integer NR
 /// column as its only key. The NotAuditable attribute keeps it out of auditing because each MRP run
 /// rewrites its result rows, so changes here leave no audit trail; removing that attribute would
 /// start auditing a row that every calculation touches.
 /// </summary>
 [PermissionResource("mrp-scenarios", Category = "Planning", Module = "Material Management")]
-[Table("BRILETRO_MRP_PLANUNG")]
+[Table("BEAS_MRP_PLANUNG")]
 [PrimaryKey(nameof(Id))]
 [NotAuditable("MRP planning scenarios are user-managed configuration but the result rows are rewritten on every MRP run; the header is treated as transient planning state, not audited master data")]
 internal class MrpScenarioDB {

@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.MrpWorkOrderLink;
+namespace BeasBusiness.Models.MrpWorkOrderLink;
 
 /// <summary>
 /// Link between an MRP run's demand line and the work order it produced —
-/// table BRILETRO_MRP_FAG. Identified by (NR, Line).
+/// table BEAS_MRP_FAG. Identified by (NR, Line).
 ///
 /// Non-auditable because the MRP run rewrites these rows on every run.
 /// Covered by the MRP scenario permissions and deleted with its scenario.
 /// </summary>
 [NoPermissionResource("Covered by 'mrp-scenarios' (deleted with its scenario)")]
-[Table("BRILETRO_MRP_FAG")]
+[Table("BEAS_MRP_FAG")]
 [PrimaryKey(nameof(ScenarioId), nameof(Line))]
 [NotAuditable("MRP run output linking a scenario's demands to work orders; rewritten on every MRP run")]
 internal class MrpWorkOrderLinkDB

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.NumberingSeries;
+namespace BeasBusiness.Models.NumberingSeries;
 
 /// <summary>
 /// Number-series catalog — SAP table NNM1 ("Number Ranges").

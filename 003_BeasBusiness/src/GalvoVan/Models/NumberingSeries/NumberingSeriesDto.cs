@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.NumberingSeries;
+namespace BeasBusiness.Models.NumberingSeries;
 
 public class NumberingSeriesDto
 {

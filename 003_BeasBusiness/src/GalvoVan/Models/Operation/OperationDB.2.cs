@@ -1,19 +1,19 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Item.OperationType;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Resource;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Item.OperationType;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Resource;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Operation
+namespace BeasBusiness.Models.Operation
 {
     /// <summary>
     /// Exposed as the permission resource "operation-catalogs" and audited as "Operation"; renaming
     /// either string changes which permissions and audit entries apply to this entity.
     /// </summary>
     [PermissionResource("operation-catalogs", Category = "Master Data", Module = "Operations")]
-    [Table("BRILETRO_AG")]
+    [Table("BEAS_AG")]
     [PrimaryKey(nameof(Code))]
     [Auditable("Operation", Category = "MasterData")]
     internal class OperationDB

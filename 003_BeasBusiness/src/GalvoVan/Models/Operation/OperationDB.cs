@@ -1,21 +1,21 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Item.OperationType;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Resource;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Item.OperationType;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Others.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Operation
+namespace BeasBusiness.Models.Operation
 {
     /// <summary>
     /// Entity representing an operation (work operation) in the database.
-    /// Maps to the BRILETRO_AG table. An operation defines a single work step performed at a resource
+    /// Maps to the BEAS_AG table. An operation defines a single work step performed at a resource
     /// (machine) as part of a product/article's manufacturing process.
     /// </summary>
     [PermissionResource("operation-catalogs", Category = "Master Data", Module = "Operations")]
-    [Table("BRILETRO_AG")]
+    [Table("BEAS_AG")]
     [PrimaryKey(nameof(Code))]
     [Auditable("Operation", Category = "MasterData")]
     internal class OperationDB

@@ -1,7 +1,7 @@
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Others.Exceptions;
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.Operation
+namespace BeasBusiness.Models.Operation
 {
     /// <summary>
     /// Checks the user-editable planning fields of an operation and reports every failing field

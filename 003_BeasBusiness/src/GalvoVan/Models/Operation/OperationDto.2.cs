@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Operation;
+namespace BeasBusiness.Models.Operation;
 
 /// <summary>
 /// Transfer shape of an operation: it repeats the stored columns and adds display fields taken from

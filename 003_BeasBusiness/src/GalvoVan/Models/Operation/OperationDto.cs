@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Operation
+namespace BeasBusiness.Models.Operation
 {
     /// <summary>
     /// Web API shape of an operation. It carries the stored columns plus lookup values read from

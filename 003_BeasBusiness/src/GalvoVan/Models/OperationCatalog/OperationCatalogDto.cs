@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.OperationCatalog;
+namespace BeasBusiness.Models.OperationCatalog;
 
 /// <summary>
 /// Comprehensive DTO for OPLN/PLNT operation catalog entries

@@ -1,14 +1,14 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
-namespace GalvoVan.Models.OverheadCost;
+namespace BeasBusiness.Models.OverheadCost;
 /// <summary>
-/// GMY013B-specific overhead rate schema for <c>BRILETRO_PK_TYPEN</c>.
+/// GMY013B-specific overhead rate schema for <c>BEAS_PK_TYPEN</c>.
 /// </summary>
-[Table("BRILETRO_PK_TYPEN")]
+[Table("BEAS_PK_TYPEN")]
 [PrimaryKey(nameof(BuchNrId))]
 [Auditable("OverheadCost", Category = "Calculation")]
 [NoPermissionResource("Covered by 'calculation-schemas'")]

@@ -1,13 +1,13 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.OverheadCost;
+namespace BeasBusiness.Models.OverheadCost;
 
-/// <summary>EF Core mapping of the BRILETRO_PK_TYPEN overhead/surcharge/script line table.</summary>
-[Table("BRILETRO_PK_TYPEN")]
+/// <summary>EF Core mapping of the BEAS_PK_TYPEN overhead/surcharge/script line table.</summary>
+[Table("BEAS_PK_TYPEN")]
 [PrimaryKey(nameof(BuchNrId))]
 [Auditable("OverheadCost", Category = "Calculation")]
 [NoPermissionResource("Covered by 'calculation-schemas'")]

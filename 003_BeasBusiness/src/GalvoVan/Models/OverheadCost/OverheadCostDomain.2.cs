@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-namespace GalvoVan.Models.OverheadCost;
+namespace BeasBusiness.Models.OverheadCost;
 /// <summary>
 /// Domain model for an overhead rate row in GMY013B.
 /// </summary>

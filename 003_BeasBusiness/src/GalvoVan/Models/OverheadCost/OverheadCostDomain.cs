@@ -1,6 +1,6 @@
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Others.Exceptions;
 
-namespace GalvoVan.Models.OverheadCost;
+namespace BeasBusiness.Models.OverheadCost;
 
 /// <summary>
 /// Business rules for one cost line: ApplyRules normalises the fields, then Validate collects every

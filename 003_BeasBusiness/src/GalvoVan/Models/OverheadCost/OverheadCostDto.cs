@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.OverheadCost;
+namespace BeasBusiness.Models.OverheadCost;
 
 /// <summary>
 /// API shape of a line; Type is nullable and the account and flag fields carry raw request values

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.OverheadCost;
+namespace BeasBusiness.Models.OverheadCost;
 
 public class OverheadCostCopyDto
 {

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.PeriodRule;
+namespace BeasBusiness.Models.PeriodRule;
 
 /// <summary>
 /// Registers this table under the "period-rules" permission resource, so access checks for the
 /// Attendance master data look up that key; renaming it detaches existing permission grants.
 /// </summary>
 [PermissionResource("period-rules", Category = "Master Data", Module = "Attendance")]
-[Table("BRILETRO_STUNDENREGEL")]
+[Table("BEAS_STUNDENREGEL")]
 [Auditable("PeriodRule", Category = "Attendance")]
 internal class PeriodRuleDB
 {

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.PeriodRule;
+namespace BeasBusiness.Models.PeriodRule;
 
 /// <summary>
 /// Entity for one period rule row. The attributes register it under the period-rules permission
 /// resource and audit it as PeriodRule, both in the Attendance category.
 /// </summary>
 [PermissionResource("period-rules", Category = "Attendance", Module = "Master Data")]
-[Table("BRILETRO_STUNDENREGEL")]
+[Table("BEAS_STUNDENREGEL")]
 [Auditable("PeriodRule", Category = "Attendance")]
 internal class PeriodRuleDB
 {

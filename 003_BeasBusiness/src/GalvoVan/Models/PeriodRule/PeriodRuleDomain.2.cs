@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.PeriodRule;
+namespace BeasBusiness.Models.PeriodRule;
 
 /// <summary>
 /// Working-time rule as used by business logic, with the on/off settings turned into bool and only

@@ -1,9 +1,9 @@
 using System.Text.RegularExpressions;
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Models.Validation;
+using BeasBusiness.Models.Validation;
 
-namespace GalvoVan.Models.PeriodRule;
+namespace BeasBusiness.Models.PeriodRule;
 
 /// <summary>
 /// Business form of a period rule, with the flags as bool. Validate gathers every failure and
@@ -98,7 +98,7 @@ internal class PeriodRuleDomain
         // message.
         if (string.IsNullOrWhiteSpace(StdRglId)) errors.Add("Period rule is required.");
         if (StdRglId?.Length > 20) errors.Add("Period rule must not exceed 20 characters.");
-        if (!BriletroIdentifier.IsValid(StdRglId)) errors.Add($"{BriletroIdentifier.ErrorMessageFor("Period rule")}.");
+        if (!BeasIdentifier.IsValid(StdRglId)) errors.Add($"{BeasIdentifier.ErrorMessageFor("Period rule")}.");
         // Matches the 30-character BEZ column.
         if (Bez?.Length > 30) errors.Add("Description must not exceed 30 characters.");
         // Blank or whitespace band times are skipped, so any band may be left open. Start is never

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.PeriodRule;
+namespace BeasBusiness.Models.PeriodRule;
 
 /// <summary>
 /// Public shape of a working-time rule for the API; it has the audit fields the domain object

@@ -1,7 +1,7 @@
-using GalvoVan.Models.Validation;
+using BeasBusiness.Models.Validation;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.PeriodRule;
+namespace BeasBusiness.Models.PeriodRule;
 
 /// <summary>
 /// Public API shape of a period rule. Unlike the database and domain types, it also carries the
@@ -13,7 +13,7 @@ public class PeriodRuleDto
     /// Attribute check at the API boundary. The same identifier rule runs again in
     /// PeriodRuleDomain.Validate, together with the 20-character limit.
     /// </summary>
-    [BriletroIdentifier]
+    [BeasIdentifier]
     public required string StdRglId { get; set; }
     /// <summary>
     /// There is no length or format attribute here. The 30-character description limit and the

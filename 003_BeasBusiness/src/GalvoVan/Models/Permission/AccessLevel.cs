@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Permission;
+namespace BeasBusiness.Models.Permission;
 
 /// <summary>The three ordered levels a <c>sysPermissionGroup</c> resource permission can take.</summary>
 public enum AccessLevel

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Permission
+namespace BeasBusiness.Models.Permission
 {
     /// <summary>
     /// Single-character persistence codes for access levels.

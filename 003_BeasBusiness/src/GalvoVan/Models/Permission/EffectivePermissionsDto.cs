@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.Permission
+namespace BeasBusiness.Models.Permission
 {
     /// <summary>
     /// Levels carries persistence codes rather than enum values, so the frontend reads the same

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Permission;
+namespace BeasBusiness.Models.Permission;
 
 /// <summary>
 /// Virtual permission for cross-resource capability checks that are not backed

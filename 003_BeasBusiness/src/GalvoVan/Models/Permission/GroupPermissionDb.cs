@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Audit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Permission
+namespace BeasBusiness.Models.Permission
 {
     /// <summary>
     /// The composite key allows only one level per group per permission code; a copy into a group

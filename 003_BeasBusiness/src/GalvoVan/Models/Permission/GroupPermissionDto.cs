@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.Permission
+namespace BeasBusiness.Models.Permission
 {
     /// <summary>
     /// Level defaults to the Read code, so a DTO built without setting Level grants read rather

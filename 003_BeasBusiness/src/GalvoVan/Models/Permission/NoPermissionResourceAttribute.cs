@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Permission
+namespace BeasBusiness.Models.Permission
 {
     /// <summary>
     /// Explicitly marks a class as intentionally not governed by a permission

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Permission
+namespace BeasBusiness.Models.Permission
 {
     /// <summary>
     /// Unlike the entity, both flags default to false here, so mapping must set them explicitly.

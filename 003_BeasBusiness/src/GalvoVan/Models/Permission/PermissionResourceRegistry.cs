@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Permission
+namespace BeasBusiness.Models.Permission
 {
     /// <summary>
     /// Marks a resource class as permission-governed and carries the catalog
@@ -208,21 +208,21 @@ namespace GalvoVan.Models.Permission
         ReadOnly = true, Description = "Home notifications tile")]
     public sealed class HomeNotificationsTileFeature { }
 
-    [PermissionResource("home.briletro-messages", Category = "Home", Module = "Tiles",
-        ReadOnly = true, Description = "Home Briletro messages tile")]
-    public sealed class HomeBriletroMessagesTileFeature { }
+    [PermissionResource("home.beas-messages", Category = "Home", Module = "Tiles",
+        ReadOnly = true, Description = "Home Beas messages tile")]
+    public sealed class HomeBeasMessagesTileFeature { }
 
     [PermissionResource("home.api-doc", Category = "Home", Module = "Tiles",
         ReadOnly = true, Description = "Home API documentation tile")]
     public sealed class HomeApiDocTileFeature { }
 
-    [PermissionResource("home.briletro-manual", Category = "Home", Module = "Tiles",
-        ReadOnly = true, Description = "Home Briletro help manual tile")]
-    public sealed class HomeBriletroManualTileFeature { }
+    [PermissionResource("home.beas-manual", Category = "Home", Module = "Tiles",
+        ReadOnly = true, Description = "Home Beas help manual tile")]
+    public sealed class HomeBeasManualTileFeature { }
 
-    [PermissionResource("home.briletro-legacy", Category = "Home", Module = "Tiles",
-        ReadOnly = true, Description = "Home Briletro legacy documentation tile")]
-    public sealed class HomeBriletroLegacyTileFeature { }
+    [PermissionResource("home.beas-legacy", Category = "Home", Module = "Tiles",
+        ReadOnly = true, Description = "Home Beas legacy documentation tile")]
+    public sealed class HomeBeasLegacyTileFeature { }
 
     [PermissionResource("home.wo-delivery", Category = "Home", Module = "Tiles",
         ReadOnly = true, Description = "Home work-order delivery tile")]
@@ -267,7 +267,7 @@ namespace GalvoVan.Models.Permission
     /// Terminal pages — strictly read-only.
     /// </summary>
     [PermissionResource("terminal.main", Category = "Terminal", Module = "General",
-        ReadOnly = true, Description = "Briletro Terminal home")]
+        ReadOnly = true, Description = "Beas Terminal home")]
     public sealed class TerminalMainFeature { }
 
     /// <summary>

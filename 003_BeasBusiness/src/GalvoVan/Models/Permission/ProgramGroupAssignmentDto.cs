@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Permission
+namespace BeasBusiness.Models.Permission
 {
     public class ProgramGroupAssignmentDto
     {

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Permission
+namespace BeasBusiness.Models.Permission
 {
     /// <summary>
     /// As in GroupPermissionDto, Level defaults to the Read code when it is not set.

@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Read model for an absence, adding descriptions, image ids and colors joined from the reason and

@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Outbound shape of an absence; unlike the domain model it carries the row id, lookup descriptions

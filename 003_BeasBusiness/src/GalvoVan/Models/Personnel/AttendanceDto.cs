@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 public class AttendanceDto
 {

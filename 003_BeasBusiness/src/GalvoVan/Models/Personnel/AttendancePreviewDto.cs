@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// The pure time-rule calculation result for a (person, day) built
@@ -23,7 +23,7 @@ public class AttendancePreviewDto
     public string? ShiftDescription { get; set; }
 
     /// <summary>Description of the period rule that applied to the day
-    /// (BRILETRO_STDRGL.DESCRIPTIONID) — null when none applied.</summary>
+    /// (BEAS_STDRGL.DESCRIPTIONID) — null when none applied.</summary>
     public string? PeriodRuleDescription { get; set; }
 
     /// <summary>Description of the day's wage type — null when none.</summary>

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
-/// Persistence row for attendance stamps (BRILETRO_ANWSTMP) - the punches a
+/// Persistence row for attendance stamps (BEAS_ANWSTMP) - the punches a
 /// time-recording terminal (FDC) and the attendance-log editor write.
 /// </summary>
 [NoPermissionResource("Covered by 'personnel'")]
-[Table("BRILETRO_ANWSTMP")] // cSpell:disable-line
+[Table("BEAS_ANWSTMP")] // cSpell:disable-line
 [NotAuditable("Append-only attendance stamp log")]
 internal class AttendanceStampDB
 {

@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
-/// Persistence row for BRILETRO_MENU_ENTRY – an ordered reference from a menu group to a program
+/// Persistence row for BEAS_MENU_ENTRY – an ordered reference from a menu group to a program
 /// via its <c>PROGRAMID</c> string. Not audited.
 /// </summary>
 [NoPermissionResource("Covered by 'personnel'")]
-[Table("BRILETRO_MENU_ENTRY")] // cSpell:disable-line
+[Table("BEAS_MENU_ENTRY")] // cSpell:disable-line
 [PrimaryKey(nameof(ProgramId), nameof(MenuId), nameof(PosId))]
 [NotAuditable("Cascade-delete target; full editor deferred")]
-internal class BriletroMenuEntryDB
+internal class BeasMenuEntryDB
 {
     /// <summary>
     /// The key is program, menu and position together.

@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
-/// Persistence row for BRILETRO_MENU_GROUP – menu group header scoped by <c>PROGRAMID</c>
+/// Persistence row for BEAS_MENU_GROUP – menu group header scoped by <c>PROGRAMID</c>
 /// (composite PK with <c>MENUID</c>). Audited.
 /// </summary>
 [NoPermissionResource("Covered by 'personnel'")]
-[Table("BRILETRO_MENU_GROUP")] // cSpell:disable-line
+[Table("BEAS_MENU_GROUP")] // cSpell:disable-line
 [PrimaryKey(nameof(ProgramId), nameof(MenuId))]
 [Auditable("MenuGroup", Category = "Administration")]
-internal class BriletroMenuGroupDB
+internal class BeasMenuGroupDB
 {
     /// <summary>
     /// MenuId is unique only within a ProgramId, so the same group id may exist under another

@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
-/// Persistence row for BRILETRO_MENU_PERS – assigns a menu group to a group/person
+/// Persistence row for BEAS_MENU_PERS – assigns a menu group to a group/person
 /// (<c>PERS_TYP</c> G|P, <c>PERS_ID</c> login). Not audited (junction, no audit columns).
 /// </summary>
 [NoPermissionResource("Covered by 'personnel'")]
-[Table("BRILETRO_MENU_PERS")] // cSpell:disable-line
+[Table("BEAS_MENU_PERS")] // cSpell:disable-line
 [PrimaryKey(nameof(ProgramId), nameof(PersTyp), nameof(PersId))]
 [NotAuditable("Set-replace junction; no audit columns")]
-internal class BriletroMenuPersDB
+internal class BeasMenuPersDB
 {
     /// <summary>
     /// With the key on program, type and person, each group or person has at most one menu group

@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
-/// Persistence row for BRILETRO_BENUTZER (logins list). Read-only reference.
+/// Persistence row for BEAS_BENUTZER (logins list). Read-only reference.
 /// </summary>
 [NoPermissionResource("Read-only user lookup")]
-[Table("BRILETRO_BENUTZER")] // cSpell:disable-line
+[Table("BEAS_BENUTZER")] // cSpell:disable-line
 [NotAuditable("Read-only user lookup")]
-internal class BriletroUserDB
+internal class BeasUserDB
 {
     /// <summary>
     /// A login id of up to 40 characters, wider than the 20-character PERS_ID in the menu

@@ -1,21 +1,21 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
-/// Persistence row for BRILETRO_WEBPROGRAM — web-program catalog.
+/// Persistence row for BEAS_WEBPROGRAM — web-program catalog.
 /// </summary>
 /// <remarks>
 /// The table has no audit columns (ERFTSTAMP/ERFUSER/…), so <c>[Auditable]</c> cannot
 /// apply; <c>[NotAuditable]</c> with a reason is used instead.
 /// </remarks>
 [NoPermissionResource("Read-only catalog (Program groups gated by 'personnel')")]
-[Table("BRILETRO_WEBPROGRAM")] // cSpell:disable-line
+[Table("BEAS_WEBPROGRAM")] // cSpell:disable-line
 [NotAuditable("Read-only web-program catalog")]
-internal class BriletroWebProgramDB
+internal class BeasWebProgramDB
 {
     /// <summary>
     /// The key that the menu group, entry and assignment tables reference through their

@@ -1,9 +1,9 @@
-using GalvoVan.Models.Validation;
+using BeasBusiness.Models.Validation;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
-/// Domain aggregate for BRILETRO_MENU_GROUP: a menu group header scoped by
+/// Domain aggregate for BEAS_MENU_GROUP: a menu group header scoped by
 /// <c>PROGRAMID</c> (composite PK with <c>MENUID</c>).
 /// Program required, Group required and limited to 20 characters; description
 /// limited to 255.
@@ -36,8 +36,8 @@ internal class MenuGroupDomain
 
         // This check is not chained to the ones above, so it is applied to every MenuId, and one
         // id can report more than one error.
-        if (!BriletroIdentifier.IsValid(MenuId))
-            errors.Add(BriletroIdentifier.ErrorMessageFor("Group") + ".");
+        if (!BeasIdentifier.IsValid(MenuId))
+            errors.Add(BeasIdentifier.ErrorMessageFor("Group") + ".");
 
         // A null description passes; only a non-null value over 255 characters fails.
         if (DescriptionId != null && DescriptionId.Length > 255)

@@ -1,9 +1,9 @@
-using GalvoVan.Models.Validation;
+using BeasBusiness.Models.Validation;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
-/// Menu-group header shape for the web client (BRILETRO_MENU_GROUP combobox rows):
+/// Menu-group header shape for the web client (BEAS_MENU_GROUP combobox rows):
 /// id + optional description, scoped to a web program.
 /// </summary>
 public class MenuGroupLookupDto
@@ -12,7 +12,7 @@ public class MenuGroupLookupDto
     public required string ProgramId { get; set; }
 
     /// <summary>menu group id (primary key, VARCHAR(20))</summary>
-    [BriletroIdentifier]
+    [BeasIdentifier]
     public required string MenuId { get; set; }
 
     /// <summary>optional label (VARCHAR(255) NULL)</summary>

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
-/// Persistence row for BRILETRO_PERS_STDKONTONR (account-plan date range per person).
+/// Persistence row for BEAS_PERS_STDKONTONR (account-plan date range per person).
 /// </summary>
 [NoPermissionResource("Covered by 'personnel'")]
-[Table("BRILETRO_PERS_STDKONTONR")] // cSpell:disable-line
+[Table("BEAS_PERS_STDKONTONR")] // cSpell:disable-line
 [PrimaryKey(nameof(PersId), nameof(VonDat))]
 [Auditable("PersonnelAccountPlan", Category = "Attendance")]
 internal class PersonnelAccountPlanDB

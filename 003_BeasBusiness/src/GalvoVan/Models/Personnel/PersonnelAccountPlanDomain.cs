@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Domain aggregate for the account-plan date range ordering

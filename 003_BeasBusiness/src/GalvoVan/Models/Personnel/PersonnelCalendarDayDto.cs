@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// One date-time matrix day. A date absent from the matrix has no plan for that person.

@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Maps one row of the employee master table; column names and VARCHAR lengths follow the existing
@@ -12,7 +12,7 @@ namespace GalvoVan.Models.Personnel;
 /// </summary>
 [PermissionResource("personnel", Category = "Master Data", Module = "Personnel")]
 [Auditable("Personnel", Category = "Attendance")]
-[Table("BRILETRO_PERS")]
+[Table("BEAS_PERS")]
 internal class PersonnelDB
 {
     /// <summary>

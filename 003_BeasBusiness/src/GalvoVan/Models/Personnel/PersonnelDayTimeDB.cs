@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
-/// Read model of BRILETRO_PERS_TIMES: the precomputed daily roster the
+/// Read model of BEAS_PERS_TIMES: the precomputed daily roster the
 /// web reporting endpoints aggregate from instead of raw punches.
 /// Not audited here.
 /// </summary>
 [NoPermissionResource("Covered by 'personnel'")]
-[Table("BRILETRO_PERS_TIMES")] // cSpell:disable-line
+[Table("BEAS_PERS_TIMES")] // cSpell:disable-line
 [PrimaryKey(nameof(PersId), nameof(DateId))]
 [NotAuditable("FDC-computed daily roster; recomputed wholesale by the desktop and web recalc engines")]
 internal class PersonnelDayTimeDB

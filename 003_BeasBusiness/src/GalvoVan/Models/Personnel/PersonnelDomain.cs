@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Domain form of an employee used for input checks; required members must be set at construction,

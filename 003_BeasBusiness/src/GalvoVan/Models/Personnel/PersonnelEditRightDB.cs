@@ -1,10 +1,10 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// One row per employee and user pair; the composite key means a user has at most one rights row
@@ -12,7 +12,7 @@ namespace GalvoVan.Models.Personnel;
 /// </summary>
 [NoPermissionResource("Covered by 'personnel'")]
 [Auditable("PersonnelEditRight", Category = "Attendance")]
-[Table("BRILETRO_PERS_EDITRIGHTS")]
+[Table("BEAS_PERS_EDITRIGHTS")]
 [PrimaryKey(nameof(PersId), nameof(UserCode))]
 internal class PersonnelEditRightDB
 {

@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Table of working-time rule periods per person. The composite key of PersId and VonDatum allows
@@ -13,7 +13,7 @@ namespace GalvoVan.Models.Personnel;
 /// </summary>
 [Auditable("PersonnelShiftModel", Category = "Attendance")]
 [NoPermissionResource("Covered by 'personnel'")]
-[Table("BRILETRO_PERS_RGLARBZEIT")]
+[Table("BEAS_PERS_RGLARBZEIT")]
 [PrimaryKey(nameof(PersId), nameof(VonDatum))]
 internal class PersonnelRuleWorkingTimeDB
 {

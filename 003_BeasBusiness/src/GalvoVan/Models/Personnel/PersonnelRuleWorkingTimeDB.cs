@@ -1,17 +1,17 @@
-namespace GalvoVan.Models.Personnel
+namespace BeasBusiness.Models.Personnel
 {
     using System;
-    using GalvoVan.Models.Audit;
-    using GalvoVan.Models.Permission;
+    using BeasBusiness.Models.Audit;
+    using BeasBusiness.Models.Permission;
     using Microsoft.EntityFrameworkCore;
-    using System.ComponentModel.DataAnnotations;
-    using System.ComponentModel.DataAnnotations.Schema;
+    using global::System.ComponentModel.DataAnnotations;
+    using global::System.ComponentModel.DataAnnotations.Schema;
 
     /// <summary>
     /// Maps one working-time and shift model per employee and valid-from date. The composite key
     /// allows several dated periods per employee, but no two with the same start date.
     /// </summary>
-    [Table("BRILETRO_PERS_RGLARBZEIT")]
+    [Table("BEAS_PERS_RGLARBZEIT")]
     [PrimaryKey(nameof(PersId), nameof(VonDatum))]
     [NoPermissionResource("Covered by 'personnel'")]
     [Auditable("PersonnelShiftModel", Category = "Attendance")]

@@ -1,12 +1,12 @@
-namespace GalvoVan.Models.Personnel
+namespace BeasBusiness.Models.Personnel
 {
-    using GalvoVan.Models.Audit;
-    using GalvoVan.Models.Permission;
+    using BeasBusiness.Models.Audit;
+    using BeasBusiness.Models.Permission;
     using Microsoft.EntityFrameworkCore;
     using System;
-    using System.Collections.Generic;
-    using System.ComponentModel.DataAnnotations;
-    using System.ComponentModel.DataAnnotations.Schema;
+    using global::System.Collections.Generic;
+    using global::System.ComponentModel.DataAnnotations;
+    using global::System.ComponentModel.DataAnnotations.Schema;
 
     internal class PersonnelShiftModelDomain
     {

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Transfer shape of a working-time rule period. Unlike the domain object it also carries the audit

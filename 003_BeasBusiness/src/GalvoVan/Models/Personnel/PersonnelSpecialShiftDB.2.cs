@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Table of per-person special shift assignments, keyed by person and start date (DatumId).
 /// </summary>
 [Auditable("PersonnelSpecialShift", Category = "Attendance")]
 [NoPermissionResource("Covered by 'personnel'")]
-[Table("BRILETRO_PERS_SCHICHTPLAN")]
+[Table("BEAS_PERS_SCHICHTPLAN")]
 [PrimaryKey(nameof(PersId), nameof(DatumId))]
 internal class PersonnelSpecialShiftDB
 {

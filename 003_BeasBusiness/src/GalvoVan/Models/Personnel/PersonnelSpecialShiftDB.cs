@@ -1,16 +1,16 @@
-namespace GalvoVan.Models.Personnel
+namespace BeasBusiness.Models.Personnel
 {
-    using GalvoVan.Models.Audit;
-    using GalvoVan.Models.Permission;
+    using BeasBusiness.Models.Audit;
+    using BeasBusiness.Models.Permission;
     using Microsoft.EntityFrameworkCore;
     using System;
-    using System.ComponentModel.DataAnnotations;
-    using System.ComponentModel.DataAnnotations.Schema;
+    using global::System.ComponentModel.DataAnnotations;
+    using global::System.ComponentModel.DataAnnotations.Schema;
 
     /// <summary>
     /// One special-shift entry per employee and start date. The end date is not part of the key.
     /// </summary>
-    [Table("BRILETRO_PERS_SCHICHTPLAN")]
+    [Table("BEAS_PERS_SCHICHTPLAN")]
     [PrimaryKey(nameof(PersId), nameof(DatumId))]
     [NoPermissionResource("Covered by 'personnel'")]
     [Auditable("PersonnelSpecialShift", Category = "Attendance")]

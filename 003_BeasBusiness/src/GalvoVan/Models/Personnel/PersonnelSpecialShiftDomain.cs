@@ -1,8 +1,8 @@
-namespace GalvoVan.Models.Personnel
+namespace BeasBusiness.Models.Personnel
 {
     using System;
-    using System.Collections.Generic;
-    using System.ComponentModel.DataAnnotations;
+    using global::System.Collections.Generic;
+    using global::System.ComponentModel.DataAnnotations;
 
     /// <summary>
     /// Validated form of a special-shift entry. Unlike the working-time model, both dates are

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Code is required; Name may be null.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Personnel
+namespace BeasBusiness.Models.Personnel
 {
     /// <summary>
     /// Code and display name used to look up a user.

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Presence type master table, keyed by its code alone.
 /// </summary>
 [Auditable("PresenceType", Category = "Attendance")]
 [NoPermissionResource("Covered by 'personnel'")]
-[Table("BRILETRO_PRESENCETYPE")]
+[Table("BEAS_PRESENCETYPE")]
 internal class PresenceTypeDB
 {
     [Key]

@@ -1,14 +1,14 @@
 /// <summary>
 /// Entity Framework Core database model for presence types (attendance code catalog).
 /// </summary>
-namespace GalvoVan.Models.Personnel
+namespace BeasBusiness.Models.Personnel
 {
-    using GalvoVan.Models.Audit;
-    using GalvoVan.Models.Permission;
-    using System.ComponentModel.DataAnnotations;
-    using System.ComponentModel.DataAnnotations.Schema;
+    using BeasBusiness.Models.Audit;
+    using BeasBusiness.Models.Permission;
+    using global::System.ComponentModel.DataAnnotations;
+    using global::System.ComponentModel.DataAnnotations.Schema;
 
-    [Table("BRILETRO_PRESENCETYPE")]
+    [Table("BEAS_PRESENCETYPE")]
     [NoPermissionResource("Covered by 'personnel'")]
     [Auditable("PresenceType", Category = "Attendance")]
     internal class PresenceTypeDB

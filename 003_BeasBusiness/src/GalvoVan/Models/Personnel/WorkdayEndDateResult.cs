@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Personnel;
+namespace BeasBusiness.Models.Personnel;
 
 /// <summary>
 /// Calculated end workday; null when it could not be reached.

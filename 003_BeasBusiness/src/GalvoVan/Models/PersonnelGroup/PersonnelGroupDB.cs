@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.PersonnelGroup;
+namespace BeasBusiness.Models.PersonnelGroup;
 
 /// <summary>
 /// Unlike the personnel tables above, this table has its own permission resource.
 /// </summary>
 [PermissionResource("personnel-groups", Category = "Master Data", Module = "Attendance")]
 [Auditable("PersonnelGroup", Category = "Attendance")]
-[Table("BRILETRO_PERSGRP")]
+[Table("BEAS_PERSGRP")]
 internal class PersonnelGroupDB
 {
     [Key]

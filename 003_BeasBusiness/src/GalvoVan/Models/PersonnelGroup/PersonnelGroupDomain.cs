@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.PersonnelGroup
+namespace BeasBusiness.Models.PersonnelGroup
 {
     /// <summary>
     /// Validation collects every failure and throws one ValidationException whose message joins

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.PersonnelGroup
+namespace BeasBusiness.Models.PersonnelGroup
 {
     /// <summary>
     /// Counts and capacity are nullable decimals, so a missing value stays distinct from zero.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.PersonnelOrders;
+namespace BeasBusiness.Models.PersonnelOrders;
 
 /// <summary>
 /// Transfer shape of a booked order time. It replaces PosText with OpSequence and the three closed

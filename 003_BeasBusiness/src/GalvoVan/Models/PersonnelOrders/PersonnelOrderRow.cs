@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.PersonnelOrders;
+namespace BeasBusiness.Models.PersonnelOrders;
 
 /// <summary>
 /// Flat row shape for booked order times. It keeps the separate closed flags and Cancel, which the

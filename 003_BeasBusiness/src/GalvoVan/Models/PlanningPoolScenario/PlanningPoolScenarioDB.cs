@@ -1,11 +1,11 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.PlanningPoolScenario;
+namespace BeasBusiness.Models.PlanningPoolScenario;
 
 /// <summary>
 /// EF Core model for the planning pool scenario header (BEASWEB_PLANNING_POOL_SCENARIO).

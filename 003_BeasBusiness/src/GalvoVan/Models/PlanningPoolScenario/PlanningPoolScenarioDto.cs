@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.PlanningPoolScenario;
+namespace BeasBusiness.Models.PlanningPoolScenario;
 
 /// <summary>
 /// Read model for a saved planning pool scenario (BEASWEB_PLANNING_POOL_SCENARIO header).

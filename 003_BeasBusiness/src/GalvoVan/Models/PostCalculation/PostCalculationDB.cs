@@ -1,19 +1,19 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.PostCalculation.PostCalculationRun;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.PostCalculation.PostCalculationRun;
 
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.PostCalculation
+namespace BeasBusiness.Models.PostCalculation
 {
     /// <summary>
-    /// Header row of a post-calculation; its runs live in BRILETRO_POSTCALC_LINE, keyed by the same
+    /// Header row of a post-calculation; its runs live in BEAS_POSTCALC_LINE, keyed by the same
     /// CALC_HEADER_ID.
     /// </summary>
-    [Table("BRILETRO_POSTCALC_HEADER")]
+    [Table("BEAS_POSTCALC_HEADER")]
     [PrimaryKey(nameof(Id))]
     [Auditable("PostCalcHeader", Category = "Calculation")]
     [PermissionResource("post-calculations", Category = "Calculation", Module = "Post-calculation")]

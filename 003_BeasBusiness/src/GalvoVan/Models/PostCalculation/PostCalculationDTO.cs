@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.PostCalculation
+namespace BeasBusiness.Models.PostCalculation
 {
     /// <summary>
     /// Transfer shape of a post-calculation header; the length limits mirror the table columns and
@@ -95,7 +95,7 @@ namespace GalvoVan.Models.PostCalculation
         /// </summary>
         public bool         MaterialPlan        { get; set; }
 
-        /// <summary>Date of the latest run, from BRILETRO_POSTCALC_LINE (not a column on this row).</summary>
+        /// <summary>Date of the latest run, from BEAS_POSTCALC_LINE (not a column on this row).</summary>
         public DateTime?    LastCalculated      { get; set; }
         /// <summary>Number of runs recorded for this header.</summary>
         public int          RunCount            { get; set; }

@@ -1,6 +1,6 @@
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Others.Exceptions;
 
-namespace GalvoVan.Models.PostCalculation;
+namespace BeasBusiness.Models.PostCalculation;
 
 /// <summary>
 /// Domain validation of a post-calculation header: coded values must be one of the

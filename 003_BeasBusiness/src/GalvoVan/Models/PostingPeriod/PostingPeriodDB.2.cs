@@ -1,10 +1,10 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.PostingPeriod;
+namespace BeasBusiness.Models.PostingPeriod;
 
 /// <summary>
 /// Mapping of the posting period table, used only to look up period status and date ranges before a

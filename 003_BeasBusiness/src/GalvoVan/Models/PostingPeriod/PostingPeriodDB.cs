@@ -1,9 +1,9 @@
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Audit;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.PostingPeriod
+namespace BeasBusiness.Models.PostingPeriod
 {
     /// <summary>
     /// Maps the ERP's own posting period table; read-only here, so changes to these mappings must
@@ -12,7 +12,7 @@ namespace GalvoVan.Models.PostingPeriod
     [Table("OFPR")]
     [PrimaryKey(nameof(AbsoluteEntry))]
     [NotAuditable("SAP reference data — read-only.")]
-    [GalvoVan.Models.Permission.NoPermissionResource("Read-only guard consulted before postings; carries no data of its own")]
+    [BeasBusiness.Models.Permission.NoPermissionResource("Read-only guard consulted before postings; carries no data of its own")]
     internal class PostingPeriodDB
     {
         [Key]

@@ -1,7 +1,7 @@
-namespace GalvoVan.Models.Precalculation;
+namespace BeasBusiness.Models.Precalculation;
 
 using System;
-using System.Collections.Generic;
+using global::System.Collections.Generic;
 
 /// <summary>
 /// Domain frame of the precalculation header behind the calculation UI, with the

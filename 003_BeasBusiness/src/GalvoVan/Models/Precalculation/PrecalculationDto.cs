@@ -1,7 +1,7 @@
-namespace GalvoVan.Models.Precalculation;
+namespace BeasBusiness.Models.Precalculation;
 
 using System;
-using System.Collections.Generic;
+using global::System.Collections.Generic;
 
 /// <summary>
 /// The open precalculation behind the calculation UI, made of B1 header and position

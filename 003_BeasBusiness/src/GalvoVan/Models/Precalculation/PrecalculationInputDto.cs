@@ -1,9 +1,6 @@
-using GalvoVan.Database.Precalculation;
-using GalvoVan.Database.Structure;
-using GalvoVan.Others.Extensions;
 using System.Text.Json.Serialization;
 
-namespace GalvoVan.Models.Precalculation;
+namespace BeasBusiness.Models.Precalculation;
 
 /// <summary>
 /// Editable cost position in a precalculation, addressed by PrecalculationId and LineId, with eight

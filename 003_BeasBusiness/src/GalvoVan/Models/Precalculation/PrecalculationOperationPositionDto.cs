@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Precalculation;
+namespace BeasBusiness.Models.Precalculation;
 
 using System;
 

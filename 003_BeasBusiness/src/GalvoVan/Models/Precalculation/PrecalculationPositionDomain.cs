@@ -1,8 +1,8 @@
-namespace GalvoVan.Models.Precalculation;
+namespace BeasBusiness.Models.Precalculation;
 
 using System;
-using System.Collections.Generic;
-using System.Linq;
+using global::System.Collections.Generic;
+using global::System.Linq;
 
 /// <summary>
 /// Domain frame of one component line behind the precalculation UI, with the checks

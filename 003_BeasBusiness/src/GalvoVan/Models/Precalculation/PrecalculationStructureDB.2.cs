@@ -1,16 +1,16 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Precalculation;
+namespace BeasBusiness.Models.Precalculation;
 
 /// <summary>
 /// Read-only EF Core mapping of one precalculation line; the key is the pair of precalculation id
 /// and BUCHNR_ID, so BuchnrId alone is not unique across precalculations.
 /// </summary>
-[Table("BRILETRO_PK_POS")]
+[Table("BEAS_PK_POS")]
 [PrimaryKey(nameof(PrecalculationId), nameof(BuchnrId))]
 [NotAuditable("Read-only precalculation structure tree; desktop-computed, not written by this service")]
 [NoPermissionResource("Covered by 'precalculations'")]

@@ -1,19 +1,19 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Precalculation;
+namespace BeasBusiness.Models.Precalculation;
 
 /// <summary>
-/// Structure lines of a precalculation, table <c>BRILETRO_PK_POS</c>.
+/// Structure lines of a precalculation, table <c>BEAS_PK_POS</c>.
 /// <para>
 /// This table is NOT audited: its lines belong to the engine, and the position editor writes a
 /// line only together with an engine recalculation.
 /// </para>
 /// </summary>
-[Table("BRILETRO_PK_POS")]
+[Table("BEAS_PK_POS")]
 [PrimaryKey(nameof(PrecalculationId), nameof(BuchnrId))]
 [NotAuditable("Structure lines belong to the calculation engine; the position editor writes a line only together with an engine recalculation")]
 [NoPermissionResource("Covered by 'precalculations'")]

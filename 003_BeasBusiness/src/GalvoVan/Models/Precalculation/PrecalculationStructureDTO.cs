@@ -1,5 +1,5 @@
 using System;
-namespace GalvoVan.Models.Precalculation
+namespace BeasBusiness.Models.Precalculation
 {
     /// <summary>
     /// Flat transfer shape for one line of a pre-calculation structure; only the two required keys

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Precalculation;
+namespace BeasBusiness.Models.Precalculation;
 
 /// <summary>
 /// One node of a <see cref="PrecalculationStructureDB"/> tree (read-only).

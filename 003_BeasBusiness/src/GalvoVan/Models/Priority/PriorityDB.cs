@@ -2,16 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Validation;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Validation;
+using BeasBusiness.Others.Exceptions;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Priority;
+namespace BeasBusiness.Models.Priority;
 
 [PermissionResource("priorities", Category = "Production", Module = "Master Data", ReadOnly = true)]
-[Table("BRILETRO_FTPRIOR")]
+[Table("BEAS_FTPRIOR")]
 [PrimaryKey(nameof(PriorityId))]
 [Auditable("Priority", Category = "Production")]
 internal class PriorityDB
@@ -24,7 +24,7 @@ internal class PriorityDB
     [Key]
     [Column("PRIOR_ID")]
     [StringLength(PriorityIdMaxLength)]
-    [BriletroIdentifier]
+    [BeasIdentifier]
     public required string PriorityId { get; set; }
     [Column("UserText")]
     [StringLength(100)]
@@ -87,8 +87,8 @@ internal class PriorityDomain
         if (PriorityId != null && PriorityId.Length > PriorityDB.PriorityIdMaxLength)
             errors.Add($"Priority must not exceed {PriorityDB.PriorityIdMaxLength} characters.");
         // Runs only on create; this check also sees null or blank ids.
-        if (checkKeyCharacters && !BriletroIdentifier.IsValid(PriorityId))
-            errors.Add(BriletroIdentifier.ErrorMessageFor("Priority") + ".");
+        if (checkKeyCharacters && !BeasIdentifier.IsValid(PriorityId))
+            errors.Add(BeasIdentifier.ErrorMessageFor("Priority") + ".");
 
         if (errors.Count > 0)
             throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));

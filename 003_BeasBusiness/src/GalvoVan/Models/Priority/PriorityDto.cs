@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Priority;
+namespace BeasBusiness.Models.Priority;
 
 public class PriorityDto
 {

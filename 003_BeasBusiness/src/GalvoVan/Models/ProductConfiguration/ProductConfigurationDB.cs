@@ -1,14 +1,14 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.ProductConfiguration;
+namespace BeasBusiness.Models.ProductConfiguration;
 
-[Table("BRILETRO_CAFT_VARIANTE_KOPF")]
+[Table("BEAS_CAFT_VARIANTE_KOPF")]
 [PrimaryKey(nameof(Variant))]
-[NotAuditable("Read-only product-configurator variant header; written by the BRILETRO desktop configurator.")]
+[NotAuditable("Read-only product-configurator variant header; written by the BEAS desktop configurator.")]
 [PermissionResource("product-configurations", Category = "Master Data", Module = "Calculation", ReadOnly = true)]
 internal class ProductConfigurationDB
 {

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ProductConfiguration;
+namespace BeasBusiness.Models.ProductConfiguration;
 
 // One header per product configurator variant. Read-only.
 public class ProductConfigurationDto

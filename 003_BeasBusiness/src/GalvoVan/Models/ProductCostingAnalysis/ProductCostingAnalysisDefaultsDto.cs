@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using GalvoVan.Models.Item.PriceList;
+using BeasBusiness.Models.Item.PriceList;
 
-namespace GalvoVan.Models.ProductCostingAnalysis;
+namespace BeasBusiness.Models.ProductCostingAnalysis;
 
 // Defaults for the pre-filled evaluation dialog.
 public class ProductCostingAnalysisDefaultsDto

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.ProductCostingAnalysis;
+namespace BeasBusiness.Models.ProductCostingAnalysis;
 
 /// <summary>
 /// Result of one analysis run for a document line over the From to To window; MissingExchangeRates

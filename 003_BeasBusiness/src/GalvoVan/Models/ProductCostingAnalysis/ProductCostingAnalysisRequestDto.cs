@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.ProductCostingAnalysis;
+namespace BeasBusiness.Models.ProductCostingAnalysis;
 
 public class ProductCostingAnalysisRequestDto
 {

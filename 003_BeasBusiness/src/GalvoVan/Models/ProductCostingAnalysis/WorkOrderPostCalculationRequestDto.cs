@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.ProductCostingAnalysis;
+namespace BeasBusiness.Models.ProductCostingAnalysis;
 
 // POST body for the work-order post-calculation.
 public class WorkOrderPostCalculationRequestDto : ProductCostingAnalysisRequestDto

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ProductCostingAnalysis;
+namespace BeasBusiness.Models.ProductCostingAnalysis;
 
 public class WorkOrderPostCalculationRunDto
 {

@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.ProductionOrder;
+namespace BeasBusiness.Models.ProductionOrder;
 
 /// <summary>
 /// Minimal view of OWOR. Covered by the work-orders resource, so it carries no own

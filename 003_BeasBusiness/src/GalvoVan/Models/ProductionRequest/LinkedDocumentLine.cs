@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ProductionRequest;
+namespace BeasBusiness.Models.ProductionRequest;
 
 /// <summary>Document number and line of a linked document. Internal server-side
 /// projection.</summary>

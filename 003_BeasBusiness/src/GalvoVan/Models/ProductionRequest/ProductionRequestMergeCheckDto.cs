@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ProductionRequest;
+namespace BeasBusiness.Models.ProductionRequest;
 
 /// <summary>
 /// Result of a merge-compatibility check for two or more selected production

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.ProductionRequest;
+namespace BeasBusiness.Models.ProductionRequest;
 
 /// <summary>Editable merged fields of a production request.</summary>
 public class ProductionRequestUpdateDto

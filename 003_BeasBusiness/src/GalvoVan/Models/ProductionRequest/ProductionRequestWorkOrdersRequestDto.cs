@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ProductionRequest;
+namespace BeasBusiness.Models.ProductionRequest;
 
 /// <summary>
 /// Body of bundle / transfer / split. Ids is the request(s) being edited.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ProductionRequest;
+namespace BeasBusiness.Models.ProductionRequest;
 
 /// <summary>
 /// Result of a bundle / transfer / split. Created names every new order with the

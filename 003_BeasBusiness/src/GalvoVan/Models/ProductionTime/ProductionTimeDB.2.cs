@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.TimeOperator;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.TimeOperator;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.ProductionTime;
+namespace BeasBusiness.Models.ProductionTime;
 
 /// <summary>
 /// One row per recorded time. BUCHNR_ID is the sole key, and BELNR_ID, BELPOS_ID and POS_ID locate

@@ -1,16 +1,16 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.TimeOperator;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.TimeOperator;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.ProductionTime;
+namespace BeasBusiness.Models.ProductionTime;
 
 /// <summary>
 /// Not audited because bookings are appended, not edited; a cancellation is kept as a record, not a
@@ -18,7 +18,7 @@ namespace GalvoVan.Models.ProductionTime;
 /// </summary>
 [PermissionResource("production-times", Category = "Production", Module = "BOM & Routing", Description = "Work order time bookings — Full Control books, changes and cancels time receipts")]
 [NotAuditable("Append-only production-time records")]
-[Table("BRILETRO_ARBZEIT")]
+[Table("BEAS_ARBZEIT")]
 [PrimaryKey(nameof(BuchNrId))]
 internal class ProductionTimeDB
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.ProductionTime;
+namespace BeasBusiness.Models.ProductionTime;
 
 /// <summary>
 /// A single time transaction as exposed by the API.

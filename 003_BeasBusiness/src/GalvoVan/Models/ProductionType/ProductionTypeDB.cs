@@ -1,10 +1,10 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.ProductionType;
+namespace BeasBusiness.Models.ProductionType;
 
 /// <summary>
 /// Code is the key and is capped by CodeMaxLength; the valuation, second valuation, price method
@@ -13,7 +13,7 @@ namespace GalvoVan.Models.ProductionType;
 /// </summary>
 [PermissionResource("production-types", Category = "Production", Module = "Master Data")]
 [Auditable("ProductionType", Category = "Production")]
-[Table("BRILETRO_FTTYP")]
+[Table("BEAS_FTTYP")]
 [PrimaryKey(nameof(Code))]
 internal class ProductionTypeDB
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Others.Exceptions;
 
-namespace GalvoVan.Models.ProductionType;
+namespace BeasBusiness.Models.ProductionType;
 
 /// <summary>
 /// Editable fields of a production type without the key or record metadata; ClearHiddenFields

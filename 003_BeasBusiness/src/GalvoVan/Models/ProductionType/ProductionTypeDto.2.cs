@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ProductionType;
+namespace BeasBusiness.Models.ProductionType;
 
 /// <summary>
 /// Flat copy of ProductionTypeDB with the same property names and types; nothing here enforces the

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ProductionType;
+namespace BeasBusiness.Models.ProductionType;
 
 /// <summary>
 /// Wire shape of a production type; the code lists and the clearing of hidden fields live in

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Project;
+namespace BeasBusiness.Models.Project;
 
 /// <summary>
 /// Read-only EF mapping of SAP's OPRJ (Projects). Used as a lookup/validation source.

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Project;
+namespace BeasBusiness.Models.Project;
 
 /// <summary>
 /// Read-only flat projection of OPRJ for lookups and validation.

@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Project;
+namespace BeasBusiness.Models.Project;
 
 /// <summary>
 /// Read-only EF mapping of dbo.BEAS_PRJ_LINE, the hierarchical project structure table

@@ -1,16 +1,16 @@
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Audit;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Project;
+namespace BeasBusiness.Models.Project;
 
 // Covered by the `projects` resource
 [NoPermissionResource("Covered by 'projects'")]
-// Read-only lookup mirror of the BRILETRO_PRJ_LINE project-structure table
+// Read-only lookup mirror of the BEAS_PRJ_LINE project-structure table
 [NotAuditable("Read-only project structure lookup; lines are maintained in the desktop client, never written here")]
-[Table("BRILETRO_PRJ_LINE")]
+[Table("BEAS_PRJ_LINE")]
 [PrimaryKey(nameof(Prjuid))]
 internal class ProjectTaskDB
 {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Project;
+namespace BeasBusiness.Models.Project;
 
 /// <summary>
 /// Read-only flat projection of BEAS_PRJ_LINE (WBS tasks/subtasks), with the parent project

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Project;
+namespace BeasBusiness.Models.Project;
 
 /// <summary>
 /// API shape of a project structure line; only PrjCode carries a length check here, the other

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.PurchaseRequest
+namespace BeasBusiness.Models.PurchaseRequest
 {
     /// <summary>
     /// Shared request for the document-conversion actions that promote a selection of purchase

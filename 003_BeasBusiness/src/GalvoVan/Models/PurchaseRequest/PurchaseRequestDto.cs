@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Models.MrpOrder;
+using BeasBusiness.Models.MrpOrder;
 
-namespace GalvoVan.Models.PurchaseRequest
+namespace BeasBusiness.Models.PurchaseRequest
 {
     /// <summary>
     /// API transfer object for a purchase request line (MRP order extension).

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.PurchaseRequest
+namespace BeasBusiness.Models.PurchaseRequest
 {
     /// <summary>
     /// Header prefill values for the new purchase document header dialog.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.PurchaseRequest
+namespace BeasBusiness.Models.PurchaseRequest
 {
     /// <summary>
     /// One row of the purchase request price analysis: a purchase order or purchase quotation line

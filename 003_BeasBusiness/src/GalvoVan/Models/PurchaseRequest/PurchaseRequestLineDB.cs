@@ -1,9 +1,9 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.PurchaseRequest
+namespace BeasBusiness.Models.PurchaseRequest
 {
     /// <summary>
     /// Database entity for purchase request lines (<c>PRQ1</c>): quantities, vendor, price,
@@ -77,12 +77,12 @@ namespace GalvoVan.Models.PurchaseRequest
         [StringLength(8)]
         public string? WarehouseCode { get; set; }
 
-        /// <summary>BRILETRO base request line key (<c>U_briletro_basedocentry</c>).</summary>
-        [Column("U_briletro_basedocentry")]
+        /// <summary>BEAS base request line key (<c>U_beas_basedocentry</c>).</summary>
+        [Column("U_beas_basedocentry")]
         public int? BaseRequestEntry { get; set; }
 
-        /// <summary>BRILETRO base request object type (<c>U_briletro_basetype</c>).</summary>
-        [Column("U_briletro_basetype")]
+        /// <summary>BEAS base request object type (<c>U_beas_basetype</c>).</summary>
+        [Column("U_beas_basetype")]
         [StringLength(2)]
         public string? BaseRequestType { get; set; }
 
@@ -91,8 +91,8 @@ namespace GalvoVan.Models.PurchaseRequest
         [StringLength(20)]
         public string? Project { get; set; }
 
-        /// <summary>BRILETRO item version (<c>U_briletro_ver</c>), null when unset.</summary>
-        [Column("U_briletro_ver")]
+        /// <summary>BEAS item version (<c>U_beas_ver</c>), null when unset.</summary>
+        [Column("U_beas_ver")]
         [StringLength(20)]
         public string? Version { get; set; }
 
@@ -111,11 +111,11 @@ namespace GalvoVan.Models.PurchaseRequest
         [Precision(19, 6)]
         public decimal? Height { get; set; }
 
-        /// <summary>BRILETRO source document key (<c>U_belnrid</c>), null when unset.</summary>
+        /// <summary>BEAS source document key (<c>U_belnrid</c>), null when unset.</summary>
         [Column("U_belnrid")]
         public int? WoId { get; set; }
 
-        /// <summary>BRILETRO source document line (<c>U_belposid</c>), null when unset.</summary>
+        /// <summary>BEAS source document line (<c>U_belposid</c>), null when unset.</summary>
         [Column("U_belposid")]
         public int? WoPosId { get; set; }
     }

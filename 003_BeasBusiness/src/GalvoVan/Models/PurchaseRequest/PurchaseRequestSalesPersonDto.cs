@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.PurchaseRequest
+namespace BeasBusiness.Models.PurchaseRequest
 {
     /// <summary>
     /// One sales employee row (<c>OSLP</c>) for the buyer (<c>SlpCode</c>) combo box.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.PurchaseRequest
+namespace BeasBusiness.Models.PurchaseRequest
 {
     /// <summary>
     /// One row of the purchase request supplier lookup: a vendor with the number of its

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.PurchaseRequest
+namespace BeasBusiness.Models.PurchaseRequest
 {
     /// <summary>
     /// Update part of the purchase request create/update contract.
@@ -26,7 +26,7 @@ namespace GalvoVan.Models.PurchaseRequest
         public bool IsGrossPrice { get; set; }
 
         /// <summary>
-        /// Brief reason (<c>U_briletro_info</c>).
+        /// Brief reason (<c>U_beas_info</c>).
         /// </summary>
         [StringLength(100)]
         public string? Info { get; set; }
@@ -58,7 +58,7 @@ namespace GalvoVan.Models.PurchaseRequest
         [StringLength(50)]
         public string? DrawingNumber { get; set; }
 
-        /// <summary>Item version (<c>U_briletro_ver</c>).</summary>
+        /// <summary>Item version (<c>U_beas_ver</c>).</summary>
         [StringLength(20)]
         public string? Version { get; set; }
 

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.PurchaseRequest
+namespace BeasBusiness.Models.PurchaseRequest
 {
     /// <summary>
     /// Minimal flat JSON contract for creating a purchase order or a purchase quotation in
@@ -62,14 +62,14 @@ namespace GalvoVan.Models.PurchaseRequest
         /// </summary>
         public int? DocObjectCode { get; set; }
 
-        /// <summary>BRILETRO document type (<c>U_briletro_type</c>).</summary>
-        public string? U_briletro_type { get; set; }
+        /// <summary>BEAS document type (<c>U_beas_type</c>).</summary>
+        public string? U_beas_type { get; set; }
 
-        /// <summary>BRILETRO station key (<c>U_briletro_station</c>).</summary>
-        public string? U_briletro_station { get; set; }
+        /// <summary>BEAS station key (<c>U_beas_station</c>).</summary>
+        public string? U_beas_station { get; set; }
 
-        /// <summary>BRILETRO version (<c>U_briletro_version</c>).</summary>
-        public string? U_briletro_version { get; set; }
+        /// <summary>BEAS version (<c>U_beas_version</c>).</summary>
+        public string? U_beas_version { get; set; }
 
         /// <summary>Line items in creation order.</summary>
         public List<SapPurchaseDocumentLineDto> DocumentLines { get; set; } = [];

@@ -1,8 +1,8 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.PurchaseReturn
+namespace BeasBusiness.Models.PurchaseReturn
 {
     /// <summary>
     /// Database entity for the SAP purchase return header (<c>ORPD</c>), read for the
@@ -55,19 +55,19 @@ namespace GalvoVan.Models.PurchaseReturn
         [StringLength(254)]
         public string? Comments { get; set; }
 
-        /// <summary>Employee key (<c>U_briletro_pers_id</c>).</summary>
-        [Column("U_briletro_pers_id")]
+        /// <summary>Employee key (<c>U_beas_pers_id</c>).</summary>
+        [Column("U_beas_pers_id")]
         [StringLength(20)]
         public string? PersonnelId { get; set; }
 
-        /// <summary>Station key (<c>U_briletro_station</c>).</summary>
-        [Column("U_briletro_station")]
+        /// <summary>Station key (<c>U_beas_station</c>).</summary>
+        [Column("U_beas_station")]
         [StringLength(40)]
         public string? Station { get; set; }
 
-        /// <summary>BRILETRO version (<c>U_briletro_version</c>).</summary>
-        [Column("U_briletro_version")]
+        /// <summary>BEAS version (<c>U_beas_version</c>).</summary>
+        [Column("U_beas_version")]
         [StringLength(20)]
-        public string? BriletroVersion { get; set; }
+        public string? BeasVersion { get; set; }
     }
 }

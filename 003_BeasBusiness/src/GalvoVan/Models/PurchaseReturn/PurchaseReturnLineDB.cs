@@ -1,9 +1,9 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.PurchaseReturn
+namespace BeasBusiness.Models.PurchaseReturn
 {
     /// <summary>
     /// Database entity for the SAP purchase return lines (<c>RPD1</c>); see
@@ -63,18 +63,18 @@ namespace GalvoVan.Models.PurchaseReturn
         [Column("BaseLine")]
         public int? BaseLine { get; set; }
 
-        /// <summary>BRILETRO base document type (<c>U_briletro_basetype</c>).</summary>
-        [Column("U_briletro_basetype")]
+        /// <summary>BEAS base document type (<c>U_beas_basetype</c>).</summary>
+        [Column("U_beas_basetype")]
         [StringLength(20)]
-        public string? BriletroBaseType { get; set; }
+        public string? BeasBaseType { get; set; }
 
-        /// <summary>BRILETRO base document key (<c>U_briletro_basedocentry</c>).</summary>
-        [Column("U_briletro_basedocentry")]
-        public int? BriletroBaseDocEntry { get; set; }
+        /// <summary>BEAS base document key (<c>U_beas_basedocentry</c>).</summary>
+        [Column("U_beas_basedocentry")]
+        public int? BeasBaseDocEntry { get; set; }
 
-        /// <summary>BRILETRO base document line (<c>U_briletro_baseline</c>).</summary>
-        [Column("U_briletro_baseline")]
-        public int? BriletroBaseLine { get; set; }
+        /// <summary>BEAS base document line (<c>U_beas_baseline</c>).</summary>
+        [Column("U_beas_baseline")]
+        public int? BeasBaseLine { get; set; }
 
         /// <summary>Production order key carried by the return line (<c>U_belnrid</c>).</summary>
         [Column("U_belnrid")]
@@ -88,13 +88,13 @@ namespace GalvoVan.Models.PurchaseReturn
         [Column("U_posid")]
         public int? WoOperationId { get; set; }
 
-        /// <summary>BRILETRO item version (<c>U_briletro_ver</c>).</summary>
-        [Column("U_briletro_ver")]
+        /// <summary>BEAS item version (<c>U_beas_ver</c>).</summary>
+        [Column("U_beas_ver")]
         [StringLength(50)]
         public string? Version { get; set; }
 
-        /// <summary>Produced quantity carried from the production order (<c>U_briletro_fpq</c>).</summary>
-        [Column("U_briletro_fpq")]
+        /// <summary>Produced quantity carried from the production order (<c>U_beas_fpq</c>).</summary>
+        [Column("U_beas_fpq")]
         [Precision(19, 6)]
         public decimal? WoProduceQuantity { get; set; }
     }

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.QcBatchToVerify
+namespace BeasBusiness.Models.QcBatchToVerify
 {
     /// <summary>
     /// One batch needing quality control, as produced by the QC-order generation.

@@ -1,13 +1,13 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.QcBlockageReason
+namespace BeasBusiness.Models.QcBlockageReason
 {
     /// <summary>
-    /// Database entity for <c>BRILETRO_QSSPERRGRUND</c>: blockage reasons used by the inspection
+    /// Database entity for <c>BEAS_QSSPERRGRUND</c>: blockage reasons used by the inspection
     /// (decision) process when an order gets blocked or released. A reason controls which of
     /// the order decisions ("set inspection", "inspect sample", "measure position", "release
     /// block") are available and carries presentation hints (colour id, bitmap).
@@ -15,7 +15,7 @@ namespace GalvoVan.Models.QcBlockageReason
     /// Every column maps onto the English domain name via explicit <c>Column</c> attributes.
     /// </para>
     /// </summary>
-    [Table("BRILETRO_QSSPERRGRUND")]
+    [Table("BEAS_QSSPERRGRUND")]
     [PrimaryKey(nameof(Code))]
     [Auditable("QcBlockageReason", Category = "QualityControl")]
     [PermissionResource("qc-blockage-reasons", Category = "Quality Control",

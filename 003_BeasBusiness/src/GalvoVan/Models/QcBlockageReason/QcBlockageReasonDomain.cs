@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.QcBlockageReason
+namespace BeasBusiness.Models.QcBlockageReason
 {
     /// <summary>
     /// Domain model for blockage reasons. Keyed by the code alone; codes are user-assigned.

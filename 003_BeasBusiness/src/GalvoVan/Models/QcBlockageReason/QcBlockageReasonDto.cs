@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.QcBlockageReason
+namespace BeasBusiness.Models.QcBlockageReason
 {
     /// <summary>
     /// Data transfer object for blockage reasons. <see cref="GroupExists"/> tells the

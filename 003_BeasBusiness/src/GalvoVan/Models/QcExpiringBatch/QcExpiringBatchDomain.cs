@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-namespace GalvoVan.Models.QcExpiringBatch;
+namespace BeasBusiness.Models.QcExpiringBatch;
 
 public class QcExpiringBatchBlockRequestDto
 {

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.QcExpiringBatch;
+namespace BeasBusiness.Models.QcExpiringBatch;
 
 public class QcExpiringBatchDto
 {

@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
 #nullable disable
-namespace GalvoVan.Models.QcGroup;
+namespace BeasBusiness.Models.QcGroup;
 
 /// <summary>
 /// The group code is the only key. Its 20-character limit matches the check in
 /// QcGroupDomain.Validate.
 /// </summary>
-[Table("BRILETRO_QSGROUP")]
+[Table("BEAS_QSGROUP")]
 [PrimaryKey(nameof(Code))]
 [Auditable("QcGroup", Category = "QualityControl")]
 [PermissionResource("qc-groups", Category = "Quality Control", Module = "Master Data")]

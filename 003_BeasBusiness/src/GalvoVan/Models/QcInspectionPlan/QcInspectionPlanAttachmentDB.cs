@@ -1,14 +1,14 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.QcInspectionPlan;
+namespace BeasBusiness.Models.QcInspectionPlan;
 
 [Auditable("QcInspectionPlanAttachment", Category = "QualityControl")]
 [NoPermissionResource("Covered by 'qc-inspection-plans'")]
-[Table("BRILETRO_QSATTACHMENT")]
+[Table("BEAS_QSATTACHMENT")]
 [PrimaryKey(nameof(ItemCode), nameof(CustomerId), nameof(PositionId), nameof(LineId))]
 internal class QcInspectionPlanAttachmentDB
 {
@@ -161,7 +161,7 @@ internal class QcInspectionPlanAttachmentDB
 
     #endregion
 
-    #region Audit Properties (BriletroBaseEntity)
+    #region Audit Properties (BeasBaseEntity)
 
     /// <summary>
     /// Created Timestamp

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.QcInspectionPlan;
+namespace BeasBusiness.Models.QcInspectionPlan;
 
 public class QcInspectionPlanCrossReferenceDto
 {

@@ -1,14 +1,14 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.QcInspectionPlan;
+namespace BeasBusiness.Models.QcInspectionPlan;
 
 [PermissionResource("qc-inspection-plans", Category = "Quality Control", Module = "Master Data")]
 [Auditable("QcInspectionPlan", Category = "QualityControl")]
-[Table("BRILETRO_QSARTIKELHAUPT")]
+[Table("BEAS_QSARTIKELHAUPT")]
 [PrimaryKey(nameof(ItemCode), nameof(CustomerId))]
 internal class QcInspectionPlanDB
 {
@@ -365,7 +365,7 @@ internal class QcInspectionPlanDB
 
     #endregion
 
-    #region Audit Properties (BriletroBaseEntity)
+    #region Audit Properties (BeasBaseEntity)
 
     /// <summary>
     /// Created Timestamp

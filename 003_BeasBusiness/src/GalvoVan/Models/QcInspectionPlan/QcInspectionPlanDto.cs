@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
-namespace GalvoVan.Models.QcInspectionPlan;
+namespace BeasBusiness.Models.QcInspectionPlan;
 
 /// <summary>
 /// Client-facing shape of an inspection plan header. Only ItemCode and CustomerId must be set; all
@@ -115,7 +115,7 @@ public class QcInspectionPlanDto
 /// Each row links one plan (item plus customer) to one sub plan (sub item plus sub customer). All
 /// four parts form the key, so a plan can link to many sub plans but to each sub plan only once.
 /// </summary>
-[Table("BRILETRO_QSARTIKELSUB")]
+[Table("BEAS_QSARTIKELSUB")]
 [PrimaryKey(nameof(ItemCode), nameof(CustomerId), nameof(SubItemCode), nameof(SubCustomerId))]
 [Auditable("QcInspectionPlanParallelPlan", Category = "QualityControl")]
 [NoPermissionResource("Covered by 'qc-inspection-plans'")]
@@ -192,7 +192,7 @@ public class QcInspectionPlanParallelPlanDto
 /// The class-level key fixes the order ItemCode, CustomerId, PositionId. The Order values on the
 /// [Key] columns should stay in line with it.
 /// </summary>
-[Table("BRILETRO_QSARTIKEL")]
+[Table("BEAS_QSARTIKEL")]
 [PrimaryKey(nameof(ItemCode), nameof(CustomerId), nameof(PositionId))]
 [Auditable("QcInspectionPlanPosition", Category = "QualityControl")]
 [NoPermissionResource("Covered by 'qc-inspection-plans'")]
@@ -449,7 +449,7 @@ public class QcInspectionPlanPositionDto
 /// Each row is keyed by item, customer, charge and quantity. Each quantity value therefore appears
 /// at most once per item, customer and charge.
 /// </summary>
-[Table("BRILETRO_QSSTICHPROBEN")]
+[Table("BEAS_QSSTICHPROBEN")]
 [PrimaryKey(nameof(ItemCode), nameof(CustomerId), nameof(ChargeId), nameof(FromQuantity))]
 [Auditable("QcInspectionPlanSampling", Category = "QualityControl")]
 [NoPermissionResource("Covered by 'qc-inspection-plans'")]

@@ -1,11 +1,11 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Webhook;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Webhook;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.QcReference;
+namespace BeasBusiness.Models.QcReference;
 
 /// <summary>
 /// Sample-assignment rule — <c>BEAS_QSVERWEIS</c>. Selects, per item, document type, business partner,

@@ -1,6 +1,6 @@
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Others.Exceptions;
 
-namespace GalvoVan.Models.QcReference;
+namespace BeasBusiness.Models.QcReference;
 
 /// <summary>
 /// The sample-assignment rule write surface, range-checked at the model boundary.

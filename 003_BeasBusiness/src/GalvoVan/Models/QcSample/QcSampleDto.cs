@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.QcSample;
+namespace BeasBusiness.Models.QcSample;
 
 /// <summary>
 /// Read shape for a quality-control sample (<c>BEAS_QSDATA</c> joined to the stock-receipt line it inspects),

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.QcSample;
+namespace BeasBusiness.Models.QcSample;
 
 /// <summary>
 /// The editable flag/block/valuation/notes span of a quality-control sample — the body of

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.QcTemplate;
+namespace BeasBusiness.Models.QcTemplate;
 
 /// <summary>
 /// QC template key — <c>BEAS_QS</c>: the measurement catalogue every other QC element references.

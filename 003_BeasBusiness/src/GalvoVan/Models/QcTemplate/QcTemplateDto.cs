@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.QcTemplate;
+namespace BeasBusiness.Models.QcTemplate;
 
 /// <summary>
 /// The read shape for the template key table's master-data fields, together with the bitmap and colour of its group.

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.QcValuation;
+namespace BeasBusiness.Models.QcValuation;
 
 /// <summary>
 /// QC valuation key — <c>BEAS_QSVALUATION</c>: why a sample was accepted or blocked, with a

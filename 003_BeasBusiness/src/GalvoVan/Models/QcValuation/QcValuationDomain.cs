@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.QcValuation;
+namespace BeasBusiness.Models.QcValuation;
 
 /// <summary>
 /// Write shape of a valuation key; the three integer flags are bools here. Validate collects every

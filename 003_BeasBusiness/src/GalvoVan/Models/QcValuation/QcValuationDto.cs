@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.QcValuation;
+namespace BeasBusiness.Models.QcValuation;
 
 /// <summary>
 /// The read shape for the valuation key table, together with the bitmap and colour of its group.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item;
+using BeasBusiness.Models.Item;
 
-namespace GalvoVan.Models.Reservation;
+namespace BeasBusiness.Models.Reservation;
 
 /// <summary>
 /// Slim internal view of a reservation line. It carries only the key, the item, the quantity and

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Reservation;
+namespace BeasBusiness.Models.Reservation;
 
 /// <summary>
 /// API shape of a reservation line. On top of the table columns it carries joined display fields,

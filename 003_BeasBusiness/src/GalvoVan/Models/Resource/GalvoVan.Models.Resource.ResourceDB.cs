@@ -1,11 +1,11 @@
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Audit;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Resource;
+namespace BeasBusiness.Models.Resource;
 
 /// <summary>
 /// Maps one row of table BEAS_APLATZ to a resource, keyed by Code. Column names must match the

@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Resource;
+namespace BeasBusiness.Models.Resource;
 
 /// <summary>
 /// One line of a resource dispatch list. DocEntry and LineNumber are the only non-nullable members,

@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Resource;
+namespace BeasBusiness.Models.Resource;
 
 /// <summary>
 /// Available is nullable, so null means unknown, not false.

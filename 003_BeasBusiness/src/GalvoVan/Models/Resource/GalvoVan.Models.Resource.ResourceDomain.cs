@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Resource;
+namespace BeasBusiness.Models.Resource;
 
 /// <summary>
 /// Checks a create or update request. It collects every failure and then throws a single

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Resource
+namespace BeasBusiness.Models.Resource
 {
     /// <summary>
     /// Request and response shape for a work center's master data. Only Code is required; every

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Resource;
+namespace BeasBusiness.Models.Resource;
 
 /// <summary>
 /// Resource master record as exchanged with clients. The Range checks below run only during model

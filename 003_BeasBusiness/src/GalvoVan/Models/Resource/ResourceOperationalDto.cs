@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource
+namespace BeasBusiness.Models.Resource
 {
     /// <summary>
     /// Live state of one resource, keyed by Code.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource
+namespace BeasBusiness.Models.Resource
 {
     /// <summary>
     /// Planned hours for one resource; a missing value reads as 0, not null.

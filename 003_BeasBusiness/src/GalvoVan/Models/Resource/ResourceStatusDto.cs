@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource
+namespace BeasBusiness.Models.Resource
 {
     /// <summary>
     /// Current status text for one resource; both fields must be set.

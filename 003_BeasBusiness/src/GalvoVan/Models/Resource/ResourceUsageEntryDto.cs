@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource
+namespace BeasBusiness.Models.Resource
 {
     /// <summary>
     /// Category defaults to an empty string so it is never null after construction.

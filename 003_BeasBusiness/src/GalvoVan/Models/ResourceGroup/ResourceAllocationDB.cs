@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.ResourceGroup;
+namespace BeasBusiness.Models.ResourceGroup;
 
 /// <summary>
 /// Access to this table is governed by the resources permission, so it has no permission resource
 /// of its own.
 /// </summary>
 [NoPermissionResource("Covered by 'resources'")]
-[Table("BRILETRO_RESOURCEN")]
+[Table("BEAS_RESOURCEN")]
 [PrimaryKey(nameof(InternalNumber))]
 [Auditable("ResourceAllocation", Category = "MasterData")]
 internal class ResourceAllocationDB

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ResourceGroup;
+namespace BeasBusiness.Models.ResourceGroup;
 
 /// <summary>
 /// API shape of a resource allocation. Its fields mirror ResourceAllocationDB, except that

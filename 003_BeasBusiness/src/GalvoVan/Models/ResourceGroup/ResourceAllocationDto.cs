@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ResourceGroup;
+namespace BeasBusiness.Models.ResourceGroup;
 
 public class ResourceAllocationDto
 {

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.ResourceGroup;
+namespace BeasBusiness.Models.ResourceGroup;
 
 /// <summary>
 /// Access to this table is governed by the resources permission.
 /// </summary>
 [NoPermissionResource("Covered by 'resources'")]
-[Table("BRILETRO_RESOURCE_CALENDAR")]
+[Table("BEAS_RESOURCE_CALENDAR")]
 [PrimaryKey(nameof(ResourceType), nameof(Resource), nameof(DateId))]
 [Auditable("ResourceCalendar", Category = "MasterData")]
 internal class ResourceCalendarDB

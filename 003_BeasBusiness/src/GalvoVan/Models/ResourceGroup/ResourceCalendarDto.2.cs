@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ResourceGroup;
+namespace BeasBusiness.Models.ResourceGroup;
 
 /// <summary>
 /// API shape of a calendar day. The entity's DateId is exposed here under the name Date, so any

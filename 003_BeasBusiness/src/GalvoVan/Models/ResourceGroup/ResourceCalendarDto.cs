@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ResourceGroup;
+namespace BeasBusiness.Models.ResourceGroup;
 
 /// <summary>
 /// Date corresponds to DateId in the entity.

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.ResourceGroup;
+namespace BeasBusiness.Models.ResourceGroup;
 
 /// <summary>
 /// Unlike allocations and calendars, resource groups have their own permission resource.
 /// </summary>
 [PermissionResource("resource-groups", Category = "Master Data", Module = "Resources")]
-[Table("BRILETRO_APLATZGRUPPE")]
+[Table("BEAS_APLATZGRUPPE")]
 [PrimaryKey(nameof(Code))]
 [Auditable("ResourceGroup", Category = "MasterData")]
 internal class ResourceGroupDB

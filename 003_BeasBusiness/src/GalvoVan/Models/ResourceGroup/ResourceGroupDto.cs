@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.ResourceGroup;
+namespace BeasBusiness.Models.ResourceGroup;
 
 public class ResourceGroupDto
 {

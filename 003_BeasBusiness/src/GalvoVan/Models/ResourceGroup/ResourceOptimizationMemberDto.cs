@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.ResourceGroup;
+namespace BeasBusiness.Models.ResourceGroup;
 
 /// <summary>
 /// One candidate resource-group member of an optimization layer, with its

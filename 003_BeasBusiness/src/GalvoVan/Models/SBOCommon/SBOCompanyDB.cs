@@ -1,8 +1,8 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.SBOCommon;
+namespace BeasBusiness.Models.SBOCommon;
 
 /// <summary>
 /// SAP's <c>SRGC</c> — SBO-COMMON company registry. One row per

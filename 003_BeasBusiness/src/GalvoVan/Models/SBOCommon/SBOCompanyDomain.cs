@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.SBOCommon;
+namespace BeasBusiness.Models.SBOCommon;
 
 internal class SBOCompanyDomain
 {

@@ -1,8 +1,8 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.SapUser;
+namespace BeasBusiness.Models.SapUser;
 
 /// <summary>
 /// SAP's <c>OUSR</c> — user master. Owned by SAP; read-only here.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.SapUser;
+namespace BeasBusiness.Models.SapUser;
 
 /// <summary>Static group lookup row.</summary>
 public class SapUserGroupDto

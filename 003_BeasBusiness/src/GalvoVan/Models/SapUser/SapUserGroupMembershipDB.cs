@@ -1,8 +1,8 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.SapUser;
+namespace BeasBusiness.Models.SapUser;
 
 /// <summary>
 /// SAP's <c>USR7</c> — user-group membership map. Composite key

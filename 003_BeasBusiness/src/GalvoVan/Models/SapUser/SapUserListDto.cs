@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.SapUser;
+namespace BeasBusiness.Models.SapUser;
 
 /// <summary>
 /// Wire shape for the user list row.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.SapUser;
+namespace BeasBusiness.Models.SapUser;
 
 /// <summary>
 /// Slim user shape.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.SapUser;
+namespace BeasBusiness.Models.SapUser;
 
 /// <summary>
 /// One USR7 row joined with the OUGR group name.

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Serial;
+namespace BeasBusiness.Models.Serial;
 
 /// <summary>
 /// Serial-number catalog entry (joined with its item master data) — one serial number with

@@ -1,13 +1,13 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.SerialNumber;
+namespace BeasBusiness.Models.SerialNumber;
 
 /// <summary>
 /// <c>OSRN</c> — serial number master (one row per SerialNumber instance, not
-/// per quantity). The custom <c>U_briletro_ver</c> column is mapped to
+/// per quantity). The custom <c>U_beas_ver</c> column is mapped to
 /// <see cref="Version"/>.
 /// </summary>
 [Table("OSRN")]
@@ -59,7 +59,7 @@ internal class SerialNumberDB
     /// <summary>
     /// User-defined field limited to 20 characters; longer values are rejected by the column.
     /// </summary>
-    [Column("U_briletro_ver")]
+    [Column("U_beas_ver")]
     [StringLength(20)]
     public string? Version { get; set; }
 }

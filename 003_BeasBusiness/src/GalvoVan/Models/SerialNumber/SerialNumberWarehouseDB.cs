@@ -1,9 +1,9 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.SerialNumber;
+namespace BeasBusiness.Models.SerialNumber;
 
 /// <summary>
 /// <c>OSRQ</c> — Serial Per Warehouse Quantity. Per (serial, warehouse),

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.ServerTask;
+namespace BeasBusiness.Models.ServerTask;
 
 /// <summary>
-/// Database model for the BRILETRO server tasks (BRILETRO_SYS_SERVER). One row describes a
+/// Database model for the BEAS server tasks (BEAS_SYS_SERVER). One row describes a
 /// scheduled task executed by the server service.
 /// </summary>
-[NoPermissionResource("BRILETRO system configuration table")]
-[Table("BRILETRO_SYS_SERVER")]
+[NoPermissionResource("BEAS system configuration table")]
+[Table("BEAS_SYS_SERVER")]
 [Auditable(modelName: "ServerTask", Category = "System")]
 class ServerTaskDB
 {

@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.ServiceCall;
+namespace BeasBusiness.Models.ServiceCall;
 
 /// <summary>
 /// Database model for maintenance calls (SAP table OSCL). Common attributes

@@ -1,10 +1,10 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Session;
+namespace BeasBusiness.Models.Session;
 
 [Table("BEASWEB_SESSIONS")]
 [PrimaryKey(nameof(Id))]

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Session;
+namespace BeasBusiness.Models.Session;
 
 /// <summary>
 /// Wire shape for a session row. IsActive is exposed as a proper boolean.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Session;
+namespace BeasBusiness.Models.Session;
 
 /// <summary>
 /// Data transfer object for a WEB application user session returned to the frontend.

@@ -1,15 +1,15 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.ShiftDefinition
+namespace BeasBusiness.Models.ShiftDefinition
 {
     [NoPermissionResource("Covered by 'personnel'")]
 
     [Auditable("Attendance", Category = "Attendance")]
-    [Table("BRILETRO_ANWZEIT")]
+    [Table("BEAS_ANWZEIT")]
     internal class AttendanceTimeDB
     {
         /// <summary>
@@ -158,7 +158,7 @@ namespace GalvoVan.Models.ShiftDefinition
     [PermissionResource("day-templates", Category = "Attendance", Module = "Master Data")]
 
     [Auditable("DayTemplate", Category = "Attendance")]
-    [Table("BRILETRO_TAGMUSTER")]
+    [Table("BEAS_TAGMUSTER")]
     internal class DayTemplateDB
     {
         /// <summary>
@@ -223,8 +223,8 @@ namespace GalvoVan.Models.ShiftDefinition
             // The null guard keeps a null id reported once, by the blank check above, instead of
             // failing on Length.
             if (TagmusterId != null && TagmusterId.Length > 20) errors.Add("Day template must not exceed 20 characters.");
-            if (!GalvoVan.Models.Validation.BriletroIdentifier.IsValid(TagmusterId))
-                errors.Add(GalvoVan.Models.Validation.BriletroIdentifier.ErrorMessageFor("Day template") + ".");
+            if (!BeasBusiness.Models.Validation.BeasIdentifier.IsValid(TagmusterId))
+                errors.Add(BeasBusiness.Models.Validation.BeasIdentifier.ErrorMessageFor("Day template") + ".");
             // The limits of 30 and 50 match the BEZ and BITMAPID column lengths in DayTemplateDB,
             // so change them together. ColorId and Locked are not checked.
             if (Bez != null && Bez.Length > 30) errors.Add("Description must not exceed 30 characters.");
@@ -240,7 +240,7 @@ namespace GalvoVan.Models.ShiftDefinition
         /// Applies the identifier rule during model validation. DayTemplateDomain.Validate checks
         /// the same rule again through IsValid.
         /// </summary>
-        [GalvoVan.Models.Validation.BriletroIdentifier]
+        [BeasBusiness.Models.Validation.BeasIdentifier]
         public required string TagmusterId { get; set; }
         public string? Bez { get; set; }
         public string? BitmapId { get; set; }

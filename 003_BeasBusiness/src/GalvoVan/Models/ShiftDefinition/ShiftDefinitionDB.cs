@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.ShiftDefinition;
+namespace BeasBusiness.Models.ShiftDefinition;
 
 /// <summary>
-/// Database model for a shift-model header row (BRILETRO_RGLARBZEIT_HEADER). Each row is one
-/// named shift model; the child rows in BRILETRO_RGLARBZEIT define the working times of the model.
+/// Database model for a shift-model header row (BEAS_RGLARBZEIT_HEADER). Each row is one
+/// named shift model; the child rows in BEAS_RGLARBZEIT define the working times of the model.
 /// </summary>
 [PermissionResource("shift-definitions", Category = "Attendance", Module = "Master Data")]
-[Table("BRILETRO_RGLARBZEIT_HEADER")]
+[Table("BEAS_RGLARBZEIT_HEADER")]
 [Auditable(modelName: "ShiftDefinition", Category = "Attendance")]
 class ShiftDefinitionDB
 {

@@ -1,13 +1,13 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Text.RegularExpressions;
-using GalvoVan.Models.Validation;
+using BeasBusiness.Models.Validation;
 
-namespace GalvoVan.Models.ShiftDefinition;
+namespace BeasBusiness.Models.ShiftDefinition;
 
 /// <summary>
-/// Platform-independent domain representation of a shift-model header row (BRILETRO_RGLARBZEIT_HEADER)
-/// combined with its work-hours children (BRILETRO_RGLARBZEIT).
+/// Platform-independent domain representation of a shift-model header row (BEAS_RGLARBZEIT_HEADER)
+/// combined with its work-hours children (BEAS_RGLARBZEIT).
 /// </summary>
 class ShiftDefinitionDomain
 {
@@ -62,7 +62,7 @@ class ShiftDefinitionDomain
     /// <summary>Shift icon (BITMAP_ID).</summary>
     public string? BitmapId { get; set; }
 
-    /// <summary>Work-hours children (BRILETRO_RGLARBZEIT) — one row per day template used by this shift.</summary>
+    /// <summary>Work-hours children (BEAS_RGLARBZEIT) — one row per day template used by this shift.</summary>
     public List<ShiftWorkHourDto> WorkHours { get; set; } = new();
 
     /// <summary>"HH:mm" pattern (00:00–23:59) for the string times.</summary>
@@ -86,8 +86,8 @@ class ShiftDefinitionDomain
 
         // This check is not guarded against null or blank IDs, so one missing ID can add a second
         // message.
-        if (!BriletroIdentifier.IsValid(SchichtId))
-            invalid.Add(BriletroIdentifier.ErrorMessageFor("Shift code") + ".");
+        if (!BeasIdentifier.IsValid(SchichtId))
+            invalid.Add(BeasIdentifier.ErrorMessageFor("Shift code") + ".");
 
         if (Bez is not null && Bez.Length > 100)
             invalid.Add("Description must not exceed 100 characters.");

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.ShiftDefinition;
+namespace BeasBusiness.Models.ShiftDefinition;
 
 /// <summary>
 /// Wire-format master shape including its work-hour rows.

@@ -1,15 +1,15 @@
-using GalvoVan.Models.Validation;
+using BeasBusiness.Models.Validation;
 
-namespace GalvoVan.Models.ShiftDefinition;
+namespace BeasBusiness.Models.ShiftDefinition;
 
 /// <summary>
-/// Data Transfer Object for a shift model (BRILETRO_RGLARBZEIT_HEADER) plus its work-hours
-/// children (BRILETRO_RGLARBZEIT).
+/// Data Transfer Object for a shift model (BEAS_RGLARBZEIT_HEADER) plus its work-hours
+/// children (BEAS_RGLARBZEIT).
 /// </summary>
 public class ShiftDefinitionDto
 {
     /// <summary>Shift identifier (SCHICHT_ID).</summary>
-    [BriletroIdentifier]
+    [BeasIdentifier]
     public required string SchichtId { get; set; }
 
     /// <summary>Free-text grouping label (GRUPPE).</summary>
@@ -72,6 +72,6 @@ public class ShiftDefinitionDto
     /// <summary>Last modified by user.</summary>
     public string? ModifiedUser { get; set; }
 
-    /// <summary>Work-hours children (BRILETRO_RGLARBZEIT) — one row per day template used by this shift.</summary>
+    /// <summary>Work-hours children (BEAS_RGLARBZEIT) — one row per day template used by this shift.</summary>
     public List<ShiftWorkHourDto> WorkHours { get; set; } = new();
 }

@@ -1,18 +1,18 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.ShiftDefinition;
+namespace BeasBusiness.Models.ShiftDefinition;
 
 /// <summary>
-/// <c>BRILETRO_RGLARBZEIT</c> — work-hour child rows attached to a shift.
+/// <c>BEAS_RGLARBZEIT</c> — work-hour child rows attached to a shift.
 /// Composite PK is <c>TAGMUSTER_ID</c> (the day template) and
 /// <c>SCHICHT_ID</c> (the parent shift).
 /// </summary>
 [PrimaryKey(nameof(TagmusterId), nameof(SchichtId))]
-[Table("BRILETRO_RGLARBZEIT")]
+[Table("BEAS_RGLARBZEIT")]
 [Auditable("ShiftWorkHour", Category = "Attendance")]
 [NoPermissionResource("Covered by 'shift-definitions'")]
 internal class ShiftWorkHourDB

@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.ShiftDefinition;
+namespace BeasBusiness.Models.ShiftDefinition;
 
 /// <summary>
-/// Database model for a shift-model work-hours child row (BRILETRO_RGLARBZEIT). Each row is one
+/// Database model for a shift-model work-hours child row (BEAS_RGLARBZEIT). Each row is one
 /// day template used by the shift, keyed by (TAGMUSTER_ID, SCHICHT_ID).
 /// </summary>
 [NoPermissionResource("Covered by 'shift-definitions'")]
-[Table("BRILETRO_RGLARBZEIT")]
+[Table("BEAS_RGLARBZEIT")]
 [PrimaryKey(nameof(TagmusterId), nameof(SchichtId))]
 [Auditable(modelName: "ShiftWorkHour", Category = "Attendance")]
 class ShiftWorkHourDB
@@ -23,7 +23,7 @@ class ShiftWorkHourDB
     public string? TagmusterId { get; set; }
 
     /// <summary>
-    /// Shift identifier (SCHICHT_ID) — part of the primary key; references BRILETRO_RGLARBZEIT_HEADER.
+    /// Shift identifier (SCHICHT_ID) — part of the primary key; references BEAS_RGLARBZEIT_HEADER.
     /// </summary>
     [Column("SCHICHT_ID"), StringLength(20)]
     public string? SchichtId { get; set; }

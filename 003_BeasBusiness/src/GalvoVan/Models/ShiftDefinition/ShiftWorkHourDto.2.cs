@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.ShiftDefinition;
+namespace BeasBusiness.Models.ShiftDefinition;
 
 /// <summary>
 /// One day-template row attached to a shift.

@@ -1,14 +1,14 @@
-namespace GalvoVan.Models.ShiftDefinition;
+namespace BeasBusiness.Models.ShiftDefinition;
 
 /// <summary>
-/// Data Transfer Object for a shift-model work-hours row (BRILETRO_RGLARBZEIT) — nested inside ShiftDefinitionDto.
+/// Data Transfer Object for a shift-model work-hours row (BEAS_RGLARBZEIT) — nested inside ShiftDefinitionDto.
 /// </summary>
 public class ShiftWorkHourDto
 {
     /// <summary>Day-Template identifier (TAGMUSTER_ID) — part of the primary key.</summary>
     public required string TagmusterId { get; set; }
 
-    /// <summary>Shift identifier (SCHICHT_ID) — part of the primary key; references BRILETRO_RGLARBZEIT_HEADER.</summary>
+    /// <summary>Shift identifier (SCHICHT_ID) — part of the primary key; references BEAS_RGLARBZEIT_HEADER.</summary>
     public string? SchichtId { get; set; }
 
     /// <summary>Planned start (ANF_VON) — time part only; NULL = not planned.</summary>

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.ShipToAddress
+namespace BeasBusiness.Models.ShipToAddress
 {
     /// <summary>
     /// Maps CRD1 rows as a read-only lookup.

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.ShippingType
+namespace BeasBusiness.Models.ShippingType
 {
     [NoPermissionResource("Read-only lookup")]
 

@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.ShortVariant
+namespace BeasBusiness.Models.ShortVariant
 {
     /// <summary>
     /// Read-only lookup, deliberately excluded from auditing.
@@ -12,7 +12,7 @@ namespace GalvoVan.Models.ShortVariant
     [PermissionResource("short-variants", Category = "Master Data", Module = "Calculation", ReadOnly = true)]
 
     [NotAuditable("Reference data — read-only short-variant lookup.")]
-    [Table("BRILETRO_SHORTVARIANT")]
+    [Table("BEAS_SHORTVARIANT")]
     [PrimaryKey(nameof(Code))]
     internal class ShortVariantDB
     {

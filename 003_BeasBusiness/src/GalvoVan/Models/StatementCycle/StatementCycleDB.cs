@@ -2,10 +2,10 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.StatementCycle
+namespace BeasBusiness.Models.StatementCycle
 {
     /// <summary>
     /// Exposed as a read-only permission resource, but changes are still audited under
@@ -13,7 +13,7 @@ namespace GalvoVan.Models.StatementCycle
     /// </summary>
     [PermissionResource("statement-cycles", Category = "Business Performance", Module = "Lookups", ReadOnly = true)]
     [Auditable("StatementCycle", Category = "BusinessPerformance")]
-    [Table("BRILETRO_ABRBEREICH")]
+    [Table("BEAS_ABRBEREICH")]
     [PrimaryKey(nameof(Code))]
     internal class StatementCycleDB
     {

@@ -4,15 +4,15 @@ using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.DependencyInjection;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.StationSetup
+namespace BeasBusiness.Models.StationSetup
 {
     /// <summary>
-    /// Per-workstation variable storage. Reads/writes [BRILETRO_SYS_STATIONSETUP].
+    /// Per-workstation variable storage. Reads/writes [BEAS_SYS_STATIONSETUP].
     /// </summary>
-    [Table("BRILETRO_SYS_STATIONSETUP")]
+    [Table("BEAS_SYS_STATIONSETUP")]
     [Microsoft.EntityFrameworkCore.PrimaryKey(nameof(StationId), nameof(VariableId))]
     [Auditable("StationSetup", Category = "System")]
     [NoPermissionResource("Workstation-level setup, machine-bound")]

@@ -1,9 +1,9 @@
-using GalvoVan.Others.Shared;
+using BeasBusiness.Others.Shared;
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
 
-namespace GalvoVan.Models.StockMovement
+namespace BeasBusiness.Models.StockMovement
 {
     /// <summary>
     /// Each string property starts as an empty string, so a property that is never assigned

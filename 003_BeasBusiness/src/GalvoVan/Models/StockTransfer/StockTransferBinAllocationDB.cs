@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.StockTransfer;
+namespace BeasBusiness.Models.StockTransfer;
 
 /// <summary>
 /// Carries no Auditable attribute, and access comes from the 'stock-transfers' permission.

@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.StockTransfer;
+namespace BeasBusiness.Models.StockTransfer;
 
 /// <summary>
 /// Exposed read-only through the permission system.

@@ -2,9 +2,9 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.StockTransfer
+namespace BeasBusiness.Models.StockTransfer
 {
     /// <summary>
     /// Maps rows of the WTR1 table as stock transfer lines. No separate permission resource is
@@ -44,18 +44,18 @@ namespace GalvoVan.Models.StockTransfer
         public string? WarehouseCode { get; set; }
 
         /// <summary>
-        /// The three U_briletro_base* columns are independent nullable values, and nothing here
+        /// The three U_beas_base* columns are independent nullable values, and nothing here
         /// requires them to be set together.
         /// </summary>
-        [Column("U_briletro_basetype")]
+        [Column("U_beas_basetype")]
         [StringLength(20)]
-        public string? BriletroBaseType { get; set; }
+        public string? BeasBaseType { get; set; }
 
-        [Column("U_briletro_basedocentry")]
-        public int? BriletroBaseDocEntry { get; set; }
+        [Column("U_beas_basedocentry")]
+        public int? BeasBaseDocEntry { get; set; }
 
-        [Column("U_briletro_baseline")]
-        public int? BriletroBaseLine { get; set; }
+        [Column("U_beas_baseline")]
+        public int? BeasBaseLine { get; set; }
 
         [Column("U_belnrid")]
         public int? WoId { get; set; }
@@ -66,7 +66,7 @@ namespace GalvoVan.Models.StockTransfer
         [Column("U_posid")]
         public int? WoOperationId { get; set; }
 
-        [Column("U_briletro_ver")]
+        [Column("U_beas_ver")]
         [StringLength(50)]
         public string? Version { get; set; }
     }

@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.TimeOperator;
+namespace BeasBusiness.Models.TimeOperator;
 
 [PermissionResource("time-operators", Category = "Master Data", Module = "SAP Lookups", ReadOnly = true)]
 [Auditable("TimeOperator", Category = "MasterData")]

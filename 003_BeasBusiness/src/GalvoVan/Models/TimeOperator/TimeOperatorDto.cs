@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.TimeOperator;
+namespace BeasBusiness.Models.TimeOperator;
 
 public class TimeOperatorDto
 {

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.TimeReceipt
+namespace BeasBusiness.Models.TimeReceipt
 {
   /// <summary>
   /// Times are strings, so format is checked by the consumer, not by this type.

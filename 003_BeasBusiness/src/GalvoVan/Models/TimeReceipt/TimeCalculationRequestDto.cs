@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.TimeReceipt;
+namespace BeasBusiness.Models.TimeReceipt;
 
 /// <summary>
 /// Field snapshot the desktop's calculateTime.asp runs behind a time booking.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.TimeReceipt;
+namespace BeasBusiness.Models.TimeReceipt;
 
 /// <summary>
 /// The desktop's calculateTime.asp verdict — the booking duration and the

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.TimeReceipt;
+namespace BeasBusiness.Models.TimeReceipt;
 
 public class TimeReceiptDefaultsDto
 {

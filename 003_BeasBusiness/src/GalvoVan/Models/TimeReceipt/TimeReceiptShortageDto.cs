@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.TimeReceipt;
+namespace BeasBusiness.Models.TimeReceipt;
 
 /// <summary>
 /// One component the booking consumed, with its warehouse stock — when

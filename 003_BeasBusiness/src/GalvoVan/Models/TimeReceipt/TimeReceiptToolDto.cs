@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.TimeReceipt;
+namespace BeasBusiness.Models.TimeReceipt;
 
 public class TimeReceiptToolDto
 {

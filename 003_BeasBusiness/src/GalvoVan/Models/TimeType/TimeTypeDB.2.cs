@@ -1,12 +1,12 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.TimeType
+namespace BeasBusiness.Models.TimeType
 {
   /// <summary>
-  /// Maps to SAP BRILETRO_TIMETYPE (Time Type / Zeitart).
+  /// Maps to SAP BEAS_TIMETYPE (Time Type / Zeitart).
   ///
   /// Field mapping:
   /// - TIMETYPE_ID        = Code (Zeitart Code)
@@ -15,7 +15,7 @@ namespace GalvoVan.Models.TimeType
   /// - ADDITIONAL_COST_GK_PERCENT = AdditionalCostGkPercent (Gemeinkosten %)
   /// - ADDITIONAL_COST_VK_PERCENT = AdditionalCostVkPercent (Vertriebskosten %)
   /// </summary>
-  [Table("BRILETRO_TIMETYPE")]
+  [Table("BEAS_TIMETYPE")]
   [PrimaryKey(nameof(Code))]
   [Auditable("TimeType", Category = "MasterData")]
   [PermissionResource("time-types", Category = "Master Data", Module = "SAP Lookups", ReadOnly = true)]

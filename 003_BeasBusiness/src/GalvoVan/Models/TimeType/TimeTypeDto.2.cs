@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.TimeType
+namespace BeasBusiness.Models.TimeType
 {
   /// <summary>
   /// Time type as returned to clients, one to one with the database row.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.TimeType;
+namespace BeasBusiness.Models.TimeType;
 
 /// <summary>
 /// Mirrors TimeTypeDB field for field.

@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.TimeTypeGroup;
+namespace BeasBusiness.Models.TimeTypeGroup;
 
 /// <summary>
 /// Access to this table rides on the 'calculation-schemas' permission, and its rows are never

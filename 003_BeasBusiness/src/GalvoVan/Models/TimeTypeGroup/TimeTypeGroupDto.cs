@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.TimeTypeGroup;
+namespace BeasBusiness.Models.TimeTypeGroup;
 
 /// <summary>
 /// Mirrors TimeTypeGroupDB.

@@ -1,14 +1,14 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Tool
+namespace BeasBusiness.Models.Tool
 {
   /// <summary>
-  /// Maps to SAP BRILETRO_WKZ (Tool / Werkzeug).
+  /// Maps to SAP BEAS_WKZ (Tool / Werkzeug).
   /// </summary>
-  [Table("BRILETRO_WKZ")]
+  [Table("BEAS_WKZ")]
   [PrimaryKey(nameof(Code))]
   [Auditable("Tool", Category = "MasterData")]
   [PermissionResource("tools", Category = "Master Data", Module = "SAP Lookups", ReadOnly = true)]

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Tool
+namespace BeasBusiness.Models.Tool
 {
   public class ToolDto
   {

@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.TransferRequest
+namespace BeasBusiness.Models.TransferRequest
 {
   /// <summary>
   /// OWTQ: Transfer Request document header.
@@ -79,18 +79,18 @@ namespace GalvoVan.Models.TransferRequest
     public string? LineStatus { get; set; }
 
     // WO reference
-    [Column("U_briletro_basetype"), StringLength(20)]
-    public string? BriletroBaseType { get; set; }
+    [Column("U_beas_basetype"), StringLength(20)]
+    public string? BeasBaseType { get; set; }
 
     /// <summary>
     /// These user fields link a line back to the originating work order document and line; all are
     /// null for lines not created from one.
     /// </summary>
-    [Column("U_briletro_basedocentry")]
-    public int? BriletroBaseDocEntry { get; set; }
+    [Column("U_beas_basedocentry")]
+    public int? BeasBaseDocEntry { get; set; }
 
-    [Column("U_briletro_baseline")]
-    public int? BriletroBaseLine { get; set; }
+    [Column("U_beas_baseline")]
+    public int? BeasBaseLine { get; set; }
 
     [Column("U_belnrid")]
     public int? WoId { get; set; }

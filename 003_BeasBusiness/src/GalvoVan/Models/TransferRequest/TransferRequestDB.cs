@@ -3,9 +3,9 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.TransferRequest;
+namespace BeasBusiness.Models.TransferRequest;
 
 /// <summary>
 /// 'OWTQ' (Inventory Transfer Request header) table of SAP Business One; read-only.

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.UdfConfig
+namespace BeasBusiness.Models.UdfConfig
 {
   /// <summary>
   /// UDF metadata configuration stored in BEASWEB_UDF_CONFIG.

@@ -2,10 +2,10 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.UdfConfig;
+namespace BeasBusiness.Models.UdfConfig;
 
 /// <summary>
 /// Backing row of the BEASWEB_UDF_CONFIG table: one record per (entity, UDF column) pair,

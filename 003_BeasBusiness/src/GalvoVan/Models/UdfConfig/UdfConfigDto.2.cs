@@ -1,8 +1,8 @@
-namespace GalvoVan.Models.UdfConfig
+namespace BeasBusiness.Models.UdfConfig
 {
   /// <summary>
   /// UDF configuration for a single field (input and output).
-  /// FieldName is the full SAP UDF name (e.g. "U_briletro_state", not "U_briletro_state_int").
+  /// FieldName is the full SAP UDF name (e.g. "U_beas_state", not "U_beas_state_int").
   /// </summary>
   public class UdfConfigDto
   {

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.UdfConfig;
+namespace BeasBusiness.Models.UdfConfig;
 
 /// <summary>
 /// Outward configuration row; Code and Name are set in addition to the keyed fields.

@@ -1,21 +1,21 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.UnitOfMeasure
+namespace BeasBusiness.Models.UnitOfMeasure
 {
     /// <summary>
     /// The local extension of a unit, keyed by its code and linked to the SAP unit through a
     /// navigation property.
     /// </summary>
-    [Table("BRILETRO_ME")]
+    [Table("BEAS_ME")]
     [PrimaryKey(nameof(UomCode))]
     [Auditable("UnitOfMeasure", Category = "MasterData")]
     [NoPermissionResource("Covered by 'units-of-measure'")]
-    internal class UnitOfMeasureBriletroDB
+    internal class UnitOfMeasureBeasDB
     {
         [Key]
         [Column("ME_ID")]

@@ -2,20 +2,20 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.UnitOfMeasure;
+namespace BeasBusiness.Models.UnitOfMeasure;
 
 /// <summary>
 /// Add-on's own row for a unit, keyed by the same code as the ERP unit table; holds the display
 /// texts, decimals, rounding defaults and audit stamps that the ERP row lacks.
 /// </summary>
-[Table("BRILETRO_ME")]
+[Table("BEAS_ME")]
 [PrimaryKey(nameof(UomCode))]
 [Auditable("UnitOfMeasure", Category = "MasterData")]
 [NoPermissionResource("Covered by 'units-of-measure'")]
-internal class UnitOfMeasureBriletroDB
+internal class UnitOfMeasureBeasDB
 {
     [Key]
     [Column("ME_ID")]

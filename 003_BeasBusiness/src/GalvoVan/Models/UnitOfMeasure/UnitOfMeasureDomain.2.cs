@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.UnitOfMeasure
+namespace BeasBusiness.Models.UnitOfMeasure
 {
     /// <summary>
     /// Conversion factor request. Callers provide the source/target UoM codes and (for
@@ -77,6 +77,6 @@ namespace GalvoVan.Models.UnitOfMeasure
         /// <summary>
         /// UoM groups from OUGP/UGP1
         /// </summary>
-        internal List<GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine.UomGroupLineDomain> Groups { get; set; } = new();
+        internal List<BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine.UomGroupLineDomain> Groups { get; set; } = new();
     }
 }

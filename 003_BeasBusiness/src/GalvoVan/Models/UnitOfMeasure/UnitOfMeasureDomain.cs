@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.UnitOfMeasure;
+namespace BeasBusiness.Models.UnitOfMeasure;
 
 /// <summary>
 /// Merged view of one unit, combining the add-on row with the name and dimensions of the ERP row;

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.UnitOfMeasure
+namespace BeasBusiness.Models.UnitOfMeasure
 {
   /// <summary>
   /// Unit of measure as returned to clients, with its group memberships flattened into line DTOs.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
 
-namespace GalvoVan.Models.UnitOfMeasure;
+namespace BeasBusiness.Models.UnitOfMeasure;
 
 /// <summary>
 /// Outward shape of a unit; UomEntry comes from the ERP row and Groups lists the group lines that

@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.UnitOfMeasure
+namespace BeasBusiness.Models.UnitOfMeasure
 {
   /// <summary>
   /// Read-only mapping of the ERP unit table; the permission attribute marks this resource as not
@@ -18,7 +18,7 @@ namespace GalvoVan.Models.UnitOfMeasure
     public required int UomEntry { get; set; }
 
     /// <summary>
-    /// UomCode has to be mapped to the briletro-table separatly because sometimes it is null in OUOM.
+    /// UomCode has to be mapped to the beas-table separatly because sometimes it is null in OUOM.
     /// When it is null EF Core cannot map multipliers to a group via the UomEntry.
     /// the beastable is set by the master data import so they are always filled.
     /// </summary>
@@ -30,7 +30,7 @@ namespace GalvoVan.Models.UnitOfMeasure
     /// table leaves this navigation empty.
     /// </summary>
     [ForeignKey(nameof(UomCode))]
-    internal virtual UomConversion.UnitOfMeasureBriletroDB UnitOfMeasureBriletro { get; set; }
+    internal virtual UomConversion.UnitOfMeasureBeasDB UnitOfMeasureBeas { get; set; }
 
     [Column("UomName"), StringLength(100)]
     public string? UomName { get; set; }

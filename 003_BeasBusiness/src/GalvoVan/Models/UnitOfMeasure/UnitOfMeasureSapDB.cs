@@ -1,11 +1,11 @@
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
 
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.UnitOfMeasure;
+namespace BeasBusiness.Models.UnitOfMeasure;
 
 /// <summary>
 /// ERP unit master, keyed by UomEntry while the add-on row is keyed by UomCode; UomCode links the
@@ -28,7 +28,7 @@ internal class UnitOfMeasureSapDB
     /// Joins on the code rather than the entry, so renaming a code in either table breaks the link.
     /// </summary>
     [ForeignKey(nameof(UomCode))]
-    internal virtual UnitOfMeasureBriletroDB? UnitOfMeasureBriletro { get; set; }
+    internal virtual UnitOfMeasureBeasDB? UnitOfMeasureBeas { get; set; }
 
     [Column("UomName")]
     [StringLength(100)]

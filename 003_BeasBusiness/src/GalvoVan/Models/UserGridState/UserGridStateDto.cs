@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.UserGridState
+namespace BeasBusiness.Models.UserGridState
 {
     public class UserGridStateDto
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.UserHomeConfig
+namespace BeasBusiness.Models.UserHomeConfig
 {
     public class UserHomeConfigDto
     {

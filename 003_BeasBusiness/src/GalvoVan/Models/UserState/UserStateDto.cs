@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.UserState
+namespace BeasBusiness.Models.UserState
 {
     public class UserStateDto
     {

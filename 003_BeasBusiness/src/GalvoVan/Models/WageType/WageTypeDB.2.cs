@@ -1,11 +1,11 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WageType
+namespace BeasBusiness.Models.WageType
 {
     /// <summary>
     /// Unlike the warehouse rule tables, wage types have their own permission resource.
@@ -13,7 +13,7 @@ namespace GalvoVan.Models.WageType
     [PermissionResource("wage-types",
       Category = "Master Data",
       Module = "Attendance")]
-    [Table("BRILETRO_WAGETYPE")]
+    [Table("BEAS_WAGETYPE")]
     [Auditable("WageType", Category = "Attendance")]
     internal class WageTypeDB
     {

@@ -1,9 +1,9 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.WageType
+namespace BeasBusiness.Models.WageType
 {
     /// <summary>
     /// Wage type master record keyed by WAGETYPE. The key is nullable here, but

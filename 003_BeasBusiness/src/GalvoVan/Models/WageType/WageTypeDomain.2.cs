@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WageType
+namespace BeasBusiness.Models.WageType
 {
     /// <summary>
     /// Holds the editable wage type fields; the audit columns are left out.

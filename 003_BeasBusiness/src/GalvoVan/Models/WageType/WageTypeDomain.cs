@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WageType
+namespace BeasBusiness.Models.WageType
 {
     /// <summary>
     /// Business form of a wage type. Validate collects every failure and throws a single

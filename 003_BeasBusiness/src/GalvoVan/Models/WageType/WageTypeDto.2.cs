@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.WageType
+namespace BeasBusiness.Models.WageType
 {
     /// <summary>
     /// Outbound shape that includes the audit fields set on the table row.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Validation;
+using BeasBusiness.Models.Validation;
 
-namespace GalvoVan.Models.WageType
+namespace BeasBusiness.Models.WageType
 {
     /// <summary>
     /// Transfer shape of a wage type. The BeasIdentifier attribute applies the same identifier rule

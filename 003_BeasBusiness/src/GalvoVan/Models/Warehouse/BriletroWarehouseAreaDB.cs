@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Warehouse;
+namespace BeasBusiness.Models.Warehouse;
 
 /// <summary>
 /// Read-only area master keyed by warehouse and area together, so one area code may repeat across
 /// warehouses.
 /// </summary>
-[Table("BRILETRO_WHSAREA")]
+[Table("BEAS_WHSAREA")]
 [PrimaryKey(nameof(WhsCode), nameof(AreaCode))]
-[NotAuditable("Read-only BRILETRO area master; written by the BRILETRO backend, not this service")]
+[NotAuditable("Read-only BEAS area master; written by the BEAS backend, not this service")]
 [NoPermissionResource("Covered by 'warehouses'")]
-internal class BriletroWarehouseAreaDB
+internal class BeasWarehouseAreaDB
 {
     /// <summary>
     /// Key columns are ordered WhsCode then AREACODE, matching the composite PrimaryKey.

@@ -1,21 +1,21 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Warehouse;
+namespace BeasBusiness.Models.Warehouse;
 
 /// <summary>
 /// Read-only warehouse extension with one row per warehouse code. This service never writes it, so
 /// every column except the key is nullable.
 /// </summary>
-[Table("BRILETRO_WHS")]
+[Table("BEAS_WHS")]
 [PrimaryKey(nameof(WhsCode))]
-[NotAuditable("Read-only BRILETRO warehouse extension; written by BRILETRO backend, not this service")]
+[NotAuditable("Read-only BEAS warehouse extension; written by BEAS backend, not this service")]
 [NoPermissionResource("Covered by 'warehouses'")]
-internal class BriletroWarehouseDB
+internal class BeasWarehouseDB
 {
     [Key]
     [Column("WhsCode")]

@@ -2,9 +2,9 @@ using System;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Warehouse
+namespace BeasBusiness.Models.Warehouse
 {
     /// <summary>
     /// Entity for the OWHS table. It is internal, so callers outside the assembly see warehouses

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Warehouse
+namespace BeasBusiness.Models.Warehouse
 {
     /// <summary>
     /// Flat transfer shape for one warehouse. Only WhsCode is required, and every other field is

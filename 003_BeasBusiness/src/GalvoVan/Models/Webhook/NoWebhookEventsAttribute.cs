@@ -1,9 +1,9 @@
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
 /// <summary>
 /// Marks an entry in the webhook entity registry as reserved for future event types, so the
 /// registry can tell a consumer "webhooks are configured for this entity, but
-/// Briletro does not yet emit events for it" instead of returning an empty list that is
+/// Beas does not yet emit events for it" instead of returning an empty list that is
 /// indistinguishable from "not webhook-capable at all".
 /// </summary>
 [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]

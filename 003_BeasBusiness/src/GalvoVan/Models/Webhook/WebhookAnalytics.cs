@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
 /// <summary>
 /// Every collection starts empty rather than null, so callers can iterate without null checks.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
 /// <summary>
 /// Aggregated delivery analytics over an explicit time window.

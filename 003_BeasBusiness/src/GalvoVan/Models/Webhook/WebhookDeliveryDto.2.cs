@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
 /// <summary>
 /// One recorded delivery attempt of an event.

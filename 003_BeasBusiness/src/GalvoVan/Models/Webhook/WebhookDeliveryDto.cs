@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
 public class WebhookDeliveryDto
 {

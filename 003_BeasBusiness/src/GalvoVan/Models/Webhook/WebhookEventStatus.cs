@@ -1,6 +1,6 @@
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
-/// <summary>Queue state values stored in <c>sysWebhookEvent.briletroEventStatus</c>.</summary>
+/// <summary>Queue state values stored in <c>sysWebhookEvent.beasEventStatus</c>.</summary>
 public static class WebhookEventStatus
 {
     /// <summary>

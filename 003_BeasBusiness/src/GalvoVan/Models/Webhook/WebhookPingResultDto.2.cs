@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
 /// <summary>
 /// Result of a test request sent to a subscription endpoint.

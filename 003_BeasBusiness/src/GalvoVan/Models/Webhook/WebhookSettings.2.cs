@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
 /// <summary>
 /// Delivery options with defaults. Retry delays grow from BaseDelaySeconds and are capped by

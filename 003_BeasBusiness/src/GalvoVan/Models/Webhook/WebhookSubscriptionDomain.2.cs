@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using GalvoVan.Others.Webhooks;
+using BeasBusiness.Others.Webhooks;
 
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
 /// <summary>
 /// Validation of a write request for a subscription.

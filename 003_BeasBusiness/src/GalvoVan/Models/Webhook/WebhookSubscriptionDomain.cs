@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Others.Webhooks;
+using BeasBusiness.Others.Webhooks;
 
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
 /// <summary>
 /// The validated write shape for a single subscription (<see cref="Validate"/>).

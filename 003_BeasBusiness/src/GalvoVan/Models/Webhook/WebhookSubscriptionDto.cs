@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Webhook;
+namespace BeasBusiness.Models.Webhook;
 
 /// <summary>
 /// Defaults to empty strings so the non-null properties are never null. This DTO includes Secret,

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.WeightUnit;
+namespace BeasBusiness.Models.WeightUnit;
 
 /// <summary>
 /// UnitCode is a short, so codes above 32767 cannot be represented.

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WeightUnit;
+namespace BeasBusiness.Models.WeightUnit;
 
 /// <summary>
 /// Weight unit of measure. The backing table is <c>OWGT</c>.

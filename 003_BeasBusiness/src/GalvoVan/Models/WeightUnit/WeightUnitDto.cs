@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.WeightUnit;
+namespace BeasBusiness.Models.WeightUnit;
 
 /// <summary>
 /// Display shape of a weight unit of measure.

@@ -1,7 +1,6 @@
-using GalvoVan.Models.InventoryTransaction;
-using GalvoVan.Others.WoMaterialIssue;
+using BeasBusiness.Models.InventoryTransaction;
 
-namespace GalvoVan.Models.WoMaterialIssue;
+namespace BeasBusiness.Models.WoMaterialIssue;
 
 /// <summary>
 /// Reservation-aware automatic allocation for demand-driven work-order material issue.

@@ -1,8 +1,7 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Models.InventoryTransaction;
-using GalvoVan.Others.WoMaterialIssue;
+using BeasBusiness.Models.InventoryTransaction;
 
-namespace GalvoVan.Models.WoMaterialIssue;
+namespace BeasBusiness.Models.WoMaterialIssue;
 
 /// <summary>
 /// One allocation from a specific stock source. The empty-string defaults for BinCode and Rfid

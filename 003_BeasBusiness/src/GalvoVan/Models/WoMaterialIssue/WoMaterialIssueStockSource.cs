@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.WoMaterialIssue;
+namespace BeasBusiness.Models.WoMaterialIssue;
 
 /// <summary>
 /// Key of a demand line. All three ids together identify it.

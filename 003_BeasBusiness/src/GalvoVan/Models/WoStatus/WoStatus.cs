@@ -1,8 +1,8 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Others.Shared;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.WoStatus;
+namespace BeasBusiness.Models.WoStatus;
 
 /// <summary>
 /// Filter für <c>WoStatusGrid</c>.

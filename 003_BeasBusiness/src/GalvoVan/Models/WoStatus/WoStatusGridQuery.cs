@@ -1,7 +1,7 @@
-using GalvoVan.Others.Shared;
+using BeasBusiness.Others.Shared;
 using Microsoft.AspNetCore.Mvc;
 
-namespace GalvoVan.Models.WoStatus;
+namespace BeasBusiness.Models.WoStatus;
 
 /// <summary>
 /// Query model for the Work Order Status endpoint, extending the common

@@ -1,11 +1,11 @@
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderStatus;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderStatus;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.WorkOrder;
+namespace BeasBusiness.Models.WorkOrder;
 
 /// <summary>
 /// Several flags are bool here but int? in WorkOrderDB (PlanningOrder, Overhead, ApsStatus,
@@ -132,9 +132,9 @@ public class WorkOrderDocumentEntryDto
 }
 
 [PermissionResource("work-orders", Category = "Production", Module = "Work Orders")]
-[Table("BRILETRO_FTHAUPT")]
+[Table("BEAS_FTHAUPT")]
 [PrimaryKey(nameof(DocEntry))]
-[GalvoVan.Models.Audit.Auditable("WorkOrder", Category = "Production")]
+[BeasBusiness.Models.Audit.Auditable("WorkOrder", Category = "Production")]
 internal class WorkOrderDB
 {
     /// <summary>

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.WorkOrder;
+namespace BeasBusiness.Models.WorkOrder;
 
 /// <summary>
 /// Why <c>WorkOrderOperationsService</c> refuses to close a work order

@@ -1,10 +1,10 @@
 using System.Collections.Concurrent;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Data;
-using GalvoVan.Models.Audit;
-using GalvoVan.Others.Tenant;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Others.Tenant;
 
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 /// <summary>Immutable entry cached per tenant.</summary>
 public readonly record struct AuditConfigEntry(bool IsEnabled, bool RequiresReason);
@@ -36,7 +36,7 @@ public sealed class AuditConfigCache : IAuditConfigCache
     /// </summary>
     public AuditConfigCache(IAuditableEntityRegistry _) { }
 
-    public async Task<AuditConfigEntry> GetAsync(string tenantId, string entityName, BriletroDbContext db, CancellationToken ct = default)
+    public async Task<AuditConfigEntry> GetAsync(string tenantId, string entityName, BeasDbContext db, CancellationToken ct = default)
     {
         // The cache key is the tenant id, but the load reads every AuditConfigs row visible to the
         // given context, so the context must already be scoped to that tenant.
@@ -52,7 +52,7 @@ public sealed class AuditConfigCache : IAuditConfigCache
         cache.TryRemove(tenantId, out _);
     }
 
-    private async Task<Dictionary<string, AuditConfigEntry>> LoadAsync(string tenantId, BriletroDbContext db, CancellationToken ct)
+    private async Task<Dictionary<string, AuditConfigEntry>> LoadAsync(string tenantId, BeasDbContext db, CancellationToken ct)
     {
         // One lock for all tenants means a load for one tenant waits behind a load for any other
         // tenant.

@@ -1,9 +1,9 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Audit;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Concurrent;
 
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 public sealed class AuditConfigCache : IAuditConfigCache
 {
@@ -21,7 +21,7 @@ public sealed class AuditConfigCache : IAuditConfigCache
 
     public AuditConfigCache(IAuditableEntityRegistry _) { }
 
-    public async Task<AuditConfigEntry> GetAsync(string tenantId, string entityName, BriletroDbContext db, CancellationToken ct = default)
+    public async Task<AuditConfigEntry> GetAsync(string tenantId, string entityName, BeasDbContext db, CancellationToken ct = default)
     {
         // Cache hits skip the lock; only misses go through LoadAsync.
         if (!cache.TryGetValue(tenantId, out var byTenant))
@@ -35,7 +35,7 @@ public sealed class AuditConfigCache : IAuditConfigCache
     /// </summary>
     public void Invalidate(string tenantId) => cache.TryRemove(tenantId, out _);
 
-    private async Task<Dictionary<string, AuditConfigEntry>> LoadAsync(string tenantId, BriletroDbContext db, CancellationToken ct)
+    private async Task<Dictionary<string, AuditConfigEntry>> LoadAsync(string tenantId, BeasDbContext db, CancellationToken ct)
     {
         await loadLock.WaitAsync(ct);
         try

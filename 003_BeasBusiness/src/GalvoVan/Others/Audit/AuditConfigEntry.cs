@@ -1,9 +1,9 @@
-using GalvoVan.Data;
+using BeasBusiness.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
-using GalvoVan.Others.Tenant;
+using BeasBusiness.Others.Tenant;
 
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 /// <summary>
 /// This holds the per-tenant, per-entity switches for auditing and for requiring a reason.

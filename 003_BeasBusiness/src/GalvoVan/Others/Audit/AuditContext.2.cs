@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Http;
 
 
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 /// <summary>
 /// Reads user identity and optional reason from the current HTTP request context.

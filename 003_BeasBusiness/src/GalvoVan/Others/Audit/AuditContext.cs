@@ -1,7 +1,7 @@
-using GalvoVan.Others.Shared;
+using BeasBusiness.Others.Shared;
 using Microsoft.AspNetCore.Http;
 
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 public sealed class AuditContext : IAuditContext
 {

@@ -6,11 +6,11 @@ using HanaEntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 using System.Runtime.CompilerServices;
 using System.Text.Json;
-using GalvoVan.Data;
-using GalvoVan.Models.Audit;
-using GalvoVan.Others.Tenant;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Others.Tenant;
 
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 /// <summary>
 /// EF Core interceptor that writes <see cref="AuditLogDB"/> records linked by a SHA-256
@@ -135,7 +135,7 @@ public sealed class AuditInterceptor : SaveChangesInterceptor
 
         // Only this context type exposes AuditLogs and AuditConfigs, so other contexts pass
         // through unaudited.
-        if (eventData.Context is not BriletroDbContext db)
+        if (eventData.Context is not BeasDbContext db)
             return result;
 
         var tenantId = tenant.GetTenantId();
@@ -199,7 +199,7 @@ public sealed class AuditInterceptor : SaveChangesInterceptor
         if (InAuditWrite.Value)
             return result;
 
-        if (eventData.Context is not BriletroDbContext db)
+        if (eventData.Context is not BeasDbContext db)
             return result;
 
         // Nothing to write when the pre-save phase queued no entries, for example when every
@@ -288,7 +288,7 @@ public sealed class AuditInterceptor : SaveChangesInterceptor
     /// Serialised by <see cref="ChainLock"/> to prevent concurrent chain forks.
     /// </summary>
     private static async Task WriteAuditLogsAsync(
-        BriletroDbContext db,
+        BeasDbContext db,
         List<PendingEntry> pending,
         string userCode,
         string? userName,

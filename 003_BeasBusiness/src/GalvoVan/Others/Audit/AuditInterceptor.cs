@@ -4,14 +4,14 @@ using System.Reflection;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Diagnostics;
-using GalvoVan.Data;
-using GalvoVan.Models.Audit;
-using GalvoVan.Others.Tenant;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Others.Tenant;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 /// <summary>
 /// Saving and Saved events run per DbContext. Pending entries pass between them through Scratchpad,
@@ -83,7 +83,7 @@ public sealed class AuditInterceptor(
         // Skip if we are inside a suppressed scope (nested saves or the audit writes themselves).
         if (InAuditWrite.Value) return result;
 
-        if (eventData.Context is not BriletroDbContext db)
+        if (eventData.Context is not BeasDbContext db)
             return result;
 
         // The tenant id picks both the audit config and, later, the per-tenant chain lock.
@@ -147,7 +147,7 @@ public sealed class AuditInterceptor(
     {
         if (InAuditWrite.Value) return result;
 
-        if (eventData.Context is not BriletroDbContext db) return result;
+        if (eventData.Context is not BeasDbContext db) return result;
 
         if (!Scratchpad.TryGetValue(db, out var pending) || pending is not { Count: > 0 })
             return result;
@@ -279,7 +279,7 @@ public sealed class AuditInterceptor(
     }
 
     private static async Task WriteAuditLogsAsync(
-        BriletroDbContext db,
+        BeasDbContext db,
         string tenantId,
         List<PendingEntry> pending,
         string userCode,

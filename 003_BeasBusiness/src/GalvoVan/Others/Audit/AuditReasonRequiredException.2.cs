@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 /// <summary>
 /// Exception thrown when an entity that requires audit reasoning is modified

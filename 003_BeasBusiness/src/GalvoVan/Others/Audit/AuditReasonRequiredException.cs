@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 /// <summary>
 /// Deriving from ValidationException lets callers handle a missing reason like other validation

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 // One selectable audited entity, shown in the audit UI under its category.
 public sealed record AuditableEntityInfo(string Name, string Category);

@@ -3,9 +3,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Audit;
 
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 // Selectable entity catalogue for the audit UI. Discovered by scanning
 // [Auditable]-marked entities, so adding another audited entity is a single

@@ -1,13 +1,13 @@
-using GalvoVan.Data;
+using BeasBusiness.Data;
 
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 /// <summary>
 /// Process-wide cache of <c>sysAuditConfig</c> rows, keyed by (tenant, entityName).
 /// Auditable-interceptor consults this on every <c>SaveChanges</c>; the cost
 /// of loading + deserialising is amortised over all subsequent calls.
 ///
-/// Tenant-aware because the GalvoVan path-rooted DB context points at a
+/// Tenant-aware because the BeasBusiness path-rooted DB context points at a
 /// tenant-specific database - the same CLR
 /// type can have different audit configuration in different companies.
 ///
@@ -23,7 +23,7 @@ public interface IAuditConfigCache
     /// <paramref name="db"/>.
     /// </summary>
     Task<AuditConfigEntry> GetAsync(
-        string tenantId, string entityName, BriletroDbContext db,
+        string tenantId, string entityName, BeasDbContext db,
         CancellationToken ct = default);
 
     /// <summary>Drop the cache for one tenant. Call after writes to <c>sysAuditConfig</c>.</summary>

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Audit;
+namespace BeasBusiness.Others.Audit;
 
 /// <summary>
 /// Process-lifetime view of the self-registered auditable entities — their logical

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 
-namespace GalvoVan.Others.Auth;
+namespace BeasBusiness.Others.Auth;
 
 // Bounded memory of recently consumed one-time tokens. The key includes the CompanyDB
 // because the same UserCode can exist in several company databases at once.

@@ -2,9 +2,9 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using GalvoVan.Models.Auth;
+using BeasBusiness.Models.Auth;
 
-namespace GalvoVan.Others.Auth;
+namespace BeasBusiness.Others.Auth;
 
 // Creates and verifies one-time login tokens signed with a secret shared between the
 // issuing system and this host.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Auth;
+namespace BeasBusiness.Others.Auth;
 
 /// <summary>
 /// Process-wide cache of auto-login nonces (<c>POST auth/auto-login</c>),

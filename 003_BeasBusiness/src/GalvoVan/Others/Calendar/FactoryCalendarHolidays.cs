@@ -1,6 +1,6 @@
-using GalvoVan.Models.Resource.FactoryCalendar;
+using BeasBusiness.Models.Resource.FactoryCalendar;
 
-namespace GalvoVan.Others.Calendar;
+namespace BeasBusiness.Others.Calendar;
 
 internal static class FactoryCalendarHolidays
 {

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Configurator;
+namespace BeasBusiness.Others.Configurator;
 
 /// <summary>
 /// One origin in the CAFT script, carried across in its own right.

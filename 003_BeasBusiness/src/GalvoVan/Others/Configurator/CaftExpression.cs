@@ -3,7 +3,7 @@ using System.Text;
 
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Others.Configurator;
+namespace BeasBusiness.Others.Configurator;
 
 /// <summary>
 /// A field's formula: the name it is bound to, the expression and how a computed value is stored.

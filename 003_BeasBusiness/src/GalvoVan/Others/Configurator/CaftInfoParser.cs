@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Others.Configurator;
+namespace BeasBusiness.Others.Configurator;
 
 /// <summary>
 /// Turns the raw info text of a CAFT object into <see cref="CaftAssignment"/>s.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Configurator;
+namespace BeasBusiness.Others.Configurator;
 
 /// <summary>
 /// The column subset of one item master record needed to project a configurator on an article.

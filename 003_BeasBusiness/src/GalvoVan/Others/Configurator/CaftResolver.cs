@@ -1,7 +1,7 @@
 using System.Globalization;
 using System.Text;
 
-namespace GalvoVan.Others.Configurator;
+namespace BeasBusiness.Others.Configurator;
 
 /// <summary>
 /// Resolves what a configurator assignment writes, minus the parts the web tier cannot follow.
@@ -124,7 +124,7 @@ internal sealed class CaftResolver
         {
             "T" => "'" + sourceName + "' is a configurator lookup table (type T), whose dimension matching is not implemented here.",
             "J" => "'" + sourceName + "' is a JBScript source (type J), which is not implemented here.",
-            "C" => "'" + sourceName + "' is a BRILETRO script source (type C), which is not implemented here.",
+            "C" => "'" + sourceName + "' is a BEAS script source (type C), which is not implemented here.",
             "O" => "'" + sourceName + "' reads the sales order header (type O), which the desktop itself no longer maintains.",
             _ => "'" + sourceName + "' reads a sales order line (type R), which the desktop itself no longer maintains.",
         };
@@ -335,10 +335,10 @@ internal sealed class CaftResolver
 
         if (kind == "S")
         {
-            // Kind S names in Value the BRILETRO variable whose value it carries.
+            // Kind S names in Value the BEAS variable whose value it carries.
             var target = (origin.Value ?? string.Empty).Trim();
             return CaftResolution.Resolved(
-                context.BriletroVariables.TryGetValue(target, out var briletroValue) ? briletroValue : string.Empty);
+                context.BeasVariables.TryGetValue(target, out var beasValue) ? beasValue : string.Empty);
         }
 
         if (kind == "C" || kind == "J")

@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace GalvoVan.Others.Configurator;
+namespace BeasBusiness.Others.Configurator;
 
 /// <summary>
 /// A typed configurator value: numeric, boolean or alphanumeric.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Configurator;
+namespace BeasBusiness.Others.Configurator;
 
 /// <summary>
 /// Definition of a configurator variable: its origin, unit, column type ("N" is numeric),

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Configurator;
+namespace BeasBusiness.Others.Configurator;
 
 /// <summary>
 /// Frames of configurator variables. A new frame starts with the global entries of its

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Configurator;
+namespace BeasBusiness.Others.Configurator;
 
 /// <summary>
 /// Result of one value write: Previous/Written are the values before and after the write.

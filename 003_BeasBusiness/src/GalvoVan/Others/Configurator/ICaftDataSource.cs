@@ -1,8 +1,8 @@
-namespace GalvoVan.Others.Configurator;
+namespace BeasBusiness.Others.Configurator;
 
 /// <summary>
-/// The ABAP enumeration <c>m_type_briletro_brsobjs</c> — the value types a characteristic
-/// answer can take (see <c>m3_briletro_dynamic_attributes.cls.abap</c>).
+/// The ABAP enumeration <c>m_type_beas_brsobjs</c> — the value types a characteristic
+/// answer can take (see <c>m3_beas_dynamic_attributes.cls.abap</c>).
 /// </summary>
 internal enum CaftValueKind
 {

@@ -1,7 +1,7 @@
-namespace GalvoVan.Others.LegacyApi;
+namespace BeasBusiness.Others.LegacyApi;
 
 /// <summary>
-/// Authenticated HTTP client for the legacy Briletro ABAP API.
+/// Authenticated HTTP client for the legacy Beas ABAP API.
 /// </summary>
 public interface ILegacyApiClient
 {

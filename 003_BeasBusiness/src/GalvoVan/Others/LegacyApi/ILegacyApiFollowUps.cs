@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.LegacyApi;
+namespace BeasBusiness.Others.LegacyApi;
 
 /// <summary>
 /// Kicks off follow-up calls against the public legacy ABAP API

@@ -1,12 +1,12 @@
 using System.Diagnostics;
 using System.Net.Http;
-using GalvoVan.Models.Analytics;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Models.Analytics;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Others.LegacyApi;
+namespace BeasBusiness.Others.LegacyApi;
 
 public class LegacyApiClient : ILegacyApiClient
 {
@@ -120,7 +120,7 @@ public class LegacyApiClient : ILegacyApiClient
                 EntityName = entityName,
                 Operation = operation,
                 EntityKey = entityKey,
-                Source = "BriletroLegacyAPI",
+                Source = "BeasLegacyAPI",
                 IpAddress = ipAddress,
                 UserAgent = userAgent
             });

@@ -1,11 +1,11 @@
 using System.Diagnostics;
 using System.Net.Http;
 using Microsoft.AspNetCore.Http;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Services.Repositories.Views;
-using GalvoVan.Models.Analytics;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.Analytics;
 
-namespace GalvoVan.Others.LegacyApi
+namespace BeasBusiness.Others.LegacyApi
 {
     public class LegacyApiClient : ILegacyApiClient
     {
@@ -126,7 +126,7 @@ namespace GalvoVan.Others.LegacyApi
                     EntityName = entityName,
                     Operation = operation,
                     EntityKey = entityKey,
-                    Source = "BriletroLegacyAPI",
+                    Source = "BeasLegacyAPI",
                     IpAddress = ipAddress,
                     UserAgent = userAgent
                 };

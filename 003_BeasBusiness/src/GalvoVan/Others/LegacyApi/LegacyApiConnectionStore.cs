@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Models.LegacyApi;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Services.Repositories.Views;
-using GalvoVan.Models.ErrorLog;
+using BeasBusiness.Data;
+using BeasBusiness.Models.LegacyApi;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.Views;
+using BeasBusiness.Models.ErrorLog;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.LegacyApi;
+namespace BeasBusiness.Others.LegacyApi;
 
 /// <summary>
 /// Tracks Legacy API Core connections/instances in the database.
@@ -34,7 +34,7 @@ public class LegacyApiConnectionStore
             {
                 scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(companyDB);
             }
-            var db = scope.ServiceProvider.GetRequiredService<BriletroDbContext>();
+            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
             
             logger.LogInformation("Querying BEASWEB_LEGACYAPI_CONNECTIONS in database: {Database}", db.Database.GetDbConnection().Database);
             
@@ -181,7 +181,7 @@ public class LegacyApiConnectionStore
             {
                 scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(companyDB);
             }
-            var db = scope.ServiceProvider.GetRequiredService<BriletroDbContext>();
+            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
 
             var conns = await db.LegacyApiConnections
                 .Where(c => c.Port == port && c.IsActive == "Y")
@@ -230,7 +230,7 @@ public class LegacyApiConnectionStore
                 StatusCode = 503,
                 UserCode = "SYSTEM",
                 IpAddress = "127.0.0.1",
-                UserAgent = "BriletroWebServer/LegacyApiProcessManager"
+                UserAgent = "BeasWebServer/LegacyApiProcessManager"
             };
             // A logging failure is caught and only written as a warning, so the caller's port
             // handling goes on.
@@ -252,22 +252,22 @@ public class LegacyApiConnectionStore
             // No tenant override is set here, so the analytics queries run against whatever
             // database the default TenantProvider resolves.
             using var scope = scopeFactory.CreateScope();
-            var db = scope.ServiceProvider.GetRequiredService<BriletroDbContext>();
+            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
             // The window starts at local midnight days ago, so days = 0 covers today only and days
             // = 7 covers today plus the previous seven days.
             var startDate = DateTime.Today.AddDays(-days);
 
             var totalCalls = await db.AnalyticsApiCalls.AsNoTracking()
-                .CountAsync(a => a.Source == "BriletroLegacyAPI" && a.CreatedAt >= startDate && (version == null || a.Version == version));
+                .CountAsync(a => a.Source == "BeasLegacyAPI" && a.CreatedAt >= startDate && (version == null || a.Version == version));
             // AverageAsync throws on an empty set, so the average query is skipped when the count
             // is zero and the average falls back to 0.
             var avgDuration = totalCalls > 0
                 ? await db.AnalyticsApiCalls.AsNoTracking()
-                    .Where(a => a.Source == "BriletroLegacyAPI" && a.CreatedAt >= startDate && (version == null || a.Version == version))
+                    .Where(a => a.Source == "BeasLegacyAPI" && a.CreatedAt >= startDate && (version == null || a.Version == version))
                     .AverageAsync(a => a.Duration)
                 : 0;
             var failedCount = await db.AnalyticsApiCalls.AsNoTracking()
-                .CountAsync(a => a.Source == "BriletroLegacyAPI" && a.CreatedAt >= startDate && a.StatusCode >= 400 && (version == null || a.Version == version));
+                .CountAsync(a => a.Source == "BeasLegacyAPI" && a.CreatedAt >= startDate && a.StatusCode >= 400 && (version == null || a.Version == version));
 
             return new
             {
@@ -293,12 +293,12 @@ public class LegacyApiConnectionStore
         try
         {
             using var scope = scopeFactory.CreateScope();
-            var db = scope.ServiceProvider.GetRequiredService<BriletroDbContext>();
+            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
             var startDate = DateTime.Today.AddDays(-days);
 
             var breakdown = await db.AnalyticsApiCalls
                 .AsNoTracking()
-                .Where(a => a.Source == "BriletroLegacyAPI" && a.CreatedAt >= startDate && (version == null || a.Version == version))
+                .Where(a => a.Source == "BeasLegacyAPI" && a.CreatedAt >= startDate && (version == null || a.Version == version))
                 .GroupBy(a => a.EntityName)
                 .Select(g => new { EntityName = g.Key, Count = g.Count() })
                 .OrderByDescending(g => g.Count)
@@ -323,13 +323,13 @@ public class LegacyApiConnectionStore
         try
         {
             using var scope = scopeFactory.CreateScope();
-            var db = scope.ServiceProvider.GetRequiredService<BriletroDbContext>();
+            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
 
             // No date window is applied here, only the source and the optional version. Null text
             // fields are returned as empty strings, and the rest are trimmed.
             var records = await db.AnalyticsApiCalls
                 .AsNoTracking()
-                .Where(a => a.Source == "BriletroLegacyAPI" && (version == null || a.Version == version))
+                .Where(a => a.Source == "BeasLegacyAPI" && (version == null || a.Version == version))
                 .OrderByDescending(a => a.CreatedAt)
                 .Take(limit)
                 .Select(a => new
@@ -364,14 +364,14 @@ public class LegacyApiConnectionStore
         try
         {
             using var scope = scopeFactory.CreateScope();
-            var db = scope.ServiceProvider.GetRequiredService<BriletroDbContext>();
+            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
 
             var startDate = DateTime.Today.AddDays(-days);
             // Only the date part is selected in the query, and grouping runs in memory after
             // ToListAsync. Dictionary keys are midnight DateTimes, which match
             // startDate.AddDays(i) because startDate comes from DateTime.Today.
             var dailyCounts = (await db.AnalyticsApiCalls.AsNoTracking()
-                .Where(a => a.Source == "BriletroLegacyAPI" && a.CreatedAt != null && a.CreatedAt >= startDate && (version == null || a.Version == version))
+                .Where(a => a.Source == "BeasLegacyAPI" && a.CreatedAt != null && a.CreatedAt >= startDate && (version == null || a.Version == version))
                 .Select(a => a.CreatedAt!.Value.Date)
                 .ToListAsync())
                 .GroupBy(d => d)
@@ -400,16 +400,16 @@ public class LegacyApiConnectionStore
     }
 
     /// <summary>
-    /// Creates a scoped BriletroDbContext with the TenantProvider overridden to the given CompanyDB.
+    /// Creates a scoped BeasDbContext with the TenantProvider overridden to the given CompanyDB.
     /// Returns both the scope (to be disposed by caller) and the db.
     /// </summary>
-    private (IServiceScope scope, BriletroDbContext db) CreateScopedDb(string? companyDB)
+    private (IServiceScope scope, BeasDbContext db) CreateScopedDb(string? companyDB)
     {
         // Must run before the DbContext is resolved, so the context in this scope uses the
         // overridden tenant. The caller owns the returned scope and disposes it, which also
         // disposes the context.
         var scope = scopeFactory.CreateScope();
         scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(companyDB);
-        return (scope, scope.ServiceProvider.GetRequiredService<BriletroDbContext>());
+        return (scope, scope.ServiceProvider.GetRequiredService<BeasDbContext>());
     }
 }

@@ -1,8 +1,8 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Maintenance.MaintenanceHistory;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Maintenance.MaintenanceHistory;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.Maintenance
+namespace BeasBusiness.Others.Maintenance
 {
     // Appends one row to the maintenance history: the next history counter for the
     // order (over saved and not yet saved rows), then the record itself.
@@ -14,7 +14,7 @@ namespace GalvoVan.Others.Maintenance
         private const int RemarksMaxLength = 200;
 
         public static async Task AddAsync(
-            BriletroDbContext briletroContext,
+            BeasDbContext beasContext,
             int maintenanceNumber,
             string? planId,
             int docEntry,
@@ -26,13 +26,13 @@ namespace GalvoVan.Others.Maintenance
             // The database max alone misses rows added to this context but not yet saved, so two
             // calls before SaveChanges would reuse a counter; the nullable cast makes an order
             // with no rows give 0, not throw.
-            int savedMax = await briletroContext.MaintenanceHistories
+            int savedMax = await beasContext.MaintenanceHistories
                 .Where(x => x.MaintenanceNumber == maintenanceNumber)
                 .MaxAsync(x => (int?)x.HistoryCounter) ?? 0;
 
             // Rows already tracked but unsaved; with one saved row at 3 and one pending at 4, the
             // new row gets 5.
-            int localMax = briletroContext.MaintenanceHistories.Local
+            int localMax = beasContext.MaintenanceHistories.Local
                 .Where(x => x.MaintenanceNumber == maintenanceNumber)
                 .Select(x => x.HistoryCounter)
                 .DefaultIfEmpty(0)
@@ -41,7 +41,7 @@ namespace GalvoVan.Others.Maintenance
             // One timestamp read so event, created and modified times and ToDate all agree.
             DateTime now = DateTime.Now;
 
-            briletroContext.MaintenanceHistories.Add(new MaintenanceHistoryDB
+            beasContext.MaintenanceHistories.Add(new MaintenanceHistoryDB
             {
                 MaintenanceNumber = maintenanceNumber,
                 HistoryCounter = Math.Max(savedMax, localMax) + 1,

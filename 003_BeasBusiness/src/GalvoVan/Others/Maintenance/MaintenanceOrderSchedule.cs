@@ -1,8 +1,8 @@
-using GalvoVan.Models.Maintenance.MaintenancePlan;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Others.Exceptions;
 using ValidationException = System.ComponentModel.DataAnnotations.ValidationException;
 
-namespace GalvoVan.Others.Maintenance
+namespace BeasBusiness.Others.Maintenance
 {
     // The order dates of a maintenance plan schedule:
     //

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 /// <summary>
 /// Read-only lookup into the origin lines and documents an MRP origin chain points back to --

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 /// <summary>
 /// Resolves the MRP executable's service account for the caller.

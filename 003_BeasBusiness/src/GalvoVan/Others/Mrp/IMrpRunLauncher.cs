@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 /// <summary>
 /// Starts one MRP run for a scenario of a company database.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 /// <summary>
 /// A running MRP executable: its id, its exit code, how to wait on it and how to kill it.

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 /// <summary>
 /// Starts a process from a <see cref="ProcessStartInfo"/>.

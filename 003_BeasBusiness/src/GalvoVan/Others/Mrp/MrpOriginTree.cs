@@ -1,7 +1,7 @@
 using System.Globalization;
-using GalvoVan.Models.Views.MrpOrigin;
+using BeasBusiness.Models.Views.MrpOrigin;
 
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 // Builds the origin tree for one MRP origin as a flat, exploded list in
 //   tree order. Ancestors are walked by following the cross reference from the

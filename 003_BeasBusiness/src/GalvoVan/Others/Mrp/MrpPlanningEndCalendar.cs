@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.Mrp;
-using GalvoVan.Models.BriletroKalender;
+namespace BeasBusiness.Others.Mrp;
+using BeasBusiness.Models.BeasKalender;
 
 /// <summary>Resolves the MRP horizon end date from the scenario and the company working-day calendar.</summary>
 internal static class MrpPlanningEndCalendar
@@ -19,7 +19,7 @@ internal static class MrpPlanningEndCalendar
 
     /// <summary>Exactly one horizon strategy: working days first, else the explicit end date, else today + 365.</summary>
     public static async Task<DateOnly> ResolveEndDateAsync(
-        IQueryable<BriletroKalenderDB> calendar,
+        IQueryable<BeasKalenderDB> calendar,
         int? planningEndDays,
         DateTime? planningEndDate,
         DateOnly today,
@@ -37,7 +37,7 @@ internal static class MrpPlanningEndCalendar
             : today.AddDays(DefaultPlanningDays);
     }
 
-    public static async Task<DateOnly> AddWorkdaysAsync(IQueryable<BriletroKalenderDB> calendar, DateOnly start, int workdays,
+    public static async Task<DateOnly> AddWorkdaysAsync(IQueryable<BeasKalenderDB> calendar, DateOnly start, int workdays,
         CancellationToken ct)
     {
         var days = await ReadWorkdaysAsync(calendar, start, ct);
@@ -45,7 +45,7 @@ internal static class MrpPlanningEndCalendar
     }
 
     public static async Task<Dictionary<DateOnly, bool>> ReadWorkdaysAsync(
-        IQueryable<BriletroKalenderDB> calendar, DateOnly start, CancellationToken ct)
+        IQueryable<BeasKalenderDB> calendar, DateOnly start, CancellationToken ct)
     {
         var from = start.ToDateTime(TimeOnly.MinValue);
         var to = from.AddDays(MaxWorkdaySearchDays);
@@ -79,7 +79,7 @@ internal static class MrpPlanningEndCalendar
 
     /// <summary>
     /// Moves <paramref name="start"/> forward over <paramref name="workdays"/> company workdays.
-    /// Workdays are taken from the working-day calendar (BriletroKalender, DateId + WorkPercentage);
+    /// Workdays are taken from the working-day calendar (BeasKalender, DateId + WorkPercentage);
     /// without calendar rows it falls back to weekdays (Mon–Fri).
     /// </summary>
     public static DateOnly AddWorkdays(DateOnly start, int workdays, IReadOnlyDictionary<DateOnly, bool> calendar)
@@ -152,7 +152,7 @@ internal static class MrpPlanningEndCalendar
     private static DateOnly? LastDay(IReadOnlyDictionary<DateOnly, bool> calendar) =>
         calendar.Count > 0 ? calendar.Keys.Max() : null;
 
-    public static async Task<DateOnly?> ReadCalendarMaxDateAsync(IQueryable<BriletroKalenderDB> calendar, CancellationToken ct)
+    public static async Task<DateOnly?> ReadCalendarMaxDateAsync(IQueryable<BeasKalenderDB> calendar, CancellationToken ct)
     {
         var max = await calendar.AsNoTracking().MaxAsync(k => (DateTime?) k.DateId, ct);
         return max.HasValue ? DateOnly.FromDateTime(max.Value) : null;

@@ -1,7 +1,7 @@
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
-using GalvoVan.Models.MrpProposal;
-using GalvoVan.Models.MrpResult;
+using BeasBusiness.Models.MrpProposal;
+using BeasBusiness.Models.MrpResult;
 
 /// <summary>
 /// Turns one MRP result run into sized proposals: per item the top calculation row inside

@@ -1,7 +1,7 @@
-using GalvoVan.Data;
-using GalvoVan.Models.MrpScenario;
+using BeasBusiness.Data;
+using BeasBusiness.Models.MrpScenario;
 
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 using Microsoft.EntityFrameworkCore;
 
@@ -16,7 +16,7 @@ internal static class MrpRunClaim
 
     /// <returns>true when this process owns the run; false when another worker owns it.</returns>
     public static async Task<bool> TakeAsync(
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         int scenarioNr,
         string observedStatus,
         CancellationToken ct)
@@ -26,15 +26,15 @@ internal static class MrpRunClaim
         var observed = observedStatus ?? string.Empty;
 
         // Test doubles without a relational store cannot append the observed-status predicate.
-        if (!briletroContext.Database.IsRelational())
+        if (!beasContext.Database.IsRelational())
         {
             // Read-then-save is not atomic; concurrent takers could both succeed here.
-            return await SwapTrackedAsync(briletroContext, scenarioNr,
+            return await SwapTrackedAsync(beasContext, scenarioNr,
                 s => (s.CalculationStatus ?? string.Empty) == observed, StartingStatus, ct);
         }
 
         // A null status is coalesced to '' so it matches an empty observed status.
-        var updated = await briletroContext.MrpScenarios
+        var updated = await beasContext.MrpScenarios
             .Where(s => s.Id == scenarioNr && (s.CalculationStatus ?? "") == observed)
             .ExecuteUpdateAsync(s => s.SetProperty(x => x.CalculationStatus, StartingStatus), ct);
         // Exactly one row updated means this caller won. Zero means the status changed since it
@@ -43,35 +43,35 @@ internal static class MrpRunClaim
     }
 
     /// <summary>Restores the observed status; does nothing when ownership was already lost.</summary>
-    public static async Task ReleaseAsync(BriletroDbContext briletroContext, int scenarioNr, string previousStatus)
+    public static async Task ReleaseAsync(BeasDbContext beasContext, int scenarioNr, string previousStatus)
     {
         // Release is not cancellable, so the status is still restored when the run itself was
         // cancelled.
-        if (!briletroContext.Database.IsRelational())
+        if (!beasContext.Database.IsRelational())
         {
-            await SwapTrackedAsync(briletroContext, scenarioNr,
+            await SwapTrackedAsync(beasContext, scenarioNr,
                 s => s.CalculationStatus == StartingStatus, previousStatus, CancellationToken.None);
             return;
         }
 
         // The filter on the starting status keeps this from overwriting a status that another
         // worker or the finished run has already set.
-        await briletroContext.MrpScenarios
+        await beasContext.MrpScenarios
             .Where(s => s.Id == scenarioNr && s.CalculationStatus == StartingStatus)
             .ExecuteUpdateAsync(s => s.SetProperty(x => x.CalculationStatus, previousStatus), CancellationToken.None);
     }
 
-    private static async Task<bool> SwapTrackedAsync(BriletroDbContext briletroContext, int scenarioNr,
+    private static async Task<bool> SwapTrackedAsync(BeasDbContext beasContext, int scenarioNr,
         Func<MrpScenarioDB, bool> stillReads, string status, CancellationToken ct)
     {
-        var scenario = await briletroContext.MrpScenarios.FindAsync([scenarioNr], ct);
+        var scenario = await beasContext.MrpScenarios.FindAsync([scenarioNr], ct);
         if (scenario == null || !stillReads(scenario))
         {
             return false;
         }
 
         scenario.CalculationStatus = status;
-        await briletroContext.SaveChangesAsync(ct);
+        await beasContext.SaveChangesAsync(ct);
         return true;
     }
 }

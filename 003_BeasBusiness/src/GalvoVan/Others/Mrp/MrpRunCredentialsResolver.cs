@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Models.BriletroSysStation;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BeasSysStation;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 public sealed record MrpRunCredentials(string User, string Password)
 {
@@ -21,12 +21,12 @@ public sealed class MrpRunCredentialsResolver : IMrpRunCredentialsResolver
     private const string SetupUserVariable = "sysapi_user";
     private const string SetupPasswordVariable = "sysapi_pw";
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly ISystemSettingsRepository systemSettings;
 
-    public MrpRunCredentialsResolver(BriletroDbContext briletroContext, ISystemSettingsRepository systemSettings)
+    public MrpRunCredentialsResolver(BeasDbContext beasContext, ISystemSettingsRepository systemSettings)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.systemSettings = systemSettings;
     }
 
@@ -42,9 +42,9 @@ public sealed class MrpRunCredentialsResolver : IMrpRunCredentialsResolver
         // Reaching here means neither source gave a complete user and password pair; the request
         // fails with 503 rather than starting the engine.
         throw new RenrizaOperationException(
-            "The MRP run cannot be started: no DI API login is stored for it. BRILETRO_SYS_STATION has no DIAPIUSER and DIAPIPWD " +
-            $"for station or computer name '{machineName}', and BRILETRO_SYS_SETUP has no {SetupUserVariable} and {SetupPasswordVariable}. " +
-            "Store the DI API user in the briletro configuration wizard.",
+            "The MRP run cannot be started: no DI API login is stored for it. BEAS_SYS_STATION has no DIAPIUSER and DIAPIPWD " +
+            $"for station or computer name '{machineName}', and BEAS_SYS_SETUP has no {SetupUserVariable} and {SetupPasswordVariable}. " +
+            "Store the DI API user in the beas configuration wizard.",
             StatusCodes.Status503ServiceUnavailable);
     }
 
@@ -52,7 +52,7 @@ public sealed class MrpRunCredentialsResolver : IMrpRunCredentialsResolver
     {
         // Rows are ordered in memory after loading, so both the station and computer-name matches
         // are fetched in one query.
-        var candidates = await briletroContext.BriletroSysStations.AsNoTracking()
+        var candidates = await beasContext.BeasSysStations.AsNoTracking()
             .Where(s => s.StationId == machineName || s.ComputerName == machineName)
             .Select(s => new StationLogin
             {
@@ -85,7 +85,7 @@ public sealed class MrpRunCredentialsResolver : IMrpRunCredentialsResolver
         string user = storedUser?.Trim() ?? string.Empty;
         // The stored password is trimmed before decoding, and a login counts only if both the
         // trimmed user and the decoded password are non-empty.
-        string password = BriletroPasswordDecoder.Decode(storedPassword?.Trim());
+        string password = BeasPasswordDecoder.Decode(storedPassword?.Trim());
         return user.Length > 0 && password.Length > 0 ? new MrpRunCredentials(user, password) : null;
     }
 

@@ -1,18 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Models.LegacyApi;
-using GalvoVan.Models.MrpScenario;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Tenant;
+using BeasBusiness.Data;
+using BeasBusiness.Models.LegacyApi;
+using BeasBusiness.Models.MrpScenario;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Tenant;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 /// <summary>
-/// Launches <c>briletro.exe</c> for an MRP run and supervises it.
+/// Launches <c>beas.exe</c> for an MRP run and supervises it.
 /// </summary>
 public sealed class MrpRunLauncher : IMrpRunLauncher
 {
@@ -42,7 +42,7 @@ public sealed class MrpRunLauncher : IMrpRunLauncher
         {
             throw new RenrizaOperationException(
                 $"The MRP run cannot be started: '{executablePath}' does not exist or is not visible to the service account. " +
-                "Verify BriletroLegacyApi.ExecutablePath in appsettings.json.",
+                "Verify BeasLegacyApi.ExecutablePath in appsettings.json.",
                 StatusCodes.Status503ServiceUnavailable);
         }
         MrpRunCredentials credentials = await credentialsResolver.ResolveAsync(ct);
@@ -101,7 +101,7 @@ public sealed class MrpRunLauncher : IMrpRunLauncher
                 // On timeout the whole process tree is killed and the scenario is not released;
                 // its STATUSINFO stays as the engine left it.
                 process.Kill();
-                logger.LogWarning("The MRP run of scenario {ScenarioNr} for {CompanyDB} did not finish within {Timeout} minutes; briletro.exe (process {ProcessId}) was killed. Its STATUSINFO keeps the last progress text.",
+                logger.LogWarning("The MRP run of scenario {ScenarioNr} for {CompanyDB} did not finish within {Timeout} minutes; beas.exe (process {ProcessId}) was killed. Its STATUSINFO keeps the last progress text.",
                     scenarioNr, companyDb, timeout.TotalMinutes, process.Id);
                 return;
             }
@@ -111,16 +111,16 @@ public sealed class MrpRunLauncher : IMrpRunLauncher
             string finalStatus = await ReadStatusAsync(scenarioNr, companyDb);
             if (finalStatus == "starting")
             {
-                await InCompanyAsync(companyDb, async briletroContext =>
+                await InCompanyAsync(companyDb, async beasContext =>
                 {
-                    await MrpRunClaim.ReleaseAsync(briletroContext, scenarioNr, statusBeforeStart);
+                    await MrpRunClaim.ReleaseAsync(beasContext, scenarioNr, statusBeforeStart);
                     return true;
                 });
-                logger.LogWarning("The MRP run of scenario {ScenarioNr} for {CompanyDB} ended after {Duration} without reaching the engine (exit code {ExitCode}); its status reads '{Status}' again. A refused login is the usual cause, see the logon row in BRILETRO_PROTOKOLL.",
+                logger.LogWarning("The MRP run of scenario {ScenarioNr} for {CompanyDB} ended after {Duration} without reaching the engine (exit code {ExitCode}); its status reads '{Status}' again. A refused login is the usual cause, see the logon row in BEAS_PROTOKOLL.",
                     scenarioNr, companyDb, duration.Elapsed, process.ExitCode, statusBeforeStart);
                 return;
             }
-            logger.LogInformation("The MRP run of scenario {ScenarioNr} for {CompanyDB} ended after {Duration}. STATUSINFO '{Status}', exit code {ExitCode} (briletro.exe reports no failure through it).",
+            logger.LogInformation("The MRP run of scenario {ScenarioNr} for {CompanyDB} ended after {Duration}. STATUSINFO '{Status}', exit code {ExitCode} (beas.exe reports no failure through it).",
                 scenarioNr, companyDb, duration.Elapsed, finalStatus, process.ExitCode);
         }
         catch (Exception exception)
@@ -145,11 +145,11 @@ public sealed class MrpRunLauncher : IMrpRunLauncher
         }
         catch (Exception exception)
         {
-            logger.LogError(exception, "Failed to start briletro.exe for the MRP run of scenario {ScenarioNr} for {CompanyDB}.",
+            logger.LogError(exception, "Failed to start beas.exe for the MRP run of scenario {ScenarioNr} for {CompanyDB}.",
                 scenarioNr, companyDb);
             throw new RenrizaOperationException(
                 $"The MRP run cannot be started: '{startInfo.FileName}' failed to start ({exception.Message}). " +
-                "Run the BriletroWebServer service under an account that can open the Briletro desktop client.",
+                "Run the BeasWebServer service under an account that can open the Beas desktop client.",
                 StatusCodes.Status503ServiceUnavailable);
         }
     }
@@ -159,7 +159,7 @@ public sealed class MrpRunLauncher : IMrpRunLauncher
     /// the normal completion log.
     /// </summary>
     private Task<string> ReadStatusAsync(int scenarioNr, string companyDb) =>
-        InCompanyAsync(companyDb, briletroContext => briletroContext.MrpScenarios.AsNoTracking()
+        InCompanyAsync(companyDb, beasContext => beasContext.MrpScenarios.AsNoTracking()
             .Where(s => s.Id == scenarioNr)
             .Select(s => s.CalculationStatus!)
             .FirstOrDefaultAsync());
@@ -168,11 +168,11 @@ public sealed class MrpRunLauncher : IMrpRunLauncher
     /// Each call runs in a fresh scope with the tenant overridden to companyDb, because the monitor
     /// has no request scope and the context must point at that company's database.
     /// </summary>
-    private async Task<T> InCompanyAsync<T>(string companyDb, Func<BriletroDbContext, Task<T>> work)
+    private async Task<T> InCompanyAsync<T>(string companyDb, Func<BeasDbContext, Task<T>> work)
     {
         await using AsyncServiceScope scope = scopeFactory.CreateAsyncScope();
         scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(companyDb);
-        return await work(scope.ServiceProvider.GetRequiredService<BriletroDbContext>());
+        return await work(scope.ServiceProvider.GetRequiredService<BeasDbContext>());
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
-using GalvoVan.Models.MrpProposal;
+using BeasBusiness.Models.MrpProposal;
 
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 /// <summary>
 /// Computes the split-slot table behind an MRP proposal: a fixed list of time buckets, the

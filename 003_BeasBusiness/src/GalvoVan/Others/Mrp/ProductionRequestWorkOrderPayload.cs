@@ -2,9 +2,9 @@ using System.Buffers;
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using GalvoVan.Models.MrpOrder;
+using BeasBusiness.Models.MrpOrder;
 
-namespace GalvoVan.Others.Mrp;
+namespace BeasBusiness.Others.Mrp;
 
 /// <summary>
 /// Shapes the engine's WorkOrders payload for MRP production request sets: either one work order

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Others.Permissions;
+namespace BeasBusiness.Others.Permissions;
 
 /// <summary>
 /// Process-lifetime view of the self-registered permission resources — the

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Others.Permissions;
+namespace BeasBusiness.Others.Permissions;
 
 /// <summary>
 /// The list of permission resources and their entity mapping.

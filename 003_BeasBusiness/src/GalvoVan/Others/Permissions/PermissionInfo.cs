@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Permissions;
+namespace BeasBusiness.Others.Permissions;
 
 /// <summary>
 /// One catalogue entry per resource; Code and Resource always hold the same string, and

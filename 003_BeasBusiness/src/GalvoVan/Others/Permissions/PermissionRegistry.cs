@@ -1,7 +1,7 @@
 using System.Reflection;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Others.Permissions;
+namespace BeasBusiness.Others.Permissions;
 
 public sealed class PermissionRegistry : IPermissionRegistry
 {

@@ -1,12 +1,12 @@
-using GalvoVan.Data;
-using GalvoVan.Models.CalculationSchema;
-using GalvoVan.Models.ProductCostingAnalysis;
-using GalvoVan.Models.Resource.ResourceCostRate;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.PostCalculation.Engine;
+using BeasBusiness.Data;
+using BeasBusiness.Models.CalculationSchema;
+using BeasBusiness.Models.ProductCostingAnalysis;
+using BeasBusiness.Models.Resource.ResourceCostRate;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.PostCalculation.Engine;
 using Microsoft.EntityFrameworkCore;
 using System.Globalization;
-namespace GalvoVan.Others.PostCalculation;
+namespace BeasBusiness.Others.PostCalculation;
 
 /// <summary>
 /// The engine-independent validation of a valuation request: the type and valuation code,
@@ -29,7 +29,7 @@ internal static class GalsalorRequestRules
     /// their code lists, the calculation period's own bounds and the rate-card and the calculation schema against their tables.
     /// </summary>
     public static async Task EnsureRunnableAsync(
-        BriletroDbContext db, ProductCostingAnalysisRequestDto request, CancellationToken ct)
+        BeasDbContext db, ProductCostingAnalysisRequestDto request, CancellationToken ct)
     {
         // A null type is not in the set, so it is refused too.
         if (!Types.Contains(request.Type))
@@ -102,7 +102,7 @@ internal static class GalsalorRequestRules
         };
 
     /// <summary>Whether the code is the number of one of the company's price lists.</summary>
-    private static async Task<bool> IsPriceListAsync(BriletroDbContext db, string valuation, CancellationToken ct) =>
+    private static async Task<bool> IsPriceListAsync(BeasDbContext db, string valuation, CancellationToken ct) =>
         int.TryParse(valuation, NumberStyles.None, CultureInfo.InvariantCulture, out var listNumber)
         && await db.PriceLists.AsNoTracking().AnyAsync(p => p.ListNum == listNumber, ct);
 

@@ -2,17 +2,17 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Others.Scripting;
+namespace BeasBusiness.Others.Scripting;
 
 /// The call-site context the script engine reads.
-internal sealed record BriletroScriptHost(
+internal sealed record BeasScriptHost(
     string? User = null,
     string? Language = null,
     ILogger? Logger = null);
 
 /// Startup check: collects every `[&lt;Setup&gt;.x]` / `[&lt;msetup&gt;.x]` placeholder
 /// named in the given templates.
-internal static partial class BriletroScriptSetup
+internal static partial class BeasScriptSetup
 {
     /// <summary>
     /// Matches "&lt;setup" or "&lt;msetup" in any case, followed by one of '.', ':', ' ' or '='. It
@@ -37,7 +37,7 @@ internal static partial class BriletroScriptSetup
 
 /// `%name(args,…)` — the fixed functions a rule can call. Returning null
 /// means "drop the tag and everything it makes up".
-internal static class BriletroScriptFunctions
+internal static class BeasScriptFunctions
 {
     static readonly DateTime NoDate = new(1900, 1, 1);
 
@@ -67,37 +67,37 @@ internal static class BriletroScriptFunctions
         if (NumericNames.Contains(name)) return Numeric(name, args, scriptId);
         if (TextNames.Contains(name)) return Text(name, args, scriptId);
         if (DateNames.Contains(name)) return Date(name, args, scriptId);
-        throw BriletroScriptErrors.Unsupported(scriptId, "%" + name);
+        throw BeasScriptErrors.Unsupported(scriptId, "%" + name);
     }
 
     static string? Numeric(string name, IReadOnlyList<string> args, int scriptId)
     {
         // Every argument is parsed as a number up front, whichever function is called.
-        var numbers = args.Select(BriletroScriptValues.Dec).ToList();
+        var numbers = args.Select(BeasScriptValues.Dec).ToList();
         // Max is seeded with zero, so no arguments, or only negative ones, give "0". Min treats a
         // result equal to its 9999999 seed as "0", which covers the no-argument case. Mod with a
         // zero divisor gives 0. Percent needs exactly two numbers, e.g. 1 and 4 give 25.
         return name switch
         {
-            "max" => BriletroScriptValues.Text(numbers.Aggregate(decimal.Zero, Math.Max)),
+            "max" => BeasScriptValues.Text(numbers.Aggregate(decimal.Zero, Math.Max)),
             "min" => numbers.Aggregate(new decimal(9999999), Math.Min) == new decimal(9999999)
                 ? "0"
-                : BriletroScriptValues.Text(numbers.Aggregate(new decimal(9999999), Math.Min)),
-            "numadd" or ":add" => BriletroScriptValues.Text(numbers.Sum()),
-            "sub" => numbers.Count > 1 ? BriletroScriptValues.Text(numbers.Skip(1).Aggregate(numbers[0], (a, b) => a - b)) : null,
-            "mul" => numbers.Count > 1 ? BriletroScriptValues.Text(numbers.Skip(1).Aggregate(numbers[0], (a, b) => a * b)) : null,
-            "dif" => numbers.Count > 1 ? BriletroScriptValues.Text(Divide(numbers)) : null,
+                : BeasScriptValues.Text(numbers.Aggregate(new decimal(9999999), Math.Min)),
+            "numadd" or ":add" => BeasScriptValues.Text(numbers.Sum()),
+            "sub" => numbers.Count > 1 ? BeasScriptValues.Text(numbers.Skip(1).Aggregate(numbers[0], (a, b) => a - b)) : null,
+            "mul" => numbers.Count > 1 ? BeasScriptValues.Text(numbers.Skip(1).Aggregate(numbers[0], (a, b) => a * b)) : null,
+            "dif" => numbers.Count > 1 ? BeasScriptValues.Text(Divide(numbers)) : null,
             "division" => numbers.Count >= 2
                 ? Division(numbers[0], numbers[1], args.Count >= 3 ? args[2] : "")
                 : null,
             "mod" => Take(name, numbers, 2, scriptId) is [var value, var divisor, ..]
-                ? BriletroScriptValues.Text(divisor == decimal.Zero ? decimal.Zero : value % divisor)
+                ? BeasScriptValues.Text(divisor == decimal.Zero ? decimal.Zero : value % divisor)
                 : null,
             "prozent" or "percent" => numbers.Count == 2
-                ? (numbers[1] == decimal.Zero ? "0" : BriletroScriptValues.Text(numbers[0] / numbers[1] * 100))
+                ? (numbers[1] == decimal.Zero ? "0" : BeasScriptValues.Text(numbers[0] / numbers[1] * 100))
                 : null,
             "round" => Take(name, numbers, 3, scriptId) is [var value, var n, var digits, ..]
-                ? BriletroScriptValues.Text(Precalculation.Engine.Pb.OfRound(decimal.Truncate(n), decimal.Truncate(digits), value))
+                ? BeasScriptValues.Text(Precalculation.Engine.Pb.OfRound(decimal.Truncate(n), decimal.Truncate(digits), value))
                 : null,
             _ => null
         };
@@ -137,30 +137,30 @@ internal static class BriletroScriptFunctions
 
     /// <summary>
     /// eoy and boy build their text directly as "yyyy/12/31" and "yyyy/01/01". The other date
-    /// results go through BriletroScriptDates.Text.
+    /// results go through BeasScriptDates.Text.
     /// </summary>
     static string? Date(string name, IReadOnlyList<string> args, int scriptId) => name switch
     {
         "eom" => Take(name, args, 1, scriptId) is [var arg, ..]
-            ? BriletroScriptDates.Text(new DateTime(DateOf(arg).Year, DateOf(arg).Month, DateTime.DaysInMonth(DateOf(arg).Year, DateOf(arg).Month)))
+            ? BeasScriptDates.Text(new DateTime(DateOf(arg).Year, DateOf(arg).Month, DateTime.DaysInMonth(DateOf(arg).Year, DateOf(arg).Month)))
             : null,
         "bom" => Take(name, args, 1, scriptId) is [var arg, ..]
-            ? BriletroScriptDates.Text(new DateTime(DateOf(arg).Year, DateOf(arg).Month, 1))
+            ? BeasScriptDates.Text(new DateTime(DateOf(arg).Year, DateOf(arg).Month, 1))
             : null,
         "eoy" => Take(name, args, 1, scriptId) is [var arg, ..] ? DateOf(arg).Year.ToString(CultureInfo.InvariantCulture) + "/12/31" : null,
         "boy" => Take(name, args, 1, scriptId) is [var arg, ..] ? DateOf(arg).Year.ToString(CultureInfo.InvariantCulture) + "/01/01" : null,
-        "relativedate" when args.Count == 2 => BriletroScriptDates.Text(DateOf(args[0]).AddDays((double)Whole(args[1]))),
+        "relativedate" when args.Count == 2 => BeasScriptDates.Text(DateOf(args[0]).AddDays((double)Whole(args[1]))),
         "relativedate" => null,
         "month" => Take(name, args, 1, scriptId) is [var arg, ..] ? DateOf(arg).Month.ToString(CultureInfo.InvariantCulture) : null,
         "day" => Take(name, args, 1, scriptId) is [var arg, ..] ? DateOf(arg).Day.ToString(CultureInfo.InvariantCulture) : null,
         "dayofweek" => Take(name, args, 1, scriptId) is [var arg, ..] ? DayOfWeek(DateOf(arg)).ToString(CultureInfo.InvariantCulture) : null,
         "add_month" => Take(name, args, 2, scriptId) is [var arg, var n, ..]
-            ? BriletroScriptDates.Text(DateOf(arg).AddMonths((int)Whole(n)))
+            ? BeasScriptDates.Text(DateOf(arg).AddMonths((int)Whole(n)))
             : null,
         // A time that does not parse becomes midnight.
         "datetime" => Take(name, args, 2, scriptId) is [var date, var time, ..]
             ? DateOf(date).ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " +
-              new DateTime(1, 1, 1).Add(BriletroScriptDates.TryParseTime(time, out var span) ? span : TimeSpan.Zero).ToString("HH:mm:ss", CultureInfo.InvariantCulture)
+              new DateTime(1, 1, 1).Add(BeasScriptDates.TryParseTime(time, out var span) ? span : TimeSpan.Zero).ToString("HH:mm:ss", CultureInfo.InvariantCulture)
             : null,
         _ => null
     };
@@ -171,10 +171,10 @@ internal static class BriletroScriptFunctions
     /// <summary>
     /// Text that does not parse becomes 1900-01-01 instead of failing the rule.
     /// </summary>
-    static DateTime DateOf(string text) => BriletroScriptDates.TryParse(text, out var date) ? date : NoDate;
+    static DateTime DateOf(string text) => BeasScriptDates.TryParse(text, out var date) ? date : NoDate;
 
     /// The number truncated to its whole part, so 33.5 is 33.
-    static long Whole(string text) => (long)decimal.Truncate(BriletroScriptValues.Dec(text));
+    static long Whole(string text) => (long)decimal.Truncate(BeasScriptValues.Dec(text));
 
     static string Capitalize(string text) =>
         text.Length == 0 ? "" : text.Substring(0, 1).ToUpperInvariant() + text.Substring(1);
@@ -199,7 +199,7 @@ internal static class BriletroScriptFunctions
         // A zero divisor gives 0. A non-blank format string is applied to the quotient, otherwise
         // the plain text form is used.
         var quotient = divisor == decimal.Zero ? 0m : dividend / divisor;
-        return format.Trim().Length > 0 ? BriletroScriptValues.Format(quotient, format) : BriletroScriptValues.Text(quotient);
+        return format.Trim().Length > 0 ? BeasScriptValues.Format(quotient, format) : BeasScriptValues.Text(quotient);
     }
 
     /// `substr(index, length)`: both counts are whole numbers, start
@@ -243,7 +243,7 @@ internal static class BriletroScriptFunctions
     {
         // Only a minimum is enforced, and any extra arguments are ignored. The same list is
         // returned so callers can pattern-match it.
-        if (args.Count < count) throw BriletroScriptErrors.Failed(scriptId, $"%{name}() needs {count} argument(s)");
+        if (args.Count < count) throw BeasScriptErrors.Failed(scriptId, $"%{name}() needs {count} argument(s)");
         return args;
     }
 }

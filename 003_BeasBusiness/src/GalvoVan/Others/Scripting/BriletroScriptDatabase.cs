@@ -1,12 +1,12 @@
-using GalvoVan.Data;
-using GalvoVan.Others.Precalculation.Engine;
+using BeasBusiness.Data;
+using BeasBusiness.Others.Precalculation.Engine;
 
-namespace GalvoVan.Others.Scripting;
+namespace BeasBusiness.Others.Scripting;
 
 /// <summary>
-/// Runs script Records SQL against BRILETRO's database through the precalculation query service.
+/// Runs script Records SQL against BEAS's database through the precalculation query service.
 /// </summary>
-internal sealed class BriletroScriptDatabase(BriletroDbContext db) : IBriletroScriptSql
+internal sealed class BeasScriptDatabase(BeasDbContext db) : IBeasScriptSql
 {
     /// <summary>
     /// A new query helper is built for every call over the shared context; the row values and their

@@ -2,13 +2,13 @@ using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace GalvoVan.Others.Scripting;
+namespace BeasBusiness.Others.Scripting;
 
 /// <summary>
 /// A single SELECT used by a script Record: script variables become query arguments and an
 /// optional `into a,b,c from` list names the result columns.
 /// </summary>
-internal sealed partial class BriletroScriptSqlStatement
+internal sealed partial class BeasScriptSqlStatement
 {
     /// <summary>
     /// Checked as whole words of the SQL after string literals are blanked, so these words may
@@ -26,7 +26,7 @@ internal sealed partial class BriletroScriptSqlStatement
     /// <see cref="Into"/>), and every placeholder resolved by `<paramref name="resolve"/>` is handed
     /// over as a query argument; a string literal containing one becomes a single argument.
     /// </summary>
-    public static BriletroScriptSqlStatement Parse(string statement, Func<string, string?> resolve)
+    public static BeasScriptSqlStatement Parse(string statement, Func<string, string?> resolve)
     {
         // Trailing semicolons are removed before the check for a single statement, so "select
         // ...;" is accepted.
@@ -104,7 +104,7 @@ internal sealed partial class BriletroScriptSqlStatement
                     target.Append('{').Append(arguments.Count.ToString(CultureInfo.InvariantCulture)).Append('}');
                     // Numeric text is passed as a decimal and other text as a string; a blank
                     // value is never turned into a number.
-                    arguments.Add(BriletroScriptValues.TryNumber(value, out decimal n) && value.Trim().Length > 0 ? n : value);
+                    arguments.Add(BeasScriptValues.TryNumber(value, out decimal n) && value.Trim().Length > 0 ? n : value);
                     i += placeholder.Length;
                     continue;
                 }
@@ -127,7 +127,7 @@ internal sealed partial class BriletroScriptSqlStatement
             if(Forbidden.Contains(name) || name == "into")
                 throw new FormatException($"'{word.Value}' is not allowed in a calculation script's SELECT");
         }
-        return new BriletroScriptSqlStatement
+        return new BeasScriptSqlStatement
         {
             Sql = resultSql,
             Arguments = arguments.ToArray(),
@@ -140,7 +140,7 @@ internal sealed partial class BriletroScriptSqlStatement
     public required IReadOnlyList<string> Into { get; init; }
 
     [GeneratedRegex(@"\binto\s+(.+?)\s+from\b", RegexOptions.IgnoreCase | RegexOptions.Singleline)] private static partial Regex IntoClause();
-    private static Regex Placeholder() => BriletroScriptInterpreter.Placeholder();
+    private static Regex Placeholder() => BeasScriptInterpreter.Placeholder();
     [GeneratedRegex("'(?:[^']|'')*'")] private static partial Regex Literals();
     [GeneratedRegex(@"[A-Za-z_][A-Za-z0-9_]*")] private static partial Regex Word();
 }

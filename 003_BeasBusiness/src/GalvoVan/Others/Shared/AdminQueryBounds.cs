@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Shared;
+namespace BeasBusiness.Others.Shared;
 
 /// <summary>
 /// Limits applied to the look-back window and row count of administrative queries.

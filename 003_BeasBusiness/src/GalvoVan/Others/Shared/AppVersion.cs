@@ -1,19 +1,19 @@
 using Microsoft.AspNetCore.Http;
 using System.Reflection;
 
-namespace GalvoVan.Others.Shared;
+namespace BeasBusiness.Others.Shared;
 
 /// <summary>
-/// The running BriletroWeb build, reported by every telemetry event so a change in
+/// The running BeasWeb build, reported by every telemetry event so a change in
 /// the tracked metrics can be attributed to a release.
 /// </summary>
 public static class AppVersion
 {
     /// <summary>
-    /// Request header carrying the client's BriletroWeb build. Lets the dashboards
+    /// Request header carrying the client's BeasWeb build. Lets the dashboards
     /// attribute regressions to a client release.
     /// </summary>
-    public const string ClientVersionHeader = "X-Briletro-Client-Version";
+    public const string ClientVersionHeader = "X-Beas-Client-Version";
 
     private const int MaxLength = 50;
 

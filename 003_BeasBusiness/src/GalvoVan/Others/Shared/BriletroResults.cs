@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
-namespace GalvoVan.Others.Shared
+namespace BeasBusiness.Others.Shared
 {
-    public class BriletroResults<T>
+    public class BeasResults<T>
     {
         /// <summary>
         /// Each instance starts with an empty list, so Results is not null unless it is set to

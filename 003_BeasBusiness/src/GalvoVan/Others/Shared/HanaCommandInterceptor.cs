@@ -11,7 +11,7 @@ using System;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace GalvoVan.Others.Shared
+namespace BeasBusiness.Others.Shared
 {
     /// <summary>
     /// Rewrites SQL text and inlines boolean parameters before each reader command runs, and
@@ -130,7 +130,7 @@ namespace GalvoVan.Others.Shared
         }
 
         /// <summary>
-        /// Writes to logs/BriletroWebServer_yyyyMMdd.log under the application base directory, one
+        /// Writes to logs/BeasWebServer_yyyyMMdd.log under the application base directory, one
         /// file per local day. Any I/O failure is swallowed so logging never replaces the original
         /// database error.
         /// </summary>
@@ -140,7 +140,7 @@ namespace GalvoVan.Others.Shared
             {
                 var logDir = Path.Combine(AppContext.BaseDirectory, "logs");
                 Directory.CreateDirectory(logDir);
-                var logPath = Path.Combine(logDir, $"BriletroWebServer_{DateTime.Now:yyyyMMdd}.log");
+                var logPath = Path.Combine(logDir, $"BeasWebServer_{DateTime.Now:yyyyMMdd}.log");
                 var text = $"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] [HANA-SQL-ERROR]\n" +
                            $"SQL: {sql}\n" +
                            $"ERROR: {error}\n" +

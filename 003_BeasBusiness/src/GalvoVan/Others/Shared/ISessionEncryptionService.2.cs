@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Shared;
+namespace BeasBusiness.Others.Shared;
 
 /// <summary>
 /// Decrypt must reverse Encrypt. Both take and return strings, so the cipher text has to be kept as

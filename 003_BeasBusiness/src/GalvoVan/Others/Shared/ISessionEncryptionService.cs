@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Shared;
+namespace BeasBusiness.Others.Shared;
 
 /// <summary>
 /// Symmetric encryption of short strings for at-rest storage.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Structure;
+namespace BeasBusiness.Others.Structure;
 
 /// <summary>The multiplication quantities of one single-level BOM line expansion row.</summary>
 internal record BomLineQuantity

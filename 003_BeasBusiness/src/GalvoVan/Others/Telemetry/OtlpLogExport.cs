@@ -1,7 +1,7 @@
 using System.Globalization;
 using System.Text.Json.Nodes;
 
-namespace GalvoVan.Others.Telemetry;
+namespace BeasBusiness.Others.Telemetry;
 
 /// <summary>
 /// Builds one OTLP/JSON <c>ExportLogsServiceRequest</c> containing a single log
@@ -67,7 +67,7 @@ public sealed class OtlpLogExport
                 },
                 ["scopeLogs"] = new JsonArray(new JsonObject
                 {
-                    ["scope"]      = new JsonObject { ["name"] = "BriletroWeb.Analytics" },
+                    ["scope"]      = new JsonObject { ["name"] = "BeasWeb.Analytics" },
                     ["logRecords"] = logRecords
                 })
             })

@@ -1,9 +1,9 @@
 using System.Net.Http;
 using System.Text.Json;
-using GalvoVan.Models.Analytics;
+using BeasBusiness.Models.Analytics;
 using Microsoft.Extensions.Options;
 
-namespace GalvoVan.Others.Telemetry;
+namespace BeasBusiness.Others.Telemetry;
 
 /// <summary>
 /// Obtains and caches the OAuth2 bearer token used to authenticate collector

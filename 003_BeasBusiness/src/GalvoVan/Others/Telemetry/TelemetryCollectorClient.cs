@@ -1,10 +1,10 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
-using GalvoVan.Models.Analytics;
+using BeasBusiness.Models.Analytics;
 using Microsoft.Extensions.Options;
 
-namespace GalvoVan.Others.Telemetry;
+namespace BeasBusiness.Others.Telemetry;
 
 /// <summary>
 /// Client for the central OpenTelemetry collector's OTLP/HTTP JSON endpoint.

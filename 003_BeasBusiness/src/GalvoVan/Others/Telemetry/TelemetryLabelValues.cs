@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace GalvoVan.Others.Telemetry;
+namespace BeasBusiness.Others.Telemetry;
 
 /// <summary>
 /// Derivation of low-cardinality OTLP log-record attributes from raw wide-event fields.
@@ -102,7 +102,7 @@ public static class TelemetryLabelValues
     /// otherwise pass straight through as a high-cardinality series.
     /// </summary>
     public static string ClientSource(string? source) =>
-        Bounded(string.IsNullOrWhiteSpace(source) ? "BriletroWeb" : source.Trim());
+        Bounded(string.IsNullOrWhiteSpace(source) ? "BeasWeb" : source.Trim());
 
     /// <summary>
     /// A coarse browser family, never the raw user-agent string.

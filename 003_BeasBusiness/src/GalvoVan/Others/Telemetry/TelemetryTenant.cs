@@ -1,7 +1,7 @@
 using System.Security.Cryptography;
 using System.Text;
 
-namespace GalvoVan.Others.Telemetry;
+namespace BeasBusiness.Others.Telemetry;
 
 /// <summary>
 /// The tenant a request belongs to, reduced to the attributes worth tagging on a wide event.

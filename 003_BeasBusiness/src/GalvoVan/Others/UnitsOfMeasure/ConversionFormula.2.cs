@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 
-namespace GalvoVan.Others.UnitsOfMeasure;
+namespace BeasBusiness.Others.UnitsOfMeasure;
 
 internal sealed partial class ConversionFormula
 {

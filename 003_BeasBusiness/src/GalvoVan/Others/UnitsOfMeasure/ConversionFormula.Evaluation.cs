@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.UnitsOfMeasure;
+namespace BeasBusiness.Others.UnitsOfMeasure;
 
 internal sealed partial class ConversionFormula
 {

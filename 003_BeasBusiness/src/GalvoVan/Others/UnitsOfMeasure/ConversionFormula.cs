@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace GalvoVan.Others.UnitsOfMeasure;
+namespace BeasBusiness.Others.UnitsOfMeasure;
 
 /// <summary>
 /// A unit's conversion formula: an arithmetic expression in one unit

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.UnitsOfMeasure;
+namespace BeasBusiness.Others.UnitsOfMeasure;
 
 /// <summary>
 /// Dimensional variables manually defined units are driven by.

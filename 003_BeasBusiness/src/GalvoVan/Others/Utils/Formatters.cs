@@ -2,12 +2,12 @@ using System.Data.Common;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.Json;
-using GalvoVan.Data;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Data;
+using BeasBusiness.Others.Shared;
 using Microsoft.Data.SqlClient;
 using Sap.Data.Hana;
 
-namespace GalvoVan.Others.Utils
+namespace BeasBusiness.Others.Utils
 {
     public class Formatters
     {
@@ -498,7 +498,7 @@ namespace GalvoVan.Others.Utils
             return result;
         }
 
-        public static string BuildConnectionString(string provider, BriletroDbOptions options, string databaseName)
+        public static string BuildConnectionString(string provider, BeasDbOptions options, string databaseName)
         {
             var parts = new List<string>();
 

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Others.Utils
+namespace BeasBusiness.Others.Utils
 {
     public static class StreamLimits
     {

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Webhooks;
+namespace BeasBusiness.Others.Webhooks;
 
 /// <summary>
 /// Process-lifetime view of the self-registered webhook entities — the catalog
@@ -6,7 +6,7 @@ namespace GalvoVan.Others.Webhooks;
 /// inputs, and the <c>/labs</c> publication site's validity check.
 ///
 /// <para>Assembled solely against <see cref="IWebhookEntityRegistrar"/> contributors
-/// and, like the GalvoVan reservation registry, enforces the implicit-key
+/// and, like the BeasBusiness reservation registry, enforces the implicit-key
 /// invariant at construction: every event name must be a valid identifier
 /// segment, and no resource may parse as a GUID or contain "/" (so a published
 /// "{event}/{key}" token is never misread as a GUID key on UI ingress).</para>

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Webhooks;
+namespace BeasBusiness.Others.Webhooks;
 
 /// <summary>
 /// The set of entities a webhook may trigger on.

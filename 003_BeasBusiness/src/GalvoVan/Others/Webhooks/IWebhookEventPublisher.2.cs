@@ -1,7 +1,7 @@
-namespace GalvoVan.Others.Webhooks;
+namespace BeasBusiness.Others.Webhooks;
 
-/// <summary>Writes queued webhook outbox events (GalvoVan.Entities.Data.sysWebhookEvent).</summary>
-public interface IWebhookEventPublisher
+/// <summary>Writes queued webhook outbox events (BeasBusiness.Entities.Data.sysWebhookEvent).</summary>
+public partial interface IWebhookEventPublisher
 {
     /// <summary>
     /// Queue one event in the current unit of work — the change-tracked insert

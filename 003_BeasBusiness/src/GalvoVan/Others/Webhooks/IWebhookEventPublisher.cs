@@ -1,9 +1,9 @@
-namespace GalvoVan.Others.Webhooks;
+namespace BeasBusiness.Others.Webhooks;
 
 /// <summary>
 /// Fan-out point for change notifications.
 /// </summary>
-public interface IWebhookEventPublisher
+public partial interface IWebhookEventPublisher
 {
   /// <summary>
   /// Publishes one event for an entity key with its data.

@@ -1,10 +1,10 @@
 using System.Collections.Concurrent;
 using System.Reflection;
-using GalvoVan.Data;
-using GalvoVan.Models.Webhook;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Webhook;
 using Microsoft.OData.Edm;
 
-namespace GalvoVan.Others.Webhooks;
+namespace BeasBusiness.Others.Webhooks;
 
 /// <summary>
 /// Builds the set of subscribable webhook event types — every business entity, derived from the OData

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Webhooks;
+namespace BeasBusiness.Others.Webhooks;
 
 /// <summary>
 /// Envelope serialized to the webhook channel. One notification per event.

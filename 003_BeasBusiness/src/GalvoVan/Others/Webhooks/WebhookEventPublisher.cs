@@ -1,8 +1,8 @@
 using System.Text.Json;
-using GalvoVan.Data;
+using BeasBusiness.Data;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Others.Webhooks;
+namespace BeasBusiness.Others.Webhooks;
 
 /// <summary>
 /// DI implementation of <see cref="IWebhookEventPublisher"/> — the catch-all path for events that have

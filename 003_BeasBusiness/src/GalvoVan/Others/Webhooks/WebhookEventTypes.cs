@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Webhooks;
+namespace BeasBusiness.Others.Webhooks;
 
 /// <summary>
 /// Well-known webhook event types. Naming convention "entity.verb" per entity.

@@ -1,9 +1,9 @@
 using System.Text.Json;
-using GalvoVan.Data;
-using GalvoVan.Models.Webhook;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Webhook;
 using Microsoft.Extensions.Options;
 
-namespace GalvoVan.Others.Webhooks;
+namespace BeasBusiness.Others.Webhooks;
 
 /// <summary>
 /// Data is serialized as its runtime object, so any payload shape can be queued.

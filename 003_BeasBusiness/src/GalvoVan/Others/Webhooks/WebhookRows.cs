@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Webhooks;
+namespace BeasBusiness.Others.Webhooks;
 
 public sealed record WebhookEventRow(string Id, string SubscriptionId, string EventType, string Status, DateTime CreatedAt);
 

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>One slice of a reservation: the stretch of time occupying a single day.</summary>
 /// <param name="Start">First minute reserved on that day</param>

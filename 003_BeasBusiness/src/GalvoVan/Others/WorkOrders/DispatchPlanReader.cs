@@ -1,11 +1,9 @@
-using GalvoVan.Data;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.ResourcePosition;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Others.ResourcePositions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// Reads the work order positions, setup values and reported times that
@@ -21,14 +19,14 @@ internal sealed class DispatchPlanReader
     /// </summary>
     private const string CalculationMethodKey = "calcstdmtd";
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
     // The reported time of a work order, read once per reader.
     private readonly Dictionary<int, Dictionary<(int Line, int Operation), decimal>> reportedByWorkOrder = new();
 
-    public DispatchPlanReader(BriletroDbContext briletroContext)
+    public DispatchPlanReader(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>Whether the setup selects the lead time method.</summary>
@@ -38,7 +36,7 @@ internal sealed class DispatchPlanReader
     /// <summary>The schedulable positions - open positions that take part in capacity planning.</summary>
     public async Task<List<DispatchPosition>> ReadPositionsAsync(int docEntry, CancellationToken ct = default)
     {
-        var rows = await briletroContext.WorkOrdersPositions.AsNoTracking()
+        var rows = await beasContext.WorkOrdersPositions.AsNoTracking()
             .Where(p => p.DocEntry == docEntry && !p.Closed
                         && p.StartCapacityPlanning == 1)
             .Select(p => new
@@ -140,7 +138,7 @@ internal sealed class DispatchPlanReader
         // read the cache, so bookings made after that stay unseen for the life of this reader.
         if (!reportedByWorkOrder.TryGetValue(docEntry, out var byOperation))
         {
-            var rows = await ReportedMinutesByOperation(briletroContext, docEntry).ToListAsync(ct);
+            var rows = await ReportedMinutesByOperation(beasContext, docEntry).ToListAsync(ct);
             // ToDictionary throws on a duplicate key. The grouping by line and operation yields
             // each pair once.
             byOperation = rows.ToDictionary(r => (r.LineNumber, r.PosId), r => r.Minutes);
@@ -153,7 +151,7 @@ internal sealed class DispatchPlanReader
     }
 
     /// <summary>The reported minutes per operation - not cancelled bookings off the work orders.</summary>
-    internal static IQueryable<ReportedOperationMinutes> ReportedMinutesByOperation(BriletroDbContext context, int docEntry)
+    internal static IQueryable<ReportedOperationMinutes> ReportedMinutesByOperation(BeasDbContext context, int docEntry)
         => context.ProductionTimes.AsNoTracking()
             .Where(t => t.BelnrId == docEntry && (t.ResourcenposId == null || t.ResourcenposId == 0)
                         && (t.Cancel == null || t.Cancel == 0))
@@ -191,7 +189,7 @@ internal sealed class DispatchPlanReader
     {
         // Only the entry with a blank user is read. The variable id is compared trimmed and
         // lowercased, so the keys passed in must already be lowercase.
-        var value = await briletroContext.BriletroSysSetup
+        var value = await beasContext.BeasSysSetup
             .AsNoTracking()
             .Where(s => s.VariableId.Trim().ToLower() == variableId && s.User.Trim() == "")
             .Select(s => s.Value)

@@ -1,6 +1,6 @@
-using GalvoVan.Others.PostCalculation.Engine;
+using BeasBusiness.Others.PostCalculation.Engine;
 
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// Read access to the journal lines of one work order position.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// Why a single work order was refused, reported back through

@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// The planning horizon: schedule dates must lie within 10 years of today,

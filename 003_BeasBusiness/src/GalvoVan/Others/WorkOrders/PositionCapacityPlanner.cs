@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Models.BriletroSysSetup;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BeasSysSetup;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// Re-places an open production position.
@@ -16,12 +16,12 @@ internal sealed class PositionCapacityPlanner
 {
     private const string CapacityPlanningSetupKey = "modul_kapa";
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly ILogger logger;
 
-    public PositionCapacityPlanner(BriletroDbContext briletroContext, ILogger logger)
+    public PositionCapacityPlanner(BeasDbContext beasContext, ILogger logger)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.logger = logger;
     }
 
@@ -73,7 +73,7 @@ internal sealed class PositionCapacityPlanner
     /// </summary>
     public async Task<bool> IsCapacityPlanningActiveAsync(CancellationToken ct = default)
     {
-        var value = (await briletroContext.BriletroSysSetup
+        var value = (await beasContext.BeasSysSetup
             .AsNoTracking()
             .Where(s => s.VariableId.Trim() == CapacityPlanningSetupKey && s.User.Trim() == "")
             .Select(s => s.Value)
@@ -95,16 +95,16 @@ internal sealed class PositionCapacityPlanner
     {
         // ExecuteDeleteAsync and explicit transactions need a relational provider, so other
         // providers do nothing here.
-        if (!briletroContext.Database.IsRelational())
+        if (!beasContext.Database.IsRelational())
             return PositionCapacityOutcome.None;
 
-        var effective = await briletroContext.WorkOrdersPositions
+        var effective = await beasContext.WorkOrdersPositions
             .AsNoTracking()
             .Where(p => p.DocEntry == docEntry && p.LineNumber == lineNumber)
             .Select(p => new { p.StartDate, p.Closed, p.StartCapacityPlanning })
             .FirstOrDefaultAsync(ct);
 
-        var header = await briletroContext.WorkOrders
+        var header = await beasContext.WorkOrders
             .AsNoTracking()
             .FirstOrDefaultAsync(w => w.DocEntry == docEntry, ct);
 
@@ -127,7 +127,7 @@ internal sealed class PositionCapacityPlanner
         {
             // Committing here keeps the deletes even when the later plan is refused and rolled
             // back.
-            await using (var releaseTx = await briletroContext.Database.BeginTransactionAsync(ct))
+            await using (var releaseTx = await beasContext.Database.BeginTransactionAsync(ct))
             {
                 await ReleaseAsync(docEntry, lineNumber, ct);
                 await releaseTx.CommitAsync(ct);
@@ -140,14 +140,14 @@ internal sealed class PositionCapacityPlanner
             return new PositionCapacityOutcome(decision.Release, false, DispatchRefusal.None, null);
 
         var runner = new DispatchRunner(
-            briletroContext,
-            new DispatchPlanReader(briletroContext),
-            new ResourceCalendarReader(briletroContext),
+            beasContext,
+            new DispatchPlanReader(beasContext),
+            new ResourceCalendarReader(beasContext),
             logger);
 
         // On refusal the dispatch is rolled back while the prior release
         // stays committed.
-        await using var tx = await briletroContext.Database.BeginTransactionAsync(ct);
+        await using var tx = await beasContext.Database.BeginTransactionAsync(ct);
         var result = await runner.RunPositionAsync(docEntry, lineNumber, header.PriorityId, ct);
 
         if (!result.Scheduled)
@@ -155,7 +155,7 @@ internal sealed class PositionCapacityPlanner
             // The rollback leaves the release committed; clearing the tracker drops entities the
             // runner loaded or changed so later work on this context starts from the database.
             await tx.RollbackAsync(ct);
-            briletroContext.ChangeTracker.Clear();
+            beasContext.ChangeTracker.Clear();
             logger.LogWarning(
                 "Work order position {DocEntry}/{LineNumber} was released but not scheduled again: {Refusal} ({Detail})",
                 docEntry, lineNumber, result.Refusal, result.RefusalDetail);
@@ -175,19 +175,19 @@ internal sealed class PositionCapacityPlanner
     {
         // These are bulk deletes that bypass the change tracker; they are atomic only inside the
         // surrounding release transaction.
-        await briletroContext.ResourceAllocations
+        await beasContext.ResourceAllocations
             .Where(r => r.DocumentId == docEntry && r.DocumentPositionId == lineNumber)
             .ExecuteDeleteAsync(ct);
 
-        await briletroContext.WorkOrderPools
+        await beasContext.WorkOrderPools
             .Where(p => p.DocEntry == docEntry && p.LineNumber == lineNumber)
             .ExecuteDeleteAsync(ct);
 
-        await briletroContext.WorkOrderPlannings
+        await beasContext.WorkOrderPlannings
             .Where(p => p.DocEntry == docEntry && p.LineNumber == lineNumber)
             .ExecuteDeleteAsync(ct);
 
-        await briletroContext.WorkOrderPlanningLinks
+        await beasContext.WorkOrderPlanningLinks
             .Where(l => l.DocEntry == docEntry && l.LineNumber == lineNumber)
             .ExecuteDeleteAsync(ct);
     }

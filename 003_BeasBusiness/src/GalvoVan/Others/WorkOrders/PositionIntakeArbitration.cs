@@ -1,6 +1,5 @@
-using MfeWebApi.Models;
 
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// The capacity-consequence decision of a committing position write: whether

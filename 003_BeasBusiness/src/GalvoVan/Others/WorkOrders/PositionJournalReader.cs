@@ -1,7 +1,7 @@
-using GalvoVan.Data;
-using GalvoVan.Others.PostCalculation.Engine;
+using BeasBusiness.Data;
+using BeasBusiness.Others.PostCalculation.Engine;
 
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// Adapter onto the operation-report class: GalsalorLookups already folds the
@@ -12,9 +12,9 @@ internal sealed class PositionJournalReader : IPositionJournalReader
     /// <summary>
     /// The context is owned by the caller and only passed through; it is never disposed here.
     /// </summary>
-    public PositionJournalReader(BriletroDbContext db) => briletroContext = db;
-    private BriletroDbContext briletroContext;
+    public PositionJournalReader(BeasDbContext db) => beasContext = db;
+    private BeasDbContext beasContext;
     public Task<IReadOnlyList<GalsalorJournalLine>?> JournalLinesAsync(
         int docEntry, int lineNumber, CancellationToken ct)
-        => GalsalorLookups.JournalLinesAsync(briletroContext, docEntry, lineNumber, ct);
+        => GalsalorLookups.JournalLinesAsync(beasContext, docEntry, lineNumber, ct);
 }

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// One day on a resource's calendar.

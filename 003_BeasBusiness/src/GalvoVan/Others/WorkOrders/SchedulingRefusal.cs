@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// Why a scheduling request was declined, or <see cref="None"/> when it was not.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.WorkOrders
+namespace BeasBusiness.Others.WorkOrders
 {
     /// <summary>
     /// Computes the 9-character code that identifies one work-order position in the

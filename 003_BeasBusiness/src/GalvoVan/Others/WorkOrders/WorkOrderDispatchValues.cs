@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 public sealed record DispatchPosition(
     int        LineNumber,

@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 internal static class WorkOrderMaterialQuantity
 {

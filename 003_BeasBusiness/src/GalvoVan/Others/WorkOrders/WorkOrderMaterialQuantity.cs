@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 
-namespace GalvoVan.Others.WorkOrders
+namespace BeasBusiness.Others.WorkOrders
 {
     /// <summary>The warehouse-unit arithmetic of work-order material lines.</summary>
     internal static class WorkOrderMaterialQuantity

@@ -1,7 +1,7 @@
 using System.Globalization;
-using GalvoVan.Models.ChangeLog;
+using BeasBusiness.Models.ChangeLog;
 
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// Change log entries for a workorder position being closed or reopened.

@@ -1,8 +1,8 @@
 using System.Globalization;
-using GalvoVan.Models.ChangeLog;
-using GalvoVan.Others.WorkOrders.Explosion;
+using BeasBusiness.Models.ChangeLog;
+using BeasBusiness.Others.WorkOrders.Explosion;
 
-namespace GalvoVan.Others.WorkOrders
+namespace BeasBusiness.Others.WorkOrders
 {
     /// <summary>
     /// The audit trail rows the work order change log shows.
@@ -111,9 +111,9 @@ namespace GalvoVan.Others.WorkOrders
                     User = user,
                     OriginDetail = originDetail,
                 };
-            // Rows from the BRILETRO_FTSTL table and every close are labelled "BoM"; all others
+            // Rows from the BEAS_FTSTL table and every close are labelled "BoM"; all others
             // carry the type code.
-            var boardToo = change.Table == "BRILETRO_FTSTL" || change.Kind == "close";
+            var boardToo = change.Table == "BEAS_FTSTL" || change.Kind == "close";
             var row = boardToo ? "BoM" : Type2;
             // Delete, close and new each write a single row; any other kind writes one change row
             // for each changed column.

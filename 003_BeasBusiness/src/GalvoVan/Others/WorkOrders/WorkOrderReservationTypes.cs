@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 /// <summary>
 /// Reservation type codes of work orders.

@@ -1,22 +1,22 @@
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Data;
-using GalvoVan.Models.CompanyInfo;
-using GalvoVan.Models.Item.ItemGroup;
-using GalvoVan.Models.Item.ItemWarehouse;
-using GalvoVan.Models.Warehouse;
-using Engine = GalvoVan.Others.PostCalculation.Engine;
+using BeasBusiness.Data;
+using BeasBusiness.Models.CompanyInfo;
+using BeasBusiness.Models.Item.ItemGroup;
+using BeasBusiness.Models.Item.ItemWarehouse;
+using BeasBusiness.Models.Warehouse;
+using Engine = BeasBusiness.Others.PostCalculation.Engine;
 
-namespace GalvoVan.Others.WorkOrders;
+namespace BeasBusiness.Others.WorkOrders;
 
 internal static class WorkOrderWipAccounts
 {
     public static async Task<(string? Account, string? VarianceAccount)> ResolveAsync(
-        BriletroDbContext briletroContext, string? itemCode, string? warehouseCode, string? itemGlMethod, short? itemGroupCode, CancellationToken ct)
+        BeasDbContext beasContext, string? itemCode, string? warehouseCode, string? itemGlMethod, short? itemGroupCode, CancellationToken ct)
     {
         // A blank item-level method defers to the company setting; only the first company row is
         // read.
         string? method = string.IsNullOrWhiteSpace(itemGlMethod)
-            ? await briletroContext.CompanyInfo.AsNoTracking().Select(c => c.SetGlAccountsBy).FirstOrDefaultAsync(ct) : itemGlMethod;
+            ? await beasContext.CompanyInfo.AsNoTracking().Select(c => c.SetGlAccountsBy).FirstOrDefaultAsync(ct) : itemGlMethod;
         (string? Account, string? VarianceAccount) accounts = default;
         // An unset method at both item and company level falls back to warehouse-level accounts;
         // any unknown code also takes the warehouse path.
@@ -25,18 +25,18 @@ internal static class WorkOrderWipAccounts
             case "C":
                 // Group-level lookup needs the item group; without it both accounts stay null.
                 if (itemGroupCode is null) { break; }
-                accounts = await briletroContext.ItemGroups.AsNoTracking().Where(g => (short)g.GroupCode == itemGroupCode)
+                accounts = await beasContext.ItemGroups.AsNoTracking().Where(g => (short)g.GroupCode == itemGroupCode)
                         .Select(g => ValueTuple.Create(g.WipAccount, g.WipVarianceAccount)).FirstOrDefaultAsync(ct);
                 break;
             case "L":
                 accounts = itemCode is null || warehouseCode is null ? default
-                    : await briletroContext.ItemWarehouses.AsNoTracking()
+                    : await beasContext.ItemWarehouses.AsNoTracking()
                         .Where(w => w.ItemCode == itemCode && w.WhsCode == warehouseCode)
                         .Select(w => ValueTuple.Create(w.WipAccount, w.WipVarianceAccount)).FirstOrDefaultAsync(ct);
                 break;
             default:
                 if (warehouseCode is null) { break; }
-                accounts = await briletroContext.Warehouses.AsNoTracking().Where(w => w.WhsCode == warehouseCode)
+                accounts = await beasContext.Warehouses.AsNoTracking().Where(w => w.WhsCode == warehouseCode)
                         .Select(w => ValueTuple.Create(w.WipAccount, w.WipVarianceAccount)).FirstOrDefaultAsync(ct);
                 break;
         }
@@ -46,21 +46,21 @@ internal static class WorkOrderWipAccounts
     }
 
     public static async Task<string?> ResolveItemAccountAsync(
-        BriletroDbContext briletroContext, string? itemCode, string? warehouseCode, string? itemGlMethod, CancellationToken ct)
+        BeasDbContext beasContext, string? itemCode, string? warehouseCode, string? itemGlMethod, CancellationToken ct)
     {
         string? method = string.IsNullOrWhiteSpace(itemGlMethod)
-            ? await briletroContext.CompanyInfo.AsNoTracking().Select(c => c.SetGlAccountsBy).FirstOrDefaultAsync(ct) : itemGlMethod;
+            ? await beasContext.CompanyInfo.AsNoTracking().Select(c => c.SetGlAccountsBy).FirstOrDefaultAsync(ct) : itemGlMethod;
         // Group-level setting yields no increase account here, unlike ResolveAsync which reads the
         // group.
         string? account = (method ?? "W").Trim().ToUpperInvariant() switch
         {
             "C" => null,
             "L" when itemCode is not null && warehouseCode is not null =>
-                await briletroContext.ItemWarehouses.AsNoTracking()
+                await beasContext.ItemWarehouses.AsNoTracking()
                     .Where(w => w.ItemCode == itemCode && w.WhsCode == warehouseCode).Select(w => w.IncreaseAccount).FirstOrDefaultAsync(ct),
             "L" => null,
             _ when warehouseCode is not null =>
-                await briletroContext.Warehouses.AsNoTracking().Where(w => w.WhsCode == warehouseCode).Select(w => w.IncreaseAccount).FirstOrDefaultAsync(ct),
+                await beasContext.Warehouses.AsNoTracking().Where(w => w.WhsCode == warehouseCode).Select(w => w.IncreaseAccount).FirstOrDefaultAsync(ct),
             _ => null
         };
         return account?.Trim();

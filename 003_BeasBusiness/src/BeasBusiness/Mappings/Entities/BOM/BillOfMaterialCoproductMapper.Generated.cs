@@ -1,4 +1,3 @@
-using BeasBusiness.Models.BOM;
 using System.Linq.Expressions;
 
 namespace BeasBusiness.Mappings.Entities.BOM;

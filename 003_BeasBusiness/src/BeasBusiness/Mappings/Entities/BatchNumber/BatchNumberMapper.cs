@@ -1,13 +1,11 @@
 using BeasBusiness.Models.BatchNumber;
 using BeasBusiness.Models.BinLocation;
 using BeasBusiness.Models.Item;
-using BeasBusiness.Models.ItemVersion;
 using BeasBusiness.Models.Manufacturer;
 using BeasBusiness.Models.QcValuation;
 using System.Linq.Expressions;
 using static BeasBusiness.Mappings.Entities.BinLocation.BinLocationMapper;
 using static BeasBusiness.Mappings.Entities.Item.ItemMapper;
-using static BeasBusiness.Mappings.Entities.ItemVersion.ItemVersionMapper;
 using static BeasBusiness.Mappings.Entities.Manufacturer.ManufacturerMapper;
 using static BeasBusiness.Mappings.Entities.QcValuation.QcValuationMapper;
 

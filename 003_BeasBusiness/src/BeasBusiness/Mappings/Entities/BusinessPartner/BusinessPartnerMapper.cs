@@ -3,7 +3,7 @@ using BeasBusiness.Models.BusinessPartner;
 
 namespace BeasBusiness.Mappings.Entities.BusinessPartner
 {
-    internal static class BusinessPartnerMapper
+    internal static partial class BusinessPartnerMapper
     {
         /// <summary>
         /// A plain method rather than an expression, so it runs in memory on rows already loaded.

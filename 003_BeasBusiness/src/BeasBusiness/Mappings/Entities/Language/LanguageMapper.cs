@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using BeasBusiness.Models.Language;
 
 namespace BeasBusiness.Mappings.Entities.Language;
 

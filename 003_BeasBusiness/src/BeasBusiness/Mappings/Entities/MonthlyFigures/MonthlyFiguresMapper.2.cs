@@ -9,7 +9,7 @@ namespace BeasBusiness.Mappings.Entities.MonthlyFigures
     /// sources into the API DTO. Unlike the other mappers, this is a plain method, not an
     /// expression, so it runs in memory rather than being translated to SQL.
     /// </summary>
-    internal static class MonthlyFiguresMapper
+    internal static partial class MonthlyFiguresMapper
     {
         /// <summary>
         /// Collapses blank or whitespace-only text to null, so clients never see padded or empty

@@ -6,7 +6,7 @@ namespace BeasBusiness.Mappings.Entities.MonthlyFigures;
 /// Maps monthly staff figures between the DB entity, the DTO and the domain object. Keys are
 /// trimmed, and blank text becomes null.
 /// </summary>
-internal static class MonthlyFiguresMapper
+internal static partial class MonthlyFiguresMapper
 {
     /// <summary>
     /// Null, empty and whitespace-only values all become null, so blank padded columns never reach

@@ -1,4 +1,3 @@
-using BeasBusiness.Enums.Personnel;
 using BeasBusiness.Models.Personnel;
 using System.Linq.Expressions;
 

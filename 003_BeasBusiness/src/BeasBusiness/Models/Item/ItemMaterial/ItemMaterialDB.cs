@@ -1,8 +1,8 @@
 namespace BeasBusiness.Models.Item.ItemMaterial;
 
 using System;
-using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
+using global::System.ComponentModel.DataAnnotations;
+using global::System.ComponentModel.DataAnnotations.Schema;
 using BeasBusiness.Models.BillOfMaterialHeader;
 using BeasBusiness.Models.Item.ItemVersion;
 using BeasBusiness.Models.Audit;

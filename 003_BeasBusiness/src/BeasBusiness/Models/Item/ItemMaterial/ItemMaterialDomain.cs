@@ -1,8 +1,8 @@
 namespace BeasBusiness.Models.Item.ItemMaterial;
 
 using System;
-using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
+using global::System.Collections.Generic;
+using global::System.ComponentModel.DataAnnotations;
 
 /// <summary>
 /// Pure domain model for ItemMaterial, encapsulating SAP Beas business rules.

@@ -1,7 +1,7 @@
 namespace BeasBusiness.Models.Item.ItemParameter;
 
-using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
+using global::System.ComponentModel.DataAnnotations;
+using global::System.ComponentModel.DataAnnotations.Schema;
 using BeasBusiness.Models.Audit;
 using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;

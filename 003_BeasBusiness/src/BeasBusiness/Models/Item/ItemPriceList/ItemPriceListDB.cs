@@ -4,8 +4,8 @@ using BeasBusiness.Models.Audit;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Models.Item.PriceList;
 using Microsoft.EntityFrameworkCore;
-using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
+using global::System.ComponentModel.DataAnnotations;
+using global::System.ComponentModel.DataAnnotations.Schema;
 
 /// <summary>
 /// Database representation of an item's price list entry in SAP B1 (ITM1 table).

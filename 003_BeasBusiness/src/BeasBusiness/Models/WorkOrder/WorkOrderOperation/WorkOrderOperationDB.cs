@@ -5,8 +5,8 @@ using BeasBusiness.Models.Permission;
 using BeasBusiness.Models.TimeType;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using Microsoft.EntityFrameworkCore;
-using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
+using global::System.ComponentModel.DataAnnotations;
+using global::System.ComponentModel.DataAnnotations.Schema;
 
 /// <summary>
 /// Three-part key: document, line and operation position; all three key properties carry [Key],

@@ -1,6 +1,6 @@
 namespace BeasBusiness.Models.WorkOrder.WorkOrderOperation;
 
-using System.ComponentModel.DataAnnotations;
+using global::System.ComponentModel.DataAnnotations;
 
 /// <summary>
 /// The API view of an operation; it carries only a subset of the columns in WorkOrderOperationDB.

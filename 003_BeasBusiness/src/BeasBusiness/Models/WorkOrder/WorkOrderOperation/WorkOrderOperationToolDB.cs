@@ -3,8 +3,8 @@ namespace BeasBusiness.Models.WorkOrder.WorkOrderOperation;
 using BeasBusiness.Models.Audit;
 using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
-using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
+using global::System.ComponentModel.DataAnnotations;
+using global::System.ComponentModel.DataAnnotations.Schema;
 
 /// <summary>
 /// Tools for one operation: the operation key plus WKZPOS_ID.

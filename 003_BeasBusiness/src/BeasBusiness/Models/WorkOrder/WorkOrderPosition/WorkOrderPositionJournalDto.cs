@@ -1,4 +1,3 @@
-using BeasBusiness.Models.Base;
 
 namespace BeasBusiness.Models.WorkOrder.WorkOrderPosition
 {

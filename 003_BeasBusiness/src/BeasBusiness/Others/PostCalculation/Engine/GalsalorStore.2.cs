@@ -1,5 +1,4 @@
 using System.Data;
-using Dapper;
 using Microsoft.Data.SqlClient;
 
 namespace BeasBusiness.Others.PostCalculation.Engine;

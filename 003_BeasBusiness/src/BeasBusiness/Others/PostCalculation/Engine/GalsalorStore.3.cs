@@ -1,7 +1,5 @@
 using Microsoft.EntityFrameworkCore;
-using BeasBusiness.Models.ProductionOrderPost;
 using BeasBusiness.Models.ProductionTime;
-using BeasBusiness.Models.SAP;
 
 namespace BeasBusiness.Others.PostCalculation.Engine;
 

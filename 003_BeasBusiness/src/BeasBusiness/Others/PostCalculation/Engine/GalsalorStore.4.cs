@@ -1,15 +1,6 @@
 using BeasBusiness.Data;
-using BeasBusiness.Models.Galsalor;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using BeasBusiness.Others.PostCalculation.EngineWade;
-using BeasBusiness.Others.PostCalculation.Helpers;
-using BeasBusiness.Others.PostCalculation.Models;
-using BeasBusiness.Repository.Service.Galsalor;
-using BeasBusiness.Repository.Service.Posting.IService;
-using BeasBusiness.Repository.Service.Supply;
-using BeasBusiness.Repository.Service.WorkOrders.WorkOrder;
-using BeasBusiness.Repository.Service.WorkOrders.WorkOrderRouting.IService;
 using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Others.PostCalculation.Engine;

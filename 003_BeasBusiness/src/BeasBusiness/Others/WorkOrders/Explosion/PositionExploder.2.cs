@@ -1,10 +1,8 @@
-using BeasBusiness.Configuration;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ItemMaterial;
 using BeasBusiness.Models.Item.ItemOperation;
 using BeasBusiness.Models.Item.ItemRouting;
 using BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL;
-using BeasBusiness.Models.Formula;
 using BeasBusiness.Models.Item.ItemVersion;
 using BeasBusiness.Models.Resource;
 using BeasBusiness.Models.Tool;

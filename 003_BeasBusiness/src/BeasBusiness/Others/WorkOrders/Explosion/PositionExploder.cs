@@ -1,6 +1,5 @@
 using System.Linq;
 
-using BeasBusiness.Models.BillOfMaterials.Scraps;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ItemMaterial;
 using BeasBusiness.Models.Item.ItemRouting;

@@ -1,5 +1,4 @@
 using BeasBusiness.Models.ChangeLog;
-using BeasBusiness.Models.Maintenance.InternalMaintenance;
 
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using BeasBusiness.Models.Language;
 
 using System.Linq;
 

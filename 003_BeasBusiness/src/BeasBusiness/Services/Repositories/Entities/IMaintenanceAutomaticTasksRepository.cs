@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using BeasBusiness.Models.Maintenance.MaintenanceAutomaticTask;
 
 namespace BeasBusiness.Services.Repositories.Entities
 {

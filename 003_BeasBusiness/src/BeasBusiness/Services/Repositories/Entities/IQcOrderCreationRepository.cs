@@ -5,7 +5,7 @@ namespace BeasBusiness.Services.Repositories.Entities;
 /// <summary>
 /// Creates QC orders from batch entries, blocked batches, inventory documents and manual requests.
 /// </summary>
-public interface IQcOrderCreationRepository
+public partial interface IQcOrderCreationRepository
 {
     /// <summary>Creates one QC order for one batch entry.</summary>
     Task<QcOrderFromBatchResultDto> CreateFromBatchAsync(QcOrderFromBatchRequestDto request, string currentUser);

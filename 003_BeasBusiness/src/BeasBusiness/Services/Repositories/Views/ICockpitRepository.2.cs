@@ -3,7 +3,7 @@ using BeasBusiness.Others.Shared;
 
 namespace BeasBusiness.Services.Repositories.Views
 {
-    public interface ICockpitRepository
+    public partial interface ICockpitRepository
     {
         Task<List<ItemsInManufacturingWithWaitingTimesResponse>> GetItemsInManufacturingWithWaitingTimes(string resourceId, DateTime? recordsFrom = null, int? plantId = null);
         /// <summary>

@@ -7,7 +7,7 @@ namespace BeasBusiness.Services.Repositories.Views;
 /// Read contract behind the shop-floor dashboard; every method takes a cancellation token so a
 /// closed dashboard can abandon its queries.
 /// </summary>
-public interface ICockpitRepository
+public partial interface ICockpitRepository
 {
     Task<ProductionStatusesDto> LoadProductionStatuses(CancellationToken cancellationToken);
     /// <summary>

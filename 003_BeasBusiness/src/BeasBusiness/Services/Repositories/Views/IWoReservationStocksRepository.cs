@@ -3,7 +3,7 @@ using BeasBusiness.Models.WoMaterialIssue;
 
 namespace BeasBusiness.Services.Repositories.Views;
 
-public interface IWoReservationStocksRepository
+public partial interface IWoReservationStocksRepository
 {
     /// <summary>
     /// Stock that can be reserved for one BOM line, filtered by item version and warehouse.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.AbsenceType;
+using BeasBusiness.Models.AbsenceType;
 
-namespace GalvoVan.Mappings.Entities.AbsenceType
+namespace BeasBusiness.Mappings.Entities.AbsenceType
 {
     /// <summary>
     /// Maps absence reasons between database rows, transfer objects and domain objects, turning

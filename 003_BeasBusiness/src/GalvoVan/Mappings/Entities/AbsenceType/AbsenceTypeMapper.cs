@@ -1,7 +1,7 @@
-using GalvoVan.Models.AbsenceType;
+using BeasBusiness.Models.AbsenceType;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.AbsenceType;
+namespace BeasBusiness.Mappings.Entities.AbsenceType;
 
 internal static class AbsenceTypeMapper
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using GalvoVan.Models.AttendanceReport;
+using BeasBusiness.Models.AttendanceReport;
 
-namespace GalvoVan.Mappings.Entities.AttendanceReport
+namespace BeasBusiness.Mappings.Entities.AttendanceReport
 {
     internal static class AttendanceReportLineMapper
     {

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.AttendanceReport;
+using BeasBusiness.Models.AttendanceReport;
 
-namespace GalvoVan.Mappings.Entities.AttendanceReport
+namespace BeasBusiness.Mappings.Entities.AttendanceReport
 {
     internal static class AttendanceReportMapper
     {

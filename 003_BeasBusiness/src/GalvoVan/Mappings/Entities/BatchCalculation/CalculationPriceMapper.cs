@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.BatchCalculation;
+using BeasBusiness.Models.BatchCalculation;
 
-namespace GalvoVan.Mappings.Entities.BatchCalculation;
+namespace BeasBusiness.Mappings.Entities.BatchCalculation;
 
 /// <summary>
 /// One shared projection from stored price records to transfer objects, so every query shapes the

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.BatchCalculation;
+using BeasBusiness.Models.BatchCalculation;
 
-namespace GalvoVan.Mappings.Entities.BatchCalculation
+namespace BeasBusiness.Mappings.Entities.BatchCalculation
 {
     internal static class CalculationPriceSchemaMapper
     {

@@ -1,8 +1,8 @@
-using GalvoVan.Models.BusinessPartner;
+using BeasBusiness.Models.BusinessPartner;
 
-namespace GalvoVan.Mappings.Entities.BusinessPartner;
+namespace BeasBusiness.Mappings.Entities.BusinessPartner;
 
-internal static class BusinessPartnerMapper
+internal static partial class BusinessPartnerMapper
 {
     /// <summary>
     /// Runs in memory, not in a query. The group name is passed in separately and may be null;

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.BusinessPlace;
+using BeasBusiness.Models.BusinessPlace;
 
-namespace GalvoVan.Mappings.Entities.BusinessPlace;
+namespace BeasBusiness.Mappings.Entities.BusinessPlace;
 
 internal static class BusinessPlaceMapper
 {

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.CalculationSchema;
+using BeasBusiness.Models.CalculationSchema;
 
-namespace GalvoVan.Mappings.Entities.CalculationSchema;
+namespace BeasBusiness.Mappings.Entities.CalculationSchema;
 
 internal static class CalculationSchemaMapper
 {

@@ -1,8 +1,8 @@
 using System.Linq.Expressions;
 using System.Reflection;
-using GalvoVan.Models.CalculationSchema;
+using BeasBusiness.Models.CalculationSchema;
 
-namespace GalvoVan.Mappings.Entities.CalculationSchema;
+namespace BeasBusiness.Mappings.Entities.CalculationSchema;
 
 internal static class CalculationSchemaMapper
 {

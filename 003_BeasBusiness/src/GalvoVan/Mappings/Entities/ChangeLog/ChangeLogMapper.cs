@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.ChangeLog;
+using BeasBusiness.Models.ChangeLog;
 
-namespace GalvoVan.Mappings.Entities.ChangeLog;
+namespace BeasBusiness.Mappings.Entities.ChangeLog;
 
 internal static class ChangeLogMapper
 {

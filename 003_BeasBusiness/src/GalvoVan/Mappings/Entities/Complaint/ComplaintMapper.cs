@@ -1,8 +1,8 @@
-using GalvoVan.Models.Complaint;
+using BeasBusiness.Models.Complaint;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
-namespace GalvoVan.Mappings.Entities.Complaint
+namespace BeasBusiness.Mappings.Entities.Complaint
 {
     /// <summary>
     /// Converts complaint headers between database rows, transfer objects and domain objects: the

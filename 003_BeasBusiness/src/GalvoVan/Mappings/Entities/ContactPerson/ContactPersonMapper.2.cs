@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.ContactPerson;
+using BeasBusiness.Models.ContactPerson;
 
-namespace GalvoVan.Mappings.Entities.ContactPerson;
+namespace BeasBusiness.Mappings.Entities.ContactPerson;
 
 internal static class ContactPersonMapper
 {

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.CostCarrier;
+using BeasBusiness.Models.CostCarrier;
 
-namespace GalvoVan.Mappings.Entities.CostCarrier
+namespace BeasBusiness.Mappings.Entities.CostCarrier
 {
     internal static class CostCarrierMapper
     {

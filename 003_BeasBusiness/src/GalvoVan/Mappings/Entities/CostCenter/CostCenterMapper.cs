@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.CostCenter;
+using BeasBusiness.Models.CostCenter;
 
-namespace GalvoVan.Mappings.Entities.CostCenter
+namespace BeasBusiness.Mappings.Entities.CostCenter
 {
     internal static class CostCenterMapper
     {

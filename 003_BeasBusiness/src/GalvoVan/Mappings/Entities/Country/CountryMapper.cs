@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Country;
+using BeasBusiness.Models.Country;
 
-namespace GalvoVan.Mappings.Entities.Country
+namespace BeasBusiness.Mappings.Entities.Country
 {
     internal static class CountryMapper
     {

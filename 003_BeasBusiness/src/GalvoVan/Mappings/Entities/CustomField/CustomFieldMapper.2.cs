@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.CustomField;
+using BeasBusiness.Models.CustomField;
 
-namespace GalvoVan.Mappings.Entities.CustomField
+namespace BeasBusiness.Mappings.Entities.CustomField
 {
     /// <summary>
     /// Converts user field definitions between stored, returned and domain shapes.

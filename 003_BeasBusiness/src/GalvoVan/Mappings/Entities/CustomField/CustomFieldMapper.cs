@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.CustomField;
+using BeasBusiness.Models.CustomField;
 
-namespace GalvoVan.Mappings.Entities.CustomField
+namespace BeasBusiness.Mappings.Entities.CustomField
 {
     internal static class CustomFieldMapper
     {

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.CustomerEquipmentCard;
+using BeasBusiness.Models.CustomerEquipmentCard;
 
-namespace GalvoVan.Mappings.Entities.CustomerEquipmentCard
+namespace BeasBusiness.Mappings.Entities.CustomerEquipmentCard
 {
     internal static class CustomerEquipmentCardMapper
     {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Document;
+using BeasBusiness.Models.Document;
 
-namespace GalvoVan.Mappings.Entities.Document
+namespace BeasBusiness.Mappings.Entities.Document
 {
     internal static class DocumentMapper
     {

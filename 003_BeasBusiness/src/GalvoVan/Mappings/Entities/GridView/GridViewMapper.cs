@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.GridView;
+using BeasBusiness.Models.GridView;
 
-namespace GalvoVan.Mappings.Entities.GridView
+namespace BeasBusiness.Mappings.Entities.GridView
 {
     /// <summary>
     /// Maps saved table layouts to their returned shape.

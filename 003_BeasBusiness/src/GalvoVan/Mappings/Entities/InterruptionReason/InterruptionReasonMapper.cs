@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.InterruptionReason;
+using BeasBusiness.Models.InterruptionReason;
 
-namespace GalvoVan.Mappings.Entities.InterruptionReason
+namespace BeasBusiness.Mappings.Entities.InterruptionReason
 {
     /// <summary>
     /// Maps stored stop reasons to the shape the backend returns; only the reason id is trimmed,

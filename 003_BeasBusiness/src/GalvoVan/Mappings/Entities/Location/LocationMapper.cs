@@ -1,7 +1,7 @@
-using GalvoVan.Models.Location;
+using BeasBusiness.Models.Location;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Location
+namespace BeasBusiness.Mappings.Entities.Location
 {
     internal static class LocationMapper
     {

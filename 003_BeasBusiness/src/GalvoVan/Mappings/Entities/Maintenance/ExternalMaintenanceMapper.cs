@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Resource.MaintenanceObject;
-using GalvoVan.Models.Maintenance.ExternalMaintenance;
-namespace GalvoVan.Mappings.Entities.Maintenance
+using BeasBusiness.Models.Resource.MaintenanceObject;
+namespace BeasBusiness.Mappings.Entities.Maintenance
 {
     /// <summary>
     /// Holds a single static projection that queries reuse to build external maintenance DTOs from

@@ -1,8 +1,7 @@
-using GalvoVan.Models.Maintenance.InternalMaintenance;
-using GalvoVan.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Resource.MaintenanceObject;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Maintenance;
+namespace BeasBusiness.Mappings.Entities.Maintenance;
 
 /// <summary>
 /// Holds the projection from stored maintenance objects to InternalMaintenanceDto. It is kept as an

@@ -1,11 +1,11 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Activity;
-using GalvoVan.Models.BusinessPartner;
-using GalvoVan.Models.Maintenance.MaintenanceHistory;
-using GalvoVan.Models.Maintenance.MaintenancePlan;
-using GalvoVan.Models.ServiceCall;
+using BeasBusiness.Models.Activity;
+using BeasBusiness.Models.BusinessPartner;
+using BeasBusiness.Models.Maintenance.MaintenanceHistory;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Models.ServiceCall;
 
-namespace GalvoVan.Mappings.Entities.Maintenance;
+namespace BeasBusiness.Mappings.Entities.Maintenance;
 
 /// <summary>
 /// Each mapping is an expression tree rather than a delegate, so it can be composed into an Entity

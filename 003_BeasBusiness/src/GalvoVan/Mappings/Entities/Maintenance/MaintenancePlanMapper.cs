@@ -1,8 +1,8 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Maintenance.MaintenancePlan;
-using GalvoVan.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Models.Resource.MaintenanceObject;
 
-namespace GalvoVan.Mappings.Entities.Maintenance;
+namespace BeasBusiness.Mappings.Entities.Maintenance;
 
 internal static class MaintenancePlanMapper
 {

@@ -1,8 +1,8 @@
-using GalvoVan.Models.BriletroStatus;
-using GalvoVan.Models.Maintenance.MaintenanceStatus;
+using BeasBusiness.Models.BeasStatus;
+using BeasBusiness.Models.Maintenance.MaintenanceStatus;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Maintenance
+namespace BeasBusiness.Mappings.Entities.Maintenance
 {
     internal static class MaintenanceStatusMapper
     {

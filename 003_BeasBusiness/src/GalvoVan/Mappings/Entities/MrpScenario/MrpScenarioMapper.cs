@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.MrpScenario;
+using BeasBusiness.Models.MrpScenario;
 
-namespace GalvoVan.Mappings.Entities.MrpScenario
+namespace BeasBusiness.Mappings.Entities.MrpScenario
 {
     /// <summary>
     /// Translates between stored scenario rows and the objects passed to the rest of the system. On

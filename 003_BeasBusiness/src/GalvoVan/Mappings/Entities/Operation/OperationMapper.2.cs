@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Operation;
+using BeasBusiness.Models.Operation;
 
-namespace GalvoVan.Mappings.Entities.Operation;
+namespace BeasBusiness.Mappings.Entities.Operation;
 
 /// <summary>
 /// Maps stored routing operations to web-service objects. The mapping is kept as an expression tree

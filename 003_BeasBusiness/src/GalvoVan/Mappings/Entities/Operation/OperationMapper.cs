@@ -1,7 +1,7 @@
-using GalvoVan.Models.Operation;
+using BeasBusiness.Models.Operation;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Operation
+namespace BeasBusiness.Mappings.Entities.Operation
 {
     internal static class OperationMapper
     {

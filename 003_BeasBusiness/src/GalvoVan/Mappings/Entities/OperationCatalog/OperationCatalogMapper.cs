@@ -1,8 +1,8 @@
-using GalvoVan.Models.OperationCatalog;
-using GalvoVan.Models.Operation;
+using BeasBusiness.Models.OperationCatalog;
+using BeasBusiness.Models.Operation;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.OperationCatalog;
+namespace BeasBusiness.Mappings.Entities.OperationCatalog;
 
 /// <summary>
 /// Holds the projection from OperationDB to OperationCatalogDto as an expression tree rather than a

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.OverheadCost;
+using BeasBusiness.Models.OverheadCost;
 
-namespace GalvoVan.Mappings.Entities.OverheadCost;
+namespace BeasBusiness.Mappings.Entities.OverheadCost;
 
 internal static class OverheadCostMapper
 {

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.PeriodRule;
+using BeasBusiness.Models.PeriodRule;
 
-namespace GalvoVan.Mappings.Entities.PeriodRule
+namespace BeasBusiness.Mappings.Entities.PeriodRule
 {
     /// <summary>
     /// Converts working-time rule records between database rows, transfer objects and domain

@@ -1,7 +1,7 @@
-using GalvoVan.Models.Personnel;
+using BeasBusiness.Models.Personnel;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Personnel;
+namespace BeasBusiness.Mappings.Entities.Personnel;
 
 /// <summary>
 /// Mapper for converting between PersonnelDB (database model), PersonnelDto (transfer object), and PersonnelDomain (business logic model).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Personnel;
+using BeasBusiness.Models.Personnel;
 
-namespace GalvoVan.Mappings.Entities.Personnel;
+namespace BeasBusiness.Mappings.Entities.Personnel;
 
 /// <summary>
 /// Maps PERS shift/rule rows between the DB/domain shapes and the UI-facing

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.PersonnelGroup;
+using BeasBusiness.Models.PersonnelGroup;
 
-namespace GalvoVan.Mappings.Entities.PersonnelGroup;
+namespace BeasBusiness.Mappings.Entities.PersonnelGroup;
 
 /// <summary>
 /// Maps PERS planning groups (PRSGRU) between the domain shape and the wiki

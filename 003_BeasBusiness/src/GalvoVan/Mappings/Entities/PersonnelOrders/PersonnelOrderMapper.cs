@@ -1,6 +1,6 @@
-using GalvoVan.Models.PersonnelOrders;
+using BeasBusiness.Models.PersonnelOrders;
 
-namespace GalvoVan.Mappings.Entities.PersonnelOrders;
+namespace BeasBusiness.Mappings.Entities.PersonnelOrders;
 
 /// <summary>
 /// Maps PERS-related order data between the domain projection and UI-facing DTOs.

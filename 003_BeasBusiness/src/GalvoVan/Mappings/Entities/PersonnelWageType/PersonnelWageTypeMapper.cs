@@ -1,6 +1,6 @@
-using GalvoVan.Models.PersonnelWageType;
+using BeasBusiness.Models.PersonnelWageType;
 
-namespace GalvoVan.Mappings.Entities.PersonnelWageType;
+namespace BeasBusiness.Mappings.Entities.PersonnelWageType;
 
 /// <summary>
 /// Maps PERS wage-type time bookings (PRSTUNDE) between the lightweight

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.Precalculation;
+using BeasBusiness.Models.Precalculation;
 
-namespace GalvoVan.Mappings.Entities.Precalculation;
+namespace BeasBusiness.Mappings.Entities.Precalculation;
 
 internal static class PrecalculationMapper
 {

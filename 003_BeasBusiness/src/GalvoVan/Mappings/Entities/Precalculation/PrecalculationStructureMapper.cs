@@ -1,7 +1,7 @@
-using GalvoVan.Models.Precalculation;
+using BeasBusiness.Models.Precalculation;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Precalculation
+namespace BeasBusiness.Mappings.Entities.Precalculation
 {
     /// <summary>
     /// Holds the expression that maps a stored cost-estimate structure row to its web-interface

@@ -1,8 +1,8 @@
-using GalvoVan.Models.Priority;
+using BeasBusiness.Models.Priority;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Priority
+namespace BeasBusiness.Mappings.Entities.Priority
 {
     internal static class PriorityMapper
     {

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.Priority;
+using BeasBusiness.Models.Priority;
 
-namespace GalvoVan.Mappings.Entities.Priority;
+namespace BeasBusiness.Mappings.Entities.Priority;
 
 internal static class PriorityMapper
 {

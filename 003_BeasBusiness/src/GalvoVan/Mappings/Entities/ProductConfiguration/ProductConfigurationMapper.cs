@@ -1,8 +1,8 @@
-using GalvoVan.Models.ProductConfiguration;
+using BeasBusiness.Models.ProductConfiguration;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.ProductConfiguration
+namespace BeasBusiness.Mappings.Entities.ProductConfiguration
 {
     internal static class ProductConfigurationMapper
     {

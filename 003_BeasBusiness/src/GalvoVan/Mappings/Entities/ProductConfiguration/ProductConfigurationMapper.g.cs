@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.ProductConfiguration;
+using BeasBusiness.Models.ProductConfiguration;
 
-namespace GalvoVan.Mappings.Entities.ProductConfiguration;
+namespace BeasBusiness.Mappings.Entities.ProductConfiguration;
 
 internal static class ProductConfigurationMapper
 {

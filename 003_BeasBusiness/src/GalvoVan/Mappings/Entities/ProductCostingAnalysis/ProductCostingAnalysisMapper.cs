@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
-using GalvoVan.Models.ProductCostingAnalysis;
-using GalvoVan.Others.PostCalculation.Engine;
+using BeasBusiness.Models.ProductCostingAnalysis;
+using BeasBusiness.Others.PostCalculation.Engine;
 
-namespace GalvoVan.Mappings.Entities.ProductCostingAnalysis
+namespace BeasBusiness.Mappings.Entities.ProductCostingAnalysis
 {
     internal static class ProductCostingAnalysisMapper
     {

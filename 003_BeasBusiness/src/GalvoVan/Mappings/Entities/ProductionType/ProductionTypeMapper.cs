@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.ProductionType;
+using BeasBusiness.Models.ProductionType;
 
-namespace GalvoVan.Mappings.Entities.ProductionType;
+namespace BeasBusiness.Mappings.Entities.ProductionType;
 
 /// <summary>
 /// Maps stored production type records to transfer objects; internal, so only this assembly builds

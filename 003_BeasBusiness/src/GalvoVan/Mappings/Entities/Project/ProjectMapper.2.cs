@@ -1,9 +1,9 @@
 using System.Linq.Expressions;
 
-using GalvoVan.Mappings.Common;
-using GalvoVan.Models.Project;
+using BeasBusiness.Mappings.Common;
+using BeasBusiness.Models.Project;
 
-namespace GalvoVan.Mappings.Entities.Project;
+namespace BeasBusiness.Mappings.Entities.Project;
 
 /// <summary>
 /// Expression tree for projecting <see cref="ProjectDB"/> onto the

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Project;
+using BeasBusiness.Models.Project;
 
-namespace GalvoVan.Mappings.Entities.Project;
+namespace BeasBusiness.Mappings.Entities.Project;
 
 internal static class ProjectMapper {
     /// <summary>

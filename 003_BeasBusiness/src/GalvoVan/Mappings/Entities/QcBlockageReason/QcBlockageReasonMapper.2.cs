@@ -1,9 +1,9 @@
 using System.Linq.Expressions;
 
-using GalvoVan.Mappings.Common;
-using GalvoVan.Models.QcBlockageReason;
+using BeasBusiness.Mappings.Common;
+using BeasBusiness.Models.QcBlockageReason;
 
-namespace GalvoVan.Mappings.Entities.QcBlockageReason;
+namespace BeasBusiness.Mappings.Entities.QcBlockageReason;
 
 /// <summary>
 /// Flags are stored as nullable ints and only the exact value 1 reads as true, so null, 0 or any

@@ -1,8 +1,8 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.QcBlockageReason;
-using GalvoVan.Models.QcGroup;
+using BeasBusiness.Models.QcBlockageReason;
+using BeasBusiness.Models.QcGroup;
 
-namespace GalvoVan.Mappings.Entities.QcBlockageReason;
+namespace BeasBusiness.Mappings.Entities.QcBlockageReason;
 
 internal static class QcBlockageReasonMapper {
     /// <summary>

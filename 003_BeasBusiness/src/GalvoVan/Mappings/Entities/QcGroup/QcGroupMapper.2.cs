@@ -1,9 +1,9 @@
 using System.Linq.Expressions;
 
-using GalvoVan.Mappings.Common;
-using GalvoVan.Models.QcGroup;
+using BeasBusiness.Mappings.Common;
+using BeasBusiness.Models.QcGroup;
 
-namespace GalvoVan.Mappings.Entities.QcGroup;
+namespace BeasBusiness.Mappings.Entities.QcGroup;
 
 /// <summary>
 /// Reads trim the padded Code, but the write path copies Code as received, so any padding or

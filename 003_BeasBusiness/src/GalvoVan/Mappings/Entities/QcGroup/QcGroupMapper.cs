@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.QcGroup;
+using BeasBusiness.Models.QcGroup;
 
-namespace GalvoVan.Mappings.Entities.QcGroup;
+namespace BeasBusiness.Mappings.Entities.QcGroup;
 
 internal static class QcGroupMapper {
     /// <summary>

@@ -1,8 +1,8 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.QcGroup;
-using GalvoVan.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcGroup;
+using BeasBusiness.Models.QcInspectionPlan;
 
-namespace GalvoVan.Mappings.Entities.QcInspectionPlan;
+namespace BeasBusiness.Mappings.Entities.QcInspectionPlan;
 
 /// <summary>
 /// Stored as an expression tree rather than a delegate so that Entity Framework Core (or LinqKit's

@@ -1,8 +1,8 @@
-using GalvoVan.Models.QcGroup;
-using GalvoVan.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcGroup;
+using BeasBusiness.Models.QcInspectionPlan;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.QcInspectionPlan;
+namespace BeasBusiness.Mappings.Entities.QcInspectionPlan;
 
 /// <summary>
 /// Holds the shared projection so every query builds plan transfer objects the same way.

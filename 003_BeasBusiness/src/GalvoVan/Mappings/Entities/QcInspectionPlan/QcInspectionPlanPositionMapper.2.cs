@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcInspectionPlan;
 
-namespace GalvoVan.Mappings.Entities.QcInspectionPlan
+namespace BeasBusiness.Mappings.Entities.QcInspectionPlan
 {
     /// <summary>
     /// Holds the single projection from a stored inspection plan position to the business-service

@@ -1,9 +1,9 @@
 using System.Linq.Expressions;
 
-using GalvoVan.Mappings.Common;
-using GalvoVan.Models.QcInspectionPlan;
+using BeasBusiness.Mappings.Common;
+using BeasBusiness.Models.QcInspectionPlan;
 
-namespace GalvoVan.Mappings.Entities.QcInspectionPlan;
+namespace BeasBusiness.Mappings.Entities.QcInspectionPlan;
 
 /// <summary>
 /// Projection only; codes are trimmed because stored values may be padded, and Type is null-checked

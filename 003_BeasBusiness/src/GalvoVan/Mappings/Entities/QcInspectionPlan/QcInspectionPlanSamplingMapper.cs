@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcInspectionPlan;
 
-namespace GalvoVan.Mappings.Entities.QcInspectionPlan;
+namespace BeasBusiness.Mappings.Entities.QcInspectionPlan;
 
 /// <summary>
 /// Kept as an expression so EF Core can translate it into the query. ItemCode and CustomerId are

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.QcOrder;
+using BeasBusiness.Models.QcOrder;
 
-namespace GalvoVan.Mappings.Entities.QcOrder;
+namespace BeasBusiness.Mappings.Entities.QcOrder;
 
 internal static class QcOrderMapper
 {

@@ -1,8 +1,8 @@
-using GalvoVan.Models.QcGroup;
-using GalvoVan.Models.QcTemplate;
+using BeasBusiness.Models.QcGroup;
+using BeasBusiness.Models.QcTemplate;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.QcTemplate
+namespace BeasBusiness.Mappings.Entities.QcTemplate
 {
     /// <summary>
     /// Holds the projection from stored inspection templates to transfer objects as an expression

@@ -1,9 +1,9 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.QcGroup;
-using GalvoVan.Models.QcTemplate;
+using BeasBusiness.Models.QcGroup;
+using BeasBusiness.Models.QcTemplate;
 
-namespace GalvoVan.Mappings.Entities.QcTemplate;
+namespace BeasBusiness.Mappings.Entities.QcTemplate;
 
 /// <summary>
 /// Flags become "J" only when the trimmed value is exactly "J", so " J " gives "J" while null,

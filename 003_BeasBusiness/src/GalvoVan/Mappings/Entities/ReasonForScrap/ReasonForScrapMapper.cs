@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.ReasonForScrap;
+using BeasBusiness.Models.ReasonForScrap;
 
-namespace GalvoVan.Mappings.Entities.ReasonForScrap;
+namespace BeasBusiness.Mappings.Entities.ReasonForScrap;
 
 /// <summary>
 /// Expression converter from the database entity to the DTO.

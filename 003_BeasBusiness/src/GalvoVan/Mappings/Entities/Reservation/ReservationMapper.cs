@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Reservation;
+using BeasBusiness.Models.Reservation;
 
-namespace GalvoVan.Mappings.Entities.Reservation;
+namespace BeasBusiness.Mappings.Entities.Reservation;
 
 /// <summary>
 /// Expression converter from the database entity to the DTO.

@@ -1,10 +1,10 @@
-using GalvoVan.Models.Resource;
+using BeasBusiness.Models.Resource;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 
-namespace GalvoVan.Mappings.Entities.Resource
+namespace BeasBusiness.Mappings.Entities.Resource
 {
     /// <summary>
     /// Stores a resource's document list as CRLF-terminated lines of five tab-separated fields:

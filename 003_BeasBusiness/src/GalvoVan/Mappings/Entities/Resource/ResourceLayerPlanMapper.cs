@@ -1,8 +1,8 @@
-using GalvoVan.Models.Resource.LayerPlan;
+using BeasBusiness.Models.Resource.LayerPlan;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Resource
+namespace BeasBusiness.Mappings.Entities.Resource
 {
     /// <summary>
     /// Only the layer plan code is trimmed; Description passes through unchanged.

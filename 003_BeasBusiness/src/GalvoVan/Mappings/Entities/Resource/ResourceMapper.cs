@@ -1,8 +1,8 @@
-using GalvoVan.Models.Resource;
+using BeasBusiness.Models.Resource;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Resource
+namespace BeasBusiness.Mappings.Entities.Resource
 {
     /// <summary>
     /// Holds the two mapping steps: from database row to DTO inside the query, then from DTO to

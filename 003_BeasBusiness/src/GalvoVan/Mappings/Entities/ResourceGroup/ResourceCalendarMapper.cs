@@ -1,9 +1,9 @@
 using System.Linq.Expressions;
 
-using GalvoVan.Models.Resource.FactoryCalendar;
-using GalvoVan.Models.ResourceGroup;
+using BeasBusiness.Models.Resource.FactoryCalendar;
+using BeasBusiness.Models.ResourceGroup;
 
-namespace GalvoVan.Mappings.Entities.ResourceGroup;
+namespace BeasBusiness.Mappings.Entities.ResourceGroup;
 
 /// <summary>
 /// Maps a resource calendar row and its factory calendar day into one DTO; factoryDay may be null,

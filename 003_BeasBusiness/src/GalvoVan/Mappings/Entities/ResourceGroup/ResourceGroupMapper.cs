@@ -1,8 +1,8 @@
 using System.Linq.Expressions;
 
-using GalvoVan.Models.ResourceGroup;
+using BeasBusiness.Models.ResourceGroup;
 
-namespace GalvoVan.Mappings.Entities.ResourceGroup;
+namespace BeasBusiness.Mappings.Entities.ResourceGroup;
 /// <summary>
 /// Only Code is trimmed; Description, users and UDF fields pass through unchanged.
 /// </summary>

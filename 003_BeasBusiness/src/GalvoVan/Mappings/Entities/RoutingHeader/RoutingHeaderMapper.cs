@@ -1,8 +1,8 @@
-using GalvoVan.Models.RoutingHeader;
+using BeasBusiness.Models.RoutingHeader;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.RoutingHeader
+namespace BeasBusiness.Mappings.Entities.RoutingHeader
 {
     /// <summary>
     /// Projects routing header rows into DTOs; only ItemCode is trimmed, every other column is

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.ShiftDefinition;
+using BeasBusiness.Models.ShiftDefinition;
 
-namespace GalvoVan.Mappings.Entities.ShiftDefinition;
+namespace BeasBusiness.Mappings.Entities.ShiftDefinition;
 
 /// <summary>
 /// Mapper entre DayTemplateDB (Entity Framework), DayTemplateDto (API) y DayTemplateDomain (Business logic).

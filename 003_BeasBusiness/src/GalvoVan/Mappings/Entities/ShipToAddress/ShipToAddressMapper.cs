@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.ShipToAddress;
+using BeasBusiness.Models.ShipToAddress;
 
-namespace GalvoVan.Mappings.Entities.ShipToAddress;
+namespace BeasBusiness.Mappings.Entities.ShipToAddress;
 
 /// <summary>
 /// Mapper entre ShipToAddressDB (Entity Framework) y ShipToAddressDto (API).

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.ShippingType;
+using BeasBusiness.Models.ShippingType;
 
-namespace GalvoVan.Mappings.Entities.ShippingType;
+namespace BeasBusiness.Mappings.Entities.ShippingType;
 
 internal static class ShippingTypeMapper
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.ShortVariant;
+using BeasBusiness.Models.ShortVariant;
 
-namespace GalvoVan.Mappings.Entities.ShortVariant;
+namespace BeasBusiness.Mappings.Entities.ShortVariant;
 
 /// <summary>
 /// Projection used inside queries for short variants.

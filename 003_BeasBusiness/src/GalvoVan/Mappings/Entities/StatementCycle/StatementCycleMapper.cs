@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.StatementCycle;
+using BeasBusiness.Models.StatementCycle;
 
-namespace GalvoVan.Mappings.Entities.StatementCycle;
+namespace BeasBusiness.Mappings.Entities.StatementCycle;
 
 /// <summary>
 /// Projects stored statement cycles to the API shape inside database queries; fields are copied

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.TimeOperator;
+using BeasBusiness.Models.TimeOperator;
 
-namespace GalvoVan.Mappings.Entities.TimeOperator;
+namespace BeasBusiness.Mappings.Entities.TimeOperator;
 
 internal static class TimeOperatorMapper
 {

@@ -1,12 +1,12 @@
 using System.Linq.Expressions;
-using GalvoVan.Database;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.TimeReceipt;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Database;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.TimeReceipt;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 
-namespace GalvoVan.Mappings.Entities.TimeReceipt;
+namespace BeasBusiness.Mappings.Entities.TimeReceipt;
 
 /// <summary>
 /// Central mapping between time receipt records and the receipt shapes

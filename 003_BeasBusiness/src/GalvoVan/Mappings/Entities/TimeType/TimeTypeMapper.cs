@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.TimeType;
+using BeasBusiness.Models.TimeType;
 
-namespace GalvoVan.Mappings.Entities.TimeType;
+namespace BeasBusiness.Mappings.Entities.TimeType;
 
 /// <summary>
 /// Blank or whitespace-only group ids become null; codes are trimmed but descriptions pass through

@@ -1,8 +1,8 @@
 using System;
-using GalvoVan.Models.Tool;
+using BeasBusiness.Models.Tool;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Tool
+namespace BeasBusiness.Mappings.Entities.Tool
 {
     /// <summary>
     /// Both projections are expression trees, so each member must stay translatable by the database

@@ -1,8 +1,8 @@
 using System.Linq.Expressions;
 
-using GalvoVan.Models.Tool;
+using BeasBusiness.Models.Tool;
 
-namespace GalvoVan.Mappings.Entities.Tool;
+namespace BeasBusiness.Mappings.Entities.Tool;
 
 internal static class ToolMapper
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Others.Utils;
-using GalvoVan.Others.Utils.Sap;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Others.Utils;
+using BeasBusiness.Others.Utils.Sap;
 
-namespace GalvoVan.Mappings.Entities.UnitOfMeasure;
+namespace BeasBusiness.Mappings.Entities.UnitOfMeasure;
 
 /// <summary>
 /// Expression trees so the projection can be translated into SQL by the query provider.

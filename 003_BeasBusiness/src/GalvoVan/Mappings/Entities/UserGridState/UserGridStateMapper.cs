@@ -1,6 +1,6 @@
-using GalvoVan.Models.UserGridState;
+using BeasBusiness.Models.UserGridState;
 
-namespace GalvoVan.Mappings.Entities.UserGridState
+namespace BeasBusiness.Mappings.Entities.UserGridState
 {
     internal static class UserGridStateMapper
     {

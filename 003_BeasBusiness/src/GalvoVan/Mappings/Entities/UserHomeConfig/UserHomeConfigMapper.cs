@@ -1,7 +1,7 @@
-using GalvoVan.Models.UserHomeConfig;
+using BeasBusiness.Models.UserHomeConfig;
 using System;
 
-namespace GalvoVan.Mappings.Entities.UserHomeConfig
+namespace BeasBusiness.Mappings.Entities.UserHomeConfig
 {
     internal static class UserHomeConfigMapper
     {

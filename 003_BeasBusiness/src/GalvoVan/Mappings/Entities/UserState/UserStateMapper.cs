@@ -1,7 +1,7 @@
-using GalvoVan.Models.UserState;
+using BeasBusiness.Models.UserState;
 using System;
 
-namespace GalvoVan.Mappings.Entities.UserState
+namespace BeasBusiness.Mappings.Entities.UserState
 {
     internal static class UserStateMapper
     {

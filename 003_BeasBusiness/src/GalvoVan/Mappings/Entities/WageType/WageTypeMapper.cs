@@ -1,7 +1,7 @@
-using GalvoVan.Models.WageType;
+using BeasBusiness.Models.WageType;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.WageType;
+namespace BeasBusiness.Mappings.Entities.WageType;
 
 internal static class WageTypeMapper
 {

@@ -1,8 +1,8 @@
-using GalvoVan.Models.Webhook;
+using BeasBusiness.Models.Webhook;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Webhook
+namespace BeasBusiness.Mappings.Entities.Webhook
 {
     /// <summary>
     /// Projects stored delivery attempts, one row per attempt of an event, into DTOs.

@@ -1,8 +1,8 @@
-using GalvoVan.Models.Webhook;
+using BeasBusiness.Models.Webhook;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Webhook
+namespace BeasBusiness.Mappings.Entities.Webhook
 {
     /// <summary>
     /// Projects stored webhook events for listing and status checks.

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Webhook;
+using BeasBusiness.Models.Webhook;
 
-namespace GalvoVan.Mappings.Entities.Webhook {
+namespace BeasBusiness.Mappings.Entities.Webhook {
     internal static class WebhookSubscriptionMapper {
         public const string MaskedSecret = "********";
 

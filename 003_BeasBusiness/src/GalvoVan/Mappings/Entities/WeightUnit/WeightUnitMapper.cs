@@ -1,8 +1,8 @@
-using GalvoVan.Models.WeightUnit;
+using BeasBusiness.Models.WeightUnit;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.WeightUnit
+namespace BeasBusiness.Mappings.Entities.WeightUnit
 {
     /// <summary>
     /// Projects stored weight units into the returned shape inside the query.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Complaint.ComplaintAttachment;
+namespace BeasBusiness.Models.Complaint.ComplaintAttachment;
 
 /// <summary>
 /// Carries audit stamps back to clients for display only.

@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Complaint.ComplaintAttachment;
+namespace BeasBusiness.Models.Complaint.ComplaintAttachment;
 
 /// <summary>
 /// Unlike staff and origin lines, attachments are audited themselves, since this table has its own

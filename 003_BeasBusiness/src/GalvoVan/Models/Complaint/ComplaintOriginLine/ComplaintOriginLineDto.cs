@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Complaint.ComplaintOriginLine;
+namespace BeasBusiness.Models.Complaint.ComplaintOriginLine;
 
 /// <summary>
 /// Client shape of an origin line; the origin code travels as ComplaintOrigin.

@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Complaint.ComplaintOriginLine;
+namespace BeasBusiness.Models.Complaint.ComplaintOriginLine;
 
 /// <summary>
 /// Same composite key as the staff lines; positions are unique per complaint, not globally.

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Complaint.ComplaintPersonnelLine;
+namespace BeasBusiness.Models.Complaint.ComplaintPersonnelLine;
 
 /// <summary>
 /// Client shape of a staff line; the personnel code travels as Personnel.

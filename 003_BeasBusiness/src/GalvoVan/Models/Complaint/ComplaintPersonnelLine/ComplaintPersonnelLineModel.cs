@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Complaint.ComplaintPersonnelLine;
+namespace BeasBusiness.Models.Complaint.ComplaintPersonnelLine;
 
 /// <summary>
 /// Keyed by complaint number plus position, so positions only need to be unique within one

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Complaint.ComplaintTypeLine;
+namespace BeasBusiness.Models.Complaint.ComplaintTypeLine;
 
 /// <summary>
 /// Domain form of a complaint-type line. Validate collects every rule breach and throws one

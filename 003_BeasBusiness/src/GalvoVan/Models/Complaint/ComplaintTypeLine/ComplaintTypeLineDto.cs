@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Complaint.ComplaintTypeLine;
+namespace BeasBusiness.Models.Complaint.ComplaintTypeLine;
 
 /// <summary>
 /// Client shape of a complaint-type line; the type code travels as ComplaintType rather than

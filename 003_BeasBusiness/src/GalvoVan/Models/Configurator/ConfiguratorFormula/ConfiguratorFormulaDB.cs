@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Configurator.ConfiguratorFormula;
+namespace BeasBusiness.Models.Configurator.ConfiguratorFormula;
 
 /// <summary>
 /// A model's formula (COLFORMEL).
 /// </summary>
-[Table("BRILETRO_CAFT_FORMEL")]
+[Table("BEAS_CAFT_FORMEL")]
 [PrimaryKey(nameof(Formula))]
 [Auditable("ConfiguratorFormula", Category = "MasterData")]
 [NoPermissionResource("Covered by 'work-order-positions'")]

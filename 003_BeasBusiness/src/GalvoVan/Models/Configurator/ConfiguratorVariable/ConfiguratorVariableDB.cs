@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Configurator.ConfiguratorVariable;
+namespace BeasBusiness.Models.Configurator.ConfiguratorVariable;
 
 /// <summary>
 /// A model's variable (COLVARIABLE).
 /// </summary>
-[Table("BRILETRO_CAFT_VAR")]
+[Table("BEAS_CAFT_VAR")]
 [PrimaryKey(nameof(Variable))]
 [Auditable("ConfiguratorVariable", Category = "MasterData")]
 [NoPermissionResource("Covered by 'work-order-positions'")]

@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Configurator.ConfiguratorVariableOrigin;
+namespace BeasBusiness.Models.Configurator.ConfiguratorVariableOrigin;
 
 /// <summary>
 /// A named, reusable variable origin (COLOHERKUNFT).
 /// </summary>
-[Table("BRILETRO_CAFT_HERKUNFT")]
+[Table("BEAS_CAFT_HERKUNFT")]
 [PrimaryKey(nameof(OriginName))]
 [Auditable("ConfiguratorVariableOrigin", Category = "MasterData")]
 [NoPermissionResource("Covered by 'work-order-positions'")]

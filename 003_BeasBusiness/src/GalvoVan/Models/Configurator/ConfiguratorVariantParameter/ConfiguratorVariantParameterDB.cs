@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Configurator.ConfiguratorVariantParameter;
+namespace BeasBusiness.Models.Configurator.ConfiguratorVariantParameter;
 
 /// <summary>
 /// A variant's datum for one of its own variables.
 /// </summary>
-[Table("BRILETRO_CAFT_VARIANTE")]
+[Table("BEAS_CAFT_VARIANTE")]
 [PrimaryKey(nameof(Variant), nameof(Parameter))]
 [Auditable("ConfiguratorVariantParameter", Category = "MasterData")]
 [NoPermissionResource("Covered by 'work-order-positions'")]

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Item.ItemMaterial;
+namespace BeasBusiness.Models.Item.ItemMaterial;
 
 /// <summary>
 /// A null DefaultBomTemplate means no template; string settings default to "N" and "error" when not

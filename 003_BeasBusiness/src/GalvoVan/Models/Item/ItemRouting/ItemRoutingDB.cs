@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Item.ItemRouting;
+namespace BeasBusiness.Models.Item.ItemRouting;
 
 /// <summary>
 /// Maps one routing operation row. The key is the pair of item code and position, so a PositionId

@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 
-namespace GalvoVan.Models.Item.ItemRouting {
+namespace BeasBusiness.Models.Item.ItemRouting {
     /// <summary>
     /// Working shape of a routing operation, mirroring ItemRoutingDB without the attachment and
     /// audit-stamp columns. The required modifier only forces ItemCode and PositionId to be set at

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Item.ItemRouting;
+namespace BeasBusiness.Models.Item.ItemRouting;
 
 /// <summary>
 /// Defaults apply whenever a setting is absent, so an empty object yields type "", factors of 1 and

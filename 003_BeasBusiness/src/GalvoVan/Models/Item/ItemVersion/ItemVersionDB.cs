@@ -1,18 +1,18 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.OData.ModelBuilder;
 
-namespace GalvoVan.Models.Item.ItemVersion
+namespace BeasBusiness.Models.Item.ItemVersion
 {
     /// <summary>
     /// One row per item and version string, keyed by ItemCode then Version. Changes are audited as
     /// "ItemVersion" under the MasterData category.
     /// </summary>
-    [Table("BRILETRO_ITEM_VERSION")]
+    [Table("BEAS_ITEM_VERSION")]
     [PrimaryKey(nameof(ItemVersionDB.ItemCode), nameof(ItemVersionDB.Version))]
     [Auditable("ItemVersion", Category = "MasterData")]
     [NoPermissionResource("Covered by 'items'")]

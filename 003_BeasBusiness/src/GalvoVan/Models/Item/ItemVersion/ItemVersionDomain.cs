@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Item.ItemVersion
+namespace BeasBusiness.Models.Item.ItemVersion
 {
     /// <summary>
     /// Domain form of an item version. Release and Block are plain bools, so there is no null

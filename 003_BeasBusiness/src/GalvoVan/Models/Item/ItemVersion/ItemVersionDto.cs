@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Item.ItemVersion
+namespace BeasBusiness.Models.Item.ItemVersion
 {
     /// <summary>
     /// MinLength(1) rejects an empty string but not one made only of spaces. The 60 and 20 limits

@@ -1,19 +1,19 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.OData.ModelBuilder;
 
-namespace GalvoVan.Models.Item.ItemVersion
+namespace BeasBusiness.Models.Item.ItemVersion
 {
     /// <summary>
     /// Catalog of version statuses keyed by Status. This service only reads it, so it is excluded
     /// from auditing.
     /// </summary>
-    [Table("BRILETRO_ITEM_VERSION_STATUS")]
+    [Table("BEAS_ITEM_VERSION_STATUS")]
     [PrimaryKey(nameof(ItemVersionStatusDB.Status))]
-    [NotAuditable("Read-only BRILETRO version-status catalog; written by the BRILETRO backend, not this service")]
+    [NotAuditable("Read-only BEAS version-status catalog; written by the BEAS backend, not this service")]
     [NoPermissionResource("Covered by 'items'")]
     internal class ItemVersionStatusDB
     {

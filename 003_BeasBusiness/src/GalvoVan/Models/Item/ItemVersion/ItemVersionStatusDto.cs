@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Item.ItemVersion
+namespace BeasBusiness.Models.Item.ItemVersion
 {
     /// <summary>
     /// Only Status and Description reach clients. None of the per-status flag columns are exposed.

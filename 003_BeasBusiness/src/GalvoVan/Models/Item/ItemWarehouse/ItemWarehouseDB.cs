@@ -1,11 +1,11 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Warehouse;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Warehouse;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.OData.ModelBuilder;
 
-namespace GalvoVan.Models.Item.ItemWarehouse
+namespace BeasBusiness.Models.Item.ItemWarehouse
 {
     /// <summary>
     /// One row per item and warehouse. The composite key is ItemCode then WhsCode, in the Column

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Item.ItemWarehouse
+namespace BeasBusiness.Models.Item.ItemWarehouse
 {
     /// <summary>
     /// Client-facing copy of an item-warehouse row. It carries no length or precision attributes,

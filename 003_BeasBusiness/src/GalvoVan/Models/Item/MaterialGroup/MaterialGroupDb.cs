@@ -1,17 +1,17 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Item.MaterialGroup;
+namespace BeasBusiness.Models.Item.MaterialGroup;
 
 /// <summary>
 /// Database entity for a material group; its surcharge rows carry no permission resource of their
 /// own, so "material-groups" governs access to them as well.
 /// </summary>
 [PermissionResource("material-groups", Category = "Master Data", Module = "Materials")]
-[Table("BRILETRO_MATGRP")]
+[Table("BEAS_MATGRP")]
 [PrimaryKey(nameof(Code))]
 [Auditable("MaterialGroup", Category = "MasterData")]
 internal class MaterialGroupDB

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Item.MaterialGroup;
+namespace BeasBusiness.Models.Item.MaterialGroup;
 
 /// <summary>
 /// API shape of a material group, including its surcharge rows.

@@ -1,16 +1,16 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Item.MaterialGroup;
+namespace BeasBusiness.Models.Item.MaterialGroup;
 
 /// <summary>
 /// One surcharge row per material group, schema and entry number. All three form the composite key,
 /// so the same EntryNumber can repeat under another SchemaId.
 /// </summary>
-[Table("BRILETRO_MATGRP_ZUSCHLAG")]
+[Table("BEAS_MATGRP_ZUSCHLAG")]
 [PrimaryKey(nameof(MaterialGroupCode), nameof(SchemaId), nameof(EntryNumber))]
 [Auditable("MaterialGroupSurcharge", Category = "MasterData")]
 [NoPermissionResource("Covered by 'material-groups'")]

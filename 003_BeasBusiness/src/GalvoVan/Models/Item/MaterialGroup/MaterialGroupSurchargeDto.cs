@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Item.MaterialGroup;
+namespace BeasBusiness.Models.Item.MaterialGroup;
 
 /// <summary>
 /// API shape of a surcharge row. Unlike MaterialGroupDto, it carries no Range limits on its

@@ -1,17 +1,17 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.Item.OperationType;
+namespace BeasBusiness.Models.Item.OperationType;
 
 /// <summary>
-/// Database entity for an operation type; BRILETRO_AGTYP is keyed by Code, and changes are audited
+/// Database entity for an operation type; BEAS_AGTYP is keyed by Code, and changes are audited
 /// under the "operation-types" permission resource.
 /// </summary>
 [PermissionResource("operation-types", Category = "Master Data", Module = "Operations")]
-[Table("BRILETRO_AGTYP")]
+[Table("BEAS_AGTYP")]
 [PrimaryKey(nameof(Code))]
 [Auditable("OperationType", Category = "MasterData")]
 internal class OperationTypeDB

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Item.OperationType;
+namespace BeasBusiness.Models.Item.OperationType;
 
 /// <summary>
 /// API shape of an operation type; the flag columns that are stored as int? in OperationTypeDB are

@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Item.RawMaterial;
+namespace BeasBusiness.Models.Item.RawMaterial;
 
 /// <summary>
 /// The "raw-materials" permission sits in the Items module, while scrap tables sit in Materials.
 /// Both Code and Description must be set.
 /// </summary>
 [PermissionResource("raw-materials", Category = "Master Data", Module = "Items")]
-[Table("BRILETRO_WST")]
+[Table("BEAS_WST")]
 [PrimaryKey(nameof(Code))]
 [Auditable("RawMaterial", Category = "MasterData")]
 internal class RawMaterialDB

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Item.RawMaterial;
+namespace BeasBusiness.Models.Item.RawMaterial;
 
 /// <summary>
 /// Keeps only Code and Description. Density, price, the properties and the UDF fields from

@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Item.ScrapTable;
+namespace BeasBusiness.Models.Item.ScrapTable;
 
 /// <summary>
 /// The "scrap-tables" permission also covers ScrapTableValueDB rows, which declare no resource of
 /// their own. ERF* columns record the creation and AND* columns the last change.
 /// </summary>
 [PermissionResource("scrap-tables", Category = "Master Data", Module = "Materials")]
-[Table("BRILETRO_VERSCHNITT")]
+[Table("BEAS_VERSCHNITT")]
 [PrimaryKey(nameof(Code))]
 [Auditable("ScrapTable", Category = "MasterData")]
 internal class ScrapTableDB

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Item.ScrapTable;
+namespace BeasBusiness.Models.Item.ScrapTable;
 
 /// <summary>
 /// Header only. Range rows live in ScrapTableValueDomain and link to it by Code.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.Item.ScrapTable;
+namespace BeasBusiness.Models.Item.ScrapTable;
 
 public class ScrapTableDto
 {

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Item.ScrapTable;
+namespace BeasBusiness.Models.Item.ScrapTable;
 
 /// <summary>
 /// One range row of a scrap table. The key is (ScrapTableCode, From) in that order, so each table
 /// holds at most one row per start value, matched by exact floating-point equality.
 /// </summary>
-[Table("BRILETRO_VERSCHNITT_WERTE")]
+[Table("BEAS_VERSCHNITT_WERTE")]
 [PrimaryKey(nameof(ScrapTableCode), nameof(From))]
 [Auditable("ScrapTableValue", Category = "MasterData")]
 [NoPermissionResource("Covered by 'scrap-tables'")]

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Item.ScrapTable;
+namespace BeasBusiness.Models.Item.ScrapTable;
 
 /// <summary>
 /// Mirrors ScrapTableValueDB without column mapping. ScrapTableCode plus From identify the row.

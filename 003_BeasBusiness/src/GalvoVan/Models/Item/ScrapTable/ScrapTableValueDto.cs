@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Item.ScrapTable;
+namespace BeasBusiness.Models.Item.ScrapTable;
 
 /// <summary>
 /// Same fields as ScrapTableValueDomain. From stays double to match the key column.

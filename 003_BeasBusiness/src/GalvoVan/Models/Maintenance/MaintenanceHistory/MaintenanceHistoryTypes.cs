@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Maintenance.MaintenanceHistory;
+namespace BeasBusiness.Models.Maintenance.MaintenanceHistory;
 
 /// <summary>
 /// Constant codes kept separate from the VIEW-backed <c>nvarchar</c> <c>HistoryCode</c>
@@ -6,7 +6,7 @@ namespace GalvoVan.Models.Maintenance.MaintenanceHistory;
 /// </summary>
 internal static class MaintenanceHistoryTypes
 {
-    // Integer type codes, matching briletro18's Instandhaltung_HistorieArt enumeration.
+    // Integer type codes, matching beas18's Instandhaltung_HistorieArt enumeration.
     public const int ComponentReplaced     =  1;
     /// <summary>
     /// There is no code 3, so don't renumber these to close the gap. The values must match the

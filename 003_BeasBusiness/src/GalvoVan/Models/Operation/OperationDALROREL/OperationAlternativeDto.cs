@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Operation.OperationDALROREL
+namespace BeasBusiness.Models.Operation.OperationDALROREL
 {
     /// <summary>
     /// Web API shape of an alternative resource for an operation. OperationCode together with

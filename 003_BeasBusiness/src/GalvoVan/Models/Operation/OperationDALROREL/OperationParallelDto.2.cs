@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Operation.OperationDALROREL;
+namespace BeasBusiness.Models.Operation.OperationDALROREL;
 
 /// <summary>
 /// One parallel resource of an operation, identified by OperationCode together with

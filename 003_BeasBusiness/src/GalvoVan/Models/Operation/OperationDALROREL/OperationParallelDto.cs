@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Operation.OperationDALROREL;
+namespace BeasBusiness.Models.Operation.OperationDALROREL;
 
 /// <summary>
 /// Overwrite DTOs for parallel resources.

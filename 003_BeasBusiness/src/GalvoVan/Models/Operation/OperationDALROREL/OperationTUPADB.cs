@@ -1,12 +1,12 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Tool;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Tool;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Operation.OperationDALROREL;
+namespace BeasBusiness.Models.Operation.OperationDALROREL;
 
 /// <summary>
 /// Database model for the AG_WKZ table (DALROREL - Tools, Raw materials, Semi-finished parts).
@@ -16,7 +16,7 @@ namespace GalvoVan.Models.Operation.OperationDALROREL;
 /// </summary>
 [Auditable("OperationDALROREL", Category = "MasterData")]
 [NoPermissionResource("Covered by 'operation-catalogs'")]
-[Table("BRILETRO_AG_WKZ")]
+[Table("BEAS_AG_WKZ")]
 [PrimaryKey(nameof(OperationCode), nameof(ToolPositionId))]
 internal class OperationTUPADB
 {

@@ -1,17 +1,17 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Operation.OperationDocument;
+namespace BeasBusiness.Models.Operation.OperationDocument;
 
 /// <summary>
 /// Access is checked through 'operation-catalogs'; this table has no resource of its own.
 /// </summary>
 [NoPermissionResource("Covered by 'operation-catalogs'")]
-[Table("BRILETRO_DOKUMENT")]
+[Table("BEAS_DOKUMENT")]
 [PrimaryKey(nameof(Type), nameof(Identifier))]
 [Auditable("OperationDocument", Category = "BomsRoutings")]
 internal class OperationDocumentDB

@@ -1,8 +1,8 @@
-namespace GalvoVan.Models.PostCalculation.PostCalculationBatch;
+namespace BeasBusiness.Models.PostCalculation.PostCalculationBatch;
 
 using System;
-using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
+using global::System.Collections.Generic;
+using global::System.ComponentModel.DataAnnotations;
 
 /// <summary>
 /// Result of running a post-calculation batch over one or more order positions.

@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.PostCalculation.PostCalculationResult
+namespace BeasBusiness.Models.PostCalculation.PostCalculationResult
 {
     /// <summary>
     /// One evaluation row of a post-calculation run, identified by DocEntry and LineNumber and tied

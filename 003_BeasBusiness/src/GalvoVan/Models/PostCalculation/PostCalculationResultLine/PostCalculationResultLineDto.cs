@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.PostCalculation.PostCalculationResultLine
+namespace BeasBusiness.Models.PostCalculation.PostCalculationResultLine
 {
     /// <summary>
     /// One display line of a post-calculation result, keyed like the result row by DocEntry and

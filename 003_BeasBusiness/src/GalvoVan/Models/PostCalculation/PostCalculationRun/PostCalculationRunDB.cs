@@ -1,18 +1,18 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.PostCalculation.PostCalculationRun
+namespace BeasBusiness.Models.PostCalculation.PostCalculationRun
 {
     /// <summary>
     /// Composite key: a run is identified by its header and its run number together, so CalcNrId
     /// need only be unique within one header.
     /// </summary>
-    [Table("BRILETRO_POSTCALC_LINE")]
+    [Table("BEAS_POSTCALC_LINE")]
     [PrimaryKey(nameof(CalcHeaderId), nameof(CalcNrId))]
     [NotAuditable("Run record of the post-calculation engine (desktop of_batch_galsalor or the web batch run), not maintained by hand")]
     [NoPermissionResource("Covered by 'post-calculations'")]

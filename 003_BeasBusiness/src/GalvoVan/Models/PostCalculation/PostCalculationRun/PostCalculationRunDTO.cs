@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.PostCalculation.PostCalculationRun
+namespace BeasBusiness.Models.PostCalculation.PostCalculationRun
 {
     /// <summary>
     /// Both key parts are required, since a run has no identity without its header.

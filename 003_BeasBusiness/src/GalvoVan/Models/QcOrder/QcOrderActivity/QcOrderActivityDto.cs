@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.QcOrder.QcOrderActivity;
+namespace BeasBusiness.Models.QcOrder.QcOrderActivity;
 
 /// <summary>
 /// Data Transfer Object for Qc Order Activity

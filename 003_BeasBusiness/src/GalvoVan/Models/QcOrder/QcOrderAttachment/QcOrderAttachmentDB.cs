@@ -1,14 +1,14 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.QcOrder.QcOrderAttachment;
+namespace BeasBusiness.Models.QcOrder.QcOrderAttachment;
 
 [Auditable("QcOrderAttachment", Category = "QualityControl")]
 [NoPermissionResource("Covered by 'qc-orders'")]
-[Table("BRILETRO_QSFTATTACHMENT")]
+[Table("BEAS_QSFTATTACHMENT")]
 [PrimaryKey(nameof(ChargeId), nameof(DocumentNumber), nameof(NodeId), nameof(PositionId), nameof(LineId))]
 internal class QcOrderAttachmentDB
 {

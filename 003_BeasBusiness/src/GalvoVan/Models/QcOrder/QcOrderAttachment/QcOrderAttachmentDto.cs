@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.QcOrder.QcOrderAttachment;
+namespace BeasBusiness.Models.QcOrder.QcOrderAttachment;
 
 /// <summary>
 /// Data Transfer Object for Qc Order Attachment

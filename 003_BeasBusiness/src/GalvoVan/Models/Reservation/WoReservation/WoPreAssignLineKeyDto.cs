@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Reservation.WoReservation;
+namespace BeasBusiness.Models.Reservation.WoReservation;
 
 /// <summary>
 /// Identifies one BOM component line of a work order position. The work order id must be at least

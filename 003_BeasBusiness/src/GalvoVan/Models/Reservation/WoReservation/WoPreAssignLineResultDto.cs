@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Reservation.WoReservation;
+namespace BeasBusiness.Models.Reservation.WoReservation;
 
 /// <summary>
 ///     One row response of the WO pre-assign per-line explainer. Same

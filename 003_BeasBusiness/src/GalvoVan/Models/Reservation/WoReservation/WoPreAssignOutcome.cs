@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Reservation.WoReservation;
+namespace BeasBusiness.Models.Reservation.WoReservation;
 
 /// <summary>
 /// Per-component outcome of a work-order pre-assign (<c>POST workOrders/reservations/preAssign</c>).

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Reservation.WoReservation;
+namespace BeasBusiness.Models.Reservation.WoReservation;
 
 /// <summary>
 /// Lines must contain at least one key, so an empty request fails validation. PriorityWarehouseCode

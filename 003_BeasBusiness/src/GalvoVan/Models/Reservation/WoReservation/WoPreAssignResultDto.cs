@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Reservation.WoReservation;
+namespace BeasBusiness.Models.Reservation.WoReservation;
 
 /// <summary>
 ///     Response of the WO pre-assign batch round. Per-line results are the

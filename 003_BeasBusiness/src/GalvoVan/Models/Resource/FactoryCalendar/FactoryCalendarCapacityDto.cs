@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Resource.FactoryCalendar
+namespace BeasBusiness.Models.Resource.FactoryCalendar
 {
     /// <summary>Request body for bulk-applying capacities to a date range.</summary>
     public class FactoryCalendarCapacityRequestDto

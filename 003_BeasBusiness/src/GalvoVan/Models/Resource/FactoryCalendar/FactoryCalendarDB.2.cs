@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Audit;
 
-namespace GalvoVan.Models.Resource.FactoryCalendar
+namespace BeasBusiness.Models.Resource.FactoryCalendar
 {
     /// <summary>
     /// Factory calendar keyed by date alone, so there is one row per calendar day.
     /// </summary>
-    [Table("BRILETRO_KALENDER")]
+    [Table("BEAS_KALENDER")]
     [PrimaryKey("DateId")]
     [NoPermissionResource("Covered by 'calendars'")]
     [Auditable("FactoryCalendar", Category = "MasterData")]

@@ -1,16 +1,16 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Resource.FactoryCalendar
+namespace BeasBusiness.Models.Resource.FactoryCalendar
 {
     /// <summary>
     /// One row per calendar date; the date itself is the primary key, so each day appears once.
     /// </summary>
-    [Table("BRILETRO_KALENDER")]
+    [Table("BEAS_KALENDER")]
     [PrimaryKey(nameof(DateId))]
     [Auditable("FactoryCalendar", Category = "MasterData")]
     [PermissionResource("factory-calendar", Category = "Master Data", Module = "Resources", Description = "Factory calendar — Full Control edits days, sets capacities and creates years")]

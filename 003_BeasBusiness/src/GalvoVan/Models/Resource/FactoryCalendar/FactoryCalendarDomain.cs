@@ -1,6 +1,6 @@
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Others.Exceptions;
 
-namespace GalvoVan.Models.Resource.FactoryCalendar;
+namespace BeasBusiness.Models.Resource.FactoryCalendar;
 
 /// <summary>
 /// Domain-Modell fuer einen neuen Fabrikkalender inkl. Validierung.

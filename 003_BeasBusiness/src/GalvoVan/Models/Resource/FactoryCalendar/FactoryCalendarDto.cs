@@ -1,7 +1,7 @@
-namespace GalvoVan.Models.Resource.FactoryCalendar;
+namespace BeasBusiness.Models.Resource.FactoryCalendar;
 
 /// <summary>
-/// Read-Model fuer einen Fabrikkalender-Tag aus BRILETRO_KAL, inkl. der
+/// Read-Model fuer einen Fabrikkalender-Tag aus BEAS_KAL, inkl. der
 /// Systemtracking-Felder.
 /// </summary>
 public class FactoryCalendarDto

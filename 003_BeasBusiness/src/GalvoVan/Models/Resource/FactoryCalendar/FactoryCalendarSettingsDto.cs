@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource.FactoryCalendar;
+namespace BeasBusiness.Models.Resource.FactoryCalendar;
 
 /// <summary>
 /// System-Parameter: die sechs Fabrik-Kalender zusammen mit

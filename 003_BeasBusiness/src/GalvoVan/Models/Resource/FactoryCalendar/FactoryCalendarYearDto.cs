@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource.FactoryCalendar;
+namespace BeasBusiness.Models.Resource.FactoryCalendar;
 
 /// <summary>
 /// Jahresuebersicht fuer den Kalender: Anzahl Tage, Feiertage,

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource.FactoryCalendar;
+namespace BeasBusiness.Models.Resource.FactoryCalendar;
 
 /// <summary>
 /// Defaults fuer die Kalenderneubildung eines Jahres: erster Tag der Woche,

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource.FactoryCalendar;
+namespace BeasBusiness.Models.Resource.FactoryCalendar;
 
 /// <summary>Payload fuer die Kalendergenerierung eines Jahres. FirstDayOfWeek/
 /// FirstWeekAnchorDay sind optional.</summary>

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Audit;
 
-namespace GalvoVan.Models.Resource.LayerPlan
+namespace BeasBusiness.Models.Resource.LayerPlan
 {
     /// <summary>
     /// Layer plan header keyed by a 20-character code; positions are stored in a separate table
     /// under the same code.
     /// </summary>
-    [Table("BRILETRO_RESOURCE_LAYERPLAN")]
+    [Table("BEAS_RESOURCE_LAYERPLAN")]
     [PrimaryKey("LayerPlan")]
     [NoPermissionResource("Covered by 'resources'")]
     [Auditable("ResourceLayerPlan", Category = "MasterData")]
@@ -53,7 +53,7 @@ namespace GalvoVan.Models.Resource.LayerPlan
     /// <summary>
     /// One row per plan and day pattern; a day pattern can appear only once per plan.
     /// </summary>
-    [Table("BRILETRO_RESOURCE_LAYERPLANPOS")]
+    [Table("BEAS_RESOURCE_LAYERPLANPOS")]
     [PrimaryKey("LayerPlan", "DayPatternId")]
     [NoPermissionResource("Covered by 'resources'")]
     [Auditable("ResourceLayerPlanPos", Category = "MasterData")]

@@ -1,17 +1,17 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Resource.LayerPlan
+namespace BeasBusiness.Models.Resource.LayerPlan
 {
     /// <summary>
-    /// Layer plan header; its day-pattern positions live in BRILETRO_RESOURCE_LAYERPLANPOS under the
+    /// Layer plan header; its day-pattern positions live in BEAS_RESOURCE_LAYERPLANPOS under the
     /// same LAYERPLAN value.
     /// </summary>
-    [Table("BRILETRO_RESOURCE_LAYERPLAN")]
+    [Table("BEAS_RESOURCE_LAYERPLAN")]
     [PrimaryKey(nameof(LayerPlan))]
     [Auditable("ResourceLayerPlan", Category = "MasterData")]
     [NoPermissionResource("Covered by 'resources'")]

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Resource.LayerPlan
+namespace BeasBusiness.Models.Resource.LayerPlan
 {
     /// <summary>
     /// Client-facing layer plan, where Code carries the LayerPlan key of ResourceLayerPlanDB.

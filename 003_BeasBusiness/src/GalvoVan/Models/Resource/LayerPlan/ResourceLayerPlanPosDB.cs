@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Resource.LayerPlan
+namespace BeasBusiness.Models.Resource.LayerPlan
 {
     /// <summary>
     /// One position per day pattern within a layer plan; a pattern can appear only once per plan
     /// because of the composite key.
     /// </summary>
-    [Table("BRILETRO_RESOURCE_LAYERPLANPOS")]
+    [Table("BEAS_RESOURCE_LAYERPLANPOS")]
     [PrimaryKey(nameof(LayerPlan), nameof(DayPatternId))]
     [Auditable("ResourceLayerPlanPos", Category = "MasterData")]
     [NoPermissionResource("Covered by 'resources'")]

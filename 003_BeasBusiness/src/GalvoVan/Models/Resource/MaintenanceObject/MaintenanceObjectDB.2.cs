@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Audit;
 
-namespace GalvoVan.Models.Resource.MaintenanceObject
+namespace BeasBusiness.Models.Resource.MaintenanceObject
 {
     /// <summary>
     /// Maintenance object master row; the key is given only by the Key attribute on
     /// MaintenanceNumber, with no PrimaryKey attribute on the class.
     /// </summary>
-    [Table("BRILETRO_MAINTENANCEOBJECT")]
+    [Table("BEAS_MAINTENANCEOBJECT")]
     [NoPermissionResource("Covered by 'resources'")]
     [Auditable("MaintenanceObject", Category = "Service")]
     internal class MaintenanceObjectDB

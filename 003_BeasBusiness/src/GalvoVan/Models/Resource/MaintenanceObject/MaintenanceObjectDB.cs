@@ -1,16 +1,16 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Resource.MaintenanceObject
+namespace BeasBusiness.Models.Resource.MaintenanceObject
 {
     /// <summary>
     /// Maintenance object keyed by MaintenanceNumber alone; maintenance orders reference it through
     /// this key.
     /// </summary>
-    [Table("BRILETRO_MAINTENANCEOBJECT")]
+    [Table("BEAS_MAINTENANCEOBJECT")]
     [Auditable("MaintenanceObject", Category = "Service")]
     [NoPermissionResource("Covered by 'resources'")]
     internal class MaintenanceObjectDB

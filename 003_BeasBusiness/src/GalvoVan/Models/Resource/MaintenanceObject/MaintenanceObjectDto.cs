@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Resource.MaintenanceObject
+namespace BeasBusiness.Models.Resource.MaintenanceObject
 {
     /// <summary>
     /// Reduced projection of MaintenanceObjectDB; customer, location, block, counter and UDF data

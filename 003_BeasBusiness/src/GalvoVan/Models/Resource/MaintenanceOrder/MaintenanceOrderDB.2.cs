@@ -1,19 +1,19 @@
-using GalvoVan.Models.Permission;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Others.Shared;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
-using GalvoVan.Models.Resource.MaintenanceObject;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Audit;
 
-namespace GalvoVan.Models.Resource.MaintenanceOrder
+namespace BeasBusiness.Models.Resource.MaintenanceOrder
 {
     /// <summary>
     /// Composite key of maintenance number, plan and document entry; all three are required, and
     /// two orders differ only if one of them differs.
     /// </summary>
-    [Table("BRILETRO_MAINTENANCE_CALENDAR")]
+    [Table("BEAS_MAINTENANCE_CALENDAR")]
     [PrimaryKey("MaintenanceNumber", "PlanId", "DocEntry")]
     [NoPermissionResource("Covered by 'resources'")]
     [Auditable("MaintenanceOrder", Category = "Service")]

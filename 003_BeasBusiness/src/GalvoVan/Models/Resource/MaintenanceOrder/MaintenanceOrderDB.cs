@@ -1,18 +1,18 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Resource.MaintenanceObject;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Resource.MaintenanceOrder
+namespace BeasBusiness.Models.Resource.MaintenanceOrder
 {
     /// <summary>
     /// One maintenance order row; several orders share a MaintenanceNumber and are told apart by
     /// PlanId and DocEntry together.
     /// </summary>
-    [Table("BRILETRO_MAINTENANCE_CALENDAR")]
+    [Table("BEAS_MAINTENANCE_CALENDAR")]
     [PrimaryKey(nameof(MaintenanceNumber), nameof(PlanId), nameof(DocEntry))]
     [Auditable("MaintenanceOrder", Category = "Service")]
     [NoPermissionResource("Covered by 'resources'")]

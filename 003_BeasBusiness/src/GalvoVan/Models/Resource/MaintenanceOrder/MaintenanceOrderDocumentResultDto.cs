@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.Resource.MaintenanceOrder
+namespace BeasBusiness.Models.Resource.MaintenanceOrder
 {
     /// <summary>
     /// Result of creating a document from maintenance orders; ItemsWithoutBom lists the item codes

@@ -1,8 +1,8 @@
-using GalvoVan.Others.Shared;
+using BeasBusiness.Others.Shared;
 using System.Text.Json.Serialization;
 using System;
 
-namespace GalvoVan.Models.Resource.MaintenanceOrder
+namespace BeasBusiness.Models.Resource.MaintenanceOrder
 {
     /// <summary>
     /// Flattened order view combining the order row with fields from its maintenance object and
@@ -22,7 +22,7 @@ namespace GalvoVan.Models.Resource.MaintenanceOrder
         // ── MaintenanceObject-derived properties ─────────────────────────
         public string? MaintenanceId { get; set; }
 
-        // ── Order-level properties (from BRILETRO_MAINTENANCE_CALENDAR) ──────
+        // ── Order-level properties (from BEAS_MAINTENANCE_CALENDAR) ──────
         [JsonConverter(typeof(WallClockDateTimeConverter))]
         public DateTime? Date { get; set; }
         public string? Remarks { get; set; }

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource.MaintenanceOrder
+namespace BeasBusiness.Models.Resource.MaintenanceOrder
 {
     /// <summary>Request body for interrupting a maintenance order.</summary>
     public class MaintenanceOrderInterruptionRequestDto

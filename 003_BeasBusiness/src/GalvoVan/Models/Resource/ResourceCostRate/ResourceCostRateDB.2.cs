@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Resource.ResourceCostRate
+namespace BeasBusiness.Models.Resource.ResourceCostRate
 {
     /// <summary>
     /// One rate per resource and cost rate code; the pair is the key.
     /// </summary>
-    [Table("BRILETRO_APLATZ_COSTRATE")]
+    [Table("BEAS_APLATZ_COSTRATE")]
     [PrimaryKey(nameof(ResourceCode), nameof(CostRateCode))]
     [Auditable("ResourceCostRate", Category = "MasterData")]
     [NoPermissionResource("Covered by 'resources'")]

@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Resource.ResourceCostRate;
+namespace BeasBusiness.Models.Resource.ResourceCostRate;
 
 /// <summary>
 /// One row per resource and cost rate code. The CostRate column matches the key of
-/// BRILETRO_APLATZ_COSTRATEHEAD, which holds the description and validity dates. No navigation links
+/// BEAS_APLATZ_COSTRATEHEAD, which holds the description and validity dates. No navigation links
 /// the two here.
 /// </summary>
-[Table("BRILETRO_APLATZ_COSTRATE")]
+[Table("BEAS_APLATZ_COSTRATE")]
 [PrimaryKey(nameof(ResourceCode), nameof(CostRateCode))]
 [Auditable("ResourceCostRate", Category = "MasterData")]
 [NoPermissionResource("Covered by 'resources'")]
@@ -31,14 +31,14 @@ internal class ResourceCostRateDB
     public required string CostRateCode { get; set; }
 
     /// <summary>
-    /// Full cost rate (Vollkostenbedarf) from BRILETRO_APLATZ_COSTRATE.VOLLKOSTBED.
+    /// Full cost rate (Vollkostenbedarf) from BEAS_APLATZ_COSTRATE.VOLLKOSTBED.
     /// </summary>
     [Column("VOLLKOSTBED")]
     [Precision(19, 6)]
     public decimal? FullCost { get; set; }
 
     /// <summary>
-    /// Overhead cost rate (GK - Gemeinkosten) from BRILETRO_APLATZ_COSTRATE.GKBED.
+    /// Overhead cost rate (GK - Gemeinkosten) from BEAS_APLATZ_COSTRATE.GKBED.
     /// </summary>
     [Column("GKBED")]
     [Precision(19, 6)]

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Resource.ResourceCostRate
+namespace BeasBusiness.Models.Resource.ResourceCostRate
 {
     /// <summary>
     /// Cost rate as listed for a resource, with validity and assignment flags that have no column

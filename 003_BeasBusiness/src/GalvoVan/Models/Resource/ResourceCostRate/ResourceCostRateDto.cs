@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Resource.ResourceCostRate;
+namespace BeasBusiness.Models.Resource.ResourceCostRate;
 
 /// <summary>
 /// Combines head fields (Description, validity dates) with the per-resource FullCost and Overhead.

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Audit;
 
-namespace GalvoVan.Models.Resource.ResourceCostRate
+namespace BeasBusiness.Models.Resource.ResourceCostRate
 {
     /// <summary>
     /// Maps the cost rate header table; the code is both the primary key and capped at 20
     /// characters, matching the DTO's CostRate limit.
     /// </summary>
-    [Table("BRILETRO_APLATZ_COSTRATEHEAD")]
+    [Table("BEAS_APLATZ_COSTRATEHEAD")]
     [PrimaryKey("CostRateCode")]
     [NoPermissionResource("Covered by 'resources'")]
     [Auditable("ResourceCostRateHead", Category = "MasterData")]

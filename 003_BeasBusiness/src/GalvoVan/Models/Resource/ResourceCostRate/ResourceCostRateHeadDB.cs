@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Resource.ResourceCostRate;
+namespace BeasBusiness.Models.Resource.ResourceCostRate;
 
 /// <summary>
 /// One row per cost rate code, not tied to any resource. The per-resource amounts live in
-/// BRILETRO_APLATZ_COSTRATE, keyed by resource and this code.
+/// BEAS_APLATZ_COSTRATE, keyed by resource and this code.
 /// </summary>
-[Table("BRILETRO_APLATZ_COSTRATEHEAD")]
+[Table("BEAS_APLATZ_COSTRATEHEAD")]
 [PrimaryKey(nameof(CostRateCode))]
 [Auditable("ResourceCostRateHead", Category = "MasterData")]
 [NoPermissionResource("Covered by 'resources'")]

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Resource.ResourceCostRate
+namespace BeasBusiness.Models.Resource.ResourceCostRate
 {
     /// <summary>
     /// Header of a cost rate as exchanged with clients; CostRate is mandatory and limited to 20

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Resource.ResourceDowntime
+namespace BeasBusiness.Models.Resource.ResourceDowntime
 {
     /// <summary>
     /// Downtimes are keyed by resource plus a per-row internal number, so one resource can hold
     /// many downtimes.
     /// </summary>
-    [Table("BRILETRO_APLATZ_STILLSTAND")]
+    [Table("BEAS_APLATZ_STILLSTAND")]
     [PrimaryKey(nameof(ResourceCode), nameof(InternalNumber))]
     [Auditable("ResourceDowntime", Category = "MasterData")]
     [NoPermissionResource("Covered by 'resources'")]

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Resource.ResourceDowntime;
+namespace BeasBusiness.Models.Resource.ResourceDowntime;
 
 /// <summary>
 /// Keyed by resource and InternalNumber. EF Core does not generate values for composite key parts
 /// by convention, so each new row needs a number not yet used for that resource.
 /// </summary>
-[Table("BRILETRO_APLATZ_STILLSTAND")]
+[Table("BEAS_APLATZ_STILLSTAND")]
 [PrimaryKey(nameof(ResourceCode), nameof(InternalNumber))]
 [Auditable("ResourceDowntime", Category = "MasterData")]
 [NoPermissionResource("Covered by 'resources'")]

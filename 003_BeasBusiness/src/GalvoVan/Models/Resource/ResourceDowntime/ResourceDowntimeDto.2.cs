@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Others.Shared;
 
-namespace GalvoVan.Models.Resource.ResourceDowntime
+namespace BeasBusiness.Models.Resource.ResourceDowntime
 {
     /// <summary>
     /// API shape of a downtime, with extra display fields that have no column in the table.

@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Others.Shared;
 
-namespace GalvoVan.Models.Resource.ResourceDowntime;
+namespace BeasBusiness.Models.Resource.ResourceDowntime;
 
 /// <summary>
 /// InternalNumber is not nullable and reads 0 when omitted. ResourceCode must be present and

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Resource.ResourcePlanning
+namespace BeasBusiness.Models.Resource.ResourcePlanning
 {
     /// <summary>
     /// Keyed by resource and start date, so each resource can have at most one planning period
     /// starting at a given DateFrom.
     /// </summary>
-    [Table("BRILETRO_RESOURCENPLANUNG")]
+    [Table("BEAS_RESOURCENPLANUNG")]
     [PrimaryKey(nameof(Resource), nameof(DateFrom))]
     [Auditable("ResourcePlanning", Category = "MasterData")]
     [NoPermissionResource("Covered by 'resources'")]

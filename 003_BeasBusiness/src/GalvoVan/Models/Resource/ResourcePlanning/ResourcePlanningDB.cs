@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Resource.ResourcePlanning;
+namespace BeasBusiness.Models.Resource.ResourcePlanning;
 
 /// <summary>
 /// Keyed by resource and start date, so there is one plan per resource per DATUM. DateTo is outside
 /// the key, so the key alone does not stop periods from overlapping.
 /// </summary>
-[Table("BRILETRO_RESOURCENPLANUNG")]
+[Table("BEAS_RESOURCENPLANUNG")]
 [PrimaryKey(nameof(Resource), nameof(DateFrom))]
 [Auditable("ResourcePlanning", Category = "MasterData")]
 [NoPermissionResource("Covered by 'resources'")]

@@ -1,7 +1,7 @@
 using System.Text.Json.Serialization;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Others.Shared;
 
-namespace GalvoVan.Models.Resource.ResourcePlanning;
+namespace BeasBusiness.Models.Resource.ResourcePlanning;
 
 public class ResourcePlanningDto
 {

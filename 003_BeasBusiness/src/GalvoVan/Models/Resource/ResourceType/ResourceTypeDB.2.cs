@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Resource.ResourceType
+namespace BeasBusiness.Models.Resource.ResourceType
 {
     /// <summary>
     /// Exposed as a read-only permission resource, unlike the related tables that defer to
     /// 'resources'.
     /// </summary>
     [PermissionResource("resource-types", Module = "Resources", Category = "Master Data", ReadOnly = true)]
-    [Table("BRILETRO_APLATZ_TYPE")]
+    [Table("BEAS_APLATZ_TYPE")]
     [Auditable("ResourceType", Category = "MasterData")]
     internal class ResourceTypeDB
     {

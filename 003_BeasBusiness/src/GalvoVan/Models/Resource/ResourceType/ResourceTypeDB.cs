@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Resource.ResourceType;
+namespace BeasBusiness.Models.Resource.ResourceType;
 
 /// <summary>
 /// Unlike the other resource tables, resource types have their own permission resource, marked
 /// read-only. The key is the type code alone, at most 20 characters.
 /// </summary>
 [PermissionResource("resource-types", Category = "Master Data", Module = "Resources", ReadOnly = true)]
-[Table("BRILETRO_APLATZ_TYPE")]
+[Table("BEAS_APLATZ_TYPE")]
 [Auditable("ResourceType", Category = "MasterData")]
 internal class ResourceTypeDB
 {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Resource.ResourceType
+namespace BeasBusiness.Models.Resource.ResourceType
 {
     /// <summary>
     /// Only Code is required, and it must be non-empty.

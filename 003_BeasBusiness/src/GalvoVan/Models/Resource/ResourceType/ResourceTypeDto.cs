@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Resource.ResourceType;
+namespace BeasBusiness.Models.Resource.ResourceType;
 
 public class ResourceTypeDto
 {

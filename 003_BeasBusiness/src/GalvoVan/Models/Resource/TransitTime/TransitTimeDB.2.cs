@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Resource.TransitTime
+namespace BeasBusiness.Models.Resource.TransitTime
 {
     /// <summary>
     /// One row per ordered pair of resources. The composite key makes A to B and B to A separate
     /// rows with separate times.
     /// </summary>
-    [Table("BRILETRO_APLATZ_UEBGZEIT")]
+    [Table("BEAS_APLATZ_UEBGZEIT")]
     [PrimaryKey(nameof(SourceResourceId), nameof(DestinationResourceId))]
     [Auditable("TransitTime", Category = "MasterData")]
     [NoPermissionResource("Covered by 'resources'")]

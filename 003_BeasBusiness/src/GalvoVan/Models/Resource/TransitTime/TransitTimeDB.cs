@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.Resource.TransitTime;
+namespace BeasBusiness.Models.Resource.TransitTime;
 
 /// <summary>
 /// One row per ordered pair of resources, so A to B and B to A are separate rows. Access falls
 /// under the 'resources' permission, as the attribute states.
 /// </summary>
-[Table("BRILETRO_APLATZ_UEBGZEIT")]
+[Table("BEAS_APLATZ_UEBGZEIT")]
 [PrimaryKey(nameof(SourceResourceId), nameof(DestinationResourceId))]
 [Auditable("TransitTime", Category = "MasterData")]
 [NoPermissionResource("Covered by 'resources'")]

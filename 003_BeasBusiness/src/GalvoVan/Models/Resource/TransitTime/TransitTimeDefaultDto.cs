@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource.TransitTime
+namespace BeasBusiness.Models.Resource.TransitTime
 {
     /// <summary>
     /// Both values are non-nullable and read as 0 when unset.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource.TransitTime
+namespace BeasBusiness.Models.Resource.TransitTime
 {
     /// <summary>
     /// API shape of a transit time; both resource ids are required to address the row.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Resource.TransitTime;
+namespace BeasBusiness.Models.Resource.TransitTime;
 
 public class TransitTimeDto
 {

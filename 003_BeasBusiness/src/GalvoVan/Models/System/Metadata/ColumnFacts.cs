@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.System.Metadata;
+namespace BeasBusiness.Models.System.Metadata;
 
 /// <summary>
 /// Normalised, provider-neutral facts about one database column — the

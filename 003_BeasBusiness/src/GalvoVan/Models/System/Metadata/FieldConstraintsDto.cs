@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.System.Metadata;
+namespace BeasBusiness.Models.System.Metadata;
 
 /// <summary>
 /// One field's constraints for client-side validation. Every value is

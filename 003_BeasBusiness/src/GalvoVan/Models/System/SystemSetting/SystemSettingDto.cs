@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.System.SystemSetting;
+namespace BeasBusiness.Models.System.SystemSetting;
 
 public class SystemSettingDto
 {

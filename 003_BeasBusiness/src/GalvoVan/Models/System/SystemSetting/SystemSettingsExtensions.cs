@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GalvoVan.Models.System.SystemSetting;
+namespace BeasBusiness.Models.System.SystemSetting;
 
 /// <summary>
 /// Typed reads over the empty-when-unset string convention of

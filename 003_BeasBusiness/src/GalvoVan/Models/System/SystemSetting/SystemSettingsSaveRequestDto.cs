@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.System.SystemSetting;
+namespace BeasBusiness.Models.System.SystemSetting;
 
 public class SystemSettingWriteDto
 {

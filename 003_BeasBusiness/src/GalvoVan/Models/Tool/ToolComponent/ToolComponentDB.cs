@@ -1,11 +1,11 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Tool.ToolComponent;
+namespace BeasBusiness.Models.Tool.ToolComponent;
 
 /// <summary>
 /// Keyed on ToolCode plus PositionId, so one component code may appear at several positions of the

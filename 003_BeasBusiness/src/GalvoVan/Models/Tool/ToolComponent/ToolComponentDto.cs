@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Tool.ToolComponent;
+namespace BeasBusiness.Models.Tool.ToolComponent;
 
 /// <summary>
 /// Carries no ToolCode, so the owning tool must come from the request context.

@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.UnitOfMeasure.UomConversion
+namespace BeasBusiness.Models.UnitOfMeasure.UomConversion
 {
   /// <summary>
   /// Conversion rule between two unit codes; the same code pair may hold one row per
   /// ConversionType.
   /// </summary>
-  [Table("BRILETRO_ME_UMR")]
+  [Table("BEAS_ME_UMR")]
   [PrimaryKey(nameof(FromUomCode), nameof(ToUomCode), nameof(ConversionType))]
   [Auditable("UomConversion", Category = "MasterData")]
   [NoPermissionResource("Covered by 'units-of-measure'")]
@@ -53,6 +53,6 @@ namespace GalvoVan.Models.UnitOfMeasure.UomConversion
 
     // Navigation
     [ForeignKey(nameof(FromUomCode))]
-    internal virtual UnitOfMeasureBriletroDB FromUom { get; set; }
+    internal virtual UnitOfMeasureBeasDB FromUom { get; set; }
   }
 }

@@ -1,17 +1,17 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.UnitOfMeasure.UomConversion;
+namespace BeasBusiness.Models.UnitOfMeasure.UomConversion;
 
 /// <summary>
 /// Conversion formula from one unit code to another; the conversion type is part of the key, so the
 /// same pair can hold one formula per type.
 /// </summary>
-[Table("BRILETRO_ME_UMR")]
+[Table("BEAS_ME_UMR")]
 [PrimaryKey(nameof(FromUomCode), nameof(ToUomCode), nameof(ConversionType))]
 [Auditable("UomConversion", Category = "MasterData")]
 [NoPermissionResource("Covered by 'units-of-measure'")]
@@ -59,5 +59,5 @@ internal class UomConversionDB
 
     // Navigation property (optional): the source unit of measure
     [ForeignKey(nameof(FromUomCode))]
-    internal virtual UnitOfMeasureBriletroDB? FromUom { get; set; }
+    internal virtual UnitOfMeasureBeasDB? FromUom { get; set; }
 }

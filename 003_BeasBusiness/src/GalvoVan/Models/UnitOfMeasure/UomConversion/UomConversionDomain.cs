@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Others.UnitsOfMeasure;
+using BeasBusiness.Others.UnitsOfMeasure;
 
-namespace GalvoVan.Models.UnitOfMeasure.UomConversion;
+namespace BeasBusiness.Models.UnitOfMeasure.UomConversion;
 
 /// <summary>
 /// Conversion as edited; Validate gathers all problems before throwing one ValidationException.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.UnitOfMeasure.UomConversion
+namespace BeasBusiness.Models.UnitOfMeasure.UomConversion
 {
   /// <summary>
   /// Conversion rule as returned to clients, mirroring the database row one to one.

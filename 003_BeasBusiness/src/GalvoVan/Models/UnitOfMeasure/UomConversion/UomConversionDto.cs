@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.UnitOfMeasure.UomConversion;
+namespace BeasBusiness.Models.UnitOfMeasure.UomConversion;
 
 /// <summary>
 /// Outward conversion row including its key type and audit stamps.

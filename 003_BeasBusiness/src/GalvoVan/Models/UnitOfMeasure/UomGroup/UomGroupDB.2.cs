@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup
 {
   /// <summary>
   /// Declares UgpEntry as the only primary key, while UgpCode also carries the key attribute.

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
 
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup;
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup;
 
 /// <summary>
 /// ERP unit group header; the permission for units of measure also governs it.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup
 {
   /// <summary>
   /// Group as used in business logic, without the base unit reference held by the database row.

@@ -1,7 +1,7 @@
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
 
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup;
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup;
 
 /// <summary>
 /// In-memory group with its lines; Lines starts empty rather than null.

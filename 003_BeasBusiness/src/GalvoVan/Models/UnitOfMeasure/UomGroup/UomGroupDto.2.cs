@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup
 {
   /// <summary>
   /// Group as returned to clients; Lines defaults to empty when none are loaded.

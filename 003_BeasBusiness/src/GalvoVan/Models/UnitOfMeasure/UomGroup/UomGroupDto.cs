@@ -1,7 +1,7 @@
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
 
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup;
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup;
 
 /// <summary>
 /// Outward group shape; Lines defaults to empty so serialisation never yields null.

@@ -1,9 +1,9 @@
 using System;
 
-namespace GalvoVan.Models.Views.ActiveWorkOrderTime
+namespace BeasBusiness.Models.Views.ActiveWorkOrderTime
 {
     /// <summary>
-    /// DTO for the view V_BRILETRO_ACTIVE_WORK_ORDER_TIMES
+    /// DTO for the view V_BEAS_ACTIVE_WORK_ORDER_TIMES
     /// Represents an active work order time entry
     /// </summary>
     public class ActiveWorkOrderTimeDto

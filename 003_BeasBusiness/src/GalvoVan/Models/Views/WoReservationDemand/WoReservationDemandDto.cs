@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.Views.WoReservationDemand
+namespace BeasBusiness.Models.Views.WoReservationDemand
 {
     public class WoReservationDemandDto
     {

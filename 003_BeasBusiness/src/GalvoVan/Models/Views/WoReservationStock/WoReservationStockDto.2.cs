@@ -1,9 +1,9 @@
 using System;
 
-namespace GalvoVan.Models.Views.WoReservationStock
+namespace BeasBusiness.Models.Views.WoReservationStock
 {
     /// <summary>
-    /// DTO for SQL view V_BRILETRO_WO_RESERVATION_STOCK.
+    /// DTO for SQL view V_BEAS_WO_RESERVATION_STOCK.
     /// Maps the view to a domain object for application use.
     /// </summary>
     public class WoReservationStockDto

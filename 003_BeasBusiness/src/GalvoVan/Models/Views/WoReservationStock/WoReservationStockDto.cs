@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Views.WoReservationStock
+namespace BeasBusiness.Models.Views.WoReservationStock
 {
     /// <summary>
     /// Reservation stock row. Quantities are split into batch, LUID and detail levels, and each

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Views.WorkOrderRoutingStatus
+namespace BeasBusiness.Models.Views.WorkOrderRoutingStatus
 {
     /// <summary>
     /// Composite key of DocEntry, LineNumber and LineNumber2. DocEntry and LineNumber together also

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Warehouse.WarehouseRule
+namespace BeasBusiness.Models.Warehouse.WarehouseRule
 {
     /// <summary>
     /// Rows are keyed by bin group plus a one-character bin type, so the same group code can appear
     /// once per type.
     /// </summary>
-    [Table("BRILETRO_OWHS_BINDEF")]
+    [Table("BEAS_OWHS_BINDEF")]
     [PrimaryKey(nameof(Code), nameof(Type))]
     [Auditable("WarehouseRule", Category = "MasterData")]
     [NoPermissionResource("Covered by 'warehouses'")]

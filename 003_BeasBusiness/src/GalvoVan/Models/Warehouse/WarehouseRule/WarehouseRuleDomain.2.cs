@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Warehouse.WarehouseRule
+namespace BeasBusiness.Models.Warehouse.WarehouseRule
 {
     /// <summary>
     /// Mirrors the table's composite key of Code and Type without the mapping attributes.

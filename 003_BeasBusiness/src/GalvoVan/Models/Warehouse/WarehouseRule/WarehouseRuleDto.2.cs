@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Models.Warehouse.WarehouseRule
+namespace BeasBusiness.Models.Warehouse.WarehouseRule
 {
     /// <summary>
     /// API shape of a warehouse rule; both key parts must be supplied.

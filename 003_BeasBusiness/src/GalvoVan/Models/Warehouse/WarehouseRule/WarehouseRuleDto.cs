@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Warehouse.WarehouseRule
+namespace BeasBusiness.Models.Warehouse.WarehouseRule
 {
     /// <summary>
     /// Read shape of a rule header, including the audit stamps taken from the ERF and AND columns.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Warehouse.WarehouseRule
+namespace BeasBusiness.Models.Warehouse.WarehouseRule
 {
     /// <summary>
     /// Duplicate request: new rule Code and its header Description.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.Warehouse.WarehouseRule
+namespace BeasBusiness.Models.Warehouse.WarehouseRule
 {
     /// <summary>
     /// Read and write shape of a rule line. It carries the key parts Code, Type and LineId next to

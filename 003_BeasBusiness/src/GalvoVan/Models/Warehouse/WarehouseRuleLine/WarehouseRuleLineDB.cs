@@ -1,17 +1,17 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.Warehouse.WarehouseRuleLine
+namespace BeasBusiness.Models.Warehouse.WarehouseRuleLine
 {
     /// <summary>
     /// Lines hang under a rule header by the same Code and Type pair, and LineId numbers them
     /// within that pair.
     /// </summary>
-    [Table("BRILETRO_OWHS_BINDEFLINE")]
+    [Table("BEAS_OWHS_BINDEFLINE")]
     [PrimaryKey(nameof(Code), nameof(Type), nameof(LineId))]
     [Auditable("WarehouseRuleLine", Category = "MasterData")]
     [NoPermissionResource("Covered by 'warehouses'")]

@@ -1,19 +1,18 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.BriletroShared.Id;
-using GalvoVan.Models.BriletroStatus;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.BeasStatus;
+using BeasBusiness.Models.Permission;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WorkOrder.ProjectStatus;
+namespace BeasBusiness.Models.WorkOrder.ProjectStatus;
 
 /// <summary>
-/// Inherits all columns from BriletroStatusDB and adds none of its own.
+/// Inherits all columns from BeasStatusDB and adds none of its own.
 /// </summary>
 [NotAuditable("Read-only reference list; project statuses are maintained in the desktop/project master, not via this API.")]
-internal class ProjectStatusDB : BriletroStatusDB
+internal class ProjectStatusDB : BeasStatusDB
 {
 }
 

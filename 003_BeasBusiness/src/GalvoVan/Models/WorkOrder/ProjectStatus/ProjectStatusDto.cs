@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.ProjectStatus;
+namespace BeasBusiness.Models.WorkOrder.ProjectStatus;
 
 public class ProjectStatusDto
 {

@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderAllocation;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderAllocation;
 
 /// <summary>
 /// Keyless, so rows cannot be updated one by one; they are deleted as a set together with their
@@ -11,7 +11,7 @@ namespace GalvoVan.Models.WorkOrder.WorkOrderAllocation;
 /// </summary>
 [Keyless]
 [NotAuditable("Keyless cascade child (demand allocations); removed set-based with the position, whose own delete is audited")]
-[Table("BRILETRO_FTZUORDNUNG")]
+[Table("BEAS_FTZUORDNUNG")]
 [NoPermissionResource("Covered by 'work-order-positions'")]
 internal class WorkOrderAllocationDB
 {

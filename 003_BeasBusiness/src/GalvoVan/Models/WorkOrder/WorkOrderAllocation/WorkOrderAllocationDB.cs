@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderAllocation;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderAllocation;
 
 /// <summary>
-/// Demand allocation row (BRILETRO_FTZUORDNUNG): maps a work-order position to the BOM position
+/// Demand allocation row (BEAS_FTZUORDNUNG): maps a work-order position to the BOM position
 /// it came from.
 /// </summary>
-[Table("BRILETRO_FTZUORDNUNG")]
+[Table("BEAS_FTZUORDNUNG")]
 [Keyless]
 [NotAuditable("Keyless cascade child (demand allocations); removed set-based with the position, whose own delete is audited")]
 [NoPermissionResource("Covered by 'work-order-positions'")]

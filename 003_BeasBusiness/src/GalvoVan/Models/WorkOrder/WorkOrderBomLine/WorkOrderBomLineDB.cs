@@ -1,18 +1,18 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderBomLine;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderBomLine;
 
 /// <summary>
 /// No permission resource of its own; access checks go through the 'work-orders' resource, so that
 /// is the one to change for these rows.
 /// </summary>
 [NoPermissionResource("Covered by 'work-orders'")]
-[Table("BRILETRO_FTSTL")]
+[Table("BEAS_FTSTL")]
 [PrimaryKey(nameof(DocEntry), nameof(LineNumber), nameof(BomLineId))]
 [Auditable("WorkOrderBomLine", Category = "WorkOrders")]
 internal class WorkOrderBomLineDB
@@ -129,7 +129,7 @@ internal class WorkOrderBomLineDB
     [Column("ROUND_DEC")]
     public int? RoundDecimals { get; set; }
 
-    [Column("U_briletro_ver")]
+    [Column("U_beas_ver")]
     [StringLength(20)]
     public string? Version { get; set; }
     

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderBomLine;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderBomLine;
 
 public class WorkOrderBomLineDto
 {

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.BriletroShared.Id;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.BeasShared.Id;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderCalculationHeader;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderCalculationHeader;
 
 /// <summary>
 /// Keyed by CalcHeaderId alone, so each schema line has one description id.
 /// </summary>
-[Table("BRILETRO_POSTCALC_HEADER")]
+[Table("BEAS_POSTCALC_HEADER")]
 [Auditable("PostCalcHeader", Category = "Calculation")]
 [NoPermissionResource("Covered by 'work-orders'")]
 internal class PostCalcHeaderDB
@@ -25,9 +25,9 @@ internal class PostCalcHeaderDB
 }
 
 /// <summary>
-/// Read-only projection of BRILETRO_FTPOS_SCHEMA_HEADER.
+/// Read-only projection of BEAS_FTPOS_SCHEMA_HEADER.
 /// </summary>
-[NotAuditable("Read-only projection of BRILETRO_FTPOS_SCHEMA_HEADER — PostCalcSchemaHeaderDB owns the keyed mapping")]
+[NotAuditable("Read-only projection of BEAS_FTPOS_SCHEMA_HEADER — PostCalcSchemaHeaderDB owns the keyed mapping")]
 [NoPermissionResource("Covered by 'work-orders'")]
 internal class WorkOrderCalculationHeaderDB
 {

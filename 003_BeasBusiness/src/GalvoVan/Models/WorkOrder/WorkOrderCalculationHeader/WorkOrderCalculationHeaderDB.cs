@@ -1,15 +1,15 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderCalculationHeader;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderCalculationHeader;
 
 /// <summary>
-/// Read-only projection of <c>BRILETRO_FTPOS_SCHEMA_HEADER</c> — the calculation schema header table.
+/// Read-only projection of <c>BEAS_FTPOS_SCHEMA_HEADER</c> — the calculation schema header table.
 /// </summary>
-[NotAuditable("Read-only projection of BRILETRO_FTPOS_SCHEMA_HEADER — PostCalcSchemaHeaderDB owns the keyed mapping")]
+[NotAuditable("Read-only projection of BEAS_FTPOS_SCHEMA_HEADER — PostCalcSchemaHeaderDB owns the keyed mapping")]
 [NoPermissionResource("Covered by 'work-orders'")]
 internal class WorkOrderCalculationHeaderDB
 {

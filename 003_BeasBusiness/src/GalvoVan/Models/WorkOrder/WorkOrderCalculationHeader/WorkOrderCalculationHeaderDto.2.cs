@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderCalculationHeader;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderCalculationHeader;
 
 /// <summary>
 /// Nullable database fields appear here as non-nullable decimals and bools, so missing values show

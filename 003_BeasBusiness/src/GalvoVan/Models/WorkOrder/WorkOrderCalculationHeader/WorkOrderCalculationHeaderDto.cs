@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderCalculationHeader;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderCalculationHeader;
 
 /// <summary>
 /// Transport shape for one calculation header of a work-order position. The range attributes only

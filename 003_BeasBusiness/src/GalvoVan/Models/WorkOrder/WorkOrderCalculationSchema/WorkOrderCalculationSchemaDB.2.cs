@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
 
 /// <summary>
 /// Four-part key: one row per document position, calculation run and schema line.
 /// </summary>
-[Table("BRILETRO_FTPOS_SCHEMA")]
+[Table("BEAS_FTPOS_SCHEMA")]
 [PrimaryKey(nameof(DocEntry), nameof(LineNumber), nameof(CalcNrId), nameof(CalcHeaderId))]
 [Auditable("WorkOrderCalculationSchema", Category = "Production")]
 [NoPermissionResource("Covered by 'work-orders'")]

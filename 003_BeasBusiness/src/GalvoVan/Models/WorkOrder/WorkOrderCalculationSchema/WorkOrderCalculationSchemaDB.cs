@@ -1,17 +1,17 @@
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
 
 /// <summary>
 /// Each row is one calculation line; the five-part key ties it to a document, its line, a
 /// calculation header, a calculation number and a sort position, so two lines may share the first
 /// four values only when SortOrder differs.
 /// </summary>
-[Table("BRILETRO_FTPOS_SCHEMA")]
+[Table("BEAS_FTPOS_SCHEMA")]
 [PrimaryKey(nameof(DocEntry), nameof(LineNumber), nameof(CalcHeaderId), nameof(CalcNrId), nameof(SortOrder))]
 [Auditable("WorkOrderCalculationSchema", Category = "Production")]
 [NoPermissionResource("Covered by 'work-orders'")]

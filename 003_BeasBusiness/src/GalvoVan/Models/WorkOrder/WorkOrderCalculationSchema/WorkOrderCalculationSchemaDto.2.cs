@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
 
 /// <summary>
 /// This DTO has PlannedFix, but the mapped table type has no matching column, so the value must

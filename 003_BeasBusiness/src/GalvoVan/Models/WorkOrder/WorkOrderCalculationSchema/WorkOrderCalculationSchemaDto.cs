@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
 
 /// <summary>
 /// Transfer shape for the main cost figures of one calculation line. The cost values are

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderConfigVarEntry;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
 
 /// <summary>
 /// One row per variable per work-order line. The composite key rejects a second entry for the same
 /// VariableId on one line.
 /// </summary>
-[Table("BRILETRO_FTCAFT_VARENTRY")]
+[Table("BEAS_FTCAFT_VARENTRY")]
 [PrimaryKey(nameof(DocEntry), nameof(LineNumber), nameof(VariableId))]
 [NoPermissionResource("Covered by 'work-order-positions'")]
 [Auditable("WorkOrderConfigVarEntry", Category = "Production")]

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderConfigVarEntry;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
 
 /// <summary>
 /// All checks run first and their messages are thrown together as one ValidationException.

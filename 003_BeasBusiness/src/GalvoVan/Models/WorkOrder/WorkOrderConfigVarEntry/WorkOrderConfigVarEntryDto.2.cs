@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderConfigVarEntry;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
 
 /// <summary>
 /// Limits mirror the domain Validate rules so bad input is rejected during model binding.

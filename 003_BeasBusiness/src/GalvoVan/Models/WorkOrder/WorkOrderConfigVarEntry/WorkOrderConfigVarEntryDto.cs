@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderConfigVarEntry;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
 
 public class WorkOrderConfigVarEntryDto
 {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 
 /// <summary>
 /// Shared key fields for a material line: DocEntry starts at 1, LineNumber and BomLineId may be 0.

@@ -1,17 +1,17 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 
 /// <summary>
 /// Each row is keyed by DocEntry, LineNumber and BomLineId together, so the same BomLineId may
 /// appear under different lines of one document. The Auditable attribute records changes to this
 /// table under the Production category.
 /// </summary>
-[Table("BRILETRO_FTSTL")]
+[Table("BEAS_FTSTL")]
 [PrimaryKey(nameof(DocEntry), nameof(LineNumber), nameof(BomLineId))]
 [Auditable("WorkOrderMaterial", Category = "Production")]
 [NoPermissionResource("Covered by 'work-orders'")]
@@ -215,7 +215,7 @@ internal class WorkOrderMaterialDB
     [Column("ROUND_DEC")]
     public int? RoundDecimals { get; set; }
 
-    [Column("U_briletro_ver"), StringLength(20)]
+    [Column("U_beas_ver"), StringLength(20)]
     public string? Version { get; set; }
 
     [Column("U_znr"), StringLength(50)]

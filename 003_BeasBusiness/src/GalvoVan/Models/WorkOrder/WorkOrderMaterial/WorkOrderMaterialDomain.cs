@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 
 /// <summary>
 /// Work-order material position as checked before storing. It carries fewer fields than

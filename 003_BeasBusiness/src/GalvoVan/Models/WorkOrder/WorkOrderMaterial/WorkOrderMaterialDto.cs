@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 
 /// <summary>
 /// Transfer shape for a material position. It includes fields the domain type lacks, such as

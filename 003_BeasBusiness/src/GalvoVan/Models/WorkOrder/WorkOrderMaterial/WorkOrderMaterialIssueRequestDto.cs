@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 
 /// <summary>
 /// Quantity is a plain decimal, so an omitted value arrives as 0, and no attribute here limits its

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 
 /// <summary>
 /// The quantity fields are not nullable and read 0 unless set, including on a failed issue.

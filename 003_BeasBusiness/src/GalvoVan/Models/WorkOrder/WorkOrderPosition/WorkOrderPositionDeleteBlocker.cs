@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.WorkOrder.WorkOrderPosition;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 
 /// <summary>
 /// Why a position cannot be deleted — drives the backend's deletability query.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.WorkOrder.WorkOrderPositionStructure;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderPositionStructure;
 
 /// <summary>
 /// Why a position cannot be refreshed from the item master.

@@ -1,12 +1,12 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.Resource;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.Resource;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderRouting;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 
 /// <summary>
 /// SAP Business One Production Work Order Routing Table (BEAS_FTAPL)

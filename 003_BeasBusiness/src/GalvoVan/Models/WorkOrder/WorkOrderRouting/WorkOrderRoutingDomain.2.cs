@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderRouting;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 
 /// <summary>
 /// Internal routing-step model that enforces its own rules through Validate rather than through

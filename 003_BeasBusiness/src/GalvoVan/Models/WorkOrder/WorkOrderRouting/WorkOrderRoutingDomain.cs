@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderRouting;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 
 /// <summary>
 /// Domain form of one routing operation. Only Validate enforces rules here; setters accept any

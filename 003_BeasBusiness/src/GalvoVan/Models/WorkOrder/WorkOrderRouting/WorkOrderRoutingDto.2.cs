@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderRouting;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 
 /// <summary>
 /// Data contract for a routing step, checked through DataAnnotations attributes. It holds more

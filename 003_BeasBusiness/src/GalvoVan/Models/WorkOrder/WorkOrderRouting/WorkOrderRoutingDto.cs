@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderRouting;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 
 /// <summary>
 /// Transport form of a routing operation. It carries more than the domain model: actual quantities,

@@ -1,9 +1,9 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
-using GalvoVan.Models.PostCalculation;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Models.PostCalculation;
+using BeasBusiness.Others.Exceptions;
 
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 
 internal static partial class GalsalorBatchSelection

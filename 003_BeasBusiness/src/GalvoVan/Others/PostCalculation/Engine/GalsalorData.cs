@@ -1,10 +1,10 @@
-using GalvoVan.Others.Scripting;
-using GalvoVan.Models.PostCalculation;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Others.Scripting;
+using BeasBusiness.Models.PostCalculation;
+using BeasBusiness.Others.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using Sap.Data.Hana;
 
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 
 #pragma warning disable CA1819

@@ -1,10 +1,10 @@
 using System.Globalization;
 
-using GalvoVan.Others.Precalculation.Engine;
-using GalvoVan.Others.Scripting;
+using BeasBusiness.Others.Precalculation.Engine;
+using BeasBusiness.Others.Scripting;
 
 
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 /// <summary>
 /// The tree over table 'GALSALOR': it fills the component hierarchy, plans and actual
@@ -1164,7 +1164,7 @@ internal sealed class GalsalorEngine
         if (pricePer == -1m && operation.ExternalItemCode != "")
         {
             throw new GalsalorUnsupportedException("POST_CALC_EXTERNAL_BY_SUPPLIER",
-                    $"Operation {operation.PositionId} prices its external work by supplier ({operation.ExternalItemCode}), which only the briletro desktop can value.",
+                    $"Operation {operation.PositionId} prices its external work by supplier ({operation.ExternalItemCode}), which only the beas desktop can value.",
                     new Dictionary<string, object?>
                     {
                         ["operation"] = operation.PositionId,
@@ -2169,7 +2169,7 @@ internal sealed class GalsalorEngine
             return 0m;
         }
 
-        var context = new BriletroScriptContext(line.ScriptId ?? 0)
+        var context = new BeasScriptContext(line.ScriptId ?? 0)
         {
             Sql = data.ScriptSql, Setup = ScriptSetupValue,
             User = data.ScriptHost.User, Language = data.ScriptHost.Language,
@@ -2197,7 +2197,7 @@ internal sealed class GalsalorEngine
         context.Set("cost", "");
         context.Set("e_batch", "J");
         context.Set("str_parm.belnr_id", parameters.DocEntry.ToString(CultureInfo.InvariantCulture));
-        BriletroScriptInterpreter.Run(source, context);
+        BeasScriptInterpreter.Run(source, context);
         var description = context.Get("description");
         if (description != "")
         {

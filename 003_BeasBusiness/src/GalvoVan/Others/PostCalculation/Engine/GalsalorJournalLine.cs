@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 /// <summary>
 /// One row of the valuation's journal: a debit or credit on an account for one position of a transaction.

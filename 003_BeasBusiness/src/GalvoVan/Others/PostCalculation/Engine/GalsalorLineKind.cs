@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 /// <summary>
 /// Line kinds the post-calculation tells apart.

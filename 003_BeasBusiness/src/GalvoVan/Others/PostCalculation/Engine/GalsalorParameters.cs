@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 internal sealed record GalsalorParameters
 {

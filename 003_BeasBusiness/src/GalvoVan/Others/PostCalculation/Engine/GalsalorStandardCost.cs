@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 /// <summary>
 /// One article's standard unit cost, split into its material, labour and surcharge parts,

@@ -1,10 +1,10 @@
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Others.PostCalculation.Engine;
-using GalvoVan.Others.Precalculation.Engine;
-using GalvoVan.Others.Scripting;
+using BeasBusiness.Others.PostCalculation.Engine;
+using BeasBusiness.Others.Precalculation.Engine;
+using BeasBusiness.Others.Scripting;
 
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 /// <summary>Galsalor-Daten + Schemaskripte aus der Datenbank.</summary>
 internal sealed partial class GalsalorStore
@@ -49,7 +49,7 @@ internal sealed partial class GalsalorStore
 			.ToDictionary(x => x.ScriptId, x => x.PostScripting!);
 		// Setup names referenced in the script texts. They are fetched further down only when at
 		// least one is found.
-		var scriptSetup = BriletroScriptSetup.Names(scripts.Values);
+		var scriptSetup = BeasScriptSetup.Names(scripts.Values);
 
 		// Each load is awaited one after another because one EF Core DbContext does not allow
 		// parallel queries.
@@ -92,7 +92,7 @@ internal sealed partial class GalsalorStore
 				.GroupBy(r => r.ResourceCode.Trim())
 				.ToDictionary(g => g.Key, g => (g.First().Overhead, g.First().FullCost)),
 			SchemaScripts = scripts,
-			ScriptSql = new BriletroScriptDatabase(dbContext),
+			ScriptSql = new BeasScriptDatabase(dbContext),
 			ScriptSetup = scriptSetup.Count == 0 ? new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) :
 				await setupStore.GetMapAsync(scriptSetup, null),
 			// Zeitart-Code (klein geschrieben) → Gruppe.

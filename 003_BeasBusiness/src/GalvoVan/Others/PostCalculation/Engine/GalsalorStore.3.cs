@@ -1,10 +1,10 @@
-using GalvoVan.Data;
-using GalvoVan.Models.GoodsIssue;
-using GalvoVan.Models.GoodsReceipt;
-using GalvoVan.Models.Item;
+using BeasBusiness.Data;
+using BeasBusiness.Models.GoodsIssue;
+using BeasBusiness.Models.GoodsReceipt;
+using BeasBusiness.Models.Item;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 /// <summary>
 /// Rohdaten-Zugriff (nur lesend, ohne Tracking) für den Nachkalkulations-Lauf.

@@ -1,8 +1,8 @@
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 internal sealed partial class GalsalorStore {
     /// <summary>

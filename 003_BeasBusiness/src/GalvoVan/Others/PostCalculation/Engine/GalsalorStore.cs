@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 /// <summary>
 /// Payload store: post calculation's data access layer.
@@ -8,8 +8,8 @@ namespace GalvoVan.Others.PostCalculation.Engine;
 internal sealed partial class GalsalorStore
 {
     /// <summary>Maps a WorkOrderCalculationSchemaDB record to the spec-named schema line.</summary>
-    private static GalvoVan.Others.PostCalculation.Engine.GalsalorSchemaLine FromPositionSchema(
-        GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema.WorkOrderCalculationSchemaDB s) => new GalvoVan.Others.PostCalculation.Engine.GalsalorSchemaLine
+    private static BeasBusiness.Others.PostCalculation.Engine.GalsalorSchemaLine FromPositionSchema(
+        BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema.WorkOrderCalculationSchemaDB s) => new BeasBusiness.Others.PostCalculation.Engine.GalsalorSchemaLine
         {
             Sort = s.SortOrder,
             Description = s.Description,

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 /// <summary>
 /// Read-only access to the master data the post-calculation reads

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.PostCalculation.Engine;
+namespace BeasBusiness.Others.PostCalculation.Engine;
 
 /// <summary>
 /// Null means no surcharge of that kind is set; records compare by value.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Precalculation.Engine;
+namespace BeasBusiness.Others.Precalculation.Engine;
 
 /// <summary>
 /// Actual prices for the cost roll-up of direct-material lines. A table of requests (article,

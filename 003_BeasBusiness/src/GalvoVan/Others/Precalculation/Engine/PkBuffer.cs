@@ -1,7 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace GalvoVan.Others.Precalculation.Engine;
+namespace BeasBusiness.Others.Precalculation.Engine;
 
 /// <summary>
 /// A row of the calculation tables as the calculation sees it. Database rows arrive with their

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pb = GalvoVan.Others.Precalculation.Engine.PkBasic;
+using Pb = BeasBusiness.Others.Precalculation.Engine.PkBasic;
 
-namespace GalvoVan.Others.Precalculation.Engine
+namespace BeasBusiness.Others.Precalculation.Engine
 {
 	internal sealed partial class PkEngine
 	{

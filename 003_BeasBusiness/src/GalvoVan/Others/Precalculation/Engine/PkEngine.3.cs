@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace GalvoVan.Others.Precalculation.Engine
+namespace BeasBusiness.Others.Precalculation.Engine
 {
     /// <summary>
     /// Pricing engine of the precalculation: default quantities per unit,

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GalvoVan.Others.Precalculation;
+using BeasBusiness.Others.Precalculation;
 
-namespace GalvoVan.Others.Precalculation.Engine;
+namespace BeasBusiness.Others.Precalculation.Engine;
 
 internal sealed partial class PkEngine
 {

@@ -1,4 +1,4 @@
-using GalvoVan.Others.Scripting;
+using BeasBusiness.Others.Scripting;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -6,7 +6,7 @@ using System.Data.Common;
 using System.Globalization;
 using System.Linq;
 
-namespace GalvoVan.Others.Precalculation.Engine;
+namespace BeasBusiness.Others.Precalculation.Engine;
 
 internal sealed partial class PkEngine
 {
@@ -282,10 +282,10 @@ internal sealed partial class PkEngine
         // costs.
         if (z.Scriptid is not { } scriptId || !env.Scripts.TryGetValue(scriptId, out string scriptText))
         {
-            throw BriletroScriptErrors.NotFound(z.Scriptid, z.Bez);
+            throw BeasScriptErrors.NotFound(z.Scriptid, z.Bez);
         }
 
-        var context = new BriletroScriptContext((int)scriptId)
+        var context = new BeasScriptContext((int)scriptId)
         {
             Resolve = name => of_convert(name, al_row, (int)scriptId),
             Sql = env.ScriptSql,
@@ -301,7 +301,7 @@ internal sealed partial class PkEngine
         context.Set("description", "");
         context.Set("e_Row", al_row.ToString(CultureInfo.InvariantCulture));
 
-        BriletroScriptInterpreter.Run(scriptText, context);
+        BeasScriptInterpreter.Run(scriptText, context);
 
         z.VkWert = context.Number("fccost");
         z.GkWert = context.Number("mccost");
@@ -440,7 +440,7 @@ internal sealed partial class PkEngine
         // Header values are trimmed invariant text. A missing or null header gives "".
         return key switch
         {
-            "calc.lotsize" => losgroesse is { } l ? BriletroScriptValues.Text(l) : "",
+            "calc.lotsize" => losgroesse is { } l ? BeasScriptValues.Text(l) : "",
             "calc.displayunit" => is_displayunit ?? "",
             "calc.line" => il_srow.ToString(CultureInfo.InvariantCulture),
             "calc.shortvariant" => env.ShortVariant ?? "",
@@ -488,7 +488,7 @@ internal sealed partial class PkEngine
                 || row < 1 || row > dw.RowCount)
             {
                 // An unreadable or out-of-range row stops the script. It does not return null.
-                throw BriletroScriptErrors.Failed(scriptId, $"the structure has no row {column[(colon + 1)..]} (dw_1 has {dw.RowCount} rows)");
+                throw BeasScriptErrors.Failed(scriptId, $"the structure has no row {column[(colon + 1)..]} (dw_1 has {dw.RowCount} rows)");
             }
 
             column = column[..colon];
@@ -498,7 +498,7 @@ internal sealed partial class PkEngine
         // lets a row lacking the value return "" instead of failing.
         if (!IsStructureColumn(column))
         {
-            throw BriletroScriptErrors.Failed(scriptId, $"the structure (dw_1) has no column '{column}'");
+            throw BeasScriptErrors.Failed(scriptId, $"the structure (dw_1) has no column '{column}'");
         }
 
         // The name arrives lowercased, so the column is matched case-insensitively.
@@ -506,8 +506,8 @@ internal sealed partial class PkEngine
         return value switch
         {
             null => "",
-            decimal number => BriletroScriptValues.Text(number),
-            DateTime datetime => BriletroScriptDates.DateTimeText(datetime),
+            decimal number => BeasScriptValues.Text(number),
+            DateTime datetime => BeasScriptDates.DateTimeText(datetime),
             IFormattable formattable => formattable.ToString(null, CultureInfo.InvariantCulture),
             _ => value.ToString(),
         };

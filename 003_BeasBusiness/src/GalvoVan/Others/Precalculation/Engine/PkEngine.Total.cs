@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static GalvoVan.OfficialDataWindow.DataWindowFactory;
-using static GalvoVan.OfficialFunctions.F_Functions;
-using Pb = GalvoVan.OfficialFunctions.DbPrimitives;
+using Pb = BeasBusiness.OfficialFunctions.DbPrimitives;
 
-namespace GalvoVan.Others.Precalculation.Engine;
+namespace BeasBusiness.Others.Precalculation.Engine;
 
 internal sealed partial class PkEngine
 {

@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace GalvoVan.Others.Precalculation.Engine;
+namespace BeasBusiness.Others.Precalculation.Engine;
 
 internal sealed partial class PkEngine
 {

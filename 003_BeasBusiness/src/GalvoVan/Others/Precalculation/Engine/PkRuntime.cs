@@ -1,6 +1,5 @@
-using GalvoVan.Misc.WorkdayTimeCalculator;
 
-namespace GalvoVan.Others.Precalculation.Engine;
+namespace BeasBusiness.Others.Precalculation.Engine;
 
 /// <summary>
 /// Helpers used by the generated precalculation code.
@@ -73,7 +72,7 @@ internal static class Pb
     }
 
     /// <summary>
-    /// Real mathematical rounding to at most six decimal places (matches BRILETRO' rounding of quantities).
+    /// Real mathematical rounding to at most six decimal places (matches BEAS' rounding of quantities).
     /// </summary>
     public static decimal D6(decimal value)
     {

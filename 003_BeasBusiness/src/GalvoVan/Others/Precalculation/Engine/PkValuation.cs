@@ -1,18 +1,18 @@
 using System.Globalization;
-using GalvoVan.Data;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Others.Shared.Sap;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Others.Shared.Sap;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.Precalculation.Engine;
+namespace BeasBusiness.Others.Precalculation.Engine;
 
 // Prices the material of a precalculation structure line: agreement, special price,
 // price list or price determination. Writes the quantity breaks and the chosen price
 // onto the line; missing exchange rates are collected for the caller.
 internal sealed class PkValuation(
-    BriletroDbContext db,
+    BeasDbContext db,
     ISystemSettingsRepository settings,
     ISapItemPriceService? itemPrices = null)
 {
@@ -1047,7 +1047,7 @@ internal sealed class PkValuation(
     }
 
     internal static async Task<(int UgpEntry, string UgpCode)?> UomGroupOfItemAsync(
-        BriletroDbContext db, string itemCode, CancellationToken ct)
+        BeasDbContext db, string itemCode, CancellationToken ct)
     {
        var group = await EntityFrameworkQueryableExtensions.FirstOrDefaultAsync(System.Linq.Queryable.Join(
             Queryable.Where(EntityFrameworkQueryableExtensions.AsNoTracking(
@@ -1070,7 +1070,7 @@ internal sealed class PkValuation(
     }
 
     internal static async Task<bool> PartnerHasGrossPriceListAsync(
-        BriletroDbContext db, string cardCode, CancellationToken ct)
+        BeasDbContext db, string cardCode, CancellationToken ct)
     {
         var isGross = await db.BusinessPartners.AsNoTracking()
             .Where(partner => partner.CardCode == cardCode)

@@ -1,7 +1,7 @@
-namespace GalvoVan.Others.Shared.Hana;
+namespace BeasBusiness.Others.Shared.Hana;
 
 // Commands on HANA never receive the caller's cancellation token; other providers do.
-public static class HanaCancellation
+public static partial class HanaCancellation
 {
     /// <summary>
     /// The comparison ignores case; a null provider is never HANA.

@@ -1,9 +1,9 @@
-namespace GalvoVan.Others.Shared.Hana;
+namespace BeasBusiness.Others.Shared.Hana;
 
 /// <summary>
 /// Swaps in CancellationToken.None for the HANA provider so commands there are never cancelled.
 /// </summary>
-public static class HanaCancellation
+public static partial class HanaCancellation
 {
     public static bool IsHana(string provider) =>
         string.Equals(provider, "HANA", System.StringComparison.OrdinalIgnoreCase);

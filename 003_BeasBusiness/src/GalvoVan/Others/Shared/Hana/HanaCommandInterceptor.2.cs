@@ -2,7 +2,7 @@ using System.Data.Common;
 using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 
-namespace GalvoVan.Others.Shared.Hana
+namespace BeasBusiness.Others.Shared.Hana
 {
     /// <summary>
     /// Rewrites command text before every reader execution and logs failed commands. Only reader
@@ -179,7 +179,7 @@ namespace GalvoVan.Others.Shared.Hana
                 var dir = Path.Combine(AppContext.BaseDirectory, "logs");
                 Directory.CreateDirectory(dir);
                 // One file per local calendar day; concurrent writers may interleave entries.
-                var file = Path.Combine(dir, $"BriletroWebServer_{DateTime.Now:yyyyMMdd}.log");
+                var file = Path.Combine(dir, $"BeasWebServer_{DateTime.Now:yyyyMMdd}.log");
                 var entry = $"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] [HANA-SQL-ERROR]\nSQL: {sql}\nERROR: {error}\n{new string('-', 80)}\n";
                 File.AppendAllText(file, entry);
             }

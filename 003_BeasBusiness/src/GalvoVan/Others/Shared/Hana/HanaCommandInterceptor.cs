@@ -3,7 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 
-namespace GalvoVan.Others.Shared.Hana;
+namespace BeasBusiness.Others.Shared.Hana;
 
 public class HanaCommandInterceptor : DbCommandInterceptor
 {
@@ -49,7 +49,7 @@ public class HanaCommandInterceptor : DbCommandInterceptor
         {
             var logDir = ServerLayout.LogsDirectory;
             Directory.CreateDirectory(logDir);
-            var logFile = Path.Combine(logDir, $"BriletroWebServer_{DateTime.Now:yyyyMMdd}.log");
+            var logFile = Path.Combine(logDir, $"BeasWebServer_{DateTime.Now:yyyyMMdd}.log");
             var entry = $"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] [HANA-SQL-ERROR]\n" +
                         $"SQL: {sql}\n" +
                         $"ERROR: {error}\n" +

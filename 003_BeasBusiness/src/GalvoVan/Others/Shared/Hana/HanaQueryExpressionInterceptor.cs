@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 
-namespace GalvoVan.Others.Shared.Hana
+namespace BeasBusiness.Others.Shared.Hana
 {
     // Ordering by a decimal key is rewritten to order by the key converted to
     // double (nullable keys coalesced to 0 first). The conversion from decimal

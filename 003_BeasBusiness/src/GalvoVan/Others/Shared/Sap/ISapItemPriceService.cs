@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Shared.Sap;
+namespace BeasBusiness.Others.Shared.Sap;
 
 /// <summary>
 /// The SAP Business One price of an item for a business partner.

@@ -1,6 +1,6 @@
 using System.Text.Json;
 
-namespace GalvoVan.Others.Shared.Sap
+namespace BeasBusiness.Others.Shared.Sap
 {
     /// <summary>
     /// Each write comes twice: once with a SAP session id for request-scoped calls, and once

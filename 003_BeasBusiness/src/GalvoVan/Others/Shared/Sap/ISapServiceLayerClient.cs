@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Shared.Sap;
+namespace BeasBusiness.Others.Shared.Sap;
 
 /// <summary>
 /// Each verb has an overload with an explicit Service Layer session id and one without. The

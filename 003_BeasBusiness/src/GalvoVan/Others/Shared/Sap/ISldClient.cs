@@ -1,6 +1,6 @@
-using GalvoVan.Models.Auth;
+using BeasBusiness.Models.Auth;
 
-namespace GalvoVan.Others.Shared.Sap;
+namespace BeasBusiness.Others.Shared.Sap;
 
 /// <summary>
 /// Service Layer login lookups: company lists and the login approach.

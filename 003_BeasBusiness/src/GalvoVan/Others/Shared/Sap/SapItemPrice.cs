@@ -2,12 +2,12 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Net.Http;
 using System.Text.Json;
-using GalvoVan.Services.Repositories.System.Auth;
+using BeasBusiness.Services.Repositories.System.Auth;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Others.Shared.Sap;
+namespace BeasBusiness.Others.Shared.Sap;
 
 /// <summary>
 /// One line whose price is asked of SAP: item, partner and date, optionally a price list, a unit of measure with its

@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace GalvoVan.Others.Shared.Sap;
+namespace BeasBusiness.Others.Shared.Sap;
 
 /// <summary>
 /// Maps the suite's numeric language codes to service layer language names and web language tags;

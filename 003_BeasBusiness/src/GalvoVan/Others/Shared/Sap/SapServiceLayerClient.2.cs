@@ -3,11 +3,11 @@ using System.Net.Http.Json;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using GalvoVan.Services.Repositories.System.Auth;
+using BeasBusiness.Services.Repositories.System.Auth;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace GalvoVan.Others.Shared.Sap;
+namespace BeasBusiness.Others.Shared.Sap;
 
 public class SapServiceLayerClient : ISapServiceLayerClient
 {

@@ -2,12 +2,12 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
-using GalvoVan.Others.Auth;
-using GalvoVan.Services.Repositories.System.Auth;
+using BeasBusiness.Others.Auth;
+using BeasBusiness.Services.Repositories.System.Auth;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace GalvoVan.Others.Shared.Sap;
+namespace BeasBusiness.Others.Shared.Sap;
 
 /// <summary>
 /// Executes Service Layer requests under the session this request is bound to.

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
 
-namespace GalvoVan.Others.Shared.Sap;
+namespace BeasBusiness.Others.Shared.Sap;
 
 /// <summary>
 /// Translates body keys from the column names declared by <see cref="ColumnAttribute"/> on an

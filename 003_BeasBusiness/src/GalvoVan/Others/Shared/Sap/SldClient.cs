@@ -3,10 +3,10 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.Caching.Memory;
-using GalvoVan.Models.Auth;
-using GalvoVan.Models.SBOCommon;
+using BeasBusiness.Models.Auth;
+using BeasBusiness.Models.SBOCommon;
 
-namespace GalvoVan.Others.Shared.Sap;
+namespace BeasBusiness.Others.Shared.Sap;
 
 public class SldClient : ISldClient
 {

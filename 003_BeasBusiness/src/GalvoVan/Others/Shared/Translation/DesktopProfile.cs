@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Shared.Translation;
+namespace BeasBusiness.Others.Shared.Translation;
 
 /// <summary>
 /// A dictionary value: Target is the stored translation and UserText, when not blank, overrides it

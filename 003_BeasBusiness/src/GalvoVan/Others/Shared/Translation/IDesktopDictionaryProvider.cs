@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.Shared.Translation;
+namespace BeasBusiness.Others.Shared.Translation;
 
 /// <summary>
 /// Translation dictionary of the desktop client.

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 // Memoizing decorator over the lookups an explosion pass makes per component
 // (item price, dimension-aware unit conversion). Each result is keyed on

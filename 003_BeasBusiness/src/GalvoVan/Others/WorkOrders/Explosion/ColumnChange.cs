@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 /// <summary>
 /// Before and After hold the raw values as read, not the defaulted forms the comparison used.

@@ -3,7 +3,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 internal static class ColumnCopier
 {

@@ -1,7 +1,7 @@
-using GalvoVan.Data;
-using GalvoVan.Others.Configurator;
+using BeasBusiness.Data;
+using BeasBusiness.Others.Configurator;
 
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 // One formula assignment that cannot be settled without an answer or cannot be evaluated.
 internal sealed record ExplosionFormulaQuestion(
@@ -16,7 +16,7 @@ internal static class ExplosionFormulaCheck
 {
 	// The first pending CAFT question over the sites, scanned in their given order.
 	internal static async Task<ExplosionFormulaQuestion?> FindQuestionAsync(
-		BriletroDbContext briletroContext, int docEntry, IReadOnlyList<ExplosionFormulaSite> sites, CancellationToken ct)
+		BeasDbContext beasContext, int docEntry, IReadOnlyList<ExplosionFormulaSite> sites, CancellationToken ct)
 	{
 		// Skips both loads when there is nothing to check.
 		if (sites.Count == 0)
@@ -30,8 +30,8 @@ internal static class ExplosionFormulaCheck
 			.Distinct(StringComparer.OrdinalIgnoreCase)
 			.ToList();
 
-		var definitions = await CaftDataLoader.LoadDefinitionsAsync(briletroContext, ct);
-		var dataSource = await CaftDataLoader.LoadDataSourceAsync(briletroContext, docEntry, itemCodes, ct);
+		var definitions = await CaftDataLoader.LoadDefinitionsAsync(beasContext, ct);
+		var dataSource = await CaftDataLoader.LoadDataSourceAsync(beasContext, docEntry, itemCodes, ct);
 
 		// Each site is resolved in its own evaluation scope.
 		foreach (var site in sites)
@@ -80,7 +80,7 @@ internal static class ExplosionFormulaCheck
 				return Question(site, assignment, null, resolution.UnsupportedReason);
 
 			// Later assignments may read what this one computed.
-			context.BriletroVariables["e_" + assignment.Field.ToLowerInvariant()] = resolution.Value ?? string.Empty;
+			context.BeasVariables["e_" + assignment.Field.ToLowerInvariant()] = resolution.Value ?? string.Empty;
 		}
 		return null;
 	}

@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Others.Precalculation.Engine;
-using GalvoVan.Others.Shared.Sap;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Others.Precalculation.Engine;
+using BeasBusiness.Others.Shared.Sap;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 // The explosion's catalogue access, delegated to the code that owns it: prices through
 // the valuation, conversions through the units-of-measure repository.
@@ -15,12 +15,12 @@ internal sealed class ExplosionLookups : IExplosionLookups
 	private readonly IUnitsOfMeasureRepository _unitsOfMeasure;
 
 	public ExplosionLookups(
-		BriletroDbContext briletroContext,
+		BeasDbContext beasContext,
 		ISystemSettingsRepository settings,
 		IUnitsOfMeasureRepository unitsOfMeasure,
 		ISapItemPriceService itemPrices)
 	{
-		_valuation = new PkValuation(briletroContext, settings, itemPrices);
+		_valuation = new PkValuation(beasContext, settings, itemPrices);
 		_unitsOfMeasure = unitsOfMeasure;
 	}
 

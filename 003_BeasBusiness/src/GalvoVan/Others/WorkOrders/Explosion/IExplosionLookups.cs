@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 /// <summary>
 /// Read access to master data during an explosion: prices and unit conversions.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 // Lookups that need no external service: no price and quantity conversions
 // pass through unchanged.

@@ -1,14 +1,13 @@
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Models.Item.ItemMaterial;
-using GalvoVan.Models.ShortVariant;
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
-using GalvoVan.Models.WorkOrder.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.ShortVariant;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 internal sealed partial class PositionExploder
 {
@@ -19,7 +18,7 @@ internal sealed partial class PositionExploder
     /// </summary>
     private static decimal RoutingScrapFactor(
         int behavior,
-        List<GalvoVan.Models.Item.ItemRouting.ItemRoutingDB> scrappingOperations,
+        List<BeasBusiness.Models.Item.ItemRouting.ItemRoutingDB> scrappingOperations,
         string shortVariant,
         string version,
         List<ItemMaterialDB> allLines,
@@ -132,11 +131,11 @@ internal sealed partial class PositionExploder
         if (uomGroupEntry is null || string.IsNullOrEmpty(unitName)) return false;
         return await RememberAsync($"unitofgroup:{uomGroupEntry}\u0001{unitName}", async () =>
         {
-            var activeUnits = await briletroContext.UomGroupLines.AsNoTracking()
+            var activeUnits = await beasContext.UomGroupLines.AsNoTracking()
                 .Where(l => l.UgpEntry == uomGroupEntry && l.IsActive == "Y")
                 .Select(l => l.UomEntry).ToListAsync(ct);
             // This is false when the group has no active lines.
-            return activeUnits.Count > 0 && await briletroContext.UnitsOfMeasure.AsNoTracking()
+            return activeUnits.Count > 0 && await beasContext.UnitsOfMeasure.AsNoTracking()
                 .AnyAsync(u => activeUnits.Contains(u.UomEntry) && u.UomName == unitName, ct);
         });
     }

@@ -1,24 +1,16 @@
 #pragma warning disable SA1309
-using GalvoVan.Exceptions;
-using GalvoVan.Helpers;
-using GalvoVan.Models.Bom.Bom;
-using GalvoVan.Models.Bom.BomMaterial;
-using GalvoVan.Models.Bom.BomProduct;
-using GalvoVan.Models.Flow.Flow;
-using GalvoVan.Models.Item.Item;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL;
-using GalvoVan.Models.Milestone;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Tool;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using FlowCode;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL;
+using BeasBusiness.Models.Milestone;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Tool;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 internal sealed partial class PositionExploder
 {
@@ -42,7 +34,7 @@ internal sealed partial class PositionExploder
         var createsQcOrders = Setting(await ReadSetupAsync("fert_qsanlage", ct), "");
         var position = level.Position;
 
-        var masterTools = await RememberAsync($"tools:{routingCode}", () => briletroContext.ItemRoutingTools.AsNoTracking()
+        var masterTools = await RememberAsync($"tools:{routingCode}", () => beasContext.ItemRoutingTools.AsNoTracking()
             .Where(tool => tool.ItemCode == routingCode).ToListAsync(ct));
         // Renumbering continues after the highest PosId already on this line, so a phantom level
         // exploded later follows the earlier one. With 10, 20 present and step 10, the next ones
@@ -155,7 +147,7 @@ internal sealed partial class PositionExploder
             if (!string.IsNullOrEmpty(operation.Milestone))
             {
                 var milestone = operation.Milestone;
-                var days = await RememberAsync($"milestone:{milestone}", () => briletroContext.Milestones.AsNoTracking()
+                var days = await RememberAsync($"milestone:{milestone}", () => beasContext.Milestones.AsNoTracking()
                     .Where(m => m.Code == milestone).Select(m => m.DaysAfter).FirstOrDefaultAsync(ct));
                 // Only a positive day count sets a date, counted from today, not from the order
                 // date.
@@ -279,7 +271,7 @@ internal sealed partial class PositionExploder
         // A null time type or an unknown id keeps the percentages copied from the master. Misses
         // are cached too, as null.
         if (timeType == null) return (currentGk, currentVk);
-        var lookup = await RememberAsync<(decimal? Gk, decimal? Vk)?>($"timetype:{timeType}", () => briletroContext.TimeTypes.AsNoTracking()
+        var lookup = await RememberAsync<(decimal? Gk, decimal? Vk)?>($"timetype:{timeType}", () => beasContext.TimeTypes.AsNoTracking()
             .Where(t => t.Id == timeType).Select(t => new { t.SurchargePercentGk, t.SurchargePercentVk })
             .FirstOrDefaultAsync(ct)
             .ContinueWith<(decimal? Gk, decimal? Vk)?>(task => task.Result is { } row ? (row.SurchargePercentGk, row.SurchargePercentVk) : null, CancellationToken.None));

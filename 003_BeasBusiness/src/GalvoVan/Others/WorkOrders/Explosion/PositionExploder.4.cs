@@ -3,24 +3,22 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Data;
-using GalvoVan.Models.Item.ItemMaterial;
-using GalvoVan.Models.Item.ItemParameter;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL;
-using GalvoVan.Models.Item.ScrapTable;
-using GalvoVan.Models.ItemStock;
-using GalvoVan.Models.ProductionType;
-using GalvoVan.Models.RawMaterialPool;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionParameter;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.Item.ItemParameter;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL;
+using BeasBusiness.Models.Item.ScrapTable;
+using BeasBusiness.Models.ProductionType;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
 
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 /// <summary>Werk den Stücklistenbaum iterativ von WORK_ORDER_POSITION aus ab.</summary>
 internal sealed partial class PositionExploder
@@ -34,7 +32,7 @@ internal sealed partial class PositionExploder
         // The lookup matches the variable id case-insensitively and ignoring surrounding blanks,
         // and takes only rows whose user is blank after trimming, so per-user overrides are never
         // read here.
-        var raw = await briletroContext.BriletroSysSetup.AsNoTracking().Where(s => s.VariableId.Trim().ToLower() == key && s.User.Trim() == "").Select(s => s.Value).FirstOrDefaultAsync(ct);
+        var raw = await beasContext.BeasSysSetup.AsNoTracking().Where(s => s.VariableId.Trim().ToLower() == key && s.User.Trim() == "").Select(s => s.Value).FirstOrDefaultAsync(ct);
         // A missing row is cached as null too, so an absent setting costs one query per run, not
         // one per call.
         raw = raw?.Trim(); setup[variableId] = raw; return raw;

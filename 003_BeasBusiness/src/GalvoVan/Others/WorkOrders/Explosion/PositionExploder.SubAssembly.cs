@@ -1,13 +1,13 @@
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Item.ItemMaterial;
-using GalvoVan.Models.Item.ItemVersion;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionParameter;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.Item.ItemVersion;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.WorkOrders.Explosion
+namespace BeasBusiness.Others.WorkOrders.Explosion
 {
     internal sealed partial class PositionExploder
     {
@@ -268,14 +268,14 @@ namespace GalvoVan.Others.WorkOrders.Explosion
             }
 
             var bomRelease = await RememberAsync($"bomrelease:{bomCode}",
-                () => FindHeaderReleaseAsync(briletroContext.BillOfMaterialHeaders.AsNoTracking(), bomCode, ct));
+                () => FindHeaderReleaseAsync(beasContext.BillOfMaterialHeaders.AsNoTracking(), bomCode, ct));
             // A missing bill or routing header raises no problem; only a found header that is
             // blocked or not released does.
             if (bomRelease is { } bom && ((bom.Item1 ?? 0) != 0 || (bom.Item2 ?? 1) != 1))
                 return $"(checkrelease5) The BOM {bomCode} for product version {itemCode} / {versionKey} has not ben released or is blocked.";
 
             var routingRelease = await RememberAsync($"routingrelease:{routingCode}",
-                () => FindHeaderReleaseAsync(briletroContext.WorkingPlanHeaders.AsNoTracking(), routingCode, ct));
+                () => FindHeaderReleaseAsync(beasContext.WorkingPlanHeaders.AsNoTracking(), routingCode, ct));
             if (routingRelease is { } routing && ((routing.Item1 ?? 0) != 0 || (routing.Item2 ?? 1) != 1))
                 return $"(checkrelease7) The routing {routingCode} for item version {itemCode} / {versionKey} has not been released or blocked.";
 
@@ -328,7 +328,7 @@ namespace GalvoVan.Others.WorkOrders.Explosion
         private async Task CopyParametersAsync(Run run, WorkOrderPositionDB subPosition, string itemCode, CancellationToken ct)
         {
             var parameters = await RememberAsync($"parameters:{itemCode}",
-                () => briletroContext.ItemParameters.AsNoTracking()
+                () => beasContext.ItemParameters.AsNoTracking()
                     .Where(p => p.ItemCode == itemCode).ToListAsync(ct));
             foreach (var parameter in parameters)
                 run.Parameters.Add(new WorkOrderPositionParameterDB
@@ -414,7 +414,7 @@ namespace GalvoVan.Others.WorkOrders.Explosion
         {
             string type = header.Type ?? string.Empty;
             int? flag = await RememberAsync($"type-expand:{type}",
-                () => briletroContext.ProductionTypes.AsNoTracking().Where(t => t.Code == type)
+                () => beasContext.ProductionTypes.AsNoTracking().Where(t => t.Code == type)
                     .Select(t => t.ExpandAll).FirstOrDefaultAsync(ct));
             return flag == 1;
         }
@@ -422,7 +422,7 @@ namespace GalvoVan.Others.WorkOrders.Explosion
         private async Task<bool> HasScriptAsync(string itemCode, string parameter, CancellationToken ct)
         {
             IReadOnlyList<string> values = await RememberAsync($"script:{itemCode}\u0001{parameter}", () =>
-                briletroContext.ItemParameters.AsNoTracking()
+                beasContext.ItemParameters.AsNoTracking()
                     .Where(p => p.ItemCode == itemCode && p.Parameter == parameter)
                     .Select(p => p.Contents).ToListAsync(ct));
             return values.Any(HasText);
@@ -433,7 +433,7 @@ namespace GalvoVan.Others.WorkOrders.Explosion
             // Items not found are cached as null too, so they are not looked up again.
             if (items.TryGetValue(itemCode, out var cached))
                 return cached;
-            ItemDB? item = await briletroContext.Items.AsNoTracking().FirstOrDefaultAsync(i => i.ItemCode == itemCode, ct);
+            ItemDB? item = await beasContext.Items.AsNoTracking().FirstOrDefaultAsync(i => i.ItemCode == itemCode, ct);
             items[itemCode] = item;
             return item;
         }

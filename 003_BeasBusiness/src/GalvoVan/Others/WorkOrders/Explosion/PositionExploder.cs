@@ -1,14 +1,14 @@
-using GalvoVan.Data;
-using GalvoVan.Models.BillOfMaterialHeader;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Item.ItemVersion;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BillOfMaterialHeader;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemVersion;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Others.Exceptions;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 internal sealed partial class PositionExploder
 {
@@ -29,7 +29,7 @@ internal sealed partial class PositionExploder
 
 	private const string DispositionStockRelated = "B";
 
-	private readonly BriletroDbContext briletroContext;
+	private readonly BeasDbContext beasContext;
 
 	private readonly IExplosionLookups lookups;
 
@@ -57,21 +57,21 @@ internal sealed partial class PositionExploder
 
 	private Task<ItemVersionDB?> ItemVersionAsync(string itemCode, string version, CancellationToken ct)
 	{
-		return RememberAsync("version:" + itemCode + "\u0001" + version, () => (from v in briletroContext.ItemVersions.AsNoTracking()
+		return RememberAsync("version:" + itemCode + "\u0001" + version, () => (from v in beasContext.ItemVersions.AsNoTracking()
 			where v.ItemCode == itemCode && v.Version == version
 			select v).FirstOrDefaultAsync(ct));
 	}
 
 	private Task<ItemVersionStatusDB?> ItemVersionStatusAsync(string? status, CancellationToken ct)
 	{
-		return RememberAsync("versionstatus:" + status, () => (from x in briletroContext.ItemVersionStatuses.AsNoTracking()
+		return RememberAsync("versionstatus:" + status, () => (from x in beasContext.ItemVersionStatuses.AsNoTracking()
 			where x.Status == status
 			select x).FirstOrDefaultAsync(ct));
 	}
 
 	private Task<ResourceDB?> ResourceAsync(string code, CancellationToken ct)
 	{
-		return RememberAsync("resource:" + code, () => (from r in briletroContext.Resources.AsNoTracking()
+		return RememberAsync("resource:" + code, () => (from r in beasContext.Resources.AsNoTracking()
 			where r.Code == code
 			select r).FirstOrDefaultAsync(ct));
 	}
@@ -82,16 +82,16 @@ internal sealed partial class PositionExploder
 		{
 			// Take(1) into a list tells "no BOM header" (Count 0) apart from "header with a null
 			// routing", which FirstOrDefault alone could not.
-			List<string> list = await (from h in briletroContext.BillOfMaterialHeaders.AsNoTracking()
+			List<string> list = await (from h in beasContext.BillOfMaterialHeaders.AsNoTracking()
 				where h.ItemCode == bomCode
 				select h.RoutingId).Take(1).ToListAsync(ct);
 			return (list.Count > 0, list.FirstOrDefault());
 		});
 	}
 
-	public PositionExploder(BriletroDbContext briletroContext, IExplosionLookups lookups)
+	public PositionExploder(BeasDbContext beasContext, IExplosionLookups lookups)
 	{
-		this.briletroContext = briletroContext;
+		this.beasContext = beasContext;
 		this.lookups = lookups;
 	}
 

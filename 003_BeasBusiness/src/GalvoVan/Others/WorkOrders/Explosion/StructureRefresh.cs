@@ -1,9 +1,9 @@
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
 
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 /// <summary>
 /// <para>
@@ -453,7 +453,7 @@ internal sealed class StructureRefresh
 
             if (IsAdded(row))
             {
-                Changes.Add(new StructureRefreshChange(row.LineNumber, "BRILETRO_FTSTL", row.BomLineId, "new", Array.Empty<ColumnChange>()));
+                Changes.Add(new StructureRefreshChange(row.LineNumber, "BEAS_FTSTL", row.BomLineId, "new", Array.Empty<ColumnChange>()));
                 continue;
             }
 
@@ -467,7 +467,7 @@ internal sealed class StructureRefresh
                     var rowChanges = ColumnCopier.CopyChanged(matched, row, BomUpdateColumns);
 
                     if (rowChanges.Count > 0)
-                        Changes.Add(new StructureRefreshChange(row.LineNumber, "BRILETRO_FTSTL", row.BomLineId, "change", rowChanges));
+                        Changes.Add(new StructureRefreshChange(row.LineNumber, "BEAS_FTSTL", row.BomLineId, "change", rowChanges));
                 }
             }
             else
@@ -496,7 +496,7 @@ internal sealed class StructureRefresh
                         Tools.RemoveAll(t => t.LineNumber == line);
                     }
 
-                    Changes.Add(new StructureRefreshChange(row.LineNumber, "BRILETRO_FTSTL", row.BomLineId, "delete", Array.Empty<ColumnChange>()));
+                    Changes.Add(new StructureRefreshChange(row.LineNumber, "BEAS_FTSTL", row.BomLineId, "delete", Array.Empty<ColumnChange>()));
                 }
                 else
                 {
@@ -517,7 +517,7 @@ internal sealed class StructureRefresh
                     row.ConsumptionQuantity = 0;
                     row.TotalQuantityWarehouseUnit = 0;
 
-                    Changes.Add(new StructureRefreshChange(row.LineNumber, "BRILETRO_FTSTL", row.BomLineId, "close", Array.Empty<ColumnChange>()));
+                    Changes.Add(new StructureRefreshChange(row.LineNumber, "BEAS_FTSTL", row.BomLineId, "close", Array.Empty<ColumnChange>()));
                 }
             }
         }
@@ -564,7 +564,7 @@ internal sealed class StructureRefresh
 
             if (IsAdded(row))
             {
-                Changes.Add(new StructureRefreshChange(row.LineNumber, "BRILETRO_FTAPL", row.PosId, "new", Array.Empty<ColumnChange>()));
+                Changes.Add(new StructureRefreshChange(row.LineNumber, "BEAS_FTAPL", row.PosId, "new", Array.Empty<ColumnChange>()));
                 continue;
             }
 
@@ -654,7 +654,7 @@ internal sealed class StructureRefresh
 
                     row.Closed = true;
 
-                    Changes.Add(new StructureRefreshChange(row.LineNumber, "BRILETRO_FTAPL", row.PosId, "close", Array.Empty<ColumnChange>()));
+                    Changes.Add(new StructureRefreshChange(row.LineNumber, "BEAS_FTAPL", row.PosId, "close", Array.Empty<ColumnChange>()));
                 }
             }
         }
@@ -700,7 +700,7 @@ internal sealed class StructureRefresh
                 operationChanges.Insert(0, new ColumnChange(nameof(WorkOrderRoutingDB.SortId), before, row.SortId));
 
             if (operationChanges.Count > 0)
-                Changes.Add(new StructureRefreshChange(row.LineNumber, "BRILETRO_FTAPL", row.PosId, "change", operationChanges));
+                Changes.Add(new StructureRefreshChange(row.LineNumber, "BEAS_FTAPL", row.PosId, "change", operationChanges));
         }
     }
 
@@ -721,7 +721,7 @@ internal sealed class StructureRefresh
         "ABM1", "ABM2", "ABM3",
         "UDF1", "UDF2", "UDF3", "UDF4", "UDF5", "UDF6", "UDF7", "UDF8",
         "UDF9", "UDF10", "UDF11", "UDF12", "UDF13", "UDF14", "UDF15", "UserText",
-        "WST_ID", "ItemName", "U_znr", "U_briletro_ver", "DIN", "Match",
+        "WST_ID", "ItemName", "U_znr", "U_beas_ver", "DIN", "Match",
         "GRUPPE", "DICHTE", "WhsCode", "ROUND_TYPE", "ROUND_DEC", "DontBookScrap", "SHORTVARIANT",
         "BITMAPNAME", "TOTALQUANTITY_WHUNIT", "AUSSCHUSS",
         "ME_VERBRAUCH", "ME_LAGER", "menge_verschnitt_la", "menge_verschnitt_ve", "ScrapPercent", "info", "menge_je", "BBD_OPTION",

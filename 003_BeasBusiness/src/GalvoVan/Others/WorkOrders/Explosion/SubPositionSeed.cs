@@ -1,7 +1,7 @@
-using GalvoVan.Models.Item;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 
-namespace GalvoVan.Others.WorkOrders.Explosion;
+namespace BeasBusiness.Others.WorkOrders.Explosion;
 
 // The constant data of one work-order sub position.
 internal sealed record SubPositionSeed(

@@ -1,7 +1,7 @@
-using GalvoVan.Models;
-using GalvoVan.Models.AbsenceType;
+using BeasBusiness.Models;
+using BeasBusiness.Models.AbsenceType;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for absence reasons (<c>DC_FehltageGr</c>).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.AbsenceType;
+using BeasBusiness.Models.AbsenceType;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Unlike absences, create and update here require a non-null currentUser.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.ApsScenario;
+using BeasBusiness.Models.ApsScenario;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only access to the APS scenarios.

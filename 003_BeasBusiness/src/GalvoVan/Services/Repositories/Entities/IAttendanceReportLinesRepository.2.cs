@@ -1,6 +1,6 @@
-using GalvoVan.Models.AttendanceReport;
+using BeasBusiness.Models.AttendanceReport;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Replace-all repository for attendance report lines (<c>B_RepZeiten_Zeilen</c>).

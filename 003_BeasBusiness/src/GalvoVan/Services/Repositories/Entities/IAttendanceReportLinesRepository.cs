@@ -1,6 +1,6 @@
-using GalvoVan.Models.AttendanceReport;
+using BeasBusiness.Models.AttendanceReport;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Lines are handled per report name. There is no single-line update, only a whole replace.

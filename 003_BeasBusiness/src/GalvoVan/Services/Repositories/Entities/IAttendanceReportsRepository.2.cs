@@ -1,6 +1,6 @@
-using GalvoVan.Models.AttendanceReport;
+using BeasBusiness.Models.AttendanceReport;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for attendance reports (<c>B_RepZeiten</c>).

@@ -1,7 +1,7 @@
-using GalvoVan.Models;
-using GalvoVan.Models.Personnel;
+using BeasBusiness.Models;
+using BeasBusiness.Models.Personnel;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for attendance records (<c>DC_Anwesenheit</c>) and the batch

@@ -1,5 +1,5 @@
-using GalvoVan.Models.BatchCalculation;
-namespace GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.BatchCalculation;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only repository for batch-calculation headers (<c>E_KalkHeader</c>).

@@ -1,5 +1,5 @@
-using GalvoVan.Models.BatchCalculation;
-namespace GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.BatchCalculation;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for batch-calculation lines (<c>E_Kalk</c>).

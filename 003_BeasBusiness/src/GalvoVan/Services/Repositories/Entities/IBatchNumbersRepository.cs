@@ -1,6 +1,6 @@
-using GalvoVan.Models.BatchNumber;
+using BeasBusiness.Models.BatchNumber;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IBatchNumbersRepository
 {

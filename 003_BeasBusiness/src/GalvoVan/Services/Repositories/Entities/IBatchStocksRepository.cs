@@ -1,6 +1,6 @@
-using GalvoVan.Models.Batch;
+using BeasBusiness.Models.Batch;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IBatchStocksRepository
 {

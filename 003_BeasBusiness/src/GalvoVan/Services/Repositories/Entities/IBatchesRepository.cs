@@ -1,7 +1,7 @@
-using GalvoVan.Models.Batch;
-using GalvoVan.Models.QcOrder.QcOrderBatchOption;
+using BeasBusiness.Models.Batch;
+using BeasBusiness.Models.QcOrder.QcOrderBatchOption;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Keyed by absEntry. This repository exposes the QC order batch DTO, not the Batch model.
@@ -21,5 +21,5 @@ public interface IBatchesRepository
   Task<QcOrderBatchDto?> UpdateMasterDataAsync(int absEntry, QcOrderBatchDto dto);
 
   /// <summary>The warehouses that hold a batch.</summary>
-  Task<List<GalvoVan.Models.Batch.BatchWarehouseDto>> GetWarehousesAsync(int absEntry);
+  Task<List<BeasBusiness.Models.Batch.BatchWarehouseDto>> GetWarehousesAsync(int absEntry);
 }

@@ -1,6 +1,6 @@
-using GalvoVan.Models.BillOfMaterialHeader;
+using BeasBusiness.Models.BillOfMaterialHeader;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for bill-of-materials headers (<c>S_StuecklistKopf</c>).

@@ -1,7 +1,7 @@
-using GalvoVan.Models.AccessGroup;
-using GalvoVan.Models.BillOfMaterialHeader;
+using BeasBusiness.Models.AccessGroup;
+using BeasBusiness.Models.BillOfMaterialHeader;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IBillOfMaterialHeadersRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.BinLocation;
+using BeasBusiness.Models.BinLocation;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for bin locations (<c>A_Lagerplaetze</c>).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.BinLocation;
+using BeasBusiness.Models.BinLocation;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IBinLocationsRepository
 {

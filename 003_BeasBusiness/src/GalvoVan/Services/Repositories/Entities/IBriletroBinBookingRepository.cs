@@ -1,14 +1,14 @@
-using GalvoVan.Models.InventoryTransaction;
+using BeasBusiness.Models.InventoryTransaction;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Books one bin move.
 /// </summary>
-public interface IBriletroBinBookingRepository
+public interface IBeasBinBookingRepository
 {
   /// <summary>
   /// One request books one move; the outcome comes back in the result.
   /// </summary>
-  Task<BriletroBinBookingResult> BookAsync(BriletroBinBookingRequest request);
+  Task<BeasBinBookingResult> BookAsync(BeasBinBookingRequest request);
 }

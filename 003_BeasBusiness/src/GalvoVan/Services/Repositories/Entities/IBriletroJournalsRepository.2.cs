@@ -1,23 +1,23 @@
-using GalvoVan.Models.BriletroJournal;
-namespace GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.BeasJournal;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
-/// Repository for the Briletro journal (<c>AA_Journal</c>) — a JIT order register,
+/// Repository for the Beas journal (<c>AA_Journal</c>) — a JIT order register,
 /// read-only from this connector.
 /// </summary>
-public interface IBriletroJournalsRepository
+public interface IBeasJournalsRepository
 {
     /// <summary>
     /// Query only. This interface has no write members for the journal.
     /// </summary>
-    IQueryable<BriletroJournalDto> Get();
+    IQueryable<BeasJournalDto> Get();
     /// <summary>
     /// Returns null for an unknown docEntry.
     /// </summary>
-    Task<BriletroJournalDto?> GetByKeyAsync(int docEntry);
+    Task<BeasJournalDto?> GetByKeyAsync(int docEntry);
 
     /// <summary>
     /// The change history for one journal entry.
     /// </summary>
-    Task<BriletroJournalPriceHistoryDto?> GetPriceHistoryAsync(int docEntry);
+    Task<BeasJournalPriceHistoryDto?> GetPriceHistoryAsync(int docEntry);
 }

@@ -1,15 +1,15 @@
-using GalvoVan.Models.BriletroJournal;
+using BeasBusiness.Models.BeasJournal;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
-public interface IBriletroJournalsRepository
+public interface IBeasJournalsRepository
 {
-  IQueryable<BriletroJournalDto> Get();
+  IQueryable<BeasJournalDto> Get();
   /// <summary>
   /// Null when no journal has this docEntry.
   /// </summary>
-  Task<BriletroJournalDto?> GetByKeyAsync(int docEntry);
+  Task<BeasJournalDto?> GetByKeyAsync(int docEntry);
 
   /// <summary>Price history for one journal voucher.</summary>
-  Task<BriletroJournalPriceHistoryDto> GetPriceHistoryAsync(int docEntry);
+  Task<BeasJournalPriceHistoryDto> GetPriceHistoryAsync(int docEntry);
 }

@@ -1,11 +1,11 @@
-using GalvoVan.Models.BriletroKalender;
+using BeasBusiness.Models.BeasKalender;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
-public interface IBriletroKalendersRepository
+public interface IBeasKalendersRepository
 {
   /// <summary>
   /// Query only; there are no calendar writes through this repository.
   /// </summary>
-  IQueryable<BriletroKalenderDto> Get();
+  IQueryable<BeasKalenderDto> Get();
 }

@@ -1,10 +1,10 @@
-using GalvoVan.Models.BriletroEvent;
+using BeasBusiness.Models.BeasEvent;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
-public interface IBriletroMessagesRepository
+public interface IBeasMessagesRepository
 {
-  Task<List<BriletroMessageDto>> GetForUserAsync(string userCode);
+  Task<List<BeasMessageDto>> GetForUserAsync(string userCode);
   /// <summary>
   /// The bool reports whether the mark took effect for this user.
   /// </summary>

@@ -1,12 +1,12 @@
-using GalvoVan.Models.BriletroProtokoll;
+using BeasBusiness.Models.BeasProtokoll;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// top caps the row count. A null minPriority applies no priority filter.
 /// </summary>
-public interface IBriletroProtokollsRepository
+public interface IBeasProtokollsRepository
 {
     /// <summary>The newest rows, optionally only <c>priority &gt;= minPriority</c>.</summary>
-    Task<List<BriletroProtokollDto>> GetRecentAsync(int top, int? minPriority = null, CancellationToken cancellationToken = default);
+    Task<List<BeasProtokollDto>> GetRecentAsync(int top, int? minPriority = null, CancellationToken cancellationToken = default);
 }

@@ -1,13 +1,13 @@
-using GalvoVan.Models.BriletroProtokoll;
+using BeasBusiness.Models.BeasProtokoll;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
-public interface IBriletroProtokollsRepository
+public interface IBeasProtokollsRepository
 {
   /// <summary>
   /// top limits how many entries come back; minPriority is optional.
   /// </summary>
-  Task<List<BriletroProtokollDto>> GetRecentAsync(
+  Task<List<BeasProtokollDto>> GetRecentAsync(
     int top,
     int? minPriority = null,
     CancellationToken cancellationToken = default);

@@ -1,9 +1,9 @@
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Resource-calendar (<c>X_RessourcenKalender</c>) regeneration.
 /// </summary>
-public interface IBriletroResourceCalendarService
+public interface IBeasResourceCalendarService
 {
     /// <summary>
     /// Regenerate the overrides for <paramref name="resourceCode"/> across

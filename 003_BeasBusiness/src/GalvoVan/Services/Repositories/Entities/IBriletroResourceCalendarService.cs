@@ -1,9 +1,9 @@
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Regeneration of the resource calendar.
 /// </summary>
-public interface IBriletroResourceCalendarService
+public interface IBeasResourceCalendarService
 {
   /// <summary>
   /// Regenerates one resource over the given window.

@@ -1,5 +1,5 @@
-using GalvoVan.Models.BusinessPartner;
-namespace GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.BusinessPartner;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only repository for business partners (<c>A_KundenLief</c>).

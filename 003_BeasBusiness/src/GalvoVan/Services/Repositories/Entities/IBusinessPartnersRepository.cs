@@ -1,6 +1,6 @@
-using GalvoVan.Models.BusinessPartner;
+using BeasBusiness.Models.BusinessPartner;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IBusinessPartnersRepository
 {

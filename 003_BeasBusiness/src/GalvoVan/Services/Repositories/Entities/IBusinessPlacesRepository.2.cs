@@ -1,6 +1,6 @@
-using GalvoVan.Models.BusinessPlace;
+using BeasBusiness.Models.BusinessPlace;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for business places (<c>A_Betriebsstaetten</c>).

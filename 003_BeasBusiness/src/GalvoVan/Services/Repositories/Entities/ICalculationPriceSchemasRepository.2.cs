@@ -1,6 +1,6 @@
-using GalvoVan.Models.BatchCalculation;
+using BeasBusiness.Models.BatchCalculation;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for calculation price schemas (<c>E_KalkPreisSchema</c>).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.CalculationSchema;
+using BeasBusiness.Models.CalculationSchema;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for calculation schemas (<c>S_Kalkschemata</c>).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.CalculationScript;
+using BeasBusiness.Models.CalculationScript;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface ICalculationScriptsRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.ChangeLog;
+using BeasBusiness.Models.ChangeLog;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for the legacy change-log table (<c>AA_ProtoInfo</c>). Write-only

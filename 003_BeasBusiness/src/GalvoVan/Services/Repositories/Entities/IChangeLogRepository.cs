@@ -1,6 +1,6 @@
-using GalvoVan.Models.ChangeLog;
+using BeasBusiness.Models.ChangeLog;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Every write returns the ids of the rows it created. Only WriteInfoRangeAsync promises input

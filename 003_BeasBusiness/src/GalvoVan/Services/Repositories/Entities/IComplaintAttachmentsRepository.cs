@@ -1,6 +1,6 @@
-using GalvoVan.Models.Complaint.ComplaintAttachment;
+using BeasBusiness.Models.Complaint.ComplaintAttachment;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IComplaintAttachmentsRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Complaint.ComplaintOriginLine;
+using BeasBusiness.Models.Complaint.ComplaintOriginLine;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IComplaintOriginLinesRepository
 {

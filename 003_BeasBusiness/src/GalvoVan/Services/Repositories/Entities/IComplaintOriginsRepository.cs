@@ -1,6 +1,6 @@
-using GalvoVan.Models.ComplaintOrigin;
+using BeasBusiness.Models.ComplaintOrigin;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IComplaintOriginsRepository
 {

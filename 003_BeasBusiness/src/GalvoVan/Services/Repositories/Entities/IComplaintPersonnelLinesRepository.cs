@@ -1,6 +1,6 @@
-using GalvoVan.Models.Complaint.ComplaintPersonnelLine;
+using BeasBusiness.Models.Complaint.ComplaintPersonnelLine;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IComplaintPersonnelLinesRepository
 {

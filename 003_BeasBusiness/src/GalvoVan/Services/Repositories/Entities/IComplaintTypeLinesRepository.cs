@@ -1,6 +1,6 @@
-using GalvoVan.Models.Complaint.ComplaintTypeLine;
+using BeasBusiness.Models.Complaint.ComplaintTypeLine;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IComplaintTypeLinesRepository
 {

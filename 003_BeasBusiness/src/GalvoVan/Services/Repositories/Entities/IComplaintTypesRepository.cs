@@ -1,6 +1,6 @@
-using GalvoVan.Models.ComplaintType;
+using BeasBusiness.Models.ComplaintType;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IComplaintTypesRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Complaint;
+using BeasBusiness.Models.Complaint;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IComplaintsRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.ContactPerson;
+using BeasBusiness.Models.ContactPerson;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for contact persons (<c>A_KontaktPers</c>).

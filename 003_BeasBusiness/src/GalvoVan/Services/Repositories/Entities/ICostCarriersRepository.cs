@@ -1,6 +1,6 @@
-using GalvoVan.Models.CostCarrier;
+using BeasBusiness.Models.CostCarrier;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface ICostCarriersRepository
 {

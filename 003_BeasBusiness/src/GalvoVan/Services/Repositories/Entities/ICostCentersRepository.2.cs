@@ -1,6 +1,6 @@
-using GalvoVan.Models.CostCenter;
+using BeasBusiness.Models.CostCenter;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for cost centres (<c>A_KST</c>).

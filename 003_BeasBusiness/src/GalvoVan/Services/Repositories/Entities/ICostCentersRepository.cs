@@ -1,6 +1,6 @@
-using GalvoVan.Models.CostCenter;
+using BeasBusiness.Models.CostCenter;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface ICostCentersRepository
 {

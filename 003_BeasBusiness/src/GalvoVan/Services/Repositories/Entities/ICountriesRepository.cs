@@ -1,6 +1,6 @@
-using GalvoVan.Models.Country;
+using BeasBusiness.Models.Country;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface ICountriesRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.Currency;
+using BeasBusiness.Models.Item.Currency;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for currencies (<c>A_Waehrungen</c>).

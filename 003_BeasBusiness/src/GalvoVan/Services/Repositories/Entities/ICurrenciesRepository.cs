@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.Currency;
+using BeasBusiness.Models.Item.Currency;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface ICurrenciesRepository
 {

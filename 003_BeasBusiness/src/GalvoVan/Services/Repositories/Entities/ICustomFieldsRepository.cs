@@ -1,6 +1,6 @@
-using GalvoVan.Models.CustomField;
+using BeasBusiness.Models.CustomField;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for custom field configuration (<c>A_ConfigOpt</c>).

@@ -1,4 +1,4 @@
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Physical-file capability for the documents repository — resolves the
@@ -17,7 +17,7 @@ public interface IDocumentsFileRepository
 
     /// <summary>
     /// Host path of <paramref name="fileName"/> inside the scope's folder, under the
-    /// company's storage product — company-first, then briletro (the legacy
+    /// company's storage product — company-first, then beas (the legacy
     /// <c>A_Attachments.Path</c> join) and bare.
     /// </summary>
     Task<string> GetFilePathAsync(string type, string identifier, string fileName);
@@ -25,7 +25,7 @@ public interface IDocumentsFileRepository
     /// <summary>
     /// Best-effort removal of the physical file (a missing file is not an error —
     /// the record row is already gone). Company product behind the company-scope
-    /// guard, briletro default otherwise.
+    /// guard, beas default otherwise.
     /// </summary>
     Task DeleteAsync(string type, string identifier, string fileName);
 

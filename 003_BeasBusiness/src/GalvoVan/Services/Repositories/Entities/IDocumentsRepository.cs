@@ -1,6 +1,6 @@
-using GalvoVan.Models.Document;
+using BeasBusiness.Models.Document;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for documents (<c>X_Dokument</c>).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Maintenance.ExternalMaintenance;
+using BeasBusiness.Models.Maintenance.ExternalMaintenance;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for external maintenance tasks (<c>A_FixWerk</c>).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Account;
+using BeasBusiness.Models.Account;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for G/L accounts (<c>A_Konto</c>).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.GridView;
+using BeasBusiness.Models.GridView;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for grid views (<c>sysGridView</c>).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Maintenance.InternalMaintenance;
+using BeasBusiness.Models.Maintenance.InternalMaintenance;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for internal maintenance tasks (<c>A_IntWerk</c>).

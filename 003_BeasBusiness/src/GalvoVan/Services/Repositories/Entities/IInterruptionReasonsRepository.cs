@@ -1,6 +1,6 @@
-using GalvoVan.Models.InterruptionReason;
+using BeasBusiness.Models.InterruptionReason;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for interruption reasons (<c>A_Stoergruende</c>).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Interruption;
+using BeasBusiness.Models.Interruption;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for interruptions (<c>A_Stoerungen</c>).

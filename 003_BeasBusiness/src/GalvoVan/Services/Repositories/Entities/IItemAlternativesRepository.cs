@@ -1,6 +1,6 @@
-using GalvoVan.Models.ItemAlternative;
+using BeasBusiness.Models.ItemAlternative;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for item alternatives (<c>S_ErsatzXUKopf</c>).

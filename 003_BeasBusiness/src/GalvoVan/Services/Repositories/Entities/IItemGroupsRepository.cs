@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.ItemGroup;
+using BeasBusiness.Models.Item.ItemGroup;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for item groups (<c>S_ArtikelGruppen</c>).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.ItemMaterial;
+using BeasBusiness.Models.Item.ItemMaterial;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for item materials (<c>S_Material</c>).

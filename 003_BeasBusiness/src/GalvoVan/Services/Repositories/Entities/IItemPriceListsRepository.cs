@@ -1,5 +1,5 @@
-using GalvoVan.Models.Item.ItemPriceList;
-namespace GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.Item.ItemPriceList;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for item price lists (<c>A_Preislisten</c>). Read-only.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.ItemPrice;
+using BeasBusiness.Models.ItemPrice;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for item prices (<c>A_ArtPreise</c>).

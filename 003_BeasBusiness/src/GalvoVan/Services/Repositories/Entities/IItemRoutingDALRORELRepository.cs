@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL;
+using BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository interface for the typed DALROREL subtables of ItemRoutings:

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.ItemRouting;
+using BeasBusiness.Models.Item.ItemRouting;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository interface for item routings (bill of resources).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.ItemVersion;
+using BeasBusiness.Models.Item.ItemVersion;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository interface for item versions.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.ItemWarehouse;
+using BeasBusiness.Models.Item.ItemWarehouse;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for <c>ITEM_WH_ROLES</c> – warehouses assigned to an item.

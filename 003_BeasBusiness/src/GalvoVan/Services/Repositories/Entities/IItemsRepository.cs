@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item;
+using BeasBusiness.Models.Item;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository interface for item master data.
@@ -25,7 +25,7 @@ public interface IItemsRepository
     /// Creates an article with just code and name. All other fields are set OUTSIDE the
     /// SAP DI API to defaults from settings with INSERT/UPDATE (like
     /// the remaining numeric fields, only ItemCode and ItemName come from the user).
-    /// Default source: <see cref="GalvoVan.Settings.AppSettings.DefaultItemFields"/>.
+    /// Default source: <see cref="BeasBusiness.Settings.AppSettings.DefaultItemFields"/>.
     /// </summary>
     Task<ItemDto> CreateQuickAsync(string itemCode, string itemName, string sapSessionId);
 

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Location;
+using BeasBusiness.Models.Location;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository interface for storage locations.

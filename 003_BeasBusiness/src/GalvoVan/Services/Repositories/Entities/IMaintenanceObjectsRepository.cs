@@ -1,6 +1,6 @@
-using GalvoVan.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Resource.MaintenanceObject;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for maintenance objects (<c>RES_EXTENSION</c> +

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Resource.MaintenanceOrder;
+using BeasBusiness.Models.Resource.MaintenanceOrder;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for maintenance orders (<c>RES_EXTENSION</c> + <c>RES_RES_EXTENSION</c>,

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository for the maintenance plan manager (<c>@MAINT_CONF</c>).</summary>
 public interface IMaintenancePlansRepository

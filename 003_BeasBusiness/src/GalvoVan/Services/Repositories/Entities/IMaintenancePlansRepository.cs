@@ -1,6 +1,6 @@
-using GalvoVan.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Maintenance plans are keyed by a maintenance number together with a plan id, so every

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Maintenance.MaintenanceStatus;
+using BeasBusiness.Models.Maintenance.MaintenanceStatus;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Statuses are keyed by a string id; create and update record the acting user, delete does not.

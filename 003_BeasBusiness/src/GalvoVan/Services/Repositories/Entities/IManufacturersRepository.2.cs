@@ -1,6 +1,6 @@
-using GalvoVan.Models.Manufacturer;
+using BeasBusiness.Models.Manufacturer;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Keyed by an integer code; no method takes a user, so changes carry no audit user.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Manufacturer;
+using BeasBusiness.Models.Manufacturer;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Manufacturers are keyed by an int code and take no current user on writes.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.MaterialGroup;
+using BeasBusiness.Models.Item.MaterialGroup;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// There is no single-row getter; a row is addressed by group code, schema id and entry number.

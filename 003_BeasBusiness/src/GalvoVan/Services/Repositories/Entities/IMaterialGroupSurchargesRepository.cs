@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.MaterialGroup;
+using BeasBusiness.Models.Item.MaterialGroup;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Surcharges have no single-record read; the key is group code, schema id and entry number

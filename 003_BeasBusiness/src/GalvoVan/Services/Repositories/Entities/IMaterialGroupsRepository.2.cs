@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.MaterialGroup;
+using BeasBusiness.Models.Item.MaterialGroup;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// String-coded groups; UpdateAsync returns null when the code is unknown.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Menu;
+using BeasBusiness.Models.Menu;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository for menu preset assignments (<c>MKQ_MENU_ASSIGNMENT</c>).</summary>
 public interface IMenuAssignmentsRepository

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Menu;
+using BeasBusiness.Models.Menu;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository for menu presets (<c>MKQ_MENU_PRESET</c>).</summary>
 public interface IMenuPresetsRepository

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Menu;
+using BeasBusiness.Models.Menu;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Presets are addressed by a string preset id.

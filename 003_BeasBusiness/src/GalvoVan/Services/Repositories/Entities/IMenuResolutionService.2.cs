@@ -1,6 +1,6 @@
-using GalvoVan.Models.Menu;
+using BeasBusiness.Models.Menu;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Resolves the effective menu for a user from preset assignments and overrides.</summary>
 public interface IMenuResolutionService

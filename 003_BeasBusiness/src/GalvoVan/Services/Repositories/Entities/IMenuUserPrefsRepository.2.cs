@@ -1,6 +1,6 @@
-using GalvoVan.Models.Menu;
+using BeasBusiness.Models.Menu;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository for per-user menu preferences (<c>MKQ_MENU_USER_PREF</c>).</summary>
 public interface IMenuUserPrefsRepository

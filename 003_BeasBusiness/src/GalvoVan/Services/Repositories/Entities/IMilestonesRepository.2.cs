@@ -1,6 +1,6 @@
-using GalvoVan.Models.Milestone;
+using BeasBusiness.Models.Milestone;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Milestones are keyed by a string code, and create and update record the acting user.

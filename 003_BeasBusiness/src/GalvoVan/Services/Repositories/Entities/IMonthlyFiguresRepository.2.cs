@@ -1,9 +1,9 @@
-using GalvoVan.Models.MonthlyFigures;
+using BeasBusiness.Models.MonthlyFigures;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository for monthly figures (read-only).</summary>
-public interface IMonthlyFiguresRepository
+public partial interface IMonthlyFiguresRepository
 {
     /// <summary>
     /// Read-only query, with no write counterpart.

@@ -1,11 +1,11 @@
-using GalvoVan.Models.MonthlyFigures;
+using BeasBusiness.Models.MonthlyFigures;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Monthly figures are always scoped to one person.
 /// </summary>
-public interface IMonthlyFiguresRepository
+public partial interface IMonthlyFiguresRepository
 {
     IQueryable<MonthlyFiguresDto> Get(string persId);
     /// <summary>

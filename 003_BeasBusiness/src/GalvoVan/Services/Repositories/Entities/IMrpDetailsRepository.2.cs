@@ -1,6 +1,6 @@
-using GalvoVan.Models.MrpDetail;
+using BeasBusiness.Models.MrpDetail;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository for MRP result details (read-only).</summary>
 public interface IMrpDetailsRepository

@@ -1,6 +1,6 @@
-using GalvoVan.Models.MrpDetail;
+using BeasBusiness.Models.MrpDetail;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.MrpOrder;
+using BeasBusiness.Models.MrpOrder;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository for MRP orders (read-only).</summary>
 public interface IMrpOrdersRepository

@@ -1,6 +1,6 @@
-using GalvoVan.Models.MrpOrder;
+using BeasBusiness.Models.MrpOrder;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source.

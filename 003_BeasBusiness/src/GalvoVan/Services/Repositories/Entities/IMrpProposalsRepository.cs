@@ -1,6 +1,6 @@
-using GalvoVan.Models.MrpProposal;
+using BeasBusiness.Models.MrpProposal;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Proposal actions for material requirements planning; most calls accept a cancellation token.

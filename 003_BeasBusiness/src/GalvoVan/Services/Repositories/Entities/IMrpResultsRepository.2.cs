@@ -1,6 +1,6 @@
-using GalvoVan.Models.MrpResult;
+using BeasBusiness.Models.MrpResult;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository for MRP results (read-only).</summary>
 public interface IMrpResultsRepository

@@ -1,6 +1,6 @@
-using GalvoVan.Models.MrpResult;
+using BeasBusiness.Models.MrpResult;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.MrpScenario;
+using BeasBusiness.Models.MrpScenario;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository for MRP scenarios (master data with CRUD).</summary>
 public interface IMrpScenariosRepository

@@ -1,6 +1,6 @@
-using GalvoVan.Models.MrpScenario;
+using BeasBusiness.Models.MrpScenario;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Scenarios are keyed by an int id.

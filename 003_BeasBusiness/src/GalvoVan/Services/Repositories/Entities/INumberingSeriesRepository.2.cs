@@ -1,6 +1,6 @@
-using GalvoVan.Models.NumberingSeries;
+using BeasBusiness.Models.NumberingSeries;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository interface for number ranges.</summary>
 public interface INumberingSeriesRepository

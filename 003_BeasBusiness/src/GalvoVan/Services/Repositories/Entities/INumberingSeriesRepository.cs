@@ -1,6 +1,6 @@
-using GalvoVan.Models.NumberingSeries;
+using BeasBusiness.Models.NumberingSeries;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Operation.OperationDALROREL;
+using BeasBusiness.Models.Operation.OperationDALROREL;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository interface for the four typed DALROREL subtables of Operations:

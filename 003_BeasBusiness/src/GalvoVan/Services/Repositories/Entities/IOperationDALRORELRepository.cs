@@ -1,6 +1,6 @@
-using GalvoVan.Models.Operation.OperationDALROREL;
+using BeasBusiness.Models.Operation.OperationDALROREL;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Tools, utilities, parallel and alternative resources of an operation share one key shape:

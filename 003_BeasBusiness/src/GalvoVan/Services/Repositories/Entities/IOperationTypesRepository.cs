@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.OperationType;
+using BeasBusiness.Models.Item.OperationType;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Operation types are keyed by a string code.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Operation;
+using BeasBusiness.Models.Operation;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository interface for operations.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.OverheadCost;
+using BeasBusiness.Models.OverheadCost;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Overhead cost rows are keyed by an int id.

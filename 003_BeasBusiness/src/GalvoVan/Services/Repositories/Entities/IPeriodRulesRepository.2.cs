@@ -1,6 +1,6 @@
-using GalvoVan.Models.PeriodRule;
+using BeasBusiness.Models.PeriodRule;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Period rules are keyed by stdRglId; create and update record the acting user.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Personnel;
+using BeasBusiness.Models.Personnel;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read/write access to <c>MKY_PERS_EDIT_RIGHT</c> (LX window "Personal edit rights").

@@ -1,14 +1,14 @@
-using GalvoVan.Models.BriletroProtokoll;
-using GalvoVan.Models.Personnel;
+using BeasBusiness.Models.BeasProtokoll;
+using BeasBusiness.Models.Personnel;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Protocol entries per person.
 /// </summary>
 public interface IPersonnelErrorsRepository
 {
-    Task<List<BriletroProtokollDto>> GetByPersonAsync(string persId, CancellationToken cancellationToken = default);
+    Task<List<BeasProtokollDto>> GetByPersonAsync(string persId, CancellationToken cancellationToken = default);
     /// <summary>
     /// Runs the check for a person and returns a count as an int.
     /// </summary>

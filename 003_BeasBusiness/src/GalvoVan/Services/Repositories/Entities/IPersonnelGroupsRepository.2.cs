@@ -1,6 +1,6 @@
-using GalvoVan.Models.PersonnelGroup;
+using BeasBusiness.Models.PersonnelGroup;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Personnel groups are keyed by a string; delete records no user.

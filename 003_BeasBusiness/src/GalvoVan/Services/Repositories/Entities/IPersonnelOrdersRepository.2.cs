@@ -1,6 +1,6 @@
-using GalvoVan.Models.PersonnelOrders;
+using BeasBusiness.Models.PersonnelOrders;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// The query is always scoped to a single person.

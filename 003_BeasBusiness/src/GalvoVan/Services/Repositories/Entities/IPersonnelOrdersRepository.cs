@@ -1,6 +1,6 @@
-using GalvoVan.Models.PersonnelOrders;
+using BeasBusiness.Models.PersonnelOrders;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Orders are always scoped to one person.

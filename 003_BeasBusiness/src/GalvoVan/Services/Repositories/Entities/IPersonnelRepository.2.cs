@@ -1,6 +1,6 @@
-using GalvoVan.Models.Personnel;
+using BeasBusiness.Models.Personnel;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Personnel master data is keyed by persId.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Personnel;
+using BeasBusiness.Models.Personnel;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Personnel records are keyed by a string person id.

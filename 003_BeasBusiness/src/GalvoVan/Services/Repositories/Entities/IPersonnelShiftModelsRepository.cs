@@ -1,6 +1,6 @@
-using GalvoVan.Models.Personnel;
+using BeasBusiness.Models.Personnel;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// A shift model is keyed by person and start date.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Personnel;
+using BeasBusiness.Models.Personnel;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// The key is person plus the date (datumId) of the special shift, so there is at most one row per

@@ -1,6 +1,6 @@
-using GalvoVan.Models.PersonnelWageType;
+using BeasBusiness.Models.PersonnelWageType;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Wage types are listed per person, year and month.

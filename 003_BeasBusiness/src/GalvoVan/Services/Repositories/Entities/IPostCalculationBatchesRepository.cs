@@ -1,6 +1,6 @@
-using GalvoVan.Models.PostCalculation.PostCalculationBatch;
+using BeasBusiness.Models.PostCalculation.PostCalculationBatch;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IPostCalculationBatchesRepository
 {

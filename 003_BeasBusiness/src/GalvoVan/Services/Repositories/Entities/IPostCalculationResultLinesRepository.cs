@@ -1,6 +1,6 @@
-using GalvoVan.Models.PostCalculation.PostCalculationResultLine;
+using BeasBusiness.Models.PostCalculation.PostCalculationResultLine;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IPostCalculationResultLinesRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.PostCalculation.PostCalculationResult;
+using BeasBusiness.Models.PostCalculation.PostCalculationResult;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IPostCalculationResultsRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.PostCalculation.PostCalculationRun;
+using BeasBusiness.Models.PostCalculation.PostCalculationRun;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IPostCalculationRunsRepository
 {

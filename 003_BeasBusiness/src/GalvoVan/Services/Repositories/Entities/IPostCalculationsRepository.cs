@@ -1,6 +1,6 @@
-using GalvoVan.Models.PostCalculation;
+using BeasBusiness.Models.PostCalculation;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Post-calculations are keyed by an int id.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Precalculation;
+using BeasBusiness.Models.Precalculation;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for precalculations.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.PriceList;
+using BeasBusiness.Models.Item.PriceList;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository interface for price lists (ODataController-projection).</summary>
 public interface IPriceListsRepository

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Priority;
+using BeasBusiness.Models.Priority;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>Repository interface for priorities.</summary>
 public interface IPrioritiesRepository

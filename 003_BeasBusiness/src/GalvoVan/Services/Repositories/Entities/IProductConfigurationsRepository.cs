@@ -1,6 +1,6 @@
-using GalvoVan.Models.ProductConfiguration;
+using BeasBusiness.Models.ProductConfiguration;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only interface.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.ProductionTime;
+using BeasBusiness.Models.ProductionTime;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Production times are keyed by buchNrId; delete records no user.

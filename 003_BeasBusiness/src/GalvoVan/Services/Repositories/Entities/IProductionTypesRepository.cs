@@ -1,6 +1,6 @@
-using GalvoVan.Models.ProductionType;
+using BeasBusiness.Models.ProductionType;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read and write contract for production types, keyed by a string code; writes record the acting

@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.ProjectStatus;
+using BeasBusiness.Models.WorkOrder.ProjectStatus;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only contract for project statuses, looked up by their string status id.

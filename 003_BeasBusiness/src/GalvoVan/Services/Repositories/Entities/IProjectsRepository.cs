@@ -1,6 +1,6 @@
-using GalvoVan.Models.Project;
+using BeasBusiness.Models.Project;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only contract for projects; it offers only a composable query with no key lookup.

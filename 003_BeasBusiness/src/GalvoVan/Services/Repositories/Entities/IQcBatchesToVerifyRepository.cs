@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcBatchToVerify;
+using BeasBusiness.Models.QcBatchToVerify;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query contract for QC batches that are waiting for verification.

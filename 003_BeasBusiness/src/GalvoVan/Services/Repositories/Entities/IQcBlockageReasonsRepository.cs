@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcBlockageReason;
+using BeasBusiness.Models.QcBlockageReason;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for QC blockage reason catalog (BQC_O_BLOREAS). Code-based

@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcGroup;
+using BeasBusiness.Models.QcGroup;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for the QC group catalog (BQC_O_GROUP). CRUD only.

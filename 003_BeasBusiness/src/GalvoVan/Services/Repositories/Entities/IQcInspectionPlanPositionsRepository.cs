@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcInspectionPlan;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for QC inspection plan positions (Prüfpositionen, BQC_O_CLPEP).

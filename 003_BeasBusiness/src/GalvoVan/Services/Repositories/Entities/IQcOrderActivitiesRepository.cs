@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcOrder.QcOrderActivity;
+using BeasBusiness.Models.QcOrder.QcOrderActivity;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IQcOrderActivitiesRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcOrder.QcOrderAttachment;
+using BeasBusiness.Models.QcOrder.QcOrderAttachment;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IQcOrderAttachmentsRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcOrder.QcOrderBatchWarehouse;
+using BeasBusiness.Models.QcOrder.QcOrderBatchWarehouse;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IQcOrderBatchWarehousesRepository
 {

@@ -1,12 +1,12 @@
-using GalvoVan.Models.QcOrder.QcOrderCreation;
+using BeasBusiness.Models.QcOrder.QcOrderCreation;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Contract for deciding whether a QC work order should be created for a document line
 /// and for creating idempotent inspection QC work orders from document-line source data.
 /// </summary>
-public interface IQcOrderCreationRepository
+public partial interface IQcOrderCreationRepository
 {
     /// <summary>
     /// Creates inspection QC work orders for the supplied document and lines when QC applies.

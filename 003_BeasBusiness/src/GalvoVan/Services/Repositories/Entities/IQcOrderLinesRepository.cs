@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcOrder.QcOrderLine;
+using BeasBusiness.Models.QcOrder.QcOrderLine;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IQcOrderLinesRepository
 {

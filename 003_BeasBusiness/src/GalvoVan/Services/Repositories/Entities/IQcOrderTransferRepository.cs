@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcOrder.QcOrderTransfer;
+using BeasBusiness.Models.QcOrder.QcOrderTransfer;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for transferring completed QC orders to production reporting

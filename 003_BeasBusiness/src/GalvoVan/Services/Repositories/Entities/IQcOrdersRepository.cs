@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcOrder;
+using BeasBusiness.Models.QcOrder;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IQcOrdersRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcSample;
+using BeasBusiness.Models.QcSample;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IQcSamplesRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcTemplate;
+using BeasBusiness.Models.QcTemplate;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for QC templates (Prüfvorlage, BQC_O_SPVOR). Code-based CRUD.

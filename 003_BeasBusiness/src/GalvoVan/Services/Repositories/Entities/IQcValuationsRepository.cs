@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcValuation;
+using BeasBusiness.Models.QcValuation;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for QC valuation keys (BQC_O_BEWERT).

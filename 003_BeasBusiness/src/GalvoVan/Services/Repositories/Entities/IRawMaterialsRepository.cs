@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.RawMaterial;
+using BeasBusiness.Models.Item.RawMaterial;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IRawMaterialsRepository
 {

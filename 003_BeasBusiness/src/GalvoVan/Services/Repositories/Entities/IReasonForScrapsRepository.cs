@@ -1,6 +1,6 @@
-using GalvoVan.Models.ReasonForScrap;
+using BeasBusiness.Models.ReasonForScrap;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Repository for reasons for scrap (Ausschussgründe, table BQC_O_AUSSR).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Reservation;
+using BeasBusiness.Models.Reservation;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IReservationsRepository
 {

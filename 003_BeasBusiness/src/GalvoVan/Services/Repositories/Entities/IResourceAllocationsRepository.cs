@@ -1,6 +1,6 @@
-using GalvoVan.Models.ResourceGroup;
+using BeasBusiness.Models.ResourceGroup;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IResourceAllocationsRepository
 {

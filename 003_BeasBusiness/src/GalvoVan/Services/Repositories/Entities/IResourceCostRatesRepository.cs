@@ -1,6 +1,6 @@
-using GalvoVan.Models.Resource.ResourceCostRate;
+using BeasBusiness.Models.Resource.ResourceCostRate;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IResourceCostRatesRepository
 {

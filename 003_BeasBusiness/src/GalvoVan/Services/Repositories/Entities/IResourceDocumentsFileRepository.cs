@@ -1,4 +1,4 @@
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IResourceDocumentsFileRepository
 {

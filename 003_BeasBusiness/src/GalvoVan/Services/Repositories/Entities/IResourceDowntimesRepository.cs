@@ -1,6 +1,6 @@
-using GalvoVan.Models.Resource.ResourceDowntime;
+using BeasBusiness.Models.Resource.ResourceDowntime;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IResourceDowntimesRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Resource.LayerPlan;
+using BeasBusiness.Models.Resource.LayerPlan;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IResourceLayerPlansRepository
 {

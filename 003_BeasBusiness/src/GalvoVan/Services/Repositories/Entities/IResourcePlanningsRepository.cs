@@ -1,6 +1,6 @@
-using GalvoVan.Models.Resource.ResourcePlanning;
+using BeasBusiness.Models.Resource.ResourcePlanning;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IResourcePlanningsRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Resource.ResourceType;
+using BeasBusiness.Models.Resource.ResourceType;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IResourceTypesRepository
 {

@@ -1,7 +1,7 @@
-using GalvoVan.Models.ChangeLog;
-using GalvoVan.Models.Resource;
+using BeasBusiness.Models.ChangeLog;
+using BeasBusiness.Models.Resource;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IResourcesRepository
 {

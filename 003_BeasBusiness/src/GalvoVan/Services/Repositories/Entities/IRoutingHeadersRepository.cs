@@ -1,6 +1,6 @@
-using GalvoVan.Models.RoutingHeader;
+using BeasBusiness.Models.RoutingHeader;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IRoutingHeadersRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.SalesOrder;
+using BeasBusiness.Models.SalesOrder;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface ISalesOrdersRepository
 {

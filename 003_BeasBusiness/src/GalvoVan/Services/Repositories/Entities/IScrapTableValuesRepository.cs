@@ -1,6 +1,6 @@
-using GalvoVan.Models.Item.ScrapTable;
+using BeasBusiness.Models.Item.ScrapTable;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IScrapTableValuesRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Session;
+using BeasBusiness.Models.Session;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface ISessionsRepository
 {

@@ -1,6 +1,6 @@
-using GalvoVan.Models.ShiftDefinition;
+using BeasBusiness.Models.ShiftDefinition;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IShiftDefinitionsRepository
 {

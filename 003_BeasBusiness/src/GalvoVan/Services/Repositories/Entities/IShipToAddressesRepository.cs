@@ -1,6 +1,6 @@
-using GalvoVan.Models.ShipToAddress;
+using BeasBusiness.Models.ShipToAddress;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IShipToAddressesRepository
 {

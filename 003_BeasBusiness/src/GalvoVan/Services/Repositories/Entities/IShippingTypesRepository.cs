@@ -1,6 +1,6 @@
-using GalvoVan.Models.ShippingType;
+using BeasBusiness.Models.ShippingType;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IShippingTypesRepository
 {

@@ -1,7 +1,7 @@
-using GalvoVan.Models.ShortVariant;
+using BeasBusiness.Models.ShortVariant;
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only contract: Get returns a composable query, while GetForItemAsync materializes the

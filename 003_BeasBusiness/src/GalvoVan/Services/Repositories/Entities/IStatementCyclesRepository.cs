@@ -1,6 +1,6 @@
-using GalvoVan.Models.StatementCycle;
+using BeasBusiness.Models.StatementCycle;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IStatementCyclesRepository {
     IQueryable<StatementCycleDto> Get();

@@ -1,6 +1,6 @@
-using GalvoVan.Models.TimeOperator;
+using BeasBusiness.Models.TimeOperator;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only source of time operators, exposed as a query for OData composition.

@@ -1,7 +1,7 @@
-using GalvoVan.Models.TimeReceipt;
+using BeasBusiness.Models.TimeReceipt;
 using System.Text.Json;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Time receipts are keyed by an integer system number; create, update and cancel record the acting

@@ -1,6 +1,6 @@
-using GalvoVan.Models.TimeType;
+using BeasBusiness.Models.TimeType;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source of time types.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Tool;
+using BeasBusiness.Models.Tool;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Tools can be queried or fetched by their code, with no write operations in this contract.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Resource.TransitTime;
+using BeasBusiness.Models.Resource.TransitTime;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// A transit time is keyed by the pair of source and destination resource, so each direction is its

@@ -1,6 +1,6 @@
-using GalvoVan.Models.UdfConfig;
+using BeasBusiness.Models.UdfConfig;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// User-defined field configs are keyed by code; unlike most repositories here, writes do not take

@@ -1,6 +1,6 @@
-using GalvoVan.Models.UnitOfMeasure;
+using BeasBusiness.Models.UnitOfMeasure;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Units of measure can be listed globally or limited to those of one item.

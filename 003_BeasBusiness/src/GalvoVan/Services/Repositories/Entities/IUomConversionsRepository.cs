@@ -1,6 +1,6 @@
-using GalvoVan.Models.UnitOfMeasure.UomConversion;
+using BeasBusiness.Models.UnitOfMeasure.UomConversion;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source of unit-of-measure conversions.

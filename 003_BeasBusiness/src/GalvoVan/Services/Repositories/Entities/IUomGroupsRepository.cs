@@ -1,6 +1,6 @@
-using GalvoVan.Models.UnitOfMeasure.UomGroup;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source of unit-of-measure groups.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.UserGridState;
+using BeasBusiness.Models.UserGridState;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Saved grid layouts, keyed by code; UpsertAsync both creates and replaces.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.UserHomeConfig;
+using BeasBusiness.Models.UserHomeConfig;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// At most one home configuration per user, hence the nullable result of GetByUserAsync.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.UserState;
+using BeasBusiness.Models.UserState;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// User state is keyed by the pair of user code and state key, each value held as JSON with a

@@ -1,6 +1,6 @@
-using GalvoVan.Models.WageType;
+using BeasBusiness.Models.WageType;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Wage types are keyed by their own wage type string.

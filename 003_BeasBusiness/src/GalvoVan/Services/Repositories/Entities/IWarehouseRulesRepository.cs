@@ -1,6 +1,6 @@
-using GalvoVan.Models.Warehouse.WarehouseRule;
+using BeasBusiness.Models.Warehouse.WarehouseRule;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source of warehouse rules.

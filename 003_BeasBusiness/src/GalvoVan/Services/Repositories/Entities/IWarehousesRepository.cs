@@ -1,6 +1,6 @@
-using GalvoVan.Models.Warehouse;
+using BeasBusiness.Models.Warehouse;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Warehouses can be queried or fetched by warehouse code.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Webhook;
+using BeasBusiness.Models.Webhook;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Delivery analytics over the last given number of days.

@@ -1,7 +1,7 @@
-using GalvoVan.Models.Webhook;
+using BeasBusiness.Models.Webhook;
 using System.Linq;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Webhook events are keyed by string id, and each event has its own queryable delivery list.

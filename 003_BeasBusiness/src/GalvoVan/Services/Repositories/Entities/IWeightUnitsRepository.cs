@@ -1,6 +1,6 @@
-using GalvoVan.Models.WeightUnit;
+using BeasBusiness.Models.WeightUnit;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source of weight units.

@@ -1,7 +1,7 @@
-using GalvoVan.Models.Reservation;
-using GalvoVan.Models.Reservation.WoReservation;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.Reservation.WoReservation;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Reservations for work order demand.

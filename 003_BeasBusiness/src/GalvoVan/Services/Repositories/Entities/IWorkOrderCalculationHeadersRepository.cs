@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.WorkOrderCalculationHeader;
+using BeasBusiness.Models.WorkOrder.WorkOrderCalculationHeader;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source of work order calculation headers.

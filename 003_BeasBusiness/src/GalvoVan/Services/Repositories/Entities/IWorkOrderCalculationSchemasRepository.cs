@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema;
+using BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Read-only query source of work order calculation schemas.

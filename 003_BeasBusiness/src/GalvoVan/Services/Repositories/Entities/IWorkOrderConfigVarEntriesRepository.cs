@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.WorkOrderConfigVarEntry;
+using BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Config variable entries belong to one work order position, identified by docEntry and

@@ -1,4 +1,4 @@
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Unlike the position variant, the work order document is identified by a string docEntry.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Materials are keyed by docEntry, lineNumber and bomLineId; deletes also record the acting user.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Position documents are addressed by integer docEntry plus lineNumber.

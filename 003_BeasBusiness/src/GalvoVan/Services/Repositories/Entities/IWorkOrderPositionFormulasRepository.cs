@@ -1,13 +1,13 @@
-using GalvoVan.Models.WorkOrder.WorkOrderPositionFormula;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionFormula;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Formula recalculation for a single work order position.
 /// </summary>
 public interface IWorkOrderPositionFormulasRepository {
     /// <summary>
-    /// Re-runs the BRILETRO_CORE formula calculation (ProductionPositionsFormulas.SetFormulas)
+    /// Re-runs the BEAS_CORE formula calculation (ProductionPositionsFormulas.SetFormulas)
     /// against a work order position. If the position is already persisted, the updated
     /// values and any messages are persisted as well.
     /// </summary>

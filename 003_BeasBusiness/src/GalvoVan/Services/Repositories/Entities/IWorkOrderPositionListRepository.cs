@@ -1,7 +1,7 @@
-using GalvoVan.Models.WorkOrder.WorkOrderPositionList;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionList;
 using System.Linq;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Data layer for work-order position list-view reads (phase 1: read-only).

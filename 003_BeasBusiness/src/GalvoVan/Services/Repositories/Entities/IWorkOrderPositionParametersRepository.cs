@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.WorkOrderPositionParameter;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 public interface IWorkOrderPositionParametersRepository {
     IQueryable<WorkOrderPositionParameterDto> Get();

@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.WorkOrderPositionStructure;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionStructure;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// CanRefreshAsync is meant to be checked before RefreshAsync.
@@ -16,7 +16,7 @@ public interface IWorkOrderPositionStructureRepository {
 
     /// <summary>
     /// Refreshes a work order position's BOM and routing structure by execution of
-    /// <c>PROCEDURE_BRILETRO_PRODUCTION_POSITIONNSTRUCTURECOPY</c>.
+    /// <c>PROCEDURE_BEAS_PRODUCTION_POSITIONNSTRUCTURECOPY</c>.
     /// </summary>
     Task<WorkOrderPositionRefreshResultDto> RefreshAsync(
         int docEntry,

@@ -1,7 +1,7 @@
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using System.Linq;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Position maintenance: CRUD plus lifecycle actions such as close, reopen, copy and print.
@@ -15,14 +15,14 @@ public interface IWorkOrderPositionsRepository {
     Task<List<WorkOrderPositionJournalDto>> GetJournalAsync(int docEntry, int lineNumber);
 
     /// <summary>
-    /// Returns the complete field default struct populated by the BRILETRO custom procedure
+    /// Returns the complete field default struct populated by the BEAS custom procedure
     /// (CalculateValuesPositionInsert) against the current database state.
     /// </summary>
     Task<WorkOrderPositionDto> GetCreateDefaultsAsync(int docEntry, CancellationToken ct = default);
 
     /// <summary>
     /// Applies item-master defaults (default warehouse, current strategy price, ABC class,
-    /// weight) to a position DTO when the user selects an item number. Mirrors BRILETRO
+    /// weight) to a position DTO when the user selects an item number. Mirrors BEAS
     /// "Artikelnummer ändern": only fills empty fields, scalar overwrites, never overrides
     /// user-set quantities or scrap.
     /// </summary>

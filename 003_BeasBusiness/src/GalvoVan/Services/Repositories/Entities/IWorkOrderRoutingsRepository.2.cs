@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Routing steps are keyed by docEntry, lineNumber and posId.

@@ -1,7 +1,7 @@
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Services.Repositories.GenericInterfaces;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Services.Repositories.GenericInterfaces;
 
-namespace GalvoVan.Services.Repositories.Entities
+namespace BeasBusiness.Services.Repositories.Entities
 {
     /// <summary>
     /// GetByKey, Update and Delete all address an operation by the triple docEntry / lineNumber /

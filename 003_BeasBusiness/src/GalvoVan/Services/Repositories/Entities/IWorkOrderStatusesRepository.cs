@@ -1,6 +1,6 @@
-using GalvoVan.Models.WorkOrder.WorkOrderStatus;
+using BeasBusiness.Models.WorkOrder.WorkOrderStatus;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Statuses are keyed by status id; deletes do not take the acting user.

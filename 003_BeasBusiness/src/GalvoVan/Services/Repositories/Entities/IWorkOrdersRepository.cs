@@ -1,7 +1,7 @@
 using System.Text.Json;
-using GalvoVan.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder;
 
-namespace GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
 /// Work-order header, position and lifecycle operations; every method keys the order by its integer

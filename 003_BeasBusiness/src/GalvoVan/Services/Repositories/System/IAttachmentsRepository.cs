@@ -1,6 +1,6 @@
-using GalvoVan.Models.Attachment;
+using BeasBusiness.Models.Attachment;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Stores and resolves uploaded attachment files, keyed by stored file name.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Audit;
+using BeasBusiness.Models.Audit;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Per-entity audit settings, keyed by entity name.

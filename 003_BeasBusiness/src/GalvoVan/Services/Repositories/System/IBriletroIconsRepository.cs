@@ -1,11 +1,11 @@
-using GalvoVan.Models.CustomIcon;
+using BeasBusiness.Models.CustomIcon;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Read-only icon set; unlike custom icons it has no upload or delete.
 /// </summary>
-public interface IBriletroIconsRepository
+public interface IBeasIconsRepository
 {
 	/// <summary>
 	/// Returns an array, so an empty set is an empty array.

@@ -1,14 +1,14 @@
-using GalvoVan.Models.BriletroWebSysSetup;
+using BeasBusiness.Models.BeasWebSysSetup;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Reads the web system setup row.
 /// </summary>
-public interface IBriletroWebSysSetupRepository
+public interface IBeasWebSysSetupRepository
 {
     /// <summary>
     /// Null means no setup row is available.
     /// </summary>
-    Task<BriletroWebSysSetupDto?> GetAsync(CancellationToken cancellationToken);
+    Task<BeasWebSysSetupDto?> GetAsync(CancellationToken cancellationToken);
 }

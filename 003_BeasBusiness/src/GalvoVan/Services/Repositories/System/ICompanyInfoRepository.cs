@@ -1,6 +1,6 @@
-using GalvoVan.Models.CompanyInfo;
+using BeasBusiness.Models.CompanyInfo;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Reads company information for the signed-in context.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.CustomField;
+using BeasBusiness.Models.CustomField;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Describes which entities take custom fields and what column types back them.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.CustomField;
+using BeasBusiness.Models.CustomField;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Resolves and persists custom-field values for a given entity.

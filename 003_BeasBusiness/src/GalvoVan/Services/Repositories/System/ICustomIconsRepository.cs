@@ -1,6 +1,6 @@
-using GalvoVan.Models.CustomIcon;
+using BeasBusiness.Models.CustomIcon;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Custom icons that users can upload, list and delete.

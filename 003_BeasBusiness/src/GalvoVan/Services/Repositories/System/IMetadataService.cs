@@ -1,6 +1,6 @@
-using GalvoVan.Models.System.Metadata;
+using BeasBusiness.Models.System.Metadata;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Composes per-DTO validation constraints by combining EF entity metadata

@@ -1,6 +1,6 @@
-using GalvoVan.Models.System.SapAttachments;
+using BeasBusiness.Models.System.SapAttachments;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// File-system access to SAP attachment files.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.System.SapImages;
+using BeasBusiness.Models.System.SapImages;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// File-system access to SAP item and business-partner images.

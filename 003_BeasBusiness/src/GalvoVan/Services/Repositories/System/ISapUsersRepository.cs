@@ -1,6 +1,6 @@
-using GalvoVan.Models.SapUser;
+using BeasBusiness.Models.SapUser;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// SAP users and groups, read through views and OData.
@@ -16,7 +16,7 @@ public interface ISapUsersRepository
 	// User group lookup
 	IQueryable<SapUserGroupDto> GetGroups();
 
-	// Used by the BRILETRO permission resolution service to look up a single user/group entry
+	// Used by the BEAS permission resolution service to look up a single user/group entry
 	// without the developer-mode side-car enrichment. Returns null when the SAP row doesn't
 	// exist OR the configured datasource has no user-management resource (universal default).
 	Task<SapUserListDto?> GetByUserIdAsync(short userId, CancellationToken ct = default);

@@ -1,6 +1,6 @@
-using GalvoVan.Models.System.Metadata;
+using BeasBusiness.Models.System.Metadata;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// PR 5-19: reads per-column schema facts from INFORMATION_SCHEMA.COLUMNS for a

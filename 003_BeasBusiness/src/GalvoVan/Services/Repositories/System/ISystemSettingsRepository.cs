@@ -1,6 +1,6 @@
-using GalvoVan.Models.System.SystemSetting;
+using BeasBusiness.Models.System.SystemSetting;
 
-namespace GalvoVan.Services.Repositories.System;
+namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Effective settings, with per-user overrides layered over the global values.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Analytics;
+using BeasBusiness.Models.Analytics;
 
-namespace GalvoVan.Services.Repositories.Views;
+namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Page-view and API-call analytics, with an optional filter by app version.

@@ -1,11 +1,11 @@
-using GalvoVan.Models.AvailableToPromise;
+using BeasBusiness.Models.AvailableToPromise;
 
-namespace GalvoVan.Services.Repositories.Views;
+namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Read repository for the Available-to-Promise analysis stored procedures
-/// (<c>BRILETRO.usp_GetAvailableToPromise&lt;Daily|Weekly|Monthly&gt;</c>). Same transport as
-/// the sibling capacity-planning analyses — executed on the latest BRILETRO backend via
+/// (<c>BEAS.usp_GetAvailableToPromise&lt;Daily|Weekly|Monthly&gt;</c>). Same transport as
+/// the sibling capacity-planning analyses — executed on the latest BEAS backend via
 /// <c>ISqlJsonService</c> — but a distinct procedure path at every tier (Command Center,
 /// SOP and Shop Floor), so the executor is identified by name rather than blast radius.
 /// </summary>

@@ -1,7 +1,7 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Others.Shared;
 
-namespace GalvoVan.Services.Repositories.Views;
+namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Read models for the production cockpit. Grid loaders take a GridQuery and return paged results.
@@ -15,9 +15,9 @@ public interface ICockpitRepository
 	/// <summary>
 	/// The cancellation token comes first here, unlike most repositories.
 	/// </summary>
-	Task<BriletroResults<ResourceDto>> LoadResources(CancellationToken cancellationToken, GridQuery gridQuery);
-	Task<BriletroResults<CockpitWorkOrderDto>> LoadWorkOrders(CancellationToken cancellationToken, GridQuery gridQuery);
-	Task<BriletroResults<MaterialRequirementsDto>> LoadMaterialRequirements(CancellationToken cancellationToken,GridQuery gridQuery);
+	Task<BeasResults<ResourceDto>> LoadResources(CancellationToken cancellationToken, GridQuery gridQuery);
+	Task<BeasResults<CockpitWorkOrderDto>> LoadWorkOrders(CancellationToken cancellationToken, GridQuery gridQuery);
+	Task<BeasResults<MaterialRequirementsDto>> LoadMaterialRequirements(CancellationToken cancellationToken,GridQuery gridQuery);
 	Task<ResourceStatusInfo> LoadResourceStatusInfo(CancellationToken cancellationToken, string statusCode, string resourceId);
 	/// <summary>
 	/// Every ID is needed to pinpoint one operation's progression.

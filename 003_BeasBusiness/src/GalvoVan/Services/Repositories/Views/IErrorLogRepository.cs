@@ -1,7 +1,7 @@
-using GalvoVan.Models.Analytics;
-using GalvoVan.Models.ErrorLog;
+using BeasBusiness.Models.Analytics;
+using BeasBusiness.Models.ErrorLog;
 
-namespace GalvoVan.Services.Repositories.Views;
+namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Application error log with KPIs and retention.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.ExternalProduction;
+using BeasBusiness.Models.ExternalProduction;
 
-namespace GalvoVan.Services.Repositories.Views;
+namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Repository for the External Production workflow (asistencias MO). Reads counts of

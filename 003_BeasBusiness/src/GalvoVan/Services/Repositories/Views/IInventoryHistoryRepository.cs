@@ -1,7 +1,7 @@
-using GalvoVan.Models.InventoryHistory;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Models.InventoryHistory;
+using BeasBusiness.Others.Shared;
 
-namespace GalvoVan.Services.Repositories.Views;
+namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Per-item inventory drill-down. Some loads take a nullable warehouse code, meaning no warehouse
@@ -23,22 +23,22 @@ public interface IInventoryHistoryRepository
 	/// <summary>
 	/// Paged stock per warehouse.
 	/// </summary>
-	Task<BriletroResults<WarehouseStockDto>> LoadWarehouseStockPaged(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken);
+	Task<BeasResults<WarehouseStockDto>> LoadWarehouseStockPaged(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken);
 	/// <summary>
 	/// Paged production orders that involve the item.
 	/// </summary>
-	Task<BriletroResults<ProductionOrderSummaryDto>> LoadProductionOrders(
+	Task<BeasResults<ProductionOrderSummaryDto>> LoadProductionOrders(
 		string itemCode,
 		GridQuery gridQuery,
 		CancellationToken cancellationToken);
-	Task<BriletroResults<SalesOrderSummaryDto>> LoadSalesOrders(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken);
-	Task<BriletroResults<PurchaseOrderSummaryDto>> LoadPurchaseOrders(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken);
-	Task<BriletroResults<TransferRequestSummaryDto>> LoadTransferRequests(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken);
+	Task<BeasResults<SalesOrderSummaryDto>> LoadSalesOrders(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken);
+	Task<BeasResults<PurchaseOrderSummaryDto>> LoadPurchaseOrders(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken);
+	Task<BeasResults<TransferRequestSummaryDto>> LoadTransferRequests(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken);
 	/// <summary>
 	/// The rows are scoped to one MRP run; take the ID from LoadMrpPlans or LoadDefaultMrpId.
 	/// </summary>
-	Task<BriletroResults<MrpDetailDto>> LoadMrpDetailsPaged(string itemCode, int mrpId, GridQuery gridQuery, CancellationToken cancellationToken);
-	/// <summary>Distinct BRILETRO MRPs from <c>BriletroMRPCalculationResults</c>, ordered by MRPId DESC.</summary>
+	Task<BeasResults<MrpDetailDto>> LoadMrpDetailsPaged(string itemCode, int mrpId, GridQuery gridQuery, CancellationToken cancellationToken);
+	/// <summary>Distinct BEAS MRPs from <c>BeasMRPCalculationResults</c>, ordered by MRPId DESC.</summary>
 	Task<List<MrpPlanDto>> LoadMrpPlans(CancellationToken cancellationToken);
 	/// <summary>Highest MRPId with QueryState=4 (OK). Null when no completed MRP exists.</summary>
 	Task<int?> LoadDefaultMrpId(CancellationToken cancellationToken);

@@ -1,10 +1,10 @@
 using System.Threading.Tasks;
 
-using GalvoVan.Models.StockMovement;
+using BeasBusiness.Models.StockMovement;
 
-namespace GalvoVan.Services.Repositories.Views;
+namespace BeasBusiness.Services.Repositories.Views;
 
-// Executes the prepared inventory-movements stored procedure over the latest BRILETRO backend
+// Executes the prepared inventory-movements stored procedure over the latest BEAS backend
 // through ISqlJsonService. The SQL assembly/contract parity plane (/Data, SQLQueries) stays
 // behind the stored procedure only.
 public interface IInventoryMovementsRepository

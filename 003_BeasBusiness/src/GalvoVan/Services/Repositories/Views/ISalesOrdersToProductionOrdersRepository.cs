@@ -1,7 +1,7 @@
-using GalvoVan.Models.SalesOrdersToProductionOrders;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Models.SalesOrdersToProductionOrders;
+using BeasBusiness.Others.Shared;
 
-namespace GalvoVan.Services.Repositories.Views;
+namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Grid that maps sales orders to the production orders created from them.
@@ -11,7 +11,7 @@ public interface ISalesOrdersToProductionOrdersRepository
 	/// <summary>
 	/// Paged results built from a dedicated grid query type.
 	/// </summary>
-	Task<BriletroResults<SalesOrdersToProductionOrdersDto>> LoadGridAsync(
+	Task<BeasResults<SalesOrdersToProductionOrdersDto>> LoadGridAsync(
 		SalesOrdersToProductionOrdersGridQuery query,
 		CancellationToken ct);
 }

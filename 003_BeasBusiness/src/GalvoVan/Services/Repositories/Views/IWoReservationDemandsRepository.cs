@@ -1,6 +1,6 @@
-using GalvoVan.Models.Views.WoReservationDemand;
+using BeasBusiness.Models.Views.WoReservationDemand;
 
-namespace GalvoVan.Services.Repositories.Views;
+namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Read-side of WoReservationDemands() — per-WO-line gross requirement after demand

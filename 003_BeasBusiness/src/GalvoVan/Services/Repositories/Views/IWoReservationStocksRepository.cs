@@ -1,12 +1,12 @@
-using GalvoVan.Models.Views.WoReservationStock;
+using BeasBusiness.Models.Views.WoReservationStock;
 
-namespace GalvoVan.Services.Repositories.Views;
+namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Read-side of WoReservationStocks() — master indexed target sources. Read-only
 /// by design (the optimizer + WorkOrdersMaterial cascade are the only writers).
 /// </summary>
-public interface IWoReservationStocksRepository
+public partial interface IWoReservationStocksRepository
 {
 	/// <summary>
 	/// The work-order, position and BOM-line IDs are required here, unlike in demands; item,

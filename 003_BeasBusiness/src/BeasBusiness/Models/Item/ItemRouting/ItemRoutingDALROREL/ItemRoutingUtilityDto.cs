@@ -1,7 +1,7 @@
 namespace BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL
 {
     using System;
-    using System.ComponentModel.DataAnnotations;
+    using global::System.ComponentModel.DataAnnotations;
 
     /// <summary>
     /// Transfer object for one utility position of a routing operation. ItemCode, PositionId and

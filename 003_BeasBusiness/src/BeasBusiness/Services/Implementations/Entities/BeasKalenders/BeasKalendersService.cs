@@ -1,6 +1,5 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.BeasKalender;
-using BeasBusiness.Services.Clients.BeasSapXI;
 using BeasBusiness.Services.Repositories.Entities;
 
 namespace BeasBusiness.Services.Implementations.Entities.BeasKalenders

@@ -1,5 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.Mappings.Entities.BeasProtokoll;
 using BeasBusiness.Models.BeasProtokoll;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;

@@ -1,20 +1,10 @@
-using BeasBusiness.Authorization;
-using BeasBusiness.Logic.Auth;
 using BeasBusiness.Models.Batch;
-using BeasBusiness.Models.Bin;
-using BeasBusiness.Models.Common;
-using BeasBusiness.Models.ExpenseCategory;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Models.PurchaseOrder;
 using BeasBusiness.Models.Serial;
 using BeasBusiness.Others.Exceptions;
-using BeasBusiness.Others.Numbering;
-using BeasBusiness.Services.Interfaces.Entities.InventoryTransactions;
 using BeasBusiness.Services.Repositories;
 using BeasBusiness.Services.Repositories.Entities;
-using BeasBusiness.Services.Repositories.Entities.ExpensesCategories;
-using BeasBusiness.Services.Repositories.SAP;
-using BeasBuss.Models;
 using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions

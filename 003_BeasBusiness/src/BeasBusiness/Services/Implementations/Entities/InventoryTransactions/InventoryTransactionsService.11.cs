@@ -1,4 +1,3 @@
-using Beas.Shared;
 using BeasBusiness.Models.ExpirationDefinition;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Others.Exceptions;

@@ -1,11 +1,8 @@
 using System.Linq.Expressions;
-using BeasBusiness.Models.Inventory;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Models.Reservation;
 using BeasBusiness.Models.WorkOrder;
-using BeasBusiness.Models.WorkOrder.WorkOrderMaterials;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
-using BeasBusiness.Services.Implementations.Commons.Logs;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Sap.Data.Hana;

@@ -9,16 +9,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using BeasBusiness.Models.InventoryTransaction;
-using BeasBusiness.Models.Reservation.WorkOrder;
-using BeasBusiness.Services.Implementations.Entities.InventoryItemTransactions;
 using BeasBusiness.Services.Repositories.Entities;
-using Beas.DAL;
-using Beas.DAL.Constants;
-using Beas.DAL.Entities.B1;
-using Beas.DAL.Models;
-using Beas.DAL.Models.Settings;
-using Beas.DAL.Services;
-using Beas.DAL.Services.Repositories;
 
 namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions;
 

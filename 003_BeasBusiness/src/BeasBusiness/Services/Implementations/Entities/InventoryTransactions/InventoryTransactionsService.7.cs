@@ -1,10 +1,7 @@
-using BeasBusiness.Models.ClosingValuation;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Models.InventoryValuation;
-using BeasBusiness.Others.Formatting;
 using BeasBusiness.Services.Repositories.Entities;
 using BeasBusiness.Others.Shared;
-using BeasBusiness.Services.Repositories.Shared;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

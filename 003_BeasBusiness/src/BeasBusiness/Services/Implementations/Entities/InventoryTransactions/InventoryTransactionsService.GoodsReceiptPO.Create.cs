@@ -1,5 +1,3 @@
-using BeasBusiness.Helpers;
-using BeasBusiness.Models.Common;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Models.QcOrder.QcOrderCreation;
 

@@ -1,10 +1,8 @@
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using BeasBusiness.Models.GenericRequests;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Models.Reservation;
 using BeasBusiness.Others.Shared.Sap;
-using BeasBusiness.Others.Shared.Sap.Hana;
 using BeasBusiness.Services.Repositories.Entities;
 
 namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions;

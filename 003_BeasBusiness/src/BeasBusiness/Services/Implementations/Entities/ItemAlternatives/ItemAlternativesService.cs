@@ -1,6 +1,5 @@
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
-using BeasWorker.Services.Implementations.Entities;
 
 namespace BeasBusiness.Services.Implementations.Entities.ItemAlternatives
 {

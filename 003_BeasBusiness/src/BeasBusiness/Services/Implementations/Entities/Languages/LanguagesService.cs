@@ -1,7 +1,6 @@
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
-using BeasBusiness.Models.Language;
 
 namespace BeasBusiness.Services.Implementations.Entities.Languages
 {

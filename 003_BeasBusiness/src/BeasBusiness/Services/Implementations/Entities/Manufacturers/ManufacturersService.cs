@@ -3,7 +3,6 @@ using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Manufacturer;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Others.Shared;
-using BeasBusiness.Others.Shared.Extensions;
 using BeasBusiness.Others.Shared.Sap;
 using BeasBusiness.Mappings.Entities.Manufacturer;
 using BeasBusiness.Services.Repositories.Entities;

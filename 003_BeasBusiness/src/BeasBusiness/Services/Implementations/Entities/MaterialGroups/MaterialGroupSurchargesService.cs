@@ -1,7 +1,6 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.Item.MaterialGroup;
 using BeasBusiness.Others.Exceptions;
-using BeasBusiness.Others.Shared.Extensions;
 using BeasBusiness.Mappings.Entities.Item.MaterialGroup;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Services.Repositories.Entities;

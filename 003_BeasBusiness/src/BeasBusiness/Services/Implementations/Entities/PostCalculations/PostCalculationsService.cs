@@ -1,6 +1,5 @@
 using BeasBusiness.Mappings.Entities.PostCalculation;
 using BeasBusiness.Models.PostCalculation;
-using BeasBusiness.Services.Implementations.Entities.PostCalculations.PostCalculationBatches;
 using BeasBusiness.Data;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Others.PostCalculation.Engine;

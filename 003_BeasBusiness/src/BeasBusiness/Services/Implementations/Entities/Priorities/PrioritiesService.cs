@@ -7,7 +7,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Mvc;
 
 using BeasBusiness.Data;
-using BeasBusiness.Models.Asset;
 using BeasBusiness.Models.Priority;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Mappings.Entities.Priority;

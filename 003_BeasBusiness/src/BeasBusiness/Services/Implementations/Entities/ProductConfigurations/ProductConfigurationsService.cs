@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Mvc;
 
 using BeasBusiness.Data;
 using BeasBusiness.Models.Priority;
-using BeasBusiness.Models.Asset;
 using BeasBusiness.Mappings.Entities.Priority;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.Entities;

@@ -1,8 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using BeasBusiness.Data;
 using BeasBusiness.Models.QcExpiringBatch;
-using BeasBusiness.Models.QcItemProperties;
-using BeasBusiness.Models.QcOriginBatches;
 using BeasBusiness.Others.Shared.Sap;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;

@@ -3,18 +3,9 @@ using BeasBusiness.Data;
 using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Services.Repositories.Entities;
 using System.Security.Cryptography;
-using BeasBusiness.Data.Entities;
 using System.Security.Principal;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore.Infrastructure;
-using BeasBusiness.Data.Entities.PickerSubmission;
-using BeasBusiness.Data.Entities.ApplicationSetting;
-using BeasBusiness.Data.Entities.BaseTree;
-using BeasBusiness.Data.Entities.BaseCategory;
-using BeasBusiness.Data.Entities.BaseRivernoValidation;
-using BeasBusiness.Data.Entities.DefectTransfer;
-using BeasBusiness.Data.Entities.NumberGenerator;
-using BeasBusiness.Data.Entities.QcOrderBatchWarehouses;
 using Microsoft.Data.SqlClient;
 
 namespace BeasBusiness.Services.Implementations.Entities.QcOrderBatchWarehouses

@@ -1,11 +1,5 @@
-using BeasBusiness.Helpers;
-using BeasBusiness.Infrastructure.Sap;
 using BeasBusiness.Models.BatchNumber;
-using BeasBusiness.Models.CsLink;
 using BeasBusiness.Models.Document;
-using BeasBusiness.Models.Item.DTO;
-using BeasBusiness.Models.Item.ItemCharacteristics;
-using BeasBusiness.Models.Measurement.MeasurementHeader;
 using BeasBusiness.Models.QcInspectionPlan;
 using BeasBusiness.Models.QcOrder;
 using BeasBusiness.Models.QcOrder.QcOrderCreation;

@@ -1,9 +1,5 @@
-using BeasBusiness.Models.Entities.View;
 using BeasBusiness.Models.QcOrder;
 using BeasBusiness.Models.QcOrder.QcOrderCreation;
-using BeasBusiness.Models.QcOrder.QcOrderCreation.Dtos;
-using BeasBusiness.Models.QcOrder.QcOrderCreation.RequestQcOrderCreateDto;
-using BeasBusiness.Models.SapProcedures.SP_OrdersCreateTr_Response;
 using BeasBusiness.Services;
 using BeasBusiness.Services.Implementations.Entities.QcOrders;
 using BeasBusiness.Services.Repositories.Entities;

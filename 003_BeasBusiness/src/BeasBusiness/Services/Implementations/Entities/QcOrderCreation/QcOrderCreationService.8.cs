@@ -1,7 +1,3 @@
-using BeasBusiness.Context;
-using BeasBusiness.Helpers;
-using BeasBusiness.Models.Entities.QcOrderCreation;
-using BeasBusiness.Models.Integration.SAP.Metadata;
 using BeasBusiness.Models.QcInspectionPlan;
 using BeasBusiness.Models.QcReference;
 using BeasBusiness.Services.Repositories.Entities;

@@ -2,8 +2,6 @@ using BeasBusiness.Data;
 using BeasBusiness.Models.BatchNumber;
 using BeasBusiness.Models.BusinessPartner;
 using BeasBusiness.Models.QcInspectionPlan;
-using BeasBusiness.Models.QcInspectionPlan.QcInspectionPlanPosition;
-using BeasBusiness.Models.QcMeasurementMethod;
 using BeasBusiness.Models.QcOrder;
 using BeasBusiness.Models.QcOrder.QcOrderAttachment;
 using BeasBusiness.Models.QcOrder.QcOrderCreation;

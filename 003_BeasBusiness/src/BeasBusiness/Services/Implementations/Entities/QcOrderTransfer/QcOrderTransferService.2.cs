@@ -3,7 +3,7 @@ using BeasBusiness.Data;
 
 namespace BeasBusiness.Services.Implementations.Entities.QcOrderTransfer;
 
-using System.Text.Json;
+using global::System.Text.Json;
 using BeasBusiness.Models.GoodsIssue;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Warehouse;

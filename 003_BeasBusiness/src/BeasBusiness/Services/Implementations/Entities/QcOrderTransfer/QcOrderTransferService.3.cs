@@ -4,17 +4,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
-using BeasBusiness.Constants;
 using BeasBusiness.Data;
 using BeasBusiness.Models.QcOrder.QcOrderTransfer;
-using BeasBusiness.Repositories.Queries.Entities;
-using BeasBusiness.Services.Abstractions;
-using BeasBusiness.Services.Abstractions.OData;
-using BeasBusiness.Services.Abstractions.Transfers;
-using BeasBusiness.Services.Abstractions.Warehouses;
-using BeasBusiness.Services.Events;
 using BeasBusiness.Services.Repositories.Entities;
-using BeasBusiness.Services.ServiceLayer;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 

@@ -5,7 +5,6 @@ using BeasBusiness.Models.QcOrder;
 using BeasBusiness.Models.QcOrder.QcOrderTransfer;
 using BeasBusiness.Models.SerialNumber;
 using BeasBusiness.Models.Warehouse;
-using BeasBusiness.Services.Integrations.SL;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 

@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Services;
 using BeasBusiness.Models.Reservation;
 using Microsoft.Extensions.Options;
-using BeasBusiness.Services.Database;
 using BeasBusiness.Services.Repositories.Entities;
 using static BeasBusiness.Services.Repositories.Entities.IReservationsRepository;
 

@@ -1,5 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.Helpers;
 using BeasBusiness.Models.Reservation;
 using BeasBusiness.Models.SerialNumber;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;

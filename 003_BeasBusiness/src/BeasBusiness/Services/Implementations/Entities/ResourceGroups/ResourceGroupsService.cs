@@ -2,7 +2,6 @@ using BeasBusiness.Data;
 using BeasBusiness.Models.BeasSysSetup;
 using BeasBusiness.Models.Resource;
 using BeasBusiness.Models.ResourceGroup;
-using BeasBusiness.Others.Constants;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.Entities;
 using BeasBusiness.Mappings.Entities.ResourceGroup;

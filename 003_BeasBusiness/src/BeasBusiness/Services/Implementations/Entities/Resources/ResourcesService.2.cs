@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using BeasBusiness.Data;
-using BeasBusiness.Enums.Resource;
 using BeasBusiness.Models.Resource;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Services.Repositories.Entities;

@@ -1,6 +1,5 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.Resource;
-using BeasBusiness.Services.Implementations.Entities.Job;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 

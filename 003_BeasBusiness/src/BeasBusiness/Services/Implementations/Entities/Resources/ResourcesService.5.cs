@@ -1,10 +1,7 @@
-using BeasBusiness.DTOs.Get;
-using BeasBusiness.DTOs.Read;
 using BeasBusiness.Models;
 using BeasBusiness.Models.Resource;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
-using static BeasBusiness.Utils.Filters.FilterUtils;
 
 namespace BeasBusiness.Services.Implementations.Entities.Resources;
 

@@ -1,13 +1,8 @@
 using BeasBusiness.Data;
-using BeasBusiness.Helpers.Queries;
 using BeasBusiness.Services.Repositories.Entities;
-using BeasBusiness.Services.Repositories.Helpers;
 using BeasBusiness.Models.Resource;
-using BeasBusiness.Models.Capacity;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
-using BeasBusiness.Assets.Responses;
-using BeasBusiness.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Linq.Expressions;

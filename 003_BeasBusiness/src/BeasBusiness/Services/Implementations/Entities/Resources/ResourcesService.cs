@@ -1,21 +1,11 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.BeasSysSetup;
-using BeasBusiness.Models.BeasWorkData;
 using BeasBusiness.Models.ChangeLog;
-using BeasBusiness.Models.OrderTime;
 using BeasBusiness.Models.ProductionTime;
 using BeasBusiness.Models.Resource;
 using BeasBusiness.Models.Resource.ResourceDowntime;
 using BeasBusiness.Models.ResourceGroup;
-using BeasBusiness.Models.ResourceSchedule;
 using BeasBusiness.Models.SalesOrder;
-using BeasBusiness.Security.Abstractions.Contexts;
-using BeasBusiness.Security.Abstractions.Repositories;
-using BeasBusiness.Security.Options;
-using BeasBusiness.Security.Repositories;
-using BeasBusiness.Services.Core.Cache;
-using BeasBusiness.Services.Core.Server.SQL;
-using BeasBusiness.Services.Implementations.Entities.Subsidiaries;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 

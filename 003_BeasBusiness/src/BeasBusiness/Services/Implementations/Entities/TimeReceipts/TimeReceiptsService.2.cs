@@ -5,7 +5,6 @@ using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using BeasBusiness.Data;
-using BeasBusiness.Models.DocumentStep;
 using BeasBusiness.Models.ProductionTime;
 using BeasBusiness.Models.TimeReceipt;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;

@@ -3,9 +3,6 @@ using BeasBusiness.Services.Repositories.Entities;
 using BeasBusiness.Models.TimeReceipt;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Others.Exceptions;
-using BeasBusiness.Others.Extensions;
-using BeasBusiness.Others.Filters;
-using BeasBusiness.Others.Mappers;
 using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts;

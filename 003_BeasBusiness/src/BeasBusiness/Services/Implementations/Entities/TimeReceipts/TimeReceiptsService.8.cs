@@ -1,14 +1,9 @@
-using BeasBusiness.Helpers;
 using BeasBusiness.Models;
 using BeasBusiness.Models.TimeReceipt;
 using BeasBusiness.Models.CostCenter;
-using BeasBusiness.Models.DeliveryOrder;
-using BeasBusiness.Models.Production;
 using BeasBusiness.Models.ProductionOrder;
 using BeasBusiness.Models.ProductionTime;
-using BeasBusiness.Models.PayrollPeriod;
 using BeasBusiness.Models.Resource;
-using BeasBusiness.Models.User;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 

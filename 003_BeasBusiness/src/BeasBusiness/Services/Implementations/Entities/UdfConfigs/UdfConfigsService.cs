@@ -2,7 +2,6 @@ using BeasBusiness.Data;
 using BeasBusiness.Models.UdfConfig;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.Entities;
-using BeasBusiness.Mappings.Entities.UdfConfig;
 using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.Entities.UdfConfigs

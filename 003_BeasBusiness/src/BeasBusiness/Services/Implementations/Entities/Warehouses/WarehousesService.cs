@@ -1,4 +1,3 @@
-using BeasBusiness.Abstractions;
 using BeasBusiness.Data;
 using BeasBusiness.Models.Account;
 using BeasBusiness.Models.Warehouse;

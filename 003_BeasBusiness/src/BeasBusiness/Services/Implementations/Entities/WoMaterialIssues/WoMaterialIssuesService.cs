@@ -1,5 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.Models.Default;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Models.Reservation;

@@ -10,7 +10,6 @@ using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Others.Exceptions;
-using BeasBusiness.Others.Extensions;
 using BeasBusiness.Others.Shared.Sap;
 using BeasBusiness.Services.Repositories.Entities;
 

@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using BeasBusiness.Data;
-using BeasBusiness.Models.Items;
-using BeasBusiness.Models.Common;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
@@ -11,7 +9,6 @@ using BeasBusiness.Services.Repositories.Entities;
 using BeasBusiness.Others.LegacyApi;
 using BeasBusiness.Others.Webhooks;
 using BeasBusiness.Others.WorkOrders;
-using BeasBusiness.Others.WipJournal;
 
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {

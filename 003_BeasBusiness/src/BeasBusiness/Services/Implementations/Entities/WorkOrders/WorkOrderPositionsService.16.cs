@@ -1,6 +1,4 @@
 using System.Linq.Expressions;
-using BeasBusiness.Context;
-using BeasBusiness.Mappers;
 using BeasBusiness.Models;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ScrapTable;

@@ -1,32 +1,16 @@
-using BeasBusiness.Models.Admin;
 using BeasBusiness.Models;
 using BeasBusiness.Models.Reservation;
-using BeasBusiness.Models.SAPItem;
 using BeasBusiness.Models.Warehouse;
 using BeasBusiness.Models.WorkOrder;
-using BeasBusiness.Models.WorkOrder.WorkOrderDrafts;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingRWKZ;
-using BeasBusiness.Services.DAO;
-using BeasBusiness.Services.DAO.Implementations.General.Implementations;
-using BeasBusiness.Services.Domain.EntityTransfer.TransferReservation;
-using BeasBusiness.Services.Domain.EntityTransfer.TransferWorkOrderData;
-using BeasBusiness.Services.Domain.EntityTransfer.TransferWorkOrderPosition;
-using BeasBusiness.Services.Domain.Implementations.WorkOrder.WorkOrderPositions;
-using BeasBusiness.Services.Domain.Implementations.WorkOrder.WorkOrderPositions.WorkOrderRoutings;
-using BeasBusiness.Services.Domain.Implementations.WorkOrder.WorkOrderPost;
-using BeasBusiness.Services.Domain.Implementations.WorkOrder.WorkOrderPost.WorkOrderPositionPost.TransferWorkOrderPositionDataFromSap;
-using BeasBusiness.Services.Domain.Services.Entities;
 using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
-using static BeasBusiness.Services.Domain.Tools.FilterConverter.Implementations.FilterConverterPackage;
-using static BeasBusiness.Services.Domain.Tools.SapTimeConverter;
 
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {

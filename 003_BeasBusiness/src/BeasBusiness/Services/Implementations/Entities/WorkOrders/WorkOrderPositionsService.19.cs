@@ -1,10 +1,8 @@
 using System.Linq;
-using BeasBusiness.EntityFrameworkCore;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using BeasBusiness.Models.WorkOrders;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Others.WorkOrders.Explosion;
 using BeasBusiness.Services.Repositories.Entities;

@@ -2,8 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using BeasBusiness.Models;
-using BeasBusiness.Models.Process;
-using BeasBusiness.Models.StorageContainers;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Others.WorkOrders.Explosion;

@@ -2,17 +2,12 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using BeasBusiness.Extensions;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
 using BeasBusiness.Services.Repositories.Entities;
-using BeasData.Contexts;
-using BeasData.Repositories.Entities;
-using BeasShared.Logging;
-using BusinessObjects.Mappings;
 using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;

@@ -1,15 +1,11 @@
-using BeasBusiness.Context;
-using BeasBusiness.Functions;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
-using BeasBusiness.Services.Implementations.Foundations;
-using BeasBusiness.Services.Implementations.Foundations.Relationships;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
-    public class WorkOrderPositionsService : IWorkOrderPositionsRepository
+    public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
         public async Task<WorkOrderPositionDto?> GetWorkOrderPositionByDocEntryAndLineNumber(int docEntry, int lineNumber)
         {

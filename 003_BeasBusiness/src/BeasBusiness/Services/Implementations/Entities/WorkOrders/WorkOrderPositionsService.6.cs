@@ -1,14 +1,7 @@
 using System.Linq.Expressions;
 using BeasBusiness.Data;
-using BeasBusiness.Models.BOM;
 using BeasBusiness.Models.GoodsReceiptPO;
-using BeasBusiness.Models.InventoryGenExits;
-using BeasBusiness.Models.InventoryGenEntries;
-using BeasBusiness.Models.Operations;
-using BeasBusiness.Models.PickList;
 using BeasBusiness.Models.PurchaseReturn;
-using BeasBusiness.Models.WareHouse;
-using BeasBusiness.Models.WorkOrders;
 using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Services.Repositories.Entities;
 

@@ -1,13 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.Extensions;
-using BeasBusiness.ExternalApis;
-using BeasBusiness.Models.BillOfMaterials;
-using BeasBusiness.Models.BusinessCode;
-using BeasBusiness.Models.BusinessCode.Dto;
-using BeasBusiness.Models.Documents.DocumentLine;
-using BeasBusiness.Models.Entities.Item;
-using BeasBusiness.Models.Entities.WorkOrder.WorkOrderPosition;
-using BeasBusiness.Models.Entities.WorkOrders;
 using BeasBusiness.Models.GoodsIssue;
 using BeasBusiness.Models.GoodsReceipt;
 using BeasBusiness.Models.StockTransfer;

@@ -1,27 +1,15 @@
-using BeasBusiness.Contracts.Common;
 using BeasBusiness.Data;
-using BeasBusiness.Exceptions;
 using BeasBusiness.Models.Account;
-using BeasBusiness.Models.Counter;
 using BeasBusiness.Models.Item;
-using BeasBusiness.Models.Item.ItemPost;
 using BeasBusiness.Models.BeasJournal;
 using BeasBusiness.Models.BinLocation;
-using BeasBusiness.Models.Issue;
 using BeasBusiness.Models.Project;
-using BeasBusiness.Models.Station;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderOperation;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
-using BeasBusiness.Others.Documents;
-using BeasBusiness.Others.Documents.Issues;
 using BeasBusiness.Others.WorkOrders;
-using BeasBusiness.Services.Implementations.Documents;
 using BeasBusiness.Services.Implementations.Entities.GlAccounts;
 using BeasBusiness.Services.Implementations.Entities.Items;
-using BeasBusiness.Services.Interfaces.Entities.Counter;
-using BeasBusiness.Services.Interfaces.Entities.Issue;
-using BeasBusiness.Services.Interfaces.BeasJournal;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 

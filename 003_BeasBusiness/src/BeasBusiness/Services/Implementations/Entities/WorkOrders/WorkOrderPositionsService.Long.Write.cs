@@ -1,16 +1,14 @@
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
-using System.Data;
-using System.Linq.Expressions;
+using global::System.Data;
+using global::System.Linq.Expressions;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using BeasBusiness.Others.Utilities;
 using BeasBusiness.Others.WorkOrders;
-using BeasBusinessDatabase;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 

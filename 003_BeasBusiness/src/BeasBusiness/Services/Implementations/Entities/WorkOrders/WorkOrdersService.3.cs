@@ -1,25 +1,11 @@
 using BeasBusiness.Data;
-using BeasBusiness.Services.Methods;
 using BeasBusiness.Services.Repositories.Entities;
-using BeasBusiness.Services.Repositories.Logs;
-using BeasBusiness.Services.Repositories.Settings;
-using BeasBusiness.Tools.Lib;
 using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Models.WorkOrder;
-using BeasBusiness.Services.Implementations.Schemas;
-using BeasBusiness.Services.Implementations.Methods;
-using BeasBusiness.Services.Managers;
 using BeasBusiness.Models.Views;
 using BeasBusiness.Services.Implementations.Entities.Items;
-using BeasBusiness.Models.Misc;
 using System.Threading.Tasks;
-using BeasBusiness.Models.Entities;
-using BeasBusiness.Models.Schemas;
 using System.Data;
-using BeasBusiness.Models.Settings;
-using BeasBusiness.Models.Entities.Items;
-using BeasBusiness.Models.Helpers.Others;
-using BeasBusiness.Services.Implementations.Entities.Sales;
 
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {

@@ -1,9 +1,6 @@
 using BeasBusiness.Data;
-using BeasBusiness.Models.Inventory.InventoryTransfer;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ItemMaterial;
-using BeasBusiness.Models.Warehouse.WarehouseLocation;
-using BeasBusiness.Models.Warehouse.WarehousePhysical;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;

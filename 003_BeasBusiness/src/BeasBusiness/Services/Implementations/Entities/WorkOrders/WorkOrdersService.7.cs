@@ -1,21 +1,15 @@
 using System.Linq.Expressions;
-using BeasBusiness.Models.Common.Types;
 using BeasBusiness.Models.Item;
-using BeasBusiness.Models.Item.ItemBom;
-using BeasBusiness.Models.Item.ItemDetail;
 using BeasBusiness.Models.Item.ItemMaterial;
 using BeasBusiness.Models.Item.ItemRouting;
 using BeasBusiness.Models.Precalculation;
-using BeasBusiness.Models.Precalculation.PrecalculationHeader;
 using BeasBusiness.Models.ProductionTime;
 using BeasBusiness.Models.Reservation;
 using BeasBusiness.Models.Warehouse;
 using BeasBusiness.Models.WorkOrder;
-using BeasBusiness.Models.WorkOrder.WorkOrderHeader;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
-using BeasBusiness.Models.WorkOrder.WorkOrderTempAdditionalTime;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeStamp;
 using BeasBusiness.Others.WorkOrders;
 using BeasBusiness.Others.WorkOrders.FromCalculation;
@@ -23,22 +17,7 @@ using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using BeasBusiness.Services.Repositories.Infrastructure;
-using BeasBusiness.Services.Implementations.Common;
-using BeasBusiness.Models.WorkOrder.WorkOrderPpsItemView;
-using BeasBusiness.Models.WorkOrder.WorkOrderPpsResource;
-using BeasBusiness.Others.Sap.Outbound.Requests;
-using BeasBusiness.Others.Sap.Outbound.Requests.Conversions;
-using BeasBusiness.Models.Maintenance.ScheduledMaintenance;
 using BeasBusiness.Models.Account;
-using BeasBusiness.Models.Route;
-using BeasBusiness.Others.Sap.Inbound.Requests.WorkOrders;
-using BeasBusiness.Services.Implementations.Infrastructure.Sap.Inbound.WorkOrders;
-using BeasBusiness.Services.Repositories.Infrastructure.Sap.Inbound;
-using BeasBusiness.Services.Implementations.Common.Audit;
-using BeasBusiness.Utils;
-using BeasBusiness.Models.Items.Warehouse;
-using BeasBusiness.Others.Resources.Entities.Items.UnitOfMeasures;
 
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {

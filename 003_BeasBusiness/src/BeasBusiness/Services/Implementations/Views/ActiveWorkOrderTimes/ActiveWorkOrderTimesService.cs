@@ -1,5 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.Models.Dtos.Views;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeStamp;
 using BeasBusiness.Others.Exceptions;

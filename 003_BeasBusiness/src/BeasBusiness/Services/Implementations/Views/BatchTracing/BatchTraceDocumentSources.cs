@@ -5,7 +5,6 @@ using BeasBusiness.Models.Delivery;
 using BeasBusiness.Models.GoodsIssue;
 using BeasBusiness.Models.GoodsReceipt;
 using BeasBusiness.Models.GoodsReceiptPO;
-using BeasBusiness.Models.InventoryPosting;
 using BeasBusiness.Models.Invoice;
 using BeasBusiness.Models.PurchaseInvoice;
 using BeasBusiness.Models.PurchaseReturn;

@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 using BeasBusiness.Data;
 using BeasBusiness.Models.Cockpit;
 using BeasBusiness.Models.Interruption;
-using BeasBusiness.Models.ProductionOrder.WorkScheduling;
 using BeasBusiness.Models.Resource;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using BeasBusiness.Others.Shared;

@@ -1,6 +1,4 @@
 using BeasBusiness.Models.Cockpit;
-using BeasBusiness.Models.Items;
-using BeasBusiness.Models.UserResources;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Others.Utils;

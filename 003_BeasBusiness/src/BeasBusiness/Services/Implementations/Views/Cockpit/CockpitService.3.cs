@@ -1,15 +1,9 @@
-using Beas.Others.Extras.Extensions.Extensions;
 using BeasBusiness.Models.Cockpit;
-using BeasBusiness.Models.Cost;
 using BeasBusiness.Models.MaterialRequirementsHeader;
-using BeasBusiness.Models.MrpSetup;
 using BeasBusiness.Models.Operation;
-using BeasBusiness.Models.OperationCounter;
 using BeasBusiness.Models.Personnel;
-using BeasBusiness.Models.PersonnelWU;
 using BeasBusiness.Models.ProductionOrder;
 using BeasBusiness.Others.Shared;
-using BeasBusiness.Services.Implementations.Shared;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;

@@ -9,7 +9,6 @@ using System.Linq.Expressions;
 using System.Threading;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
-using BeasBusiness.Others.DataBase;
 
 namespace BeasBusiness.Services.Implementations.Views.Cockpit;
 

@@ -1,14 +1,9 @@
 using System.Linq.Expressions;
-using BeasBusiness.Constants;
 using BeasBusiness.Data;
-using BeasBusiness.Helpers;
 using BeasBusiness.Models.Cockpit;
-using BeasBusiness.Models.ExternalIntegrations.IxsatecConnect;
-using BeasBusiness.Models.ExternalIntegrations.ServiceNow;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Others.Utils;
-using BeasBusiness.Services.Implementations.ExternalIntegrations.IxsatecConnect;
 using BeasBusiness.Services.Repositories.Views;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;

@@ -1,16 +1,10 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.Cockpit;
-using BeasBusiness.Models.Plannning.Flag;
-using BeasBusiness.Models.Request;
 using BeasBusiness.Models.Resource;
 using BeasBusiness.Models.ResourceGroup;
-using BeasBusiness.Models.Response;
 using BeasBusiness.Models.WorkOrder;
-using BeasBusiness.Models.WorkOrder.WorkOrderApproval;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using BeasBusiness.Others.Shared;
-using BeasBusiness.Others.State;
-using BeasBusiness.Others.State.Entities;
 using BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 using LinqKit;

@@ -5,27 +5,14 @@ using Microsoft.Extensions.Configuration;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.Json;
-using BeasBusiness.Models.Collections;
-using BeasBusiness.Models.COSTING;
-using BeasBusiness.Models.Infacing;
-using BeasBusiness.Models.Interface;
-using BeasBusiness.Models.Inventory;
-using BeasBusiness.Models.Inventory.STOREMRTN;
-using BeasBusiness.Services.Repositories.Collections;
-using BeasBusiness.Services.Repositories.Inventory;
-using BeasBusiness.Services.Repositories.Interface;
-using BeasBusiness.Services.Repositories.Infacing;
 using System.Text;
 using System.Text.Json;
-using BeasBusiness.Models.Explorer;
 using BeasBusiness.Services.Repositories;
 using BeasBusiness.Services.Repositories.Views;
-using BeasBusiness.Services.Repositories.Explorer;
-using BeasBusiness.Services.Repositories.Collections;
 
 namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
-    public class CockpitService : ICockpitRepository
+    public partial class CockpitService : ICockpitRepository
     {
         public async Task<List<ResourceDto>> GetResources()
         {

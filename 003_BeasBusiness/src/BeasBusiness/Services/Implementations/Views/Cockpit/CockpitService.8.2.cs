@@ -1,6 +1,5 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.Cockpit;
-using BeasBusiness.Models.WorkOrder.Operation;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 

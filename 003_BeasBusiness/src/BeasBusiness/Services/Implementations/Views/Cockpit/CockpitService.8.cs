@@ -1,16 +1,6 @@
 using BeasBusiness.Models;
 using BeasBusiness.Models.Cockpit;
-using BeasBusiness.Models.Core.Documents;
-using BeasBusiness.Models.Core.Resources;
 using BeasBusiness.Models.GoodsReceipt;
-using BeasBusiness.Models.Production.Executions;
-using BeasBusiness.Models.Production.Indicators;
-using BeasBusiness.Models.Production.Operations;
-using BeasBusiness.Models.Production.WorkOrders;
-using BeasBusiness.Models.Quality.FPY;
-using BeasBusiness.Models.Requests;
-using BeasBusiness.Services.AutomatedPlanner;
-using BeasBusiness.Services.Implementations.General.Initialization.Production;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using System.Globalization;

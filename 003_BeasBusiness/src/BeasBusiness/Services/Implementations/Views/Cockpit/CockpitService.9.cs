@@ -1,6 +1,4 @@
-using BeasBusiness.Exceptions;
 using BeasBusiness.Models.Cockpit;
-using BeasBusiness.Models.WorkOrder.WorkOrder;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;

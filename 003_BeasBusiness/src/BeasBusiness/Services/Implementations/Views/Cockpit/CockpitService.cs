@@ -3,8 +3,6 @@ using BeasBusiness.Models.Cockpit;
 using BeasBusiness.Models.MaterialRequirementsHeader;
 using BeasBusiness.Models.ProductionTime;
 using BeasBusiness.Models.WorkOrder;
-using BeasBusiness.Models.WorkOrder.WorkOrderClosure;
-using BeasBusiness.Models.WorkOrder.WorkOrderOperationStatuses;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using BeasBusiness.Others.Shared;

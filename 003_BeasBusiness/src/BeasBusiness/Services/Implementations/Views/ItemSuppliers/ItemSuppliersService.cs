@@ -1,6 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.Dtos.Response.Views;
-using BeasBusiness.Helpers.Extensions;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 

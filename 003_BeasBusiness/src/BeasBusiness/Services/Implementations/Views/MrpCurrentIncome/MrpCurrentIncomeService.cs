@@ -1,9 +1,7 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.MrpOrder;
 using BeasBusiness.Models.PurchaseQuotation;
-using BeasBusiness.Models.PurchaseQuotationTransferRequest;
 using BeasBusiness.Models.Reservation;
-using BeasBusiness.Models.Scheduling;
 using BeasBusiness.Models.Views.MrpCurrentIncome;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;

@@ -1,6 +1,4 @@
-using BeasBusiness.Context.Tallerel;
 using BeasBusiness.Models.BusinessPartner;
-using BeasBusiness.Models.DataTransferObjects;
 using BeasBusiness.Models.Views.MrpDashboard;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;

@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 using System.Text.RegularExpressions;
 
 using BeasBusiness.Models.Views.MrpDashboard;
-using BeasBusiness.Services.Implementations.Base;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 

@@ -1,11 +1,6 @@
 using BeasBusiness.Data.Entities.SAP.公用;
 using BeasBusiness.Data.Entities.SAP.計畫;
-using BeasBusiness.Services.Interfaces.Shared.SAP;
-using BeasBusiness.Services.Interfaces.Shared.SAP.Variant;
 using BeasBusiness.Services.Repositories.Views;
-using BeasBusiness.Services.Repositories.Views.Pages.Primary;
-using BeasLibrary.Exceptions;
-using BeasLibrary.Singleton.Interfaces;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;

@@ -1,9 +1,6 @@
-using BeasBusiness.DataConnection;
-using BeasBusiness.Models.Common;
 using BeasBusiness.Models.MrpResult;
 using BeasBusiness.Models.Views;
 using BeasBusiness.Services.Repositories.Views;
-using BeasBusiness.Utils;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;

@@ -1,10 +1,6 @@
 using BeasBusiness.Data;
-using BeasBusiness.Dtos.MrpResults.Request;
-using BeasBusiness.Dtos.MrpResults.Response;
-using BeasBusiness.Exceptions;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.MrpResult;
-using BeasBusiness.Services.Repositories.Api;
 using BeasBusiness.Services.Repositories.Views;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;

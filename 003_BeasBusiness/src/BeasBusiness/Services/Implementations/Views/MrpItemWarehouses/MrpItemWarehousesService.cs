@@ -2,7 +2,6 @@ using BeasBusiness.Data;
 using BeasBusiness.Models.Views.MrpItemWarehouse;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
-using BeasBusiness.Models.WorkOrder.WorkOrderScenario;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 

@@ -1,15 +1,7 @@
 using System;
 using BeasBusiness.Data;
-using BeasBusiness.Extensions.GridViewModel;
-using BeasBusiness.Extensions.LinqKit;
-using BeasBusiness.Helpers;
-using BeasBusiness.Helpers.SAP;
-using BeasBusiness.Models.Configuration.GridConfiguration;
-using BeasBusiness.Models.Configuration.GridConfiguration.SerializeModels;
-using BeasBusiness.Models.UserCredentials;
 using BeasBusiness.Models.Views;
 using BeasBusiness.Models.Views.WorkOrderRoutingStatus;
-using BeasBusiness.Models.WorkOrder.WorkOrderExecution;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Http;

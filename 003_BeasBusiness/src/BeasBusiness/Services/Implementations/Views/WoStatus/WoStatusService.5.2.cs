@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
-using BeasBusiness.Models.Shared;
 using BeasBusiness.Models.WoStatus;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Services.Repositories.Views;

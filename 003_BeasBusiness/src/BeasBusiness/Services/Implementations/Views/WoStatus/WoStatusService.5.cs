@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using BeasBusiness.Services.Repositories.Views;
-using static BeasBusiness.Common.Extensions.HostExtensions;
 
 namespace BeasBusiness.Services.Implementations.Views.WoStatus
 {

@@ -1,11 +1,8 @@
 using System.Linq.Expressions;
 using BeasBusiness.Data;
-using BeasBusiness.Enums.Others;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WoStatus;
 using BeasBusiness.Models.Views.WorkOrderRoutingStatus;
-using BeasBusiness.Others.Extensions;
-using BeasBusiness.Others.Global;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Others.Utils;
 using BeasBusiness.Services.Repositories.Views;

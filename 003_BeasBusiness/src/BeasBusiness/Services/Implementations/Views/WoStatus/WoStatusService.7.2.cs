@@ -1,5 +1,4 @@
 using BeasBusiness.Models.Cockpit;
-using BeasBusiness.Models.Production;
 using BeasBusiness.Services.Repositories.Views;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Data;
@@ -7,7 +6,6 @@ using BeasBusiness.Models.Views.WorkOrderRoutingStatus;
 using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Models.WoStatus;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
-using BeasBusiness.Models.WorkOrder.WorkOrder;
 
 namespace BeasBusiness.Services.Implementations.Views.WoStatus;
 

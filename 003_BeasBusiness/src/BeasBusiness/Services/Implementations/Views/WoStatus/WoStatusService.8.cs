@@ -3,7 +3,6 @@ using BeasBusiness.Models.Cockpit;
 using BeasBusiness.Models.WoStatus;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Services.Repositories.Views;
-using LinqKit.Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.Views.WoStatus;

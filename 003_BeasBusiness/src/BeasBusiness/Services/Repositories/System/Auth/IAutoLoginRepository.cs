@@ -5,7 +5,7 @@ namespace BeasBusiness.Services.Repositories.System.Auth;
 /// <summary>
 /// Resolves a startup token to a frontend auto-login payload.
 /// </summary>
-public interface IAutoLoginRepository
+public partial interface IAutoLoginRepository
 {
     /// <summary>
     /// Null when the token does not resolve to an auto-login.

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Complaint.ComplaintOriginLine;
+using BeasBusiness.Models.Complaint.ComplaintOriginLine;
 
-namespace GalvoVan.Mappings.Entities.Complaint.ComplaintOriginLine
+namespace BeasBusiness.Mappings.Entities.Complaint.ComplaintOriginLine
 {
     /// <summary>
     /// Converts complaint cause lines; each line links a cause code to a complaint position with a

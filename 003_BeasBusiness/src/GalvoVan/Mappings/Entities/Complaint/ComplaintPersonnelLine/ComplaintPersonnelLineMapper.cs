@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Complaint.ComplaintPersonnelLine;
+using BeasBusiness.Models.Complaint.ComplaintPersonnelLine;
 
-namespace GalvoVan.Mappings.Entities.Complaint.ComplaintPersonnelLine
+namespace BeasBusiness.Mappings.Entities.Complaint.ComplaintPersonnelLine
 {
     /// <summary>
     /// Converts complaint staff lines; each line links a person to a complaint position with a

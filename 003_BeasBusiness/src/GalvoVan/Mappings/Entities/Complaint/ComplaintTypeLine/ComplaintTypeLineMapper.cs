@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Complaint.ComplaintTypeLine;
+using BeasBusiness.Models.Complaint.ComplaintTypeLine;
 
-namespace GalvoVan.Mappings.Entities.Complaint.ComplaintTypeLine
+namespace BeasBusiness.Mappings.Entities.Complaint.ComplaintTypeLine
 {
     /// <summary>
     /// Converts complaint type lines; ComplaintId with PositionId is what ties a line to its

@@ -1,7 +1,7 @@
-using GalvoVan.Models.Item.MaterialGroup;
+using BeasBusiness.Models.Item.MaterialGroup;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Item.MaterialGroup
+namespace BeasBusiness.Mappings.Entities.Item.MaterialGroup
 {
     /// <summary>
     /// Hand-written, single source of truth for converting an <see cref="MaterialGroupDB"/>

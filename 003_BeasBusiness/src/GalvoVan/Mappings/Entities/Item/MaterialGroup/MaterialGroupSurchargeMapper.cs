@@ -1,6 +1,6 @@
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Item.MaterialGroup;
+namespace BeasBusiness.Mappings.Entities.Item.MaterialGroup;
 
 /// <summary>
 /// Konverter MaterialGroupSurchargeDB -&gt; MaterialGroupSurchargeDto.

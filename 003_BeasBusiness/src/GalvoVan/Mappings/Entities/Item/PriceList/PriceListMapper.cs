@@ -1,7 +1,7 @@
-using GalvoVan.Models.Item.PriceList;
+using BeasBusiness.Models.Item.PriceList;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Item.PriceList
+namespace BeasBusiness.Mappings.Entities.Item.PriceList
 {
     internal static class PriceListMapper
     {

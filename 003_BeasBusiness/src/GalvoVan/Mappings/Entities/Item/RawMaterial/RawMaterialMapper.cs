@@ -1,7 +1,7 @@
-using GalvoVan.Models.Item.RawMaterial;
+using BeasBusiness.Models.Item.RawMaterial;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Item.RawMaterial
+namespace BeasBusiness.Mappings.Entities.Item.RawMaterial
 {
     internal static class RawMaterialMapper
     {

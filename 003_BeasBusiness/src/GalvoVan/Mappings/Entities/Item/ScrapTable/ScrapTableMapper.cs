@@ -1,7 +1,7 @@
-using GalvoVan.Models.Item.ScrapTable;
+using BeasBusiness.Models.Item.ScrapTable;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Item.ScrapTable
+namespace BeasBusiness.Mappings.Entities.Item.ScrapTable
 {
     internal static class ScrapTableMapper
     {

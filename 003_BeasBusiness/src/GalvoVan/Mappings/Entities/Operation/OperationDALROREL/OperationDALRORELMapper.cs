@@ -1,7 +1,7 @@
-using GalvoVan.Models.Operation.OperationDALROREL;
+using BeasBusiness.Models.Operation.OperationDALROREL;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Operation.OperationDALROREL;
+namespace BeasBusiness.Mappings.Entities.Operation.OperationDALROREL;
 
 /// <summary>
 /// Projections from the shared OperationTUPADB row into one view record per resource kind. All four

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.Resource.FactoryCalendar;
+using BeasBusiness.Models.Resource.FactoryCalendar;
 
-namespace GalvoVan.Mappings.Entities.Resource.FactoryCalendar
+namespace BeasBusiness.Mappings.Entities.Resource.FactoryCalendar
 {
     internal static class FactoryCalendarMapper
     {

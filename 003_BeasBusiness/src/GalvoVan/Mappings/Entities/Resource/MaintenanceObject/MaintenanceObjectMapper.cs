@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Resource.MaintenanceObject;
 
-namespace GalvoVan.Mappings.Entities.Resource.MaintenanceObject
+namespace BeasBusiness.Mappings.Entities.Resource.MaintenanceObject
 {
     /// <summary>
     /// Maps stored maintenance objects to transfer objects with the base object id trimmed.

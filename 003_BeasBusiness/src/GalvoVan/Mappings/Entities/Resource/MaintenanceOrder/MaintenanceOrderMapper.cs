@@ -1,8 +1,8 @@
-using GalvoVan.Models.Maintenance.MaintenancePlan;
-using GalvoVan.Models.Resource.MaintenanceOrder;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Models.Resource.MaintenanceOrder;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Resource.MaintenanceOrder
+namespace BeasBusiness.Mappings.Entities.Resource.MaintenanceOrder
 {
     /// <summary>
     /// Maps stored maintenance orders to transfer objects, adding the plan's remarks, icon and

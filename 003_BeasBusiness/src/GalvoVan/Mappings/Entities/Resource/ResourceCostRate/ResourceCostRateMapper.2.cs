@@ -1,7 +1,7 @@
-using GalvoVan.Models.Resource.ResourceCostRate;
+using BeasBusiness.Models.Resource.ResourceCostRate;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Resource.ResourceCostRate;
+namespace BeasBusiness.Mappings.Entities.Resource.ResourceCostRate;
 
 /// <summary>
 /// Joins a cost rate header with an optional assignment row, as produced by a left join.

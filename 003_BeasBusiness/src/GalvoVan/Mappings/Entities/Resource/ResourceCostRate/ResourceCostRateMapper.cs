@@ -1,8 +1,8 @@
-using GalvoVan.Models.Resource.ResourceCostRate;
+using BeasBusiness.Models.Resource.ResourceCostRate;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Resource.ResourceCostRate
+namespace BeasBusiness.Mappings.Entities.Resource.ResourceCostRate
 {
     /// <summary>
     /// Kept as an expression tree so EF Core can translate the projection into SQL. The line is

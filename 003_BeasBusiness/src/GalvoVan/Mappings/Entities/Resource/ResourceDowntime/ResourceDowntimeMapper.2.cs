@@ -1,7 +1,7 @@
-using GalvoVan.Models.Resource.ResourceDowntime;
+using BeasBusiness.Models.Resource.ResourceDowntime;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Resource.ResourceDowntime;
+namespace BeasBusiness.Mappings.Entities.Resource.ResourceDowntime;
 
 /// <summary>
 /// Maps stored machine downtime rows to transfer objects; kept as an expression tree so the mapping

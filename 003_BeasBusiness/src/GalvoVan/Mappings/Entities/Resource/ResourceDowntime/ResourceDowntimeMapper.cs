@@ -1,7 +1,7 @@
-using GalvoVan.Models.Resource.ResourceDowntime;
+using BeasBusiness.Models.Resource.ResourceDowntime;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Resource.ResourceDowntime
+namespace BeasBusiness.Mappings.Entities.Resource.ResourceDowntime
 {
     internal static class ResourceDowntimeMapper
     {

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Resource.ResourcePlanning;
+using BeasBusiness.Models.Resource.ResourcePlanning;
 
-namespace GalvoVan.Mappings.Entities.Resource.ResourcePlanning;
+namespace BeasBusiness.Mappings.Entities.Resource.ResourcePlanning;
 
 /// <summary>
 /// Maps a stored capacity planning period for one resource into the DTO, trimming only the resource

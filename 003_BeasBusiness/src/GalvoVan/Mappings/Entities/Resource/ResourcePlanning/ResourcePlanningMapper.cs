@@ -1,8 +1,8 @@
 using System.Globalization;
-using GalvoVan.Models.Resource.ResourcePlanning;
+using BeasBusiness.Models.Resource.ResourcePlanning;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Resource.ResourcePlanning
+namespace BeasBusiness.Mappings.Entities.Resource.ResourcePlanning
 {
     internal static class ResourcePlanningMapper
     {

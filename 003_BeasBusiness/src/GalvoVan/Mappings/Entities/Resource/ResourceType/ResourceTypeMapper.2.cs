@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Resource.ResourceType;
+using BeasBusiness.Models.Resource.ResourceType;
 
-namespace GalvoVan.Mappings.Entities.Resource.ResourceType;
+namespace BeasBusiness.Mappings.Entities.Resource.ResourceType;
 
 /// <summary>
 /// Maps stored resource types into the DTO; the code is copied as stored, without trimming.

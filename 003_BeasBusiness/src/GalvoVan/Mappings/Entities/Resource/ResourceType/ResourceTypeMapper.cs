@@ -1,7 +1,7 @@
-using GalvoVan.Models.Resource.ResourceType;
+using BeasBusiness.Models.Resource.ResourceType;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Resource.ResourceType
+namespace BeasBusiness.Mappings.Entities.Resource.ResourceType
 {
     internal static class ResourceTypeMapper
     {

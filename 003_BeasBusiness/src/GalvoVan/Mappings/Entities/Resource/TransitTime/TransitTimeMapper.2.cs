@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Resource.TransitTime;
+using BeasBusiness.Models.Resource.TransitTime;
 
-namespace GalvoVan.Mappings.Entities.Resource.TransitTime;
+namespace BeasBusiness.Mappings.Entities.Resource.TransitTime;
 
 /// <summary>
 /// Maps stored transit times between two resources into the DTO, with both resource identifiers

@@ -1,7 +1,7 @@
-using GalvoVan.Models.Resource.TransitTime;
+using BeasBusiness.Models.Resource.TransitTime;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Resource.TransitTime
+namespace BeasBusiness.Mappings.Entities.Resource.TransitTime
 {
     internal static class TransitTimeMapper
     {

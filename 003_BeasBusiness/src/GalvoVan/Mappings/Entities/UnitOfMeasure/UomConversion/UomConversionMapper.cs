@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.UnitOfMeasure.UomConversion;
+using BeasBusiness.Models.UnitOfMeasure.UomConversion;
 
-namespace GalvoVan.Mappings.Entities.UnitOfMeasure.UomConversion
+namespace BeasBusiness.Mappings.Entities.UnitOfMeasure.UomConversion
 {
     /// <summary>
     /// Held as an expression tree rather than a compiled delegate so EF Core can translate the

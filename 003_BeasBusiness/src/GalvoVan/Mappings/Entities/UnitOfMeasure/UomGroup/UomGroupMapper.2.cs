@@ -1,10 +1,10 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.UnitOfMeasure.UomGroup;
-using GalvoVan.Others.Utils;
-using GalvoVan.Others.Utils.Sap;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup;
+using BeasBusiness.Others.Utils;
+using BeasBusiness.Others.Utils.Sap;
 
-namespace GalvoVan.Mappings.Entities.UnitOfMeasure.UomGroup;
+namespace BeasBusiness.Mappings.Entities.UnitOfMeasure.UomGroup;
 
 internal static class UomGroupMapper
 {

@@ -1,7 +1,6 @@
-using GalvoVan.Interfaces;
-using GalvoVan.Models.UnitOfMeasure.UomGroup;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup;
 
-namespace GalvoVan.Mappings.Entities.UnitOfMeasure.UomGroup;
+namespace BeasBusiness.Mappings.Entities.UnitOfMeasure.UomGroup;
 
 internal static class UomGroupMapper
 {

@@ -1,7 +1,7 @@
-using GalvoVan.Models.Warehouse.WarehouseRule;
+using BeasBusiness.Models.Warehouse.WarehouseRule;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Warehouse.WarehouseRule;
+namespace BeasBusiness.Mappings.Entities.Warehouse.WarehouseRule;
 
 internal static class WarehouseRuleMapper
 {

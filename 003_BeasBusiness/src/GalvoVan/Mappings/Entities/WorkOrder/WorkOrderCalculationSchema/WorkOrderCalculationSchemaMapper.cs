@@ -1,8 +1,8 @@
-using GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema;
+using BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.WorkOrder.WorkOrderCalculationSchema
+namespace BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderCalculationSchema
 {
     /// <summary>
     /// Read-only mapping; missing cost values become zero so the derived fixed costs are always

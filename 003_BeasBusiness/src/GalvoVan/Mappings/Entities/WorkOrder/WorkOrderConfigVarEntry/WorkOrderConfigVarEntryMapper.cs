@@ -1,8 +1,8 @@
-using GalvoVan.Models.WorkOrder.WorkOrderConfigVarEntry;
+using BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
 using System;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.WorkOrder.WorkOrderConfigVarEntry
+namespace BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderConfigVarEntry
 {
     /// <summary>
     /// Maps stored work-order variable lines to DTOs for reads, and back from domain objects to

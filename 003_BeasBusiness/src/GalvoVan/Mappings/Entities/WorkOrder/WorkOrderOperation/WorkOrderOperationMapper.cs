@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using GalvoVan.Models.WorkOrder.WorkOrderOperation;
+using BeasBusiness.Models.WorkOrder.WorkOrderOperation;
 
-namespace GalvoVan.Mappings.Entities.WorkOrder.WorkOrderOperation;
+namespace BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderOperation;
 
 internal static class WorkOrderOperationMapper
 {

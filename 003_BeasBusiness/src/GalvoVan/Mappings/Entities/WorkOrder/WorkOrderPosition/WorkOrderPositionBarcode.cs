@@ -1,6 +1,6 @@
 using System;
 
-namespace GalvoVan.Mappings.Entities.WorkOrder.WorkOrderPosition;
+namespace BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderPosition;
 
 /// <summary>
 /// Encodes a (DocEntry, LineNumber) pair into the compact alphanumeric

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 
-namespace GalvoVan.Mappings.Entities.WorkOrder.WorkOrderPosition;
+namespace BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderPosition;
 
 /// <summary>
 /// Parses and serialises the Documents grid payload of a work order

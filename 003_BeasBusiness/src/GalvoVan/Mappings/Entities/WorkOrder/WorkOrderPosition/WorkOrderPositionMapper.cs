@@ -1,7 +1,7 @@
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.WorkOrder.WorkOrderPosition
+namespace BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderPosition
 {
     /// <summary>
     /// Holds one shared projection from a stored work-order line, with its header fields, to the

@@ -1,9 +1,8 @@
-using GalvoVan.Helpers;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.WorkOrder.WorkOrderRouting
+namespace BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderRouting
 {
     /// <summary>
     /// Maps one routing operation three ways: database row to DTO (as a query projection), DTO to a

@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine
 {
   /// <summary>
   /// Each row converts one unit within a group; the key is group plus line number, so a unit may

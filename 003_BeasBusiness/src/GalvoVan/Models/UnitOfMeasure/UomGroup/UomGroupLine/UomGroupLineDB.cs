@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Models.UnitOfMeasure.UomGroup;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup;
 
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
 
 /// <summary>
 /// One line per unit in a group, keyed by group entry and line number.

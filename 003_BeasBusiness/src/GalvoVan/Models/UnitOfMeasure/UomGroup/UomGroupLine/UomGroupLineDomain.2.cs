@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine
 {
   /// <summary>
   /// Group line in business logic; Group and UnitOfMeasure are left unset unless the mapper fills

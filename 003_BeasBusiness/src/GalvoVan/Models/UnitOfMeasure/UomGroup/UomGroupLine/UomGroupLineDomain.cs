@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
 
 /// <summary>
 /// Line of a group in memory; Group and UnitOfMeasure are optional links back to their parents.

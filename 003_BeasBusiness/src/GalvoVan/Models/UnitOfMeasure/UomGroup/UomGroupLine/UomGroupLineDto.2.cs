@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine
 {
   /// <summary>
   /// Line as returned to clients, carrying only keys and quantities, not navigation objects.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+namespace BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
 
 /// <summary>
 /// Flat line shape carrying only keys and quantities, with no parent objects.

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
 
 /// <summary>
 /// Parallel resource row on a routing step, identified by DocEntry, LineNumber, PosId and

@@ -1,19 +1,19 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingResource;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingResource;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.Tool;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.Tool;
 
-namespace GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+namespace BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
 
 /// <summary>
 /// Table entity for tools on routing steps; one row per DocEntry, LineNumber, PosId and
 /// ToolPositionId, and both DTOs carry key parts with these names.
 /// </summary>
-[Table("BRILETRO_FTAPL_WKZ")]
+[Table("BEAS_FTAPL_WKZ")]
 [PrimaryKey(nameof(DocEntry), nameof(LineNumber), nameof(PosId), nameof(ToolPositionId))]
 [Auditable("WorkOrderRoutingDALROREL", Category = "Production")]
 [NoPermissionResource("Covered by 'work-orders'")]

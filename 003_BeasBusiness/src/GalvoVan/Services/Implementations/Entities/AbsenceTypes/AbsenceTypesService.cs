@@ -1,21 +1,21 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.AbsenceType;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.AbsenceType;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.WageType;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.AbsenceType;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.AbsenceType;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.WageType;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.AbsenceTypes;
+namespace BeasBusiness.Services.Implementations.Entities.AbsenceTypes;
 
 /// <summary>
 /// Keeps absence reasons in step with the desktop client's rules: keys of at most five characters,
 /// zero defaults for unset percentages, and wage types that must exist before they are stored.
 /// </summary>
-public class AbsenceTypesService(BriletroDbContext briletroContext) : IAbsenceTypesRepository
+public class AbsenceTypesService(BeasDbContext beasContext) : IAbsenceTypesRepository
 {
     private const int DesktopKeyMaxLength = 5;
 
@@ -24,7 +24,7 @@ public class AbsenceTypesService(BriletroDbContext briletroContext) : IAbsenceTy
         // Keys are compared trimmed, so " K " finds the row stored as "K".
         var trimmed = absenceReasonId.Trim();
 
-        var entity = await briletroContext.AbsenceTypes
+        var entity = await beasContext.AbsenceTypes
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.AbsenceReasonId == trimmed);
 
@@ -37,9 +37,9 @@ public class AbsenceTypesService(BriletroDbContext briletroContext) : IAbsenceTy
         // Length is checked after trimming, so padded input such as "ABCDE  " still passes.
         if (trimmed.Length > DesktopKeyMaxLength)
             throw new ValidationException(
-                $"Absence type must not exceed {DesktopKeyMaxLength} characters (BRILETRO desktop limit).");
+                $"Absence type must not exceed {DesktopKeyMaxLength} characters (BEAS desktop limit).");
 
-        var exists = await briletroContext.AbsenceTypes
+        var exists = await beasContext.AbsenceTypes
             .AnyAsync(x => x.AbsenceReasonId == trimmed);
 
         if (exists)
@@ -64,8 +64,8 @@ public class AbsenceTypesService(BriletroDbContext briletroContext) : IAbsenceTy
         entity.ModifiedTimestamp = now;
         entity.ModifiedUser = currentUser;
 
-        briletroContext.AbsenceTypes.Add(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.AbsenceTypes.Add(entity);
+        await beasContext.SaveChangesAsync();
 
         return AbsenceTypeMapper.CompiledFromDbToDto(entity);
     }
@@ -73,7 +73,7 @@ public class AbsenceTypesService(BriletroDbContext briletroContext) : IAbsenceTy
     public async Task<AbsenceTypeDto> UpdateAsync(string absenceReasonId, AbsenceTypeDto dto, string currentUser)
     {
         var trimmed = absenceReasonId.Trim();
-        var existing = await briletroContext.AbsenceTypes
+        var existing = await beasContext.AbsenceTypes
             .FirstOrDefaultAsync(x => x.AbsenceReasonId == trimmed);
 
         if (existing is null)
@@ -116,14 +116,14 @@ public class AbsenceTypesService(BriletroDbContext briletroContext) : IAbsenceTy
         existing.ModifiedTimestamp = DateTime.Now;
         existing.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return AbsenceTypeMapper.CompiledFromDbToDto(existing);
     }
 
     public async Task DeleteAsync(string absenceReasonId)
     {
         var trimmed = absenceReasonId.Trim();
-        var entity = await briletroContext.AbsenceTypes.FirstOrDefaultAsync(x => x.AbsenceReasonId == trimmed);
+        var entity = await beasContext.AbsenceTypes.FirstOrDefaultAsync(x => x.AbsenceReasonId == trimmed);
 
         if (entity is null)
             throw new EntityNotFoundException("ABSENCE_TYPE", trimmed);
@@ -132,25 +132,25 @@ public class AbsenceTypesService(BriletroDbContext briletroContext) : IAbsenceTy
         // unchanged.
         await EnsureNotReferencedAsync(trimmed);
 
-        briletroContext.AbsenceTypes.Remove(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.AbsenceTypes.Remove(entity);
+        await beasContext.SaveChangesAsync();
     }
 
     private async Task EnsureNotReferencedAsync(string absenceReasonId)
     {
-        var bookingCount = await briletroContext.AbsenceTimes
+        var bookingCount = await beasContext.AbsenceTimes
             .AnyAsync(x => x.AbsenceReasonId == absenceReasonId);
         if (bookingCount)
             throw new EntityInUseException("ABSENCE_TYPE", [absenceReasonId], ["ATTENDANCE_BOOKING"]);
 
         // Day times and shift models are matched after trimming their stored key, while bookings
         // are matched on the exact value.
-        var dayTimeCount = await briletroContext.PersonnelDayTimes
+        var dayTimeCount = await beasContext.PersonnelDayTimes
             .AnyAsync(x => x.AbsenceReasonId != null && x.AbsenceReasonId.Trim() == absenceReasonId);
         if (dayTimeCount)
             throw new EntityInUseException("ABSENCE_TYPE", [absenceReasonId], ["PERSONNEL_DAY_TIME"]);
 
-        var modelCount = await briletroContext.PersonnelRuleWorkingTimes
+        var modelCount = await beasContext.PersonnelRuleWorkingTimes
             .AnyAsync(ShiftModelReferences(absenceReasonId));
         if (modelCount)
             throw new EntityInUseException("ABSENCE_TYPE", [absenceReasonId], ["PERSONNEL_SHIFT_MODEL"]);
@@ -174,7 +174,7 @@ public class AbsenceTypesService(BriletroDbContext briletroContext) : IAbsenceTy
             return;
 
         var trimmed = wageType.Trim();
-        var exists = await briletroContext.WageTypes.AnyAsync(x => x.WageType == trimmed);
+        var exists = await beasContext.WageTypes.AnyAsync(x => x.WageType == trimmed);
         if (!exists)
             throw FieldValidationException.ReferenceNotFound(field, "WAGE_TYPE", trimmed);
     }

@@ -1,14 +1,14 @@
-using GalvoVan.Data;
-using GalvoVan.Models.ApsScenario;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.ApsScenario;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ApsScenarios;
+namespace BeasBusiness.Services.Implementations.Entities.ApsScenarios;
 
 /// <summary>
 /// Read-only access: every query is untracked, so edits to returned objects are never saved.
 /// </summary>
-public class ApsScenariosService(BriletroDbContext briletroContext) : IApsScenariosRepository
+public class ApsScenariosService(BeasDbContext beasContext) : IApsScenariosRepository
 {
     /// <summary>
     /// The projection stays an IQueryable, so callers' filters and paging are translated into the
@@ -16,7 +16,7 @@ public class ApsScenariosService(BriletroDbContext briletroContext) : IApsScenar
     /// null, becomes false.
     /// </summary>
     public IQueryable<ApsScenarioDto> Get()
-        => briletroContext.ApsScenarios
+        => beasContext.ApsScenarios
             .AsNoTracking()
             .Select(db => new ApsScenarioDto
             {

@@ -1,18 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.AttendanceReport;
-using GalvoVan.Models.AttendanceReport;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.AttendanceReport;
+using BeasBusiness.Models.AttendanceReport;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.AttendanceReports;
+namespace BeasBusiness.Services.Implementations.Entities.AttendanceReports;
 
 public class AttendanceReportLinesService : IAttendanceReportLinesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public AttendanceReportLinesService(BriletroDbContext briletroContext)
+    public AttendanceReportLinesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -23,7 +23,7 @@ public class AttendanceReportLinesService : IAttendanceReportLinesRepository
     {
         var trimmed = reportName.Trim();
 
-        var lines = await briletroContext.AttendanceReportLines
+        var lines = await beasContext.AttendanceReportLines
             .AsNoTracking()
             .Where(l => l.ReportName.Trim() == trimmed)
             .OrderBy(l => l.LineNumber)
@@ -42,7 +42,7 @@ public class AttendanceReportLinesService : IAttendanceReportLinesRepository
         var trimmed = reportName.Trim();
 
         // Checks the parent report first so lines are never written for an unknown report.
-        var reportExists = await briletroContext.AttendanceReports
+        var reportExists = await beasContext.AttendanceReports
             .AnyAsync(r => r.ReportName.Trim() == trimmed);
         if (!reportExists)
             throw new KeyNotFoundException($"Attendance Report '{trimmed}' not found.");
@@ -54,21 +54,21 @@ public class AttendanceReportLinesService : IAttendanceReportLinesRepository
             AttendanceReportLineMapper.FromDtoToDomain(dto).Validate();
         }
 
-        var existing = await briletroContext.AttendanceReportLines
+        var existing = await beasContext.AttendanceReportLines
             .Where(l => l.ReportName.Trim() == trimmed)
             .ToListAsync();
-        briletroContext.AttendanceReportLines.RemoveRange(existing);
+        beasContext.AttendanceReportLines.RemoveRange(existing);
 
         // Line numbers come from list position, for example three lines become 1, 2 and 3;
         // incoming LineNumber values are not used.
         for (var i = 0; i < lines.Count; i++)
         {
             var newLine = AttendanceReportLineMapper.FromDtoToDb(lines[i], trimmed, lineNumber: i + 1);
-            briletroContext.AttendanceReportLines.Add(newLine);
+            beasContext.AttendanceReportLines.Add(newLine);
         }
 
         // Removals and inserts go in one SaveChanges call, so both are sent together.
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         // Rereads from the database so the caller gets the stored order and values.
         return await GetByReportAsync(trimmed);

@@ -1,20 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.AttendanceReport;
-using GalvoVan.Models.AttendanceReport;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Shared.Common.HanaUdos;
-using GalvoVan.Others.Shared.Common.HanaUdos.ServiceProcedures;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Entities.HanaUdos.ServiceProcedures;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.AttendanceReport;
+using BeasBusiness.Models.AttendanceReport;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.AttendanceReports;
+namespace BeasBusiness.Services.Implementations.Entities.AttendanceReports;
 public class AttendanceReportLinesService : IAttendanceReportLinesRepository
 {
-    private readonly BriletroDbContext briletroContext;
-    public AttendanceReportLinesService(BriletroDbContext briletroContext)
+    private readonly BeasDbContext beasContext;
+    public AttendanceReportLinesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -24,7 +21,7 @@ public class AttendanceReportLinesService : IAttendanceReportLinesRepository
     public async Task<List<AttendanceReportLineDto>> GetByReportAsync(string reportName)
     {
         string trimmed = reportName.Trim();
-        List<AttendanceReportLineDB> lines = await briletroContext.AttendanceReportLines
+        List<AttendanceReportLineDB> lines = await beasContext.AttendanceReportLines
             .AsNoTracking()
             .Where(l => l.ReportName.Trim() == trimmed)
             .OrderBy(l => l.LineNumber)
@@ -41,7 +38,7 @@ public class AttendanceReportLinesService : IAttendanceReportLinesRepository
     {
         string trimmed = reportName.Trim();
         // The report must exist; otherwise nothing is removed or added.
-        if (!await briletroContext.AttendanceReports.AnyAsync(r => r.ReportName.Trim() == trimmed))
+        if (!await beasContext.AttendanceReports.AnyAsync(r => r.ReportName.Trim() == trimmed))
         {
             throw new EntityNotFoundException("ATTENDANCE_REPORT", trimmed);
         }
@@ -53,20 +50,20 @@ public class AttendanceReportLinesService : IAttendanceReportLinesRepository
             AttendanceReportLineMapper.FromDtoToDomain(line).Validate();
         }
 
-        List<AttendanceReportLineDB> existing = await briletroContext.AttendanceReportLines
+        List<AttendanceReportLineDB> existing = await beasContext.AttendanceReportLines
             .Where(l => l.ReportName.Trim() == trimmed)
             .ToListAsync();
         // Removal and the adds are only staged, and a single SaveChanges applies them together.
-        briletroContext.AttendanceReportLines.RemoveRange(existing);
+        beasContext.AttendanceReportLines.RemoveRange(existing);
 
         // Line numbers are renumbered 1..n in list order; incoming line numbers are not kept.
         for (int i = 0; i < lines.Count; i++)
         {
-            briletroContext.AttendanceReportLines.Add(
+            beasContext.AttendanceReportLines.Add(
                 AttendanceReportLineMapper.FromDtoToDb(lines[i], trimmed, i + 1));
         }
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         // Re-reads from the database so the caller sees the stored rows in line order.
         return await GetByReportAsync(trimmed);
     }

@@ -1,19 +1,19 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.AttendanceReport;
-using GalvoVan.Models.AttendanceReport;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.AttendanceReport;
+using BeasBusiness.Models.AttendanceReport;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.AttendanceReports;
+namespace BeasBusiness.Services.Implementations.Entities.AttendanceReports;
 
 public class AttendanceReportsService : IAttendanceReportsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public AttendanceReportsService(BriletroDbContext briletroContext)
+    public AttendanceReportsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -23,7 +23,7 @@ public class AttendanceReportsService : IAttendanceReportsRepository
     {
         var trimmed = reportName.Trim();
 
-        var db = await briletroContext.AttendanceReports
+        var db = await beasContext.AttendanceReports
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.ReportName.Trim() == trimmed);
 
@@ -36,7 +36,7 @@ public class AttendanceReportsService : IAttendanceReportsRepository
         // the same report.
         var trimmed = dto.ReportName.Trim();
 
-        var exists = await briletroContext.AttendanceReports
+        var exists = await beasContext.AttendanceReports
             .AnyAsync(x => x.ReportName.Trim() == trimmed);
         if (exists)
             throw new InvalidOperationException($"Attendance Report '{trimmed}' already exists.");
@@ -53,8 +53,8 @@ public class AttendanceReportsService : IAttendanceReportsRepository
         db.ModifiedTimestamp = now;
         db.ModifiedUser = currentUser;
 
-        briletroContext.AttendanceReports.Add(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.AttendanceReports.Add(db);
+        await beasContext.SaveChangesAsync();
 
         return AttendanceReportMapper.CompiledFromDbToDto(db);
     }
@@ -65,7 +65,7 @@ public class AttendanceReportsService : IAttendanceReportsRepository
         // overwritten; renaming is not possible here.
         var trimmed = reportName.Trim();
 
-        var db = await briletroContext.AttendanceReports
+        var db = await beasContext.AttendanceReports
             .FirstOrDefaultAsync(x => x.ReportName.Trim() == trimmed);
         if (db is null)
             throw new KeyNotFoundException($"Attendance Report '{trimmed}' not found.");
@@ -89,7 +89,7 @@ public class AttendanceReportsService : IAttendanceReportsRepository
         db.ModifiedTimestamp = DateTime.Now;
         db.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return AttendanceReportMapper.CompiledFromDbToDto(db);
     }
@@ -98,7 +98,7 @@ public class AttendanceReportsService : IAttendanceReportsRepository
     {
         var trimmed = reportName.Trim();
 
-        var db = await briletroContext.AttendanceReports
+        var db = await beasContext.AttendanceReports
             .FirstOrDefaultAsync(x => x.ReportName.Trim() == trimmed);
         if (db is null)
             throw new KeyNotFoundException($"Attendance Report '{trimmed}' not found.");
@@ -107,13 +107,13 @@ public class AttendanceReportsService : IAttendanceReportsRepository
         await EnsureNotReferencedAsync(trimmed);
 
         // Lines are removed in the same SaveChanges as the header so no orphan lines remain.
-        var lines = await briletroContext.AttendanceReportLines
+        var lines = await beasContext.AttendanceReportLines
             .Where(l => l.ReportName.Trim() == trimmed)
             .ToListAsync();
-        briletroContext.AttendanceReportLines.RemoveRange(lines);
-        briletroContext.AttendanceReports.Remove(db);
+        beasContext.AttendanceReportLines.RemoveRange(lines);
+        beasContext.AttendanceReports.Remove(db);
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>
@@ -122,14 +122,14 @@ public class AttendanceReportsService : IAttendanceReportsRepository
     /// </summary>
     private async Task EnsureNotReferencedAsync(string reportName)
     {
-        var referencedByPersonnel = await briletroContext.Personnel
+        var referencedByPersonnel = await beasContext.Personnel
             .AsNoTracking()
             .AnyAsync(p => p.ReportName != null && p.ReportName.Trim() == reportName);
         if (referencedByPersonnel)
             throw new InvalidOperationException(
                 $"Attendance Report '{reportName}' is referenced by Personnel or a Shift Model rule and cannot be deleted.");
 
-        var referencedByRule = await briletroContext.PersonnelRuleWorkingTimes
+        var referencedByRule = await beasContext.PersonnelRuleWorkingTimes
             .AsNoTracking()
             .AnyAsync(r => r.ReportName != null && r.ReportName.Trim() == reportName);
         if (referencedByRule)

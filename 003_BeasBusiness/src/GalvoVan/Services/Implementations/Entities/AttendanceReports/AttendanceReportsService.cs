@@ -1,24 +1,24 @@
-using GalvoVan.Data;
-using GalvoVan.Models.AttendanceReport;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.AttendanceReport;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
-using static GalvoVan.Mappings.Entities.AttendanceReport.AttendanceReportMapper;
+using static BeasBusiness.Mappings.Entities.AttendanceReport.AttendanceReportMapper;
 
-namespace GalvoVan.Services.Implementations.Entities.AttendanceReports;
+namespace BeasBusiness.Services.Implementations.Entities.AttendanceReports;
 
 /// <summary>
 /// Report names are matched after trimming on both sides, so stored values with padding still
 /// resolve to the same report.
 /// </summary>
-public class AttendanceReportsService(BriletroDbContext briletroContext) : IAttendanceReportsRepository
+public class AttendanceReportsService(BeasDbContext beasContext) : IAttendanceReportsRepository
 {
     public async Task<AttendanceReportDto?> GetByKeyAsync(string reportName)
     {
         var trimmed = reportName.Trim();
 
-        var db = await briletroContext.AttendanceReports
+        var db = await beasContext.AttendanceReports
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.ReportName.Trim() == trimmed);
 
@@ -33,7 +33,7 @@ public class AttendanceReportsService(BriletroDbContext briletroContext) : IAtte
     {
         var trimmed = dto.ReportName.Trim();
 
-        var exists = await briletroContext.AttendanceReports
+        var exists = await beasContext.AttendanceReports
             .AnyAsync(x => x.ReportName.Trim() == trimmed);
         if (exists)
             throw new AlreadyExistsException("ATTENDANCE_REPORT", new object[] { trimmed });
@@ -53,8 +53,8 @@ public class AttendanceReportsService(BriletroDbContext briletroContext) : IAtte
         db.ModifiedTimestamp = now;
         db.ModifiedUser      = currentUser;
 
-        briletroContext.AttendanceReports.Add(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.AttendanceReports.Add(db);
+        await beasContext.SaveChangesAsync();
 
         return CompiledFromDbToDto(db);
     }
@@ -63,7 +63,7 @@ public class AttendanceReportsService(BriletroDbContext briletroContext) : IAtte
     {
         var trimmed = reportName.Trim();
 
-        var existing = await briletroContext.AttendanceReports
+        var existing = await beasContext.AttendanceReports
             .FirstOrDefaultAsync(x => x.ReportName.Trim() == trimmed);
 
         if (existing is null)
@@ -93,7 +93,7 @@ public class AttendanceReportsService(BriletroDbContext briletroContext) : IAtte
         existing.ModifiedTimestamp = DateTime.Now;
         existing.ModifiedUser      = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return CompiledFromDbToDto(existing);
     }
@@ -106,7 +106,7 @@ public class AttendanceReportsService(BriletroDbContext briletroContext) : IAtte
     {
         var trimmed = reportName.Trim();
 
-        var existing = await briletroContext.AttendanceReports
+        var existing = await beasContext.AttendanceReports
             .FirstOrDefaultAsync(x => x.ReportName.Trim() == trimmed);
 
         if (existing is null)
@@ -117,26 +117,26 @@ public class AttendanceReportsService(BriletroDbContext briletroContext) : IAtte
         await EnsureNotReferencedAsync(trimmed);
 
         // The report's lines are removed together with the report.
-        var lines = await briletroContext.AttendanceReportLines
+        var lines = await beasContext.AttendanceReportLines
             .Where(l => l.ReportName.Trim() == trimmed)
             .ToListAsync();
 
         // Lines and report go out in the same SaveChangesAsync call, so neither is removed without
         // the other.
-        briletroContext.AttendanceReportLines.RemoveRange(lines);
-        briletroContext.AttendanceReports.Remove(existing);
-        await briletroContext.SaveChangesAsync();
+        beasContext.AttendanceReportLines.RemoveRange(lines);
+        beasContext.AttendanceReports.Remove(existing);
+        await beasContext.SaveChangesAsync();
     }
 
     private async Task EnsureNotReferencedAsync(string reportName)
     {
-        var refPerson = await briletroContext.Personnel
+        var refPerson = await beasContext.Personnel
             .AsNoTracking()
             .AnyAsync(p => p.ReportName != null && p.ReportName.Trim() == reportName);
 
         // The shift-model query runs only when no personnel record matched, since one hit already
         // blocks deletion.
-        var refShift = !refPerson && await briletroContext.PersonnelRuleWorkingTimes
+        var refShift = !refPerson && await beasContext.PersonnelRuleWorkingTimes
             .AsNoTracking()
             .AnyAsync(r => r.ReportName != null && r.ReportName.Trim() == reportName);
 

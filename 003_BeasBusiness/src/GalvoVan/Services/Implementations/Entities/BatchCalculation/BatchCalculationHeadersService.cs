@@ -1,23 +1,20 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.BatchCalculation;
-using GalvoVan.Models.BatchCalculation;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Shared.Common.HanaUdos;
-using GalvoVan.Others.Shared.Common.HanaUdos.ServiceProcedures;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Entities.HanaUdos.ServiceProcedures;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.BatchCalculation;
+using BeasBusiness.Models.BatchCalculation;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Services.Implementations.Entities.BatchCalculation;
+namespace BeasBusiness.Services.Implementations.Entities.BatchCalculation;
 /// <summary>
 /// Service for batch calculation headers, built only with the database context.
 /// </summary>
 public class BatchCalculationHeadersService : IBatchCalculationHeadersRepository
 {
-    private readonly BriletroDbContext briletroContext;
-    public BatchCalculationHeadersService(BriletroDbContext briletroContext)
+    private readonly BeasDbContext beasContext;
+    public BatchCalculationHeadersService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

@@ -1,18 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.BatchCalculation;
-using GalvoVan.Models.BatchCalculation;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.BatchCalculation;
+using BeasBusiness.Models.BatchCalculation;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.BatchCalculation;
+namespace BeasBusiness.Services.Implementations.Entities.BatchCalculation;
 
 public partial class BatchCalculationsService : IBatchCalculationsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public BatchCalculationsService(BriletroDbContext briletroContext)
+    public BatchCalculationsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -48,8 +48,8 @@ public partial class BatchCalculationsService : IBatchCalculationsRepository
         // shared with UpdateAsync.
         ApplyDomain(dbEntity, domain);
 
-        briletroContext.BatchCalculations.Add(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.BatchCalculations.Add(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         // Compiles the mapping expression on every call; maps from the saved entity so the
         // generated Id is included.
@@ -64,7 +64,7 @@ public partial class BatchCalculationsService : IBatchCalculationsRepository
         var domain = BatchCalculationMapper.FromDtoToDomain(dto);
         domain.Validate();
 
-        var dbEntity = await briletroContext.BatchCalculations
+        var dbEntity = await beasContext.BatchCalculations
             .FirstOrDefaultAsync(x => x.Id == id);
         if (dbEntity == null)
             throw new KeyNotFoundException($"Batch calculation with id '{id}' not found.");
@@ -75,20 +75,20 @@ public partial class BatchCalculationsService : IBatchCalculationsRepository
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return BatchCalculationMapper.FromDbToDto.Compile().Invoke(dbEntity);
     }
 
     public async Task DeleteAsync(int id)
     {
-        var dbEntity = await briletroContext.BatchCalculations
+        var dbEntity = await beasContext.BatchCalculations
             .FirstOrDefaultAsync(x => x.Id == id);
         if (dbEntity == null)
             throw new KeyNotFoundException($"Batch calculation with id '{id}' not found.");
 
-        briletroContext.BatchCalculations.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.BatchCalculations.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>

@@ -1,21 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.BatchCalculation;
-using GalvoVan.Models.BatchCalculation;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Shared.Common.HanaUdos;
-using GalvoVan.Others.Shared.Common.HanaUdos.ServiceProcedures;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Entities.HanaUdos.ServiceProcedures;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.BatchCalculation;
+using BeasBusiness.Models.BatchCalculation;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Services.Implementations.Entities.BatchCalculation;
+namespace BeasBusiness.Services.Implementations.Entities.BatchCalculation;
 public partial class BatchCalculationsService : IBatchCalculationsRepository
 {
-    private readonly BriletroDbContext briletroContext;
-    public BatchCalculationsService(BriletroDbContext briletroContext)
+    private readonly BeasDbContext beasContext;
+    public BatchCalculationsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public Task<BatchCalculationDto?> GetByKeyAsync(int id) =>
@@ -43,8 +40,8 @@ public partial class BatchCalculationsService : IBatchCalculationsRepository
 
         ApplyDomain(dbEntity, domain);
 
-        briletroContext.BatchCalculations.Add(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.BatchCalculations.Add(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         // Maps from the tracked entity after saving, so the returned Id is the one the database
         // assigned.
@@ -60,7 +57,7 @@ public partial class BatchCalculationsService : IBatchCalculationsRepository
         BatchCalculationDomain domain = BatchCalculationMapper.FromDtoToDomain(dto);
         domain.Validate();
 
-        BatchCalculationDB? dbEntity = await briletroContext.BatchCalculations
+        BatchCalculationDB? dbEntity = await beasContext.BatchCalculations
             .FirstOrDefaultAsync(x => x.Id == id);
         if (dbEntity == null)
         {
@@ -71,7 +68,7 @@ public partial class BatchCalculationsService : IBatchCalculationsRepository
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return BatchCalculationMapper.FromDbToDto.CompileCached()(dbEntity);
     }
@@ -81,15 +78,15 @@ public partial class BatchCalculationsService : IBatchCalculationsRepository
     /// </summary>
     public async Task DeleteAsync(int id)
     {
-        BatchCalculationDB? dbEntity = await briletroContext.BatchCalculations
+        BatchCalculationDB? dbEntity = await beasContext.BatchCalculations
             .FirstOrDefaultAsync(x => x.Id == id);
         if (dbEntity == null)
         {
             throw new EntityNotFoundException("BATCH_CALCULATION", id);
         }
 
-        briletroContext.BatchCalculations.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.BatchCalculations.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>

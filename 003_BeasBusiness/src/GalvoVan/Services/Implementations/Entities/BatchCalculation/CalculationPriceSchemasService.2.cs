@@ -1,17 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.BatchCalculation;
+namespace BeasBusiness.Services.Implementations.Entities.BatchCalculation;
 
 /// <summary>
 /// Holds only the injected context; this type declares no query or write members of its own.
 /// </summary>
 public class CalculationPriceSchemasService : ICalculationPriceSchemasRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public CalculationPriceSchemasService(BriletroDbContext briletroContext)
+    public CalculationPriceSchemasService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

@@ -1,24 +1,19 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Batches;
-using GalvoVan.Mappings.Entities.BatchNumbers;
-using GalvoVan.Models.BatchNumber;
-using GalvoVan.Others.Shared.Common.HanaUdos;
-using GalvoVan.Others.Shared.Common.HanaUdos.ServiceProcedures;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Entities.HanaUdos.ServiceProcedures;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BatchNumber;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.BatchNumbers;
+namespace BeasBusiness.Services.Implementations.Entities.BatchNumbers;
 /// <summary>
 /// Implements the batch number repository over the HANA database context; only the constructor is
 /// shown here, so the context is its one held dependency.
 /// </summary>
 public class BatchNumbersService : IBatchNumbersRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public BatchNumbersService(BriletroDbContext briletroContext)
+    public BatchNumbersService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

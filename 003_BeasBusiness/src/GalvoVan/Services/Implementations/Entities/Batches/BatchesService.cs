@@ -1,27 +1,24 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.QcOrder;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.QcOrder.QcOrderBatchOption;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Shared.Common.HanaUdos;
-using GalvoVan.Others.Shared.Common.HanaUdos.ServiceProcedures;
-using GalvoVan.Others.Shared.Sap;
-using GalvoVan.Services.Implementations.Entities;
-using GalvoVan.Services.Implementations.Entities.Items.ItemVersions;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Entities.HanaUdos.ServiceProcedures;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.QcOrder;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.QcOrder.QcOrderBatchOption;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Shared.Sap;
+using BeasBusiness.Services.Implementations.Entities;
+using BeasBusiness.Services.Implementations.Entities.Items.ItemVersions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Batches;
+namespace BeasBusiness.Services.Implementations.Entities.Batches;
 public partial class BatchesService : IBatchesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly ISapServiceLayerClient sapClient;
-    public BatchesService(BriletroDbContext briletroContext, ISapServiceLayerClient sapClient)
+    public BatchesService(BeasDbContext beasContext, ISapServiceLayerClient sapClient)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.sapClient = sapClient;
     }
 
@@ -40,7 +37,7 @@ public partial class BatchesService : IBatchesRepository
             return null;
         }
 
-        batch.ItemName = await briletroContext.Items
+        batch.ItemName = await beasContext.Items
             .AsNoTracking()
             .Where(i => i.ItemCode == batch.ItemCode)
             .Select(i => i.ItemName)
@@ -78,7 +75,7 @@ public partial class BatchesService : IBatchesRepository
 
         // Replaces the incoming version with one resolved from the item code, stored version and
         // incoming version before the body is built.
-        dto.Version = await ItemVersionRule.KnownVersionAsync(briletroContext, stored.ItemCode, stored.Version, dto.Version);
+        dto.Version = await ItemVersionRule.KnownVersionAsync(beasContext, stored.ItemCode, stored.Version, dto.Version);
 
         // Leaving the status out of the PATCH keeps it as it is; sending the one already stored
         // would only rewrite the same value.

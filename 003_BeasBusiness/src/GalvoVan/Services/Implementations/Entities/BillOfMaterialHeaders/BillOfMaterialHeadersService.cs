@@ -1,17 +1,16 @@
 using System.Linq.Expressions;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.BillOfMaterialHeader;
-using GalvoVan.Models.AccessGroup;
-using GalvoVan.Models.BillOfMaterialHeader;
-using GalvoVan.Models.Item.ItemMaterial;
-using GalvoVan.Models.Item.ItemVersion;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Expressions;
-using GalvoVan.Others.MasterDataHeaders;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.BillOfMaterialHeader;
+using BeasBusiness.Models.AccessGroup;
+using BeasBusiness.Models.BillOfMaterialHeader;
+using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.Item.ItemVersion;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.MasterDataHeaders;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.BillOfMaterialHeaders;
+namespace BeasBusiness.Services.Implementations.Entities.BillOfMaterialHeaders;
 
 /// <summary>
 /// Concrete BillOfMaterialHeaders repository. No BO screen exists for a
@@ -27,11 +26,11 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
     /// Create, update and delete each save through this context, so they commit only their own
     /// changes.
     /// </summary>
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public BillOfMaterialHeadersService(BriletroDbContext briletroContext)
+    public BillOfMaterialHeadersService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -41,7 +40,7 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
     public IQueryable<AccessGroupDto> GetAccessGroups()
     {
         // AsNoTracking fits because the dropdown list is read and never written back.
-        return briletroContext.AccessGroups.AsNoTracking().Select(group =>
+        return beasContext.AccessGroups.AsNoTracking().Select(group =>
             new AccessGroupDto
             {
                 Code = group.Code,
@@ -53,7 +52,7 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
     public async Task<BillOfMaterialHeaderDto?> GetByKeyAsync(string itemCode)
     {
         // Untracked because the entity is only mapped to a DTO and never saved.
-        BillOfMaterialHeaderDB? dbEntity = await briletroContext.BillOfMaterialHeaders.AsNoTracking()
+        BillOfMaterialHeaderDB? dbEntity = await beasContext.BillOfMaterialHeaders.AsNoTracking()
             .FirstOrDefaultAsync(x => x.ItemCode == itemCode);
 
         // The compiled mapper delegate comes from a cache, so the expression is not compiled again
@@ -72,7 +71,7 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
 
         // Two concurrent creates can both pass this check; the database key then decides, and the
         // losing save throws from SaveChangesAsync rather than raising AlreadyExistsException.
-        if (await briletroContext.BillOfMaterialHeaders.AnyAsync(x => x.ItemCode == itemCode))
+        if (await beasContext.BillOfMaterialHeaders.AnyAsync(x => x.ItemCode == itemCode))
         {
             throw new AlreadyExistsException("BILL_OF_MATERIALS", itemCode);
         }
@@ -87,7 +86,7 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
         // The validity window is checked on every create; the date pair is judged on its own, with
         // no stored state.
         HeaderRules.CheckValidity(dto.DateFrom, dto.DateTo);
-        await HeaderRules.CheckReferencesAsync(briletroContext,
+        await HeaderRules.CheckReferencesAsync(beasContext,
             (dto.ForItemCode, null),
             (dto.RoutingId, null),
             (dto.AccessGroup, null));
@@ -150,8 +149,8 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
 
         // Nothing is written before this point, so any failed check above leaves the database
         // unchanged.
-        briletroContext.BillOfMaterialHeaders.Add(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.BillOfMaterialHeaders.Add(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         return ExpressionCompileCache.CompileCached(BillOfMaterialHeaderMapper.FromDbToDto)
             .Invoke(dbEntity);
@@ -162,7 +161,7 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
     {
         // Loaded with tracking so the assignments below are detected and written by
         // SaveChangesAsync.
-        BillOfMaterialHeaderDB? dbEntity = await briletroContext.BillOfMaterialHeaders
+        BillOfMaterialHeaderDB? dbEntity = await beasContext.BillOfMaterialHeaders
             .FirstOrDefaultAsync(x => x.ItemCode == itemCode);
 
         if (dbEntity == null)
@@ -180,7 +179,7 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
             ("CanModify", dto.CanModify, dbEntity.CanModify));
         // The window is checked again on update, even when the dates did not change.
         HeaderRules.CheckValidity(dto.DateFrom, dto.DateTo);
-        await HeaderRules.CheckReferencesAsync(briletroContext,
+        await HeaderRules.CheckReferencesAsync(beasContext,
             (dto.ForItemCode, dbEntity.ForItemCode),
             (dto.RoutingId, dbEntity.RoutingId),
             (dto.AccessGroup, dbEntity.AccessGroup));
@@ -242,7 +241,7 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
         dbEntity.ModifiedTimestamp = now;
         dbEntity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return ExpressionCompileCache.CompileCached(BillOfMaterialHeaderMapper.FromDbToDto)
             .Invoke(dbEntity);
@@ -254,7 +253,7 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
     /// </summary>
     public async Task DeleteAsync(string itemCode)
     {
-        BillOfMaterialHeaderDB? dbEntity = await briletroContext.BillOfMaterialHeaders
+        BillOfMaterialHeaderDB? dbEntity = await beasContext.BillOfMaterialHeaders
             .FirstOrDefaultAsync(x => x.ItemCode == itemCode);
 
         if (dbEntity == null)
@@ -264,7 +263,7 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
 
         // Still referenced by a calculation (Gestück or Arbeitsstück) — the header is
         // part of the technical foundation.
-        if (await briletroContext.ItemVersions.AnyAsync(x => x.StlItemCode == itemCode))
+        if (await beasContext.ItemVersions.AnyAsync(x => x.StlItemCode == itemCode))
         {
             // Checked before anything is removed, so a refused delete leaves both the header and
             // its lines in place.
@@ -273,11 +272,11 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
 
         // Components are loaded and removed in the same SaveChanges as the header, so the whole
         // delete is committed as one unit.
-        List<ItemMaterialDB> components = await briletroContext.ItemMaterials
+        List<ItemMaterialDB> components = await beasContext.ItemMaterials
             .Where(x => x.ItemCode == itemCode).ToListAsync();
 
-        briletroContext.ItemMaterials.RemoveRange(components);
-        briletroContext.BillOfMaterialHeaders.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.ItemMaterials.RemoveRange(components);
+        beasContext.BillOfMaterialHeaders.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 }

@@ -1,17 +1,17 @@
 using System.Linq.Expressions;
-using GalvoVan.Mappings.Entities.BinLocations;
-using GalvoVan.Models.BinLocation;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Expressions;
-using GalvoVan.Others.OData;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Data;
+using BeasBusiness.Mappings.Entities.BinLocations;
+using BeasBusiness.Models.BinLocation;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Expressions;
+using BeasBusiness.Others.OData;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Data;
 using Microsoft.AspNetCore.OData.Results;
 using Microsoft.AspNetCore.OData.Routing.Controllers;
-using GalvoVan.Models.User.Scope;
+using BeasBusiness.Models.User.Scope;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.BinLocations;
+namespace BeasBusiness.Services.Implementations.Entities.BinLocations;
 
 /// <summary>
 /// Concrete BinLocations repository, registered via
@@ -23,10 +23,10 @@ public class BinLocationsService : IBinLocationsRepository
     /// <summary>
     /// One context per request; this service holds no state of its own.
     /// </summary>
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public BinLocationsService(BriletroDbContext briletroContext)
+    public BinLocationsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

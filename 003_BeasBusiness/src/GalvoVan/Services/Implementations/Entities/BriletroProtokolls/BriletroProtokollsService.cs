@@ -1,18 +1,18 @@
 using System.Linq.Expressions;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.BriletroProtokoll;
-using GalvoVan.Models.BriletroProtokoll;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.BeasProtokoll;
+using BeasBusiness.Models.BeasProtokoll;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.BriletroProtokolls;
+namespace BeasBusiness.Services.Implementations.Entities.BeasProtokolls;
 
 /// <summary>
-/// Concrete BRILETRO_PROTOKOLL repository — a thin read-model over the scenario-execution
+/// Concrete BEAS_PROTOKOLL repository — a thin read-model over the scenario-execution
 /// trail, registered via
-/// <c>services.AddScoped&lt;IBriletroProtokollsRepository, BriletroProtokollsService&gt;()</c>.
+/// <c>services.AddScoped&lt;IBeasProtokollsRepository, BeasProtokollsService&gt;()</c>.
 /// </summary>
-public class BriletroProtokollsService : IBriletroProtokollsRepository
+public class BeasProtokollsService : IBeasProtokollsRepository
 {
     /// <summary>Default number of recent entries returned when no <c>$top</c> is given.</summary>
     public const int DEFAULT_TOP = 50;
@@ -20,18 +20,18 @@ public class BriletroProtokollsService : IBriletroProtokollsRepository
     /// <summary>Hard cap on a single fetch — the trail is a best-effort log, not an export.</summary>
     public const int MAX_TOP = 200;
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public BriletroProtokollsService(BriletroDbContext briletroContext)
+    public BeasProtokollsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
     /// The result is always capped: top of zero or below means 50, and anything above 200 is cut to
     /// 200 (for example top 500 returns at most 200 rows).
     /// </summary>
-    public async Task<List<BriletroProtokollDto>> GetRecentAsync(int top, int? minPriority = null,
+    public async Task<List<BeasProtokollDto>> GetRecentAsync(int top, int? minPriority = null,
         CancellationToken cancellationToken = default)
     {
         // Zero and negative values count as no limit given and fall back to the default, never to
@@ -39,7 +39,7 @@ public class BriletroProtokollsService : IBriletroProtokollsRepository
         int take = top <= 0 ? DEFAULT_TOP : Math.Min(top, MAX_TOP);
 
         // Rows with Deleted null or 0 count as live; any other value hides the row.
-        IQueryable<BriletroProtokollDB> query = briletroContext.BriletroProtokolls.AsNoTracking()
+        IQueryable<BeasProtokollDB> query = beasContext.BeasProtokolls.AsNoTracking()
             .Where(p => p.Deleted == null || p.Deleted == 0);
 
         // Optional event-weight floor (1 = info, 2 = alarm, 3 = error) — a null priority
@@ -57,7 +57,7 @@ public class BriletroProtokollsService : IBriletroProtokollsRepository
         return await query
             .OrderByDescending(p => p.Nr)
             .Take(take)
-            .Select(BriletroProtokollMapper.FromDbToDto)
+            .Select(BeasProtokollMapper.FromDbToDto)
             .ToListAsync(cancellationToken);
     }
 }

@@ -1,18 +1,18 @@
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using GalvoVan.Mappings.Entities.BusinessPartners;
-using GalvoVan.Models.BusinessPartner;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Expressions;
-using GalvoVan.Others.OData;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Data;
+using BeasBusiness.Mappings.Entities.BusinessPartners;
+using BeasBusiness.Models.BusinessPartner;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Expressions;
+using BeasBusiness.Others.OData;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Data;
 using Microsoft.AspNetCore.OData.Results;
 using Microsoft.AspNetCore.OData.Routing.Controllers;
-using GalvoVan.Models.User.Scope;
+using BeasBusiness.Models.User.Scope;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.BusinessPartners;
+namespace BeasBusiness.Services.Implementations.Entities.BusinessPartners;
 
 /// <summary>
 /// Concrete BusinessPartners repository, registered via
@@ -24,11 +24,11 @@ public partial class BusinessPartnersService : IBusinessPartnersRepository
     /// <summary>
     /// Scoped like the context, so one instance serves a single request.
     /// </summary>
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public BusinessPartnersService(BriletroDbContext briletroContext)
+    public BusinessPartnersService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -41,7 +41,7 @@ public partial class BusinessPartnersService : IBusinessPartnersRepository
         if (partner == null) return null;
         // This runs after the first query has finished; a partner deleted between the two reads
         // keeps a null FreeText.
-        partner.FreeText = await briletroContext.BusinessPartners.AsNoTracking()
+        partner.FreeText = await beasContext.BusinessPartners.AsNoTracking()
             .Where(bp => bp.CardCode == cardCode).Select(bp => bp.FreeText).FirstOrDefaultAsync();
         return partner;
     }

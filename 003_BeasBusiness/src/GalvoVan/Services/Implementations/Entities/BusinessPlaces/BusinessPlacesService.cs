@@ -1,17 +1,17 @@
 using System.Linq.Expressions;
-using GalvoVan.Mappings.Entities.BusinessPlaces;
-using GalvoVan.Models.BusinessPlace;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Expressions;
-using GalvoVan.Others.OData;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Data;
+using BeasBusiness.Mappings.Entities.BusinessPlaces;
+using BeasBusiness.Models.BusinessPlace;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Expressions;
+using BeasBusiness.Others.OData;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Data;
 using Microsoft.AspNetCore.OData.Results;
 using Microsoft.AspNetCore.OData.Routing.Controllers;
-using GalvoVan.Models.User.Scope;
+using BeasBusiness.Models.User.Scope;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.BusinessPlaces;
+namespace BeasBusiness.Services.Implementations.Entities.BusinessPlaces;
 
 /// <summary>
 /// Concrete BusinessPlaces repository, registered via
@@ -23,10 +23,10 @@ public class BusinessPlacesService : IBusinessPlacesRepository
     /// <summary>
     /// The same context instance is shared with everything else resolved in this request scope.
     /// </summary>
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public BusinessPlacesService(BriletroDbContext briletroContext)
+    public BusinessPlacesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

@@ -1,17 +1,17 @@
 using System.Linq.Expressions;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.CalculationSchema;
-using GalvoVan.Mappings.Entities.OverheadCost;
-using GalvoVan.Models.CalculationSchema;
-using GalvoVan.Models.Item.MaterialGroup;
-using GalvoVan.Models.OverheadCost;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Shared.Translation;
-using GalvoVan.Services.Implementations.Entities.OverheadCost;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.CalculationSchema;
+using BeasBusiness.Mappings.Entities.OverheadCost;
+using BeasBusiness.Models.CalculationSchema;
+using BeasBusiness.Models.Item.MaterialGroup;
+using BeasBusiness.Models.OverheadCost;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Shared.Translation;
+using BeasBusiness.Services.Implementations.Entities.OverheadCost;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.CalculationSchema;
+namespace BeasBusiness.Services.Implementations.Entities.CalculationSchema;
 
 public partial class CalculationSchemasService : ICalculationSchemasRepository
 {
@@ -21,14 +21,14 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 	// the localisation is applied at restore time.
 	private const string GermanLanguage = "D";
 
-	private readonly BriletroDbContext briletroContext;
+	private readonly BeasDbContext beasContext;
 
 	private readonly IDesktopDictionaryProvider dictionary;
 
-	public CalculationSchemasService(BriletroDbContext briletroContext, IDesktopDictionaryProvider? dictionary = null)
+	public CalculationSchemasService(BeasDbContext beasContext, IDesktopDictionaryProvider? dictionary = null)
 	{
-		this.briletroContext = briletroContext;
-		this.dictionary = dictionary ?? new DesktopDictionaryProvider(briletroContext);
+		this.beasContext = beasContext;
+		this.dictionary = dictionary ?? new DesktopDictionaryProvider(beasContext);
 	}
 
 	public async Task<CalculationSchemaDto?> GetByKeyAsync(string code)
@@ -55,8 +55,8 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 
 		ApplyDomain(dbEntity, domain);
 
-		briletroContext.CalculationSchemas.Add(dbEntity);
-		await briletroContext.SaveChangesAsync();
+		beasContext.CalculationSchemas.Add(dbEntity);
+		await beasContext.SaveChangesAsync();
 
 		return dbEntity.ToDto();
 	}
@@ -71,7 +71,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 		var domain = dto.FromDtoToDomain();
 		domain.ValidateFields();
 
-		if (await briletroContext.CalculationSchemas.FirstOrDefaultAsync(x => x.Code == code) is not { } dbEntity)
+		if (await beasContext.CalculationSchemas.FirstOrDefaultAsync(x => x.Code == code) is not { } dbEntity)
 			throw new EntityNotFoundException("CALCULATION_SCHEMA", code);
 
 		// Flag changes are checked against the stored state.
@@ -91,14 +91,14 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 		dbEntity.ModifiedTimestamp = DateTime.Now;
 		dbEntity.ModifiedUser = currentUser;
 
-		await briletroContext.SaveChangesAsync();
+		await beasContext.SaveChangesAsync();
 
 		return dbEntity.ToDto();
 	}
 
 	public async Task DeleteAsync(string code)
 	{
-		if (await briletroContext.CalculationSchemas.FirstOrDefaultAsync(x => x.Code == code) is not { } dbEntity)
+		if (await beasContext.CalculationSchemas.FirstOrDefaultAsync(x => x.Code == code) is not { } dbEntity)
 			throw new EntityNotFoundException("CALCULATION_SCHEMA", code);
 
 		var trimmedCode = dbEntity.Code.Trim();
@@ -113,8 +113,8 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 				MessageParams = new Dictionary<string, object?> { ["key"] = trimmedCode }
 			};
 
-		var workOrders = await briletroContext.WorkOrdersPositions.CountAsync(x => x.SchemaId == trimmedCode);
-		var precalculations = await briletroContext.Precalculations.CountAsync(x => x.SchemaId == trimmedCode);
+		var workOrders = await beasContext.WorkOrdersPositions.CountAsync(x => x.SchemaId == trimmedCode);
+		var precalculations = await beasContext.Precalculations.CountAsync(x => x.SchemaId == trimmedCode);
 
 		// A schema used by any work order position or precalculation cannot be deleted; both
 		// counts are returned to the caller in the error.
@@ -137,16 +137,16 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 
 		// Cost types and surcharges are removed with the header in one save, so none of them
 		// outlive their schema.
-		briletroContext.OverheadCosts.RemoveRange(await briletroContext.OverheadCosts.Where(x => x.SchemaId == trimmedCode).ToListAsync());
-		briletroContext.MaterialGroupSurcharges.RemoveRange(await briletroContext.MaterialGroupSurcharges.Where(x => x.SchemaId == trimmedCode).ToListAsync());
-		briletroContext.CalculationSchemas.Remove(dbEntity);
+		beasContext.OverheadCosts.RemoveRange(await beasContext.OverheadCosts.Where(x => x.SchemaId == trimmedCode).ToListAsync());
+		beasContext.MaterialGroupSurcharges.RemoveRange(await beasContext.MaterialGroupSurcharges.Where(x => x.SchemaId == trimmedCode).ToListAsync());
+		beasContext.CalculationSchemas.Remove(dbEntity);
 
-		await briletroContext.SaveChangesAsync();
+		await beasContext.SaveChangesAsync();
 	}
 
 	public async Task<CalculationSchemaUsageDto> GetUsageAsync(string code)
 	{
-		if (!await briletroContext.CalculationSchemas.AsNoTracking().AnyAsync(x => x.Code == code))
+		if (!await beasContext.CalculationSchemas.AsNoTracking().AnyAsync(x => x.Code == code))
 			throw new EntityNotFoundException("CALCULATION_SCHEMA", code);
 
 		// One code gives exactly one entry in the result, so index 0 is always present.
@@ -163,7 +163,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 	{
 		var upperCode = code.ToUpper();
 
-		return await briletroContext.CalculationSchemas.AsNoTracking().AnyAsync(x => x.Code.ToUpper() == upperCode);
+		return await beasContext.CalculationSchemas.AsNoTracking().AnyAsync(x => x.Code.ToUpper() == upperCode);
 	}
 
 	/// <summary>
@@ -171,7 +171,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 	/// </summary>
 	private async Task<List<string>> SetupDefaultSchemasAsync()
 	{
-		return await briletroContext.BriletroSysSetup.AsNoTracking()
+		return await beasContext.BeasSysSetup.AsNoTracking()
 			.Where(s => (s.VariableId == "kalk_schema" ||
 						s.VariableId == "kalk_bschema") &&
 						s.User.Trim() == "")
@@ -192,7 +192,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 
 		var keys = codes.ToList();
 
-		var workOrders = await CountPerSchemaAsync(briletroContext.WorkOrdersPositions.AsNoTracking()
+		var workOrders = await CountPerSchemaAsync(beasContext.WorkOrdersPositions.AsNoTracking()
 			.Where(x => keys.Contains(x.SchemaId))
 			.Select(x => x.SchemaId));
 
@@ -200,7 +200,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 			if (IndexOfCode(codes, row.Schema) is { } index)
 				usages[index].WorkOrders += row.Count;
 
-		var precalculations = await CountPerSchemaAsync(briletroContext.Precalculations.AsNoTracking()
+		var precalculations = await CountPerSchemaAsync(beasContext.Precalculations.AsNoTracking()
 			.Where(x => keys.Contains(x.SchemaId))
 			.Select(x => x.SchemaId));
 
@@ -208,7 +208,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 			if (IndexOfCode(codes, row.Schema) is { } index)
 				usages[index].Precalculations += row.Count;
 
-		var items = await CountPerSchemaAsync(briletroContext.Items.AsNoTracking()
+		var items = await CountPerSchemaAsync(beasContext.Items.AsNoTracking()
 			.Where(x => keys.Contains(x.CalculationSchemaCode))
 			.Select(x => x.CalculationSchemaCode));
 
@@ -216,7 +216,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 			if (IndexOfCode(codes, row.Schema) is { } index)
 				usages[index].Items += row.Count;
 
-		var shortVariants = await CountPerSchemaAsync(briletroContext.ShortVariants.AsNoTracking()
+		var shortVariants = await CountPerSchemaAsync(beasContext.ShortVariants.AsNoTracking()
 			.Where(x => keys.Contains(x.CalculationSchema))
 			.Select(x => x.CalculationSchema));
 
@@ -224,7 +224,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 			if (IndexOfCode(codes, row.Schema) is { } index)
 				usages[index].ShortVariants += row.Count;
 
-		var batchCalculations = await briletroContext.BatchCalculations.AsNoTracking()
+		var batchCalculations = await beasContext.BatchCalculations.AsNoTracking()
 			.Where(x => keys.Contains(x.SchemaId) || keys.Contains(x.PurchasedSchemaId))
 			.GroupBy(x => new { x.SchemaId, x.PurchasedSchemaId })
 			.Select(group => new { group.Key.SchemaId, group.Key.PurchasedSchemaId, Count = group.Count() })
@@ -290,7 +290,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 			.MaxLength("Description", dto.Description, 255)
 			.ThrowIfAny();
 
-		if (await briletroContext.CalculationSchemas.AsNoTracking().FirstOrDefaultAsync(x => x.Code == trimmedSource) is not { } source)
+		if (await beasContext.CalculationSchemas.AsNoTracking().FirstOrDefaultAsync(x => x.Code == trimmedSource) is not { } source)
 			throw new EntityNotFoundException("CALCULATION_SCHEMA", trimmedSource);
 
 		if (await CodeIsTakenAsync(trimmedTarget))
@@ -298,12 +298,12 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 
 		// Reading the next key and inserting rows with consecutive ids run inside one
 		// OverheadCostKeys write scope, so key allocation and the save happen together.
-		await OverheadCostKeys.WriteAsync(briletroContext, async () =>
+		await OverheadCostKeys.WriteAsync(beasContext, async () =>
 		{
 			var now = DateTime.Now;
 			var copy = CopyHeader(source, trimmedTarget, dto.Description ?? source.Description, currentUser, now);
 
-			var sourceTypes = await briletroContext.OverheadCosts.AsNoTracking()
+			var sourceTypes = await beasContext.OverheadCosts.AsNoTracking()
 				.Where(x => x.SchemaId == trimmedSource)
 				.OrderBy(x => x.SortOrder)
 				.ThenBy(x => x.BuchNrId)
@@ -312,30 +312,30 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 			// Maps each source id to its new id; for example, source ids 7, 9 and 12 with a next
 			// key of 100 become 100, 101 and 102 in sort order.
 			var newIds = new Dictionary<int, int>();
-			var newId = await OverheadCostKeys.NextAsync(briletroContext);
+			var newId = await OverheadCostKeys.NextAsync(beasContext);
 
 			foreach (var type in sourceTypes)
 			{
 				newIds[type.BuchNrId] = newId;
-				briletroContext.OverheadCosts.Add(type.Copy(newId, trimmedTarget, type.Designation, currentUser, now));
+				beasContext.OverheadCosts.Add(type.Copy(newId, trimmedTarget, type.Designation, currentUser, now));
 				newId++;
 			}
 
 			// Runs after the cost types are numbered so that formula references point to the
 			// copies instead of the source schema's types.
 			RemapUserFormulas(copy, newIds);
-			briletroContext.CalculationSchemas.Add(copy);
+			beasContext.CalculationSchemas.Add(copy);
 
-			var sourceSurcharges = await briletroContext.MaterialGroupSurcharges.AsNoTracking()
+			var sourceSurcharges = await beasContext.MaterialGroupSurcharges.AsNoTracking()
 				.Where(x => x.SchemaId == trimmedSource)
 				.ToListAsync();
 
 			// Only surcharges whose entry number belongs to a copied cost type are copied, and
 			// each gets the new id of that type.
 			foreach (var surcharge in sourceSurcharges.Where(x => newIds.ContainsKey(x.EntryNumber)))
-				briletroContext.MaterialGroupSurcharges.Add(CopySurcharge(surcharge, trimmedTarget, newIds[surcharge.EntryNumber]));
+				beasContext.MaterialGroupSurcharges.Add(CopySurcharge(surcharge, trimmedTarget, newIds[surcharge.EntryNumber]));
 
-			await briletroContext.SaveChangesAsync();
+			await beasContext.SaveChangesAsync();
 		});
 
 		// Reads the copy back through Get so the result has the same shape as other reads.
@@ -347,11 +347,11 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 		var standardCode = "Std";
 		var translate = await StandardTextTranslatorAsync();
 
-		await OverheadCostKeys.WriteAsync(briletroContext, async () =>
+		await OverheadCostKeys.WriteAsync(beasContext, async () =>
 		{
 			var now = DateTime.Now;
 
-			var header = await briletroContext.CalculationSchemas.FirstOrDefaultAsync(x => x.Code == standardCode);
+			var header = await beasContext.CalculationSchemas.FirstOrDefaultAsync(x => x.Code == standardCode);
 
 			if (header == null)
 			{
@@ -365,21 +365,21 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 					ModifiedUser = currentUser
 				};
 
-				briletroContext.CalculationSchemas.Add(header);
+				beasContext.CalculationSchemas.Add(header);
 			}
 
-			var standardTypes = await briletroContext.OverheadCosts
+			var standardTypes = await beasContext.OverheadCosts
 				.Where(x => x.SchemaId == standardCode)
 				.ToDictionaryAsync(x => x.BuchNrId);
 
 			var templateIds = StandardCostTypes.All.Select(x => x.BuchNrId).ToList();
-			var occupied = await briletroContext.OverheadCosts.AsNoTracking()
+			var occupied = await beasContext.OverheadCosts.AsNoTracking()
 				.Where(x => templateIds.Contains(x.BuchNrId) && x.SchemaId != standardCode)
 				.Select(x => x.BuchNrId)
 				.ToListAsync();
 
 			var takenIds = occupied.ToHashSet();
-			var nextNew = await OverheadCostKeys.NextAsync(briletroContext);
+			var nextNew = await OverheadCostKeys.NextAsync(beasContext);
 			var keptIds = new HashSet<int>();
 
 			foreach (var template in StandardCostTypes.All)
@@ -401,9 +401,9 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 				// Removing the matched row from the dictionary leaves only unmatched rows behind,
 				// which the code after the loop deletes.
 				if (standardTypes.Remove(id, out var stored))
-					briletroContext.Entry(stored).CurrentValues.SetValues(target);
+					beasContext.Entry(stored).CurrentValues.SetValues(target);
 				else
-					briletroContext.OverheadCosts.Add(target);
+					beasContext.OverheadCosts.Add(target);
 			}
 
 			// Rows the restored baseline never defined are removed: a type the
@@ -412,22 +412,22 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 			var removedIds = standardTypes.Keys.ToList();
 			// Surcharges of the dropped cost types are deleted in the same save, so no surcharge
 			// keeps pointing at an entry number that no longer exists in the standard schema.
-			briletroContext.OverheadCosts.RemoveRange(standardTypes.Values);
+			beasContext.OverheadCosts.RemoveRange(standardTypes.Values);
 
 			if (removedIds.Count > 0)
 			{
-				var removedSurcharges = await briletroContext.MaterialGroupSurcharges
+				var removedSurcharges = await beasContext.MaterialGroupSurcharges
 					.Where(x => x.SchemaId == standardCode && removedIds.Contains(x.EntryNumber))
 					.ToListAsync();
 
-				briletroContext.MaterialGroupSurcharges.RemoveRange(removedSurcharges);
+				beasContext.MaterialGroupSurcharges.RemoveRange(removedSurcharges);
 			}
 
 			// Every kept id maps to itself, so formulas that reference a kept cost type are
 			// unchanged and any formula pointing at a removed type is cleared.
 			RemapUserFormulas(header, keptIds.ToDictionary(id => id));
 
-			await briletroContext.SaveChangesAsync();
+			await beasContext.SaveChangesAsync();
 		});
 
 		return Get().First(x => x.Code == standardCode);
@@ -451,7 +451,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 
 	private async Task<IReadOnlySet<int>> OverheadCostIdsOfSchemaAsync(string code)
 	{
-		var ids = await briletroContext.OverheadCosts.AsNoTracking()
+		var ids = await beasContext.OverheadCosts.AsNoTracking()
 			.Where(x => x.SchemaId == code && (x.Type == 2 || (x.Type >= 200 && x.Type <= 299)))
 			.Select(x => x.BuchNrId)
 			.ToListAsync();
@@ -461,7 +461,7 @@ public partial class CalculationSchemasService : ICalculationSchemasRepository
 
 	private async Task<IReadOnlySet<int>> NamedResultSlotsAsync()
 	{
-		return (await PostCalculationResultNames.ReadAsync(briletroContext)).Keys.ToHashSet();
+		return (await PostCalculationResultNames.ReadAsync(beasContext)).Keys.ToHashSet();
 	}
 
 	private async Task<Func<string, string>> StandardTextTranslatorAsync()

@@ -2,15 +2,15 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using GalvoVan.Mappings.Entities.CalculationSchema;
-using GalvoVan.Models.OverheadCost;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.MasterDataHeaders;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Data;
+using BeasBusiness.Mappings.Entities.CalculationSchema;
+using BeasBusiness.Models.OverheadCost;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.MasterDataHeaders;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Data;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.CalculationSchema;
+namespace BeasBusiness.Services.Implementations.Entities.CalculationSchema;
 
 /// <summary>
 /// The standard cost-type template set for a calculation schema. The row data is
@@ -23,7 +23,7 @@ internal static class StandardCostTypes
     /// The manifest name is the default namespace plus the folder path of the JSON file; moving or
     /// renaming the file changes it, and the lookup below then throws on first access.
     /// </summary>
-    private const string ResourceName = "GalvoVan.CalculationSchema.StandardCostTypes.json";
+    private const string ResourceName = "BeasBusiness.CalculationSchema.StandardCostTypes.json";
 
     /// <summary>
     /// Lazy defers the read until the first call to All and, with the default thread-safety mode,

@@ -1,17 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Models.CalculationScript;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.CalculationScript;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.CalculationScripts
+namespace BeasBusiness.Services.Implementations.Entities.CalculationScripts
 {
     public partial class CalculationScriptsService : ICalculationScriptsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public CalculationScriptsService(BriletroDbContext briletroContext)
+        public CalculationScriptsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <summary>

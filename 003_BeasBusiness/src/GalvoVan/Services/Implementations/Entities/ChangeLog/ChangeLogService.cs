@@ -1,12 +1,12 @@
 using System.Collections.ObjectModel;
 using System.Data;
-using GalvoVan.Data;
-using GalvoVan.Models.ChangeLog;
-using GalvoVan.Others.Shared;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.ChangeLog;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ChangeLog
+namespace BeasBusiness.Services.Implementations.Entities.ChangeLog
 {
     /// <summary>
     /// Writes audit rows numbered sequentially from the current maximum, one contiguous block per
@@ -21,11 +21,11 @@ namespace GalvoVan.Services.Implementations.Entities.ChangeLog
         private const int OriginDetailMaxLength = 100;
         private const int MaxNumberAttempts = 5;
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public ChangeLogService(BriletroDbContext briletroContext)
+        public ChangeLogService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public async Task<int> WriteInfoAsync(ChangeLogInfoEntry entry, CancellationToken ct = default)
@@ -60,8 +60,8 @@ namespace GalvoVan.Services.Implementations.Entities.ChangeLog
             // Serializable serializes writers on the MAX(number) read so two concurrent
             // writers cannot take the same number block; a competing key still surfaces as
             // a duplicate-key insert exception, which is retried below.
-            var tx = briletroContext.Database.IsRelational() && briletroContext.Database.CurrentTransaction == null
-                ? await briletroContext.Database.BeginTransactionAsync(IsolationLevel.Serializable, ct)
+            var tx = beasContext.Database.IsRelational() && beasContext.Database.CurrentTransaction == null
+                ? await beasContext.Database.BeginTransactionAsync(IsolationLevel.Serializable, ct)
                 : null;
 
             // When a transaction is already open the caller owns it; this method then neither
@@ -91,7 +91,7 @@ namespace GalvoVan.Services.Implementations.Entities.ChangeLog
             // rows another writer took.
             for (var attempt = 1; ; attempt++)
             {
-                var last = await briletroContext.ChangeLogs.AsNoTracking().MaxAsync(c => (int?)c.Number, ct) ?? 0;
+                var last = await beasContext.ChangeLogs.AsNoTracking().MaxAsync(c => (int?)c.Number, ct) ?? 0;
                 // An empty table gives a maximum of null, treated as 0, so numbering starts at 1;
                 // with last 41 and three rows the block is 42 to 44.
                 var first = last + 1;
@@ -100,12 +100,12 @@ namespace GalvoVan.Services.Implementations.Entities.ChangeLog
                     rows[i].Number = first + i;
                 }
 
-                briletroContext.ChangeLogs.AddRange(rows);
+                beasContext.ChangeLogs.AddRange(rows);
 
                 try
                 {
                     // Numbers are returned in the same order as the rows were given.
-                    await briletroContext.SaveChangesAsync(ct);
+                    await beasContext.SaveChangesAsync(ct);
                     var numbers = new List<int>();
                     numbers.AddRange(rows.Select(r => r.Number));
                     return new ReadOnlyCollection<int>(numbers);
@@ -116,13 +116,13 @@ namespace GalvoVan.Services.Implementations.Entities.ChangeLog
                     {
                         // Failed rows are detached so the next SaveChanges does not try to insert
                         // them twice alongside the re-added ones.
-                        briletroContext.Entry(row).State = EntityState.Detached;
+                        beasContext.Entry(row).State = EntityState.Detached;
                     }
 
                     // Retry only if the failure came from the number block being taken; any other
                     // update error is rethrown.
                     var rangeLast = first + rows.Count - 1;
-                    var occupied = await briletroContext.ChangeLogs
+                    var occupied = await beasContext.ChangeLogs
                         .AsNoTracking()
                         .AnyAsync(c => c.Number >= first && c.Number <= rangeLast, ct);
                     if (!occupied)
@@ -153,7 +153,7 @@ namespace GalvoVan.Services.Implementations.Entities.ChangeLog
                 ChangedUser = entry.User,
                 Reason = entry.Reason,
                 KeyField1 = InfoChangeType,
-                BriletroVersion = Truncate(AppVersion.Current, VersionMaxLength),
+                BeasVersion = Truncate(AppVersion.Current, VersionMaxLength),
                 AppOrigin = WebAppOrigin,
                 AppOrigin2 = Truncate(entry.OriginDetail, OriginDetailMaxLength)
             };
@@ -176,7 +176,7 @@ namespace GalvoVan.Services.Implementations.Entities.ChangeLog
                 ChangedUser = entry.User,
                 Reason = entry.Reason,
                 KeyField1 = entry.KeyField1,
-                BriletroVersion = Truncate(AppVersion.Current, VersionMaxLength),
+                BeasVersion = Truncate(AppVersion.Current, VersionMaxLength),
                 AppOrigin = WebAppOrigin,
                 AppOrigin2 = Truncate(entry.OriginDetail, OriginDetailMaxLength)
             };

@@ -1,20 +1,20 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.ComplaintOrigin;
-using GalvoVan.Models.Complaint.ComplaintOriginLine;
-using GalvoVan.Models.ComplaintOrigin;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.ComplaintOrigin;
+using BeasBusiness.Models.Complaint.ComplaintOriginLine;
+using BeasBusiness.Models.ComplaintOrigin;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ComplaintOrigins
+namespace BeasBusiness.Services.Implementations.Entities.ComplaintOrigins
 {
     public partial class ComplaintOriginsService : IComplaintOriginsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public ComplaintOriginsService(BriletroDbContext briletroContext)
+        public ComplaintOriginsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintOrigins
             var trimmedCode = dto.Code.Trim();
             // Duplicate check uses the trimmed code; two requests racing past this check are not
             // stopped here, only by the database.
-            if (await briletroContext.ComplaintOrigins.AnyAsync(x => x.Code.Trim() == trimmedCode))
+            if (await beasContext.ComplaintOrigins.AnyAsync(x => x.Code.Trim() == trimmedCode))
             {
                 throw new AlreadyExistsException("COMPLAINT_ORIGIN", trimmedCode);
             }
@@ -50,8 +50,8 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintOrigins
             entity.ModifiedTimestamp = now;
             entity.ModifiedUser = currentUser;
 
-            briletroContext.ComplaintOrigins.Add(entity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.ComplaintOrigins.Add(entity);
+            await beasContext.SaveChangesAsync();
 
             // Re-read through Get() so the caller receives the same projected shape as a lookup,
             // not the raw entity.
@@ -61,7 +61,7 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintOrigins
         public async Task<ComplaintOriginDto> UpdateAsync(string code, ComplaintOriginDto dto, string currentUser)
         {
             var trimmedCode = code.Trim();
-            var entity = await briletroContext.ComplaintOrigins.FirstOrDefaultAsync(x => x.Code.Trim() == trimmedCode);
+            var entity = await beasContext.ComplaintOrigins.FirstOrDefaultAsync(x => x.Code.Trim() == trimmedCode);
             if (entity is null)
             {
                 throw new EntityNotFoundException("COMPLAINT_ORIGIN", trimmedCode);
@@ -83,7 +83,7 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintOrigins
             entity.ModifiedTimestamp = DateTime.Now;
             entity.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return await Get().FirstAsync(x => x.Code.Trim() == trimmedCode);
         }
@@ -91,7 +91,7 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintOrigins
         public async Task DeleteAsync(string code)
         {
             var trimmedCode = code.Trim();
-            var entity = await briletroContext.ComplaintOrigins.FirstOrDefaultAsync(x => x.Code.Trim() == trimmedCode);
+            var entity = await beasContext.ComplaintOrigins.FirstOrDefaultAsync(x => x.Code.Trim() == trimmedCode);
             if (entity is null)
             {
                 throw new EntityNotFoundException("COMPLAINT_ORIGIN", trimmedCode);
@@ -99,13 +99,13 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintOrigins
 
             // A code referenced by any complaint origin line cannot be deleted; null codes on
             // lines are skipped before trimming.
-            if (await briletroContext.ComplaintOriginLines.AnyAsync(x => x.ComplaintOriginCode != null && x.ComplaintOriginCode.Trim() == trimmedCode))
+            if (await beasContext.ComplaintOriginLines.AnyAsync(x => x.ComplaintOriginCode != null && x.ComplaintOriginCode.Trim() == trimmedCode))
             {
                 throw new EntityInUseException("COMPLAINT_ORIGIN", new object[] { trimmedCode }, new[] { "COMPLAINT" });
             }
 
-            briletroContext.ComplaintOrigins.Remove(entity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.ComplaintOrigins.Remove(entity);
+            await beasContext.SaveChangesAsync();
         }
     }
 }

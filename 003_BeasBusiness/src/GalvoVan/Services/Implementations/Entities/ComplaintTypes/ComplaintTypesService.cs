@@ -1,24 +1,24 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.ComplaintType;
-using GalvoVan.Models.Complaint.ComplaintTypeLine;
-using GalvoVan.Models.ComplaintType;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.ComplaintType;
+using BeasBusiness.Models.Complaint.ComplaintTypeLine;
+using BeasBusiness.Models.ComplaintType;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Implementations.Entities.ComplaintTypes
+namespace BeasBusiness.Services.Implementations.Entities.ComplaintTypes
 {
     public partial class ComplaintTypesService : IComplaintTypesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public ComplaintTypesService(BriletroDbContext briletroContext)
+        public ComplaintTypesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public Task<ComplaintTypeDto?> GetByKeyAsync(string code)
@@ -35,7 +35,7 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintTypes
 
             // The duplicate check trims stored codes as well, so "X" and "X " count as the same
             // type.
-            if (await briletroContext.ComplaintTypes.AnyAsync(x => x.Code.Trim() == trimmedCode))
+            if (await beasContext.ComplaintTypes.AnyAsync(x => x.Code.Trim() == trimmedCode))
                 throw new AlreadyExistsException("COMPLAINT_TYPE", trimmedCode);
 
             // The trimmed code is written back so the stored key matches what later lookups
@@ -54,8 +54,8 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintTypes
             db.ModifiedTimestamp = now;
             db.ModifiedUser = currentUser;
 
-            briletroContext.ComplaintTypes.Add(db);
-            await briletroContext.SaveChangesAsync();
+            beasContext.ComplaintTypes.Add(db);
+            await beasContext.SaveChangesAsync();
 
             // Re-reads through Get() so the caller receives the same projection as a normal read,
             // not the raw entity.
@@ -65,7 +65,7 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintTypes
         public async Task<ComplaintTypeDto> UpdateAsync(string code, ComplaintTypeDto dto, string currentUser)
         {
             var trimmedCode = code.Trim();
-            var db = await briletroContext.ComplaintTypes.FirstOrDefaultAsync(x => x.Code.Trim() == trimmedCode);
+            var db = await beasContext.ComplaintTypes.FirstOrDefaultAsync(x => x.Code.Trim() == trimmedCode);
 
             if (db == null)
                 throw new EntityNotFoundException("COMPLAINT_TYPE", trimmedCode);
@@ -86,7 +86,7 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintTypes
             db.ModifiedTimestamp = DateTime.Now;
             db.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return await Get().FirstAsync(x => x.Code.Trim() == trimmedCode);
         }
@@ -94,18 +94,18 @@ namespace GalvoVan.Services.Implementations.Entities.ComplaintTypes
         public async Task DeleteAsync(string code)
         {
             var trimmedCode = code.Trim();
-            var db = await briletroContext.ComplaintTypes.FirstOrDefaultAsync(x => x.Code.Trim() == trimmedCode);
+            var db = await beasContext.ComplaintTypes.FirstOrDefaultAsync(x => x.Code.Trim() == trimmedCode);
 
             if (db == null)
                 throw new EntityNotFoundException("COMPLAINT_TYPE", trimmedCode);
 
             // Lines with a null type code are skipped; any line still pointing at this code blocks
             // the delete.
-            if (await briletroContext.ComplaintTypeLines.AnyAsync(x => x.ComplaintTypeCode != null && x.ComplaintTypeCode.Trim() == trimmedCode))
+            if (await beasContext.ComplaintTypeLines.AnyAsync(x => x.ComplaintTypeCode != null && x.ComplaintTypeCode.Trim() == trimmedCode))
                 throw new EntityInUseException("COMPLAINT_TYPE", new object[] { trimmedCode }, "COMPLAINT");
 
-            briletroContext.ComplaintTypes.Remove(db);
-            await briletroContext.SaveChangesAsync();
+            beasContext.ComplaintTypes.Remove(db);
+            await beasContext.SaveChangesAsync();
         }
     }
 }

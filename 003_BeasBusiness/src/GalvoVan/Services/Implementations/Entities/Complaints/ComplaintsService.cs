@@ -1,24 +1,24 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Complaint;
-using GalvoVan.Models.Complaint;
-using GalvoVan.Models.RepairType;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Complaint;
+using BeasBusiness.Models.Complaint;
+using BeasBusiness.Models.RepairType;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Implementations.Entities.Complaints
+namespace BeasBusiness.Services.Implementations.Entities.Complaints
 {
     public partial class ComplaintsService : IComplaintsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public ComplaintsService(BriletroDbContext briletroContext)
+        public ComplaintsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public Task<ComplaintDto?> GetByKeyAsync(int id)
@@ -47,15 +47,15 @@ namespace GalvoVan.Services.Implementations.Entities.Complaints
             db.ModifiedTimestamp = now;
             db.ModifiedUser = currentUser;
 
-            briletroContext.Complaints.Add(db);
-            await briletroContext.SaveChangesAsync();
+            beasContext.Complaints.Add(db);
+            await beasContext.SaveChangesAsync();
 
             // A blank document number falls back to the new id, which exists only after the first
             // save; e.g. id 1042 becomes "1042". Two saves are needed for that reason.
             if (string.IsNullOrWhiteSpace(db.DocumentNumber))
             {
                 db.DocumentNumber = db.Id.ToString(CultureInfo.InvariantCulture);
-                await briletroContext.SaveChangesAsync();
+                await beasContext.SaveChangesAsync();
             }
 
             return await Get().FirstAsync(x => x.Id == db.Id);
@@ -63,7 +63,7 @@ namespace GalvoVan.Services.Implementations.Entities.Complaints
 
         public async Task<ComplaintDto> UpdateAsync(int id, ComplaintDto dto, string currentUser)
         {
-            var db = await briletroContext.Complaints.FirstOrDefaultAsync(x => x.Id == id);
+            var db = await beasContext.Complaints.FirstOrDefaultAsync(x => x.Id == id);
 
             if (db == null)
                 throw new EntityNotFoundException("COMPLAINT", id);
@@ -83,27 +83,27 @@ namespace GalvoVan.Services.Implementations.Entities.Complaints
             db.ModifiedTimestamp = DateTime.Now;
             db.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return await Get().FirstAsync(x => x.Id == id);
         }
 
         public async Task DeleteAsync(int id)
         {
-            var db = await briletroContext.Complaints.FirstOrDefaultAsync(x => x.Id == id);
+            var db = await beasContext.Complaints.FirstOrDefaultAsync(x => x.Id == id);
 
             if (db == null)
                 throw new EntityNotFoundException("COMPLAINT", id);
 
             // Child lines and attachments are removed in the same save as the complaint, so all go
             // together or none do.
-            briletroContext.ComplaintTypeLines.RemoveRange(briletroContext.ComplaintTypeLines.Where(x => x.ComplaintId == id));
-            briletroContext.ComplaintOriginLines.RemoveRange(briletroContext.ComplaintOriginLines.Where(x => x.ComplaintId == id));
-            briletroContext.ComplaintPersonnelLines.RemoveRange(briletroContext.ComplaintPersonnelLines.Where(x => x.ComplaintId == id));
-            briletroContext.ComplaintAttachments.RemoveRange(briletroContext.ComplaintAttachments.Where(x => x.ComplaintId == id));
-            briletroContext.Complaints.Remove(db);
+            beasContext.ComplaintTypeLines.RemoveRange(beasContext.ComplaintTypeLines.Where(x => x.ComplaintId == id));
+            beasContext.ComplaintOriginLines.RemoveRange(beasContext.ComplaintOriginLines.Where(x => x.ComplaintId == id));
+            beasContext.ComplaintPersonnelLines.RemoveRange(beasContext.ComplaintPersonnelLines.Where(x => x.ComplaintId == id));
+            beasContext.ComplaintAttachments.RemoveRange(beasContext.ComplaintAttachments.Where(x => x.ComplaintId == id));
+            beasContext.Complaints.Remove(db);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace GalvoVan.Services.Implementations.Entities.Complaints
                 return;
 
             var trimmedCode = repairTypeCode.Trim();
-            var repairType = await briletroContext.RepairTypes
+            var repairType = await beasContext.RepairTypes
                 .AsNoTracking()
                 .Where(x => x.Code.Trim() == trimmedCode)
                 .Select(x => new RepairTypeApplicability

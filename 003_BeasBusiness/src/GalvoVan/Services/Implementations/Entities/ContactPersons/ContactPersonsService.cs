@@ -1,19 +1,19 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.ContactPersons
+namespace BeasBusiness.Services.Implementations.Entities.ContactPersons
 {
     /// <summary>
     /// Holds only the injected context; this part of the class defines no members of its own yet.
     /// </summary>
     public class ContactPersonsService : IContactPersonsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public ContactPersonsService(BriletroDbContext briletroContext)
+        public ContactPersonsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

@@ -1,19 +1,19 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.CostCenters
+namespace BeasBusiness.Services.Implementations.Entities.CostCenters
 {
     /// <summary>
     /// Holds only the injected context; this part of the class defines no queries yet.
     /// </summary>
     public class CostCentersService : ICostCentersRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public CostCentersService(BriletroDbContext briletroContext)
+        public CostCentersService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

@@ -1,19 +1,19 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.Countries
+namespace BeasBusiness.Services.Implementations.Entities.Countries
 {
     /// <summary>
     /// Holds only the injected context; this part of the class defines no queries yet.
     /// </summary>
     public class CountriesService : ICountriesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public CountriesService(BriletroDbContext briletroContext)
+        public CountriesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

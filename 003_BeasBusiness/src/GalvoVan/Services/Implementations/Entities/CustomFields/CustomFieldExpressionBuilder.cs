@@ -2,10 +2,10 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.Json;
 using System.Data;
-using GalvoVan.Models.CustomField;
+using BeasBusiness.Models.CustomField;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 /// <summary>
 /// Builds a LINQ expression computing one resolved column's value from the record

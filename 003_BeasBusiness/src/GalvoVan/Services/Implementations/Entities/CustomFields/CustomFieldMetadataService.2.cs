@@ -2,28 +2,28 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Models.CustomField;
-using GalvoVan.Others.Permissions;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.CustomField;
+using BeasBusiness.Others.Permissions;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
 
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 public class CustomFieldMetadataService : ICustomFieldMetadataService
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly TenantProvider tenantProvider;
     private readonly IPermissionRegistry permissionRegistry;
 
     public CustomFieldMetadataService(
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         TenantProvider tenantProvider,
         IPermissionRegistry permissionRegistry)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.tenantProvider = tenantProvider;
         this.permissionRegistry = permissionRegistry;
     }
@@ -98,7 +98,7 @@ public class CustomFieldMetadataService : ICustomFieldMetadataService
 
         // Loaded once without tracking and used for both the in-use column map and the formula
         // operands.
-        var customFields = await briletroContext.CustomFields
+        var customFields = await beasContext.CustomFields
             .AsNoTracking()
             .Where(x => x.EntityName == entityName)
             .Select(x => new { x.FieldName, x.Label, x.SourceKind, x.SourceColumn, x.DataType })
@@ -249,7 +249,7 @@ public class CustomFieldMetadataService : ICustomFieldMetadataService
     {
         // The table filter runs in the database and the schema filter runs in memory, so one query
         // serves both the tenant-scoped result and the fallback.
-        List<DbColumnInfoDB> all = await briletroContext.DbColumns
+        List<DbColumnInfoDB> all = await beasContext.DbColumns
             .AsNoTracking()
             .Where(c => c.TableName == table)
             .ToListAsync(cancellationToken);
@@ -348,7 +348,7 @@ public class CustomFieldMetadataService : ICustomFieldMetadataService
     private IEntityType? FindEntityType(string entityName)
     {
         System.Type? clrType = CustomFieldEntityRegistry.ResolveClrType(entityName);
-        return clrType != null ? briletroContext.Model.FindEntityType(clrType) : null;
+        return clrType != null ? beasContext.Model.FindEntityType(clrType) : null;
     }
 
     /// <summary>

@@ -1,12 +1,12 @@
-using GalvoVan.Data;
-using GalvoVan.Models.CustomField;
-using GalvoVan.Others.Permissions;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.CustomField;
+using BeasBusiness.Others.Permissions;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
 
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 /// <summary>
 /// Read-only metadata used by the user-defined-fields editor: which columns a host
@@ -14,14 +14,14 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields;
 /// </summary>
 public class CustomFieldMetadataService : ICustomFieldMetadataService
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly TenantProvider tenantProvider;
     private readonly IPermissionRegistry permissionRegistry;
 
     public CustomFieldMetadataService(
-        BriletroDbContext briletroContext, TenantProvider tenantProvider, IPermissionRegistry permissionRegistry)
+        BeasDbContext beasContext, TenantProvider tenantProvider, IPermissionRegistry permissionRegistry)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.tenantProvider = tenantProvider;
         this.permissionRegistry = permissionRegistry;
     }
@@ -80,7 +80,7 @@ public class CustomFieldMetadataService : ICustomFieldMetadataService
                 mappedByColumn[column] = property.Name;
         }
 
-        var customFields = await briletroContext.CustomFields.AsNoTracking()
+        var customFields = await beasContext.CustomFields.AsNoTracking()
             .Where(x => x.EntityName == entityName)
             .Select(r => new { r.FieldName, r.Label, r.SourceKind, r.SourceColumn, r.DataType })
             .ToListAsync(cancellationToken);
@@ -233,7 +233,7 @@ public class CustomFieldMetadataService : ICustomFieldMetadataService
         // The database filter only drops definitions whose four link columns are all null. The
         // in-memory pass then also drops definitions whose targets are all blank or whitespace,
         // because those yield no link target.
-        return (await briletroContext.UserFieldDefinitions.AsNoTracking()
+        return (await beasContext.UserFieldDefinitions.AsNoTracking()
                 .Where(f => f.TableId == table
                             && (f.LinkedTable != null || f.LinkedUdo != null || f.LinkedSystemObject != null || f.LinkedThirdPartyTable != null))
                 .ToListAsync(cancellationToken))
@@ -263,7 +263,7 @@ public class CustomFieldMetadataService : ICustomFieldMetadataService
         // Filtering on the table name only keeps this a composable query, so the HANA branch can
         // narrow by schema in the database and the fallback can reuse it without building a second
         // query.
-        var columns = briletroContext.DbColumns.AsNoTracking().Where(c => c.TableName == table);
+        var columns = beasContext.DbColumns.AsNoTracking().Where(c => c.TableName == table);
         var tenant = tenantProvider.GetTenantId();
 
         // On HANA an unquoted schema identifier is stored in upper case, so the tenant id is tried
@@ -341,7 +341,7 @@ public class CustomFieldMetadataService : ICustomFieldMetadataService
     private IEntityType? FindEntityType(string entityName)
     {
         var clrType = CustomFieldEntityRegistry.ResolveClrType(entityName);
-        return clrType is null ? null : briletroContext.Model.FindEntityType(clrType);
+        return clrType is null ? null : beasContext.Model.FindEntityType(clrType);
     }
 
     private static string? GetStoreObjectName(IEntityType? entityType)

@@ -1,6 +1,6 @@
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
-using System.Linq.Expressions;
+using global::System.Linq.Expressions;
 
 /// <summary>
 /// Value is a lambda over the entity; its first parameter is swapped for the row filter's parameter

@@ -1,21 +1,20 @@
 using System.Data;
 using System.Linq.Expressions;
 using System.Reflection;
-using GalvoVan.Data;
-using GalvoVan.Models.CustomField;
-using GalvoVan.Models.Domain;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Permissions;
-using GalvoVan.Others.Shared.Sap;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.CustomField;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Permissions;
+using BeasBusiness.Others.Shared.Sap;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 public class CustomFieldProjectionService : ICustomFieldProjectionService
 {

@@ -1,7 +1,7 @@
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 using System;
-using System.Collections.Generic;
+using global::System.Collections.Generic;
 
 internal sealed class CustomFieldReadResult
 {

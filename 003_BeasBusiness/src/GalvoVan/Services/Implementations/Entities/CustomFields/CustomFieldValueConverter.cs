@@ -1,8 +1,8 @@
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 using System;
-using System.Globalization;
-using System.Text.Json;
+using global::System.Globalization;
+using global::System.Text.Json;
 
 internal static class CustomFieldValueConverter
 {

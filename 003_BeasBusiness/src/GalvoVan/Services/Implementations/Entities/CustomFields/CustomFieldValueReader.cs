@@ -1,13 +1,13 @@
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Linq.Expressions;
-using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
-using GalvoVan.Data;
+using global::System.Collections.Generic;
+using global::System.Linq;
+using global::System.Linq.Expressions;
+using global::System.Reflection;
+using global::System.Threading;
+using global::System.Threading.Tasks;
+using BeasBusiness.Data;
 using Microsoft.EntityFrameworkCore;
 
 // CUSTOM FIELDS -- reads the custom field values of the filtered result. One query per row filter and batch of columns,
@@ -20,7 +20,7 @@ internal static class CustomFieldValueReader
     // A failure on one column must not blank the others: a failing batch is retried column by column, so the failing
     // columns come back in Failures and the rest stay in ValuesByRowKey.
     public static async Task<CustomFieldReadResult> ReadAsync(
-        GalvoVan.Data.BriletroDbContext context,
+        BeasBusiness.Data.BeasDbContext context,
         Type clrType,
         IReadOnlyList<LambdaExpression> rowFilters,
         IReadOnlyList<CustomFieldKeyProperty> keyProperties,
@@ -62,7 +62,7 @@ internal static class CustomFieldValueReader
     }
 
     internal static IQueryable<CustomFieldValueRow> BuildQuery<TDb>(
-        GalvoVan.Data.BriletroDbContext context,
+        BeasBusiness.Data.BeasDbContext context,
         LambdaExpression rowFilter,
         IReadOnlyList<CustomFieldKeyProperty> keyProperties,
         IReadOnlyList<CustomFieldProjection> projections)
@@ -97,7 +97,7 @@ internal static class CustomFieldValueReader
     // Falls back to column-by-column when a multi-column query fails, so only the failing column is lost
     private static async Task ReadBatchOrEachColumnAsync(
         MethodInfo readBatch,
-        GalvoVan.Data.BriletroDbContext context,
+        BeasBusiness.Data.BeasDbContext context,
         LambdaExpression rowFilter,
         IReadOnlyList<CustomFieldKeyProperty> keyProperties,
         IReadOnlyList<CustomFieldProjection> batch,
@@ -132,7 +132,7 @@ internal static class CustomFieldValueReader
     }
 
     private static async Task<List<CustomFieldValueRow>> ReadBatchAsync<TDb>(
-        GalvoVan.Data.BriletroDbContext context,
+        BeasBusiness.Data.BeasDbContext context,
         LambdaExpression rowFilter,
         IReadOnlyList<CustomFieldKeyProperty> keyProperties,
         IReadOnlyList<CustomFieldProjection> batch,

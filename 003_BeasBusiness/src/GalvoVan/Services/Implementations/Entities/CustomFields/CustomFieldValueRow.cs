@@ -1,8 +1,8 @@
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 using System;
-using System.Globalization;
-using System.Linq;
+using global::System.Globalization;
+using global::System.Linq;
 
 /// <summary>
 /// Fixed slots so the projection can be a member-init EF Core translates; K holds up to 4 key

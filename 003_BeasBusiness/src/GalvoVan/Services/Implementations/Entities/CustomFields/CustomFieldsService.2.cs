@@ -2,13 +2,13 @@ using System.ComponentModel.DataAnnotations;
 using System.Text;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
-using GalvoVan.Mappings.Entities.CustomField;
-using GalvoVan.Models.CustomField;
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Mappings.Entities.CustomField;
+using BeasBusiness.Models.CustomField;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 /// <summary>
 /// Manages the <b>definitions</b> of the custom fields of an entity. A field is backed by
@@ -20,7 +20,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields;
 /// </summary>
 public partial class CustomFieldsService : ICustomFieldsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly ICustomFieldProjectionService projectionService;
     private readonly ICustomFieldMetadataService metadataService;
 
@@ -35,18 +35,18 @@ public partial class CustomFieldsService : ICustomFieldsRepository
     private const int MaxFieldNameLength = 50;
 
     public CustomFieldsService(
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         ICustomFieldProjectionService projectionService,
         ICustomFieldMetadataService metadataService)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.projectionService = projectionService;
         this.metadataService = metadataService;
     }
 
     public async Task<CustomFieldDto?> GetByKeyAsync(int fieldId)
     {
-        var config = await briletroContext.CustomFields
+        var config = await beasContext.CustomFields
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.FieldId == fieldId);
 
@@ -106,8 +106,8 @@ public partial class CustomFieldsService : ICustomFieldsRepository
         await EnsureRunsOnDataAsync(domain, entityName);
 
         var config = CustomFieldMapper.FromDomainToDb(domain);
-        briletroContext.CustomFields.Add(config);
-        await briletroContext.SaveChangesAsync();
+        beasContext.CustomFields.Add(config);
+        await beasContext.SaveChangesAsync();
 
         // Refresh the shadow snapshot so the projection picks up the new field.
         await projectionService.RefreshShadowSnapshotAsync();
@@ -124,7 +124,7 @@ public partial class CustomFieldsService : ICustomFieldsRepository
     /// </summary>
     public async Task<CustomFieldDto> UpdateAsync(int fieldId, CustomFieldDto dto)
     {
-        var dbEntity = await briletroContext.CustomFields.FirstOrDefaultAsync(x => x.FieldId == fieldId)
+        var dbEntity = await beasContext.CustomFields.FirstOrDefaultAsync(x => x.FieldId == fieldId)
             ?? throw new KeyNotFoundException($"CustomField with key ({fieldId}) not found.");
 
         var entityName = dbEntity.EntityName.Trim();
@@ -150,7 +150,7 @@ public partial class CustomFieldsService : ICustomFieldsRepository
         dbEntity.Editable = domain.Editable;
         dbEntity.MaxLength = domain.MaxLength;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         // The snapshot is refreshed only after the save succeeds, so a failed save leaves the
         // projection as it was.
@@ -201,11 +201,11 @@ public partial class CustomFieldsService : ICustomFieldsRepository
 
     public async Task DeleteAsync(int fieldId)
     {
-        var dbEntity = await briletroContext.CustomFields.FirstOrDefaultAsync(x => x.FieldId == fieldId)
+        var dbEntity = await beasContext.CustomFields.FirstOrDefaultAsync(x => x.FieldId == fieldId)
             ?? throw new KeyNotFoundException($"CustomField with key ({fieldId}) not found.");
 
-        briletroContext.CustomFields.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.CustomFields.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         // The snapshot refresh after the delete lets the projection drop the removed field.
         await projectionService.RefreshShadowSnapshotAsync();
@@ -223,7 +223,7 @@ public partial class CustomFieldsService : ICustomFieldsRepository
     /// </summary>
     public async Task<IEnumerable<CustomFieldDto>> BatchSaveAsync(string entityName, IEnumerable<CustomFieldDto> configs)
     {
-        var stored = await briletroContext.CustomFields
+        var stored = await beasContext.CustomFields
             .Where(x => x.EntityName == entityName)
             .ToListAsync();
 
@@ -263,7 +263,7 @@ public partial class CustomFieldsService : ICustomFieldsRepository
         // Removals, inserts and updates are only queued here. The single SaveChanges below applies
         // them together, and it runs only after every config has passed validation and the data
         // run.
-        briletroContext.CustomFields.RemoveRange(removed);
+        beasContext.CustomFields.RemoveRange(removed);
         foreach (var (domain, fieldId) in validated)
         {
             var config = CustomFieldMapper.FromDomainToDb(domain);
@@ -274,18 +274,18 @@ public partial class CustomFieldsService : ICustomFieldsRepository
             var dbEntity = stored.FirstOrDefault(x => x.FieldId == fieldId);
             if (dbEntity is null)
             {
-                briletroContext.CustomFields.Add(config);
+                beasContext.CustomFields.Add(config);
             }
             else
             {
                 // SetValues overwrites every mapped value of the tracked row with the validated
                 // definition. Fields that NormaliseForKind cleared are therefore cleared in
                 // storage too.
-                briletroContext.Entry(dbEntity).CurrentValues.SetValues(config);
+                beasContext.Entry(dbEntity).CurrentValues.SetValues(config);
             }
         }
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         await projectionService.RefreshShadowSnapshotAsync();
 
@@ -439,7 +439,7 @@ public partial class CustomFieldsService : ICustomFieldsRepository
     private async Task ValidateOwnColumnAsync(CustomFieldDomain domain)
     {
         var clrType = CustomFieldEntityRegistry.ResolveClrType(domain.EntityName);
-        var entityType = briletroContext.Model.FindEntityType(clrType)
+        var entityType = beasContext.Model.FindEntityType(clrType)
             ?? throw new ValidationException($"Entity '{domain.EntityName}' is not mapped.");
 
         var ownProperties = entityType.GetProperties().Where(p => !p.IsShadowProperty()).ToList();
@@ -493,7 +493,7 @@ public partial class CustomFieldsService : ICustomFieldsRepository
     private void EnsureFieldNameIsFree(CustomFieldDomain domain)
     {
         var clrType = CustomFieldEntityRegistry.ResolveClrType(domain.EntityName);
-        var entityType = briletroContext.Model.FindEntityType(clrType)
+        var entityType = beasContext.Model.FindEntityType(clrType)
             ?? throw new ValidationException($"Entity '{domain.EntityName}' is not mapped.");
 
         var ownProperties = entityType.GetProperties()
@@ -545,7 +545,7 @@ public partial class CustomFieldsService : ICustomFieldsRepository
     {
         // The definition is checked against the EF model of the entity and its navigation.
         var clrType = CustomFieldEntityRegistry.ResolveClrType(domain.EntityName);
-        var entityType = briletroContext.Model.FindEntityType(clrType)
+        var entityType = beasContext.Model.FindEntityType(clrType)
             ?? throw new ValidationException($"Entity '{domain.EntityName}' is not mapped.");
 
         var navigation = entityType.GetNavigations()
@@ -620,7 +620,7 @@ public partial class CustomFieldsService : ICustomFieldsRepository
         var entityClrType = CustomFieldEntityRegistry.ResolveClrType(domain.EntityName);
         // The operands are the fields as stored. A field edited in the same request takes part
         // with its stored definition.
-        var columns = await briletroContext.CustomFields
+        var columns = await beasContext.CustomFields
             .AsNoTracking()
             .Where(x => x.EntityName == domain.EntityName)
             .Select(x => new
@@ -772,7 +772,7 @@ public partial class CustomFieldsService : ICustomFieldsRepository
     /// </summary>
     private async Task<List<CatalogRow>> LoadCatalogRowsAsync(string entityName)
     {
-        return (await briletroContext.CustomFields
+        return (await beasContext.CustomFields
             .AsNoTracking()
             .Where(x => x.EntityName == entityName)
             .Select(x => new CatalogRow

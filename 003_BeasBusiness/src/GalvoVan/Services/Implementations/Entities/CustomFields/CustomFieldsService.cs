@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.Text;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.CustomField;
-using GalvoVan.Models.CustomField;
-using GalvoVan.Others;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.CustomField;
+using BeasBusiness.Models.CustomField;
+using BeasBusiness.Others;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
 
-namespace GalvoVan.Services.Implementations.Entities.CustomFields
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields
 {
     /// <summary>CRUD for <see cref="CustomFieldDB"/> definitions.</summary>
     public partial class CustomFieldsService : ICustomFieldsRepository
@@ -23,16 +23,16 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
         /// <summary><c>CustomFields.FieldName</c> is NVARCHAR(50).</summary>
         private const int MaxFieldNameLength = 50;
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         private readonly ICustomFieldProjectionService projectionService;
         private readonly ICustomFieldMetadataService metadataService;
 
         public CustomFieldsService(
-            BriletroDbContext briletroContext,
+            BeasDbContext beasContext,
             ICustomFieldProjectionService projectionService,
             ICustomFieldMetadataService metadataService)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.projectionService = projectionService;
             this.metadataService = metadataService;
         }
@@ -41,7 +41,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
 
         public async Task<CustomFieldDto?> GetByKeyAsync(int fieldId)
         {
-            CustomFieldDB? config = await briletroContext.CustomFields
+            CustomFieldDB? config = await beasContext.CustomFields
                 .AsNoTracking()
                 .FirstOrDefaultAsync(x => x.FieldId == fieldId);
 
@@ -99,8 +99,8 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
             // The row is written only after validation, uniqueness and the data check have all
             // passed.
             CustomFieldDB db = CustomFieldMapper.FromDomainToDb(domain);
-            briletroContext.CustomFields.Add(db);
-            await briletroContext.SaveChangesAsync();
+            beasContext.CustomFields.Add(db);
+            await beasContext.SaveChangesAsync();
             // The runtime model is refreshed only after the save succeeds, so a failed save leaves
             // it as it was.
             await projectionService.RefreshShadowSnapshotAsync();
@@ -111,7 +111,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
 
         public async Task<CustomFieldDto> UpdateAsync(int fieldId, CustomFieldDto dto)
         {
-            CustomFieldDB? db = await briletroContext.CustomFields.FirstOrDefaultAsync(x => x.FieldId == fieldId);
+            CustomFieldDB? db = await beasContext.CustomFields.FirstOrDefaultAsync(x => x.FieldId == fieldId);
             CustomFieldDB dbEntity = db ?? throw new EntityNotFoundException("CUSTOM_FIELD", fieldId);
 
             // The entity comes from the stored row, never from the payload, so an update cannot
@@ -141,7 +141,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
             dbEntity.Editable = domain.Editable;
             dbEntity.MaxLength = domain.MaxLength;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             await projectionService.RefreshShadowSnapshotAsync();
 
             return ExpressionCompileCache.CompileCached(CustomFieldMapper.FromDbToDto).Invoke(dbEntity);
@@ -149,11 +149,11 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
 
         public async Task DeleteAsync(int fieldId)
         {
-            CustomFieldDB? db = await briletroContext.CustomFields.FirstOrDefaultAsync(x => x.FieldId == fieldId);
+            CustomFieldDB? db = await beasContext.CustomFields.FirstOrDefaultAsync(x => x.FieldId == fieldId);
             CustomFieldDB dbEntity = db ?? throw new EntityNotFoundException("CUSTOM_FIELD", fieldId);
 
-            briletroContext.CustomFields.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.CustomFields.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
             await projectionService.RefreshShadowSnapshotAsync();
         }
 
@@ -204,7 +204,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
 
             // The whole set is validated before anything is written: a rename that would collide
             // aborts the batch.
-            List<CustomFieldDB> existing = await briletroContext.CustomFields
+            List<CustomFieldDB> existing = await beasContext.CustomFields
                 .Where(x => x.EntityName == entityName)
                 .ToListAsync();
 
@@ -242,11 +242,11 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
                 resolved.Add((domain, current?.FieldId ?? 0));
             }
 
-            briletroContext.CustomFields.RemoveRange(removed);
+            beasContext.CustomFields.RemoveRange(removed);
 
             foreach (var (domain, fieldId) in resolved)
             {
-                if (fieldId == 0) briletroContext.CustomFields.Add(CustomFieldMapper.FromDomainToDb(domain));
+                if (fieldId == 0) beasContext.CustomFields.Add(CustomFieldMapper.FromDomainToDb(domain));
                 else
                 {
                     // Tracked instances from existing are changed in place, so the single
@@ -270,7 +270,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
 
             // All writes are made before the snapshot refresh, so the runtime model is rebuilt
             // from the stored result.
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             // Removed or renamed control columns would otherwise keep a stale typed shadow
             // property alive on the context model until restart.
@@ -447,7 +447,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
             // Throws for an entity the registry does not know. The caller only gets here for
             // supported entities.
             Type clrType = CustomFieldEntityRegistry.ResolveClrType(domain.EntityName);
-            IEntityType entity = briletroContext.Model.FindEntityType(clrType)
+            IEntityType entity = beasContext.Model.FindEntityType(clrType)
                 ?? throw new ValidationException($"Entity '{domain.EntityName}' is not mapped.");
 
             // A column already mapped to a property -- its own key, or an explicit
@@ -519,7 +519,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
         private void EnsureFieldNameIsFree(CustomFieldDomain domain)
         {
             Type clrType = CustomFieldEntityRegistry.ResolveClrType(domain.EntityName);
-            IEntityType entity = briletroContext.Model.FindEntityType(clrType)
+            IEntityType entity = beasContext.Model.FindEntityType(clrType)
                                  ?? throw new ValidationException($"Entity '{domain.EntityName}' is not mapped.");
 
             var mappedProperties = entity.GetProperties().Where(p => !p.IsShadowProperty()).ToList();
@@ -574,7 +574,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
         private void ValidateRelatedAgainstModel(CustomFieldDomain domain)
         {
             Type clrType = CustomFieldEntityRegistry.ResolveClrType(domain.EntityName);
-            IEntityType entity = briletroContext.Model.FindEntityType(clrType)
+            IEntityType entity = beasContext.Model.FindEntityType(clrType)
                                  ?? throw new ValidationException($"Entity '{domain.EntityName}' is not mapped.");
 
             INavigation? nav = entity.GetNavigations()
@@ -662,7 +662,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
 
             // Every definition stored for the entity becomes a possible operand, including the
             // stored copy of the one being edited.
-            var definitions = await briletroContext.CustomFields
+            var definitions = await beasContext.CustomFields
                 .AsNoTracking()
                 .Where(x => x.EntityName == domain.EntityName)
                 .Select(x => new { x.FieldName, x.SourceKind, x.SourceColumn, x.DataType })
@@ -821,7 +821,7 @@ namespace GalvoVan.Services.Implementations.Entities.CustomFields
         {
             // Read without tracking, so these rows never clash with the tracked entity an update
             // is changing.
-            return (await briletroContext.CustomFields
+            return (await beasContext.CustomFields
                 .AsNoTracking()
                 .Where(x => x.EntityName == entityName)
                 .Select(x => new { x.FieldId, x.FieldName, x.SourceKind, x.SourceColumn })

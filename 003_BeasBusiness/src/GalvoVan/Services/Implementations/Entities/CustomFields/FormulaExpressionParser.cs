@@ -1,10 +1,10 @@
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq.Expressions;
-using GalvoVan.Models.CustomField;
+using BeasBusiness.Models.CustomField;
 
 // Parses the arithmetic of a formula into an expression tree: numbers fold into decimals (exact), '+' concatenates
 // when one side is text, missing operands are 0.

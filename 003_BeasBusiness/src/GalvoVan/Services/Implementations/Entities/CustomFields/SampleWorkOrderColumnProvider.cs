@@ -1,10 +1,10 @@
-namespace GalvoVan.Services.Implementations.Entities.CustomFields;
+namespace BeasBusiness.Services.Implementations.Entities.CustomFields;
 
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using GalvoVan.Models.CustomField;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Models.CustomField;
+using BeasBusiness.Services.Repositories.System;
 
 /// <summary>
 /// Supplies a computed "DaysOpen" column for WorkOrder grids.

@@ -1,19 +1,19 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.CustomerEquipmentCards
+namespace BeasBusiness.Services.Implementations.Entities.CustomerEquipmentCards
 {
     /// <summary>
     /// Holds only the injected context; this part of the class defines no members of its own yet.
     /// </summary>
     public class CustomerEquipmentCardsService : ICustomerEquipmentCardsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public CustomerEquipmentCardsService(BriletroDbContext briletroContext)
+        public CustomerEquipmentCardsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

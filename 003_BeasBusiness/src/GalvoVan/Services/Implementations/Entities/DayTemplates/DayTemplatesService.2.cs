@@ -1,28 +1,28 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.ShiftDefinition;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.ShiftDefinition;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.DayTemplates;
+namespace BeasBusiness.Services.Implementations.Entities.DayTemplates;
 
 /// <summary>
 /// Entity service for the Day Templates master data (<c>TAGMUSTER</c>).
-/// Mutations commit straight to BriletroDbContext.
+/// Mutations commit straight to BeasDbContext.
 /// </summary>
 public class DayTemplatesService : IDayTemplatesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public DayTemplatesService(BriletroDbContext briletroContext)
+    public DayTemplatesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<DayTemplateDto?> GetByKeyAsync(string tagmusterId)
     {
         string trimmed = tagmusterId.Trim();
-        var db = await briletroContext.DayTemplates.AsNoTracking()
+        var db = await beasContext.DayTemplates.AsNoTracking()
             .FirstOrDefaultAsync(x => x.TagmusterId.Trim() == trimmed);
         return db is null ? null : DayTemplateMapper.CompiledFromDbToDto(db);
     }
@@ -31,7 +31,7 @@ public class DayTemplatesService : IDayTemplatesRepository
     {
         string trimmed = dto.TagmusterId.Trim();
         // The duplicate check compares trimmed ids, so "A " and "A" count as the same template.
-        if (await briletroContext.DayTemplates.AnyAsync(x => x.TagmusterId.Trim() == trimmed))
+        if (await beasContext.DayTemplates.AnyAsync(x => x.TagmusterId.Trim() == trimmed))
             throw new InvalidOperationException($"Day Template '{trimmed}' already exists.");
 
         dto.TagmusterId = trimmed;
@@ -47,15 +47,15 @@ public class DayTemplatesService : IDayTemplatesRepository
         db.ModifiedTimestamp = now;
         db.ModifiedUser = currentUser;
 
-        briletroContext.DayTemplates.Add(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.DayTemplates.Add(db);
+        await beasContext.SaveChangesAsync();
         return DayTemplateMapper.CompiledFromDbToDto(db);
     }
 
     public async Task<DayTemplateDto> UpdateAsync(string tagmusterId, DayTemplateDto dto, string currentUser)
     {
         string trimmed = tagmusterId.Trim();
-        var db = await briletroContext.DayTemplates.FirstOrDefaultAsync(x => x.TagmusterId.Trim() == trimmed)
+        var db = await beasContext.DayTemplates.FirstOrDefaultAsync(x => x.TagmusterId.Trim() == trimmed)
             ?? throw new KeyNotFoundException($"Day Template '{trimmed}' not found.");
 
         dto.TagmusterId = trimmed;
@@ -72,21 +72,21 @@ public class DayTemplatesService : IDayTemplatesRepository
         db.ModifiedTimestamp = DateTime.Now;
         db.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return DayTemplateMapper.CompiledFromDbToDto(db);
     }
 
     public async Task DeleteAsync(string tagmusterId)
     {
         string trimmed = tagmusterId.Trim();
-        var db = await briletroContext.DayTemplates.FirstOrDefaultAsync(x => x.TagmusterId.Trim() == trimmed)
+        var db = await beasContext.DayTemplates.FirstOrDefaultAsync(x => x.TagmusterId.Trim() == trimmed)
             ?? throw new KeyNotFoundException($"Day Template '{trimmed}' not found.");
 
         // Checked before Remove; a reference found here throws and nothing is deleted.
         await EnsureNotReferencedAsync(trimmed);
 
-        briletroContext.DayTemplates.Remove(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.DayTemplates.Remove(db);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>
@@ -96,16 +96,16 @@ public class DayTemplatesService : IDayTemplatesRepository
     /// </summary>
     private async Task EnsureNotReferencedAsync(string tagmusterId)
     {
-        bool inShiftWorkHours = await briletroContext.ShiftWorkHours.AsNoTracking()
+        bool inShiftWorkHours = await beasContext.ShiftWorkHours.AsNoTracking()
             .AnyAsync(x => x.TagmusterId.Trim() == tagmusterId);
         // The calendar query is skipped once shift work hours already reference the template. Null
         // ids are excluded explicitly before trimming.
-        bool inBriletroKalender = !inShiftWorkHours && await briletroContext.BriletroKalenders.AsNoTracking()
+        bool inBeasKalender = !inShiftWorkHours && await beasContext.BeasKalenders.AsNoTracking()
             .AnyAsync(x => x.TagmusterId != null && x.TagmusterId.Trim() == tagmusterId);
 
         // The check and the delete are separate round trips, so a reference added in between is
         // not detected.
-        if (inShiftWorkHours || inBriletroKalender)
+        if (inShiftWorkHours || inBeasKalender)
             throw new InvalidOperationException(
                 $"Day Template '{tagmusterId}' is referenced by Shift Definitions or the Calendar and cannot be deleted.");
     }

@@ -1,14 +1,14 @@
 using System.Linq.Expressions;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.ShiftDefinition;
-using GalvoVan.Models.BriletroKalender;
-using GalvoVan.Models.Resource.LayerPlan;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.ShiftDefinition;
+using BeasBusiness.Models.BeasKalender;
+using BeasBusiness.Models.Resource.LayerPlan;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.DayTemplates;
+namespace BeasBusiness.Services.Implementations.Entities.DayTemplates;
 
 /// <summary>
 /// EF-Core backed day-template service. The identifier column is
@@ -17,15 +17,15 @@ namespace GalvoVan.Services.Implementations.Entities.DayTemplates;
 /// </summary>
 public class DayTemplatesService : IDayTemplatesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public DayTemplatesService(BriletroDbContext briletroContext)
-        => this.briletroContext = briletroContext;
+    public DayTemplatesService(BeasDbContext beasContext)
+        => this.beasContext = beasContext;
 
     public async Task<DayTemplateDto?> GetByKeyAsync(string tagmusterId)
     {
         string trimmed = tagmusterId.Trim();
-        DayTemplateDB? db = await this.briletroContext.DayTemplates.AsNoTracking()
+        DayTemplateDB? db = await this.beasContext.DayTemplates.AsNoTracking()
             .FirstOrDefaultAsync(x => x.TagmusterId.Trim() == trimmed);
         return db is null ? null : DayTemplateMapper.CompiledFromDbToDto(db);
     }
@@ -36,7 +36,7 @@ public class DayTemplatesService : IDayTemplatesRepository
         string upper = trimmed.ToUpperInvariant();
         // Duplicate check is case-insensitive on the trimmed key, while lookups elsewhere compare
         // case-sensitively.
-        if (await this.briletroContext.DayTemplates.AnyAsync(x => x.TagmusterId.Trim().ToUpper() == upper))
+        if (await this.beasContext.DayTemplates.AnyAsync(x => x.TagmusterId.Trim().ToUpper() == upper))
         {
             throw new AlreadyExistsException("DAY_TEMPLATE", trimmed);
         }
@@ -55,8 +55,8 @@ public class DayTemplatesService : IDayTemplatesRepository
         dbEntity.ModifiedTimestamp = now;
         dbEntity.ModifiedUser = currentUser;
 
-        this.briletroContext.DayTemplates.Add(dbEntity);
-        await this.briletroContext.SaveChangesAsync();
+        this.beasContext.DayTemplates.Add(dbEntity);
+        await this.beasContext.SaveChangesAsync();
 
         return DayTemplateMapper.CompiledFromDbToDto(dbEntity);
     }
@@ -64,7 +64,7 @@ public class DayTemplatesService : IDayTemplatesRepository
     public async Task<DayTemplateDto> UpdateAsync(string tagmusterId, DayTemplateDto dto, string currentUser)
     {
         string trimmed = tagmusterId.Trim();
-        DayTemplateDB? db = await this.briletroContext.DayTemplates
+        DayTemplateDB? db = await this.beasContext.DayTemplates
             .FirstOrDefaultAsync(x => x.TagmusterId.Trim() == trimmed);
         if (db is null)
         {
@@ -86,14 +86,14 @@ public class DayTemplatesService : IDayTemplatesRepository
         db.ModifiedTimestamp = DateTime.Now;
         db.ModifiedUser = currentUser;
 
-        await this.briletroContext.SaveChangesAsync();
+        await this.beasContext.SaveChangesAsync();
         return DayTemplateMapper.CompiledFromDbToDto(db);
     }
 
     public async Task DeleteAsync(string tagmusterId)
     {
         string trimmed = tagmusterId.Trim();
-        DayTemplateDB? db = await this.briletroContext.DayTemplates
+        DayTemplateDB? db = await this.beasContext.DayTemplates
             .FirstOrDefaultAsync(x => x.TagmusterId.Trim() == trimmed);
         if (db is null)
         {
@@ -104,25 +104,25 @@ public class DayTemplatesService : IDayTemplatesRepository
         // matching usage type is reported.
         await this.EnsureNotReferencedAsync(trimmed);
 
-        this.briletroContext.DayTemplates.Remove(db);
-        await this.briletroContext.SaveChangesAsync();
+        this.beasContext.DayTemplates.Remove(db);
+        await this.beasContext.SaveChangesAsync();
     }
 
     private async Task EnsureNotReferencedAsync(string tagmusterId)
     {
         // Checks run in a fixed order: shifts, calendar days, then layer plans; only one reason is
         // ever reported.
-        if (await this.briletroContext.ShiftWorkHours.AsNoTracking().AnyAsync(ShiftWorkHourReferences(tagmusterId)))
+        if (await this.beasContext.ShiftWorkHours.AsNoTracking().AnyAsync(ShiftWorkHourReferences(tagmusterId)))
         {
             throw new EntityInUseException("DAY_TEMPLATE", new object[] { tagmusterId }, new string[] { "SHIFT" });
         }
 
-        if (await this.briletroContext.BriletroKalenders.AsNoTracking().AnyAsync(CalendarDayReferences(tagmusterId)))
+        if (await this.beasContext.BeasKalenders.AsNoTracking().AnyAsync(CalendarDayReferences(tagmusterId)))
         {
             throw new EntityInUseException("DAY_TEMPLATE", new object[] { tagmusterId }, new string[] { "CALENDAR_DAY" });
         }
 
-        if (await this.briletroContext.ResourceLayerPlanPositions.AsNoTracking().AnyAsync(LayerPlanPositionReferences(tagmusterId)))
+        if (await this.beasContext.ResourceLayerPlanPositions.AsNoTracking().AnyAsync(LayerPlanPositionReferences(tagmusterId)))
         {
             throw new EntityInUseException("DAY_TEMPLATE", new object[] { tagmusterId }, new string[] { "RESOURCE_LAYER_PLAN" });
         }
@@ -138,7 +138,7 @@ public class DayTemplatesService : IDayTemplatesRepository
     /// <summary>
     /// Calendar days may have no template, so null is excluded before trimming.
     /// </summary>
-    internal static Expression<Func<BriletroKalenderDB, bool>> CalendarDayReferences(string tagmusterId)
+    internal static Expression<Func<BeasKalenderDB, bool>> CalendarDayReferences(string tagmusterId)
         => day => day.TagmusterId != null && day.TagmusterId.Trim() == tagmusterId;
 
     internal static Expression<Func<ResourceLayerPlanPosDB, bool>> LayerPlanPositionReferences(string tagmusterId)

@@ -1,7 +1,7 @@
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Hosting;
 
-namespace GalvoVan.Services.Implementations.Entities.Documents;
+namespace BeasBusiness.Services.Implementations.Entities.Documents;
 
 /// <summary>
 /// File storage for the Document Maintenance master data: an uploaded user

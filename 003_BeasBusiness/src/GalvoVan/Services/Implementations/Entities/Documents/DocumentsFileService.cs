@@ -1,8 +1,8 @@
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Others.Shared;
 using Microsoft.AspNetCore.Hosting;
 
-namespace GalvoVan.Services.Implementations.Entities.Documents;
+namespace BeasBusiness.Services.Implementations.Entities.Documents;
 
 /// <summary>
 /// File-store backed document file service. Uploads live under

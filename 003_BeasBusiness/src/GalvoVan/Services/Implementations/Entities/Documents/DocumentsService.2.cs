@@ -1,25 +1,25 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Document;
-using GalvoVan.Models.Document;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Document;
+using BeasBusiness.Models.Document;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Documents;
+namespace BeasBusiness.Services.Implementations.Entities.Documents;
 
 /// <summary>
 /// Entity service for the Document Maintenance master data
 /// (<c>DOCUMENTEN</c>, keyed by <c>(TYPE, IDENTIFIER, NUMBER)</c>).
-/// Mutations commit straight to BriletroDbContext. Delete additionally
+/// Mutations commit straight to BeasDbContext. Delete additionally
 /// removes the owned upload file when the reference points at one.
 /// </summary>
 public class DocumentsService : IDocumentsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly IDocumentsFileRepository documentFiles;
 
-    public DocumentsService(BriletroDbContext briletroContext, IDocumentsFileRepository documentFiles)
+    public DocumentsService(BeasDbContext beasContext, IDocumentsFileRepository documentFiles)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.documentFiles = documentFiles;
     }
 
@@ -69,8 +69,8 @@ public class DocumentsService : IDocumentsRepository
         // by the mapper.
         DocumentMapper.ApplyFields(dto, db);
 
-        briletroContext.Documents.Add(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.Documents.Add(db);
+        await beasContext.SaveChangesAsync();
         return await ToDtoAsync(db);
     }
 
@@ -83,7 +83,7 @@ public class DocumentsService : IDocumentsRepository
         db.ModifiedTimestamp = DateTime.Now;
         db.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return await ToDtoAsync(db);
     }
 
@@ -98,8 +98,8 @@ public class DocumentsService : IDocumentsRepository
         if (documentFiles.TryParseOwnedUrl(db.CrossReference, out var urlType, out var urlIdentifier, out var fileName))
             await documentFiles.DeleteAsync(urlType, urlIdentifier, fileName);
 
-        briletroContext.Documents.Remove(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.Documents.Remove(db);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>Read-only query selecting a single scope's rows - TRIM on the
@@ -107,7 +107,7 @@ public class DocumentsService : IDocumentsRepository
     /// (a trailing space must not split one scope into several).</summary>
     internal IQueryable<DocumentDB> BuildScopeQuery(string trimmedType, string trimmedIdentifier)
     {
-        return briletroContext.Documents.AsNoTracking()
+        return beasContext.Documents.AsNoTracking()
             .Where(d => d.Type.Trim() == trimmedType && d.Identifier.Trim() == trimmedIdentifier);
     }
 
@@ -117,7 +117,7 @@ public class DocumentsService : IDocumentsRepository
         string trimmedIdentifier = identifier.Trim();
         // Tracked lookup trims both keys the same way as BuildScopeQuery, so keys stored with
         // padding still match.
-        return briletroContext.Documents.FirstOrDefaultAsync(d =>
+        return beasContext.Documents.FirstOrDefaultAsync(d =>
             d.Type.Trim() == trimmedType &&
             d.Identifier.Trim() == trimmedIdentifier &&
             d.Number == number);

@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Document;
-using GalvoVan.Models.Document;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Document;
+using BeasBusiness.Models.Document;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Documents;
+namespace BeasBusiness.Services.Implementations.Entities.Documents;
 
 /// <summary>
 /// EF-Core backed document service. The anchor is the composite
@@ -14,12 +14,12 @@ namespace GalvoVan.Services.Implementations.Entities.Documents;
 /// </summary>
 public class DocumentsService : IDocumentsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly IDocumentsFileRepository documentFiles;
 
-    public DocumentsService(BriletroDbContext briletroContext, IDocumentsFileRepository documentFiles)
+    public DocumentsService(BeasDbContext beasContext, IDocumentsFileRepository documentFiles)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.documentFiles = documentFiles;
     }
 
@@ -76,8 +76,8 @@ public class DocumentsService : IDocumentsRepository
         // identifier or number.
         DocumentMapper.ApplyFields(dto, db);
 
-        this.briletroContext.Documents.Add(db);
-        await this.briletroContext.SaveChangesAsync();
+        this.beasContext.Documents.Add(db);
+        await this.beasContext.SaveChangesAsync();
 
         return await this.ToDtoAsync(db);
     }
@@ -93,7 +93,7 @@ public class DocumentsService : IDocumentsRepository
         DocumentMapper.ApplyFields(dto, db);
         db.ModifiedTimestamp = DateTime.Now;
         db.ModifiedUser = currentUser;
-        await this.briletroContext.SaveChangesAsync();
+        await this.beasContext.SaveChangesAsync();
 
         return await this.ToDtoAsync(db);
     }
@@ -106,8 +106,8 @@ public class DocumentsService : IDocumentsRepository
             throw new EntityNotFoundException("DOCUMENT", type, identifier, number);
         }
 
-        this.briletroContext.Documents.Remove(db);
-        await this.briletroContext.SaveChangesAsync();
+        this.beasContext.Documents.Remove(db);
+        await this.beasContext.SaveChangesAsync();
     }
 
     /// <summary>
@@ -115,7 +115,7 @@ public class DocumentsService : IDocumentsRepository
     /// (the columns carry trailing padding).
     /// </summary>
     internal IQueryable<DocumentDB> BuildScopeQuery(string trimmedType, string trimmedIdentifier)
-        => this.briletroContext.Documents.AsNoTracking()
+        => this.beasContext.Documents.AsNoTracking()
             .Where(d => d.Type.Trim() == trimmedType && d.Identifier.Trim() == trimmedIdentifier);
 
     /// <summary>
@@ -126,7 +126,7 @@ public class DocumentsService : IDocumentsRepository
     {
         var trimmedType = type.Trim();
         var trimmedIdentifier = identifier.Trim();
-        return this.briletroContext.Documents
+        return this.beasContext.Documents
             .FirstOrDefaultAsync(d => d.Type.Trim() == trimmedType && d.Identifier.Trim() == trimmedIdentifier && d.Number == number);
     }
 

@@ -1,23 +1,23 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.ExpirationDefinition;
-using GalvoVan.Models.ExpirationDefinition;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.ExpirationDefinition;
+using BeasBusiness.Models.ExpirationDefinition;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ExpirationDefinitions;
+namespace BeasBusiness.Services.Implementations.Entities.ExpirationDefinitions;
 
 /// <summary>
 /// EF-Core backed expiration definition service. Writes the full master row.
 /// </summary>
 public partial class ExpirationDefinitionsService : IExpirationDefinitionsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ExpirationDefinitionsService(BriletroDbContext briletroContext)
+    public ExpirationDefinitionsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -35,7 +35,7 @@ public partial class ExpirationDefinitionsService : IExpirationDefinitionsReposi
         // Uniqueness is checked against the trimmed code, so "A1 " and "A1" count as the same
         // definition.
         string trimmedCode = domain.Code.Trim();
-        if (await briletroContext.ExpirationDefinitions.AnyAsync(x => x.Code == trimmedCode))
+        if (await beasContext.ExpirationDefinitions.AnyAsync(x => x.Code == trimmedCode))
         {
             throw new AlreadyExistsException("EXPIRATION_DEFINITION", trimmedCode);
         }
@@ -44,8 +44,8 @@ public partial class ExpirationDefinitionsService : IExpirationDefinitionsReposi
         // overwrites it.
         ExpirationDefinitionDB dbEntity = new ExpirationDefinitionDB { Code = trimmedCode, EndOfTheMonth = "N" };
         ApplyDomain(dbEntity, domain);
-        briletroContext.ExpirationDefinitions.Add(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.ExpirationDefinitions.Add(dbEntity);
+        await beasContext.SaveChangesAsync();
         return ExpressionCompileCache.CompileCached(ExpirationDefinitionMapper.FromDbToDto).Invoke(dbEntity);
     }
 
@@ -63,27 +63,27 @@ public partial class ExpirationDefinitionsService : IExpirationDefinitionsReposi
 
         // Validation runs before the lookup, so invalid input fails even when the code does not
         // exist.
-        ExpirationDefinitionDB? dbEntity = await briletroContext.ExpirationDefinitions.FirstOrDefaultAsync(x => x.Code == code);
+        ExpirationDefinitionDB? dbEntity = await beasContext.ExpirationDefinitions.FirstOrDefaultAsync(x => x.Code == code);
         if (dbEntity is null)
         {
             throw new EntityNotFoundException("EXPIRATION_DEFINITION", code);
         }
 
         ApplyDomain(dbEntity, domain);
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return ExpressionCompileCache.CompileCached(ExpirationDefinitionMapper.FromDbToDto).Invoke(dbEntity);
     }
 
     public async Task DeleteAsync(string code)
     {
-        ExpirationDefinitionDB? dbEntity = await briletroContext.ExpirationDefinitions.FirstOrDefaultAsync(x => x.Code == code);
+        ExpirationDefinitionDB? dbEntity = await beasContext.ExpirationDefinitions.FirstOrDefaultAsync(x => x.Code == code);
         if (dbEntity is null)
         {
             throw new EntityNotFoundException("EXPIRATION_DEFINITION", code);
         }
 
-        briletroContext.ExpirationDefinitions.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.ExpirationDefinitions.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 
     private static void ApplyDomain(ExpirationDefinitionDB dbEntity, ExpirationDefinitionDomain domain)

@@ -1,26 +1,26 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Resource.FactoryCalendar;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Models.Resource.FactoryCalendar;
-using GalvoVan.Models.System.SystemSetting;
-using GalvoVan.Others.Audit;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Webhooks;
-using GalvoVan.Others.Calendar;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Resource.FactoryCalendar;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Models.Resource.FactoryCalendar;
+using BeasBusiness.Models.System.SystemSetting;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Webhooks;
+using BeasBusiness.Others.Calendar;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Services.Repositories.System;
 using System.Globalization;
 using System.Linq;
 
-namespace GalvoVan.Services.Implementations.Entities.FactoryCalendar;
+namespace BeasBusiness.Services.Implementations.Entities.FactoryCalendar;
 
 /// <summary>
 /// Заводской календарь: проценты мощности по календарям, нумерация рабочих
 /// дней, настройки календаря и создание года. После изменений календари
 /// ресурсов пересчитываются общим сервисом ресурсов.
 /// </summary>
-public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext briletroContext, ISystemSettingsRepository systemSettings, IResourcesRepository resourcesService) : IFactoryCalendarRepository
+public partial class FactoryCalendarService(BeasBusiness.Data.BeasDbContext beasContext, ISystemSettingsRepository systemSettings, IResourcesRepository resourcesService) : IFactoryCalendarRepository
 {
     private const int FirstCapacityCalendar = 1;
     private const int LastCapacityCalendar = 6;
@@ -65,7 +65,7 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
                 {
                     // The weekday array is indexed from 0, so Monday (1) maps to index 0.
                     var percent = CapacityPercentFor(weekdayPercents[weekday - Monday], request.Holidays, holiday);
-                    var days = briletroContext.FactoryCalendars.Where(DayGroup(from, toExclusive, weekday, holiday));
+                    var days = beasContext.FactoryCalendars.Where(DayGroup(from, toExclusive, weekday, holiday));
                     updatedDays += await WriteCapacityAsync(days, request.Calendar, percent, now, currentUser);
                 }
             }
@@ -113,7 +113,7 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
     {
         // ExecuteUpdate bypasses the change tracker and SaveChanges interceptors. Only the
         // non-relational path goes through them.
-        if (briletroContext.Database.IsRelational())
+        if (beasContext.Database.IsRelational())
         {
             return await days.ExecuteUpdateAsync(setters =>
             {
@@ -130,7 +130,7 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
             row.ModifiedTimestamp = now;
             row.ModifiedUser = currentUser;
         }
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return rows.Count;
     }
 
@@ -223,7 +223,7 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
     {
         var day = date.Date;
         var nextDay = day.AddDays(1);
-        var db = await briletroContext.FactoryCalendars
+        var db = await beasContext.FactoryCalendars
             .FirstOrDefaultAsync(x => x.DateId >= day && x.DateId < nextDay)
             ?? throw new EntityNotFoundException("CALENDAR_DAY", day.ToString(DayKeyFormat, CultureInfo.InvariantCulture));
 
@@ -248,7 +248,7 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
         // of step with WorkingDay.
         await InTransactionAsync(async () =>
         {
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             if (workingDayChanged)
             {
                 await RecalculateDayNumbersAsync();
@@ -272,8 +272,8 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
         // A transaction is opened only when none is already active. Nested calls, such as
         // SaveSettingsAsync inside CreateYearAsync, therefore join the outer one, and only the
         // outermost call commits. If work throws, disposing without a commit rolls back.
-        var tx = briletroContext.Database.IsRelational() && briletroContext.Database.CurrentTransaction == null
-            ? await briletroContext.Database.BeginTransactionAsync()
+        var tx = beasContext.Database.IsRelational() && beasContext.Database.CurrentTransaction == null
+            ? await beasContext.Database.BeginTransactionAsync()
             : null;
         try
         {
@@ -333,9 +333,9 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
     private async Task ShiftDayNumbersAsync(DayNumberShift shift)
     {
         var delta = shift.Delta;
-        var days = briletroContext.FactoryCalendars.Where(x => x.DateId >= shift.From && x.DateId <= shift.To);
+        var days = beasContext.FactoryCalendars.Where(x => x.DateId >= shift.From && x.DateId <= shift.To);
 
-        if (briletroContext.Database.IsRelational())
+        if (beasContext.Database.IsRelational())
         {
             // The increment is evaluated on the server per row, so the numbers never pass through
             // the client. An empty range updates nothing.
@@ -347,14 +347,14 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
         {
             day.DayNumber += delta;
         }
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>
     /// Проекции строк для прохода по ним на клиенте.
     /// </summary>
     internal IQueryable<DayCounterRow> DayCounterQuery() =>
-        briletroContext.FactoryCalendars
+        beasContext.FactoryCalendars
             .AsNoTracking()
             .OrderBy(x => x.DateId)
             .Select(x => new DayCounterRow { DateId = x.DateId, DayNumber = x.DayNumber, WorkingDay = x.WorkingDay });
@@ -363,7 +363,7 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
     /// Признак фиксации шаблона — колонка DayTemplate.Locked.
     /// </summary>
     internal IQueryable<int?> DayTemplateLockQuery(string dayPatternId) =>
-        briletroContext.DayTemplates
+        beasContext.DayTemplates
             .AsNoTracking()
             .Where(t => t.TagmusterId.Trim() == dayPatternId)
             .Select(t => t.Locked);
@@ -610,7 +610,7 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
     /// Изменённым считается день, у которого процент какого-либо календаря
     /// отличается от процента рабочего дня.
     /// </summary>
-    internal IQueryable<FactoryCalendarYearDto> YearFactsQuery() => briletroContext.FactoryCalendars
+    internal IQueryable<FactoryCalendarYearDto> YearFactsQuery() => beasContext.FactoryCalendars
         .AsNoTracking()
         .GroupBy(d => d.DateId.Year)
         .Select(year => new FactoryCalendarYearDto
@@ -632,7 +632,7 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
     {
         var firstDay = new DateTime(year, 1, 1);
         var nextYear = firstDay.AddYears(1);
-        return briletroContext.FactoryCalendars.Where(d => d.DateId >= firstDay && d.DateId < nextYear);
+        return beasContext.FactoryCalendars.Where(d => d.DateId >= firstDay && d.DateId < nextYear);
     }
 
     /// <summary>
@@ -696,15 +696,15 @@ public partial class FactoryCalendarService(GalvoVan.Data.BriletroDbContext bril
             await DeleteYearAsync(year);
         }
         using var noAudit = AuditInterceptor.Suppress();
-        briletroContext.FactoryCalendars.AddRange(days);
-        await briletroContext.SaveChangesAsync();
+        beasContext.FactoryCalendars.AddRange(days);
+        await beasContext.SaveChangesAsync();
     }
 
     private async Task DeleteYearAsync(int year)
     {
         var toRemove = await YearDaysQuery(year).ToListAsync();
-        briletroContext.FactoryCalendars.RemoveRange(toRemove);
-        await briletroContext.SaveChangesAsync();
+        beasContext.FactoryCalendars.RemoveRange(toRemove);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>

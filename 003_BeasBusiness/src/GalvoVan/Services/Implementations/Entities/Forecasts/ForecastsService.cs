@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.Forecasts;
+namespace BeasBusiness.Services.Implementations.Entities.Forecasts;
 
 /// <summary>
 /// Holds the context for forecast line queries.
 /// </summary>
-public class ForecastsService(BriletroDbContext briletroContext) : IForecastsRepository
+public class ForecastsService(BeasDbContext beasContext) : IForecastsRepository
 {
 }

@@ -1,20 +1,20 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.GlAccount;
-using GalvoVan.Models.GlAccount;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.GlAccount;
+using BeasBusiness.Models.GlAccount;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.GlAccounts;
+namespace BeasBusiness.Services.Implementations.Entities.GlAccounts;
 
 /// <summary>
 /// Holds only the context; this class declares no members of its own beyond it.
 /// </summary>
 public class GlAccountsService : IGlAccountsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public GlAccountsService(BriletroDbContext briletroContext)
+    public GlAccountsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

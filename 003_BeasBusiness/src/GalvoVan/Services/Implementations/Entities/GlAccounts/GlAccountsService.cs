@@ -1,18 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Account;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Account;
 
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.GlAccounts;
+namespace BeasBusiness.Services.Implementations.Entities.GlAccounts;
 
-public partial class GlAccountsService(BriletroDbContext briletroContext) : IGlAccountsRepository
+public partial class GlAccountsService(BeasDbContext beasContext) : IGlAccountsRepository
 {
     public IQueryable<GlAccountDto> Get()
     {
         // Read-only source: no tracking, and callers compose filters on the returned query before
         // it runs.
-        return GlAccountsService.Project(briletroContext, briletroContext.GlAccounts.AsNoTracking());
+        return GlAccountsService.Project(beasContext, beasContext.GlAccounts.AsNoTracking());
     }
 }

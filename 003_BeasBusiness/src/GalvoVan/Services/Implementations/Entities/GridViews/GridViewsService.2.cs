@@ -1,12 +1,12 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.GridView;
-using GalvoVan.Models.GridView;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.GridView;
+using BeasBusiness.Models.GridView;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.GridViews;
+namespace BeasBusiness.Services.Implementations.Entities.GridViews;
 
 /// <summary>
 /// Repository implementation for the per-user saved grid view presets.
@@ -23,11 +23,11 @@ public class GridViewsService : IGridViewsRepository
     /// Compiled once per process and shared, unlike the other services, which compile on each call.
     /// </summary>
     private static readonly Func<GridViewDB, GridViewDto> ToDtoFunc = GridViewMapper.FromDbToDto.Compile();
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public GridViewsService(BriletroDbContext briletroContext)
+    public GridViewsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<IReadOnlyList<GridViewDto>> ListForTableAsync(string tableId, string userCode)
@@ -37,7 +37,7 @@ public class GridViewsService : IGridViewsRepository
 
         // Lists the caller's own views plus every shared view for the table, ordered by name
         // case-insensitively in memory.
-        List<GridViewDB> entities = await briletroContext.GridViews
+        List<GridViewDB> entities = await beasContext.GridViews
             .AsNoTracking()
             .Where(x => x.TableId == tableId && (x.OwnerCode == userCode || x.Visibility == VisibilityShared))
             .ToListAsync();
@@ -53,7 +53,7 @@ public class GridViewsService : IGridViewsRepository
         id = id.Trim();
         userCode = userCode.Trim();
 
-        GridViewDB? entity = await briletroContext.GridViews
+        GridViewDB? entity = await beasContext.GridViews
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.Id == id);
 
@@ -102,8 +102,8 @@ public class GridViewsService : IGridViewsRepository
             ModifiedTimestamp = DateTime.UtcNow,
         };
 
-        _ = briletroContext.GridViews.Add(entity);
-        _ = await briletroContext.SaveChangesAsync();
+        _ = beasContext.GridViews.Add(entity);
+        _ = await beasContext.SaveChangesAsync();
 
         return ToDto(entity, userCode);
     }
@@ -113,7 +113,7 @@ public class GridViewsService : IGridViewsRepository
         id = id.Trim();
         userCode = userCode.Trim();
 
-        GridViewDB? entity = await briletroContext.GridViews.FirstOrDefaultAsync(x => x.Id == id)
+        GridViewDB? entity = await beasContext.GridViews.FirstOrDefaultAsync(x => x.Id == id)
             ?? throw new KeyNotFoundException($"Grid view '{id}' was not found.");
 
         // Only the owner may modify; shared views stay read-only for everyone else.
@@ -157,7 +157,7 @@ public class GridViewsService : IGridViewsRepository
 
         entity.ModifiedTimestamp = DateTime.UtcNow;
 
-        _ = await briletroContext.SaveChangesAsync();
+        _ = await beasContext.SaveChangesAsync();
 
         return ToDto(entity, userCode);
     }
@@ -167,7 +167,7 @@ public class GridViewsService : IGridViewsRepository
         id = id.Trim();
         userCode = userCode.Trim();
 
-        GridViewDB entity = await briletroContext.GridViews.FirstOrDefaultAsync(x => x.Id == id)
+        GridViewDB entity = await beasContext.GridViews.FirstOrDefaultAsync(x => x.Id == id)
             ?? throw new KeyNotFoundException($"Grid view '{id}' was not found.");
 
         if (entity.OwnerCode.Trim() != userCode)
@@ -175,8 +175,8 @@ public class GridViewsService : IGridViewsRepository
             throw new RenrizaOperationException("You can only delete your own views.", 403);
         }
 
-        _ = briletroContext.GridViews.Remove(entity);
-        _ = await briletroContext.SaveChangesAsync();
+        _ = beasContext.GridViews.Remove(entity);
+        _ = await beasContext.SaveChangesAsync();
     }
 
     /// <summary>

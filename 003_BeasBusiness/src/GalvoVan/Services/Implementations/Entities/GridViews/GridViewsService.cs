@@ -1,18 +1,18 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Models.GridView;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Mappings.Entities.GridView;
+using BeasBusiness.Data;
+using BeasBusiness.Models.GridView;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Mappings.Entities.GridView;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.GridViews;
+namespace BeasBusiness.Services.Implementations.Entities.GridViews;
 
 /// <summary>
 /// Stores saved grid layouts per table; only the owner may rename, re-share or delete, while users
 /// with the share permission may also edit the state of shared views.
 /// </summary>
-public class GridViewsService(BriletroDbContext briletroContext) : IGridViewsRepository
+public class GridViewsService(BeasDbContext beasContext) : IGridViewsRepository
 {
     private const string VisibilityShared = "Shared";
     private const string VisibilityPersonal = "Personal";
@@ -32,7 +32,7 @@ public class GridViewsService(BriletroDbContext briletroContext) : IGridViewsRep
         userCode = userCode.Trim();
         // The query compares untrimmed columns, while GetByIdAsync trims them, so rows stored with
         // padding match here only if the values already equal the trimmed inputs.
-        var models = await briletroContext.GridViews.AsNoTracking()
+        var models = await beasContext.GridViews.AsNoTracking()
             .Where(x => x.TableId == tableId && (x.OwnerCode == userCode || x.Visibility == GridViewsService.VisibilityShared))
             .ToListAsync();
         // Sorting happens in memory so names compare ordinally ignoring case, e.g. "alpha" sorts
@@ -44,7 +44,7 @@ public class GridViewsService(BriletroDbContext briletroContext) : IGridViewsRep
     {
         id = id.Trim();
         userCode = userCode.Trim();
-        var db = await briletroContext.GridViews.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id);
+        var db = await beasContext.GridViews.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id);
         if (db is null)
         {
             return null;
@@ -84,8 +84,8 @@ public class GridViewsService(BriletroDbContext briletroContext) : IGridViewsRep
             CreatedTimestamp = DateTime.UtcNow,
             ModifiedTimestamp = DateTime.UtcNow
         };
-        briletroContext.GridViews.Add(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.GridViews.Add(db);
+        await beasContext.SaveChangesAsync();
         return GridViewsService.ToDto(db, userCode, canShare);
     }
 
@@ -93,7 +93,7 @@ public class GridViewsService(BriletroDbContext briletroContext) : IGridViewsRep
     {
         id = id.Trim();
         userCode = userCode.Trim();
-        var db = await briletroContext.GridViews.FirstOrDefaultAsync(x => x.Id == id)
+        var db = await beasContext.GridViews.FirstOrDefaultAsync(x => x.Id == id)
             ?? throw new EntityNotFoundException("GRID_VIEW", new object[] { id });
         var isOwner = db.OwnerCode.Trim() == userCode;
         if (!isOwner)
@@ -143,7 +143,7 @@ public class GridViewsService(BriletroDbContext briletroContext) : IGridViewsRep
         }
         // The timestamp changes on every successful update, even when the body holds no fields.
         db.ModifiedTimestamp = DateTime.UtcNow;
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return GridViewsService.ToDto(db, userCode, canShare);
     }
 
@@ -151,14 +151,14 @@ public class GridViewsService(BriletroDbContext briletroContext) : IGridViewsRep
     {
         id = id.Trim();
         userCode = userCode.Trim();
-        var db = await briletroContext.GridViews.FirstOrDefaultAsync(x => x.Id == id)
+        var db = await beasContext.GridViews.FirstOrDefaultAsync(x => x.Id == id)
             ?? throw new EntityNotFoundException("GRID_VIEW", new object[] { id });
         if (db.OwnerCode.Trim() != userCode)
         {
             throw new RenrizaOperationException("You can only delete your own views.", 403);
         }
-        briletroContext.GridViews.Remove(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.GridViews.Remove(db);
+        await beasContext.SaveChangesAsync();
     }
 
     private static GridViewDto ToDto(GridViewDB db, string userCode, bool canShare)

@@ -1,26 +1,26 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.InterruptionReason;
-using GalvoVan.Models.InterruptionReason;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.InterruptionReason;
+using BeasBusiness.Models.InterruptionReason;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.InterruptionReasons;
+namespace BeasBusiness.Services.Implementations.Entities.InterruptionReasons;
 
 /// <summary>
 /// CRUD for interruption reasons, keyed by ReasonId.
 /// </summary>
 public class InterruptionReasonsService : IInterruptionReasonsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public InterruptionReasonsService(BriletroDbContext briletroContext)
+    public InterruptionReasonsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<InterruptionReasonDto?> GetByKeyAsync(string reasonId)
     {
-        var c = await briletroContext.InterruptionReasons
+        var c = await beasContext.InterruptionReasons
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.ReasonId == reasonId);
         if (c == null)
@@ -60,8 +60,8 @@ public class InterruptionReasonsService : IInterruptionReasonsRepository
             ModifiedUser = currentUser,
         };
 
-        _ = briletroContext.InterruptionReasons.Add(dbEntity);
-        _ = await briletroContext.SaveChangesAsync();
+        _ = beasContext.InterruptionReasons.Add(dbEntity);
+        _ = await beasContext.SaveChangesAsync();
 
         return InterruptionReasonMapper.FromDbToDto.Compile().Invoke(dbEntity);
     }
@@ -71,7 +71,7 @@ public class InterruptionReasonsService : IInterruptionReasonsRepository
         InterruptionReasonDto dto,
         string currentUser)
     {
-        InterruptionReasonDB? dbEntity = await briletroContext.InterruptionReasons
+        InterruptionReasonDB? dbEntity = await beasContext.InterruptionReasons
             .FirstOrDefaultAsync(x => x.ReasonId == reasonId);
 
         if (dbEntity == null)
@@ -98,14 +98,14 @@ public class InterruptionReasonsService : IInterruptionReasonsRepository
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        _ = await briletroContext.SaveChangesAsync();
+        _ = await beasContext.SaveChangesAsync();
 
         return InterruptionReasonMapper.FromDbToDto.Compile().Invoke(dbEntity);
     }
 
     public async Task DeleteAsync(string reasonId)
     {
-        InterruptionReasonDB? dbEntity = await briletroContext.InterruptionReasons
+        InterruptionReasonDB? dbEntity = await beasContext.InterruptionReasons
             .FirstOrDefaultAsync(x => x.ReasonId == reasonId);
 
         if (dbEntity == null)
@@ -113,7 +113,7 @@ public class InterruptionReasonsService : IInterruptionReasonsRepository
             throw new KeyNotFoundException($"Interruption reason with ID '{reasonId}' not found.");
         }
 
-        _ = briletroContext.InterruptionReasons.Remove(dbEntity);
-        _ = await briletroContext.SaveChangesAsync();
+        _ = beasContext.InterruptionReasons.Remove(dbEntity);
+        _ = await beasContext.SaveChangesAsync();
     }
 }

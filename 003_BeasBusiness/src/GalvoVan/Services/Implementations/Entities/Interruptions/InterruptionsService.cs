@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Interruption;
-using GalvoVan.Models.Interruption;
-using GalvoVan.Others.Shared;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Interruption;
+using BeasBusiness.Models.Interruption;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Interruptions;
+namespace BeasBusiness.Services.Implementations.Entities.Interruptions;
 
 /// <summary>
 /// Manages interruptions keyed by resource id and number. Non-tool changes that fall in a bounded,
@@ -13,8 +13,8 @@ namespace GalvoVan.Services.Implementations.Entities.Interruptions;
 /// </summary>
 public class InterruptionsService : IInterruptionsRepository
 {
-    private readonly BriletroDbContext briletroContext;
-    private readonly IBriletroResourceCalendarService calendarService;
+    private readonly BeasDbContext beasContext;
+    private readonly IBeasResourceCalendarService calendarService;
 
     /// <summary>
     /// A DateTo whose year matches this sentinel's year marks an open-ended interruption, which
@@ -23,16 +23,16 @@ public class InterruptionsService : IInterruptionsRepository
     private static readonly DateTime IndefiniteSentinel = InterruptionSentinel.IndefiniteEnd;
 
     public InterruptionsService(
-        BriletroDbContext briletroContext,
-        IBriletroResourceCalendarService calendarService)
+        BeasDbContext beasContext,
+        IBeasResourceCalendarService calendarService)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.calendarService = calendarService;
     }
 
     public async Task<InterruptionDto?> GetByKeyAsync(string aplatzId, int intNr)
     {
-        var c = await briletroContext.Interruptions
+        var c = await beasContext.Interruptions
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.AplatzId == aplatzId && x.IntNr == intNr);
         if (c == null)
@@ -52,7 +52,7 @@ public class InterruptionsService : IInterruptionsRepository
         // creates can compute the same value.
         if (intNr <= 0)
         {
-            int maxIntNr = await briletroContext.Interruptions
+            int maxIntNr = await beasContext.Interruptions
                 .Where(x => x.AplatzId == aplatzId)
                 .Select(x => (int?)x.IntNr)
                 .MaxAsync() ?? 0;
@@ -92,8 +92,8 @@ public class InterruptionsService : IInterruptionsRepository
             ModifiedUser = currentUser,
         };
 
-        _ = briletroContext.Interruptions.Add(dbEntity);
-        _ = await briletroContext.SaveChangesAsync();
+        _ = beasContext.Interruptions.Add(dbEntity);
+        _ = await beasContext.SaveChangesAsync();
 
         // Runs only after the insert is saved, so the recompute sees the new row.
         await PostTimeReservationAsync(dbEntity, currentUser);
@@ -107,7 +107,7 @@ public class InterruptionsService : IInterruptionsRepository
         InterruptionDto dto,
         string currentUser)
     {
-        InterruptionDB? dbEntity = await briletroContext.Interruptions
+        InterruptionDB? dbEntity = await beasContext.Interruptions
             .FirstOrDefaultAsync(x => x.AplatzId == aplatzId && x.IntNr == intNr);
 
         if (dbEntity == null)
@@ -146,7 +146,7 @@ public class InterruptionsService : IInterruptionsRepository
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        _ = await briletroContext.SaveChangesAsync();
+        _ = await beasContext.SaveChangesAsync();
 
         if (!IsToolType(dbEntity))
         {
@@ -162,7 +162,7 @@ public class InterruptionsService : IInterruptionsRepository
 
     public async Task DeleteAsync(string aplatzId, int intNr)
     {
-        InterruptionDB? dbEntity = await briletroContext.Interruptions
+        InterruptionDB? dbEntity = await beasContext.Interruptions
             .FirstOrDefaultAsync(x => x.AplatzId == aplatzId && x.IntNr == intNr);
 
         if (dbEntity == null)
@@ -170,8 +170,8 @@ public class InterruptionsService : IInterruptionsRepository
             throw new KeyNotFoundException($"Interruption with key ('{aplatzId}', {intNr}) not found.");
         }
 
-        _ = briletroContext.Interruptions.Remove(dbEntity);
-        _ = await briletroContext.SaveChangesAsync();
+        _ = beasContext.Interruptions.Remove(dbEntity);
+        _ = await beasContext.SaveChangesAsync();
 
         // Uses the deleted entity's last values. There is no status check here, unlike update and
         // create.
@@ -238,7 +238,7 @@ public class InterruptionsService : IInterruptionsRepository
 
     private async Task RecomputeCalendarAsync(string aplatzId, string currentUser)
     {
-        var resource = await briletroContext.Resources.FirstOrDefaultAsync(x => x.Code == aplatzId);
+        var resource = await beasContext.Resources.FirstOrDefaultAsync(x => x.Code == aplatzId);
         // An unknown resource code skips the recompute silently.
         if (resource == null)
             return;
@@ -248,6 +248,6 @@ public class InterruptionsService : IInterruptionsRepository
         // The resource is stamped as modified after the calendar service runs, in a separate save.
         resource.ModifiedTimestamp = DateTime.Now;
         resource.ModifiedUser = currentUser;
-        _ = await briletroContext.SaveChangesAsync();
+        _ = await beasContext.SaveChangesAsync();
     }
 }

@@ -1,13 +1,13 @@
 using System.Globalization;
-using GalvoVan.Data;
-using GalvoVan.Models.CustomField;
-using GalvoVan.Models.InventoryTransaction;
-using GalvoVan.Models.Reservation;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.CustomField;
+using BeasBusiness.Models.InventoryTransaction;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Services.Implementations.Entities.InventoryTransactions;
+namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions;
 
 public partial class InventoryTransactionsService : IInventoryTransactionsRepository
 {
@@ -106,7 +106,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             ProjectCode = source.ProjectCode,
             DistributionRule = source.CostCenter,
             FreeText = source.Notes,
-            U_briletro_ver = source.Version,
+            U_beas_ver = source.Version,
         };
         // The work-order link is written even when there is no owner; every id is then null.
         SapWorkOrderLink.Apply(line, owner?.WorkOrderId, owner?.PositionId, owner?.BomLineId, hana);
@@ -153,21 +153,21 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
 
     /// <summary>The bin movements of a transfer: on both sides of every line whose warehouse
     /// manages bins — the destination carrying the source's lot through.</summary>
-    private static List<BriletroBinMovement> TransferBinMovements(IReadOnlyList<ResolvedTransferLine> lines)
+    private static List<BeasBinMovement> TransferBinMovements(IReadOnlyList<ResolvedTransferLine> lines)
     {
-        var movements = new List<BriletroBinMovement>();
+        var movements = new List<BeasBinMovement>();
         // The index i is the line's position in the list, the same as the LineNum given to
         // BuildTransferLine, which keeps movements tied to their document lines.
         for (int i = 0; i < lines.Count; i++)
         {
             ResolvedTransferLine line = lines[i];
-            if (line.Source.BriletroBins)
-                movements.Add(new BriletroBinMovement(
+            if (line.Source.BeasBins)
+                movements.Add(new BeasBinMovement(
                     i, line.Source, line.Source.WarehouseCode, line.Source.BinCode, IsSource: true));
             // The destination movement carries the source line, so the lot booked in is the lot
             // booked out.
-            if (line.ToWarehouse.BriletroBins)
-                movements.Add(new BriletroBinMovement(
+            if (line.ToWarehouse.BeasBins)
+                movements.Add(new BeasBinMovement(
                     i, line.Source, line.ToWarehouse.Code, line.ToBin.Code, IsSource: false));
         }
         return movements;
@@ -189,9 +189,9 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
     /// remains, the valid values are not read.</summary>
     private async Task<List<InventoryTransactionUserFieldDto>> ReadUserFieldsAsync(string table, CancellationToken ct)
     {
-        // Fields whose alias starts with "briletro" are the add-on's own and never a posting input;
+        // Fields whose alias starts with "beas" are the add-on's own and never a posting input;
         // time fields (type D edited as T) are left out as well.
-        List<UserFieldDefinitionDB> fields = await briletroContext.UserFieldDefinitions
+        List<UserFieldDefinitionDB> fields = await beasContext.UserFieldDefinitions
             .AsNoTracking()
             .Where(f => f.TableId == table)
             .OrderBy(f => f.FieldId)
@@ -199,14 +199,14 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
         // Filtering runs in memory after the query, so the alias and type checks use .NET string
         // rules.
         fields = fields
-            .Where(f => !f.AliasId.StartsWith("briletro", StringComparison.OrdinalIgnoreCase))
+            .Where(f => !f.AliasId.StartsWith("beas", StringComparison.OrdinalIgnoreCase))
             .Where(f => !((f.TypeId ?? "").Trim() == "D" && (f.EditType ?? "").Trim() == "T"))
             .ToList();
         // The valid-value query is skipped when no definition survives the filter.
         if (fields.Count == 0)
             return new List<InventoryTransactionUserFieldDto>();
 
-        List<UserFieldValidValueDB> values = await briletroContext.UserFieldValidValues
+        List<UserFieldValidValueDB> values = await beasContext.UserFieldValidValues
             .AsNoTracking()
             .Where(v => v.TableId == table)
             .OrderBy(v => v.IndexId)
@@ -244,7 +244,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
         // With nothing typed, the definitions are read only when a mandatory field without a
         // default could still object.
         if (typed.Count == 0)
-            if (!await briletroContext.UserFieldDefinitions.AsNoTracking().AnyAsync(
+            if (!await beasContext.UserFieldDefinitions.AsNoTracking().AnyAsync(
                     f => f.TableId == table && f.Mandatory == "Y"
                          && (f.DefaultValue == null || f.DefaultValue == ""),
                     ct))
@@ -388,7 +388,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
 
         // Bin bookings run only after a successful post; their errors go into the result and do
         // not undo the transfer.
-        List<InventoryTransactionBinBookingErrorDto> bookingErrors = await BookBriletroBinsAsync(
+        List<InventoryTransactionBinBookingErrorDto> bookingErrors = await BookBeasBinsAsync(
             StockTransferObjectType, StockTransferDocument, documentEntry,
             AllocationBinMovements(resolved, target));
         InventoryTransactionResultDto result = PostedResult(documentEntry, documentNumber, resolved, bookingErrors);

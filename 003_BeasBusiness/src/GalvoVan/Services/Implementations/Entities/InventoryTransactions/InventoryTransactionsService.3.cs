@@ -1,7 +1,7 @@
-using GalvoVan.Models.InventoryTransaction;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.InventoryTransaction;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.InventoryTransactions {
+namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions {
     public partial class InventoryTransactionsService : IInventoryTransactionsRepository {
 
         private sealed partial record ReceivedOrderLine {
@@ -42,11 +42,11 @@ namespace GalvoVan.Services.Implementations.Entities.InventoryTransactions {
             string WarehouseCode,
             string BinCode,
             int? BinAbsEntry,
-            bool BriletroBin) {
+            bool BeasBin) {
 
             /// <summary>
             /// A refusal carries no target: both codes are empty, BinAbsEntry is null and
-            /// BriletroBin is false, so read the other fields only when Refusal is null.
+            /// BeasBin is false, so read the other fields only when Refusal is null.
             /// </summary>
             public static TargetResolution From(InventoryTransactionResultDto refusal) =>
                 new(refusal, "", "", null, false);

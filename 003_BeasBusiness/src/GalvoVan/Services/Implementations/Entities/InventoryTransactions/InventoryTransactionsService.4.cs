@@ -1,29 +1,29 @@
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Data.Context;
-using GalvoVan.Helpers;
-using GalvoVan.Models.BatchNumber;
-using GalvoVan.Models.DeliveryNote;
-using GalvoVan.Models.DeliveryNote.DeliveryNotePosition;
-using GalvoVan.Models.DocumentType;
-using GalvoVan.Models.InventoryMovementReason;
-using GalvoVan.Models.InventoryTransaction;
-using GalvoVan.Models.InventoryTransaction.InventoryTransactionPosition;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Item.ItemClassification;
-using GalvoVan.Models.SerialNumber;
-using GalvoVan.Models.SeriesDoc;
-using GalvoVan.Models.TransferRequest;
-using GalvoVan.Models.TransferRequest.TransferRequestPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data.Context;
+using BeasBusiness.Helpers;
+using BeasBusiness.Models.BatchNumber;
+using BeasBusiness.Models.DeliveryNote;
+using BeasBusiness.Models.DeliveryNote.DeliveryNotePosition;
+using BeasBusiness.Models.DocumentType;
+using BeasBusiness.Models.InventoryMovementReason;
+using BeasBusiness.Models.InventoryTransaction;
+using BeasBusiness.Models.InventoryTransaction.InventoryTransactionPosition;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemClassification;
+using BeasBusiness.Models.SerialNumber;
+using BeasBusiness.Models.SeriesDoc;
+using BeasBusiness.Models.TransferRequest;
+using BeasBusiness.Models.TransferRequest.TransferRequestPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Implementations.Entities.InventoryTransactions
+namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
 {
     public partial class InventoryTransactionsService : IInventoryTransactionsRepository
     {

@@ -1,23 +1,23 @@
-using GalvoVan.Data;
+using BeasBusiness.Data;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.CompanyInfo;
-using GalvoVan.Models.CostCenter;
-using GalvoVan.Models.InventoryTransaction;
-using GalvoVan.Models.Project;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Others.Shared.Sap;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Models.CompanyInfo;
+using BeasBusiness.Models.CostCenter;
+using BeasBusiness.Models.InventoryTransaction;
+using BeasBusiness.Models.Project;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Others.Shared.Sap;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Services.Implementations.Entities.InventoryTransactions;
+namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions;
 
 public partial class InventoryTransactionsService(
-    BriletroDbContext briletroContext,
+    BeasDbContext beasContext,
     ISapServiceLayerClient sapClient,
     IReservationsRepository reservationsService,
     ISystemSettingsRepository systemSettings,
-    IBriletroBinBookingRepository binBooking,
+    IBeasBinBookingRepository binBooking,
     IQcOrderCreationRepository qcOrderCreation,
     ILogger<InventoryTransactionsService> logger) : IInventoryTransactionsRepository
 {
@@ -34,10 +34,10 @@ public partial class InventoryTransactionsService(
     private const int PositionItemBomLineId = 0;
 
     /// <summary>Origin written on the posted documents.</summary>
-    private const string AppOrigin = "BriletroWeb";
+    private const string AppOrigin = "BeasWeb";
 
     /// <summary>Mark of a document created by the program.</summary>
-    private const string BriletroCreatedMark = "#";
+    private const string BeasCreatedMark = "#";
 
     /// <summary><c>DocumentScreen</c> of the single-line manual goods issue.</summary>
     private const string GoodsIssueScreen = "Manual Single Issue";
@@ -59,7 +59,7 @@ public partial class InventoryTransactionsService(
     private const int CommentsMaxLength = 254;
 
     /// <summary>Bin type of an ordinary bin.</summary>
-    private const string NoBriletroBinType = "0";
+    private const string NoBeasBinType = "0";
 
     /// <summary>Flag value used to remove a lock.</summary>
     private const string RemoveLockedFlag = "J";
@@ -183,7 +183,7 @@ public partial class InventoryTransactionsService(
         // An empty code resolves to nothing without querying; the caller sees the same null as for
         // an unknown or ambiguous code.
         if (code.Length == 0) return null;
-        string? exact = await briletroContext.Items.AsNoTracking()
+        string? exact = await beasContext.Items.AsNoTracking()
             .Where(i => i.ItemCode == code).Select(i => i.ItemCode).FirstOrDefaultAsync(ct);
         // An exact match wins even when other codes differ from it only in case, so "abc" resolves
         // to "abc" although "ABC" also exists.
@@ -191,7 +191,7 @@ public partial class InventoryTransactionsService(
         // The comparison upper-cases both sides with the invariant culture, so the result does not
         // depend on the server's culture.
         string upper = code.ToUpperInvariant();
-        List<string> matches = await briletroContext.Items.AsNoTracking()
+        List<string> matches = await beasContext.Items.AsNoTracking()
             .Where(i => i.ItemCode.ToUpper() == upper).Select(i => i.ItemCode).Take(2).ToListAsync(ct);
         // Take(2) is enough to tell one match from several; two or more case-insensitive matches
         // count as ambiguous and yield null rather than picking one arbitrarily.
@@ -206,7 +206,7 @@ public partial class InventoryTransactionsService(
     {
         // A missing company row gives null, which is handed to ContinuousInventory.IsOn as it
         // stands.
-        string? continuousInventory = await briletroContext.CompanyInfo.AsNoTracking().Select(c => c.ContinuousInventory).FirstOrDefaultAsync(ct);
+        string? continuousInventory = await beasContext.CompanyInfo.AsNoTracking().Select(c => c.ContinuousInventory).FirstOrDefaultAsync(ct);
         string setting = InventoryPricing.SettingFor(procurementMethod);
         IReadOnlyDictionary<string, string?> settings = await systemSettings.GetMapAsync([setting]);
         // A procurement method whose setting is absent passes null to Resolve, which then decides
@@ -227,7 +227,7 @@ public partial class InventoryTransactionsService(
     {
         // An empty company default is turned into null so that every fallback below returns null
         // rather than an empty status.
-        string? sapDefault = EmptyToNull(await briletroContext.CompanyInfo.AsNoTracking().Select(c => c.DefaultBatchStatus).FirstOrDefaultAsync(ct));
+        string? sapDefault = EmptyToNull(await beasContext.CompanyInfo.AsNoTracking().Select(c => c.DefaultBatchStatus).FirstOrDefaultAsync(ct));
         string receiptType = (receipt?.ReceiptType ?? "").Trim().ToUpperInvariant();
         // Only receipt types "W" (purchase) and "E" (work order) use the receipt settings; any
         // other type, including a missing receipt, keeps the company's default batch status.
@@ -241,7 +241,7 @@ public partial class InventoryTransactionsService(
             // NumPerMsr converts the order's purchasing unit to the inventory unit before the QC
             // check; a missing line or a ratio of zero or less falls back to 1, so the quantity
             // passes through unchanged. Example: 5 units at 12 per unit become 60.
-            decimal ratio = await briletroContext.PurchaseOrderLines.AsNoTracking()
+            decimal ratio = await beasContext.PurchaseOrderLines.AsNoTracking()
                 .Where(l => l.DocEntry == orderEntry && l.LineNum == orderLine).Select(l => l.NumPerMsr).FirstOrDefaultAsync(ct) is decimal r && r > 0 ? r : 1m;
             quantity *= ratio;
         }
@@ -275,14 +275,14 @@ public partial class InventoryTransactionsService(
     // ------------------------------------------------------------------ Projects
     /// <summary>Projects that may be posted on the given day.</summary>
     private IQueryable<ProjectDB> BookableProjects(DateTime today) =>
-        briletroContext.Projects.AsNoTracking().Where(p => p.Locked == NotLockedFlag && p.Active == "Y"
+        beasContext.Projects.AsNoTracking().Where(p => p.Locked == NotLockedFlag && p.Active == "Y"
             && (p.ValidFrom == null || p.ValidFrom <= today) && (p.ValidTo == null || p.ValidTo >= today));
     /// <summary>
     /// Cost centers have no validity window, unlike projects, which also check ValidFrom and
     /// ValidTo against the given day.
     /// </summary>
     private IQueryable<CostCenterDB> BookableCostCenters() =>
-        briletroContext.CostCenters.AsNoTracking().Where(c => c.Locked == NotLockedFlag && c.Active == "Y");
+        beasContext.CostCenters.AsNoTracking().Where(c => c.Locked == NotLockedFlag && c.Active == "Y");
     // ------------------------------------------------------------------ Goods issue
 
     public Task<InventoryTransactionResultDto> CreateGoodsIssueAsync(
@@ -372,7 +372,7 @@ public partial class InventoryTransactionsService(
 
             // Each line reserves against its own BOM line, so lines of one request can draw on
             // different reservations of the same position.
-            issueLines.Add(new IssueLine(line, new GalvoVan.Models.Reservation.WorkOrderReservationOwner(request.WorkOrderId, request.WorkOrderPositionId, line.BomLineId), materialItemCode));
+            issueLines.Add(new IssueLine(line, new BeasBusiness.Models.Reservation.WorkOrderReservationOwner(request.WorkOrderId, request.WorkOrderPositionId, line.BomLineId), materialItemCode));
         }
 
         return await PostGoodsIssueAsync(header, WorkOrderTransactionType, issueLines, WorkOrderMaterialIssueScreen, ct);

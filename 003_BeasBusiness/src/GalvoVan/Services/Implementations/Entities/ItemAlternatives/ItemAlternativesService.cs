@@ -1,20 +1,20 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.ItemAlternative;
-using GalvoVan.Models.ItemAlternative;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.ItemAlternative;
+using BeasBusiness.Models.ItemAlternative;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ItemAlternatives;
+namespace BeasBusiness.Services.Implementations.Entities.ItemAlternatives;
 
 /// <summary>
 /// Holds only the context; this class declares no members of its own beyond it.
 /// </summary>
 public class ItemAlternativesService : IItemAlternativesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ItemAlternativesService(BriletroDbContext briletroContext)
+    public ItemAlternativesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

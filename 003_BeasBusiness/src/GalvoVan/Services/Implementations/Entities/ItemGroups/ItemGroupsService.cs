@@ -1,20 +1,20 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.ItemGroup;
-using GalvoVan.Models.ItemGroup;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.ItemGroup;
+using BeasBusiness.Models.ItemGroup;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ItemGroups;
+namespace BeasBusiness.Services.Implementations.Entities.ItemGroups;
 
 /// <summary>
 /// Holds only the context; this class declares no members of its own beyond it.
 /// </summary>
 public class ItemGroupsService : IItemGroupsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ItemGroupsService(BriletroDbContext briletroContext)
+    public ItemGroupsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

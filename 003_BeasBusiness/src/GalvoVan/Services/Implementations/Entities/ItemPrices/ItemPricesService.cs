@@ -1,20 +1,20 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.ItemPrice;
-using GalvoVan.Models.ItemPrice;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.ItemPrice;
+using BeasBusiness.Models.ItemPrice;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ItemPrices;
+namespace BeasBusiness.Services.Implementations.Entities.ItemPrices;
 
 /// <summary>
 /// Holds only the context; this class declares no members of its own beyond it.
 /// </summary>
 public class ItemPricesService : IItemPricesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ItemPricesService(BriletroDbContext briletroContext)
+    public ItemPricesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

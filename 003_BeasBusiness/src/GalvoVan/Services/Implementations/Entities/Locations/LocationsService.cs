@@ -1,18 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.Locations
+namespace BeasBusiness.Services.Implementations.Entities.Locations
 {
     /// <summary>
     /// Holds the context only; it declares no operations of its own.
     /// </summary>
     public class LocationsService : ILocationsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public LocationsService(BriletroDbContext briletroContext)
+        public LocationsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

@@ -1,23 +1,23 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Maintenance;
-using GalvoVan.Models.Maintenance.MaintenanceStatus;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Maintenance;
+using BeasBusiness.Models.Maintenance.MaintenanceStatus;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.MaintenanceStatuses;
+namespace BeasBusiness.Services.Implementations.Entities.MaintenanceStatuses;
 
 public class MaintenanceStatusesService : IMaintenanceStatusesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public MaintenanceStatusesService(BriletroDbContext briletroContext)
+    public MaintenanceStatusesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<MaintenanceStatusDto?> GetByKeyAsync(string statusId)
     {
-        var entity = await briletroContext.MaintenanceStatuses
+        var entity = await beasContext.MaintenanceStatuses
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.StatusId == statusId);
 
@@ -35,7 +35,7 @@ public class MaintenanceStatusesService : IMaintenanceStatusesRepository
 
         // A duplicate StatusId is reported with InvalidOperationException, not
         // ValidationException.
-        var exists = await briletroContext.MaintenanceStatuses
+        var exists = await beasContext.MaintenanceStatuses
             .AnyAsync(x => x.StatusId == domain.StatusId);
 
         if (exists)
@@ -45,7 +45,7 @@ public class MaintenanceStatusesService : IMaintenanceStatusesRepository
 
         // A new status is placed last in sort order: highest SortId plus one, or 1 when the table
         // is empty.
-        var nextSortId = (await briletroContext.MaintenanceStatuses.MaxAsync(x => (int?)x.SortId) ?? 0) + 1;
+        var nextSortId = (await beasContext.MaintenanceStatuses.MaxAsync(x => (int?)x.SortId) ?? 0) + 1;
         var now = DateTime.Now;
 
         var entity = new MaintenanceStatusDB
@@ -63,8 +63,8 @@ public class MaintenanceStatusesService : IMaintenanceStatusesRepository
             ModifiedUser = currentUser
         };
 
-        briletroContext.MaintenanceStatuses.Add(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.MaintenanceStatuses.Add(entity);
+        await beasContext.SaveChangesAsync();
 
         return MaintenanceStatusMapper.FromDbToDto.Compile()(entity);
     }
@@ -78,7 +78,7 @@ public class MaintenanceStatusesService : IMaintenanceStatusesRepository
         var domain = MaintenanceStatusMapper.FromDtoToDomain(dto);
         domain.Validate();
 
-        var entity = await briletroContext.MaintenanceStatuses
+        var entity = await beasContext.MaintenanceStatuses
             .FirstOrDefaultAsync(x => x.StatusId == statusId);
 
         if (entity == null)
@@ -93,7 +93,7 @@ public class MaintenanceStatusesService : IMaintenanceStatusesRepository
         entity.ModifiedTimestamp = DateTime.Now;
         entity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return MaintenanceStatusMapper.FromDbToDto.Compile()(entity);
     }
@@ -103,7 +103,7 @@ public class MaintenanceStatusesService : IMaintenanceStatusesRepository
     /// </summary>
     public async Task DeleteAsync(string statusId)
     {
-        var entity = await briletroContext.MaintenanceStatuses
+        var entity = await beasContext.MaintenanceStatuses
             .FirstOrDefaultAsync(x => x.StatusId == statusId);
 
         if (entity == null)
@@ -111,7 +111,7 @@ public class MaintenanceStatusesService : IMaintenanceStatusesRepository
             throw new KeyNotFoundException($"Maintenance status '{statusId}' not found.");
         }
 
-        briletroContext.MaintenanceStatuses.Remove(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.MaintenanceStatuses.Remove(entity);
+        await beasContext.SaveChangesAsync();
     }
 }

@@ -2,25 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Menu;
-using GalvoVan.Models.Menu;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Menu;
+using BeasBusiness.Models.Menu;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Menu {
+namespace BeasBusiness.Services.Implementations.Entities.Menu {
     /// <summary>
     /// Each assignment is keyed by (TargetType, TargetId), and upserting the same key replaces the
     /// existing row. Keys are normalized here in the same way resolution reads them.
     /// </summary>
     public class MenuAssignmentsService : IMenuAssignmentsRepository {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public MenuAssignmentsService(BriletroDbContext briletroContext)
-            => this.briletroContext = briletroContext;
+        public MenuAssignmentsService(BeasDbContext beasContext)
+            => this.beasContext = beasContext;
 
         public async Task<IReadOnlyList<MenuAssignmentDto>> GetAllAsync()
-            => await briletroContext.MenuAssignments
+            => await beasContext.MenuAssignments
                                 .AsNoTracking()
                                 .Select(MenuMappers.AssignmentFromDbToDto)
                                 .ToListAsync();
@@ -37,7 +37,7 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
             var id = (targetId ?? "").Trim();
             var preset = presetId.Trim();
 
-            var dbEntity = await briletroContext.MenuAssignments
+            var dbEntity = await beasContext.MenuAssignments
                                             .FirstOrDefaultAsync(x => x.TargetType == type
                                                                    && x.TargetId == id);
 
@@ -55,10 +55,10 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
                     Priority = priority,
                     Modified = DateTime.UtcNow,
                 };
-                briletroContext.MenuAssignments.Add(dbEntity);
+                beasContext.MenuAssignments.Add(dbEntity);
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             // Reuses the query mapping expression, compiled, to map the entity that was just
             // saved.
             return MenuMappers.AssignmentFromDbToDto.CompileCached()(dbEntity);
@@ -69,15 +69,15 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
             var type = targetType.Trim().ToUpperInvariant();
             var id = (targetId ?? "").Trim();
 
-            var dbEntity = await briletroContext.MenuAssignments
+            var dbEntity = await beasContext.MenuAssignments
                                             .FirstOrDefaultAsync(x => x.TargetType == type
                                                                    && x.TargetId == id);
             // Deleting a key that doesn't exist is a no-op rather than an error.
             if (dbEntity is null)
                 return;
 
-            briletroContext.MenuAssignments.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MenuAssignments.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
     }
 }

@@ -2,25 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Menu;
-using GalvoVan.Models.Menu;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Menu;
+using BeasBusiness.Models.Menu;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Menu {
+namespace BeasBusiness.Services.Implementations.Entities.Menu {
     /// <summary>
     /// Presets are keyed by their trimmed PresetId. Deleting a preset also removes the assignments
     /// that point at it.
     /// </summary>
     public class MenuPresetsService : IMenuPresetsRepository {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public MenuPresetsService(BriletroDbContext briletroContext)
-            => this.briletroContext = briletroContext;
+        public MenuPresetsService(BeasDbContext beasContext)
+            => this.beasContext = beasContext;
 
         public async Task<IReadOnlyList<MenuPresetDto>> GetAllAsync()
-            => await briletroContext.MenuPresets
+            => await beasContext.MenuPresets
                                 .AsNoTracking()
                                 .Select(MenuMappers.PresetFromDbToDto)
                                 .ToListAsync();
@@ -29,7 +29,7 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
             // A null presetId throws. Only surrounding whitespace is removed, and case is kept.
             var normalized = presetId.Trim();
 
-            var dbEntity = await briletroContext.MenuPresets
+            var dbEntity = await beasContext.MenuPresets
                                             .AsNoTracking()
                                             .FirstOrDefaultAsync(x => x.PresetId == normalized);
 
@@ -42,7 +42,7 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
                                                      string configJson, string createdBy) {
             var normalized = presetId.Trim();
 
-            var dbEntity = await briletroContext.MenuPresets
+            var dbEntity = await beasContext.MenuPresets
                                             .FirstOrDefaultAsync(x => x.PresetId == normalized);
 
             if (dbEntity is not null) {
@@ -59,17 +59,17 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
                     CreatedBy = createdBy,
                     Modified = DateTime.UtcNow,
                 };
-                briletroContext.MenuPresets.Add(dbEntity);
+                beasContext.MenuPresets.Add(dbEntity);
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return MenuMappers.PresetFromDbToDto.CompileCached()(dbEntity);
         }
 
         public async Task DeleteAsync(string presetId) {
             var normalized = presetId.Trim();
 
-            var dbEntity = await briletroContext.MenuPresets
+            var dbEntity = await beasContext.MenuPresets
                                             .FirstOrDefaultAsync(x => x.PresetId == normalized);
             if (dbEntity is null)
                 return;
@@ -77,18 +77,18 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
             // The preset and its referencing assignments are removed in a single SaveChangesAsync,
             // so both go or neither does. Otherwise resolution would reach a missing preset and
             // return a system menu carrying the stale id.
-            briletroContext.MenuPresets.Remove(dbEntity);
+            beasContext.MenuPresets.Remove(dbEntity);
 
             // The match is exact against the trimmed id, which is the form assignment upserts
             // store.
-            var referencing = await briletroContext.MenuAssignments
+            var referencing = await beasContext.MenuAssignments
                                                .Where(a => a.PresetId == normalized)
                                                .ToListAsync();
             if (referencing.Count > 0) {
-                briletroContext.MenuAssignments.RemoveRange(referencing);
+                beasContext.MenuAssignments.RemoveRange(referencing);
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
     }
 }

@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Models.Menu;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Menu;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Menu {
+namespace BeasBusiness.Services.Implementations.Entities.Menu {
     /// <summary>
     /// Resolves the effective menu in a fixed order: the user's own assignment, then the best group
     /// assignment, then the default, then the built-in fallback. The first hit wins.
@@ -14,16 +14,16 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
     public class MenuResolutionService : IMenuResolutionService {
         private const string FallbackPresetId = "all";
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public MenuResolutionService(BriletroDbContext briletroContext)
-            => this.briletroContext = briletroContext;
+        public MenuResolutionService(BeasDbContext beasContext)
+            => this.beasContext = beasContext;
 
         public async Task<EffectiveMenuDto> ResolveForUserAsync(string userCode) {
             var normalized = userCode.Trim();
 
             // The user code is compared exactly after trimming, with no case folding.
-            var userAssignment = await briletroContext.MenuAssignments
+            var userAssignment = await beasContext.MenuAssignments
                                                   .AsNoTracking()
                                                   .FirstOrDefaultAsync(a => a.TargetType == "U"
                                                                           && a.TargetId == normalized);
@@ -33,14 +33,14 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
 
             // userId is null when no SAP user has this code. In that case the group step is
             // skipped.
-            var userId = await briletroContext.SapUsers
+            var userId = await beasContext.SapUsers
                                           .AsNoTracking()
                                           .Where(u => u.UserCode == normalized)
                                           .Select(u => u.UserId)
                                           .FirstOrDefaultAsync();
 
             if (userId is not null) {
-                var groupIds = await briletroContext.SapUserGroupMemberships
+                var groupIds = await beasContext.SapUserGroupMemberships
                                                 .AsNoTracking()
                                                 .Where(m => m.UserId == userId.Value)
                                                 .Select(m => m.GroupId)
@@ -54,7 +54,7 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
                     // is trimmed before matching. The highest Priority wins, and ties go to the
                     // smaller TargetId in string order, so the pick is repeatable. For example,
                     // groups "10" and "9" both at priority 5 give "10".
-                    var groupAssignment = (await briletroContext.MenuAssignments
+                    var groupAssignment = (await beasContext.MenuAssignments
                                                             .AsNoTracking()
                                                             .Where(a => a.TargetType == "G")
                                                             .ToListAsync())
@@ -69,7 +69,7 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
                 }
             }
 
-            var defaultAssignment = await briletroContext.MenuAssignments
+            var defaultAssignment = await beasContext.MenuAssignments
                                                      .AsNoTracking()
                                                      .FirstOrDefaultAsync(a => a.TargetType == "D");
             if (defaultAssignment is not null) {
@@ -91,7 +91,7 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
         private async Task<EffectiveMenuDto> BuildAsync(string presetId, string source) {
             var normalized = presetId.Trim();
 
-            var preset = await briletroContext.MenuPresets
+            var preset = await beasContext.MenuPresets
                                           .AsNoTracking()
                                           .FirstOrDefaultAsync(p => p.PresetId == normalized);
 

@@ -1,26 +1,26 @@
 using System;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Menu;
-using GalvoVan.Models.Menu;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Menu;
+using BeasBusiness.Models.Menu;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Menu {
+namespace BeasBusiness.Services.Implementations.Entities.Menu {
     /// <summary>
     /// Stores at most one override per trimmed user code. Upserting replaces the JSON.
     /// </summary>
     public class MenuUserPrefsService : IMenuUserPrefsRepository {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public MenuUserPrefsService(BriletroDbContext briletroContext)
-            => this.briletroContext = briletroContext;
+        public MenuUserPrefsService(BeasDbContext beasContext)
+            => this.beasContext = beasContext;
 
         public async Task<MenuUserPrefDto?> GetByUserAsync(string userCode) {
             // A null userCode throws. Only surrounding whitespace is removed, and case is kept.
             var normalized = userCode.Trim();
 
-            var dbEntity = await briletroContext.MenuUserPrefs
+            var dbEntity = await beasContext.MenuUserPrefs
                                             .AsNoTracking()
                                             .FirstOrDefaultAsync(x => x.UserCode == normalized);
 
@@ -32,7 +32,7 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
         public async Task<MenuUserPrefDto> UpsertAsync(string userCode, string overrideJson) {
             var normalized = userCode.Trim();
 
-            var dbEntity = await briletroContext.MenuUserPrefs
+            var dbEntity = await beasContext.MenuUserPrefs
                                             .FirstOrDefaultAsync(x => x.UserCode == normalized);
 
             if (dbEntity is not null) {
@@ -46,24 +46,24 @@ namespace GalvoVan.Services.Implementations.Entities.Menu {
                     OverrideJson = overrideJson,
                     Modified = DateTime.UtcNow,
                 };
-                briletroContext.MenuUserPrefs.Add(dbEntity);
+                beasContext.MenuUserPrefs.Add(dbEntity);
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return MenuMappers.UserPrefFromDbToDto.CompileCached()(dbEntity);
         }
 
         public async Task DeleteByUserAsync(string userCode) {
             var normalized = userCode.Trim();
 
-            var dbEntity = await briletroContext.MenuUserPrefs
+            var dbEntity = await beasContext.MenuUserPrefs
                                             .FirstOrDefaultAsync(x => x.UserCode == normalized);
             // Deleting preferences for a user who has none is a no-op.
             if (dbEntity is null)
                 return;
 
-            briletroContext.MenuUserPrefs.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MenuUserPrefs.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
     }
 }

@@ -1,14 +1,14 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Milestone;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Milestone;
-using GalvoVan.Models.Operation;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Milestone;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Milestone;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Milestones
+namespace BeasBusiness.Services.Implementations.Entities.Milestones
 {
     /// <summary>
     /// Maintains milestones; a code cannot be deleted while operations, item routings or work-order
@@ -16,16 +16,16 @@ namespace GalvoVan.Services.Implementations.Entities.Milestones
     /// </summary>
     public class MilestonesService : IMilestonesRepository
     {
-        private readonly BriletroDbContext briletroContext;
-        public MilestonesService(BriletroDbContext briletroContext)
+        private readonly BeasDbContext beasContext;
+        public MilestonesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public async Task<MilestoneDto?> GetByKeyAsync(string code)
         {
             // Unlike create, the code is compared here as given, without trimming.
-            MilestoneDB? dbEntity = await briletroContext.Milestones.AsNoTracking().FirstOrDefaultAsync(x => x.Code == code);
+            MilestoneDB? dbEntity = await beasContext.Milestones.AsNoTracking().FirstOrDefaultAsync(x => x.Code == code);
             if (dbEntity == null)
             {
                 return null;
@@ -41,7 +41,7 @@ namespace GalvoVan.Services.Implementations.Entities.Milestones
             string code = dto.Code.Trim();
             // Checking before inserting is a separate round trip, so a concurrent create with the
             // same code can slip past it.
-            if (await briletroContext.Milestones.AnyAsync(x => x.Code == code))
+            if (await beasContext.Milestones.AnyAsync(x => x.Code == code))
             {
                 throw new AlreadyExistsException("MILESTONE", code);
             }
@@ -64,8 +64,8 @@ namespace GalvoVan.Services.Implementations.Entities.Milestones
                 ModifiedUser = currentUser
             };
 
-            briletroContext.Milestones.Add(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.Milestones.Add(dbEntity);
+            await beasContext.SaveChangesAsync();
 
             // Maps the tracked entity just saved rather than reloading it from the database.
             return ExpressionCompileCache.CompileCached(MilestoneMapper.FromDbToDto).Invoke(dbEntity);
@@ -77,7 +77,7 @@ namespace GalvoVan.Services.Implementations.Entities.Milestones
         /// </summary>
         public async Task<MilestoneDto> UpdateAsync(string code, MilestoneDto dto, string currentUser)
         {
-            MilestoneDB? dbEntity = await briletroContext.Milestones.FirstOrDefaultAsync(x => x.Code == code);
+            MilestoneDB? dbEntity = await beasContext.Milestones.FirstOrDefaultAsync(x => x.Code == code);
             if (dbEntity == null)
             {
                 throw new EntityNotFoundException("MILESTONE", code);
@@ -94,13 +94,13 @@ namespace GalvoVan.Services.Implementations.Entities.Milestones
             dbEntity.ModifiedTimestamp = DateTime.Now;
             dbEntity.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return ExpressionCompileCache.CompileCached(MilestoneMapper.FromDbToDto).Invoke(dbEntity);
         }
 
         public async Task DeleteAsync(string code)
         {
-            MilestoneDB? dbEntity = await briletroContext.Milestones.FirstOrDefaultAsync(x => x.Code == code);
+            MilestoneDB? dbEntity = await beasContext.Milestones.FirstOrDefaultAsync(x => x.Code == code);
             if (dbEntity == null)
             {
                 throw new EntityNotFoundException("MILESTONE", code);
@@ -110,8 +110,8 @@ namespace GalvoVan.Services.Implementations.Entities.Milestones
             // in-use.
             await EnsureNotReferencedAsync(code);
 
-            briletroContext.Milestones.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.Milestones.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
 
         /// <summary>
@@ -120,15 +120,15 @@ namespace GalvoVan.Services.Implementations.Entities.Milestones
         private async Task EnsureNotReferencedAsync(string code)
         {
             List<string> usedBy = new List<string>();
-            if (await briletroContext.Operations.AnyAsync(x => x.Milestone == code))
+            if (await beasContext.Operations.AnyAsync(x => x.Milestone == code))
             {
                 usedBy.Add("OPERATION");
             }
-            if (await briletroContext.ItemRoutings.AnyAsync(x => x.Milestone == code))
+            if (await beasContext.ItemRoutings.AnyAsync(x => x.Milestone == code))
             {
                 usedBy.Add("ITEM_ROUTING");
             }
-            if (await briletroContext.WorkOrderRoutings.AnyAsync(x => x.Milestone == code))
+            if (await beasContext.WorkOrderRoutings.AnyAsync(x => x.Milestone == code))
             {
                 // Work-order routings are reported under the name WORK_ORDER_OPERATION.
                 usedBy.Add("WORK_ORDER_OPERATION");

@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.MonthlyFigures;
-using GalvoVan.Models.MonthlyFigures;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Implementations.Entities.Personnel;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.MonthlyFigures;
+using BeasBusiness.Models.MonthlyFigures;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Implementations.Entities.Personnel;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
+namespace BeasBusiness.Services.Implementations.Entities.MonthlyFigures
 {
     /// <summary>
     /// Reads and writes one employee's monthly payroll row, keyed by trimmed personnel id, year and
@@ -17,11 +17,11 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
     /// </summary>
     public class MonthlyFiguresService : IMonthlyFiguresRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public MonthlyFiguresService(BriletroDbContext briletroContext)
+        public MonthlyFiguresService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
             string trimmedPersId = persId.Trim();
             // The id is matched after trimming both sides, so a stored id with padding still
             // matches the trimmed input.
-            MonthlyFiguresDB? dbEntity = await briletroContext.MonthlyFigures.AsNoTracking().FirstOrDefaultAsync(MonthKey(trimmedPersId, jahr, monat));
+            MonthlyFiguresDB? dbEntity = await beasContext.MonthlyFigures.AsNoTracking().FirstOrDefaultAsync(MonthKey(trimmedPersId, jahr, monat));
             if (dbEntity == null)
             {
                 return null;
@@ -68,7 +68,7 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
             }
             // This check and the insert are separate calls, so two concurrent creates can both
             // pass it.
-            if (await briletroContext.MonthlyFigures.AsNoTracking().AnyAsync(MonthKey(domainEntity.PersId, domainEntity.Jahr, domainEntity.Monat)))
+            if (await beasContext.MonthlyFigures.AsNoTracking().AnyAsync(MonthKey(domainEntity.PersId, domainEntity.Jahr, domainEntity.Monat)))
             {
                 throw new InvalidOperationException($"Monthly figures for {domainEntity.PersId} {domainEntity.Monat}/{domainEntity.Jahr} already exist.");
             }
@@ -90,8 +90,8 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
             };
             MonthlyFiguresMapper.ApplyFields(domainEntity, dbEntity);
 
-            briletroContext.MonthlyFigures.Add(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MonthlyFigures.Add(dbEntity);
+            await beasContext.SaveChangesAsync();
 
             // Re-reads the saved row so the result carries the person fields that the mapper adds.
             return (await GetByKeyAsync(domainEntity.PersId, domainEntity.Jahr, domainEntity.Monat))!;
@@ -104,7 +104,7 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
             MonthlyFiguresDB dbEntity = await FindTrackedAsync(trimmedPersId, jahr, monat);
             // The period is given as the first day of the month; an out-of-range month or year
             // makes the DateTime constructor throw before any lock check.
-            await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, trimmedPersId, new DateTime(jahr, monat, 1));
+            await PayrollLockGuard.EnsureNotLockedAsync(beasContext, trimmedPersId, new DateTime(jahr, monat, 1));
 
             // Key fields in the body are overwritten from the route, so a row cannot be moved to
             // another person or month through an update.
@@ -118,7 +118,7 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
             MonthlyFiguresMapper.ApplyFields(domainEntity, dbEntity);
             dbEntity.ModifiedTimestamp = DateTime.Now;
             dbEntity.ModifiedUser = currentUser;
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return (await GetByKeyAsync(trimmedPersId, jahr, monat))!;
         }
@@ -127,9 +127,9 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
         {
             string trimmedPersId = persId.Trim();
             MonthlyFiguresDB dbEntity = await FindTrackedAsync(trimmedPersId, jahr, monat);
-            await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, trimmedPersId, new DateTime(jahr, monat, 1));
-            briletroContext.MonthlyFigures.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            await PayrollLockGuard.EnsureNotLockedAsync(beasContext, trimmedPersId, new DateTime(jahr, monat, 1));
+            beasContext.MonthlyFigures.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
             DateTime now = DateTime.Now;
             foreach (MonthlyFiguresKeyDto key in keys)
             {
-                MonthlyFiguresDB? dbEntity = await briletroContext.MonthlyFigures.FirstOrDefaultAsync(MonthKey(key.PersId.Trim(), key.Jahr, key.Monat));
+                MonthlyFiguresDB? dbEntity = await beasContext.MonthlyFigures.FirstOrDefaultAsync(MonthKey(key.PersId.Trim(), key.Jahr, key.Monat));
                 // A null Locked value counts as unlocked.
                 if (dbEntity != null && ((dbEntity.Locked ?? 0) == 1) != locked)
                 {
@@ -154,7 +154,7 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
                     dbEntity.ModifiedUser = currentUser;
                 }
             }
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             List<MonthlyFiguresDto> refreshed = new List<MonthlyFiguresDto>();
             foreach (MonthlyFiguresKeyDto key in keys)
@@ -181,12 +181,12 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
 
         internal IQueryable<MonthlyFiguresDB> BuildQuery(string trimmedPersId)
         {
-            return briletroContext.MonthlyFigures.AsNoTracking().Where(m => m.PersId.Trim() == trimmedPersId);
+            return beasContext.MonthlyFigures.AsNoTracking().Where(m => m.PersId.Trim() == trimmedPersId);
         }
 
         internal IQueryable<PersonnelDB> BuildPersonQuery(string trimmedPersId)
         {
-            return briletroContext.Personnel.AsNoTracking().Where(p => p.PersId.Trim() == trimmedPersId);
+            return beasContext.Personnel.AsNoTracking().Where(p => p.PersId.Trim() == trimmedPersId);
         }
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace GalvoVan.Services.Implementations.Entities.MonthlyFigures
         {
             // The entity is tracked so that changes made afterwards are written by
             // SaveChangesAsync.
-            return await briletroContext.MonthlyFigures.FirstOrDefaultAsync(MonthKey(trimmedPersId, jahr, monat))
+            return await beasContext.MonthlyFigures.FirstOrDefaultAsync(MonthKey(trimmedPersId, jahr, monat))
                    ?? throw new EntityNotFoundException("MONTHLY_FIGURES", trimmedPersId, monat, jahr);
         }
 

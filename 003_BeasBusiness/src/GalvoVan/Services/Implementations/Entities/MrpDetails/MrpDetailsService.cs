@@ -1,7 +1,7 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.MrpDetails
+namespace BeasBusiness.Services.Implementations.Entities.MrpDetails
 {
     /// <summary>
     /// Holds the context for the MRP detail repository; no members beyond the constructor are
@@ -9,11 +9,11 @@ namespace GalvoVan.Services.Implementations.Entities.MrpDetails
     /// </summary>
     public class MrpDetailsService : IMrpDetailsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public MrpDetailsService(BriletroDbContext briletroContext)
+        public MrpDetailsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

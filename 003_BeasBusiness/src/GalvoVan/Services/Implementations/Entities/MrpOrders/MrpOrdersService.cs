@@ -1,10 +1,10 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.MrpOrder;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.MrpOrder;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.MrpOrders
+namespace BeasBusiness.Services.Implementations.Entities.MrpOrders
 {
     /// <summary>
     /// Read-only access to planning-run orders as DTOs.
@@ -15,11 +15,11 @@ namespace GalvoVan.Services.Implementations.Entities.MrpOrders
         /// The context is not disposed here. The returned query needs it alive until the caller
         /// enumerates it.
         /// </summary>
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public MrpOrdersService(BriletroDbContext briletroContext)
+        public MrpOrdersService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <summary>
@@ -34,11 +34,11 @@ namespace GalvoVan.Services.Implementations.Entities.MrpOrders
             // still comes back, with ItemName and Uom null. A "B" type maps to PURCHASE, and every
             // other value, null included, maps to PRODUCTION. A null ItemCode becomes an empty
             // string.
-            var query = briletroContext.MrpOrders
+            var query = beasContext.MrpOrders
                 .AsNoTracking()
                 .Where(o => o.Status == null || o.Status == 0)
                 .GroupJoin(
-                    briletroContext.Items,
+                    beasContext.Items,
                     o => o.ItemCode,
                     oitm => oitm.ItemCode,
                     (o, itemJoin) => new

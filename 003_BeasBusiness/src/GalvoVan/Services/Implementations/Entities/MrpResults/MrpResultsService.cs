@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.MrpResults;
+namespace BeasBusiness.Services.Implementations.Entities.MrpResults;
 
 public class MrpResultsService(
-    BriletroDbContext briletroContext
+    BeasDbContext beasContext
     , TimeProvider timeProvider
     ) : IMrpResultsRepository
 {
@@ -20,7 +20,7 @@ public class MrpResultsService(
     /// scenario and item pair. Untracked and deferred, so callers compose further filters before
     /// execution.
     /// </summary>
-    internal IQueryable<PastPlanningCount> PastPlanning(DateTime today) => briletroContext
+    internal IQueryable<PastPlanningCount> PastPlanning(DateTime today) => beasContext
         .MrpDetails.AsNoTracking()
         .Where(detail => detail.Date <= today && (detail.Approved == GermanYesFlag || detail.Approved == YesFlag))
         .GroupBy(detail => new { detail.ScenarioId, detail.ItemCode })

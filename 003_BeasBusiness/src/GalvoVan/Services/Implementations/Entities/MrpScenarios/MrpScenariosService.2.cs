@@ -1,20 +1,20 @@
-using GalvoVan.Data;
-using GalvoVan.Models.MrpScenario;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.MrpScenario;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
+namespace BeasBusiness.Services.Implementations.Entities.MrpScenarios
 {
     /// <summary>
     /// EF Core service for MRP scenarios.
     /// </summary>
     public class MrpScenariosService : IMrpScenariosRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public MrpScenariosService(BriletroDbContext briletroContext)
+        public MrpScenariosService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <summary>
@@ -23,7 +23,7 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
         /// </summary>
         public IQueryable<MrpScenarioDto> Get()
         {
-            return briletroContext.MrpScenarios
+            return beasContext.MrpScenarios
                 .AsNoTracking()
                 .Select(db => new MrpScenarioDto
                 {
@@ -63,8 +63,8 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
             // The next number is one above the current highest, or 1 when the table is empty. For
             // example, with numbers 3 and 7 stored the new scenario gets 8. Two creates running at
             // once can read the same maximum and pick the same number.
-            int nextId = await briletroContext.MrpScenarios.AnyAsync()
-                ? await briletroContext.MrpScenarios.MaxAsync(x => x.Id) + 1
+            int nextId = await beasContext.MrpScenarios.AnyAsync()
+                ? await beasContext.MrpScenarios.MaxAsync(x => x.Id) + 1
                 : 1;
 
             var dbEntity = new MrpScenarioDB
@@ -72,8 +72,8 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
                 Id = nextId,
             };
             ApplyDto(dbEntity, dto);
-            briletroContext.MrpScenarios.Add(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MrpScenarios.Add(dbEntity);
+            await beasContext.SaveChangesAsync();
             // Re-reads through Get so the caller sees the same mapping as a normal read, such as
             // trimmed text and TotalLines of 0 when null.
             return (await GetByKeyAsync(nextId))!;
@@ -81,25 +81,25 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
 
         public async Task<MrpScenarioDto> UpdateAsync(int id, MrpScenarioDto dto)
         {
-            var dbEntity = await briletroContext.MrpScenarios.FirstOrDefaultAsync(x => x.Id == id);
+            var dbEntity = await beasContext.MrpScenarios.FirstOrDefaultAsync(x => x.Id == id);
             // A missing number throws KeyNotFoundException instead of returning null, so callers
             // can report not found.
             if (dbEntity is null)
                 throw new KeyNotFoundException($"MRP scenario with number '{id}' not found.");
 
             ApplyDto(dbEntity, dto);
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return (await GetByKeyAsync(id))!;
         }
 
         public async Task DeleteAsync(int id)
         {
-            var dbEntity = await briletroContext.MrpScenarios.FirstOrDefaultAsync(x => x.Id == id);
+            var dbEntity = await beasContext.MrpScenarios.FirstOrDefaultAsync(x => x.Id == id);
             if (dbEntity is null)
                 throw new KeyNotFoundException($"MRP scenario with number '{id}' not found.");
 
-            briletroContext.MrpScenarios.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MrpScenarios.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
 
         /// <summary>

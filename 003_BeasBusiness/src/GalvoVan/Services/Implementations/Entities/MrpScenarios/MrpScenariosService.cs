@@ -3,29 +3,26 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text.Json;
 
-using GalvoVan.Data;
-using GalvoVan.Helpers;
-using GalvoVan.Helpers.ODataQuery;
-using GalvoVan.Mappings.Entities.MrpScenario;
-using GalvoVan.Models.MrpDetail;
-using GalvoVan.Models.MrpResource;
-using GalvoVan.Models.MrpResult;
-using GalvoVan.Models.MrpScenario;
-using GalvoVan.Models.MrpWorkOrderLink;
-using GalvoVan.Models.System;
-using GalvoVan.Models.System.SystemSetting;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Mrp;
-using GalvoVan.Others.Time;
-using GalvoVan.Services.Repositories;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.MrpScenario;
+using BeasBusiness.Models.MrpDetail;
+using BeasBusiness.Models.MrpResource;
+using BeasBusiness.Models.MrpResult;
+using BeasBusiness.Models.MrpScenario;
+using BeasBusiness.Models.MrpWorkOrderLink;
+using BeasBusiness.Models.System;
+using BeasBusiness.Models.System.SystemSetting;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Mrp;
+using BeasBusiness.Services.Repositories;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
+namespace BeasBusiness.Services.Implementations.Entities.MrpScenarios
 {
-    public partial class MrpScenariosService(BriletroDbContext briletroContext, ISystemSettingsRepository systemSettings, TimeProvider timeProvider) : IMrpScenariosRepository
+    public partial class MrpScenariosService(BeasDbContext beasContext, ISystemSettingsRepository systemSettings, TimeProvider timeProvider) : IMrpScenariosRepository
     {
         // The standard scenario is the one MRP planning runs when the caller names no scenario.
         // It is protected: it can be edited but not deleted.
@@ -53,7 +50,7 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
         public async Task<MrpScenarioPeriodsDto?> GetPeriodsAsync(int id)
         {
             // The row is only read here, so it is not tracked.
-            MrpScenarioDB? scenario = await briletroContext.MrpScenarios.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id);
+            MrpScenarioDB? scenario = await beasContext.MrpScenarios.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id);
             if (scenario == null)
                 return null;
             // The from, to and title arrays are index-aligned over periods 1 to 18. Index n
@@ -92,7 +89,7 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
         public async Task<MrpScenarioDto> GetDefaultsAsync(CancellationToken ct)
         {
             // The day count is added as workdays on the plant calendar, not as calendar days.
-            DateOnly endDate = await MrpPlanningEndCalendar.AddWorkdaysAsync(briletroContext.BriletroKalenders, Today(), NewScenarioPlanningDays, ct);
+            DateOnly endDate = await MrpPlanningEndCalendar.AddWorkdaysAsync(beasContext.BeasKalenders, Today(), NewScenarioPlanningDays, ct);
             return new MrpScenarioDto
             {
                 PlanningEndDays = NewScenarioPlanningDays,
@@ -104,8 +101,8 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
         // plant work calendar.
         public async Task<MrpPlanningEndDto> GetPlanningEndAsync(int? planningEndDays, DateTime? planningEndDate, CancellationToken ct)
         {
-            DateOnly endDate = await MrpPlanningEndCalendar.ResolveEndDateAsync(briletroContext.BriletroKalenders, planningEndDays, planningEndDate, Today(), ct);
-            DateOnly? calendarMaxDate = await MrpPlanningEndCalendar.ReadCalendarMaxDateAsync(briletroContext.BriletroKalenders, ct);
+            DateOnly endDate = await MrpPlanningEndCalendar.ResolveEndDateAsync(beasContext.BeasKalenders, planningEndDays, planningEndDate, Today(), ct);
+            DateOnly? calendarMaxDate = await MrpPlanningEndCalendar.ReadCalendarMaxDateAsync(beasContext.BeasKalenders, ct);
             return new MrpPlanningEndDto
             {
                 EndDate = endDate,
@@ -129,8 +126,8 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
             // This must follow ApplyToDb, because it reads the PlanningEndDays the mapper has just
             // written.
             StoreEndDatePreview(newEntity, endDate);
-            briletroContext.MrpScenarios.Add(newEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MrpScenarios.Add(newEntity);
+            await beasContext.SaveChangesAsync();
             // The row is re-read through Get so the caller receives the same projection that reads
             // return.
             return Get().First(x => x.Id == nextId);
@@ -140,14 +137,14 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
         {
             // The row is tracked, so SaveChanges writes the mapped changes. An unknown id fails
             // before any validation runs.
-            MrpScenarioDB? dbEntity = await briletroContext.MrpScenarios.FirstOrDefaultAsync(x => x.Id == id)
+            MrpScenarioDB? dbEntity = await beasContext.MrpScenarios.FirstOrDefaultAsync(x => x.Id == id)
                 ?? throw new EntityNotFoundException("MRP_SCENARIO", id);
             Validate(dto);
             DateOnly endDate = await CheckPlanningEndAsync(dto, force);
             dto.ReplenishmentWarehouseCodes = ReplenishmentBesidePlanned(dto.WarehouseCodes, dto.ReplenishmentWarehouseCodes);
             MrpScenarioMapper.ApplyToDb(dto, dbEntity);
             StoreEndDatePreview(dbEntity, endDate);
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return Get().First(x => x.Id == id);
         }
 
@@ -155,16 +152,16 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
         // description.
         public async Task<MrpScenarioDto> CopyAsync(int id, string copySuffix)
         {
-            MrpScenarioDB source = await briletroContext.MrpScenarios.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id)
+            MrpScenarioDB source = await beasContext.MrpScenarios.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id)
                 ?? throw new EntityNotFoundException("MRP_SCENARIO", id);
             // SortId is nullable, so an empty table gives null and the copy gets sort id 1.
-            int nextSortId = (await briletroContext.MrpScenarios.MaxAsync(x => x.SortId) ?? 0) + 1;
+            int nextSortId = (await beasContext.MrpScenarios.MaxAsync(x => x.SortId) ?? 0) + 1;
             int nextId = await NextIdAsync();
             // The copy takes new Id and SortId values; every other setting comes from the
             // untracked source row.
             MrpScenarioDB copy = MrpScenarioMapper.ToCopy(source, nextId, nextSortId, CopyDescription(source.Description, copySuffix));
-            briletroContext.MrpScenarios.Add(copy);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MrpScenarios.Add(copy);
+            await beasContext.SaveChangesAsync();
             return Get().First(x => x.Id == nextId);
         }
 
@@ -172,31 +169,31 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
         // removes its MRP_DETAIL and MRP_RESULT rows with it.
         public async Task DeleteAsync(int id)
         {
-            MrpScenarioDB dbEntity = await briletroContext.MrpScenarios.FirstOrDefaultAsync(x => x.Id == id)
+            MrpScenarioDB dbEntity = await beasContext.MrpScenarios.FirstOrDefaultAsync(x => x.Id == id)
                 ?? throw new EntityNotFoundException("MRP_SCENARIO", id);
             // This runs after the lookup, so an unknown id reports not found rather than a
             // standard-scenario error.
             await EnsureNotStandardScenarioAsync(id);
             // Providers that are not relational cannot run ExecuteDeleteAsync or database
             // transactions, so the tracked path is used there instead.
-            if (!briletroContext.Database.IsRelational())
+            if (!beasContext.Database.IsRelational())
             {
                 await DeleteTrackedAsync(dbEntity);
                 return;
             }
             // Child rows first, in one transaction, then the scenario row itself.
-            await using var transaction = await briletroContext.Database.BeginTransactionAsync();
+            await using var transaction = await beasContext.Database.BeginTransactionAsync();
             // ExecuteDeleteAsync runs at once in the database, outside the change tracker. If a
             // later step throws, the transaction is disposed without a commit and these deletes
             // are rolled back.
-            await briletroContext.MrpWorkOrderLinks.Where(x => x.ScenarioId == id).ExecuteDeleteAsync();
-            await briletroContext.MrpDetails.Where(x => x.ScenarioId == id).ExecuteDeleteAsync();
-            await briletroContext.MrpResults.Where(x => x.ScenarioId == id).ExecuteDeleteAsync();
-            await briletroContext.MrpResources.Where(x => x.ScenarioId == id).ExecuteDeleteAsync();
+            await beasContext.MrpWorkOrderLinks.Where(x => x.ScenarioId == id).ExecuteDeleteAsync();
+            await beasContext.MrpDetails.Where(x => x.ScenarioId == id).ExecuteDeleteAsync();
+            await beasContext.MrpResults.Where(x => x.ScenarioId == id).ExecuteDeleteAsync();
+            await beasContext.MrpResources.Where(x => x.ScenarioId == id).ExecuteDeleteAsync();
             // The scenario row is removed last, after every child table for this ScenarioId has
             // been emptied.
-            briletroContext.MrpScenarios.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MrpScenarios.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
             await transaction.CommitAsync();
         }
 
@@ -204,12 +201,12 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
         private async Task DeleteTrackedAsync(MrpScenarioDB scenario)
         {
             int id = scenario.Id;
-            briletroContext.MrpWorkOrderLinks.RemoveRange(await briletroContext.MrpWorkOrderLinks.Where(x => x.ScenarioId == id).ToListAsync());
-            briletroContext.MrpDetails.RemoveRange(await briletroContext.MrpDetails.Where(x => x.ScenarioId == id).ToListAsync());
-            briletroContext.MrpResults.RemoveRange(await briletroContext.MrpResults.Where(x => x.ScenarioId == id).ToListAsync());
-            briletroContext.MrpResources.RemoveRange(await briletroContext.MrpResources.Where(x => x.ScenarioId == id).ToListAsync());
-            briletroContext.MrpScenarios.Remove(scenario);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MrpWorkOrderLinks.RemoveRange(await beasContext.MrpWorkOrderLinks.Where(x => x.ScenarioId == id).ToListAsync());
+            beasContext.MrpDetails.RemoveRange(await beasContext.MrpDetails.Where(x => x.ScenarioId == id).ToListAsync());
+            beasContext.MrpResults.RemoveRange(await beasContext.MrpResults.Where(x => x.ScenarioId == id).ToListAsync());
+            beasContext.MrpResources.RemoveRange(await beasContext.MrpResources.Where(x => x.ScenarioId == id).ToListAsync());
+            beasContext.MrpScenarios.Remove(scenario);
+            await beasContext.SaveChangesAsync();
         }
 
         private static void Validate(MrpScenarioDto dto)
@@ -335,7 +332,7 @@ namespace GalvoVan.Services.Implementations.Entities.MrpScenarios
         /// AnyAsync guards MaxAsync, which throws on an empty table for a non-nullable int. With
         /// ids 1, 2 and 7 the next id is 8; with no rows it is 1.
         /// </summary>
-        private async Task<int> NextIdAsync() => (await briletroContext.MrpScenarios.AnyAsync() ? await briletroContext.MrpScenarios.MaxAsync(x => x.Id) : 0) + 1;
+        private async Task<int> NextIdAsync() => (await beasContext.MrpScenarios.AnyAsync() ? await beasContext.MrpScenarios.MaxAsync(x => x.Id) : 0) + 1;
 
         // ERP: the copied description is truncated to fit the column - "samples"+"(Copy)" yields
         // "samples(Copy)".

@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.NumberingSeries;
-using GalvoVan.Models.Files.NumberingSeries;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.NumberingSeries;
+using BeasBusiness.Models.Files.NumberingSeries;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.NumberingSeries
+namespace BeasBusiness.Services.Implementations.Entities.NumberingSeries
 {
     /// <summary>
     /// Has no members beyond the injected context. Any interface members it must expose are not
@@ -13,11 +13,11 @@ namespace GalvoVan.Services.Implementations.Entities.NumberingSeries
     /// </summary>
     public class NumberingSeriesService : INumberingSeriesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public NumberingSeriesService(BriletroDbContext briletroContext)
+        public NumberingSeriesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

@@ -1,18 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.NumberingSeries
+namespace BeasBusiness.Services.Implementations.Entities.NumberingSeries
 {
     /// <summary>
     /// Numbering-series repository; holds the database context and exposes no members.
     /// </summary>
     public class NumberingSeriesService : INumberingSeriesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public NumberingSeriesService(BriletroDbContext briletroContext)
+        public NumberingSeriesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

@@ -1,26 +1,26 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.OperationCatalog;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Operation;
-using GalvoVan.Models.Operation.OperationDocument;
-using GalvoVan.Models.Operation.OperationDALROREL;
-using GalvoVan.Models.OperationCatalog;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.OperationCatalog;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Models.Operation.OperationDocument;
+using BeasBusiness.Models.Operation.OperationDALROREL;
+using BeasBusiness.Models.OperationCatalog;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Implementations.Entities.OperationCatalogs
+namespace BeasBusiness.Services.Implementations.Entities.OperationCatalogs
 {
     public class OperationCatalogsService : IOperationCatalogsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public OperationCatalogsService(BriletroDbContext briletroContext)
+        public OperationCatalogsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace GalvoVan.Services.Implementations.Entities.OperationCatalogs
         {
             // AsNoTracking keeps the returned entity out of the change tracker, so a later
             // SaveChanges in the same context never writes it.
-            var dbEntity = await briletroContext.Operations
+            var dbEntity = await beasContext.Operations
                 .AsNoTracking()
                 .FirstOrDefaultAsync(x => x.Code == code);
 
@@ -138,8 +138,8 @@ namespace GalvoVan.Services.Implementations.Entities.OperationCatalogs
 
             // The entity is mapped back after SaveChangesAsync so the result reflects any values
             // set while saving.
-            briletroContext.Operations.Add(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.Operations.Add(dbEntity);
+            await beasContext.SaveChangesAsync();
 
             return OperationCatalogMapper.FromDbToDto.Compile().Invoke(dbEntity);
         }
@@ -152,7 +152,7 @@ namespace GalvoVan.Services.Implementations.Entities.OperationCatalogs
         {
             // Loaded with tracking, so the assignments below are detected and saved by
             // SaveChangesAsync.
-            var dbEntity = await briletroContext.Operations
+            var dbEntity = await beasContext.Operations
                 .FirstOrDefaultAsync(x => x.Code == code);
 
             // A missing code throws KeyNotFoundException instead of returning null.
@@ -239,7 +239,7 @@ namespace GalvoVan.Services.Implementations.Entities.OperationCatalogs
             dbEntity.ModifiedTimestamp = DateTime.Now;
             dbEntity.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return OperationCatalogMapper.FromDbToDto.Compile().Invoke(dbEntity);
         }
@@ -250,7 +250,7 @@ namespace GalvoVan.Services.Implementations.Entities.OperationCatalogs
         /// </summary>
         public async Task DeleteAsync(string code)
         {
-            var dbEntity = await briletroContext.Operations
+            var dbEntity = await beasContext.Operations
                 .FirstOrDefaultAsync(x => x.Code == code);
 
             if (dbEntity == null)
@@ -258,30 +258,30 @@ namespace GalvoVan.Services.Implementations.Entities.OperationCatalogs
 
             // This check runs before anything is removed, so a refused delete leaves tools and
             // documents untouched.
-            var routingCount = await briletroContext.ItemRoutings.CountAsync(io => io.OperationCode == code);
+            var routingCount = await beasContext.ItemRoutings.CountAsync(io => io.OperationCode == code);
             if (routingCount > 0)
                 throw new InvalidOperationException($"Operation catalog '{code}' cannot be deleted because it is used in {routingCount} routing position(s).");
 
-            var dalrorelRows = await briletroContext.OperationTools
+            var dalrorelRows = await beasContext.OperationTools
                 .Where(t => t.OperationCode == code)
                 .ToListAsync();
 
             // Removals are only staged here; nothing reaches the database until the single
             // SaveChangesAsync below, so tools, documents and the operation go in the same save.
             if (dalrorelRows.Count > 0)
-                briletroContext.OperationTools.RemoveRange(dalrorelRows);
+                beasContext.OperationTools.RemoveRange(dalrorelRows);
 
             // Documents are keyed by type plus identifier; only type "ag" rows for this code
             // belong to the operation.
-            var docRows = await briletroContext.OperationDocuments
+            var docRows = await beasContext.OperationDocuments
                 .Where(d => d.Type == "ag" && d.Identifier == code)
                 .ToListAsync();
 
             if (docRows.Count > 0)
-                briletroContext.OperationDocuments.RemoveRange(docRows);
+                beasContext.OperationDocuments.RemoveRange(docRows);
 
-            briletroContext.Operations.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.Operations.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
     }
 }

@@ -1,29 +1,29 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Operation;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Operation;
-using GalvoVan.Models.Operation.OperationDALROREL;
-using GalvoVan.Models.Document;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Operation;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Models.Operation.OperationDALROREL;
+using BeasBusiness.Models.Document;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Operations
+namespace BeasBusiness.Services.Implementations.Entities.Operations
 {
     public class OperationsService : IOperationsRepository
     {
         private const string OperationDocumentType = "ag";
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public OperationsService(BriletroDbContext briletroContext)
+        public OperationsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public async Task<OperationDto?> GetByKeyAsync(string code)
         {
-            OperationDB? operationDB = await briletroContext.Operations.AsNoTracking().FirstOrDefaultAsync(x => x.Code == code);
+            OperationDB? operationDB = await beasContext.Operations.AsNoTracking().FirstOrDefaultAsync(x => x.Code == code);
 
             // A missing code yields null rather than an exception, unlike update and delete.
             return operationDB == null ? null : ExpressionCompileCache.CompileCached(OperationMapper.FromDbToDto)(operationDB);
@@ -36,7 +36,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations
             // The code is trimmed before the duplicate check and before storing, so " A1 " and
             // "A1" collide.
             string code = dto.Code.Trim();
-            bool exists = await briletroContext.Operations.AnyAsync(x => x.Code == code);
+            bool exists = await beasContext.Operations.AnyAsync(x => x.Code == code);
 
             if (exists)
             {
@@ -55,9 +55,9 @@ namespace GalvoVan.Services.Implementations.Entities.Operations
             };
 
             OperationMapper.ApplyDtoToDb(dto, dbEntity);
-            briletroContext.Operations.Add(dbEntity);
+            beasContext.Operations.Add(dbEntity);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return ExpressionCompileCache.CompileCached(OperationMapper.FromDbToDto)(dbEntity);
         }
@@ -68,7 +68,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations
 
             // Lookup uses the code as given, untrimmed; the entity is tracked so the changes below
             // are saved.
-            OperationDB? dbEntity = await briletroContext.Operations.FirstOrDefaultAsync(x => x.Code == code);
+            OperationDB? dbEntity = await beasContext.Operations.FirstOrDefaultAsync(x => x.Code == code);
 
             if (dbEntity == null)
             {
@@ -79,14 +79,14 @@ namespace GalvoVan.Services.Implementations.Entities.Operations
             dbEntity.ModifiedTimestamp = DateTime.Now;
             dbEntity.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return ExpressionCompileCache.CompileCached(OperationMapper.FromDbToDto)(dbEntity);
         }
 
         public async Task DeleteAsync(string code)
         {
-            OperationDB? dbEntity = await briletroContext.Operations.FirstOrDefaultAsync(x => x.Code == code);
+            OperationDB? dbEntity = await beasContext.Operations.FirstOrDefaultAsync(x => x.Code == code);
             if (dbEntity == null)
             {
                 throw new EntityNotFoundException("OPERATION", code);
@@ -94,7 +94,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations
 
             // Deletion is refused while any routing line references the code, before anything is
             // removed.
-            bool isUsed = await briletroContext.ItemRoutings.AnyAsync(r => r.OperationCode == code);
+            bool isUsed = await beasContext.ItemRoutings.AnyAsync(r => r.OperationCode == code);
             if (isUsed)
             {
                 throw new EntityInUseException("OPERATION", new object[] { code }, new[] { "ITEM_ROUTING_LINE" });
@@ -102,21 +102,21 @@ namespace GalvoVan.Services.Implementations.Entities.Operations
 
             // Tools, documents and the operation are staged together and written by one
             // SaveChangesAsync, so a failure leaves none of them deleted.
-            List<OperationTUPADB> tools = await briletroContext.OperationTools
+            List<OperationTUPADB> tools = await beasContext.OperationTools
                 .Where(t => t.OperationCode == code)
                 .ToListAsync();
-            briletroContext.OperationTools.RemoveRange(tools);
+            beasContext.OperationTools.RemoveRange(tools);
 
             // Documents are matched by the "ag" type and the code, with both stored columns
             // trimmed.
-            List<DocumentDB> documents = await briletroContext.Documents
+            List<DocumentDB> documents = await beasContext.Documents
                 .Where(d => d.Type.Trim() == OperationDocumentType && d.Identifier.Trim() == code)
                 .ToListAsync();
-            briletroContext.Documents.RemoveRange(documents);
+            beasContext.Documents.RemoveRange(documents);
 
-            briletroContext.Operations.Remove(dbEntity);
+            beasContext.Operations.Remove(dbEntity);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
     }
 }

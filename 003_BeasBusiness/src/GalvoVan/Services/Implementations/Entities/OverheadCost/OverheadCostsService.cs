@@ -1,22 +1,21 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.CalculationSchema;
-using GalvoVan.Mappings.Entities.OverheadCost;
-using GalvoVan.Models.BriletroSysSetup;
-using GalvoVan.Models.Item.MaterialGroup;
-using GalvoVan.Models.CalculationSchema;
-using GalvoVan.Models.CalculationScript;
-using GalvoVan.Models.CompanyInfo;
-using GalvoVan.Models.Indirekt;
-using GalvoVan.Models.OverheadCost;
-using GalvoVan.Models.TimeType;
-using GalvoVan.Models.TimeTypeGroup;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.CalculationSchema;
+using BeasBusiness.Mappings.Entities.OverheadCost;
+using BeasBusiness.Models.BeasSysSetup;
+using BeasBusiness.Models.Item.MaterialGroup;
+using BeasBusiness.Models.CalculationSchema;
+using BeasBusiness.Models.CalculationScript;
+using BeasBusiness.Models.CompanyInfo;
+using BeasBusiness.Models.OverheadCost;
+using BeasBusiness.Models.TimeType;
+using BeasBusiness.Models.TimeTypeGroup;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.OverheadCost;
+namespace BeasBusiness.Services.Implementations.Entities.OverheadCost;
 
 /// <summary>
 /// Manages the overhead-cost positions of a calculation schema: create, update, delete, copy,
@@ -26,7 +25,7 @@ namespace GalvoVan.Services.Implementations.Entities.OverheadCost;
 public partial class OverheadCostsService : IOverheadCostsRepository
 {
     /// <summary>
-    /// Predicate selecting overhead-cost rows (TYP 2 and 200-299) out of the shared briletro_pktyp table.
+    /// Predicate selecting overhead-cost rows (TYP 2 and 200-299) out of the shared beas_pktyp table.
     /// Usable in database queries as well as in memory.
     /// </summary>
     internal static readonly Expression<Func<OverheadCostDB, bool>> IsOverheadCost =
@@ -37,11 +36,11 @@ public partial class OverheadCostsService : IOverheadCostsRepository
     private const int FirstSaveAsResultCode = 10;
     private const string InsertAfterField = "insertAfter";
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public OverheadCostsService(BriletroDbContext briletroContext)
+    public OverheadCostsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public Task<OverheadCostDto?> GetByKeyAsync(int buchNrId) => Get().FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
@@ -64,19 +63,19 @@ public partial class OverheadCostsService : IOverheadCostsRepository
 
         domain.Validate();
 
-        if (!await briletroContext.CalculationSchemas.AnyAsync(x => x.Code == schemaId))
+        if (!await beasContext.CalculationSchemas.AnyAsync(x => x.Code == schemaId))
         {
             throw FieldValidationException.ReferenceNotFound(nameof(dto.SchemaId), "CALCULATION_SCHEMA", schemaId);
         }
 
         await EnsureDesignationIsFreeAsync(schemaId, domain.Designation);
-        await ValidateReferencesAsync(briletroContext, domain);
+        await ValidateReferencesAsync(beasContext, domain);
 
         // Key allocation, insert and renumbering run inside one WriteAsync call so the next key
         // and the row using it are saved together.
-        var createdId = await OverheadCostKeys.WriteAsync(briletroContext, async () =>
+        var createdId = await OverheadCostKeys.WriteAsync(beasContext, async () =>
         {
-            var nextId = await OverheadCostKeys.NextAsync(briletroContext);
+            var nextId = await OverheadCostKeys.NextAsync(beasContext);
 
             // With an anchor the order stays null here and PlaceAfterAsync assigns it when it
             // renumbers the schema's rows.
@@ -96,7 +95,7 @@ public partial class OverheadCostsService : IOverheadCostsRepository
             };
 
             OverheadCostMapper.ApplyDomain(dbEntity, domain);
-            briletroContext.OverheadCosts.Add(dbEntity);
+            beasContext.OverheadCosts.Add(dbEntity);
 
             // The new row is tracked but not yet saved, so it is inserted into the loaded list by
             // hand; the anchor must be an overhead cost of the same schema or a reference error is
@@ -106,7 +105,7 @@ public partial class OverheadCostsService : IOverheadCostsRepository
                 await PlaceAfterAsync(dbEntity, anchor, currentUser);
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return nextId;
         });
 
@@ -117,7 +116,7 @@ public partial class OverheadCostsService : IOverheadCostsRepository
 
     public async Task<OverheadCostDto> UpdateAsync(int buchNrId, OverheadCostDto dto, string currentUser)
     {
-        var dbEntity = await briletroContext.OverheadCosts.Where(IsOverheadCost).FirstOrDefaultAsync(x => x.BuchNrId == buchNrId)
+        var dbEntity = await beasContext.OverheadCosts.Where(IsOverheadCost).FirstOrDefaultAsync(x => x.BuchNrId == buchNrId)
                        ?? throw new EntityNotFoundException("OVERHEAD_COST", buchNrId);
         // Each FromDbToDomain call maps the tracked row afresh; they all see the stored values
         // because ApplyDomain only runs further down.
@@ -148,7 +147,7 @@ public partial class OverheadCostsService : IOverheadCostsRepository
             await EnsureDesignationIsFreeAsync(domain.SchemaId, domain.Designation, buchNrId);
         }
 
-        await ValidateReferencesAsync(briletroContext, domain);
+        await ValidateReferencesAsync(beasContext, domain);
 
         // The question is worked out from the old designation before ApplyDomain overwrites it.
         dbEntity.Question = OverheadCostMapper.QuestionAfterUpdate(dbEntity.Designation, dbEntity.Question, domain.Designation);
@@ -156,18 +155,18 @@ public partial class OverheadCostsService : IOverheadCostsRepository
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return Get().First(x => x.BuchNrId == buchNrId);
     }
 
     public async Task DeleteAsync(int buchNrId)
     {
-        var dbEntity = await briletroContext.OverheadCosts.Where(IsOverheadCost).FirstOrDefaultAsync(x => x.BuchNrId == buchNrId)
+        var dbEntity = await beasContext.OverheadCosts.Where(IsOverheadCost).FirstOrDefaultAsync(x => x.BuchNrId == buchNrId)
                        ?? throw new EntityNotFoundException("OVERHEAD_COST", buchNrId);
         var schemaId = dbEntity.SchemaId?.Trim() ?? string.Empty;
 
-        var schema = await briletroContext.CalculationSchemas.AsNoTracking().FirstOrDefaultAsync(x => x.Code == schemaId);
+        var schema = await beasContext.CalculationSchemas.AsNoTracking().FirstOrDefaultAsync(x => x.Code == schemaId);
         // Display columns 1 to 25 of the schema are scanned; a missing schema means no column can
         // block the delete.
         var usingFormulas = schema is null
@@ -201,15 +200,15 @@ public partial class OverheadCostsService : IOverheadCostsRepository
         }
 
         // Material group surcharge rows referencing this entry are removed in the same save.
-        var surcharges = await briletroContext.MaterialGroupSurcharges
+        var surcharges = await beasContext.MaterialGroupSurcharges
             .Where(x => x.SchemaId == schemaId && x.EntryNumber == buchNrId)
             .ToListAsync();
 
         // Surcharges and the row go out in one SaveChangesAsync, so either both are removed or
         // neither.
-        briletroContext.MaterialGroupSurcharges.RemoveRange(surcharges);
-        briletroContext.OverheadCosts.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.MaterialGroupSurcharges.RemoveRange(surcharges);
+        beasContext.OverheadCosts.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 
     public async Task<OverheadCostDto> CopyAsync(int buchNrId, OverheadCostCopyDto dto, string currentUser)
@@ -219,23 +218,23 @@ public partial class OverheadCostsService : IOverheadCostsRepository
         var designation = dto.Designation?.Trim();
         new FieldErrors().Required(nameof(dto.Designation), designation).MaxLength(nameof(dto.Designation), designation, 255).ThrowIfAny();
 
-        var source = await briletroContext.OverheadCosts.AsNoTracking().Where(IsOverheadCost).FirstOrDefaultAsync(x => x.BuchNrId == buchNrId)
+        var source = await beasContext.OverheadCosts.AsNoTracking().Where(IsOverheadCost).FirstOrDefaultAsync(x => x.BuchNrId == buchNrId)
                      ?? throw new EntityNotFoundException("OVERHEAD_COST", buchNrId);
         var schemaId = source.SchemaId?.Trim() ?? string.Empty;
 
         await EnsureDesignationIsFreeAsync(schemaId, designation);
 
-        var copyId = await OverheadCostKeys.WriteAsync(briletroContext, async () =>
+        var copyId = await OverheadCostKeys.WriteAsync(beasContext, async () =>
         {
-            var nextId = await OverheadCostKeys.NextAsync(briletroContext);
+            var nextId = await OverheadCostKeys.NextAsync(beasContext);
             // The key passed in is the freshly allocated one, so the clone never shares the
             // source's key.
             var clone = OverheadCostMapper.Copy(source, nextId, schemaId, designation, currentUser, DateTime.Now);
 
-            briletroContext.OverheadCosts.Add(clone);
+            beasContext.OverheadCosts.Add(clone);
             await PlaceAfterAsync(clone, buchNrId, currentUser); // the clone sits right behind its source
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return nextId;
         });
 
@@ -252,7 +251,7 @@ public partial class OverheadCostsService : IOverheadCostsRepository
         var orderedIds = dto.OrderedIds;
         var schemaId = dto.SchemaId?.Trim() ?? string.Empty;
 
-        if (!await briletroContext.CalculationSchemas.AsNoTracking().AnyAsync(x => x.Code == schemaId))
+        if (!await beasContext.CalculationSchemas.AsNoTracking().AnyAsync(x => x.Code == schemaId))
         {
             throw FieldValidationException.ReferenceNotFound(nameof(dto.SchemaId), "CALCULATION_SCHEMA", schemaId);
         }
@@ -279,7 +278,7 @@ public partial class OverheadCostsService : IOverheadCostsRepository
 
         Renumber(ordered, currentUser);
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>
@@ -289,16 +288,16 @@ public partial class OverheadCostsService : IOverheadCostsRepository
     /// </summary>
     public async Task<OverheadCostOptionsDto> GetOptionsAsync()
     {
-        var resultNames = await PostCalculationResultNames.ReadAsync(briletroContext);
+        var resultNames = await PostCalculationResultNames.ReadAsync(beasContext);
 
-        var indirekte = (await briletroContext.BriletroSysSetup.AsNoTracking()
+        var indirekte = (await beasContext.BeasSysSetup.AsNoTracking()
             .Where(s => (s.VariableId.StartsWith("pktyp_udf") || s.VariableId.StartsWith(ProductionValuationKey)) && s.User.Trim() == string.Empty)
             .Select(s => new { s.VariableId, s.Value })
             .ToListAsync())
             .GroupBy(s => s.VariableId.Trim())
             .ToDictionary(group => group.Key, group => group.First().Value);
 
-        var info = await briletroContext.CompanyInfo.AsNoTracking()
+        var info = await beasContext.CompanyInfo.AsNoTracking()
             .Select(c => new CompanyFlags(c.ContinuousInventory, c.UseProdWip))
             .FirstOrDefaultAsync();
 
@@ -318,7 +317,7 @@ public partial class OverheadCostsService : IOverheadCostsRepository
         => setup.TryGetValue(variableId, out var value) && !string.IsNullOrWhiteSpace(value) ? value.Trim() : null;
 
     private Task<List<OverheadCostDB>> OverheadRowsInListOrderAsync(string schemaId)
-        => briletroContext.OverheadCosts
+        => beasContext.OverheadCosts
             .Where(IsOverheadCost).Where(x => x.SchemaId == schemaId)
             .OrderBy(x => x.SortOrder).ThenBy(x => x.BuchNrId)
             .ToListAsync();
@@ -366,7 +365,7 @@ public partial class OverheadCostsService : IOverheadCostsRepository
     {
         // This maximum spans every row of the schema in the shared table, not only overhead costs,
         // so a new row lands behind all of them.
-        var maxOrder = await briletroContext.OverheadCosts.AsNoTracking()
+        var maxOrder = await beasContext.OverheadCosts.AsNoTracking()
             .Where(x => x.SchemaId == schemaId)
             .MaxAsync(x => x.SortOrder);
 
@@ -374,11 +373,11 @@ public partial class OverheadCostsService : IOverheadCostsRepository
         return maxOrder is null or < FirstSortOrder ? FirstSortOrder : maxOrder.Value + 1;
     }
 
-    internal static async Task ValidateReferencesAsync(BriletroDbContext briletroContext, OverheadCostDomain domain)
+    internal static async Task ValidateReferencesAsync(BeasDbContext beasContext, OverheadCostDomain domain)
     {
         // Only type 2 rows carry these references; reference 99 points to a calculation script.
         if (domain.Type == 2 && domain.Reference == 99 && domain.ScriptId is { } scriptId
-            && !await briletroContext.CalculationScripts.AsNoTracking().AnyAsync(x => x.ScriptId == scriptId))
+            && !await beasContext.CalculationScripts.AsNoTracking().AnyAsync(x => x.ScriptId == scriptId))
         {
             throw FieldValidationException.ReferenceNotFound(nameof(domain.ScriptId), "CALCULATION_SCRIPT", scriptId);
         }
@@ -386,14 +385,14 @@ public partial class OverheadCostsService : IOverheadCostsRepository
         // An empty cost element is not looked up here; whether it is required is left to Validate.
         if (domain.Type == 2 && domain.Reference is { } costElementReference
             && OverheadCostDomain.CostElementReferences.Contains(costElementReference) && domain.TimeTypeIdOrGroup is { Length: > 0 } costElement
-            && !await briletroContext.TimeTypes.AsNoTracking().AnyAsync(x => x.Code == costElement))
+            && !await beasContext.TimeTypes.AsNoTracking().AnyAsync(x => x.Code == costElement))
         {
             throw FieldValidationException.ReferenceNotFound(nameof(domain.TimeTypeIdOrGroup), "COST_ELEMENT", costElement);
         }
 
         if (domain.Type == 2 && domain.Reference is { } groupReference
             && OverheadCostDomain.CostElementGroupReferences.Contains(groupReference) && domain.TimeTypeIdOrGroup is { Length: > 0 } group
-            && !await briletroContext.TimeTypeGroups.AsNoTracking().AnyAsync(x => x.Code == group))
+            && !await beasContext.TimeTypeGroups.AsNoTracking().AnyAsync(x => x.Code == group))
         {
             throw FieldValidationException.ReferenceNotFound(nameof(domain.TimeTypeIdOrGroup), "COST_ELEMENT_GROUP", group);
         }
@@ -404,8 +403,8 @@ public partial class OverheadCostsService : IOverheadCostsRepository
         // Designations are compared as stored within one schema, across all row types of the
         // table.
         var taken = exceptBuchNrId is { } ownId
-            ? await briletroContext.OverheadCosts.AsNoTracking().AnyAsync(x => x.SchemaId == schemaId && x.Designation == designation && x.BuchNrId != ownId)
-            : await briletroContext.OverheadCosts.AsNoTracking().AnyAsync(x => x.SchemaId == schemaId && x.Designation == designation);
+            ? await beasContext.OverheadCosts.AsNoTracking().AnyAsync(x => x.SchemaId == schemaId && x.Designation == designation && x.BuchNrId != ownId)
+            : await beasContext.OverheadCosts.AsNoTracking().AnyAsync(x => x.SchemaId == schemaId && x.Designation == designation);
 
         if (taken)
         {

@@ -1,18 +1,18 @@
-using GalvoVan.Data;
+using BeasBusiness.Data;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.OverheadCost
+namespace BeasBusiness.Services.Implementations.Entities.OverheadCost
 {
     internal static class PostCalculationResultNames
     {
         public const int Count = 10;
         private const string VariablePrefix = "postcalcvalue";
 
-        public static async Task<IReadOnlyDictionary<int, string>> ReadAsync(BriletroDbContext briletroContext)
+        public static async Task<IReadOnlyDictionary<int, string>> ReadAsync(BeasDbContext beasContext)
         {
             // Only global rows count: the user column must be blank after trimming. Ids are
             // trimmed in memory so padded stored ids still match the built names below.
-            List<(string VariableId, string Value)> rows = (await briletroContext.BriletroSysSetup
+            List<(string VariableId, string Value)> rows = (await beasContext.BeasSysSetup
                 .AsNoTracking()
                 .Where(s => s.VariableId.StartsWith(VariablePrefix) && s.User.Trim() == "")
                 .Select(s => new { s.VariableId, s.Value })

@@ -1,21 +1,16 @@
-using GalvoVan.CacheKeys.Entities.PeriodRules;
-using GalvoVan.Data;
-using GalvoVan.Filters.Entities.PeriodRule;
-using GalvoVan.Helpers.Caching;
-using GalvoVan.Mappings.Entities.PeriodRule;
-using GalvoVan.Middleware.Language;
-using GalvoVan.Models.PeriodRule;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Types;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.PeriodRule;
+using BeasBusiness.Models.PeriodRule;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.PeriodRules;
+namespace BeasBusiness.Services.Implementations.Entities.PeriodRules;
 
 /// <summary>
 /// Manages period rules; keys are trimmed, and stored keys are also trimmed in queries, so padded
@@ -23,11 +18,11 @@ namespace GalvoVan.Services.Implementations.Entities.PeriodRules;
 /// </summary>
 public class PeriodRulesService : IPeriodRulesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public PeriodRulesService(BriletroDbContext briletroContext)
+    public PeriodRulesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<PeriodRuleDto?> GetByKeyAsync(string stdRglId)
@@ -35,7 +30,7 @@ public class PeriodRulesService : IPeriodRulesRepository
         string trimmed = stdRglId.Trim();
 
         // Trimming the column inside the query lets padded stored keys match the trimmed argument.
-        PeriodRuleDB? entity = await briletroContext.PeriodRules
+        PeriodRuleDB? entity = await beasContext.PeriodRules
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.StdRglId.Trim() == trimmed);
 
@@ -51,7 +46,7 @@ public class PeriodRulesService : IPeriodRulesRepository
 
         // The duplicate check ignores case and padding, e.g. " ab " is rejected when "AB" exists,
         // while lookup, update and delete compare case-sensitively.
-        if (await briletroContext.PeriodRules.AnyAsync(x => x.StdRglId.Trim().ToUpper() == upper))
+        if (await beasContext.PeriodRules.AnyAsync(x => x.StdRglId.Trim().ToUpper() == upper))
             throw new AlreadyExistsException("PERIOD_RULE", trimmed);
 
         // Only the trimmed form is stored; original letter case is kept.
@@ -73,8 +68,8 @@ public class PeriodRulesService : IPeriodRulesRepository
         entity.ModifiedTimestamp = now;
         entity.ModifiedUser = currentUser;
 
-        briletroContext.PeriodRules.Add(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PeriodRules.Add(entity);
+        await beasContext.SaveChangesAsync();
 
         return PeriodRuleMapper.CompiledFromDbToDto(entity);
     }
@@ -84,7 +79,7 @@ public class PeriodRulesService : IPeriodRulesRepository
         string trimmed = stdRglId.Trim();
 
         // Tracked so the field copies below are saved as an update of this row.
-        PeriodRuleDB? entity = await briletroContext.PeriodRules
+        PeriodRuleDB? entity = await beasContext.PeriodRules
             .FirstOrDefaultAsync(x => x.StdRglId.Trim() == trimmed)
             ?? throw new EntityNotFoundException("PERIOD_RULE", trimmed);
 
@@ -187,7 +182,7 @@ public class PeriodRulesService : IPeriodRulesRepository
         entity.ModifiedTimestamp = DateTime.Now;
         entity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return PeriodRuleMapper.CompiledFromDbToDto(entity);
     }
@@ -196,15 +191,15 @@ public class PeriodRulesService : IPeriodRulesRepository
     {
         string trimmed = stdRglId.Trim();
 
-        PeriodRuleDB? entity = await briletroContext.PeriodRules
+        PeriodRuleDB? entity = await beasContext.PeriodRules
             .FirstOrDefaultAsync(x => x.StdRglId.Trim() == trimmed)
             ?? throw new EntityNotFoundException("PERIOD_RULE", trimmed);
 
         // Checked after the lookup so a missing rule reports not-found first.
         await EnsureNotReferencedAsync(trimmed);
 
-        briletroContext.PeriodRules.Remove(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PeriodRules.Remove(entity);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>
@@ -213,24 +208,24 @@ public class PeriodRulesService : IPeriodRulesRepository
     /// </summary>
     private async Task EnsureNotReferencedAsync(string stdRglId)
     {
-        if (await briletroContext.Personnel.AsNoTracking().AnyAsync(PersonnelReferences(stdRglId)))
+        if (await beasContext.Personnel.AsNoTracking().AnyAsync(PersonnelReferences(stdRglId)))
             throw new EntityInUseException("PERIOD_RULE", new object[] { stdRglId }, new[] { "PERSONNEL" });
 
-        if (await briletroContext.PersonnelRuleWorkingTimes.AsNoTracking().AnyAsync(ShiftModelReferences(stdRglId)))
+        if (await beasContext.PersonnelRuleWorkingTimes.AsNoTracking().AnyAsync(ShiftModelReferences(stdRglId)))
             throw new EntityInUseException("PERIOD_RULE", new object[] { stdRglId }, new[] { "PERSONNEL_SHIFT_MODEL" });
 
-        if (await briletroContext.ShiftDefinitions.AsNoTracking().AnyAsync(ShiftDefinitionReferences(stdRglId)))
+        if (await beasContext.ShiftDefinitions.AsNoTracking().AnyAsync(ShiftDefinitionReferences(stdRglId)))
             throw new EntityInUseException("PERIOD_RULE", new object[] { stdRglId }, new[] { "SHIFT" });
 
-        if (await briletroContext.AttendanceTimes.AsNoTracking().AnyAsync(AttendanceBookingReferences(stdRglId)))
+        if (await beasContext.AttendanceTimes.AsNoTracking().AnyAsync(AttendanceBookingReferences(stdRglId)))
             throw new EntityInUseException("PERIOD_RULE", new object[] { stdRglId }, new[] { "ATTENDANCE_BOOKING" });
 
         // Bookings point at a rule either directly or through the evaluation rule column; both
         // block deletion and report the same reference kind.
-        if (await briletroContext.AttendanceTimes.AsNoTracking().AnyAsync(AttendanceEvaluationReferences(stdRglId)))
+        if (await beasContext.AttendanceTimes.AsNoTracking().AnyAsync(AttendanceEvaluationReferences(stdRglId)))
             throw new EntityInUseException("PERIOD_RULE", new object[] { stdRglId }, new[] { "ATTENDANCE_BOOKING" });
 
-        if (await briletroContext.PersonnelDayTimes.AsNoTracking().AnyAsync(PersonnelDayTimeReferences(stdRglId)))
+        if (await beasContext.PersonnelDayTimes.AsNoTracking().AnyAsync(PersonnelDayTimeReferences(stdRglId)))
             throw new EntityInUseException("PERIOD_RULE", new object[] { stdRglId }, new[] { "PERSONNEL_DAY_TIME" });
     }
 

@@ -1,25 +1,25 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.AbsenceType;
-using GalvoVan.Models.BriletroKalender;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.WageType;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.AbsenceType;
+using BeasBusiness.Models.BeasKalender;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.WageType;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel
+namespace BeasBusiness.Services.Implementations.Entities.Personnel
 {
     public class AbsenceService : IAbsenceRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public AbsenceService(BriletroDbContext briletroContext)
+        public AbsenceService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public async Task<List<AbsenceDto>> GetByPersonAsync(string persId)
@@ -28,7 +28,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
             // PersId is compared after trimming on both sides, so padded values in the column
             // still match; the Trim in the filter runs inside the query.
-            List<GalvoVan.Models.AbsenceTime.AbsenceTimeDB> rows = await briletroContext.AbsenceTimes
+            List<BeasBusiness.Models.AbsenceTime.AbsenceTimeDB> rows = await beasContext.AbsenceTimes
                 .AsNoTracking()
                 .Where(x => x.PersId != null && x.PersId.Trim() == trimmed)
                 .ToListAsync();
@@ -49,7 +49,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
         public async Task<AbsenceDto?> GetByKeyAsync(int buchNrId)
         {
-            var db = await briletroContext.AbsenceTimes.AsNoTracking()
+            var db = await beasContext.AbsenceTimes.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
             if (db == null)
             {
@@ -73,7 +73,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             await EnsureReferencesExistAsync(domain);
             // Both the employee and the time range are known at this point, so the lock applies
             // before the booking is ever written.
-            await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, domain.PersId,
+            await PayrollLockGuard.EnsureNotLockedAsync(beasContext, domain.PersId,
                 domain.Von, domain.Bis);
 
             // Hours left empty is stored as 0.
@@ -81,8 +81,8 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
             // The id is max + 1 read before the insert, so two creates running at once can compute
             // the same BuchNrId; an empty table starts at 1.
-            int nextId = await briletroContext.AbsenceTimes.AnyAsync()
-                ? await briletroContext.AbsenceTimes.MaxAsync(x => x.BuchNrId) + 1
+            int nextId = await beasContext.AbsenceTimes.AnyAsync()
+                ? await beasContext.AbsenceTimes.MaxAsync(x => x.BuchNrId) + 1
                 : 1;
 
             DateTime now = DateTime.Now;
@@ -99,11 +99,11 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             };
             AbsenceMapper.ApplyFields(domain, db);
 
-            briletroContext.AbsenceTimes.Add(db);
-            await briletroContext.SaveChangesAsync();
+            beasContext.AbsenceTimes.Add(db);
+            await beasContext.SaveChangesAsync();
 
             // A booking changes which days have absence text, so the FDC has to follow.
-            await new FdcRosterWriter(briletroContext)
+            await new FdcRosterWriter(beasContext)
                 .RewriteDaysAsync(domain.PersId, FdcRosterWriter.DayRange(domain.Von, domain.Bis));
 
             // The booking is read back through GetByKeyAsync so the result carries the resolved
@@ -114,7 +114,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
         public async Task<AbsenceDto> UpdateAsync(int buchNrId, AbsenceDto dto, string currentUser)
         {
-            var db = await briletroContext.AbsenceTimes.FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
+            var db = await beasContext.AbsenceTimes.FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
             if (db == null)
             {
                 throw new EntityNotFoundException("ABSENCE_BOOKING", buchNrId);
@@ -130,7 +130,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             await EnsureReferencesExistAsync(domain, db);
             // The lock check gets both the stored range and the requested one, so a booking can
             // neither be moved out of nor into a locked payroll period.
-            await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, dto.PersId,
+            await PayrollLockGuard.EnsureNotLockedAsync(beasContext, dto.PersId,
                 db.Von, db.Bis, domain.Von, domain.Bis);
 
             domain.Hours ??= 0;
@@ -145,22 +145,22 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             db.ModifiedTimestamp = DateTime.Now;
             db.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             affectedDays.AddRange(FdcRosterWriter.DayRange(domain.Von, domain.Bis));
-            await new FdcRosterWriter(briletroContext).RewriteDaysAsync(dto.PersId, affectedDays);
+            await new FdcRosterWriter(beasContext).RewriteDaysAsync(dto.PersId, affectedDays);
 
             return (await GetByKeyAsync(buchNrId))!;
         }
 
         public async Task DeleteAsync(int buchNrId)
         {
-            var db = await briletroContext.AbsenceTimes.FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
+            var db = await beasContext.AbsenceTimes.FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
             if (db == null)
             {
                 throw new EntityNotFoundException("ABSENCE_BOOKING", buchNrId);
             }
-            await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, db.PersId ?? string.Empty,
+            await PayrollLockGuard.EnsureNotLockedAsync(beasContext, db.PersId ?? string.Empty,
                 db.Von, db.Bis);
 
             // No cascade FK to PERSONNEL_SHIFT_MODELS, so the FDC text has to be cleared here,
@@ -172,10 +172,10 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                 ? FdcRosterWriter.DayRange(db.Von.Value, db.Bis ?? db.Von.Value).ToList()
                 : new List<DateTime>();
 
-            briletroContext.AbsenceTimes.Remove(db);
-            await briletroContext.SaveChangesAsync();
+            beasContext.AbsenceTimes.Remove(db);
+            await beasContext.SaveChangesAsync();
 
-            await new FdcRosterWriter(briletroContext).RewriteDaysAsync(persId, affectedDays);
+            await new FdcRosterWriter(beasContext).RewriteDaysAsync(persId, affectedDays);
         }
 
         // ---- duration calc helpers --------------------------------------------------------
@@ -188,7 +188,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             {
                 return 0;
             }
-            return await briletroContext.BriletroKalenders.AsNoTracking()
+            return await beasContext.BeasKalenders.AsNoTracking()
                 .CountAsync(k => k.DateId >= lo && k.DateId <= hi && k.WorkPercentage > 0);
         }
 
@@ -204,7 +204,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             {
                 return lo;
             }
-            List<DateTime> workdaysAfter = await briletroContext.BriletroKalenders.AsNoTracking()
+            List<DateTime> workdaysAfter = await beasContext.BeasKalenders.AsNoTracking()
                 .Where(k => k.DateId >= lo && k.WorkPercentage > 0)
                 .OrderBy(k => k.DateId)
                 .Take(workdays)
@@ -229,7 +229,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             string? reasonId = ChangedCode.Of(domain.AbsenceReasonId, stored?.AbsenceReasonId);
             if (reasonId != null)
             {
-                bool exists = await briletroContext.AbsenceTypes.AsNoTracking()
+                bool exists = await beasContext.AbsenceTypes.AsNoTracking()
                     .AnyAsync(PersonnelShiftModelsService.AbsenceTypeMatches(reasonId));
                 if (!exists)
                 {
@@ -246,7 +246,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                 string? wageType = ChangedCode.Of(value, before);
                 // A null result means the code is unset or unchanged, so no lookup is made and no
                 // error is raised.
-                bool exists = wageType == null || await briletroContext.WageTypes.AsNoTracking()
+                bool exists = wageType == null || await beasContext.WageTypes.AsNoTracking()
                     .AnyAsync(AttendanceService.WageTypeMatches(wageType));
                 if (wageType != null && !exists)
                 {
@@ -257,7 +257,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
         private async Task<Dictionary<string, (string? Description, string? BitmapId, int? Color)>> ReasonDisplayByKey()
         {
-            return (await briletroContext.AbsenceTypes.AsNoTracking()
+            return (await beasContext.AbsenceTypes.AsNoTracking()
                     .Select(a => new
                     {
                         a.AbsenceReasonId,
@@ -274,7 +274,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
         private async Task<Dictionary<string, (string? Description, string? BitmapId, int? Color)>> WageTypeDisplayByKey()
         {
-            return (await briletroContext.WageTypes.AsNoTracking()
+            return (await beasContext.WageTypes.AsNoTracking()
                     .Select(w => new
                     {
                         w.WageType,

@@ -1,8 +1,8 @@
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 internal class AttendanceEffectiveValueResolver
 {

@@ -1,13 +1,13 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 /// <summary>
 /// Implements <see cref="IAttendanceRepository"/> on the attendance time bookings.

@@ -1,20 +1,20 @@
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;
-using GalvoVan.Data;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Models.WageType;
-using GalvoVan.Models.CostCenter;
-using GalvoVan.Models.BusinessPlace;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
-using GalvoVan.Services.Repositories.System;
-using GalvoVan.Models.System.SystemSetting;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Models.WageType;
+using BeasBusiness.Models.CostCenter;
+using BeasBusiness.Models.BusinessPlace;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
+using BeasBusiness.Services.Repositories.System;
+using BeasBusiness.Models.System.SystemSetting;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel
+namespace BeasBusiness.Services.Implementations.Entities.Personnel
 {
     public class AttendanceService : IAttendanceRepository
     {
@@ -24,13 +24,13 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
         internal const int BatchRecalculationIntervalDays = 25;
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
         private readonly ISystemSettingsRepository systemSettings;
 
-        public AttendanceService(BriletroDbContext briletroContext, ISystemSettingsRepository systemSettings)
+        public AttendanceService(BeasDbContext beasContext, ISystemSettingsRepository systemSettings)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.systemSettings = systemSettings;
         }
 
@@ -55,14 +55,14 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             // Stored person ids may carry padding, so both sides of the comparison are trimmed.
             var trimmed = persId.Trim();
 
-            var rows = await briletroContext.AttendanceTimes.AsNoTracking()
+            var rows = await beasContext.AttendanceTimes.AsNoTracking()
                 .Where(x => x.PersId != null && x.PersId.Trim() == trimmed)
                 .ToListAsync();
 
             var shifts = await ShiftDisplayByKey();
             var periodRules = await PeriodRuleDisplayByKey();
             var wageTypes = await WageTypeDisplayByKey();
-            var lockedMonths = await PayrollLockGuard.LockedMonthsAsync(briletroContext, trimmed);
+            var lockedMonths = await PayrollLockGuard.LockedMonthsAsync(beasContext, trimmed);
 
             return rows
                 .OrderByDescending(db => db.VonDat)
@@ -72,7 +72,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
         public async Task<AttendanceDto?> GetByKeyAsync(double buchNrId)
         {
-            var db = await briletroContext.AttendanceTimes.AsNoTracking()
+            var db = await beasContext.AttendanceTimes.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
 
             if (db == null)
@@ -80,7 +80,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                 return null;
             }
 
-            var lockedMonths = await PayrollLockGuard.LockedMonthsAsync(briletroContext, db.PersId ?? string.Empty);
+            var lockedMonths = await PayrollLockGuard.LockedMonthsAsync(beasContext, db.PersId ?? string.Empty);
 
             return AttendanceMapper.ToDto(
                 db,
@@ -97,11 +97,11 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             domain.Validate();
 
             await EnsureReferencesExistAsync(domain);
-            await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, domain.PersId, domain.VonDat);
+            await PayrollLockGuard.EnsureNotLockedAsync(beasContext, domain.PersId, domain.VonDat);
 
             // Next booking number is the current maximum plus one, or 1 on an empty table. Two
             // creates running at once can read the same maximum.
-            var existingMaxId = await briletroContext.AttendanceTimes.AnyAsync() ? await briletroContext.AttendanceTimes.MaxAsync(x => x.BuchNrId) : 0;
+            var existingMaxId = await beasContext.AttendanceTimes.AnyAsync() ? await beasContext.AttendanceTimes.MaxAsync(x => x.BuchNrId) : 0;
             var buchNrId = existingMaxId + 1;
             var now = DateTime.Now;
 
@@ -121,19 +121,19 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
             await ApplyEffectiveValuesAsync(entity);
 
-            briletroContext.AttendanceTimes.Add(entity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.AttendanceTimes.Add(entity);
+            await beasContext.SaveChangesAsync();
 
             // The roster is rewritten only after SaveChangesAsync, so the day calculation sees the
             // new booking. The valuation date wins over the start date when it is set.
-            await new FdcRosterWriter(briletroContext).RewriteDaysAsync(domain.PersId, entity.BewertungDat ?? entity.VonDat);
+            await new FdcRosterWriter(beasContext).RewriteDaysAsync(domain.PersId, entity.BewertungDat ?? entity.VonDat);
 
             return await GetByKeyAsync(buchNrId);
         }
 
         public async Task<AttendanceDto?> UpdateAsync(double buchNrId, AttendanceDto dto, string currentUser)
         {
-            var db = await briletroContext.AttendanceTimes.FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
+            var db = await beasContext.AttendanceTimes.FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
 
             if (db == null)
             {
@@ -150,7 +150,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             await EnsureReferencesExistAsync(domain, db);
             // Both the stored and the new start date are checked, so a booking can neither leave
             // nor enter a locked payroll month.
-            await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, dto.PersId, db.VonDat, domain.VonDat);
+            await PayrollLockGuard.EnsureNotLockedAsync(beasContext, dto.PersId, db.VonDat, domain.VonDat);
 
             // These values are captured before ApplyFields overwrites them. StampFirstTimeEdit and
             // the roster rewrite of the old day depend on them.
@@ -167,18 +167,18 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             db.ModifiedTimestamp = DateTime.Now;
             db.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             // Both the old and the new valuation day are rewritten, so a booking moved to another
             // day leaves no stale roster on the day it left.
-            await new FdcRosterWriter(briletroContext).RewriteDaysAsync(dto.PersId, oldValuationDay, (db.BewertungDat ?? db.VonDat).Date);
+            await new FdcRosterWriter(beasContext).RewriteDaysAsync(dto.PersId, oldValuationDay, (db.BewertungDat ?? db.VonDat).Date);
 
             return await GetByKeyAsync(buchNrId);
         }
 
         public async Task DeleteAsync(double buchNrId)
         {
-            var db = await briletroContext.AttendanceTimes.FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
+            var db = await beasContext.AttendanceTimes.FirstOrDefaultAsync(x => x.BuchNrId == buchNrId);
 
             if (db == null)
             {
@@ -187,17 +187,17 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
             // The lock is checked before anything is removed. A locked month throws and leaves the
             // row in place.
-            await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, db.PersId ?? string.Empty, db.VonDat);
+            await PayrollLockGuard.EnsureNotLockedAsync(beasContext, db.PersId ?? string.Empty, db.VonDat);
 
             var persId = (db.PersId ?? string.Empty).Trim();
             // Person and day are read before Remove and SaveChangesAsync, because the roster
             // rewrite still needs them after the row is gone.
             var valuationDay = (db.BewertungDat ?? db.VonDat).Date;
 
-            briletroContext.AttendanceTimes.Remove(db);
-            await briletroContext.SaveChangesAsync();
+            beasContext.AttendanceTimes.Remove(db);
+            await beasContext.SaveChangesAsync();
 
-            await new FdcRosterWriter(briletroContext).RewriteDaysAsync(persId, valuationDay);
+            await new FdcRosterWriter(beasContext).RewriteDaysAsync(persId, valuationDay);
         }
 
         public async Task<AttendancePreviewDto> PreviewAsync(AttendanceDto draft)
@@ -223,7 +223,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             // The data set covers one day on either side of the start day, so shifts that cross
             // midnight can be resolved. Nothing here is saved; the draft row is never added to the
             // context.
-            var dataSet = await FdcDataSetLoader.LoadAsync(briletroContext, domain.PersId, from.AddDays(-1), from.AddDays(1));
+            var dataSet = await FdcDataSetLoader.LoadAsync(beasContext, domain.PersId, from.AddDays(-1), from.AddDays(1));
 
             var resolver = dataSet.CreateResolver();
             resolver.Apply(db);
@@ -264,7 +264,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             }
 
             // A null Aktiv counts as active, so those people are recalculated as well.
-            var personnelIds = await briletroContext.Personnel.AsNoTracking()
+            var personnelIds = await beasContext.Personnel.AsNoTracking()
                 .Where(x => x.Aktiv == null || x.Aktiv == 1)
                 .Select(x => x.PersId)
                 .ToListAsync();
@@ -277,7 +277,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
                 // The tracker is cleared after each person, so tracked rows do not pile up over a
                 // full batch run.
-                briletroContext.ChangeTracker.Clear();
+                beasContext.ChangeTracker.Clear();
             }
 
             return total;
@@ -291,7 +291,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             // included.
             var windowEnd = toDate.Date.AddDays(1);
 
-            var rows = await briletroContext.AttendanceTimes
+            var rows = await beasContext.AttendanceTimes
                 .Where(x => x.PersId != null && x.PersId.Trim() == persId && x.VonDat >= fromDate.Date && x.VonDat < windowEnd)
                 .ToListAsync();
 
@@ -306,12 +306,12 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                     resolver.Apply(db);
                 }
 
-                await briletroContext.SaveChangesAsync();
+                await beasContext.SaveChangesAsync();
             }
 
             // The roster is rewritten for every day in the range, even when the person has no
             // bookings, so days whose bookings were removed are also refreshed.
-            await new FdcRosterWriter(briletroContext).RewriteDaysAsync(persId, FdcRosterWriter.DayRange(fromDate, toDate));
+            await new FdcRosterWriter(beasContext).RewriteDaysAsync(persId, FdcRosterWriter.DayRange(fromDate, toDate));
 
             return rows.Count;
         }
@@ -349,28 +349,28 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             // existence check.
             var shiftId = ChangedCode.Of(domain.SchichtId, stored?.SchichtId);
 
-            if (shiftId != null && !await briletroContext.ShiftDefinitions.AsNoTracking().AnyAsync(PersonnelService.ShiftDefinitionMatches(shiftId)))
+            if (shiftId != null && !await beasContext.ShiftDefinitions.AsNoTracking().AnyAsync(PersonnelService.ShiftDefinitionMatches(shiftId)))
             {
                 throw new ValidationException($"Shift '{shiftId}' does not exist.");
             }
 
             var periodRuleId = ChangedCode.Of(domain.StdRglId, stored?.StdRglId);
 
-            if (periodRuleId != null && !await briletroContext.PeriodRules.AsNoTracking().AnyAsync(PersonnelService.PeriodRuleMatches(periodRuleId)))
+            if (periodRuleId != null && !await beasContext.PeriodRules.AsNoTracking().AnyAsync(PersonnelService.PeriodRuleMatches(periodRuleId)))
             {
                 throw new ValidationException($"Period rule '{periodRuleId}' does not exist.");
             }
 
             var wageType = ChangedCode.Of(domain.WageType, stored?.WageType);
 
-            if (wageType != null && !await briletroContext.WageTypes.AsNoTracking().AnyAsync(WageTypeMatches(wageType)))
+            if (wageType != null && !await beasContext.WageTypes.AsNoTracking().AnyAsync(WageTypeMatches(wageType)))
             {
                 throw new ValidationException($"Wage type '{wageType}' does not exist.");
             }
 
             var costCenter = ChangedCode.Of(domain.KststId, stored?.KststId);
 
-            if (costCenter != null && !await briletroContext.CostCenters.AsNoTracking().AnyAsync(CostCenterMatches(costCenter)))
+            if (costCenter != null && !await beasContext.CostCenters.AsNoTracking().AnyAsync(CostCenterMatches(costCenter)))
             {
                 throw new ValidationException($"Cost center '{costCenter}' does not exist.");
             }
@@ -379,7 +379,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             // accepted when it is unchanged from the stored row, and its stored name is kept.
             if (domain.BplId is { } branchId)
             {
-                var branch = await briletroContext.BusinessPlaces.AsNoTracking()
+                var branch = await beasContext.BusinessPlaces.AsNoTracking()
                     .FirstOrDefaultAsync(BusinessPlaceMatches(branchId));
 
                 if (branch != null)
@@ -429,14 +429,14 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
         private async Task<AttendanceEffectiveValueResolver> BuildResolverAsync(string trimmedPersId, DateTime minDay, DateTime maxDay)
         {
-            var dataSet = await FdcDataSetLoader.LoadAsync(briletroContext, trimmedPersId, minDay, maxDay);
+            var dataSet = await FdcDataSetLoader.LoadAsync(beasContext, trimmedPersId, minDay, maxDay);
 
             return dataSet.CreateResolver();
         }
 
         private async Task<Dictionary<string, (string? Bez, string? Icon, int? Color)>> ShiftDisplayByKey()
         {
-            var shifts = await briletroContext.ShiftDefinitions.AsNoTracking()
+            var shifts = await beasContext.ShiftDefinitions.AsNoTracking()
                 .Select(s => new { s.SchichtId, s.Bez, s.BitmapId, s.Color })
                 .ToListAsync();
 
@@ -449,7 +449,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
         private async Task<Dictionary<string, (string? Bez, string? Icon, int? Color)>> PeriodRuleDisplayByKey()
         {
-            var rules = await briletroContext.PeriodRules.AsNoTracking()
+            var rules = await beasContext.PeriodRules.AsNoTracking()
                 .Select(p => new { p.StdRglId, p.Bez, p.BitmapId, p.Color })
                 .ToListAsync();
 
@@ -460,7 +460,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
         private async Task<Dictionary<string, (string? Bez, string? Icon, int? Color)>> WageTypeDisplayByKey()
         {
-            var wageTypes = await briletroContext.WageTypes.AsNoTracking()
+            var wageTypes = await beasContext.WageTypes.AsNoTracking()
                 .Select(w => new { w.WageType, w.Description, w.BitmapId, w.Color })
                 .ToListAsync();
 

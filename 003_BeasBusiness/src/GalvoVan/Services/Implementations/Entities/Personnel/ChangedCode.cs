@@ -1,4 +1,4 @@
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 /// <summary>
 /// Compares codes trimmed, with blank treated as no code: yields the trimmed incoming

@@ -1,12 +1,12 @@
-using GalvoVan.Data;
-using GalvoVan.Models.MonthlyFigures;
+using BeasBusiness.Data;
+using BeasBusiness.Models.MonthlyFigures;
 using Microsoft.EntityFrameworkCore;
-namespace GalvoVan.Services.Implementations.Entities.Personnel
+namespace BeasBusiness.Services.Implementations.Entities.Personnel
 {
     // Shared guard: a month locked via monthly figures rejects changes for that person.
     internal static class PayrollLockGuard
     {
-        public static async Task EnsureNotLockedAsync(BriletroDbContext briletroContext, string persId, params DateTime?[] dates)
+        public static async Task EnsureNotLockedAsync(BeasDbContext beasContext, string persId, params DateTime?[] dates)
         {
             // Both sides are trimmed because stored ids may carry padding; a null persId throws
             // here.
@@ -21,7 +21,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             {
                 // Stops at the first locked month in ascending input order; only Locked == 1
                 // counts as locked.
-                bool locked = await briletroContext.MonthlyFigures.AsNoTracking()
+                bool locked = await beasContext.MonthlyFigures.AsNoTracking()
                     .AnyAsync(m => m.PersId.Trim() == trimmed
                                 && m.Jahr == month.Year
                                 && m.Monat == month.Month

@@ -1,11 +1,11 @@
 using System.Linq.Expressions;
 
-using GalvoVan.Data;
-using GalvoVan.Models.MonthlyFigures;
+using BeasBusiness.Data;
+using BeasBusiness.Models.MonthlyFigures;
 
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 /// <summary>
 /// Payroll-lock guard: personnel-level writes may not change a payroll month that has
@@ -23,7 +23,7 @@ internal static class PayrollLockGuard
 	/// <summary>
 	/// Throws if any provided date's month is locked for the person. Null dates are skipped.
 	/// </summary>
-	public static async Task EnsureNotLockedAsync(BriletroDbContext briletroContext, string persId, params DateTime?[] dates)
+	public static async Task EnsureNotLockedAsync(BeasDbContext beasContext, string persId, params DateTime?[] dates)
 	{
 		var trimmed = persId.Trim();
 		// Dates collapse to the first of their month, so several dates in one month cost a single
@@ -36,7 +36,7 @@ internal static class PayrollLockGuard
 		foreach (var month in months)
 		{
 			// One query per distinct month; a date list with no values runs none and never throws.
-			var locked = await briletroContext.MonthlyFigures.AsNoTracking()
+			var locked = await beasContext.MonthlyFigures.AsNoTracking()
 				.AnyAsync(LockedMonth(trimmed, month.Year, month.Month));
 			if (locked)
 			{
@@ -49,10 +49,10 @@ internal static class PayrollLockGuard
 	/// <summary>
 	/// Locked (year, month) pairs of a person, read in one query.
 	/// </summary>
-	public static async Task<HashSet<(int Year, int Month)>> LockedMonthsAsync(BriletroDbContext briletroContext, string persId)
+	public static async Task<HashSet<(int Year, int Month)>> LockedMonthsAsync(BeasDbContext beasContext, string persId)
 	{
 		var trimmed = persId.Trim();
-		var rows = await briletroContext.MonthlyFigures.AsNoTracking()
+		var rows = await beasContext.MonthlyFigures.AsNoTracking()
 			.Where(LockedMonthsOf(trimmed))
 			.Select(m => new { m.Jahr, m.Monat })
 			.ToListAsync();

@@ -1,23 +1,23 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
-namespace GalvoVan.Services.Implementations.Entities.Personnel
+namespace BeasBusiness.Services.Implementations.Entities.Personnel
 {
     public class PersonnelAccountPlansService : IPersonnelAccountPlansRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public PersonnelAccountPlansService(BriletroDbContext briletroContext)
+        public PersonnelAccountPlansService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public async Task<List<PersonnelAccountPlanDto>> GetByPersonAsync(string persId)
         {
             var trimmed = persId.Trim();
-            var rows = await briletroContext.PersonnelAccountPlans.AsNoTracking()
+            var rows = await beasContext.PersonnelAccountPlans.AsNoTracking()
                 .Where(r => r.PersId.Trim() == trimmed)
                 .OrderBy(r => r.VonDat)
                 .ToListAsync();
@@ -27,7 +27,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         public async Task<List<PersonnelAccountPlanDto>> ReplaceAsync(string persId, IReadOnlyList<PersonnelAccountPlanDto> rows, string currentUser)
         {
             var trimmed = persId.Trim();
-            if (!await briletroContext.Personnel.AnyAsync(p => p.PersId.Trim() == trimmed))
+            if (!await beasContext.Personnel.AnyAsync(p => p.PersId.Trim() == trimmed))
             {
                 throw new KeyNotFoundException($"Personnel '{trimmed}' not found.");
             }
@@ -51,7 +51,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                     throw new InvalidOperationException($"From date '{domain.VonDat:yyyy-MM-dd}' is listed more than once.");
                 }
             }
-            var existing = await briletroContext.PersonnelAccountPlans.Where(r => r.PersId.Trim() == trimmed).ToListAsync();
+            var existing = await beasContext.PersonnelAccountPlans.Where(r => r.PersId.Trim() == trimmed).ToListAsync();
             var now = DateTime.Now;
             foreach (var row in existing)
             {
@@ -59,7 +59,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                 // removes every plan of the person.
                 if (!seen.Contains(row.VonDat))
                 {
-                    briletroContext.PersonnelAccountPlans.Remove(row);
+                    beasContext.PersonnelAccountPlans.Remove(row);
                 }
             }
             foreach (var dto in rows)
@@ -80,12 +80,12 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                     entity.CreatedUser = currentUser;
                     entity.ModifiedTimestamp = now;
                     entity.ModifiedUser = currentUser;
-                    briletroContext.PersonnelAccountPlans.Add(entity);
+                    beasContext.PersonnelAccountPlans.Add(entity);
                 }
             }
             // Deletes, updates and inserts go out in one SaveChanges, so they apply together or
             // not at all.
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             // Re-reads so the caller sees stored values, ordered by from date.
             return await GetByPersonAsync(trimmed);
         }

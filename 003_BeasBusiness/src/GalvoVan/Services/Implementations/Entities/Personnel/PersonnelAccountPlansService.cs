@@ -1,12 +1,12 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 /// <summary>
 /// Account plans (N2M). Replacing a person's schedule requires distinct from-dates,
@@ -14,17 +14,17 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel;
 /// </summary>
 public class PersonnelAccountPlansService : IPersonnelAccountPlansRepository
 {
-	private readonly BriletroDbContext briletroContext;
+	private readonly BeasDbContext beasContext;
 
-	public PersonnelAccountPlansService(BriletroDbContext briletroContext)
+	public PersonnelAccountPlansService(BeasDbContext beasContext)
 	{
-		this.briletroContext = briletroContext;
+		this.beasContext = beasContext;
 	}
 
 	public async Task<List<PersonnelAccountPlanDto>> GetByPersonAsync(string persId)
 	{
 		var trimmed = persId.Trim();
-		var rows = await briletroContext.PersonnelAccountPlans.AsNoTracking()
+		var rows = await beasContext.PersonnelAccountPlans.AsNoTracking()
 			.Where(r => r.PersId.Trim() == trimmed)
 			.OrderBy(r => r.VonDat)
 			.ToListAsync();
@@ -34,7 +34,7 @@ public class PersonnelAccountPlansService : IPersonnelAccountPlansRepository
 	public async Task<List<PersonnelAccountPlanDto>> ReplaceAsync(string persId, IReadOnlyList<PersonnelAccountPlanDto> rows, string currentUser)
 	{
 		var trimmed = persId.Trim();
-		if (!await briletroContext.Personnel.AnyAsync(p => p.PersId.Trim() == trimmed))
+		if (!await beasContext.Personnel.AnyAsync(p => p.PersId.Trim() == trimmed))
 		{
 			throw new EntityNotFoundException("PERSONNEL", trimmed);
 		}
@@ -56,7 +56,7 @@ public class PersonnelAccountPlansService : IPersonnelAccountPlansRepository
 			}
 		}
 
-		var existingRows = await briletroContext.PersonnelAccountPlans
+		var existingRows = await beasContext.PersonnelAccountPlans
 			.Where(r => r.PersId.Trim() == trimmed)
 			.ToListAsync();
 
@@ -65,7 +65,7 @@ public class PersonnelAccountPlansService : IPersonnelAccountPlansRepository
 		// every plan of the person.
 		foreach (var db in existingRows.Where(e => !seen.Contains(e.VonDat)))
 		{
-			briletroContext.PersonnelAccountPlans.Remove(db);
+			beasContext.PersonnelAccountPlans.Remove(db);
 		}
 
 		foreach (var dto in rows)
@@ -89,12 +89,12 @@ public class PersonnelAccountPlansService : IPersonnelAccountPlansRepository
 				newDb.CreatedUser = currentUser;
 				newDb.ModifiedTimestamp = now;
 				newDb.ModifiedUser = currentUser;
-				briletroContext.PersonnelAccountPlans.Add(newDb);
+				beasContext.PersonnelAccountPlans.Add(newDb);
 			}
 		}
 
 		// Deletes, updates and inserts are saved together in one call.
-		await briletroContext.SaveChangesAsync();
+		await beasContext.SaveChangesAsync();
 		// Re-read untracked so the result shows the stored order by from-date.
 		return await GetByPersonAsync(trimmed);
 	}

@@ -1,18 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
-namespace GalvoVan.Services.Implementations.Entities.Personnel
+namespace BeasBusiness.Services.Implementations.Entities.Personnel
 {
     public class PersonnelCalendarService : IPersonnelCalendarRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public PersonnelCalendarService(BriletroDbContext briletroContext)
+        public PersonnelCalendarService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public async Task<List<PersonnelCalendarDayDto>> GetDaysAsync(string persId, DateTime from, DateTime to)
@@ -60,13 +60,13 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
         internal IQueryable<PersonnelDayTimeDB> BuildRosterQuery(string trimmedPersId, DateTime lo, DateTime hi)
         {
-            return briletroContext.PersonnelDayTimes.AsNoTracking()
+            return beasContext.PersonnelDayTimes.AsNoTracking()
                 .Where(x => x.PersId.Trim() == trimmedPersId && x.DateId >= lo && x.DateId <= hi);
         }
 
         internal IQueryable<AbsenceTimeDB> BuildAbsenceOverlapQuery(string trimmedPersId, DateTime lo, DateTime hi)
         {
-            return briletroContext.AbsenceTimes.AsNoTracking()
+            return beasContext.AbsenceTimes.AsNoTracking()
                 .Where(x => x.PersId != null && x.PersId.Trim() == trimmedPersId
                          && x.Von != null && x.Bis != null
                          && x.Von <= hi && x.Bis >= lo);

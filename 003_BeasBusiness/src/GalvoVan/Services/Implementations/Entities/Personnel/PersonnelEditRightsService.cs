@@ -1,24 +1,24 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.SapUser;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.SapUser;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 /// <summary>
 /// Reads and replaces the edit rights assignments of a personnel record.
 /// </summary>
 public class PersonnelEditRightsService : IPersonnelEditRightsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public PersonnelEditRightsService(BriletroDbContext briletroContext)
+    public PersonnelEditRightsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <inheritdoc />
@@ -27,7 +27,7 @@ public class PersonnelEditRightsService : IPersonnelEditRightsRepository
         // Stored ids may carry padding, so both sides are trimmed before comparing; the caller's
         // id is trimmed once here.
         var trimmed = persId.Trim();
-        var rows = await briletroContext.PersonnelEditRights
+        var rows = await beasContext.PersonnelEditRights
             .AsNoTracking()
             .Where(r => r.PersId.Trim() == trimmed)
             .OrderBy(r => r.UserCode)
@@ -43,7 +43,7 @@ public class PersonnelEditRightsService : IPersonnelEditRightsRepository
         var trimmed = persId.Trim();
         // Checking the person first means a missing record fails before any row is validated or
         // loaded.
-        var personExists = await briletroContext.Personnel.AnyAsync(p => p.PersId.Trim() == trimmed);
+        var personExists = await beasContext.Personnel.AnyAsync(p => p.PersId.Trim() == trimmed);
         if (!personExists)
         {
             throw new EntityNotFoundException("PERSONNEL", trimmed);
@@ -66,7 +66,7 @@ public class PersonnelEditRightsService : IPersonnelEditRightsRepository
             }
         }
 
-        var existing = await briletroContext.PersonnelEditRights
+        var existing = await beasContext.PersonnelEditRights
             .Where(r => r.PersId.Trim() == trimmed)
             .ToListAsync();
 
@@ -82,7 +82,7 @@ public class PersonnelEditRightsService : IPersonnelEditRightsRepository
         // Rows the caller no longer lists are removed.
         foreach (var row in existing.Where(e => !seen.Contains(e.UserCode.Trim())))
         {
-            briletroContext.PersonnelEditRights.Remove(row);
+            beasContext.PersonnelEditRights.Remove(row);
         }
 
         foreach (var dto in rows)
@@ -108,11 +108,11 @@ public class PersonnelEditRightsService : IPersonnelEditRightsRepository
                 added.CreatedUser = currentUser;
                 added.ModifiedTimestamp = now;
                 added.ModifiedUser = currentUser;
-                briletroContext.PersonnelEditRights.Add(added);
+                beasContext.PersonnelEditRights.Add(added);
             }
         }
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         // Re-reads from the database so the result reflects the saved state in user-code order.
         return await GetByPersonAsync(trimmed);
     }
@@ -120,19 +120,19 @@ public class PersonnelEditRightsService : IPersonnelEditRightsRepository
     /// <inheritdoc />
     public async Task<List<PersonnelUserLookupDto>> GetUserLookupAsync()
     {
-        var sapUsers = await briletroContext.SapUsers.AsNoTracking()
+        var sapUsers = await beasContext.SapUsers.AsNoTracking()
             .Where(u => u.UserCode != null)
             .Select(u => new { u.UserCode, u.UserName })
             .ToListAsync();
 
-        var briletroUsers = await briletroContext.BriletroUsers.AsNoTracking()
+        var beasUsers = await beasContext.BeasUsers.AsNoTracking()
             .Select(u => new { u.BenutzerId, u.Zusatztext })
             .ToListAsync();
 
         // SAP users come first in the concatenation, so when both sources hold the same code
         // regardless of case, the SAP name wins through First().
         var merged = sapUsers.Select(x => new PersonnelUserLookupDto { Code = x.UserCode!.Trim(), Name = x.UserName?.Trim() })
-            .Concat(briletroUsers.Select(x => new PersonnelUserLookupDto { Code = x.BenutzerId.Trim(), Name = x.Zusatztext?.Trim() }))
+            .Concat(beasUsers.Select(x => new PersonnelUserLookupDto { Code = x.BenutzerId.Trim(), Name = x.Zusatztext?.Trim() }))
             .Where(x => !string.IsNullOrWhiteSpace(x.Code))
             .GroupBy(x => x.Code, StringComparer.OrdinalIgnoreCase)
             .Select(g => g.First());
@@ -141,20 +141,20 @@ public class PersonnelEditRightsService : IPersonnelEditRightsRepository
     }
 
     /// <summary>
-    /// Fails when one of the given user codes is not a known SAP or BRILETRO user.
+    /// Fails when one of the given user codes is not a known SAP or BEAS user.
     /// </summary>
     private async Task EnsureUsersExistAsync(IEnumerable<string> userCodes)
     {
         foreach (var userCode in userCodes)
         {
-            var inSap = await briletroContext.SapUsers.AsNoTracking()
+            var inSap = await beasContext.SapUsers.AsNoTracking()
                 .AnyAsync(SapUserMatches(userCode));
-            // The BRILETRO lookup runs only when the SAP lookup finds nothing; each code costs one
+            // The BEAS lookup runs only when the SAP lookup finds nothing; each code costs one
             // or two queries.
-            var inBriletro = inSap || await briletroContext.BriletroUsers.AsNoTracking()
-                .AnyAsync(BriletroUserMatches(userCode));
+            var inBeas = inSap || await beasContext.BeasUsers.AsNoTracking()
+                .AnyAsync(BeasUserMatches(userCode));
 
-            if (!inBriletro)
+            if (!inBeas)
             {
                 throw new ValidationException($"User '{userCode}' does not exist.");
             }
@@ -172,9 +172,9 @@ public class PersonnelEditRightsService : IPersonnelEditRightsRepository
     }
 
     /// <summary>
-    /// Predicate matching a BRILETRO user row by its trimmed user code (for EF query translation).
+    /// Predicate matching a BEAS user row by its trimmed user code (for EF query translation).
     /// </summary>
-    internal static System.Linq.Expressions.Expression<Func<Models.Personnel.BriletroUserDB, bool>> BriletroUserMatches(string userCode)
+    internal static System.Linq.Expressions.Expression<Func<Models.Personnel.BeasUserDB, bool>> BeasUserMatches(string userCode)
     {
         return user => user.BenutzerId.Trim() == userCode;
     }

@@ -1,12 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.BriletroProtokoll;
-using GalvoVan.Models.BriletroProtokoll;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BeasProtokoll;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 /// <summary>
 /// Reads the change log entries of a personnel record and marks its open entries as checked.
@@ -22,24 +21,24 @@ public class PersonnelErrorsService : IPersonnelErrorsRepository
     /// <summary>Max length of the INFO_FROM user name.</summary>
     private const int InfoFromLength = 20;
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public PersonnelErrorsService(BriletroDbContext briletroContext)
+    public PersonnelErrorsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <inheritdoc />
-    public async Task<List<BriletroProtokollDto>> GetByPersonAsync(string persId, CancellationToken cancellationToken = default)
+    public async Task<List<BeasProtokollDto>> GetByPersonAsync(string persId, CancellationToken cancellationToken = default)
     {
         var trimmed = persId.Trim();
         // Newest entries first, capped at MaxEntries; older entries are not returned.
-        return await briletroContext.BriletroProtokolls
+        return await beasContext.BeasProtokolls
             .AsNoTracking()
             .Where(LoggedFor(trimmed))
             .OrderByDescending(entry => entry.Nr)
             .Take(MaxEntries)
-            .Select(BriletroProtokollMapper.FromDbToDto)
+            .Select(BeasProtokollMapper.FromDbToDto)
             .ToListAsync(cancellationToken);
     }
 
@@ -49,11 +48,11 @@ public class PersonnelErrorsService : IPersonnelErrorsRepository
         var trimmed = persId.Trim();
         // The person is tracked because its error flag is written in the same save as the log
         // entries.
-        var person = await briletroContext.Personnel
+        var person = await beasContext.Personnel
             .FirstOrDefaultAsync(p => p.PersId.Trim() == trimmed, cancellationToken)
             ?? throw new EntityNotFoundException("PERSONNEL", trimmed);
 
-        var openEntries = await briletroContext.BriletroProtokolls
+        var openEntries = await beasContext.BeasProtokolls
             .Where(LoggedFor(trimmed))
             .Where(entry => entry.Checked == null || entry.Checked != 1)
             .ToListAsync(cancellationToken);
@@ -73,14 +72,14 @@ public class PersonnelErrorsService : IPersonnelErrorsRepository
         // still resets it and returns 0.
         person.FlagError = 0;
 
-        await briletroContext.SaveChangesAsync(cancellationToken);
+        await beasContext.SaveChangesAsync(cancellationToken);
         return openEntries.Count;
     }
 
     /// <summary>
     /// Personnel change log rows of one record: document type 'pers', base info = person id, not deleted.
     /// </summary>
-    internal static System.Linq.Expressions.Expression<Func<BriletroProtokollDB, bool>> LoggedFor(string persId)
+    internal static System.Linq.Expressions.Expression<Func<BeasProtokollDB, bool>> LoggedFor(string persId)
     {
         // Base type and info are trimmed, so padded stored values still match; deleted rows
         // (non-null, non-zero) are excluded.

@@ -1,26 +1,26 @@
 using System.Linq.Expressions;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 //  Maintains the PERSONNEL field set.  On create the defaults for "add new" are pre-filled
 //  (Aktiv = 1, Vacation = 0, Maart = 1, costing defaults, grouping/selection and time-type
 //  flags all = 1) so that a minimal client payload still yields a complete record.
-public class PersonnelService(BriletroDbContext briletroContext) : IPersonnelRepository
+public class PersonnelService(BeasDbContext beasContext) : IPersonnelRepository
 {
     public async Task<PersonnelDto> GetByKeyAsync(string persId)
     {
         var key = persId.Trim();
         // Trimming both sides makes a padded stored key match the trimmed request key.
-        var row = await briletroContext.Personnel.AsNoTracking().FirstOrDefaultAsync(x => x.PersId.Trim() == key);
+        var row = await beasContext.Personnel.AsNoTracking().FirstOrDefaultAsync(x => x.PersId.Trim() == key);
         return row == null ? null : PersonnelMapper.CompiledFromDbToDto(row);
     }
 
@@ -40,7 +40,7 @@ public class PersonnelService(BriletroDbContext briletroContext) : IPersonnelRep
 
         // The existence check runs on the mapped domain key, so a blank or padded id is caught by
         // Validate first and a padded stored key still counts as taken.
-        if (await briletroContext.Personnel.AnyAsync(x => x.PersId.Trim() == domain.PersId))
+        if (await beasContext.Personnel.AnyAsync(x => x.PersId.Trim() == domain.PersId))
             throw new InvalidOperationException($"Personnel '{domain.PersId}' already exists.");
 
         await EnsureUniqueAsync(dto, domain.PersId);
@@ -56,8 +56,8 @@ public class PersonnelService(BriletroDbContext briletroContext) : IPersonnelRep
         db.ModifiedTimestamp = utcTime;
         db.ModifiedUser = currentUser;
 
-        briletroContext.Personnel.Add(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.Personnel.Add(db);
+        await beasContext.SaveChangesAsync();
 
         return PersonnelMapper.CompiledFromDbToDto(db);
     }
@@ -65,7 +65,7 @@ public class PersonnelService(BriletroDbContext briletroContext) : IPersonnelRep
     public async Task<PersonnelDto> UpdateAsync(string persId, PersonnelDto dto, string currentUser)
     {
         var key = persId.Trim();
-        var db = await briletroContext.Personnel.FirstOrDefaultAsync(x => x.PersId.Trim() == key);
+        var db = await beasContext.Personnel.FirstOrDefaultAsync(x => x.PersId.Trim() == key);
         if (db == null)
             throw new KeyNotFoundException($"Personnel '{key}' not found.");
 
@@ -151,7 +151,7 @@ public class PersonnelService(BriletroDbContext briletroContext) : IPersonnelRep
         db.ModifiedTimestamp = DateTime.Now;
         db.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return PersonnelMapper.CompiledFromDbToDto(db);
     }
@@ -159,26 +159,26 @@ public class PersonnelService(BriletroDbContext briletroContext) : IPersonnelRep
     public async Task DeleteAsync(string persId)
     {
         var key = persId.Trim();
-        var db = await briletroContext.Personnel.FirstOrDefaultAsync(x => x.PersId.Trim() == key);
+        var db = await beasContext.Personnel.FirstOrDefaultAsync(x => x.PersId.Trim() == key);
         if (db == null)
             throw new KeyNotFoundException($"Personnel '{key}' not found.");
 
         //  A person whose time receipts, production times, attendance or absences are on
         //  file cannot be removed; such a record is to be deactivated instead.
-        if (await briletroContext.ProductionTimes.AnyAsync(x => x.PersId != null && x.PersId.Trim() == key))
+        if (await beasContext.ProductionTimes.AnyAsync(x => x.PersId != null && x.PersId.Trim() == key))
             throw new InvalidOperationException($"Personnel '{key}' has production-time entries and cannot be deleted; deactivate it instead.");
 
-        if (await briletroContext.WorkOrderTimeReceipts.AnyAsync(x => x.PersId != null && x.PersId.Trim() == key))
+        if (await beasContext.WorkOrderTimeReceipts.AnyAsync(x => x.PersId != null && x.PersId.Trim() == key))
             throw new InvalidOperationException($"Personnel '{key}' has work-order time receipts and cannot be deleted; deactivate it instead.");
 
-        if (await briletroContext.AttendanceTimes.AnyAsync(x => x.PersId != null && x.PersId.Trim() == key))
+        if (await beasContext.AttendanceTimes.AnyAsync(x => x.PersId != null && x.PersId.Trim() == key))
             throw new InvalidOperationException($"Personnel '{key}' has attendance entries and cannot be deleted; deactivate it instead.");
 
-        if (await briletroContext.AbsenceTimes.AnyAsync(x => x.PersId != null && x.PersId.Trim() == key))
+        if (await beasContext.AbsenceTimes.AnyAsync(x => x.PersId != null && x.PersId.Trim() == key))
             throw new InvalidOperationException($"Personnel '{key}' has absence bookings and cannot be deleted; deactivate it instead.");
 
-        briletroContext.Personnel.Remove(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.Personnel.Remove(db);
+        await beasContext.SaveChangesAsync();
     }
 
     private static void ApplyNewDefaults(PersonnelDto dto)
@@ -219,7 +219,7 @@ public class PersonnelService(BriletroDbContext briletroContext) : IPersonnelRep
         if (dto.InternalK.HasValue && dto.InternalK.Value > 0)
         {
             var internalK = dto.InternalK.Value;
-            if (await briletroContext.Personnel.AnyAsync(x =>
+            if (await beasContext.Personnel.AnyAsync(x =>
                     x.PersId.Trim() != selfPersId && x.Aktiv == 1 && x.InternalK == internalK))
                 throw new InvalidOperationException($"User assignment '{internalK}' is already in use by another active employee.");
         }
@@ -230,14 +230,14 @@ public class PersonnelService(BriletroDbContext briletroContext) : IPersonnelRep
             // The card number and web login are compared trimmed against stored values as they
             // are, so a stored value with padding does not collide; inactive employees do count
             // here.
-            if (await briletroContext.Personnel.AnyAsync(x => x.PersId.Trim() != selfPersId && x.CardNumber == card))
+            if (await beasContext.Personnel.AnyAsync(x => x.PersId.Trim() != selfPersId && x.CardNumber == card))
                 throw new InvalidOperationException($"Card number '{card}' is already in use by another employee.");
         }
 
         if (!string.IsNullOrWhiteSpace(dto.WebUser))
         {
             var webUser = dto.WebUser.Trim();
-            if (await briletroContext.Personnel.AnyAsync(x => x.PersId.Trim() != selfPersId && x.WebUser == webUser))
+            if (await beasContext.Personnel.AnyAsync(x => x.PersId.Trim() != selfPersId && x.WebUser == webUser))
                 throw new InvalidOperationException($"WEB login name '{webUser}' is already in use by another employee.");
         }
     }

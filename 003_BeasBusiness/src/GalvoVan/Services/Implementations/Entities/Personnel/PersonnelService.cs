@@ -1,23 +1,23 @@
-using GalvoVan.Data;
-using GalvoVan.Models.MonthlyFigures;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.Complaint.ComplaintPersonnelLine;
-using GalvoVan.Models.PeriodRule;
-using GalvoVan.Models.PersonnelWageType;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Mappings.Entities.Personnel;
+using BeasBusiness.Data;
+using BeasBusiness.Models.MonthlyFigures;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.Complaint.ComplaintPersonnelLine;
+using BeasBusiness.Models.PeriodRule;
+using BeasBusiness.Models.PersonnelWageType;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Mappings.Entities.Personnel;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
-namespace GalvoVan.Services.Implementations.Entities.Personnel
+namespace BeasBusiness.Services.Implementations.Entities.Personnel
 {
     public class PersonnelService : IPersonnelRepository
     {
@@ -25,11 +25,11 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         private const string AccessGroupType = "P";        // MENU_GROUPS.PERS_TYP - desktop menu
         private const string WebTerminalGroupType = "T";   // MENU_GROUPS.PERS_TYP - web terminal menu
         private const string DefaultLanguage = "E";        // default SPR_ID
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public PersonnelService(BriletroDbContext briletroContext)
+        public PersonnelService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public async Task<PersonnelDto?> GetByKeyAsync(string persId)
@@ -38,7 +38,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             // trimmed input.
             string trimmed = persId.Trim();
 
-            PersonnelDB? entity = await briletroContext.Personnel.AsNoTracking().FirstOrDefaultAsync(x => x.PersId.Trim() == trimmed);
+            PersonnelDB? entity = await beasContext.Personnel.AsNoTracking().FirstOrDefaultAsync(x => x.PersId.Trim() == trimmed);
             if (entity == null)
                 return null;
 
@@ -51,7 +51,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
             // An unknown copy source fails before anything is staged, so a bad copyFrom leaves no
             // partial employee.
-            if (sourcePersId != null && !await briletroContext.Personnel.AsNoTracking().AnyAsync(PersIdMatches(sourcePersId)))
+            if (sourcePersId != null && !await beasContext.Personnel.AsNoTracking().AnyAsync(PersIdMatches(sourcePersId)))
                 throw new EntityNotFoundException("PERSONNEL", sourcePersId);
 
             dto.PersId = (dto.PersId ?? string.Empty).Trim();
@@ -64,7 +64,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
             // The duplicate check runs after Validate, on the trimmed PersId, because stored ids
             // may carry padding.
-            if (await briletroContext.Personnel.AnyAsync(x => x.PersId.Trim() == domain.PersId))
+            if (await beasContext.Personnel.AnyAsync(x => x.PersId.Trim() == domain.PersId))
                 throw new AlreadyExistsException("PERSONNEL", domain.PersId);
 
             await EnsureUniqueAsync(dto, domain.PersId);
@@ -77,7 +77,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             entity.CreatedUser = currentUser;
             entity.ModifiedTimestamp = now;
             entity.ModifiedUser = currentUser;
-            briletroContext.Personnel.Add(entity);
+            beasContext.Personnel.Add(entity);
 
             // Staged after Add so that the menu rows and the employee row are saved together in
             // one SaveChangesAsync.
@@ -89,7 +89,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
             // A single save persists the employee, the menu rows and the copied rights together. A
             // failure in it leaves none of them stored.
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return PersonnelMapper.CompiledFromDbToDto(entity);
         }
 
@@ -97,7 +97,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         {
             string trimmed = persId.Trim();
 
-            PersonnelDB? entity = await briletroContext.Personnel.FirstOrDefaultAsync(x => x.PersId.Trim() == trimmed);
+            PersonnelDB? entity = await beasContext.Personnel.FirstOrDefaultAsync(x => x.PersId.Trim() == trimmed);
             if (entity == null)
                 throw new EntityNotFoundException("PERSONNEL", trimmed);
 
@@ -201,7 +201,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             entity.ModifiedUser = currentUser;
 
             await StageTerminalMenuGroupsAsync(trimmed, domain.MenuGroup, domain.MenuGroupWeb);
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return PersonnelMapper.CompiledFromDbToDto(entity);
         }
 
@@ -209,7 +209,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         {
             string trimmed = persId.Trim();
 
-            PersonnelDB? entity = await briletroContext.Personnel.FirstOrDefaultAsync(x => x.PersId.Trim() == trimmed);
+            PersonnelDB? entity = await beasContext.Personnel.FirstOrDefaultAsync(x => x.PersId.Trim() == trimmed);
             if (entity == null)
                 throw new EntityNotFoundException("PERSONNEL", trimmed);
 
@@ -218,42 +218,42 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             // Owned rows are removed only after the reference check passes, and in the same save
             // as the person row.
             await RemoveOwnedRowsAsync(trimmed);
-            briletroContext.Personnel.Remove(entity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.Personnel.Remove(entity);
+            await beasContext.SaveChangesAsync();
         }
 
         private async Task EnsureNotReferencedAsync(string persId)
         {
             List<string> usedBy = new();
 
-            if (await briletroContext.ProductionTimes.AsNoTracking().AnyAsync(ProductionTimeReferences(persId)))
+            if (await beasContext.ProductionTimes.AsNoTracking().AnyAsync(ProductionTimeReferences(persId)))
                 usedBy.Add("PRODUCTION_TIME");
 
-            if (await briletroContext.WorkOrderTimeReceipts.AsNoTracking().AnyAsync(TimeReceiptReferences(persId)))
+            if (await beasContext.WorkOrderTimeReceipts.AsNoTracking().AnyAsync(TimeReceiptReferences(persId)))
                 usedBy.Add("TIME_RECEIPT");
 
-            if (await briletroContext.AttendanceTimes.AsNoTracking().AnyAsync(AttendanceReferences(persId)))
+            if (await beasContext.AttendanceTimes.AsNoTracking().AnyAsync(AttendanceReferences(persId)))
                 usedBy.Add("ATTENDANCE_BOOKING");
 
-            if (await briletroContext.AbsenceTimes.AsNoTracking().AnyAsync(AbsenceReferences(persId)))
+            if (await beasContext.AbsenceTimes.AsNoTracking().AnyAsync(AbsenceReferences(persId)))
                 usedBy.Add("ABSENCE_BOOKING");
 
-            if (await briletroContext.AttendanceStamps.AsNoTracking().AnyAsync(AttendanceStampReferences(persId)))
+            if (await beasContext.AttendanceStamps.AsNoTracking().AnyAsync(AttendanceStampReferences(persId)))
                 usedBy.Add("ATTENDANCE_STAMP");
 
-            if (await briletroContext.MonthlyFigures.AsNoTracking().AnyAsync(MonthlyFiguresReferences(persId)))
+            if (await beasContext.MonthlyFigures.AsNoTracking().AnyAsync(MonthlyFiguresReferences(persId)))
                 usedBy.Add("MONTHLY_FIGURES");
 
-            if (await briletroContext.PersonnelWageTypes.AsNoTracking().AnyAsync(WageTypeRowsReference(persId)))
+            if (await beasContext.PersonnelWageTypes.AsNoTracking().AnyAsync(WageTypeRowsReference(persId)))
                 usedBy.Add("PERSONNEL_WAGE_TYPE");
 
-            if (await briletroContext.WorkOrderRoutings.AsNoTracking().AnyAsync(OperationAssignmentReferences(persId)))
+            if (await beasContext.WorkOrderRoutings.AsNoTracking().AnyAsync(OperationAssignmentReferences(persId)))
                 usedBy.Add("WORK_ORDER_OPERATION");
 
-            if (await briletroContext.QcOrders.AsNoTracking().AnyAsync(QcOrderReferences(persId)))
+            if (await beasContext.QcOrders.AsNoTracking().AnyAsync(QcOrderReferences(persId)))
                 usedBy.Add("QC_ORDER");
 
-            if (await briletroContext.ComplaintPersonnelLines.AsNoTracking().AnyAsync(ComplaintCauserReferences(persId)))
+            if (await beasContext.ComplaintPersonnelLines.AsNoTracking().AnyAsync(ComplaintCauserReferences(persId)))
                 usedBy.Add("COMPLAINT_PERSONNEL_LINE");
 
             // The advice key steers the caller toward deactivating the employee, since referenced
@@ -265,12 +265,12 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         private async Task RemoveOwnedRowsAsync(string persId)
         {
             // Rows are loaded and then removed, so each deletion goes through the tracked save.
-            briletroContext.PersonnelEditRights.RemoveRange(await briletroContext.PersonnelEditRights.Where(EditRightsOwnedBy(persId)).ToListAsync());
-            briletroContext.PersonnelRuleWorkingTimes.RemoveRange(await briletroContext.PersonnelRuleWorkingTimes.Where(ShiftModelsOwnedBy(persId)).ToListAsync());
-            briletroContext.PersonnelSpecialShifts.RemoveRange(await briletroContext.PersonnelSpecialShifts.Where(SpecialShiftsOwnedBy(persId)).ToListAsync());
-            briletroContext.PersonnelAccountPlans.RemoveRange(await briletroContext.PersonnelAccountPlans.Where(AccountPlansOwnedBy(persId)).ToListAsync());
-            briletroContext.BriletroMenuPers.RemoveRange(await briletroContext.BriletroMenuPers.Where(MenuGroupsOwnedBy(persId)).ToListAsync());
-            briletroContext.PersonnelDayTimes.RemoveRange(await briletroContext.PersonnelDayTimes.Where(DayTimesOwnedBy(persId)).ToListAsync());
+            beasContext.PersonnelEditRights.RemoveRange(await beasContext.PersonnelEditRights.Where(EditRightsOwnedBy(persId)).ToListAsync());
+            beasContext.PersonnelRuleWorkingTimes.RemoveRange(await beasContext.PersonnelRuleWorkingTimes.Where(ShiftModelsOwnedBy(persId)).ToListAsync());
+            beasContext.PersonnelSpecialShifts.RemoveRange(await beasContext.PersonnelSpecialShifts.Where(SpecialShiftsOwnedBy(persId)).ToListAsync());
+            beasContext.PersonnelAccountPlans.RemoveRange(await beasContext.PersonnelAccountPlans.Where(AccountPlansOwnedBy(persId)).ToListAsync());
+            beasContext.BeasMenuPers.RemoveRange(await beasContext.BeasMenuPers.Where(MenuGroupsOwnedBy(persId)).ToListAsync());
+            beasContext.PersonnelDayTimes.RemoveRange(await beasContext.PersonnelDayTimes.Where(DayTimesOwnedBy(persId)).ToListAsync());
         }
 
         /// <summary>
@@ -281,10 +281,10 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         {
             // The source rows are read untracked, and new rows are added for the target, so the
             // source's rights stay unchanged.
-            foreach (var right in await briletroContext.PersonnelEditRights.AsNoTracking()
+            foreach (var right in await beasContext.PersonnelEditRights.AsNoTracking()
                                                     .Where(EditRightsOwnedBy(sourcePersId)).ToListAsync())
             {
-                briletroContext.PersonnelEditRights.Add(new PersonnelEditRightDB
+                beasContext.PersonnelEditRights.Add(new PersonnelEditRightDB
                 {
                     PersId = targetPersId,
                     UserCode = right.UserCode.Trim(),
@@ -338,7 +338,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                 dto.ZeitEditierung = "N";
 
             // The badge defaults to the number when none was given and no one else holds that card.
-            if (string.IsNullOrWhiteSpace(dto.CardNumber) && !await briletroContext.Personnel.AsNoTracking().AnyAsync(CardNumberHolders(dto.PersId)))
+            if (string.IsNullOrWhiteSpace(dto.CardNumber) && !await beasContext.Personnel.AsNoTracking().AnyAsync(CardNumberHolders(dto.PersId)))
                 dto.CardNumber = dto.PersId;
         }
 
@@ -347,16 +347,16 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             // Only values the caller changed are probed: a stored value is existing
             // by construction, and an inactive reference in use must stay savable.
             string? shiftId = ChangedCode.Of(domain.Shift1Id, stored?.Shift1Id);
-            if (shiftId != null && !await briletroContext.ShiftDefinitions.AsNoTracking().AnyAsync(ShiftDefinitionMatches(shiftId)))
+            if (shiftId != null && !await beasContext.ShiftDefinitions.AsNoTracking().AnyAsync(ShiftDefinitionMatches(shiftId)))
                 throw new ValidationException($"Default shift '{shiftId}' does not exist.");
 
             string? periodRuleId = ChangedCode.Of(domain.StdRglId, stored?.StdRglId);
-            if (periodRuleId != null && !await briletroContext.PeriodRules.AsNoTracking().AnyAsync(PeriodRuleMatches(periodRuleId)))
+            if (periodRuleId != null && !await beasContext.PeriodRules.AsNoTracking().AnyAsync(PeriodRuleMatches(periodRuleId)))
                 throw new ValidationException($"Period rule '{periodRuleId}' does not exist.");
 
             // FDC resource 1 is an exact reference; FDC resources 2-6 are '%' patterns.
             string? resourceId = ChangedCode.Of(domain.AplatzId, stored?.AplatzId);
-            if (resourceId != null && !await briletroContext.Resources.AsNoTracking().AnyAsync(ResourceMatches(resourceId)))
+            if (resourceId != null && !await beasContext.Resources.AsNoTracking().AnyAsync(ResourceMatches(resourceId)))
                 throw new ValidationException($"FDC resource 1 '{resourceId}' does not exist.");
 
             // On create the stored side is an array of nulls sized to the further resources, so
@@ -371,7 +371,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                 // Index 0 here is FDC resource 2, which is why the message adds 2 to the index.
                 // For example, a pattern at index 3 is reported as FDC resource 5.
                 string? pattern = ChangedCode.Of(domain.FurtherFdcResources[index], storedFurther[index]);
-                if (pattern != null && !await briletroContext.Resources.AsNoTracking().AnyAsync(ResourcePatternMatches(pattern)))
+                if (pattern != null && !await beasContext.Resources.AsNoTracking().AnyAsync(ResourcePatternMatches(pattern)))
                     throw new ValidationException($"FDC resource {index + 2} '{pattern}' matches no resource (use % as wildcard).");
             }
         }
@@ -385,34 +385,34 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         {
             // The rows are loaded tracked so that removals and edits are saved by the caller's
             // SaveChangesAsync.
-            var rows = await briletroContext.BriletroMenuPers.Where(TerminalMenuGroupRows(persId)).ToListAsync();
+            var rows = await beasContext.BeasMenuPers.Where(TerminalMenuGroupRows(persId)).ToListAsync();
 
             await StageTerminalMenuGroupAsync(rows, persId, AccessGroupType, menuGroup);
             await StageTerminalMenuGroupAsync(rows, persId, WebTerminalGroupType, menuGroupWeb);
         }
 
-        private async Task StageTerminalMenuGroupAsync(List<BriletroMenuPersDB> rows, string persId, string persTyp, string? menuGroup)
+        private async Task StageTerminalMenuGroupAsync(List<BeasMenuPersDB> rows, string persId, string persTyp, string? menuGroup)
         {
             // PersTyp is trimmed because the stored CHAR value may be space-padded. At most one
             // row per group type is used.
-            BriletroMenuPersDB? row = rows.FirstOrDefault(r => r.PersTyp.Trim() == persTyp);
+            BeasMenuPersDB? row = rows.FirstOrDefault(r => r.PersTyp.Trim() == persTyp);
             string? groupId = menuGroup?.Trim();
             // A blank group, or one that does not exist under the terminal program, removes any
             // existing assignment instead of storing a dangling id.
             bool keep = !string.IsNullOrEmpty(groupId)
-                        && await briletroContext.BriletroMenuGroups.AsNoTracking()
+                        && await beasContext.BeasMenuGroups.AsNoTracking()
                                              .AnyAsync(TerminalMenuGroupMatches(groupId!));
 
             if (!keep)
             {
                 if (row != null)
-                    briletroContext.BriletroMenuPers.Remove(row);
+                    beasContext.BeasMenuPers.Remove(row);
                 return;
             }
 
             if (row == null)
             {
-                briletroContext.BriletroMenuPers.Add(new BriletroMenuPersDB
+                beasContext.BeasMenuPers.Add(new BeasMenuPersDB
                 {
                     ProgramId = TerminalProgram,
                     PersTyp = persTyp,
@@ -453,7 +453,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
             // This excludes the employee being saved so that re-saving unchanged values does not
             // report a clash with itself.
-            IQueryable<PersonnelDB> others = briletroContext.Personnel.Where(x => x.PersId.Trim() != selfPersId);
+            IQueryable<PersonnelDB> others = beasContext.Personnel.Where(x => x.PersId.Trim() != selfPersId);
 
             // The pattern matches only a non-null value above 0 and binds it to internalK.
             // Inactive holders are ignored, so a number can be reused once its holder is
@@ -532,10 +532,10 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         internal static Expression<Func<ResourceDB, bool>> ResourcePatternMatches(string pattern)
             => resource => EF.Functions.Like(resource.Code.Trim(), pattern);
 
-        internal static Expression<Func<BriletroMenuGroupDB, bool>> TerminalMenuGroupMatches(string groupId)
+        internal static Expression<Func<BeasMenuGroupDB, bool>> TerminalMenuGroupMatches(string groupId)
             => group => group.ProgramId == TerminalProgram && group.MenuId.Trim() == groupId;
 
-        internal static Expression<Func<BriletroMenuPersDB, bool>> TerminalMenuGroupRows(string persId)
+        internal static Expression<Func<BeasMenuPersDB, bool>> TerminalMenuGroupRows(string persId)
             => row => row.ProgramId == TerminalProgram
                       && row.PersId.Trim() == persId
                       && (row.PersTyp == AccessGroupType || row.PersTyp == WebTerminalGroupType);
@@ -582,7 +582,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         internal static Expression<Func<PersonnelAccountPlanDB, bool>> AccountPlansOwnedBy(string persId)
             => plan => plan.PersId.Trim() == persId;
 
-        internal static Expression<Func<BriletroMenuPersDB, bool>> MenuGroupsOwnedBy(string persId)
+        internal static Expression<Func<BeasMenuPersDB, bool>> MenuGroupsOwnedBy(string persId)
             => row => row.PersId.Trim() == persId;
 
         internal static Expression<Func<PersonnelDayTimeDB, bool>> DayTimesOwnedBy(string persId)

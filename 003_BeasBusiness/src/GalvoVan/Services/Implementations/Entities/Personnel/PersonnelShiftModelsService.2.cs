@@ -1,16 +1,16 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 //  Work-rule shift models, keyed (PERS_ID + VON_DATUM).  Each model is a
 //  validity-range record; writes re-run the attendance recalculation for the affected
 //  window so the computed daily rows stay in step with the model set.
 public class PersonnelShiftModelsService(
-    BriletroDbContext briletroContext,
+    BeasDbContext beasContext,
     IAttendanceRepository attendance)
     : IPersonnelShiftModelsRepository
 {
@@ -19,7 +19,7 @@ public class PersonnelShiftModelsService(
     /// queryable run client-side over every row.
     /// </summary>
     public IQueryable<PersonnelShiftModelDto> Get()
-        => briletroContext.PersonnelRuleWorkingTimes.AsNoTracking()
+        => beasContext.PersonnelRuleWorkingTimes.AsNoTracking()
             .AsEnumerable()
             .Select(PersonnelShiftModelMapper.ToDto)
             .AsQueryable();
@@ -27,7 +27,7 @@ public class PersonnelShiftModelsService(
     public async Task<PersonnelShiftModelDto> GetByKeyAsync(string persId, DateTime vonDatum)
     {
         var key = persId.Trim();
-        var row = await briletroContext.PersonnelRuleWorkingTimes.AsNoTracking()
+        var row = await beasContext.PersonnelRuleWorkingTimes.AsNoTracking()
             .FirstOrDefaultAsync(x => x.PersId.Trim() == key && x.VonDatum == vonDatum);
         return row == null ? null : PersonnelShiftModelMapper.ToDto(row);
     }
@@ -39,7 +39,7 @@ public class PersonnelShiftModelsService(
 
         // Duplicate is tested before validation, so a repeated key is reported even when the
         // payload is otherwise invalid.
-        if (await briletroContext.PersonnelRuleWorkingTimes.AnyAsync(x =>
+        if (await beasContext.PersonnelRuleWorkingTimes.AnyAsync(x =>
                 x.PersId.Trim() == persId && x.VonDatum == dto.VonDatum))
             throw new InvalidOperationException($"A shift model for personnel '{persId}' valid from {dto.VonDatum:yyyy-MM-dd} already exists.");
 
@@ -59,8 +59,8 @@ public class PersonnelShiftModelsService(
         };
         PersonnelShiftModelMapper.ApplyFields(domain, db);
 
-        briletroContext.PersonnelRuleWorkingTimes.Add(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PersonnelRuleWorkingTimes.Add(db);
+        await beasContext.SaveChangesAsync();
 
         // Recalculation runs after the save so it reads the new model; a failure there leaves the
         // model stored but the daily rows not recomputed.
@@ -74,7 +74,7 @@ public class PersonnelShiftModelsService(
     public async Task<PersonnelShiftModelDto> UpdateAsync(string persId, DateTime vonDatum, PersonnelShiftModelDto dto, string currentUser)
     {
         var key = persId.Trim();
-        var db = await briletroContext.PersonnelRuleWorkingTimes.FirstOrDefaultAsync(x =>
+        var db = await beasContext.PersonnelRuleWorkingTimes.FirstOrDefaultAsync(x =>
             x.PersId.Trim() == key && x.VonDatum == vonDatum);
         if (db == null)
             throw new KeyNotFoundException($"Shift model for personnel '{key}' valid from {vonDatum:yyyy-MM-dd} not found.");
@@ -94,7 +94,7 @@ public class PersonnelShiftModelsService(
         db.ModifiedTimestamp = DateTime.Now;
         db.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         await RecalculateWindowAsync(key, vonDatum);
 
@@ -104,13 +104,13 @@ public class PersonnelShiftModelsService(
     public async Task DeleteAsync(string persId, DateTime vonDatum)
     {
         var key = persId.Trim();
-        var db = await briletroContext.PersonnelRuleWorkingTimes.FirstOrDefaultAsync(x =>
+        var db = await beasContext.PersonnelRuleWorkingTimes.FirstOrDefaultAsync(x =>
             x.PersId.Trim() == key && x.VonDatum == vonDatum);
         if (db == null)
             throw new KeyNotFoundException($"Shift model for personnel '{key}' valid from {vonDatum:yyyy-MM-dd} not found.");
 
-        briletroContext.PersonnelRuleWorkingTimes.Remove(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PersonnelRuleWorkingTimes.Remove(db);
+        await beasContext.SaveChangesAsync();
 
         // After a delete the window starts at the removed model's date, so days it covered are
         // recomputed against the model that now applies.

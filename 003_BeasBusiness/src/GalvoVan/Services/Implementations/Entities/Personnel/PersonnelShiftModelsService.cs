@@ -1,34 +1,34 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.AbsenceType;
-using GalvoVan.Models.AttendanceReport;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.PeriodRule;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.AbsenceType;
+using BeasBusiness.Models.AttendanceReport;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.PeriodRule;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel
+namespace BeasBusiness.Services.Implementations.Entities.Personnel
 {
     /// <summary>
     /// CRUD over the effective-dated shift-model plan.
     /// </summary>
     public class PersonnelShiftModelsService : IPersonnelShiftModelsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         private readonly IAttendanceRepository attendance;
 
-        public PersonnelShiftModelsService(BriletroDbContext briletroContext, IAttendanceRepository attendance)
+        public PersonnelShiftModelsService(BeasDbContext beasContext, IAttendanceRepository attendance)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.attendance = attendance;
         }
 
         public IQueryable<PersonnelShiftModelDto> Get(string persId)
         {
-            var query = briletroContext.PersonnelRuleWorkingTimes.AsNoTracking();
+            var query = beasContext.PersonnelRuleWorkingTimes.AsNoTracking();
 
             // A null, empty or blank persId lists every employee's rows instead of none.
             if (!string.IsNullOrWhiteSpace(persId))
@@ -47,7 +47,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         {
             string trimmed = persId.Trim();
 
-            var model = await briletroContext.PersonnelRuleWorkingTimes.AsNoTracking()
+            var model = await beasContext.PersonnelRuleWorkingTimes.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.PersId.Trim() == trimmed && x.VonDatum == vonDatum);
 
             return model == null ? null : PersonnelShiftModelMapper.ToDto(model);
@@ -60,7 +60,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
 
             // Duplicate check on the trimmed id and start date; existing rows with padded ids
             // count as the same key.
-            bool exists = await briletroContext.PersonnelRuleWorkingTimes.AnyAsync(
+            bool exists = await beasContext.PersonnelRuleWorkingTimes.AnyAsync(
                 x => x.PersId.Trim() == trimmed && x.VonDatum == dto.VonDatum);
 
             if (exists)
@@ -84,8 +84,8 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             };
 
             PersonnelShiftModelMapper.ApplyFields(domain, model);
-            briletroContext.PersonnelRuleWorkingTimes.Add(model);
-            await briletroContext.SaveChangesAsync();
+            beasContext.PersonnelRuleWorkingTimes.Add(model);
+            await beasContext.SaveChangesAsync();
 
             // Recalculation runs only after the save succeeds, so attendance is computed from the
             // committed plan; if it throws, the new row is already stored.
@@ -101,7 +101,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         {
             string trimmed = persId.Trim();
 
-            var model = await briletroContext.PersonnelRuleWorkingTimes
+            var model = await beasContext.PersonnelRuleWorkingTimes
                 .FirstOrDefaultAsync(x => x.PersId.Trim() == trimmed && x.VonDatum == vonDatum);
 
             if (model == null)
@@ -120,7 +120,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             model.ModifiedTimestamp = DateTime.Now;
             model.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             await RecalculateWindowAsync(trimmed, vonDatum);
 
@@ -131,14 +131,14 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
         {
             string trimmed = persId.Trim();
 
-            var model = await briletroContext.PersonnelRuleWorkingTimes
+            var model = await beasContext.PersonnelRuleWorkingTimes
                 .FirstOrDefaultAsync(x => x.PersId.Trim() == trimmed && x.VonDatum == vonDatum);
 
             if (model == null)
                 throw new EntityNotFoundException("PERSONNEL_SHIFT_MODEL", trimmed, $"{vonDatum:yyyy-MM-dd}");
 
-            briletroContext.PersonnelRuleWorkingTimes.Remove(model);
-            await briletroContext.SaveChangesAsync();
+            beasContext.PersonnelRuleWorkingTimes.Remove(model);
+            await beasContext.SaveChangesAsync();
 
             // The deleted row's start date is still the first day whose shift model changes,
             // because the previous row now applies from there.
@@ -174,7 +174,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             string? stdRglId = ChangedCode.Of(domain.StdRglId, stored?.StdRglId);
 
             if (stdRglId != null
-                && !await briletroContext.PeriodRules.AsNoTracking().AnyAsync(PersonnelService.PeriodRuleMatches(stdRglId)))
+                && !await beasContext.PeriodRules.AsNoTracking().AnyAsync(PersonnelService.PeriodRuleMatches(stdRglId)))
             {
                 throw new ValidationException($"Period rule '{stdRglId}' does not exist.");
             }
@@ -189,7 +189,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                 if (code == null || checkedShifts.Contains(code))
                     continue;
 
-                if (!await briletroContext.ShiftDefinitions.AsNoTracking()
+                if (!await beasContext.ShiftDefinitions.AsNoTracking()
                     .AnyAsync(PersonnelService.ShiftDefinitionMatches(code)))
                 {
                     throw new ValidationException($"Shift '{code}' does not exist ({field}).");
@@ -206,7 +206,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
                 if (code == null || checkedAbsences.Contains(code))
                     continue;
 
-                if (!await briletroContext.AbsenceTypes.AsNoTracking()
+                if (!await beasContext.AbsenceTypes.AsNoTracking()
                     .AnyAsync(AbsenceTypeMatches(code)))
                 {
                     throw new ValidationException($"Absence type '{code}' does not exist ({field}).");
@@ -218,7 +218,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel
             string? reportName = ChangedCode.Of(domain.ReportName, stored?.ReportName);
 
             if (reportName != null
-                && !await briletroContext.AttendanceReports.AsNoTracking()
+                && !await beasContext.AttendanceReports.AsNoTracking()
                     .AnyAsync(AttendanceReportMatches(reportName)))
             {
                 throw new ValidationException($"Report '{reportName}' does not exist.");

@@ -1,23 +1,23 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Personnel;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Personnel;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 /// <summary>
 /// Stores (personnel, date) special shifts and recalculates the attendance within their window.
 /// </summary>
 public class PersonnelSpecialShiftsService : IPersonnelSpecialShiftsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly IAttendanceRepository attendance;
 
-    public PersonnelSpecialShiftsService(BriletroDbContext briletroContext, IAttendanceRepository attendance)
+    public PersonnelSpecialShiftsService(BeasDbContext beasContext, IAttendanceRepository attendance)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.attendance = attendance;
     }
 
@@ -26,7 +26,7 @@ public class PersonnelSpecialShiftsService : IPersonnelSpecialShiftsRepository
         var shiftNames = ShiftNamesByKey();
         // Shift names are joined in memory after loading all rows, so the returned queryable no
         // longer translates further filters to SQL.
-        return briletroContext.PersonnelSpecialShifts.AsNoTracking().AsEnumerable()
+        return beasContext.PersonnelSpecialShifts.AsNoTracking().AsEnumerable()
             .Select(db => db.ToDto(ResolveShiftName(shiftNames, db.SchichtId))).AsQueryable();
     }
 
@@ -34,7 +34,7 @@ public class PersonnelSpecialShiftsService : IPersonnelSpecialShiftsRepository
     {
         var trimmed = persId.Trim();
         // Both sides are trimmed, so stored ids with trailing padding still match the caller's id.
-        var row = await briletroContext.PersonnelSpecialShifts.AsNoTracking()
+        var row = await beasContext.PersonnelSpecialShifts.AsNoTracking()
             .FirstOrDefaultAsync(x => x.PersId.Trim() == trimmed && x.DatumId == datumId);
         return row == null ? null : row.ToDto(ResolveShiftName(ShiftNamesByKey(), row.SchichtId));
     }
@@ -46,7 +46,7 @@ public class PersonnelSpecialShiftsService : IPersonnelSpecialShiftsRepository
 
         // Duplicate check on (trimmed personnel id, date); a second entry for the same day is
         // rejected before validation or any write.
-        var exists = await briletroContext.PersonnelSpecialShifts
+        var exists = await beasContext.PersonnelSpecialShifts
             .AnyAsync(x => x.PersId.Trim() == trimmedPersId && x.DatumId == dto.DatumId);
         if (exists)
         {
@@ -69,8 +69,8 @@ public class PersonnelSpecialShiftsService : IPersonnelSpecialShiftsRepository
         };
         domain.ApplyFields(entity);
 
-        briletroContext.PersonnelSpecialShifts.Add(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PersonnelSpecialShifts.Add(entity);
+        await beasContext.SaveChangesAsync();
 
         // Recalculation runs only after SaveChangesAsync, so the attendance pass sees the stored
         // entry; a missing DateTo makes it a one-day window.
@@ -83,7 +83,7 @@ public class PersonnelSpecialShiftsService : IPersonnelSpecialShiftsRepository
     {
         var trimmedPersId = persId.Trim();
 
-        var entity = await briletroContext.PersonnelSpecialShifts
+        var entity = await beasContext.PersonnelSpecialShifts
             .FirstOrDefaultAsync(x => x.PersId.Trim() == trimmedPersId && x.DatumId == datumId);
         if (entity == null)
         {
@@ -106,7 +106,7 @@ public class PersonnelSpecialShiftsService : IPersonnelSpecialShiftsRepository
         entity.ModifiedTimestamp = DateTime.Now;
         entity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         var newWindowEnd = entity.DateTo ?? entity.DatumId;
         // Recalculation runs from the key date to the later of the old and new window ends; e.g.
@@ -122,7 +122,7 @@ public class PersonnelSpecialShiftsService : IPersonnelSpecialShiftsRepository
     {
         var trimmedPersId = persId.Trim();
 
-        var entity = await briletroContext.PersonnelSpecialShifts
+        var entity = await beasContext.PersonnelSpecialShifts
             .FirstOrDefaultAsync(x => x.PersId.Trim() == trimmedPersId && x.DatumId == datumId);
         if (entity == null)
         {
@@ -134,8 +134,8 @@ public class PersonnelSpecialShiftsService : IPersonnelSpecialShiftsRepository
         // after it is gone.
         var windowEnd = entity.DateTo ?? entity.DatumId;
 
-        briletroContext.PersonnelSpecialShifts.Remove(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PersonnelSpecialShifts.Remove(entity);
+        await beasContext.SaveChangesAsync();
 
         await attendance.RecalculatePersonAsync(trimmedPersId, datumId, windowEnd);
     }
@@ -145,7 +145,7 @@ public class PersonnelSpecialShiftsService : IPersonnelSpecialShiftsRepository
     /// ToDictionary throw.
     /// </summary>
     private Dictionary<string, string?> ShiftNamesByKey() =>
-        briletroContext.ShiftDefinitions.AsNoTracking()
+        beasContext.ShiftDefinitions.AsNoTracking()
             .Select(s => new { s.SchichtId, s.Bez })
             .AsEnumerable()
             .GroupBy(s => s.SchichtId.Trim())

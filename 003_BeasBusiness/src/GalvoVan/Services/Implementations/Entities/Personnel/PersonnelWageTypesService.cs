@@ -3,16 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.PersonnelWageType;
-using GalvoVan.Models.CostCarrier;
-using GalvoVan.Models.PersonnelWageType;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.PersonnelWageType;
+using BeasBusiness.Models.CostCarrier;
+using BeasBusiness.Models.PersonnelWageType;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using ValidationException = System.ComponentModel.DataAnnotations.ValidationException;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel;
 
 /// <summary>
 /// Service for one employee's monthly wage-type rows. Each row is keyed by persid, the first day of
@@ -20,11 +20,11 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel;
 /// </summary>
 public class PersonnelWageTypesService : IPersonnelWageTypesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public PersonnelWageTypesService(BriletroDbContext briletroContext)
+    public PersonnelWageTypesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ public class PersonnelWageTypesService : IPersonnelWageTypesRepository
         // The payroll lock is checked before any reference lookup or write, so a locked month is
         // refused without touching the database.
         var dateId = new DateTime(domain.Jahr, domain.Monat, 1);
-        await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, domain.PersId, dateId);
+        await PayrollLockGuard.EnsureNotLockedAsync(beasContext, domain.PersId, dateId);
 
         await EnsureReferencesExistAsync(domain);
 
@@ -71,7 +71,7 @@ public class PersonnelWageTypesService : IPersonnelWageTypesRepository
         // The count runs across all of the employee's months, not per month. The cast to int?
         // makes an employee with no rows give null, which becomes 0 below. For example, existing
         // counts 1, 2 and 5 give a next count of 6.
-        var maxCountId = await briletroContext.PersonnelWageTypes
+        var maxCountId = await beasContext.PersonnelWageTypes
             .AsNoTracking()
             .Where(PersonRows(domain.PersId))
             .MaxAsync(w => (int?)w.CountId);
@@ -92,8 +92,8 @@ public class PersonnelWageTypesService : IPersonnelWageTypesRepository
             ModifiedUser = currentUser
         };
         PersonnelWageTypeMapper.ApplyFields(domain, entity);
-        briletroContext.PersonnelWageTypes.Add(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PersonnelWageTypes.Add(entity);
+        await beasContext.SaveChangesAsync();
 
         // The row is read back through the joined query so that the response carries the wage-type
         // description, color and bitmap.
@@ -120,7 +120,7 @@ public class PersonnelWageTypesService : IPersonnelWageTypesRepository
 
         // The lock is checked on the stored month. Because the month cannot change, this also
         // covers the month being written.
-        await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, trimmedPersId, entity.DateId);
+        await PayrollLockGuard.EnsureNotLockedAsync(beasContext, trimmedPersId, entity.DateId);
 
         // The stored row is passed so that codes left unchanged are not checked again. A code that
         // has since been removed from master data can therefore stay on the row.
@@ -129,7 +129,7 @@ public class PersonnelWageTypesService : IPersonnelWageTypesRepository
         PersonnelWageTypeMapper.ApplyFields(domain, entity);
         entity.ModifiedTimestamp = DateTime.Now;
         entity.ModifiedUser = currentUser;
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return await GetByKeyAsync(trimmedPersId, entity.DateId, countId);
     }
@@ -141,10 +141,10 @@ public class PersonnelWageTypesService : IPersonnelWageTypesRepository
 
         // A row in a locked month cannot be deleted. The row is still loaded first, so a missing
         // key reports not-found rather than locked.
-        await PayrollLockGuard.EnsureNotLockedAsync(briletroContext, trimmedPersId, entity.DateId);
+        await PayrollLockGuard.EnsureNotLockedAsync(beasContext, trimmedPersId, entity.DateId);
 
-        briletroContext.PersonnelWageTypes.Remove(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PersonnelWageTypes.Remove(entity);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>All wage types of one employee for a month, LEFT joined with their master data.</summary>
@@ -175,8 +175,8 @@ public class PersonnelWageTypesService : IPersonnelWageTypesRepository
     /// <summary>LEFT JOIN personnel_wage_types to wage_types on the wage type code.</summary>
     private IQueryable<PersonnelWageTypeRow> BuildJoinedQuery(Expression<Func<PersonnelWageTypeDB, bool>> filter)
     {
-        var caseRows = briletroContext.PersonnelWageTypes.AsNoTracking().Where(filter);
-        var wageTypes = briletroContext.WageTypes.AsNoTracking();
+        var caseRows = beasContext.PersonnelWageTypes.AsNoTracking().Where(filter);
+        var wageTypes = beasContext.WageTypes.AsNoTracking();
 
         // GroupJoin with DefaultIfEmpty gives a LEFT JOIN, so a row whose wage type has no master
         // record is still returned with null description, color and bitmap.
@@ -197,7 +197,7 @@ public class PersonnelWageTypesService : IPersonnelWageTypesRepository
     /// </summary>
     private async Task<PersonnelWageTypeDB> FindTrackedAsync(string trimmedPersId, DateTime dateId, int countId)
     {
-        var entity = await briletroContext.PersonnelWageTypes
+        var entity = await beasContext.PersonnelWageTypes
             .FirstOrDefaultAsync(RowKey(trimmedPersId, dateId, countId));
         if (entity is null)
         {
@@ -216,28 +216,28 @@ public class PersonnelWageTypesService : IPersonnelWageTypesRepository
         // when it returns a code.
         var wageType = ChangedCode.Of(domain.WageType, stored?.WageType);
         if (wageType is not null
-            && !await briletroContext.WageTypes.AsNoTracking().AnyAsync(AttendanceService.WageTypeMatches(wageType)))
+            && !await beasContext.WageTypes.AsNoTracking().AnyAsync(AttendanceService.WageTypeMatches(wageType)))
         {
             throw new ValidationException($"Wage type '{wageType}' does not exist.");
         }
 
         var absenceTypeId = ChangedCode.Of(domain.AbsenceTypeId, stored?.AbsenceTypeId);
         if (absenceTypeId is not null
-            && !await briletroContext.AbsenceTypes.AsNoTracking().AnyAsync(PersonnelShiftModelsService.AbsenceTypeMatches(absenceTypeId)))
+            && !await beasContext.AbsenceTypes.AsNoTracking().AnyAsync(PersonnelShiftModelsService.AbsenceTypeMatches(absenceTypeId)))
         {
             throw new ValidationException($"Absence type '{absenceTypeId}' does not exist.");
         }
 
         var costCenter = ChangedCode.Of(domain.CostCenterId, stored?.CostCenterId);
         if (costCenter is not null
-            && !await briletroContext.CostCenters.AsNoTracking().AnyAsync(AttendanceService.CostCenterMatches(costCenter)))
+            && !await beasContext.CostCenters.AsNoTracking().AnyAsync(AttendanceService.CostCenterMatches(costCenter)))
         {
             throw new ValidationException($"Cost center '{costCenter}' does not exist.");
         }
 
         var costCarrier = ChangedCode.Of(domain.CostCarrierId, stored?.CostCarrierId);
         if (costCarrier is not null
-            && !await briletroContext.CostCarriers.AsNoTracking().AnyAsync(CostCarrierMatches(costCarrier)))
+            && !await beasContext.CostCarriers.AsNoTracking().AnyAsync(CostCarrierMatches(costCarrier)))
         {
             throw new ValidationException($"Cost unit '{costCarrier}' does not exist.");
         }

@@ -1,24 +1,24 @@
-namespace GalvoVan.Services.Implementations.Entities.PersonnelGroups;
+namespace BeasBusiness.Services.Implementations.Entities.PersonnelGroups;
 
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.PersonnelGroup;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.PersonnelGroup;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.PersonnelGroup;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.PersonnelGroup;
+using BeasBusiness.Services.Repositories.Entities;
 
 using Microsoft.EntityFrameworkCore;
 
 /// <summary>
 /// EF reference data service for the personnel group table
-/// (C_Personalgruppe), using the shared <see cref="BriletroDbContext"/>.
+/// (C_Personalgruppe), using the shared <see cref="BeasDbContext"/>.
 /// </summary>
 public class PersonnelGroupsService : IPersonnelGroupsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public PersonnelGroupsService(BriletroDbContext briletroContext)
+    public PersonnelGroupsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<PersonnelGroupDto?> GetByKeyAsync(string personnelGroup)
@@ -26,7 +26,7 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
         var trimmed = personnelGroup.Trim();
 
         // Keys are matched after trimming, so padded input finds the stored group.
-        PersonnelGroupDB? personnelGroupDB = await briletroContext.PersonnelGroups.AsNoTracking()
+        PersonnelGroupDB? personnelGroupDB = await beasContext.PersonnelGroups.AsNoTracking()
             .FirstOrDefaultAsync(x => x.PersonnelGroup == trimmed);
 
         return personnelGroupDB == null
@@ -40,7 +40,7 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
 
         // The duplicate check uses the trimmed key, so the stored key never carries leading or
         // trailing spaces.
-        if (await briletroContext.PersonnelGroups.AnyAsync(x => x.PersonnelGroup == trimmed))
+        if (await beasContext.PersonnelGroups.AnyAsync(x => x.PersonnelGroup == trimmed))
             throw new InvalidOperationException($"Personnel group '{trimmed}' already exists.");
 
         // Written back before mapping so the domain object and the stored row get the trimmed key.
@@ -68,8 +68,8 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
             ModifiedUser = currentUser,
         };
 
-        briletroContext.PersonnelGroups.Add(personnelGroupDB);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PersonnelGroups.Add(personnelGroupDB);
+        await beasContext.SaveChangesAsync();
 
         return PersonnelGroupMapper.CompiledFromDbToDto(personnelGroupDB);
     }
@@ -80,7 +80,7 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
 
         // Tracked query, unlike GetByKeyAsync, because the row is modified and saved through this
         // context.
-        PersonnelGroupDB? personnelGroupDB = await briletroContext.PersonnelGroups
+        PersonnelGroupDB? personnelGroupDB = await beasContext.PersonnelGroups
             .FirstOrDefaultAsync(x => x.PersonnelGroup == trimmed);
 
         if (personnelGroupDB == null)
@@ -98,7 +98,7 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
         personnelGroupDB.ModifiedTimestamp = DateTime.Now;
         personnelGroupDB.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return PersonnelGroupMapper.CompiledFromDbToDto(personnelGroupDB);
     }
@@ -107,7 +107,7 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
     {
         string trimmed = personnelGroup.Trim();
 
-        PersonnelGroupDB? personnelGroupDB = await briletroContext.PersonnelGroups
+        PersonnelGroupDB? personnelGroupDB = await beasContext.PersonnelGroups
             .FirstOrDefaultAsync(x => x.PersonnelGroup == trimmed);
 
         if (personnelGroupDB == null)
@@ -117,8 +117,8 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
         // rather than referenced.
         await EnsureNotReferencedAsync(trimmed);
 
-        briletroContext.PersonnelGroups.Remove(personnelGroupDB);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PersonnelGroups.Remove(personnelGroupDB);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>
@@ -128,7 +128,7 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
     {
         // The check and the delete are separate round trips, so a reference added in between is
         // not seen here.
-        if (await briletroContext.Personnel.AnyAsync(x => x.PersgrpId == personnelGroup))
+        if (await beasContext.Personnel.AnyAsync(x => x.PersgrpId == personnelGroup))
         {
             throw new InvalidOperationException(
                 $"Personnel group '{personnelGroup}' is referenced by a personnel record and cannot be deleted.");

@@ -1,19 +1,14 @@
-using GalvoVan.CacheKeys.Entities.PersonnelGroups;
-using GalvoVan.Data;
-using GalvoVan.Filters.Entities.PersonnelGroup;
-using GalvoVan.Helpers.Caching;
-using GalvoVan.Mappings.Entities.PersonnelGroup;
-using GalvoVan.Middleware.Language;
-using GalvoVan.Models.PersonnelGroup;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Types;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.PersonnelGroup;
+using BeasBusiness.Models.PersonnelGroup;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 
-namespace GalvoVan.Services.Implementations.Entities.PersonnelGroups;
+namespace BeasBusiness.Services.Implementations.Entities.PersonnelGroups;
 
 /// <summary>
 /// Looks up, creates, updates and deletes personnel groups by their key, which is always trimmed
@@ -21,11 +16,11 @@ namespace GalvoVan.Services.Implementations.Entities.PersonnelGroups;
 /// </summary>
 public class PersonnelGroupsService : IPersonnelGroupsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public PersonnelGroupsService(BriletroDbContext briletroContext)
+    public PersonnelGroupsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<PersonnelGroupDto?> GetByKeyAsync(string personnelGroup)
@@ -34,7 +29,7 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
 
         // Read-only lookup, so nothing is tracked; a missing key yields null rather than an
         // exception.
-        PersonnelGroupDB? entity = await briletroContext.PersonnelGroups
+        PersonnelGroupDB? entity = await beasContext.PersonnelGroups
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.PersonnelGroup == trimmed);
 
@@ -49,7 +44,7 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
 
         // The duplicate check compares the trimmed key as-is, so case differences count as
         // distinct groups here, unlike period rules.
-        if (await briletroContext.PersonnelGroups.AnyAsync(x => x.PersonnelGroup == trimmed))
+        if (await beasContext.PersonnelGroups.AnyAsync(x => x.PersonnelGroup == trimmed))
             throw new AlreadyExistsException("PERSONNEL_GROUP", trimmed);
 
         // The trimmed key is written back before mapping so the stored key and the returned DTO
@@ -73,8 +68,8 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
             ModifiedUser = currentUser
         };
 
-        briletroContext.PersonnelGroups.Add(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PersonnelGroups.Add(entity);
+        await beasContext.SaveChangesAsync();
 
         return PersonnelGroupMapper.CompiledFromDbToDto(entity);
     }
@@ -85,7 +80,7 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
 
         // Tracked query, so the field changes below are picked up by SaveChangesAsync without an
         // explicit Update call.
-        PersonnelGroupDB? entity = await briletroContext.PersonnelGroups
+        PersonnelGroupDB? entity = await beasContext.PersonnelGroups
             .FirstOrDefaultAsync(x => x.PersonnelGroup == trimmed)
             ?? throw new EntityNotFoundException("PERSONNEL_GROUP", trimmed);
 
@@ -102,7 +97,7 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
         entity.ModifiedTimestamp = DateTime.Now;
         entity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return PersonnelGroupMapper.CompiledFromDbToDto(entity);
     }
@@ -111,22 +106,22 @@ public class PersonnelGroupsService : IPersonnelGroupsRepository
     {
         string trimmed = personnelGroup.Trim();
 
-        PersonnelGroupDB? entity = await briletroContext.PersonnelGroups
+        PersonnelGroupDB? entity = await beasContext.PersonnelGroups
             .FirstOrDefaultAsync(x => x.PersonnelGroup == trimmed)
             ?? throw new EntityNotFoundException("PERSONNEL_GROUP", trimmed);
 
         // Runs after the existence check so an unknown key reports not-found rather than in-use.
         await EnsureNotReferencedAsync(trimmed);
 
-        briletroContext.PersonnelGroups.Remove(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.PersonnelGroups.Remove(entity);
+        await beasContext.SaveChangesAsync();
     }
 
     private async Task EnsureNotReferencedAsync(string personnelGroup)
     {
         // Personnel keys are compared untrimmed, so a reference stored with padding would not
         // block deletion.
-        if (await briletroContext.Personnel.AnyAsync(x => x.PersgrpId == personnelGroup))
+        if (await beasContext.Personnel.AnyAsync(x => x.PersgrpId == personnelGroup))
             throw new EntityInUseException("PERSONNEL_GROUP", new object[] { personnelGroup }, new[] { "PERSONNEL" });
     }
 }

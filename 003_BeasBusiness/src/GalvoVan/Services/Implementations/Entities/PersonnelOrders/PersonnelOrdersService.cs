@@ -1,19 +1,19 @@
-namespace GalvoVan.Services.Implementations.Entities.PersonnelOrders;
+namespace BeasBusiness.Services.Implementations.Entities.PersonnelOrders;
 
 using System.Linq;
 
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.PersonnelOrders;
-using GalvoVan.Models.PersonnelOrders;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.PersonnelOrders;
+using BeasBusiness.Models.PersonnelOrders;
+using BeasBusiness.Services.Repositories.Entities;
 
 public partial class PersonnelOrdersService : IPersonnelOrdersRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public PersonnelOrdersService(BriletroDbContext briletroContext)
+    public PersonnelOrdersService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public IQueryable<PersonnelOrderDto> Get(string persId)

@@ -1,20 +1,20 @@
 using System.Reflection;
 using System.ComponentModel.DataAnnotations.Schema;
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Others.Precalculation.Engine;
-using GalvoVan.Others.Scripting;
-using GalvoVan.Services.Repositories.System;
-using GalvoVan.Others.Shared.Sap;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Others.Precalculation.Engine;
+using BeasBusiness.Others.Scripting;
+using BeasBusiness.Services.Repositories.System;
+using BeasBusiness.Others.Shared.Sap;
 using Microsoft.AspNetCore.Http;
-using GalvoVan.Others.Shared.Translation;
+using BeasBusiness.Others.Shared.Translation;
 using Microsoft.Extensions.Logging;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Mappings.Entities.Precalculation;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Mappings.Entities.Precalculation;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations;
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 
 /// <summary>
 /// Thin orchestration around the PK engine. The engine owns the arithmetic; this class owns the order of
@@ -35,7 +35,7 @@ public class PrecalculationCalculator : IPrecalculationCalculator
         .ToArray();
 
     private readonly PkStore store;
-    private readonly BriletroDbContext db;
+    private readonly BeasDbContext db;
     private readonly ISystemSettingsRepository settings;
     private readonly ISapItemPriceService? itemPrices;
     private readonly IHttpContextAccessor? httpContextAccessor;
@@ -50,21 +50,21 @@ public class PrecalculationCalculator : IPrecalculationCalculator
     private const int MaxPricePasses = 3;
 
     public PrecalculationCalculator(
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         ISystemSettingsRepository settings,
         IUnitsOfMeasureRepository unitsOfMeasure,
         ISapItemPriceService? itemPrices = null,
         IHttpContextAccessor? httpContextAccessor = null,
         ILogger<PrecalculationCalculator>? logger = null)
     {
-        this.db = briletroContext;
+        this.db = beasContext;
         this.settings = settings;
         this.itemPrices = itemPrices;
         this.httpContextAccessor = httpContextAccessor;
         this.logger = logger;
         // The store shares this request's context, so its loads and saves take part in any
         // transaction this class opens or finds.
-        this.store = new PkStore(briletroContext, settings, unitsOfMeasure);
+        this.store = new PkStore(beasContext, settings, unitsOfMeasure);
     }
 
     public async Task<bool> IsAutomaticAsync(int precalculationId, CancellationToken ct = default)
@@ -234,7 +234,7 @@ public class PrecalculationCalculator : IPrecalculationCalculator
     {
         // The host carries what every script needs — the signed-in user off the UserCode claim, the desktop
         // language the texts are picked from, and a logger so a script's output shows in the server log.
-        loaded.Environment.ScriptHost = new BriletroScriptHost(
+        loaded.Environment.ScriptHost = new BeasScriptHost(
             httpContextAccessor?.HttpContext?.User.FindFirst("UserCode")?.Value,
             DesktopLanguageMap.FromCulture(System.Globalization.CultureInfo.CurrentUICulture),
             logger);

@@ -1,14 +1,12 @@
 #nullable disable
 
-using GalvoVan.Models.Country;
-using GalvoVan.Models.DataSet;
-using GalvoVan.Models.Item.MaterialGroup;
-using GalvoVan.Models.Item.RawMaterial;
-using GalvoVan.Models.MaterialKind;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.System.SystemSetting;
-using GalvoVan.Models.WeightUnit;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.Country;
+using BeasBusiness.Models.Item.MaterialGroup;
+using BeasBusiness.Models.Item.RawMaterial;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Models.System.SystemSetting;
+using BeasBusiness.Models.WeightUnit;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -16,7 +14,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 {
     public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
     {
@@ -83,15 +81,15 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             pos.DrawingNumber = item.DrawingNumber;                     // ItemDB
             pos.Din = item.DinStandard;                         // ItemDB
             pos.ToolTimeCostPer = item.FirmCode;                      // FirmCode ist das Zeitbasis-Feld der Vorkalkulation „je …"
-            pos.RawMaterial = item.AdditionalIdentifier;                      // ZSTOFF: Halbzeugart ist "Zusatzkennzeichen" aus Briletro_SA
-            pos.AlternativeFlag = item.SA;                                  // STYPE: Artefakt aus der AZP, Briletro_SA im Artikelstamm
+            pos.RawMaterial = item.AdditionalIdentifier;                      // ZSTOFF: Halbzeugart ist "Zusatzkennzeichen" aus Beas_SA
+            pos.AlternativeFlag = item.SA;                                  // STYPE: Artefakt aus der AZP, Beas_SA im Artikelstamm
             pos.Info = item.ItemRemarks?.Replace("\r", "\r\n");  // NOTE
             pos.CountryOfOrigin = item.CountryOfOrigin;                   // ItemDB
             if (!string.IsNullOrEmpty(item.CountryOfOrigin))
             {
                 // TimeRecording receives the country's IsEu flag; an unknown country code yields
                 // the default value, and an empty code leaves the field untouched.
-                pos.TimeRecording = await briletroContext.Countries
+                pos.TimeRecording = await beasContext.Countries
                     .AsNoTracking()
                     .Where(x => x.Code == item.CountryOfOrigin)
                     .Select(x => x.IsEu)
@@ -127,7 +125,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             // ---- Gewicht: Name aus WeightUnit per UnitCode statt ohne Join ----
             var weightUnitCode = item.PurchaseWeight1UnitId.HasValue && item.PurchaseWeight1UnitId != -1
                 ? item.PurchaseWeight1UnitId
-                : await briletroContext.CompanyInfo
+                : await beasContext.CompanyInfo
                 .AsNoTracking()
                 .Select(x => x.DefaultWeightUnit)
                 .FirstOrDefaultAsync(ct);
@@ -137,7 +135,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             short? weightUnit = weightUnitCode;
             if (weightUnit.HasValue)
             {
-                var wu = await briletroContext.WeightUnits
+                var wu = await beasContext.WeightUnits
                     .AsNoTracking()
                     .Where(x => x.UnitCode == weightUnit)
                     .Select(x => new { x.UnitDisplay, x.WeightInMg })
@@ -160,7 +158,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
                             : string.IsNullOrEmpty(rawMaterial)
                                 ? 1M
-                                : await briletroContext.RawMaterials
+                                : await beasContext.RawMaterials
                         .AsNoTracking()
                         .Where(x => x.Code == rawMaterial)
                         .Select(x => x.Density)
@@ -173,7 +171,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
                 // Trimmed so a padded group code still matches; MaterialGroup above is trimmed the
                 // same way.
                 var group = item.MaterialGroupCode.Trim();
-                var matGroup = await briletroContext.MaterialGroups
+                var matGroup = await beasContext.MaterialGroups
                         .AsNoTracking()
                         .Where(x => x.Code == group)
                         .Select(x => new

@@ -1,11 +1,11 @@
-using GalvoVan.Models.CalculationSchema;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.CalculationSchema;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 {
     public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
     {
@@ -16,7 +16,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
         public async Task<PrecalculationPositionDto> SaveAsync(int precalculationId, int lineId, PrecalculationPositionDto dto,
             string? currentUser = null, CancellationToken ct = default)
         {
-            var item = await briletroContext.PrecalculationStructures
+            var item = await beasContext.PrecalculationStructures
                 .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
                 ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
 
@@ -46,7 +46,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             var revalue = supplierChanged || flippedSign || blanketChanged;
 
             // A missing precalculation yields false, so the line stays editable.
-            var readOnly = await briletroContext.Precalculations.AsNoTracking()
+            var readOnly = await beasContext.Precalculations.AsNoTracking()
                 .Where(x => x.Id == precalculationId)
                 .Select(x => x.ActualPrice == 1)
                 .FirstOrDefaultAsync(ct);
@@ -54,11 +54,11 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             ApplyBlanketAgreementRules(dto, item, supplierChanged);
             Apply(dto, item, readOnly);
 
-            var schemaId = await briletroContext.Precalculations.AsNoTracking()
+            var schemaId = await beasContext.Precalculations.AsNoTracking()
                 .Where(x => x.Id == precalculationId)
                 .Select(x => x.SchemaId)
                 .FirstOrDefaultAsync(ct);
-            var schema = await PrecalculationSchemaHeader.LoadAsync(briletroContext, schemaId, ct);
+            var schema = await PrecalculationSchemaHeader.LoadAsync(beasContext, schemaId, ct);
             if (schema?.NoBestOffers == 1)
             {
                 ApplySingleSalesPrice(item);
@@ -70,7 +70,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
             if (revalue)
             {
-                var header = await briletroContext.Precalculations.AsNoTracking()
+                var header = await beasContext.Precalculations.AsNoTracking()
                     .FirstAsync(x => x.Id == precalculationId, ct);
                 if (blanketChanged)
                 {

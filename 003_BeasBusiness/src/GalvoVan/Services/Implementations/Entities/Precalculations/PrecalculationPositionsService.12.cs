@@ -1,9 +1,9 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 {
     public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
     {
@@ -11,7 +11,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
         {
             // The line is looked up by BuchnrId within the given precalculation. A missing line
             // raises KeyNotFoundException.
-            var line = await briletroContext.PrecalculationStructures
+            var line = await beasContext.PrecalculationStructures
                 .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
                 ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
             // Non-cost lines are rejected before any field is touched, so a refused request leaves
@@ -48,7 +48,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             {
                 var scriptId = dto.ScriptId;
                 // HasValue — a script id of 0 is valid.
-                if (!scriptId.HasValue || !await briletroContext.CalculationScripts.AnyAsync(x => x.ScriptId == scriptId.Value, ct))
+                if (!scriptId.HasValue || !await beasContext.CalculationScripts.AnyAsync(x => x.ScriptId == scriptId.Value, ct))
                     throw new ValidationException("A cost line with the reference Script needs an existing calculation script.");
                 // The script id is stored in CostExtended. When the reference is not Script, the
                 // previous value is left as it was.

@@ -3,20 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Models.BillOfMaterialHeader;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Item.ItemVersion;
-using GalvoVan.Models.System.SystemSetting;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BillOfMaterialHeader;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemVersion;
+using BeasBusiness.Models.System.SystemSetting;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations;
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 
 /// <summary>
 /// Разрешение позиций калькуляции.
 /// </summary>
-public partial class PrecalculationPositionsService(BriletroDbContext briletroContext) : IPrecalculationPositionsRepository
+public partial class PrecalculationPositionsService(BeasDbContext beasContext) : IPrecalculationPositionsRepository
 {
     /// <summary>
     /// Выбирает версию изделия, её plan-number и маршрут.
@@ -35,7 +35,7 @@ public partial class PrecalculationPositionsService(BriletroDbContext briletroCo
         string itemCode, string version, IReadOnlyDictionary<string, string> setup, CancellationToken ct = default)
     {
         // AnyAsync - без материализации сущности.
-        if (!await briletroContext.ItemVersions.AsNoTracking().AnyAsync(x => x.ItemCode == itemCode, ct))
+        if (!await beasContext.ItemVersions.AsNoTracking().AnyAsync(x => x.ItemCode == itemCode, ct))
         {
             // An item with no version rows resolves to itself: empty version, and its own code as
             // both bill-of-materials item and routing.
@@ -43,14 +43,14 @@ public partial class PrecalculationPositionsService(BriletroDbContext briletroCo
         }
 
         // FirstAsync throws if version rows exist but the item row itself is missing.
-        var item = await briletroContext.Items.AsNoTracking().Where(x => x.ItemCode == itemCode)
+        var item = await beasContext.Items.AsNoTracking().Where(x => x.ItemCode == itemCode)
             .Select(x => new { x.VersionControl, Version = x.IVersionCode }).FirstAsync(ct);
         // A requested version wins after trimming; otherwise the item's default version, or empty
         // when that is null.
         var chosen = !string.IsNullOrWhiteSpace(version) ? version.Trim() : item.Version ?? "";
         var versionControl = item.VersionControl ?? 0;
 
-        var v = await briletroContext.ItemVersions.AsNoTracking()
+        var v = await beasContext.ItemVersions.AsNoTracking()
             .Where(x => x.ItemCode == itemCode && x.Version == chosen)
             .Select(x => new { BomItemCode = x.StlItemCode, x.RoutingId }).FirstOrDefaultAsync(ct);
 
@@ -72,7 +72,7 @@ public partial class PrecalculationPositionsService(BriletroDbContext briletroCo
         {
             // With item_routing_choose at 0, the routing comes from the bill-of-materials header
             // of the chosen item, falling back to that item code.
-            var bomRouting = await briletroContext.BillOfMaterialHeaders.AsNoTracking()
+            var bomRouting = await beasContext.BillOfMaterialHeaders.AsNoTracking()
                 .Where(x => x.ItemCode == stl)
                 .Select(x => x.RoutingId)
                 .FirstOrDefaultAsync(ct);

@@ -1,14 +1,14 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Others.Precalculation.Engine;
-using GalvoVan.Others.Shared.Sap;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Others.Precalculation.Engine;
+using BeasBusiness.Others.Shared.Sap;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 {
     public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
     {
@@ -208,7 +208,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
         {
             // Only the global value is read, with an empty user, and both columns are compared
             // trimmed, so padded stored values still match.
-            var value = await briletroContext.BriletroSysSetup.AsNoTracking()
+            var value = await beasContext.BeasSysSetup.AsNoTracking()
                 .Where(s => s.User.Trim() == "" && s.VariableId.Trim() == "timetyp_sp")
                 .Select(s => s.Value)
                 .FirstOrDefaultAsync(ct);
@@ -223,14 +223,14 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             if (precalculationId <= 0)
                 throw new ValidationException("The calculation preview cannot be calculated.");
 
-            if (!await briletroContext.Precalculations.AsNoTracking().AnyAsync(x => x.Id == precalculationId, ct))
+            if (!await beasContext.Precalculations.AsNoTracking().AnyAsync(x => x.Id == precalculationId, ct))
                 throw new KeyNotFoundException($"Precalculation {precalculationId} not found.");
 
             // A transaction is opened only on a relational provider and only when the caller has
             // none, so an outer transaction keeps control of the commit. When the transaction is
             // null, the using block disposes nothing.
-            var transaction = briletroContext.Database.IsRelational() && briletroContext.Database.CurrentTransaction is null
-                ? await briletroContext.Database.BeginTransactionAsync(ct)
+            var transaction = beasContext.Database.IsRelational() && beasContext.Database.CurrentTransaction is null
+                ? await beasContext.Database.BeginTransactionAsync(ct)
                 : null;
 
             await using (transaction)
@@ -252,7 +252,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             line.ModifiedUser = currentUser;
 
             // Mark the root row as changed when a child saves.
-            var root = await PrecalculationRootLine.FindAsync(briletroContext, line.PrecalculationId, ct);
+            var root = await PrecalculationRootLine.FindAsync(beasContext, line.PrecalculationId, ct);
             // When the edited row is itself the root, it is not counted a second time.
             if (root is not null && root != line)
                 PrecalculationRootLine.CountSave(root);
@@ -266,7 +266,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             // The default valuation is built lazily on first use and cached; a value set here
             // replaces it for all later calls.
             get => valuateLine ??= (header, line, ct) => new PkValuation(
-                    briletroContext,
+                    beasContext,
                     settingsService,
                     itemPrices)
                 .ValuateAsync(header, line, ct, false);
@@ -279,8 +279,8 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
         /// </summary>
         private async Task SaveAndCalculateAsync(int precalculationId, CancellationToken ct)
         {
-            var transaction = briletroContext.Database.IsRelational() && briletroContext.Database.CurrentTransaction is null
-                ? await briletroContext.Database.BeginTransactionAsync(ct)
+            var transaction = beasContext.Database.IsRelational() && beasContext.Database.CurrentTransaction is null
+                ? await beasContext.Database.BeginTransactionAsync(ct)
                 : null;
 
             await using (transaction)
@@ -288,7 +288,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
                 // The pending changes are saved before the recalculation so that it reads the
                 // edited rows. Both steps share one transaction, so a failed recalculation also
                 // discards the save.
-                await briletroContext.SaveChangesAsync(ct);
+                await beasContext.SaveChangesAsync(ct);
                 await calculator.RecalculateAsync(precalculationId, ct);
                 if (transaction is not null) await transaction.CommitAsync(ct);
             }

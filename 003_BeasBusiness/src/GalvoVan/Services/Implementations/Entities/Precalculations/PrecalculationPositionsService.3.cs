@@ -1,13 +1,10 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Article;
-using GalvoVan.Models.BlanketAgreement;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.Production;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Services.Entities.BomRoutings;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BlanketAgreement;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations;
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 
 public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
 {
@@ -28,8 +25,8 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
 
         // No-tracking queries: the results are read-only options and must not be attached to the
         // context that saves the structure line.
-        return briletroContext.BlanketAgreements.AsNoTracking()
-            .Join(briletroContext.BlanketAgreementLines.AsNoTracking(),
+        return beasContext.BlanketAgreements.AsNoTracking()
+            .Join(beasContext.BlanketAgreementLines.AsNoTracking(),
                 agreement => agreement.AgreementId,
                 row => row.AgreementId,
                 (agreement, row) => new { agreement, row })
@@ -238,7 +235,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // Mirror Bree V5 RoutingPositionFromPrecalc: only positions carrying a
         // planning type (work center group) of Cost center may be assigned to
         // a BOM node. The snapshots replace the former Ziduf4/3-to-master joins.
-        var bomDocument = await briletroContext.BomDocuments
+        var bomDocument = await beasContext.BomDocuments
             .AsNoTracking()
             .Where(p => p.Code == line.BomItemCode &&
                         p.Version == line.Version &&
@@ -252,7 +249,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             .Trim()
             .ToUpperInvariant();
 
-        var positions = await briletroContext.SpecificationStructures
+        var positions = await beasContext.SpecificationStructures
             .AsNoTracking()
             .Where(p => p.ItemCode == line.ItemCode &&
                         p.VersionId == line.Version &&

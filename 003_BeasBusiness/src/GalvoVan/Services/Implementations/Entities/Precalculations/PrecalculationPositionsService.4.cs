@@ -5,18 +5,18 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.System.SystemSetting;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Precalculation.Engine;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Models.System.SystemSetting;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Precalculation.Engine;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations;
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 
 public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
 {
@@ -26,7 +26,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     /// </summary>
     private async Task<PrecalculationStructureChangeDto> InsertNewMaterialAsync(int precalculationId, int lineId, CancellationToken ct)
     {
-        var lines = await briletroContext.PrecalculationStructures.AsNoTracking()
+        var lines = await beasContext.PrecalculationStructures.AsNoTracking()
             .Where(x => x.PrecalculationId == precalculationId).OrderBy(x => x.BuchnrId).ToListAsync(ct);
         var rows = lines.Select(ToPlacementRow).ToList();
         // FindIndex gives -1 for an unknown line, so selected is 0 then; otherwise it is the
@@ -49,7 +49,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         {
             templateCode = setup.String("st_quellkaufteil") ?? string.Empty;
         }
-        var item = templateCode.Length == 0 ? null : await briletroContext.Items.AsNoTracking().FirstOrDefaultAsync(x => x.ItemCode == templateCode, ct);
+        var item = templateCode.Length == 0 ? null : await beasContext.Items.AsNoTracking().FirstOrDefaultAsync(x => x.ItemCode == templateCode, ct);
         var line = await NewMaterialLineAsync(item, setup, ct);
         line.PrecalculationId = precalculationId;
         line.BuchnrId = row;
@@ -62,24 +62,24 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         line.PositionText = line.PositionOverride.ToString();
         // A transaction is only opened when none is running; an outer one stays in charge of
         // commit, and a failure before commit leaves no shifted rows behind.
-        await using var transaction = briletroContext.Database.IsRelational() && briletroContext.Database.CurrentTransaction is null
-            ? await briletroContext.Database.BeginTransactionAsync(ct)
+        await using var transaction = beasContext.Database.IsRelational() && beasContext.Database.CurrentTransaction is null
+            ? await beasContext.Database.BeginTransactionAsync(ct)
             : null;
         // The rows are shifted before the new line is added, so its row number does not collide
         // with the line that held it.
         await ShiftLinesDownAsync(precalculationId, row, ct);
-        briletroContext.PrecalculationStructures.Add(line);
-        await briletroContext.SaveChangesAsync(ct);
+        beasContext.PrecalculationStructures.Add(line);
+        await beasContext.SaveChangesAsync(ct);
         // Running numbers are saved only after the insert, because they are written to rows whose
         // numbers have already moved.
         var numbers = PrecalculationStructurePlacement.MaterialRunningNumbers(rows, row, step);
-        foreach (var x in await briletroContext.PrecalculationStructures
+        foreach (var x in await beasContext.PrecalculationStructures
             .Where(x => x.PrecalculationId == precalculationId && numbers.Keys.Contains(x.BuchnrId))
             .ToListAsync(ct))
         {
             x.Position = numbers[x.BuchnrId];
         }
-        await briletroContext.SaveChangesAsync(ct);
+        await beasContext.SaveChangesAsync(ct);
         // The commit waits for the recalculation, so the change is stored together with its
         // recalculated totals.
         var skipped = await RecalculateUnlessAScriptFailsAsync(precalculationId, ct);
@@ -93,8 +93,8 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     /// <summary>Frees the rows from row downwards, so a line can be placed at it.</summary>
     private async Task ShiftLinesDownAsync(int precalculationId, int row, CancellationToken ct)
     {
-        var tail = briletroContext.PrecalculationStructures.Where(x => x.PrecalculationId == precalculationId && x.BuchnrId >= row);
-        if (briletroContext.Database.IsRelational())
+        var tail = beasContext.PrecalculationStructures.Where(x => x.PrecalculationId == precalculationId && x.BuchnrId >= row);
+        if (beasContext.Database.IsRelational())
         {
             // Two steps, through negative numbers, so the rows stay distinct
             // while they move.
@@ -102,7 +102,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             // The first update moved every row from row downwards to the negative of its new
             // number, so only those rows are negative here; flipping the sign lands each one
             // number further down, e.g. rows 4 and 5 become -5 and -6, then 5 and 6.
-            await briletroContext.PrecalculationStructures
+            await beasContext.PrecalculationStructures
                 .Where(x => x.PrecalculationId == precalculationId && x.BuchnrId < 0)
                 .ExecuteUpdateAsync(s => s.SetProperty(x => x.BuchnrId, x => -x.BuchnrId), ct);
             return;
@@ -111,14 +111,14 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // Without a relational store the key cannot be updated in place, so detached copies with
         // the next number are made, the tracked originals are deleted and saved, and the copies
         // are added back for the caller's next save.
-        var moved = lines.Select(x => (PrecalculationStructureDB)briletroContext.Entry(x).CurrentValues.ToObject()).ToList();
+        var moved = lines.Select(x => (PrecalculationStructureDB)beasContext.Entry(x).CurrentValues.ToObject()).ToList();
         foreach (var x in moved)
         {
             x.BuchnrId++;
         }
-        briletroContext.PrecalculationStructures.RemoveRange(lines);
-        await briletroContext.SaveChangesAsync(ct);
-        briletroContext.PrecalculationStructures.AddRange(moved);
+        beasContext.PrecalculationStructures.RemoveRange(lines);
+        await beasContext.SaveChangesAsync(ct);
+        beasContext.PrecalculationStructures.AddRange(moved);
     }
 
     /// <summary>An item is active when both flags are set, its validity period
@@ -146,14 +146,14 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     /// </summary>
     public async Task BuildNewStructureAsync(int precalculationId, CancellationToken ct = default)
     {
-        var header = await briletroContext.Precalculations.AsNoTracking()
+        var header = await beasContext.Precalculations.AsNoTracking()
             .FirstOrDefaultAsync(x => x.Id == precalculationId, ct)
             ?? throw new KeyNotFoundException($"Precalculation {precalculationId} not found.");
         var itemCode = header.ItemCode?.Trim() ?? "";
         // An empty item code or an existing structure leaves the precalculation untouched, so
         // building never overwrites lines.
         if (itemCode.Length == 0
-            || await briletroContext.PrecalculationStructures.AnyAsync(x => x.PrecalculationId == precalculationId, ct))
+            || await beasContext.PrecalculationStructures.AnyAsync(x => x.PrecalculationId == precalculationId, ct))
         {
             return;
         }
@@ -172,24 +172,24 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     private async Task BuildStructureAsync(PrecalculationDB header, string itemCode, CancellationToken ct)
     {
         var precalculationId = header.Id;
-        var store = new PkStore(briletroContext, settingsService, unitsOfMeasure);
+        var store = new PkStore(beasContext, settingsService, unitsOfMeasure);
         var columns = await store.ColumnsAsync(ct);
         var buffer = new PkBuffer([]);
         try
         {
-            var explosion = await PkExplosion.CreateAsync(briletroContext, settingsService, unitsOfMeasure, header, buffer, ct, true, itemPrices);
+            var explosion = await PkExplosion.CreateAsync(beasContext, settingsService, unitsOfMeasure, header, buffer, ct, true, itemPrices);
             await explosion.InsertRootAsync(ct);
             await explosion.BuildNewAsync(itemCode, header.Version ?? "", header.BomItemCode, header.RoutingId, ct);
         }
         catch (PkUnsupportedException gap)
         {
-            throw new RenrizaOperationException("The precalculation was not created: its structure can only be built in the briletro desktop: " + gap.Message + ".", 422);
+            throw new RenrizaOperationException("The precalculation was not created: its structure can only be built in the beas desktop: " + gap.Message + ".", 422);
         }
-        var sql = new PkSql(briletroContext);
+        var sql = new PkSql(beasContext);
         var group = PkSql.Str((await sql.FirstAsync("SELECT \"U_gruppe\" FROM \"OITM\" WHERE \"ItemCode\" = {0}", ct, itemCode))?[0]) ?? "";
         var separator = DecimalSeparator(await HeaderSchemaDetailAsync(sql, precalculationId, ct));
         var t = dictionary is null ? null : await dictionary.ForUserInterfaceAsync(ct);
-        var (firstSection, schemaLines, schemaDetail) = await PkSchemaLines.BuildAsync(briletroContext, settingsService, group, header.SchemaId, separator, ct, t);
+        var (firstSection, schemaLines, schemaDetail) = await PkSchemaLines.BuildAsync(beasContext, settingsService, group, header.SchemaId, separator, ct, t);
         var rows = new List<PkRow> { };
         // Order matters: the exploded BOM and routing rows come first, the schema lines after
         // them.
@@ -199,7 +199,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // leaves no half-built structure.
         await InTransactionAsync(async () =>
         {
-            await sql.ExecuteAsync("UPDATE \"BRILETRO_PK_HAUPT\" SET \"SCHEMADETAIL\" = {0} WHERE \"BELNR_ID\" = {1}", ct, schemaDetail, precalculationId);
+            await sql.ExecuteAsync("UPDATE \"BEAS_PK_HAUPT\" SET \"SCHEMADETAIL\" = {0} WHERE \"BELNR_ID\" = {1}", ct, schemaDetail, precalculationId);
             await store.ReplaceAsync(precalculationId, rows, columns, ct);
             await calculator.RecalculateAsync(precalculationId, ct);
         }, ct);
@@ -210,12 +210,12 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // Tracked entities from the failed build are dropped first, so the save below only deletes
         // and does not write their changes. The default token is used so the cleanup still runs
         // after the request was cancelled.
-        briletroContext.ChangeTracker.Clear();
-        briletroContext.PrecalculationStructures.RemoveRange(await briletroContext.PrecalculationStructures
+        beasContext.ChangeTracker.Clear();
+        beasContext.PrecalculationStructures.RemoveRange(await beasContext.PrecalculationStructures
             .Where(x => x.PrecalculationId == precalculationId).ToListAsync(default));
-        briletroContext.Precalculations.RemoveRange(await briletroContext.Precalculations
+        beasContext.Precalculations.RemoveRange(await beasContext.Precalculations
             .Where(x => x.Id == precalculationId).ToListAsync(default));
-        await briletroContext.SaveChangesAsync(default);
+        await beasContext.SaveChangesAsync(default);
     }
 
     public async Task<PrecalculationSchemaResultDto> GetSchemaResultAsync(int precalculationId, int lineId, CancellationToken ct = default)

@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;
-using GalvoVan.Data;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.System.SystemSetting;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Precalculation.Engine;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Models.System.SystemSetting;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Precalculation.Engine;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations;
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 
 /// <remarks>
 /// Structure editing: loads the structure, edits the rows in memory and writes the result
@@ -340,7 +340,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
 
     private async Task<(PkStore Store, PkLoaded Loaded, List<PkRow> Rows)> LoadRowsAsync(int precalculationId, CancellationToken ct)
     {
-        PkStore store = new(briletroContext, settingsService, unitsOfMeasure);
+        PkStore store = new(beasContext, settingsService, unitsOfMeasure);
         PkLoaded loaded = await store.LoadAsync(precalculationId, ct)
                           ?? throw new KeyNotFoundException($"Precalculation {precalculationId} has no structure.");
         // The rows are copied into a new list, so edits here leave loaded.Buffer.Rows untouched
@@ -351,8 +351,8 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     private async Task SaveStructureAsync(int precalculationId, PkStore store, List<PkRow> rows, IReadOnlyDictionary<string, PkColumn> columns, CancellationToken ct)
     {
         // the structure is written and recalculated in one transaction
-        await using IDbContextTransaction? transaction = briletroContext.Database.IsRelational() && briletroContext.Database.CurrentTransaction is null
-            ? await briletroContext.Database.BeginTransactionAsync(ct)
+        await using IDbContextTransaction? transaction = beasContext.Database.IsRelational() && beasContext.Database.CurrentTransaction is null
+            ? await beasContext.Database.BeginTransactionAsync(ct)
             : null;
         await store.ReplaceAsync(precalculationId, rows, columns, ct);
         await calculator.RecalculateAsync(precalculationId, ct);

@@ -1,8 +1,7 @@
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Others.Precalculation;
-using GalvoVan.Others.Precalculation.Engine;
-using GalvoVan.Services.DbContexts;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Others.Precalculation;
+using BeasBusiness.Others.Precalculation.Engine;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
@@ -10,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 {
     public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
     {

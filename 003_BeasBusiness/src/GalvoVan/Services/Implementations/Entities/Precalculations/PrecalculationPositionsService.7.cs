@@ -1,11 +1,10 @@
-using GalvoVan.Models;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.PriceList;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations;
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 
 public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
 {
@@ -16,7 +15,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     public async Task ApplyScalePricesAsync(
         int precalculationId, decimal salesPrice, CancellationToken ct = default)
     {
-        var header = await briletroContext.Precalculations
+        var header = await beasContext.Precalculations
             .FirstOrDefaultAsync(x => x.Id == precalculationId, ct);
 
         // An unknown estimate id is ignored silently rather than reported.
@@ -27,7 +26,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // Price2–Price4 are overwritten only when the schema loads and its NoBestOffers is 1; a
         // missing schema leaves them as they were, so the header can then hold differing break
         // prices.
-        var schema = await PrecalculationSchemaHeader.LoadAsync(briletroContext, header.SchemaId, ct);
+        var schema = await PrecalculationSchemaHeader.LoadAsync(beasContext, header.SchemaId, ct);
         if (schema?.NoBestOffers == 1)
         {
             header.Price2 = salesPrice;
@@ -41,7 +40,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         int lineId,
         CancellationToken ct = default)
     {
-        var line = await briletroContext.PrecalculationStructures
+        var line = await beasContext.PrecalculationStructures
             .AsNoTracking()
             .FirstOrDefaultAsync(
                 x => x.PrecalculationId == precalculationId &&
@@ -57,7 +56,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             return null;
         }
 
-        var header = await briletroContext.Precalculations
+        var header = await beasContext.Precalculations
             .AsNoTracking()
             .Where(x => x.Id == precalculationId)
             .Select(x => new

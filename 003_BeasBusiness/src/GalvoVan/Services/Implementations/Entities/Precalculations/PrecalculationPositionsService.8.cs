@@ -1,13 +1,13 @@
-using GalvoVan.Context;
-using GalvoVan.Models;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Services.Repositories;
-using GalvoVan.Services.Repositories.CalculationSchemas;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Context;
+using BeasBusiness.Models;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Services.Repositories;
+using BeasBusiness.Services.Repositories.CalculationSchemas;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 {
     public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
     {
@@ -17,7 +17,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
         {
             // The current position is the structure row of type 100 with the lowest BuchnrId in
             // this precalculation.
-            var overrideFilter = briletroContext.PrecalculationStructures
+            var overrideFilter = beasContext.PrecalculationStructures
                        .AsNoTracking()
                        .Where(x =>
                            x.PrecalculationId == precalculationId &&
@@ -36,7 +36,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             PrecalculationStructureDB line,
             CancellationToken ct = default)
         {
-            var allRows = await briletroContext.PrecalculationStructures
+            var allRows = await beasContext.PrecalculationStructures
                           .AsNoTracking()
                           .Where(x => x.PrecalculationId == line.PrecalculationId)
                           .OrderBy(x => x.BuchnrId)
@@ -100,7 +100,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             int buchnrId,
             CancellationToken ct = default)
         {
-            var query = briletroContext.PrecalculationStructures
+            var query = beasContext.PrecalculationStructures
                                    .AsNoTracking()
                                    .Where(x =>
                                        x.PrecalculationId == precalculationId &&
@@ -116,7 +116,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             // here.
             var linkSchema = line.LineType switch
             {
-                LineTypeConstants.Roll => await briletroContext.CalculationSchemas
+                LineTypeConstants.Roll => await beasContext.CalculationSchemas
                                                            .AsNoTracking()
                                                            .FirstOrDefaultAsync(x =>
                                                                x.CalculationSchemaId ==
@@ -131,7 +131,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             // id rather than the schema id, and the roll number becomes the routing.
             if (linkSchema?.CalculationSchemaType == CalculationSchemaTypeConstants.FreeHours)
             {
-                var loadSchemaRolls = await briletroContext.CalculationSchemaRolls
+                var loadSchemaRolls = await beasContext.CalculationSchemaRolls
                                                        .AsNoTracking()
                                                        .FirstOrDefaultAsync(x =>
                                                                x.CalculationSchemaRollId ==
@@ -143,7 +143,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             else
             {
                 // Reached also when no schema was found; linkSchema is null in that case.
-                var roll = await briletroContext.ColorationNumberMachines
+                var roll = await beasContext.ColorationNumberMachines
                                             .AsNoTracking()
                                             .FirstOrDefaultAsync(x => x.CalculationSchemaId ==
                                                                   linkSchema.CalculationSchemaId, ct);
@@ -151,7 +151,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             }
 
             var loadedRouting = line.OperationCode != null ?
-                                await briletroContext.BewegungsdatenNeuRouting
+                                await beasContext.BewegungsdatenNeuRouting
                                                  .AsNoTracking()
                                                  .FirstOrDefaultAsync(x => x.NeuRouting == line.OperationCode,
                                                                       ct) : null;
@@ -176,7 +176,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
         {
             // A blank routing number is rejected before any database access.
             if (string.IsNullOrWhiteSpace(dto.RoutingNumber))
-                throw new BriletroValidationException(
+                throw new BeasValidationException(
                     "RoutingWithoutPositionReferenceNotAllowed",
                     "A routing without a position reference is not allowed."
                 );
@@ -205,7 +205,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             // existence check, so a duplicate is reported even when the reference would otherwise
             // be missing.
             if (currentLinesAlreadyAssigned.Any())
-                throw new BriletroValidationException(
+                throw new BeasValidationException(
                     "RoutingWithoutPositionReferenceNotAllowed",
                     $"A position already exists for: [{dto.ReferencePPosition}]."
                 );
@@ -213,7 +213,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             // The reference must point at an existing position whose route kind is in
             // possibleRouteKind; the first match becomes the parent.
             if (!filtered.Any())
-                throw new BriletroValidationException(
+                throw new BeasValidationException(
                     "RoutingWithoutPositionReferenceNotAllowed",
                     $"A routing without a position reference is not allowed. " +
                     $"No position exist for: [{dto.ReferencePPosition}]."
@@ -227,7 +227,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             // Example: newest 10:00:00.000 gives 10:00:00.001. This keeps it last when ordered by
             // creation date; with no rows the current local time is used.
             var latestCreatedDate =
-                await briletroContext.PrecalculationStructures.Where(x =>
+                await beasContext.PrecalculationStructures.Where(x =>
                                      x.PrecalculationId == precalculationId)
                                  .OrderByDescending(x => x.CreatedDate)
                                  .Select(x => (DateTime?)x.CreatedDate)
@@ -271,7 +271,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
         public async Task<bool> DeleteLinkedNodesAsync(int precalculationIdAttached, int buchnrIdAttached, CancellationToken ct)
         {
-            var query = briletroContext.PrecalculationStructures.Where(x =>
+            var query = beasContext.PrecalculationStructures.Where(x =>
                                            x.PrecalculationId == precalculationIdAttached &&
                                            x.ParentBuchnrId == buchnrIdAttached);
 

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 {
 	public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
 	{
@@ -24,7 +24,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
 			// The projection maps a missing line type to 0 so that a null result can only mean the
 			// line row does not exist.
-			var dividerType = await briletroContext.PrecalculationStructures.AsNoTracking()
+			var dividerType = await beasContext.PrecalculationStructures.AsNoTracking()
 				.Where(x => x.PrecalculationId == precalculationId && x.BuchnrId == dto.LineId)
 				.Select(x => (short?)(x.LineType ?? (short)0))
 				.FirstOrDefaultAsync(ct);
@@ -35,8 +35,8 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 			// Inserting calculation objects or inserting into cost lines requires an unlocked schema.
 			if (dto.Type == InsertCalculationObject || IsCostLine(dividerType))
 			{
-				var schemaId = await briletroContext.Precalculations.AsNoTracking().Where(x => x.Id == precalculationId).Select(x => x.SchemaId).FirstOrDefaultAsync(ct);
-				var schema = await PrecalculationSchemaHeader.LoadAsync(briletroContext, schemaId, ct);
+				var schemaId = await beasContext.Precalculations.AsNoTracking().Where(x => x.Id == precalculationId).Select(x => x.SchemaId).FirstOrDefaultAsync(ct);
+				var schema = await PrecalculationSchemaHeader.LoadAsync(beasContext, schemaId, ct);
 				// A schema that does not load counts as unlocked. Only LockChange equal to 1
 				// blocks the insert.
 				if (schema?.LockChange == 1)
@@ -65,7 +65,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 				// The trimmed code is used both for the existence check and for the insert, so the
 				// two always match.
 				var itemCode = dto.ItemCode.Trim();
-				var itemExists = await briletroContext.Items.AsNoTracking().AnyAsync(x => x.ItemCode == itemCode, ct);
+				var itemExists = await beasContext.Items.AsNoTracking().AnyAsync(x => x.ItemCode == itemCode, ct);
 				if (!itemExists)
 					throw new ValidationException($"Item {itemCode} does not exist.");
 

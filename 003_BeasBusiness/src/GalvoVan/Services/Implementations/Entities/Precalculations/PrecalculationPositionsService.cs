@@ -1,15 +1,15 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Manufacturer;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.UnitOfMeasure.UomGroup;
-using GalvoVan.Others.Shared.Sap;
-using GalvoVan.Others.Shared.Translation;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Manufacturer;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup;
+using BeasBusiness.Others.Shared.Sap;
+using BeasBusiness.Others.Shared.Translation;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations;
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 
 /// <summary>
 /// Position lines of the precalculation.
@@ -24,7 +24,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     /// Initializes a new instance of the <see cref="PrecalculationPositionsService"/> class.
     /// </summary>
     public PrecalculationPositionsService(
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         IPrecalculationEngine engine,
         IPrecalculationCalculator calculator,
         ISystemSettingsRepository settingsService,
@@ -32,7 +32,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         ISapItemPriceService? itemPrices = null,
         IDesktopDictionaryProvider? dictionary = null)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.engine = engine;
         this.calculator = calculator;
         this.settingsService = settingsService;
@@ -44,7 +44,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     /// <inheritdoc/>
     public async Task<PrecalculationPositionDto?> GetAsync(int precalculationId, int lineId, CancellationToken ct = default)
     {
-        var line = await briletroContext.PrecalculationStructures.AsNoTracking()
+        var line = await beasContext.PrecalculationStructures.AsNoTracking()
             .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct);
 
         if (line == null)
@@ -65,7 +65,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         if (dto.Manufacturer is > 0 and <= short.MaxValue)
         {
             var code = (short)dto.Manufacturer!.Value;
-            dto.ManufacturerName = (await briletroContext.Manufacturers.AsNoTracking()
+            dto.ManufacturerName = (await beasContext.Manufacturers.AsNoTracking()
                 .Where(x => x.Code == code)
                 .Select(x => x.ManufacturerName)
                 .FirstOrDefaultAsync(ct))?.Trim();
@@ -76,7 +76,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             // A unit group of 0 is looked up as -1, so group entry 0 is treated as no group and
             // gets the code of entry -1 if there is one.
             var group = dto.UnitGroup.Value == 0 ? -1 : dto.UnitGroup.Value;
-            dto.UnitGroupCode = (await briletroContext.UomGroups.AsNoTracking()
+            dto.UnitGroupCode = (await beasContext.UomGroups.AsNoTracking()
                 .Where(x => x.UgpEntry == group)
                 .Select(x => x.UgpCode)
                 .FirstOrDefaultAsync(ct))?.Trim();
@@ -90,7 +90,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // wins.
         const short rootFlag = 1;
 
-        var root = await briletroContext.PrecalculationStructures.AsNoTracking()
+        var root = await beasContext.PrecalculationStructures.AsNoTracking()
             .Where(x => x.PrecalculationId == precalculationId && x.IsRootLine == rootFlag)
             .OrderBy(x => x.BuchnrId)
             .FirstOrDefaultAsync(ct);
@@ -103,7 +103,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // No row is flagged as root: fall back to the root's schema path.
         const string rootPath1 = "0000", rootPath2 = "000101";
         // Either of the two root paths is accepted, again taking the lowest BuchnrId.
-        root = await briletroContext.PrecalculationStructures.AsNoTracking()
+        root = await beasContext.PrecalculationStructures.AsNoTracking()
             .Where(x => x.PrecalculationId == precalculationId && (x.Path == rootPath1 || x.Path == rootPath2))
             .OrderBy(x => x.BuchnrId)
             .FirstOrDefaultAsync(ct);
@@ -118,7 +118,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     public async Task<PrecalculationPositionDto?> UpdateAsync(
         int precalculationId, int lineId, PrecalculationPositionDto dto, string? currentUser = null, CancellationToken ct = default)
     {
-        var line = await briletroContext.PrecalculationStructures
+        var line = await beasContext.PrecalculationStructures
             .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
             ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
 
@@ -148,7 +148,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     /// <inheritdoc/>
     public async Task<PrecalculationCostPositionDto?> GetCostAsync(int precalculationId, int lineId, CancellationToken ct = default)
     {
-        var line = await briletroContext.PrecalculationStructures.AsNoTracking()
+        var line = await beasContext.PrecalculationStructures.AsNoTracking()
             .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct);
 
         if (line == null || !IsCostLine(line.LineType))
@@ -162,7 +162,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // (Price1), not on the line itself.
         if (line.LineType == 210)
         {
-            dto.SalesPrice = await briletroContext.Precalculations.AsNoTracking()
+            dto.SalesPrice = await beasContext.Precalculations.AsNoTracking()
                 .Where(x => x.Id == precalculationId)
                 .Select(x => x.Price1)
                 .FirstOrDefaultAsync(ct) ?? 0;
@@ -178,7 +178,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     /// </summary>
     private async Task ApplyEnteredSalesPriceAsync(int precalculationId, decimal salesPrice, CancellationToken ct)
     {
-        await briletroContext.Database.ExecuteSqlRawAsync(
+        await beasContext.Database.ExecuteSqlRawAsync(
             $@"UPDATE {Config.SapSchema}.""@BY_BDO_FERTIGUNGSSTRUKT""
                SET ""Price1"" = {{0}}, ""VariantPriceAndCost"" = 0, ""VariantKalkText"" = NULL
                WHERE ""PrecalculationID"" = {{1}}",
@@ -215,7 +215,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         string? currentUser = null,
         CancellationToken ct = default)
     {
-        var line = await briletroContext.PrecalculationStructures
+        var line = await beasContext.PrecalculationStructures
             .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
             ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
 
@@ -351,7 +351,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     /// <inheritdoc/>
     public async Task<PrecalculationOperationPositionDto?> GetOperationAsync(int precalculationId, int lineId, CancellationToken ct = default)
     {
-        var line = await briletroContext.PrecalculationStructures.AsNoTracking()
+        var line = await beasContext.PrecalculationStructures.AsNoTracking()
             .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct);
 
         if (line == null)
@@ -374,7 +374,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         string? currentUser = null,
         CancellationToken ct = default)
     {
-        var line = await briletroContext.PrecalculationStructures
+        var line = await beasContext.PrecalculationStructures
             .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
             ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
 

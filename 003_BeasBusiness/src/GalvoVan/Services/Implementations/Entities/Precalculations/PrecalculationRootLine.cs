@@ -1,10 +1,10 @@
 using System.Threading;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Models.Precalculation;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Precalculation;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations;
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 
 /// <summary>
 /// Корневая строка калькуляции (<c>siart_projektbaum</c>, <c>lineart</c> = 100).
@@ -19,7 +19,7 @@ internal static class PrecalculationRootLine
     /// <summary>
     /// Первая по BuchnrId строка калькуляции с <c>lineart</c> = 100.
     /// </summary>
-    public static Task<PrecalculationStructureDB?> FindAsync(BriletroDbContext db, int precalculationId,
+    public static Task<PrecalculationStructureDB?> FindAsync(BeasDbContext db, int precalculationId,
         CancellationToken ct = default) =>
         db.PrecalculationStructures
             .Where(x => x.PrecalculationId == precalculationId && x.LineType == LineType)

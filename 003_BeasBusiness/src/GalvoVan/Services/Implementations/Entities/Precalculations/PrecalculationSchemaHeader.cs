@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.CalculationSchema;
-using GalvoVan.Models.CalculationSchema;
-using GalvoVan.Models.Precalculation;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.CalculationSchema;
+using BeasBusiness.Models.CalculationSchema;
+using BeasBusiness.Models.Precalculation;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations;
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 
 /// <summary>
 /// Схема калькуляции и ее чтение для UI.
@@ -17,7 +17,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations;
 internal static class PrecalculationSchemaHeader
 {
     /// <summary>Точный код.</summary>
-    public static async Task<CalculationSchemaDB?> LoadAsync(BriletroDbContext db, string schemaId,
+    public static async Task<CalculationSchemaDB?> LoadAsync(BeasDbContext db, string schemaId,
         CancellationToken ct = default)
     {
         // Пустой код - из системной настройки kalk_schema, иначе Std.
@@ -25,7 +25,7 @@ internal static class PrecalculationSchemaHeader
         // Only a blank global setting row, with an empty user, supplies the default scheme code.
         if (code.Length == 0)
         {
-            var fromDta = await db.BriletroSysSetup.AsNoTracking()
+            var fromDta = await db.BeasSysSetup.AsNoTracking()
                 .Where(s => s.User.Trim() == "" && s.VariableId.Trim() == "kalk_schema")
                 .Select(s => s.Value)
                 .FirstOrDefaultAsync(ct);

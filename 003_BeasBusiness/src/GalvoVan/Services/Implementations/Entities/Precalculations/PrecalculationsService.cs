@@ -1,39 +1,39 @@
-using GalvoVan.Data;
-using GalvoVan.Models.BillOfMaterialHeader;
-using GalvoVan.Models.BusinessPartner;
-using GalvoVan.Models.CalculationSchema;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Item.ItemMaterial;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Item.ItemVersion;
-using GalvoVan.Models.Item.ScrapTable;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.Project;
-using GalvoVan.Models.WeightUnit;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Mappings.Entities.Precalculation;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Models.SalesOrder;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BillOfMaterialHeader;
+using BeasBusiness.Models.BusinessPartner;
+using BeasBusiness.Models.CalculationSchema;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Item.ItemVersion;
+using BeasBusiness.Models.Item.ScrapTable;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Models.Project;
+using BeasBusiness.Models.WeightUnit;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Mappings.Entities.Precalculation;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Models.SalesOrder;
 using Microsoft.EntityFrameworkCore;
 using System.Data;
 
-namespace GalvoVan.Services.Implementations.Entities.Precalculations
+namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 {
     public partial class PrecalculationsService : IPrecalculationsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         private readonly IPrecalculationCalculator? calculator;
 
-        public PrecalculationsService(BriletroDbContext briletroContext, IPrecalculationCalculator? calculator = null)
+        public PrecalculationsService(BeasDbContext beasContext, IPrecalculationCalculator? calculator = null)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.calculator = calculator;
         }
 
         public async Task<PrecalculationDto?> GetByKeyAsync(int id)
         {
-            var e = await briletroContext.Precalculations
+            var e = await beasContext.Precalculations
                 .AsNoTracking()
                 .FirstOrDefaultAsync(x => x.Id == id);
 
@@ -44,7 +44,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
         private async Task<PrecalculationDto> WithSchemaAsync(PrecalculationDto dto,
             CancellationToken ct = default)
         {
-            var schema = await PrecalculationSchemaHeader.LoadAsync(briletroContext, dto.SchemaId, ct);
+            var schema = await PrecalculationSchemaHeader.LoadAsync(beasContext, dto.SchemaId, ct);
 
             dto.SchemaFlags = PrecalculationSchemaHeader.Flags(schema);
             dto.UserFormulaTitles = PrecalculationSchemaHeader.UserFormulaTitles(schema);
@@ -59,7 +59,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
             if (domain.SchemaId is not null)
             {
-                var schema = await PrecalculationSchemaHeader.LoadAsync(briletroContext, domain.SchemaId);
+                var schema = await PrecalculationSchemaHeader.LoadAsync(beasContext, domain.SchemaId);
 
                 if (schema is not null)
                 {
@@ -78,8 +78,8 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             // A transaction is opened only on a relational provider and only when none is running,
             // so a caller's transaction is joined rather than nested; the null case leaves commit
             // and dispose to that caller.
-            var transaction = briletroContext.Database.IsRelational() && briletroContext.Database.CurrentTransaction is null
-                ? await briletroContext.Database.BeginTransactionAsync(IsolationLevel.Serializable)
+            var transaction = beasContext.Database.IsRelational() && beasContext.Database.CurrentTransaction is null
+                ? await beasContext.Database.BeginTransactionAsync(IsolationLevel.Serializable)
                 : null;
 
             try
@@ -87,7 +87,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
                 // The next id is the highest stored id plus one, 1 for an empty table; the
                 // serializable transaction opened above keeps two concurrent creates from reading
                 // the same maximum and inserting the same id.
-                var nextId = Math.Max(await briletroContext.Precalculations.MaxAsync(x => (int?)x.Id) ?? 0, 0) + 1;
+                var nextId = Math.Max(await beasContext.Precalculations.MaxAsync(x => (int?)x.Id) ?? 0, 0) + 1;
                 var now = DateTime.Now;
 
                 var entity = new PrecalculationDB
@@ -101,8 +101,8 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
                 await FillCustomerNameAsync(entity, null, null);
                 await ComputeWasteAsync(entity);
 
-                briletroContext.Precalculations.Add(entity);
-                await briletroContext.SaveChangesAsync();
+                beasContext.Precalculations.Add(entity);
+                await beasContext.SaveChangesAsync();
                 if (transaction is not null) await transaction.CommitAsync();
 
                 return await WithSchemaAsync(ExpressionCompileCache.CompileCached(PrecalculationMapper.FromDbToDto).Invoke(entity));
@@ -119,7 +119,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
         /// </summary>
         public async Task<PrecalculationDto> UpdateAsync(int id, PrecalculationDto dto, string currentUser)
         {
-            var entity = await briletroContext.Precalculations.FirstOrDefaultAsync(x => x.Id == id)
+            var entity = await beasContext.Precalculations.FirstOrDefaultAsync(x => x.Id == id)
                 ?? throw new EntityNotFoundException("PRECALCULATION", id);
 
             var domain = PrecalculationMapper.FromDtoToDomain(dto);
@@ -132,7 +132,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
                 0 => false, 1 => true, _ => null
             };
 
-            var displayedSchema = await PrecalculationSchemaHeader.LoadAsync(briletroContext, entity.SchemaId);
+            var displayedSchema = await PrecalculationSchemaHeader.LoadAsync(beasContext, entity.SchemaId);
 
             // The schema stored on the entity decides, not a schema sent in the request.
             if (displayedSchema?.NoBestOffers == 1) ApplyNoBestOffers(domain, entity);
@@ -179,13 +179,13 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
             // The save and the recalculation commit together only when a recalculation runs;
             // otherwise the single save needs no explicit transaction.
-            var transaction = recalculate && briletroContext.Database.IsRelational()
-                && briletroContext.Database.CurrentTransaction is null
-                ? await briletroContext.Database.BeginTransactionAsync() : null;
+            var transaction = recalculate && beasContext.Database.IsRelational()
+                && beasContext.Database.CurrentTransaction is null
+                ? await beasContext.Database.BeginTransactionAsync() : null;
 
             try
             {
-                await briletroContext.SaveChangesAsync();
+                await beasContext.SaveChangesAsync();
                 // Runs after the save so the calculator reads the new header and root line values.
                 if (recalculate) await calculator!.RecalculateAsync(id);
                 if (transaction is not null) await transaction.CommitAsync();
@@ -257,7 +257,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
                     var q = (double)quantity;
 
                     // the first range of the table that covers the quantity
-                    var step = await briletroContext.ScrapTableValues
+                    var step = await beasContext.ScrapTableValues
                         .AsNoTracking()
                         .Where(x => x.ScrapTableCode == table && x.From <= q && x.To >= quantity)
                         .Select(x => new { x.Quantity, x.Percent })
@@ -327,7 +327,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
         /// </summary>
         private async Task<bool> StampRootLineAsync(PrecalculationDB entity)
         {
-            var line = await PrecalculationRootLine.FindAsync(briletroContext, entity.Id);
+            var line = await PrecalculationRootLine.FindAsync(beasContext, entity.Id);
             if (line is null) return false;
 
             var scales = new[] { entity.Waste1 ?? 0m, entity.Waste2 ?? 0m, entity.Waste3 ?? 0m, entity.Waste4 ?? 0m };
@@ -358,12 +358,12 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
         public async Task DeleteAsync(int id)
         {
-            var entity = await briletroContext.Precalculations.FirstOrDefaultAsync(x => x.Id == id)
+            var entity = await beasContext.Precalculations.FirstOrDefaultAsync(x => x.Id == id)
                 ?? throw new KeyNotFoundException($"Precalculation '{id}' not found.");
 
             // Work orders are checked by id, sales documents below by the precalculation number; a
             // missing or zero number cannot be referenced there.
-            var usedOrderId = await briletroContext.WorkOrdersPositions
+            var usedOrderId = await beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .Where(x => x.PrecalculationId == id)
                 .Select(x => x.DocEntry)
@@ -375,14 +375,14 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             // a precalculation used by a sales order or quotation may not be deleted
             if (entity.PrecalcNumber is { } number and not 0)
             {
-                var usedInOrder = await briletroContext.SalesOrderLines
+                var usedInOrder = await beasContext.SalesOrderLines
                     .AsNoTracking()
                     .AnyAsync(x => x.PrecalculationNumber == number);
 
                 if (usedInOrder)
                     throw new InvalidOperationException($"Precalculation {id} is used by a sales order and cannot be deleted.");
 
-                var usedInQuotation = await briletroContext.SalesQuotationLines
+                var usedInQuotation = await beasContext.SalesQuotationLines
                     .AsNoTracking()
                     .AnyAsync(x => x.PrecalculationNumber == number);
 
@@ -392,23 +392,23 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
             // The structure lines are removed in the same save as the header so no orphan lines
             // remain.
-            var uiLines = await briletroContext.PrecalculationStructures
+            var uiLines = await beasContext.PrecalculationStructures
                 .Where(x => x.PrecalculationId == id)
                 .ToListAsync();
 
-            briletroContext.PrecalculationStructures.RemoveRange(uiLines);
-            briletroContext.Precalculations.Remove(entity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.PrecalculationStructures.RemoveRange(uiLines);
+            beasContext.Precalculations.Remove(entity);
+            await beasContext.SaveChangesAsync();
         }
 
         public async Task<List<PrecalculationScaleStepDto>> GetScalePricesAsync(int id)
         {
-            var header = await briletroContext.Precalculations.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id)
+            var header = await beasContext.Precalculations.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id)
                 ?? throw new KeyNotFoundException($"Precalculation '{id}' not found.");
 
             // Uses the first line of type 100, ordered by BuchnrId; a missing line is passed on as
             // null.
-            var line = await briletroContext.PrecalculationStructures.AsNoTracking()
+            var line = await beasContext.PrecalculationStructures.AsNoTracking()
                 .Where(x => x.PrecalculationId == id && (int?)x.LineType == 100)
                 .OrderBy(x => x.BuchnrId)
                 .FirstOrDefaultAsync();
@@ -441,7 +441,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
             var code = itemCode.Trim();
 
-            var item = await briletroContext.Items.AsNoTracking().FirstOrDefaultAsync(x => x.ItemCode == code, ct)
+            var item = await beasContext.Items.AsNoTracking().FirstOrDefaultAsync(x => x.ItemCode == code, ct)
                 ?? throw new KeyNotFoundException($"Item '{code}' not found.");
 
             defaults.ItemCode = item.ItemCode;
@@ -456,7 +456,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
             if (item.PurchaseWeight1UnitId is { } unitId)
             {
-                var weightUnit = await briletroContext.WeightUnits.AsNoTracking()
+                var weightUnit = await beasContext.WeightUnits.AsNoTracking()
                     .Where(x => x.UnitCode == unitId)
                     .Select(x => new { x.UnitDisplay, x.WeightInMg })
                     .FirstOrDefaultAsync(ct);
@@ -493,9 +493,9 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
             await ApplyVersionAsync(defaults, item, setup.GetValueOrDefault("item_routing_choose", string.Empty), ct);
 
-            defaults.VariantRequired = await briletroContext.ItemMaterials.AsNoTracking()
+            defaults.VariantRequired = await beasContext.ItemMaterials.AsNoTracking()
                     .AnyAsync(x => x.ItemCode == code && x.VariantsRaw.Contains("J"), ct)
-                || await briletroContext.ItemRoutings.AsNoTracking()
+                || await beasContext.ItemRoutings.AsNoTracking()
                     .AnyAsync(x => x.ItemCode == code && x.ShortVariantDef.Contains("J"), ct);
 
             // the schema gives the template for automatic calculation and actual price
@@ -507,7 +507,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
         {
             if (defaults.SchemaId is not null)
             {
-                var schema = await PrecalculationSchemaHeader.LoadAsync(briletroContext, defaults.SchemaId, ct);
+                var schema = await PrecalculationSchemaHeader.LoadAsync(beasContext, defaults.SchemaId, ct);
 
                 (defaults.CalculateAutomatic, defaults.ActualPrice) = PrecalculationSchemaHeader.Template(schema);
             }
@@ -524,7 +524,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             defaults.Version = version;
 
             // The version is matched case-insensitively; an empty version skips the lookup.
-            var itemVersion = version.Length == 0 ? null : await briletroContext.ItemVersions.AsNoTracking()
+            var itemVersion = version.Length == 0 ? null : await beasContext.ItemVersions.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.ItemCode == item.ItemCode && x.Version.ToUpper() == version.ToUpper(), ct);
 
             defaults.Description = NullIfEmpty(itemVersion?.Description) ?? item.ItemName;
@@ -540,7 +540,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             if (useVersionLines && (routingChoose == "0" || routingChoose.Length == 0) && defaults.BomItemCode is not null)
             {
                 var bomItem = defaults.BomItemCode;
-                defaults.RoutingId = NullIfEmpty(await briletroContext.BillOfMaterialHeaders.AsNoTracking()
+                defaults.RoutingId = NullIfEmpty(await beasContext.BillOfMaterialHeaders.AsNoTracking()
                         .Where(x => x.ItemCode == bomItem)
                         .Select(x => x.RoutingId)
                         .FirstOrDefaultAsync(ct))
@@ -564,19 +564,19 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
             if (isNew)
             {
-                var itemExists = await briletroContext.Items.AnyAsync(x => x.ItemCode == domain.ItemCode);
+                var itemExists = await beasContext.Items.AnyAsync(x => x.ItemCode == domain.ItemCode);
                 if (!itemExists) problems.Add($"Item '{domain.ItemCode}' does not exist.");
 
                 var schema = domain.SchemaId;
-                var schemaExists = await briletroContext.CalculationSchemas.AnyAsync(x => x.Code == schema);
+                var schemaExists = await beasContext.CalculationSchemas.AnyAsync(x => x.Code == schema);
                 if (!schemaExists) problems.Add($"Calculation schema '{schema}' does not exist.");
 
                 // an item with variant-specific lines needs a variant at creation
                 var variantRequired = domain.ShortVariant is not null
                     ? false
-                    : await briletroContext.ItemMaterials.AsNoTracking()
+                    : await beasContext.ItemMaterials.AsNoTracking()
                           .AnyAsync(x => x.ItemCode == domain.ItemCode && x.VariantsRaw.Contains("J"))
-                      || await briletroContext.ItemRoutings.AsNoTracking()
+                      || await beasContext.ItemRoutings.AsNoTracking()
                           .AnyAsync(x => x.ItemCode == domain.ItemCode && x.ShortVariantDef.Contains("J"));
 
                 if (variantRequired)
@@ -585,17 +585,17 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
 
             var customerCode = domain.CustomerCode;
 
-            if (customerCode is not null && !await briletroContext.BusinessPartners.AnyAsync(x => x.CardCode == customerCode))
+            if (customerCode is not null && !await beasContext.BusinessPartners.AnyAsync(x => x.CardCode == customerCode))
                 problems.Add($"Customer '{customerCode}' does not exist.");
 
             var project = domain.Project;
 
             if (project is not null)
             {
-                if (!await briletroContext.Projects.AnyAsync(x => x.Code == project))
+                if (!await beasContext.Projects.AnyAsync(x => x.Code == project))
                     problems.Add($"Project '{project}' does not exist.");
                 else if (domain.TaskId is { } taskId &&
-                         !await briletroContext.ProjectTasks.AnyAsync(x => x.Prjuid == taskId && x.PrjCode == project))
+                         !await beasContext.ProjectTasks.AnyAsync(x => x.Prjuid == taskId && x.PrjCode == project))
                     problems.Add($"Task {taskId} does not belong to project '{project}'.");
             }
             else if (domain.TaskId is not null)
@@ -621,7 +621,7 @@ namespace GalvoVan.Services.Implementations.Entities.Precalculations
             if (entity.CustomerCode is { } code && code != previousCustomerCode &&
                 !(!string.IsNullOrWhiteSpace(entity.CustomerName) && entity.CustomerName != previousCustomerName))
             {
-                var customer = await briletroContext.BusinessPartners.AsNoTracking()
+                var customer = await beasContext.BusinessPartners.AsNoTracking()
                     .Where(x => x.CardCode == code)
                     .Select(x => new { x.CardName, x.Address, x.ZipCode, x.City })
                     .FirstOrDefaultAsync();

@@ -1,33 +1,33 @@
 using System.Data;
 using System.Text.Json;
-using GalvoVan.Data;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Mrp;
-using GalvoVan.Others.Shared;
-using GalvoVan.Others.Shared.Sap;
-using GalvoVan.Models.CompanyInfo;
-using GalvoVan.Models.ContactPerson;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Item.ItemVersion;
-using GalvoVan.Models.MrpOrder;
-using GalvoVan.Models.PostingPeriod;
-using GalvoVan.Models.PurchaseDraft;
-using GalvoVan.Models.PurchaseOrder;
-using GalvoVan.Models.PurchaseQuotation;
-using GalvoVan.Models.PurchaseRequest;
-using GalvoVan.Models.SalesPerson;
-using GalvoVan.Models.Warehouse;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Mrp;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Shared.Sap;
+using BeasBusiness.Models.CompanyInfo;
+using BeasBusiness.Models.ContactPerson;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemVersion;
+using BeasBusiness.Models.MrpOrder;
+using BeasBusiness.Models.PostingPeriod;
+using BeasBusiness.Models.PurchaseDraft;
+using BeasBusiness.Models.PurchaseOrder;
+using BeasBusiness.Models.PurchaseQuotation;
+using BeasBusiness.Models.PurchaseRequest;
+using BeasBusiness.Models.SalesPerson;
+using BeasBusiness.Models.Warehouse;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Services.Implementations.Entities.PurchaseRequests;
+namespace BeasBusiness.Services.Implementations.Entities.PurchaseRequests;
 
 /// <summary>
 /// Reads purchase requests and turns ticked rows into SAP documents.
 /// </summary>
 public partial class PurchaseRequestsService(
-    BriletroDbContext briletroContext,
+    BeasDbContext beasContext,
     ISapServiceLayerClient sapClient,
     ISapItemPriceService itemPrices,
     TimeProvider timeProvider,
@@ -104,8 +104,8 @@ public partial class PurchaseRequestsService(
         request.DeliveryDate ??= today;
         request.Price        ??= 0;
 
-        briletroContext.MrpOrders.Add(request);
-        await briletroContext.SaveChangesAsync();
+        beasContext.MrpOrders.Add(request);
+        await beasContext.SaveChangesAsync();
 
         return await Get().FirstAsync(o => o.Id == request.Id);
     }
@@ -132,7 +132,7 @@ public partial class PurchaseRequestsService(
 
         request.ModifiedOn = timeProvider.GetLocalNow().DateTime;
         request.ModifiedBy = currentUser;
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return await GetByKeyAsync(id);
     }
@@ -149,8 +149,8 @@ public partial class PurchaseRequestsService(
                     $"Purchase request {id} is closed and cannot be deleted.");
         }
 
-        briletroContext.MrpOrders.Remove(request);
-        await briletroContext.SaveChangesAsync();
+        beasContext.MrpOrders.Remove(request);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <inheritdoc />
@@ -207,7 +207,7 @@ public partial class PurchaseRequestsService(
     {
         // Rows with a null type are left out along with production rows. Every read, edit, delete
         // and conversion here goes through this filter.
-        return briletroContext.MrpOrders.Where(o => o.Typ != null && o.Typ != ProductionRequestType);
+        return beasContext.MrpOrders.Where(o => o.Typ != null && o.Typ != ProductionRequestType);
     }
 
     /// <summary>
@@ -217,7 +217,7 @@ public partial class PurchaseRequestsService(
     {
         // Only lines whose base type is "pr" link back to a request here. If one request fed
         // several orders, the highest DocEntry wins.
-        var links = briletroContext.PurchaseOrderLines.AsNoTracking()
+        var links = beasContext.PurchaseOrderLines.AsNoTracking()
                 .Where(line => line.BaseRequestType == "pr"
                         && line.BaseRequestEntry != null)
                 .GroupBy(line => line.BaseRequestEntry!.Value, line => line.DocEntry)
@@ -228,7 +228,7 @@ public partial class PurchaseRequestsService(
                 });
 
         return from link in links
-               join header in briletroContext.PurchaseOrders.AsNoTracking()
+               join header in beasContext.PurchaseOrders.AsNoTracking()
                        on link.DocEntry equals header.DocEntry
                select new RequestDocument
                {
@@ -245,7 +245,7 @@ public partial class PurchaseRequestsService(
     {
         // Works the same as the purchase-order link: "pr" lines only, and the highest DocEntry per
         // request.
-        var links = briletroContext.PurchaseQuotationLines.AsNoTracking()
+        var links = beasContext.PurchaseQuotationLines.AsNoTracking()
                 .Where(line => line.BaseRequestType == "pr"
                         && line.BaseRequestEntry != null)
                 .GroupBy(line => line.BaseRequestEntry!.Value, line => line.DocEntry)
@@ -256,7 +256,7 @@ public partial class PurchaseRequestsService(
                 });
 
         return from link in links
-               join header in briletroContext.PurchaseQuotations.AsNoTracking()
+               join header in beasContext.PurchaseQuotations.AsNoTracking()
                        on link.DocEntry equals header.DocEntry
                select new RequestDocument
                {
@@ -273,7 +273,7 @@ public partial class PurchaseRequestsService(
     {
         // Works the same as the purchase-order link: "pr" lines only, and the highest DocEntry per
         // request.
-        var links = briletroContext.PurchaseRequestLines.AsNoTracking()
+        var links = beasContext.PurchaseRequestLines.AsNoTracking()
                 .Where(line => line.BaseRequestType == "pr"
                         && line.BaseRequestEntry != null)
                 .GroupBy(line => line.BaseRequestEntry!.Value, line => line.DocEntry)
@@ -284,7 +284,7 @@ public partial class PurchaseRequestsService(
                 });
 
         return from link in links
-               join header in briletroContext.PurchaseRequests.AsNoTracking()
+               join header in beasContext.PurchaseRequests.AsNoTracking()
                        on link.DocEntry equals header.DocEntry
                select new RequestDocument
                {
@@ -301,8 +301,8 @@ public partial class PurchaseRequestsService(
     {
         // The join to the draft header is needed to keep only drafts whose object type is purchase
         // order. Other draft kinds are ignored.
-        var links = briletroContext.PurchaseDraftLines.AsNoTracking()
-                .Join(briletroContext.PurchaseDrafts.AsNoTracking(),
+        var links = beasContext.PurchaseDraftLines.AsNoTracking()
+                .Join(beasContext.PurchaseDrafts.AsNoTracking(),
                         line => line.DocEntry,
                         header => header.DocEntry,
                         (line, header) => new { line, header })
@@ -317,7 +317,7 @@ public partial class PurchaseRequestsService(
                 });
 
         return from link in links
-               join header in briletroContext.PurchaseDrafts.AsNoTracking()
+               join header in beasContext.PurchaseDrafts.AsNoTracking()
                        on link.DocEntry equals header.DocEntry
                select new RequestDocument
                {
@@ -332,7 +332,7 @@ public partial class PurchaseRequestsService(
     /// </summary>
     internal IQueryable<NewRequestItem> NewRequestItemQuery(string itemCode)
     {
-        return briletroContext.Items.AsNoTracking()
+        return beasContext.Items.AsNoTracking()
                 .Where(i => i.ItemCode == itemCode)
                 .Select(i => new NewRequestItem
                 {
@@ -348,7 +348,7 @@ public partial class PurchaseRequestsService(
     /// </summary>
     internal IQueryable<SupplierDefaults> SupplierDefaultsQuery(string cardCode)
     {
-        return briletroContext.BusinessPartners.AsNoTracking()
+        return beasContext.BusinessPartners.AsNoTracking()
                 .Where(p => p.CardCode == cardCode)
                 .Select(p => new SupplierDefaults
                 {
@@ -365,7 +365,7 @@ public partial class PurchaseRequestsService(
     /// </summary>
     internal IQueryable<int?> ContactCodeQuery(string cardCode, string contactName)
     {
-        return briletroContext.ContactPersons.AsNoTracking()
+        return beasContext.ContactPersons.AsNoTracking()
                 .Where(c => c.CardCode == cardCode && c.Name == contactName)
                 .Select(c => c.Code);
     }
@@ -375,7 +375,7 @@ public partial class PurchaseRequestsService(
     /// </summary>
     internal IQueryable<WarehouseAddress> WarehouseAddressQuery(string warehouseCode)
     {
-        return briletroContext.Warehouses.AsNoTracking()
+        return beasContext.Warehouses.AsNoTracking()
                 .Where(w => w.WhsCode == warehouseCode)
                 .Select(w => new WarehouseAddress
                 {
@@ -394,7 +394,7 @@ public partial class PurchaseRequestsService(
     internal IQueryable<PurchaseRequestSalesPersonDto> SalesPersonsQuery()
     {
         // Inactive sales persons are hidden, except id -1, which stays listable.
-        return briletroContext.SalesPersons.AsNoTracking()
+        return beasContext.SalesPersons.AsNoTracking()
                 .Where(s => s.SlpCode == -1 || s.Active == Yes)
                 .OrderBy(s => s.SlpName)
                 .Select(s => new PurchaseRequestSalesPersonDto
@@ -471,7 +471,7 @@ public partial class PurchaseRequestsService(
 
     private async Task<decimal> NumInBuyAsync(string itemCode, CancellationToken ct)
     {
-        var numInBuy = await briletroContext.Items.AsNoTracking()
+        var numInBuy = await beasContext.Items.AsNoTracking()
                 .Where(i => i.ItemCode == itemCode)
                 .Select(i => i.PurchaseConversionFactor)
                 .FirstOrDefaultAsync(ct);
@@ -481,7 +481,7 @@ public partial class PurchaseRequestsService(
 
     private async Task<CompanySettings> CompanyAsync(CancellationToken ct = default)
     {
-        var settings = await briletroContext.CompanyInfo.AsNoTracking()
+        var settings = await beasContext.CompanyInfo.AsNoTracking()
                 .Select(c => new CompanySettings(
                         c.MainCurrency,
                         c.MultipleBranches == Yes,
@@ -674,7 +674,7 @@ public partial class PurchaseRequestsService(
         // The claim is taken only after every check and after the payload is built. A validation
         // failure therefore never holds rows that other users are waiting to convert.
         var claim = await MrpOrderClaim.TakeAsync(
-                briletroContext, requests, ClaimRefusedMessage, ct);
+                beasContext, requests, ClaimRefusedMessage, ct);
 
         int documentEntry;
         int? documentNumber;
@@ -726,8 +726,8 @@ public partial class PurchaseRequestsService(
     /// </summary>
     internal IQueryable<LockedVersion> LockedVersionsQuery(IReadOnlyCollection<string> itemCodes)
     {
-        return from version in briletroContext.ItemVersions.AsNoTracking()
-               join status in briletroContext.ItemVersionStatuses.AsNoTracking()
+        return from version in beasContext.ItemVersions.AsNoTracking()
+               join status in beasContext.ItemVersionStatuses.AsNoTracking()
                        on version.Status equals status.Status
                where itemCodes.Contains(version.ItemCode)
                        && status.CanPurchaseOrder == 0
@@ -744,7 +744,7 @@ public partial class PurchaseRequestsService(
     /// </summary>
     internal IQueryable<int> PostingPeriodOpenQuery(DateTime date)
     {
-        return briletroContext.PostingPeriods.AsNoTracking()
+        return beasContext.PostingPeriods.AsNoTracking()
                 .Where(p => p.PeriodStatus != Yes
                         && p.PostingDateFrom <= date && p.PostingDateTo >= date
                         && p.DueDateFrom <= date && p.DueDateTo >= date
@@ -883,7 +883,7 @@ public partial class PurchaseRequestsService(
         var itemCodes = requests.Select(r => r.ItemCode).Where(c => c != null)
                 .Distinct().ToList();
 
-        return await briletroContext.Items.AsNoTracking()
+        return await beasContext.Items.AsNoTracking()
                 .Where(i => itemCodes.Contains(i.ItemCode))
                 .Select(i => new { i.ItemCode, i.PurchaseConversionFactor })
                 .ToDictionaryAsync(i => i.ItemCode, i => NumInBuyOrOne(i.PurchaseConversionFactor), ct);
@@ -909,7 +909,7 @@ public partial class PurchaseRequestsService(
 
         try
         {
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
         catch (Exception ex)
         {
@@ -1012,8 +1012,8 @@ public partial class PurchaseRequestsService(
     /// </summary>
     internal IQueryable<PurchaseRequestOrderLineDto> OrdersQuery(string itemCode)
     {
-        return from line in briletroContext.PurchaseOrderLines.AsNoTracking()
-               join header in briletroContext.PurchaseOrders.AsNoTracking()
+        return from line in beasContext.PurchaseOrderLines.AsNoTracking()
+               join header in beasContext.PurchaseOrders.AsNoTracking()
                        on line.DocEntry equals header.DocEntry
                where line.ItemCode == itemCode
                orderby header.DocDate descending, header.DocEntry descending,
@@ -1043,8 +1043,8 @@ public partial class PurchaseRequestsService(
     /// </summary>
     internal IQueryable<LastPurchaseLine> LastPurchaseLinesQuery(string itemCode)
     {
-        var suppliers = from line in briletroContext.PurchaseOrderLines.AsNoTracking()
-                        join header in briletroContext.PurchaseOrders.AsNoTracking()
+        var suppliers = from line in beasContext.PurchaseOrderLines.AsNoTracking()
+                        join header in beasContext.PurchaseOrders.AsNoTracking()
                                 on line.DocEntry equals header.DocEntry
                         where line.ItemCode == itemCode && header.CardCode != null
                         select new SupplierLine
@@ -1078,10 +1078,10 @@ public partial class PurchaseRequestsService(
                      };
 
         return from chosen in newest
-               join line in briletroContext.PurchaseOrderLines.AsNoTracking()
+               join line in beasContext.PurchaseOrderLines.AsNoTracking()
                        on new { chosen.DocEntry, chosen.LineNum }
                        equals new { line.DocEntry, line.LineNum }
-               join header in briletroContext.PurchaseOrders.AsNoTracking()
+               join header in beasContext.PurchaseOrders.AsNoTracking()
                        on line.DocEntry equals header.DocEntry
                select new LastPurchaseLine
                {

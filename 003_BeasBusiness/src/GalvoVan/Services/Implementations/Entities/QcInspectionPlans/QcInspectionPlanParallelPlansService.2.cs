@@ -1,20 +1,20 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.QcInspectionPlan;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.QcInspectionPlan;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
+namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans
 {
     public partial class QcInspectionPlanParallelPlansService : IQcInspectionPlanParallelPlansRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public QcInspectionPlanParallelPlansService(BriletroDbContext briletroContext)
+        public QcInspectionPlanParallelPlansService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <summary>
@@ -70,8 +70,8 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
                 ModifiedUser = currentUser,
             };
 
-            briletroContext.QcInspectionPlanParallelPlans.Add(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.QcInspectionPlanParallelPlans.Add(dbEntity);
+            await beasContext.SaveChangesAsync();
 
             // Compiling the mapper expression on every call is costly but gives the same
             // projection that queries use.
@@ -98,7 +98,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
             dbEntity.ModifiedTimestamp = DateTime.Now;
             dbEntity.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return QcInspectionPlanParallelPlanMapper.FromDbToDto.Compile()(dbEntity);
         }
@@ -109,8 +109,8 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
                 ?? throw new KeyNotFoundException(
                     $"Parallel plan '{subItemCode}' for QC Inspection Plan '{itemCode}' not found.");
 
-            briletroContext.QcInspectionPlanParallelPlans.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.QcInspectionPlanParallelPlans.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
         private Task<QcInspectionPlanParallelPlanDB?> FindAsync(
             string itemCode, string customerId, string subItemCode, string subCustomerId)
         {
-            return briletroContext.QcInspectionPlanParallelPlans.FirstOrDefaultAsync(x =>
+            return beasContext.QcInspectionPlanParallelPlans.FirstOrDefaultAsync(x =>
                 x.ItemCode.Trim() == itemCode.Trim() && x.CustomerId.Trim() == customerId.Trim()
                 && x.SubItemCode.Trim() == subItemCode.Trim() && x.SubCustomerId.Trim() == subCustomerId.Trim());
         }
@@ -135,7 +135,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
             }
 
             // Only the stored side is trimmed; the arguments are expected to be trimmed already.
-            var planExists = await briletroContext.QcInspectionPlans.AnyAsync(x =>
+            var planExists = await beasContext.QcInspectionPlans.AnyAsync(x =>
                 x.ItemCode.Trim() == itemCode && x.CustomerId.Trim() == customerId);
             if (!planExists)
             {
@@ -143,7 +143,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
                     $"QC Inspection Plan with ItemCode '{itemCode}' not found.");
             }
 
-            var parallelExists = await briletroContext.QcInspectionPlans.AnyAsync(x =>
+            var parallelExists = await beasContext.QcInspectionPlans.AnyAsync(x =>
                 x.ItemCode.Trim() == subItemCode && x.CustomerId.Trim() == subCustomerId);
             // A missing main plan throws KeyNotFoundException but a missing linked plan throws
             // ValidationException, so callers can map them to different responses.

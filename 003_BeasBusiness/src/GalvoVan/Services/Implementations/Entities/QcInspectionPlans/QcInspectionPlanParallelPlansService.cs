@@ -1,20 +1,19 @@
-using GalvoVan.Data;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Others;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
-using static GalvoVan.Mappings.Entities.QcInspectionPlan.QcInspectionPlanParallelPlanMapper;
+using static BeasBusiness.Mappings.Entities.QcInspectionPlan.QcInspectionPlanParallelPlanMapper;
 
-namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans;
+namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans;
 
 public partial class QcInspectionPlanParallelPlansService : IQcInspectionPlanParallelPlansRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public QcInspectionPlanParallelPlansService(BriletroDbContext briletroContext)
+    public QcInspectionPlanParallelPlansService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public Task<QcInspectionPlanParallelPlanDto?> GetByKeyAsync(string itemCode, string customerId,
@@ -65,8 +64,8 @@ public partial class QcInspectionPlanParallelPlansService : IQcInspectionPlanPar
             ModifiedUser = currentUser,
         };
 
-        briletroContext.QcInspectionPlanParallelPlans.Add(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.QcInspectionPlanParallelPlans.Add(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         return await ReloadAsync(itemCode, customerId, subItemCode, subCustomerId);
     }
@@ -92,7 +91,7 @@ public partial class QcInspectionPlanParallelPlansService : IQcInspectionPlanPar
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         // Reloads with trimmed keys because GetByKeyAsync compares exactly, without trimming.
         return await ReloadAsync(dbEntity.ItemCode.Trim(), dbEntity.CustomerId.Trim(),
@@ -115,8 +114,8 @@ public partial class QcInspectionPlanParallelPlansService : IQcInspectionPlanPar
         var dbEntity = await FindAsync(itemCode, customerId, subItemCode, subCustomerId)
             ?? throw new EntityNotFoundException("QC_INSPECTION_PLAN_PARALLEL_PLAN", itemCode, subItemCode);
 
-        briletroContext.QcInspectionPlanParallelPlans.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.QcInspectionPlanParallelPlans.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 
     private Task<QcInspectionPlanParallelPlanDB?> FindAsync(string itemCode, string customerId,
@@ -124,7 +123,7 @@ public partial class QcInspectionPlanParallelPlansService : IQcInspectionPlanPar
     {
         // Trims database columns and arguments alike, so fixed-width or padded key columns match.
         // Wrapping columns in Trim can keep the query from using a key index.
-        return briletroContext.QcInspectionPlanParallelPlans.FirstOrDefaultAsync(x => x.ItemCode.Trim() == itemCode.Trim()
+        return beasContext.QcInspectionPlanParallelPlans.FirstOrDefaultAsync(x => x.ItemCode.Trim() == itemCode.Trim()
             && x.CustomerId.Trim() == customerId.Trim() && x.SubItemCode.Trim() == subItemCode.Trim()
             && x.SubCustomerId.Trim() == subCustomerId.Trim());
     }
@@ -144,14 +143,14 @@ public partial class QcInspectionPlanParallelPlansService : IQcInspectionPlanPar
 
         // Plan columns are trimmed, and the arguments are already trimmed by the caller, so the
         // comparison ignores padding on both sides.
-        bool mainExists = await briletroContext.QcInspectionPlans.AnyAsync(x =>
+        bool mainExists = await beasContext.QcInspectionPlans.AnyAsync(x =>
             x.ItemCode.Trim() == itemCode && x.CustomerId.Trim() == customerId);
         if (!mainExists)
         {
             throw new EntityNotFoundException("QC_INSPECTION_PLAN", itemCode);
         }
 
-        bool parallelExists = await briletroContext.QcInspectionPlans.AnyAsync(x =>
+        bool parallelExists = await beasContext.QcInspectionPlans.AnyAsync(x =>
             x.ItemCode.Trim() == subItemCode && x.CustomerId.Trim() == subCustomerId);
         if (!parallelExists)
         {

@@ -1,12 +1,12 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.QcInspectionPlan;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.QcInspectionPlan;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
+namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans
 {
     public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositionsRepository
     {
@@ -18,11 +18,11 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
         private const string TypeAttribute = "L";
         private const string TypeText = "T";
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public QcInspectionPlanPositionsService(BriletroDbContext briletroContext)
+        public QcInspectionPlanPositionsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public Task<QcInspectionPlanPositionDto?> GetByKeyAsync(string itemCode, string customerId, int positionId)
@@ -39,7 +39,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 
             // Unlike the parallel plan service, stored keys are not trimmed here, so a padded
             // stored key will not match.
-            var planExists = await briletroContext.QcInspectionPlans.AnyAsync(x =>
+            var planExists = await beasContext.QcInspectionPlans.AnyAsync(x =>
                 x.ItemCode == itemCode && x.CustomerId == customerId);
             if (!planExists)
             {
@@ -53,7 +53,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
             // Next id is max plus one, or 1 for a plan with no positions; ids left by deleted
             // positions are not reused unless they were the highest. Two creates at the same time
             // can read the same max.
-            var nextPositionId = (await briletroContext.QcInspectionPlanPositions
+            var nextPositionId = (await beasContext.QcInspectionPlanPositions
                 .Where(x => x.ItemCode == itemCode && x.CustomerId == customerId)
                 .MaxAsync(x => (int?)x.PositionId)).GetValueOrDefault() + 1;
 
@@ -109,8 +109,8 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
                 ModifiedUser = currentUser,
             };
 
-            briletroContext.QcInspectionPlanPositions.Add(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.QcInspectionPlanPositions.Add(dbEntity);
+            await beasContext.SaveChangesAsync();
 
             return QcInspectionPlanPositionMapper.FromDbToDto.Compile()(dbEntity);
         }
@@ -123,7 +123,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
             string itemCode, string customerId, int positionId,
             QcInspectionPlanPositionDto dto, string currentUser)
         {
-            var dbEntity = await briletroContext.QcInspectionPlanPositions.FirstOrDefaultAsync(x =>
+            var dbEntity = await beasContext.QcInspectionPlanPositions.FirstOrDefaultAsync(x =>
                 x.ItemCode == itemCode && x.CustomerId == customerId && x.PositionId == positionId)
                 ?? throw new KeyNotFoundException(
                     $"QC Inspection Plan Position '{positionId}' for ItemCode '{itemCode}' and CustomerId '{customerId}' not found.");
@@ -173,20 +173,20 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
             dbEntity.ModifiedTimestamp = DateTime.Now;
             dbEntity.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return QcInspectionPlanPositionMapper.FromDbToDto.Compile()(dbEntity);
         }
 
         public async Task DeleteAsync(string itemCode, string customerId, int positionId)
         {
-            var dbEntity = await briletroContext.QcInspectionPlanPositions.FirstOrDefaultAsync(x =>
+            var dbEntity = await beasContext.QcInspectionPlanPositions.FirstOrDefaultAsync(x =>
                 x.ItemCode == itemCode && x.CustomerId == customerId && x.PositionId == positionId)
                 ?? throw new KeyNotFoundException(
                     $"QC Inspection Plan Position '{positionId}' for ItemCode '{itemCode}' and CustomerId '{customerId}' not found.");
 
-            briletroContext.QcInspectionPlanPositions.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.QcInspectionPlanPositions.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
         /// </summary>
         public async Task RenumberAsync(string itemCode, string customerId, string currentUser)
         {
-            var positions = await briletroContext.QcInspectionPlanPositions
+            var positions = await beasContext.QcInspectionPlanPositions
                 .Where(x => x.ItemCode == itemCode && x.CustomerId == customerId)
                 .OrderBy(x => x.SortId)
                 .ThenBy(x => x.PositionId)
@@ -225,7 +225,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
             }
 
             // One save for all changes; with no positions nothing is written.
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         private static void ValidateAndNormalize(QcInspectionPlanPositionDto dto)

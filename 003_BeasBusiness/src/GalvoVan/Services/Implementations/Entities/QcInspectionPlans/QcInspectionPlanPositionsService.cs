@@ -1,13 +1,12 @@
-using GalvoVan.Data;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Implementations.Entities.QcTemplates;
-using GalvoVan.Services.Others;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Implementations.Entities.QcTemplates;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
-using static GalvoVan.Mappings.Entities.QcInspectionPlan.QcInspectionPlanPositionMapper;
+using static BeasBusiness.Mappings.Entities.QcInspectionPlan.QcInspectionPlanPositionMapper;
 
-namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans;
+namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans;
 
 public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositionsRepository
 {
@@ -17,11 +16,11 @@ public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositio
     private const string TypeMeasurement = "";
     private const string TypeText = "T";
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public QcInspectionPlanPositionsService(BriletroDbContext briletroContext)
+    public QcInspectionPlanPositionsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public Task<QcInspectionPlanPositionDto?> GetByKeyAsync(string itemCode, string customerId, int positionId)
@@ -39,7 +38,7 @@ public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositio
 
         // Unlike the parallel-plan checks, this compares untrimmed columns against the trimmed
         // keys, so a plan stored with padded keys is not found.
-        if (!await briletroContext.QcInspectionPlans.AnyAsync(x =>
+        if (!await beasContext.QcInspectionPlans.AnyAsync(x =>
             x.ItemCode == itemCode && x.CustomerId == customerId))
         {
             throw new EntityNotFoundException("QC_INSPECTION_PLAN", itemCode, customerId);
@@ -52,7 +51,7 @@ public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositio
         // Next number is the highest existing one plus one, starting at 1 when the plan has none
         // (null max becomes 0). Example: positions 1, 2, 5 give 6. Gaps left by deletes are not
         // reused. Two concurrent creates can read the same maximum.
-        int positionId = await briletroContext.QcInspectionPlanPositions
+        int positionId = await beasContext.QcInspectionPlanPositions
             .Where(x => x.ItemCode == itemCode && x.CustomerId == customerId)
             .MaxAsync(x => (int?)x.PositionId) ?? 0;
 
@@ -108,8 +107,8 @@ public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositio
             ModifiedUser = currentUser,
         };
 
-        briletroContext.QcInspectionPlanPositions.Add(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.QcInspectionPlanPositions.Add(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         // Maps the tracked entity directly instead of querying again, so the response holds the
         // values just saved.
@@ -119,7 +118,7 @@ public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositio
     public async Task<QcInspectionPlanPositionDto> UpdateAsync(string itemCode, string customerId,
         int positionId, QcInspectionPlanPositionDto dto, string currentUser)
     {
-        var dbEntity = await briletroContext.QcInspectionPlanPositions
+        var dbEntity = await beasContext.QcInspectionPlanPositions
             .FirstOrDefaultAsync(x => x.ItemCode == itemCode && x.CustomerId == customerId && x.PositionId == positionId)
             ?? throw new EntityNotFoundException("QC_INSPECTION_PLAN_POSITION", itemCode, customerId, positionId);
 
@@ -170,26 +169,26 @@ public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositio
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return ExpressionCompileCache.CompileCached(FromDbToDto)(dbEntity);
     }
 
     public async Task DeleteAsync(string itemCode, string customerId, int positionId)
     {
-        var dbEntity = await briletroContext.QcInspectionPlanPositions
+        var dbEntity = await beasContext.QcInspectionPlanPositions
             .FirstOrDefaultAsync(x => x.ItemCode == itemCode && x.CustomerId == customerId && x.PositionId == positionId)
             ?? throw new EntityNotFoundException("QC_INSPECTION_PLAN_POSITION", itemCode, customerId, positionId);
 
-        briletroContext.QcInspectionPlanPositions.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.QcInspectionPlanPositions.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 
     public async Task RenumberAsync(string itemCode, string customerId, string currentUser)
     {
         // Order is SortId first, PositionId as tiebreak, so equal sort ids keep their creation
         // order.
-        var positions = await briletroContext.QcInspectionPlanPositions
+        var positions = await beasContext.QcInspectionPlanPositions
             .Where(x => x.ItemCode == itemCode && x.CustomerId == customerId)
             .OrderBy(x => x.SortId).ThenBy(x => x.PositionId)
             .ToListAsync();
@@ -215,7 +214,7 @@ public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositio
         }
 
         // One save for all rows; with no positions it writes nothing.
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 
     private async Task ValidateAndNormalizeAsync(QcInspectionPlanPositionDto dto)
@@ -262,7 +261,7 @@ public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositio
         // Existence is checked with the trimmed code, but the dto keeps the id as sent, so it is
         // stored untrimmed.
         string trimmed = qualityStandardId.Trim();
-        if (!await briletroContext.QcTemplates.AnyAsync(x => x.Code == trimmed))
+        if (!await beasContext.QcTemplates.AnyAsync(x => x.Code == trimmed))
         {
             throw FieldValidationException.ReferenceNotFound(
                 nameof(QcInspectionPlanPositionDto.QualityStandardId), "QC_TEMPLATE", trimmed);

@@ -1,6 +1,6 @@
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Others.Exceptions;
 
-namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans;
+namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans;
 
 /// <summary>
 /// Builds the validation refusals for inspection plans. Each key is prefixed so translations stay

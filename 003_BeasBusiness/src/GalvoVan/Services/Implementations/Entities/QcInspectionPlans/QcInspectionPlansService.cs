@@ -1,28 +1,28 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Operation;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.QcReference;
-using GalvoVan.Models.SapUser;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Implementations.Entities.QcGroups;
-using GalvoVan.Services.Implementations.Entities.QcTemplates;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcReference;
+using BeasBusiness.Models.SapUser;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Implementations.Entities.QcGroups;
+using BeasBusiness.Services.Implementations.Entities.QcTemplates;
+using BeasBusiness.Services.Repositories.Entities;
 
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
+namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans
 {
 	public partial class QcInspectionPlansService : IQcInspectionPlansRepository
 	{
-		private readonly BriletroDbContext briletroContext;
+		private readonly BeasDbContext beasContext;
 
-		public QcInspectionPlansService(BriletroDbContext briletroContext)
+		public QcInspectionPlansService(BeasDbContext beasContext)
 		{
-			this.briletroContext = briletroContext;
+			this.beasContext = beasContext;
 		}
 
 		public Task<QcInspectionPlanDto?> GetByKeyAsync(string itemCode, string customerId)
@@ -87,12 +87,12 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 			string trimmedItemCode = dto.ItemCode.Trim();
 			string trimmedCustomerId = dto.CustomerId.Trim();
 
-			if (await briletroContext.QcInspectionPlans.AnyAsync(x => x.ItemCode == trimmedItemCode && x.CustomerId == trimmedCustomerId))
+			if (await beasContext.QcInspectionPlans.AnyAsync(x => x.ItemCode == trimmedItemCode && x.CustomerId == trimmedCustomerId))
 			{
 				throw new AlreadyExistsException("QC_INSPECTION_PLAN", trimmedItemCode);
 			}
 
-			await QcGroupExistence.EnsureExistsAsync(briletroContext, dto.GroupId);
+			await QcGroupExistence.EnsureExistsAsync(beasContext, dto.GroupId);
 
 			var now = DateTime.Now;
 			var dbEntity = new QcInspectionPlanDB
@@ -151,8 +151,8 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 				ModifiedUser = currentUser,
 			};
 
-			briletroContext.QcInspectionPlans.Add(dbEntity);
-			await briletroContext.SaveChangesAsync();
+			beasContext.QcInspectionPlans.Add(dbEntity);
+			await beasContext.SaveChangesAsync();
 
 			return await Get().FirstAsync(x => x.ItemCode == trimmedItemCode && x.CustomerId == trimmedCustomerId);
 		}
@@ -183,7 +183,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 
 			string userCode = currentUser.Trim();
 
-			short? approvedByUserId = await briletroContext.SapUsers
+			short? approvedByUserId = await beasContext.SapUsers
 				.AsNoTracking()
 				.Where(u => u.UserCode == userCode)
 				.Select(u => u.UserId)
@@ -198,13 +198,13 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 		{
 			ValidateReleaseSettings(dto);
 			ValidatePlanFields(dto);
-			var dbEntity = await briletroContext.QcInspectionPlans.FirstOrDefaultAsync(x => x.ItemCode == itemCode && x.CustomerId == customerId);
+			var dbEntity = await beasContext.QcInspectionPlans.FirstOrDefaultAsync(x => x.ItemCode == itemCode && x.CustomerId == customerId);
 			if (dbEntity == null)
 			{
 				throw new EntityNotFoundException("QC_INSPECTION_PLAN", itemCode, customerId);
 			}
 
-			await QcGroupExistence.EnsureExistsAsync(briletroContext, dto.GroupId);
+			await QcGroupExistence.EnsureExistsAsync(beasContext, dto.GroupId);
 
 			dbEntity.ValidFrom = dto.ValidFrom;
 			dbEntity.ValidTo = dto.ValidTo;
@@ -249,14 +249,14 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 			dbEntity.ModifiedTimestamp = DateTime.Now;
 			dbEntity.ModifiedUser = currentUser;
 
-			await briletroContext.SaveChangesAsync();
+			await beasContext.SaveChangesAsync();
 
 			return await Get().FirstAsync(x => x.ItemCode == itemCode && x.CustomerId == customerId);
 		}
 
 		public async Task DeleteAsync(string itemCode, string customerId)
 		{
-			var dbEntity = await briletroContext.QcInspectionPlans.FirstOrDefaultAsync(x => x.ItemCode == itemCode && x.CustomerId == customerId);
+			var dbEntity = await beasContext.QcInspectionPlans.FirstOrDefaultAsync(x => x.ItemCode == itemCode && x.CustomerId == customerId);
 			if (dbEntity == null)
 			{
 				throw new EntityNotFoundException("QC_INSPECTION_PLAN", itemCode, customerId);
@@ -269,21 +269,21 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 			}
 
 			// The child rows must go with the header.
-			List<QcInspectionPlanPositionDB> positions = await briletroContext.QcInspectionPlanPositions
+			List<QcInspectionPlanPositionDB> positions = await beasContext.QcInspectionPlanPositions
 				.Where(x => x.ItemCode == itemCode && x.CustomerId == customerId)
 				.ToListAsync();
-			List<QcInspectionPlanSamplingDB> samplings = await briletroContext.QcInspectionPlanSamplings
+			List<QcInspectionPlanSamplingDB> samplings = await beasContext.QcInspectionPlanSamplings
 				.Where(x => x.ItemCode == itemCode && x.CustomerId == customerId)
 				.ToListAsync();
-			List<QcInspectionPlanParallelPlanDB> parallelPlans = await briletroContext.QcInspectionPlanParallelPlans
+			List<QcInspectionPlanParallelPlanDB> parallelPlans = await beasContext.QcInspectionPlanParallelPlans
 				.Where(x => x.ItemCode == itemCode && x.CustomerId == customerId)
 				.ToListAsync();
-			briletroContext.QcInspectionPlanPositions.RemoveRange(positions);
-			briletroContext.QcInspectionPlanSamplings.RemoveRange(samplings);
-			briletroContext.QcInspectionPlanParallelPlans.RemoveRange(parallelPlans);
+			beasContext.QcInspectionPlanPositions.RemoveRange(positions);
+			beasContext.QcInspectionPlanSamplings.RemoveRange(samplings);
+			beasContext.QcInspectionPlanParallelPlans.RemoveRange(parallelPlans);
 
-			briletroContext.QcInspectionPlans.Remove(dbEntity);
-			await briletroContext.SaveChangesAsync();
+			beasContext.QcInspectionPlans.Remove(dbEntity);
+			await beasContext.SaveChangesAsync();
 		}
 
 		/// <summary>
@@ -324,7 +324,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 			string trimmedItemCode = itemCode.Trim();
 			string trimmedCustomerId = customerId.Trim();
 
-			if (!await briletroContext.QcInspectionPlans.AnyAsync(x => x.ItemCode == trimmedItemCode && x.CustomerId == trimmedCustomerId)) return null;
+			if (!await beasContext.QcInspectionPlans.AnyAsync(x => x.ItemCode == trimmedItemCode && x.CustomerId == trimmedCustomerId)) return null;
 
 			var usage = new QcInspectionPlanCrossReferenceDto { ItemCode = trimmedItemCode, CustomerId = trimmedCustomerId };
 			usage.ItemAssignments = await ItemAssignmentUsages(trimmedItemCode).ToListAsync();
@@ -338,7 +338,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 
 		internal IQueryable<QcInspectionPlanItemAssignmentUsageDto> ItemAssignmentUsages(string trimmedItemCode)
 		{
-			return briletroContext.QcReferences
+			return beasContext.QcReferences
 				.AsNoTracking()
 				.Where(x => x.InspectionPlanId != null && x.InspectionPlanId.Trim() == trimmedItemCode)
 				.OrderBy(x => x.Number)
@@ -346,7 +346,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 				{
 					Number = x.Number,
 					ItemCode = x.ItemCode == null ? null : x.ItemCode.Trim(),
-					ItemName = briletroContext.Items
+					ItemName = beasContext.Items
 						.Where(item => x.ItemCode != null && item.ItemCode == x.ItemCode.Trim())
 						.Max(item => item.ItemName),
 					Type = x.Type == null ? null : x.Type.Trim(),
@@ -361,7 +361,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 
 		internal IQueryable<QcInspectionPlanOperationCatalogUsageDto> OperationCatalogUsages(string trimmedItemCode)
 		{
-			return briletroContext.Operations
+			return beasContext.Operations
 				.AsNoTracking()
 				.Where(x => x.QcId != null && x.QcId.Trim() == trimmedItemCode)
 				.OrderBy(x => x.Code)
@@ -375,7 +375,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 
 		internal IQueryable<QcInspectionPlanItemRoutingUsageDto> ItemRoutingUsages(string trimmedItemCode)
 		{
-			return briletroContext.ItemRoutings
+			return beasContext.ItemRoutings
 				.AsNoTracking()
 				.Where(x => x.QualityControlId != null && x.QualityControlId.Trim() == trimmedItemCode)
 				.OrderBy(x => x.ItemCode)
@@ -393,7 +393,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 
 		internal IQueryable<QcInspectionPlanWorkOrderOperationUsageDto> WorkOrderOperationUsages(string trimmedItemCode)
 		{
-			return briletroContext.WorkOrderRoutings
+			return beasContext.WorkOrderRoutings
 				.AsNoTracking()
 				.Where(x => x.QualityControlId != null && x.QualityControlId.Trim() == trimmedItemCode)
 				.OrderBy(x => x.DocEntry)
@@ -413,7 +413,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 
 		internal IQueryable<QcInspectionPlanOpenQcOrderUsageDto> OpenQcOrderUsages(string trimmedItemCode)
 		{
-			return briletroContext.QcOrders
+			return beasContext.QcOrders
 				.AsNoTracking()
 				.Where(x => x.InspectionOrder != null && x.InspectionOrder.Trim() == trimmedItemCode && (x.ClosedFlag == null || x.ClosedFlag.Trim() != "J"))
 				.OrderBy(x => x.ChargeId)
@@ -430,7 +430,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcInspectionPlans
 
 		internal IQueryable<QcInspectionPlanParallelPlanUsageDto> ParallelPlanUsages(string trimmedItemCode, string trimmedCustomerId)
 		{
-			return briletroContext.QcInspectionPlanParallelPlans
+			return beasContext.QcInspectionPlanParallelPlans
 				.AsNoTracking()
 				.Where(x => x.SubItemCode.Trim() == trimmedItemCode && x.SubCustomerId.Trim() == trimmedCustomerId)
 				.OrderBy(x => x.ItemCode)

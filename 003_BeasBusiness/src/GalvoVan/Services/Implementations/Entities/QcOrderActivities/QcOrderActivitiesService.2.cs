@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.QcOrderActivities;
-using GalvoVan.Models.QcOrderActivities;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.QcOrderActivities;
+using BeasBusiness.Models.QcOrderActivities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrderActivities
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderActivities
 {
     /// <summary>
     /// Holds only the injected context; no member reads it in this file, so any query methods live
@@ -13,11 +13,11 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderActivities
     /// </summary>
     public class QcOrderActivitiesService : IQcOrderActivitiesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public QcOrderActivitiesService(BriletroDbContext briletroContext)
+        public QcOrderActivitiesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

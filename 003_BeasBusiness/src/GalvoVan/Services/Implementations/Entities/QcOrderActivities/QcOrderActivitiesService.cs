@@ -1,18 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Others;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrderActivities;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderActivities;
 
 /// <summary>
 /// Holds only the injected context; it declares no members of its own beyond the constructor.
 /// </summary>
 public class QcOrderActivitiesService : IQcOrderActivitiesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public QcOrderActivitiesService(BriletroDbContext briletroContext)
+    public QcOrderActivitiesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

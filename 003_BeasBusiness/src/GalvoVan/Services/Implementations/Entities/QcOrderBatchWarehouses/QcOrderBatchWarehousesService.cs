@@ -1,10 +1,10 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.QcOrderBatchWarehouses;
-using GalvoVan.Models.QcOrderBatchWarehouses;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.QcOrderBatchWarehouses;
+using BeasBusiness.Models.QcOrderBatchWarehouses;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrderBatchWarehouses
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderBatchWarehouses
 {
     /// <summary>
     /// Holds only the injected context; no member reads it in this file, so any query methods live
@@ -12,11 +12,11 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderBatchWarehouses
     /// </summary>
     public class QcOrderBatchWarehousesService : IQcOrderBatchWarehousesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public QcOrderBatchWarehousesService(BriletroDbContext briletroContext)
+        public QcOrderBatchWarehousesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

@@ -1,29 +1,29 @@
 using System.Data;
 using System.Globalization;
 
-using GalvoVan.Data;
-using GalvoVan.Models.Source.OData;
-using GalvoVan.Constants;
-using GalvoVan.Models;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.QcInspectionPlanDocuments;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.QcOrder.Collection;
-using GalvoVan.Models.QcOrder.QcOrderAdditionalDocuments;
-using GalvoVan.Models.QcOrder.QcOrderLine;
-using GalvoVan.Models.QcOrder.QcOrderCreation;
-using GalvoVan.Models.QcOrder.QcOrderDocuments;
-using GalvoVan.Models.QcOrder.QcOrderMeasurement;
-using GalvoVan.Models.QcOrder.QcOrderMeasurement.QcOrderMeasurementPicture;
-using GalvoVan.Models.QcOrder.QcOrderSpecialNote;
-using GalvoVan.Models.QcOrder.QcOrderValueCollection;
-using GalvoVan.Services.Implementations.Entities.QcOrders;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Source.OData;
+using BeasBusiness.Constants;
+using BeasBusiness.Models;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcInspectionPlanDocuments;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcOrder.Collection;
+using BeasBusiness.Models.QcOrder.QcOrderAdditionalDocuments;
+using BeasBusiness.Models.QcOrder.QcOrderLine;
+using BeasBusiness.Models.QcOrder.QcOrderCreation;
+using BeasBusiness.Models.QcOrder.QcOrderDocuments;
+using BeasBusiness.Models.QcOrder.QcOrderMeasurement;
+using BeasBusiness.Models.QcOrder.QcOrderMeasurement.QcOrderMeasurementPicture;
+using BeasBusiness.Models.QcOrder.QcOrderSpecialNote;
+using BeasBusiness.Models.QcOrder.QcOrderValueCollection;
+using BeasBusiness.Services.Implementations.Entities.QcOrders;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation;
 
 public partial class QcOrderCreationService : IQcOrderCreationRepository
 {
@@ -34,11 +34,11 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         // and every non-batch charge, matches on charge ID plus document number.
         return orderPerBatch switch
         {
-            "i" when chargeId.StartsWith(BatchChargeIdPrefix) => briletroContext.QcOrders.Where(x =>
+            "i" when chargeId.StartsWith(BatchChargeIdPrefix) => beasContext.QcOrders.Where(x =>
                 x.ChargeId == chargeId && x.ItemCode.TrimEnd() == itemCode),
-            "b" when chargeId.StartsWith(BatchChargeIdPrefix) => briletroContext.QcOrders.Where(x =>
+            "b" when chargeId.StartsWith(BatchChargeIdPrefix) => beasContext.QcOrders.Where(x =>
                 x.ChargeId == chargeId),
-            _ => briletroContext.QcOrders.Where(x =>
+            _ => beasContext.QcOrders.Where(x =>
                 x.ChargeId == chargeId && x.DocumentNumber == documentNumber)
         };
     }
@@ -48,7 +48,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
     {
         // The top row is the non-parallel plan row for this supplier or for any supplier (blank
         // card code). Its Level caps which parallel rows are loaded below.
-        var top = await briletroContext.QcInspectionPlans.FirstOrDefaultAsync(x =>
+        var top = await beasContext.QcInspectionPlans.FirstOrDefaultAsync(x =>
             x.ItemCode == plan.ItemCode && x.RuleId == plan.RuleId
             && x.ParallelRow == null
             && ((x.CardCode ?? "").Trim() == cardCode || (x.CardCode ?? "").Trim() == ""));
@@ -59,7 +59,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
         // Non-parallel rows and rows with a positive ParallelRow are kept. Rows with a ParallelRow
         // of zero or less are left out.
-        var rows = await briletroContext.QcInspectionPlans
+        var rows = await beasContext.QcInspectionPlans
             .Where(x => x.ItemCode == plan.ItemCode && x.RuleId == plan.RuleId && x.Level <= top.Level
                 && (x.ParallelRow == null || x.ParallelRow > 0)
                 && (x.CardCode == null || x.CardCode.Trim() == cardCode || x.CardCode.Trim() == ""))
@@ -68,7 +68,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         return rows;
     }
 
-    private static GalvoVan.Models.QcOrder.QcOrderDB BuildDocumentHeader(
+    private static BeasBusiness.Models.QcOrder.QcOrderDB BuildDocumentHeader(
         DocumentOrderContext context,
         string chargeId,
         string parentChargeId,
@@ -82,7 +82,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         // DocEntry stands in for DocNum when the request has no DocNum.
         var docNum = request.DocNum ?? request.DocEntry;
 
-        return new GalvoVan.Models.QcOrder.QcOrderDB
+        return new BeasBusiness.Models.QcOrder.QcOrderDB
         {
             ChargeId = chargeId,
             DocumentNumber = documentNumber,
@@ -187,7 +187,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
     public async Task<QcOrderAvailableQuantityDto> GetAvailableQuantityAsync(
         string itemCode, string whsCode, string distNumber)
     {
-        var batch = await briletroContext.OdbcBatchQuantitiesNoEmptyBatches
+        var batch = await beasContext.OdbcBatchQuantitiesNoEmptyBatches
             .Where(item => item.ItemCode == itemCode && item.WhsCode == whsCode
                 && item.DistNumber == distNumber)
             .FirstOrDefaultAsync();
@@ -195,7 +195,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         // A service or non-inventory item carries no batch quantity, and a batch with nothing
         // left has no row either — the maximum falls back to 0 below.
         var item = batch is null
-            ? await briletroContext.JobItems
+            ? await beasContext.JobItems
                 .FirstOrDefaultAsync(x => x.ItemCode == itemCode && x.WhsCode == whsCode)
             : null;
 
@@ -220,7 +220,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
         // Existing orders are ranked as RuleId * 100 + QcItemNumber, with a missing part counting
         // as 0. For example, RuleId "3" and QcItemNumber "7" give 307, so the next number is 308.
-        var series = await briletroContext.QcOrders
+        var series = await beasContext.QcOrders
             .Where(x => x.InspectionOrder == itemCode)
             .Select(x => (int?)(int.Parse(x.RuleId ?? "0") * 100 + int.Parse(x.QcItemNumber ?? "0")))
             .MaxAsync();
@@ -231,7 +231,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
     private async Task EnsureActiveSupplierAsync(string cardCode)
     {
-        var supplier = await briletroContext.OdbcBusinessPartners
+        var supplier = await beasContext.OdbcBusinessPartners
             .FirstOrDefaultAsync(bp => bp.CardCode == cardCode);
 
         // Only card types "S" or "L" pass, and only when they are active and have no ValidTo date.
@@ -250,14 +250,14 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         // A serializable transaction keeps the sample-number read and the inserts together when
         // two samples are added at once. A non-relational provider gets no transaction, and the
         // steps then run without one.
-        var transaction = briletroContext.Database.IsRelational()
-            ? await briletroContext.Database.BeginTransactionAsync(IsolationLevel.Serializable)
+        var transaction = beasContext.Database.IsRelational()
+            ? await beasContext.Database.BeginTransactionAsync(IsolationLevel.Serializable)
             : null;
 
         try
         {
             var header = await QcOrderSampleChanges.LoadOpenOrderAsync(
-                briletroContext, chargeId, documentNumber);
+                beasContext, chargeId, documentNumber);
 
             // The sample's positions come from the plan named by InspectionOrder, so an order
             // without one cannot take a sample.
@@ -283,10 +283,10 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
             // The sample row and its lines are staged together and written by one SaveChanges, so
             // a failure leaves neither on disk.
-            briletroContext.QcOrderMeasurements.Add(BuildSample(header, sample, currentUser, now));
+            beasContext.QcOrderMeasurements.Add(BuildSample(header, sample, currentUser, now));
 
-            briletroContext.QcOrderLines.AddRange(lines);
-            await briletroContext.SaveChangesAsync();
+            beasContext.QcOrderLines.AddRange(lines);
+            await beasContext.SaveChangesAsync();
 
             if (transaction is not null)
                 await transaction.CommitAsync();
@@ -310,7 +310,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
     private async Task<int> NextSampleNumberAsync(string chargeId, int documentNumber)
     {
-        var existing = await briletroContext.QcOrderMeasurements
+        var existing = await beasContext.QcOrderMeasurements
             .Where(m => m.ChargeId == chargeId && m.DocumentNumber == documentNumber)
             .Select(m => m.NodeId)
             .ToListAsync();

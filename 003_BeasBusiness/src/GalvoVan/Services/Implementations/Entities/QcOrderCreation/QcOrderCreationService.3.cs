@@ -1,21 +1,10 @@
-using GalvoVan.Models.Bom.BomFields;
-using GalvoVan.Models.DataQueryResults;
-using GalvoVan.Models.OtherBillsOfMaterials.OtherBillsOfMaterialsLines;
-using GalvoVan.Models.PurchaseDelivery.PurchaseDeliveryHeader;
-using GalvoVan.Models.PurchaseDelivery.PurchaseDeliveryLines;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.QcOrder.QcOrderCreation;
-using GalvoVan.Models.QcOrder.QcOrderHeader;
-using GalvoVan.Models.QcOrder.QcOrderLineProperties;
-using GalvoVan.Models.QcReference;
-using GalvoVan.Models.PersonalMasterData.PersonalMasterDataDefaults;
-using GalvoVan.Models.SettingsPool;
-using GalvoVan.Services.Repositories.Entities;
-using BriletroShared.QueryObjects;
-using BriletroShared.Tenancy;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcOrder.QcOrderCreation;
+using BeasBusiness.Models.QcReference;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation;
 
 /// <summary>
 /// Creates inspection QC work orders from ordinary document lines.
@@ -28,7 +17,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation;
 /// </summary>
 public partial class QcOrderCreationService : IQcOrderCreationRepository
 {
-    private sealed record WarehouseLock(string BriletroLocked);
+    private sealed record WarehouseLock(string BeasLocked);
 
     /// <summary>
     /// Pairs the inspection plan with its QC reference so both travel together into

@@ -1,20 +1,20 @@
 using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
-using GalvoVan.Data;
-using GalvoVan.Models.BriletroSysSetup;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.QcOrder.QcOrderCreation;
-using GalvoVan.Models.QcOrder.QcOrderLine;
-using GalvoVan.Models.QcOrder.QcOrderMeasurement;
-using GalvoVan.Models.QcReference;
-using GalvoVan.Models.BatchNumber;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BeasSysSetup;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcOrder.QcOrderCreation;
+using BeasBusiness.Models.QcOrder.QcOrderLine;
+using BeasBusiness.Models.QcOrder.QcOrderMeasurement;
+using BeasBusiness.Models.QcReference;
+using BeasBusiness.Models.BatchNumber;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Services.Implementations.Entities.QcOrders;
+using BeasBusiness.Services.Implementations.Entities.QcOrders;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation;
 
 /// <summary>
 /// Creates QC orders from an inventory document.
@@ -26,7 +26,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
     /// </summary>
     private Task<QcInspectionPlanDB?> FindReleasedPlanAsync(string planId, DateTime now)
     {
-        return briletroContext.QcInspectionPlans.AsNoTracking()
+        return beasContext.QcInspectionPlans.AsNoTracking()
             .FirstOrDefaultAsync(p => p.ItemCode == planId
                 && p.CustomerId == ""
                 && (p.ValidFrom == null || p.ValidFrom <= now)
@@ -62,9 +62,9 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
         // The machine of the first work center wins; the second is only consulted when the first
         // has no machine row.
-        var queryFaqCount = await briletroContext.ProductionMachines.AsNoTracking()
+        var queryFaqCount = await beasContext.ProductionMachines.AsNoTracking()
             .FirstOrDefaultAsync(machine => machine.MachineCode == plan.WorkCenter1)
-            ?? await briletroContext.ProductionMachines.AsNoTracking()
+            ?? await beasContext.ProductionMachines.AsNoTracking()
                 .FirstOrDefaultAsync(machine => machine.MachineCode == plan.WorkCenter2);
         var faqCount = queryFaqCount?.FaqCount ?? 0;
 
@@ -100,16 +100,16 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
     /// <summary>
     /// Allocates the order's charge ID from the persistent qcccounter variable.
     /// </summary>
-    private async Task<string> NextChargeIdAsync(string prefix, BriletroSetupCounters counters)
+    private async Task<string> NextChargeIdAsync(string prefix, BeasSetupCounters counters)
     {
         var counter = await counters.GetOrCreateAsync(ChargeIdCounterVariable);
-        var next = BriletroSetupCounters.Parse(counter.Value) + 1;
+        var next = BeasSetupCounters.Parse(counter.Value) + 1;
 
         var candidate = prefix + next;
         // The loop skips numbers already taken by an order or by one of its parallel sub-orders,
         // so a counter that lags the table cannot hand out a used charge ID; with prefix "Q" and
         // counter 41, if Q42 exists the result is Q43 and the counter is stored as 43.
-        while (await briletroContext.QcOrders.AnyAsync(UsesChargeId(candidate)))
+        while (await beasContext.QcOrders.AnyAsync(UsesChargeId(candidate)))
         {
             next++;
             candidate = prefix + next;
@@ -135,13 +135,13 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
     }
 
     /// <summary>
-    /// Allocates the order's DocEntry from *briletro_qsfthaupt_docentry.
+    /// Allocates the order's DocEntry from *beas_qsfthaupt_docentry.
     /// </summary>
-    private async Task<int> NextDocEntryAsync(BriletroSetupCounters counters)
+    private async Task<int> NextDocEntryAsync(BeasSetupCounters counters)
     {
         var counter = await counters.GetOrCreateAsync(DocEntryCounterVariable);
-        var fromCounter = BriletroSetupCounters.Parse(counter.Value) + 1;
-        var fromTable = (await briletroContext.QcOrders.MaxAsync(x => (int?)x.DocEntry) ?? 0) + 1;
+        var fromCounter = BeasSetupCounters.Parse(counter.Value) + 1;
+        var fromTable = (await beasContext.QcOrders.MaxAsync(x => (int?)x.DocEntry) ?? 0) + 1;
 
         // Taking the larger of counter and table maximum keeps DocEntry unique even when rows were
         // written without advancing the counter; counter 10 and table maximum 14 give 15, and the
@@ -321,7 +321,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         QcOrderFromInventoryDocumentRequest request, string currentUser)
     {
         var settings = await LoadDocumentQcSettingsAsync();
-        var creator = await QcOrderCreatorStamp.ResolveAsync(briletroContext, currentUser);
+        var creator = await QcOrderCreatorStamp.ResolveAsync(beasContext, currentUser);
         var created = new List<QcOrderCreatedFromDocument>();
         var failures = new List<QcOrderDocumentLineFailure>();
         var linesWithExistingOrder = new List<int>();
@@ -349,7 +349,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
                 // Entities added or modified by the failed line would otherwise be saved with the
                 // next line's SaveChangesAsync, so they are discarded and the next line starts
                 // from a clean tracker.
-                briletroContext.ChangeTracker.Clear();
+                beasContext.ChangeTracker.Clear();
                 failures.Add(new QcOrderDocumentLineFailure(line.LineNum, e.Message));
             }
         }
@@ -458,7 +458,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         var chargeIdPrefix = string.IsNullOrEmpty(request.ChargeIdPrefix) ? BatchChargeIdPrefix : request.ChargeIdPrefix;
         var chargeId = context.OrderPerBatch == OrderPerBatch
             ? BatchChargeIdPrefix + context.BatchNumber
-            : await NextChargeIdAsync(chargeIdPrefix, new BriletroSetupCounters(briletroContext));
+            : await NextChargeIdAsync(chargeIdPrefix, new BeasSetupCounters(beasContext));
         return await WriteDocumentOrdersAsync(context, chargeId, creator, currentUser);
     }
 
@@ -485,11 +485,11 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         // Allocate, write and commit every plan in ONE transaction: concurrent generation calls
         // can never be allocated the same DocEntry (SD-347) — the second call's transaction waits
         // for the first one's commit and then allocates the next value.
-        await using var transaction = briletroContext.Database.IsRelational()
-            ? await briletroContext.Database.BeginTransactionAsync(IsolationLevel.Serializable)
+        await using var transaction = beasContext.Database.IsRelational()
+            ? await beasContext.Database.BeginTransactionAsync(IsolationLevel.Serializable)
             : null;
 
-        var counters = new BriletroSetupCounters(briletroContext);
+        var counters = new BeasSetupCounters(beasContext);
         var documentNumber = context.Request.DocEntry;
         var created = new List<QcOrderCreatedFromDocument>();
         var existing = ExistingOrders.None;
@@ -506,7 +506,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
             // batch's latest existing order, continuing its document number.
             if (index == 0 && chargeId.StartsWith(BatchChargeIdPrefix))
             {
-                documentNumber = (await briletroContext.QcOrders
+                documentNumber = (await beasContext.QcOrders
                     .Where(x => x.ChargeId == orderChargeId)
                     .MaxAsync(x => (int?)x.DocumentNumber) ?? 0) + 1;
             }
@@ -539,12 +539,12 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
                 sampleHeader.ProductionPosId = header.ProductionPosId;
             }
 
-            briletroContext.QcOrders.Add(header);
-            briletroContext.QcOrderMeasurements.AddRange(samples);
-            briletroContext.QcOrderLines.AddRange(BuildLines(header, sampleCount, positions, now));
+            beasContext.QcOrders.Add(header);
+            beasContext.QcOrderMeasurements.AddRange(samples);
+            beasContext.QcOrderLines.AddRange(BuildLines(header, sampleCount, positions, now));
             // Saving per plan makes each order's rows visible to the existence and DocEntry
             // queries of the next plan within the same transaction.
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             // Each new order advances the reference's measurement counter and restarts its
             // error counter.
@@ -562,7 +562,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
         // Persist the receipt counter advance — together with any freshly generated orders,
         // atomically.
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         if (transaction != null)
         {
             // Without a relational provider there is no transaction and each SaveChangesAsync
@@ -585,11 +585,11 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
             var baseGoodsReceipt = (line.BaseGoodsReceiptCode ?? "").Trim();
             // A reference that is empty or points to no base delivery batch row falls back to the
             // newest row for the destination batch number.
-            if (baseGoodsReceipt == "" || await briletroContext.BaseDelBatches.FindAsync(baseGoodsReceipt) == null)
+            if (baseGoodsReceipt == "" || await beasContext.BaseDelBatches.FindAsync(baseGoodsReceipt) == null)
             {
                 // Fall back to matching the destination batch number, which is what production
                 // writes into its own base document: this catches older orders and manual receipts.
-                baseGoodsReceipt = (await briletroContext.BaseDelBatches
+                baseGoodsReceipt = (await beasContext.BaseDelBatches
                     .Where(d => d.Distnumber == line.DestBatchNumber)
                     .OrderByDescending(d => d.CreateDate)
                     .Select(d => d.Identifier)
@@ -601,7 +601,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
                     "Goods receipt line has no base delivery document reference.");
             }
 
-            var baseDelivery = await briletroContext.ProductionDels.AsNoTracking()
+            var baseDelivery = await beasContext.ProductionDels.AsNoTracking()
                 .FirstOrDefaultAsync(d => d.BdelNo == baseGoodsReceipt);
             if (baseDelivery == null)
             {
@@ -650,7 +650,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
             // The QC clip arrived without the connected order line (buy-side clips carry an empty
             // JSON column 6): resolve it by SQB sequence number — the order line's Identifier =
             // the material line's QSB_FORTL = the receipt line's BASE_FORTL.
-            var seq = (await briletroContext.QcOrderDocLines.AsNoTracking()
+            var seq = (await beasContext.QcOrderDocLines.AsNoTracking()
                 .Where(l => l.DocEntry == line.SourceOrderDocEntry && l.LineNum == line.SourceOrderLineNum)
                 .Select(l => l.Sequence)
                 .FirstOrDefaultAsync())?.Trim() ?? "";
@@ -681,7 +681,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
                 // Purchase receipt from a work order (E: material backflush, Y: goods receipt):
                 // the work order's COMM.ENGINEERING row carries the delivery lot and the
                 // work order's own inspection plan reference (PLAN_ID).
-                var fertigung = await briletroContext.QcOrderFerts.AsNoTracking()
+                var fertigung = await beasContext.QcOrderFerts.AsNoTracking()
                     .FirstOrDefaultAsync(f => f.OrderNumber == order);
                 if (fertigung == null)
                 {
@@ -694,7 +694,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
             }
             else
             {
-                var purchaseOrder = await briletroContext.PurchaseOrders
+                var purchaseOrder = await beasContext.PurchaseOrders
                     .Where(o => o.DocNum == order && o.CardCode == cardCode)
                     .Where(o => o.DocType == null || o.DocType == "")
                     .Where(o => o.CanceledDocument == null || o.CanceledDocument != "Y")
@@ -728,7 +728,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         }
 
         var baseGoodsReceiptLine = line.BaseGoodsReceiptLine ?? 0;
-        var baseGoodsReceiptHeader = await briletroContext.ProductionDels
+        var baseGoodsReceiptHeader = await beasContext.ProductionDels
             .FirstOrDefaultAsync(d => d.DocEntry == baseGoodsReceiptDocEntry);
         if (baseGoodsReceiptHeader == null || string.IsNullOrWhiteSpace(baseGoodsReceiptHeader.BdelNo))
         {
@@ -764,11 +764,11 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
         // For inventory origins (UMBUCHUNG/STUECKL) the delivery batch (ARTIKEL.CHARGE) is
         // maintained directly on the base document.
-        var delBatchLineNr = (await briletroContext.BaseDelBatches.FirstOrDefaultAsync(batch => batch.Identifier == baseGoodsReceiptHeader.BdelNo && batch.Distnumber == line.DestBatchNumber))?.LineNr ?? 0;
-        deliveryBatchFromBaseDocument = (await briletroContext.Articles.FirstOrDefaultAsync(article => article.BdelNo == baseGoodsReceiptHeader.BdelNo && article.LineNr == delBatchLineNr))?.Batch;
+        var delBatchLineNr = (await beasContext.BaseDelBatches.FirstOrDefaultAsync(batch => batch.Identifier == baseGoodsReceiptHeader.BdelNo && batch.Distnumber == line.DestBatchNumber))?.LineNr ?? 0;
+        deliveryBatchFromBaseDocument = (await beasContext.Articles.FirstOrDefaultAsync(article => article.BdelNo == baseGoodsReceiptHeader.BdelNo && article.LineNr == delBatchLineNr))?.Batch;
         // For work orders the delivery batch (ARTIKEL.CHARGE) is maintained on the order by the
         // production buildup.
-        var fert = await briletroContext.QcOrderFerts.AsNoTracking()
+        var fert = await beasContext.QcOrderFerts.AsNoTracking()
             .FirstOrDefaultAsync(
                 f => f.OrderNumber == workOrderNumber && f.ProductionOrderNumber == productionOrderNumber);
         if (fert == null)
@@ -796,7 +796,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
     /// </summary>
     private async Task<InspectionPlanMatch?> FindWorkOrderPlanAsync(string planId)
     {
-        var plan = await briletroContext.QcInspectionPlans.AsNoTracking()
+        var plan = await beasContext.QcInspectionPlans.AsNoTracking()
             .FirstOrDefaultAsync(p => p.ItemCode == planId && p.CustomerId == "");
         return plan == null ? null : new InspectionPlanMatch(plan, null);
     }
@@ -817,7 +817,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
             plan.Reference!.QcCounterHeader = (plan.Reference.QcCounterHeader ?? 0) + 1;
             // Error counter restarts with every counted receipt.
             plan.Reference.QcErrorHeader = 0;
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
         return due;
     }
@@ -848,7 +848,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         int documentNumber, string orderPerBatch)
     {
         // Charge ID of the order(s) at hand, created from the inventory document rows.
-        var headers = await briletroContext.QcOrders
+        var headers = await beasContext.QcOrders
             .Where(x => x.ChargeId == chargeId)
             .ToListAsync();
 
@@ -859,21 +859,21 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         // instead of the new one, so a known order of the batch is found.
         if (orderPerBatch == OrderPerBatch && chargeId.StartsWith(BatchChargeIdPrefix))
         {
-            provisionalDocumentNumber = await briletroContext.QcOrders
+            provisionalDocumentNumber = await beasContext.QcOrders
                 .Where(x => x.ChargeId == chargeId)
                 .MaxAsync(x => (int?)x.DocumentNumber) ?? 0;
         }
 
         // Lines order type (Z) assigns a cross-identifier to the part items as the other
         // destination; find the charge ID under this cross-identifier.
-        var crossChargeId = await briletroContext.QcOrderDocLines
+        var crossChargeId = await beasContext.QcOrderDocLines
             .Where(x => x.Identifier == itemCode && x.DestinationBatchNumber == chargeId)
             .Select(x => x.DestOrder.DocNum)
             .FirstOrDefaultAsync();
 
         // Search for instances of existing orders from the inventory document rows:
         // first via CHARGE_ID ==charge ID, then via QSB_ZIEL_CHARGE_ID ==charge ID.
-        var instances = await briletroContext.QcOrderInstances
+        var instances = await beasContext.QcOrderInstances
             .Where(x => x.DocNum == chargeId
                 || (crossChargeId != null && x.DocNum == crossChargeId))
             .ToListAsync();
@@ -883,12 +883,12 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         // matched with out node id IDENT_NR==document number, which the instance search above
         // does not cover.
         var parallelPrefix = chargeId + "-";
-        var parallelHeaders = await briletroContext.QcOrders
+        var parallelHeaders = await beasContext.QcOrders
             .Where(x => x.ChargeId.StartsWith(parallelPrefix))
             .ToListAsync();
         foreach (var existingHeader in parallelHeaders)
         {
-            var existingInstances = await briletroContext.QcOrderInstances.AsNoTracking()
+            var existingInstances = await beasContext.QcOrderInstances.AsNoTracking()
                 .Where(x => x.DocNum == existingHeader.ChargeId)
                 .Where(x => x.DocNum == chargeId
                     || (crossChargeId != null && x.DocNum == crossChargeId))
@@ -907,7 +907,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
             {
                 x.DocEntry,
                 x.PartNr,
-                IdentNr = briletroContext.QcOrders.FirstOrDefault(
+                IdentNr = beasContext.QcOrders.FirstOrDefault(
                     y => y.ChargeId == x.DocNum && y.ItemCode == x.PartNr)?.DocumentNumber ?? 0
             })
             // Filters out all order instances that do not have the same item number as the current one.
@@ -928,7 +928,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         // batch whose orders all are closed must not open a competing series.
         if (orderPerBatch == OrderPerBatch && chargeId.StartsWith(BatchChargeIdPrefix))
         {
-            var batchOrder = await briletroContext.QcOrders.AsNoTracking()
+            var batchOrder = await beasContext.QcOrders.AsNoTracking()
                 .Where(x => x.ChargeId == chargeId && x.DocumentNumber == provisionalDocumentNumber)
                 .Where(x => x.ItemCode == itemCode)
                 .OrderByDescending(x => x.DocEntry)
@@ -945,7 +945,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         // document number.
         foreach (var individual in headers.Where(h => h.ItemCode == itemCode).OrderByDescending(h => h.DocEntry))
         {
-            var owner = await briletroContext.QcOrders.AsNoTracking()
+            var owner = await beasContext.QcOrders.AsNoTracking()
                 .Where(x => x.ChargeId == chargeId && x.DocumentNumber == individual.DocumentNumber
                     && x.ItemCode == individual.ItemCode)
                 .OrderByDescending(x => x.DocEntry)
@@ -958,15 +958,15 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
         // Own final decisions (D/R, SD-322): released (A) and not-accepted (N) orders, outranking
         // a purchasing order's A/N.
-        var ownClosed = await SearchOwnClosedOrder(chargeId, itemCode, briletroContext, provisionalDocumentNumber);
+        var ownClosed = await SearchOwnClosedOrder(chargeId, itemCode, beasContext, provisionalDocumentNumber);
         if (ownClosed != null)
         {
             return new ExistingOrders(null, ownClosed);
         }
 
         // Opening active counter: increment when no order ID was found...
-        var defCount = await briletroContext.BriletroSysSetups
-            .FirstOrDefaultAsync(x => string.Compare(x.Variablename, "*briletro_qsfthaupt_docentry") == 0);
+        var defCount = await beasContext.BeasSysSetups
+            .FirstOrDefaultAsync(x => string.Compare(x.Variablename, "*beas_qsfthaupt_docentry") == 0);
 
         if (defCount != null)
         {

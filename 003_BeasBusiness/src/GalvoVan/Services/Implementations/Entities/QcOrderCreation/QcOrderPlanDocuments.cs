@@ -7,15 +7,15 @@ using System.Threading.Tasks;
 
 using Microsoft.EntityFrameworkCore;
 
-using GalvoVan.Data;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.QcOrder.QcOrderAttachment;
-using GalvoVan.Services.Implementations.Entities.QcInspectionPlans;
-using GalvoVan.Services.Repositories.System;
-using GalvoVan.Others.Utils;
+using BeasBusiness.Data;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcOrder.QcOrderAttachment;
+using BeasBusiness.Services.Implementations.Entities.QcInspectionPlans;
+using BeasBusiness.Services.Repositories.System;
+using BeasBusiness.Others.Utils;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
 {
     /// <summary>
     /// Carries a plan's released attachments onto a new control card, resolving each copy name
@@ -38,16 +38,16 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation
         private const string CopyCounterVariable = "qsdoctreecount";
         private const int FileNameColumnLength = 255;
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         private readonly IFileStoreRootsRepository roots;
 
         private string? picturesRoot;
         private string? copiesRoot;
         private readonly List<string> filesOnDisk = new List<string>();
 
-        internal QcOrderPlanDocuments(BriletroDbContext briletroContext, IFileStoreRootsRepository roots)
+        internal QcOrderPlanDocuments(BeasDbContext beasContext, IFileStoreRootsRepository roots)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.roots = roots;
         }
 
@@ -89,7 +89,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation
         {
             string planCode = planItemCode.Trim();
 
-            return briletroContext.QcInspectionPlanAttachments.AsNoTracking()
+            return beasContext.QcInspectionPlanAttachments.AsNoTracking()
                 .Where(a =>
                     a.ItemCode.Trim() == planCode
                     && a.CustomerId.Trim() == ""
@@ -153,7 +153,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation
         /// control card draws on the same two, so a number taken here is never taken by another.
         /// </remarks>
         internal async Task<List<QcOrderAttachmentDB>> AttachAsync(
-            QcOrderDB order, Staged staged, BriletroSetupCounters counters)
+            QcOrderDB order, Staged staged, BeasSetupCounters counters)
         {
             if (staged.IsEmpty)
             {
@@ -164,7 +164,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation
             // New unique ids continue from the stored counter value. A document with ConfirmType 2
             // and every picture each take the next one, and all other documents keep the plan's
             // UniqueId.
-            int nextUniqueId = BriletroSetupCounters.Parse(uniqueIdCounter.Value) + 1;
+            int nextUniqueId = BeasSetupCounters.Parse(uniqueIdCounter.Value) + 1;
 
             var attachments = new List<QcOrderAttachmentDB>();
 
@@ -244,7 +244,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation
         }
 
         private async Task<QcOrderAttachmentDB?> CopyOfAsync(
-            StagedDocument staged, QcOrderDB order, int? uniqueId, BriletroSetupCounters counters)
+            StagedDocument staged, QcOrderDB order, int? uniqueId, BeasSetupCounters counters)
         {
             QcInspectionPlanAttachmentDB document = staged.Document;
 
@@ -398,12 +398,12 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderCreation
             return new StagedCopy(temporary, copiesRoot, originalName);
         }
 
-        private async Task<string?> PlaceCopyAsync(StagedCopy copy, BriletroSetupCounters counters)
+        private async Task<string?> PlaceCopyAsync(StagedCopy copy, BeasSetupCounters counters)
         {
             // The counter keeps a filed copy from colliding with another card's; a number whose
             // file is already on disk is skipped.
             var counter = await counters.GetOrCreateAsync(CopyCounterVariable);
-            int count = BriletroSetupCounters.Parse(counter.Value);
+            int count = BeasSetupCounters.Parse(counter.Value);
 
             string destination;
             // A number whose file already exists is skipped, so two cards never share a copy even

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Data;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Implementations.Entities.QcOrders;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Implementations.Entities.QcOrders;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderStatus
 {
     /// <summary>
     /// Release, Close and mark-as-Printed for QC Orders. Backs the QC Order detail
@@ -22,12 +22,12 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
 
         private const int CloseManuallyIfOk = 1;
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         private readonly IQcOrdersRepository qcOrdersService;
 
-        public QcOrderStatusService(BriletroDbContext briletroContext, IQcOrdersRepository qcOrdersService)
+        public QcOrderStatusService(BeasDbContext beasContext, IQcOrdersRepository qcOrdersService)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.qcOrdersService = qcOrdersService;
         }
 
@@ -59,7 +59,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
 
             // Parallel orders point to this one through ParentChargeId. A child whose Release is
             // null counts as unreleased, so any such child blocks the release.
-            if (await briletroContext.QcOrders.AnyAsync(p => p.ParentChargeId == chargeId && (p.Release ?? 0) == 0))
+            if (await beasContext.QcOrders.AnyAsync(p => p.ParentChargeId == chargeId && (p.Release ?? 0) == 0))
                 throw new InvalidOperationException($"QC Order '{chargeId}': Not closed parallel order existing. Release not possible");
 
             // The block reason is trimmed before it is checked. A reason made only of spaces
@@ -67,7 +67,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
             string blockReasonId = (order.BlockReasonId ?? "").Trim();
             if (blockReasonId != "")
             {
-                var w = await briletroContext.QcBlockageReasons.AsNoTracking()
+                var w = await beasContext.QcBlockageReasons.AsNoTracking()
                     .FirstOrDefaultAsync(r => r.Code.Trim() == blockReasonId);
                 if (w == null)
                     throw new InvalidOperationException($"Block Reason '{blockReasonId}' not found.");
@@ -83,7 +83,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
             {
                 // A sample with a null Release, or any value other than 1, counts as not released.
                 // If the order has no samples at all, Any is false and the release goes through.
-                bool anyNotReleased = await briletroContext.QcOrderMeasurements
+                bool anyNotReleased = await beasContext.QcOrderMeasurements
                     .AnyAsync(m => m.ChargeId == chargeId
                                 && m.DocumentNumber == documentNumber
                                 && (m.Release ?? 0) != 1);
@@ -98,7 +98,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
             // The same instant is used for the release stamp and for any automatic close, so both
             // dates match.
             var now = DateTime.Now;
-            string personName = await QcOrderPersonName.ResolveAsync(briletroContext, currentUser);
+            string personName = await QcOrderPersonName.ResolveAsync(beasContext, currentUser);
             QcOrderReleaseStamp.Apply(order, currentUser, personName, now);
 
             // CloseOrderAutomatic = 0 together with MaterialTransfer = 1 and
@@ -113,7 +113,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
 
             // A single save writes the release and the automatic close together, so neither is
             // stored without the other.
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             // The refreshed DTO comes from the orders service rather than from the tracked entity,
             // so the caller sees the stored state.
             return await ReloadAsync(chargeId, documentNumber, nodeId);
@@ -143,13 +143,13 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
             }
 
             var now = DateTime.Now;
-            var personName = await QcOrderPersonName.ResolveAsync(briletroContext, currentUser);
+            var personName = await QcOrderPersonName.ResolveAsync(beasContext, currentUser);
             ApplyClose(order, personName, now);
             // Close stamps the modification user and time here. Release leaves that to
             // QcOrderReleaseStamp.
             Stamp(order, currentUser, now);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return await ReloadAsync(chargeId, documentNumber, nodeId);
         }
 
@@ -164,7 +164,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
             if (order.PrintFlag != PrintedYes)
             {
                 order.PrintFlag = PrintedYes;
-                await briletroContext.SaveChangesAsync();
+                await beasContext.SaveChangesAsync();
             }
             return await ReloadAsync(chargeId, documentNumber, nodeId);
         }
@@ -176,7 +176,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
         {
             // The order is loaded with tracking so that the stamps set later are written by
             // SaveChangesAsync.
-            var order = await briletroContext.QcOrders.FirstOrDefaultAsync(o =>
+            var order = await beasContext.QcOrders.FirstOrDefaultAsync(o =>
                 o.ChargeId == chargeId
                 && o.DocumentNumber == documentNumber
                 && o.NodeId == nodeId);
@@ -189,7 +189,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcOrderStatus
         {
             // Only the plan with an empty CustomerId is used. It is read without tracking, so it
             // is never saved back.
-            return briletroContext.QcInspectionPlans.AsNoTracking().FirstOrDefaultAsync(p =>
+            return beasContext.QcInspectionPlans.AsNoTracking().FirstOrDefaultAsync(p =>
                 p.ItemCode == order.InspectionOrder && p.CustomerId == "");
         }
 

@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrderTransfer;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderTransfer;
 
 // Serializes the transfer per company database and document entry.
 internal static class QcOrderTransferGate

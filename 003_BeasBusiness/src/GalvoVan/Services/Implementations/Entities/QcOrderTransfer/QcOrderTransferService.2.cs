@@ -1,6 +1,6 @@
-namespace GalvoVan.Services.Implementations.Entities.QcOrderTransfer;
-using GalvoVan.Models.QcOrder.QcOrderTransfer;
-using GalvoVan.Services.Repositories.Entities;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderTransfer;
+using BeasBusiness.Models.QcOrder.QcOrderTransfer;
+using BeasBusiness.Services.Repositories.Entities;
 
 public partial class QcOrderTransferService : IQcOrderTransferRepository
 {

@@ -1,11 +1,11 @@
 using Microsoft.EntityFrameworkCore;
 using System.Collections;
-using GalvoVan.Data;
-using GalvoVan.Models.QcOrder.QcOrderTransfer;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.QcOrder.QcOrderTransfer;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrderTransfer
+namespace BeasBusiness.Services.Implementations.Entities.QcOrderTransfer
 {
     public partial class QcOrderTransferService : IQcOrderTransferRepository
     {

@@ -1,4 +1,4 @@
-namespace GalvoVan.Services.Implementations.Entities.QcOrders;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
 /// <summary>
 /// Constant document values written onto new QC order rows.

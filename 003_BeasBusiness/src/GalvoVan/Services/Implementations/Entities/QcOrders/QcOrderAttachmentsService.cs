@@ -1,15 +1,15 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.QcOrder.QcOrderAttachment;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.QcOrder.QcOrderAttachment;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Utils;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.QcOrder.QcOrderAttachment;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcOrder.QcOrderAttachment;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Utils;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrders;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
 public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
 {
@@ -17,19 +17,19 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
 
     private const string UserDocumentYes = "Y";
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly IFileStoreRootsRepository roots;
 
-    public QcOrderAttachmentsService(BriletroDbContext briletroContext, IFileStoreRootsRepository roots)
+    public QcOrderAttachmentsService(BeasDbContext beasContext, IFileStoreRootsRepository roots)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.roots = roots;
     }
 
     public async Task<QcOrderAttachmentDto> CreateFromUploadAsync(string chargeId, int documentNumber, string nodeId,
         string description, string? category, string originalFileName, Stream content, string currentUser)
     {
-        QcOrderDB? order = await briletroContext.QcOrders
+        QcOrderDB? order = await beasContext.QcOrders
             .FirstOrDefaultAsync(x => x.ChargeId == chargeId && x.DocumentNumber == documentNumber && x.NodeId == nodeId);
 
         if (order == null)
@@ -71,7 +71,7 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
         }
 
         // Append after the existing lines and the current max SortId.
-        IQueryable<QcOrderAttachmentDB> numberQuery = briletroContext.QcOrderAttachments
+        IQueryable<QcOrderAttachmentDB> numberQuery = beasContext.QcOrderAttachments
             .AsNoTracking()
             .Where(x => x.ChargeId == chargeId && x.DocumentNumber == documentNumber && x.NodeId == nodeId)
             .Select(x => new AttachmentNumbers(x.LineId, x.SortId));
@@ -114,8 +114,8 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
 
         try
         {
-            briletroContext.QcOrderAttachments.Add(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.QcOrderAttachments.Add(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
         catch
         {
@@ -142,7 +142,7 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return ExpressionCompileCache.CompileCached<Func<QcOrderAttachmentDB, QcOrderAttachmentDto>>(QcOrderAttachmentMapper.FromDbToDto).Invoke(dbEntity);
     }
@@ -153,12 +153,12 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
         await EnsureOrderOpenAsync(chargeId, documentNumber, nodeId);
         EnsureDeletable(dbEntity);
 
-        // Only remove the stored copy when Briletro made it (CopyFile = 1); the path of an embedded file/image is the
+        // Only remove the stored copy when Beas made it (CopyFile = 1); the path of an embedded file/image is the
         // user's own document and must not be deleted.
         string? copiedFilePath = dbEntity.CopyFile == 1 ? dbEntity.FileName : null;
 
-        briletroContext.QcOrderAttachments.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.QcOrderAttachments.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         // The file is deleted only after the row has been committed; a failed save leaves both the
         // row and its file intact.
@@ -168,7 +168,7 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
     public async Task<string?> GetFilePathAsync(string chargeId, int documentNumber, string nodeId, int positionId,
         int lineId)
     {
-        QcOrderAttachmentDB? dbEntity = await briletroContext.QcOrderAttachments
+        QcOrderAttachmentDB? dbEntity = await beasContext.QcOrderAttachments
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.ChargeId == chargeId && x.DocumentNumber == documentNumber && x.NodeId == nodeId && x.PositionId == positionId && x.LineId == lineId);
 
@@ -195,7 +195,7 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
         return roots.GetQcCopiesRootAsync();
     }
 
-    /// <summary>Best-effort removal of a file Briletro stored for this attachment. Never deletes a path outside the configured root.</summary>
+    /// <summary>Best-effort removal of a file Beas stored for this attachment. Never deletes a path outside the configured root.</summary>
     private async Task DeleteStoredCopyAsync(string? copiedFilePath)
     {
         if (string.IsNullOrWhiteSpace(copiedFilePath))
@@ -225,7 +225,7 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
 
     private async Task<QcOrderAttachmentDB> FindOrThrowAsync(string chargeId, int documentNumber, string nodeId, int positionId, int lineId)
     {
-        QcOrderAttachmentDB? dbEntity = await briletroContext.QcOrderAttachments
+        QcOrderAttachmentDB? dbEntity = await beasContext.QcOrderAttachments
             .FirstOrDefaultAsync(x => x.ChargeId == chargeId && x.DocumentNumber == documentNumber && x.NodeId == nodeId && x.PositionId == positionId && x.LineId == lineId);
 
         if (dbEntity == null)
@@ -240,7 +240,7 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
     {
         // If no order matches, the flag is null and is passed to QcOrderFlags.IsClosed as it
         // stands.
-        string? closedFlag = await briletroContext.QcOrders
+        string? closedFlag = await beasContext.QcOrders
             .AsNoTracking()
             .Where(x => x.ChargeId == chargeId && x.DocumentNumber == documentNumber && x.NodeId == nodeId)
             .Select(x => x.ClosedFlag)

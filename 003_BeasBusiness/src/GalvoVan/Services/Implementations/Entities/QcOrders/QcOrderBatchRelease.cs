@@ -1,10 +1,10 @@
-using GalvoVan.Data;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.QcOrder.QcOrderBatchOption;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcOrder.QcOrderBatchOption;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrders;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
 /// <summary>
 /// Releases every batch/serial of a QC order and closes the order with the shared roll-up
@@ -20,7 +20,7 @@ internal static class QcOrderBatchRelease
     /// when released.
     /// </summary>
     internal static async Task<string?> RunAsync(
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         IQcOrderBatchOptionsRepository batchOptions,
         QcOrderDB order,
         QcOrderRollUpResult rollUp,
@@ -35,7 +35,7 @@ internal static class QcOrderBatchRelease
         // check.
         if (order.DocEntry is not int docEntry)
         {
-            await CloseIfDueAsync(briletroContext, order, rollUp, currentUser);
+            await CloseIfDueAsync(beasContext, order, rollUp, currentUser);
             return null;
         }
 
@@ -59,22 +59,22 @@ internal static class QcOrderBatchRelease
         // The order is closed only after every batch was released; a partial release leaves it
         // open.
         if (error is null)
-            await CloseIfDueAsync(briletroContext, order, rollUp, currentUser);
+            await CloseIfDueAsync(beasContext, order, rollUp, currentUser);
 
         return error;
     }
 
     /// <summary>When the roll-up asks for it, closes the order in the acting user's name and saves.</summary>
     private static async Task CloseIfDueAsync(
-        BriletroDbContext briletroContext, QcOrderDB order, QcOrderRollUpResult rollUp, string currentUser)
+        BeasDbContext beasContext, QcOrderDB order, QcOrderRollUpResult rollUp, string currentUser)
     {
         if (!rollUp.CloseAfterBatchRelease)
             return;
 
         // The name is resolved before closing because the close records it alongside the user
         // code.
-        string releasedBy = await QcOrderPersonName.ResolveAsync(briletroContext, currentUser);
+        string releasedBy = await QcOrderPersonName.ResolveAsync(beasContext, currentUser);
         QcOrderReleaseRollUp.Close(order, currentUser, releasedBy, DateTime.Now);
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 }

@@ -1,15 +1,15 @@
-using GalvoVan.Data;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.SapUser;
-using GalvoVan.Others.Shared;
+using BeasBusiness.Data;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.SapUser;
+using BeasBusiness.Others.Shared;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrders;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
 /// <summary>
 /// Who creates a module QC order: <c>PersonId</c> is the acting user's personnel number and
 /// <c>InternalKey</c> the SAP user's <c>InternalK</c>. The station identification
-/// (<c>Station</c>, <c>VersionInfo</c>, <c>BriletroVersion</c>) is stamped here as well.
+/// (<c>Station</c>, <c>VersionInfo</c>, <c>BeasVersion</c>) is stamped here as well.
 /// </summary>
 internal static class QcOrderCreatorStamp
 {
@@ -23,20 +23,20 @@ internal static class QcOrderCreatorStamp
     /// first 50 characters.
     /// </summary>
     private const int VersionInfoLength = 50;
-    private const int BriletroVersionLength = 30;
+    private const int BeasVersionLength = 30;
 
     /// <summary>
     /// Resolves the creator stamp for the acting user. An acting user that is not a SAP user
     /// yields a null <c>InternalKey</c> rather than failing the create.
     /// </summary>
-    internal static async Task<Creator> ResolveAsync(BriletroDbContext briletroContext, string currentUser)
+    internal static async Task<Creator> ResolveAsync(BeasDbContext beasContext, string currentUser)
     {
         // The personnel number falls back to the user code, so it is never empty for a known
         // caller.
-        QcOrderPersonName.QcPerson person = await QcOrderPersonName.ResolvePersonAsync(briletroContext, currentUser);
+        QcOrderPersonName.QcPerson person = await QcOrderPersonName.ResolvePersonAsync(beasContext, currentUser);
         // The SAP user lookup is separate from the personnel join, so a user with no active
         // personnel record still gets its internal key.
-        short? internalKey = await briletroContext.SapUsers
+        short? internalKey = await beasContext.SapUsers
             .AsNoTracking()
             .Where(user => user.UserCode == currentUser)
             .Select(user => user.InternalK)
@@ -55,7 +55,7 @@ internal static class QcOrderCreatorStamp
         // Every order stamped here is marked as created on the web station.
         order.Station = WebStationId;
         order.VersionInfo = Fit(AppVersion.Current, VersionInfoLength);
-        order.BriletroVersion = Fit(AppVersion.Current, BriletroVersionLength);
+        order.BeasVersion = Fit(AppVersion.Current, BeasVersionLength);
     }
 
     /// <summary>

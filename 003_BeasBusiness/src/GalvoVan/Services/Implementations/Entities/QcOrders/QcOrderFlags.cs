@@ -1,4 +1,4 @@
-namespace GalvoVan.Services.Implementations.Entities.QcOrders;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
 /// <summary>
 /// Reads a module <c>QcOrder</c>'s one-character marker fields. They may be stored

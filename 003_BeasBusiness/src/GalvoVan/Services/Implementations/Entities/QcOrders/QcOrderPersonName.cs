@@ -1,8 +1,8 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Personnel;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Personnel;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrders;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
 /// <summary>
 /// Resolves the acting user's personnel display name and personnel number for stamping a
@@ -15,20 +15,20 @@ internal static class QcOrderPersonName
     private const short Active = 1;
 
     /// <summary>Resolves the personnel display name for the given user code.</summary>
-    internal static async Task<string> ResolveAsync(BriletroDbContext briletroContext, string currentUser) =>
-        (await ResolvePersonAsync(briletroContext, currentUser)).Name;
+    internal static async Task<string> ResolveAsync(BeasDbContext beasContext, string currentUser) =>
+        (await ResolvePersonAsync(beasContext, currentUser)).Name;
 
     /// <summary>
     /// Resolves the acting user's personnel number (<see cref="QcPerson.Id"/>) and display
     /// name from one joined projection, falling back to the user code for both when the user
     /// is not an active personnel record. A missing active flag counts as active.
     /// </summary>
-    internal static async Task<QcPerson> ResolvePersonAsync(BriletroDbContext briletroContext, string currentUser)
+    internal static async Task<QcPerson> ResolvePersonAsync(BeasDbContext beasContext, string currentUser)
     {
         // The user key is cast to int? so it can be joined to the nullable personnel key.
-        PersonRow? person = await briletroContext.SapUsers
+        PersonRow? person = await beasContext.SapUsers
             .AsNoTracking()
-            .Join(briletroContext.Personnel.AsNoTracking(),
+            .Join(beasContext.Personnel.AsNoTracking(),
                 user => (int?)user.InternalK,
                 person => person.InternalK,
                 (user, person) => new { user, person })

@@ -1,28 +1,28 @@
-using GalvoVan.Data;
-using GalvoVan.Models.QcOrder.QcOrderQualityEvolution;
-using GalvoVan.Services.Implementations.Entities;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.QcOrder.QcOrderQualityEvolution;
+using BeasBusiness.Services.Implementations.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrders;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
 public partial class QcOrderQualityEvolutionService : IQcOrderQualityEvolutionRepository
 {
     private const int MonthsShown = 12;
     private const int OrdersPerMonth = 5;
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly TimeProvider timeProvider;
 
-    public QcOrderQualityEvolutionService(BriletroDbContext briletroContext, TimeProvider timeProvider)
+    public QcOrderQualityEvolutionService(BeasDbContext beasContext, TimeProvider timeProvider)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.timeProvider = timeProvider;
     }
 
     public async Task<QcOrderQualityEvolutionDto?> GetAsync(int docEntry)
     {
-        var anchor = await briletroContext.QcOrders.AsNoTracking()
+        var anchor = await beasContext.QcOrders.AsNoTracking()
             .Where(order => order.DocEntry == docEntry)
             .Select(order => new OrderAnchor(order.ItemCode, order.ProducedDate))
             .FirstOrDefaultAsync();

@@ -1,12 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Models.ChecklistExecution;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.QcOrder.QcOrderMeasurement;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcOrder.QcOrderMeasurement;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcOrders;
+namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
 internal static class QcOrderReleaseRollUp
 {
@@ -14,7 +13,7 @@ internal static class QcOrderReleaseRollUp
     private const string ClosedYes = "J";
     private const int TransferOpen = 1;
 
-    internal static async Task<QcOrderRollUpResult> ApplyAsync(BriletroDbContext briletroContext, QcOrderDB order, QcInspectionPlanDB? plan, string currentUser, DateTime now)
+    internal static async Task<QcOrderRollUpResult> ApplyAsync(BeasDbContext beasContext, QcOrderDB order, QcInspectionPlanDB? plan, string currentUser, DateTime now)
     {
         if (plan is null || QcOrderFlags.IsClosed(order.ClosedFlag))
         {
@@ -23,7 +22,7 @@ internal static class QcOrderReleaseRollUp
 
         // Any measurement not yet flagged released, or whose release is not TransferOpen, blocks
         // the whole roll-up.
-        var hasOpenMeasurement = await briletroContext.QcOrderMeasurements.AnyAsync(m =>
+        var hasOpenMeasurement = await beasContext.QcOrderMeasurements.AnyAsync(m =>
             m.ChargeId == order.ChargeId && m.DocumentNumber == order.DocumentNumber &&
             ((m.InspectionFlag ?? "").Trim() != ReleasedFlag || (m.Release ?? 0) != TransferOpen));
         if (hasOpenMeasurement)
@@ -32,7 +31,7 @@ internal static class QcOrderReleaseRollUp
         }
 
         // Sub-orders are linked by ParentChargeId; one with no release keeps the parent open.
-        var hasOpenChildren = await briletroContext.QcOrders.AnyAsync(p => p.ParentChargeId == order.ChargeId && (p.Release ?? 0) == 0);
+        var hasOpenChildren = await beasContext.QcOrders.AnyAsync(p => p.ParentChargeId == order.ChargeId && (p.Release ?? 0) == 0);
         if (hasOpenChildren)
         {
             return QcOrderRollUpResult.Nothing;
@@ -42,14 +41,14 @@ internal static class QcOrderReleaseRollUp
         // is not stamped again.
         if ((plan.OrderRelease ?? 0) == 0 && order.Release != TransferOpen)
         {
-            QcOrderReleaseStamp.Apply(order, currentUser, await QcOrderPersonName.ResolveAsync(briletroContext, currentUser), now);
+            QcOrderReleaseStamp.Apply(order, currentUser, await QcOrderPersonName.ResolveAsync(beasContext, currentUser), now);
         }
 
         var itemManagesBatches = false;
         if (plan.ReleaseBatchnumStatus == 1)
         {
             var itemCode = order.ItemCode.TrimEnd();
-            itemManagesBatches = await briletroContext.Items.AnyAsync(i => i.ItemCode == itemCode && i.ManageBatchNumbers == "Y");
+            itemManagesBatches = await beasContext.Items.AnyAsync(i => i.ItemCode == itemCode && i.ManageBatchNumbers == "Y");
         }
 
         // A plan CloseOrderAutomatic of 0 or null allows closing, but only when no material
@@ -64,7 +63,7 @@ internal static class QcOrderReleaseRollUp
 
         if (closeOrder)
         {
-            Close(order, currentUser, await QcOrderPersonName.ResolveAsync(briletroContext, currentUser), now);
+            Close(order, currentUser, await QcOrderPersonName.ResolveAsync(beasContext, currentUser), now);
         }
 
         return QcOrderRollUpResult.Nothing;

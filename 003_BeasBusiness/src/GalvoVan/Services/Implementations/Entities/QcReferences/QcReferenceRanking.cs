@@ -1,6 +1,6 @@
-using GalvoVan.Models.QcReference;
+using BeasBusiness.Models.QcReference;
 
-namespace GalvoVan.Services.Implementations.Entities.QcReferences
+namespace BeasBusiness.Services.Implementations.Entities.QcReferences
 {
     /// <summary>
     /// The point and order rules of the program's reference choice.

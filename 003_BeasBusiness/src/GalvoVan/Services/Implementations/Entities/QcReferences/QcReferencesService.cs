@@ -1,15 +1,15 @@
-using GalvoVan.Data;
-using GalvoVan.Models.QcReference;
+using BeasBusiness.Data;
+using BeasBusiness.Models.QcReference;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Mappings.Entities.QcReference;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Mappings.Entities.QcReference;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 
-namespace GalvoVan.Services.Implementations.Entities.QcReferences
+namespace BeasBusiness.Services.Implementations.Entities.QcReferences
 {
     public partial class QcReferencesService(
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         ISystemSettingsRepository systemSettings) : IQcReferencesRepository
     {
         /// <summary>
@@ -53,7 +53,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcReferences
 
         public async Task<QcReferenceDto> UpdateAsync(int number, QcReferenceDto dto, string currentUser)
         {
-            var db = await briletroContext.QcReferences
+            var db = await beasContext.QcReferences
                 .FirstOrDefaultAsync(x => x.Number == number)
                 ?? throw new EntityNotFoundException("QC_REFERENCE", number);
 
@@ -70,13 +70,13 @@ namespace GalvoVan.Services.Implementations.Entities.QcReferences
             db.ModifiedUser = currentUser;
             ApplyRanking(await TrackedReferencesOfItemAsync(domain.ItemCode));
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return await Get().FirstAsync(x => x.Number == number);
         }
 
         public async Task DeleteAsync(int number)
         {
-            var db = await briletroContext.QcReferences
+            var db = await beasContext.QcReferences
                 .FirstOrDefaultAsync(x => x.Number == number)
                 ?? throw new EntityNotFoundException("QC_REFERENCE", number);
 
@@ -86,17 +86,17 @@ namespace GalvoVan.Services.Implementations.Entities.QcReferences
             // The deleted row is dropped from the list before the gaps are closed; otherwise it
             // would keep a sort position.
             itemReferences.Remove(db);
-            briletroContext.QcReferences.Remove(db);
+            beasContext.QcReferences.Remove(db);
             // Closing the gap keeps the invariant "1..n without gaps" even though the
             // stored points are not rewritten by the delete.
             CloseSortGaps(itemReferences);
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         public async Task RankAsync(string itemCode)
         {
             ApplyRanking(await TrackedReferencesOfItemAsync(itemCode.Trim()));
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         public async Task ReorderAsync(string itemCode, IReadOnlyList<int> numbers)
@@ -122,7 +122,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcReferences
             for (var index = 0; index < numbers.Count; index++)
                 itemReferences[numbers[index]].SortId = index + 1;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         private static void Normalize(QcReferenceDto dto)
@@ -145,30 +145,30 @@ namespace GalvoVan.Services.Implementations.Entities.QcReferences
 
         private async Task EnsureReferencesExistAsync(QcReferenceDomain domain)
         {
-            if (!await briletroContext.Items.AnyAsync(item => item.ItemCode == domain.ItemCode))
+            if (!await beasContext.Items.AnyAsync(item => item.ItemCode == domain.ItemCode))
                 throw FieldValidationException.ReferenceNotFound("ItemCode", "ITEM", domain.ItemCode);
 
-            if (!await briletroContext.QcInspectionPlans.AnyAsync(
+            if (!await beasContext.QcInspectionPlans.AnyAsync(
                     plan => plan.ItemCode == domain.InspectionPlanId && plan.CustomerId == ""))
                 throw FieldValidationException.ReferenceNotFound("InspectionPlanId", "QC_INSPECTION_PLAN", domain.InspectionPlanId);
 
             if (domain.CardCode != null
-                && !await briletroContext.BusinessPartners.AnyAsync(partner => partner.CardCode == domain.CardCode))
+                && !await beasContext.BusinessPartners.AnyAsync(partner => partner.CardCode == domain.CardCode))
                 throw FieldValidationException.ReferenceNotFound("CardCode", "BUSINESS_PARTNER", domain.CardCode);
 
             if (domain.WhsCode != null
-                && !await briletroContext.Warehouses.AnyAsync(warehouse => warehouse.WhsCode == domain.WhsCode))
+                && !await beasContext.Warehouses.AnyAsync(warehouse => warehouse.WhsCode == domain.WhsCode))
                 throw FieldValidationException.ReferenceNotFound("WhsCode", "WAREHOUSE", domain.WhsCode);
 
             if (domain.Version != null
-                && !await briletroContext.ItemVersions.AnyAsync(
+                && !await beasContext.ItemVersions.AnyAsync(
                     version => version.ItemCode == domain.ItemCode && version.Version == domain.Version))
                 throw FieldValidationException.ReferenceNotFound("Version", "ITEM_VERSION", domain.Version);
         }
 
         private Task<List<QcReferenceDB>> TrackedReferencesOfItemAsync(string itemCode)
         {
-            return briletroContext.QcReferences
+            return beasContext.QcReferences
                 .Where(reference => reference.ItemCode == itemCode)
                 .ToListAsync();
         }
@@ -179,24 +179,24 @@ namespace GalvoVan.Services.Implementations.Entities.QcReferences
             {
                 // The next number is max + 1, or 1 when the table is empty. It is recomputed on
                 // every attempt because another writer may have taken the previous value.
-                db.Number = (await briletroContext.QcReferences.AsNoTracking().MaxAsync(reference => (int?)reference.Number) ?? 0) + 1;
-                briletroContext.QcReferences.Add(db);
+                db.Number = (await beasContext.QcReferences.AsNoTracking().MaxAsync(reference => (int?)reference.Number) ?? 0) + 1;
+                beasContext.QcReferences.Add(db);
                 // Ranking runs after the number is assigned, because ApplyRanking keys the
                 // references by Number.
                 ApplyRanking(itemReferences);
 
                 try
                 {
-                    await briletroContext.SaveChangesAsync();
+                    await beasContext.SaveChangesAsync();
                     return;
                 }
                 catch (DbUpdateException) when (attempt < MaxNumberAttempts)
                 {
                     // Only a taken number is retried; any other failure is rethrown.
-                    briletroContext.Entry(db).State = EntityState.Detached;
+                    beasContext.Entry(db).State = EntityState.Detached;
                     // When no row holds this number, the failure had another cause, so it is
                     // rethrown.
-                    if (!await briletroContext.QcReferences.AsNoTracking().AnyAsync(reference => reference.Number == db.Number))
+                    if (!await beasContext.QcReferences.AsNoTracking().AnyAsync(reference => reference.Number == db.Number))
                         throw;
                 }
             }

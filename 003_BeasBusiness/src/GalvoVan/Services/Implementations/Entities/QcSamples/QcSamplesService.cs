@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Data;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.QcOrder.QcOrderLine;
-using GalvoVan.Models.QcOrder.QcOrderMeasurement;
-using GalvoVan.Models.QcSample;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Implementations.Entities.QcOrders;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcOrder.QcOrderLine;
+using BeasBusiness.Models.QcOrder.QcOrderMeasurement;
+using BeasBusiness.Models.QcSample;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Implementations.Entities.QcOrders;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.QcSamples
+namespace BeasBusiness.Services.Implementations.Entities.QcSamples
 {
     public partial class QcSamplesService : IQcSamplesRepository
     {
@@ -27,15 +27,15 @@ namespace GalvoVan.Services.Implementations.Entities.QcSamples
         // through this API; it collapses to open
         private static readonly string[] InspectionFlags = ["O", "E", "F", "I", "R"];
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         private readonly IQcOrderBatchOptionsRepository batchOptions;
         private readonly QcStatusCatalogLookup catalogLookup;
 
-        public QcSamplesService(BriletroDbContext briletroContext, IQcOrderBatchOptionsRepository batchOptions)
+        public QcSamplesService(BeasDbContext beasContext, IQcOrderBatchOptionsRepository batchOptions)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.batchOptions = batchOptions;
-            this.catalogLookup = new QcStatusCatalogLookup(briletroContext);
+            this.catalogLookup = new QcStatusCatalogLookup(beasContext);
         }
 
         public IQueryable<QcSampleDto> Get() => BuildQuery(excludeQtcSubLines: true);
@@ -46,12 +46,12 @@ namespace GalvoVan.Services.Implementations.Entities.QcSamples
         {
             // This read is untracked. The status update reads the sample again inside its own
             // transaction.
-            var sample = await briletroContext.QcOrderMeasurements
+            var sample = await beasContext.QcOrderMeasurements
                              .FirstOrDefaultAsync(m => m.ChargeId == chargeId && m.DocumentNumber == documentNumber && m.NodeId == nodeId)
                          ?? throw new EntityNotFoundException("QC_SAMPLE", chargeId, documentNumber, nodeId);
 
             // No state change of the sample is possible once the parent order is Closed.
-            QcOrderDB parentOrder = await briletroContext.QcOrders.AsNoTracking()
+            QcOrderDB parentOrder = await beasContext.QcOrders.AsNoTracking()
                                         .FirstOrDefaultAsync(o => o.ChargeId == chargeId && o.DocumentNumber == documentNumber)
                                     ?? throw new EntityNotFoundException("QC_ORDER", chargeId, documentNumber);
             if (QcOrderFlags.IsClosed(parentOrder.ClosedFlag))
@@ -84,24 +84,24 @@ namespace GalvoVan.Services.Implementations.Entities.QcSamples
             // A serializable transaction covers both saves, so the sample change and the order
             // roll-up commit or fail together. Providers that are not relational get none and save
             // step by step.
-            var transaction = briletroContext.Database.IsRelational()
-                ? await briletroContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
+            var transaction = beasContext.Database.IsRelational()
+                ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
                 : null;
             try
             {
-                QcOrderMeasurementDB sample = await briletroContext.QcOrderMeasurements
+                QcOrderMeasurementDB sample = await beasContext.QcOrderMeasurements
                                                   .FirstOrDefaultAsync(m =>
                                                       m.ChargeId == chargeId &&
                                                       m.DocumentNumber == documentNumber &&
                                                       m.NodeId == nodeId)
                                               ?? throw new EntityNotFoundException("QC_SAMPLE", chargeId, documentNumber, nodeId);
 
-                QcOrderDB order = await this.briletroContext.QcOrders.FirstOrDefaultAsync(o =>
+                QcOrderDB order = await this.beasContext.QcOrders.FirstOrDefaultAsync(o =>
                                      o.ChargeId == chargeId && o.DocumentNumber == documentNumber)
                                   ?? throw new EntityNotFoundException("QC_ORDER", chargeId, documentNumber);
                 // The roll-up is always against the order's single header row — an order
                 // with several header rows is not changed here.
-                if (await this.briletroContext.QcOrders.CountAsync(o => o.ChargeId == chargeId && o.DocumentNumber == documentNumber) > 1)
+                if (await this.beasContext.QcOrders.CountAsync(o => o.ChargeId == chargeId && o.DocumentNumber == documentNumber) > 1)
                 {
                     throw new InvalidOperationException(
                         $"QC Order '{chargeId}' has several generations; its samples cannot be changed here.");
@@ -128,7 +128,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcSamples
                     throw new ArgumentException("Release 2 cannot be taken back on its own; set Release 1 to another state to reopen the sample.");
                 }
 
-                QcInspectionPlanDB? plan = await this.briletroContext.QcInspectionPlans.AsNoTracking().FirstOrDefaultAsync(p =>
+                QcInspectionPlanDB? plan = await this.beasContext.QcInspectionPlans.AsNoTracking().FirstOrDefaultAsync(p =>
                     p.ItemCode == order.InspectionOrder && p.CustomerId == "");
 
                 // a release or a Released flag needs the inspection plan
@@ -163,7 +163,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcSamples
 
                 sample.ModifiedTimestamp = now;
                 sample.ModifiedUser = currentUser;
-                await this.briletroContext.SaveChangesAsync();
+                await this.beasContext.SaveChangesAsync();
 
                 bool shouldReleaseWarehouses = sample.InspectionFlag?.Trim() == ReleasedFlag &&
                                                sample.Release == 1;
@@ -172,8 +172,8 @@ namespace GalvoVan.Services.Implementations.Entities.QcSamples
                 {
                     // The roll-up runs only once the sample holds flag F together with Release 1,
                     // and it sees the sample's values saved just before.
-                    rollUp = await QcOrderReleaseRollUp.ApplyAsync(briletroContext, order, plan, currentUser, now);
-                    await this.briletroContext.SaveChangesAsync();
+                    rollUp = await QcOrderReleaseRollUp.ApplyAsync(beasContext, order, plan, currentUser, now);
+                    await this.beasContext.SaveChangesAsync();
                 }
 
                 if (transaction != null)
@@ -183,7 +183,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcSamples
 
                 // Batch release runs after the commit, so a failure there cannot undo the saved
                 // status; its error only travels back in the result.
-                string? batchReleaseError = await QcOrderBatchRelease.RunAsync(briletroContext, batchOptions, order, rollUp, currentUser);
+                string? batchReleaseError = await QcOrderBatchRelease.RunAsync(beasContext, batchOptions, order, rollUp, currentUser);
 
                 // the saved, resolved row, read back after all statements
                 QcSampleDto result = await this.GetIncludingSamplesWithoutAPlan()
@@ -202,13 +202,13 @@ namespace GalvoVan.Services.Implementations.Entities.QcSamples
 
         public async Task DeleteAsync(string chargeId, int documentNumber, string nodeId, string currentUser)
         {
-            QcOrderMeasurementDB sample = await briletroContext.QcOrderMeasurements
+            QcOrderMeasurementDB sample = await beasContext.QcOrderMeasurements
                                               .FirstOrDefaultAsync(m =>
                                                   m.ChargeId == chargeId && m.DocumentNumber == documentNumber && m.NodeId == nodeId)
                                           ?? throw new EntityNotFoundException("QC_SAMPLE", chargeId, documentNumber, nodeId);
 
             // the order must be open for edit
-            await QcOrderSampleChanges.LoadOpenOrderAsync(briletroContext, chargeId, documentNumber);
+            await QcOrderSampleChanges.LoadOpenOrderAsync(beasContext, chargeId, documentNumber);
 
             string flag = NormalizeInspectionFlag(sample.InspectionFlag);
             // A missing, empty, "O" or "A" flag all count as open.
@@ -219,14 +219,14 @@ namespace GalvoVan.Services.Implementations.Entities.QcSamples
             }
 
             // the whole deletion, saved as one
-            List<QcOrderLineDB> lines = await briletroContext.QcOrderLines
+            List<QcOrderLineDB> lines = await beasContext.QcOrderLines
                 .Where(l => l.ChargeId == chargeId && l.DocumentNumber == documentNumber && l.NodeId == nodeId)
                 .ToListAsync();
             // The lines and the sample go in a single SaveChanges, so the deletion is saved all at
             // once.
-            briletroContext.QcOrderLines.RemoveRange(lines);
-            briletroContext.QcOrderMeasurements.Remove(sample);
-            await briletroContext.SaveChangesAsync();
+            beasContext.QcOrderLines.RemoveRange(lines);
+            beasContext.QcOrderMeasurements.Remove(sample);
+            await beasContext.SaveChangesAsync();
         }
 
         // the changes that are forbidden against a released order
@@ -346,7 +346,7 @@ namespace GalvoVan.Services.Implementations.Entities.QcSamples
         }
 
         private Task<bool> HasUnreleasedPositionAsync(QcOrderMeasurementDB sample) =>
-            this.briletroContext.QcOrderLines.AnyAsync(l =>
+            this.beasContext.QcOrderLines.AnyAsync(l =>
                 l.ChargeId == sample.ChargeId &&
                 l.DocumentNumber == sample.DocumentNumber &&
                 l.NodeId == sample.NodeId &&

@@ -1,14 +1,14 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Data;
-using GalvoVan.Models.BusinessPartner;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.Tool;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Implementations.Entities.QcInspectionPlans;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BusinessPartner;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.Tool;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Implementations.Entities.QcInspectionPlans;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcTemplates;
+namespace BeasBusiness.Services.Implementations.Entities.QcTemplates;
 
 // Shared input type marks, Y/N flags and reference checks for the QC template create/update flows.
 internal static class QcTemplateFieldRules
@@ -47,22 +47,22 @@ internal static class QcTemplateFieldRules
     }
 
     // The Unit of Measure must exist — skipped when blank.
-    public static async Task EnsureUnitExistsAsync(BriletroDbContext briletroContext, string? meId)
+    public static async Task EnsureUnitExistsAsync(BeasDbContext beasContext, string? meId)
     {
         if (string.IsNullOrWhiteSpace(meId)) return;
 
         var trimmed = meId.Trim();
-        if (!await briletroContext.UnitsOfMeasure.AnyAsync(u => u.UomCode == trimmed))
+        if (!await beasContext.UnitsOfMeasure.AnyAsync(u => u.UomCode == trimmed))
             throw new ValidationException("Unit of Measure '" + trimmed + "' does not exist.");
     }
 
     // The Tool must exist and be active (Active <> 0) — skipped when blank.
-    public static async Task EnsureToolExistsAsync(BriletroDbContext briletroContext, string? toolId)
+    public static async Task EnsureToolExistsAsync(BeasDbContext beasContext, string? toolId)
     {
         if (string.IsNullOrWhiteSpace(toolId)) return;
 
         var trimmed = toolId.Trim();
-        var active = await briletroContext.Tools
+        var active = await beasContext.Tools
             .AsNoTracking()
             .Where(t => t.Code == trimmed)
             .Select(t => (int?)(t.Active ?? 1))
@@ -75,12 +75,12 @@ internal static class QcTemplateFieldRules
     }
 
     // The Business Partner must exist in OCRD — skipped when blank.
-    public static async Task EnsureBusinessPartnerExistsAsync(BriletroDbContext briletroContext, string? cardCode)
+    public static async Task EnsureBusinessPartnerExistsAsync(BeasDbContext beasContext, string? cardCode)
     {
         if (string.IsNullOrWhiteSpace(cardCode)) return;
 
         var trimmed = cardCode.Trim();
-        if (!await briletroContext.BusinessPartners.AnyAsync(b => b.CardCode == trimmed))
+        if (!await beasContext.BusinessPartners.AnyAsync(b => b.CardCode == trimmed))
             throw new ValidationException("Business Partner '" + trimmed + "' does not exist.");
     }
 

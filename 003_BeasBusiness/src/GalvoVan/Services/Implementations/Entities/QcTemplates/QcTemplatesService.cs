@@ -1,15 +1,15 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.QcTemplate;
-using GalvoVan.Models.QcInspectionPlan;
-using GalvoVan.Models.QcTemplate;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Implementations.Entities.QcGroups;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.QcTemplate;
+using BeasBusiness.Models.QcInspectionPlan;
+using BeasBusiness.Models.QcTemplate;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Implementations.Entities.QcGroups;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcTemplates;
+namespace BeasBusiness.Services.Implementations.Entities.QcTemplates;
 
-public partial class QcTemplatesService(BriletroDbContext briletroContext) : IQcTemplatesRepository
+public partial class QcTemplatesService(BeasDbContext beasContext) : IQcTemplatesRepository
 {
     public Task<QcTemplateDto?> GetByKeyAsync(string code)
     {
@@ -21,7 +21,7 @@ public partial class QcTemplatesService(BriletroDbContext briletroContext) : IQc
     {
         // Filtering and Distinct run in the database; trimming happens afterwards in memory, so a
         // second Distinct folds values that differ only by padding.
-        var distinctRuleIds = await briletroContext.QcInspectionPlanPositions
+        var distinctRuleIds = await beasContext.QcInspectionPlanPositions
             .AsNoTracking()
             .Where(p => p.RuleId != null && p.RuleId != "")
             .Select(p => p.RuleId!)
@@ -41,16 +41,16 @@ public partial class QcTemplatesService(BriletroDbContext briletroContext) : IQc
     {
         var trimmedCode = dto.Code.Trim();
 
-        if (await briletroContext.QcTemplates.AnyAsync(x => x.Code == trimmedCode))
+        if (await beasContext.QcTemplates.AnyAsync(x => x.Code == trimmedCode))
             throw new AlreadyExistsException("QC_TEMPLATE", trimmedCode);
 
-        await QcGroupExistence.EnsureExistsAsync(briletroContext, dto.GroupId);
+        await QcGroupExistence.EnsureExistsAsync(beasContext, dto.GroupId);
         // Field rules run before the reference checks so Type is normalized and Relevant is forced
         // before saving.
         ApplyFieldRules(dto);
-        await QcTemplateFieldRules.EnsureUnitExistsAsync(briletroContext, dto.MeId);
-        await QcTemplateFieldRules.EnsureToolExistsAsync(briletroContext, dto.ToolId);
-        await QcTemplateFieldRules.EnsureBusinessPartnerExistsAsync(briletroContext, dto.CardCode);
+        await QcTemplateFieldRules.EnsureUnitExistsAsync(beasContext, dto.MeId);
+        await QcTemplateFieldRules.EnsureToolExistsAsync(beasContext, dto.ToolId);
+        await QcTemplateFieldRules.EnsureBusinessPartnerExistsAsync(beasContext, dto.CardCode);
         // The rule list is loaded only when a rule is given, which avoids querying all plan
         // positions otherwise.
         if (!string.IsNullOrWhiteSpace(dto.RuleId))
@@ -92,8 +92,8 @@ public partial class QcTemplatesService(BriletroDbContext briletroContext) : IQc
             ModifiedUser = currentUser
         };
 
-        briletroContext.QcTemplates.Add(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.QcTemplates.Add(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         return await Get().FirstAsync(x => x.Code == trimmedCode);
     }
@@ -101,24 +101,24 @@ public partial class QcTemplatesService(BriletroDbContext briletroContext) : IQc
     public async Task<QcTemplateDto> UpdateAsync(string code, QcTemplateDto dto, string currentUser)
     {
         // The code is matched as given, without trimming, unlike the trimmed code used on create.
-        var dbEntity = await briletroContext.QcTemplates.FirstOrDefaultAsync(x => x.Code == code);
+        var dbEntity = await beasContext.QcTemplates.FirstOrDefaultAsync(x => x.Code == code);
 
         if (dbEntity is null)
             throw new EntityNotFoundException("QC_TEMPLATE", code);
 
-        await QcGroupExistence.EnsureExistsAsync(briletroContext, dto.GroupId);
+        await QcGroupExistence.EnsureExistsAsync(beasContext, dto.GroupId);
         ApplyFieldRules(dto);
 
         // Unit / Tool / Business Partner references: verify the referenced row exists before saving,
         // and only when the input changed.
         if (QcTemplateFieldRules.CodeChanged(dbEntity.MeId, dto.MeId))
-            await QcTemplateFieldRules.EnsureUnitExistsAsync(briletroContext, dto.MeId);
+            await QcTemplateFieldRules.EnsureUnitExistsAsync(beasContext, dto.MeId);
         // Unchanged references are not rechecked, so a template whose tool has since become
         // inactive can still be saved.
         if (QcTemplateFieldRules.CodeChanged(dbEntity.ToolId, dto.ToolId))
-            await QcTemplateFieldRules.EnsureToolExistsAsync(briletroContext, dto.ToolId);
+            await QcTemplateFieldRules.EnsureToolExistsAsync(beasContext, dto.ToolId);
         if (QcTemplateFieldRules.CodeChanged(dbEntity.CardCode, dto.CardCode))
-            await QcTemplateFieldRules.EnsureBusinessPartnerExistsAsync(briletroContext, dto.CardCode);
+            await QcTemplateFieldRules.EnsureBusinessPartnerExistsAsync(beasContext, dto.CardCode);
 
         // A changed Item Rule must be one already used on an item QC link.
         if (QcTemplateFieldRules.CodeChanged(dbEntity.RuleId, dto.RuleId) && !string.IsNullOrWhiteSpace(dto.RuleId))
@@ -153,7 +153,7 @@ public partial class QcTemplatesService(BriletroDbContext briletroContext) : IQc
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return await Get().FirstAsync(x => x.Code == code);
     }
@@ -176,13 +176,13 @@ public partial class QcTemplatesService(BriletroDbContext briletroContext) : IQc
 
     public async Task DeleteAsync(string code)
     {
-        var dbEntity = await briletroContext.QcTemplates.FirstOrDefaultAsync(x => x.Code == code);
+        var dbEntity = await beasContext.QcTemplates.FirstOrDefaultAsync(x => x.Code == code);
 
         if (dbEntity is null)
             throw new EntityNotFoundException("QC_TEMPLATE", code);
 
         // Unlike valuations, no usage check runs before a template is removed.
-        briletroContext.QcTemplates.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.QcTemplates.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 }

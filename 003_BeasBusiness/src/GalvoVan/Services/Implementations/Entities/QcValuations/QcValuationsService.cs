@@ -1,17 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.QcValuation;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.QcOrder.QcOrderLine;
-using GalvoVan.Models.QcOrder.QcOrderMeasurement;
-using GalvoVan.Models.QcValuation;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Implementations.Entities.QcGroups;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.QcValuation;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.QcOrder.QcOrderLine;
+using BeasBusiness.Models.QcOrder.QcOrderMeasurement;
+using BeasBusiness.Models.QcValuation;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Implementations.Entities.QcGroups;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.QcValuations;
+namespace BeasBusiness.Services.Implementations.Entities.QcValuations;
 
-public partial class QcValuationsService(BriletroDbContext briletroContext) : IQcValuationsRepository
+public partial class QcValuationsService(BeasDbContext beasContext) : IQcValuationsRepository
 {
     public Task<QcValuationDto?> GetByKeyAsync(string valuationId)
     {
@@ -24,7 +24,7 @@ public partial class QcValuationsService(BriletroDbContext briletroContext) : IQ
         // with the same code.
         var trimmedId = dto.ValuationId.Trim();
 
-        if (await briletroContext.QcValuations.AnyAsync(x => x.ValuationId == trimmedId))
+        if (await beasContext.QcValuations.AnyAsync(x => x.ValuationId == trimmedId))
             throw new AlreadyExistsException("QC_VALUATION", trimmedId);
 
         // The trimmed id is written back so the mapped domain object and the reread below use the
@@ -35,7 +35,7 @@ public partial class QcValuationsService(BriletroDbContext briletroContext) : IQ
         // Validation and the group check run before any change is tracked, so a failure leaves the
         // context untouched.
         domain.Validate();
-        await QcGroupExistence.EnsureExistsAsync(briletroContext, domain.GroupId);
+        await QcGroupExistence.EnsureExistsAsync(beasContext, domain.GroupId);
 
         var now = DateTime.Now;
         var dbEntity = QcValuationMapper.FromDomainToDb(domain);
@@ -44,8 +44,8 @@ public partial class QcValuationsService(BriletroDbContext briletroContext) : IQ
         dbEntity.ModifiedTimestamp = now;
         dbEntity.ModifiedUser = currentUser;
 
-        briletroContext.QcValuations.Add(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.QcValuations.Add(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         // Reread through Get so the caller receives the same projection as the read endpoints.
         return await Get().FirstAsync(x => x.ValuationId == trimmedId);
@@ -53,7 +53,7 @@ public partial class QcValuationsService(BriletroDbContext briletroContext) : IQ
 
     public async Task<QcValuationDto> UpdateAsync(string valuationId, QcValuationDto dto, string currentUser)
     {
-        var dbEntity = await briletroContext.QcValuations
+        var dbEntity = await beasContext.QcValuations
             .FirstOrDefaultAsync(x => x.ValuationId == valuationId);
 
         if (dbEntity is null)
@@ -64,7 +64,7 @@ public partial class QcValuationsService(BriletroDbContext briletroContext) : IQ
 
         var domain = QcValuationMapper.FromDtoToDomain(dto);
         domain.Validate();
-        await QcGroupExistence.EnsureExistsAsync(briletroContext, domain.GroupId);
+        await QcGroupExistence.EnsureExistsAsync(beasContext, domain.GroupId);
 
         var incoming = QcValuationMapper.FromDomainToDb(domain);
         // Only these fields are copied; creation stamps and the key keep their stored values.
@@ -80,14 +80,14 @@ public partial class QcValuationsService(BriletroDbContext briletroContext) : IQ
 
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return await Get().FirstAsync(x => x.ValuationId == valuationId);
     }
 
     public async Task DeleteAsync(string valuationId)
     {
-        var dbEntity = await briletroContext.QcValuations
+        var dbEntity = await beasContext.QcValuations
             .FirstOrDefaultAsync(x => x.ValuationId == valuationId);
 
         if (dbEntity is null)
@@ -98,8 +98,8 @@ public partial class QcValuationsService(BriletroDbContext briletroContext) : IQ
         if (await IsUsedOnQcOrdersAsync(valuationId.Trim()))
             throw new EntityInUseException("QC_VALUATION", [valuationId], "QC_ORDER");
 
-        briletroContext.QcValuations.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.QcValuations.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 
     // Checks whether the valuation is referenced by a QC order, a QC order line or a QC order measurement.
@@ -107,11 +107,11 @@ public partial class QcValuationsService(BriletroDbContext briletroContext) : IQ
     {
         // Stored references are trimmed before comparing, so padded values in the order tables
         // still count as usage.
-        var used = await briletroContext.QcOrders
+        var used = await beasContext.QcOrders
                        .AnyAsync(x => x.Valuation != null && x.Valuation.Trim() == valuationId)
-                   || await briletroContext.QcOrderLines
+                   || await beasContext.QcOrderLines
                        .AnyAsync(x => x.ValuationId != null && x.ValuationId.Trim() == valuationId);
-        return used || await briletroContext.QcOrderMeasurements
+        return used || await beasContext.QcOrderMeasurements
             .AnyAsync(x => x.ValuationId != null && x.ValuationId.Trim() == valuationId);
     }
 }

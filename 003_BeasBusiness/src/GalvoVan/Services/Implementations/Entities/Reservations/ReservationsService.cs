@@ -1,7 +1,7 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.Reservations;
+namespace BeasBusiness.Services.Implementations.Entities.Reservations;
 
 public partial class ReservationsService : IReservationsRepository
 {
@@ -16,15 +16,15 @@ public partial class ReservationsService : IReservationsRepository
     private const string SalesOrderBaseType = "17";
     private const string DetailLockLevel = "D";
     private const string YesFlag = "Y";
-    private const string NoBriletroBinType = "0";
+    private const string NoBeasBinType = "0";
 
     /// <summary>
     /// The injected context is held, not created, so its lifetime belongs to the caller.
     /// </summary>
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ReservationsService(BriletroDbContext briletroContext)
+    public ReservationsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

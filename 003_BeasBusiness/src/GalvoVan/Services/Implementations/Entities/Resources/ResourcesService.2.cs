@@ -1,21 +1,21 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL;
-using GalvoVan.Models.Operation;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Resource.MaintenanceObject;
-using GalvoVan.Models.Resource.ResourceDowntime;
-using GalvoVan.Models.Resource.ResourcePlanning;
-using GalvoVan.Models.Resource.TransitTime;
-using GalvoVan.Models.ResourceGroup;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeStamp;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Resource.ResourceDowntime;
+using BeasBusiness.Models.Resource.ResourcePlanning;
+using BeasBusiness.Models.Resource.TransitTime;
+using BeasBusiness.Models.ResourceGroup;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeStamp;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources;
+namespace BeasBusiness.Services.Implementations.Entities.Resources;
 
 public partial class ResourcesService : IResourcesRepository
 {
@@ -26,7 +26,7 @@ public partial class ResourcesService : IResourcesRepository
     /// </summary>
     public async Task DeleteAsync(string code)
     {
-        var dbEntity = await briletroContext.Resources
+        var dbEntity = await beasContext.Resources
             .FirstOrDefaultAsync(x => x.Code == code);
 
         if (dbEntity == null)
@@ -34,38 +34,38 @@ public partial class ResourcesService : IResourcesRepository
             throw new EntityNotFoundException("RESOURCE", new object[] { code });
         }
 
-        if (await briletroContext.Operations
+        if (await beasContext.Operations
             .AnyAsync(o => o.ResourceId == code))
         {
             throw new EntityInUseException("RESOURCE", new object[] { code }, new[] { "OPERATION" });
         }
 
-        if (await briletroContext.ItemRoutings
+        if (await beasContext.ItemRoutings
             .AnyAsync(o => o.ResourceCode == code))
         {
             throw new EntityInUseException("RESOURCE", new object[] { code }, new[] { "ITEM_ROUTING_LINE" });
         }
 
-        if (await briletroContext.WorkOrderRoutings
+        if (await beasContext.WorkOrderRoutings
             .AnyAsync(o => o.ResourceId == code))
         {
             throw new EntityInUseException("RESOURCE", new object[] { code }, new[] { "WORK_ORDER_OPERATION" });
         }
 
-        if (await briletroContext.WorkOrderTimeStamps
+        if (await beasContext.WorkOrderTimeStamps
             .AnyAsync(t => t.ResourceId == code))
         {
             throw new EntityInUseException("RESOURCE", new object[] { code }, new[] { "TIME_RECEIPT" });
         }
 
         // Here the resource is matched as a tool code, not as the main resource of a routing line.
-        if (await briletroContext.ItemRoutingTools
+        if (await beasContext.ItemRoutingTools
             .AnyAsync(t => t.ToolCode == code))
         {
             throw new EntityInUseException("RESOURCE", new object[] { code }, new[] { "ITEM_ROUTING_RESOURCE" });
         }
 
-        if (await briletroContext.WorkOrderRoutingTools
+        if (await beasContext.WorkOrderRoutingTools
             .AnyAsync(t => t.ToolCode == code))
         {
             throw new EntityInUseException("RESOURCE", new object[] { code }, new[] { "WORK_ORDER_OPERATION_RESOURCE" });
@@ -73,41 +73,41 @@ public partial class ResourcesService : IResourcesRepository
 
         // Dependent records go in the same SaveChangesAsync as the resource, so they are removed
         // together or not at all.
-        var transitTimes = await briletroContext.TransitTimes
+        var transitTimes = await beasContext.TransitTimes
             .Where(t => t.DestinationResourceId == code || t.SourceResourceId == code)
             .ToListAsync();
-        briletroContext.TransitTimes.RemoveRange(transitTimes);
+        beasContext.TransitTimes.RemoveRange(transitTimes);
 
-        var resourceDowntimes = await briletroContext.ResourceDowntimes
+        var resourceDowntimes = await beasContext.ResourceDowntimes
             .Where(d => d.ResourceCode == code)
             .ToListAsync();
-        briletroContext.ResourceDowntimes.RemoveRange(resourceDowntimes);
+        beasContext.ResourceDowntimes.RemoveRange(resourceDowntimes);
 
-        var resourceConsumables = await briletroContext.ResourceConsumables
+        var resourceConsumables = await beasContext.ResourceConsumables
             .Where(c => c.AplatzId == code)
             .ToListAsync();
-        briletroContext.ResourceConsumables.RemoveRange(resourceConsumables);
+        beasContext.ResourceConsumables.RemoveRange(resourceConsumables);
 
-        var resourceCalendars = await briletroContext.ResourceCalendars
+        var resourceCalendars = await beasContext.ResourceCalendars
             .Where(c => c.Resource == code)
             .ToListAsync();
-        briletroContext.ResourceCalendars.RemoveRange(resourceCalendars);
+        beasContext.ResourceCalendars.RemoveRange(resourceCalendars);
 
-        var resourcePlannings = await briletroContext.ResourcePlannings
+        var resourcePlannings = await beasContext.ResourcePlannings
             .Where(p => p.Resource == code)
             .ToListAsync();
-        briletroContext.ResourcePlannings.RemoveRange(resourcePlannings);
+        beasContext.ResourcePlannings.RemoveRange(resourcePlannings);
 
-        var maintenanceObjects = await briletroContext.MaintenanceObjects
+        var maintenanceObjects = await beasContext.MaintenanceObjects
             .Where(m => m.BaseObjectType == "resource" && m.BaseObjectId == code)
             .ToListAsync();
-        briletroContext.MaintenanceObjects.RemoveRange(maintenanceObjects);
+        beasContext.MaintenanceObjects.RemoveRange(maintenanceObjects);
 
         // The group is read before Remove so it is still known after the entity is gone.
         var group = dbEntity.Group?.Trim();
 
-        briletroContext.Resources.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.Resources.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         // Re-agrega el grupo: el gemelo grupal debe perder la contribución de esta capacidad.
         if (!string.IsNullOrEmpty(group))
@@ -119,7 +119,7 @@ public partial class ResourcesService : IResourcesRepository
 
     public async Task RecalcCapacityAsync(string code, DateTime fromDate, string? currentUser)
     {
-        var dbEntity = await briletroContext.Resources
+        var dbEntity = await beasContext.Resources
             .FirstOrDefaultAsync(x => x.Code == code);
 
         // An unknown code is ignored silently, unlike DeleteAsync, which throws.
@@ -139,7 +139,7 @@ public partial class ResourcesService : IResourcesRepository
         // El capacity vigente cambió: se versiona en el Resource para los cálculos de capacidad.
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 
     public async Task RecalcCapacityBulkAsync(
@@ -171,7 +171,7 @@ public partial class ResourcesService : IResourcesRepository
 
             // El Recompute de arriba carga el catálogo actualizado en el change tracker: límpialo
             // para no arrastrar estados stale entre capacidades.
-            briletroContext.ChangeTracker.Clear();
+            beasContext.ChangeTracker.Clear();
         }
 
         // El gemelo grupal es una capacidad más: agrégalo cuando su grupo está dentro del lote
@@ -187,14 +187,14 @@ public partial class ResourcesService : IResourcesRepository
         foreach (var group in groups)
         {
             await calendarService.AggregateGroupAsync(group!, from, to);
-            briletroContext.ChangeTracker.Clear();
+            beasContext.ChangeTracker.Clear();
         }
     }
 
     internal IQueryable<ResourceRecalcTarget> BuildRecalcTargetsQuery(
         IReadOnlyList<string> requestedCodes)
     {
-        IQueryable<ResourceDB> query = briletroContext.Resources.AsNoTracking();
+        IQueryable<ResourceDB> query = beasContext.Resources.AsNoTracking();
 
         // Explicitly requested codes are taken regardless of CapacityPlanning. With no codes, a
         // null CapacityPlanning counts as planned (1).

@@ -1,15 +1,15 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Models.Resource;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Implementations.Entities.Resources.ResourceDocuments;
-using GalvoVan.Mappings.Entities.Resource;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Implementations.Entities.Resources.ResourceDocuments;
+using BeasBusiness.Mappings.Entities.Resource;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using Microsoft.EntityFrameworkCore;
-namespace GalvoVan.Services.Implementations.Entities.Resources;
+namespace BeasBusiness.Services.Implementations.Entities.Resources;
 
 /// <summary>
 /// BusinessService implementation for the Resource entity.
@@ -24,7 +24,7 @@ public partial class ResourcesService : IResourcesRepository
 
         await ValidatePlaceholderInvariantsAsync(dto, code);
 
-        var resource = await briletroContext.Resources
+        var resource = await beasContext.Resources
             .FirstOrDefaultAsync(x => x.Code == code)
             ?? throw new EntityNotFoundException("RESOURCE", code);
 
@@ -39,10 +39,10 @@ public partial class ResourcesService : IResourcesRepository
             // The check runs only on an active-to-inactive change, so saving an already inactive
             // resource skips it; a routing counts only when it and its position (matched on
             // DocEntry and LineNumber) are both open.
-            bool inUseByOpenWorkOrders = await briletroContext.WorkOrderRoutings
+            bool inUseByOpenWorkOrders = await beasContext.WorkOrderRoutings
                 .AnyAsync(o => o.ResourceId == code
                             && o.Closed == false
-                            && briletroContext.WorkOrdersPositions.Any(p =>
+                            && beasContext.WorkOrdersPositions.Any(p =>
                                    p.DocEntry == o.DocEntry
                                 && p.LineNumber == o.LineNumber
                                 && p.Closed == false));

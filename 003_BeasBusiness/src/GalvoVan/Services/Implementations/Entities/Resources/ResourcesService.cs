@@ -1,28 +1,25 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Resource;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Resource.TransitTime;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Implementations.Entities.Resources.ResourceDocuments;
-using GalvoVan.Services.Infrastructure.System.Query.Proto;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Entities.Resources;
-using GalvoVan.Services.Repositories.System.Query;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Resource;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Resource.TransitTime;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Implementations.Entities.Resources.ResourceDocuments;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources
+namespace BeasBusiness.Services.Implementations.Entities.Resources
 {
     public partial class ResourcesService : IResourcesRepository
     {
-        private readonly BriletroDbContext briletroContext;
-        private readonly IBriletroResourceCalendarService calendarService;
+        private readonly BeasDbContext beasContext;
+        private readonly IBeasResourceCalendarService calendarService;
         private readonly Services.Repositories.System.ISapAttachmentsRepository sapAttachments;
 
-        public ResourcesService(BriletroDbContext briletroContext, IBriletroResourceCalendarService calendarService, Services.Repositories.System.ISapAttachmentsRepository sapAttachments)
+        public ResourcesService(BeasDbContext beasContext, IBeasResourceCalendarService calendarService, Services.Repositories.System.ISapAttachmentsRepository sapAttachments)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.calendarService = calendarService;
             this.sapAttachments = sapAttachments;
         }
@@ -34,7 +31,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
         /// </summary>
         public async Task<ResourceDto> GetByKeyAsync(string code)
         {
-            var result = await briletroContext.Resources.AsNoTracking()
+            var result = await beasContext.Resources.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.Code == code);
 
             if (result == null)
@@ -54,7 +51,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
         /// </summary>
         private async Task<List<ResourceConsumableDto>> LoadConsumablesAsync(string aplatzId)
         {
-            var rows = await briletroContext.ResourceConsumables.AsNoTracking()
+            var rows = await beasContext.ResourceConsumables.AsNoTracking()
                 .Where(c => c.AplatzId == aplatzId)
                 .ToListAsync();
 
@@ -75,7 +72,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
             if (consumables == null)
                 return;
 
-            var existing = await briletroContext.ResourceConsumables
+            var existing = await beasContext.ResourceConsumables
                 .Where(c => c.AplatzId == aplatzId)
                 .ToListAsync();
 
@@ -87,7 +84,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
             // exactItems.
             var exactItems = consumables.Select(c => c.ItemCode.Trim()).ToHashSet(StringComparer.Ordinal);
 
-            briletroContext.ResourceConsumables.RemoveRange(
+            beasContext.ResourceConsumables.RemoveRange(
                 existing.Where(e => !keptItems.Contains(e.ItemCode.Trim())));
 
             // Re-keyed under a different ItemCode (different case, or carrying whitespace): SAP might
@@ -100,8 +97,8 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
             // same item under its new spelling.
             if (rekeyed.Count > 0)
             {
-                briletroContext.ResourceConsumables.RemoveRange(rekeyed);
-                await briletroContext.SaveChangesAsync();
+                beasContext.ResourceConsumables.RemoveRange(rekeyed);
+                await beasContext.SaveChangesAsync();
             }
 
             foreach (var incoming in consumables)
@@ -114,7 +111,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
                 // removed row, so the original creation data survives the re-key.
                 if (existingRow == null || existingRow.ItemCode.Trim() != itemCode)
                 {
-                    briletroContext.ResourceConsumables.Add(new ResourceConsumableDB
+                    beasContext.ResourceConsumables.Add(new ResourceConsumableDB
                     {
                         AplatzId = aplatzId,
                         ItemCode = incoming.ItemCode,
@@ -133,7 +130,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
                 }
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         /// <summary>
@@ -151,7 +148,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
                 throw new ArgumentException("A group placeholder resource must have a Group assigned.");
 
             var trimmedGroup = dto.Group!.Trim();
-            bool siblingExists = await briletroContext.Resources
+            bool siblingExists = await beasContext.Resources
                 .AnyAsync(r => r.Group == trimmedGroup
                                && (r.IsGroupResource == "J" || r.IsGroupResource == "Y")
                                && (excludeCode == null || r.Code != excludeCode));
@@ -177,7 +174,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
             // The code is trimmed before the duplicate check and before it is stored. So " R1" and
             // "R1" count as the same resource.
             var trimmedCode = dto.Code.Trim();
-            bool codeExists = await briletroContext.Resources.AnyAsync(x => x.Code == trimmedCode);
+            bool codeExists = await beasContext.Resources.AnyAsync(x => x.Code == trimmedCode);
             if (codeExists)
                 throw new AlreadyExistsException("RESOURCE", trimmedCode);
 
@@ -280,7 +277,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
                 ModifiedUser = currentUser
             };
 
-            briletroContext.Resources.Add(dbEntity);
+            beasContext.Resources.Add(dbEntity);
 
             // Transit times of another resource can be copied onto the new one. Only rows where
             // that resource is the source are copied. The source becomes the new code, while
@@ -289,12 +286,12 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
             var copyFrom = dto.CopyTransitTimesFrom?.Trim();
             if (!string.IsNullOrEmpty(copyFrom))
             {
-                var sourceRows = await briletroContext.TransitTimes.AsNoTracking()
+                var sourceRows = await beasContext.TransitTimes.AsNoTracking()
                     .Where(t => t.SourceResourceId == copyFrom)
                     .ToListAsync();
                 foreach (var row in sourceRows)
                 {
-                    briletroContext.TransitTimes.Add(new TransitTimeDB
+                    beasContext.TransitTimes.Add(new TransitTimeDB
                     {
                         SourceResourceId = trimmedCode,
                         DestinationResourceId = row.DestinationResourceId,
@@ -310,7 +307,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
             // The resource is saved before consumables, calendar and transit times are used. They
             // all refer to it by its code, and the calendar service runs its own queries against
             // it.
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             var aplatzId = dbEntity.Code.Trim();
             await SaveConsumablesAsync(aplatzId, dto.Consumables, currentUser, now);
 
@@ -330,14 +327,14 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
             // Opens a transaction only on a relational provider and only when none is already
             // active. If the caller already holds one, these writes join it and the commit is left
             // to the caller.
-            var transaction = briletroContext.Database.IsRelational() && briletroContext.Database.CurrentTransaction == null
-                ? await briletroContext.Database.BeginTransactionAsync()
+            var transaction = beasContext.Database.IsRelational() && beasContext.Database.CurrentTransaction == null
+                ? await beasContext.Database.BeginTransactionAsync()
                 : null;
             try
             {
                 // The resource row is saved first, then the consumables. Both commit together in
                 // the transaction opened above.
-                await briletroContext.SaveChangesAsync();
+                await beasContext.SaveChangesAsync();
                 await SaveConsumablesAsync(code, consumables, currentUser, now);
                 if (transaction != null)
                     await transaction.CommitAsync();
@@ -531,7 +528,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources
             // Marks the timestamp as modified explicitly. The entity came from a raw SQL read, so
             // this makes sure the new concurrency token is written even if change tracking would
             // not otherwise pick it up.
-            briletroContext.Entry(result).Property(x => x.ModifiedTimestamp).IsModified = true;
+            beasContext.Entry(result).Property(x => x.ModifiedTimestamp).IsModified = true;
 
             await SaveRecordWithConsumablesAsync(code.Trim(), dto.Consumables, currentUser, now);
 

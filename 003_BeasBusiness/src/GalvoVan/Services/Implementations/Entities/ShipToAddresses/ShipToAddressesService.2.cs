@@ -1,7 +1,7 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories;
 
-namespace GalvoVan.Services.Implementations.Entities.ShipToAddresses
+namespace BeasBusiness.Services.Implementations.Entities.ShipToAddresses
 {
     /// <summary>
     /// The ship-to address service holds only the injected context and defines no queries of its
@@ -9,11 +9,11 @@ namespace GalvoVan.Services.Implementations.Entities.ShipToAddresses
     /// </summary>
     public class ShipToAddressesService : Repositories.Entities.IShipToAddressesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public ShipToAddressesService(BriletroDbContext briletroContext)
+        public ShipToAddressesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

@@ -1,10 +1,10 @@
-using GalvoVan.Data;
-using GalvoVan.Models.ShipToAddress;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.ShipToAddress;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Others.Exceptions;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ShipToAddresses
+namespace BeasBusiness.Services.Implementations.Entities.ShipToAddresses
 {
     /// <summary>
     /// Service class for ShipToAddresses-related operations
@@ -14,10 +14,10 @@ namespace GalvoVan.Services.Implementations.Entities.ShipToAddresses
         /// <summary>
         /// Injected context, held for the service's lifetime; it is the only state of this service.
         /// </summary>
-        private readonly BriletroDbContext briletroContext;
-        public ShipToAddressesService(BriletroDbContext briletroContext)
+        private readonly BeasDbContext beasContext;
+        public ShipToAddressesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

@@ -1,18 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories;
 
-namespace GalvoVan.Services.Implementations.Entities.ShippingTypes
+namespace BeasBusiness.Services.Implementations.Entities.ShippingTypes
 {
     /// <summary>
     /// The shipping type service holds only the injected context and defines no queries of its own.
     /// </summary>
     public class ShippingTypesService : Repositories.Entities.IShippingTypesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public ShippingTypesService(BriletroDbContext briletroContext)
+        public ShippingTypesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

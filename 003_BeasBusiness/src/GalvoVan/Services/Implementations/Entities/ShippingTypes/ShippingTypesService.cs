@@ -1,12 +1,12 @@
 using System.Data.Common;
-using GalvoVan.Data;
-using GalvoVan.Models.ShippingType;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Mappings.Entities.ShippingType;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.ShippingType;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Mappings.Entities.ShippingType;
+using BeasBusiness.Others.Exceptions;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ShippingTypes
+namespace BeasBusiness.Services.Implementations.Entities.ShippingTypes
 {
     /// <summary>
     /// Service class for Shipping Types-related operations
@@ -17,10 +17,10 @@ namespace GalvoVan.Services.Implementations.Entities.ShippingTypes
         /// Injected context, held for the service's lifetime; it is the only state this service
         /// keeps.
         /// </summary>
-        private readonly BriletroDbContext briletroContext;
-        public ShippingTypesService(BriletroDbContext briletroContext)
+        private readonly BeasDbContext beasContext;
+        public ShippingTypesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
     }

@@ -1,17 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Models.ShortVariant;
-using GalvoVan.Services.Repositories;
+using BeasBusiness.Data;
+using BeasBusiness.Models.ShortVariant;
+using BeasBusiness.Services.Repositories;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ShortVariants
+namespace BeasBusiness.Services.Implementations.Entities.ShortVariants
 {
     public partial class ShortVariantsService : Repositories.Entities.IShortVariantsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public ShortVariantsService(BriletroDbContext briletroContext)
+        public ShortVariantsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         // Text list of the item's variants.
@@ -24,7 +24,7 @@ namespace GalvoVan.Services.Implementations.Entities.ShortVariants
 
             // Only the global setting counts, the row whose user is blank; a per-user row is
             // ignored.
-            var enabled = await briletroContext.BriletroSysSetup.AsNoTracking()
+            var enabled = await beasContext.BeasSysSetup.AsNoTracking()
                 .Where(s => s.VariableId.Trim() == "artikel_variante" && s.User.Trim() == "")
                 .Select(s => s.Value).FirstOrDefaultAsync(ct);
             // Comparison ignores case, so "j" also enables variants; a missing setting disables
@@ -32,7 +32,7 @@ namespace GalvoVan.Services.Implementations.Entities.ShortVariants
             if (!string.Equals(enabled?.Trim(), "J", StringComparison.OrdinalIgnoreCase))
                 return await CatalogueOrAlphabetAsync(ct);
 
-            var definitions = await briletroContext.Items.AsNoTracking()
+            var definitions = await beasContext.Items.AsNoTracking()
                 .Where(i => i.ItemCode == itemCode)
                 .Select(i => i.ShortVariantDefinitionsRaw).FirstOrDefaultAsync(ct);
 

@@ -5,32 +5,32 @@ using System.Data.Common;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Models.ShortVariant;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Mappings.Entities.ShortVariant;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.ShortVariant;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Mappings.Entities.ShortVariant;
+using BeasBusiness.Others.Exceptions;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.ShortVariants
+namespace BeasBusiness.Services.Implementations.Entities.ShortVariants
 {
     /// <summary>
     /// Service class for ShortVariants Middleware-related operations
     /// </summary>
     public partial class ShortVariantsService : IShortVariantsRepository
     {
-        private readonly BriletroDbContext briletroContext;
-        public ShortVariantsService(BriletroDbContext briletroContext)
+        private readonly BeasDbContext beasContext;
+        public ShortVariantsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <inheritdoc/>
         public async Task<List<ShortVariantDto>> GetForPrecalculationAsync(
             int precalculationId, CancellationToken ct = default)
         {
-            var itemCode = await briletroContext.Precalculations.AsNoTracking()
+            var itemCode = await beasContext.Precalculations.AsNoTracking()
                 .Where(x => x.Id == precalculationId)
                 .Select(x => new { x.ItemCode })
                 .FirstOrDefaultAsync(ct);
@@ -73,7 +73,7 @@ namespace GalvoVan.Services.Implementations.Entities.ShortVariants
         {
             // Both columns are trimmed in the query because stored values may carry padding; only
             // the row with a blank user is read.
-            var artSetup = await briletroContext.BriletroSysSetup.AsNoTracking()
+            var artSetup = await beasContext.BeasSysSetup.AsNoTracking()
                 .Where(s => s.VariableId.Trim() == "artikel_variante"
                          && s.User.Trim() == "")
                 .Select(s => s.Value)
@@ -84,7 +84,7 @@ namespace GalvoVan.Services.Implementations.Entities.ShortVariants
         /// <summary>The item's own list → else the catalogue → else the alphabet seed.</summary>
         private async Task<List<ShortVariantDto>> ItemListOrCatalogueAsync(string itemCode, CancellationToken ct)
         {
-            string? defs = await briletroContext.Items.AsNoTracking()
+            string? defs = await beasContext.Items.AsNoTracking()
                 .Where(i => i.ItemCode == itemCode)
                 .Select(i => i.ShortVariantDefinitionsRaw)
                 .FirstOrDefaultAsync(ct);

@@ -1,15 +1,15 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.StatementCycle;
-using GalvoVan.Models.StatementCycle;
-using GalvoVan.Models.StationSetup;
-using GalvoVan.Services.Repositories;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.StatementCycle;
+using BeasBusiness.Models.StatementCycle;
+using BeasBusiness.Models.StationSetup;
+using BeasBusiness.Services.Repositories;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Implementations.Entities.StatementCycles
+namespace BeasBusiness.Services.Implementations.Entities.StatementCycles
 {
     /// <summary>
     /// Statement cycles are keyed by code; the active cycle is not a row flag but a station setup
@@ -17,11 +17,11 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
     /// </summary>
     public class StatementCyclesService : Repositories.Entities.IStatementCyclesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public StatementCyclesService(BriletroDbContext briletroContext)
+        public StatementCyclesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
         /// </summary>
         public async Task<StatementCycleDto> GetByKeyAsync(string code)
         {
-            var entity = await briletroContext.StatementCycles.AsNoTracking()
+            var entity = await beasContext.StatementCycles.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.Code == code);
             // Compile runs on every call, so each lookup pays for building the mapping delegate
             // again.
@@ -71,9 +71,9 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
                 ModifiedUser = currentUser
             };
 
-            briletroContext.StatementCycles.Add(dbEntity);
+            beasContext.StatementCycles.Add(dbEntity);
             // Saving before mapping lets database-generated values appear in the returned copy.
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return StatementCycleMapper.FromDbToDto.Compile()(dbEntity);
         }
@@ -85,7 +85,7 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
         public async Task<StatementCycleDto> UpdateAsync(string code, StatementCycleDto dto, string currentUser)
         {
             // The entity is tracked so that the assignments below are written by SaveChangesAsync.
-            var dbEntity = await briletroContext.StatementCycles
+            var dbEntity = await beasContext.StatementCycles
                 .FirstOrDefaultAsync(x => x.Code == code);
 
             if (dbEntity is null)
@@ -110,7 +110,7 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
             dbEntity.ModifiedTimestamp = DateTime.Now;
             dbEntity.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return StatementCycleMapper.FromDbToDto.Compile()(dbEntity);
         }
 
@@ -119,14 +119,14 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
         /// </summary>
         public async Task DeleteAsync(string code)
         {
-            var entity = await briletroContext.StatementCycles
+            var entity = await beasContext.StatementCycles
                 .FirstOrDefaultAsync(x => x.Code == code);
 
             if (entity is null)
                 throw new KeyNotFoundException($"StatementCycle with code '{code}' not found.");
 
-            briletroContext.StatementCycles.Remove(entity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.StatementCycles.Remove(entity);
+            await beasContext.SaveChangesAsync();
         }
 
         // The active code is kept per station in the station setup (abr_id).
@@ -138,7 +138,7 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
         /// </summary>
         public async Task<string> GetActiveCodeAsync()
         {
-            var setup = await briletroContext.StationSetups.AsNoTracking()
+            var setup = await beasContext.StationSetups.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.StationId == ServerStationId && x.VariableId == "abr_id");
             return setup?.ValueId?.Trim();
         }
@@ -149,7 +149,7 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
         /// </summary>
         public async Task SetActiveCodeAsync(string code)
         {
-            var setup = await briletroContext.StationSetups
+            var setup = await beasContext.StationSetups
                 .FirstOrDefaultAsync(x => x.StationId == ServerStationId && x.VariableId == "abr_id");
 
             // Two servers do not collide because the row is keyed by machine name as well as
@@ -157,14 +157,14 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
             if (setup is null)
             {
                 setup = new StationSetupDB { StationId = ServerStationId, VariableId = "abr_id", ValueId = code };
-                briletroContext.StationSetups.Add(setup);
+                beasContext.StationSetups.Add(setup);
             }
             else
             {
                 setup.ValueId = code;
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
     }
 }

@@ -1,38 +1,38 @@
 using System;
 using System.Data.Common;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Models.StatementCycle;
-using GalvoVan.Models.StationSetup;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Mappings.Entities.StatementCycle;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.StatementCycle;
+using BeasBusiness.Models.StationSetup;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Mappings.Entities.StatementCycle;
+using BeasBusiness.Others.Exceptions;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.StatementCycles
+namespace BeasBusiness.Services.Implementations.Entities.StatementCycles
 {
     /// <summary>
     /// Service class for StatementCycles-related operations
     /// </summary>
     public class StatementCyclesService : IStatementCyclesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         /// <summary>
         /// Read once per process, so every request on this server reads and writes the same station
         /// row; two servers with one machine name would share a single active cycle.
         /// </summary>
         private static readonly string ServerStationId = Environment.MachineName;
 
-        public StatementCyclesService(BriletroDbContext briletroContext)
+        public StatementCyclesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <inheritdoc/>
         public async Task<StatementCycleDto?> GetByKeyAsync(string code)
         {
             // No tracking because the entity is only mapped and returned, never saved.
-            var entity = await briletroContext.StatementCycles.AsNoTracking()
+            var entity = await beasContext.StatementCycles.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.Code == code);
             if (entity == null) return null;
             return ExpressionCompileCache.CompileCached<Func<StatementCycleDB, StatementCycleDto>>(StatementCycleMapper.FromDbToDto).Invoke(entity);
@@ -45,7 +45,7 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
             // count as the same cycle; UpdateAsync and DeleteAsync match the code as passed,
             // untrimmed.
             var code = dto.Code.Trim();
-            if (await briletroContext.StatementCycles.AnyAsync(x => x.Code == code))
+            if (await beasContext.StatementCycles.AnyAsync(x => x.Code == code))
                 throw new AlreadyExistsException("STATEMENT_CYCLE", code);
 
             // One timestamp for both created and modified, so a new row shows the two as equal.
@@ -75,8 +75,8 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
                 ModifiedUser = currentUser,
             };
 
-            briletroContext.StatementCycles.Add(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.StatementCycles.Add(dbEntity);
+            await beasContext.SaveChangesAsync();
             // Mapped after SaveChangesAsync so the result holds any values the database filled in
             // on insert.
             return ExpressionCompileCache.CompileCached<Func<StatementCycleDB, StatementCycleDto>>(StatementCycleMapper.FromDbToDto).Invoke(dbEntity);
@@ -87,7 +87,7 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
         {
             // Tracked query: the assignments below are detected by change tracking and written by
             // SaveChangesAsync without an explicit Update call.
-            var dbEntity = await briletroContext.StatementCycles.FirstOrDefaultAsync(x => x.Code == code);
+            var dbEntity = await beasContext.StatementCycles.FirstOrDefaultAsync(x => x.Code == code);
             if (dbEntity == null)
                 throw new EntityNotFoundException("STATEMENT_CYCLE", code);
 
@@ -111,19 +111,19 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
             dbEntity.ModifiedTimestamp = DateTime.Now;
             dbEntity.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return ExpressionCompileCache.CompileCached<Func<StatementCycleDB, StatementCycleDto>>(StatementCycleMapper.FromDbToDto).Invoke(dbEntity);
         }
 
         /// <inheritdoc/>
         public async Task DeleteAsync(string code)
         {
-            var entity = await briletroContext.StatementCycles.FirstOrDefaultAsync(x => x.Code == code);
+            var entity = await beasContext.StatementCycles.FirstOrDefaultAsync(x => x.Code == code);
             if (entity == null)
                 throw new EntityNotFoundException("STATEMENT_CYCLE", code);
 
-            briletroContext.StatementCycles.Remove(entity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.StatementCycles.Remove(entity);
+            await beasContext.SaveChangesAsync();
         }
 
         /// <inheritdoc/>
@@ -131,7 +131,7 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
         {
             // The active cycle is a station setting keyed by this machine's name and the variable
             // "abr_id"; null when none was ever set.
-            var setup = await briletroContext.StationSetups.AsNoTracking()
+            var setup = await beasContext.StationSetups.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.StationId == ServerStationId && x.VariableId == "abr_id");
             return setup?.ValueId?.Trim();
         }
@@ -141,7 +141,7 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
         {
             // Upsert: insert the row on first use, otherwise overwrite it. The code is not checked
             // against existing cycles, and two concurrent first calls could both insert.
-            var setup = await briletroContext.StationSetups
+            var setup = await beasContext.StationSetups
                 .FirstOrDefaultAsync(x => x.StationId == ServerStationId && x.VariableId == "abr_id");
             if (setup == null)
             {
@@ -151,13 +151,13 @@ namespace GalvoVan.Services.Implementations.Entities.StatementCycles
                     VariableId = "abr_id",
                     ValueId = code,
                 };
-                briletroContext.StationSetups.Add(setup);
+                beasContext.StationSetups.Add(setup);
             }
             else
             {
                 setup.ValueId = code;
             }
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
     }
 }

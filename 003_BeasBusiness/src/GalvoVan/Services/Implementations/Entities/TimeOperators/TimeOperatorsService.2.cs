@@ -1,8 +1,8 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.TimeOperators
+namespace BeasBusiness.Services.Implementations.Entities.TimeOperators
 {
     /// <summary>
     /// The operator service holds only the injected context, so every query it runs goes through
@@ -10,11 +10,11 @@ namespace GalvoVan.Services.Implementations.Entities.TimeOperators
     /// </summary>
     public class TimeOperatorsService : Repositories.Entities.ITimeOperatorsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public TimeOperatorsService(BriletroDbContext briletroContext)
+        public TimeOperatorsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

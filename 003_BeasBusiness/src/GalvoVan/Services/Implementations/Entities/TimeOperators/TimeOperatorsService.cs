@@ -1,8 +1,8 @@
 using System.Data.Common;
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.TimeOperators
+namespace BeasBusiness.Services.Implementations.Entities.TimeOperators
 {
     /// <summary>
     /// Service class for TimeOperators-related operations
@@ -13,10 +13,10 @@ namespace GalvoVan.Services.Implementations.Entities.TimeOperators
         /// The context is injected per instance and is the service's only state; every query goes
         /// through it.
         /// </summary>
-        private readonly BriletroDbContext briletroContext;
-        public TimeOperatorsService(BriletroDbContext briletroContext)
+        private readonly BeasDbContext beasContext;
+        public TimeOperatorsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

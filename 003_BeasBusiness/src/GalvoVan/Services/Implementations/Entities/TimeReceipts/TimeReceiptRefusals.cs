@@ -1,7 +1,7 @@
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Others.Exceptions;
 using System.Text.RegularExpressions;
 
-namespace GalvoVan.Services.Implementations.Entities.TimeReceipts;
+namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts;
 
 /// <summary>
 /// The translated refusals of time receipt booking. Every key lives in the

@@ -1,7 +1,7 @@
-using GalvoVan.Services.Repositories;
+using BeasBusiness.Services.Repositories;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.TimeReceipts
+namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts
 {
     public partial class TimeReceiptsService : Repositories.Entities.ITimeReceiptsRepository
     {

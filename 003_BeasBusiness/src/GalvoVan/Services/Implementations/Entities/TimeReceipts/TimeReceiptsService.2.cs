@@ -1,14 +1,14 @@
 using System.Data.Common;
-using GalvoVan.Data;
-using GalvoVan.Models.ReportsCommon;
-using GalvoVan.Models.TimeReceipt;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Printing;
-using GalvoVan.Mappings.Entities.TimeReceipt;
-using GalvoVan.Others.Exceptions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.ReportsCommon;
+using BeasBusiness.Models.TimeReceipt;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Printing;
+using BeasBusiness.Mappings.Entities.TimeReceipt;
+using BeasBusiness.Others.Exceptions;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.TimeReceipts
+namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts
 {
     /// <summary>
     /// Service class for TimeReceipts-related operations

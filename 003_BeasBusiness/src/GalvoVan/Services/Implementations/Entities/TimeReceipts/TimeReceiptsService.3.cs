@@ -1,25 +1,25 @@
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
-using GalvoVan.Data;
-using GalvoVan.Models.Docuware;
-using GalvoVan.Models.Interfaces;
-using GalvoVan.Models.MaterialReceipt;
-using GalvoVan.Models.TimeReceipt;
-using GalvoVan.Models.WorkOrder.Archive;
-using GalvoVan.Models.WorkOrder.Serial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Others.Application.ExecutionContext.Interfaces;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.LegacyApi;
-using GalvoVan.Others.LegacyApi.Interfaces;
-using GalvoVan.Others.Logging.Interfaces;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Docuware;
+using BeasBusiness.Models.Interfaces;
+using BeasBusiness.Models.MaterialReceipt;
+using BeasBusiness.Models.TimeReceipt;
+using BeasBusiness.Models.WorkOrder.Archive;
+using BeasBusiness.Models.WorkOrder.Serial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Others.Application.ExecutionContext.Interfaces;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.LegacyApi;
+using BeasBusiness.Others.LegacyApi.Interfaces;
+using BeasBusiness.Others.Logging.Interfaces;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.TimeReceipts;
+namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts;
 
 public partial class TimeReceiptsService : ITimeReceiptsRepository
 {
@@ -28,7 +28,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
     {
         // Only operations whose PosId appears in a confirmation are recalculated. Other operations
         // of the order keep their stored sums.
-        var posIds = await briletroContext.LaborConfirmations
+        var posIds = await beasContext.LaborConfirmations
             .Where(l => l.DocEntry == docEntry)
             .Select(l => l.TraId)
             .Distinct()
@@ -40,27 +40,27 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
             return;
         }
 
-        var ops = briletroContext.WorkOrderRoutings
+        var ops = beasContext.WorkOrderRoutings
             .Where(o => o.DocEntry == docEntry && posIds.Contains(o.PosId));
         // One set-based UPDATE with correlated subqueries. Tracked WorkOrderRouting entities are
         // not refreshed by it, so reread them before saving over these sums.
         await ops.ExecuteUpdateAsync(s => s
-            .SetProperty(o => o.OripSum, o => briletroContext.LaborConfirmations
+            .SetProperty(o => o.OripSum, o => beasContext.LaborConfirmations
                 .Where(l => l.DocEntry == o.DocEntry && l.BelposId == o.LineNumber && l.TraId == o.PosId)
                 .Sum(l => l.WorkTime))
-            .SetProperty(o => o.BinvSum, o => briletroContext.LaborConfirmations
+            .SetProperty(o => o.BinvSum, o => beasContext.LaborConfirmations
                 .Where(l => l.DocEntry == o.DocEntry && l.BelposId == o.LineNumber && l.TraId == o.PosId)
                 .Sum(l => l.QuantityGoodPrevQuery1))
-            .SetProperty(o => o.ScraSum, o => briletroContext.LaborConfirmations
+            .SetProperty(o => o.ScraSum, o => beasContext.LaborConfirmations
                 .Where(l => l.DocEntry == o.DocEntry && l.BelposId == o.LineNumber && l.TraId == o.PosId)
                 .Sum(l => l.QuantityScrapPrevQuery1))
-            .SetProperty(o => o.OripUom, o => briletroContext.LaborConfirmations
+            .SetProperty(o => o.OripUom, o => beasContext.LaborConfirmations
                 .Where(l => l.DocEntry == o.DocEntry && l.BelposId == o.LineNumber && l.TraId == o.PosId)
                 .Sum(l => l.WorkTime))
-            .SetProperty(o => o.BinvUom, o => briletroContext.LaborConfirmations
+            .SetProperty(o => o.BinvUom, o => beasContext.LaborConfirmations
                 .Where(l => l.DocEntry == o.DocEntry && l.BelposId == o.LineNumber && l.TraId == o.PosId)
                 .Sum(l => l.QuantityGood))
-            .SetProperty(o => o.ScraUom, o => briletroContext.LaborConfirmations
+            .SetProperty(o => o.ScraUom, o => beasContext.LaborConfirmations
                 .Where(l => l.DocEntry == o.DocEntry && l.BelposId == o.LineNumber && l.TraId == o.PosId)
                 .Sum(l => l.QuantityScrap)),
             ct);
@@ -68,7 +68,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
 
     private async Task SetOperationClosedAsync(int docEntry, int lineNumber, int posId, bool closed, CancellationToken ct)
     {
-        var operation = await briletroContext.WorkOrderRoutings
+        var operation = await beasContext.WorkOrderRoutings
             .FirstOrDefaultAsync(o => o.DocEntry == docEntry && o.LineNumber == lineNumber && o.PosId == posId, ct);
         // An unknown operation is ignored silently, and nothing is saved.
         if (operation == null)
@@ -77,7 +77,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
         }
 
         operation.Closed = closed;
-        await briletroContext.SaveChangesAsync(ct);
+        await beasContext.SaveChangesAsync(ct);
     }
 
     // TimeTypeID / WorkCenter / WorkPlace from the resource.
@@ -85,7 +85,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
     {
         // Only the stored id is trimmed, so the resourceId passed in must already be trimmed to
         // match.
-        var resource = await briletroContext.HrResources
+        var resource = await beasContext.HrResources
             .Where(r => r.ResourceId.Trim() == resourceId)
             .Select(r => new { r.CostObjectType, r.IssueCost })
             .FirstOrDefaultAsync(ct);
@@ -95,7 +95,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
         // the same resource id supplies the work center.
         var workCenter = !string.IsNullOrWhiteSpace(resource?.IssueCost)
             ? resource.IssueCost.Trim()
-            : await briletroContext.HrResourcesCos
+            : await beasContext.HrResourcesCos
                 .Where(r => r.CostObject.Trim() == resourceId)
                 .Select(r => (string?)r.DefAcctAbs)
                 .FirstOrDefaultAsync(ct);
@@ -105,7 +105,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
         // value it already had.
         if (!string.IsNullOrWhiteSpace(workCenter))
         {
-            defaults.WorkPlace = await briletroContext.HrInstitutions
+            defaults.WorkPlace = await beasContext.HrInstitutions
                 .Where(i => i.Institution.Trim() == workCenter.Trim())
                 .Select(i => (string?)i.Cost2)
                 .FirstOrDefaultAsync(ct);
@@ -149,7 +149,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
     // Kept server-side so the UI only reports raw figures.
     private async Task ApplyQuantityDefaultsAsync(TimeReceiptDefaultsDto defaults, decimal? quantityPlanned, CancellationToken ct)
     {
-        var orderQuantity = await briletroContext.WorkOrders
+        var orderQuantity = await beasContext.WorkOrders
             .Where(o => o.DocEntry == defaults.OrderId)
             .Select(o => (decimal?)o.PlannedQuantity)
             .FirstOrDefaultAsync(ct);
@@ -169,12 +169,12 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
     {
         // MaxAsync on an int? projection returns null rather than throwing when no tool line
         // matches.
-        defaults.SortPosition = await briletroContext.WorkOrderRoutingDalrorel
+        defaults.SortPosition = await beasContext.WorkOrderRoutingDalrorel
             .Where(w => w.ToolPositionId == defaults.PosId && w.PosId == defaults.OrderPosId && w.DocEntry == defaults.OrderId)
             .MaxAsync(w => (int?)w.SortPosition, ct);
 
         // Tool and parallel-position candidates: routing DALROREL resource lines for the current operation.
-        var resourceLines = await briletroContext.WorkOrderRoutingDalrorel
+        var resourceLines = await beasContext.WorkOrderRoutingDalrorel
             .Where(w => w.DocEntry == defaults.OrderId && w.PosId == defaults.OrderPosId)
             .OrderBy(w => w.SortPosition)
             .Select(w => new
@@ -216,7 +216,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
     /// Rows with a blank User hold the company-wide value rather than a per-user one.
     /// </summary>
     private Task<string?> ReadCompanySetupAsync(string variableId, CancellationToken ct) =>
-        briletroContext.BriletroSysSetup
+        beasContext.BeasSysSetup
             .AsNoTracking()
             .Where(s => s.VariableId.Trim() == variableId && s.User.Trim() == "")
             .Select(s => s.Value)

@@ -1,11 +1,11 @@
-using GalvoVan.Models.TimeReceipt;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.TimeReceipt;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.Globalization;
 
-namespace GalvoVan.Services.Implementations.Entities.TimeReceipts
+namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts
 {
     public partial class TimeReceiptsService : ITimeReceiptsRepository
     {
@@ -39,7 +39,7 @@ namespace GalvoVan.Services.Implementations.Entities.TimeReceipts
             else if (!string.IsNullOrWhiteSpace(barcode))
                 barcodeNumber = parsedBarcode;
 
-            IQueryable<WorkOrderRoutingDB> query = briletroContext.WorkOrderRoutings.AsNoTracking();
+            IQueryable<WorkOrderRoutingDB> query = beasContext.WorkOrderRoutings.AsNoTracking();
             // When both a barcode and a full key are given, the barcode decides and the key is
             // ignored.
             if (!string.IsNullOrWhiteSpace(barcode))

@@ -1,20 +1,19 @@
-using GalvoVan.Data;
-using GalvoVan.Models.TimeTypeGroup;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Masters;
+using BeasBusiness.Data;
+using BeasBusiness.Models.TimeTypeGroup;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Hosting;
 
-namespace GalvoVan.Services.Implementations.Entities.TimeTypeGroups;
+namespace BeasBusiness.Services.Implementations.Entities.TimeTypeGroups;
 
 public partial class TimeTypeGroupsService : ITimeTypeGroupsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public TimeTypeGroupsService(BriletroDbContext briletroContext)
+    public TimeTypeGroupsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public Task<TimeTypeGroupDto> GetByKeyAsync(string code)

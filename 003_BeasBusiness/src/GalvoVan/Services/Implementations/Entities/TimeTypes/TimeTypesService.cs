@@ -1,20 +1,20 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Hosting;
 
-namespace GalvoVan.Services.Implementations.Entities.TimeTypes;
+namespace BeasBusiness.Services.Implementations.Entities.TimeTypes;
 
 /// <summary>
 /// Holds only the database context; it declares no lookups of its own.
 /// </summary>
 public class TimeTypesService : ITimeTypesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public TimeTypesService(BriletroDbContext briletroContext)
+    public TimeTypesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

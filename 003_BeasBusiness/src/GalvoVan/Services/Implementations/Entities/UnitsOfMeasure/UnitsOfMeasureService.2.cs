@@ -1,23 +1,23 @@
-using GalvoVan.Data;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Models.UnitOfMeasure.UomConversion;
-using GalvoVan.Models.UnitOfMeasure.UomGroup;
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Models.UnitOfMeasure.UomConversion;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.UnitsOfMeasure
+namespace BeasBusiness.Services.Implementations.Entities.UnitsOfMeasure
 {
     public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
     {
         private const int GroupQuantityDecimals = 7;
         private const int FormulaQuantityDecimals = 6;
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public UnitsOfMeasureService(BriletroDbContext briletroContext)
+        public UnitsOfMeasureService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public Task<UnitOfMeasureDto?> GetByKeyAsync(string uomCode)
@@ -50,7 +50,7 @@ namespace GalvoVan.Services.Implementations.Entities.UnitsOfMeasure
                 }
             }
 
-            var formulaFactor = await BriletroFormulaFactorAsync(fromUom, toUom, request);
+            var formulaFactor = await BeasFormulaFactorAsync(fromUom, toUom, request);
             if (formulaFactor is not null)
             {
                 return Converted(formulaFactor.Value, request.Quantity, FormulaQuantityDecimals);
@@ -84,9 +84,9 @@ namespace GalvoVan.Services.Implementations.Entities.UnitsOfMeasure
         /// </summary>
         private async Task<decimal?> UomGroupFactorAsync(string fromUom, string toUom, int ugpEntry)
         {
-            var baseUom = await briletroContext.UomGroups.AsNoTracking()
+            var baseUom = await beasContext.UomGroups.AsNoTracking()
                 .Where(group => group.UgpEntry == ugpEntry)
-                .Join(briletroContext.UnitsOfMeasure.AsNoTracking(), group => group.BaseUomEntry, uom => uom.UomEntry, (group, uom) => uom.UomCode)
+                .Join(beasContext.UnitsOfMeasure.AsNoTracking(), group => group.BaseUomEntry, uom => uom.UomEntry, (group, uom) => uom.UomCode)
                 .FirstOrDefaultAsync();
 
             if (baseUom is null)
@@ -108,9 +108,9 @@ namespace GalvoVan.Services.Implementations.Entities.UnitsOfMeasure
 
             var alternativeUnit = fromIsBase ? toUom : fromUom;
 
-            var altRow = await briletroContext.UomGroupLines.AsNoTracking()
+            var altRow = await beasContext.UomGroupLines.AsNoTracking()
                 .Where(groupLine => groupLine.UgpEntry == ugpEntry)
-                .Join(briletroContext.UnitsOfMeasure.AsNoTracking(), groupLine => groupLine.UomEntry, uom => uom.UomEntry,
+                .Join(beasContext.UnitsOfMeasure.AsNoTracking(), groupLine => groupLine.UomEntry, uom => uom.UomEntry,
                     (groupLine, uom) => new UomGroupRow
                     {
                         Code = uom.UomCode,
@@ -141,12 +141,12 @@ namespace GalvoVan.Services.Implementations.Entities.UnitsOfMeasure
         /// <see cref="UomConversionDB.Formula"/> for a UoM pair; a formula defined for the reverse pair is
         /// applied inverted.
         /// </summary>
-        private async Task<decimal?> BriletroFormulaFactorAsync(string fromUom, string toUom, QtyConversionRequest request)
+        private async Task<decimal?> BeasFormulaFactorAsync(string fromUom, string toUom, QtyConversionRequest request)
         {
             // All rows that have a formula are loaded, and matching happens in memory. This allows
             // codes to be trimmed and compared case-insensitively, the same way the request units
             // are.
-            var rows = await briletroContext.UomConversions.AsNoTracking()
+            var rows = await beasContext.UomConversions.AsNoTracking()
                 .Where(row => row.Formula != null && row.Formula != "")
                 .Select(row => new UomFormulaRow
                 {

@@ -1,24 +1,24 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.UnitOfMeasure;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Models.UnitOfMeasure.UomConversion;
-using GalvoVan.Models.UnitOfMeasure.UomGroup;
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Shared.Sap;
-using GalvoVan.Others.UnitsOfMeasure;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.UnitOfMeasure;
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Models.UnitOfMeasure.UomConversion;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Shared.Sap;
+using BeasBusiness.Others.UnitsOfMeasure;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Implementations.Entities.UnitsOfMeasure;
+namespace BeasBusiness.Services.Implementations.Entities.UnitsOfMeasure;
 
 public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     // Unit handling is write-through: every mutation lands in the SAP B1 unit master first
     // (source of truth); the OtUnitOfMeasuremet mirror only carries the stored calculation parameters.
     private readonly ISapServiceLayerClient sapClient;
@@ -35,15 +35,15 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
     // SAP Service Layer entity set of the unit master.
     private const string SapUnitOfMeasurements = "UnitOfMeasurements";
 
-    public UnitsOfMeasureService(BriletroDbContext briletroContext, ISapServiceLayerClient sapClient)
+    public UnitsOfMeasureService(BeasDbContext beasContext, ISapServiceLayerClient sapClient)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.sapClient = sapClient;
     }
 
     // The whole unit set from SAP, enriched with the OtUnitOfMeasuremet calculation parameters.
-    public IQueryable<UnitOfMeasureDto> Get() => WithBriletroSettings(
-        briletroContext.UnitsOfMeasure.AsNoTracking());
+    public IQueryable<UnitOfMeasureDto> Get() => WithBeasSettings(
+        beasContext.UnitsOfMeasure.AsNoTracking());
 
     // UoM alternatives of an item: when the item has a unit group (OITM.UgpEntry), only the units
     // listed in that group's lines; otherwise the whole unit set.
@@ -51,19 +51,19 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
     {
         // A missing item and an item with no unit group both end up as -1, and the whole unit set
         // is returned.
-        var itemUgp = briletroContext.Items.AsNoTracking()
+        var itemUgp = beasContext.Items.AsNoTracking()
             .Where(i => i.ItemCode == itemCode).Select(i => (int?)i.UoMGroupEntry).FirstOrDefault() ?? -1;
 
-        var sapSet = briletroContext.UnitsOfMeasure.AsNoTracking();
+        var sapSet = beasContext.UnitsOfMeasure.AsNoTracking();
         if (itemUgp != -1)
         {
             // This is a correlated EXISTS over the group lines, so the result stays an IQueryable
             // and is filtered in the database.
-            sapSet = sapSet.Where(u => briletroContext.UomGroupLines
+            sapSet = sapSet.Where(u => beasContext.UomGroupLines
                     .Any(g => g.UgpEntry == itemUgp && g.UomEntry == u.UomEntry));
         }
 
-        return WithBriletroSettings(sapSet);
+        return WithBeasSettings(sapSet);
     }
 
     // Key lookup: the code is the identifier.
@@ -81,13 +81,13 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
         var upperCode = uomCode.ToUpper();
 
         // Pre-check A: already registered in B1 → conflict (no write attempt, no mirror row).
-        bool existsInSap = await briletroContext.UnitsOfMeasure
+        bool existsInSap = await beasContext.UnitsOfMeasure
             .AnyAsync(x => x.UomCode.ToUpper() == upperCode);
         if (existsInSap) throw new AlreadyExistsException("UNIT_OF_MEASURE", uomCode);
 
         // Orphan attach (delete → re-create): a mirror row left behind for the same code is re-used,
         // keeping its CreatedX columns and avoiding a PK violation. Any other matching mirror row means AlreadyExists.
-        var mirrorRows = await briletroContext.UnitsOfMeasureBriletro
+        var mirrorRows = await beasContext.UnitsOfMeasureBeas
             .Where(x => x.UomCode.ToUpper() == upperCode).ToListAsync();
         // The upper-cased query finds every case variant; only a row whose trimmed code equals the
         // trimmed input exactly is re-used. A row that differs only in case or padding makes the
@@ -114,7 +114,7 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
             row.ModifiedTimestamp = now;
             row.ModifiedUser = currentUser;
             // A fresh row takes both Created and Modified stamps from the same instant.
-            briletroContext.UnitsOfMeasureBriletro.Add(row);
+            beasContext.UnitsOfMeasureBeas.Add(row);
         }
         else
         {
@@ -131,7 +131,7 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
             orphan.ModifiedUser = currentUser;
         }
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         // The returned unit is read back through Get, so it reflects SAP plus the mirror settings
         // rather than the input dto.
         return await Get().FirstAsync(x => x.UomCode == uomCode);
@@ -144,7 +144,7 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
     public async Task<UnitOfMeasureDto> UpdateAsync(string uomCode, UnitOfMeasureDto dto, string currentUser)
     {
         var trimmed = uomCode.Trim();
-        var db = await briletroContext.UnitsOfMeasureBriletro.FirstOrDefaultAsync(x => x.UomCode == trimmed);
+        var db = await beasContext.UnitsOfMeasureBeas.FirstOrDefaultAsync(x => x.UomCode == trimmed);
 
         // Update never creates a unit into existence: unknown from both sides is a 404.
         if (db is null && await FindSapUomEntryAsync(trimmed) is null)
@@ -165,7 +165,7 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
             incoming.CreatedTimestamp = now;
             incoming.CreatedUser = currentUser;
             db = incoming;
-            briletroContext.UnitsOfMeasureBriletro.Add(db);
+            beasContext.UnitsOfMeasureBeas.Add(db);
         }
         else
         {
@@ -182,7 +182,7 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
         // values until the lines above set them.
         db.ModifiedTimestamp = now;
         db.ModifiedUser = currentUser;
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return await Get().FirstAsync(x => x.UomCode == trimmed);
     }
 
@@ -230,7 +230,7 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
 
     // Resolves a unit code to its B1 UomEntry; null when the code is not registered in B1.
     private Task<int?> FindSapUomEntryAsync(string uomCode)
-        => briletroContext.UnitsOfMeasure.AsNoTracking()
+        => beasContext.UnitsOfMeasure.AsNoTracking()
             .Where(x => x.UomCode == uomCode).Select(x => (int?)x.UomEntry).FirstOrDefaultAsync();
 
     /// <summary>
@@ -257,8 +257,8 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
                 return Converted(groupFactor.Value, request.Quantity, GroupQuantityDecimals);
         }
 
-        // Formula factor (briletro catalogue): the pair uncovered by the group
-        var formulaFactor = await BriletroFormulaFactorAsync(fromUom, toUom, request);
+        // Formula factor (beas catalogue): the pair uncovered by the group
+        var formulaFactor = await BeasFormulaFactorAsync(fromUom, toUom, request);
         if (formulaFactor != null)
             return Converted(formulaFactor.Value, request.Quantity, FormulaQuantityDecimals);
 
@@ -300,9 +300,9 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
     // the other an alternative line of the group (UGP1).
     private async Task<decimal?> UomGroupFactorAsync(string fromUom, string toUom, int ugpEntry)
     {
-        var groupRow = await briletroContext.UomGroups.AsNoTracking()
+        var groupRow = await beasContext.UomGroups.AsNoTracking()
             .Where(group => group.UgpEntry == ugpEntry)
-            .Join(briletroContext.UnitsOfMeasure.AsNoTracking(),
+            .Join(beasContext.UnitsOfMeasure.AsNoTracking(),
                 group => group.BaseUomEntry, uom => (int?)uom.UomEntry,
                 (group, uom) => uom.UomCode)
             .FirstOrDefaultAsync();
@@ -318,9 +318,9 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
 
         var alternativeUnit = baseIsFrom ? toUom : fromUom;
 
-        var row = await briletroContext.UomGroupLines.AsNoTracking()
+        var row = await beasContext.UomGroupLines.AsNoTracking()
             .Where(groupLine => groupLine.UgpEntry == ugpEntry)
-            .Join(briletroContext.UnitsOfMeasure.AsNoTracking(),
+            .Join(beasContext.UnitsOfMeasure.AsNoTracking(),
                 groupLine => groupLine.UomEntry, uom => uom.UomEntry,
                 (groupLine, uom) => new UomGroupRow { Code = uom.UomCode, BaseQuantity = groupLine.BaseQuantity, UnitQuantity = groupLine.UnitQuantity })
             .FirstOrDefaultAsync(row => row.Code == alternativeUnit);
@@ -339,12 +339,12 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
             : baseQty / (unitQty == 0m ? 1m : unitQty);
     }
 
-    // Formula factor from the BRILETRO formula catalogue. Stored direction checked first; the reverse
+    // Formula factor from the BEAS formula catalogue. Stored direction checked first; the reverse
     // stored direction is inverted.
-    private async Task<decimal?> BriletroFormulaFactorAsync(string fromUom, string toUom, QtyConversionRequest request)
+    private async Task<decimal?> BeasFormulaFactorAsync(string fromUom, string toUom, QtyConversionRequest request)
     {
         // All non-empty formulas are loaded so that matching can trim and ignore case in memory.
-        var rows = await briletroContext.UomConversions.AsNoTracking()
+        var rows = await beasContext.UomConversions.AsNoTracking()
             .Where(row => row.Formula != null && row.Formula != "")
             .Select(row => new UomFormulaRow
             {

@@ -1,34 +1,34 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.WageType;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.AbsenceType;
-using GalvoVan.Models.PeriodRule;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.PersonnelWageType;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Models.WageType;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.WageType;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.AbsenceType;
+using BeasBusiness.Models.PeriodRule;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.PersonnelWageType;
+using BeasBusiness.Models.ShiftDefinition;
+using BeasBusiness.Models.WageType;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.WageTypes;
+namespace BeasBusiness.Services.Implementations.Entities.WageTypes;
 
 public class WageTypesService : IWageTypesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public WageTypesService(BriletroDbContext briletroContext)
+    public WageTypesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<WageTypeDto?> GetByKeyAsync(string wageType)
     {
         // Keys are trimmed before each lookup, so " A1 " and "A1" find the same wage type.
         var trimmed = wageType.Trim();
-        var db = await briletroContext.WageTypes.AsNoTracking().FirstOrDefaultAsync(x => x.WageType == trimmed);
+        var db = await beasContext.WageTypes.AsNoTracking().FirstOrDefaultAsync(x => x.WageType == trimmed);
         return db is null ? null : WageTypeMapper.CompiledFromDbToDto(db);
     }
 
@@ -37,7 +37,7 @@ public class WageTypesService : IWageTypesRepository
         var trimmed = dto.WageType.Trim();
         // The existence check runs before Validate, so a duplicate key is reported as already
         // existing even when other fields would be invalid.
-        if (await briletroContext.WageTypes.AnyAsync(x => x.WageType == trimmed))
+        if (await beasContext.WageTypes.AnyAsync(x => x.WageType == trimmed))
         {
             throw new AlreadyExistsException("WAGE_TYPE", trimmed);
         }
@@ -55,8 +55,8 @@ public class WageTypesService : IWageTypesRepository
         db.ModifiedTimestamp = now;
         db.ModifiedUser = currentUser;
 
-        briletroContext.WageTypes.Add(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.WageTypes.Add(db);
+        await beasContext.SaveChangesAsync();
 
         // Maps the tracked entity after saving instead of querying again, so any values the
         // database sets itself do not appear in the result.
@@ -66,7 +66,7 @@ public class WageTypesService : IWageTypesRepository
     public async Task<WageTypeDto> UpdateAsync(string wageType, WageTypeDto dto, string currentUser)
     {
         var trimmed = wageType.Trim();
-        var db = await briletroContext.WageTypes.FirstOrDefaultAsync(x => x.WageType == trimmed);
+        var db = await beasContext.WageTypes.FirstOrDefaultAsync(x => x.WageType == trimmed);
         if (db is null)
         {
             throw new EntityNotFoundException("WAGE_TYPE", trimmed);
@@ -92,14 +92,14 @@ public class WageTypesService : IWageTypesRepository
         db.ModifiedTimestamp = DateTime.Now;
         db.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return WageTypeMapper.CompiledFromDbToDto(db);
     }
 
     public async Task DeleteAsync(string wageType)
     {
         var trimmed = wageType.Trim();
-        var db = await briletroContext.WageTypes.FirstOrDefaultAsync(x => x.WageType == trimmed);
+        var db = await beasContext.WageTypes.FirstOrDefaultAsync(x => x.WageType == trimmed);
         if (db is null)
         {
             throw new EntityNotFoundException("WAGE_TYPE", trimmed);
@@ -109,8 +109,8 @@ public class WageTypesService : IWageTypesRepository
         // when one of them throws.
         await EnsureNotReferencedAsync(trimmed);
 
-        briletroContext.WageTypes.Remove(db);
-        await briletroContext.SaveChangesAsync();
+        beasContext.WageTypes.Remove(db);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>
@@ -121,40 +121,40 @@ public class WageTypesService : IWageTypesRepository
     {
         // Checks run in a fixed order and the first hit throws, so only the first referencing
         // table is reported even if several use the wage type.
-        if (await briletroContext.Personnel.AnyAsync(x => x.WageType == wageType))
+        if (await beasContext.Personnel.AnyAsync(x => x.WageType == wageType))
         {
             throw new EntityInUseException("WAGE_TYPE", wageType, "PERSONNEL");
         }
-        if (await briletroContext.AttendanceStamps.AnyAsync(x => x.WageType == wageType))
+        if (await beasContext.AttendanceStamps.AnyAsync(x => x.WageType == wageType))
         {
             throw new EntityInUseException("WAGE_TYPE", wageType, "ATTENDANCE_STAMP");
         }
-        if (await briletroContext.PresenceTypes.AnyAsync(x => x.WageType == wageType))
+        if (await beasContext.PresenceTypes.AnyAsync(x => x.WageType == wageType))
         {
             throw new EntityInUseException("WAGE_TYPE", wageType, "PRESENCE_TYPE");
         }
         // Both wage type columns on absence types and absence bookings count as usage.
-        if (await briletroContext.AbsenceTypes.AnyAsync(x => x.WageType1 == wageType || x.WageType2 == wageType))
+        if (await beasContext.AbsenceTypes.AnyAsync(x => x.WageType1 == wageType || x.WageType2 == wageType))
         {
             throw new EntityInUseException("WAGE_TYPE", wageType, "ABSENCE_TYPE");
         }
-        if (await briletroContext.PeriodRules.AnyAsync(PeriodRuleReferences(wageType)))
+        if (await beasContext.PeriodRules.AnyAsync(PeriodRuleReferences(wageType)))
         {
             throw new EntityInUseException("WAGE_TYPE", wageType, "PERIOD_RULE");
         }
-        if (await briletroContext.ShiftWorkHours.AnyAsync(x => x.Wagetype == wageType))
+        if (await beasContext.ShiftWorkHours.AnyAsync(x => x.Wagetype == wageType))
         {
             throw new EntityInUseException("WAGE_TYPE", wageType, "SHIFT");
         }
-        if (await briletroContext.AttendanceTimes.AnyAsync(x => x.WageType == wageType || x.RechWageType == wageType))
+        if (await beasContext.AttendanceTimes.AnyAsync(x => x.WageType == wageType || x.RechWageType == wageType))
         {
             throw new EntityInUseException("WAGE_TYPE", wageType, "ATTENDANCE_BOOKING");
         }
-        if (await briletroContext.AbsenceTimes.AnyAsync(x => x.WageType1 == wageType || x.WageType2 == wageType))
+        if (await beasContext.AbsenceTimes.AnyAsync(x => x.WageType1 == wageType || x.WageType2 == wageType))
         {
             throw new EntityInUseException("WAGE_TYPE", wageType, "ABSENCE_BOOKING");
         }
-        if (await briletroContext.PersonnelWageTypes.AnyAsync(x => x.WageType == wageType))
+        if (await beasContext.PersonnelWageTypes.AnyAsync(x => x.WageType == wageType))
         {
             throw new EntityInUseException("WAGE_TYPE", wageType, "PERSONNEL_WAGE_TYPE");
         }

@@ -1,23 +1,23 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.WorkOrder;
-using GalvoVan.Models.WorkOrder.ProjectStatus;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.WorkOrder;
+using BeasBusiness.Models.WorkOrder.ProjectStatus;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public class ProjectStatusesService : IProjectStatusesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ProjectStatusesService(BriletroDbContext briletroContext)
+    public ProjectStatusesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<ProjectStatusDto?> GetByKeyAsync(string statusId)
     {
-        var statusEntity = await briletroContext.ProjectStatuses
+        var statusEntity = await beasContext.ProjectStatuses
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.StatusId == statusId);
 

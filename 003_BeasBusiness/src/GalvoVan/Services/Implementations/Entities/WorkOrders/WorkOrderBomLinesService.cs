@@ -1,24 +1,22 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.WorkOrders;
-using GalvoVan.Models.WorkOrders.WorkOrderBomLine;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 using Microsoft.OData.UriParser;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     /// <summary>
     /// Holds only the database context so far; no repository members are implemented in this class.
     /// </summary>
     public class WorkOrderBomLinesService : IWorkOrderBomLinesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public WorkOrderBomLinesService(BriletroDbContext briletroContext)
+        public WorkOrderBomLinesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
     }
 }

@@ -1,30 +1,30 @@
-using GalvoVan.Models.WorkOrder.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Others.LegacyApi;
-using GalvoVan.Data;
+using BeasBusiness.Models.WorkOrder.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Others.LegacyApi;
+using BeasBusiness.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Exceptions;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Models.ResourceGroup;
-using GalvoVan.Models.WorkOrder.WorkOrderPool;
-using GalvoVan.Models.WorkOrder.WorkOrderPlanningLink;
-using GalvoVan.Models.WorkOrder.WorkOrderPlanning;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.Reservation;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionParameter;
-using GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema;
-using GalvoVan.Models.WorkOrder.WorkOrderAllocation;
-using GalvoVan.Models.Business.BusinessDocument;
-using GalvoVan.Services.Implementations.Entities.WorkOrders.Templates;
+using BeasBusiness.Exceptions;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Models.ResourceGroup;
+using BeasBusiness.Models.WorkOrder.WorkOrderPool;
+using BeasBusiness.Models.WorkOrder.WorkOrderPlanningLink;
+using BeasBusiness.Models.WorkOrder.WorkOrderPlanning;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
+using BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
+using BeasBusiness.Models.WorkOrder.WorkOrderAllocation;
+using BeasBusiness.Models.Business.BusinessDocument;
+using BeasBusiness.Services.Implementations.Entities.WorkOrders.Templates;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
@@ -94,7 +94,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             // All parent links of the document are loaded in one query and walked in memory,
             // mapping each parent line to its direct child lines; rows without a parent are only
             // ever reached as the start line.
-            var edges = (await briletroContext.WorkOrdersPositions.AsNoTracking()
+            var edges = (await beasContext.WorkOrdersPositions.AsNoTracking()
                     .Where(p => p.DocEntry == docEntry)
                     .Select(p => new { p.LineNumber, p.ParentLineNumber })
                     .ToListAsync(ct))
@@ -123,7 +123,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
         public async Task<WorkOrderPositionDeleteCheckDto> CanDeleteAsync(
             int docEntry, int lineNumber, CancellationToken ct = default)
         {
-            var position = await briletroContext.WorkOrdersPositions
+            var position = await beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .FirstOrDefaultAsync(p => p.DocEntry == docEntry && p.LineNumber == lineNumber, ct);
             if (position is null) return new WorkOrderPositionDeleteCheckDto { Exists = false };
@@ -131,7 +131,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             var affected = await CollectPositionAndSubassembliesAsync(docEntry, lineNumber, ct);
 
             // Assembly chain is deleted wholesale, so blockers anywhere in it count.
-            var project = await briletroContext.Project
+            var project = await beasContext.Project
                 .AsNoTracking()
                 .Where(p => p.DocEntry == docEntry && p.PositionLineNumber != null && affected.Contains(p.PositionLineNumber.Value))
                 .Select(p => new { p.Code, p.Name })
@@ -141,21 +141,21 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             // back by index below, so their order must match the assignments.
             var children = new[]
             {
-                await briletroContext.WorkOrderRoutingOperations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.WorkOrderRoutingMaterials.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.WorkOrderRoutingTools.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.WorkOrderMaterials.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.ResourceAllocations.AsNoTracking().AnyAsync(x => x.DocumentId == docEntry && x.DocumentPositionId != null && affected.Contains(x.DocumentPositionId.Value), ct),
-                await briletroContext.WorkOrderPools.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.WorkOrderPositionParameters.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.WorkOrderCalculationSchemas.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.WorkOrderAllocations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderRoutingOperations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderRoutingMaterials.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderRoutingTools.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderMaterials.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.ResourceAllocations.AsNoTracking().AnyAsync(x => x.DocumentId == docEntry && x.DocumentPositionId != null && affected.Contains(x.DocumentPositionId.Value), ct),
+                await beasContext.WorkOrderPools.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderPositionParameters.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderCalculationSchemas.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderAllocations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
                 // Children whose presence Legacy ProductionEngine.CanDelete also refuses.
-                await briletroContext.WorkOrderPositionJournals.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.WorkOrderConfigVarEntries.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.WorkOrderPositionReservations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.WorkOrderPlannings.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await briletroContext.WorkOrderPlanningLinks.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderPositionJournals.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderConfigVarEntries.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderPositionReservations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderPlannings.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
+                await beasContext.WorkOrderPlanningLinks.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
             };
 
             var result = new WorkOrderPositionDeleteCheckDto
@@ -206,7 +206,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 throw new InvalidOperationException(
                     check.ReasonKey ?? $"WorkOrderPosition {docEntry}-{lineNumber} cannot be deleted ({check.Blocker}).");
 
-            var header = await briletroContext.WorkOrders.FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct);
+            var header = await beasContext.WorkOrders.FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct);
             var affected = check.AffectedLineNumbers;
             // affected is in breadth-first order from the requested line, so its reverse puts
             // every subassembly ahead of its parent; the removal order below depends on this.
@@ -214,39 +214,39 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // The transaction is opened only on a relational provider; elsewhere the deletes and
             // saves run without one and tx stays null, so the commit below is skipped.
-            await using var tx = briletroContext.Database.IsRelational()
-                ? await briletroContext.Database.BeginTransactionAsync(ct)
+            await using var tx = beasContext.Database.IsRelational()
+                ? await beasContext.Database.BeginTransactionAsync(ct)
                 : null;
 
             // These bulk deletes run straight in the database and skip the change tracker; they
             // all come before SaveChangesAsync so dependent rows are gone before their positions.
-            await briletroContext.WorkOrderRoutingTools.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.ResourceAllocations.Where(x => x.DocumentId == docEntry && x.DocumentPositionId != null && affected.Contains(x.DocumentPositionId.Value)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderPools.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderPlanningLinks.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderPlannings.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderRoutings.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderMaterials.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.Reservations.Where(x => x.BaseType == ReservationWorkOrderBaseType && x.BaseDocEntry == docEntry && x.BaseLineNum != null && affected.Contains(x.BaseLineNum.Value)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderPositionParameters.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderCalculationSchemas.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderPositionJournals.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderAllocations.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderConfigVarEntries.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            await briletroContext.WorkOrderPositionReservations.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
-            var positions = await briletroContext.WorkOrdersPositions
+            await beasContext.WorkOrderRoutingTools.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.ResourceAllocations.Where(x => x.DocumentId == docEntry && x.DocumentPositionId != null && affected.Contains(x.DocumentPositionId.Value)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderPools.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderPlanningLinks.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderPlannings.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderRoutings.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderMaterials.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.Reservations.Where(x => x.BaseType == ReservationWorkOrderBaseType && x.BaseDocEntry == docEntry && x.BaseLineNum != null && affected.Contains(x.BaseLineNum.Value)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderPositionParameters.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderCalculationSchemas.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderPositionJournals.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderAllocations.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderConfigVarEntries.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            await beasContext.WorkOrderPositionReservations.Where(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber)).ExecuteDeleteAsync(ct);
+            var positions = await beasContext.WorkOrdersPositions
                 .Where(p => p.DocEntry == docEntry && affected.Contains(p.LineNumber))
                 .ToListAsync(ct);
             // Self-reference is RESTRICT; remove children before their parents.
-            briletroContext.WorkOrdersPositions.RemoveRange(
+            beasContext.WorkOrdersPositions.RemoveRange(
                 positions.OrderBy(p => deepestFirst.IndexOf(p.LineNumber)));
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
 
             // When the last position is gone the header's Item is cleared; otherwise the header
             // item code is re-derived from the positions that remain.
             if (header is not null)
             {
-                var remaining = await briletroContext.WorkOrdersPositions
+                var remaining = await beasContext.WorkOrdersPositions
                     .AsNoTracking()
                     .AnyAsync(p => p.DocEntry == docEntry, ct);
                 if (remaining)
@@ -256,7 +256,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                     // Saved inside the same transaction, so the header change is rolled back
                     // together with the deletes if anything fails before the commit.
                     header.Item = null;
-                    await briletroContext.SaveChangesAsync(ct);
+                    await beasContext.SaveChangesAsync(ct);
                 }
             }
 
@@ -286,7 +286,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             WorkOrderPositionDto dto,
             string currentUser)
         {
-            var position = await briletroContext.WorkOrdersPositions
+            var position = await beasContext.WorkOrdersPositions
                 .FirstOrDefaultAsync(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 ?? throw new NotFoundException($"WorkOrderPosition {docEntry}-{lineNumber} not found.");
 
@@ -328,7 +328,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             ApplyTypedFields(position, dto, projectTaskUid, dto.DeliveryDate, currentUser);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             if (dto.ExternUdfs is { } externUdfs)
             {
@@ -344,7 +344,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 // at the end of this block.
                 position.ItemsGroupCode = newItemsGroupCode;
                 await SaveDemandPositionChangeAsync(position.Company ?? GetCurrentCompanyDb(), position.DemandId, position.DemandPos, position.ItemCode);
-                var allocations = await briletroContext.WorkOrderAllocations
+                var allocations = await beasContext.WorkOrderAllocations
                     .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                     .ToListAsync();
                 foreach (var allocation in allocations)
@@ -354,7 +354,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 }
                 if (allocations.Count > 0)
                 {
-                    var demand = await briletroContext.WorkOrderDemands
+                    var demand = await beasContext.WorkOrderDemands
                         .FirstOrDefaultAsync(x => x.DemandId == position.DemandId && x.DemandPos == position.DemandPos);
                     if (demand is not null)
                     {
@@ -364,7 +364,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                         demand.QuantityAllocation = allocations.Sum(x => x.AllocationQuantity);
                     }
                 }
-                await briletroContext.SaveChangesAsync();
+                await beasContext.SaveChangesAsync();
             }
             await RunQuantityChangeFollowUpsAsync(docEntry, quantityChanged);
             // Completed quantities are refreshed only for finished statuses; the flag tells
@@ -424,8 +424,8 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             if (string.IsNullOrWhiteSpace(itemCode) || quantity <= 0)
                 return quantity;
 
-            var company = briletroContext.Database.GetConnectionString() ?? "";
-            var item = await briletroContext.Items
+            var company = beasContext.Database.GetConnectionString() ?? "";
+            var item = await beasContext.Items
                 .AsNoTracking()
                 .Where(x => x.ItemCode == itemCode)
                 .Select(x => new { x.CutOffUom, x.CutOff })

@@ -1,35 +1,30 @@
-using GalvoVan.Data;
-using GalvoVan.Models.BriletroProtokoll;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.PurchaseInvoice;
-using GalvoVan.Models.PurchaseOrder;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.Reservation;
-using GalvoVan.Models.Stock;
-using GalvoVan.Models.TsdBooking;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderAllocation;
-using GalvoVan.Models.WorkOrder.WorkOrderAuxMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderCalculationSchema;
-using GalvoVan.Models.WorkOrder.WorkOrderConfigVarEntry;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionParameter;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionReservation;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionRoutingMin;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionStructure;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRoutingResource;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BeasProtokoll;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.PurchaseInvoice;
+using BeasBusiness.Models.PurchaseOrder;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderAllocation;
+using BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
+using BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionReservation;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionStructure;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using System.Linq.Expressions;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.WorkOrders.Explosion;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.WorkOrders.Explosion;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Storage;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 {
@@ -39,23 +34,23 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     /// </summary>
     private async Task DeletePositionExtrasAsync(int docEntry, List<int> lines, CancellationToken ct)
     {
-        await briletroContext.WorkOrderPositionParameters
+        await beasContext.WorkOrderPositionParameters
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
-        await briletroContext.WorkOrderCalculationSchemas
+        await beasContext.WorkOrderCalculationSchemas
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
-        await briletroContext.WorkOrderPositionJournals
+        await beasContext.WorkOrderPositionJournals
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
         // Allocations can have a null line number. Those rows are never deleted here.
-        await briletroContext.WorkOrderAllocations
+        await beasContext.WorkOrderAllocations
             .Where(x => x.DocEntry == docEntry && x.LineNumber != null && lines.Contains(x.LineNumber.Value))
             .ExecuteDeleteAsync(ct);
-        await briletroContext.WorkOrderConfigVarEntries
+        await beasContext.WorkOrderConfigVarEntries
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
-        await briletroContext.WorkOrderPositionReservations
+        await beasContext.WorkOrderPositionReservations
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
     }
@@ -74,7 +69,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         {
             // PrepareMergeAsync may leave tracked entities behind. Clearing the tracker keeps this
             // read-only check from reaching a later SaveChanges, whether it returns or throws.
-            briletroContext.ChangeTracker.Clear();
+            beasContext.ChangeTracker.Clear();
         }
     }
 
@@ -82,18 +77,18 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         int docEntry, int lineNumber, WorkOrderPositionRefreshCheckDto scope,
         CancellationToken ct = default)
     {
-        var position = await briletroContext.WorkOrdersPositions
+        var position = await beasContext.WorkOrdersPositions
             .AsNoTracking()
             .FirstOrDefaultAsync(p => p.DocEntry == docEntry && p.LineNumber == lineNumber, ct)
             ?? throw new EntityNotFoundException("WORK_ORDER_POSITION", docEntry, lineNumber);
 
-        var header = await briletroContext.WorkOrders
+        var header = await beasContext.WorkOrders
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct)
             ?? throw new EntityNotFoundException("WORK_ORDER", docEntry);
 
         // The highest existing line number is passed to the scan as the last line.
-        var lastLine = await briletroContext.WorkOrdersPositions
+        var lastLine = await beasContext.WorkOrdersPositions
             .AsNoTracking()
             .Where(p => p.DocEntry == docEntry)
             .MaxAsync(p => p.LineNumber, ct);
@@ -104,7 +99,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         {
             throw ConfiguratorInputRefusal(
                 "WO_POSITION_REFRESH_CONFIGURATOR_INPUT", question,
-                "Run the Structure Refresh in the Briletro desktop. The structure was not changed.");
+                "Run the Structure Refresh in the Beas desktop. The structure was not changed.");
         }
     }
 
@@ -122,7 +117,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         {
             throw ConfiguratorInputRefusal(
                 "WO_POSITION_CREATE_CONFIGURATOR_INPUT", question,
-                "Create the position in the Briletro desktop. Nothing was saved.");
+                "Create the position in the Beas desktop. Nothing was saved.");
         }
     }
 
@@ -130,10 +125,10 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         WorkOrderDB header, WorkOrderPositionDB position, int lastLineNumber, bool refresh,
         Func<ExplosionFormulaSite, bool> inScope, CancellationToken ct)
     {
-        var exploder = new PositionExploder(briletroContext, ExplosionLookups());
+        var exploder = new PositionExploder(beasContext, ExplosionLookups());
         var scan = await exploder.ScanFormulasAsync(header, position, lastLineNumber, refresh, ct);
         var question = await ExplosionFormulaCheck.FindQuestionAsync(
-            briletroContext, header.DocEntry, scan.Sites.Where(inScope).ToList(), ct);
+            beasContext, header.DocEntry, scan.Sites.Where(inScope).ToList(), ct);
         if (question != null)
         {
             logger.LogInformation(
@@ -154,7 +149,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         return new BusinessRuleException(
             code, $"SYSTEM.MESSAGES.ERRORS.{code}",
             $"The configurator formulas of item {question.StructureCode}, line {positionId}, need an answer " +
-            $"that only the Briletro desktop can ask for. {whatToDo}")
+            $"that only the Beas desktop can ask for. {whatToDo}")
         {
             Params = new Dictionary<string, object>
             {
@@ -183,16 +178,16 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // An operation counts as referenced when it is matched on work order, position line and
         // operation PosId in production times, time receipts, QC orders, purchase invoice lines or
         // purchase order lines. The checks stop at the first match.
-        var referenced = await briletroContext.ProductionTimes.AsNoTracking().AnyAsync(
+        var referenced = await beasContext.ProductionTimes.AsNoTracking().AnyAsync(
                    x => x.BelnrId == docEntry && x.BelposId == lineNumber && x.PosId == posId, ct)
-            || await briletroContext.WorkOrderTimeReceipts.AsNoTracking().AnyAsync(
+            || await beasContext.WorkOrderTimeReceipts.AsNoTracking().AnyAsync(
                    x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.PosId == posId, ct)
-            || await briletroContext.QcOrders.AsNoTracking().AnyAsync(
+            || await beasContext.QcOrders.AsNoTracking().AnyAsync(
                    x => x.ProductionDocEntry == docEntry && x.ProductionPositionId == lineNumber
                         && x.ProductionPosId == posId, ct)
-            || await briletroContext.PurchaseInvoiceLines.AsNoTracking().AnyAsync(
+            || await beasContext.PurchaseInvoiceLines.AsNoTracking().AnyAsync(
                    x => x.WoId == docEntry && x.WoPosId == lineNumber && x.WoOperationId == posId, ct)
-            || await briletroContext.PurchaseOrderLines.AsNoTracking().AnyAsync(
+            || await beasContext.PurchaseOrderLines.AsNoTracking().AnyAsync(
                    x => x.WoId == docEntry && x.WoPosId == lineNumber && x.WoOperationId == posId, ct);
         return !referenced;
     }
@@ -206,14 +201,14 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         {
             for (var attempt = 1; attempt <= 5; attempt++)
             {
-                BriletroProtokollDB? row = null;
+                BeasProtokollDB? row = null;
                 try
                 {
                     // The next protocol number is the current maximum plus one, or 1 when the
                     // table is empty. Two writers can read the same maximum, so a
                     // DbUpdateException on save is retried with a freshly read number.
-                    var nr = (await briletroContext.BriletroProtokolls.AsNoTracking().MaxAsync(p => (int?)p.Nr) ?? 0) + 1;
-                    row = new BriletroProtokollDB
+                    var nr = (await beasContext.BeasProtokolls.AsNoTracking().MaxAsync(p => (int?)p.Nr) ?? 0) + 1;
+                    row = new BeasProtokollDB
                     {
                         Nr = nr,
                         Priority = 2,
@@ -224,15 +219,15 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                         PersonnelId = string.Empty,
                         CurrentUser = currentUser,
                         SapErrorId = string.Empty,
-                        BriletroErrorId = string.Empty,
+                        BeasErrorId = string.Empty,
                         BaseDocType = "WO",
                         BaseDocEntry = docEntry,
                         BaseLineNum = 0,
                         BaseLineNum2 = 0,
                         BaseInfo = string.Empty
                     };
-                    briletroContext.BriletroProtokolls.Add(row);
-                    await briletroContext.SaveChangesAsync();
+                    beasContext.BeasProtokolls.Add(row);
+                    await beasContext.SaveChangesAsync();
                     break;
                 }
                 catch (Exception ex) when (ex is not OperationCanceledException)
@@ -241,7 +236,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                     {
                         // The failed row is detached so that the next attempt, and later
                         // SaveChanges calls on this context, do not try to insert it again.
-                        briletroContext.Entry(row).State = EntityState.Detached;
+                        beasContext.Entry(row).State = EntityState.Detached;
                     }
                     // Only update failures are retried, up to five attempts in all. Any other
                     // error, or the fifth failure, is logged and the notice is skipped.
@@ -271,7 +266,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // The header is loaded with tracking, so that clearing Item below is saved through
         // SaveChanges.
-        var header = await briletroContext.WorkOrders
+        var header = await beasContext.WorkOrders
             .FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct);
         var affected = check.AffectedLineNumbers;
         // The deletion follows the reverse of the order returned by CanDeleteAsync, so the rows
@@ -279,8 +274,8 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         var deepestFirst = affected.AsEnumerable().Reverse().ToList();
         // A transaction is opened only on relational providers. On others each step commits by
         // itself.
-        IDbContextTransaction? tx = briletroContext.Database.IsRelational()
-            ? await briletroContext.Database.BeginTransactionAsync(ct)
+        IDbContextTransaction? tx = beasContext.Database.IsRelational()
+            ? await beasContext.Database.BeginTransactionAsync(ct)
             : null;
         try
         {
@@ -288,26 +283,26 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             await DeleteStructureRowsAsync(docEntry, affected, ct);
             await DeletePositionExtrasAsync(docEntry, affected, ct);
 
-            var rows = await briletroContext.WorkOrdersPositions
+            var rows = await beasContext.WorkOrdersPositions
                 .Where(p => p.DocEntry == docEntry && affected.Contains(p.LineNumber))
                 .ToListAsync(ct);
             // Rows are removed in deepestFirst order. A line number that is not in the list gets
             // an index of -1 and sorts first.
-            briletroContext.WorkOrdersPositions.RemoveRange(rows.OrderBy(p => deepestFirst.IndexOf(p.LineNumber)));
-            await briletroContext.SaveChangesAsync(ct);
+            beasContext.WorkOrdersPositions.RemoveRange(rows.OrderBy(p => deepestFirst.IndexOf(p.LineNumber)));
+            await beasContext.SaveChangesAsync(ct);
 
             // When positions remain, the header item is synchronized from them. When none remain,
             // the header item is cleared, and it is saved only if it was set.
             if (header is not null)
             {
-                if (await briletroContext.WorkOrdersPositions.AsNoTracking().AnyAsync(p => p.DocEntry == docEntry, ct))
+                if (await beasContext.WorkOrdersPositions.AsNoTracking().AnyAsync(p => p.DocEntry == docEntry, ct))
                 {
                     await SyncHeaderItemCodeAsync(docEntry, header, ct);
                 }
                 else if (header.Item is not null)
                 {
                     header.Item = null;
-                    await briletroContext.SaveChangesAsync(ct);
+                    await beasContext.SaveChangesAsync(ct);
                 }
             }
             // If any step throws, the transaction is disposed without a commit, and the whole

@@ -1,18 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.Reservation;
-using GalvoVan.Models.BriletroSysSetup;
-using GalvoVan.Models.Project;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.LegacyApi;
-using GalvoVan.Others.WorkOrders;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.BeasSysSetup;
+using BeasBusiness.Models.Project;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.LegacyApi;
+using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 {
@@ -23,7 +23,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // Re-closing an already-closed position is a no-op: leave the original
         // ClosedDate/ClosedUser untouched (they record when and by whom it first
         // closed) and do not write a duplicate ChangeLog entry.
-        var alreadyClosed = await briletroContext.WorkOrdersPositions
+        var alreadyClosed = await beasContext.WorkOrdersPositions
             .AsNoTracking()
             .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
             .Select(x => x.Closed)
@@ -34,31 +34,31 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // A closed work order position must no longer hold inventory: close the
         // position, everything under it and their reservations together.
-        var tx = briletroContext.Database.IsRelational() ? await briletroContext.Database.BeginTransactionAsync(ct) : null;
+        var tx = beasContext.Database.IsRelational() ? await beasContext.Database.BeginTransactionAsync(ct) : null;
         try
         {
             // One timestamp is taken so that ClosedDate stays the same however long the following
             // updates take.
             var now = DateTime.Now;
 
-            await briletroContext.WorkOrdersPositions
+            await beasContext.WorkOrdersPositions
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 .ExecuteUpdateAsync(s => s
                     .SetProperty(x => x.Closed, true)
                     .SetProperty(x => x.ClosedDate, now)
                     .SetProperty(x => x.ClosedUser, currentUser), ct);
 
-            await briletroContext.WorkOrderMaterials
+            await beasContext.WorkOrderMaterials
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 .ExecuteUpdateAsync(s => s.SetProperty(x => x.Closed, true), ct);
 
-            await briletroContext.WorkOrderRoutings
+            await beasContext.WorkOrderRoutings
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 .ExecuteUpdateAsync(s => s.SetProperty(x => x.Closed, true), ct);
 
             // Only planned ("P") reservations that are linked to this exact work order line are
             // released to "A". Reservations of other types or other links are left alone.
-            await briletroContext.Reservations
+            await beasContext.Reservations
                 .Where(x => x.ReservationType == "P"
                             && x.LinkType == ReservationWorkOrderBaseType
                             && x.LinkDocEntry == docEntry && x.LinkLineNum == lineNumber)
@@ -91,16 +91,16 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // Reopening a position and reopening the whole order are kept in step: the
         // order header would otherwise stay closed and refuse further changes.
-        var tx = briletroContext.Database.IsRelational() ? await briletroContext.Database.BeginTransactionAsync(ct) : null;
+        var tx = beasContext.Database.IsRelational() ? await beasContext.Database.BeginTransactionAsync(ct) : null;
         try
         {
-            await briletroContext.WorkOrdersPositions
+            await beasContext.WorkOrdersPositions
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 .ExecuteUpdateAsync(s => s.SetProperty(x => x.Closed, false).SetProperty(x => x.ClosedDate, (DateTime?)null).SetProperty(x => x.ClosedUser, (string?)null), ct);
 
             // The order header is reopened whenever any of its positions is reopened, even if
             // other positions stay closed.
-            await briletroContext.WorkOrders
+            await beasContext.WorkOrders
                 .Where(x => x.DocEntry == docEntry)
                 .ExecuteUpdateAsync(s => s.SetProperty(x => x.Closed, false).SetProperty(x => x.ClosedDate, (DateTime?)null), ct);
 
@@ -108,21 +108,21 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             // StartDate. Only the position itself and its reservations reopen.
             if (resetBomAndRouting)
             {
-                await briletroContext.WorkOrderMaterials
+                await beasContext.WorkOrderMaterials
                     .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                     .ExecuteUpdateAsync(s => s.SetProperty(x => x.Closed, false), ct);
 
-                await briletroContext.WorkOrderRoutings
+                await beasContext.WorkOrderRoutings
                     .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                     .ExecuteUpdateAsync(s => s.SetProperty(x => x.Closed, false), ct);
 
-                await briletroContext.WorkOrdersPositions
+                await beasContext.WorkOrdersPositions
                     .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                     .ExecuteUpdateAsync(s => s.SetProperty(x => x.StartDate, (DateTime?)null), ct);
             }
 
             // Reservations restored by reopening (back to Planned).
-            await briletroContext.Reservations
+            await beasContext.Reservations
                 .Where(x => x.ReservationType == "A"
                             && x.LinkType == ReservationWorkOrderBaseType
                             && x.LinkDocEntry == docEntry && x.LinkLineNum == lineNumber)
@@ -147,7 +147,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
         await EnsureExistsAsync(docEntry, lineNumber);
 
-        var alreadyClosed = await briletroContext.WorkOrdersPositions
+        var alreadyClosed = await beasContext.WorkOrdersPositions
             .AsNoTracking()
             .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
             .Select(x => x.Closed)
@@ -181,7 +181,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
         await EnsureExistsAsync(docEntry, lineNumber);
 
-        var alreadyClosed = await briletroContext.WorkOrdersPositions
+        var alreadyClosed = await beasContext.WorkOrdersPositions
             .AsNoTracking()
             .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
             .Select(x => x.Closed)
@@ -238,7 +238,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     /// are trimmed so that padded values still match.
     /// </summary>
     private Task<string?> ReadCompanySetupAsync(string variableId, CancellationToken ct)
-        => briletroContext.BriletroSysSetup
+        => beasContext.BeasSysSetup
             .AsNoTracking()
             .Where(s => s.VariableId.Trim() == variableId && s.User.Trim() == "")
             .Select(s => s.Value)
@@ -258,7 +258,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // The cast to int? makes MaxAsync return null instead of throwing when the order has no
         // positions, and that null then becomes 0.
-        var highest = await briletroContext.WorkOrdersPositions
+        var highest = await beasContext.WorkOrdersPositions
             .AsNoTracking()
             .Where(x => x.DocEntry == docEntry)
             .MaxAsync(x => (int?)x.LineNumber, ct) ?? 0;
@@ -274,7 +274,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         if (string.IsNullOrWhiteSpace(projectTask))
             return null;
 
-        return await briletroContext.ProjectTasks
+        return await beasContext.ProjectTasks
             .AsNoTracking()
             .Where(l => l.PrjCode == project && l.Task == projectTask)
             .Select(l => l.Prjuid)

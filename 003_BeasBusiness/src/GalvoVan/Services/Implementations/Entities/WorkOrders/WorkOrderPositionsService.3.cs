@@ -1,19 +1,17 @@
-using GalvoVan.Context;
-using GalvoVan.Extensions;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.PurchaseInvoice;
-using GalvoVan.Models.PurchaseOrder;
-using GalvoVan.Models.Reservation;
-using GalvoVan.Models.StockTransfer;
-using GalvoVan.Models.TransferRequest;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.PurchaseInvoice;
+using BeasBusiness.Models.PurchaseOrder;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.StockTransfer;
+using BeasBusiness.Models.TransferRequest;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
@@ -37,13 +35,13 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
                 // The checks run one after another and stop at the first hit, so cheaper or more
                 // likely checks placed earlier save round trips.
-                var hasProduction = await briletroContext.ProductionTimes
+                var hasProduction = await beasContext.ProductionTimes
                     .AsNoTracking()
                     .AnyAsync(x => x.BelnrId == line.DocEntry
                                 && lines.Contains(x.BelposId), cancellationToken);
                 if (hasProduction) return false;
 
-                var hasTimeReceipt = await briletroContext.WorkOrderTimeReceipts
+                var hasTimeReceipt = await beasContext.WorkOrderTimeReceipts
                     .AsNoTracking()
                     .AnyAsync(x => x.DocEntry == line.DocEntry
                                 && lines.Contains(x.LineNumber), cancellationToken);
@@ -51,28 +49,28 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
                 // Rows with no position id are excluded before Value is read, so a null never
                 // reaches the IN filter.
-                var hasQc = await briletroContext.QcOrders
+                var hasQc = await beasContext.QcOrders
                     .AsNoTracking()
                     .AnyAsync(x => x.ProductionDocEntry == line.DocEntry
                                 && x.ProductionPositionId != null
                                 && lines.Contains(x.ProductionPositionId.Value), cancellationToken);
                 if (hasQc) return false;
 
-                var hasInvoice = await briletroContext.PurchaseInvoiceLines
+                var hasInvoice = await beasContext.PurchaseInvoiceLines
                     .AsNoTracking()
                     .AnyAsync(x => x.WoId == line.DocEntry
                                 && x.WoPosId != null
                                 && lines.Contains(x.WoPosId!.Value), cancellationToken);
                 if (hasInvoice) return false;
 
-                var hasPurchaseOrder = await briletroContext.PurchaseOrderLines
+                var hasPurchaseOrder = await beasContext.PurchaseOrderLines
                     .AsNoTracking()
                     .AnyAsync(x => x.WoId == line.DocEntry
                                 && x.WoPosId != null
                                 && lines.Contains(x.WoPosId!.Value), cancellationToken);
                 if (hasPurchaseOrder) return false;
 
-                var hasTransferRequest = await briletroContext.TransferRequestLines
+                var hasTransferRequest = await beasContext.TransferRequestLines
                     .AsNoTracking()
                     .AnyAsync(x => x.WoId == line.DocEntry
                                 && x.WoPosId != null
@@ -81,7 +79,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
                 // Only reservations whose base type marks a work order count; the same
                 // BaseDocEntry under another base type belongs to a different document.
-                var hasReservation = await briletroContext.Reservations
+                var hasReservation = await beasContext.Reservations
                     .AsNoTracking()
                     .AnyAsync(x => x.BaseType == ReservationWorkOrderBaseType
                                 && x.BaseDocEntry == line.DocEntry
@@ -91,7 +89,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
                 // A position that has made any quantity blocks deletion; null and zero both mean
                 // nothing made yet, so negative values also block.
-                var hasProgress = await briletroContext.WorkOrdersPositions
+                var hasProgress = await beasContext.WorkOrdersPositions
                     .AsNoTracking()
                     .AnyAsync(x => x.DocEntry == line.DocEntry
                                 && lines.Contains(x.LineNumber)
@@ -100,7 +98,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 if (hasProgress) return false;
 
                 // Material with any booked quantity other than null or zero counts as issued.
-                var hasTakenMaterial = await briletroContext.WorkOrderMaterials
+                var hasTakenMaterial = await beasContext.WorkOrderMaterials
                     .AsNoTracking()
                     .AnyAsync(x => x.DocEntry == line.DocEntry
                                 && lines.Contains(x.LineNumber)
@@ -108,7 +106,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                                 && x.BookedQuantity != 0, cancellationToken);
                 if (hasTakenMaterial) return false;
 
-                var hasStockTransfer = await briletroContext.StockTransferLines
+                var hasStockTransfer = await beasContext.StockTransferLines
                     .AsNoTracking()
                     .AnyAsync(x => x.WoId == line.DocEntry
                                 && x.WoPosId != null
@@ -123,7 +121,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             // stored as BaseLineNum2 on reservations and WoOperationId on document lines. When
             // BomLineId is null, the equality test matches only rows whose operation id is also
             // null.
-            var linkedReservation = await briletroContext.Reservations
+            var linkedReservation = await beasContext.Reservations
                 .AsNoTracking()
                 .AnyAsync(x => x.BaseType == ReservationWorkOrderBaseType
                             && x.BaseDocEntry == line.DocEntry
@@ -131,28 +129,28 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                             && x.BaseLineNum2 == line.BomLineId, cancellationToken);
             if (linkedReservation) return false;
 
-            var linkedInvoice = await briletroContext.PurchaseInvoiceLines
+            var linkedInvoice = await beasContext.PurchaseInvoiceLines
                 .AsNoTracking()
                 .AnyAsync(x => x.WoId == line.DocEntry
                             && x.WoPosId == line.LineNumber
                             && x.WoOperationId == line.BomLineId, cancellationToken);
             if (linkedInvoice) return false;
 
-            var linkedPurchaseOrder = await briletroContext.PurchaseOrderLines
+            var linkedPurchaseOrder = await beasContext.PurchaseOrderLines
                 .AsNoTracking()
                 .AnyAsync(x => x.WoId == line.DocEntry
                             && x.WoPosId == line.LineNumber
                             && x.WoOperationId == line.BomLineId, cancellationToken);
             if (linkedPurchaseOrder) return false;
 
-            var linkedTransferRequest = await briletroContext.TransferRequestLines
+            var linkedTransferRequest = await beasContext.TransferRequestLines
                 .AsNoTracking()
                 .AnyAsync(x => x.WoId == line.DocEntry
                             && x.WoPosId == line.LineNumber
                             && x.WoOperationId == line.BomLineId, cancellationToken);
             if (linkedTransferRequest) return false;
 
-            var linkedStockTransfer = await briletroContext.StockTransferLines
+            var linkedStockTransfer = await beasContext.StockTransferLines
                 .AsNoTracking()
                 .AnyAsync(x => x.WoId == line.DocEntry
                             && x.WoPosId == line.LineNumber

@@ -1,18 +1,18 @@
-using GalvoVan.Models.Project;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.PurchaseInvoice;
-using GalvoVan.Models.PurchaseOrder;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.Reservation;
-using GalvoVan.Models.StockTransfer;
-using GalvoVan.Models.TransferRequest;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.Project;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.PurchaseInvoice;
+using BeasBusiness.Models.PurchaseOrder;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.StockTransfer;
+using BeasBusiness.Models.TransferRequest;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
@@ -26,7 +26,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
            int lineNumber,
            CancellationToken ct = default)
         {
-            WorkOrderPositionDB? position = await briletroContext.WorkOrdersPositions
+            WorkOrderPositionDB? position = await beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .FirstOrDefaultAsync(
                     p => p.DocEntry == docEntry && p.LineNumber == lineNumber,
@@ -50,7 +50,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // Only the requested line is checked for a project link. Subassembly lines are not
             // checked here.
-            bool projectRef = await briletroContext.Projects
+            bool projectRef = await beasContext.Projects
                 .AsNoTracking()
                 .AnyAsync(
                     p => p.WorkOrderDocEntry == docEntry && p.WorkOrderLineNumber == lineNumber,
@@ -68,7 +68,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 return Blocked(dto, WorkOrderPositionDeleteBlocker.ChangesNotAllowed);
             }
 
-            bool productionTimes = await briletroContext.ProductionTimes
+            bool productionTimes = await beasContext.ProductionTimes
                 .AsNoTracking()
                 .AnyAsync(x => x.BelnrId == docEntry && affected.Contains(x.BelposId), ct);
 
@@ -77,7 +77,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 return Blocked(dto, WorkOrderPositionDeleteBlocker.HasTimeBookings);
             }
 
-            bool timeReceipts = await briletroContext.WorkOrderTimeReceipts
+            bool timeReceipts = await beasContext.WorkOrderTimeReceipts
                 .AsNoTracking()
                 .AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct);
 
@@ -88,7 +88,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // Rows with a null position id are skipped by the filter, so a QC order without a line
             // does not block any line of the work order.
-            bool qcOrders = await briletroContext.QcOrders
+            bool qcOrders = await beasContext.QcOrders
                 .AsNoTracking()
                 .AnyAsync(
                     x => x.ProductionDocEntry == docEntry &&
@@ -104,7 +104,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             // The purchase invoice, purchase order, transfer request and stock transfer checks
             // share one shape. Each matches on the work order id and on position ids in the
             // affected set, and ignores rows with no position.
-            bool purchaseInvoices = await briletroContext.PurchaseInvoiceLines
+            bool purchaseInvoices = await beasContext.PurchaseInvoiceLines
                 .AsNoTracking()
                 .AnyAsync(
                     x => x.WoId == docEntry &&
@@ -117,7 +117,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 return Blocked(dto, WorkOrderPositionDeleteBlocker.HasPurchaseInvoiceLines);
             }
 
-            bool purchaseOrders = await briletroContext.PurchaseOrderLines
+            bool purchaseOrders = await beasContext.PurchaseOrderLines
                 .AsNoTracking()
                 .AnyAsync(
                     x => x.WoId == docEntry &&
@@ -130,7 +130,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 return Blocked(dto, WorkOrderPositionDeleteBlocker.HasPurchaseOrderLines);
             }
 
-            bool transferRequests = await briletroContext.TransferRequestLines
+            bool transferRequests = await beasContext.TransferRequestLines
                 .AsNoTracking()
                 .AnyAsync(
                     x => x.WoId == docEntry &&
@@ -143,7 +143,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 return Blocked(dto, WorkOrderPositionDeleteBlocker.HasTransferRequestLines);
             }
 
-            bool stockTransfers = await briletroContext.StockTransferLines
+            bool stockTransfers = await beasContext.StockTransferLines
                 .AsNoTracking()
                 .AnyAsync(
                     x => x.WoId == docEntry &&
@@ -159,7 +159,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             // BaseType must match ReservationWorkOrderBaseType as well. Without it, a reservation
             // for another kind of base document that happened to share the same DocEntry and line
             // number would block the delete.
-            bool reservations = await briletroContext.Reservations
+            bool reservations = await beasContext.Reservations
                 .AsNoTracking()
                 .AnyAsync(
                     x => x.BaseType == ReservationWorkOrderBaseType &&
@@ -175,7 +175,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // The line was already loaded above, but this queries again because subassembly lines
             // count too. A null QuantityMade and 0 both mean nothing has been produced.
-            bool producedQuantity = await briletroContext.WorkOrdersPositions
+            bool producedQuantity = await beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .AnyAsync(
                     x => x.DocEntry == docEntry &&
@@ -191,7 +191,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // A non-zero BookedQuantity on any material of an affected line blocks the delete, and
             // that includes negative values.
-            bool bookedMaterial = await briletroContext.WorkOrderMaterials
+            bool bookedMaterial = await beasContext.WorkOrderMaterials
                 .AsNoTracking()
                 .AnyAsync(
                     x => x.DocEntry == docEntry &&

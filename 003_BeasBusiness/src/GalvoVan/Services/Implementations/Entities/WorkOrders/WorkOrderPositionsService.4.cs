@@ -1,21 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Admin;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionStructure;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Models.Reservation;
-using GalvoVan.Others.Cache;
-using GalvoVan.Others.WorkOrderInformation;
-using GalvoVan.Others.WorkOrders.Explosion;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Others;
+using BeasBusiness.Data;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionStructure;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Others.WorkOrders.Explosion;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 {
@@ -25,14 +21,14 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         if (reservationDisabledVariable?.Trim().ToUpperInvariant() == "J")
             return false;
 
-        var hasMaterialReservation = await briletroContext.Reservations
+        var hasMaterialReservation = await beasContext.Reservations
             .AsNoTracking()
             .AnyAsync(r =>
                 r.ReservationType == "S" &&
                 ((r.BaseType ?? "").Trim() == ReservationWorkOrderBaseType) &&
                 r.BaseDocEntry == docEntry &&
                 r.BaseLineNum == lineNumber &&
-                briletroContext.WorkOrderMaterials.Any(m =>
+                beasContext.WorkOrderMaterials.Any(m =>
                     m.DocEntry == docEntry &&
                     m.LineNumber == lineNumber &&
                     m.BomLineId == r.BaseLineNum2 &&

@@ -1,17 +1,17 @@
 using System.Data;
-using GalvoVan.Models.Reservation;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Others.WorkOrders;
-using GalvoVan.Others.WorkOrders.Explosion;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Others.WorkOrders.Explosion;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
@@ -38,22 +38,22 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             // Lines that are not refreshed are kept as they are.
             if (!merge.RefreshBom) {
                 foreach (WorkOrderMaterialDB material in materials) {
-                    briletroContext.Entry(material).State = EntityState.Unchanged;
+                    beasContext.Entry(material).State = EntityState.Unchanged;
                 }
             }
 
             if (!merge.RefreshRouting) {
                 foreach (WorkOrderRoutingDB operation in operations) {
-                    briletroContext.Entry(operation).State = EntityState.Unchanged;
+                    beasContext.Entry(operation).State = EntityState.Unchanged;
                 }
 
                 foreach (WorkOrderRoutingTUPADB tool in tools) {
-                    briletroContext.Entry(tool).State = EntityState.Unchanged;
+                    beasContext.Entry(tool).State = EntityState.Unchanged;
                 }
             }
 
-            await using IDbContextTransaction? transaction = briletroContext.Database.IsRelational()
-                                                                 ? await briletroContext.Database.BeginTransactionAsync(IsolationLevel.Serializable, ct)
+            await using IDbContextTransaction? transaction = beasContext.Database.IsRelational()
+                                                                 ? await beasContext.Database.BeginTransactionAsync(IsolationLevel.Serializable, ct)
                                                                  : null;
 
             // Each deleted line is handled on its own: its positions, extras and reservations go
@@ -89,15 +89,15 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                     // detached before the bulk deletes, so SaveChangesAsync issues no updates or
                     // deletes for rows those calls already removed.
                     foreach (WorkOrderMaterialDB material in materials.Where(m => below.Contains(m.LineNumber))) {
-                        briletroContext.Entry(material).State = EntityState.Detached;
+                        beasContext.Entry(material).State = EntityState.Detached;
                     }
 
                     foreach (WorkOrderRoutingDB operation in operations.Where(o => below.Contains(o.LineNumber))) {
-                        briletroContext.Entry(operation).State = EntityState.Detached;
+                        beasContext.Entry(operation).State = EntityState.Detached;
                     }
 
                     foreach (WorkOrderRoutingTUPADB tool in tools.Where(t => below.Contains(t.LineNumber))) {
-                        briletroContext.Entry(tool).State = EntityState.Detached;
+                        beasContext.Entry(tool).State = EntityState.Detached;
                     }
 
                     await DeleteStructureRowsAsync(docEntry, below, ct);
@@ -106,14 +106,14 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                     // ExecuteDeleteAsync runs at once inside the transaction and bypasses the
                     // change tracker; only reservations linked to one of the collected line
                     // numbers are removed, and a null LinkLineNum never matches.
-                    await briletroContext.Reservations.Where(x => x.LinkType == ReservationWorkOrderBaseType &&
+                    await beasContext.Reservations.Where(x => x.LinkType == ReservationWorkOrderBaseType &&
                                                               x.LinkDocEntry == docEntry &&
                                                               x.LinkLineNum != null &&
                                                               below.Contains(x.LinkLineNum!.Value))
                                                   .ExecuteDeleteAsync(ct);
 
                     // Positions are removed ordered by LevelForAbove, highest first.
-                    briletroContext.WorkOrdersPositions.RemoveRange(positionsAtAndBelow.Where(p => below.Contains(p.LineNumber))
+                    beasContext.WorkOrdersPositions.RemoveRange(positionsAtAndBelow.Where(p => below.Contains(p.LineNumber))
                                                                                    .OrderByDescending(p => p.LevelForAbove));
                 }
 
@@ -122,24 +122,24 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
                 // Reservations based on the deleted line are matched by both its owner line and
                 // its BOM line id, so reservations of other BOM lines on the same position stay.
-                List<ReservationDB> related = await briletroContext.Reservations.Where(x => x.BaseType == ReservationWorkOrderBaseType &&
+                List<ReservationDB> related = await beasContext.Reservations.Where(x => x.BaseType == ReservationWorkOrderBaseType &&
                                                                                         x.BaseDocEntry == docEntry &&
                                                                                         x.BaseLineNum == ownerLine &&
                                                                                         x.BaseLineNum2 == bomLineId)
                                                                             .ToListAsync(ct);
 
-                briletroContext.Reservations.RemoveRange(related);
-                briletroContext.WorkOrderMaterials.Remove(deleted);
+                beasContext.Reservations.RemoveRange(related);
+                beasContext.WorkOrderMaterials.Remove(deleted);
             }
 
             if (merge.RefreshRouting) {
-                briletroContext.WorkOrderRoutingTools.RemoveRange(merge.DeletedTools);
-                briletroContext.WorkOrderRoutings.RemoveRange(merge.DeletedOperations);
-                briletroContext.WorkOrderRoutingTools.AddRange(merge.AddedTools);
+                beasContext.WorkOrderRoutingTools.RemoveRange(merge.DeletedTools);
+                beasContext.WorkOrderRoutings.RemoveRange(merge.DeletedOperations);
+                beasContext.WorkOrderRoutingTools.AddRange(merge.AddedTools);
             }
 
-            briletroContext.WorkOrdersPositions.AddRange(structure.SubPositions);
-            briletroContext.WorkOrderPositionParameters.AddRange(structure.Parameters);
+            beasContext.WorkOrdersPositions.AddRange(structure.SubPositions);
+            beasContext.WorkOrderPositionParameters.AddRange(structure.Parameters);
 
             // Only added lines with a null LineType get a number and are added here.
             List<WorkOrderMaterialDB> freshBomLines = merge.RefreshBom
@@ -149,12 +149,12 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             if (freshBomLines.Count > 0) {
                 // Numbers are consecutive from the next free value; for example, with next number
                 // 120 and three fresh lines they get 120, 121 and 122.
-                int nextNumber = await WorkOrderLineBarcode.NextMaterialAsync(briletroContext);
+                int nextNumber = await WorkOrderLineBarcode.NextMaterialAsync(beasContext);
 
                 foreach (WorkOrderMaterialDB freshBomLine in freshBomLines)
                     freshBomLine.Number = nextNumber++;
 
-                briletroContext.WorkOrderMaterials.AddRange(freshBomLines);
+                beasContext.WorkOrderMaterials.AddRange(freshBomLines);
             }
 
             List<WorkOrderRoutingDB> freshRoutingLines = merge.RefreshRouting
@@ -162,12 +162,12 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                                                              : new List<WorkOrderRoutingDB>();
 
             if (freshRoutingLines.Count > 0) {
-                int nextNumber = await WorkOrderLineBarcode.NextRoutingAsync(briletroContext);
+                int nextNumber = await WorkOrderLineBarcode.NextRoutingAsync(beasContext);
 
                 foreach (WorkOrderRoutingDB freshRoutingLine in freshRoutingLines)
                     freshRoutingLine.Number = nextNumber++;
 
-                briletroContext.WorkOrderRoutings.AddRange(freshRoutingLines);
+                beasContext.WorkOrderRoutings.AddRange(freshRoutingLines);
             }
 
             if (structure.LocksWorkOrder) {
@@ -176,7 +176,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // One save writes all tracked removals and additions; booked quantities are summed
             // again afterwards, so they see the saved rows.
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
 
             await ResumBookedQuantitiesAsync(docEntry, lineNumber, ct);
 
@@ -198,7 +198,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             foreach (int closing in merge.PositionsToClose) {
                 // A position is closed only if it still exists after the merge, since it may have
                 // been removed with a deleted line.
-                if (await briletroContext.WorkOrdersPositions.AsNoTracking().AnyAsync(p => p.DocEntry == docEntry && p.LineNumber == closing, CancellationToken.None)) {
+                if (await beasContext.WorkOrdersPositions.AsNoTracking().AnyAsync(p => p.DocEntry == docEntry && p.LineNumber == closing, CancellationToken.None)) {
                     await WriteCloseAsync(docEntry, closing, currentUser, CancellationToken.None);
                 }
             }
@@ -211,7 +211,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 // The walk goes up while the position has a stage above zero and a parent line; a
                 // missing parent stops it and the last position found is planned.
                 while (depth < 50 && planned.Stage > 0 && planned.ParentLineNumber is int parentLine) {
-                    WorkOrderPositionDB? parent = await briletroContext.WorkOrdersPositions.FirstOrDefaultAsync(
+                    WorkOrderPositionDB? parent = await beasContext.WorkOrdersPositions.FirstOrDefaultAsync(
                         p => p.DocEntry == docEntry && p.LineNumber == parentLine, CancellationToken.None);
 
                     if (parent == null) {
@@ -223,7 +223,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 }
 
                 // Capacity is planned only when TimeCalculate is 1.
-                await ApplyCapacityAfterSaveAsync(new PositionCapacityPlanner(briletroContext, logger), planned, true);
+                await ApplyCapacityAfterSaveAsync(new PositionCapacityPlanner(beasContext, logger), planned, true);
             }
 
             logger.LogInformation("Structure of work order position {DocEntry}/{LineNumber} merged ({Behaviour}): {AddedPositions} positions, {AddedMaterials} BOM lines and {AddedOperations} operations added; {DeletedMaterials} BOM lines and {DeletedOperations} operations deleted; {Closed} positions closed.",

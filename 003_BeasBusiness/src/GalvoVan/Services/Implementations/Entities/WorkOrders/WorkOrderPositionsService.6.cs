@@ -1,15 +1,15 @@
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.WorkOrders;
-using GalvoVan.Others.WorkOrders.Explosion;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Others.WorkOrders.Explosion;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
@@ -27,11 +27,11 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
         /// <returns>Null when the structure was rebuilt, otherwise the reason why the position cannot be exploded.</returns>
         public async Task<string?> ExplodeAsync(int docEntry, int lineNumber, string currentUser, CancellationToken ct)
         {
-            WorkOrderPositionDB position = await briletroContext.WorkOrdersPositions.FirstOrDefaultAsync(p =>
+            WorkOrderPositionDB position = await beasContext.WorkOrdersPositions.FirstOrDefaultAsync(p =>
                 p.DocEntry == docEntry && p.LineNumber == lineNumber, ct)
                 ?? throw new EntityNotFoundException("WORK_ORDER_POSITION", docEntry, lineNumber);
 
-            WorkOrderDB header = await briletroContext.WorkOrders.FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct)
+            WorkOrderDB header = await beasContext.WorkOrders.FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct)
                 ?? throw new EntityNotFoundException("WORK_ORDER", docEntry);
 
             // Profile the send.
@@ -46,7 +46,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             // The highest line number in use from StructureLineStart up is where the new
             // sub-assembly numbering begins. Max throws when no such line exists, so at least one
             // line at or above StructureLineStart must already be present.
-            int seed = (await briletroContext.WorkOrdersPositions.AsNoTracking()
+            int seed = (await beasContext.WorkOrdersPositions.AsNoTracking()
                 .Where(p => p.DocEntry == docEntry).Select(p => p.LineNumber)
                 .ToListAsync(ct)).Where(n => n >= StructureLineStart).Max();
 
@@ -56,7 +56,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 // The explosion only builds the new rows in memory and writes nothing to the
                 // tables, so an unsupported expansion can still return its reason before any data
                 // is touched.
-                result = await new PositionExploder(briletroContext, ExplosionLookups()).ExplodeAsync(
+                result = await new PositionExploder(beasContext, ExplosionLookups()).ExplodeAsync(
                     header, position, currentUser, today,
                     (subSeed, t) => positionsRepository.CreateNextAsync(positionInsertValues, docEntry, subSeed, t),
                     seed, ct);
@@ -72,8 +72,8 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // From here every statement writes; a relational store runs them in one
             // serializable transaction.
-            IDbContextTransaction? transaction = briletroContext.Database.IsRelational()
-                ? await briletroContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
+            IDbContextTransaction? transaction = beasContext.Database.IsRelational()
+                ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
                 : null;
 
             try
@@ -89,45 +89,45 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                     // Reservations that point at the removed sub-assembly lines are deleted
                     // directly in the store, so none of them is left linked to a line that no
                     // longer exists.
-                    await briletroContext.Reservations
+                    await beasContext.Reservations
                         .Where(x => x.LinkType == ReservationWorkOrderBaseType && x.LinkDocEntry == docEntry
                             && x.LinkLineNum != null && subAssemblies.Contains(x.LinkLineNum.Value))
                         .ExecuteDeleteAsync(ct);
 
-                    List<WorkOrderPositionDB> obsolete = await briletroContext.WorkOrdersPositions
+                    List<WorkOrderPositionDB> obsolete = await beasContext.WorkOrdersPositions
                         .Where(p => p.DocEntry == docEntry && subAssemblies.Contains(p.LineNumber)).ToListAsync(ct);
                     // Children are removed before their parents by taking the highest line numbers
                     // first, since sub-assembly lines are numbered above the line that produces
                     // them.
-                    briletroContext.WorkOrdersPositions.RemoveRange(obsolete.OrderByDescending(p => p.LineNumber));
-                    await briletroContext.SaveChangesAsync(ct);
+                    beasContext.WorkOrdersPositions.RemoveRange(obsolete.OrderByDescending(p => p.LineNumber));
+                    await beasContext.SaveChangesAsync(ct);
                 }
 
                 long deleted = timing.ElapsedMilliseconds;
 
-                briletroContext.WorkOrdersPositions.AddRange(result.SubPositions);
-                briletroContext.WorkOrderPositionParameters.AddRange(result.Parameters);
-                briletroContext.WorkOrderRoutingTools.AddRange(result.Tools);
+                beasContext.WorkOrdersPositions.AddRange(result.SubPositions);
+                beasContext.WorkOrderPositionParameters.AddRange(result.Parameters);
+                beasContext.WorkOrderRoutingTools.AddRange(result.Tools);
                 if (result.Materials.Count > 0)
                 {
                     // Numbers continue from the next free material number and go up by one per
                     // row, in the order the explosion produced them. For example, with next at 120
                     // and three materials, they get 120, 121 and 122.
-                    int next = await WorkOrderLineBarcode.NextMaterialAsync(briletroContext);
+                    int next = await WorkOrderLineBarcode.NextMaterialAsync(beasContext);
                     foreach (var material in result.Materials)
                         material.Number = next++;
-                    briletroContext.WorkOrderMaterials.AddRange(result.Materials);
+                    beasContext.WorkOrderMaterials.AddRange(result.Materials);
                 }
                 if (result.Operations.Count > 0)
                 {
-                    int next = await WorkOrderLineBarcode.NextRoutingAsync(briletroContext);
+                    int next = await WorkOrderLineBarcode.NextRoutingAsync(beasContext);
                     foreach (var operation in result.Operations)
                         operation.Number = next++;
-                    briletroContext.WorkOrderRoutings.AddRange(result.Operations);
+                    beasContext.WorkOrderRoutings.AddRange(result.Operations);
                 }
                 if (result.LocksWorkOrder)
                     header.Locked = true;
-                await briletroContext.SaveChangesAsync(ct);
+                await beasContext.SaveChangesAsync(ct);
 
                 // The booked quantities are summed again only after the new rows are saved, so the
                 // totals come from the rebuilt structure.
@@ -154,7 +154,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 {
                     // CancellationToken.None is used because the data is already committed, and
                     // cancelling here would skip the capacity planning.
-                    WorkOrderPositionDB? parent = await briletroContext.WorkOrdersPositions.FirstOrDefaultAsync(p =>
+                    WorkOrderPositionDB? parent = await beasContext.WorkOrdersPositions.FirstOrDefaultAsync(p =>
                         p.DocEntry == docEntry && p.LineNumber == parentLine, CancellationToken.None);
                     if (parent is null)
                         break;
@@ -164,7 +164,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 // Capacity is planned again only when the header's TimeCalculate flag is 1, and
                 // always from the top position the walk reached.
                 if (header.TimeCalculate == 1)
-                    await ApplyCapacityAfterSaveAsync(new PositionCapacityPlanner(briletroContext, logger), produced, requireReservation: true);
+                    await ApplyCapacityAfterSaveAsync(new PositionCapacityPlanner(beasContext, logger), produced, requireReservation: true);
 
                 logger.LogInformation(
                     "Structure of work order position {DocEntry}/{LineNumber} rebuilt: {Positions} sub-assembly positions, {Materials} BOM lines, {Operations} operations (explosion {ExplodeMs} ms of which prices and units {LookupMs} ms in {LookupCalls} lookups, {LookupHits} more from memory; delete {DeleteMs} ms, save {SaveMs} ms, capacity {CapacityMs} ms).",

@@ -6,20 +6,15 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Exceptions;
-using GalvoVan.Factories;
-using GalvoVan.Helpers.General;
-using GalvoVan.Models.ClientTableBase;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.SerialNumber;
-using GalvoVan.Models.BatchNumber;
-using GalvoVan.Models.Warehouse;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Others.WorkOrders;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Entities.WorkOrders;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.SerialNumber;
+using BeasBusiness.Models.BatchNumber;
+using BeasBusiness.Models.Warehouse;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 {
@@ -37,7 +32,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         var seed = FirstNonBlank(ownerCompanyHead?.Trim(), currentWarehouse) ?? "";
 
         // Resolve item master data in one round-trip.
-        var itemMaster = await briletroContext.Items.AsNoTracking()
+        var itemMaster = await beasContext.Items.AsNoTracking()
             .Where(i => i.ItemCode == itemCode)
             .Select(i => new { i.DefaultWarehouse, i.WareHouseRuleCode })
             .FirstOrDefaultAsync(ct);
@@ -48,7 +43,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // A matched rule wins over everything else, including the company head warehouse in seed.
         var matched = await WorkOrderWarehouseRule.FindAsync(
-            briletroContext,
+            beasContext,
             new WarehouseRuleQuestion(docType, itemCode, ruleCode, itemDefWh, currentWarehouse, customer, project, false),
             ct);
         if (matched is not null)
@@ -60,7 +55,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // Only reached when every candidate is blank; ordering by WhsCode makes the choice
         // repeatable, and an empty table yields "".
-        var firstWarehouse = await briletroContext.Warehouses.AsNoTracking()
+        var firstWarehouse = await beasContext.Warehouses.AsNoTracking()
             .OrderBy(w => w.WhsCode).Select(w => w.WhsCode).FirstOrDefaultAsync(ct);
         return firstWarehouse?.Trim() ?? "";
     }
@@ -91,13 +86,13 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         var sysNumbers  = flat.Where(f => f.SysNumber is not null).Select(f => f.SysNumber).Distinct().ToList();
 
         // Bulk fetch batch numbers.
-        var batchNumbersetup = await briletroContext.BatchNumbers.AsNoTracking()
+        var batchNumbersetup = await beasContext.BatchNumbers.AsNoTracking()
             .Where(b => b.ItemCode != null && itemCodes.Contains(b.ItemCode) && sysNumbers.Contains(b.SysNumber))
             .Select(b => new { b.ItemCode, b.SysNumber, b.DistNumber, b.AbsEntry, b.Status })
             .ToListAsync(ct);
 
         // Bulk fetch serial numbers.
-        var serialNumberSetup = await briletroContext.SerialNumbers.AsNoTracking()
+        var serialNumberSetup = await beasContext.SerialNumbers.AsNoTracking()
             .Where(s => s.ItemCode != null && itemCodes.Contains(s.ItemCode) && sysNumbers.Contains(s.SysNumber))
             .Select(s => new { s.ItemCode, s.SysNumber, s.DistNumber, s.AbsEntry })
             .ToListAsync(ct);

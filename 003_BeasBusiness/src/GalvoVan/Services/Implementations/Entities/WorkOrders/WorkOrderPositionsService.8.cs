@@ -1,24 +1,14 @@
-using GalvoVan.ExtensionMethods.Logger;
-using GalvoVan.Models.Audit;
-using GalvoVan.Models.Common;
-using GalvoVan.Models.Common.ExtensionMethods;
-using GalvoVan.Models.OData;
-using GalvoVan.Models.WorkOrder.WorkOrderDocumentLine;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition.ExtensionMethods;
-using GalvoVan.Others.WorkOrders;
-using GalvoVan.Others.WorkOrders.Constants;
-using GalvoVan.Services.Implementations.Entities.Audit;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Entities.Audit;
-using GalvoVan.Settings;
+using BeasBusiness.Models.Audit;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 {
@@ -28,20 +18,20 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
   public async Task UpdateAllocatedAndBookedQuantityOnPositionsAsync(
     int docEntry, int lineNumber, CancellationToken ct = default)
   {
-    var children = await briletroContext.GoodsIssueLines
+    var children = await beasContext.GoodsIssueLines
       .AsNoTracking()
       .Where(x => x.WoId == docEntry && x.WoPosId == lineNumber && x.WoOperationId != null)
       .Select(x => new { x.WoOperationId, x.Quantity })
       .ToListAsync(ct);
 
-    var finalized = await briletroContext.GoodsReceiptLines
+    var finalized = await beasContext.GoodsReceiptLines
       .AsNoTracking()
       .Where(x => x.WoId == docEntry && x.WoPosId == lineNumber && x.WoOperationId != null)
       .Select(x => new { x.WoOperationId, x.Quantity })
       .ToListAsync(ct);
 
     // This query is tracked because these entities are the ones changed and saved.
-    var lines = await briletroContext.WorkOrderMaterials
+    var lines = await beasContext.WorkOrderMaterials
       .Where(m => m.DocEntry == docEntry && m.LineNumber == lineNumber)
       .ToListAsync(ct);
 
@@ -61,6 +51,6 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     }
 
     // If no material lines match, there is nothing to write.
-    await briletroContext.SaveChangesAsync(ct);
+    await beasContext.SaveChangesAsync(ct);
   }
 }

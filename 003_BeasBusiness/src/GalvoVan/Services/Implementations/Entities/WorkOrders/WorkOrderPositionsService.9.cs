@@ -1,25 +1,25 @@
 using System.Text.Json;
-using GalvoVan.Data;
-using GalvoVan.Models.CompanyInfo;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Item.ItemWarehouse;
-using GalvoVan.Models.Item.ItemGroup;
-using GalvoVan.Models.Project;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.Warehouse;
-using GalvoVan.Mappings.Entities.WorkOrder.WorkOrderPosition;
-using GalvoVan.Others.Audit;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.LegacyApi;
-using GalvoVan.Others.Webhooks;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.CompanyInfo;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemWarehouse;
+using BeasBusiness.Models.Item.ItemGroup;
+using BeasBusiness.Models.Project;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.Warehouse;
+using BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.LegacyApi;
+using BeasBusiness.Others.Webhooks;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 {
@@ -30,7 +30,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     private const int FallbackLineNumberStep = 10;
     private const string ReservationWorkOrderBaseType = "wo";
     private const string ChangeLogOrigin = "WorkOrderPositions";
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly IWebhookEventPublisher webhookPublisher;
     private readonly ILegacyApiClient legacyApiClient;
     private readonly ILegacyApiFollowUps followUps;
@@ -39,14 +39,14 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     private const string DefaultCalculationSchema = "Std";
 
     public WorkOrderPositionsService(
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         IWebhookEventPublisher webhookPublisher,
         ILegacyApiClient legacyApiClient,
         ILegacyApiFollowUps followUps,
         IChangeLogRepository changeLog,
         ILogger<WorkOrderPositionsService>? logger = null)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.webhookPublisher = webhookPublisher;
         this.legacyApiClient = legacyApiClient;
         this.followUps = followUps;
@@ -58,7 +58,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
         // Header row: the SerialBatchJournal transaction recorded when this work order
         // position was created — the existing audit record of "what was produced and when".
-        var rows = await briletroContext.SerialBatchJournals
+        var rows = await beasContext.SerialBatchJournals
             .Where(j =>
                 j.DocEntry == docEntry &&
                 j.BaseType == ReservationWorkOrderBaseType &&
@@ -98,7 +98,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // All serial/batch lines for every journal row are loaded in one query, then grouped in
         // memory by TransSeqNum, which avoids one query per row. SbLine order is kept inside each
         // group.
-        var serialBatches = await briletroContext.SerialBatchNums
+        var serialBatches = await beasContext.SerialBatchNums
             .Where(s => transSeqNums.Contains(s.TransSeqNum))
             .OrderBy(s => s.SbLine)
             .Select(s => new
@@ -149,7 +149,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             return null;
         }
 
-        return await briletroContext.ProjectTasks
+        return await beasContext.ProjectTasks
             .AsNoTracking()
             .Where(l => l.Prjuid == projectTaskUid)
             .Select(l => l.Task)
@@ -167,7 +167,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
         // The header is only checked for existence here; its values are not copied into the
         // defaults.
-        var header = await briletroContext.WorkOrders
+        var header = await beasContext.WorkOrders
             .FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct)
             ?? throw new KeyNotFoundException($"WorkOrder with DocEntry '{docEntry}' not found.");
         var defaults = new WorkOrderPositionDto
@@ -199,7 +199,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         }
 
         var itemCode = dto.ItemCode.Trim();
-        var item = await briletroContext.Items.AsNoTracking()
+        var item = await beasContext.Items.AsNoTracking()
             .Where(i => i.ItemCode == itemCode)
             .Select(i => new
             {
@@ -278,7 +278,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // to "W".
         if (string.IsNullOrWhiteSpace(method))
         {
-            method = await briletroContext.CompanyInfo
+            method = await beasContext.CompanyInfo
                 .AsNoTracking()
                 .Select(c => c.SetGlAccountsBy)
                 .FirstOrDefaultAsync(ct);
@@ -291,7 +291,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         switch (gl)
         {
             case "C":
-                accounts = await briletroContext.ItemGroups
+                accounts = await beasContext.ItemGroups
                     .AsNoTracking()
                     .Where(g => g.GroupCode == itemGroupCode)
                     .Select(g => new { g.WipAccount, g.WipVarianceAccount })
@@ -299,7 +299,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                     is { } itemGrp ? (itemGrp.WipAccount, itemGrp.WipVarianceAccount) : (null, null);
                 break;
             case "L":
-                accounts = await briletroContext.ItemWarehouses
+                accounts = await beasContext.ItemWarehouses
                     .AsNoTracking()
                     .Where(w => w.ItemCode == dto.ItemCode && w.WhsCode == dto.WarehouseCode)
                     .Select(w => new { w.WipAccount, w.WipVarianceAccount })
@@ -307,7 +307,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                     is { } itemWhs ? (itemWhs.WipAccount, itemWhs.WipVarianceAccount) : (null, null);
                 break;
             default:
-                accounts = await briletroContext.Warehouses
+                accounts = await beasContext.Warehouses
                     .AsNoTracking()
                     .Where(w => w.WhsCode == dto.WarehouseCode)
                     .Select(w => new { w.WipAccount, w.WipVarianceAccount })
@@ -346,7 +346,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             return;
         }
 
-        var continuousInventory = await briletroContext.CompanyInfo
+        var continuousInventory = await beasContext.CompanyInfo
             .AsNoTracking()
             .Select(c => c.ContinuousInventory)
             .FirstOrDefaultAsync(ct);
@@ -359,7 +359,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         var item = itemCode.Trim();
         var warehouse = warehouseCode.Trim();
-        var inventoryItem = await briletroContext.Items
+        var inventoryItem = await beasContext.Items
             .AsNoTracking()
             .Where(i => i.ItemCode == item)
             .Select(i => i.InventoryItem)
@@ -371,7 +371,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // The warehouse counts as available only when an item-warehouse row exists and is unlocked
         // ("N"). A missing row and a locked one both give the same 400 error.
-        var available = await briletroContext.ItemWarehouses
+        var available = await beasContext.ItemWarehouses
             .AsNoTracking()
             .AnyAsync(w =>
                 w.ItemCode == item &&
@@ -397,7 +397,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
     public async Task<WorkOrderPositionDto> CreateAsync(int docEntry, WorkOrderPositionDto dto, string? currentUser, CancellationToken ct = default)
     {
-        var header = await briletroContext.WorkOrders.FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct)
+        var header = await beasContext.WorkOrders.FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct)
             ?? throw new KeyNotFoundException($"WorkOrder with DocEntry '{docEntry}' not found.");
 
         if (string.IsNullOrWhiteSpace(dto.ItemCode))
@@ -432,8 +432,8 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // Serializable isolation keeps two concurrent creates from reading the same next line
         // number before either inserts. Providers that are not relational, such as the in-memory
         // one, get no transaction, and the same steps run unguarded.
-        IDbContextTransaction? tx = briletroContext.Database.IsRelational()
-            ? await briletroContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
+        IDbContextTransaction? tx = beasContext.Database.IsRelational()
+            ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
             : null;
         try
         {
@@ -524,8 +524,8 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                 ModifiedTimestamp = now,
                 ModifiedUser = currentUser
             };
-            briletroContext.WorkOrdersPositions.Add(db);
-            await briletroContext.SaveChangesAsync(ct);
+            beasContext.WorkOrdersPositions.Add(db);
+            await beasContext.SaveChangesAsync(ct);
             // The header sync runs after SaveChangesAsync so it sees the new row, and before the
             // commit so a failure there undoes the insert as well.
             await SyncHeaderItemCodeAsync(docEntry, header, ct);
@@ -546,7 +546,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     /// </summary>
     private async Task<bool> HasSubassemblyLinesAsync(string? bomCode, CancellationToken ct)
         => bomCode is not null && bomCode.Trim() is { Length: > 0 } bom
-           && await briletroContext.BomLines.AnyAsync(l => l.ParentItemCode == bom, ct);
+           && await beasContext.BomLines.AnyAsync(l => l.ParentItemCode == bom, ct);
 
     /// <summary>
     /// Creates a position whose BOM must be exploded by running RENRIZA's WorkorderPos function
@@ -600,7 +600,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         }
 
         // 2. Read back the position RENRIZA created.
-        var created = await briletroContext.WorkOrdersPositions
+        var created = await beasContext.WorkOrdersPositions
             .FirstOrDefaultAsync(p => p.DocEntry == docEntry && p.LineNumber == lineNumber, ct)
             ?? throw new RenrizaOperationException(
                 $"Legacy WorkorderPos call succeeded but no new position for item '{dto.ItemCode}' appeared on work order {docEntry}.",
@@ -625,7 +625,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // This follow-up save is kept out of the audit interceptor's recording.
         using (AuditInterceptor.Suppress())
         {
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
         }
 
         return await ReadPositionAsync(docEntry, lineNumber);

@@ -1,27 +1,27 @@
-using GalvoVan.Data;
-using GalvoVan.Models.ResourceGroup;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPlanning;
-using GalvoVan.Models.WorkOrder.WorkOrderPlanningLink;
-using GalvoVan.Models.WorkOrder.WorkOrderPool;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.LegacyApi;
-using GalvoVan.Others.Webhooks;
-using GalvoVan.Others.WorkOrders;
-using GalvoVan.Others.WorkOrders.Explosion;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.ResourceGroup;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPlanning;
+using BeasBusiness.Models.WorkOrder.WorkOrderPlanningLink;
+using BeasBusiness.Models.WorkOrder.WorkOrderPool;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.LegacyApi;
+using BeasBusiness.Others.Webhooks;
+using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Others.WorkOrders.Explosion;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Linq.Expressions;
 using System.Text.Json;
-using GalvoVan.Others.Audit;
+using BeasBusiness.Others.Audit;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 /// <summary>
 /// Reads and writes work order positions.
@@ -64,7 +64,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
             // QC inspection plan by (item, customer, quantity, version).
             var qcPlan = await WorkOrderQcInspectionPlan.FindAsync(
-                briletroContext, itemCode, customer,
+                beasContext, itemCode, customer,
                 position.QuantityConsumption ?? 0m, seed.Version, ct);
 
             // This dto exists only so ResolveCalculationSchemaAsync and ApplyWipAccountsAsync can
@@ -96,7 +96,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             {
                 setsItemAccount = true;
                 itemAccount = await WorkOrderWipAccounts.ResolveItemAccountAsync(
-                    briletroContext, itemCode, warehouse,
+                    beasContext, itemCode, warehouse,
                     seed.Item.SetGlAccountsBy, ct);
             }
 
@@ -141,7 +141,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // Warehouse rule with prefix "WOSUB", by the item's own
         // (matcode, warehouse).
         var rule = await WorkOrderWarehouseRule.FindAsync(
-            briletroContext,
+            beasContext,
             new WarehouseRuleQuestion(
                 Prefix: "WOSUB",
                 ItemCode: itemCode,
@@ -164,7 +164,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                 warehouse,
                 itemWarehouse,
                 fromWarehouse)
-            ?? (await briletroContext.Warehouses
+            ?? (await beasContext.Warehouses
                 .AsNoTracking()
                 .OrderBy(w => w.WhsCode)
                 .Select(w => w.WhsCode)
@@ -194,9 +194,9 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             // passed through as possibly null.
             if (systemSettings is not null && units is not null)
             {
-                return explosionLookups = new GalvoVan.Others.WorkOrders.Explosion.CachedExplosionLookups(
-                    new GalvoVan.Others.WorkOrders.Explosion.ExplosionLookups(
-                        briletroContext, systemSettings, units, sapPrices));
+                return explosionLookups = new BeasBusiness.Others.WorkOrders.Explosion.CachedExplosionLookups(
+                    new BeasBusiness.Others.WorkOrders.Explosion.ExplosionLookups(
+                        beasContext, systemSettings, units, sapPrices));
             }
         }
         catch (InvalidOperationException ex)
@@ -207,7 +207,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                 + "BOM lines are written without price and unit conversion.");
         }
 
-        return explosionLookups = new GalvoVan.Others.WorkOrders.Explosion.NoExplosionLookups();
+        return explosionLookups = new BeasBusiness.Others.WorkOrders.Explosion.NoExplosionLookups();
     }
 
     /// <summary>
@@ -279,7 +279,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // If no row appears after a success status, that is reported as 502, because the endpoint
         // said it worked but produced nothing.
-        var created = await briletroContext.WorkOrdersPositions.FirstOrDefaultAsync(
+        var created = await beasContext.WorkOrdersPositions.FirstOrDefaultAsync(
             p => p.DocEntry == docEntry && p.LineNumber == lineNumber, ct);
         if (created is null)
         {
@@ -306,7 +306,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // Audit is suppressed for this save; the audit pair is set in ApplyTypedFields instead.
         using (AuditInterceptor.Suppress())
         {
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
         }
         return await ReadPositionAsync(docEntry, lineNumber);
     }
@@ -389,7 +389,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
         // One scan; the children map keeps the walk itself off the
         // database.
-        var pairs = await briletroContext.WorkOrdersPositions.AsNoTracking()
+        var pairs = await beasContext.WorkOrdersPositions.AsNoTracking()
             .Where(p => p.DocEntry == docEntry)
             .Select(p => new { p.LineNumber, p.ParentLineNumber })
             .ToListAsync(ct);
@@ -441,34 +441,34 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // Each ExecuteDeleteAsync runs straight against the database outside the change tracker
         // and SaveChanges, and nothing here wraps them in a transaction. If one fails partway, the
         // deletes before it stay done. An empty line list deletes nothing.
-        await briletroContext.WorkOrderRoutingTools
+        await beasContext.WorkOrderRoutingTools
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
         // Allocations use DocumentId and DocumentPositionId instead of DocEntry and LineNumber.
         // Rows with no position are left alone.
-        await briletroContext.ResourceAllocations
+        await beasContext.ResourceAllocations
             .Where(x => x.DocumentId == docEntry
                         && x.DocumentPositionId != null
                         && lines.Contains(x.DocumentPositionId.Value))
             .ExecuteDeleteAsync(ct);
-        await briletroContext.WorkOrderPools
+        await beasContext.WorkOrderPools
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
-        await briletroContext.WorkOrderPlanningLinks
+        await beasContext.WorkOrderPlanningLinks
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
-        await briletroContext.WorkOrderPlannings
+        await beasContext.WorkOrderPlannings
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
-        await briletroContext.WorkOrderRoutings
+        await beasContext.WorkOrderRoutings
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
-        await briletroContext.WorkOrderMaterials
+        await beasContext.WorkOrderMaterials
             .Where(x => x.DocEntry == docEntry && lines.Contains(x.LineNumber))
             .ExecuteDeleteAsync(ct);
 
         // Reservations are keyed on the base document and its line.
-        await briletroContext.Reservations
+        await beasContext.Reservations
             .Where(x => x.BaseType == ReservationWorkOrderBaseType
                         && x.BaseDocEntry == docEntry
                         && x.BaseLineNum != null

@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using GalvoVan.Mappings.Entities.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.Account;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.PostCalculation.Engine;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.Account;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.PostCalculation.Engine;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
@@ -19,7 +19,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
         /// Returns one row per journal line of a position. Stored lines are used when a calculation
         /// number is given and rows exist for it; otherwise the journal is computed live.
         /// </summary>
-        public async Task<List<GalvoVan.Models.WorkOrder.WorkOrderPosition.WorkOrderPositionJournalDto>> GetRecalculationJournalAsync(
+        public async Task<List<BeasBusiness.Models.WorkOrder.WorkOrderPosition.WorkOrderPositionJournalDto>> GetRecalculationJournalAsync(
             int docEntry,
             int lineNumber,
             int? calcNrId,
@@ -35,7 +35,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 // A missing calcHeaderId becomes 0, so only rows stored with header 0 match in
                 // that case.
                 var header = calcHeaderId.GetValueOrDefault();
-                var rows = await briletroContext.WorkOrderPositionJournals
+                var rows = await beasContext.WorkOrderPositionJournals
                     .AsNoTracking()
                     .Where(j => j.DocEntry == docEntry && j.LineNumber == lineNumber
                                 && j.CalcHeaderId == header && j.CalcNrId == calcNrId)
@@ -52,7 +52,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             // back to the live one.
             if (lines.Count == 0)
             {
-                var live = await GalsalorLookups.JournalLinesAsync(briletroContext, docEntry, lineNumber, ct);
+                var live = await GalsalorLookups.JournalLinesAsync(beasContext, docEntry, lineNumber, ct);
                 var liveJournal = GalsalorEngine.Journal(live);
                 lines = [.. liveJournal.Accounts.Select(a => (a.Account, a.Wip, (decimal?)a.Amount))];
             }
@@ -103,7 +103,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
         public async Task<WorkOrderPositionDto> InitializePositionAsync(int docEntry, CancellationToken ct = default)
         {
-            var wo = await briletroContext.WorkOrders
+            var wo = await beasContext.WorkOrders
                 .AsNoTracking()
                 .FirstOrDefaultAsync(x => x.DocEntry == docEntry, ct)
                 ?? throw new EntityNotFoundException("WORK_ORDER", new object[] { docEntry });

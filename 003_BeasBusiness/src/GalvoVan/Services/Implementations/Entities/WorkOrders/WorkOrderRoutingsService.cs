@@ -1,25 +1,25 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Operation;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.QcOrder;
-using GalvoVan.Models.PurchaseOrder;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Reservation;
-using GalvoVan.Models.ResourceGroup;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPool;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderPlanning;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
-using GalvoVan.Mappings.Entities.WorkOrder.WorkOrderRouting;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.QcOrder;
+using BeasBusiness.Models.PurchaseOrder;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.ResourceGroup;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPool;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPlanning;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrderRoutingsService : IWorkOrderRoutingsRepository
     {
@@ -32,11 +32,11 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
         private const string TimeSumTypeKey = "timetyp_sp";
         private const string DefaultTimeSumType = "S";
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public WorkOrderRoutingsService(BriletroDbContext briletroContext)
+        public WorkOrderRoutingsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public Task<WorkOrderRoutingDto?> GetByKeyAsync(int docEntry, int lineNumber, int posId) =>
@@ -46,21 +46,21 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
         public async Task<IReadOnlyList<WorkOrderOperationPlannedTimeDto>> GetPlannedTimesAsync(int docEntry, int lineNumber, CancellationToken ct = default)
         {
             // a. the sum-type rule from the time settings (KEY "timetyp_sp")
-            string sumType = (await briletroContext.TimeSettings.AsNoTracking()
+            string sumType = (await beasContext.TimeSettings.AsNoTracking()
                     .Where(x => x.Key == TimeSumTypeKey)
                     .Select(x => x.Value1)
                     .FirstOrDefaultAsync(ct))
                 ?.Trim() ?? DefaultTimeSumType;
 
             // b. order quantity (header) - drives the x / quantityper factor
-            decimal operationQuantity = await briletroContext.WorkOrders.AsNoTracking()
+            decimal operationQuantity = await beasContext.WorkOrders.AsNoTracking()
                 .Where(x => x.DocEntry == docEntry)
                 .Select(x => x.OrderQuantity)
                 .FirstOrDefaultAsync(ct);
 
             // c. the operations with their times; the planned-time number itself is the shared
             //    PlannedMinutes() helper, applied below.
-            var rows = await briletroContext.WorkOrderRoutings.AsNoTracking()
+            var rows = await beasContext.WorkOrderRoutings.AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 .Select(x => new
                 {
@@ -144,8 +144,8 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // SERIALIZABLE, not READ COMMITTED: two concurrent creates must never read the same
             // MAX(PosId) and then collide at INSERT.
-            IDbContextTransaction? transaction = briletroContext.Database.IsRelational()
-                ? await briletroContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
+            IDbContextTransaction? transaction = beasContext.Database.IsRelational()
+                ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
                 : null;
 
             try
@@ -158,7 +158,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 db.PosId = newPosId;
                 db.SortId = await NextSortIdAsync(dto.DocEntry, dto.LineNumber);
                 // The legacy barcode number comes from the number counter, never from the row id.
-                db.Number = await WorkOrderLineBarcode.NextRoutingAsync(briletroContext);
+                db.Number = await WorkOrderLineBarcode.NextRoutingAsync(beasContext);
                 // A new operation reuses any structure info already present on the position. Only
                 // the first operation falls back to the built "doc.line.line." form.
                 db.StructureInfo = await PositionStructureInfoAsync(dto.DocEntry, dto.LineNumber);
@@ -168,8 +168,8 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 db.ModifiedTimestamp = now;
                 db.ModifiedUser = currentUser;
 
-                briletroContext.WorkOrderRoutings.Add(db);
-                await briletroContext.SaveChangesAsync();
+                beasContext.WorkOrderRoutings.Add(db);
+                await beasContext.SaveChangesAsync();
 
                 // Without a relational provider there is no transaction, and the MAX-based
                 // numbering is not protected against concurrent creates.
@@ -205,7 +205,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             await EnsureResourceExistsAsync(dto.ResourceId);
             await EnsureOperationCodeExistsAsync(dto.OperationCode);
 
-            WorkOrderRoutingDB? db = await briletroContext.WorkOrderRoutings
+            WorkOrderRoutingDB? db = await beasContext.WorkOrderRoutings
                 .FirstOrDefaultAsync(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.PosId == posId);
 
             if (db == null)
@@ -251,7 +251,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 await CloseLinkedMaterialsAsync(docEntry, lineNumber, posId, currentUser);
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return await GetByKeyAsync(docEntry, lineNumber, posId);
         }
 
@@ -261,7 +261,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
         {
             // Only fields whose text differs beyond trailing blanks count, so re-saving the same
             // padded values is allowed.
-            var chancedFields = briletroContext.Entry(db).Properties
+            var chancedFields = beasContext.Entry(db).Properties
                 .Where(p => p.IsModified && !IsSameText(p.OriginalValue, p.CurrentValue))
                 .Select(p => p.Metadata.Name)
                 .Where(name => name != nameof(WorkOrderRoutingDB.Closed)
@@ -315,7 +315,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
         {
             // Materials that are already closed are left alone, so their modified stamp is not
             // touched again.
-            List<WorkOrderMaterialDB> linked = await briletroContext.WorkOrderMaterials.Where(x =>
+            List<WorkOrderMaterialDB> linked = await beasContext.WorkOrderMaterials.Where(x =>
                     x.DocEntry == docEntry && x.LineNumber == lineNumber && x.OperationId == posId && !x.Closed)
                 .ToListAsync();
 
@@ -329,7 +329,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // ExecuteDeleteAsync runs immediately, outside SaveChanges. If the later save fails,
             // the reservations are already gone.
-            await briletroContext.Reservations
+            await beasContext.Reservations
                 .Where(x => x.BaseType == ReservationWorkOrderBaseType && x.BaseDocEntry == docEntry && x.BaseLineNum == lineNumber
                             && x.BaseLineNum2 != null && bomLineIds.Contains(x.BaseLineNum2.Value))
                 .ExecuteDeleteAsync();
@@ -346,7 +346,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
         public async Task DeleteAsync(int docEntry, int lineNumber, int posId, string currentUser)
         {
-            WorkOrderRoutingDB? db = await briletroContext.WorkOrderRoutings
+            WorkOrderRoutingDB? db = await beasContext.WorkOrderRoutings
                 .FirstOrDefaultAsync(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.PosId == posId);
 
             if (db == null)
@@ -358,32 +358,32 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             // in-use or closed error.
             await EnsureDeletableAsync(docEntry, lineNumber, posId);
 
-            List<WorkOrderMaterialDB> linkedMaterials = await briletroContext.WorkOrderMaterials
+            List<WorkOrderMaterialDB> linkedMaterials = await beasContext.WorkOrderMaterials
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.OperationId == posId)
                 .ToListAsync();
-            List<WorkOrderRoutingDB> slaveOperations = await briletroContext.WorkOrderRoutings
+            List<WorkOrderRoutingDB> slaveOperations = await beasContext.WorkOrderRoutings
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.SlaveOpBelongsToMaster == posId)
                 .ToListAsync();
 
             // The bulk deletes run straight away, while the unlinking and the removal of this row
             // are applied at SaveChanges; the transaction keeps all of them atomic.
-            IDbContextTransaction transaction = await briletroContext.Database.BeginTransactionAsync();
+            IDbContextTransaction transaction = await beasContext.Database.BeginTransactionAsync();
             try
             {
                 // The operation's pool, resource allocation, planning and tool rows are removed with it.
-                await briletroContext.WorkOrderPools
+                await beasContext.WorkOrderPools
                     .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.PosId == posId)
                     .ExecuteDeleteAsync();
 
-                await briletroContext.ResourceAllocations
+                await beasContext.ResourceAllocations
                     .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.PositionId == posId)
                     .ExecuteDeleteAsync();
 
-                await briletroContext.WorkOrderPlannings
+                await beasContext.WorkOrderPlannings
                     .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.PosId == posId)
                     .ExecuteDeleteAsync();
 
-                await briletroContext.WorkOrderRoutingTools
+                await beasContext.WorkOrderRoutingTools
                     .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.PosId == posId)
                     .ExecuteDeleteAsync();
 
@@ -403,9 +403,9 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                     operation.ModifiedUser = currentUser;
                 }
 
-                briletroContext.WorkOrderRoutings.Remove(db);
+                beasContext.WorkOrderRoutings.Remove(db);
 
-                await briletroContext.SaveChangesAsync();
+                await beasContext.SaveChangesAsync();
                 await transaction.CommitAsync();
             }
             finally
@@ -420,7 +420,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // The ordering by SortId and then PosId decides the new sequence. PosId itself is
             // never changed, so existing references to it stay valid.
-            List<WorkOrderRoutingDB> routings = await briletroContext.WorkOrderRoutings
+            List<WorkOrderRoutingDB> routings = await beasContext.WorkOrderRoutings
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 .OrderBy(x => x.SortId)
                 .ThenBy(x => x.PosId)
@@ -439,13 +439,13 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 posId++;
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         // The operations of a closed or non-changeable position are read-only.
         private async Task EnsurePositionChangeableAsync(int docEntry, int lineNumber)
         {
-            var position = await briletroContext.WorkOrdersPositions.AsNoTracking()
+            var position = await beasContext.WorkOrdersPositions.AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 .Select(x => new { x.Closed, x.CanModifyWo })
                 .FirstOrDefaultAsync();
@@ -473,33 +473,33 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
         {
             await EnsurePositionChangeableAsync(docEntry, lineNumber);
 
-            if (await briletroContext.WorkOrderRoutings.AsNoTracking()
+            if (await beasContext.WorkOrderRoutings.AsNoTracking()
                 .AnyAsync(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.PosId == posId && x.Closed))
             {
                 throw new InvalidOperationException(
                     $"Work order operation {docEntry}/{lineNumber}/{posId} is closed and cannot be deleted.");
             }
 
-            if (await briletroContext.WorkOrderTimeReceipts.AsNoTracking()
+            if (await beasContext.WorkOrderTimeReceipts.AsNoTracking()
                 .AnyAsync(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.PosId == posId))
             {
                 throw new EntityInUseException("WORK_ORDER_OPERATION", [docEntry, lineNumber, posId], ["OPERATION_REGISTRATION"]);
             }
 
-            if (await briletroContext.ProductionTimes.AsNoTracking()
+            if (await beasContext.ProductionTimes.AsNoTracking()
                 .AnyAsync(x => x.BelnrId == docEntry && x.BelposId == lineNumber && x.PosId == posId))
             {
                 throw new EntityInUseException("WORK_ORDER_OPERATION", [docEntry, lineNumber, posId], ["TIME_RECEIPT"]);
             }
 
-            if (await briletroContext.QcOrders.AsNoTracking()
+            if (await beasContext.QcOrders.AsNoTracking()
                 .AnyAsync(x => x.ProductionDocEntry == docEntry && x.ProductionPositionId == lineNumber && x.ProductionPosId == posId))
             {
                 throw new EntityInUseException("WORK_ORDER_OPERATION", [docEntry, lineNumber, posId], ["QC_ORDER"]);
             }
 
             // Only purchase order lines with a negative produce quantity block the delete.
-            if (await briletroContext.PurchaseOrderLines.AsNoTracking()
+            if (await beasContext.PurchaseOrderLines.AsNoTracking()
                 .AnyAsync(x => x.WoId == docEntry && x.WoPosId == lineNumber && x.WoOperationId == posId && x.WoProduceQuantity < 0))
             {
                 throw new EntityInUseException("WORK_ORDER_OPERATION", [docEntry, lineNumber, posId], ["PURCHASE_ORDER"]);
@@ -516,7 +516,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 return;
             }
 
-            if (!await briletroContext.Resources.AsNoTracking().AnyAsync(x => x.Code == code))
+            if (!await beasContext.Resources.AsNoTracking().AnyAsync(x => x.Code == code))
             {
                 throw new ArgumentException($"Resource '{code}' does not exist.");
             }
@@ -531,7 +531,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 return;
             }
 
-            if (!await briletroContext.Operations.AsNoTracking().AnyAsync(x => x.Code == code))
+            if (!await beasContext.Operations.AsNoTracking().AnyAsync(x => x.Code == code))
             {
                 throw new ArgumentException($"Operation code '{code}' does not exist.");
             }
@@ -539,7 +539,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
         private async Task<int> NextPosIdAsync(int docEntry, int lineNumber)
         {
-            int? current = await briletroContext.WorkOrderRoutings.AsNoTracking()
+            int? current = await beasContext.WorkOrderRoutings.AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 .MaxAsync(x => (int?)x.PosId);
 
@@ -550,7 +550,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
         private async Task<int> NextSortIdAsync(int docEntry, int lineNumber)
         {
-            int? current = await briletroContext.WorkOrderRoutings.AsNoTracking()
+            int? current = await beasContext.WorkOrderRoutings.AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 .MaxAsync(x => (int?)x.SortId);
 
@@ -559,7 +559,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
         private async Task<string> PositionStructureInfoAsync(int docEntry, int lineNumber)
         {
-            string? structureInfo = await briletroContext.WorkOrderRoutings.AsNoTracking()
+            string? structureInfo = await beasContext.WorkOrderRoutings.AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber && x.StructureInfo != null)
                 .Select(x => x.StructureInfo)
                 .FirstOrDefaultAsync();
@@ -569,7 +569,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
         private async Task<int> NextRowNumberAsync(int docEntry, int lineNumber)
         {
-            int? current = await briletroContext.WorkOrderRoutings.AsNoTracking()
+            int? current = await beasContext.WorkOrderRoutings.AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                 .MaxAsync(x => (int?)x.RowNumber);
 

@@ -1,14 +1,14 @@
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeStamp;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeStamp;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrdersService : IWorkOrdersRepository
     {
@@ -22,7 +22,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
         {
             // Missing Bde or Active flags count as "J", so routing rows without them still take
             // part in finding the last operation.
-            var recordedOperations = briletroContext.WorkOrderRoutings
+            var recordedOperations = beasContext.WorkOrderRoutings
                 .AsNoTracking()
                 .Where(r =>
                     (r.Bde ?? "J") == "J"
@@ -30,14 +30,14 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
             // Only time bookings that are not cancelled count; a null Cancel is treated as not
             // cancelled.
-            var bookedTimes = briletroContext.ProductionTimes
+            var bookedTimes = beasContext.ProductionTimes
                 .AsNoTracking()
                 .Where(t => (t.Cancel ?? 0) == 0);
 
             // Selects items that are not usable on today: either not valid (Valid not "N", and
             // outside its active window when "Y"), or frozen with today inside the inactive
             // window. A null bound counts as open-ended.
-            var inactiveItems = briletroContext.Items
+            var inactiveItems = beasContext.Items
                 .AsNoTracking()
                 .Where(i =>
                     !(
@@ -60,15 +60,15 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                         )
                     ));
 
-            var openTimeReceipts = briletroContext.WorkOrderTimeStamps
+            var openTimeReceipts = beasContext.WorkOrderTimeStamps
                 .AsNoTracking();
 
-            var materials = briletroContext.WorkOrderMaterials
+            var materials = beasContext.WorkOrderMaterials
                 .AsNoTracking();
 
             // The first projection resolves the highest routing PosId once per position so the
             // scrap sum can reuse it; Max yields null when no routing row qualifies.
-            return briletroContext.WorkOrdersPositions
+            return beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .Where(p => docEntries.Contains(p.DocEntry))
                 .Select(p => new

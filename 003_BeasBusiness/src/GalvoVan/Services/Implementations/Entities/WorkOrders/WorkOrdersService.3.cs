@@ -1,68 +1,35 @@
-using GalvoVan.Database;
-using GalvoVan.Extensions_and_Helpers;
-using GalvoVan.Models.Fabasoft;
-using GalvoVan.Models.Fabasoft.Communication;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.ProductionOrder.Dlgs;
-using GalvoVan.Others.Server;
-using GalvoVan.Others.WorkOrders.FromCalculation;
-using GalvoVan.Others.WorkOrders.FromECalculation;
-using GalvoVan.Others.WorkOrders.FromERouting;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Others.WorkOrders.FromCalculation;
+using BeasBusiness.Services.Repositories.Entities;
 using System;
 using System.Collections.Generic;
-using DocumentFormat.OpenXml.Spreadsheet;
 using System.Linq;
 using System.Linq.Dynamic.Core;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
-using GalvoVan.Others.WorkOrders.FromERouting.WorkPosition;
-using GalvoVan.Models.ProductionOrder.WorkPosition.Tile;
 using System.Runtime.CompilerServices;
 using System.Security.Claims;
 using System.Security.Cryptography;
-using GalvoVan.Services.Repositories.Entities.GanttChart;
 using Microsoft.AspNetCore.Http.HttpResults;
 using System.Security.Principal;
 using static System.Resources.ResXFileRef;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 using Microsoft.AspNetCore.Http.Metadata;
 using System.Threading;
-using GalvoVan.Models.Resource;
-using GalvoVan.Others.WorkPosition;
-using GalvoVan.Models.Capacity.ResourceCalculation;
+using BeasBusiness.Models.Resource;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Runtime;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Crm.Prospect;
+using BeasBusiness.Models.Item;
 using System.Net.Sockets;
-using GalvoVan.Models.Item.DetailedPlanning;
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
-using GalvoVan.Models.UnitOfMeasure;
-using GalvoVan.Models.ProcessConnection;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Models.UnitOfMeasure;
 using Microsoft.EntityFrameworkCore;
-using GalvoVan.Models.Others;
-using GalvoVan.Models.Calendar;
-using GalvoVan.Models.Item.events;
-using GalvoVan.Models.Distribution.OutgoingProductionCommission.Tile;
-using GalvoVan.Models.ProductionOrder.WorkOrder.WorkOrderLog;
-using GalvoVan.Models.TimeType;
-using GalvoVan.Models.Tool;
-using GalvoVan.Models.Fabasoft.Communication.events;
-using GalvoVan.Models.Attachment;
-using GalvoVan.Models.Others.Event.Localization;
-using GalvoVan.Models.Tool.events;
-using GalvoVan.Models.Finance.IncomingInvoice;
-using GalvoVan.Models.Capacity.WorkPositionCalculation;
-using GalvoVan.Models.Administration.User;
-using GalvoVan.Models.Capacity.CapacityCalculation;
-using GalvoVan.Services.Interfaces.CommonServices;
-using GalvoVan.Models.Workflow.Execution;
-using GalvoVan.Services.Implementations.CommonServices;
-using GalvoVan.Models.ProductionOrder.Log;
+using BeasBusiness.Models.TimeType;
+using BeasBusiness.Models.Tool;
+using BeasBusiness.Models.Attachment;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
   public partial class WorkOrdersService : IWorkOrdersRepository
   {
@@ -80,7 +47,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
       // list; the calculation item is included so its default warehouse is available below.
       var itemData = itemCodes.Count == 0
         ? []
-        : await briletroContext.Items.AsNoTracking().Where(i => itemCodes.Contains(
+        : await beasContext.Items.AsNoTracking().Where(i => itemCodes.Contains(
           i.ItemCode)).Select(i => new { i.ItemCode, i.DefaultWarehouse, i.UoMGroupEntry }).ToListAsync(ct);
       var itemDefaultWarehouses = new Dictionary<string, string?>(StringComparer.OrdinalIgnoreCase);
       foreach (var item in itemData) {
@@ -106,7 +73,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
       if (groups.Count > 0) {
         // Only lines flagged "Y" count as active; one query covers all groups and is then split
         // per item in memory.
-        var units = await briletroContext.UomGroupLines.AsNoTracking().Where(l => groups.Contains(
+        var units = await beasContext.UomGroupLines.AsNoTracking().Where(l => groups.Contains(
           l.UgpEntry) && l.IsActive == "Y").Select(
           l => new { l.UgpEntry, l.UnitOfMeasure.UomName }
           ).ToListAsync(ct);
@@ -127,7 +94,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
       } else {
         // ToDictionary throws on duplicate codes, so this relies on time type codes being unique;
         // the lookup is case-sensitive, unlike the item lookups.
-        timeTypePercents = (await briletroContext.TimeTypes.AsNoTracking().Where(
+        timeTypePercents = (await beasContext.TimeTypes.AsNoTracking().Where(
           t => timeTypes.Contains(t.Code)).Select(
           t => new { t.Code, t.AdditionalCostGkPercent, t.AdditionalCostVkPercent }
           ).ToListAsync(ct)).ToDictionary(
@@ -143,7 +110,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
         // The same resource codes are looked up both as tools and as resources, since a structure
         // row's ResourceCode may refer to either; codes found in neither table are simply absent
         // from both dictionaries.
-        toolApsViews = (await briletroContext.Tools.AsNoTracking().Where(
+        toolApsViews = (await beasContext.Tools.AsNoTracking().Where(
           t => resourceCodes.Contains(t.Code)).Select(
           t => new { t.Code, t.ApsView }
           ).ToListAsync(ct)).ToDictionary(
@@ -154,7 +121,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
       if (resourceCodes.Count == 0) {
         resources = new Dictionary<string, (int?, int?)>();
       } else {
-        resources = (await briletroContext.Resources.AsNoTracking().Where(r => resourceCodes.Contains(
+        resources = (await beasContext.Resources.AsNoTracking().Where(r => resourceCodes.Contains(
           r.Code)).Select(
           r => new { r.Code, r.CapacityPlanning, r.ApsView }
           ).ToListAsync(ct)).ToDictionary(

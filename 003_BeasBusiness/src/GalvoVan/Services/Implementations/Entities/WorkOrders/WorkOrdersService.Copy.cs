@@ -1,47 +1,47 @@
-using GalvoVan.Data;
-using GalvoVan.Models.BriletroSysSetup;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderPositionParameter;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.WorkOrders;
+using BeasBusiness.Data;
+using BeasBusiness.Models.BeasSysSetup;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.WorkOrders;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public partial class WorkOrdersService
 {
     /// <summary>Kopiert einen Arbeitsauftrag samt Kinder in einen neuen Auftrag.</summary>
     public async Task<int> CopyAsync(int sourceDocEntry, string currentUser, CancellationToken ct = default)
     {
-        var source = await briletroContext.WorkOrders.AsNoTracking().FirstOrDefaultAsync(x => x.DocEntry == sourceDocEntry, ct)
+        var source = await beasContext.WorkOrders.AsNoTracking().FirstOrDefaultAsync(x => x.DocEntry == sourceDocEntry, ct)
             ?? throw new EntityNotFoundException("WORK_ORDER", sourceDocEntry);
 
-        var stepConfig = await briletroContext.BriletroSysSetup.AsNoTracking()
+        var stepConfig = await beasContext.BeasSysSetup.AsNoTracking()
             .Where(s => s.VariableId.Trim() == "auftr_pos_schritt" && s.User.Trim() == "")
             .Select(s => s.Value)
             .FirstOrDefaultAsync(ct);
         var step = int.TryParse(stepConfig?.Trim(), out var configuredStep) && configuredStep > 0 ? configuredStep : 10;
 
-        var positions = await briletroContext.WorkOrdersPositions
+        var positions = await beasContext.WorkOrdersPositions
             .AsNoTracking()
             .Where(x => x.DocEntry == sourceDocEntry)
             .OrderBy(x => x.LineNumber)
             .ToListAsync(ct);
-        var materials = await briletroContext.WorkOrderMaterials.AsNoTracking().Where(x => x.DocEntry == sourceDocEntry).ToListAsync(ct);
-        var routings = await briletroContext.WorkOrderRoutings.AsNoTracking().Where(x => x.DocEntry == sourceDocEntry).ToListAsync(ct);
-        var tools = await briletroContext.WorkOrderRoutingTools.AsNoTracking().Where(x => x.DocEntry == sourceDocEntry).ToListAsync(ct);
-        var parameters = await briletroContext.WorkOrderPositionParameters.AsNoTracking().Where(x => x.DocEntry == sourceDocEntry).ToListAsync(ct);
+        var materials = await beasContext.WorkOrderMaterials.AsNoTracking().Where(x => x.DocEntry == sourceDocEntry).ToListAsync(ct);
+        var routings = await beasContext.WorkOrderRoutings.AsNoTracking().Where(x => x.DocEntry == sourceDocEntry).ToListAsync(ct);
+        var tools = await beasContext.WorkOrderRoutingTools.AsNoTracking().Where(x => x.DocEntry == sourceDocEntry).ToListAsync(ct);
+        var parameters = await beasContext.WorkOrderPositionParameters.AsNoTracking().Where(x => x.DocEntry == sourceDocEntry).ToListAsync(ct);
 
         // Serializable isolation keeps the MAX+1 number read and the 'auftr_stand' counter update
         // in one consistent unit, so two concurrent copies cannot take the same number. Providers
         // that are not relational get no transaction and run without this protection.
-        await using var tx = briletroContext.Database.IsRelational()
-            ? await briletroContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
+        await using var tx = beasContext.Database.IsRelational()
+            ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
             : null;
         try
         {
@@ -67,7 +67,7 @@ public partial class WorkOrdersService
             header.CreatedUser = currentUser;
             header.ModifiedTimestamp = now;
             header.ModifiedUser = currentUser;
-            briletroContext.WorkOrders.Add(header);
+            beasContext.WorkOrders.Add(header);
 
             // Parents come before their children, so numbering the positions in this order gives
             // every child a higher new line number than its parent.
@@ -115,10 +115,10 @@ public partial class WorkOrdersService
                 position.CreatedUser = currentUser;
                 position.ModifiedTimestamp = now;
                 position.ModifiedUser = currentUser;
-                briletroContext.WorkOrdersPositions.Add(position);
+                beasContext.WorkOrdersPositions.Add(position);
             }
 
-            var materialBarcode = await WorkOrderLineBarcode.NextMaterialAsync(briletroContext);
+            var materialBarcode = await WorkOrderLineBarcode.NextMaterialAsync(beasContext);
             foreach (var source2 in materials)
             {
                 // Child rows whose line number matches no copied position are dropped rather than
@@ -141,10 +141,10 @@ public partial class WorkOrdersService
                 material.CreatedUser = currentUser;
                 material.ModifiedTimestamp = now;
                 material.ModifiedUser = currentUser;
-                briletroContext.WorkOrderMaterials.Add(material);
+                beasContext.WorkOrderMaterials.Add(material);
             }
 
-            var routingBarcode = await WorkOrderLineBarcode.NextRoutingAsync(briletroContext);
+            var routingBarcode = await WorkOrderLineBarcode.NextRoutingAsync(beasContext);
             foreach (var source2 in routings)
             {
                 if (!lineMap.TryGetValue(source2.LineNumber, out var newLine))
@@ -162,7 +162,7 @@ public partial class WorkOrdersService
                 routing.CreatedUser = currentUser;
                 routing.ModifiedTimestamp = now;
                 routing.ModifiedUser = currentUser;
-                briletroContext.WorkOrderRoutings.Add(routing);
+                beasContext.WorkOrderRoutings.Add(routing);
             }
 
             foreach (var source2 in tools)
@@ -175,7 +175,7 @@ public partial class WorkOrdersService
                 var tool = source2;
                 tool.DocEntry = newDocEntry;
                 tool.LineNumber = newLine;
-                briletroContext.WorkOrderRoutingTools.Add(tool);
+                beasContext.WorkOrderRoutingTools.Add(tool);
             }
 
             foreach (var source2 in parameters)
@@ -192,10 +192,10 @@ public partial class WorkOrdersService
                 parameter.CreatedUser = currentUser;
                 parameter.ModifiedTimestamp = now;
                 parameter.ModifiedUser = currentUser;
-                briletroContext.WorkOrderPositionParameters.Add(parameter);
+                beasContext.WorkOrderPositionParameters.Add(parameter);
             }
 
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
             if (tx is not null)
             {
                 await tx.CommitAsync(ct);
@@ -295,7 +295,7 @@ public partial class WorkOrdersService
     /// <summary>Ermittelt die nächste Belegnummer (MAX+1, mindestens der konfigurierte Startwert) und zählt den 'auftr_stand'-Zähler hoch.</summary>
     private async Task<(int DocEntry, string SalesOrder)> AllocateWorkOrderNumberAsync(CancellationToken ct)
     {
-        var setupConfig = await briletroContext.BriletroSysSetup.AsNoTracking()
+        var setupConfig = await beasContext.BeasSysSetup.AsNoTracking()
             .Where(s => s.VariableId.Trim() == WorkOrderNumberSetupKey && s.User.Trim() == "")
             .Select(s => s.Value)
             .FirstOrDefaultAsync(ct);
@@ -303,7 +303,7 @@ public partial class WorkOrdersService
         // continues from the highest existing DocEntry.
         var woNumberFloor = int.TryParse(setupConfig?.Trim(), out var configuredNumber) ? configuredNumber : 0;
 
-        var maxDocEntry = (await briletroContext.WorkOrders.AsNoTracking()
+        var maxDocEntry = (await beasContext.WorkOrders.AsNoTracking()
             .Where(w => w.DocEntry >= woNumberFloor)
             .MaxAsync(w => (int?)w.DocEntry, ct)) ?? 0;
 
@@ -313,7 +313,7 @@ public partial class WorkOrdersService
 
         // Der 'auftr_stand'-Zählerwert wird hochgezählt und als SalesOrder verwendet;
         // die Belegnummer selbst ergibt sich aus MAX+1.
-        var standSetting = await briletroContext.BriletroSysSetup
+        var standSetting = await beasContext.BeasSysSetup
             .FirstOrDefaultAsync(s => s.VariableId.Trim() == "auftr_stand" && s.User.Trim() == "", ct);
         if (standSetting is null)
         {
@@ -334,7 +334,7 @@ public partial class WorkOrdersService
     {
         // Selecting a nullable flag tells "order missing" (null) apart from "not closed" (false)
         // in a single query.
-        var closedFlag = await briletroContext.WorkOrders.AsNoTracking()
+        var closedFlag = await beasContext.WorkOrders.AsNoTracking()
             .Where(x => x.DocEntry == docEntry)
             .Select(x => (bool?)x.Closed)
             .FirstOrDefaultAsync(ct);
@@ -348,7 +348,7 @@ public partial class WorkOrdersService
         // Open lines are reported in every outcome, including when the order is already closed.
         var result = new WorkOrderCloseCheckDto
         {
-            OpenLineNumbers = await briletroContext.WorkOrdersPositions.AsNoTracking()
+            OpenLineNumbers = await beasContext.WorkOrdersPositions.AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && !x.Closed)
                 .OrderBy(x => x.LineNumber)
                 .Select(x => x.LineNumber)
@@ -363,7 +363,7 @@ public partial class WorkOrdersService
             return result;
         }
 
-        var hasTransportRequests = await briletroContext.TransferRequestLines
+        var hasTransportRequests = await beasContext.TransferRequestLines
             .AsNoTracking()
             .AnyAsync(x => x.WoId == docEntry, ct);
 

@@ -1,38 +1,28 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Common;
-using GalvoVan.Models.MachineCalendar;
-using GalvoVan.Models.ProductionType;
-using GalvoVan.Models.Priority;
-using GalvoVan.Models.Rescheduling;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.LegacyApi;
-using GalvoVan.Others.Webhooks;
-using GalvoVan.Others.WorkOrders;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
-using GalvoVan.Models.WorkOrder;
+using BeasBusiness.Data;
+using BeasBusiness.Models.ProductionType;
+using BeasBusiness.Models.Priority;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.LegacyApi;
+using BeasBusiness.Others.Webhooks;
+using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
+using BeasBusiness.Models.WorkOrder;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using System.Net.Http.Json;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System.Text;
 using System.Text.Json;
-using static GalvoVan.Mappings.Entities.Article.ArticleMapper;
-using static GalvoVan.Mappings.Entities.BomArticle.BomPositionMapper;
-using static GalvoVan.Mappings.Entities.Route.RouteMapper;
-using static GalvoVan.Mappings.Entities.WorkCenter.WorkCenterMapper;
-using static GalvoVan.Mappings.Entities.WorkOrder.WorkOrderMapper;
-using static GalvoVan.Mappings.Entities.WorkOrder.WorkOrderPositionMapper;
-using static GalvoVan.Mappings.Entities.WorkOrder.WorkOrderRoutingMapper;
-using static GalvoVan.Others.Constants.Values.Approval;
+using static BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderMapper;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public partial class WorkOrdersService : IWorkOrdersRepository
 {
     private const string DesktopStandardPriorityId = "Std";
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
     private readonly ILegacyApiClient legacyApiClient;
     private readonly ILogger<WorkOrdersService> logger;
     private readonly IWebhookEventPublisher webhookPublisher;
@@ -50,7 +40,7 @@ public partial class WorkOrdersService : IWorkOrdersRepository
     /// followUps defaults to null, so the field may hold null.
     /// </summary>
     public WorkOrdersService(
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         ILegacyApiClient legacyApiClient,
         ILogger<WorkOrdersService> logger,
         IWebhookEventPublisher webhookPublisher,
@@ -58,7 +48,7 @@ public partial class WorkOrdersService : IWorkOrdersRepository
         ISystemSettingsRepository systemSettings,
         ILegacyApiFollowUps followUps = null)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.legacyApiClient = legacyApiClient;
         this.logger = logger;
         this.webhookPublisher = webhookPublisher;
@@ -74,7 +64,7 @@ public partial class WorkOrdersService : IWorkOrdersRepository
         var dto = await Get().FirstOrDefaultAsync(x => x.DocEntry == docEntry);
         if (dto == null) return null;
 
-        var documents = await briletroContext.WorkOrders
+        var documents = await beasContext.WorkOrders
             .AsNoTracking()
             .Where(x => x.DocEntry == docEntry)
             .Select(x => x.Documents)
@@ -87,7 +77,7 @@ public partial class WorkOrdersService : IWorkOrdersRepository
     public async Task<WorkOrderDto> UpdateAsync(int docEntry, WorkOrderDto dto, string currentUser,
         bool applyDeliveryDateToPositions = false)
     {
-        var dbEntity = await briletroContext.WorkOrders.FirstOrDefaultAsync(x => x.DocEntry == docEntry);
+        var dbEntity = await beasContext.WorkOrders.FirstOrDefaultAsync(x => x.DocEntry == docEntry);
         if (dbEntity == null)
             throw new EntityNotFoundException("WORK_ORDER", docEntry);
 
@@ -119,7 +109,7 @@ public partial class WorkOrdersService : IWorkOrdersRepository
         }
         else
         {
-            var customerExists = await briletroContext.BusinessPartners
+            var customerExists = await beasContext.BusinessPartners
                 .AsNoTracking()
                 .AnyAsync(bp => bp.CardCode == dto.CustomerId);
 
@@ -129,7 +119,7 @@ public partial class WorkOrdersService : IWorkOrdersRepository
                 throw new ArgumentException($"Customer '{dto.CustomerId}' does not exist.");
 
             dbEntity.CustomerId = dto.CustomerId;
-            dbEntity.CustomerName = await briletroContext.BusinessPartners
+            dbEntity.CustomerName = await beasContext.BusinessPartners
                 .AsNoTracking()
                 .Where(bp => bp.CardCode == dto.CustomerId)
                 .Select(bp => bp.CardName)
@@ -182,7 +172,7 @@ public partial class WorkOrdersService : IWorkOrdersRepository
         }
         else
         {
-            var branchExists = await briletroContext.BusinessPlaces
+            var branchExists = await beasContext.BusinessPlaces
                 .AsNoTracking()
                 .AnyAsync(bp => bp.BranchId == dto.BPLId.Value);
 
@@ -190,7 +180,7 @@ public partial class WorkOrdersService : IWorkOrdersRepository
                 throw new ArgumentException($"Branch '{dto.BPLId}' does not exist.");
 
             dbEntity.BPLId = dto.BPLId;
-            dbEntity.BPLName = await briletroContext.BusinessPlaces
+            dbEntity.BPLName = await beasContext.BusinessPlaces
                 .AsNoTracking()
                 .Where(bp => bp.BranchId == dto.BPLId.Value)
                 .Select(bp => bp.BranchName)
@@ -227,7 +217,7 @@ public partial class WorkOrdersService : IWorkOrdersRepository
         dbEntity.ModifiedUser = currentUser;
         // The header is saved before the planning steps below, which work from the stored order. A
         // validation exception thrown earlier leaves nothing saved.
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         // Only a switch from on to off removes the order from capacity planning; an order that was
         // never scheduled automatically is left alone.
@@ -295,13 +285,13 @@ public partial class WorkOrdersService : IWorkOrdersRepository
         {
             // The header delivery date was just checked against the planning window,
             // so propagating it keeps every open position on the window too.
-            var positions = await briletroContext.WorkOrdersPositions
+            var positions = await beasContext.WorkOrdersPositions
                 .Where(p => p.DocEntry == docEntry && !p.Closed)
                 .ToListAsync();
             foreach (var position in positions)
                 position.DeliveryDate = dto.DeliveryDate.Value.Date;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         return await DispatchAsync(docEntry, currentUser);
@@ -417,14 +407,14 @@ public partial class WorkOrdersService : IWorkOrdersRepository
     {
         // Both sides are upper-cased, so "abc" in setup finds "ABC" in the table.
         var upperCode = code.ToUpper();
-        return briletroContext.ProductionTypes.AsNoTracking()
+        return beasContext.ProductionTypes.AsNoTracking()
             .FirstOrDefaultAsync(t => t.Code.ToUpper() == upperCode, ct);
     }
 
     private Task<PriorityDB> FindPriorityAsync(string priorityId, CancellationToken ct)
     {
         var upperId = priorityId.ToUpper();
-        return briletroContext.Priorities.AsNoTracking()
+        return beasContext.Priorities.AsNoTracking()
             .FirstOrDefaultAsync(p => p.PriorityId.ToUpper() == upperId, ct);
     }
 
@@ -436,7 +426,7 @@ public partial class WorkOrdersService : IWorkOrdersRepository
         System.Linq.Expressions.Expression<Func<WorkOrderDB, bool>> carries,
         System.Linq.Expressions.Expression<Func<WorkOrderDB, string>> code,
         CancellationToken ct)
-        => briletroContext.WorkOrders.AsNoTracking()
+        => beasContext.WorkOrders.AsNoTracking()
             .Where(w => !w.Closed).Where(carries)
             .Select(code)
             .FirstOrDefaultAsync(ct);
@@ -468,16 +458,16 @@ public partial class WorkOrdersService : IWorkOrdersRepository
         // The trimmed value is what gets stored.
         var code = carried.Trim(); // the join read can hand back CHAR(n) padding
         var created = build(code);
-        briletroContext.Add(created);
+        beasContext.Add(created);
         try
         {
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
         }
         catch (DbUpdateException ex)
         {
             // Detaching the failed insert keeps the next SaveChangesAsync on this context from
             // trying the same insert again and failing the same way.
-            briletroContext.Entry(created).State = EntityState.Detached;
+            beasContext.Entry(created).State = EntityState.Detached;
             // Another caller may have inserted the record in the meantime. If it still cannot be
             // found, the warning is logged and null is returned.
             var recovered = await find();

@@ -1,33 +1,24 @@
-using GalvoVan.DataProviders.Database;
-using GalvoVan.Models.Precalculation;
-using GalvoVan.Models.User;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Others;
-using GalvoVan.Others.DynamicLink.Services;
-using GalvoVan.Others.Encodings;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Exceptions.JsonExceptions.WorkOrders;
-using GalvoVan.Others.Mapper;
-using GalvoVan.Others.WorkOrders.FromCalculation;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.DataProviders.ServiceLayer;
+using BeasBusiness.Models.Precalculation;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Others;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.WorkOrders.FromCalculation;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using GalvoVan.Others.Odata.Common;
-using GalvoVan.Others.WorkOrders;
-using GalvoVan.Others.Fellows.Companions;
+using BeasBusiness.Others.WorkOrders;
 using System.Data;
 using System.Runtime.ExceptionServices;
 using System.Text.Json;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrdersService : IWorkOrdersRepository
     {
@@ -44,7 +35,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             if (request.Quantity <= 0)
                 throw new ArgumentException("WORK_ORDERS.FROM_CALCULATION_QUANTITY_INVALID");
 
-            var existing = await this.briletroContext.WorkOrders
+            var existing = await this.beasContext.WorkOrders
                 .AsNoTracking()
                 .Where(x => x.DocEntry == docEntry)
                 .Select(x => new { x.Closed, x.SalesOrder, x.DeliveryDate, x.SalesOrderDocNum, x.SalesOrderLine, x.BaseEntry })
@@ -56,14 +47,14 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             if (existing.Closed)
                 throw new InvalidOperationException("WORK_ORDERS.FROM_CALCULATION_BLOCKED_CLOSED");
 
-            PrecalculationDB calculation = await this.briletroContext.Precalculations
+            PrecalculationDB calculation = await this.beasContext.Precalculations
                 .AsNoTracking()
                 .FirstOrDefaultAsync(x => x.Id == request.PrecalculationId, ct)
                 ?? throw new EntityNotFoundException("PRECALCULATION", request.PrecalculationId);
 
             // Ordering by BuchnrId gives the builder a stable row order, and that order sets
             // position and barcode numbering.
-            List<PrecalculationStructureDB> structure = await this.briletroContext.PrecalculationStructures
+            List<PrecalculationStructureDB> structure = await this.beasContext.PrecalculationStructures
                 .AsNoTracking()
                 .Where(x => x.PrecalculationId == request.PrecalculationId)
                 .OrderBy(x => x.BuchnrId)
@@ -76,9 +67,9 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
             // A transaction is opened only on a relational provider when none is active; if the
             // caller already owns one, this method joins it and leaves commit and dispose to the
             // caller.
-            IDbContextTransaction? transaction = this.briletroContext.Database.IsRelational()
-                && this.briletroContext.Database.CurrentTransaction == null
-                ? await this.briletroContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
+            IDbContextTransaction? transaction = this.beasContext.Database.IsRelational()
+                && this.beasContext.Database.CurrentTransaction == null
+                ? await this.beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
                 : null;
 
             WorkOrderFromCalculationResultDto? built = null;
@@ -97,7 +88,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 WorkOrderFromCalculationInput input = new WorkOrderFromCalculationInput
                 {
                     DocEntry = docEntry,
-                    LastLineNumber = await this.briletroContext.WorkOrdersPositions
+                    LastLineNumber = await this.beasContext.WorkOrdersPositions
                         .AsNoTracking()
                         .Where(x => x.DocEntry == docEntry)
                         .MaxAsync(x => (int?)x.LineNumber, ct) ?? 0,
@@ -132,7 +123,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
                 // ExecuteUpdateAsync writes straight to the database and skips the change tracker,
                 // but it still runs inside the open transaction.
-                await this.briletroContext.Precalculations
+                await this.beasContext.Precalculations
                     .Where(x => x.Id == request.PrecalculationId)
                     .ExecuteUpdateAsync(setter => setter
                         .SetProperty(x => x.ProductionOrderCreatedAt, input.Now)
@@ -140,7 +131,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
 
                 // The header cost values are reset to zero here and rebuilt later by the totals
                 // refresh.
-                await this.briletroContext.WorkOrders
+                await this.beasContext.WorkOrders
                     .Where(x => x.DocEntry == docEntry)
                     .ExecuteUpdateAsync(setter => setter
                         .SetProperty(x => x.ValueQuote, decimal.Zero)
@@ -154,10 +145,10 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 // Barcode numbers are taken after all validation has passed; materials and
                 // routings draw from separate sequences, each counting up by one per row in build
                 // order. For example, a start of 500 with three materials gives 500, 501, 502.
-                int nextBarcode = await WorkOrderLineBarcode.NextMaterialAsync(this.briletroContext);
+                int nextBarcode = await WorkOrderLineBarcode.NextMaterialAsync(this.beasContext);
                 foreach (var mat in content.Materials)
                     mat.Number = nextBarcode++;
-                nextBarcode = await WorkOrderLineBarcode.NextRoutingAsync(this.briletroContext);
+                nextBarcode = await WorkOrderLineBarcode.NextRoutingAsync(this.beasContext);
                 foreach (var rt in content.Routings)
                     rt.Number = nextBarcode++;
 
@@ -174,12 +165,12 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 // value carries more digits than its column scale allows.
                 this.RoundDecimalsToColumnScale(allRows);
 
-                this.briletroContext.WorkOrdersPositions.AddRange(content.Positions);
-                this.briletroContext.WorkOrderMaterials.AddRange(content.Materials);
-                this.briletroContext.WorkOrderRoutings.AddRange(content.Routings);
-                this.briletroContext.WorkOrderRoutingTools.AddRange(content.Tools);
+                this.beasContext.WorkOrdersPositions.AddRange(content.Positions);
+                this.beasContext.WorkOrderMaterials.AddRange(content.Materials);
+                this.beasContext.WorkOrderRoutings.AddRange(content.Routings);
+                this.beasContext.WorkOrderRoutingTools.AddRange(content.Tools);
 
-                await this.briletroContext.SaveChangesAsync(ct);
+                await this.beasContext.SaveChangesAsync(ct);
 
                 // The commit happens only here, so any failure above rolls back the precalculation
                 // marker, the header reset and all new rows together when this method owns the
@@ -190,7 +181,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders
                 //Header totals are recalculated after the commit from the persisted rows.
                 if (content.Positions.Count > 0)
                 {
-                    await new AssemblyQuantityRefresher(this.briletroContext)
+                    await new AssemblyQuantityRefresher(this.beasContext)
                         .RecalculateTotalsAfterCommitAsync(docEntry, this.logger, ct);
                 }
 

@@ -2,13 +2,13 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using GalvoVan.Models.Attachment;
-using GalvoVan.Services.Repositories.System;
-using GalvoVan.Services.Repositories.System.Auth;
+using BeasBusiness.Models.Attachment;
+using BeasBusiness.Services.Repositories.System;
+using BeasBusiness.Services.Repositories.System.Auth;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Options;
 
-namespace GalvoVan.Services.Implementations.System.Attachments;
+namespace BeasBusiness.Services.Implementations.System.Attachments;
 
 /// <summary>
 /// Stores uploads under generated names in one resolved folder and serves them back only by names
@@ -17,7 +17,7 @@ namespace GalvoVan.Services.Implementations.System.Attachments;
 public class AttachmentsService : IAttachmentsRepository
 {
     private const int MaxStoredNameLength = 100;
-    private const string StoreFolderName = "briletro-web-attachments";
+    private const string StoreFolderName = "beas-web-attachments";
 
     /// <summary>
     /// Attempts made to obtain a unique name before giving up. The realistic collision
@@ -76,10 +76,10 @@ public class AttachmentsService : IAttachmentsRepository
         if (_settings is not null)
             return _settings;
 
-        var configuredPath = await authRepository.GetBriletroSetupValueAsync("AttachmentsPath");
-        var maxSize = await authRepository.GetBriletroSetupValueAsync("AttachmentsMaxSize");
-        var allowedExtensions = await authRepository.GetBriletroSetupValueAsync("AttachmentsAllowedExtensions");
-        var blockedExtensions = await authRepository.GetBriletroSetupValueAsync("AttachmentsBlockedExtensions");
+        var configuredPath = await authRepository.GetBeasSetupValueAsync("AttachmentsPath");
+        var maxSize = await authRepository.GetBeasSetupValueAsync("AttachmentsMaxSize");
+        var allowedExtensions = await authRepository.GetBeasSetupValueAsync("AttachmentsAllowedExtensions");
+        var blockedExtensions = await authRepository.GetBeasSetupValueAsync("AttachmentsBlockedExtensions");
 
         // A missing, empty or non-numeric size falls back to 52428800 bytes, which is 50 × 1024 ×
         // 1024.

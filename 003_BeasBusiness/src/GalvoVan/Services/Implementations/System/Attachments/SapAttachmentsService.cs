@@ -1,12 +1,12 @@
 using System.ComponentModel.DataAnnotations;
 using System.IO;
-using GalvoVan.Models.System.SapAttachments;
-using GalvoVan.Others.Utils;
-using GalvoVan.Services.Repositories.System;
-using GalvoVan.Services.Repositories.System.Auth;
+using BeasBusiness.Models.System.SapAttachments;
+using BeasBusiness.Others.Utils;
+using BeasBusiness.Services.Repositories.System;
+using BeasBusiness.Services.Repositories.System.Auth;
 using Microsoft.Extensions.Options;
 
-namespace GalvoVan.Services.Implementations.System.Attachments;
+namespace BeasBusiness.Services.Implementations.System.Attachments;
 
 /// <summary>
 /// Resolves attachment paths against the attachments root folder: the

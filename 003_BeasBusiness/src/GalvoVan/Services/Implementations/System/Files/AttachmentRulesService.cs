@@ -1,11 +1,11 @@
-using GalvoVan.Models.FileStore;
-using GalvoVan.Services.Repositories.System;
-using GalvoVan.Services.Repositories.System.Auth;
+using BeasBusiness.Models.FileStore;
+using BeasBusiness.Services.Repositories.System;
+using BeasBusiness.Services.Repositories.System.Auth;
 
-namespace GalvoVan.Services.Implementations.System.Files;
+namespace BeasBusiness.Services.Implementations.System.Files;
 
 /// <summary>
-/// Reads the attachment limits from the Briletro setup and caches them.
+/// Reads the attachment limits from the Beas setup and caches them.
 /// </summary>
 public class AttachmentRulesService : IAttachmentRulesRepository
 {
@@ -30,9 +30,9 @@ public class AttachmentRulesService : IAttachmentRulesRepository
             return rules;
         }
 
-        var maxSize = await authRepository.GetBriletroSetupValueAsync("AttachmentsMaxSize");
-        var allowed = await authRepository.GetBriletroSetupValueAsync("AttachmentsAllowedExtensions");
-        var blocked = await authRepository.GetBriletroSetupValueAsync("AttachmentsBlockedExtensions");
+        var maxSize = await authRepository.GetBeasSetupValueAsync("AttachmentsMaxSize");
+        var allowed = await authRepository.GetBeasSetupValueAsync("AttachmentsAllowedExtensions");
+        var blocked = await authRepository.GetBeasSetupValueAsync("AttachmentsBlockedExtensions");
 
         // A missing or non-numeric size falls back to 50 MiB; a parsed value is used as it stands,
         // including zero or negative.

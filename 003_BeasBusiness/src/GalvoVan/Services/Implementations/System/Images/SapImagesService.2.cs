@@ -1,11 +1,11 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Models.System.SapImages;
-using GalvoVan.Others.Utils;
-using GalvoVan.Services.Repositories.System;
-using GalvoVan.Services.Repositories.System.Auth;
+using BeasBusiness.Models.System.SapImages;
+using BeasBusiness.Others.Utils;
+using BeasBusiness.Services.Repositories.System;
+using BeasBusiness.Services.Repositories.System.Auth;
 using Microsoft.Extensions.Options;
 
-namespace GalvoVan.Services.Implementations.System.Images;
+namespace BeasBusiness.Services.Implementations.System.Images;
 
 public class SapImagesService : ISapImagesRepository
 {

@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Services.Repositories.System;
 
-namespace GalvoVan.Services.Implementations.System.Images;
+namespace BeasBusiness.Services.Implementations.System.Images;
 
 public class SapImagesService : ISapImagesRepository
 {

@@ -1,26 +1,26 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Mcp;
-using GalvoVan.Services.Repositories.System.Mcp;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Mcp;
+using BeasBusiness.Services.Repositories.System.Mcp;
 
-namespace GalvoVan.Services.Implementations.System.Mcp;
+namespace BeasBusiness.Services.Implementations.System.Mcp;
 
 /// <summary>
 /// Persists McpCallLog rows one at a time.
 /// </summary>
 public class McpCallLogsService : IMcpCallLogsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public McpCallLogsService(BriletroDbContext briletroContext)
+    public McpCallLogsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task RecordAsync(McpCallLogDto call, CancellationToken cancellationToken = default)
     {
         // Each value is cut to the fixed width given here before saving, so an over-long client
         // value is shortened rather than failing the insert.
-        briletroContext.McpCallLogs.Add(new McpCallLogDB
+        beasContext.McpCallLogs.Add(new McpCallLogDB
         {
             CreatedAtUtc = call.CreatedAtUtc,
             UserCode = Truncate(call.UserCode, 50),
@@ -36,7 +36,7 @@ public class McpCallLogsService : IMcpCallLogsRepository
             DurationMs = call.DurationMs
         });
 
-        await briletroContext.SaveChangesAsync(cancellationToken);
+        await beasContext.SaveChangesAsync(cancellationToken);
     }
 
     /// <summary>

@@ -2,25 +2,25 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Globalization;
 using System.Reflection;
-using GalvoVan.Data;
-using GalvoVan.Models.System.Metadata;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.System.Metadata;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.OData.Edm;
 
-namespace GalvoVan.Services.Implementations.System.Metadata;
+namespace BeasBusiness.Services.Implementations.System.Metadata;
 
 public sealed class MetadataService(
-    BriletroDbContext? context = null,
+    BeasDbContext? context = null,
     ISchemaConstraintsProvider? schemaConstraints = null)
     : IMetadataService
 {
-    private readonly BriletroDbContext? _context = context;
+    private readonly BeasDbContext? _context = context;
     private readonly ISchemaConstraintsProvider? _schemaConstraints = schemaConstraints;
-    private static readonly Assembly ModelsAssembly = typeof(GalvoVan.Models.Item.ItemDto).Assembly;
+    private static readonly Assembly ModelsAssembly = typeof(BeasBusiness.Models.Item.ItemDto).Assembly;
 
     /// <summary>
     /// Entity sets whose DTO or db model the naming convention does not resolve. The
@@ -30,19 +30,19 @@ public sealed class MetadataService(
     private static readonly IReadOnlyDictionary<string, (Type Dto, Type? Db)> Overrides =
         new Dictionary<string, (Type Dto, Type? Db)>(StringComparer.OrdinalIgnoreCase)
         {
-            ["ItemRoutingTool"] = (typeof(GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingToolDto), typeof(GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingTUPADB)),
-            ["ItemRoutingUtility"] = (typeof(GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingUtilityDto), typeof(GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingTUPADB)),
-            ["ItemRoutingParallel"] = (typeof(GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingParallelDto), typeof(GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingTUPADB)),
-            ["ItemRoutingAlternative"] = (typeof(GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingAlternativeDto), typeof(GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingTUPADB)),
-            ["WorkOrderRoutingTool"] = (typeof(GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingToolDto), typeof(GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingTUPADB)),
-            ["WorkOrderRoutingUtility"] = (typeof(GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingUtilityDto), typeof(GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingTUPADB)),
-            ["WorkOrderRoutingParallel"] = (typeof(GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingParallelDto), typeof(GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingTUPADB)),
-            ["WorkOrderRoutingAlternative"] = (typeof(GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingAlternativeDto), typeof(GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingTUPADB)),
+            ["ItemRoutingTool"] = (typeof(BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingToolDto), typeof(BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingTUPADB)),
+            ["ItemRoutingUtility"] = (typeof(BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingUtilityDto), typeof(BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingTUPADB)),
+            ["ItemRoutingParallel"] = (typeof(BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingParallelDto), typeof(BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingTUPADB)),
+            ["ItemRoutingAlternative"] = (typeof(BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingAlternativeDto), typeof(BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingTUPADB)),
+            ["WorkOrderRoutingTool"] = (typeof(BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingToolDto), typeof(BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingTUPADB)),
+            ["WorkOrderRoutingUtility"] = (typeof(BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingUtilityDto), typeof(BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingTUPADB)),
+            ["WorkOrderRoutingParallel"] = (typeof(BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingParallelDto), typeof(BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingTUPADB)),
+            ["WorkOrderRoutingAlternative"] = (typeof(BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingAlternativeDto), typeof(BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL.WorkOrderRoutingTUPADB)),
 
             // Internal and external maintenances each have their own DTO; both are
             // stored under MaintenanceObjectDB.
-            ["InternalMaintenances"] = (typeof(GalvoVan.Models.Maintenance.InternalMaintenance.InternalMaintenanceDto), typeof(GalvoVan.Models.Resource.MaintenanceObject.MaintenanceObjectDB)),
-            ["ExternalMaintenances"] = (typeof(GalvoVan.Models.Maintenance.ExternalMaintenance.ExternalMaintenanceDto), typeof(GalvoVan.Models.Resource.MaintenanceObject.MaintenanceObjectDB)),
+            ["InternalMaintenances"] = (typeof(BeasBusiness.Models.Maintenance.InternalMaintenance.InternalMaintenanceDto), typeof(BeasBusiness.Models.Resource.MaintenanceObject.MaintenanceObjectDB)),
+            ["ExternalMaintenances"] = (typeof(BeasBusiness.Models.Maintenance.ExternalMaintenance.ExternalMaintenanceDto), typeof(BeasBusiness.Models.Resource.MaintenanceObject.MaintenanceObjectDB)),
         };
 
     /// <summary>
@@ -53,7 +53,7 @@ public sealed class MetadataService(
         new Dictionary<string, (Type Dto, Type? Db)>(StringComparer.OrdinalIgnoreCase)
         {
             // TimeReceipts has no entity set; its columns live on ProductionTimeDB.
-            ["TimeReceipts"] = (typeof(GalvoVan.Models.TimeReceipt.TimeReceiptDto), typeof(GalvoVan.Models.ProductionTime.ProductionTimeDB)),
+            ["TimeReceipts"] = (typeof(BeasBusiness.Models.TimeReceipt.TimeReceiptDto), typeof(BeasBusiness.Models.ProductionTime.ProductionTimeDB)),
         };
 
     /// <summary>
@@ -63,7 +63,7 @@ public sealed class MetadataService(
     private static readonly IReadOnlyDictionary<Type, IReadOnlyDictionary<string, string>> PropertyAliases =
         new Dictionary<Type, IReadOnlyDictionary<string, string>>
         {
-            [typeof(GalvoVan.Models.TimeReceipt.TimeReceiptDto)] = new Dictionary<string, string>(StringComparer.Ordinal)
+            [typeof(BeasBusiness.Models.TimeReceipt.TimeReceiptDto)] = new Dictionary<string, string>(StringComparer.Ordinal)
             {
                 ["Remarks"] = "Grund",
                 ["ToolId"] = "WkzId",

@@ -1,15 +1,15 @@
 using System.Collections.Concurrent;
 using System.Data;
 using System.Data.Common;
-using GalvoVan.Data;
-using GalvoVan.Models.System.Metadata;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.System.Metadata;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Services.Implementations.System.Metadata;
+namespace BeasBusiness.Services.Implementations.System.Metadata;
 
 public sealed class SchemaConstraintsProvider: ISchemaConstraintsProvider
 {
@@ -93,7 +93,7 @@ public sealed class SchemaConstraintsProvider: ISchemaConstraintsProvider
         // pinned explicitly rather than taken from the request.
         scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(tenant);
 
-        var context = scope.ServiceProvider.GetRequiredService<BriletroDbContext>();
+        var context = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
 
         if (!context.Database.IsRelational())
         {
@@ -114,7 +114,7 @@ public sealed class SchemaConstraintsProvider: ISchemaConstraintsProvider
             return new Snapshot(new Dictionary<string, IReadOnlyDictionary<string, ColumnFacts>>());
         }
     }
-    private async Task<List<SchemaColumnRow>> ReadRowsAsync(BriletroDbContext context)
+    private async Task<List<SchemaColumnRow>> ReadRowsAsync(BeasDbContext context)
     {
         // Column layouts differ per provider: on HANA ordinal 3 is SCALE and ordinal 4 is the type
         // name; on SQL Server they are precision and scale.

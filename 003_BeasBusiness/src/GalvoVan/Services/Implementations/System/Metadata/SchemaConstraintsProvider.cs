@@ -1,15 +1,15 @@
 using System.Collections.Concurrent;
 using System.Data;
 using System.Data.Common;
-using GalvoVan.Data;
-using GalvoVan.Models.System.Metadata;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Models.System.Metadata;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Services.Implementations.System.Metadata;
+namespace BeasBusiness.Services.Implementations.System.Metadata;
 
 /// <summary>
 /// Reads the physical column lengths from the database catalog, one set
@@ -103,7 +103,7 @@ public sealed class SchemaConstraintsProvider : ISchemaConstraintsProvider
         // request that started it and later callers may belong to other requests.
         scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(tenant);
 
-        var context = scope.ServiceProvider.GetRequiredService<BriletroDbContext>();
+        var context = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
 
         // A non-relational provider has no catalog to read, so it gets an empty snapshot, which
         // behaves like "every table unknown".
@@ -128,7 +128,7 @@ public sealed class SchemaConstraintsProvider : ISchemaConstraintsProvider
         }
     }
 
-    private async Task<List<SchemaColumnRow>> ReadRowsAsync(BriletroDbContext context)
+    private async Task<List<SchemaColumnRow>> ReadRowsAsync(BeasDbContext context)
     {
         var hana = tenantProvider.GetProvider() == "HANA";
         var rows = new List<SchemaColumnRow>();

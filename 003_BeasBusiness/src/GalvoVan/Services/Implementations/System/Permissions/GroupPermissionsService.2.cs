@@ -1,30 +1,30 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Permission;
-using GalvoVan.Models.Permission;
-using GalvoVan.Services.Repositories.System.Permissions;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Permission;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.System.Permissions;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.System.Permissions
+namespace BeasBusiness.Services.Implementations.System.Permissions
 {
     /// <summary>
-    /// EF Core implementation of <see cref="IGroupPermissionsRepository"/> (BRILETRO-009).
+    /// EF Core implementation of <see cref="IGroupPermissionsRepository"/> (BEAS-009).
     /// </summary>
     /// <remarks>
-    /// All writes go through the request-scoped <see cref="BriletroDbContext"/> so
+    /// All writes go through the request-scoped <see cref="BeasDbContext"/> so
     /// <c>SaveChangesAsync</c> is the only commit point per call.
     /// </remarks>
     public class GroupPermissionsService : IGroupPermissionsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public GroupPermissionsService(BriletroDbContext briletroContext)
+        public GroupPermissionsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public IQueryable<GroupPermissionDto> Get()
         {
-            return briletroContext.GroupPermissions
+            return beasContext.GroupPermissions
                               .AsNoTracking()
                               .Select(GroupPermissionMapper.FromDbToDto);
         }
@@ -32,7 +32,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
         public async Task<GroupPermissionDto?> GetByKeyAsync(
             short groupId, string permissionCode, CancellationToken ct = default)
         {
-            GroupPermissionDB? row = await briletroContext.GroupPermissions
+            GroupPermissionDB? row = await beasContext.GroupPermissions
                                                       .AsNoTracking()
                                                       .FirstOrDefaultAsync(
                                                           g => g.GroupId == groupId
@@ -58,7 +58,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
 
             // The code must already exist in the permission catalog, so a group cannot be granted
             // a code the catalog does not hold.
-            bool catalogExists = await briletroContext.Permissions
+            bool catalogExists = await beasContext.Permissions
                                                   .AsNoTracking()
                                                   .AnyAsync(p => p.Code == dto.PermissionCode, ct);
             if (!catalogExists)
@@ -68,7 +68,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             }
 
             // This query is tracked, so changing Level below is picked up by SaveChangesAsync.
-            GroupPermissionDB? existing = await briletroContext.GroupPermissions
+            GroupPermissionDB? existing = await beasContext.GroupPermissions
                                                            .FirstOrDefaultAsync(
                                                                g => g.GroupId == dto.GroupId
                                                                     && g.PermissionCode == dto.PermissionCode, ct);
@@ -79,13 +79,13 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                 // The trimmed and validated level replaces whatever the DTO carried, so a padded
                 // value never reaches the row.
                 row.Level = level;
-                briletroContext.GroupPermissions.Add(row);
-                await briletroContext.SaveChangesAsync(ct);
+                beasContext.GroupPermissions.Add(row);
+                await beasContext.SaveChangesAsync(ct);
                 return GroupPermissionMapper.FromDbToDto.Compile().Invoke(row);
             }
 
             existing.Level = level;
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
             return GroupPermissionMapper.FromDbToDto.Compile().Invoke(existing);
         }
 
@@ -116,13 +116,13 @@ namespace GalvoVan.Services.Implementations.System.Permissions
 
             // Source snapshot — list once so the per-target reconcile loop
             // doesn't re-query.
-            List<GroupPermissionDB> source = await briletroContext.GroupPermissions
+            List<GroupPermissionDB> source = await beasContext.GroupPermissions
                                                               .AsNoTracking()
                                                               .Where(g => g.GroupId == sourceGroupId)
                                                               .ToListAsync(ct);
 
             // Existing target rows in one batch.
-            List<GroupPermissionDB> existingTargets = await briletroContext.GroupPermissions
+            List<GroupPermissionDB> existingTargets = await beasContext.GroupPermissions
                                                                        .Where(g => targets.Contains(g.GroupId))
                                                                        .ToListAsync(ct);
 
@@ -147,7 +147,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                     }
                     else
                     {
-                        briletroContext.GroupPermissions.Add(new GroupPermissionDB
+                        beasContext.GroupPermissions.Add(new GroupPermissionDB
                         {
                             GroupId = target,
                             PermissionCode = src.PermissionCode,
@@ -160,12 +160,12 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                 }
 
                 // What's left in `targetByCode` is target-only — drop it.
-                briletroContext.GroupPermissions.RemoveRange(targetByCode.Values);
+                beasContext.GroupPermissions.RemoveRange(targetByCode.Values);
                 result.RemovedCount += targetByCode.Count;
             }
 
             // Nothing is saved until every target is processed.
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
             return result;
         }
 
@@ -175,7 +175,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
         public async Task<bool> DeleteAsync(
             short groupId, string permissionCode, CancellationToken ct = default)
         {
-            var existing = await briletroContext.GroupPermissions
+            var existing = await beasContext.GroupPermissions
                                             .FirstOrDefaultAsync(
                                                 g => g.GroupId == groupId
                                                      && g.PermissionCode == permissionCode, ct);
@@ -184,8 +184,8 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                 return false;
             }
 
-            briletroContext.GroupPermissions.Remove(existing);
-            await briletroContext.SaveChangesAsync(ct);
+            beasContext.GroupPermissions.Remove(existing);
+            await beasContext.SaveChangesAsync(ct);
             return true;
         }
     }

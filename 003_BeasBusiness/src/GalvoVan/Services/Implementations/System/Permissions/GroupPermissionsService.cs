@@ -1,15 +1,14 @@
-using GalvoVan.Data;
-using GalvoVan.Exceptions.Base.Abstractions;
-using GalvoVan.Mappings.Permission;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.SapUser;
-using GalvoVan.Others.Audit;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.System.Permissions;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Permission;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.SapUser;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.System.Permissions;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.System.Permissions;
+namespace BeasBusiness.Services.Implementations.System.Permissions;
 
 /// <summary>
 /// Manages the per-group permission assignments (GroupPermission rows).

@@ -1,31 +1,31 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Permission;
-using GalvoVan.Services.Repositories.System.Permissions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Services.Repositories.System.Permissions;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.System.Permissions
+namespace BeasBusiness.Services.Implementations.System.Permissions
 {
     /// <summary>
     /// EF Core implementation of <see cref="IPermissionResolutionService"/>
-    /// (BRILETRO-009). Resolves the effective access level for a SAP user by
+    /// (BEAS-009). Resolves the effective access level for a SAP user by
     /// collecting group permissions from all memberships and applying user
     /// overrides on top. <c>Superuser = 'Y'</c> short-circuits with
     /// <c>IsSuperuser</c> set.
     /// </summary>
     public class PermissionResolutionService : IPermissionResolutionService
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public PermissionResolutionService(BriletroDbContext briletroContext)
+        public PermissionResolutionService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public async Task<EffectivePermissionsDto> ResolveEffectivePermissionsAsync(
             string userCode, CancellationToken ct = default)
         {
             // sm00_users is AsNoTracking — we read once and discard.
-            var user = await briletroContext.SapUsers.AsNoTracking()
+            var user = await beasContext.SapUsers.AsNoTracking()
                 .FirstOrDefaultAsync(u => u.UserCode == userCode, ct);
 
             if (user == null)
@@ -50,7 +50,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
 
             // Group ids are loaded first so that a user with no memberships skips the
             // group-permissions query.
-            var userGroupIds = await briletroContext.SapUserGroupMemberships.AsNoTracking()
+            var userGroupIds = await beasContext.SapUserGroupMemberships.AsNoTracking()
                 .Where(m => m.UserId == user.UserId)
                 .Select(m => m.GroupId)
                 .ToListAsync(ct);
@@ -61,7 +61,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
 
             if (userGroupIds.Count > 0)
             {
-                var groupRows = await briletroContext.GroupPermissions.AsNoTracking()
+                var groupRows = await beasContext.GroupPermissions.AsNoTracking()
                     .Where(gp => userGroupIds.Contains(gp.GroupId))
                     .ToListAsync(ct);
 
@@ -87,7 +87,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
 
             // Overrides are applied after the group union so they always take precedence over
             // group grants.
-            var userOverrides = await briletroContext.UserPermissions.AsNoTracking()
+            var userOverrides = await beasContext.UserPermissions.AsNoTracking()
                 .Where(up => up.UserId == user.UserId)
                 .ToListAsync(ct);
 

@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Permission;
-using GalvoVan.Models.SapUser;
-using GalvoVan.Others.Permissions;
-using GalvoVan.Services.Repositories.System.Permissions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.SapUser;
+using BeasBusiness.Others.Permissions;
+using BeasBusiness.Services.Repositories.System.Permissions;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.System.Permissions;
+namespace BeasBusiness.Services.Implementations.System.Permissions;
 
 /// <summary>
 /// Resolves a user's effective permissions at request time.

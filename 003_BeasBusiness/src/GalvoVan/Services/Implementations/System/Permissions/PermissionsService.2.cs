@@ -1,17 +1,17 @@
 using System.Text.RegularExpressions;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Permission;
-using GalvoVan.Models.Permission;
-using GalvoVan.Others.Audit;
-using GalvoVan.Others.Permissions;
-using GalvoVan.Services.Repositories.System.Permissions;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Permission;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Permissions;
+using BeasBusiness.Services.Repositories.System.Permissions;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.System.Permissions
+namespace BeasBusiness.Services.Implementations.System.Permissions
 {
     /// <summary>
     /// EF Core implementation of <see cref="IPermissionsRepository"/>
-    /// (BRILETRO-009). Reads project to <see cref="PermissionDto"/> via
+    /// (BEAS-009). Reads project to <see cref="PermissionDto"/> via
     /// <see cref="PermissionMapper"/> and cover both <c>IsSystem</c>
     /// catalog rows and admin-added custom rows in one shape.
     /// </summary>
@@ -23,18 +23,18 @@ namespace GalvoVan.Services.Implementations.System.Permissions
         /// </summary>
         private static readonly Regex CodePattern = new("^[a-z0-9][a-z0-9._-]{0,49}$", RegexOptions.Compiled);
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         private readonly IPermissionRegistry registry;
 
-        public PermissionsService(BriletroDbContext briletroContext, IPermissionRegistry registry)
+        public PermissionsService(BeasDbContext beasContext, IPermissionRegistry registry)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.registry = registry;
         }
 
         public IQueryable<PermissionDto> Get()
         {
-            return briletroContext.Permissions
+            return beasContext.Permissions
                               .AsNoTracking()
                               .Select(PermissionMapper.FromDbToDto);
         }
@@ -46,7 +46,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
         public async Task EnsureRegistryEntriesAsync(CancellationToken ct = default)
         {
             // Loaded tracked, so edits to matching rows are saved by the single flush below.
-            Dictionary<string, PermissionDB> existing = (await briletroContext.Permissions.ToListAsync(ct))
+            Dictionary<string, PermissionDB> existing = (await beasContext.Permissions.ToListAsync(ct))
                 .ToDictionary(p => p.Code, StringComparer.Ordinal);
 
             bool changed = false;
@@ -78,7 +78,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                     continue;
                 }
 
-                briletroContext.Permissions.Add(new PermissionDB
+                beasContext.Permissions.Add(new PermissionDB
                 {
                     Code = info.Code,
                     Resource = info.Resource,
@@ -96,7 +96,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             {
                 using (AuditInterceptor.Suppress())
                 {
-                    await briletroContext.SaveChangesAsync(ct);
+                    await beasContext.SaveChangesAsync(ct);
                 }
             }
         }
@@ -110,7 +110,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             // a typo'd duplicate doesn't trip a SQL PK violation.
             bool inRegistry = registry.GetAll().Any(p => p.Code == code);
             // The registry check short-circuits the database query for codes it already knows.
-            bool inDb = inRegistry || await briletroContext.Permissions.AnyAsync(p => p.Code == code, ct);
+            bool inDb = inRegistry || await beasContext.Permissions.AnyAsync(p => p.Code == code, ct);
             if (inDb)
             {
                 throw new InvalidOperationException($"A permission with code '{code}' already exists.");
@@ -128,8 +128,8 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                 IsSystem = false
             };
 
-            briletroContext.Permissions.Add(row);
-            await briletroContext.SaveChangesAsync(ct);
+            beasContext.Permissions.Add(row);
+            await beasContext.SaveChangesAsync(ct);
             // Maps through ToDto, not FromDbToDto, which is a query projection.
             return PermissionMapper.ToDto.Invoke(row);
         }
@@ -137,7 +137,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
         public async Task<PermissionDto> UpdateAsync(
             string code, PermissionDto dto, CancellationToken ct = default)
         {
-            PermissionDB? row = await briletroContext.Permissions.FirstOrDefaultAsync(p => p.Code == code, ct);
+            PermissionDB? row = await beasContext.Permissions.FirstOrDefaultAsync(p => p.Code == code, ct);
             if (row == null)
             {
                 throw new KeyNotFoundException($"Permission '{code}' was not found.");
@@ -159,13 +159,13 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             row.Module = ModuleOrDefault(dto.Module);
             row.SupportsFullControl = dto.SupportsFullControl;
 
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
             return PermissionMapper.ToDto.Invoke(row);
         }
 
         public async Task<bool> DeleteAsync(string code, CancellationToken ct = default)
         {
-            PermissionDB? row = await briletroContext.Permissions.FirstOrDefaultAsync(p => p.Code == code, ct);
+            PermissionDB? row = await beasContext.Permissions.FirstOrDefaultAsync(p => p.Code == code, ct);
             if (row == null)
             {
                 return false;
@@ -177,18 +177,18 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             }
 
             // Cascade manually to the group and user assignments.
-            var groupAssignments = await briletroContext.GroupPermissions
+            var groupAssignments = await beasContext.GroupPermissions
                                                     .Where(g => g.PermissionCode == code)
                                                     .ToListAsync(ct);
-            var userOverrides = await briletroContext.UserPermissions
+            var userOverrides = await beasContext.UserPermissions
                                                  .Where(u => u.PermissionCode == code)
                                                  .ToListAsync(ct);
 
-            briletroContext.GroupPermissions.RemoveRange(groupAssignments);
-            briletroContext.UserPermissions.RemoveRange(userOverrides);
-            briletroContext.Permissions.Remove(row);
+            beasContext.GroupPermissions.RemoveRange(groupAssignments);
+            beasContext.UserPermissions.RemoveRange(userOverrides);
+            beasContext.Permissions.Remove(row);
 
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
             return true;
         }
 

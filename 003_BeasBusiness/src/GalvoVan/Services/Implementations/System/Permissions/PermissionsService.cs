@@ -1,22 +1,22 @@
 using System.Text.RegularExpressions;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Permission;
-using GalvoVan.Models.Permission;
-using GalvoVan.Others.Audit;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.Permissions;
-using GalvoVan.Services.Repositories.System.Permissions;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Permission;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Permissions;
+using BeasBusiness.Services.Repositories.System.Permissions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Services.Implementations.System.Permissions
+namespace BeasBusiness.Services.Implementations.System.Permissions
 {
     /// <summary>
     /// Permission catalog. SAP/system permissions are immutable and auto-registered from
     /// <see cref="IPermissionRegistry"/> at startup; custom permissions can be created,
     /// updated, and deleted at runtime.
     /// </summary>
-    public class PermissionsService(BriletroDbContext briletroContext, IPermissionRegistry registry, ILogger<PermissionsService> logger) : IPermissionsRepository
+    public class PermissionsService(BeasDbContext beasContext, IPermissionRegistry registry, ILogger<PermissionsService> logger) : IPermissionsRepository
     {
         /// <summary>
         /// Allows 1 to 50 characters, all lower-case: a letter or digit first, then letters,
@@ -26,7 +26,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
         private static readonly Regex CodePattern = new("^[a-z0-9][a-z0-9._-]{0,49}$", RegexOptions.Compiled);
 
         public IQueryable<PermissionDto> Get()
-            => briletroContext.Permissions.AsNoTracking().Select(PermissionMapper.FromDbToDto);
+            => beasContext.Permissions.AsNoTracking().Select(PermissionMapper.FromDbToDto);
 
         // Insert rows for any SAP permission that doesn't yet exist plus refresh metadata
         // (Category/Description/Module/SupportsFullControl) drift. User codes are ignored —
@@ -36,7 +36,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             // Loads every row, custom ones included, so a registry code that collides with an
             // existing custom row converts that row to a system row instead of inserting a
             // duplicate key.
-            Dictionary<string, PermissionDB> stored = (await briletroContext.Permissions.ToListAsync(ct))
+            Dictionary<string, PermissionDB> stored = (await beasContext.Permissions.ToListAsync(ct))
                 .ToDictionary(p => p.Code, StringComparer.Ordinal);
 
             bool changed = false;
@@ -61,7 +61,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                 }
                 else
                 {
-                    briletroContext.Permissions.Add(new PermissionDB
+                    beasContext.Permissions.Add(new PermissionDB
                     {
                         Code = info.Code,
                         Resource = info.Resource,
@@ -83,7 +83,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             // System rows are code-owned — suppress auditing so startup writes never enter AuditLog
             if (changed)
                 using (AuditInterceptor.Suppress())
-                    await briletroContext.SaveChangesAsync(ct);
+                    await beasContext.SaveChangesAsync(ct);
         }
 
         // Prune system permissions that are no longer registered in code, together with their
@@ -114,14 +114,14 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             List<string> codes = retired.Select(row => row.Code).ToList();
             // Grants are loaded and removed explicitly, in the same unit of work as the permission
             // rows, so no group or user grant is left pointing at a removed code.
-            List<GroupPermissionDB> groupGrants = await briletroContext.GroupPermissions
+            List<GroupPermissionDB> groupGrants = await beasContext.GroupPermissions
                 .Where(g => codes.Contains(g.PermissionCode)).ToListAsync(ct);
-            List<UserPermissionDB> userGrants = await briletroContext.UserPermissions
+            List<UserPermissionDB> userGrants = await beasContext.UserPermissions
                 .Where(u => codes.Contains(u.PermissionCode)).ToListAsync(ct);
 
-            briletroContext.GroupPermissions.RemoveRange(groupGrants);
-            briletroContext.UserPermissions.RemoveRange(userGrants);
-            briletroContext.Permissions.RemoveRange(retired);
+            beasContext.GroupPermissions.RemoveRange(groupGrants);
+            beasContext.UserPermissions.RemoveRange(userGrants);
+            beasContext.Permissions.RemoveRange(retired);
 
             logger.LogInformation(
                 "Retired system permissions {Codes} with {GroupGrants} group and {UserGrants} user grants",
@@ -138,7 +138,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             bool isSystem = registry.GetAll().Any(p => p.Code == code);
             // The database is only queried when the registry check did not already reject the
             // code.
-            bool existsInDb = !isSystem && await briletroContext.Permissions.AnyAsync(p => p.Code == code, ct);
+            bool existsInDb = !isSystem && await beasContext.Permissions.AnyAsync(p => p.Code == code, ct);
             if (isSystem || existsInDb)
                 throw new AlreadyExistsException("PERMISSION", code);
 
@@ -154,14 +154,14 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                 IsSystem = false
             };
 
-            briletroContext.Permissions.Add(row);
-            await briletroContext.SaveChangesAsync(ct);
+            beasContext.Permissions.Add(row);
+            await beasContext.SaveChangesAsync(ct);
             return PermissionMapper.ToDto(row);
         }
 
         public async Task<PermissionDto> UpdateAsync(string code, PermissionDto dto, CancellationToken ct = default)
         {
-            PermissionDB? row = await briletroContext.Permissions.FirstOrDefaultAsync(p => p.Code == code, ct);
+            PermissionDB? row = await beasContext.Permissions.FirstOrDefaultAsync(p => p.Code == code, ct);
             if (row == null) throw new EntityNotFoundException("PERMISSION", code);
             if (row.IsSystem) throw new InvalidOperationException($"'{code}' is a system permission and cannot be modified.");
 
@@ -175,7 +175,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             row.Module = ModuleOrDefault(dto.Module);
             row.SupportsFullControl = dto.SupportsFullControl;
 
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
             return PermissionMapper.ToDto(row);
         }
 
@@ -184,21 +184,21 @@ namespace GalvoVan.Services.Implementations.System.Permissions
         /// </summary>
         public async Task<bool> DeleteAsync(string code, CancellationToken ct = default)
         {
-            PermissionDB? row = await briletroContext.Permissions.FirstOrDefaultAsync(p => p.Code == code, ct);
+            PermissionDB? row = await beasContext.Permissions.FirstOrDefaultAsync(p => p.Code == code, ct);
             if (row == null) return false;
             if (row.IsSystem) throw new InvalidOperationException($"'{code}' is a system permission and cannot be deleted.");
 
             // Grants are removed before the permission itself, within one SaveChanges, so no
             // assignment is left referring to a deleted code.
-            List<GroupPermissionDB> groupAssignments = await briletroContext.GroupPermissions
+            List<GroupPermissionDB> groupAssignments = await beasContext.GroupPermissions
                 .Where(g => g.PermissionCode == code).ToListAsync(ct);
-            List<UserPermissionDB> userAssignments = await briletroContext.UserPermissions
+            List<UserPermissionDB> userAssignments = await beasContext.UserPermissions
                 .Where(u => u.PermissionCode == code).ToListAsync(ct);
 
-            briletroContext.GroupPermissions.RemoveRange(groupAssignments);
-            briletroContext.UserPermissions.RemoveRange(userAssignments);
-            briletroContext.Permissions.Remove(row);
-            await briletroContext.SaveChangesAsync(ct);
+            beasContext.GroupPermissions.RemoveRange(groupAssignments);
+            beasContext.UserPermissions.RemoveRange(userAssignments);
+            beasContext.Permissions.Remove(row);
+            await beasContext.SaveChangesAsync(ct);
             return true;
         }
 

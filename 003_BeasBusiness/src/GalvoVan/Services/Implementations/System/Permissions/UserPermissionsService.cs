@@ -1,25 +1,25 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Permission;
-using GalvoVan.Models.Permission;
-using GalvoVan.Others.Audit;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.System.Permissions;
-using GalvoVan.Models.SapUser;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Permission;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Others.Audit;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.System.Permissions;
+using BeasBusiness.Models.SapUser;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.System.Permissions
+namespace BeasBusiness.Services.Implementations.System.Permissions
 {
     /// <summary>
     /// Per-user permission overrides layered over group grants.
     /// </summary>
-    public class UserPermissionsService(BriletroDbContext briletroContext, IAuditContext auditContext) : IUserPermissionsRepository
+    public class UserPermissionsService(BeasDbContext beasContext, IAuditContext auditContext) : IUserPermissionsRepository
     {
         public IQueryable<UserPermissionDto> Get()
-            => briletroContext.UserPermissions.AsNoTracking().Select(UserPermissionMapper.FromDbToDto);
+            => beasContext.UserPermissions.AsNoTracking().Select(UserPermissionMapper.FromDbToDto);
 
         public async Task<UserPermissionDto?> GetByKeyAsync(short userId, string permissionCode, CancellationToken ct = default)
         {
-            UserPermissionDB? row = await briletroContext.UserPermissions.AsNoTracking()
+            UserPermissionDB? row = await beasContext.UserPermissions.AsNoTracking()
                 .FirstOrDefaultAsync(u => u.UserId == userId && u.PermissionCode == permissionCode, ct);
             return row is null ? null : UserPermissionMapper.FromDbToDto.CompileCached().Invoke(row);
         }
@@ -36,13 +36,13 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             }
 
             // A grant may only reference a permission row that exists, whether system or custom.
-            bool permissionExists = await briletroContext.Permissions.AsNoTracking()
+            bool permissionExists = await beasContext.Permissions.AsNoTracking()
                 .AnyAsync(p => p.Code == dto.PermissionCode, ct);
             if (!permissionExists)
                 throw FieldValidationException.ReferenceNotFound(nameof(dto.PermissionCode),
                     "PERMISSION", dto.PermissionCode);
 
-            UserPermissionDB? existing = await briletroContext.UserPermissions
+            UserPermissionDB? existing = await beasContext.UserPermissions
                 .FirstOrDefaultAsync(u => u.UserId == dto.UserId && u.PermissionCode == dto.PermissionCode, ct);
 
             if (existing is null)
@@ -50,13 +50,13 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                 // The validated, trimmed level replaces whatever the mapper copied from the DTO.
                 UserPermissionDB row = UserPermissionMapper.FromDtoToDb(dto);
                 row.Level = level;
-                briletroContext.UserPermissions.Add(row);
-                await briletroContext.SaveChangesAsync(ct);
+                beasContext.UserPermissions.Add(row);
+                await beasContext.SaveChangesAsync(ct);
                 return UserPermissionMapper.FromDbToDto.CompileCached().Invoke(row);
             }
 
             existing.Level = level;
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
             return UserPermissionMapper.FromDbToDto.CompileCached().Invoke(existing);
         }
 
@@ -85,10 +85,10 @@ namespace GalvoVan.Services.Implementations.System.Permissions
 
             // Read without tracking because source rows are only read. Their values are copied
             // into new or existing target rows.
-            List<UserPermissionDB> source = await briletroContext.UserPermissions.AsNoTracking()
+            List<UserPermissionDB> source = await beasContext.UserPermissions.AsNoTracking()
                 .Where(u => u.UserId == sourceUserId).ToListAsync(ct);
 
-            List<UserPermissionDB> existing = await briletroContext.UserPermissions
+            List<UserPermissionDB> existing = await beasContext.UserPermissions
                 .Where(u => targets.Contains(u.UserId)).ToListAsync(ct);
 
             foreach (short target in targets)
@@ -108,7 +108,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                     }
                     else
                     {
-                        briletroContext.UserPermissions.Add(new UserPermissionDB
+                        beasContext.UserPermissions.Add(new UserPermissionDB
                         {
                             UserId = target, PermissionCode = grant.PermissionCode, Level = grant.Level
                         });
@@ -119,24 +119,24 @@ namespace GalvoVan.Services.Implementations.System.Permissions
                 }
 
                 // Whatever survived the replace is a grant the source doesn't have → remove.
-                briletroContext.UserPermissions.RemoveRange(rows.Values);
+                beasContext.UserPermissions.RemoveRange(rows.Values);
                 result.RemovedCount += rows.Count;
             }
 
             // All targets are saved in one call, so the copy is applied entirely or not at all.
-            await briletroContext.SaveChangesAsync(ct);
+            await beasContext.SaveChangesAsync(ct);
             return result;
         }
 
         public async Task<bool> DeleteAsync(short userId, string permissionCode, CancellationToken ct = default)
         {
             await EnsureNotSelfEditAsync(userId, ct);
-            UserPermissionDB? row = await briletroContext.UserPermissions
+            UserPermissionDB? row = await beasContext.UserPermissions
                 .FirstOrDefaultAsync(u => u.UserId == userId && u.PermissionCode == permissionCode, ct);
             if (row is null) return false;
 
-            briletroContext.UserPermissions.Remove(row);
-            await briletroContext.SaveChangesAsync(ct);
+            beasContext.UserPermissions.Remove(row);
+            await beasContext.SaveChangesAsync(ct);
             return true;
         }
 
@@ -149,7 +149,7 @@ namespace GalvoVan.Services.Implementations.System.Permissions
             string? currentCode = auditContext.GetUserCode();
             if (string.IsNullOrEmpty(currentCode)) return;
 
-            SapUserDB? current = await briletroContext.SapUsers.AsNoTracking()
+            SapUserDB? current = await beasContext.SapUsers.AsNoTracking()
                 .FirstOrDefaultAsync(u => u.UserCode == currentCode, ct);
 
             // An unknown user or a superuser passes. Only a known non-superuser editing their own

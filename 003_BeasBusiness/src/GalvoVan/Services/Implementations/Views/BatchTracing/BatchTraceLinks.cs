@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using GalvoVan.Data;
-using GalvoVan.Models.GoodsIssue;
-using GalvoVan.Models.GoodsReceipt;
-using GalvoVan.Models.WorkOrder.WorkOrderAllocation;
+using BeasBusiness.Data;
+using BeasBusiness.Models.GoodsIssue;
+using BeasBusiness.Models.GoodsReceipt;
+using BeasBusiness.Models.WorkOrder.WorkOrderAllocation;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.BatchTracing;
+namespace BeasBusiness.Services.Implementations.Views.BatchTracing;
 
 // Discovery of the wo-links: the work-order allocation relations and the
 // work-order receipts/issues of the batch's own documents.
@@ -23,15 +23,15 @@ internal sealed partial class BatchTraceLinks
 
 	private const string ExternalBaseType = "E";
 
-	private readonly BriletroDbContext briletroContext;
+	private readonly BeasDbContext beasContext;
 
 	private readonly bool madeFrom;
 
 	private readonly string area;
 
-	public BatchTraceLinks(BriletroDbContext briletroContext, string direction, string area)
+	public BatchTraceLinks(BeasDbContext beasContext, string direction, string area)
 	{
-		this.briletroContext = briletroContext;
+		this.beasContext = beasContext;
 		// Any direction other than "usedIn", including null, traces made-from.
 		this.madeFrom = direction != "usedIn";
 		this.area = area;
@@ -57,7 +57,7 @@ internal sealed partial class BatchTraceLinks
 		return Merge(direct, indirect);
 	}
 
-	private static IQueryable<AllocationSide> AllocationSides(BriletroDbContext context, bool madeFrom)
+	private static IQueryable<AllocationSide> AllocationSides(BeasDbContext context, bool madeFrom)
 	{
 		IQueryable<WorkOrderAllocationDB> source = context.WorkOrderAllocations.AsNoTracking();
 		// made-from: the parent is the allocation's target, the child its source;
@@ -97,7 +97,7 @@ internal sealed partial class BatchTraceLinks
 	}
 
 	// The WO movements of one document type; lines with BaseType E are left out.
-	private static IQueryable<MovementLine> WorkOrderLines(BriletroDbContext context, int docType)
+	private static IQueryable<MovementLine> WorkOrderLines(BeasDbContext context, int docType)
 	{
 		IQueryable<MovementLine> source = ((docType != ReceiptDocType) ? context.GoodsIssueLines.AsNoTracking().Select((GoodsIssueLineDB l) => new MovementLine
 		{
@@ -107,7 +107,7 @@ internal sealed partial class BatchTraceLinks
 			WoDocEntry = l.WoId,
 			WoLine = l.WoPosId,
 			BomPosition = l.WoOperationId,
-			BaseType = l.BriletroBaseType
+			BaseType = l.BeasBaseType
 		}) : context.GoodsReceiptLines.AsNoTracking().Select((GoodsReceiptLineDB l) => new MovementLine
 		{
 			DocEntry = l.DocEntry,
@@ -116,7 +116,7 @@ internal sealed partial class BatchTraceLinks
 			WoDocEntry = l.WoId,
 			WoLine = l.WoPosId,
 			BomPosition = l.WoOperationId,
-			BaseType = l.BriletroBaseType
+			BaseType = l.BeasBaseType
 		}));
 		// Both WO keys must be positive, so unset or zero references drop out. A null BaseType
 		// counts as not "E", so those lines stay in.
@@ -137,7 +137,7 @@ internal sealed partial class BatchTraceLinks
 		// Item codes and batch numbers are filtered as separate lists, so the query can return
 		// mixed pairs of a wanted item with another item's batch number. The wanted set keeps only
 		// exact (item, batch) pairs; a null code compares as "".
-		List<DirectLinkRow> rows = (await DirectLinksQuery(briletroContext, madeFrom, items, distNumbers).ToListAsync(ct)).Where((DirectLinkRow row) => wanted.Contains((row.ParentItemCode ?? "", row.ParentDistNumber ?? ""))).ToList();
+		List<DirectLinkRow> rows = (await DirectLinksQuery(beasContext, madeFrom, items, distNumbers).ToListAsync(ct)).Where((DirectLinkRow row) => wanted.Contains((row.ParentItemCode ?? "", row.ParentDistNumber ?? ""))).ToList();
 		Dictionary<(int,int,string,int),decimal> moved = await LinkedQuantitiesAsync(rows, ct);
 		return rows.GroupBy((DirectLinkRow row) => (Item1: row.ParentItemCode ?? "", Item2: row.ParentDistNumber ?? "")).ToDictionary((IGrouping<(string,string),DirectLinkRow> group) => group.Key, (IGrouping<(string,string),DirectLinkRow> group) => DirectChildren(group, moved));
 	}
@@ -153,7 +153,7 @@ internal sealed partial class BatchTraceLinks
 		}
 		// Movements are keyed by (document, line, item, system number), with nulls read as 0 or
 		// "". Repeated movements on one key are summed, and a null quantity adds nothing.
-		return (await LinkedQuantitiesQuery(briletroContext, madeFrom, linked.DistinctValues((DirectLinkRow row) => row.LinkedDocEntry.Value), linked.DistinctValues((DirectLinkRow row) => row.LinkedLine.Value), linked.DistinctValues((DirectLinkRow row) => row.ChildItemCode), linked.DistinctValues((DirectLinkRow row) => row.ChildSysNumber.Value)).ToListAsync(ct)).GroupBy((LinkedQuantityRow movement) => (movement.DocEntry ?? 0, movement.Line ?? 0, movement.ItemCode ?? "", movement.SysNumber ?? 0)).ToDictionary((IGrouping<(int,int,string,int),LinkedQuantityRow> group) => group.Key, (IGrouping<(int,int,string,int),LinkedQuantityRow> group) => group.Sum((LinkedQuantityRow movement) => movement.Quantity ?? 0m));
+		return (await LinkedQuantitiesQuery(beasContext, madeFrom, linked.DistinctValues((DirectLinkRow row) => row.LinkedDocEntry.Value), linked.DistinctValues((DirectLinkRow row) => row.LinkedLine.Value), linked.DistinctValues((DirectLinkRow row) => row.ChildItemCode), linked.DistinctValues((DirectLinkRow row) => row.ChildSysNumber.Value)).ToListAsync(ct)).GroupBy((LinkedQuantityRow movement) => (movement.DocEntry ?? 0, movement.Line ?? 0, movement.ItemCode ?? "", movement.SysNumber ?? 0)).ToDictionary((IGrouping<(int,int,string,int),LinkedQuantityRow> group) => group.Key, (IGrouping<(int,int,string,int),LinkedQuantityRow> group) => group.Sum((LinkedQuantityRow movement) => movement.Quantity ?? 0m));
 	}
 
 	// A child batch may repeat in several allocation rows; its links collapse
@@ -218,7 +218,7 @@ internal sealed partial class BatchTraceLinks
 		}
 		List<string> items = posted.DistinctValues((TraceNode node) => node.ItemCode);
 		List<int> sysNumbers = posted.DistinctValues((TraceNode node) => node.SysNumber.Value);
-		List<NodePositionRow> positions = await NodePositionsQuery(briletroContext, madeFrom, items, sysNumbers).ToListAsync(ct);
+		List<NodePositionRow> positions = await NodePositionsQuery(beasContext, madeFrom, items, sysNumbers).ToListAsync(ct);
 		// Without WO positions there are no batches to look up, and the second query is skipped.
 		if (positions.Count == 0)
 		{
@@ -228,7 +228,7 @@ internal sealed partial class BatchTraceLinks
 		// of all nodes in one query, their batches in one more.
 		List<int> documents = positions.DistinctValues((NodePositionRow position) => position.WoDocEntry.Value);
 		List<int> lines = positions.DistinctValues((NodePositionRow position) => position.WoLine.Value);
-		List<PositionBatchRow> batches = await PositionBatchesQuery(briletroContext, madeFrom, documents, lines).ToListAsync(ct);
+		List<PositionBatchRow> batches = await PositionBatchesQuery(beasContext, madeFrom, documents, lines).ToListAsync(ct);
 		var positionIndex = positions.ToLookup((NodePositionRow p) => (p.ItemCode, p.SysNumber), (NodePositionRow p) => (p.WoDocEntry, p.WoLine));
 		var batchIndex = batches.ToLookup((PositionBatchRow b) => (b.WoDocEntry, b.WoLine));
 		Dictionary<(string,string),List<TraceLink>> result = new Dictionary<(string, string), List<TraceLink>>();

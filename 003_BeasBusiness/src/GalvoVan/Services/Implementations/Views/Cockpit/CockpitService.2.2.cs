@@ -1,23 +1,23 @@
 using System.Globalization;
 using System.Linq.Expressions;
-using GalvoVan.Data;
-using GalvoVan.Errors;
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
-using GalvoVan.Models.WorkOrder.WorkOrderRequest;
-using GalvoVan.Models.WorkOrder.WorkOrderAssigned;
-using GalvoVan.Models.WorkOrder.WorkOrderFinalized;
-using GalvoVan.Others.Shared;
-using GalvoVan.Others.Utils;
-using GalvoVan.Others.Utils.Formatters;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Data;
+using BeasBusiness.Errors;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Models.WorkOrder.WorkOrderRequest;
+using BeasBusiness.Models.WorkOrder.WorkOrderAssigned;
+using BeasBusiness.Models.WorkOrder.WorkOrderFinalized;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Utils;
+using BeasBusiness.Others.Utils.Formatters;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService : ICockpitRepository
     {
@@ -30,13 +30,13 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             // interruption covering now gives "I" even when time receipts exist, any time receipt
             // otherwise gives "P", and everything else is "W".
             Expression<Func<ResourceDB, string>> statusGetter = r =>
-                briletroContext.Interruptions.Any(i =>
+                beasContext.Interruptions.Any(i =>
                     i.AplatzId == r.Code &&
                     i.StatusId == 0 &&
                     (i.DateFrom ?? InterruptionSentinel.UnboundedStart) <= now &&
                     (i.DateTo ?? InterruptionSentinel.IndefiniteEnd) >= now)
                     ? "I"
-                    : (briletroContext.WorkOrderTimeReceipts.Any(t => t.ResourceId == r.Code) ? "P" : "W");
+                    : (beasContext.WorkOrderTimeReceipts.Any(t => t.ResourceId == r.Code) ? "P" : "W");
 
             return new ExpressionFilterMap<ResourceDB>()
                 .Text(
@@ -55,25 +55,25 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                         // filter matches both "P" and "W" resources.
                         if (negated)
                         {
-                            return r => (briletroContext.Interruptions.Any(i =>
+                            return r => (beasContext.Interruptions.Any(i =>
                                     i.AplatzId == r.Code &&
                                     i.StatusId == 0 &&
                                     (i.DateFrom ?? InterruptionSentinel.UnboundedStart) <= now &&
                                     (i.DateTo ?? InterruptionSentinel.IndefiniteEnd) >= now)
                                     ? "I"
-                                    : (briletroContext.WorkOrderTimeReceipts.Any(t => t.ResourceId == r.Code) ? "P" : "W")) != userPattern;
+                                    : (beasContext.WorkOrderTimeReceipts.Any(t => t.ResourceId == r.Code) ? "P" : "W")) != userPattern;
                         }
 
                         // These predicates repeat the status rule in statusGetter; a change to the
                         // status rule has to be made in all three places or filtering and the
                         // displayed value will disagree.
-                        return r => (briletroContext.Interruptions.Any(i =>
+                        return r => (beasContext.Interruptions.Any(i =>
                                 i.AplatzId == r.Code &&
                                 i.StatusId == 0 &&
                                 (i.DateFrom ?? InterruptionSentinel.UnboundedStart) <= now &&
                                 (i.DateTo ?? InterruptionSentinel.IndefiniteEnd) >= now)
                                 ? "I"
-                                : (briletroContext.WorkOrderTimeReceipts.Any(t => t.ResourceId == r.Code) ? "P" : "W")) == userPattern;
+                                : (beasContext.WorkOrderTimeReceipts.Any(t => t.ResourceId == r.Code) ? "P" : "W")) == userPattern;
                     },
                     statusGetter
                 );
@@ -83,7 +83,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         {
             try
             {
-                var periodDaySetup = await briletroContext.BriletroSysSetup
+                var periodDaySetup = await beasContext.BeasSysSetup
                     .AsNoTracking()
                     .Where(s => s.VariableId.Trim() == "fert_kapanztag")
                     .Select(s => s.Value)
@@ -110,7 +110,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         private IQueryable<ResourceDB> BuildResourcesBaseQuery()
         {
             // Group resources flagged "J" are excluded; a null flag counts as a normal resource.
-            return briletroContext.Resources
+            return beasContext.Resources
                 .AsNoTracking()
                 .Where(r => r.IsGroupResource == null || r.IsGroupResource != "J");
         }
@@ -135,17 +135,17 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                     Description = (r.Description ?? string.Empty).TrimEnd(),
                     IsTvType = r.IsTvType,
                     Capacity = FormatCapacity(r.Capacity ?? 0),
-                    BusyFrom = r.IsTvType == false && r.IsGroupResource != "J" ? briletroContext.WorkOrderTimeReceipts
+                    BusyFrom = r.IsTvType == false && r.IsGroupResource != "J" ? beasContext.WorkOrderTimeReceipts
                         .Where(t => t.ResourceId == r.Code)
                         .Min(t => (DateTime?)t.StartDate) : null,
-                    SerialNumber = r.IsTvType == false && r.IsGroupResource != "J" ? briletroContext.WorkOrderTimeReceipts
+                    SerialNumber = r.IsTvType == false && r.IsGroupResource != "J" ? beasContext.WorkOrderTimeReceipts
                         .Where(t => t.ResourceId == r.Code)
                         .Min(t => (int?)t.SerialNumber) : null,
                     ResourcesPlanningProduction = new WorkOrderPlanningProductionInfo
                     {
                         IsTvType = r.IsTvType,
                         IsGroupResource = r.IsGroupResource == "J",
-                        BusyTimeResources = r.IsTvType == false && r.IsGroupResource != "J" ? briletroContext.WorkOrderTimeReceipts
+                        BusyTimeResources = r.IsTvType == false && r.IsGroupResource != "J" ? beasContext.WorkOrderTimeReceipts
                             .Where(t => t.ResourceId == r.Code)
                             .Sum(t => (double?)t.ResourcesPlanningTime) : null,
                         AvailableResources = periodDays * 24
@@ -154,7 +154,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                     {
                         IsTvType = r.IsTvType,
                         IsGroupResource = r.IsGroupResource == "J",
-                        BusyTimeResources = r.IsTvType == false && r.IsGroupResource != "J" ? briletroContext.WorkOrderTimeReceipts
+                        BusyTimeResources = r.IsTvType == false && r.IsGroupResource != "J" ? beasContext.WorkOrderTimeReceipts
                             .Where(t => t.ResourceId == r.Code)
                             .Sum(t => (double?)t.EffectiveDuration) : null,
                         AvailableResources = periodDays * 24
@@ -178,16 +178,16 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         {
             // Only open positions that have both a production time and a time receipt are loaded,
             // and each is attributed to the resource of its first matching time receipt.
-            var workOrders = await briletroContext.WorkOrdersPositions
+            var workOrders = await beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .Where(wop => !wop.Closed && 
-                    briletroContext.ProductionTimes.Any(l =>
+                    beasContext.ProductionTimes.Any(l =>
                     l.BelnrId == wop.DocEntry && l.BelposId == wop.LineNumber) &&
-                    briletroContext.WorkOrderTimeReceipts.Any(t =>
+                    beasContext.WorkOrderTimeReceipts.Any(t =>
                     t.DocEntry == wop.DocEntry && t.LineNumber == wop.LineNumber))
                 .Select(wop => new
                 {
-                    ResourceId = briletroContext.WorkOrderTimeReceipts
+                    ResourceId = beasContext.WorkOrderTimeReceipts
                         .Where(t => t.DocEntry == wop.DocEntry && t.LineNumber == wop.LineNumber)
                         .Select(t => t.ResourceId)
                         .FirstOrDefault(),
@@ -234,18 +234,18 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
 
         private async Task<ProductionStatusInfo> GetProductionStatus(CancellationToken cancellationToken, string resourceId)
         {
-            var activePosition = await briletroContext.WorkOrdersPositions
+            var activePosition = await beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .Where(p => !p.Closed &&
-                    briletroContext.ProductionTimes.Any(l =>
+                    beasContext.ProductionTimes.Any(l =>
                         l.BelnrId == p.DocEntry && l.BelposId == p.LineNumber) &&
-                    briletroContext.WorkOrderTimeReceipts.Any(r => r.ResourceId == resourceId))
+                    beasContext.WorkOrderTimeReceipts.Any(r => r.ResourceId == resourceId))
                 .Select(p => new
                 {
-                    Start = briletroContext.WorkOrderTimeReceipts
+                    Start = beasContext.WorkOrderTimeReceipts
                         .Where(r => r.ResourceId == resourceId)
                         .Min(r => (DateTime?)r.StartDate),
-                    Finish = briletroContext.WorkOrderTimeReceipts
+                    Finish = beasContext.WorkOrderTimeReceipts
                         .Where(r => r.ResourceId == resourceId)
                         .Max(r => (DateTime?)r.EndDate),
                 })
@@ -268,7 +268,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             // An interruption counts as active when its status is 0 and now lies inside its range;
             // a missing start or end is replaced by a sentinel so an open-ended interruption stays
             // active.
-            var activeInterruption = await briletroContext.Interruptions
+            var activeInterruption = await beasContext.Interruptions
                 .AsNoTracking()
                 .Where(i => i.AplatzId == resourceId &&
                     i.StatusId == 0 &&
@@ -306,12 +306,12 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         {
             // Unlike the resource load query, a position qualifies here with either a production
             // time or a time receipt, not both.
-            return briletroContext.WorkOrdersPositions
+            return beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .Where(p => p.Closed == false && (
-                    briletroContext.ProductionTimes.Any(l =>
+                    beasContext.ProductionTimes.Any(l =>
                         l.BelnrId == p.DocEntry && l.BelposId == p.LineNumber) ||
-                    briletroContext.WorkOrderTimeReceipts.Any(r =>
+                    beasContext.WorkOrderTimeReceipts.Any(r =>
                         r.DocEntry == p.DocEntry && r.LineNumber == p.LineNumber)));
         }
 
@@ -327,9 +327,9 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         {
             var filteredQuery = BuildWorkOrdersBaseQuery()
                 .Where(p => p.Closed == false && (
-                    briletroContext.ProductionTimes.Any(l =>
+                    beasContext.ProductionTimes.Any(l =>
                         l.BelnrId == p.DocEntry && l.BelposId == p.LineNumber) ||
-                    briletroContext.WorkOrderTimeReceipts.Any(r =>
+                    beasContext.WorkOrderTimeReceipts.Any(r =>
                         r.DocEntry == p.DocEntry && r.LineNumber == p.LineNumber)))
                 .BuildFilter(gridQuery.Filter, WorkOrdersGridMap);
 
@@ -356,7 +356,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         {
             foreach (var workOrder in workOrders)
             {
-                var progressData = await briletroContext.WorkOrdersPositions
+                var progressData = await beasContext.WorkOrdersPositions
                     .AsNoTracking()
                     .Where(wop => wop.DocEntry == workOrder.Id)
                     .Select((wop, index) => new
@@ -366,19 +366,19 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                     })
                     .FirstOrDefaultAsync(cancellationToken);
 
-                var plannedCapacitiesCount = await briletroContext.WorkOrdersPositions
+                var plannedCapacitiesCount = await beasContext.WorkOrdersPositions
                     .AsNoTracking()
                     .CountAsync(wop => wop.DocEntry == workOrder.Id, cancellationToken);
 
                 // Each position's capacity id is joined to production times of the same document
                 // by line, and every match counts, so a line with several production times is
                 // counted more than once.
-                var executedCapacitiesCount = await briletroContext.WorkOrdersPositions
+                var executedCapacitiesCount = await beasContext.WorkOrdersPositions
                     .AsNoTracking()
                     .Where(wop => wop.DocEntry == workOrder.Id)
                     .Select(wop => wop.IdCapacity)
                     .Join(
-                        briletroContext.ProductionTimes.Where(pt => pt.BelnrId == workOrder.Id),
+                        beasContext.ProductionTimes.Where(pt => pt.BelnrId == workOrder.Id),
                         a => a,
                         pt => pt.BelposId,
                         (a, pt) => pt.StartorderId)

@@ -1,13 +1,13 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Views;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
-    public partial class CockpitService(BriletroContext briletroContext) : ICockpitRepository
+    public partial class CockpitService(BeasContext beasContext) : ICockpitRepository
     {
         /// <summary>
         /// Every query in the partial files of this service reads through this context.
         /// </summary>
-        private readonly BriletroContext briletroContext = briletroContext;
+        private readonly BeasContext beasContext = beasContext;
     }
 }

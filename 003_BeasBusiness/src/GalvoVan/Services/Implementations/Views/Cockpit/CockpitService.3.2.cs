@@ -1,23 +1,23 @@
-using GalvoVan.Data;
-using GalvoVan.Models;
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.Warehouse.Stock;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
-using GalvoVan.Others.Utils.Formatters;
-using GalvoVan.Services.Implementations.Business.MaterialRequirementsHeader;
-using GalvoVan.Services.Implementations.Business.Warehouse;
-using GalvoVan.Services.Implementations.Business.WorkOrder.WorkOrderOperation;
-using GalvoVan.Services.Implementations.Business.WorkOrder.WorkOrderPosition;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Data;
+using BeasBusiness.Models;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.Warehouse.Stock;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Others.Utils.Formatters;
+using BeasBusiness.Services.Implementations.Business.MaterialRequirementsHeader;
+using BeasBusiness.Services.Implementations.Business.Warehouse;
+using BeasBusiness.Services.Implementations.Business.WorkOrder.WorkOrderOperation;
+using BeasBusiness.Services.Implementations.Business.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Services.Repositories.Views;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService : ICockpitRepository
     {
@@ -39,7 +39,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         /// </summary>
         private async Task<int> GetCompletedTimeReceiptsCount(CancellationToken cancellationToken, int woId, int woPositionId, int woOperationId)
         {
-            return await briletroContext.ProductionTimes
+            return await beasContext.ProductionTimes
                 .Where(t => t.BelnrId == woId && t.BelposId == woPositionId && t.PosId == woOperationId).CountAsync(cancellationToken);
         }
 
@@ -49,7 +49,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         /// </summary>
         private async Task<List<WOOperationProgressionInfoResults>> GetCompletedTimeReceipts(CancellationToken cancellationToken, int woId, int woPositionId, int woOperationId)
         {
-            return await briletroContext.ProductionTimes.AsNoTracking()
+            return await beasContext.ProductionTimes.AsNoTracking()
                 .Where(t => t.BelnrId == woId && t.BelposId == woPositionId && t.PosId == woOperationId)
                 .OrderBy(t => t.BelnrId).ThenBy(t => t.BelposId).ThenBy(t => t.PosId).Take(3)
                 .Select(t => new WOOperationProgressionInfoResults
@@ -66,7 +66,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         /// </summary>
         private async Task<int> GetInProgressTimeReceiptsCount(CancellationToken cancellationToken, int woId, int woPositionId, int woOperationId)
         {
-            return await briletroContext.WorkOrderTimeReceipts.Where(t => t.DocEntry == woId && t.LineNumber == woPositionId && t.PosId == woOperationId).CountAsync(cancellationToken);
+            return await beasContext.WorkOrderTimeReceipts.Where(t => t.DocEntry == woId && t.LineNumber == woPositionId && t.PosId == woOperationId).CountAsync(cancellationToken);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         /// </summary>
         private async Task<List<WOOperationProgressionInfoResults>> GetInProgressTimeReceipts(CancellationToken cancellationToken, int woId, int woPositionId, int woOperationId)
         {
-            return await briletroContext.WorkOrderTimeReceipts.AsNoTracking()
+            return await beasContext.WorkOrderTimeReceipts.AsNoTracking()
                 .Where(t => t.DocEntry == woId && t.LineNumber == woPositionId && t.PosId == woOperationId)
                 .OrderBy(t => t.DocEntry).ThenBy(t => t.LineNumber).ThenBy(t => t.PosId).Take(3)
                 .Select(t => new WOOperationProgressionInfoResults

@@ -1,21 +1,13 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.Views.OperationProgressSummary;
-using GalvoVan.Models.Views.OperationProgressSummaryDetail;
-using GalvoVan.Models.Views.OperationsWorkSummary;
-using GalvoVan.Models.Views.OperationsWorkSummaryDetail;
-using GalvoVan.Models.Views.ResourceStatus;
-using GalvoVan.Models.Views.ResourceStatusDetail;
-using GalvoVan.Models.Views.ThroughputSummary;
-using GalvoVan.Models.Views.WorkOrderRoutingStatus;
-using GalvoVan.Models.WorkOrder.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderOperation;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Others.Shared;
-using GalvoVan.Others.Utils;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.Views.WorkOrderRoutingStatus;
+using BeasBusiness.Models.WorkOrder.WorkOrderOperation;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Utils;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService : ICockpitRepository
     {
@@ -83,7 +75,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             // The SQL filter narrows only by DocEntry, so it can return positions outside the
             // page; the exact (DocEntry, LineNumber) match happens in memory at the progressMap
             // step.
-            var routingStatus = await briletroContext.WorkOrderRoutingStatus.AsNoTracking()
+            var routingStatus = await beasContext.WorkOrderRoutingStatus.AsNoTracking()
                 .Where(r => r.PositionType == "master" && docEntries.Contains(r.DocEntry))
                 .OrderBy(r => r.DocEntry)
                 .ThenBy(r => r.LineNumber)
@@ -171,7 +163,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             var endDate = DateTime.UtcNow.Date;
             var startDate = endDate.AddDays(-periodDays);
 
-            var rows = await briletroContext.ResourceStatusDetails
+            var rows = await beasContext.ResourceStatusDetails
                 .AsNoTracking()
                 .Where(r =>
                     r.CurrentDateTime != null &&

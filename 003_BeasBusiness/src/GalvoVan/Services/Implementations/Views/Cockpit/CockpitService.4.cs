@@ -1,13 +1,10 @@
-using GalvoVan.Models.Azure;
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.Cockpit.Statistics;
-using GalvoVan.Models.Resources;
-using GalvoVan.Others.Shared;
-using GalvoVan.Services.Repositories;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     /// <summary>
     /// Service providing database access methods for production cockpit-related functionality.
@@ -23,8 +20,8 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         {
             // Joins each position to its routing operations on both DocEntry and LineNumber, then
             // keeps the operation with the earliest StartDate for this resource.
-            var result = await (from pos in briletroContext.WorkOrdersPositions.AsNoTracking()
-                                join op in briletroContext.WorkOrderRoutings
+            var result = await (from pos in beasContext.WorkOrdersPositions.AsNoTracking()
+                                join op in beasContext.WorkOrderRoutings
                                     on new { pos.DocEntry, LineNumber = pos.LineNumber }
                                     equals new { op.DocEntry, LineNumber = op.LineNumber }
                                 where op.ResourceId == resourceId

@@ -5,21 +5,21 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.PosDocuments.PosOperation;
-using GalvoVan.Models.Views.PosOperationStateDefinition;
-using GalvoVan.Models.Views.PosOperationStatus;
-using GalvoVan.Models.Views.ResourceConsumption;
-using GalvoVan.Models.Views.WorkOrderRoutingStatus;
-using GalvoVan.Models.Views.WorkOrderStatus;
-using GalvoVan.Others;
-using GalvoVan.Others.Constants;
-using GalvoVan.Others.Shared;
-using GalvoVan.Others.Utils;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.PosDocuments.PosOperation;
+using BeasBusiness.Models.Views.PosOperationStateDefinition;
+using BeasBusiness.Models.Views.PosOperationStatus;
+using BeasBusiness.Models.Views.ResourceConsumption;
+using BeasBusiness.Models.Views.WorkOrderRoutingStatus;
+using BeasBusiness.Models.Views.WorkOrderStatus;
+using BeasBusiness.Others;
+using BeasBusiness.Others.Constants;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Utils;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService : ICockpitRepository
     {
@@ -75,7 +75,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
 
             // Only rows whose PositionType is "master" are loaded. The query filters by order
             // only, so rows for lines not on the page are dropped in memory below.
-            var progressRows = await briletroContext.WorkOrderRoutingStatus
+            var progressRows = await beasContext.WorkOrderRoutingStatus
                 .AsNoTracking()
                 .Where(r => r.PositionType == "master" && docEntries.Contains(r.DocEntry))
                 .OrderBy(r => r.DocEntry)
@@ -150,7 +150,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             // open.
             var resourceCodes = resources.Select(r => r.btrCode).ToList();
 
-            var rows = await briletroContext.ResourceConsumptionSummary
+            var rows = await beasContext.ResourceConsumptionSummary
                 .AsNoTracking()
                 .Where(r =>
                     r.RecordType == "resource"

@@ -1,25 +1,25 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.MaterialRequirementsHeader;
-using GalvoVan.Models.Production.ResourceProduction;
-using GalvoVan.Models.ProductionTime;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
-using GalvoVan.Others.Shared;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Others.Utils.Formatters;
-using GalvoVan.Services.Repositories.Views;
-using GalvoVan.Data;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.MaterialRequirementsHeader;
+using BeasBusiness.Models.Production.ResourceProduction;
+using BeasBusiness.Models.ProductionTime;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Others.Utils.Formatters;
+using BeasBusiness.Services.Repositories.Views;
+using BeasBusiness.Data;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json;
 
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService : ICockpitRepository
     {
         private readonly TenantProvider tenantProvider;
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
         /// <summary>
         /// Maps the grid's field names to the material requirements line columns used for filtering
@@ -111,16 +111,16 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             x.LineNum,
         }};
 
-        public CockpitService(BriletroDbContext briletroContext, TenantProvider tenantProvider)
+        public CockpitService(BeasDbContext beasContext, TenantProvider tenantProvider)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.tenantProvider = tenantProvider;
         }
 
         public async Task<ProductionStatusesDto> LoadProductionStatuses(CancellationToken cancellationToken)
             => await GetProductionStatuses(cancellationToken);
 
-        public async Task<BriletroResults<ResourceDto>> LoadResources(CancellationToken cancellationToken, GridQuery gridQuery)
+        public async Task<BeasResults<ResourceDto>> LoadResources(CancellationToken cancellationToken, GridQuery gridQuery)
         {
             var totalCount = await GetResourcesTotalCount(cancellationToken, gridQuery);
 
@@ -136,7 +136,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                 ? []
                 : await GetResourcesPage(cancellationToken, gridQuery, periodDays);
 
-            return new BriletroResults<ResourceDto>
+            return new BeasResults<ResourceDto>
             {
                 HeaderInfo = new { periodDays },
                 TotalCount = totalCount,
@@ -146,14 +146,14 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             };
         }
 
-        public async Task<BriletroResults<CockpitWorkOrderDto>> LoadWorkOrders(CancellationToken cancellationToken, GridQuery gridQuery)
+        public async Task<BeasResults<CockpitWorkOrderDto>> LoadWorkOrders(CancellationToken cancellationToken, GridQuery gridQuery)
         {
             var totalCount = await GetWorkOrdersTotalCount(cancellationToken, gridQuery);
             var results = totalCount == 0
                 ? []
                 : await GetWorkOrdersPage(cancellationToken, gridQuery);
 
-            return new BriletroResults<CockpitWorkOrderDto>
+            return new BeasResults<CockpitWorkOrderDto>
             {
                 TotalCount = totalCount,
                 Results = results,
@@ -162,13 +162,13 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             };
         }
 
-        public async Task<BriletroResults<MaterialRequirementsDto>> LoadMaterialRequirements(CancellationToken cancellationToken, GridQuery gridQuery)
+        public async Task<BeasResults<MaterialRequirementsDto>> LoadMaterialRequirements(CancellationToken cancellationToken, GridQuery gridQuery)
         {
             var header = await GetMaterialRequirementsHeader(cancellationToken);
             // With no header, or a header reporting zero lines, the method returns an empty page
             // at once. In that case calculationDate is null only when no header exists.
             if (header == null || header.Total == 0)
-                return new BriletroResults<MaterialRequirementsDto>
+                return new BeasResults<MaterialRequirementsDto>
                 {
                     HeaderInfo = new { calculationDate = header?.CalculationDate },
                     TotalCount = header?.Total ?? 0,
@@ -186,7 +186,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
 
             var results = await GetMaterialRequirementsPage(gridQuery, header.Id);
 
-            return new BriletroResults<MaterialRequirementsDto>
+            return new BeasResults<MaterialRequirementsDto>
             {
                 HeaderInfo = new { calculationDate = header.CalculationDate },
                 TotalCount = totalCount,
@@ -201,7 +201,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         /// non-null.
         /// </summary>
         async Task<MaterialRequirementsHeaderDto?> GetMaterialRequirementsHeader(CancellationToken cancellationToken)
-            => await briletroContext.MaterialRequirementsHeaders
+            => await beasContext.MaterialRequirementsHeaders
                 .AsNoTracking()
                 .OrderByDescending(h => h.DocEntry)
                 .Select(h => new MaterialRequirementsHeaderDto
@@ -217,7 +217,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         /// the page query, so the count and the page stay consistent.
         /// </summary>
         async Task<int> GetMaterialRequirementsFilteredCount(GridQuery gridQuery, int docEntry)
-            => await briletroContext.MaterialRequirementsLines
+            => await beasContext.MaterialRequirementsLines
                 .AsNoTracking()
                 .Where(l => l.DocEntry == docEntry)
                 .BuildFilter(gridQuery.Filter, MaterialRequirementsGridMap)
@@ -228,7 +228,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         /// ordered, filtered set. Null quantities become 0 in the result.
         /// </summary>
         async Task<List<MaterialRequirementsDto>> GetMaterialRequirementsPage(GridQuery gridQuery, int docEntry)
-            => await briletroContext.MaterialRequirementsLines
+            => await beasContext.MaterialRequirementsLines
                 .AsNoTracking()
                 .Where(l => l.DocEntry == docEntry)
                 .BuildFilter(gridQuery.Filter, MaterialRequirementsGridMap)
@@ -266,7 +266,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         {
             var today = DateTime.Today;
             var tomorrow = today.AddDays(1);
-            var wo = briletroContext.WorkOrders.AsNoTracking();
+            var wo = beasContext.WorkOrders.AsNoTracking();
 
             var total = await wo.Where(w => w.Closed == false).CountAsync(cancellationToken);
             // The New count includes work orders in any state, whether closed or open.
@@ -279,12 +279,12 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                 .CountAsync(cancellationToken);
 
             // WOs started = existe em WorkOrderTimeReceipts OR em ProductionTimes
-            var receiptIds = await briletroContext.WorkOrderTimeReceipts
+            var receiptIds = await beasContext.WorkOrderTimeReceipts
                 .AsNoTracking()
                 .Select(r => r.DocEntry)
                 .Distinct()
                 .ToListAsync(cancellationToken);
-            var prodTimeIds = await briletroContext.ProductionTimes
+            var prodTimeIds = await beasContext.ProductionTimes
                 .AsNoTracking()
                 .Select(l => l.BelnrId)
                 .Distinct()
@@ -308,7 +308,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
 
             // This reads the same latest header as GetMaterialRequirementsHeader, and is 0 when no
             // header exists.
-            var materialRequirements = await briletroContext.MaterialRequirementsHeaders
+            var materialRequirements = await beasContext.MaterialRequirementsHeaders
                 .AsNoTracking()
                 .OrderByDescending(h => h.DocEntry)
                 .Select(h => h.NumWOWithMaterialRequirements ?? 0)
@@ -356,7 +356,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             // Grouping on a constant yields a single aggregate row, or null when no facts match,
             // which the code below turns into 0. The upper bound is inclusive, so facts stamped
             // exactly at tomorrow's midnight are included.
-            var todayGrouped = await briletroContext.FactScheduleAdherence
+            var todayGrouped = await beasContext.FactScheduleAdherence
                 .AsNoTracking()
                 .Where(f => f.Fecha >= today && f.Fecha <= today.AddDays(1))
                 .GroupBy(_ => 1)
@@ -369,7 +369,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
 
             // The last-month window runs from the same day a month ago through today's midnight,
             // with both ends inclusive.
-            var lastMonthGrouped = await briletroContext.FactScheduleAdherence
+            var lastMonthGrouped = await beasContext.FactScheduleAdherence
                 .AsNoTracking()
                 .Where(f => f.Fecha >= lastMonth && f.Fecha <= today)
                 .GroupBy(_ => 1)
@@ -405,7 +405,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             var today = DateTime.Today;
             var lastMonth = today.AddMonths(-1);
 
-            var todayInterval = await briletroContext.FactProductionEfficiency
+            var todayInterval = await beasContext.FactProductionEfficiency
                 .AsNoTracking()
                 .Where(f => f.Fecha >= today && f.Fecha <= today.AddDays(1))
                 .GroupBy(_ => 1)
@@ -416,7 +416,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                 })
                 .FirstOrDefaultAsync(cancellationToken);
 
-            var lastMonthInterval = await briletroContext.FactProductionEfficiency
+            var lastMonthInterval = await beasContext.FactProductionEfficiency
                 .AsNoTracking()
                 .Where(f => f.Fecha >= lastMonth && f.Fecha <= today)
                 .GroupBy(_ => 1)
@@ -460,7 +460,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
 
             // Grouping uses the fact's own year and month columns. Rows where either is null are
             // dropped.
-            var monthlyRows = await briletroContext.FactProductionEfficiency
+            var monthlyRows = await beasContext.FactProductionEfficiency
                 .AsNoTracking()
                 .Where(f => f.Fecha >= cutoffMonth && f.Fecha <= today)
                 .GroupBy(f => new { f.Ano, f.Mes })
@@ -526,7 +526,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
 
             // Facts are summed per calendar day in the database. The days are then bucketed into
             // weeks in memory below.
-            var weeklyRows = await briletroContext.FactThroughput
+            var weeklyRows = await beasContext.FactThroughput
                 .AsNoTracking()
                 .Where(f => f.Fecha >= cutoffMonday && f.Fecha < endDate)
                 .GroupBy(f => f.Fecha!.Value.Date)

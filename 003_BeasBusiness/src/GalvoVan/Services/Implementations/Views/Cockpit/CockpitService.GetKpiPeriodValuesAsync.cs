@@ -1,8 +1,8 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService
     {
@@ -28,7 +28,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
 
             // Completed passages dated inside the window, fetched once — the 30-day and YTD windows
             // both fall inside it, so the in-memory bucketing sums match a per-window DB query.
-            var rows = await this.briletroContext.WorkOrderPositionsView
+            var rows = await this.beasContext.WorkOrderPositionsView
                 .AsNoTracking()
                 .Where(v => v.PositionClosed == 1
                             && v.EndDate != null && v.EndDate >= windowStart && v.EndDate < tomorrow

@@ -1,8 +1,8 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService
     {
@@ -25,7 +25,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             // For example, with months = 6 in mid-May, oldest is 1 December.
             var oldest = firstOfMonth.AddMonths(-(months - 1));
 
-            var rows = await this.briletroContext.WorkOrderStatusesView
+            var rows = await this.beasContext.WorkOrderStatusesView
                 .AsNoTracking()
                 .Where(v => v.Status == "V"
                             && v.CompletionDate != null

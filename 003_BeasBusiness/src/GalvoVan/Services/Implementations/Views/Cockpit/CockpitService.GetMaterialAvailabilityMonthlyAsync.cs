@@ -1,8 +1,8 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.MaterialRequirementsHeader;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.MaterialRequirementsHeader;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService
     {
@@ -33,12 +33,12 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
 
             // Pull every line created within the window once. Effectivity (created < month end) is
             // applied in-memory per month below; the date upper bound is fixed at the window start.
-            var rows = await this.briletroContext.MaterialRequirementsLines
+            var rows = await this.beasContext.MaterialRequirementsLines
                 .AsNoTracking()
                 .Where(l => l.DocDate != null && l.DocDate >= oldest)
                 .Select(l => new
                 {
-                    BriletroId  = l.DocDate!.Value.ToString("yyyyMM") + l.Id,
+                    BeasId  = l.DocDate!.Value.ToString("yyyyMM") + l.Id,
                     DocDate = l.DocDate!.Value,
                     l.ItemCode,
                     l.Balance,
@@ -47,13 +47,13 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                 })
                 .ToListAsync(cancellationToken);
 
-            // Group rows by (BriletroId, Version) and keep the latest (UserText1, Balance) per group.
+            // Group rows by (BeasId, Version) and keep the latest (UserText1, Balance) per group.
             // ORDER BY UserText1 ASC, Balance DESC gives us last UserText1 + max Balance per group,
             // matching the original first-row semantics at HomeViewService.GetOrdersMaterialAvailabilityAsync.
             var perDoc = rows
                 .OrderBy(r => r.UserText1)
                 .ThenByDescending(r => r.Balance)
-                .GroupBy(r => new { r.BriletroId, r.Version })
+                .GroupBy(r => new { r.BeasId, r.Version })
                 .ToDictionary(g => g.Key, g => g.First());
 
             var results = new List<MaterialAvailabilityMonthlyDto>(months);
@@ -72,10 +72,10 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                     if (row.Version == "STX") continue;
 
                     decimal created;
-                    // BriletroId is the yyyyMM text of DocDate followed by Id. Rows whose last 19
+                    // BeasId is the yyyyMM text of DocDate followed by Id. Rows whose last 19
                     // characters do not parse, that exceed the bound, or that are dated on or
                     // after monthEnd are not counted for this month.
-                    if (!decimal.TryParse(row.BriletroId[^19..], out created)
+                    if (!decimal.TryParse(row.BeasId[^19..], out created)
                         || created > decimal.Parse("30000000000000000000")
                         || row.DocDate >= monthEnd)
                         continue;

@@ -1,10 +1,10 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.MaterialRequirementsHeader;
-using GalvoVan.Others.Shared;
-using GalvoVan.Others.Utils;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.MaterialRequirementsHeader;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Utils;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService
     {
@@ -15,7 +15,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
         /// </summary>
         public async Task<List<MaterialRequirementsDto>> GetMaterialRequirementsAsync(int docEntry, GridQuery gridQuery)
         {
-            var query = briletroContext.MaterialRequirementsLines
+            var query = beasContext.MaterialRequirementsLines
                 .AsNoTracking()                
                 .Where(l => l.DocEntry == docEntry)                
                 .BuildFilter(gridQuery.Filter, MaterialRequirementsGridMap)

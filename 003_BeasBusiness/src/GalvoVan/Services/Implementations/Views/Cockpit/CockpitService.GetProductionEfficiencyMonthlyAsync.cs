@@ -1,8 +1,8 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService
     {
@@ -32,7 +32,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             // duration trio. The denominator weights each passage by both its scheduled runtime and the
             // quantity actually put through the closing station, so the monthly figure matches the
             // dashboard OEE — not a position's planned time.
-            var rows = await this.briletroContext.WorkOrderPositionsView
+            var rows = await this.beasContext.WorkOrderPositionsView
                 .AsNoTracking()
                 .Where(v => v.PositionClosed == 1
                             && v.EndDate != null && v.EndDate >= oldest && v.EndDate < tomorrow

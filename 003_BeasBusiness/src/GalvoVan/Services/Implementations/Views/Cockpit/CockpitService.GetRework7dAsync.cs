@@ -1,9 +1,8 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.MaterialRequirementsHeader;
-using GalvoVan.Others.Constants;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.MaterialRequirementsHeader;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService
     {
@@ -29,9 +28,9 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
             // docs. v7 welded lines have TaskId NULL and are deliberately excluded. Pull the whole window
             // once; the alias join recovers the customer item (MATERIALREQUIREMENTS stores beaSys_Item).
             var rows = await (
-                from line in this.briletroContext.MaterialRequirementsLines.AsNoTracking()
+                from line in this.beasContext.MaterialRequirementsLines.AsNoTracking()
                 where line.DocDate != null && line.DocDate >= oldest && line.TaskId != null
-                join alias in this.briletroContext.ItemAliases.AsNoTracking()
+                join alias in this.beasContext.ItemAliases.AsNoTracking()
                     on new { Item = line.ItemCode, Side = MaterialRequirementsMain.MaterialSideCustomer } equals new { alias.Item, alias.Side }
                 where alias.UserText1 == MaterialRequirementsMain.CustomerWorkloadMark
                 select line.DocDate!.Value

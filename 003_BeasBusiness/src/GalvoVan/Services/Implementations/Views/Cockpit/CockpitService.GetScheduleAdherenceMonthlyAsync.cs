@@ -1,8 +1,8 @@
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService
     {
@@ -27,7 +27,7 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
 
             // Positions without a StartDate are filtered out, so they count in neither total nor
             // onTime.
-            var rows = await this.briletroContext.WorkOrderPositionsView
+            var rows = await this.beasContext.WorkOrderPositionsView
                 .AsNoTracking()
                 .Where(v => v.PositionClosed == 1
                             && v.EndDate != null

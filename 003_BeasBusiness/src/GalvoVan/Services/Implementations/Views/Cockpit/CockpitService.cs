@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using GalvoVan.Data;
-using GalvoVan.Models.Cockpit;
-using GalvoVan.Models.Interruption;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.WorkOrder.WorkOrderTimeReceipt;
-using GalvoVan.Others.Shared;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Cockpit;
+using BeasBusiness.Models.Interruption;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Views;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.Cockpit
+namespace BeasBusiness.Services.Implementations.Views.Cockpit
 {
     public partial class CockpitService : ICockpitRepository
     {
@@ -31,8 +31,8 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                 case "P":
                     // Null DateFrom or DateTo falls back to the sentinels, so an open-ended
                     // interruption with StatusId 0 counts as current.
-                    predicate = r => briletroContext.WorkOrderTimeReceipts.Count(t => t.ResourceId == r.Code) > 0
-                        && briletroContext.Interruptions.Count(i => i.AplatzId == r.Code
+                    predicate = r => beasContext.WorkOrderTimeReceipts.Count(t => t.ResourceId == r.Code) > 0
+                        && beasContext.Interruptions.Count(i => i.AplatzId == r.Code
                             && i.StatusId == 0
                             && (i.DateFrom ?? InterruptionSentinel.UnboundedStart) <= now
                             && (i.DateTo ?? InterruptionSentinel.IndefiniteEnd) >= now) == 0;
@@ -41,14 +41,14 @@ namespace GalvoVan.Services.Implementations.Views.Cockpit
                 // interruption is "I". Together with "P" and "W", every resource matches exactly
                 // one status.
                 case "I":
-                    predicate = r => briletroContext.Interruptions.Count(i => i.AplatzId == r.Code
+                    predicate = r => beasContext.Interruptions.Count(i => i.AplatzId == r.Code
                         && i.StatusId == 0
                         && (i.DateFrom ?? InterruptionSentinel.UnboundedStart) <= now
                         && (i.DateTo ?? InterruptionSentinel.IndefiniteEnd) >= now) > 0;
                     break;
                 case "W":
-                    predicate = r => briletroContext.WorkOrderTimeReceipts.Count(t => t.ResourceId == r.Code) == 0
-                        && briletroContext.Interruptions.Count(i => i.AplatzId == r.Code
+                    predicate = r => beasContext.WorkOrderTimeReceipts.Count(t => t.ResourceId == r.Code) == 0
+                        && beasContext.Interruptions.Count(i => i.AplatzId == r.Code
                             && i.StatusId == 0
                             && (i.DateFrom ?? InterruptionSentinel.UnboundedStart) <= now
                             && (i.DateTo ?? InterruptionSentinel.IndefiniteEnd) >= now) == 0;

@@ -1,15 +1,14 @@
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using GalvoVan.Others.Shared;
-using GalvoVan.Others.Utils;
-using GalvoVan.Models.InventoryHistory;
-using GalvoVan.Models.Items;
-using GalvoVan.Models.Warehouse;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Utils;
+using BeasBusiness.Models.InventoryHistory;
+using BeasBusiness.Models.Warehouse;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Services.Repositories.Views;
 
-namespace GalvoVan.Services.Implementations.Views.InventoryHistory
+namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
 {
     public partial class InventoryHistoryService : IInventoryHistoryRepository
     {
@@ -65,7 +64,7 @@ namespace GalvoVan.Services.Implementations.Views.InventoryHistory
             // Sums, over open positions only, consumption divided by the unit conversion factor
             // (null or 0 counts as 1), less manual finished and made quantities. Example:
             // consumption 120, factor 12, manual 2, made 3 gives 120/12 - 2 - 3 = 5.
-            decimal val = await briletroContext.WorkOrdersPositions
+            decimal val = await beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .Where(p => p.ItemCode == itemCode && p.Closed == false)
                 .Select(p =>

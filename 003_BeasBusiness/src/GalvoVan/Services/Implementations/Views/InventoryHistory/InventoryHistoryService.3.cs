@@ -1,16 +1,16 @@
-using GalvoVan.Data;
-using GalvoVan.Models.InventoryHistory;
-using GalvoVan.Others.Shared;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Others.Utils.Formatters;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Data;
+using BeasBusiness.Models.InventoryHistory;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Others.Utils.Formatters;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Services.Implementations.Views.InventoryHistory;
+namespace BeasBusiness.Services.Implementations.Views.InventoryHistory;
 
-public partial class InventoryHistoryService(BriletroDbContext briletroContext, TenantProvider tenantProvider, ILogger<InventoryHistoryService> logger) : IInventoryHistoryRepository
+public partial class InventoryHistoryService(BeasDbContext beasContext, TenantProvider tenantProvider, ILogger<InventoryHistoryService> logger) : IInventoryHistoryRepository
 {
     /// <summary>
     /// These maps tie grid filter column names to row properties. Where a second expression is
@@ -114,7 +114,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         };
     }
 
-    public async Task<BriletroResults<WarehouseStockDto>> LoadWarehouseStockPaged(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
+    public async Task<BeasResults<WarehouseStockDto>> LoadWarehouseStockPaged(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
     {
         // Both paging values are normalised before the count and page queries run, so both queries
         // and the returned Page and PageSize agree. For example, Page 0 becomes 1 and MaxToShow 0
@@ -127,7 +127,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         var totalCount = await GetWarehouseStockTotalCount(itemCode, gridQuery, cancellationToken);
         var results = await GetWarehouseStockPage(itemCode, gridQuery, cancellationToken);
 
-        return new BriletroResults<WarehouseStockDto>
+        return new BeasResults<WarehouseStockDto>
         {
             TotalCount = totalCount,
             Results = results,
@@ -136,7 +136,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         };
     }
 
-    public async Task<BriletroResults<ProductionOrderSummaryDto>> LoadProductionOrders(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
+    public async Task<BeasResults<ProductionOrderSummaryDto>> LoadProductionOrders(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
     {
         gridQuery.Page = Math.Max(gridQuery.Page, 1);
         gridQuery.MaxToShow = gridQuery.MaxToShow < 1 ? 50 : gridQuery.MaxToShow;
@@ -144,7 +144,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         var totalCount = await GetProductionOrdersTotalCount(itemCode, gridQuery, cancellationToken);
         var results = await GetProductionOrdersPage(itemCode, gridQuery, cancellationToken);
 
-        return new BriletroResults<ProductionOrderSummaryDto>
+        return new BeasResults<ProductionOrderSummaryDto>
         {
             TotalCount = totalCount,
             Results = results,
@@ -153,7 +153,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         };
     }
 
-    public async Task<BriletroResults<SalesOrderSummaryDto>> LoadSalesOrders(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
+    public async Task<BeasResults<SalesOrderSummaryDto>> LoadSalesOrders(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
     {
         gridQuery.Page = Math.Max(gridQuery.Page, 1);
         gridQuery.MaxToShow = gridQuery.MaxToShow < 1 ? 50 : gridQuery.MaxToShow;
@@ -161,7 +161,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         var totalCount = await GetSalesOrdersTotalCount(itemCode, gridQuery, cancellationToken);
         var results = await GetSalesOrdersPage(itemCode, gridQuery, cancellationToken);
 
-        return new BriletroResults<SalesOrderSummaryDto>
+        return new BeasResults<SalesOrderSummaryDto>
         {
             TotalCount = totalCount,
             Results = results,
@@ -170,7 +170,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         };
     }
 
-    public async Task<BriletroResults<PurchaseOrderSummaryDto>> LoadPurchaseOrders(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
+    public async Task<BeasResults<PurchaseOrderSummaryDto>> LoadPurchaseOrders(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
     {
         gridQuery.Page = Math.Max(gridQuery.Page, 1);
         gridQuery.MaxToShow = gridQuery.MaxToShow < 1 ? 50 : gridQuery.MaxToShow;
@@ -178,7 +178,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         var totalCount = await GetPurchaseOrdersTotalCount(itemCode, gridQuery, cancellationToken);
         var results = await GetPurchaseOrdersPage(itemCode, gridQuery, cancellationToken);
 
-        return new BriletroResults<PurchaseOrderSummaryDto>
+        return new BeasResults<PurchaseOrderSummaryDto>
         {
             TotalCount = totalCount,
             Results = results,
@@ -187,7 +187,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         };
     }
 
-    public async Task<BriletroResults<TransferRequestSummaryDto>> LoadTransferRequests(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
+    public async Task<BeasResults<TransferRequestSummaryDto>> LoadTransferRequests(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
     {
         gridQuery.Page = Math.Max(gridQuery.Page, 1);
         gridQuery.MaxToShow = gridQuery.MaxToShow < 1 ? 50 : gridQuery.MaxToShow;
@@ -195,7 +195,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         var totalCount = await GetTransferRequestsTotalCount(itemCode, gridQuery, cancellationToken);
         var results = await GetTransferRequestsPage(itemCode, gridQuery, cancellationToken);
 
-        return new BriletroResults<TransferRequestSummaryDto>
+        return new BeasResults<TransferRequestSummaryDto>
         {
             TotalCount = totalCount,
             Results = results,
@@ -204,7 +204,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         };
     }
 
-    public async Task<BriletroResults<MrpDetailDto>> LoadMrpDetailsPaged(string itemCode, int mrpId, GridQuery gridQuery, CancellationToken cancellationToken)
+    public async Task<BeasResults<MrpDetailDto>> LoadMrpDetailsPaged(string itemCode, int mrpId, GridQuery gridQuery, CancellationToken cancellationToken)
     {
         gridQuery.Page = Math.Max(gridQuery.Page, 1);
         gridQuery.MaxToShow = gridQuery.MaxToShow < 1 ? 50 : gridQuery.MaxToShow;
@@ -212,7 +212,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
         var totalCount = await GetMrpDetailsTotalCount(itemCode, mrpId, gridQuery, cancellationToken);
         var results = await GetMrpDetailsPage(itemCode, mrpId, gridQuery, cancellationToken);
 
-        return new BriletroResults<MrpDetailDto>
+        return new BeasResults<MrpDetailDto>
         {
             TotalCount = totalCount,
             Results = results,
@@ -225,7 +225,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
     {
         try
         {
-            return await briletroContext.MrpScenarios
+            return await beasContext.MrpScenarios
                 .AsNoTracking()
                 .Where(s => s.Id > 0)
                 .OrderBy(s => s.Id)
@@ -250,7 +250,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
     {
         try
         {
-            var defaultValue = await briletroContext.BriletroSysSetup
+            var defaultValue = await beasContext.BeasSysSetup
                 .AsNoTracking()
                 .Where(s => s.VariableId.Trim() == "mrp_std")
                 .Select(s => s.Value)
@@ -270,7 +270,7 @@ public partial class InventoryHistoryService(BriletroDbContext briletroContext, 
 
     private IQueryable<MrpDetailRow> BuildMrpDetailsQuery(string itemCode, int mrpId)
     {
-        return briletroContext.MrpDetails
+        return beasContext.MrpDetails
             .AsNoTracking()
             .Where(d => d.ScenarioId == mrpId && d.ItemCode == itemCode)
             .Select(d => new MrpDetailRow

@@ -1,9 +1,9 @@
-using GalvoVan.Others.Shared;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
-using static GalvoVan.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 
-namespace GalvoVan.Services.Implementations.Views.InventoryHistory;
+namespace BeasBusiness.Services.Implementations.Views.InventoryHistory;
 
 public partial class InventoryHistoryService : IInventoryHistoryRepository
 {
@@ -12,9 +12,9 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
         // Yields one row per order: only open lines of open orders for the item are joined, then
         // grouped by header fields. Null line quantities sum as zero, so lines of 5, null and 3
         // give 8.
-        return briletroContext.PurchaseOrders.AsNoTracking()
+        return beasContext.PurchaseOrders.AsNoTracking()
             .Join(
-                briletroContext.PurchaseOrderLines.AsNoTracking(),
+                beasContext.PurchaseOrderLines.AsNoTracking(),
                 h => h.DocEntry,
                 l => l.DocEntry,
                 (h, l) => new { h, l })

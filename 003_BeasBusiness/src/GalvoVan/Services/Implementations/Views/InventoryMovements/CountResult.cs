@@ -1,4 +1,4 @@
-namespace GalvoVan.Services.Implementations.Views.InventoryMovements
+namespace BeasBusiness.Services.Implementations.Views.InventoryMovements
 {
     /// <summary>
     /// Total row count from a query, used to page inventory movements.

@@ -1,17 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Models.StockMovement;
-using GalvoVan.Others.Tenant;
-using GalvoVan.Others.Utils;
-using static GalvoVan.Others.Utils.Formatters;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Data;
+using BeasBusiness.Models.StockMovement;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Others.Utils;
+using static BeasBusiness.Others.Utils.Formatters;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json;
 
-namespace GalvoVan.Services.Implementations.Views.InventoryMovements
+namespace BeasBusiness.Services.Implementations.Views.InventoryMovements
 {
 	public partial class InventoryMovementsService : IInventoryMovementsRepository
 	{
-		private readonly BriletroDbContext db;
+		private readonly BeasDbContext db;
 		private readonly TenantProvider tenantProvider;
 		private readonly ILogger<InventoryMovementsService> logger;
 
@@ -55,9 +55,9 @@ namespace GalvoVan.Services.Implementations.Views.InventoryMovements
 				.Text("mainCurrency",   x => x.MainCurrency)
 				.Text("personId",       x => x.PersonId);
 
-		public InventoryMovementsService(BriletroDbContext briletroContext, TenantProvider tenantProvider, ILogger<InventoryMovementsService> logger)
+		public InventoryMovementsService(BeasDbContext beasContext, TenantProvider tenantProvider, ILogger<InventoryMovementsService> logger)
 		{
-			this.db = briletroContext;
+			this.db = beasContext;
 			this.tenantProvider = tenantProvider;
 			this.logger = logger;
 		}
@@ -79,14 +79,14 @@ namespace GalvoVan.Services.Implementations.Views.InventoryMovements
 			// With a batch or serial given, only ERP postings are queried, because the
 			// production-side query takes no batch or serial argument. Otherwise both sources are
 			// built with the same item, warehouse and date filters.
-			IQueryable<StockMovementDto> briletroLines = string.IsNullOrWhiteSpace(query.BatchSerial)
-				? BuildBriletroQuery(itemCodes, query.Warehouse, query.DateFrom, query.DateTo, mainCurrency)
+			IQueryable<StockMovementDto> beasLines = string.IsNullOrWhiteSpace(query.BatchSerial)
+				? BuildBeasQuery(itemCodes, query.Warehouse, query.DateFrom, query.DateTo, mainCurrency)
 				: sapLines;
 
 			// Concat keeps duplicates, so a movement present in both sources shows twice.
 			IQueryable<StockMovementDto> union = string.IsNullOrWhiteSpace(query.BatchSerial)
-				? sapLines.Concat(briletroLines)
-				: briletroLines;
+				? sapLines.Concat(beasLines)
+				: beasLines;
 
 			JsonElement? filterRoot = Formatters.MergeJsonArrays(query.Filter, query.PageFilters);
 			union = Formatters.BuildFilter(union, filterRoot, GridMap);

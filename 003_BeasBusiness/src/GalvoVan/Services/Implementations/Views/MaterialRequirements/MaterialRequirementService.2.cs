@@ -1,22 +1,22 @@
 using System.Linq.Expressions;
 using System.Text.Json;
-using GalvoVan.Data;
-using GalvoVan.Models.MaterialRequirement;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Others.Utils;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Data;
+using BeasBusiness.Models.MaterialRequirement;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Others.Utils;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using static GalvoVan.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 
-namespace GalvoVan.Services.Implementations.Views.MaterialRequirements
+namespace BeasBusiness.Services.Implementations.Views.MaterialRequirements
 {
     /// <summary>
     /// Repository implementation for material requirement analysis
     /// </summary>
     public partial class MaterialRequirementService : IMaterialRequirementRepository
     {
-        private readonly BriletroDbContext _context;
+        private readonly BeasDbContext _context;
         private readonly ILogger<MaterialRequirementService> _logger;
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace GalvoVan.Services.Implementations.Views.MaterialRequirements
         /// </summary>
         /// <param name="context">The database context.</param>
         /// <param name="logger">The logger instance.</param>
-        public MaterialRequirementService(BriletroDbContext context, ILogger<MaterialRequirementService> logger)
+        public MaterialRequirementService(BeasDbContext context, ILogger<MaterialRequirementService> logger)
         {
             _context = context;
             _logger = logger;

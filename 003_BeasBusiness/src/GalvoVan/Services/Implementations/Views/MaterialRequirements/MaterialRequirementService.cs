@@ -1,21 +1,20 @@
 using System.Data;
-using GalvoVan.Models.MaterialRequirement;
+using BeasBusiness.Models.MaterialRequirement;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using GalvoVan.Others.CustomExceptions;
-using GalvoVan.Others.WorkOrders;
-using GalvoVan.Data;
-using GalvoVan.Others.Utils.Formatters;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Data;
+using BeasBusiness.Others.Utils.Formatters;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Services.Repositories.Views;
 
-namespace GalvoVan.Services.Implementations.Views.MaterialRequirements;
+namespace BeasBusiness.Services.Implementations.Views.MaterialRequirements;
 
 public partial class MaterialRequirementService : IMaterialRequirementRepository
 {
-    private readonly BriletroDbContext _context;
+    private readonly BeasDbContext _context;
     private readonly ILogger<MaterialRequirementService> _logger;
 
     // Expression filter map for typed filtering (EF Core-compatible)
@@ -110,7 +109,7 @@ public partial class MaterialRequirementService : IMaterialRequirementRepository
             },
             toComparable: m => m.Status);
 
-    public MaterialRequirementService(BriletroDbContext context, ILogger<MaterialRequirementService> logger)
+    public MaterialRequirementService(BeasDbContext context, ILogger<MaterialRequirementService> logger)
     {
         _context = context;
         _logger = logger;
@@ -183,7 +182,7 @@ public partial class MaterialRequirementService : IMaterialRequirementRepository
             request.DateTo)
             .ToListAsync(cancellationToken);
 
-        // Apply C# logic to calculate quantities per material (briletro_raw_DetailMaterialsReq logic)
+        // Apply C# logic to calculate quantities per material (beas_raw_DetailMaterialsReq logic)
         var processedMaterials = ProcessMaterialRequirements(rawMaterials, request.IncludeZeroQuantity, request.IncludeNegative, request.GroupByItem);
 
         // Calculate summary before the post-processing filters
@@ -357,7 +356,7 @@ public partial class MaterialRequirementService : IMaterialRequirementRepository
     }
 
     /// <summary>
-    /// Applies briletro_raw_DetailMaterialsReq logic to calculate quantities and status
+    /// Applies beas_raw_DetailMaterialsReq logic to calculate quantities and status
     /// </summary>
     internal static List<MaterialRequirementLineDto> ProcessMaterialRequirements(
         List<MaterialRequirementRawData> rawMaterials,

@@ -1,14 +1,10 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Item.ItemGroup;
-using GalvoVan.Models.MrpDetail;
-using GalvoVan.Models.MrpHeader;
-using GalvoVan.Models.MrpHeader.Enums;
-using GalvoVan.Services.Repositories.Views;
-using GalvoVan.ViewModels.MRP;
-using GalvoVan.ViewModels.Views.MrpDashboard;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Item.ItemGroup;
+using BeasBusiness.Models.MrpDetail;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.MrpDashboard;
+namespace BeasBusiness.Services.Implementations.Views.MrpDashboard;
 
 public partial class MrpDashboardService : IMrpDashboardRepository
 {
@@ -25,7 +21,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
     /// </summary>
     internal IQueryable<DetailRow> DetailsQuery(
         int scenarioId, string itemCode, string itemVersion)
-        => DetailRows(briletroContext.MrpDetails
+        => DetailRows(beasContext.MrpDetails
             .AsNoTracking()
             .Where(d =>
                 d.ScenarioId == scenarioId &&
@@ -50,7 +46,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
     /// </summary>
     internal IQueryable<DetailRow> DetailsOfItemsQuery(
         int scenarioId, List<string> itemCodes)
-        => DetailRows(briletroContext.MrpDetails
+        => DetailRows(beasContext.MrpDetails
             .AsNoTracking()
             .Where(d =>
                 d.ScenarioId == scenarioId &&
@@ -75,7 +71,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
     /// </summary>
     internal IQueryable<DetailRow> OverdueSuppliesQuery(
         int scenarioId, DateTime today)
-        => DetailRows(briletroContext.MrpDetails
+        => DetailRows(beasContext.MrpDetails
             .AsNoTracking()
             .Where(d =>
                 d.ScenarioId == scenarioId &&
@@ -140,7 +136,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
     // Names of all item groups, by group code.
     private async Task<Dictionary<int, string>> LoadGroupNamesAsync(
         CancellationToken cancellationToken)
-        => await briletroContext.ItemGroups
+        => await beasContext.ItemGroups
             .AsNoTracking()
             .ToDictionaryAsync(
                 g => g.GroupCode,
@@ -167,7 +163,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
             return [];
         }
 
-        return await briletroContext.BusinessPartners
+        return await beasContext.BusinessPartners
             .AsNoTracking()
             .Where(bp => codes.Contains(bp.CardCode))
             .ToDictionaryAsync(
@@ -208,7 +204,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
     /// work orders.
     /// </summary>
     internal IQueryable<WorkOrderProduct> WorkOrderProductsQuery(List<int> docEntries)
-        => briletroContext.WorkOrdersPositions
+        => beasContext.WorkOrdersPositions
             .AsNoTracking()
             .Where(p => docEntries.Contains(p.DocEntry))
             .Select(p => new WorkOrderProduct

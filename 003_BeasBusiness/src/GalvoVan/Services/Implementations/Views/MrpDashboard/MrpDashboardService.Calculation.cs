@@ -1,8 +1,8 @@
-using GalvoVan.Models.Views.MrpDashboard;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Models.Views.MrpDashboard;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.MrpDashboard;
+namespace BeasBusiness.Services.Implementations.Views.MrpDashboard;
 
 // Dashboard calculation helpers shared by the main query flow.
 public partial class MrpDashboardService : IMrpDashboardRepository
@@ -152,7 +152,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
     /// the database could return any matching row.
     /// </summary>
     internal IQueryable<string> CurrencyQuery(int scenarioId) =>
-        briletroContext.MrpResults.AsNoTracking()
+        beasContext.MrpResults.AsNoTracking()
             .Where(r => r.ScenarioId == scenarioId && r.Currency != null && r.Currency.Trim() != "")
             .OrderBy(r => r.ItemCode)
             .ThenBy(r => r.ItemVersion)
@@ -168,7 +168,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
     // One grouped query provides the exploded/direct item counts and the current
     // shortage count per scenario.
     internal IQueryable<ScenarioResultCounts> ScenarioResultCountsQuery() =>
-        briletroContext.MrpResults.AsNoTracking()
+        beasContext.MrpResults.AsNoTracking()
             .GroupBy(r => r.ScenarioId)
             .Select(g => new ScenarioResultCounts
             {

@@ -1,10 +1,10 @@
-using GalvoVan.Data;
-using GalvoVan.Models.MrpScenario;
-using GalvoVan.Models.Views.MrpDashboard;
-using GalvoVan.Services.Repositories.Views;
+using BeasBusiness.Data;
+using BeasBusiness.Models.MrpScenario;
+using BeasBusiness.Models.Views.MrpDashboard;
+using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.MrpDashboard
+namespace BeasBusiness.Services.Implementations.Views.MrpDashboard
 {
 	public partial class MrpDashboardService : IMrpDashboardRepository
 	{
@@ -25,16 +25,16 @@ namespace GalvoVan.Services.Implementations.Views.MrpDashboard
 		private const int OverMaximumState = 4;
 		private const string MakeProcurement = "M";
 
-		private readonly BriletroDbContext briletroContext;
+		private readonly BeasDbContext beasContext;
 
-		public MrpDashboardService(BriletroDbContext briletroContext)
+		public MrpDashboardService(BeasDbContext beasContext)
 		{
-			this.briletroContext = briletroContext;
+			this.beasContext = beasContext;
 		}
 
 		public async Task<List<MrpDashboardScenarioDto>> GetScenariosAsync(CancellationToken cancellationToken)
 		{
-			var scenarios = await briletroContext.MrpScenarios
+			var scenarios = await beasContext.MrpScenarios
 				.AsNoTracking()
 				.OrderBy(s => s.SortId)
 				.ThenBy(s => s.Id)

@@ -1,28 +1,28 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Global;
-using GalvoVan.Models.Hana;
-using GalvoVan.Models.Purchase.PurchaseLine;
-using GalvoVan.Models.Sap.BasePurchase;
-using GalvoVan.Models.BriletroWosCustomSettings;
-using GalvoVan.Models.Sap.BtpOrder;
-using GalvoVan.Models.Sap.BtpStock;
-using GalvoVan.Models.Setting.Settings;
-using GalvoVan.Models.View.WoReservationDemands;
-using GalvoVan.Models.View.WoReservationDemands.WoReservationDemandsDB;
-using GalvoVan.Models.WorkOrder.WorkOrderMaterial;
-using GalvoVan.Services.Implementations.Setting.Settings;
-using GalvoVan.Services.Implementations.WosConfiguration.BriletroWosCustomSetting;
-using GalvoVan.Services.Implementations.WosConfiguration.Config;
-using GalvoVan.Services.Implementations.WosConfiguration.Hana;
-using GalvoVan.Services.Repositories.Views;
-using GalvoVan.Utils;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Global;
+using BeasBusiness.Models.Hana;
+using BeasBusiness.Models.Purchase.PurchaseLine;
+using BeasBusiness.Models.Sap.BasePurchase;
+using BeasBusiness.Models.BeasWosCustomSettings;
+using BeasBusiness.Models.Sap.BtpOrder;
+using BeasBusiness.Models.Sap.BtpStock;
+using BeasBusiness.Models.Setting.Settings;
+using BeasBusiness.Models.View.WoReservationDemands;
+using BeasBusiness.Models.View.WoReservationDemands.WoReservationDemandsDB;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Services.Implementations.Setting.Settings;
+using BeasBusiness.Services.Implementations.WosConfiguration.BeasWosCustomSetting;
+using BeasBusiness.Services.Implementations.WosConfiguration.Config;
+using BeasBusiness.Services.Implementations.WosConfiguration.Hana;
+using BeasBusiness.Services.Repositories.Views;
+using BeasBusiness.Utils;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Views.WoReservationDemands;
+namespace BeasBusiness.Services.Implementations.Views.WoReservationDemands;
 
 public class WoReservationDemandsService : IWoReservationDemandsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
     private const string WorkOrderBaseType = "wo";
 
@@ -46,9 +46,9 @@ public class WoReservationDemandsService : IWoReservationDemandsRepository
 
     private const string GlobalSettingUser = "";
 
-    public WoReservationDemandsService(BriletroDbContext briletroContext)
+    public WoReservationDemandsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -62,7 +62,7 @@ public class WoReservationDemandsService : IWoReservationDemandsRepository
     {
         // AsNoTracking means changes made to the returned entities are never saved by this
         // context.
-        IQueryable<WorkOrderMaterialDB> bomLineQuery = briletroContext.WorkOrderMaterials
+        IQueryable<WorkOrderMaterialDB> bomLineQuery = beasContext.WorkOrderMaterials
             .AsNoTracking()
             .Where(bom => bom.DocEntry == workOrderId);
 
@@ -80,7 +80,7 @@ public class WoReservationDemandsService : IWoReservationDemandsRepository
         // Closed lines are dropped only when the global row (empty user) for this variable holds
         // "N"; with no such row, or any other value, closed lines stay in.
         return bomLineQuery.Where(bom => !bom.Closed ||
-                                         briletroContext.BriletroSysSetup.Count(s => s.VariableId == BomClosedAllowedVariable
+                                         beasContext.BeasSysSetup.Count(s => s.VariableId == BomClosedAllowedVariable
                                                                              && s.User == GlobalSettingUser
                                                                              && s.Value == NoFlag) == 0);
     }

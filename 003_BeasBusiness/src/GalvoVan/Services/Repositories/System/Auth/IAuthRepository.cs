@@ -1,9 +1,9 @@
-using GalvoVan.Models.Auth;
-using GalvoVan.Models.SBOCommon;
+using BeasBusiness.Models.Auth;
+using BeasBusiness.Models.SBOCommon;
 
 using System.Threading;
 
-namespace GalvoVan.Services.Repositories.System.Auth;
+namespace BeasBusiness.Services.Repositories.System.Auth;
 
 /// <summary>
 /// Sign-in, company list and SBO_Common lookups.
@@ -59,7 +59,7 @@ public interface IAuthRepository
     Task<ExternalUserInfo?> GetExternalUserInfoAsync(string provider, string accessToken);
 
     /// <summary>
-    /// Look up the BRILETRO user with the given EMail address. Returns null when no match
+    /// Look up the BEAS user with the given EMail address. Returns null when no match
     /// — the controller maps that to 401 EXTERNAL_USER_NOT_FOUND.
     /// </summary>
     Task<ExternalUserMappingDto?> GetUserMappingAsync(string provider, string email);
@@ -87,24 +87,24 @@ public interface IAuthRepository
     /// Returns SBO_Common.ADM1.AttachPath — the SAP B1 system path where new attachments are
     /// saved before being linked to a number object. Used by GetEntityImage's third fallback
     /// so images the user uploaded directly in SAP B1 desktop (and never registered with the
-    /// SAP Attachment System) can still be displayed in BRILETRO.
+    /// SAP Attachment System) can still be displayed in BEAS.
     /// </summary>
     Task<string?> GetAttachPathAsync();
 
     /// <summary>
-    /// Returns the value of a single row from SBO_Common.BriletroAttach keyed by Code, or null
-    /// if missing. BriletroAttach is the small flat-file BRILETRO uses for admin settings (image
-    /// directory, etc.) borrowed before BRILETRO gets its own metadata database.
+    /// Returns the value of a single row from SBO_Common.BeasAttach keyed by Code, or null
+    /// if missing. BeasAttach is the small flat-file BEAS uses for admin settings (image
+    /// directory, etc.) borrowed before BEAS gets its own metadata database.
     /// </summary>
-    Task<string?> GetBriletroSetupValueAsync(string code);
+    Task<string?> GetBeasSetupValueAsync(string code);
 
     /// <summary>
-    /// Returns the DB_VERSION row of the BRILETRO metadata database (SBO-Common) — a monotonic
+    /// Returns the DB_VERSION row of the BEAS metadata database (SBO-Common) — a monotonic
     /// control value bumped by the DbVersion DDL trigger on every DDL execution. Used only
     /// in health-check responses so the cockpit can tell "backend answers HTTP" apart from
-    /// "BRILETRO can reach its own DB". Null on any error or an unreadable value.
+    /// "BEAS can reach its own DB". Null on any error or an unreadable value.
     /// </summary>
-    Task<long?> GetBriletroDbVersionAsync();
+    Task<long?> GetBeasDbVersionAsync();
 
     /// <summary>
     /// Display settings for one user code.

@@ -1,12 +1,12 @@
-using GalvoVan.Models.Auth;
+using BeasBusiness.Models.Auth;
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Repositories.System.Auth;
+namespace BeasBusiness.Services.Repositories.System.Auth;
 
 /// <summary>
 /// Resolves an auto-login token to a result.
 /// </summary>
-public interface IAutoLoginRepository
+public partial interface IAutoLoginRepository
 {
 	/// <summary>
 	/// The token may be null; the outcome is reported through AutoLoginResult.

@@ -1,9 +1,9 @@
 using System.Threading.Tasks;
 
-namespace GalvoVan.Services.Repositories.System.Auth;
+namespace BeasBusiness.Services.Repositories.System.Auth;
 
 /// <summary>
-/// Provides self-healing renewal of BRILETRO sessions and their embedded SAP Service Layer
+/// Provides self-healing renewal of BEAS sessions and their embedded SAP Service Layer
 /// session IDs. When SAP returns 401 because its short-lived session expired, callers
 /// can use this service to transparently re-login to SAP using the stored credentials
 /// — the UI keeps working without forcing the user to log out.
@@ -11,9 +11,9 @@ namespace GalvoVan.Services.Repositories.System.Auth;
 public interface ISessionRenewalService
 {
 	/// <summary>
-	/// Returns the SAP session ID stored on the BRILETRO session. If the SAP session has
+	/// Returns the SAP session ID stored on the BEAS session. If the SAP session has
 	/// expired (401 on a probe call), transparently logs in again with the stored
-	/// password, updates the BRILETRO session, and returns the fresh SAP session ID.
+	/// password, updates the BEAS session, and returns the fresh SAP session ID.
 	///
 	/// Throws <see cref="InvalidOperationException"/> when renewal is impossible
 	/// (no password stored, password expired in SBO_Common, or credentials rejected).

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Services.Repositories.System.Permissions;
+namespace BeasBusiness.Services.Repositories.System.Permissions;
 
 /// <summary>
 /// Permission code catalog.

@@ -1,6 +1,6 @@
-using GalvoVan.Models.Permission;
+using BeasBusiness.Models.Permission;
 
-namespace GalvoVan.Services.Repositories.System.Permissions;
+namespace BeasBusiness.Services.Repositories.System.Permissions;
 
 /// <summary>
 /// User-level permission rows, keyed by (userId, permissionCode), mirroring the group repository.

@@ -2,7 +2,6 @@ using BeasBusiness.Data;
 using BeasBusiness.Mappings.Entities.Item.Currency;
 using BeasBusiness.Models.Item.Currency;
 using BeasBusiness.Services.Repositories.Entities;
-using BeasWorker.Services.Implementations.Entities;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;

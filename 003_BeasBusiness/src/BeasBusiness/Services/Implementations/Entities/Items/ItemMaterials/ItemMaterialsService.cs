@@ -1,5 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.Mappings.Entities.Item.ItemMaterial;
 using BeasBusiness.Models.BillOfMaterialHeader;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ItemMaterial;

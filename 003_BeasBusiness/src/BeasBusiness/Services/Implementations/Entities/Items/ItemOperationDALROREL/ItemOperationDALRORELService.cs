@@ -1,6 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.Mappings.Entities.Item.ItemOperationDALROREL;
-using BeasBusiness.Models.Item.ItemOperationDALROREL;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 

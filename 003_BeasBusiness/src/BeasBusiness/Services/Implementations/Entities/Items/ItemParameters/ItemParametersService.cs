@@ -1,10 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.DTOs.Response.Generic;
-using BeasBusiness.DTOs.Response.Management;
-using BeasBusiness.ErrorHandlers;
-using BeasBusiness.Helpers;
-using BeasBusiness.Helpers.SQL.Items;
-using BeasBusiness.Models.EntityModels.UsrBusiness;
 using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;

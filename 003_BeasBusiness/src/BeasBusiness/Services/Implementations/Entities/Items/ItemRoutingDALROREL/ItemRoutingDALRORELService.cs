@@ -1,5 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.Mappers;
 using BeasBusiness.Mappings.Entities.Item.ItemRouting.ItemRoutingDALROREL;
 using BeasBusiness.Models.Item.ItemRouting;
 using BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL;

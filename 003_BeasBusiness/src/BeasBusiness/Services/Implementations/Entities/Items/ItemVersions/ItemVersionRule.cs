@@ -1,6 +1,5 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.Item.ItemVersion;
-using BeasBusiness.Models.Others.Base;
 using BeasBusiness.Others.Exceptions;
 using Microsoft.EntityFrameworkCore;
 

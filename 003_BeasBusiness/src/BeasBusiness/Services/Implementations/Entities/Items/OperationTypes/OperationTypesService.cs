@@ -1,9 +1,7 @@
 using BeasBusiness.Data;
-using BeasBusiness.Mappings.Entities.Item.OperationType;
 using BeasBusiness.Models.Item.OperationType;
 using BeasBusiness.Models.Item.ItemRouting;
 using BeasBusiness.Models.Operation;
-using BeasBusiness.Models.Others.Base;
 using BeasBusiness.Models.Precalculation;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using BeasBusiness.Others.Exceptions;

@@ -1,7 +1,6 @@
 using BeasBusiness.Data;
 using BeasBusiness.Mappings.Entities.Item.RawMaterial;
 using BeasBusiness.Models.Item.RawMaterial;
-using BeasBusiness.Models.Others.Base;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;

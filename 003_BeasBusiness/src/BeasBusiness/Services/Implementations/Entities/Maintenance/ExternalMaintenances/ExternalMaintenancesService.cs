@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using BeasBusiness.Data;
 using BeasBusiness.Mappings.Entities.Maintenance;
 using BeasBusiness.Models.ChangeLog;
-using BeasBusiness.Models.Maintenance.ExternalMaintenance;
 using BeasBusiness.Models.Maintenance.MaintenanceComponent;
 using BeasBusiness.Models.Maintenance.MaintenanceHistory;
 using BeasBusiness.Models.Maintenance.MaintenancePlan;

@@ -10,7 +10,6 @@ using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Others.Maintenance;
 using BeasBusiness.Services.Repositories.Entities;
-using BeasBusiness.Services.Repositories.Entities.Maintenance;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using System.ComponentModel.DataAnnotations;

@@ -1,7 +1,6 @@
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Data;
 using BeasBusiness.Others.PostCalculation.Engine;
-using BeasBusiness.Services.Implementations.Entities.PostCalculations.PostCalculationBatches;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using GalvoVan.Models.Item.ItemOperation.ItemOperationDALROREL;
+using BeasBusiness.Models.Item.ItemOperation.ItemOperationDALROREL;
 
-namespace GalvoVan.Mappings.Entities.Item.ItemOperation.ItemOperationDALROREL
+namespace BeasBusiness.Mappings.Entities.Item.ItemOperation.ItemOperationDALROREL
 {
     internal static class ItemOperationDALRORELMapper
     {

@@ -1,9 +1,9 @@
-using GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Tool;
+using BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Tool;
 using System.Linq.Expressions;
 
-namespace GalvoVan.Mappings.Entities.Item.ItemRouting.ItemRoutingDALROREL
+namespace BeasBusiness.Mappings.Entities.Item.ItemRouting.ItemRoutingDALROREL
 {
     /// <summary>
     /// Maps one row type, ItemRoutingTUPADB, to four transfer objects (tool, utility, parallel,

@@ -1,6 +1,6 @@
-using GalvoVan.Models.UnitOfMeasure.UomGroup.UomGroupLine;
+using BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
 
-namespace GalvoVan.Mappings.Entities.UnitOfMeasure.UomGroup.UomGroupLine
+namespace BeasBusiness.Mappings.Entities.UnitOfMeasure.UomGroup.UomGroupLine
 {
     internal static class UomGroupLineMapper
     {

@@ -1,14 +1,9 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Batches.BatchStocks;
-using GalvoVan.Models.ItemBatches.BatchStock;
-using GalvoVan.Others.Shared.Common.HanaUdos;
-using GalvoVan.Others.Shared.Common.HanaUdos.ServiceProcedures;
-using GalvoVan.Services.Implementations.Entities;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Entities.HanaUdos.ServiceProcedures;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Implementations.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Batches.BatchStocks;
+namespace BeasBusiness.Services.Implementations.Entities.Batches.BatchStocks;
 /// <summary>
 /// Batch stock service; the two string constants are flag values that sit alongside the context.
 /// </summary>
@@ -16,9 +11,9 @@ public class BatchStocksService : IBatchStocksRepository
 {
     private const string BinManagedWarehouse = "1";
     private const string NoBinType = "0";
-    private readonly BriletroDbContext briletroContext;
-    public BatchStocksService(BriletroDbContext briletroContext)
+    private readonly BeasDbContext beasContext;
+    public BatchStocksService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

@@ -1,23 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Batches.BatchWarehouseStocks;
-using GalvoVan.Models.ItemBatches.BatchWarehouseStock;
-using GalvoVan.Others.Shared.Common.HanaUdos;
-using GalvoVan.Others.Shared.Common.HanaUdos.ServiceProcedures;
-using GalvoVan.Services.Implementations.Entities;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.Entities.HanaUdos.ServiceProcedures;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Implementations.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Batches.BatchWarehouseStocks;
+namespace BeasBusiness.Services.Implementations.Entities.Batches.BatchWarehouseStocks;
 /// <summary>
 /// Batch-per-warehouse stock service over the database context; only construction is shown.
 /// </summary>
 public class BatchWarehouseStocksService : IBatchWarehouseStocksRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public BatchWarehouseStocksService(BriletroDbContext briletroContext)
+    public BatchWarehouseStocksService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

@@ -1,20 +1,20 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Complaint.ComplaintAttachment;
-using GalvoVan.Models.Complaint;
-using GalvoVan.Models.Complaint.ComplaintAttachment;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Complaint.ComplaintAttachment;
+using BeasBusiness.Models.Complaint;
+using BeasBusiness.Models.Complaint.ComplaintAttachment;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Complaints.ComplaintAttachments;
+namespace BeasBusiness.Services.Implementations.Entities.Complaints.ComplaintAttachments;
 
 public partial class ComplaintAttachmentsService : IComplaintAttachmentsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ComplaintAttachmentsService(BriletroDbContext briletroContext)
+    public ComplaintAttachmentsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public Task<ComplaintAttachmentDto?> GetByKeyAsync(int complaintId, int positionId) =>
@@ -38,7 +38,7 @@ public partial class ComplaintAttachmentsService : IComplaintAttachmentsReposito
         db.CreatedUser = currentUser;
         db.ModifiedTimestamp = now;
         db.ModifiedUser = currentUser;
-        briletroContext.ComplaintAttachments.Add(db);
+        beasContext.ComplaintAttachments.Add(db);
         // The attachment is saved by TouchComplaintAsync together with the complaint stamp.
         await TouchComplaintAsync(domain.ComplaintId, currentUser);
 
@@ -48,7 +48,7 @@ public partial class ComplaintAttachmentsService : IComplaintAttachmentsReposito
 
     public async Task<ComplaintAttachmentDto> UpdateAsync(int complaintId, int positionId, ComplaintAttachmentDto dto, string currentUser)
     {
-        ComplaintAttachmentDB db = await briletroContext.ComplaintAttachments
+        ComplaintAttachmentDB db = await beasContext.ComplaintAttachments
                                        .FirstOrDefaultAsync(x => x.ComplaintId == complaintId && x.PositionId == positionId)
                                    ?? throw new EntityNotFoundException("COMPLAINT_ATTACHMENT", complaintId, positionId);
 
@@ -71,17 +71,17 @@ public partial class ComplaintAttachmentsService : IComplaintAttachmentsReposito
 
     public async Task DeleteAsync(int complaintId, int positionId)
     {
-        ComplaintAttachmentDB db = await briletroContext.ComplaintAttachments
+        ComplaintAttachmentDB db = await beasContext.ComplaintAttachments
                                        .FirstOrDefaultAsync(x => x.ComplaintId == complaintId && x.PositionId == positionId)
                                    ?? throw new EntityNotFoundException("COMPLAINT_ATTACHMENT", complaintId, positionId);
-        briletroContext.ComplaintAttachments.Remove(db);
+        beasContext.ComplaintAttachments.Remove(db);
         // Delete does not stamp the complaint.
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 
     private async Task EnsureComplaintExistsAsync(int complaintId)
     {
-        bool exists = await briletroContext.Complaints.AsNoTracking().AnyAsync(x => x.Id == complaintId);
+        bool exists = await beasContext.Complaints.AsNoTracking().AnyAsync(x => x.Id == complaintId);
         if (!exists)
             throw new EntityNotFoundException("COMPLAINT", complaintId);
     }
@@ -89,7 +89,7 @@ public partial class ComplaintAttachmentsService : IComplaintAttachmentsReposito
     private async Task<int> NextPositionIdAsync(int complaintId)
     {
         // The int? cast makes MaxAsync give null for a complaint with no attachments.
-        int? maxPositionId = await briletroContext.ComplaintAttachments
+        int? maxPositionId = await beasContext.ComplaintAttachments
             .Where(x => x.ComplaintId == complaintId)
             .Select(x => (int?)x.PositionId)
             .MaxAsync();
@@ -99,7 +99,7 @@ public partial class ComplaintAttachmentsService : IComplaintAttachmentsReposito
 
     private async Task TouchComplaintAsync(int complaintId, string currentUser)
     {
-        ComplaintDB? complaint = await briletroContext.Complaints.FirstOrDefaultAsync(x => x.Id == complaintId);
+        ComplaintDB? complaint = await beasContext.Complaints.FirstOrDefaultAsync(x => x.Id == complaintId);
         // When the complaint is missing, the stamp is skipped but the save below still runs.
         if (complaint is not null)
         {
@@ -107,6 +107,6 @@ public partial class ComplaintAttachmentsService : IComplaintAttachmentsReposito
             complaint.ModifiedUser = currentUser;
         }
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 }

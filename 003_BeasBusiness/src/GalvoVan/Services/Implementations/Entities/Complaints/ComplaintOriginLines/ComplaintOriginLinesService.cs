@@ -1,21 +1,21 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Complaint.ComplaintOriginLine;
-using GalvoVan.Models.Complaint;
-using GalvoVan.Models.Complaint.ComplaintOriginLine;
-using GalvoVan.Models.ComplaintOrigin;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Complaint.ComplaintOriginLine;
+using BeasBusiness.Models.Complaint;
+using BeasBusiness.Models.Complaint.ComplaintOriginLine;
+using BeasBusiness.Models.ComplaintOrigin;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Complaints.ComplaintOriginLines;
+namespace BeasBusiness.Services.Implementations.Entities.Complaints.ComplaintOriginLines;
 
 public partial class ComplaintOriginLinesService : IComplaintOriginLinesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ComplaintOriginLinesService(BriletroDbContext briletroContext)
+    public ComplaintOriginLinesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public Task<ComplaintOriginLineDto?> GetByKeyAsync(int complaintId, int positionId) =>
@@ -37,7 +37,7 @@ public partial class ComplaintOriginLinesService : IComplaintOriginLinesReposito
         domain.PositionId = await NextPositionIdAsync(domain.ComplaintId);
 
         ComplaintOriginLineDB db = ComplaintOriginLineMapper.FromDomainToDb(domain);
-        briletroContext.ComplaintOriginLines.Add(db);
+        beasContext.ComplaintOriginLines.Add(db);
         // The new line is only added to the context; the SaveChangesAsync inside
         // TouchComplaintAsync writes it together with the complaint stamp.
         await TouchComplaintAsync(domain.ComplaintId, currentUser);
@@ -49,7 +49,7 @@ public partial class ComplaintOriginLinesService : IComplaintOriginLinesReposito
 
     public async Task<ComplaintOriginLineDto> UpdateAsync(int complaintId, int positionId, ComplaintOriginLineDto dto, string currentUser)
     {
-        ComplaintOriginLineDB db = await briletroContext.ComplaintOriginLines
+        ComplaintOriginLineDB db = await beasContext.ComplaintOriginLines
                                        .FirstOrDefaultAsync(x => x.ComplaintId == complaintId && x.PositionId == positionId)
                                    ?? throw new EntityNotFoundException("COMPLAINT_ORIGIN_LINE", complaintId, positionId);
 
@@ -79,18 +79,18 @@ public partial class ComplaintOriginLinesService : IComplaintOriginLinesReposito
 
     public async Task DeleteAsync(int complaintId, int positionId)
     {
-        ComplaintOriginLineDB db = await briletroContext.ComplaintOriginLines
+        ComplaintOriginLineDB db = await beasContext.ComplaintOriginLines
                                        .FirstOrDefaultAsync(x => x.ComplaintId == complaintId && x.PositionId == positionId)
                                    ?? throw new EntityNotFoundException("COMPLAINT_ORIGIN_LINE", complaintId, positionId);
-        briletroContext.ComplaintOriginLines.Remove(db);
+        beasContext.ComplaintOriginLines.Remove(db);
         // Delete saves directly and, unlike create and update, leaves the complaint's modified
         // stamp as it was.
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 
     private async Task<int> GetComplaintKindAsync(int complaintId)
     {
-        ComplaintDB complaint = await briletroContext.Complaints
+        ComplaintDB complaint = await beasContext.Complaints
                                     .AsNoTracking()
                                     .FirstOrDefaultAsync(x => x.Id == complaintId)
                                 ?? throw new EntityNotFoundException("COMPLAINT", complaintId);
@@ -105,7 +105,7 @@ public partial class ComplaintOriginLinesService : IComplaintOriginLinesReposito
         string trimmedCode = (complaintOriginCode ?? string.Empty).Trim();
 
         // Load as nullable flags. 1 = applicable, anything else (0 or NULL) = not applicable.
-        ComplaintOriginFlags? origin = await briletroContext.ComplaintOrigins
+        ComplaintOriginFlags? origin = await beasContext.ComplaintOrigins
             .AsNoTracking()
             .Where(x => x.Code.Trim() == trimmedCode)
             .Select(x => new ComplaintOriginFlags
@@ -154,7 +154,7 @@ public partial class ComplaintOriginLinesService : IComplaintOriginLinesReposito
     private async Task<int> NextPositionIdAsync(int complaintId)
     {
         // Casting to int? makes MaxAsync return null on an empty set instead of throwing.
-        int? maxPositionId = await briletroContext.ComplaintOriginLines
+        int? maxPositionId = await beasContext.ComplaintOriginLines
             .Where(x => x.ComplaintId == complaintId)
             .Select(x => (int?)x.PositionId)
             .MaxAsync();
@@ -164,7 +164,7 @@ public partial class ComplaintOriginLinesService : IComplaintOriginLinesReposito
 
     private async Task TouchComplaintAsync(int complaintId, string currentUser)
     {
-        ComplaintDB? complaint = await briletroContext.Complaints.FirstOrDefaultAsync(x => x.Id == complaintId);
+        ComplaintDB? complaint = await beasContext.Complaints.FirstOrDefaultAsync(x => x.Id == complaintId);
         // A missing complaint is skipped rather than raised, so pending changes are still saved.
         if (complaint is not null)
         {
@@ -172,6 +172,6 @@ public partial class ComplaintOriginLinesService : IComplaintOriginLinesReposito
             complaint.ModifiedUser = currentUser;
         }
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 }

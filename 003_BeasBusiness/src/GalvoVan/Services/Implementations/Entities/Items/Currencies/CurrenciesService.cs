@@ -1,10 +1,10 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Item.Currency;
-using GalvoVan.Models.Item.Currency;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Item.Currency;
+using BeasBusiness.Models.Item.Currency;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Items.Currencies;
+namespace BeasBusiness.Services.Implementations.Entities.Items.Currencies;
 
 /// <summary>
 /// Looks up currencies by code. Reads are untracked, so a returned DTO is never tied to the
@@ -12,16 +12,16 @@ namespace GalvoVan.Services.Implementations.Entities.Items.Currencies;
 /// </summary>
 public class CurrenciesService : ICurrenciesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public CurrenciesService(BriletroDbContext briletroContext)
+    public CurrenciesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<CurrencyDto?> GetByKeyAsync(string code)
     {
-        var c = await briletroContext.Currencies
+        var c = await beasContext.Currencies
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.Code == code);
         if (c == null)

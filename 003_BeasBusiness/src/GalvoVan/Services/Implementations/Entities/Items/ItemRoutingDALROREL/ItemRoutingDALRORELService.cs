@@ -1,13 +1,13 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Item.ItemRouting.ItemRoutingDALROREL;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.Item.ItemRouting.ItemRoutingDALROREL;
-using GalvoVan.Models.RoutingHeader;
-using GalvoVan.Models.Tool;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Item.ItemRouting.ItemRoutingDALROREL;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL;
+using BeasBusiness.Models.RoutingHeader;
+using BeasBusiness.Models.Tool;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutingDALROREL;
+namespace BeasBusiness.Services.Implementations.Entities.Items.ItemRoutingDALROREL;
 
 /// <summary>
 /// Persistence for DALROREL resource assignments (tool, utility, parallel, alternative)
@@ -20,11 +20,11 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
     private const string TypeParallel = "A";
     private const string TypeAlternative = "R";
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ItemRoutingDALRORELService(BriletroDbContext briletroContext)
+    public ItemRoutingDALRORELService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// Copies the positive time values and the time type of a time-determining
@@ -34,7 +34,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
         // A routing position keeps only one active time-determining tool row.
         await DeactivateOtherTimeDeterminingToolsAsync(itemCode, positionId, toolPositionId);
 
-        var routing = await briletroContext.ItemRoutings
+        var routing = await beasContext.ItemRoutings
             .FirstOrDefaultAsync(r => r.ItemCode == itemCode && r.PositionId == positionId);
         if (routing is null)
         {
@@ -85,7 +85,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
         // A null ResourceType counts as a tool or utility row here. Only active rows whose linked
         // tool sets the time are switched off, so rows for tools that do not set the time stay
         // active.
-        var others = await briletroContext.ItemRoutingTools
+        var others = await beasContext.ItemRoutingTools
             .Where(t => t.ItemCode == itemCode
                 && t.PositionId == positionId
                 && (t.ResourceType == null || t.ResourceType == TypeToolOrUtility)
@@ -109,7 +109,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
         // Both sides are trimmed, so a code padded with spaces in the database still matches. A
         // null code becomes an empty string and is compared like any other code.
         var code = (toolCode ?? string.Empty).Trim();
-        return briletroContext.Tools
+        return beasContext.Tools
             .AsNoTracking()
             .AnyAsync(t => t.Code.Trim() == code && t.DeterminedTime == 1);
     }
@@ -165,7 +165,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
     public async Task DeleteAsync(string itemCode, int positionId, int toolPositionId, string currentUser)
     {
         await EnsureCanModifyAsync(itemCode);
-        var entity = await briletroContext.ItemRoutingTools
+        var entity = await beasContext.ItemRoutingTools
             .FirstOrDefaultAsync(t => t.ItemCode == itemCode
                 && t.PositionId == positionId
                 && t.ToolPositionId == toolPositionId);
@@ -175,10 +175,10 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
             throw new KeyNotFoundException($"Routing DALROREL {itemCode}/{positionId}/{toolPositionId} not found.");
         }
 
-        briletroContext.ItemRoutingTools.Remove(entity);
+        beasContext.ItemRoutingTools.Remove(entity);
         // A delete also stamps the routing header, and both changes are saved together.
         await UpsertRoutingHeaderAsync(itemCode, currentUser, DateTime.Now);
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>
@@ -210,7 +210,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
 
         ItemRoutingDALRORELMapper.ApplyFields(entity, fields);
 
-        briletroContext.ItemRoutingTools.Add(entity);
+        beasContext.ItemRoutingTools.Add(entity);
 
         // Only a row that is both active and flagged Alternative = 1 pushes out the other active
         // alternatives on the position. Saving an inactive row or a plain 'R' row leaves them as
@@ -230,7 +230,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
         // The header stamp, the new row and every deactivation are written by this one
         // SaveChangesAsync. Either they all commit together or none of them do.
         await UpsertRoutingHeaderAsync(itemCode, currentUser, now);
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return newToolPosId;
     }
 
@@ -244,7 +244,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
         }
 
         await EnsureCanModifyAsync(itemCode);
-        var entity = await briletroContext.ItemRoutingTools
+        var entity = await beasContext.ItemRoutingTools
             .FirstOrDefaultAsync(t => t.ItemCode == itemCode
                 && t.PositionId == positionId
                 && t.ToolPositionId == toolPositionId);
@@ -273,7 +273,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
         }
 
         await UpsertRoutingHeaderAsync(itemCode, currentUser, now);
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 
     private static void ValidateInputs(string itemCode, int positionId, ItemRoutingDALRORELMapper.DalrorelFields fields)
@@ -301,7 +301,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
     /// </summary>
     private async Task EnsureRoutingExistsAsync(string itemCode, int positionId)
     {
-        var exists = await briletroContext.ItemRoutings
+        var exists = await beasContext.ItemRoutings
             .AsNoTracking()
             .AnyAsync(r => r.ItemCode == itemCode && r.PositionId == positionId);
 
@@ -313,7 +313,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
 
     private async Task EnsureCanModifyAsync(string itemCode)
     {
-        var canModify = await briletroContext.RoutingHeaders
+        var canModify = await beasContext.RoutingHeaders
             .AsNoTracking()
             .Where(h => h.ItemCode == itemCode)
             .Select(h => h.CanModify)
@@ -337,7 +337,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
         // tools, utilities, parallels and alternatives share one numbering. With ids 1, 2 and 5
         // present the next id is 6. With no rows MaxAsync yields null, which becomes 0 and gives
         // 1. Gaps left by deletes are not refilled.
-        var maxId = await briletroContext.ItemRoutingTools
+        var maxId = await beasContext.ItemRoutingTools
             .AsNoTracking()
             .Where(t => t.ItemCode == itemCode && t.PositionId == positionId)
             .MaxAsync(t => (int?)t.ToolPositionId);
@@ -351,7 +351,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
     /// </summary>
     private async Task DeactivateOtherAlternativesAsync(string itemCode, int positionId, int keepToolPositionId)
     {
-        var others = await briletroContext.ItemRoutingTools
+        var others = await beasContext.ItemRoutingTools
             .Where(t => t.ItemCode == itemCode
                 && t.PositionId == positionId
                 && t.ResourceType == TypeAlternative
@@ -371,7 +371,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
     /// </summary>
     private async Task UpsertRoutingHeaderAsync(string itemCode, string currentUser, DateTime now)
     {
-        var header = await briletroContext.RoutingHeaders
+        var header = await beasContext.RoutingHeaders
             .FirstOrDefaultAsync(h => h.ItemCode == itemCode);
 
         if (header is not null)
@@ -383,7 +383,7 @@ public partial class ItemRoutingDALRORELService : IItemRoutingDALRORELRepository
 
         // When no header exists yet, one is created unlocked (CanModify = 1) by the same user and
         // stamped with the same time.
-        briletroContext.RoutingHeaders.Add(new RoutingHeaderDB
+        beasContext.RoutingHeaders.Add(new RoutingHeaderDB
         {
             ItemCode = itemCode,
             CanModify = 1,

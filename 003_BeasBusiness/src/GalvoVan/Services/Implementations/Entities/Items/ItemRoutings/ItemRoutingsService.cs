@@ -1,14 +1,14 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Item.ItemRouting;
-using GalvoVan.Models.Item.ItemRouting;
-using GalvoVan.Models.RoutingHeader;
-using GalvoVan.Models.System.SystemSetting;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Item.ItemRouting;
+using BeasBusiness.Models.Item.ItemRouting;
+using BeasBusiness.Models.RoutingHeader;
+using BeasBusiness.Models.System.SystemSetting;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
+namespace BeasBusiness.Services.Implementations.Entities.Items.ItemRoutings
 {
     /// <summary>
     /// Service implementation for managing 'ItemRouting' lines and their attached tools.
@@ -16,14 +16,14 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
     /// </summary>
     public partial class ItemRoutingsService : IItemRoutingsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         private readonly ISystemSettingsRepository settingsService;
 
         public ItemRoutingsService(
-            BriletroDbContext briletroContext,
+            BeasDbContext beasContext,
             ISystemSettingsRepository settingsService)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.settingsService = settingsService;
         }
 
@@ -55,7 +55,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
 
             if (moveSortFrom > 0)
             {
-                var lines = await briletroContext.ItemRoutings
+                var lines = await beasContext.ItemRoutings
                     .Where(x => x.ItemCode == itemCode && x.SortId != null && x.SortId > moveSortFrom)
                     .ToListAsync();
 
@@ -89,11 +89,11 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
             db.ModifiedTimestamp = now;
             db.ModifiedUser = currentUser;
 
-            briletroContext.ItemRoutings.Add(db);
+            beasContext.ItemRoutings.Add(db);
             // The header is added or updated before saving, so it is written in the same
             // SaveChangesAsync as the line.
             await UpsertHeaderAsync(itemCode, currentUser, now);
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             // The line is read back after saving, so the caller gets the stored values.
             return await GetByKeyAsync(itemCode, positionId);
@@ -111,7 +111,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
 
             await EnsureCanModifyAsync(itemCode);
 
-            ItemRoutingDB? db = await briletroContext.ItemRoutings
+            ItemRoutingDB? db = await beasContext.ItemRoutings
                 .FirstOrDefaultAsync(x => x.ItemCode == itemCode && x.PositionId == positionId);
 
             if (db is null)
@@ -124,7 +124,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
             db.ModifiedUser = currentUser;
 
             await UpsertHeaderAsync(itemCode, currentUser, now);
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return await GetByKeyAsync(itemCode, positionId);
         }
@@ -137,23 +137,23 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
         {
             await EnsureCanModifyAsync(itemCode);
 
-            ItemRoutingDB? db = await briletroContext.ItemRoutings
+            ItemRoutingDB? db = await beasContext.ItemRoutings
                 .FirstOrDefaultAsync(x => x.ItemCode == itemCode && x.PositionId == positionId);
 
             if (db is null)
                 throw new EntityNotFoundException("ITEM_ROUTING_LINE", itemCode, positionId);
 
             // Tools used at this routing line.
-            await briletroContext.ItemRoutingTools
+            await beasContext.ItemRoutingTools
                 .Where(t => t.ItemCode == itemCode && t.PositionId == positionId)
                 .ExecuteDeleteAsync();
 
             // ExecuteDeleteAsync above runs against the database at once, while this removal and
             // the header update wait for SaveChangesAsync.
-            briletroContext.ItemRoutings.Remove(db);
+            beasContext.ItemRoutings.Remove(db);
 
             await UpsertHeaderAsync(itemCode, currentUser, DateTime.Now);
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
 
             // PositionId breaks ties between equal SortIds, so the resulting order does not depend
             // on row order.
-            var lines = await briletroContext.ItemRoutings
+            var lines = await beasContext.ItemRoutings
                 .Where(x => x.ItemCode == itemCode)
                 .OrderBy(x => x.SortId)
                 .ThenBy(x => x.PositionId)
@@ -193,7 +193,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
             }
 
             await UpsertHeaderAsync(itemCode, currentUser, now);
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         // ----------------------------------------------------------------
@@ -204,7 +204,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
         {
             // With no header row the result is null, not 0, so an item without a header can be
             // modified. Every value except 0 allows changes.
-            int? canModify = await briletroContext.RoutingHeaders
+            int? canModify = await beasContext.RoutingHeaders
                 .AsNoTracking()
                 .Where(h => h.ItemCode == itemCode)
                 .Select(h => h.CanModify)
@@ -220,7 +220,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
         {
             // The cast makes MaxAsync return null for an item with no lines, where a non-nullable
             // max would throw.
-            int? maxId = await briletroContext.ItemRoutings
+            int? maxId = await beasContext.ItemRoutings
                 .AsNoTracking()
                 .Where(x => x.ItemCode == itemCode)
                 .MaxAsync(x => (int?)x.PositionId);
@@ -252,7 +252,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
         private async Task<(int SortId, string PositionText, int MoveSortFrom)> CalculateSortPositionAsync(
             string itemCode, int? insertAfterPositionId, int step)
         {
-            List<SortRow> rows = await briletroContext.ItemRoutings
+            List<SortRow> rows = await beasContext.ItemRoutings
                 .AsNoTracking()
                 .Where(x => x.ItemCode == itemCode)
                 .Select(x => new SortRow
@@ -318,7 +318,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
 
         private async Task UpsertHeaderAsync(string itemCode, string currentUser, DateTime now)
         {
-            RoutingHeaderDB? existing = await briletroContext.RoutingHeaders
+            RoutingHeaderDB? existing = await beasContext.RoutingHeaders
                 .FirstOrDefaultAsync(h => h.ItemCode == itemCode);
 
             // An existing header gets new change data only. Its CanModify stays as it is.
@@ -330,7 +330,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ItemRoutings
             else
             {
                 // A missing header is created with CanModify = 1, so the item stays modifiable.
-                briletroContext.RoutingHeaders.Add(new RoutingHeaderDB
+                beasContext.RoutingHeaders.Add(new RoutingHeaderDB
                 {
                     ItemCode = itemCode,
                     CanModify = 1,

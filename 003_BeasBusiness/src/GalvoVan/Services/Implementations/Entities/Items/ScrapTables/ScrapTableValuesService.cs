@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Item.ScrapTable;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Mappings.Entities.Item.ScrapTable;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Item.ScrapTable;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Mappings.Entities.Item.ScrapTable;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
+namespace BeasBusiness.Services.Implementations.Entities.Items.ScrapTables
 {
     /// <summary>
     /// Service for single scrap ranges, addressed by table code and "From".
@@ -14,15 +14,15 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
     {
         #region Fields
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
         #endregion Fields
 
         #region Constructors
 
-        public ScrapTableValuesService(BriletroDbContext briletroContext)
+        public ScrapTableValuesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         #endregion Constructors
@@ -37,7 +37,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
         /// </summary>
         public async Task<ScrapTableValueDto> GetByKeyAsync(string scrapTableCode, double from)
         {
-            var dbEntity = await briletroContext.ScrapTableValues
+            var dbEntity = await beasContext.ScrapTableValues
                 .AsNoTracking()
                 .FirstOrDefaultAsync(x => x.ScrapTableCode == scrapTableCode
                                        && x.From == from);
@@ -66,9 +66,9 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
                 ModifiedTimestamp = now,
                 ModifiedUser = currentUser,
             };
-            briletroContext.ScrapTableValues.Add(dbEntity);
+            beasContext.ScrapTableValues.Add(dbEntity);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return ScrapTableValueMapper.FromDbToDto.CompileCached().Invoke(dbEntity);
         }
 
@@ -79,7 +79,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
             if (dto.From != from)
                 throw new ArgumentException("The start of a scrap range (From) cannot be changed.");
 
-            var dbEntity = await briletroContext.ScrapTableValues
+            var dbEntity = await beasContext.ScrapTableValues
                 .FirstOrDefaultAsync(x => x.ScrapTableCode == scrapTableCode && x.From == from);
 
             if (dbEntity == null)
@@ -92,33 +92,33 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
             dbEntity.ModifiedTimestamp = DateTime.Now;
             dbEntity.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return ScrapTableValueMapper.FromDbToDto.CompileCached().Invoke(dbEntity);
         }
 
         public async Task DeleteAsync(string scrapTableCode, double from)
         {
-            var dbEntity = await briletroContext.ScrapTableValues
+            var dbEntity = await beasContext.ScrapTableValues
                 .FirstOrDefaultAsync(x => x.ScrapTableCode == scrapTableCode && x.From == from);
 
             if (dbEntity == null)
                 throw new EntityNotFoundException("SCRAP_TABLE_VALUE", scrapTableCode, from);
 
-            briletroContext.ScrapTableValues.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.ScrapTableValues.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
 
         public async Task DeleteAllByScrapTableCodeAsync(string scrapTableCode)
         {
-            var values = await briletroContext.ScrapTableValues
+            var values = await beasContext.ScrapTableValues
                 .Where(x => x.ScrapTableCode == scrapTableCode)
                 .ToListAsync();
 
             // Skips the save when the table has no ranges, so an empty table is not an error.
             if (values.Count > 0)
             {
-                briletroContext.ScrapTableValues.RemoveRange(values);
-                await briletroContext.SaveChangesAsync();
+                beasContext.ScrapTableValues.RemoveRange(values);
+                await beasContext.SaveChangesAsync();
             }
         }
 

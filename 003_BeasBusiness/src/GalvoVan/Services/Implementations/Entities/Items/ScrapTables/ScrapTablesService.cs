@@ -1,12 +1,12 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Item.ScrapTable;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Item.ScrapTable;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
-using GalvoVan.Mappings.Entities.Item.ScrapTable;
+using BeasBusiness.Mappings.Entities.Item.ScrapTable;
 
-namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
+namespace BeasBusiness.Services.Implementations.Entities.Items.ScrapTables
 {
     /// <summary>
     /// Service for whole scrap tables; ranges are handled together with their table and keyed by
@@ -16,15 +16,15 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
     {
         #region Fields
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
         #endregion Fields
 
         #region Constructors
 
-        public ScrapTablesService(BriletroDbContext briletroContext)
+        public ScrapTablesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         #endregion Constructors
@@ -39,7 +39,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
         /// </summary>
         public async Task<ScrapTableDto> GetByKeyAsync(string code)
         {
-            var dbEntity = await briletroContext.ScrapTables
+            var dbEntity = await beasContext.ScrapTables
                 .AsNoTracking()
                 .FirstOrDefaultAsync(x => x.Code == code);
 
@@ -48,7 +48,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
 
             var dto = ScrapTableMapper.FromDbToDto.CompileCached().Invoke(dbEntity);
 
-            var ranges = await briletroContext.ScrapTableValues
+            var ranges = await beasContext.ScrapTableValues
                 .AsNoTracking()
                 .Where(v => v.ScrapTableCode == code)
                 .OrderBy(v => v.From)
@@ -65,7 +65,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
             // and "A" count as the same table.
             var code = dto.Code.Trim();
 
-            if (await briletroContext.ScrapTables.AnyAsync(x => x.Code == code))
+            if (await beasContext.ScrapTables.AnyAsync(x => x.Code == code))
                 throw new AlreadyExistsException("SCRAP_TABLE", code);
 
             // A null range list creates a table with no ranges.
@@ -85,12 +85,12 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
                 ModifiedTimestamp = now,
                 ModifiedUser = currentUser,
             };
-            briletroContext.ScrapTables.Add(dbEntity);
+            beasContext.ScrapTables.Add(dbEntity);
 
             foreach (var range in ranges)
-                briletroContext.ScrapTableValues.Add(NewRange(code, range, currentUser, now));
+                beasContext.ScrapTableValues.Add(NewRange(code, range, currentUser, now));
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             // Re-reads from the database so the caller gets the stored values and ranges in sorted
             // order.
             return await GetByKeyAsync(code);
@@ -98,7 +98,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
 
         public async Task<ScrapTableDto> UpdateAsync(string code, ScrapTableDto dto, string currentUser)
         {
-            var dbEntity = await briletroContext.ScrapTables.FirstOrDefaultAsync(x => x.Code == code);
+            var dbEntity = await beasContext.ScrapTables.FirstOrDefaultAsync(x => x.Code == code);
 
             if (dbEntity == null)
                 throw new EntityNotFoundException("SCRAP_TABLE", code);
@@ -117,30 +117,30 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
             }
 
             // One SaveChanges writes the header stamp and all range changes together.
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return await GetByKeyAsync(code);
         }
 
         public async Task DeleteAsync(string code)
         {
-            var dbEntity = await briletroContext.ScrapTables.FirstOrDefaultAsync(x => x.Code == code);
+            var dbEntity = await beasContext.ScrapTables.FirstOrDefaultAsync(x => x.Code == code);
 
             if (dbEntity == null)
                 throw new EntityNotFoundException("SCRAP_TABLE", code);
 
             // A table referenced by any item cannot be deleted; the ranges are only removed after
             // this check passes.
-            if (await briletroContext.Items.AnyAsync(i => i.ScrapTableCode == code))
+            if (await beasContext.Items.AnyAsync(i => i.ScrapTableCode == code))
                 throw new EntityInUseException("SCRAP_TABLE", new object[] { code }, new[] { "ITEM" });
 
-            var ranges = await briletroContext.ScrapTableValues.Where(v => v.ScrapTableCode == code).ToListAsync();
+            var ranges = await beasContext.ScrapTableValues.Where(v => v.ScrapTableCode == code).ToListAsync();
 
             // Ranges are removed in the same save as the table, so a failure leaves both in place.
             if (ranges.Count > 0)
-                briletroContext.ScrapTableValues.RemoveRange(ranges);
+                beasContext.ScrapTableValues.RemoveRange(ranges);
 
-            briletroContext.ScrapTables.Remove(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.ScrapTables.Remove(dbEntity);
+            await beasContext.SaveChangesAsync();
         }
 
         // Synchronise the stored "From" ranges of a scrap table with the submitted set:
@@ -148,14 +148,14 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
         // existing ones are updated in place.
         private async Task SyncRangesAsync(string code, List<ScrapTableRangeDto> submitted, string currentUser, DateTime now)
         {
-            var existing = await briletroContext.ScrapTableValues.Where(v => v.ScrapTableCode == code).ToListAsync();
+            var existing = await beasContext.ScrapTableValues.Where(v => v.ScrapTableCode == code).ToListAsync();
 
             // Existing ranges are matched to submitted ones by exact equality of the double "From"
             // value.
             var submittedFroms = submitted.Select(r => r.From).ToHashSet();
 
             // Remove ranges based on other froms
-            briletroContext.ScrapTableValues.RemoveRange(existing.Where(e => !submittedFroms.Contains(e.From)));
+            beasContext.ScrapTableValues.RemoveRange(existing.Where(e => !submittedFroms.Contains(e.From)));
 
             foreach (var range in submitted)
             {
@@ -165,7 +165,7 @@ namespace GalvoVan.Services.Implementations.Entities.Items.ScrapTables
 
                 if (dbRange == null)
                 {
-                    briletroContext.ScrapTableValues.Add(NewRange(code, range, currentUser, now));
+                    beasContext.ScrapTableValues.Add(NewRange(code, range, currentUser, now));
                     continue;
                 }
 

@@ -1,16 +1,16 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Maintenance;
-using GalvoVan.Models.Maintenance.MaintenanceComponent;
-using GalvoVan.Models.Maintenance.MaintenanceHistory;
-using GalvoVan.Models.Maintenance.MaintenancePlan;
-using GalvoVan.Models.Maintenance.ExternalMaintenance;
-using GalvoVan.Models.Resource.MaintenanceObject;
-using GalvoVan.Models.Resource.MaintenanceOrder;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Maintenance;
+using BeasBusiness.Models.Maintenance.MaintenanceComponent;
+using BeasBusiness.Models.Maintenance.MaintenanceHistory;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Models.Maintenance.ExternalMaintenance;
+using BeasBusiness.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Resource.MaintenanceOrder;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
-namespace GalvoVan.Services.Implementations.Entities.Maintenance.ExternalMaintenances;
+namespace BeasBusiness.Services.Implementations.Entities.Maintenance.ExternalMaintenances;
 
 /// <summary>
 /// Service for maintenance objects whose Type is "extern"; every read, update and delete filters on
@@ -23,16 +23,16 @@ public class ExternalMaintenancesService : IExternalMaintenancesRepository
     private const string DefaultBaseDocumentType = "wo";
     private const string DefaultBitmapName = "bmp\\goods.png";
 
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ExternalMaintenancesService(BriletroDbContext briletroContext)
+    public ExternalMaintenancesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<ExternalMaintenanceDto?> GetByKeyAsync(int maintenanceNumber)
     {
-        var entity = await briletroContext.MaintenanceObjects
+        var entity = await beasContext.MaintenanceObjects
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.MaintenanceNumber == maintenanceNumber && x.Type == TypeValue);
 
@@ -49,7 +49,7 @@ public class ExternalMaintenancesService : IExternalMaintenancesRepository
         // Next number is the highest existing number across all maintenance object types plus one,
         // e.g. 41 becomes 42; an empty table gives 1. Two concurrent creates can compute the same
         // number.
-        var nextMaintenanceNumber = (await briletroContext.MaintenanceObjects.MaxAsync(x => (int?)x.MaintenanceNumber) ?? 0) + 1;
+        var nextMaintenanceNumber = (await beasContext.MaintenanceObjects.MaxAsync(x => (int?)x.MaintenanceNumber) ?? 0) + 1;
         var now = DateTime.Now;
 
         var entity = new MaintenanceObjectDB
@@ -68,8 +68,8 @@ public class ExternalMaintenancesService : IExternalMaintenancesRepository
         ApplyEditableFields(entity, dto);
         ApplyCreateDefaults(entity);
 
-        briletroContext.MaintenanceObjects.Add(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.MaintenanceObjects.Add(entity);
+        await beasContext.SaveChangesAsync();
 
         return ExternalMaintenanceMapper.FromDbToDto.Compile()(entity);
     }
@@ -78,7 +78,7 @@ public class ExternalMaintenancesService : IExternalMaintenancesRepository
     {
         Validate(dto);
 
-        var entity = await briletroContext.MaintenanceObjects
+        var entity = await beasContext.MaintenanceObjects
             .FirstOrDefaultAsync(x => x.MaintenanceNumber == maintenanceNumber && x.Type == TypeValue);
 
         if (entity == null)
@@ -103,14 +103,14 @@ public class ExternalMaintenancesService : IExternalMaintenancesRepository
             await AddCounterHistoryAsync(entity, previousCounter, previousCounterDate, currentUser);
         }
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return ExternalMaintenanceMapper.FromDbToDto.Compile()(entity);
     }
 
     public async Task DeleteAsync(int maintenanceNumber)
     {
-        var entity = await briletroContext.MaintenanceObjects
+        var entity = await beasContext.MaintenanceObjects
             .FirstOrDefaultAsync(x => x.MaintenanceNumber == maintenanceNumber && x.Type == TypeValue);
 
         if (entity == null)
@@ -120,36 +120,36 @@ public class ExternalMaintenancesService : IExternalMaintenancesRepository
 
         // Orders block deletion outright, while components, plans and history are removed along
         // with the object.
-        if (await briletroContext.MaintenanceOrders.AnyAsync(x => x.MaintenanceNumber == maintenanceNumber))
+        if (await beasContext.MaintenanceOrders.AnyAsync(x => x.MaintenanceNumber == maintenanceNumber))
         {
             throw new InvalidOperationException($"External maintenance '{maintenanceNumber}' has maintenance orders and cannot be deleted.");
         }
 
-        var components = await briletroContext.MaintenanceComponents
+        var components = await beasContext.MaintenanceComponents
             .Where(x => x.MaintenanceNumber == maintenanceNumber)
             .ToListAsync();
-        briletroContext.MaintenanceComponents.RemoveRange(components);
+        beasContext.MaintenanceComponents.RemoveRange(components);
 
-        var plans = await briletroContext.MaintenancePlans
+        var plans = await beasContext.MaintenancePlans
             .Where(x => x.MaintenanceNumber == maintenanceNumber)
             .ToListAsync();
-        briletroContext.MaintenancePlans.RemoveRange(plans);
+        beasContext.MaintenancePlans.RemoveRange(plans);
 
-        var history = await briletroContext.MaintenanceHistories
+        var history = await beasContext.MaintenanceHistories
             .Where(x => x.MaintenanceNumber == maintenanceNumber)
             .ToListAsync();
-        briletroContext.MaintenanceHistories.RemoveRange(history);
+        beasContext.MaintenanceHistories.RemoveRange(history);
 
         // All removals are staged first and saved in one SaveChangesAsync, so either everything is
         // deleted or nothing is.
-        briletroContext.MaintenanceObjects.Remove(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.MaintenanceObjects.Remove(entity);
+        await beasContext.SaveChangesAsync();
     }
 
     private async Task EnsureMaintenanceIdIsFreeAsync(string maintenanceId)
     {
         var candidate = maintenanceId.Trim();
-        var exists = await briletroContext.MaintenanceObjects
+        var exists = await beasContext.MaintenanceObjects
             .AnyAsync(x => x.MaintenanceId == candidate);
 
         if (exists)
@@ -166,13 +166,13 @@ public class ExternalMaintenancesService : IExternalMaintenancesRepository
     {
         // History counters are numbered per maintenance number, starting at 1 when none exist,
         // e.g. rows 1..3 give 4.
-        var nextHistoryCounter = (await briletroContext.MaintenanceHistories
+        var nextHistoryCounter = (await beasContext.MaintenanceHistories
             .Where(x => x.MaintenanceNumber == entity.MaintenanceNumber)
             .MaxAsync(x => (int?)x.HistoryCounter) ?? 0) + 1;
 
         var now = DateTime.Now;
 
-        briletroContext.MaintenanceHistories.Add(new MaintenanceHistoryDB
+        beasContext.MaintenanceHistories.Add(new MaintenanceHistoryDB
         {
             MaintenanceNumber = entity.MaintenanceNumber,
             HistoryCounter = nextHistoryCounter,

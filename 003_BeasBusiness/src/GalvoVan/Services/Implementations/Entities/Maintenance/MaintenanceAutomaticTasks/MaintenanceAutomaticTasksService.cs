@@ -1,14 +1,13 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Maintenance.MaintenanceAutomaticTask;
-using GalvoVan.Models.Maintenance.MaintenancePlan;
-using GalvoVan.Models.Resource.MaintenanceOrder;
-using GalvoVan.Models.ServerTask;
-using GalvoVan.Others.Maintenance;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Models.Resource.MaintenanceOrder;
+using BeasBusiness.Models.ServerTask;
+using BeasBusiness.Others.Maintenance;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.Globalization;
 
-namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAutomaticTasks
+namespace BeasBusiness.Services.Implementations.Entities.Maintenance.MaintenanceAutomaticTasks
 {
     public class MaintenanceAutomaticTasksService : IMaintenanceAutomaticTasksRepository
     {
@@ -18,18 +17,18 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
         private const int ClosedOrderStatus = 2;
         private const string ServerTaskName = "Maintenance";
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         private readonly IMaintenancePlansRepository plans;
         private readonly IMaintenanceOrdersRepository orders;
         private readonly IMaintenanceOrderDocumentsRepository orderDocuments;
 
         public MaintenanceAutomaticTasksService(
-            BriletroDbContext briletroContext,
+            BeasDbContext beasContext,
             IMaintenancePlansRepository plans,
             IMaintenanceOrdersRepository orders,
             IMaintenanceOrderDocumentsRepository orderDocuments)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.plans = plans;
             this.orders = orders;
             this.orderDocuments = orderDocuments;
@@ -90,7 +89,7 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
 
         public async Task<MaintenanceAutomaticTaskStatusDto> GetStatusAsync()
         {
-            List<int?> tasks = await briletroContext.ServerTasks
+            List<int?> tasks = await beasContext.ServerTasks
                 .AsNoTracking()
                 .Where(x => x.Name != null && x.Name.Trim() == ServerTaskName)
                 .Select(x => x.Active)
@@ -109,20 +108,20 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
             // so concurrent calls cannot both insert a task. Non-relational providers get no
             // transaction.
             await using Microsoft.EntityFrameworkCore.Storage.IDbContextTransaction? tx =
-                briletroContext.Database.IsRelational()
-                    ? await briletroContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
+                beasContext.Database.IsRelational()
+                    ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
                     : null;
 
             // Names are compared trimmed, so an existing row padded with spaces still counts as
             // registered.
-            if (!await briletroContext.ServerTasks.AnyAsync(x => x.Name != null && x.Name.Trim() == ServerTaskName))
+            if (!await beasContext.ServerTasks.AnyAsync(x => x.Name != null && x.Name.Trim() == ServerTaskName))
             {
                 DateTime now = DateTime.Now;
                 // The number is one above the current highest. When no task exists, MaxAsync on
                 // the nullable column yields null, so the number becomes 1.
-                int number = (await briletroContext.ServerTasks.MaxAsync(x => x.Number)).GetValueOrDefault() + 1;
+                int number = (await beasContext.ServerTasks.MaxAsync(x => x.Number)).GetValueOrDefault() + 1;
 
-                briletroContext.ServerTasks.Add(new ServerTaskDB
+                beasContext.ServerTasks.Add(new ServerTaskDB
                 {
                     Number = number,
                     Name = ServerTaskName,
@@ -141,7 +140,7 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
                     ModifiedUser = currentUser
                 });
 
-                await briletroContext.SaveChangesAsync();
+                await beasContext.SaveChangesAsync();
             }
 
             if (tx != null)
@@ -156,7 +155,7 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
 
             // This filter keeps only active plans that have at least one limit set, matching the
             // criteria checked by IsCounterDue.
-            List<MaintenancePlanDB> automatedPlans = await briletroContext.MaintenancePlans
+            List<MaintenancePlanDB> automatedPlans = await beasContext.MaintenancePlans
                 .AsNoTracking()
                 .Where(x => x.Active == ActivePlan &&
                     (x.EveryPieces > 0 || x.EveryHours > 0 || x.MaxDays > 0))
@@ -195,7 +194,7 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
                     // The history row is added to the same context, so it is saved together with
                     // the order by the SaveChangesAsync below.
                     await MaintenanceHistoryWriter.AddAsync(
-                        briletroContext,
+                        beasContext,
                         order.MaintenanceNumber,
                         order.PlanId,
                         order.DocEntry,
@@ -204,7 +203,7 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
                         remarks,
                         currentUser);
 
-                    await briletroContext.SaveChangesAsync();
+                    await beasContext.SaveChangesAsync();
                     created++;
                 }
                 catch (Exception ex)
@@ -212,7 +211,7 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
                     // Discards the failed plan's unsaved entities so the next plan's
                     // SaveChangesAsync does not write them. The error is recorded and the loop
                     // continues with the next plan.
-                    briletroContext.ChangeTracker.Clear();
+                    beasContext.ChangeTracker.Clear();
                     errors.Add($"Maintenance {plan.MaintenanceNumber}, plan {plan.PlanId}: {ex.Message}");
                 }
             }
@@ -258,7 +257,7 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
                 {
                     // This clears any half-made changes from the failed document so they cannot be
                     // saved by a later call. The remaining orders are still processed.
-                    briletroContext.ChangeTracker.Clear();
+                    beasContext.ChangeTracker.Clear();
                     errors.Add($"Maintenance order {order.DocEntry} " +
                         $"(plan {order.PlanId}): {ex.Message}");
                 }
@@ -272,8 +271,8 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
             // Open maintenance orders whose plan asks for at least one
             // automatically created document.
             return (await (
-                    from order in briletroContext.MaintenanceOrders.AsNoTracking()
-                    join plan in briletroContext.MaintenancePlans.AsNoTracking()
+                    from order in beasContext.MaintenanceOrders.AsNoTracking()
+                    join plan in beasContext.MaintenancePlans.AsNoTracking()
                         on new { order.MaintenanceNumber, order.PlanId }
                         equals new { plan.MaintenanceNumber, plan.PlanId }
                     where (order.Status == null || order.Status != ClosedOrderStatus) &&
@@ -302,7 +301,7 @@ namespace GalvoVan.Services.Implementations.Entities.Maintenance.MaintenanceAuto
                 .Distinct()
                 .ToList();
 
-            List<(int DocEntry, int HistoryType)> rows = (await briletroContext.MaintenanceHistories
+            List<(int DocEntry, int HistoryType)> rows = (await beasContext.MaintenanceHistories
                 .AsNoTracking()
                 .Where(x => x.DocEntry != null && docEntries.Contains(x.DocEntry) &&
                     x.HistoryType != null)

@@ -1,12 +1,12 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Operation.OperationDALROREL;
-using GalvoVan.Models.Operation;
-using GalvoVan.Models.Operation.OperationDALROREL;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Operation.OperationDALROREL;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Models.Operation.OperationDALROREL;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALROREL
+namespace BeasBusiness.Services.Implementations.Entities.Operations.OperationDALROREL
 {
     /// <summary>
     /// OperationDALROREL is a single physical table with a <c>Resource_Type</c> discriminator.
@@ -14,7 +14,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
     /// </summary>
     public class OperationDALRORELService : IOperationDALRORELRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
         // Resource_Type letters. W = Werkzeug (Tool) also covers Utility ("Hilfsmittel");
         // A = parallel resource; R = alternative resource.
@@ -22,9 +22,9 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         private const string TypeParallel = "A";
         private const string TypeAlternative = "R";
 
-        public OperationDALRORELService(BriletroDbContext briletroContext)
+        public OperationDALRORELService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         // ---------------- Tool ----------------
@@ -33,7 +33,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         {
             // The lookup is by operation and position only, with no Resource_Type filter, so a row
             // of any type is mapped into a tool DTO.
-            var e = await briletroContext.OperationTools.AsNoTracking()
+            var e = await beasContext.OperationTools.AsNoTracking()
                 .AsExpandable()
                 .Include(t => t.Tool)
                 .FirstOrDefaultAsync(t => t.OperationCode == operationCode && t.ToolPositionId == toolPositionId);
@@ -46,7 +46,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
 
         public async Task<OperationUtilityDto?> GetUtilityAsync(string operationCode, int toolPositionId)
         {
-            var e = await briletroContext.OperationTools.AsNoTracking()
+            var e = await beasContext.OperationTools.AsNoTracking()
                 .AsExpandable()
                 .Include(t => t.Tool)
                 .FirstOrDefaultAsync(t => t.OperationCode == operationCode && t.ToolPositionId == toolPositionId);
@@ -59,7 +59,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         {
             // Includes Resource, not Tool, because parallel and alternative rows point at a
             // resource. The tool and utility getters include Tool.
-            var e = await briletroContext.OperationTools.AsNoTracking()
+            var e = await beasContext.OperationTools.AsNoTracking()
                 .AsExpandable()
                 .Include(t => t.Resource)
                 .FirstOrDefaultAsync(t => t.OperationCode == operationCode && t.ToolPositionId == toolPositionId);
@@ -70,7 +70,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
 
         public async Task<OperationAlternativeDto?> GetAlternativeAsync(string operationCode, int toolPositionId)
         {
-            var e = await briletroContext.OperationTools.AsNoTracking()
+            var e = await beasContext.OperationTools.AsNoTracking()
                 .AsExpandable()
                 .Include(t => t.Resource)
                 .FirstOrDefaultAsync(t => t.OperationCode == operationCode && t.ToolPositionId == toolPositionId);
@@ -145,12 +145,12 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         {
             // Loaded tracked, not AsNoTracking, because Remove needs a tracked entity. A missing
             // row throws instead of silently succeeding.
-            var e = await briletroContext.OperationTools
+            var e = await beasContext.OperationTools
                 .FirstOrDefaultAsync(t => t.OperationCode == operationCode && t.ToolPositionId == toolPositionId)
                 ?? throw new KeyNotFoundException($"Operation DALROREL {operationCode}/{toolPositionId} not found.");
 
-            briletroContext.OperationTools.Remove(e);
-            await briletroContext.SaveChangesAsync();
+            beasContext.OperationTools.Remove(e);
+            await beasContext.SaveChangesAsync();
         }
 
         // ---------------- shared persistence ----------------
@@ -180,7 +180,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
                 ModifiedUser = currentUser
             };
             ApplyFields(e, f);
-            briletroContext.OperationTools.Add(e);
+            beasContext.OperationTools.Add(e);
 
             // Runs before SaveChanges so that the new row and the deactivated siblings are written
             // in the same SaveChanges call. The new row is excluded by its position id, which is
@@ -188,7 +188,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
             if (resourceType == TypeAlternative && f.IsActive && f.Alternative == 1)
                 await DeactivateOtherAlternativesAsync(operationCode, newToolPosId);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return newToolPosId;
         }
 
@@ -199,7 +199,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
             // mean the caller left it unset.
             if (toolPositionId == 0) throw new ArgumentException("ToolPositionId is required.");
 
-            var e = await briletroContext.OperationTools
+            var e = await beasContext.OperationTools
                 .FirstOrDefaultAsync(t => t.OperationCode == operationCode && t.ToolPositionId == toolPositionId)
                 ?? throw new KeyNotFoundException($"Operation DALROREL {operationCode}/{toolPositionId} not found.");
 
@@ -217,7 +217,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
             if (resourceType == TypeAlternative && f.IsActive && f.Alternative == 1)
                 await DeactivateOtherAlternativesAsync(operationCode, toolPositionId);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         private static void ValidateInputs(string operationCode, DalrorelFields f)
@@ -232,7 +232,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         {
             // Checked only on create. An update finds its row by operation code, so a missing
             // parent shows up as row not found.
-            var exists = await briletroContext.Operations.AsNoTracking().AnyAsync(o => o.Code == operationCode);
+            var exists = await beasContext.Operations.AsNoTracking().AnyAsync(o => o.Code == operationCode);
             if (!exists) throw new KeyNotFoundException($"Parent operation '{operationCode}' not found.");
         }
 
@@ -240,7 +240,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         {
             // The nullable cast makes MaxAsync return null for an empty set instead of throwing.
             // The ?? 0 then yields 1 for the first row.
-            var maxPos = await briletroContext.OperationTools.AsNoTracking()
+            var maxPos = await beasContext.OperationTools.AsNoTracking()
                 .Where(t => t.OperationCode == operationCode)
                 .MaxAsync(t => (int?)t.ToolPositionId) ?? 0;
             return maxPos + 1;
@@ -252,7 +252,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         /// </summary>
         private async Task DeactivateOtherAlternativesAsync(string operationCode, int keepToolPositionId)
         {
-            var others = await briletroContext.OperationTools
+            var others = await beasContext.OperationTools
                 .Where(t => t.OperationCode == operationCode
                             && t.ResourceType == TypeAlternative
                             && t.Alternative == 1

@@ -1,13 +1,13 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Operation.OperationDALROREL;
-using GalvoVan.Models.Operation;
-using GalvoVan.Models.Operation.OperationDALROREL;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Operation.OperationDALROREL;
+using BeasBusiness.Models.Operation;
+using BeasBusiness.Models.Operation.OperationDALROREL;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALROREL
+namespace BeasBusiness.Services.Implementations.Entities.Operations.OperationDALROREL
 {
     /// <summary>
     /// Service for the tools, utilities, parallel resources and alternative resources of an
@@ -29,11 +29,11 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         /// </summary>
         private const string TypeAlternative = "R";
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public OperationDALRORELService(BriletroDbContext briletroContext)
+        public OperationDALRORELService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         /// </summary>
         public async Task<OperationToolDto?> GetToolAsync(string operationCode, int toolPositionId)
         {
-            OperationTUPADB? row = await briletroContext.OperationTools
+            OperationTUPADB? row = await beasContext.OperationTools
                 .AsNoTracking()
                 .AsExpandable()
                 .Include(t => t.Tool)
@@ -52,7 +52,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
 
         public async Task<OperationUtilityDto?> GetUtilityAsync(string operationCode, int toolPositionId)
         {
-            OperationTUPADB? row = await briletroContext.OperationTools
+            OperationTUPADB? row = await beasContext.OperationTools
                 .AsNoTracking()
                 .AsExpandable()
                 .Include(t => t.Tool)
@@ -66,7 +66,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         /// </summary>
         public async Task<OperationParallelDto?> GetParallelAsync(string operationCode, int toolPositionId)
         {
-            OperationTUPADB? row = await briletroContext.OperationTools
+            OperationTUPADB? row = await beasContext.OperationTools
                 .AsNoTracking()
                 .AsExpandable()
                 .Include(t => t.Resource)
@@ -76,7 +76,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
 
         public async Task<OperationAlternativeDto?> GetAlternativeAsync(string operationCode, int toolPositionId)
         {
-            OperationTUPADB? row = await briletroContext.OperationTools
+            OperationTUPADB? row = await beasContext.OperationTools
                 .AsNoTracking()
                 .AsExpandable()
                 .Include(t => t.Resource)
@@ -172,14 +172,14 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         /// </summary>
         public async Task DeleteAsync(string operationCode, int toolPositionId, string currentUser)
         {
-            OperationTUPADB? existing = await briletroContext.OperationTools
+            OperationTUPADB? existing = await beasContext.OperationTools
                 .FirstOrDefaultAsync(t => t.OperationCode == operationCode && t.ToolPositionId == toolPositionId);
             if (existing == null)
             {
                 throw new EntityNotFoundException("OPERATION_RESOURCE", operationCode, toolPositionId);
             }
-            briletroContext.OperationTools.Remove(existing);
-            await briletroContext.SaveChangesAsync();
+            beasContext.OperationTools.Remove(existing);
+            await beasContext.SaveChangesAsync();
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
                 ModifiedUser = currentUser
             };
             ApplyFields(entity, f);
-            briletroContext.OperationTools.Add(entity);
+            beasContext.OperationTools.Add(entity);
 
             // Only an active row with Alternative equal to 1 switches the others off; an inactive
             // or non-1 alternative leaves existing ones untouched. Alternative null counts as not
@@ -221,7 +221,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
                 await DeactivateOtherAlternativesAsync(operationCode, newToolPosId);
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return newToolPosId;
         }
 
@@ -239,7 +239,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
                 throw FieldValidationException.Required("ToolPositionId");
             }
 
-            OperationTUPADB? existing = await briletroContext.OperationTools
+            OperationTUPADB? existing = await beasContext.OperationTools
                 .FirstOrDefaultAsync(t => t.OperationCode == operationCode && t.ToolPositionId == toolPositionId);
             if (existing == null)
             {
@@ -259,7 +259,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
                 await DeactivateOtherAlternativesAsync(operationCode, toolPositionId);
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         /// </summary>
         private async Task EnsureOperationExistsAsync(string operationCode)
         {
-            bool exists = await briletroContext.Operations
+            bool exists = await beasContext.Operations
                 .AsNoTracking()
                 .AnyAsync(o => o.Code == operationCode);
             if (!exists)
@@ -300,7 +300,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         private async Task<int> NextToolPositionIdAsync(string operationCode)
         {
             // The cast to int? makes MaxAsync return null on an empty set instead of throwing.
-            int? currentMax = await briletroContext.OperationTools
+            int? currentMax = await beasContext.OperationTools
                 .AsNoTracking()
                 .Where(t => t.OperationCode == operationCode)
                 .MaxAsync(t => (int?)t.ToolPositionId);
@@ -313,7 +313,7 @@ namespace GalvoVan.Services.Implementations.Entities.Operations.OperationDALRORE
         /// </summary>
         private async Task DeactivateOtherAlternativesAsync(string operationCode, int keepToolPositionId)
         {
-            List<OperationTUPADB> others = await briletroContext.OperationTools
+            List<OperationTUPADB> others = await beasContext.OperationTools
                 .Where(t =>
                     t.OperationCode == operationCode &&
                     t.ResourceType == TypeAlternative &&

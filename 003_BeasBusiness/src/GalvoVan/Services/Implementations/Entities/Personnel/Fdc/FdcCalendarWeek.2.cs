@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
 /// <summary>
 /// Rotation indexing for the FDC analyzer, based on calendar-week arithmetic (ISO year-week)

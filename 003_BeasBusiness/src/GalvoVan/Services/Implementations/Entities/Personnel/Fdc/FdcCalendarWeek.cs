@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
 /// <summary>
 /// ISO calendar week of a date.

@@ -1,4 +1,4 @@
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
 /// <summary>
 /// Data for one analysis: personnel, related configuration, shift definitions and rounding rules
@@ -6,20 +6,20 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
 /// </summary>
 internal sealed class FdcDataSet
 {
-    public required GalvoVan.Models.Personnel.PersonnelDB Person { get; init; }
-    public required List<GalvoVan.Models.Personnel.PersonnelSpecialShiftDB> SpecialShifts { get; init; }
-    public required List<GalvoVan.Models.Personnel.PersonnelRuleWorkingTimeDB> ShiftModels { get; init; }
+    public required BeasBusiness.Models.Personnel.PersonnelDB Person { get; init; }
+    public required List<BeasBusiness.Models.Personnel.PersonnelSpecialShiftDB> SpecialShifts { get; init; }
+    public required List<BeasBusiness.Models.Personnel.PersonnelRuleWorkingTimeDB> ShiftModels { get; init; }
     public required Dictionary<DateTime, string> DayTemplateByDate { get; init; }       // Normalized to .Date
     public required Dictionary<DateTime, decimal> WorkdayPercentByDate { get; init; }
-    public required Dictionary<string, GalvoVan.Models.ShiftDefinition.ShiftDefinitionDB> ShiftsById { get; init; }
+    public required Dictionary<string, BeasBusiness.Models.ShiftDefinition.ShiftDefinitionDB> ShiftsById { get; init; }
     public required Dictionary<(string TemplateKey, string ShiftId), string> WageTypeByTemplateAndShift { get; init; }
     public required Dictionary<(string TemplateKey, string ShiftId), FdcShiftWindows> WindowsByTemplateAndShift { get; init; }
     public required Dictionary<string, FdcRoundingRule> RulesById { get; init; }
 
-    public required List<GalvoVan.Models.AbsenceTime.AbsenceTimeDB> Absences { get; init; }
-    public required Dictionary<string, GalvoVan.Models.AbsenceType.AbsenceTypeDB> AbsenceTypesById { get; init; }
+    public required List<BeasBusiness.Models.AbsenceTime.AbsenceTimeDB> Absences { get; init; }
+    public required Dictionary<string, BeasBusiness.Models.AbsenceType.AbsenceTypeDB> AbsenceTypesById { get; init; }
 
-    public required List<GalvoVan.Models.ShiftDefinition.AttendanceTimeDB> AttendanceRows { get; init; }
+    public required List<BeasBusiness.Models.ShiftDefinition.AttendanceTimeDB> AttendanceRows { get; init; }
 
     /// <summary>Resolve shift windows for the given day's template and shift. Null if there is no
     /// shift id, no day template, or no windows for that template and shift.</summary>

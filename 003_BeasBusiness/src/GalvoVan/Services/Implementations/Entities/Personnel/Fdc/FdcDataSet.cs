@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.AbsenceType;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ShiftDefinition;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.AbsenceType;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ShiftDefinition;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
 /// <summary>
 /// Everything the evaluation reads, fetched once per employee and period.

@@ -1,35 +1,34 @@
-using GalvoVan.Data;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.AbsenceType;
-using GalvoVan.Models.BriletroKalender;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.PeriodRule;
-using GalvoVan.Models.ShiftDefinition;
-using GalvoVan.Services.Interfaces.Calculations.Fdc;
+using BeasBusiness.Data;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.AbsenceType;
+using BeasBusiness.Models.BeasKalender;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.PeriodRule;
+using BeasBusiness.Models.ShiftDefinition;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
-internal static class FdcDataSetLoader
+internal static partial class FdcDataSetLoader
 {
     public static async Task<FdcDataSet> LoadAsync(
-        BriletroDbContext briletroContext,
+        BeasDbContext beasContext,
         string trimmedPersId,
         DateTime minDay,
         DateTime maxDay)
     {
         // Stored ids are trimmed before comparing, so the caller has to pass an id that is already
         // trimmed. Person is null when no row matches.
-        var person = await briletroContext.Personnel
+        var person = await beasContext.Personnel
             .AsNoTracking()
             .FirstOrDefaultAsync(p => p.PersId.Trim() == trimmedPersId);
 
-        var specialShifts = await briletroContext.PersonnelSpecialShifts
+        var specialShifts = await beasContext.PersonnelSpecialShifts
             .AsNoTracking()
             .Where(s => s.PersId.Trim() == trimmedPersId)
             .ToListAsync();
 
-        var shiftModels = await briletroContext.PersonnelRuleWorkingTimes
+        var shiftModels = await beasContext.PersonnelRuleWorkingTimes
             .AsNoTracking()
             .Where(m => m.PersId.Trim() == trimmedPersId)
             .ToListAsync();
@@ -39,7 +38,7 @@ internal static class FdcDataSetLoader
         // inclusive to 05-01 exclusive.
         var calendarStart = new DateTime(minDay.Year, minDay.Month, 1);
         var calendarEnd = new DateTime(maxDay.Year, maxDay.Month, 1).AddMonths(1);
-        var calendar = await briletroContext.BriletroKalenders
+        var calendar = await beasContext.BeasKalenders
             .AsNoTracking()
             .Where(k => k.DateId >= calendarStart && k.DateId < calendarEnd)
             .ToListAsync();
@@ -52,11 +51,11 @@ internal static class FdcDataSetLoader
             .GroupBy(k => k.DateId.Date)
             .ToDictionary(g => g.Key, g => g.First().WorkPercentage ?? 0m);
 
-        var shifts = await briletroContext.ShiftDefinitions.AsNoTracking().ToListAsync();
+        var shifts = await beasContext.ShiftDefinitions.AsNoTracking().ToListAsync();
         var shiftsById = shifts
             .GroupBy(s => s.SchichtId.Trim())
             .ToDictionary(g => g.Key, g => g.First());
-        var shiftWorkHours = await briletroContext.ShiftWorkHours.AsNoTracking().ToListAsync();
+        var shiftWorkHours = await beasContext.ShiftWorkHours.AsNoTracking().ToListAsync();
         var wageTypeByTemplateAndShift = shiftWorkHours
             .GroupBy(w => (Template: w.TagmusterId.Trim(), Shift: w.SchichtId.Trim()))
             .ToDictionary(g => g.Key, g => AttendanceEffectiveValueResolver.Trimmed(g.First().Wagetype));
@@ -68,7 +67,7 @@ internal static class FdcDataSetLoader
             .Where(x => x.Windows is not null)
             .ToDictionary(x => x.Key, x => x.Windows!);
 
-        var periodRules = await briletroContext.PeriodRules.AsNoTracking().ToListAsync();
+        var periodRules = await beasContext.PeriodRules.AsNoTracking().ToListAsync();
         var rulesById = periodRules
             .GroupBy(p => p.StdRglId.Trim())
             .ToDictionary(g => g.Key, g => FdcRoundingRule.From(g.First()));
@@ -78,7 +77,7 @@ internal static class FdcDataSetLoader
         // maxDay 2024-03-12 this reads VonDat from 03-08 up to, not including, 03-15.
         var attendanceStart = minDay.AddDays(-2);
         var attendanceEnd = maxDay.AddDays(3);
-        var absences = await briletroContext.AbsenceTimes
+        var absences = await beasContext.AbsenceTimes
             .AsNoTracking()
             .Where(a => a.PersId != null && a.PersId.Trim() == trimmedPersId)
             .ToListAsync();
@@ -89,12 +88,12 @@ internal static class FdcDataSetLoader
                 && a.Von.Value.Date <= maxDay.Date
                 && (a.Bis ?? a.Von).Value.Date >= minDay.Date)
             .ToList();
-        var absenceTypes = await briletroContext.AbsenceTypes.AsNoTracking().ToListAsync();
+        var absenceTypes = await beasContext.AbsenceTypes.AsNoTracking().ToListAsync();
         var absenceTypesById = absenceTypes
             .GroupBy(t => t.AbsenceReasonId.Trim())
             .ToDictionary(g => g.Key, g => g.First());
 
-        var attendanceRows = await briletroContext.AttendanceTimes
+        var attendanceRows = await beasContext.AttendanceTimes
             .AsNoTracking()
             .Where(x => x.PersId != null
                 && x.PersId.Trim() == trimmedPersId

@@ -1,42 +1,42 @@
-using GalvoVan.Data;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.AbsenceType;
-using GalvoVan.Models.BriletroKalender;
-using GalvoVan.Models.PeriodRule;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ShiftDefinition;
+using BeasBusiness.Data;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.AbsenceType;
+using BeasBusiness.Models.BeasKalender;
+using BeasBusiness.Models.PeriodRule;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ShiftDefinition;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc
 {
     /// <summary>
     /// Loads the history-independent inputs the FDC composer needs. Every query applies
     /// <c>AsNoTracking</c>: these are reference / definition tables that are only read.
     /// </summary>
-    internal static class FdcDataSetLoader
+    internal static partial class FdcDataSetLoader
     {
         /// <summary>
         /// Loads one person's rows, plus the complete shift, work-hour, rule and absence-type
         /// tables, for the day range minDay..maxDay.
         /// </summary>
         public static async global::System.Threading.Tasks.Task<FdcDataSet> LoadAsync(
-            BriletroDbContext briletroContext,
+            BeasDbContext beasContext,
             string trimmedPersId,
             global::System.DateTime minDay,
             global::System.DateTime maxDay)
         {
             // Ids are compared after trimming the stored value, so padded column values still
             // match. When no row matches, Person is null.
-            var person = await briletroContext.Personnel
+            var person = await beasContext.Personnel
                 .AsNoTracking()
                 .FirstOrDefaultAsync(p => p.PersId.Trim() == trimmedPersId);
 
-            var specialShifts = await briletroContext.PersonnelSpecialShifts
+            var specialShifts = await beasContext.PersonnelSpecialShifts
                 .AsNoTracking()
                 .Where(s => s.PersId.Trim() == trimmedPersId)
                 .ToListAsync();
 
-            var shiftModels = await briletroContext.PersonnelRuleWorkingTimes
+            var shiftModels = await beasContext.PersonnelRuleWorkingTimes
                 .AsNoTracking()
                 .Where(m => m.PersId.Trim() == trimmedPersId)
                 .ToListAsync();
@@ -46,7 +46,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc
             // The end is exclusive: the first of the month after maxDay. For maxDay 2025-03-17 the
             // query reads up to but not including 2025-04-01.
             var calendarEnd = new global::System.DateTime(maxDay.Year, maxDay.Month, 1).AddMonths(1);
-            var calendarRows = await briletroContext.BriletroKalenders
+            var calendarRows = await beasContext.BeasKalenders
                 .AsNoTracking()
                 .Where(k => k.DateId >= calendarStart && k.DateId < calendarEnd)
                 .ToListAsync();
@@ -62,7 +62,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc
                 .GroupBy(k => k.DateId.Date)
                 .ToDictionary(g => g.Key, g => g.First().WorkPercentage ?? 0m);
 
-            var shifts = await briletroContext.ShiftDefinitions
+            var shifts = await beasContext.ShiftDefinitions
                 .AsNoTracking()
                 .ToListAsync();
             // Ids are trimmed before grouping. Ids that differ only in padding resolve to the
@@ -71,12 +71,12 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc
                 .GroupBy(s => s.SchichtId.Trim())
                 .ToDictionary(g => g.Key, g => g.First());
 
-            var workHourRows = await briletroContext.ShiftWorkHours
+            var workHourRows = await beasContext.ShiftWorkHours
                 .AsNoTracking()
                 .ToListAsync();
             var workHours = FdcWorkHours.From(workHourRows);
 
-            var periodRules = await briletroContext.PeriodRules
+            var periodRules = await beasContext.PeriodRules
                 .AsNoTracking()
                 .ToListAsync();
             var rulesById = periodRules
@@ -88,7 +88,7 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc
             // The upper bound is exclusive, so adding three days keeps rows that start on maxDay +
             // 2 and still drops maxDay + 3.
             var attendanceEnd = maxDay.AddDays(3);
-            var absenceRows = await briletroContext.AbsenceTimes
+            var absenceRows = await beasContext.AbsenceTimes
                 .AsNoTracking()
                 .Where(a => a.PersId != null && a.PersId.Trim() == trimmedPersId)
                 .ToListAsync();
@@ -99,14 +99,14 @@ namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc
                 .Where(a => a.Von.HasValue && a.Von.Value.Date <= maxDay.Date
                     && (a.Bis ?? a.Von).Value.Date >= minDay.Date)
                 .ToList();
-            var absenceTypes = await briletroContext.AbsenceTypes
+            var absenceTypes = await beasContext.AbsenceTypes
                 .AsNoTracking()
                 .ToListAsync();
             var absenceTypesById = absenceTypes
                 .GroupBy(t => t.AbsenceReasonId.Trim())
                 .ToDictionary(g => g.Key, g => g.First());
 
-            var attendanceRows = await briletroContext.AttendanceTimes
+            var attendanceRows = await beasContext.AttendanceTimes
                 .AsNoTracking()
                 .Where(x => x.PersId != null
                     && x.PersId.Trim() == trimmedPersId

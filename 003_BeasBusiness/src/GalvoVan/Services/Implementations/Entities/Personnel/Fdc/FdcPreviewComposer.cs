@@ -1,7 +1,7 @@
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ShiftDefinition;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ShiftDefinition;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc
 {
     /// <summary>Assembles the UI preview from the arithmetic output and the reference data.</summary>
     internal static class FdcPreviewComposer

@@ -1,9 +1,9 @@
-using GalvoVan.Models;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ShiftDefinition;
+using BeasBusiness.Models;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ShiftDefinition;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
 /// <summary>
 /// The pure per-day computation of a personnel roster: planned time, attendance, absences,

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GalvoVan.Models.AbsenceTime;
-using GalvoVan.Models.AbsenceType;
-using GalvoVan.Models.Personnel;
-using GalvoVan.Models.ShiftDefinition;
+using BeasBusiness.Models.AbsenceTime;
+using BeasBusiness.Models.AbsenceType;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.ShiftDefinition;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
 /// <summary>Inputs, absences, Soll/Ist and Zeitbereiche → one <c>PersonnelDayTimeDB</c> row.</summary>
 internal static class FdcRosterCalculator

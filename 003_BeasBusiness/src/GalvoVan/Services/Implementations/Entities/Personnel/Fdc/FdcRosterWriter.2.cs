@@ -1,12 +1,12 @@
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
 /// <summary>
 /// Delete-first rewriter of the roster: for the given employee the existing rows of the
 /// given days are removed, THEN the days that have a day template are computed and written.
 /// </summary>
-internal sealed class FdcRosterWriter(GalvoVan.Data.BriletroDbContext briletroContext)
+internal sealed class FdcRosterWriter(BeasBusiness.Data.BeasDbContext beasContext)
 {
     /// <summary>
     /// Both ends are included and times are ignored. If from is after to, nothing is yielded.
@@ -33,18 +33,18 @@ internal sealed class FdcRosterWriter(GalvoVan.Data.BriletroDbContext briletroCo
         }
 
         var (minDay, maxDay) = (daySet[0], daySet[^1]);
-        var data = await FdcDataSetLoader.LoadAsync(briletroContext, trimmed, minDay, maxDay);
+        var data = await FdcDataSetLoader.LoadAsync(beasContext, trimmed, minDay, maxDay);
         var resolver = data.CreateResolver();
         var today = DateTime.Today;
 
         // Load the rows of the covered range; only those of the requested days are removed.
         var deleteEnd = maxDay.AddDays(1);
-        var existing = await briletroContext.PersonnelDayTimes
+        var existing = await beasContext.PersonnelDayTimes
             .Where(t => t.PersId.Trim() == trimmed && t.DateId >= minDay && t.DateId < deleteEnd)
             .ToListAsync();
         // Removal happens before the adds. A requested day without a day template therefore ends
         // with no row at all.
-        briletroContext.PersonnelDayTimes.RemoveRange(existing.Where(t => daySet.Contains(t.DateId.Date)));
+        beasContext.PersonnelDayTimes.RemoveRange(existing.Where(t => daySet.Contains(t.DateId.Date)));
 
         foreach (var day in daySet)
         {
@@ -52,10 +52,10 @@ internal sealed class FdcRosterWriter(GalvoVan.Data.BriletroDbContext briletroCo
             {
                 continue;
             }
-            briletroContext.PersonnelDayTimes.Add(FdcRosterCalculator.CalculateDay(data, resolver, trimmed, day, today));
+            beasContext.PersonnelDayTimes.Add(FdcRosterCalculator.CalculateDay(data, resolver, trimmed, day, today));
         }
 
         // The removes and adds are saved in one SaveChanges call.
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 }

@@ -1,16 +1,16 @@
-using GalvoVan.Data;
+using BeasBusiness.Data;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
 /// <summary>Rebuilds a person's own Personnel_DayTime rows.</summary>
 internal sealed class FdcRosterWriter
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public FdcRosterWriter(BriletroDbContext briletroContext)
+    public FdcRosterWriter(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public static IEnumerable<DateTime> DayRange(DateTime from, DateTime to)
@@ -29,26 +29,26 @@ internal sealed class FdcRosterWriter
         var minDay = daySet[0];
         var maxDay = daySet[^1];
 
-        var data     = await FdcDataSetLoader.LoadAsync(briletroContext, trimmed, minDay, maxDay);
+        var data     = await FdcDataSetLoader.LoadAsync(beasContext, trimmed, minDay, maxDay);
         var resolver = data.CreateResolver();
         var today    = DateTime.Today;
         var deleteEnd = maxDay.AddDays(1);
 
-        var existing = await briletroContext.PersonnelDayTimes
+        var existing = await beasContext.PersonnelDayTimes
             .Where(t => t.PersId.Trim() == trimmed && t.DateId >= minDay && t.DateId < deleteEnd)
             .ToListAsync();
         // Only days in the set are removed, so gaps inside the min–max range keep their rows.
-        briletroContext.PersonnelDayTimes.RemoveRange(existing.Where(t => daySet.Contains(t.DateId.Date)));
+        beasContext.PersonnelDayTimes.RemoveRange(existing.Where(t => daySet.Contains(t.DateId.Date)));
 
         foreach (var day in daySet)
         {
             // A day without a template loses its old row and gets no new one.
             if (!data.DayTemplateByDate.ContainsKey(day)) continue;
-            briletroContext.PersonnelDayTimes.Add(FdcRosterCalculator.CalculateDay(
+            beasContext.PersonnelDayTimes.Add(FdcRosterCalculator.CalculateDay(
                 data, resolver, trimmed, day, today));
         }
 
         // Deletes and inserts go out in one save.
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
     }
 }

@@ -1,6 +1,6 @@
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
-using GalvoVan.Models.ShiftDefinition;
+using BeasBusiness.Models.ShiftDefinition;
 
 /// <summary>
 /// One shift's start/end windows in seconds of day, read from

@@ -1,7 +1,7 @@
-namespace GalvoVan.Services.Implementations.Entities.Personnel.Fdc;
+namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 
-using GalvoVan.Models.PeriodRule;
-using GalvoVan.Models.ShiftDefinition;
+using BeasBusiness.Models.PeriodRule;
+using BeasBusiness.Models.ShiftDefinition;
 
 /// <summary>
 /// The Rech_Von / Rech_Bis / RechDauer quantities a daily record is

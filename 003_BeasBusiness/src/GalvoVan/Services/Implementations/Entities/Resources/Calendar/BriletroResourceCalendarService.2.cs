@@ -1,22 +1,22 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Resource.FactoryCalendar;
-using GalvoVan.Models.Resource.LayerPlan;
-using GalvoVan.Models.Resource.ResourceDowntime;
-using GalvoVan.Models.ResourceGroup;
-using GalvoVan.Others.Shared;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Resource.FactoryCalendar;
+using BeasBusiness.Models.Resource.LayerPlan;
+using BeasBusiness.Models.Resource.ResourceDowntime;
+using BeasBusiness.Models.ResourceGroup;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
+namespace BeasBusiness.Services.Implementations.Entities.Resources.Calendar
 {
     /// <summary>
     /// Regenerates the resource_calendars rows for a single eligible resource
     /// (and its group-aggregate row when the resource is a group member).
     /// </summary>
-    public class BriletroResourceCalendarService : IBriletroResourceCalendarService
+    public class BeasResourceCalendarService : IBeasResourceCalendarService
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
         private const int FallbackShiftHours = 8;
         private const int DefaultHorizonDays = 365;
@@ -27,9 +27,9 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
         /// </summary>
         private static readonly DateTime IndefiniteSentinel = InterruptionSentinel.IndefiniteEnd;
 
-        public BriletroResourceCalendarService(BriletroDbContext briletroContext)
+        public BeasResourceCalendarService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         //******************************************************************
@@ -39,7 +39,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
         public async Task<DateTime> GetHorizonEndAsync(DateTime fromDate)
         {
             var from = fromDate.Date;
-            var maxDate = await briletroContext.FactoryCalendars
+            var maxDate = await beasContext.FactoryCalendars
                 .AsNoTracking()
                 .MaxAsync(c => (DateTime?)c.DateId);
 
@@ -57,7 +57,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
         //******************************************************************
         public async Task RegenerateAsync(string resourceCode, DateTime fromDate, DateTime toDate, string currentUser, bool aggregateGroup = true)
         {
-            var resource = await briletroContext.Resources
+            var resource = await beasContext.Resources
                 .AsNoTracking()
                 .FirstOrDefaultAsync(r => r.Code == resourceCode);
 
@@ -71,7 +71,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
             var to = toDate.Date < from ? from.AddDays(DefaultHorizonDays - 65) : toDate.Date;
 
             // Drop existing rows.
-            var existing = await briletroContext.ResourceCalendars
+            var existing = await beasContext.ResourceCalendars
                 .Where(c => c.ResourceType == "" && c.Resource == resourceCode && c.DateId >= from && c.DateId <= to)
                 .ToListAsync();
 
@@ -79,7 +79,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
             // planning end up with none.
             if (existing.Count > 0)
             {
-                briletroContext.ResourceCalendars.RemoveRange(existing);
+                beasContext.ResourceCalendars.RemoveRange(existing);
             }
 
             // 'J' or 'Y', trimmed and case-insensitive, marks a group placeholder. Its rows come
@@ -96,13 +96,13 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
                 var rows = await BuildRowsForResourceAsync(resource, from, to);
                 if (rows.Count > 0)
                 {
-                    briletroContext.ResourceCalendars.AddRange(rows);
+                    beasContext.ResourceCalendars.AddRange(rows);
                 }
             }
 
             // This save must come before aggregation, because AggregateGroupAsync reads the member
             // rows back from the database.
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             var group = resource.Group?.Trim();
             if (aggregateGroup && !string.IsNullOrEmpty(group))
@@ -128,7 +128,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
             if (string.IsNullOrEmpty(effectiveLayerPlan) && !string.IsNullOrEmpty(resource.Group))
             {
                 var groupCode = resource.Group.Trim();
-                var placeholder = await briletroContext.Resources
+                var placeholder = await beasContext.Resources
                     .AsNoTracking()
                     .FirstOrDefaultAsync(r => r.Group == groupCode && (r.IsGroupResource == "J" || r.IsGroupResource == "Y"));
                 effectiveLayerPlan = placeholder?.LayerPlan?.Trim();
@@ -139,13 +139,13 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
             var layerPositions = new Dictionary<string, ResourceLayerPlanPosDB>();
             if (!string.IsNullOrEmpty(effectiveLayerPlan))
             {
-                var plan = await briletroContext.ResourceLayerPlans
+                var plan = await beasContext.ResourceLayerPlans
                     .AsNoTracking()
                     .FirstOrDefaultAsync(x => x.LayerPlan == effectiveLayerPlan);
 
                 calendarId = plan?.CalendarId;
 
-                var positions = await briletroContext.ResourceLayerPlanPositions
+                var positions = await beasContext.ResourceLayerPlanPositions
                     .AsNoTracking()
                     .Where(p => p.LayerPlan == effectiveLayerPlan)
                     .ToListAsync();
@@ -155,13 +155,13 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
             }
 
             // Load planning rows that overlap the range
-            var planningRows = await briletroContext.ResourcePlannings
+            var planningRows = await beasContext.ResourcePlannings
                 .AsNoTracking()
                 .Where(p => p.Resource == resourceCode && p.DateFrom <= toDate && p.DateTo >= fromDate)
                 .ToListAsync();
 
             // Load factory calendar rows
-            var calendarRows = await briletroContext.FactoryCalendars
+            var calendarRows = await beasContext.FactoryCalendars
                 .AsNoTracking()
                 .Where(c => c.DateId >= fromDate && c.DateId <= toDate)
                 .OrderBy(c => c.DateId)
@@ -288,7 +288,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
         //******************************************************************
         public async Task AggregateGroupAsync(string groupCode, DateTime fromDate, DateTime toDate)
         {
-            var groupMembers = await briletroContext.Resources
+            var groupMembers = await beasContext.Resources
                 .AsNoTracking()
                 .Where(r => r.Group == groupCode
                     && (r.IsGroupResource == "J" || r.IsGroupResource == "Y")
@@ -300,7 +300,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
             var placeholderCodes = groupMembers.Select(p => p.Code.Trim()).ToHashSet(StringComparer.OrdinalIgnoreCase);
 
             // Drop existing placeholder rows and the group aggregate row in range
-            var existingRows = await briletroContext.ResourceCalendars
+            var existingRows = await beasContext.ResourceCalendars
                 .Where(c => c.DateId >= fromDate && c.DateId <= toDate
                     && ((c.ResourceType == "" && placeholderCodes.Contains(c.Resource!))
                         || (c.ResourceType == "G" && c.Resource == groupCode)))
@@ -308,10 +308,10 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
 
             if (existingRows.Count > 0)
             {
-                briletroContext.ResourceCalendars.RemoveRange(existingRows);
+                beasContext.ResourceCalendars.RemoveRange(existingRows);
                 // This save runs before the aggregate query so the removed rows are gone from the
                 // database it reads.
-                await briletroContext.SaveChangesAsync();
+                await beasContext.SaveChangesAsync();
             }
 
             // With no planning placeholders, old aggregate rows are removed and nothing new is
@@ -322,7 +322,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
             }
 
             // Aggregate per day.
-            var groupAggregates = await briletroContext.ResourceCalendars
+            var groupAggregates = await beasContext.ResourceCalendars
                 .AsNoTracking()
                 .Where(c => c.ResourceType != "G"
                     && c.Group == groupCode
@@ -387,8 +387,8 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
                 });
             }
 
-            briletroContext.ResourceCalendars.AddRange(newRows);
-            await briletroContext.SaveChangesAsync();
+            beasContext.ResourceCalendars.AddRange(newRows);
+            await beasContext.SaveChangesAsync();
         }
 
         private static int ResolveCalendarPercent(FactoryCalendarDB day, int? calendarId)
@@ -445,7 +445,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
         //******************************************************************
         public async Task RecomputeAsync(string resourceCode, string currentUser)
         {
-            var existing = await briletroContext.ResourceCalendars
+            var existing = await beasContext.ResourceCalendars
                 .Where(c => c.ResourceType == "" && c.Resource == resourceCode)
                 .ToListAsync();
 
@@ -471,10 +471,10 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
                 row.InterruptionTime = 0m;
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             // Load the downtimes that block this resource.
-            var refreshed = await briletroContext.ResourceDowntimes
+            var refreshed = await beasContext.ResourceDowntimes
                 .AsNoTracking()
                 .Where(d => d.ResourceCode == resourceCode
                     && (d.StatusId ?? 0) < 2
@@ -558,7 +558,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar
                 lastProcessed = blockTo > lastProcessed ? blockTo : lastProcessed;
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
     }
 }

@@ -1,16 +1,16 @@
-using GalvoVan.Data;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Resource.FactoryCalendar;
-using GalvoVan.Models.Resource.LayerPlan;
-using GalvoVan.Models.Resource.ResourceDowntime;
-using GalvoVan.Models.Resource.ResourcePlanning;
-using GalvoVan.Models.ResourceGroup;
-using GalvoVan.Others.Shared;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Resource.FactoryCalendar;
+using BeasBusiness.Models.Resource.LayerPlan;
+using BeasBusiness.Models.Resource.ResourceDowntime;
+using BeasBusiness.Models.Resource.ResourcePlanning;
+using BeasBusiness.Models.ResourceGroup;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar;
+namespace BeasBusiness.Services.Implementations.Entities.Resources.Calendar;
 
 /// <summary>
 /// Per-day resource capacity recomputation.
@@ -18,9 +18,9 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.Calendar;
 /// date range; <see cref="AggregateGroupAsync"/> re-aggregates a
 /// capacity-planning group per day.
 /// </summary>
-public class BriletroResourceCalendarService : IBriletroResourceCalendarService
+public class BeasResourceCalendarService : IBeasResourceCalendarService
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
     private const int FallbackShiftHours = 8;
 
@@ -53,9 +53,9 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
         public int? FirstKW { get; set; }
     }
 
-    public BriletroResourceCalendarService(BriletroDbContext briletroContext)
+    public BeasResourceCalendarService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -66,7 +66,7 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
     public async Task<DateTime> GetHorizonEndAsync(DateTime fromDate)
     {
         var from = fromDate.Date;
-        var latestCalendarDay = await briletroContext.FactoryCalendars
+        var latestCalendarDay = await beasContext.FactoryCalendars
             .AsNoTracking()
             .MaxAsync(c => (DateTime?)c.DateId);
 
@@ -84,7 +84,7 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
         string currentUser,
         bool aggregateGroup = true)
     {
-        var resource = await briletroContext.Resources.AsNoTracking().FirstOrDefaultAsync(r => r.Code == resourceCode);
+        var resource = await beasContext.Resources.AsNoTracking().FirstOrDefaultAsync(r => r.Code == resourceCode);
         if (resource is null) return;
         var from = fromDate.Date;
         // A range that ends before it starts is replaced by a window of 300 days from the start.
@@ -120,13 +120,13 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
             var rows = await BuildRowsForResourceAsync(resource, from, to);
             if (rows.Count > 0)
             {
-                briletroContext.ResourceCalendars.AddRange(RoundedToColumnScale(DistinctByKey(rows)));
+                beasContext.ResourceCalendars.AddRange(RoundedToColumnScale(DistinctByKey(rows)));
             }
         }
 
         // The child rows must be saved before aggregation, because BuildChildAggregatesQuery reads
         // them from the database.
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         // A member's recompute also refreshes its group's aggregate rows, unless
         // the caller turns this off.
@@ -139,7 +139,7 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
 
     public async Task RecomputeAsync(string resourceCode, string currentUser)
     {
-        var rows = await briletroContext.ResourceCalendars
+        var rows = await beasContext.ResourceCalendars
             .Where(c => c.ResourceType == "" && c.Resource == resourceCode)
             .ToListAsync();
         if (rows.Count == 0) return;
@@ -153,12 +153,12 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
             r.InterruptionTime = 0;
         }
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         // ── Downtime net pass ─────────────
         // Active, non-tool downtimes with a bounded end are subtracted from the
         // days they cover; days are located by their own date.
-        var downtimes = await briletroContext.ResourceDowntimes.AsNoTracking()
+        var downtimes = await beasContext.ResourceDowntimes.AsNoTracking()
             .Where(d => d.ResourceCode == resourceCode && (d.StatusId ?? 0) < 2
                 && (d.ResourceType == null || d.ResourceType.ToLower() != "tool"))
             .Where(d => d.DateFrom != null && d.DateTo != null && d.DateTo.Value.Year != IndefiniteSentinel.Year)
@@ -216,7 +216,7 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
             }
 
             RoundedToColumnScale(rows);
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
     }
 
@@ -237,7 +237,7 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
         if (string.IsNullOrEmpty(effectiveLayerPlan) && !string.IsNullOrEmpty(resource.Group))
         {
             var groupCode = resource.Group.Trim();
-            var placeholder = await briletroContext.Resources.AsNoTracking()
+            var placeholder = await beasContext.Resources.AsNoTracking()
                 .FirstOrDefaultAsync(r => r.Group == groupCode && (r.IsGroupResource == "J" || r.IsGroupResource == "Y"));
             // The placeholder is looked up by the untrimmed... note that the query compares Group
             // with the trimmed code. With no placeholder, or a placeholder without a plan, the
@@ -249,9 +249,9 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
         var layerPositions = new Dictionary<string, ResourceLayerPlanPosDB>();
         if (!string.IsNullOrEmpty(effectiveLayerPlan))
         {
-            var header = await briletroContext.ResourceLayerPlans.AsNoTracking().FirstOrDefaultAsync(x => x.LayerPlan == effectiveLayerPlan);
+            var header = await beasContext.ResourceLayerPlans.AsNoTracking().FirstOrDefaultAsync(x => x.LayerPlan == effectiveLayerPlan);
             calendarId = header?.CalendarId;
-            var postions = await briletroContext.ResourceLayerPlanPositions.AsNoTracking().Where(p => p.LayerPlan == effectiveLayerPlan).ToListAsync();
+            var postions = await beasContext.ResourceLayerPlanPositions.AsNoTracking().Where(p => p.LayerPlan == effectiveLayerPlan).ToListAsync();
             // Positions are keyed by the trimmed DayPatternId and compared case-insensitively.
             // ToDictionary throws if two positions of one plan trim to the same pattern.
             layerPositions = postions.ToDictionary(p => p.DayPatternId.Trim(), p => p, StringComparer.OrdinalIgnoreCase);
@@ -260,13 +260,13 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
 
         // ── Day calendar for the window ──
         var toExclusive = toDate.Date.AddDays(1);
-        var days = await briletroContext.FactoryCalendars.AsNoTracking()
+        var days = await beasContext.FactoryCalendars.AsNoTracking()
             .Where(c => c.DateId >= fromDate && c.DateId < toExclusive)
             .OrderBy(c => c.DateId)
             .ToListAsync();
 
         // ── ResourcePlanning overrides for this resource ──
-        var planningRows = await briletroContext.ResourcePlannings.AsNoTracking()
+        var planningRows = await beasContext.ResourcePlannings.AsNoTracking()
             .Where(p => p.Resource == resourceCode && p.DateFrom < toExclusive && p.DateTo >= fromDate)
             .ToListAsync();
 
@@ -382,7 +382,7 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
     /// </summary>
     private async Task AggregateGroupRowsAsync(string groupCode, DateTime fromDate, DateTime toDate)
     {
-        var placeholders = await briletroContext.Resources.AsNoTracking()
+        var placeholders = await beasContext.Resources.AsNoTracking()
             .Where(r => r.Group == groupCode
                 && (r.IsGroupResource == "J" || r.IsGroupResource == "Y")
                 && (r.CapacityPlanning ?? 1) == 1)
@@ -430,8 +430,8 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
             });
         }
 
-        briletroContext.ResourceCalendars.AddRange(RoundedToColumnScale(DistinctByKey(rows)));
-        await briletroContext.SaveChangesAsync();
+        beasContext.ResourceCalendars.AddRange(RoundedToColumnScale(DistinctByKey(rows)));
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>
@@ -441,7 +441,7 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
     internal IQueryable<ResourceCalendarDB> BuildResourceRowsQuery(string resourceCode, DateTime fromDate, DateTime toDate)
     {
         var toExclusive = toDate.Date.AddDays(1);
-        return briletroContext.ResourceCalendars.Where(c =>
+        return beasContext.ResourceCalendars.Where(c =>
             c.ResourceType == "" && c.Resource == resourceCode
             && c.DateId >= fromDate && c.DateId < toExclusive);
     }
@@ -455,7 +455,7 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
         string groupCode, IReadOnlyCollection<string> placeholderCodes, DateTime fromDate, DateTime toDate)
     {
         var toExclusive = toDate.Date.AddDays(1);
-        return briletroContext.ResourceCalendars.Where(c =>
+        return beasContext.ResourceCalendars.Where(c =>
             c.DateId >= fromDate && c.DateId < toExclusive
             && ((c.ResourceType == "" && placeholderCodes.Contains(c.Resource))
                 || (c.ResourceType == "G" && c.Resource == groupCode)));
@@ -470,7 +470,7 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
     {
         var toExclusive = toDate.Date.AddDays(1);
 
-        return briletroContext.ResourceCalendars.AsNoTracking()
+        return beasContext.ResourceCalendars.AsNoTracking()
             .Where(c => c.ResourceType != "G" && c.Group == groupCode
                 && c.DateId >= fromDate && c.DateId < toExclusive
                 && !placeholderCodes.Contains(c.Resource))
@@ -493,7 +493,7 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
     {
         // ExecuteDeleteAsync runs straight against the database and bypasses the change tracker.
         // Entities already tracked for these rows are not marked as deleted.
-        if (briletroContext.Database.IsRelational())
+        if (beasContext.Database.IsRelational())
         {
             await rows.ExecuteDeleteAsync();
             return;
@@ -501,8 +501,8 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
 
         var loaded = await rows.ToListAsync();
         if (loaded.Count == 0) return;
-        briletroContext.ResourceCalendars.RemoveRange(loaded);
-        await briletroContext.SaveChangesAsync();
+        beasContext.ResourceCalendars.RemoveRange(loaded);
+        await beasContext.SaveChangesAsync();
     }
 
     /// <summary>
@@ -558,13 +558,13 @@ public class BriletroResourceCalendarService : IBriletroResourceCalendarService
     {
         // A nested call joins the caller's transaction, so RegenerateAsync's group aggregation
         // commits or rolls back together with the rows.
-        if (!briletroContext.Database.IsRelational() || briletroContext.Database.CurrentTransaction is not null)
+        if (!beasContext.Database.IsRelational() || beasContext.Database.CurrentTransaction is not null)
         {
             await work();
             return;
         }
 
-        await using var tx = await briletroContext.Database.BeginTransactionAsync();
+        await using var tx = await beasContext.Database.BeginTransactionAsync();
         // If work throws, the transaction is disposed without a commit and the deletes are rolled
         // back.
         await work();

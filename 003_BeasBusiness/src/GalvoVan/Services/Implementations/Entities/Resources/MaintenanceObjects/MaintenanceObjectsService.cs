@@ -1,17 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceObjects;
+namespace BeasBusiness.Services.Implementations.Entities.Resources.MaintenanceObjects;
 
 /// <summary>
 /// Holds only the context; no members are shown for this repository.
 /// </summary>
 public class MaintenanceObjectsService : IMaintenanceObjectsRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public MaintenanceObjectsService(BriletroDbContext briletroContext)
+    public MaintenanceObjectsService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

@@ -1,16 +1,16 @@
 using System.Data;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Resource.MaintenanceOrder;
-using GalvoVan.Models.Maintenance.MaintenancePlan;
-using GalvoVan.Models.Resource.MaintenanceOrder;
-using GalvoVan.Models.WorkOrder;
-using GalvoVan.Others;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Resource.MaintenanceOrder;
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
+using BeasBusiness.Models.Resource.MaintenanceOrder;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Others;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
+namespace BeasBusiness.Services.Implementations.Entities.Resources.MaintenanceOrders
 {
     public partial class MaintenanceOrdersService : IMaintenanceOrdersRepository
     {
@@ -18,14 +18,14 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
         private const int ClosedStatus = 2;
         private const string InterruptionBaseType = "mtc";
         private const string InterruptionAllocationDocType = "interruption";
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
         private readonly IMaintenanceOrderDocumentsRepository orderDocuments;
 
         public MaintenanceOrdersService(
-            BriletroDbContext briletroContext,
+            BeasDbContext beasContext,
             IMaintenanceOrderDocumentsRepository orderDocuments)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
             this.orderDocuments = orderDocuments;
         }
 
@@ -43,12 +43,12 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
             var planId = dto.PlanId.Trim();
             await ValidatePlanExistsAsync(dto.MaintenanceNumber, planId);
 
-            await using var tx = await briletroContext.Database.BeginTransactionAsync(IsolationLevel.Serializable);
+            await using var tx = await beasContext.Database.BeginTransactionAsync(IsolationLevel.Serializable);
 
             // An empty table gives a null max, so the first order gets 1; otherwise max plus one,
             // e.g. max 41 gives 42. The serializable transaction keeps two concurrent creates from
             // reading the same max.
-            var docEntry = await briletroContext.MaintenanceOrders.MaxAsync(x => (int?)x.DocEntry) + 1 ?? 1;
+            var docEntry = await beasContext.MaintenanceOrders.MaxAsync(x => (int?)x.DocEntry) + 1 ?? 1;
             var now = DateTime.Now;
             var dbEntity = new MaintenanceOrderDB
             {
@@ -70,8 +70,8 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
                 ModifiedUser = currentUser
             };
 
-            briletroContext.MaintenanceOrders.Add(dbEntity);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MaintenanceOrders.Add(dbEntity);
+            await beasContext.SaveChangesAsync();
             await tx.CommitAsync();
 
             // Rereading through the query shape used by GetByKeyAsync returns the same projection
@@ -107,7 +107,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
             dbEntity.ModifiedTimestamp = DateTime.Now;
             dbEntity.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return await GetByKeyAsync(maintenanceNumber, planId, docEntry)
                 ?? MaintenanceOrderMapper.ToDto(dbEntity, null);
         }
@@ -118,7 +118,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
             // Whole-series delete applies only when the order has a recurrence id; otherwise just
             // this order is removed.
             var orders = wholeSeries && order.RecurrenceId is { } recurrenceId
-                ? await briletroContext.MaintenanceOrders
+                ? await beasContext.MaintenanceOrders
                     .Where(x => x.MaintenanceNumber == maintenanceNumber
                                 && x.PlanId == planId
                                 && x.RecurrenceId == recurrenceId)
@@ -136,8 +136,8 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
             // Interruptions and their allocations are only marked for removal here; the single
             // save below commits them together with the orders.
             await RemoveInterruptionsAsync(docEntries);
-            briletroContext.MaintenanceOrders.RemoveRange(orders);
-            await briletroContext.SaveChangesAsync();
+            beasContext.MaintenanceOrders.RemoveRange(orders);
+            await beasContext.SaveChangesAsync();
         }
 
         private static void EnsureHasNoFollowUpDocuments(MaintenanceOrderDB order)
@@ -162,7 +162,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
             // Nullable copies let Contains compare against the nullable base document number in
             // the query.
             var orderNumbers = docEntries.Select(x => (int?)x).ToList();
-            var interruptions = await briletroContext.ResourceDowntimes
+            var interruptions = await beasContext.ResourceDowntimes
                 .Where(x => x.BaseType != null
                             && x.BaseType.Trim() == InterruptionBaseType
                             && orderNumbers.Contains(x.BaseDocumentNumber))
@@ -174,14 +174,14 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
                 return;
 
             var interruptionNumbers = interruptions.Select(x => (int?)x.InternalNumber).ToList();
-            var allocations = await briletroContext.ResourceAllocations
+            var allocations = await beasContext.ResourceAllocations
                 .Where(x => x.DocType != null
                             && x.DocType.Trim() == InterruptionAllocationDocType
                             && interruptionNumbers.Contains(x.DocEntry))
                 .ToListAsync();
 
-            briletroContext.ResourceAllocations.RemoveRange(allocations);
-            briletroContext.ResourceDowntimes.RemoveRange(interruptions);
+            beasContext.ResourceAllocations.RemoveRange(allocations);
+            beasContext.ResourceDowntimes.RemoveRange(interruptions);
         }
 
         private async Task EnsureNoOpenTimeStampsAsync(MaintenanceOrderDB order)
@@ -192,7 +192,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
                 return;
 
             // Any time-stamp row for the work order counts as open.
-            var hasOpenStamps = await briletroContext.WorkOrderTimeStamps
+            var hasOpenStamps = await beasContext.WorkOrderTimeStamps
                 .AnyAsync(x => x.DocEntry == workOrder);
 
             if (hasOpenStamps)
@@ -235,7 +235,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
         }
 
         private async Task<MaintenanceOrderDB> FindAsync(int maintenanceNumber, string planId, int docEntry) =>
-            await briletroContext.MaintenanceOrders.FirstOrDefaultAsync(x =>
+            await beasContext.MaintenanceOrders.FirstOrDefaultAsync(x =>
                 x.MaintenanceNumber == maintenanceNumber
                 && x.PlanId == planId
                 && x.DocEntry == docEntry)
@@ -244,7 +244,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.MaintenanceOrders
         private async Task ValidatePlanExistsAsync(int maintenanceNumber, string planId)
         {
             // Read-only existence check, so no plan is tracked by the context.
-            var exists = await briletroContext.MaintenancePlans.AsNoTracking()
+            var exists = await beasContext.MaintenancePlans.AsNoTracking()
                 .AnyAsync(x => x.MaintenanceNumber == maintenanceNumber && x.PlanId == planId);
 
             if (!exists)

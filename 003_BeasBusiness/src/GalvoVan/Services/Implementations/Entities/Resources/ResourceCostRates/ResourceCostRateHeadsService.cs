@@ -1,20 +1,20 @@
 using System.Linq;
 using LinqKit;
-using GalvoVan.Data;
-using GalvoVan.Models.Resource.ResourceCostRate;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Resource.ResourceCostRate;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
+namespace BeasBusiness.Services.Implementations.Entities.Resources.ResourceCostRates
 {
     public partial class ResourceCostRateHeadsService : IResourceCostRateHeadsRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public ResourceCostRateHeadsService(BriletroDbContext briletroContext)
+        public ResourceCostRateHeadsService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public Task<ResourceCostRateHeadDto> GetByKeyAsync(string costRate)
@@ -30,13 +30,13 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
             if (trimmedCostRate.Length == 0) throw new ArgumentException("A cost rate id is required.");
 
             // Read without tracking because the result is only used as a yes/no check.
-            var exists = await briletroContext.ResourceCostRateHeads.AsNoTracking()
+            var exists = await beasContext.ResourceCostRateHeads.AsNoTracking()
                 .AnyAsync(x => x.CostRateCode == trimmedCostRate);
             if (exists) throw new AlreadyExistsException("COST_RATE", trimmedCostRate);
 
             var now = DateTime.Now;
-            briletroContext.ResourceCostRateHeads.Add(NewHead(trimmedCostRate, dto, currentUser, now));
-            await briletroContext.SaveChangesAsync();
+            beasContext.ResourceCostRateHeads.Add(NewHead(trimmedCostRate, dto, currentUser, now));
+            await beasContext.SaveChangesAsync();
 
             // Reads the saved head back through the shared projection so callers get the same
             // shape as a normal get.
@@ -47,7 +47,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
         {
             var trimmedCostRate = costRate.Trim();
             // Tracked on purpose: the field changes below are written by the single save.
-            var existing = await briletroContext.ResourceCostRateHeads.FirstOrDefaultAsync(x => x.CostRateCode == trimmedCostRate);
+            var existing = await beasContext.ResourceCostRateHeads.FirstOrDefaultAsync(x => x.CostRateCode == trimmedCostRate);
             if (existing == null) throw new EntityNotFoundException("COST_RATE", trimmedCostRate);
 
             existing.Description = dto.Description;
@@ -57,7 +57,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
             existing.ModifiedTimestamp = DateTime.Now;
             existing.ModifiedUser = currentUser;
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return Get().First(x => x.CostRate == trimmedCostRate);
         }
@@ -69,11 +69,11 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
             // The target code is required; the source code is only looked up and may be absent.
             if (trimmedTarget.Length == 0) throw new ArgumentException("A cost rate id is required.");
 
-            var source = await briletroContext.ResourceCostRateHeads.AsNoTracking()
+            var source = await beasContext.ResourceCostRateHeads.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.CostRateCode == trimmedSource);
             if (source == null) throw new EntityNotFoundException("COST_RATE", trimmedSource);
 
-            var exists = await briletroContext.ResourceCostRateHeads.AsNoTracking()
+            var exists = await beasContext.ResourceCostRateHeads.AsNoTracking()
                 .AnyAsync(x => x.CostRateCode == trimmedTarget);
             // Duplicating onto an existing code is refused before anything is added, so no partial
             // copy is staged.
@@ -81,15 +81,15 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
 
             var now = DateTime.Now;
             // The new head and its copied values are saved together in one SaveChanges call.
-            briletroContext.ResourceCostRateHeads.Add(NewHead(trimmedTarget, dto, currentUser, now));
+            beasContext.ResourceCostRateHeads.Add(NewHead(trimmedTarget, dto, currentUser, now));
 
             // Source values are read without tracking and copied as new rows under the target
             // code, with fresh creation and modification stamps for the current user.
-            var sourceValues = await briletroContext.ResourceCostRates.AsNoTracking()
+            var sourceValues = await beasContext.ResourceCostRates.AsNoTracking()
                 .Where(x => x.CostRateCode == trimmedSource).ToListAsync();
             foreach (var sourceValue in sourceValues)
             {
-                briletroContext.ResourceCostRates.Add(new Models.Resource.ResourceCostRate.ResourceCostRateDB
+                beasContext.ResourceCostRates.Add(new Models.Resource.ResourceCostRate.ResourceCostRateDB
                 {
                     ResourceCode = sourceValue.ResourceCode,
                     CostRateCode = trimmedTarget,
@@ -102,7 +102,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
                 });
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             return Get().First(x => x.CostRate == trimmedTarget);
         }
@@ -110,17 +110,17 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
         public async Task DeleteAsync(string costRate)
         {
             var trimmedCostRate = costRate.Trim();
-            var existing = await briletroContext.ResourceCostRateHeads.FirstOrDefaultAsync(x => x.CostRateCode == trimmedCostRate);
+            var existing = await beasContext.ResourceCostRateHeads.FirstOrDefaultAsync(x => x.CostRateCode == trimmedCostRate);
             // Deleting a missing code does nothing instead of throwing.
             if (existing == null) return;
 
-            var values = await briletroContext.ResourceCostRates.Where(x => x.CostRateCode == trimmedCostRate).ToListAsync();
+            var values = await beasContext.ResourceCostRates.Where(x => x.CostRateCode == trimmedCostRate).ToListAsync();
             // Values under the code are removed together with the head in the same save, so no
             // values are left without a head.
-            briletroContext.ResourceCostRates.RemoveRange(values);
-            briletroContext.ResourceCostRateHeads.Remove(existing);
+            beasContext.ResourceCostRates.RemoveRange(values);
+            beasContext.ResourceCostRateHeads.Remove(existing);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         private static ResourceCostRateHeadDB NewHead(string costRateCode, ResourceCostRateHeadDto dto, string currentUser, DateTime now)

@@ -1,20 +1,20 @@
 using System.Linq;
 using LinqKit;
-using GalvoVan.Data;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Resource.ResourceCostRate;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Resource.ResourceCostRate;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
+namespace BeasBusiness.Services.Implementations.Entities.Resources.ResourceCostRates
 {
     public partial class ResourceCostRatesService : IResourceCostRatesRepository
     {
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public ResourceCostRatesService(BriletroDbContext briletroContext)
+        public ResourceCostRatesService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         public async Task<List<ResourceCostRateDto>> GetForResourceAsync(string resourceCode)
@@ -33,11 +33,11 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
 
             // Head codes are trimmed in memory so stored padding does not break the match with
             // trimmed row codes.
-            var headCodes = (await briletroContext.ResourceCostRateHeads.AsNoTracking()
+            var headCodes = (await beasContext.ResourceCostRateHeads.AsNoTracking()
                 .Select(x => x.CostRateCode).ToListAsync())
                 .Select(x => x.Trim()).ToHashSet();
 
-            var existing = (await briletroContext.ResourceCostRates
+            var existing = (await beasContext.ResourceCostRates
                 .Where(x => x.ResourceCode == trimmedResourceCode)
                 .ToListAsync());
 
@@ -57,13 +57,13 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
                 // ignored.
                 if (!row.IsAssigned)
                 {
-                    if (stored != null) briletroContext.ResourceCostRates.Remove(stored);
+                    if (stored != null) beasContext.ResourceCostRates.Remove(stored);
                     continue;
                 }
 
                 if (stored == null)
                 {
-                    briletroContext.ResourceCostRates.Add(new ResourceCostRateDB
+                    beasContext.ResourceCostRates.Add(new ResourceCostRateDB
                     {
                         ResourceCode = trimmedResourceCode,
                         CostRateCode = rateCode,
@@ -87,7 +87,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
                 stored.ModifiedUser = currentUser;
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
 
             // Returns the list as re-read after saving, not the rows that were passed in.
             return await GetForResourceAsync(trimmedResourceCode);
@@ -100,7 +100,7 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceCostRates
         private async Task<string> EnsureResourceExistsAsync(string resourceCode)
         {
             var trimmedResourceCode = resourceCode.Trim();
-            var exists = await briletroContext.Resources.AsNoTracking().AnyAsync(x => x.Code == trimmedResourceCode);
+            var exists = await beasContext.Resources.AsNoTracking().AnyAsync(x => x.Code == trimmedResourceCode);
             if (!exists) throw new ArgumentException($"Resource '{trimmedResourceCode}' does not exist.");
             return trimmedResourceCode;
         }

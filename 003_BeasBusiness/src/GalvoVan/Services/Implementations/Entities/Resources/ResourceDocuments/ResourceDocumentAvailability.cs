@@ -1,6 +1,6 @@
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Services.Repositories.System;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceDocuments;
+namespace BeasBusiness.Services.Implementations.Entities.Resources.ResourceDocuments;
 
 /// <summary>
 /// Marks each resource document entry as available when it is a web link or an attachment that

@@ -1,9 +1,9 @@
 using System.Linq;
-using GalvoVan.Others.Shared;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Others.Shared;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Hosting;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceDocuments
+namespace BeasBusiness.Services.Implementations.Entities.Resources.ResourceDocuments
 {
     public class ResourceDocumentsFileService : IResourceDocumentsFileRepository
     {

@@ -1,11 +1,11 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Resource.ResourcePlanning;
-using GalvoVan.Models.Resource.ResourcePlanning;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Resource.ResourcePlanning;
+using BeasBusiness.Models.Resource.ResourcePlanning;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.ResourcePlannings;
+namespace BeasBusiness.Services.Implementations.Entities.Resources.ResourcePlannings;
 
 /// <summary>
 /// Every change to a plan is saved first and then rebuilds the calendar and capacity of its
@@ -13,18 +13,18 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourcePlannings
 /// </summary>
 public class ResourcePlanningsService : IResourcePlanningsRepository
 {
-    private readonly BriletroDbContext briletroContext;
-    private readonly IBriletroResourceCalendarService calendarService;
+    private readonly BeasDbContext beasContext;
+    private readonly IBeasResourceCalendarService calendarService;
     /// <summary>
     /// 1440 minutes; 24:00 is allowed as a shift bound.
     /// </summary>
     private const int MinutesPerDay = 24 * 60;
 
     public ResourcePlanningsService(
-        BriletroDbContext briletroContext,
-        IBriletroResourceCalendarService calendarService)
+        BeasDbContext beasContext,
+        IBeasResourceCalendarService calendarService)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
         this.calendarService = calendarService;
     }
 
@@ -47,7 +47,7 @@ public class ResourcePlanningsService : IResourcePlanningsRepository
 
     public async Task<ResourcePlanningDto> GetByKeyAsync(string resource, DateTime dateFrom)
     {
-        ResourcePlanningDB? entity = await briletroContext.ResourcePlannings
+        ResourcePlanningDB? entity = await beasContext.ResourcePlannings
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.Resource == resource && x.DateFrom == dateFrom);
 
@@ -100,8 +100,8 @@ public class ResourcePlanningsService : IResourcePlanningsRepository
         };
         ResourcePlanningMapper.ApplyDtoToDb(dto, entity);
 
-        briletroContext.ResourcePlannings.Add(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.ResourcePlannings.Add(entity);
+        await beasContext.SaveChangesAsync();
 
         // Regeneration runs after the save so the calendar service reads the committed plan.
         await RegenerateForResourceAsync(entity.Resource, currentUser);
@@ -110,7 +110,7 @@ public class ResourcePlanningsService : IResourcePlanningsRepository
 
     public async Task<ResourcePlanningDto> UpdateAsync(string resource, DateTime dateFrom, ResourcePlanningDto dto, string currentUser)
     {
-        ResourcePlanningDB? entity = await briletroContext.ResourcePlannings
+        ResourcePlanningDB? entity = await beasContext.ResourcePlannings
             .FirstOrDefaultAsync(x => x.Resource == resource && x.DateFrom == dateFrom);
 
         if (entity == null)
@@ -125,7 +125,7 @@ public class ResourcePlanningsService : IResourcePlanningsRepository
         entity.ModifiedTimestamp = DateTime.Now;
         entity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         await RegenerateForResourceAsync(entity.Resource, currentUser);
         return ResourcePlanningMapper.FromDbToDto.CompileCached()(entity);
@@ -133,7 +133,7 @@ public class ResourcePlanningsService : IResourcePlanningsRepository
 
     public async Task DeleteAsync(string resource, DateTime dateFrom)
     {
-        ResourcePlanningDB? entity = await briletroContext.ResourcePlannings
+        ResourcePlanningDB? entity = await beasContext.ResourcePlannings
             .FirstOrDefaultAsync(x => x.Resource == resource && x.DateFrom == dateFrom);
 
         if (entity == null)
@@ -143,8 +143,8 @@ public class ResourcePlanningsService : IResourcePlanningsRepository
 
         // The code is copied before removal for use in the regeneration afterwards.
         string resourceCode = entity.Resource;
-        briletroContext.ResourcePlannings.Remove(entity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.ResourcePlannings.Remove(entity);
+        await beasContext.SaveChangesAsync();
         // Delete receives no user, so the rebuild is recorded as "System".
         await RegenerateForResourceAsync(resourceCode, "System");
     }

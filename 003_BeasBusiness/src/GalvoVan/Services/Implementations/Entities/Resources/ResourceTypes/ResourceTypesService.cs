@@ -1,13 +1,13 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Resource.ResourceType;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Resource.ResourceDowntime;
-using GalvoVan.Models.Resource.ResourceType;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Resource.ResourceType;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Resource.ResourceDowntime;
+using BeasBusiness.Models.Resource.ResourceType;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceTypes;
+namespace BeasBusiness.Services.Implementations.Entities.Resources.ResourceTypes;
 
 /// <summary>
 /// Resource types are keyed by code; a type cannot be deleted while resources or downtimes refer to
@@ -15,17 +15,17 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.ResourceTypes;
 /// </summary>
 public class ResourceTypesService : IResourceTypesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public ResourceTypesService(BriletroDbContext briletroContext)
+    public ResourceTypesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<ResourceTypeDto> GetByKeyAsync(string code)
     {
         // The code is compared as given, without trimming, unlike on create.
-        ResourceTypeDB? entity = await briletroContext.ResourceTypes
+        ResourceTypeDB? entity = await beasContext.ResourceTypes
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.Code == code);
 
@@ -47,7 +47,7 @@ public class ResourceTypesService : IResourceTypesRepository
         }
 
         // Duplicates are checked against the trimmed code, the same form that is stored.
-        bool exists = await briletroContext.ResourceTypes
+        bool exists = await beasContext.ResourceTypes
             .AnyAsync(x => x.Code == trimmedCode);
         if (exists)
         {
@@ -65,8 +65,8 @@ public class ResourceTypesService : IResourceTypesRepository
             ModifiedUser = currentUser
         };
 
-        briletroContext.ResourceTypes.Add(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.ResourceTypes.Add(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         return ResourceTypeMapper.FromDbToDto.CompileCached()(dbEntity);
     }
@@ -80,7 +80,7 @@ public class ResourceTypesService : IResourceTypesRepository
             throw new ArgumentException("Resource type code cannot be changed.");
         }
 
-        ResourceTypeDB? dbEntity = await briletroContext.ResourceTypes
+        ResourceTypeDB? dbEntity = await beasContext.ResourceTypes
             .FirstOrDefaultAsync(x => x.Code == code);
 
         if (dbEntity == null)
@@ -93,13 +93,13 @@ public class ResourceTypesService : IResourceTypesRepository
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return ResourceTypeMapper.FromDbToDto.CompileCached()(dbEntity);
     }
 
     public async Task DeleteAsync(string code)
     {
-        ResourceTypeDB? dbEntity = await briletroContext.ResourceTypes
+        ResourceTypeDB? dbEntity = await beasContext.ResourceTypes
             .FirstOrDefaultAsync(x => x.Code == code);
 
         if (dbEntity == null)
@@ -109,9 +109,9 @@ public class ResourceTypesService : IResourceTypesRepository
 
         // Both references are counted so the message can report each; for example, 3 resources and
         // 1 downtime gives "3 resource(s) and 1 downtime(s)".
-        int resourceRefs = await briletroContext.Resources
+        int resourceRefs = await beasContext.Resources
             .CountAsync(r => r.ResourceType == code);
-        int downtimeRefs = await briletroContext.ResourceDowntimes
+        int downtimeRefs = await beasContext.ResourceDowntimes
             .CountAsync(d => d.ResourceType == code);
         if (resourceRefs > 0 || downtimeRefs > 0)
         {
@@ -122,7 +122,7 @@ public class ResourceTypesService : IResourceTypesRepository
                 $"Resource type '{code}' cannot be deleted because it is used by {string.Join(" and ", parts)}.");
         }
 
-        briletroContext.ResourceTypes.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.ResourceTypes.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 }

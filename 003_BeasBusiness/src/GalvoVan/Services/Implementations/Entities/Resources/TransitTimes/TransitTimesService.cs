@@ -1,13 +1,13 @@
 using System.Globalization;
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Resource.TransitTime;
-using GalvoVan.Models.BriletroSysSetup;
-using GalvoVan.Models.Resource.TransitTime;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Resource.TransitTime;
+using BeasBusiness.Models.BeasSysSetup;
+using BeasBusiness.Models.Resource.TransitTime;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Resources.TransitTimes;
+namespace BeasBusiness.Services.Implementations.Entities.Resources.TransitTimes;
 
 /// <summary>
 /// Transit times are keyed by the pair of source and destination resource ids, which are trimmed
@@ -15,11 +15,11 @@ namespace GalvoVan.Services.Implementations.Entities.Resources.TransitTimes;
 /// </summary>
 public class TransitTimesService : ITransitTimesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public TransitTimesService(BriletroDbContext briletroContext)
+    public TransitTimesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     public async Task<TransitTimeDto> GetByKeyAsync(
@@ -29,7 +29,7 @@ public class TransitTimesService : ITransitTimesRepository
         // Keys are trimmed so that ids padded with spaces still match the stored pair.
         string source = sourceResourceId.Trim();
         string destination = destinationResourceId.Trim();
-        TransitTimeDB? entity = await briletroContext.TransitTimes
+        TransitTimeDB? entity = await beasContext.TransitTimes
             .AsNoTracking()
             .FirstOrDefaultAsync(x =>
                 x.SourceResourceId == source &&
@@ -55,7 +55,7 @@ public class TransitTimesService : ITransitTimesRepository
         string destination = dto.DestinationResourceId.Trim();
         // The existence check and the insert are separate steps, so two concurrent creates of the
         // same pair can both pass this check.
-        bool exists = await briletroContext.TransitTimes
+        bool exists = await beasContext.TransitTimes
             .AnyAsync(x =>
                 x.SourceResourceId == source &&
                 x.DestinationResourceId == destination
@@ -83,8 +83,8 @@ public class TransitTimesService : ITransitTimesRepository
             ModifiedUser = currentUser
         };
 
-        briletroContext.TransitTimes.Add(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.TransitTimes.Add(dbEntity);
+        await beasContext.SaveChangesAsync();
 
         return TransitTimeMapper.FromDbToDto.CompileCached()(dbEntity);
     }
@@ -99,7 +99,7 @@ public class TransitTimesService : ITransitTimesRepository
 
         string source = sourceResourceId.Trim();
         string destination = destinationResourceId.Trim();
-        TransitTimeDB? dbEntity = await briletroContext.TransitTimes
+        TransitTimeDB? dbEntity = await beasContext.TransitTimes
             .FirstOrDefaultAsync(x =>
                 x.SourceResourceId == source &&
                 x.DestinationResourceId == destination
@@ -119,7 +119,7 @@ public class TransitTimesService : ITransitTimesRepository
         dbEntity.ModifiedTimestamp = DateTime.Now;
         dbEntity.ModifiedUser = currentUser;
 
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
         return TransitTimeMapper.FromDbToDto.CompileCached()(dbEntity);
     }
 
@@ -129,7 +129,7 @@ public class TransitTimesService : ITransitTimesRepository
     {
         string source = sourceResourceId.Trim();
         string destination = destinationResourceId.Trim();
-        TransitTimeDB? dbEntity = await briletroContext.TransitTimes
+        TransitTimeDB? dbEntity = await beasContext.TransitTimes
             .FirstOrDefaultAsync(x =>
                 x.SourceResourceId == source &&
                 x.DestinationResourceId == destination
@@ -144,14 +144,14 @@ public class TransitTimesService : ITransitTimesRepository
             );
         }
 
-        briletroContext.TransitTimes.Remove(dbEntity);
-        await briletroContext.SaveChangesAsync();
+        beasContext.TransitTimes.Remove(dbEntity);
+        await beasContext.SaveChangesAsync();
     }
 
     public async Task<TransitTimeDefaultDto> GetTransitTimeDefaultsAsync()
     {
         // Only the system-wide row, whose user field trims to empty, is read for this variable.
-        string? raw = await briletroContext.BriletroSysSetup
+        string? raw = await beasContext.BeasSysSetup
             .AsNoTracking()
             .Where(x => x.User.Trim() == "" && x.VariableId.Trim() == "arbplatz_ubgz")
             .Select(x => x.Value)

@@ -1,21 +1,21 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.Warehouse.WarehouseRule;
-using GalvoVan.Models.Item;
-using GalvoVan.Models.Warehouse.WarehouseRule;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Warehouse.WarehouseRule;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Warehouse.WarehouseRule;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
-namespace GalvoVan.Services.Implementations.Entities.Warehouses.WarehouseRules;
+namespace BeasBusiness.Services.Implementations.Entities.Warehouses.WarehouseRules;
 
 public partial class WarehouseRulesService : IWarehouseRulesRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public WarehouseRulesService(BriletroDbContext briletroContext)
+    public WarehouseRulesService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ public partial class WarehouseRulesService : IWarehouseRulesRepository
         await ValidateNewCodeAsync(domain.Code, domain.Type);
 
         var now = DateTime.Now;
-        briletroContext.WarehouseRules.Add(new WarehouseRuleDB
+        beasContext.WarehouseRules.Add(new WarehouseRuleDB
         {
             Code = domain.Code,
             Type = domain.Type,
@@ -46,7 +46,7 @@ public partial class WarehouseRulesService : IWarehouseRulesRepository
             ModifiedTimestamp = now,
             ModifiedUser = currentUser
         });
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         // Reloads through Get() so the caller receives the same projection as a read; the
         // null-forgiving operator relies on the row just saved.
@@ -55,7 +55,7 @@ public partial class WarehouseRulesService : IWarehouseRulesRepository
 
     public async Task<WarehouseRuleDto> UpdateAsync(string code, string type, WarehouseRuleDto dto, string currentUser)
     {
-        var db = await briletroContext.WarehouseRules
+        var db = await beasContext.WarehouseRules
                      .FirstOrDefaultAsync(x => x.Code == code && x.Type == type)
                  ?? throw new EntityNotFoundException("WAREHOUSE_RULE", code, type);
 
@@ -72,21 +72,21 @@ public partial class WarehouseRulesService : IWarehouseRulesRepository
         db.Description = domain.Description;
         db.ModifiedTimestamp = DateTime.Now;
         db.ModifiedUser = currentUser;
-        await briletroContext.SaveChangesAsync();
+        await beasContext.SaveChangesAsync();
 
         return (await GetByKeyAsync(code, type))!;
     }
 
     public async Task DeleteAsync(string code, string type)
     {
-        var dbEntity = await briletroContext.WarehouseRules
+        var dbEntity = await beasContext.WarehouseRules
                            .FirstOrDefaultAsync(x => x.Code == code && x.Type == type)
                        ?? throw new EntityNotFoundException("WAREHOUSE_RULE", code, type);
 
         // Nur beim Rule Group (Type G) gibt es eine Referenz auf Items.
         if (type == "G")
         {
-            var usedByItems = await briletroContext.Items
+            var usedByItems = await beasContext.Items
                 .AsNoTracking()
                 .CountAsync(i => i.WareHouseRuleCode == code);
             if (usedByItems > 0)
@@ -113,20 +113,20 @@ public partial class WarehouseRulesService : IWarehouseRulesRepository
 
         // Rule lines share the rule's Code and Type and are removed with it, so no orphaned lines
         // stay behind; both removals go out in one SaveChangesAsync.
-        var lines = await briletroContext.WarehouseRuleLines
+        var lines = await beasContext.WarehouseRuleLines
             .Where(l => l.Code == code && l.Type == type)
             .ToListAsync();
-        briletroContext.WarehouseRuleLines.RemoveRange(lines);
+        beasContext.WarehouseRuleLines.RemoveRange(lines);
 
-        briletroContext.WarehouseRules.Remove(dbEntity!);
-        await briletroContext.SaveChangesAsync();
+        beasContext.WarehouseRules.Remove(dbEntity!);
+        await beasContext.SaveChangesAsync();
     }
 
     public async Task<WarehouseRuleDto> DuplicateAsync(string code, string type, WarehouseRuleDuplicateDto dto, string currentUser)
     {
         // Read without tracking because the source is only copied from; its type is kept and only
         // the code may change.
-        var source = await briletroContext.WarehouseRules.AsNoTracking()
+        var source = await beasContext.WarehouseRules.AsNoTracking()
                          .FirstOrDefaultAsync(x => x.Code == code && x.Type == type)
                      ?? throw new EntityNotFoundException("WAREHOUSE_RULE", code, type);
 
@@ -143,18 +143,18 @@ public partial class WarehouseRulesService : IWarehouseRulesRepository
 
         // Lines are read in SortId then LineId order so the new line ids follow that order; for
         // example, source lines sorted as ids 7 and 3 get new ids n and n+1.
-        var lines = await briletroContext.WarehouseRuleLines.AsNoTracking()
+        var lines = await beasContext.WarehouseRuleLines.AsNoTracking()
             .Where(l => l.Code == code && l.Type == type)
             .OrderBy(l => l.SortId).ThenBy(l => l.LineId)
             .ToListAsync();
 
         // The transaction may be null, in which case the inserts are saved without an explicit
         // transaction and nothing is committed or disposed here.
-        var transaction = await WarehouseRuleLineKeys.BeginAsync(briletroContext);
+        var transaction = await WarehouseRuleLineKeys.BeginAsync(beasContext);
         try
         {
             var now = DateTime.Now;
-            briletroContext.WarehouseRules.Add(new WarehouseRuleDB
+            beasContext.WarehouseRules.Add(new WarehouseRuleDB
             {
                 Code = domain.Code,
                 Type = domain.Type,
@@ -167,14 +167,14 @@ public partial class WarehouseRulesService : IWarehouseRulesRepository
 
             // One starting id is fetched and then increased locally for each copied line, so
             // copied lines get consecutive ids and keep their SortId.
-            var nextLineId = await WarehouseRuleLineKeys.NextAsync(briletroContext);
+            var nextLineId = await WarehouseRuleLineKeys.NextAsync(beasContext);
             foreach (var line in lines)
             {
-                briletroContext.WarehouseRuleLines.Add(
+                beasContext.WarehouseRuleLines.Add(
                     WarehouseRuleLineMapper.Copy(line, domain.Code, domain.Type, nextLineId++, line.SortId, currentUser, now));
             }
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             if (transaction is not null)
             {
                 await transaction.CommitAsync();
@@ -202,13 +202,13 @@ public partial class WarehouseRulesService : IWarehouseRulesRepository
         // The item check runs first, so an item rule with an unknown item fails with a field error
         // even if the code is also taken.
         if (type == "I"
-            && !await briletroContext.Items.AsNoTracking().AnyAsync(i => i.ItemCode == code))
+            && !await beasContext.Items.AsNoTracking().AnyAsync(i => i.ItemCode == code))
         {
             throw FieldValidationException.ReferenceNotFound("Code", "ITEM", code);
         }
 
         // The duplicate check ignores type: a code used by any rule type blocks every other type.
-        if (await briletroContext.WarehouseRules.AsNoTracking().AnyAsync(x => x.Code == code))
+        if (await beasContext.WarehouseRules.AsNoTracking().AnyAsync(x => x.Code == code))
         {
             throw new BusinessRuleException(
                 errorCode: "WAREHOUSE_RULE_EXISTS",

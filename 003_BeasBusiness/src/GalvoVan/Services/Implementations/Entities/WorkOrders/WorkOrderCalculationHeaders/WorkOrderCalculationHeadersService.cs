@@ -1,17 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderCalculationHeaders;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderCalculationHeaders;
 
 /// <summary>
 /// Holds only the database context and exposes no queries of its own.
 /// </summary>
 public class WorkOrderCalculationHeadersService : IWorkOrderCalculationHeadersRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public WorkOrderCalculationHeadersService(BriletroDbContext briletroContext)
+    public WorkOrderCalculationHeadersService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

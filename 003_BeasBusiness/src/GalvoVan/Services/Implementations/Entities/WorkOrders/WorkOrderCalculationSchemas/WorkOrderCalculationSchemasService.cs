@@ -1,17 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderCalculationSchemas;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderCalculationSchemas;
 
 /// <summary>
 /// Holds only the database context; it exposes no queries of its own.
 /// </summary>
 public class WorkOrderCalculationSchemasService : IWorkOrderCalculationSchemasRepository
 {
-    private readonly BriletroDbContext briletroContext;
+    private readonly BeasDbContext beasContext;
 
-    public WorkOrderCalculationSchemasService(BriletroDbContext briletroContext)
+    public WorkOrderCalculationSchemasService(BeasDbContext beasContext)
     {
-        this.briletroContext = briletroContext;
+        this.beasContext = beasContext;
     }
 }

@@ -1,6 +1,6 @@
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderDocuments;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderDocuments;
 
 /// <summary>
 /// Stores files for a whole work order under a folder named by the cleaned document key.

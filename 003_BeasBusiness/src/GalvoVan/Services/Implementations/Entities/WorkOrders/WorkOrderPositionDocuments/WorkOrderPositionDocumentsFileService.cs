@@ -1,6 +1,6 @@
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.Entities;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderPositionDocuments;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderPositionDocuments;
 
 /// <summary>
 /// Stores files for one order line under a folder named "{docEntry}-{lineNumber}" below the

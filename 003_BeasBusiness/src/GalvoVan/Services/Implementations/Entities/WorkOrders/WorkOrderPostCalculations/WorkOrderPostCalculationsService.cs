@@ -1,18 +1,18 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.ProductCostingAnalysis;
-using GalvoVan.Models.ProductCostingAnalysis;
-using GalvoVan.Others.Exceptions;
-using GalvoVan.Others.PostCalculation;
-using GalvoVan.Others.PostCalculation.Engine;
-using GalvoVan.Others.Scripting;
-using GalvoVan.Others.Shared.Translation;
-using GalvoVan.Services.Repositories.Entities;
-using GalvoVan.Services.Repositories.System;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.ProductCostingAnalysis;
+using BeasBusiness.Models.ProductCostingAnalysis;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.PostCalculation;
+using BeasBusiness.Others.PostCalculation.Engine;
+using BeasBusiness.Others.Scripting;
+using BeasBusiness.Others.Shared.Translation;
+using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderPostCalculations;
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderPostCalculations;
 
 /// <summary>
 /// Runs one work order's post calculation for <b>one position</b> and saves it.
@@ -20,7 +20,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderPostCal
 /// </summary>
 public class WorkOrderPostCalculationsService : IWorkOrderPostCalculationsRepository
 {
-  private readonly BriletroDbContext briletroContext;
+  private readonly BeasDbContext beasContext;
   private readonly ISystemSettingsRepository settings;
   private readonly IDesktopDictionaryProvider? dictionary;
   private readonly ILogger<WorkOrderPostCalculationsService>? logger;
@@ -33,12 +33,12 @@ public class WorkOrderPostCalculationsService : IWorkOrderPostCalculationsReposi
   /// Diagnostics for the script host. Defaults to null.
   /// </param>
   public WorkOrderPostCalculationsService(
-    BriletroDbContext briletroContext,
+    BeasDbContext beasContext,
     ISystemSettingsRepository settings,
     IDesktopDictionaryProvider? dictionary = null,
     ILogger<WorkOrderPostCalculationsService>? logger = null)
   {
-    this.briletroContext = briletroContext;
+    this.beasContext = beasContext;
     this.settings = settings;
     this.dictionary = dictionary;
     this.logger = logger;
@@ -57,11 +57,11 @@ public class WorkOrderPostCalculationsService : IWorkOrderPostCalculationsReposi
         "A recalculation is saved for one position: LineNumber is required.");
     }
 
-    await GalsalorRequestRules.EnsureRunnableAsync(briletroContext, request, ct);
+    await GalsalorRequestRules.EnsureRunnableAsync(beasContext, request, ct);
 
     GalsalorParameters parameters = ProductCostingAnalysisMapper.ToParameters(request, saveResult: true, request.Info);
 
-    GalsalorData? data = await new GalsalorStore(briletroContext, settings).LoadAsync(
+    GalsalorData? data = await new GalsalorStore(beasContext, settings).LoadAsync(
       parameters.DocEntry, parameters.CostRate,
       parameters.PeriodStart, parameters.PeriodEnd, ct);
 
@@ -82,11 +82,11 @@ public class WorkOrderPostCalculationsService : IWorkOrderPostCalculationsReposi
 
     // The script host uses the current UI culture of the request thread, so scripts see the
     // caller's language.
-    data.ScriptHost = new BriletroScriptHost(user, DesktopLanguageMap.FromCulture(System.Globalization.CultureInfo.CurrentUICulture), logger);
+    data.ScriptHost = new BeasScriptHost(user, DesktopLanguageMap.FromCulture(System.Globalization.CultureInfo.CurrentUICulture), logger);
     // With no dictionary, Translate stays null and strings are used untranslated.
     data.Translate = dictionary is null ? null : await dictionary.ForUserInterfaceAsync(ct);
 
-    GalsalorEngine engine = new(data, parameters, new GalsalorLookups(briletroContext, settings, data.ContinuousInventory, data.DirectRate));
+    GalsalorEngine engine = new(data, parameters, new GalsalorLookups(beasContext, settings, data.ContinuousInventory, data.DirectRate));
 
     GalsalorResult result;
 
@@ -104,16 +104,16 @@ public class WorkOrderPostCalculationsService : IWorkOrderPostCalculationsReposi
     // On a relational provider with no transaction running, the inserts below are
     // wrapped in a new transaction and committing it saves them. Otherwise the
     // writer's own save is the save.
-    IDbContextTransaction? transaction = briletroContext.Database.IsRelational()
-      && briletroContext.Database.CurrentTransaction is null
-        ? await briletroContext.Database.BeginTransactionAsync(ct)
+    IDbContextTransaction? transaction = beasContext.Database.IsRelational()
+      && beasContext.Database.CurrentTransaction is null
+        ? await beasContext.Database.BeginTransactionAsync(ct)
         : null;
 
     // If anything below throws before the commit, the transaction is disposed without committing,
     // so the inserts are rolled back and no partial calculation remains.
     try
     {
-      GalsalorWriter writer = new(briletroContext);
+      GalsalorWriter writer = new(beasContext);
       // Single() throws when the writer returns zero or several numbers, so a save that does not
       // produce exactly one Nr.-ID fails before any commit.
       IReadOnlyList<int> saved = await writer.SaveAsync(result, engine, parameters, user, ct);

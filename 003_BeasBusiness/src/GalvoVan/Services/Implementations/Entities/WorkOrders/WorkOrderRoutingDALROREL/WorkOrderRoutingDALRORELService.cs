@@ -1,17 +1,17 @@
-using GalvoVan.Data;
-using GalvoVan.Mappings.Entities.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Models.Resource;
-using GalvoVan.Models.Tool;
-using GalvoVan.Models.WorkOrder.WorkOrderPosition;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting;
-using GalvoVan.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
-using GalvoVan.Services.Repositories.Entities;
+using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Tool;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using System.Collections.Generic;
 
-namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRoutingDALROREL
+namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderRoutingDALROREL
 {
     public partial class WorkOrderRoutingDALRORELService : IWorkOrderRoutingDALRORELRepository
     {
@@ -23,11 +23,11 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
         private const string TypeParallel = "A";
         private const string TypeAlternative = "R";
 
-        private readonly BriletroDbContext briletroContext;
+        private readonly BeasDbContext beasContext;
 
-        public WorkOrderRoutingDALRORELService(BriletroDbContext briletroContext)
+        public WorkOrderRoutingDALRORELService(BeasDbContext beasContext)
         {
-            this.briletroContext = briletroContext;
+            this.beasContext = beasContext;
         }
 
         // ------------------------------------------------------ Create
@@ -123,7 +123,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
 
         public async Task DeleteAsync(int docEntry, int lineNumber, int posId, int toolPositionId, string currentUser)
         {
-            var db = await briletroContext.WorkOrderRoutingTools
+            var db = await beasContext.WorkOrderRoutingTools
                 .FirstOrDefaultAsync(t =>
                     t.DocEntry == docEntry && t.LineNumber == lineNumber &&
                     t.PosId == posId && t.ToolPositionId == toolPositionId);
@@ -138,8 +138,8 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
             // operation. No alternative is activated when an active one is deleted.
             await EnsureOperationChangeableAsync(docEntry, lineNumber, posId);
 
-            briletroContext.WorkOrderRoutingTools.Remove(db);
-            await briletroContext.SaveChangesAsync();
+            beasContext.WorkOrderRoutingTools.Remove(db);
+            await beasContext.SaveChangesAsync();
         }
 
         // ---------------------------------------------------- Helpers
@@ -180,7 +180,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
             // applyFields can overwrite any of them.
             applyFields(db);
 
-            briletroContext.WorkOrderRoutingTools.Add(db);
+            beasContext.WorkOrderRoutingTools.Add(db);
 
             // Only an alternative being saved as active with Alternative = 1 triggers the sweep. A
             // parallel, tool or utility line, or an inactive alternative, leaves every other line
@@ -188,7 +188,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
             if (resourceType == TypeAlternative && isActive && alternativeFlag == 1)
                 await DeactivateOtherAlternativesAsync(docEntry, lineNumber, posId, newToolPosId);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
             return newToolPosId;
         }
 
@@ -213,7 +213,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
             await EnsureOperationChangeableAsync(docEntry, lineNumber, posId);
             await EnsureToolExistsAsync(resourceType, toolCode);
 
-            var db = await briletroContext.WorkOrderRoutingTools.FirstOrDefaultAsync(t =>
+            var db = await beasContext.WorkOrderRoutingTools.FirstOrDefaultAsync(t =>
                 t.DocEntry == docEntry && t.LineNumber == lineNumber &&
                 t.PosId == posId && t.ToolPositionId == toolPositionId);
 
@@ -232,7 +232,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
             if (resourceType == TypeAlternative && isActive && alternativeFlag == 1)
                 await DeactivateOtherAlternativesAsync(docEntry, lineNumber, posId, toolPositionId);
 
-            await briletroContext.SaveChangesAsync();
+            await beasContext.SaveChangesAsync();
         }
 
         private static void ValidateInputs(int docEntry, int posId, string? toolCode)
@@ -247,7 +247,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
 
         private async Task EnsureOperationExistsAsync(int docEntry, int lineNumber, int posId)
         {
-            var exists = await briletroContext.WorkOrderRoutings.AsNoTracking().AnyAsync(o =>
+            var exists = await beasContext.WorkOrderRoutings.AsNoTracking().AnyAsync(o =>
                 o.DocEntry == docEntry && o.LineNumber == lineNumber && o.PosId == posId);
 
             if (!exists)
@@ -272,11 +272,11 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
             // is checked against Resources.
             if (resourceType == TypeToolOrUtility)
             {
-                exists = await briletroContext.Tools.AsNoTracking().AnyAsync(t => t.Code == code);
+                exists = await beasContext.Tools.AsNoTracking().AnyAsync(t => t.Code == code);
             }
             else
             {
-                exists = await briletroContext.Resources.AsNoTracking().AnyAsync(r => r.Code == code);
+                exists = await beasContext.Resources.AsNoTracking().AnyAsync(r => r.Code == code);
             }
 
             if (!exists)
@@ -288,7 +288,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
             // The position is looked up only by DocEntry and LineNumber. A missing position raises
             // KeyNotFoundException, while a closed position or CanModifyWo == 0 raises
             // InvalidOperationException.
-            var position = await briletroContext.WorkOrdersPositions.AsNoTracking()
+            var position = await beasContext.WorkOrdersPositions.AsNoTracking()
                 .Where(p => p.DocEntry == docEntry && p.LineNumber == lineNumber)
                 .Select(p => new { p.Closed, p.CanModifyWo })
                 .FirstOrDefaultAsync();
@@ -302,7 +302,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
 
             // A missing operation does not fail here. Only an operation that exists and is closed
             // blocks the change, which is why create also calls EnsureOperationExistsAsync.
-            var operation = await briletroContext.WorkOrderRoutings.AsNoTracking().AnyAsync(o =>
+            var operation = await beasContext.WorkOrderRoutings.AsNoTracking().AnyAsync(o =>
                 o.DocEntry == docEntry && o.LineNumber == lineNumber && o.PosId == posId && o.Closed);
 
             if (operation)
@@ -314,7 +314,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
         {
             // The maximum is read as int? because MaxAsync over an empty set of a non-nullable
             // type throws. The nullable cast makes it return null instead.
-            var maxId = await briletroContext.WorkOrderRoutingTools.AsNoTracking()
+            var maxId = await beasContext.WorkOrderRoutingTools.AsNoTracking()
                 .Where(t => t.DocEntry == docEntry && t.LineNumber == lineNumber && t.PosId == posId)
                 .MaxAsync(t => (int?)t.ToolPositionId);
 
@@ -335,7 +335,7 @@ namespace GalvoVan.Services.Implementations.Entities.WorkOrders.WorkOrderRouting
             // must be picked up by the caller's SaveChangesAsync. Rows added but not yet saved are
             // not in the database, so they are never matched. The new line is excluded by
             // ToolPositionId as well.
-            var others = await briletroContext.WorkOrderRoutingTools
+            var others = await beasContext.WorkOrderRoutingTools
                 .Where(t => t.DocEntry == docEntry && t.LineNumber == lineNumber && t.PosId == posId &&
                     t.ResourceType == TypeAlternative && t.Alternative == 1 &&
                     t.Active == 1 && t.ToolPositionId != keepToolPositionId)

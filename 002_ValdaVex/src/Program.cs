@@ -1,0 +1,10 @@
+using ValdaVex.Extensions;
+
+var builder = WebApplication.CreateBuilder(args);
+builder.AddBeasLogging();
+builder.AddBeasHosting();
+
+var app = builder.Build();
+app.Run();
+
+public partial class Program;
