@@ -95,6 +95,8 @@ using BeasBusiness.Models.Resource.MaintenanceObject;
 using BeasBusiness.Models.Resource.MaintenanceOrder;
 using BeasBusiness.Models.Maintenance.MaintenancePlan;
 using BeasBusiness.Models.Maintenance.MaintenanceHistory;
+using BeasBusiness.Models.Maintenance.InternalMaintenance;
+using BeasBusiness.Models.Maintenance.ExternalMaintenance;
 using BeasBusiness.Models.SerialNumber;
 using BeasBusiness.Models.CustomerEquipmentCard;
 using BeasBusiness.Models.Warehouse.WarehouseRule;

@@ -72,17 +72,17 @@ public static partial class ODataEdmModel
         var action = modelBuilder.EntityType<UnitOfMeasureDto>()
             .Collection.Action("QtyConversion")
             .Returns<QtyConversionResult>();
-        action.Parameter<string>(nameof(QtyConversionQuery.FromUom));
-        action.Parameter<string>(nameof(QtyConversionQuery.ToUom));
+        action.Parameter<string>(nameof(QtyConversionRequest.FromUom));
+        action.Parameter<string>(nameof(QtyConversionRequest.ToUom));
         // Length, Width, Height and Density are nullable, so callers may leave out the dimensions
         // a given conversion does not use.
-        action.Parameter<decimal?>(nameof(QtyConversionQuery.Length));
-        action.Parameter<decimal?>(nameof(QtyConversionQuery.Width));
-        action.Parameter<decimal?>(nameof(QtyConversionQuery.Height));
-        action.Parameter<decimal?>(nameof(QtyConversionQuery.Density));
+        action.Parameter<decimal?>(nameof(QtyConversionRequest.Length));
+        action.Parameter<decimal?>(nameof(QtyConversionRequest.Width));
+        action.Parameter<decimal?>(nameof(QtyConversionRequest.Height));
+        action.Parameter<decimal?>(nameof(QtyConversionRequest.Density));
         // Nullable optional inputs; only Quantity is required for the conversion.
-        action.Parameter<int?>(nameof(QtyConversionQuery.UgpEntry));
-        action.Parameter<decimal>(nameof(QtyConversionQuery.Quantity));
+        action.Parameter<int?>(nameof(QtyConversionRequest.UgpEntry));
+        action.Parameter<decimal>(nameof(QtyConversionRequest.Quantity));
 
         // Unlike the action above, a function takes no body and must not change state; its results
         // are typed as members of the GlAccounts set, so that entity set name must match the one

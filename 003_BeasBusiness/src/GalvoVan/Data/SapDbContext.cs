@@ -33,7 +33,7 @@ public class SapDbContext: DbContext
             return;
         }
         string provider = this.beasDbOptions.Provider;
-        string connectionString = Formatters.BuildConnectionString(provider, this.beasDbOptions);
+        string connectionString = Formatters.BuildConnectionString(provider, this.beasDbOptions, string.Empty);
 
         // Provider is compared with ordinal string equality, so a value differing only in case
         // from both known providers ends up in the NotSupportedException branch.

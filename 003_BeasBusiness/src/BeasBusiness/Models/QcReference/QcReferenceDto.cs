@@ -69,8 +69,8 @@ public class QcReferenceDto
 {
     public int Number { get; set; }
 
-    [System.ComponentModel.DataAnnotations.Required]
-    [System.ComponentModel.DataAnnotations.StringLength(50)]
+    [global::System.ComponentModel.DataAnnotations.Required]
+    [global::System.ComponentModel.DataAnnotations.StringLength(50)]
     public required string ItemCode { get; set; }
 
     /// <summary>

@@ -70,6 +70,43 @@ internal class SalesOrderDB
     [StringLength(1)]
     public string? DelConfirm { get; set; }
 
+    /// <summary>
+    /// Single-character status code, passed through unchanged to SalesOrderDto.
+    /// </summary>
+    [Column("DocStatus")]
+    [StringLength(1)]
+    public string? DocStatus { get; set; }
+
+    [Column("Confirmed")]
+    [StringLength(1)]
+    public string? Confirmed { get; set; }
+
+    [Column("CreateDate")]
+    public DateTime? CreateDate { get; set; }
+
+    [Column("ObjType")]
+    [StringLength(20)]
+    public string? ObjType { get; set; }
+
+    [Column("Ref2")]
+    [StringLength(11)]
+    public string? Reference2 { get; set; }
+
+    [Column("U_beas_pers_id")]
+    [StringLength(20)]
+    public string? PersonnelId { get; set; }
+
+    [Column("U_beas_station")]
+    [StringLength(40)]
+    public string? Station { get; set; }
+
+    /// <summary>
+    /// BeasVersion maps U_beas_version, which differs from the U_beas_ver columns on other tables.
+    /// </summary>
+    [Column("U_beas_version")]
+    [StringLength(20)]
+    public string? BeasVersion { get; set; }
+
     // Relationships
     public List<SalesOrderLineDB> Lines { get; set; } = [];
 }

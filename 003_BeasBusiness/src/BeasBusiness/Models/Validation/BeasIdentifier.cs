@@ -21,8 +21,8 @@ public static class BeasIdentifier
     /// <summary>
     /// One shared compiled instance is reused for every check.
     /// </summary>
-    private static readonly System.Text.RegularExpressions.Regex AllowedCharacters =
-        new(Pattern, System.Text.RegularExpressions.RegexOptions.Compiled);
+    private static readonly global::System.Text.RegularExpressions.Regex AllowedCharacters =
+        new(Pattern, global::System.Text.RegularExpressions.RegexOptions.Compiled);
 
     /// <summary>
     /// Null passes here without a regex call; required checks live elsewhere.

@@ -43,7 +43,7 @@ public class SapB1IamSettings
             return (_, certificate, _, errors) =>
                 errors == SslPolicyErrors.None
                 || (certificate is not null
-                    && string.Equals(certificate.GetCertHashString(System.Security.Cryptography.HashAlgorithmName.SHA256), pinned, StringComparison.OrdinalIgnoreCase));
+                    && string.Equals(certificate.GetCertHashString(global::System.Security.Cryptography.HashAlgorithmName.SHA256), pinned, StringComparison.OrdinalIgnoreCase));
         }
 
         return ValidateAuthorityCertificate ? null : (_, _, _, _) => true;

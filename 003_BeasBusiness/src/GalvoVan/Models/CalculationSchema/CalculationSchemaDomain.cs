@@ -260,6 +260,13 @@ internal partial class CalculationSchemaDomain
     ];
 
     /// <summary>
+    /// A non-positive source is valid when it is one of the fixed pseudo sources or a
+    /// post-calculation result field (one that has a result slot).
+    /// </summary>
+    private static bool IsPseudoSource(int objectId) =>
+        FixedPseudoSources.Contains(objectId) || ResultSlot(objectId) is not null;
+
+    /// <summary>
     /// The slot a post-calculation result field objId maps to. The negated objId has a tens digit
     /// of one to four, which is the slot, and a unit digit of zero to two.
     /// </summary>

@@ -17,7 +17,7 @@ namespace BeasBusiness.Models.CustomField
         public string? NativeType { get; init; }
 
         /// <summary>Catalogue data types that may be saved for this column.</summary>
-        public IReadOnlyList<string> AllowedDataTypes { get; init; } = System.Array.Empty<string>();
+        public IReadOnlyList<string> AllowedDataTypes { get; init; } = global::System.Array.Empty<string>();
 
         /// <summary>Maximum length for string columns.</summary>
         public int? MaxLength { get; init; }

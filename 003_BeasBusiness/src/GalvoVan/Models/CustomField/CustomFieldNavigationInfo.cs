@@ -17,6 +17,6 @@ namespace BeasBusiness.Models.CustomField
         public bool IsCollection { get; init; }
 
         /// <summary>Columns on the target entity that may be used by formulas.</summary>
-        public IReadOnlyList<CustomFieldColumnInfo> Columns { get; init; } = System.Array.Empty<CustomFieldColumnInfo>();
+        public IReadOnlyList<CustomFieldColumnInfo> Columns { get; init; } = global::System.Array.Empty<CustomFieldColumnInfo>();
     }
 }

@@ -17,13 +17,13 @@ namespace BeasBusiness.Models.CustomField
         public bool Supported { get; init; }
 
         /// <summary>Physical columns available for catalogue fields and formula references.</summary>
-        public IReadOnlyList<CustomFieldColumnInfo> Columns { get; init; } = System.Array.Empty<CustomFieldColumnInfo>();
+        public IReadOnlyList<CustomFieldColumnInfo> Columns { get; init; } = global::System.Array.Empty<CustomFieldColumnInfo>();
 
         /// <summary>Navigation properties exposed by the generated ORM model.</summary>
-        public IReadOnlyList<CustomFieldNavigationInfo> Navigations { get; init; } = System.Array.Empty<CustomFieldNavigationInfo>();
+        public IReadOnlyList<CustomFieldNavigationInfo> Navigations { get; init; } = global::System.Array.Empty<CustomFieldNavigationInfo>();
 
         /// <summary>Operands special supported by formulas.</summary>
-        public IReadOnlyList<CustomFieldFormulaOperand> Operands { get; init; } = System.Array.Empty<CustomFieldFormulaOperand>();
+        public IReadOnlyList<CustomFieldFormulaOperand> Operands { get; init; } = global::System.Array.Empty<CustomFieldFormulaOperand>();
 
         /// <summary>Reason why column metadata is not available.</summary>
         public string? ColumnsUnavailableReason { get; init; }

@@ -23,7 +23,7 @@ namespace BeasBusiness.Models.CustomField
     /// <summary>
     /// Exception thrown when a formula is valid locally but invalid for the selected source.
     /// </summary>
-    public class FormulaValidationException : System.ComponentModel.DataAnnotations.ValidationException
+    public class FormulaValidationException : global::System.ComponentModel.DataAnnotations.ValidationException
     {
         /// <summary>
         /// Deriving from ValidationException lets data-annotation handlers treat source-specific

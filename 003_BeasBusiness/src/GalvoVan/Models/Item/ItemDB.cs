@@ -576,6 +576,10 @@ namespace BeasBusiness.Models.Item
         [StringLength(1)]
         public string? AutoSerialOnReceipt { get; set; }
 
+        [Column("GLPickMeth")]
+        [StringLength(1)]
+        public string? AdvancedRuleType { get; set; }
+
         [Precision(19, 6)]
         [Column("NumInSale")]
         public decimal? SalesConversionFactor { get; set; }

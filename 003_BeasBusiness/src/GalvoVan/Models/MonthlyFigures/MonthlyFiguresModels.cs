@@ -115,7 +115,7 @@ namespace BeasBusiness.Models.MonthlyFigures
 
             if (errors.Count > 0)
             {
-                throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
+                throw new global::System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
             }
         }
 

@@ -251,6 +251,25 @@ namespace BeasBusiness.Models.Operation
         [StringLength(20)]
         public string? Milestone { get; set; }
 
+        /// <summary>
+        /// Visibility and lock columns are nullable integers rather than bool, so null, zero and
+        /// other values stay distinct when read and written.
+        /// </summary>
+        [Column("PRECALC_UNVISIBLE")]
+        public int? PreCalcInvisible { get; set; }
+
+        [Column("WORKORDER_UNVISIBLE")]
+        public int? WorkOrderInvisible { get; set; }
+
+        [Column("WORKORDER_LOCK")]
+        public int? WorkOrderLock { get; set; }
+
+        [Column("MINQTYLOCK")]
+        public int? MinQuantityLock { get; set; }
+
+        [Column("POSTCALC_UNVISIBLE")]
+        public int? PostCalcInvisible { get; set; }
+
         /// <summary>Cancel indicator (CANCEL).</summary>
         [Column("CANCEL")]
         public int? Cancel { get; set; }

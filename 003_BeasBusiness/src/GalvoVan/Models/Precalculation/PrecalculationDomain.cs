@@ -279,7 +279,7 @@ internal class PrecalculationDomain
 
         // The message is one string for the UI, without separate per-field entries.
         if (errors.Count > 0)
-            throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
     }
 
     private static void MaxLength(List<string> errors, string? value, int max, string label)

@@ -109,7 +109,7 @@ internal static class PrecalculationPositionDomain
         }
 
         if (errors.Count > 0)
-            throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
     }
 
     private static void MaxLength(List<string> errors, string? value, int max, string label)

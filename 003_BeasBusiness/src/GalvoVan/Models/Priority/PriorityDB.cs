@@ -91,7 +91,7 @@ internal class PriorityDomain
             errors.Add(BeasIdentifier.ErrorMessageFor("Priority") + ".");
 
         if (errors.Count > 0)
-            throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
 
         ValidatePercentages(stored);
     }

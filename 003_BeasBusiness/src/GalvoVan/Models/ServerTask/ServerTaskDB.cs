@@ -11,7 +11,7 @@ namespace BeasBusiness.Models.ServerTask;
 /// </summary>
 [NoPermissionResource("BEAS system configuration table")]
 [Table("BEAS_SYS_SERVER")]
-[Auditable(modelName: "ServerTask", Category = "System")]
+[Auditable(name: "ServerTask", Category = "System")]
 class ServerTaskDB
 {
     /// <summary>

@@ -218,7 +218,7 @@ namespace BeasBusiness.Models.ShiftDefinition
 
         public void Validate()
         {
-            var errors = new System.Collections.Generic.List<string>();
+            var errors = new global::System.Collections.Generic.List<string>();
             if (string.IsNullOrWhiteSpace(TagmusterId)) errors.Add("Day template is required.");
             // The null guard keeps a null id reported once, by the blank check above, instead of
             // failing on Length.
@@ -230,7 +230,7 @@ namespace BeasBusiness.Models.ShiftDefinition
             if (Bez != null && Bez.Length > 30) errors.Add("Description must not exceed 30 characters.");
             if (BitmapId != null && BitmapId.Length > 50) errors.Add("Bitmap id must not exceed 50 characters.");
             if (errors.Count > 0)
-                throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
+                throw new global::System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
         }
     }
 

@@ -11,7 +11,7 @@ namespace BeasBusiness.Models.ShiftDefinition;
 /// </summary>
 [PermissionResource("shift-definitions", Category = "Attendance", Module = "Master Data")]
 [Table("BEAS_RGLARBZEIT_HEADER")]
-[Auditable(modelName: "ShiftDefinition", Category = "Attendance")]
+[Auditable(name: "ShiftDefinition", Category = "Attendance")]
 class ShiftDefinitionDB
 {
     /// <summary>

@@ -13,7 +13,7 @@ namespace BeasBusiness.Models.ShiftDefinition;
 [NoPermissionResource("Covered by 'shift-definitions'")]
 [Table("BEAS_RGLARBZEIT")]
 [PrimaryKey(nameof(TagmusterId), nameof(SchichtId))]
-[Auditable(modelName: "ShiftWorkHour", Category = "Attendance")]
+[Auditable(name: "ShiftWorkHour", Category = "Attendance")]
 class ShiftWorkHourDB
 {
     /// <summary>

@@ -1,4 +1,5 @@
 using System.Linq.Expressions;
+using BeasBusiness.Models.Language;
 
 namespace BeasBusiness.Mappings.Entities.Language;
 

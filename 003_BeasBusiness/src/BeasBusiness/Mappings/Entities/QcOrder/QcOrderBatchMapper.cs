@@ -25,12 +25,16 @@ internal static class QcOrderBatchMapper
         status == StatusLocked ? "bdsStatus_Locked" : null;
 
     /// <summary>
-    /// Only the version is projected from the batch row; other DTO fields stay at their defaults.
+    /// Only the keys and the version are projected from the batch row; other DTO fields stay at
+    /// their defaults.
     /// </summary>
     public static readonly Expression<Func<BatchNumberDB, QcOrderBatchDto>> FromDbToDto =
         db => new QcOrderBatchDto
         {
-            Version = db.U_beas_ver
+            AbsEntry = db.AbsEntry,
+            ItemCode = db.ItemCode ?? "",
+            DistNumber = db.DistNumber ?? "",
+            Version = db.Version
         };
 
     /// <summary>

@@ -12,7 +12,7 @@ namespace BeasBusiness.Mappings.Entities.SalesOrder
         public static readonly Expression<Func<SalesOrderDB, SalesOrderDto>> FromDbToDto = webRequest => new SalesOrderDto
         {
             DocEntry = webRequest.DocEntry,
-            DocNum = webRequest.DocNum,
+            DocNum = webRequest.DocNum ?? 0,
             CardCode = webRequest.CardCode,
             CardName = webRequest.CardName,
             DocDate = webRequest.DocDate,

@@ -6,26 +6,21 @@ namespace BeasBusiness.Mappings.Entities.UnitOfMeasure;
 internal static class UnitOfMeasureMapper
 {
     /// <summary>
-    /// Read from the SAP table and trimmed in the query. UomName is not set here, so it keeps the
-    /// DTO's default.
+    /// Read from the SAP table; the code is trimmed in the query. The Beas-side fields (texts,
+    /// decimals, rounding) live in UnitOfMeasureBeasDB, so they keep the DTO's defaults here.
     /// </summary>
     public static readonly Expression<Func<UnitOfMeasureSapDB, UnitOfMeasureDto>> FromDbToDto =
         db => new UnitOfMeasureDto
         {
             UomCode = db.UomCode.Trim(),
-            Decimals = db.Decimals,
-            TextSingular = db.TextSingular.Trim(),
-            TextPlural = db.TextPlural.Trim(),
-            MrpRoundingType = db.MrpRoundingType.Trim(),
-            MrpRoundingDecimals = db.MrpRoundingDecimals.Trim(),
-            BomRoundingType = db.BomRoundingType.Trim(),
-            BomRoundingDecimals = db.BomRoundingDecimals.Trim(),
+            UomEntry = db.UomEntry,
+            UomName = db.UomName,
+            Locked = db.Locked,
             Length1 = db.Length1,
             Width1 = db.Width1,
             Height1 = db.Height1,
             Volume = db.Volume,
-            Weight1 = db.Weight1,
-            UpdatedAt = db.UpdatedAt
+            Weight1 = db.Weight1
         };
 
     public static UnitOfMeasureDomain FromDtoToDomain(UnitOfMeasureDto dto) => new()

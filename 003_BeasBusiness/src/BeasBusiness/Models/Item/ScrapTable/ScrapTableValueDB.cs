@@ -14,12 +14,12 @@ namespace BeasBusiness.Models.Item.ScrapTable
     [Auditable("ScrapTableValue", Category = "MasterData")]
     internal class ScrapTableValueDB
     {
-        [System.ComponentModel.DataAnnotations.Key]
+        [global::System.ComponentModel.DataAnnotations.Key]
         [Column("VERSCHN")]
-        [System.ComponentModel.DataAnnotations.StringLength(20)]
+        [global::System.ComponentModel.DataAnnotations.StringLength(20)]
         public required string ScrapTableCode { get; set; }
 
-        [System.ComponentModel.DataAnnotations.Key]
+        [global::System.ComponentModel.DataAnnotations.Key]
         [Column("VON")]
         public double From { get; set; }
 
@@ -36,14 +36,14 @@ namespace BeasBusiness.Models.Item.ScrapTable
         public DateTime? CreatedTimestamp { get; set; }
 
         [Column("ERFUSER")]
-        [System.ComponentModel.DataAnnotations.StringLength(25)]
+        [global::System.ComponentModel.DataAnnotations.StringLength(25)]
         public string? CreatedUser { get; set; }
 
         [Column("ANDTSTAMP")]
         public DateTime? ModifiedTimestamp { get; set; }
 
         [Column("ANDUSER")]
-        [System.ComponentModel.DataAnnotations.StringLength(25)]
+        [global::System.ComponentModel.DataAnnotations.StringLength(25)]
         public string? ModifiedUser { get; set; }
     }
 }

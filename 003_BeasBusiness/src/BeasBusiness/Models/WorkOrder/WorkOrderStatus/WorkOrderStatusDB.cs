@@ -47,7 +47,7 @@ internal class WorkOrderStatusDomain
             errors.Add("Set-locked reason must not exceed 200 characters.");
 
         if (errors.Count > 0)
-            throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
     }
 }
 

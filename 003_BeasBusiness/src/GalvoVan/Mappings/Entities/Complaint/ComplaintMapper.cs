@@ -24,9 +24,9 @@ namespace BeasBusiness.Mappings.Entities.Complaint
             DocumentNumber = cms.DocumentNumber,
 
             // Status- & Basisdaten
-            Status = cms.Status,
+            Status = cms.Status ?? 0,
             StatusInfo = cms.StatusInfo,
-            Kind = cms.Kind,
+            Kind = cms.Kind ?? 0,
             BaseDocEntry = cms.BaseDocEntry,
             BaseLineNumber = cms.BaseLineNumber,
             BaseObjectType = cms.BaseObjectType,

@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using BeasBusiness.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Maintenance.ExternalMaintenance;
 namespace BeasBusiness.Mappings.Entities.Maintenance
 {
     /// <summary>

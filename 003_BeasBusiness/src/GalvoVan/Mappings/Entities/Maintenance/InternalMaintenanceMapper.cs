@@ -1,4 +1,5 @@
 using BeasBusiness.Models.Resource.MaintenanceObject;
+using BeasBusiness.Models.Maintenance.InternalMaintenance;
 using System.Linq.Expressions;
 
 namespace BeasBusiness.Mappings.Entities.Maintenance;

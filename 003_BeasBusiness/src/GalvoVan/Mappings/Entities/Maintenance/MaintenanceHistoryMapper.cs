@@ -29,8 +29,6 @@ internal static class MaintenanceHistoryMapper
             HistoryCounter = db.HistoryCounter,
             PlanId = db.PlanId,
             PlanRemarks = plan != null ? plan.Remarks : null,
-            PlanBitmapName = plan != null ? plan.BitmapName : null,
-            PlanColorId = plan != null ? plan.ColorId : null,
             DocEntry = db.DocEntry,
             Date = db.EventTimestamp,
             HistoryType = db.HistoryType,

@@ -13,20 +13,20 @@ namespace BeasBusiness.Models.UnitOfMeasure.UomGroup;
 [NoPermissionResource("Covered by 'units-of-measure'")]
 internal class UomGroupDB
 {
-    [System.ComponentModel.DataAnnotations.Key]
+    [global::System.ComponentModel.DataAnnotations.Key]
     [Column("UgpEntry")]
     public required int UgpEntry { get; set; }
 
     /// <summary>
     /// Both entry and code carry Key attributes, but the PrimaryKey attribute names only UgpEntry.
     /// </summary>
-    [System.ComponentModel.DataAnnotations.Key]
+    [global::System.ComponentModel.DataAnnotations.Key]
     [Column("UgpCode")]
-    [System.ComponentModel.DataAnnotations.StringLength(20)]
+    [global::System.ComponentModel.DataAnnotations.StringLength(20)]
     public required string UgpCode { get; set; }
 
     [Column("UgpName")]
-    [System.ComponentModel.DataAnnotations.StringLength(100)]
+    [global::System.ComponentModel.DataAnnotations.StringLength(100)]
     public string? UgpName { get; set; }
 
     /// <summary>

@@ -306,6 +306,6 @@ internal class WorkOrderRoutingDomain
         // The messages are joined with single spaces. With DocEntry 0 and no OperationCode the
         // text is "DocEntry is required. OperationCode is required."
         if (errors.Count > 0)
-            throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", errors));
     }
 }

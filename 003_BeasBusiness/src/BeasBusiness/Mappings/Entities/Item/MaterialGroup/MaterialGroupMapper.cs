@@ -11,9 +11,24 @@ namespace BeasBusiness.Mappings.Entities.Item.MaterialGroup
     {
         public static readonly Expression<Func<MaterialGroupDB, MaterialGroupDto>> FromDbToDto = db => new MaterialGroupDto
         {
-            MaterialGroupCode = db.MaterialGroupCode,
-            MaterialGroupDescription = db.MaterialGroupDescription,
-            MaterialGroupName = db.MaterialGroupName
+            Code = db.Code,
+            Description = db.Description,
+            FullCostsSurchargePercent = db.FullCostsSurchargePercent,
+            MarginalCostsSurchargePercent = db.MarginalCostsSurchargePercent,
+            FullCostsAccount = db.FullCostsAccount,
+            MarginalCostsAccount = db.MarginalCostsAccount,
+            AccountF = db.AccountF,
+            UDF1 = db.UDF1,
+            UDF2 = db.UDF2,
+            UDF3 = db.UDF3,
+            UDF4 = db.UDF4,
+            BitmapId = db.BitmapId,
+            ColorId = db.ColorId,
+            CreatedTimestamp = db.CreatedTimestamp,
+            CreatedUser = db.CreatedUser,
+            ModifiedTimestamp = db.ModifiedTimestamp,
+            ModifiedUser = db.ModifiedUser,
+            Surcharges = db.Surcharges.AsQueryable().Select(MaterialGroupSurchargeMapper.FromDBToDTO).ToList()
         };
     }
 }

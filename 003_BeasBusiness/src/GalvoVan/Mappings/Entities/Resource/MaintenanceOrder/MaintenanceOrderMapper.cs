@@ -29,8 +29,6 @@ namespace BeasBusiness.Mappings.Entities.Resource.MaintenanceOrder
             RecurrenceId = db.RecurrenceId,
 
             PlanRemarks = plan != null ? plan.Remarks : null,
-            PlanBitmapName = plan != null ? plan.BitmapName : null,
-            PlanColorId = plan != null ? plan.ColorId : null,
 
             UDF1 = db.UDF1,
             UDF2 = db.UDF2,

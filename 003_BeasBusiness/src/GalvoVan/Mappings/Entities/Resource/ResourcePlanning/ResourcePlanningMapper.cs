@@ -18,8 +18,11 @@ namespace BeasBusiness.Mappings.Entities.Resource.ResourcePlanning
         
         public static readonly Expression<Func<ResourcePlanningDB, ResourcePlanningDto>> FromDbToDto = db => new ResourcePlanningDto
         {
+            Resource = db.Resource.Trim(),
+            DateFrom = db.DateFrom,
             DateTo = db.DateTo,
             CapacityHoursPerDay = db.CapacityHoursPerDay,
+            MachinePersonCount = db.MachinePersonCount,
             Reason = db.Reason,
             CheckCalendar = db.CheckCalendar,
             DayStart = Hhmm.Compile()(db.DayStartMinutes),

@@ -14,7 +14,7 @@ namespace BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine;
 [NoPermissionResource("Covered by 'units-of-measure'")]
 internal class UomGroupLineDB
 {
-    [System.ComponentModel.DataAnnotations.Key]
+    [global::System.ComponentModel.DataAnnotations.Key]
     [Column("UgpEntry", Order = 0)]
     public required int UgpEntry { get; set; }
 
@@ -24,7 +24,7 @@ internal class UomGroupLineDB
     /// <summary>
     /// Line numbers are only unique within one group.
     /// </summary>
-    [System.ComponentModel.DataAnnotations.Key]
+    [global::System.ComponentModel.DataAnnotations.Key]
     [Column("LineNum", Order = 1)]
     public required int LineNumber { get; set; }
 
@@ -51,6 +51,6 @@ internal class UomGroupLineDB
     /// A single-character flag column.
     /// </summary>
     [Column("IsActive")]
-    [System.ComponentModel.DataAnnotations.StringLength(1)]
+    [global::System.ComponentModel.DataAnnotations.StringLength(1)]
     public string? IsActive { get; set; }
 }
