@@ -12,8 +12,8 @@ namespace BeasBusiness.Services.Repositories.Entities
     public interface IFactoryCalendarRepository
     {
         IQueryable<FactoryCalendarDto> Get();
-        Task<FactoryCalendarDto> GetByKeyAsync(System.DateTime date);
-        Task<FactoryCalendarDto> UpdateAsync(System.DateTime date, FactoryCalendarDto dto, string currentUser);
+        Task<FactoryCalendarDto> GetByKeyAsync(global::System.DateTime date);
+        Task<FactoryCalendarDto> UpdateAsync(global::System.DateTime date, FactoryCalendarDto dto, string currentUser);
         Task<FactoryCalendarCapacityResultDto> SetCapacityAsync(FactoryCalendarCapacityRequestDto request, string currentUser);
         Task<List<FactoryCalendarYearDto>> GetYearsAsync();
         /// <summary>

@@ -18,12 +18,12 @@ namespace BeasBusiness.Services.Repositories.Entities
         /// <summary>
         /// Returns the user-defined fields for the named document.
         /// </summary>
-        Task<System.Collections.Generic.List<InventoryTransactionUserFieldDto>> GetUserFieldsAsync(string document, CancellationToken ct = default);
+        Task<global::System.Collections.Generic.List<InventoryTransactionUserFieldDto>> GetUserFieldsAsync(string document, CancellationToken ct = default);
         Task<InventoryTransactionWarehouseDefaultsDto> GetWarehouseDefaultsAsync(string warehouseCode, CancellationToken ct = default);
         /// <summary>
         /// Receipt date and the new-batch context are optional and default to null.
         /// </summary>
-        Task<InventoryTransactionBatchDetailsDto> GetBatchDetailsAsync(string itemCode, string batchNumber, System.DateTime? receiptDate = null, InventoryTransactionNewBatchContextDto receipt = null, CancellationToken ct = default);
+        Task<InventoryTransactionBatchDetailsDto> GetBatchDetailsAsync(string itemCode, string batchNumber, global::System.DateTime? receiptDate = null, InventoryTransactionNewBatchContextDto receipt = null, CancellationToken ct = default);
         /// <summary>
         /// Projects, cost centers and open purchase-order lines are returned as queryables so
         /// callers can filter them further.

@@ -12,7 +12,7 @@ public interface IMrpProposalsRepository
     /// <summary>
     /// describeFailure turns an exception into a message string for the result.
     /// </summary>
-    Task<MrpCreateRequestsResultDto> CreateRequestsAsync(MrpCreateRequestsDto request, string currentUser, System.Func<System.Exception, string> describeFailure, CancellationToken ct = default);
+    Task<MrpCreateRequestsResultDto> CreateRequestsAsync(MrpCreateRequestsDto request, string currentUser, global::System.Func<global::System.Exception, string> describeFailure, CancellationToken ct = default);
 
     /// <summary>
     /// Both arguments are optional; quantity defaults to zero.
@@ -29,7 +29,7 @@ public interface IMrpProposalsRepository
     /// <summary>
     /// quantity and agreementNumber may be null; date is required.
     /// </summary>
-    Task<MrpItemPriceDto> GetPriceAsync(string itemCode, string supplier, System.DateTime date, decimal? quantity, int? agreementNumber, CancellationToken ct = default);
+    Task<MrpItemPriceDto> GetPriceAsync(string itemCode, string supplier, global::System.DateTime date, decimal? quantity, int? agreementNumber, CancellationToken ct = default);
 
     Task<MrpPurchaseResultDto> CreatePurchaseAsync(MrpPurchaseRequestDto request, string currentUser, CancellationToken ct = default);
 

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.BusinessPlaces
     /// </summary>
     public class BusinessPlacesService : IBusinessPlacesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.BusinessPlace.BusinessPlaceDto> Get() => beasContext.BusinessPlaces.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.BusinessPlace.BusinessPlaceMapper.FromDbToDto);
         // Inject the database context
         private readonly BeasDbContext beasContext;
         public BusinessPlacesService(BeasDbContext beasContext)

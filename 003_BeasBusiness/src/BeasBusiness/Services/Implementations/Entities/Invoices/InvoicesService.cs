@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Invoices
     /// </summary>
     public class InvoicesService : IInvoicesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Invoice.InvoiceDto> Get() => beasContext.Invoices.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Invoice.InvoiceMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public InvoicesService(BeasDbContext beasContext)

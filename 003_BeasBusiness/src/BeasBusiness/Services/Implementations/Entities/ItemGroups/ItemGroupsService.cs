@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ItemGroups
     /// </summary>
     public class ItemGroupsService : IItemGroupsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Item.ItemGroup.ItemGroupDto> Get() => beasContext.ItemGroups.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ItemGroup.ItemGroupMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ItemGroupsService(BeasDbContext beasContext)

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ItemProperties
     /// </summary>
     public class ItemPropertiesService : IItemPropertiesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.ItemProperty.ItemPropertyDto> Get() => beasContext.ItemProperties.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ItemProperty.ItemPropertyMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ItemPropertiesService(BeasDbContext beasContext)

@@ -10,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items
 {
     public partial class ItemsService : IItemsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Item.ItemDto> Get() => beasContext.Items.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ItemMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
         private readonly ISapServiceLayerClient sapClient;
 

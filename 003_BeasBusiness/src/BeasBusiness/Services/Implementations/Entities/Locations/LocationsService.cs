@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Locations
     /// </summary>
     public class LocationsService : ILocationsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Location.LocationDto> Get() => beasContext.Locations.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Location.LocationMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public LocationsService(BeasDbContext beasContext)

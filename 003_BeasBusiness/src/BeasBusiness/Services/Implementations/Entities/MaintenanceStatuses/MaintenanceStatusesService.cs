@@ -14,6 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.MaintenanceStatuses
     /// </summary>
     public class MaintenanceStatusesService : IMaintenanceStatusesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Maintenance.MaintenanceStatus.MaintenanceStatusDto> Get() => beasContext.MaintenanceStatuses.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Maintenance.MaintenanceStatusMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public MaintenanceStatusesService(BeasDbContext beasContext)

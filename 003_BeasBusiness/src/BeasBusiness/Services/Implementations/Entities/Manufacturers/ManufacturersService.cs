@@ -16,6 +16,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Manufacturers;
 /// </summary>
 public class ManufacturersService : IManufacturersRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Manufacturer.ManufacturerDto> Get() => beasContext.Manufacturers.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Manufacturer.ManufacturerMapper.FromDBToDTO);
     private readonly BeasDbContext beasContext;
     private readonly ISapServiceLayerClient sapClient;
 

@@ -13,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.MaterialGroups;
 /// </summary>
 public class MaterialGroupSurchargesService : IMaterialGroupSurchargesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Item.MaterialGroup.MaterialGroupSurchargeDto> Get() => beasContext.MaterialGroupSurcharges.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.MaterialGroup.MaterialGroupSurchargeMapper.FromDBToDTO);
     private readonly BeasDbContext beasContext;
 
     public MaterialGroupSurchargesService(BeasDbContext beasContext)

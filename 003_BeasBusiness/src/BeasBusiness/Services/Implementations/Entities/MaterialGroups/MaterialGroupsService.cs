@@ -14,6 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.MaterialGroups;
 /// </summary>
 public class MaterialGroupsService : IMaterialGroupsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Item.MaterialGroup.MaterialGroupDto> Get() => beasContext.MaterialGroups.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.MaterialGroup.MaterialGroupMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public MaterialGroupsService(BeasDbContext beasContext)

@@ -265,18 +265,18 @@ public class PersonnelProgramGroupsService : IPersonnelProgramGroupsRepository
     #endregion
 
     #region EF query fragments
-    internal static System.Linq.Expressions.Expression<Func<BeasMenuGroupDB, bool>> MenuGroupMatches(
+    internal static global::System.Linq.Expressions.Expression<Func<BeasMenuGroupDB, bool>> MenuGroupMatches(
         string programId, string menuId) =>
         group => group.ProgramId.Trim() == programId && group.MenuId.Trim() == menuId;
 
-    internal static System.Linq.Expressions.Expression<Func<PersonnelDB, bool>> PersonnelMenuGroupReferences(string menuId) =>
+    internal static global::System.Linq.Expressions.Expression<Func<PersonnelDB, bool>> PersonnelMenuGroupReferences(string menuId) =>
         person => (person.MenuGroup != null && person.MenuGroup.Trim() == menuId) ||
             (person.MenuGroupWeb != null && person.MenuGroupWeb.Trim() == menuId);
 
     /// <summary>
     /// Rows with a null menu id never match, so they never block removing a group.
     /// </summary>
-    internal static System.Linq.Expressions.Expression<Func<BeasMenuPersDB, bool>> MenuPersReferences(
+    internal static global::System.Linq.Expressions.Expression<Func<BeasMenuPersDB, bool>> MenuPersReferences(
         string programId, string menuId) =>
         assignment => assignment.ProgramId.Trim() == programId && assignment.MenuId != null && assignment.MenuId.Trim() == menuId;
     #endregion

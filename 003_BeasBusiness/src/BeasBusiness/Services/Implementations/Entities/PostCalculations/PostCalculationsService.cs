@@ -16,6 +16,7 @@ namespace BeasBusiness.Services.Implementations.Entities.PostCalculations;
 /// </summary>
 public partial class PostCalculationsService : IPostCalculationsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.PostCalculation.PostCalculationDto> Get() => beasContext.PostCalculations.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.PostCalculation.PostCalculationMapper.FromDbToDto);
     /// <summary>
     /// BEAS's context
     /// </summary>

@@ -7,6 +7,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 
 public class PrecalculationStructuresService : IPrecalculationStructuresRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Precalculation.PrecalculationStructureDto> Get() => beasContext.PrecalculationStructures.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Precalculation.PrecalculationStructureMapper.FromDbToDto);
     /// <summary>
     /// This context is the only state the service holds.
     /// </summary>

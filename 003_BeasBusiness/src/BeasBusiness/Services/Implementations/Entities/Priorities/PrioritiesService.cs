@@ -22,6 +22,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Priorities
     /// </summary>
     public class PrioritiesService : IPrioritiesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Priority.PriorityDto> Get() => beasContext.Priorities.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Priority.PriorityMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public PrioritiesService(BeasDbContext beasContext)

@@ -15,6 +15,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ProductConfigurations
     /// </summary>
     public class ProductConfigurationsService : IProductConfigurationsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.ProductConfiguration.ProductConfigurationDto> Get() => beasContext.ProductConfigurations.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ProductConfiguration.ProductConfigurationMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ProductConfigurationsService(BeasDbContext beasContext)

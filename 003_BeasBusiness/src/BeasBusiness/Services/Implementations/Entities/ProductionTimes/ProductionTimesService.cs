@@ -8,6 +8,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ProductionTimes;
 
 public partial class ProductionTimesService : IProductionTimesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.ProductionTime.ProductionTimeDto> Get() => beasContext.ProductionTimes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ProductionTime.ProductionTimeMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public ProductionTimesService(BeasDbContext beasContext)

@@ -12,6 +12,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ProductionTypes;
 
 public class ProductionTypesService(BeasDbContext beasContext) : IProductionTypesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.ProductionType.ProductionTypeDto> Get() => beasContext.ProductionTypes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ProductionType.ProductionTypeMapper.FromDbToDto);
     private readonly BeasDbContext beasContext = beasContext;
 
     public async Task<ProductionTypeDto?> GetByKeyAsync(string code)

@@ -8,6 +8,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Projects;
 
 public class ProjectTasksService(BeasDbContext beasContext) : IProjectTasksRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Project.ProjectTaskDto> Get() => beasContext.ProjectTasks.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Project.ProjectTaskMapper.FromDbToDto);
     private readonly BeasDbContext beasContext = beasContext;
 
     public async Task<ProjectTaskDto?> GetByKeyAsync(int prjuid)

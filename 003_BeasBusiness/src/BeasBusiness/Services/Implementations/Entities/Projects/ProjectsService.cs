@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,5 +9,6 @@ namespace BeasBusiness.Services.Implementations.Entities.Projects;
 /// </summary>
 public class ProjectsService(BeasDbContext beasContext) : IProjectsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Project.ProjectDto> Get() => beasContext.Projects.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Project.ProjectMapper.FromDbToDto);
     private readonly BeasDbContext beasContext = beasContext;
 }

@@ -9,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcGroups;
 
 public partial class QcGroupsService : IQcGroupsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.QcGroup.QcGroupDto> Get() => beasContext.QcGroups.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.QcGroup.QcGroupMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public QcGroupsService(BeasDbContext beasContext)

@@ -13,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans;
 /// </summary>
 public partial class QcInspectionPlanSamplingsService : IQcInspectionPlanSamplingsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.QcInspectionPlan.QcInspectionPlanSamplingDto> Get() => beasContext.QcInspectionPlanSamplings.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.QcInspectionPlan.QcInspectionPlanSamplingMapper.FromDbToDto);
     private const string TypePerQuantity = "";
     private const string TypeFixed = "F";
 

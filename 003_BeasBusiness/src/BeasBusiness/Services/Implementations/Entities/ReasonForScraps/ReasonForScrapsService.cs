@@ -9,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ReasonForScraps
 {
     public class ReasonForScrapsService : IReasonForScrapsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.ReasonForScrap.ReasonForScrapDto> Get() => beasContext.ReasonForScraps.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ReasonForScrap.ReasonForScrapMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ReasonForScrapsService(BeasDbContext beasContext)

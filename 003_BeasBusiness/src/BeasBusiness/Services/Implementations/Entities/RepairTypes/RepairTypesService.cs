@@ -9,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.RepairTypes
 {
     public partial class RepairTypesService : IRepairTypesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.RepairType.RepairTypeDto> Get() => beasContext.RepairTypes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.RepairType.RepairTypeMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public RepairTypesService(BeasDbContext beasContext)

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ResourceLayerPlans
     /// </summary>
     public class ResourceLayerPlansService(BeasDbContext beasContext) : IResourceLayerPlansRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Resource.LayerPlan.ResourceLayerPlanDto> Get() => beasContext.ResourceLayerPlans.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Resource.ResourceLayerPlanMapper.FromDbToDto);
         private readonly BeasDbContext beasContext = beasContext;
     }
 }

@@ -10,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.RoutingHeaders;
 
 public class RoutingHeadersService : IRoutingHeadersRepository
 {
+    public IQueryable<global::BeasBusiness.Models.RoutingHeader.RoutingHeaderDto> Get() => beasContext.RoutingHeaders.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.RoutingHeader.RoutingHeaderMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public RoutingHeadersService(BeasDbContext beasContext)

@@ -7,6 +7,7 @@ namespace BeasBusiness.Services.Implementations.Entities.SalesOrders;
 
 public partial class SalesOrdersService : ISalesOrdersRepository
 {
+    public IQueryable<global::BeasBusiness.Models.SalesOrder.SalesOrderDto> Get() => beasContext.SalesOrders.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.SalesOrder.SalesOrderMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public SalesOrdersService(BeasDbContext beasContext)

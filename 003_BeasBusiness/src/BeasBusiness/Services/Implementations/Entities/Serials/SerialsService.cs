@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Serials;
 
 public partial class SerialsService : ISerialsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Serial.SerialDto> Get() => beasContext.SerialNumbers.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Serial.SerialMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
     private readonly ISapServiceLayerClient sapClient;
 

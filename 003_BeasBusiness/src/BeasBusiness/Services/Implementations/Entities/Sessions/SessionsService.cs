@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Sessions
 
     public class SessionsService : ISessionsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Session.SessionDto> Get() => beasContext.Sessions.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Session.SessionMapper.FromDbToDto);
         // Marks a revoked session whose credential was cleared.
         private const string SignedOutCredential = "!signed-out";
 

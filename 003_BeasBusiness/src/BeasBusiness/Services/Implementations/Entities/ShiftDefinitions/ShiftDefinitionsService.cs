@@ -313,23 +313,23 @@ namespace BeasBusiness.Services.Implementations.Entities.ShiftDefinitions
         }
 
         /// <summary>Attendance bookings that reference the shift.</summary>
-        internal static System.Linq.Expressions.Expression<Func<AttendanceTimeDB, bool>> AttendanceBookingReferences(string schichtId) =>
+        internal static global::System.Linq.Expressions.Expression<Func<AttendanceTimeDB, bool>> AttendanceBookingReferences(string schichtId) =>
             booking => booking.SchichtId != null && booking.SchichtId.Trim() == schichtId;
 
         /// <summary>
         /// Only Shift1Id is checked on personnel records.
         /// </summary>
-        internal static System.Linq.Expressions.Expression<Func<PersonnelDB, bool>> PersonnelReferences(string schichtId) =>
+        internal static global::System.Linq.Expressions.Expression<Func<PersonnelDB, bool>> PersonnelReferences(string schichtId) =>
             person => person.Shift1Id != null && person.Shift1Id.Trim() == schichtId;
 
-        internal static System.Linq.Expressions.Expression<Func<AttendanceTimeDB, bool>> AttendanceEvaluationReferences(string schichtId) =>
+        internal static global::System.Linq.Expressions.Expression<Func<AttendanceTimeDB, bool>> AttendanceEvaluationReferences(string schichtId) =>
             booking => booking.RechSchichtId != null && booking.RechSchichtId.Trim() == schichtId;
 
         /// <summary>
         /// The shift counts as used when any of the day, rotation or Ausw columns of a rule names
         /// it.
         /// </summary>
-        internal static System.Linq.Expressions.Expression<Func<PersonnelRuleWorkingTimeDB, bool>> ShiftModelReferences(string schichtId) =>
+        internal static global::System.Linq.Expressions.Expression<Func<PersonnelRuleWorkingTimeDB, bool>> ShiftModelReferences(string schichtId) =>
             model =>
                 (model.RglMo != null && model.RglMo.Trim() == schichtId) ||
                 (model.RglDi != null && model.RglDi.Trim() == schichtId) ||
@@ -349,13 +349,13 @@ namespace BeasBusiness.Services.Implementations.Entities.ShiftDefinitions
                 (model.RglAusw5 != null && model.RglAusw5.Trim() == schichtId) ||
                 (model.RglAusw6 != null && model.RglAusw6.Trim() == schichtId);
 
-        internal static System.Linq.Expressions.Expression<Func<PersonnelSpecialShiftDB, bool>> SpecialShiftReferences(string schichtId) =>
+        internal static global::System.Linq.Expressions.Expression<Func<PersonnelSpecialShiftDB, bool>> SpecialShiftReferences(string schichtId) =>
             specialShift => specialShift.SchichtId != null && specialShift.SchichtId.Trim() == schichtId;
 
-        internal static System.Linq.Expressions.Expression<Func<AttendanceStampDB, bool>> AttendanceStampReferences(string schichtId) =>
+        internal static global::System.Linq.Expressions.Expression<Func<AttendanceStampDB, bool>> AttendanceStampReferences(string schichtId) =>
             stamp => stamp.SchichtId != null && stamp.SchichtId.Trim() == schichtId;
 
-        internal static System.Linq.Expressions.Expression<Func<PersonnelDayTimeDB, bool>> PersonnelDayTimeReferences(string schichtId) =>
+        internal static global::System.Linq.Expressions.Expression<Func<PersonnelDayTimeDB, bool>> PersonnelDayTimeReferences(string schichtId) =>
             dayTime => dayTime.ShiftId != null && dayTime.ShiftId.Trim() == schichtId;
     }
 }

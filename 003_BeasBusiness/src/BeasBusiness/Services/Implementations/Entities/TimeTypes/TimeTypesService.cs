@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeTypes;
 /// </summary>
 public class TimeTypesService: ITimeTypesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.TimeType.TimeTypeDto> Get() => beasContext.TimeTypes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.TimeType.TimeTypeMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public TimeTypesService(BeasDbContext beasContext)

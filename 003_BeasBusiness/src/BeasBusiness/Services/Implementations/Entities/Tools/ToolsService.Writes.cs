@@ -18,6 +18,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Tools;
 // modificación, más las consultas de uso por el que está referida desde los otros datos maestros.
 public partial class ToolsService : IToolsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Tool.ToolDto> Get() => beasContext.Tools.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Tool.ToolMapper.FromDbToDto);
     /// <summary>
     /// Downtimes are keyed by resource code plus type, so this type restricts deletions to
     /// downtimes of tools.

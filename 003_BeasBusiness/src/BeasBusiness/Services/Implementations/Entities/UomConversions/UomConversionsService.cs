@@ -15,6 +15,7 @@ namespace BeasBusiness.Services.Implementations.Entities.UomConversions
     /// </summary>
     public class UomConversionsService : IUomConversionsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.UnitOfMeasure.UomConversion.UomConversionDto> Get() => beasContext.UomConversions.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.UnitOfMeasure.UomConversion.UomConversionMapper.FromDBToDTO);
         /// <summary>
         /// Code of the only conversion type in use, "quantity".
         /// </summary>

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.UomGroups
     /// </summary>
     public class UomGroupsService : IUomGroupsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupDto> Get() => beasContext.UomGroups.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.UnitOfMeasure.UomGroup.UomGroupMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public UomGroupsService(BeasDbContext beasContext)

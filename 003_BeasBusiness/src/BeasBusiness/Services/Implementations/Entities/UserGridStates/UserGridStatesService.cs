@@ -13,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.UserGridStates
     /// </summary>
     public class UserGridStatesService : IUserGridStatesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.UserGridState.UserGridStateDto> Get() => beasContext.UserGridStates.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.UserGridState.UserGridStateMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public UserGridStatesService(BeasDbContext beasContext)

@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Webhooks
 {
     public class WebhookEventsService(BeasDbContext beasContext) : IWebhookEventsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Webhook.WebhookEventDto> Get() => beasContext.WebhookEvents.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Webhook.WebhookEventMapper.FromDbToDto);
         private readonly BeasDbContext beasContext = beasContext;
 
         public async Task<WebhookEventDto?> GetByKeyAsync(string id)

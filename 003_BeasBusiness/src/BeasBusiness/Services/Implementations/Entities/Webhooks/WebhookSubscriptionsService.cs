@@ -13,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Webhooks
     public partial class WebhookSubscriptionsService(BeasDbContext beasContext, WebhookSender sender,
         IOptions<WebhookSettings> settings, IWebhookEntityRegistry entityRegistry) : IWebhookSubscriptionsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Webhook.WebhookSubscriptionDto> Get() => beasContext.WebhookSubscriptions.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Webhook.WebhookSubscriptionMapper.FromDbToDto);
         private readonly BeasDbContext beasContext = beasContext;
         private readonly WebhookSender sender = sender;
         private readonly WebhookSettings settings = settings.Value;

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Services.Repositories.Entities;
 using BeasBusiness.Data;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WeightUnits
     /// </summary>
     public class WeightUnitsService(BeasDbContext beasContext) : IWeightUnitsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.WeightUnit.WeightUnitDto> Get() => beasContext.WeightUnits.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.WeightUnit.WeightUnitMapper.FromDBToDTO);
         private readonly BeasDbContext beasContext = beasContext;
     }
 }

@@ -8,6 +8,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public class ProjectStatusesService : IProjectStatusesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.WorkOrder.ProjectStatus.ProjectStatusDto> Get() => beasContext.ProjectStatuses.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.WorkOrder.ProjectStatusMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public ProjectStatusesService(BeasDbContext beasContext)

@@ -239,7 +239,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
       return string.IsNullOrWhiteSpace(value) ? null : value.Trim();
     }
 
-    private static int ReadDocEntry(System.Text.Json.JsonDocument document)
+    private static int ReadDocEntry(global::System.Text.Json.JsonDocument document)
     {
       if (!document.RootElement.TryGetProperty("DocEntry", out var entry) || !entry.TryGetInt32(out var number))
       {

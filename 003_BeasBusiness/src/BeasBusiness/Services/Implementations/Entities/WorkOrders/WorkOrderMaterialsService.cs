@@ -18,6 +18,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrderMaterialsService : IWorkOrderMaterialsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.WorkOrder.WorkOrderMaterial.WorkOrderMaterialDto> Get() => beasContext.WorkOrderMaterials.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderMaterial.WorkOrderMaterialMapper.FromDbToDto);
         /// <summary>
         /// Step between consecutive BomLineIds of a position and between PositionText values after
         /// renumbering; e.g. an empty position gets BomLineId 10, then 20, 30.

@@ -10,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public class WorkOrderPositionParametersService(BeasDbContext beasContext) : IWorkOrderPositionParametersRepository
 {
+    public IQueryable<global::BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter.WorkOrderPositionParameterDto> Get() => beasContext.WorkOrderPositionParameters.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderPositionParameter.WorkOrderPositionParameterMapper.FromDbToDto);
     public async Task<WorkOrderPositionParameterDto> CreateAsync(
         WorkOrderPositionParameterDto dto,
         string currentUser)

@@ -14,6 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 /// </summary>
 public class WorkOrderStatusesService(BeasDbContext beasContext) : IWorkOrderStatusesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.WorkOrder.WorkOrderStatus.WorkOrderStatusDto> Get() => beasContext.WorkOrderStatuses.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderStatusMapper.FromDbToDto);
     public async Task<WorkOrderStatusDto?> GetByKeyAsync(string statusId)
     {
         var entity = await beasContext.WorkOrderStatuses

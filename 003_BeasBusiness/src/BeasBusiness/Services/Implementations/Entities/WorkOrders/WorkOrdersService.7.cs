@@ -179,7 +179,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// Warnings are plain "Code:detail" strings, and lists of item codes are joined with "|".
         /// The list always ends with a GeneralCostPriorityActive entry, so it is never empty.
         /// </summary>
-        private async Task<System.Collections.Generic.List<string>> BuildWarningsAsync(
+        private async Task<global::System.Collections.Generic.List<string>> BuildWarningsAsync(
             int precalculationId, CancellationToken ct)
         {
             var warnings = new System.Collections.Generic.List<string>();

@@ -17,6 +17,7 @@ namespace BeasBusiness.Services.Implementations.Entities.AbsenceTypes;
 /// </summary>
 public class AbsenceTypesService(BeasDbContext beasContext) : IAbsenceTypesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.AbsenceType.AbsenceTypeDto> Get() => beasContext.AbsenceTypes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.AbsenceType.AbsenceTypeMapper.FromDbToDto);
     private const int DesktopKeyMaxLength = 5;
 
     public async Task<AbsenceTypeDto?> GetByKeyAsync(string absenceReasonId)
@@ -183,7 +184,7 @@ public class AbsenceTypesService(BeasDbContext beasContext) : IAbsenceTypesRepos
     /// Returned as an expression so EF Core can translate it to SQL. It matches a model when any of
     /// its seven per-day absence columns holds the key.
     /// </summary>
-    internal static System.Linq.Expressions.Expression<Func<PersonnelRuleWorkingTimeDB, bool>> ShiftModelReferences(
+    internal static global::System.Linq.Expressions.Expression<Func<PersonnelRuleWorkingTimeDB, bool>> ShiftModelReferences(
         string absenceReasonId) =>
         model =>
             (model.AbwMo != null && model.AbwMo.Trim() == absenceReasonId)

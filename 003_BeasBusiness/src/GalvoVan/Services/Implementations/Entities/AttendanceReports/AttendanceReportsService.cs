@@ -14,6 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.AttendanceReports;
 /// </summary>
 public class AttendanceReportsService(BeasDbContext beasContext) : IAttendanceReportsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.AttendanceReport.AttendanceReportDto> Get() => beasContext.AttendanceReports.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.AttendanceReport.AttendanceReportMapper.FromDbToDto);
     public async Task<AttendanceReportDto?> GetByKeyAsync(string reportName)
     {
         var trimmed = reportName.Trim();

@@ -12,6 +12,7 @@ namespace BeasBusiness.Services.Implementations.Entities.BatchCalculation;
 /// </summary>
 public class BatchCalculationHeadersService : IBatchCalculationHeadersRepository
 {
+    public IQueryable<global::BeasBusiness.Models.BatchCalculation.BatchCalculationHeaderDto> Get() => beasContext.BatchCalculationHeaders.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.BatchCalculation.BatchCalculationHeaderMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
     public BatchCalculationHeadersService(BeasDbContext beasContext)
     {

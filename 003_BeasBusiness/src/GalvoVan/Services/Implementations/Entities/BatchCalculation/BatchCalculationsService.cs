@@ -9,6 +9,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BeasBusiness.Services.Implementations.Entities.BatchCalculation;
 public partial class BatchCalculationsService : IBatchCalculationsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.BatchCalculation.BatchCalculationDto> Get() => beasContext.BatchCalculations.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.BatchCalculation.BatchCalculationMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
     public BatchCalculationsService(BeasDbContext beasContext)
     {

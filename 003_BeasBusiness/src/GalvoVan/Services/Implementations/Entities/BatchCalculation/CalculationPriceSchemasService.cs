@@ -12,6 +12,7 @@ namespace BeasBusiness.Services.Implementations.Entities.BatchCalculation;
 /// </summary>
 public class CalculationPriceSchemasService : ICalculationPriceSchemasRepository
 {
+    public IQueryable<global::BeasBusiness.Models.BatchCalculation.CalculationPriceSchemaDto> Get() => beasContext.CalculationPriceSchemas.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.BatchCalculation.CalculationPriceSchemaMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
     public CalculationPriceSchemasService(BeasDbContext beasContext)
     {

@@ -12,6 +12,7 @@ namespace BeasBusiness.Services.Implementations.Entities.BatchCalculation;
 /// </summary>
 public class CalculationPricesService : ICalculationPricesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.BatchCalculation.CalculationPriceDto> Get() => beasContext.CalculationPrices.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.BatchCalculation.CalculationPriceMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
     public CalculationPricesService(BeasDbContext beasContext)
     {

@@ -14,6 +14,7 @@ using Microsoft.EntityFrameworkCore;
 namespace BeasBusiness.Services.Implementations.Entities.Batches;
 public partial class BatchesService : IBatchesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.QcOrder.QcOrderBatchOption.QcOrderBatchDto> Get() => beasContext.BatchNumbers.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.QcOrder.QcOrderBatchMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
     private readonly ISapServiceLayerClient sapClient;
     public BatchesService(BeasDbContext beasContext, ISapServiceLayerClient sapClient)

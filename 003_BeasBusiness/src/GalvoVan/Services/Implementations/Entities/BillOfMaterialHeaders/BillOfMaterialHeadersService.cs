@@ -22,6 +22,7 @@ namespace BeasBusiness.Services.Implementations.Entities.BillOfMaterialHeaders;
 /// </summary>
 public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
 {
+    public IQueryable<global::BeasBusiness.Models.BillOfMaterialHeader.BillOfMaterialHeaderDto> Get() => beasContext.BillOfMaterialHeaders.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.BillOfMaterialHeader.BillOfMaterialHeaderMapper.FromDbToDto);
     /// <summary>
     /// Create, update and delete each save through this context, so they commit only their own
     /// changes.

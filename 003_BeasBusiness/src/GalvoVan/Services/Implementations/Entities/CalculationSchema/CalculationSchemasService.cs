@@ -15,6 +15,7 @@ namespace BeasBusiness.Services.Implementations.Entities.CalculationSchema;
 
 public partial class CalculationSchemasService : ICalculationSchemasRepository
 {
+    public IQueryable<global::BeasBusiness.Models.CalculationSchema.CalculationSchemaDto> Get() => beasContext.CalculationSchemas.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.CalculationSchema.CalculationSchemaMapper.FromDbToDto);
 	private const string StandardDescription = "Standard";
 
 	// The standard schema's texts arrive untranslated (German) from the template;

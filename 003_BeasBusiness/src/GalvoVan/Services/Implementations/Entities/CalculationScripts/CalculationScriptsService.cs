@@ -7,6 +7,7 @@ namespace BeasBusiness.Services.Implementations.Entities.CalculationScripts
 {
     public partial class CalculationScriptsService : ICalculationScriptsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.CalculationScript.CalculationScriptDto> Get() => beasContext.CalculationScripts.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.CalculationScript.CalculationScriptMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public CalculationScriptsService(BeasDbContext beasContext)

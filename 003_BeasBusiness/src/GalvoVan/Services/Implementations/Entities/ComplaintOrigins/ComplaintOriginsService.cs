@@ -10,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ComplaintOrigins
 {
     public partial class ComplaintOriginsService : IComplaintOriginsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.ComplaintOrigin.ComplaintOriginDto> Get() => beasContext.ComplaintOrigins.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ComplaintOrigin.ComplaintOriginMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ComplaintOriginsService(BeasDbContext beasContext)

@@ -14,6 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ComplaintTypes
 {
     public partial class ComplaintTypesService : IComplaintTypesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.ComplaintType.ComplaintTypeDto> Get() => beasContext.ComplaintTypes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ComplaintType.ComplaintTypeMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ComplaintTypesService(BeasDbContext beasContext)

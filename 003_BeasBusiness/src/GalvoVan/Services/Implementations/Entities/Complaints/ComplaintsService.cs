@@ -14,6 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Complaints
 {
     public partial class ComplaintsService : IComplaintsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Complaint.ComplaintDto> Get() => beasContext.Complaints.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Complaint.ComplaintMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ComplaintsService(BeasDbContext beasContext)

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
@@ -9,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ContactPersons
     /// </summary>
     public class ContactPersonsService : IContactPersonsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.ContactPerson.ContactPersonDto> Get() => beasContext.ContactPersons.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ContactPerson.ContactPersonMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ContactPersonsService(BeasDbContext beasContext)

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
@@ -9,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.CostCarriers
     /// </summary>
     public class CostCarriersService : ICostCarriersRepository
     {
+        public IQueryable<global::BeasBusiness.Models.CostCarrier.CostCarrierDto> Get() => beasContext.CostCarriers.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.CostCarrier.CostCarrierMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public CostCarriersService(BeasDbContext beasContext)

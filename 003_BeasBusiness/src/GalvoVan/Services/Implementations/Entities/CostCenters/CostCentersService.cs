@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
@@ -9,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.CostCenters
     /// </summary>
     public class CostCentersService : ICostCentersRepository
     {
+        public IQueryable<global::BeasBusiness.Models.CostCenter.CostCenterDto> Get() => beasContext.CostCenters.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.CostCenter.CostCenterMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public CostCentersService(BeasDbContext beasContext)

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
@@ -9,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Countries
     /// </summary>
     public class CountriesService : ICountriesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Country.CountryDto> Get() => beasContext.Countries.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Country.CountryMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public CountriesService(BeasDbContext beasContext)

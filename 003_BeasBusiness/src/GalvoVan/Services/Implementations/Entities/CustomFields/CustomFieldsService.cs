@@ -15,6 +15,7 @@ namespace BeasBusiness.Services.Implementations.Entities.CustomFields
     /// <summary>CRUD for <see cref="CustomFieldDB"/> definitions.</summary>
     public partial class CustomFieldsService : ICustomFieldsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.CustomField.CustomFieldDto> Get() => beasContext.CustomFields.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.CustomField.CustomFieldMapper.FromDbToDto);
         /// <summary>
         /// Prefix for every constructed <see cref="CustomFieldDB.FieldName"/>.
         /// </summary>

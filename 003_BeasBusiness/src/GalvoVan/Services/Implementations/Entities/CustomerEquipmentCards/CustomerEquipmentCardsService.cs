@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
@@ -9,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.CustomerEquipmentCards
     /// </summary>
     public class CustomerEquipmentCardsService : ICustomerEquipmentCardsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.CustomerEquipmentCard.CustomerEquipmentCardDto> Get() => beasContext.CustomerEquipmentCards.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.CustomerEquipmentCard.CustomerEquipmentCardMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public CustomerEquipmentCardsService(BeasDbContext beasContext)

@@ -17,6 +17,7 @@ namespace BeasBusiness.Services.Implementations.Entities.DayTemplates;
 /// </summary>
 public class DayTemplatesService : IDayTemplatesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.ShiftDefinition.DayTemplateDto> Get() => beasContext.DayTemplates.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ShiftDefinition.DayTemplateMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public DayTemplatesService(BeasDbContext beasContext)

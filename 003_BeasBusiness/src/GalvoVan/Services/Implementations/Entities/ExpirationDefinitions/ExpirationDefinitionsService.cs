@@ -13,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ExpirationDefinitions;
 /// </summary>
 public partial class ExpirationDefinitionsService : IExpirationDefinitionsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.ExpirationDefinition.ExpirationDefinitionDto> Get() => beasContext.ExpirationDefinitions.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ExpirationDefinition.ExpirationDefinitionMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public ExpirationDefinitionsService(BeasDbContext beasContext)

@@ -22,6 +22,7 @@ namespace BeasBusiness.Services.Implementations.Entities.FactoryCalendar;
 /// </summary>
 public partial class FactoryCalendarService(BeasBusiness.Data.BeasDbContext beasContext, ISystemSettingsRepository systemSettings, IResourcesRepository resourcesService) : IFactoryCalendarRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Resource.FactoryCalendar.FactoryCalendarDto> Get() => beasContext.FactoryCalendars.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Resource.FactoryCalendar.FactoryCalendarMapper.FromDbToDto);
     private const int FirstCapacityCalendar = 1;
     private const int LastCapacityCalendar = 6;
     private const int Monday = 1;
@@ -93,7 +94,7 @@ public partial class FactoryCalendarService(BeasBusiness.Data.BeasDbContext beas
     /// Предикат набора дней одной группы: дни с данным днём недели в диапазоне,
     /// праздничные (<paramref name="holiday"/>, с заполненным Info) или обычные.
     /// </summary>
-    internal static System.Linq.Expressions.Expression<Func<FactoryCalendarDB, bool>> DayGroup(
+    internal static global::System.Linq.Expressions.Expression<Func<FactoryCalendarDB, bool>> DayGroup(
         DateTime from,
         DateTime toExclusive,
         decimal weekday,

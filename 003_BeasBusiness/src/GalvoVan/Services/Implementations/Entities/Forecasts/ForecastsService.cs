@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,4 +9,5 @@ namespace BeasBusiness.Services.Implementations.Entities.Forecasts;
 /// </summary>
 public class ForecastsService(BeasDbContext beasContext) : IForecastsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Forecast.ForecastDto> Get() => beasContext.Forecasts.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Forecast.ForecastMapper.FromDbToDto);
 }

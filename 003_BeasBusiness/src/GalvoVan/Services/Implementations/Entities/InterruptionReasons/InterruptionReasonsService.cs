@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.InterruptionReasons;
 /// </summary>
 public class InterruptionReasonsService : IInterruptionReasonsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.InterruptionReason.InterruptionReasonDto> Get() => beasContext.InterruptionReasons.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.InterruptionReason.InterruptionReasonMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public InterruptionReasonsService(BeasDbContext beasContext)

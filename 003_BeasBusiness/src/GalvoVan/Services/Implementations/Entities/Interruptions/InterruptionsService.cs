@@ -13,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Interruptions;
 /// </summary>
 public class InterruptionsService : IInterruptionsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Interruption.InterruptionDto> Get() => beasContext.Interruptions.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Interruption.InterruptionMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
     private readonly IBeasResourceCalendarService calendarService;
 

@@ -16,6 +16,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Milestones
     /// </summary>
     public class MilestonesService : IMilestonesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Milestone.MilestoneDto> Get() => beasContext.Milestones.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Milestone.MilestoneMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
         public MilestonesService(BeasDbContext beasContext)
         {

@@ -17,6 +17,34 @@ namespace BeasBusiness.Services.Implementations.Entities.MonthlyFigures
     /// </summary>
     public class MonthlyFiguresService : IMonthlyFiguresRepository
     {
+
+    public IQueryable<MonthlyFiguresDto> Get()
+    {   
+        // Rebuild monthly outlines using the person's name
+        // and client org from PERSONNEL. Materialised as a dictionary
+        // keyed by the trimmed PERS_ID so each MonthlyFigures row is O(1)
+        var persByKey = PersonInfoByKey();
+
+        // The whole table is loaded into memory before mapping; AsQueryable afterwards wraps the
+        // in-memory sequence, so later filters run on the app side.
+        return beasContext.MonthlyFigures
+            .AsNoTracking()
+            .AsEnumerable()
+            .Select(db =>
+            {
+                // The key is trimmed to match the trimmed dictionary keys; with no personnel
+                // match, person stays null and all five fields map as null.
+                persByKey.TryGetValue(db.PersId.Trim(), out var person);
+                return MonthlyFiguresMapper.ToDto(
+                    db,
+                    person?.Name1,
+                    person?.Name2,
+                    person?.Name3,
+                    person?.PersgrpId,
+                    person?.KststId);
+            })
+            .AsQueryable();
+    }
         private readonly BeasDbContext beasContext;
 
         public MonthlyFiguresService(BeasDbContext beasContext)

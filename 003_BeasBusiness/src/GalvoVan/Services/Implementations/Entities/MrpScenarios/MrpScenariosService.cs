@@ -24,6 +24,43 @@ namespace BeasBusiness.Services.Implementations.Entities.MrpScenarios
 {
     public partial class MrpScenariosService(BeasDbContext beasContext, ISystemSettingsRepository systemSettings, TimeProvider timeProvider) : IMrpScenariosRepository
     {
+        public IQueryable<global::BeasBusiness.Models.MrpScenario.MrpScenarioDto> Get() => beasContext.MrpScenarios.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.MrpScenario.MrpScenarioMapper.FromDbToDto);
+
+        /// <summary>
+        /// Returns an untracked query, so the results cannot be changed and saved through this
+        /// context; writes go through UpdateAsync.
+        /// </summary>
+        public IQueryable<MrpScenarioDto> Get()
+        {
+            return beasContext.MrpScenarios
+                .AsNoTracking()
+                .Select(db => new MrpScenarioDto
+                {
+                    Id = db.Id,
+                    Description = db.Description != null ? db.Description.Trim() : null,
+                    BranchId = db.BranchId,
+                    BranchName = db.BranchName,
+                    BitmapName = db.BitmapName,
+                    ColorId = db.ColorId,
+                    SortId = db.SortId,
+                    CalculationStatus = db.CalculationStatus,
+                    CalculateSwitch = db.CalculateSwitch == "J" ? true : false,
+                    LastCalculation = db.LastCalculation,
+                    ItemFrom = db.ItemFrom,
+                    ItemTo = db.ItemTo,
+                    Order = db.Order != null ? db.Order.Trim() : null,
+                    StartDate = db.StartDate,
+                    EndDate = db.EndDate,
+                    RightsEdit = db.RightsEdit,
+                    RightsView = db.RightsView,
+                    RightsCalculate = db.RightsCalculate,
+                    ResourceScheduling = db.ResourceScheduling == "J" ? true : false,
+                    AutomaticCalculation = db.AutomaticCalculation != null ? db.AutomaticCalculation.Trim() : null,
+                    QuantityMultiLevel = db.QuantityMultiLevel,
+                    TimeMultiLevel = db.TimeMultiLevel,
+                    TotalLines = db.TotalLines ?? 0,
+                });
+        }
         // The standard scenario is the one MRP planning runs when the caller names no scenario.
         // It is protected: it can be edited but not deleted.
         private const string StandardScenarioVariable = "mrp_std";

@@ -12,6 +12,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Operations
 {
     public class OperationsService : IOperationsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Operation.OperationDto> Get() => beasContext.Operations.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Operation.OperationMapper.FromDbToDto);
         private const string OperationDocumentType = "ag";
 
         private readonly BeasDbContext beasContext;

@@ -24,6 +24,7 @@ namespace BeasBusiness.Services.Implementations.Entities.OverheadCost;
 /// </summary>
 public partial class OverheadCostsService : IOverheadCostsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.OverheadCost.OverheadCostDto> Get() => beasContext.OverheadCosts.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.OverheadCost.OverheadCostMapper.FromDbToDto);
     /// <summary>
     /// Predicate selecting overhead-cost rows (TYP 2 and 200-299) out of the shared beas_pktyp table.
     /// Usable in database queries as well as in memory.

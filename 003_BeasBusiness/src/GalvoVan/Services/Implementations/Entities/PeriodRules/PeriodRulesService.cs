@@ -18,6 +18,7 @@ namespace BeasBusiness.Services.Implementations.Entities.PeriodRules;
 /// </summary>
 public class PeriodRulesService : IPeriodRulesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.PeriodRule.PeriodRuleDto> Get() => beasContext.PeriodRules.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.PeriodRule.PeriodRuleMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public PeriodRulesService(BeasDbContext beasContext)

@@ -403,18 +403,18 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
             return string.IsNullOrWhiteSpace(value) ? null : value.Trim();
         }
 
-        internal static System.Linq.Expressions.Expression<System.Func<WageTypeDB, bool>> WageTypeMatches(string wageType)
+        internal static global::System.Linq.Expressions.Expression<global::System.Func<WageTypeDB, bool>> WageTypeMatches(string wageType)
         {
             // Only the stored column is trimmed, so callers must pass an already trimmed code.
             return w => w.WageType.Trim()  == wageType;
         }
 
-        internal static System.Linq.Expressions.Expression<System.Func<CostCenterDB, bool>> CostCenterMatches(string code)
+        internal static global::System.Linq.Expressions.Expression<global::System.Func<CostCenterDB, bool>> CostCenterMatches(string code)
         {
             return c => c.Code.Trim() == code;
         }
 
-        internal static System.Linq.Expressions.Expression<System.Func<BusinessPlaceDB, bool>> BusinessPlaceMatches(int branchId)
+        internal static global::System.Linq.Expressions.Expression<global::System.Func<BusinessPlaceDB, bool>> BusinessPlaceMatches(int branchId)
         {
             return b => b.BranchId == branchId;
         }

@@ -164,7 +164,7 @@ public class PersonnelEditRightsService : IPersonnelEditRightsRepository
     /// <summary>
     /// Predicate matching a SAP user row by its trimmed user code (for EF query translation).
     /// </summary>
-    internal static System.Linq.Expressions.Expression<Func<SapUserDB, bool>> SapUserMatches(string userCode)
+    internal static global::System.Linq.Expressions.Expression<Func<SapUserDB, bool>> SapUserMatches(string userCode)
     {
         // The comparison is exact after trimming, so a code differing only in case from a stored
         // user fails here even though duplicates are detected case-insensitively.
@@ -174,7 +174,7 @@ public class PersonnelEditRightsService : IPersonnelEditRightsRepository
     /// <summary>
     /// Predicate matching a BEAS user row by its trimmed user code (for EF query translation).
     /// </summary>
-    internal static System.Linq.Expressions.Expression<Func<Models.Personnel.BeasUserDB, bool>> BeasUserMatches(string userCode)
+    internal static global::System.Linq.Expressions.Expression<Func<Models.Personnel.BeasUserDB, bool>> BeasUserMatches(string userCode)
     {
         return user => user.BenutzerId.Trim() == userCode;
     }

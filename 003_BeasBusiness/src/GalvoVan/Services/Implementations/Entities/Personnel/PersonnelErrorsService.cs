@@ -79,7 +79,7 @@ public class PersonnelErrorsService : IPersonnelErrorsRepository
     /// <summary>
     /// Personnel change log rows of one record: document type 'pers', base info = person id, not deleted.
     /// </summary>
-    internal static System.Linq.Expressions.Expression<Func<BeasProtokollDB, bool>> LoggedFor(string persId)
+    internal static global::System.Linq.Expressions.Expression<Func<BeasProtokollDB, bool>> LoggedFor(string persId)
     {
         // Base type and info are trimmed, so padded stored values still match; deleted rows
         // (non-null, non-zero) are excluded.

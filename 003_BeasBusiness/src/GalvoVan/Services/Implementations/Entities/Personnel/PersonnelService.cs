@@ -21,6 +21,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
 {
     public class PersonnelService : IPersonnelRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Personnel.PersonnelDto> Get() => beasContext.Personnel.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Personnel.PersonnelMapper.FromDbToDto);
         private const string TerminalProgram = "terminal";
         private const string AccessGroupType = "P";        // MENU_GROUPS.PERS_TYP - desktop menu
         private const string WebTerminalGroupType = "T";   // MENU_GROUPS.PERS_TYP - web terminal menu

@@ -225,14 +225,14 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
             }
         }
 
-        internal static System.Linq.Expressions.Expression<Func<AbsenceTypeDB, bool>> AbsenceTypeMatches(string absenceId)
+        internal static global::System.Linq.Expressions.Expression<Func<AbsenceTypeDB, bool>> AbsenceTypeMatches(string absenceId)
         {
             // Stored ids are trimmed but the argument is compared as given, so callers must pass a
             // trimmed code.
             return absenceType => absenceType.AbsenceReasonId.Trim() == absenceId;
         }
 
-        internal static System.Linq.Expressions.Expression<Func<AttendanceReportDB, bool>> AttendanceReportMatches(string reportName)
+        internal static global::System.Linq.Expressions.Expression<Func<AttendanceReportDB, bool>> AttendanceReportMatches(string reportName)
         {
             return report => report.ReportName.Trim() == reportName;
         }

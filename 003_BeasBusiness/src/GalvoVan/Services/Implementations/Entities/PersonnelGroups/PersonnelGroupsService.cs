@@ -16,6 +16,7 @@ namespace BeasBusiness.Services.Implementations.Entities.PersonnelGroups;
 /// </summary>
 public class PersonnelGroupsService : IPersonnelGroupsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.PersonnelGroup.PersonnelGroupDto> Get() => beasContext.PersonnelGroups.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.PersonnelGroup.PersonnelGroupMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public PersonnelGroupsService(BeasDbContext beasContext)

@@ -22,6 +22,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 {
     public partial class PrecalculationsService : IPrecalculationsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Precalculation.PrecalculationDto> Get() => beasContext.Precalculations.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Precalculation.PrecalculationMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
         private readonly IPrecalculationCalculator? calculator;
 

@@ -10,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans;
 
 public partial class QcInspectionPlanPositionsService : IQcInspectionPlanPositionsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.QcInspectionPlan.QcInspectionPlanPositionDto> Get() => beasContext.QcInspectionPlanPositions.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.QcInspectionPlan.QcInspectionPlanPositionMapper.FromDbToDto);
     /// <summary>
     /// A measurement position is marked by an empty type code.
     /// </summary>

@@ -64,7 +64,7 @@ public partial class QcOrderQualityEvolutionService : IQcOrderQualityEvolutionRe
         return order <= current && order > current.AddMonths(-MonthsShown) ? current : order;
     }
 
-    private static QcOrderQualityMonthDto ToMonth(System.Linq.IGrouping<DateTime, OrderOutcome> month) => new()
+    private static QcOrderQualityMonthDto ToMonth(global::System.Linq.IGrouping<DateTime, OrderOutcome> month) => new()
     {
         Year = month.Key.Year,
         Month = month.Key.Month,

@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ShipToAddresses
     /// </summary>
     public class ShipToAddressesService : IShipToAddressesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.ShipToAddress.ShipToAddressDto> Get() => beasContext.ShipToAddresses.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ShipToAddress.ShipToAddressMapper.FromDbToDto);
         /// <summary>
         /// Injected context, held for the service's lifetime; it is the only state of this service.
         /// </summary>

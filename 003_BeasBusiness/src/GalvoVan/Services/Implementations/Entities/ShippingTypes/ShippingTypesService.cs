@@ -13,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ShippingTypes
     /// </summary>
     public class ShippingTypesService : IShippingTypesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.ShippingType.ShippingTypeDto> Get() => beasContext.ShippingTypes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ShippingType.ShippingTypeMapper.FromDbToDto);
         /// <summary>
         /// Injected context, held for the service's lifetime; it is the only state this service
         /// keeps.

@@ -20,6 +20,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ShortVariants
     /// </summary>
     public partial class ShortVariantsService : IShortVariantsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.ShortVariant.ShortVariantDto> Get() => beasContext.ShortVariants.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.ShortVariant.ShortVariantMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
         public ShortVariantsService(BeasDbContext beasContext)
         {

@@ -16,6 +16,7 @@ namespace BeasBusiness.Services.Implementations.Entities.StatementCycles
     /// </summary>
     public class StatementCyclesService : IStatementCyclesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.StatementCycle.StatementCycleDto> Get() => beasContext.StatementCycles.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.StatementCycle.StatementCycleMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
         /// <summary>
         /// Read once per process, so every request on this server reads and writes the same station

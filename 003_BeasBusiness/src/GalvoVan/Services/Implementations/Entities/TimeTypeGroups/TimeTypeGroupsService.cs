@@ -9,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeTypeGroups;
 
 public partial class TimeTypeGroupsService : ITimeTypeGroupsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.TimeTypeGroup.TimeTypeGroupDto> Get() => beasContext.TimeTypeGroups.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.TimeTypeGroup.TimeTypeGroupMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public TimeTypeGroupsService(BeasDbContext beasContext)

@@ -17,6 +17,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WageTypes;
 
 public class WageTypesService : IWageTypesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.WageType.WageTypeDto> Get() => beasContext.WageTypes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.WageType.WageTypeMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public WageTypesService(BeasDbContext beasContext)

@@ -23,6 +23,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrderRoutingsService : IWorkOrderRoutingsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDto> Get() => beasContext.WorkOrderRoutings.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderRouting.WorkOrderRoutingMapper.FromDbToDto);
         /// <summary>
         /// PosIds are spaced by this step (10, 20, 30...), and RenumberAsync derives PositionText
         /// from it as well.

@@ -423,8 +423,8 @@ public partial class WorkOrdersService : IWorkOrdersRepository
     /// <paramref name="carries"/>, or null when no open order matches.
     /// </summary>
     private Task<string> CarriedByOpenWorkOrderAsync(
-        System.Linq.Expressions.Expression<Func<WorkOrderDB, bool>> carries,
-        System.Linq.Expressions.Expression<Func<WorkOrderDB, string>> code,
+        global::System.Linq.Expressions.Expression<Func<WorkOrderDB, bool>> carries,
+        global::System.Linq.Expressions.Expression<Func<WorkOrderDB, string>> code,
         CancellationToken ct)
         => beasContext.WorkOrders.AsNoTracking()
             .Where(w => !w.Closed).Where(carries)

@@ -18,6 +18,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Complaints.ComplaintPer
     /// </summary>
     public partial class ComplaintPersonnelLinesService : IComplaintPersonnelLinesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Complaint.ComplaintPersonnelLine.ComplaintPersonnelLineDto> Get() => beasContext.ComplaintPersonnelLines.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Complaint.ComplaintPersonnelLine.ComplaintPersonnelLineMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ComplaintPersonnelLinesService(BeasDbContext beasContext)

@@ -18,6 +18,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Complaints.ComplaintTyp
     /// </summary>
     public partial class ComplaintTypeLinesService : IComplaintTypeLinesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Complaint.ComplaintTypeLine.ComplaintTypeLineDto> Get() => beasContext.ComplaintTypeLines.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Complaint.ComplaintTypeLine.ComplaintTypeLineMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ComplaintTypeLinesService(BeasDbContext beasContext)

@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.Currencies
 {
     public class CurrenciesService : ICurrenciesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Item.Currency.CurrencyDto> Get() => beasContext.Currencies.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.Currency.CurrencyMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public CurrenciesService(BeasDbContext beasContext)

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemWarehouses
     /// </summary>
     public class ItemWarehousesService(BeasDbContext beasContext) : IItemWarehousesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Item.ItemWarehouse.ItemWarehouseDto> Get() => beasContext.ItemWarehouses.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ItemWarehouse.ItemWarehouseMapper.FromDbToDto);
         private readonly BeasDbContext beasContext = beasContext;
     }
 }

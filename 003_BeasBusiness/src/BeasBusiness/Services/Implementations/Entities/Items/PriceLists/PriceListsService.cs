@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.PriceLists
     /// </summary>
     public class PriceListsService(BeasDbContext beasContext) : IPriceListsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Item.PriceList.PriceListDto> Get() => beasContext.PriceLists.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.PriceList.PriceListMapper.FromDbToDto);
         private readonly BeasDbContext beasContext = beasContext;
 
         /// <summary>

@@ -14,6 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.RawMaterials
     /// </summary>
     public class RawMaterialsService(BeasDbContext beasContext) : IRawMaterialsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Item.RawMaterial.RawMaterialDto> Get() => beasContext.RawMaterials.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.RawMaterial.RawMaterialMapper.FromDbToDto);
         private readonly BeasDbContext beasContext = beasContext;
 
         /// <summary>

@@ -12,6 +12,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ScrapTables
 {
     public class ScrapTableValuesService : IScrapTableValuesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Item.ScrapTable.ScrapTableValueDto> Get() => beasContext.ScrapTableValues.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ScrapTable.ScrapTableValueMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ScrapTableValuesService(BeasDbContext beasContext)

@@ -20,6 +20,26 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
 
 public partial class MaintenancePlansService(BeasDbContext beasContext, IChangeLogRepository changeLog) : IMaintenancePlansRepository
 {
+
+	public IQueryable<MaintenancePlanDto> Get()
+	{
+		// Every plan appears once per matching object; a plan with no object still appears once
+		// with null object fields.
+		return from plan in beasContext.MaintenancePlans.AsNoTracking()
+			join obj in beasContext.MaintenanceObjects
+				on plan.MaintenanceNumber equals obj.MaintenanceNumber into matchingObjects
+			from obj in matchingObjects.DefaultIfEmpty() // left join
+			select new MaintenancePlanDto
+			{
+				MaintenanceNumber = plan.MaintenanceNumber,
+				PlanId = plan.PlanId.Trim(),
+				Active = plan.Active,
+				Remarks = plan.Remarks,
+				SortId = plan.SortId,
+				BaseObjectType = obj != null ? obj.BaseObjectType : null,
+				BaseObjectId = obj != null && obj.BaseObjectId != null ? obj.BaseObjectId.Trim() : null,
+			};
+	}
     private const int PlanIdMaxLength = 20;
     private const string ExternalObjectType = "extern";
     private const string ToolOrigin = "tool";

@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.PostCalculations.PostCa
 /// </summary>
 public class PostCalculationRunsService : IPostCalculationRunsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.PostCalculation.PostCalculationRun.PostCalculationRunDto> Get() => beasContext.PostCalculationRuns.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.PostCalculation.PostCalculationRun.PostCalculationRunMapper.FromDbToDto);
     /// <summary>
     /// BEAS's context
     /// </summary>

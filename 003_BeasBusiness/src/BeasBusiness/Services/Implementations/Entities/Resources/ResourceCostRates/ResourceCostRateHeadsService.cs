@@ -7,6 +7,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources.ResourceCostR
 
 public partial class ResourceCostRateHeadsService : IResourceCostRateHeadsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Resource.ResourceCostRate.ResourceCostRateHeadDto> Get() => beasContext.ResourceCostRateHeads.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Resource.ResourceCostRate.ResourceCostRateHeadMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public ResourceCostRateHeadsService(BeasDbContext beasContext)

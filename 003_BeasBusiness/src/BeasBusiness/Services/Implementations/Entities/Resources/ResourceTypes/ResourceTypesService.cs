@@ -10,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources.ResourceTypes
 {
     public class ResourceTypesService : IResourceTypesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Resource.ResourceType.ResourceTypeDto> Get() => beasContext.ResourceTypes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Resource.ResourceType.ResourceTypeMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ResourceTypesService(BeasDbContext beasContext)

@@ -10,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources.TransitTimes
 {
     public class TransitTimesService : ITransitTimesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Resource.TransitTime.TransitTimeDto> Get() => beasContext.TransitTimes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Resource.TransitTime.TransitTimeMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public TransitTimesService(BeasDbContext beasContext)

@@ -19,6 +19,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Warehouses.WarehouseRul
 /// </summary>
 public partial class WarehouseRuleLinesService : IWarehouseRuleLinesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Warehouse.WarehouseRule.WarehouseRuleLineDto> Get() => beasContext.WarehouseRuleLines.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Warehouse.WarehouseRule.WarehouseRuleLineMapper.FromDbToDto);
 	// "0" (or no value) means the warehouse has no BEAS bin type.
 	private const string NoBeasBinType = "0";
 

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderCal
 /// </summary>
 public class WorkOrderCalculationSchemasService : IWorkOrderCalculationSchemasRepository
 {
+    public IQueryable<global::BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema.WorkOrderCalculationSchemaDto> Get() => beasContext.WorkOrderCalculationSchemas.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderCalculationSchema.WorkOrderCalculationSchemaMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public WorkOrderCalculationSchemasService(BeasDbContext beasContext)

@@ -10,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Complaints.ComplaintAtt
 
 public partial class ComplaintAttachmentsService : IComplaintAttachmentsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Complaint.ComplaintAttachment.ComplaintAttachmentDto> Get() => beasContext.ComplaintAttachments.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Complaint.ComplaintAttachment.ComplaintAttachmentMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public ComplaintAttachmentsService(BeasDbContext beasContext)

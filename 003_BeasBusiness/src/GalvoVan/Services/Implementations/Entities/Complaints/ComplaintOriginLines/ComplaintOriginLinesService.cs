@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Complaints.ComplaintOri
 
 public partial class ComplaintOriginLinesService : IComplaintOriginLinesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Complaint.ComplaintOriginLine.ComplaintOriginLineDto> Get() => beasContext.ComplaintOriginLines.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Complaint.ComplaintOriginLine.ComplaintOriginLineMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public ComplaintOriginLinesService(BeasDbContext beasContext)

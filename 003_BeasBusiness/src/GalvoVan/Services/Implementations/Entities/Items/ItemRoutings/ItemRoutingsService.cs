@@ -16,6 +16,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemRoutings
     /// </summary>
     public partial class ItemRoutingsService : IItemRoutingsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Item.ItemRouting.ItemRoutingDto> Get() => beasContext.ItemRoutings.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ItemRouting.ItemRoutingMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
         private readonly ISystemSettingsRepository settingsService;
 

@@ -14,6 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ScrapTables
     /// </summary>
     public class ScrapTablesService : IScrapTablesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Item.ScrapTable.ScrapTableDto> Get() => beasContext.ScrapTables.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ScrapTable.ScrapTableMapper.FromDbToDto);
         #region Fields
 
         private readonly BeasDbContext beasContext;

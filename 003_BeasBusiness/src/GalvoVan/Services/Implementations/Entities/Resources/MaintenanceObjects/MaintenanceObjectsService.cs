@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources.MaintenanceOb
 /// </summary>
 public class MaintenanceObjectsService : IMaintenanceObjectsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Resource.MaintenanceObject.MaintenanceObjectDto> Get() => beasContext.MaintenanceObjects.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Resource.MaintenanceObject.MaintenanceObjectMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public MaintenanceObjectsService(BeasDbContext beasContext)

@@ -13,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources.ResourcePlann
 /// </summary>
 public class ResourcePlanningsService : IResourcePlanningsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Resource.ResourcePlanning.ResourcePlanningDto> Get() => beasContext.ResourcePlannings.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Resource.ResourcePlanning.ResourcePlanningMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
     private readonly IBeasResourceCalendarService calendarService;
     /// <summary>

@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Warehouses.WarehouseRul
 
 public partial class WarehouseRulesService : IWarehouseRulesRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Warehouse.WarehouseRule.WarehouseRuleDto> Get() => beasContext.WarehouseRules.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Warehouse.WarehouseRule.WarehouseRuleMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public WarehouseRulesService(BeasDbContext beasContext)
