@@ -570,7 +570,10 @@ namespace DotNetInvokerNS
                     return (int)( EnumDotNetErrorCode.DNR_GETFUNCITONRETURNVALUEFAILED );
                 }
                 
-                (*ppReturnValue) = objValue.ToPBValue();
+                // The value handed out stays owned here until the next get or Release.
+                Release();
+                m_pPBValue = CCSValue.ToPBValue( objValue );
+                (*ppReturnValue) = m_pPBValue;
                 
                 GC.KeepAlive( this );
                 return (int)( EnumDotNetErrorCode.DNR_FUNCTIONSUCCESSED );
@@ -929,6 +932,16 @@ namespace DotNetInvokerNS
             
             GC.KeepAlive( this );
             return objValue;
+        }
+        
+        /// <summary>
+        /// Frees the element value last handed out by a get.
+        /// </summary>
+        public unsafe void Release()
+        {
+            IPBValue.Free( m_pPBValue );
+            m_pPBValue = (IPBValue*)0;
+            GC.KeepAlive( this );
         }
         
         // return PropertyInfo if find, else return null

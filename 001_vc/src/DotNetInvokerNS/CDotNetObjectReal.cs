@@ -166,6 +166,26 @@ namespace DotNetInvokerNS
             return nRet;
         }
 
+        // 调用成员方法
+        public unsafe int InvokeMethod(char* lpMethodName, DotNetNS.IPBArgumentList* pArgList, DotNetNS.IPBValue** ppReturnValue)
+        {
+            int nRet = -5;
+            try
+            {
+                ClearErrorText();
+                if (null != m_method)
+                {
+                    nRet = m_method.Invoke(lpMethodName, pArgList, ppReturnValue);
+                }
+            }
+            catch (Exception excepiont)
+            {
+                HandleErrorText(excepiont);
+                nRet = -13;
+            }
+            return nRet;
+        }
+
         // 设置一维数组的某一个数组元素的值
         public unsafe int SetOneDimensionalArrayProperty(char* lpPropertyName, Int32 nIndex, DotNetNS.IPBValue* pValue)
         {

@@ -36,6 +36,66 @@ unsafe public class CMethod
 	}
 	
 	/// <summary>
+	/// Calls the method named pMethodName with the host's arguments: 1, or -9 when no method has that name,
+	/// -5 when built from a null object. The return value goes to *ppReturnValue; the values of by-ref
+	/// parameters are written back into the host's arguments marked by-ref. The return value stays owned
+	/// here until the next call or Release.
+	/// </summary>
+	public int Invoke(char* pMethodName, IPBArgumentList* pInArgList, IPBValue** ppReturnValue)
+	{
+		if(null == m_clsClass || null == m_allMehods)
+			return -5;
+
+		Object[]	arrInParameters		= CCSArgumentList.FromPBArgumentList(pInArgList).ToArray();
+		Object[]	arrOutParameters	= null;
+		Object		objReturnValue		= null;
+
+		Release();
+		int nRet = InvokeRealMethod(pMethodName, arrInParameters, ref arrOutParameters, ref objReturnValue);
+
+		if(null == m_CurrentInvokerMethod)
+			return nRet;
+
+		ParameterInfo[] arrInfo = m_CurrentInvokerMethod.GetParameters();
+		for(int i = 0; null != pInArgList && i < arrInfo.Length && i < pInArgList->Count && i < arrOutParameters.Length; i++)
+		{
+			IPBValue* pArg = pInArgList->Items[i];
+			if(arrInfo[i].ParameterType.IsByRef && 0 != pArg->IsRef)
+			{
+				ICSValue csOut = new CCSValue();
+				csOut.SetValue(arrOutParameters[i]);
+				IPBValue* pOut = CCSValue.ToPBValue(csOut);
+				// The host keeps its own value: its contents are replaced, its by-ref flag stays.
+				*pArg			= *pOut;
+				pArg->IsRef		= 1;
+				Marshal.FreeHGlobal((IntPtr)pOut);
+			}
+		}
+		m_pOutArgList	= pInArgList;
+
+		ICSValue csReturn = new CCSValue();
+		csReturn.SetValue(objReturnValue);
+		if(null == objReturnValue && typeof(void) != m_CurrentInvokerMethod.ReturnType)
+			csReturn.SetCSType(m_CurrentInvokerMethod.ReturnType);
+
+		m_pReturnValue	= CCSValue.ToPBValue(csReturn);
+		if(null != ppReturnValue)
+			*ppReturnValue = m_pReturnValue;
+
+		return nRet;
+	}
+
+	/// <summary>
+	/// Frees the return value last handed out; the argument list is the host's and is only forgotten.
+	/// </summary>
+	public void Release()
+	{
+		IPBValue.Free(m_pReturnValue);
+		m_pReturnValue	= null;
+		m_pOutArgList	= null;
+	}
+
+	/// <summary>
 	/// Kept in one static field so the same delegate instance can be removed from and re-added to
 	/// AssemblyResolve.
 	/// </summary>
@@ -152,7 +212,7 @@ unsafe public class CMethod
 
 			//可以从任何绝对路径加载指定程序集
 			strAssemblyPath				= Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-			strAssemblyPath				= strAssemblyPath + @"\" + fullNames[0].Trim() + ".dll";
+			strAssemblyPath				= Path.Combine(strAssemblyPath, fullNames[0].Trim() + ".dll");
 			try
 			{	
 				objAssemlby = Assembly.LoadFrom(strAssemblyPath);

@@ -33,5 +33,28 @@ unsafe internal class CPBEventHandler
 		else
 			return -52;
 	}
+
+	/// <summary>
+	/// Fires strEventName on the PowerBuilder object registered under strRegisterID and returns the
+	/// host's status, or -52 when the ID is not registered. A text the event returns lands in
+	/// strReturnValue; a null one leaves it as it was.
+	/// </summary>
+	public int TriggerEvent(string strRegisterID, string strEventName, string strEventParam, ref string strReturnValue)
+	{
+		ulong nNativeObject = (null == strRegisterID) ? 0 : CEventManager.Get (strRegisterID);
+		if(nNativeObject == 0)
+			return -52;
+
+		IPBObject* pObject = (IPBObject*)nNativeObject;
+		char* pReturnValue = null;
+		int nRet;
+		fixed(char* pEventName = strEventName, pEventParam = strEventParam)
+		{
+			nRet = pObject->TriggerEvent(pEventName, pEventParam, &pReturnValue);
+		}
+		if(null != pReturnValue)
+			strReturnValue = new string(pReturnValue);
+		return nRet;
+	}
 }
 }

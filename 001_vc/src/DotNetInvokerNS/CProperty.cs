@@ -81,6 +81,43 @@ unsafe public class CProperty
 		}
 	}
 
+	public int	GetProperty(char* lpPropertyName, IPBValue** ppReturnValue)
+	{
+		// Same codes as SetProperty: -5 when built from a null object, -11 for an unknown name and -18
+		// when there is no public getter. The value handed out stays owned here until the next get or
+		// Release.
+		if(m_clsClass == null || m_allProperties == null)
+			return -5;
+
+		PropertyInfo cpi = FindPropertyInfo(new String (lpPropertyName));
+
+		if(cpi == null)
+			return -11;
+
+		MethodInfo gmi = cpi.GetGetMethod();
+
+		if(null == gmi || !gmi.IsPublic)
+			return -18;
+
+		ICSValue csValue = new CCSValue();
+		csValue.SetValue(cpi.GetValue(m_clsClass, null));
+
+		// A null value still tells the host the property's type.
+		if(csValue.IsNull() != 0)
+			csValue.SetCSType(cpi.PropertyType);
+
+		Release();
+		m_pPBValue		= CCSValue.ToPBValue(csValue);
+		*ppReturnValue	= m_pPBValue;
+		return 1;
+	}
+
+	public void Release()
+	{
+		IPBValue.Free(m_pPBValue);
+		m_pPBValue = null;
+	}
+
 	private PropertyInfo FindPropertyInfo(string sPropertyName)
 	{
 		// Names are compared ignoring case, so "Name" and "NAME" both match, and the first

@@ -282,13 +282,21 @@ namespace DotNetInvokerNS
                     ads.DisallowBindingRedirects = AppDomain.CurrentDomain.SetupInformation.DisallowBindingRedirects;
                     ads.DisallowCodeDownload = AppDomain.CurrentDomain.SetupInformation.DisallowCodeDownload;
                     ads.DisallowPublisherPolicy = AppDomain.CurrentDomain.SetupInformation.DisallowPublisherPolicy;
-                    ads.DynamicBase = AppDomain.CurrentDomain.SetupInformation.DynamicBase;
+                    // Copying a null DynamicBase changes nothing, and Mono refuses it while ApplicationName is unset.
+                    if (null != AppDomain.CurrentDomain.SetupInformation.DynamicBase)
+                        ads.DynamicBase = AppDomain.CurrentDomain.SetupInformation.DynamicBase;
                     ads.LicenseFile = AppDomain.CurrentDomain.SetupInformation.LicenseFile;
                     ads.LoaderOptimization = AppDomain.CurrentDomain.SetupInformation.LoaderOptimization;
                     ads.PartialTrustVisibleAssemblies = AppDomain.CurrentDomain.SetupInformation.PartialTrustVisibleAssemblies;
                     ads.PrivateBinPath = AppDomain.CurrentDomain.SetupInformation.PrivateBinPath;
                     ads.PrivateBinPathProbe = AppDomain.CurrentDomain.SetupInformation.PrivateBinPathProbe;
-                    ads.SandboxInterop = AppDomain.CurrentDomain.SetupInformation.SandboxInterop;
+                    try
+                    {
+                        CopySandboxInterop(ads);
+                    }
+                    catch (System.Exception)
+                    {
+                    }
                     ads.ShadowCopyDirectories = AppDomain.CurrentDomain.SetupInformation.ShadowCopyDirectories;
                     ads.ShadowCopyFiles = AppDomain.CurrentDomain.SetupInformation.ShadowCopyFiles;
                     m_AppDoamin = AppDomain.CreateDomain(m_strAppDomainName, null, ads);
@@ -299,6 +307,16 @@ namespace DotNetInvokerNS
             catch (System.Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// Kept apart because Mono's AppDomainSetup has no SandboxInterop: there the call fails alone, not
+        /// InitAppDomain.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void CopySandboxInterop(AppDomainSetup ads)
+        {
+            ads.SandboxInterop = AppDomain.CurrentDomain.SetupInformation.SandboxInterop;
         }
 
         /// <summary>
@@ -322,7 +340,7 @@ namespace DotNetInvokerNS
                 char[] wArr = { ',' };
                 String[] sArr = args.Name.Split(wArr);
                 String sFile;
-                sFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + sArr[0].Trim() + ".dll";
+                sFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), sArr[0].Trim() + ".dll");
                 try
                 {
                     pAssembly = Assembly.LoadFrom(sFile);

@@ -26,7 +26,7 @@ GC.SuppressFinalize(this);
 
 public class CCSArgumentList : ICSArgumentList
 {
-private List<ICSValue> m_lstValue;
+private List<ICSValue> m_lstValue = new List<ICSValue>();
 
 public override void Release()
 {

@@ -42,6 +42,22 @@ internal class marshal_context : IDisposable {
       GC.SuppressFinalize(this);
    }
 
+   /// <summary>
+   /// marshal_as&lt;const wchar_t*&gt;(String^): a UTF-16 copy that lives as long as this context.
+   /// </summary>
+   public unsafe char* marshal_as(string _from_object) {
+      char* _ret = null;
+      _clean_up_list.AddLast(new hglobal_string_holder(&_ret, _from_object));
+      return _ret;
+   }
+
+   /// <summary>
+   /// The same copy as marshal_as, as the 64-bit pointer value its callers store.
+   /// </summary>
+   public unsafe long dqw(string _from_object) {
+      return (long)marshal_as(_from_object);
+   }
+
    public class marshaler_node {
       public marshaler_node() {}
    }

@@ -1,0 +1,235 @@
+using System;
+using System.Runtime.InteropServices;
+using DotNetInvokerNS;
+using DotNetNS;
+
+// The invoker's own Module1 members that the decompiled text lacks, written from their callers: the exported
+// invoker object (bln) and its vtable, the two missing slots (dic InvokeMethod, dig GetProperty), the value
+// bridge behind CCSValue.FromPBValue/ToPBValue (ctp/ctq) and the array converters that ctt/ctu dispatch to.
+internal partial class Module1
+{
+    internal static unsafe DotNetInvokerNS.CDotNetInvoker* bln = NewDotNetInvoker();
+
+    /// <summary>
+    /// The slots are in the order of the thunks' names, dhv to dip.
+    /// </summary>
+    private static unsafe DotNetInvokerNS.CDotNetInvoker* NewDotNetInvoker()
+    {
+        IDotNetInvokerVtbl* vtbl = (IDotNetInvokerVtbl*)Marshal.AllocHGlobal(sizeof(IDotNetInvokerVtbl));
+        vtbl->CreateAssembly = (void*)(delegate*<CDotNetInvoker*, ulong>)&dhv;
+        vtbl->DestroyAssembly = (void*)(delegate*<CDotNetInvoker*, ulong, void>)&dhw;
+        vtbl->LoadAssembly = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, int>)&dhx;
+        vtbl->CreateInstance = (void*)(delegate*<CDotNetInvoker*, ulong, char*, ulong, IPBArgumentList*, int>)&dhy;
+        vtbl->GetAssemblyErrorText = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&dhz;
+        vtbl->CreateObject = (void*)(delegate*<CDotNetInvoker*, ulong>)&dia;
+        vtbl->DestroyObject = (void*)(delegate*<CDotNetInvoker*, ulong, void>)&dib;
+        vtbl->InvokeMethod = (void*)(delegate*<CDotNetInvoker*, ulong, char*, IPBArgumentList*, IPBValue**, int>)&dic;
+        vtbl->RegisterObject = (void*)(delegate*<CDotNetInvoker*, ulong, ulong, char*, int>)&did;
+        vtbl->UnRegisterObject = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int>)&die;
+        vtbl->SetProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, IPBValue*, int>)&dif;
+        vtbl->GetProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, IPBValue**, int>)&dig;
+        vtbl->SetOneDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, IPBValue*, int>)&dih;
+        vtbl->GetOneDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, IPBValue**, int>)&dii;
+        vtbl->SetTwoDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, int, IPBValue*, int>)&dij;
+        vtbl->GetTwoDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, int, IPBValue**, int>)&dik;
+        vtbl->GetObjectErrorText = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&dil;
+        vtbl->GetAssemblyPath = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&dim;
+        vtbl->GetClassName = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&din;
+        vtbl->UnloadAppDomain = (void*)(delegate*<CDotNetInvoker*, void>)&dio;
+        vtbl->CleanUp = (void*)(delegate*<CDotNetInvoker*, ulong, void>)&dip;
+        DotNetInvokerNS.CDotNetInvoker* invoker = (DotNetInvokerNS.CDotNetInvoker*)Marshal.AllocHGlobal(sizeof(DotNetInvokerNS.CDotNetInvoker));
+        invoker->Base.lpVtbl = vtbl;
+        return invoker;
+    }
+
+    internal static unsafe int dic(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpMethodName, DotNetNS.IPBArgumentList* pArgList, DotNetNS.IPBValue** ppReturnValue)
+    {
+        int result = -1;
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            result = cDotNetObjectReal.InvokeMethod(lpMethodName, pArgList, ppReturnValue);
+        }
+        return result;
+    }
+
+    internal static unsafe int dig(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, DotNetNS.IPBValue** ppReturnValue)
+    {
+        int result = -1;
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            result = cDotNetObjectReal.GetProperty(lpPropertyName, ppReturnValue);
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Host value to invoker value. The Init method that fits the script type keeps that type's code; a
+    /// .NET object travels as its handle in the instance table; a null value gives an empty CCSValue.
+    /// </summary>
+    internal static unsafe DotNetInvokerNS.ICSValue ctp(DotNetNS.IPBValue* pValue)
+    {
+        if (null == pValue)
+        {
+            return null;
+        }
+        DotNetInvokerNS.ICSValue csValue = new DotNetInvokerNS.CCSValue();
+        object v = pValue->GetValue();
+        int r = pValue->IsRef;
+        uint rows = pValue->Rows, cols = pValue->Cols;
+        bool one = DataType.ARRAY_DIMENSIONAL_1 == pValue->Dimensional;
+        csValue.SetRef(r);
+        if (null == v)
+        {
+            return csValue;
+        }
+        if (DataType.ARRAY_DIMENSIONAL_0 == pValue->Dimensional)
+        {
+            switch (pValue->Type)
+            {
+                case DataType.PBTYPE_INT: csValue.InitWithInt((short)v, r); break;
+                case DataType.PBTYPE_UINT: csValue.InitWithUInt((ushort)v, r); break;
+                case DataType.PBTYPE_DWORD: csValue.InitWithLong((int)v, r); break;
+                case DataType.PBTYPE_UDWORD: csValue.InitWithULong((uint)v, r); break;
+                case DataType.PBTYPE_LONGLONG: csValue.InitWithLongLong((long)v, r); break;
+                case DataType.PBTYPE_LONGPTR: csValue.InitWithLongPtr((int)v, r); break;
+                case DataType.PBTYPE_BYTE: csValue.InitWithByte((byte)v, r); break;
+                case DataType.PBTYPE_BOOL: csValue.InitWithBoolean((bool)v, r); break;
+                case DataType.PBTYPE_CHAR: csValue.InitWithChar((char)v, r); break;
+                case DataType.PBTYPE_STRING: csValue.InitWithString((string)v, r); break;
+                case DataType.PBTYPE_REAL: csValue.InitWithReal((float)v, r); break;
+                case DataType.PBTYPE_DOUBLE: csValue.InitWithDouble((double)v, r); break;
+                case DataType.PBTYPE_DECIMAL: csValue.InitWithDecimal((decimal)v, r); break;
+                case DataType.PBTYPE_DATE: csValue.InitWithDate((string)v, r); break;
+                case DataType.PBTYPE_TIME: csValue.InitWithTime((string)v, r); break;
+                case DataType.PBTYPE_DATETIME: csValue.InitWithDateTime((string)v, r); break;
+                case DataType.PBTYPE_BLOB: csValue.InitWithBlob((byte[])v, r); break;
+                case DataType.PBTYPE_OBJECT:
+                    DotNetInvokerNS.CDotNetObjectReal objectReal = DotNetInvokerNS.CRealInstanceManager.Get((ulong)v) as DotNetInvokerNS.CDotNetObjectReal;
+                    csValue.SetValue(null == objectReal ? null : objectReal.GetDotNetClass());
+                    break;
+                default: csValue.SetValue(v); break;
+            }
+            return csValue;
+        }
+        switch (pValue->Type)
+        {
+            case DataType.PBTYPE_INT: if (one) csValue.InitWithIntOneDimensionalArray((short[])v, r); else csValue.InitWithIntTwoDimensionalArray((short[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_UINT: if (one) csValue.InitWithUIntOneDimensionalArray((short[])(object)v, r); else csValue.InitWithUIntTwoDimensionalArray((short[,])(object)v, rows, cols, r); break;
+            case DataType.PBTYPE_DWORD: if (one) csValue.InitWithLongOneDimensionalArray((int[])v, r); else csValue.InitWithLongTwoDimensionalArray((int[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_UDWORD: if (one) csValue.InitWithULongOneDimensionalArray((uint[])v, r); else csValue.InitWithULongTwoDimensionalArray((uint[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_LONGLONG: if (one) csValue.InitWithLongLongOneDimensionalArray((long[])v, r); else csValue.InitWithLongLongTwoDimensionalArray((long[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_LONGPTR: if (one) csValue.InitWithLongPtrOneDimensionalArray((int[])v, r); else csValue.InitWithLongPtrTwoDimensionalArray((int[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_BYTE: if (one) csValue.InitWithByteOneDimensionalArray((byte[])v, r); else csValue.InitWithByteTwoDimensionalArray((byte[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_BOOL: if (one) csValue.InitWithBooleanOneDimensionalArray((bool[])v, r); else csValue.InitWithBooleanTwoDimensionalArray((bool[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_CHAR: if (one) csValue.InitWithCharOneDimensionalArray((char[])v, r); else csValue.InitWithCharTwoDimensionalArray((char[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_STRING: if (one) csValue.InitWithStringOneDimensionalArray((string[])v, r); else csValue.InitWithStringTwoDimensionalArray((string[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_REAL: if (one) csValue.InitWithRealOneDimensionalArray((float[])v, r); else csValue.InitWithRealTwoDimensionalArray((float[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_DOUBLE: if (one) csValue.InitWithDoubleOneDimensionalArray((double[])v, r); else csValue.InitWithDoubleTwoDimensionalArray((double[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_DECIMAL: if (one) csValue.InitWithDecimalOneDimensionalArray((decimal[])v, r); else csValue.InitWithDecimalTwoDimensionalArray((decimal[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_DATE: if (one) csValue.InitWithDateOneDimensionalArray((string[])v, r); else csValue.InitWithDateTwoDimensionalArray((string[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_TIME: if (one) csValue.InitWithTimeOneDimensionalArray((string[])v, r); else csValue.InitWithTimeTwoDimensionalArray((string[,])v, rows, cols, r); break;
+            case DataType.PBTYPE_DATETIME: if (one) csValue.InitWithDateTimeOneDimensionalArray((string[])v, r); else csValue.InitWithDateTimeTwoDimensionalArray((string[,])v, rows, cols, r); break;
+            default: csValue.SetValue(v); break;
+        }
+        return csValue;
+    }
+
+    /// <summary>
+    /// Invoker value to a new host value (the caller frees it with IPBValue.Free). Arrays go through cts; a
+    /// .NET object that has no script type is registered by cyv and travels as its handle.
+    /// </summary>
+    internal static unsafe DotNetNS.IPBValue* ctq(DotNetInvokerNS.ICSValue pCSValue)
+    {
+        DotNetNS.IPBValue* pPBValue = DotNetNS.IPBValue.Create(DataType.PBTYPE_NULL, null);
+        if (null == pCSValue)
+        {
+            return pPBValue;
+        }
+        object objValue = pCSValue.GetValue();
+        pPBValue->Type = pCSValue.GetPBType();
+        pPBValue->IsRef = pCSValue.IsRef();
+        if (null != objValue)
+        {
+            pPBValue->IsNull = Constants.FALSE;
+            if (objValue is Array)
+            {
+                cts(objValue, pPBValue);
+            }
+            else if (DataType.PBTYPE_OBJECT == pPBValue->Type)
+            {
+                pPBValue->Set(cyv(objValue, objValue.GetType()));
+            }
+            else
+            {
+                pPBValue->Set(objValue);
+            }
+        }
+        return pPBValue;
+    }
+
+    private static unsafe void ArrayToPBValue(object objValue, int nPBType, IPBValue* pPBValue)
+    {
+        pPBValue->Type = nPBType;
+        pPBValue->Set(objValue);
+    }
+
+    internal static unsafe void cwj(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DATETIME, p);
+    internal static unsafe void cvg(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_BYTE, p);
+    internal static unsafe void cxu(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_BLOB, p);
+    internal static unsafe void cxc(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_BLOB, p);
+    internal static unsafe void cwo(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_CHAR, p);
+    internal static unsafe void cvi(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_INT, p);
+    internal static unsafe void cvk(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_UINT, p);
+    internal static unsafe void cvm(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DWORD, p);
+    internal static unsafe void cvo(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_UDWORD, p);
+    internal static unsafe void cvq(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_LONGLONG, p);
+    internal static unsafe void cvr(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_LONGLONG, p);
+    internal static unsafe void cvu(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_REAL, p);
+    internal static unsafe void cvw(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DOUBLE, p);
+    internal static unsafe void cwa(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DECIMAL, p);
+    internal static unsafe void cvy(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_STRING, p);
+    internal static unsafe void cve(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_BOOL, p);
+    internal static unsafe void cyf(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DATETIME, p);
+    internal static unsafe void cyg(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_CHAR, p);
+    internal static unsafe void cxv(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_INT, p);
+    internal static unsafe void cxw(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_UINT, p);
+    internal static unsafe void cxx(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DWORD, p);
+    internal static unsafe void cxy(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_UDWORD, p);
+    internal static unsafe void cxz(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_LONGLONG, p);
+    internal static unsafe void cya(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_LONGLONG, p);
+    internal static unsafe void cyb(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_REAL, p);
+    internal static unsafe void cyc(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DOUBLE, p);
+    internal static unsafe void cye(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DECIMAL, p);
+    internal static unsafe void cxt(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_BOOL, p);
+
+    internal static unsafe void cwk(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DATETIME, p);
+    internal static unsafe void cxe(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_BYTE, p);
+    internal static unsafe void cwm(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_BLOB, p);
+    internal static unsafe void cwl(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_CHAR, p);
+    internal static unsafe void cxf(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_INT, p);
+    internal static unsafe void cxg(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_UINT, p);
+    internal static unsafe void cxh(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DWORD, p);
+    internal static unsafe void cxi(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_UDWORD, p);
+    internal static unsafe void cxj(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_LONGLONG, p);
+    internal static unsafe void cxk(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_LONGLONG, p);
+    internal static unsafe void cxl(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_REAL, p);
+    internal static unsafe void cxm(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DOUBLE, p);
+    internal static unsafe void cxo(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DECIMAL, p);
+    internal static unsafe void cxn(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_STRING, p);
+    internal static unsafe void cxd(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_BOOL, p);
+    internal static unsafe void cyt(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DATETIME, p);
+    internal static unsafe void cyi(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_BYTE, p);
+    internal static unsafe void cyu(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_CHAR, p);
+    internal static unsafe void cyj(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_INT, p);
+    internal static unsafe void cyk(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_UINT, p);
+    internal static unsafe void cyl(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DWORD, p);
+    internal static unsafe void cym(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_UDWORD, p);
+    internal static unsafe void cyn(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_LONGLONG, p);
+    internal static unsafe void cyo(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_LONGLONG, p);
+    internal static unsafe void cyp(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_REAL, p);
+    internal static unsafe void cyq(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DOUBLE, p);
+    internal static unsafe void cys(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_DECIMAL, p);
+    internal static unsafe void cyh(object o, IPBValue* p) => ArrayToPBValue(o, DataType.PBTYPE_BOOL, p);
+}

@@ -1,0 +1,551 @@
+using System;
+
+// Members of Module1.cs (the compiler's <Module> class) that the invoker's jobs run through, moved here
+// verbatim; Module1.cs itself stays out of the build (see README).
+internal partial class Module1
+{
+    internal static unsafe DotNetInvokerNS.IDotNetInvoker* CreateDotNetInvoker()
+    {
+        return dhu();
+    }
+
+    /// <summary>
+    /// Routes an array by rank. Only rank 1 and rank 2 are converted; any other rank leaves
+    /// pPBValue untouched. The cast throws InvalidCastException if objValue is not an Array, and a
+    /// null objValue throws before that.
+    /// </summary>
+    internal static unsafe void cts(object objValue, DotNetNS.IPBValue* pPBValue)
+    {
+        string name = objValue.GetType().Name;
+        Array array = (Array)objValue;
+        if (1 == array.Rank)
+        {
+            ctt(objValue, pPBValue);
+        }
+        else if (2 == array.Rank)
+        {
+            ctu(objValue, pPBValue);
+        }
+    }
+
+    /// <summary>
+    /// Picks the converter by exact runtime type, so a derived or covariant array type (for example
+    /// object[] holding strings) matches no branch and is silently ignored. Nullable element arrays
+    /// are tested before their plain counterparts, but the order does not matter because each type
+    /// matches only itself.
+    /// </summary>
+    internal static unsafe void ctt(object objValue, DotNetNS.IPBValue* pPBValue)
+    {
+        Type type = objValue.GetType();
+        if (type == typeof(DateTime?[]))
+        {
+            cwj(objValue, pPBValue);
+        }
+        else if (type == typeof(byte?[]))
+        {
+            cvg(objValue, pPBValue);
+        }
+        else if (type == typeof(byte[]))
+        {
+            // byte[] gets its own converter, and byte[][] (a list of blobs) is handled separately
+            // below.
+            cxu(objValue, pPBValue);
+        }
+        else if (type == typeof(byte[][]))
+        {
+            cxc(objValue, pPBValue);
+        }
+        else if (type == typeof(char?[]))
+        {
+            cwo(objValue, pPBValue);
+        }
+        else if (type == typeof(short?[]))
+        {
+            cvi(objValue, pPBValue);
+        }
+        else if (type == typeof(ushort?[]))
+        {
+            cvk(objValue, pPBValue);
+        }
+        else if (type == typeof(int?[]))
+        {
+            cvm(objValue, pPBValue);
+        }
+        else if (type == typeof(uint?[]))
+        {
+            cvo(objValue, pPBValue);
+        }
+        else if (type == typeof(long?[]))
+        {
+            cvq(objValue, pPBValue);
+        }
+        else if (type == typeof(ulong?[]))
+        {
+            cvr(objValue, pPBValue);
+        }
+        else if (type == typeof(float?[]))
+        {
+            cvu(objValue, pPBValue);
+        }
+        else if (type == typeof(double?[]))
+        {
+            cvw(objValue, pPBValue);
+        }
+        else if (type == typeof(decimal?[]))
+        {
+            cwa(objValue, pPBValue);
+        }
+        else if (type == typeof(string[]))
+        {
+            cvy(objValue, pPBValue);
+        }
+        else if (type == typeof(bool?[]))
+        {
+            cve(objValue, pPBValue);
+        }
+        else if (type == typeof(DateTime[]))
+        {
+            cyf(objValue, pPBValue);
+        }
+        else if (type == typeof(char[]))
+        {
+            cyg(objValue, pPBValue);
+        }
+        else if (type == typeof(short[]))
+        {
+            cxv(objValue, pPBValue);
+        }
+        else if (type == typeof(ushort[]))
+        {
+            cxw(objValue, pPBValue);
+        }
+        else if (type == typeof(int[]))
+        {
+            cxx(objValue, pPBValue);
+        }
+        else if (type == typeof(uint[]))
+        {
+            cxy(objValue, pPBValue);
+        }
+        else if (type == typeof(long[]))
+        {
+            cxz(objValue, pPBValue);
+        }
+        else if (type == typeof(ulong[]))
+        {
+            cya(objValue, pPBValue);
+        }
+        else if (type == typeof(float[]))
+        {
+            cyb(objValue, pPBValue);
+        }
+        else if (type == typeof(double[]))
+        {
+            cyc(objValue, pPBValue);
+        }
+        else if (type == typeof(decimal[]))
+        {
+            cye(objValue, pPBValue);
+        }
+        else if (type == typeof(bool[]))
+        {
+            cxt(objValue, pPBValue);
+        }
+    }
+
+    /// <summary>
+    /// This is the two-dimensional counterpart of ctt. byte[,][] is a 2-D grid of blobs, not a 3-D
+    /// array. Unlisted element types fall through with no conversion.
+    /// </summary>
+    internal static unsafe void ctu(object objValue, DotNetNS.IPBValue* pPBValue)
+    {
+        Type type = objValue.GetType();
+        if (type == typeof(DateTime?[,]))
+        {
+            cwk(objValue, pPBValue);
+        }
+        else if (type == typeof(byte?[,]))
+        {
+            cxe(objValue, pPBValue);
+        }
+        else if (type == typeof(byte[,][]))
+        {
+            cwm(objValue, pPBValue);
+        }
+        else if (type == typeof(char?[,]))
+        {
+            cwl(objValue, pPBValue);
+        }
+        else if (type == typeof(short?[,]))
+        {
+            cxf(objValue, pPBValue);
+        }
+        else if (type == typeof(ushort?[,]))
+        {
+            cxg(objValue, pPBValue);
+        }
+        else if (type == typeof(int?[,]))
+        {
+            cxh(objValue, pPBValue);
+        }
+        else if (type == typeof(uint?[,]))
+        {
+            cxi(objValue, pPBValue);
+        }
+        else if (type == typeof(long?[,]))
+        {
+            cxj(objValue, pPBValue);
+        }
+        else if (type == typeof(ulong?[,]))
+        {
+            cxk(objValue, pPBValue);
+        }
+        else if (type == typeof(float?[,]))
+        {
+            cxl(objValue, pPBValue);
+        }
+        else if (type == typeof(double?[,]))
+        {
+            cxm(objValue, pPBValue);
+        }
+        else if (type == typeof(decimal?[,]))
+        {
+            cxo(objValue, pPBValue);
+        }
+        else if (type == typeof(string[,]))
+        {
+            cxn(objValue, pPBValue);
+        }
+        else if (type == typeof(bool?[,]))
+        {
+            cxd(objValue, pPBValue);
+        }
+        else if (type == typeof(DateTime[,]))
+        {
+            cyt(objValue, pPBValue);
+        }
+        else if (type == typeof(byte[,]))
+        {
+            cyi(objValue, pPBValue);
+        }
+        else if (type == typeof(char[,]))
+        {
+            cyu(objValue, pPBValue);
+        }
+        else if (type == typeof(short[,]))
+        {
+            cyj(objValue, pPBValue);
+        }
+        else if (type == typeof(ushort[,]))
+        {
+            cyk(objValue, pPBValue);
+        }
+        else if (type == typeof(int[,]))
+        {
+            cyl(objValue, pPBValue);
+        }
+        else if (type == typeof(uint[,]))
+        {
+            cym(objValue, pPBValue);
+        }
+        else if (type == typeof(long[,]))
+        {
+            cyn(objValue, pPBValue);
+        }
+        else if (type == typeof(ulong[,]))
+        {
+            cyo(objValue, pPBValue);
+        }
+        else if (type == typeof(float[,]))
+        {
+            cyp(objValue, pPBValue);
+        }
+        else if (type == typeof(double[,]))
+        {
+            cyq(objValue, pPBValue);
+        }
+        else if (type == typeof(decimal[,]))
+        {
+            cys(objValue, pPBValue);
+        }
+        else if (type == typeof(bool[,]))
+        {
+            cyh(objValue, pPBValue);
+        }
+    }
+
+    /// <summary>
+    /// Wraps a .NET object in a new registry entry and returns its handle. It returns 0 when either
+    /// argument is null, so 0 never names a live entry from this path.
+    /// </summary>
+    internal static ulong cyv(object objValue, Type type)
+    {
+        if (null != objValue && !((Type)null == type))
+        {
+            DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = new DotNetInvokerNS.CDotNetObjectReal();
+            cDotNetObjectReal.SetDotNetClass(objValue);
+            cDotNetObjectReal.SetClassName(type.FullName);
+            cDotNetObjectReal.SetAssemblyPath(type.Assembly.Location);
+            // The handle is taken before any domain transfer, so the same number identifies the
+            // object in both domains.
+            ulong num = DotNetInvokerNS.CRealInstanceManager.Add(cDotNetObjectReal);
+            DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal2;
+            // A copy is pushed into the separate domain only when running in the default domain,
+            // so code already inside the separate domain does not push to itself.
+            if (AppDomain.CurrentDomain.IsDefaultAppDomain())
+            {
+                cDotNetObjectReal2 = DotNetInvokerNS.CAppDomainContext.GetInstance().CreateInstanceAndUnwrap<DotNetInvokerNS.CDotNetObjectReal>(1);
+                cDotNetObjectReal2.SetIsUseAppDomain(1);
+                // The proxy object is just a carrier for the transfer. It is not stored, and the
+                // registry entry still holds the local wrapper.
+                cDotNetObjectReal2.TransferRealObjectToAppDomain(num, cDotNetObjectReal);
+            }
+            return num;
+        }
+        return 0uL;
+    }
+
+    /// <summary>
+    /// Returns a pointer to the single shared invoker, so no new object is created per call.
+    /// </summary>
+    internal static unsafe DotNetInvokerNS.IDotNetInvoker* dhu()
+    {
+        return (DotNetInvokerNS.IDotNetInvoker*)bln;
+    }
+
+    /// <summary>
+    /// Always registers a new, empty assembly wrapper. The returned handle is what dhx and dhy
+    /// expect as nHandle.
+    /// </summary>
+    internal static unsafe ulong dhv(DotNetInvokerNS.CDotNetInvoker* s)
+    {
+        DotNetInvokerNS.CDotNetAssemblyReal cDotNetAssemblyReal = new DotNetInvokerNS.CDotNetAssemblyReal();
+        string fullName = System.Reflection.Assembly.GetExecutingAssembly().GetName().FullName;
+        return DotNetInvokerNS.CRealInstanceManager.Add(cDotNetAssemblyReal);
+    }
+
+    internal static unsafe void dhw(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle)
+    {
+        DotNetInvokerNS.CRealInstanceManager.Remove(nHandle);
+    }
+
+    /// <summary>
+    /// Loads an assembly into the entry at nHandle. It returns -1 when the handle is unknown;
+    /// otherwise it returns the result of Load.
+    /// </summary>
+    internal static unsafe int dhx(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpLibraryPath, int bIsAppdomain)
+    {
+        int num = -1;
+        DotNetInvokerNS.CDotNetAssemblyReal cDotNetAssemblyReal = (DotNetInvokerNS.CDotNetAssemblyReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetAssemblyReal)
+        {
+            // If the requested domain mode differs from the entry's mode, the entry is replaced
+            // with a fresh instance created in the requested mode. Anything the old instance held
+            // is no longer reachable through this handle.
+            if (cDotNetAssemblyReal.GetIsUseAppDomain() != bIsAppdomain)
+            {
+                cDotNetAssemblyReal = DotNetInvokerNS.CAppDomainContext.GetInstance().CreateInstanceAndUnwrap<DotNetInvokerNS.CDotNetAssemblyReal>(bIsAppdomain);
+                cDotNetAssemblyReal.SetIsUseAppDomain(bIsAppdomain);
+                DotNetInvokerNS.CRealInstanceManager.Set(nHandle, cDotNetAssemblyReal);
+            }
+            num = cDotNetAssemblyReal.Load(lpLibraryPath);
+            // After loading from the default domain, the assembly wrapper is mirrored into the
+            // separate domain under the same handle, so later calls made there can find it.
+            if (AppDomain.CurrentDomain.IsDefaultAppDomain())
+            {
+                DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = DotNetInvokerNS.CAppDomainContext.GetInstance().CreateInstanceAndUnwrap<DotNetInvokerNS.CDotNetObjectReal>(1);
+                cDotNetObjectReal.SetIsUseAppDomain(1);
+                cDotNetObjectReal.TransferRealObjectToAppDomain(nHandle, cDotNetAssemblyReal);
+            }
+        }
+        return num;
+    }
+
+    /// <summary>
+    /// Creates an instance of lpClassName into the object entry. Both handles must resolve;
+    /// otherwise the result is -1 and nothing changes.
+    /// </summary>
+    internal static unsafe int dhy(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpClassName, ulong nDotNetObjectHandle, DotNetNS.IPBArgumentList* pArgList)
+    {
+        int num = -1;
+        DotNetInvokerNS.CDotNetAssemblyReal cDotNetAssemblyReal = (DotNetInvokerNS.CDotNetAssemblyReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nDotNetObjectHandle);
+        if (null != cDotNetAssemblyReal && null != cDotNetObjectReal)
+        {
+            // The object must live in the same domain mode as its assembly. When they differ, the
+            // object entry is replaced with a new one in the assembly's mode before CreateInstance
+            // is called.
+            if (cDotNetAssemblyReal.GetIsUseAppDomain() != cDotNetObjectReal.GetIsUseAppDomain())
+            {
+                cDotNetObjectReal = DotNetInvokerNS.CAppDomainContext.GetInstance().CreateInstanceAndUnwrap<DotNetInvokerNS.CDotNetObjectReal>(cDotNetAssemblyReal.GetIsUseAppDomain());
+                cDotNetObjectReal.SetIsUseAppDomain(cDotNetAssemblyReal.GetIsUseAppDomain());
+                DotNetInvokerNS.CRealInstanceManager.Set(nDotNetObjectHandle, cDotNetObjectReal);
+            }
+            num = cDotNetAssemblyReal.CreateInstance(lpClassName, cDotNetObjectReal, pArgList);
+            if (AppDomain.CurrentDomain.IsDefaultAppDomain())
+            {
+                DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal2 = DotNetInvokerNS.CAppDomainContext.GetInstance().CreateInstanceAndUnwrap<DotNetInvokerNS.CDotNetObjectReal>(1);
+                cDotNetObjectReal2.SetIsUseAppDomain(1);
+                cDotNetObjectReal2.TransferRealObjectToAppDomain(nDotNetObjectHandle, cDotNetObjectReal);
+            }
+        }
+        return num;
+    }
+
+    /// <summary>
+    /// An unknown handle leaves *pErrorText untouched, so the caller must initialise it.
+    /// </summary>
+    internal static unsafe void dhz(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pErrorText)
+    {
+        DotNetInvokerNS.CDotNetAssemblyReal cDotNetAssemblyReal = (DotNetInvokerNS.CDotNetAssemblyReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetAssemblyReal)
+        {
+            cDotNetAssemblyReal.GetErrorText(pErrorText);
+        }
+    }
+
+    internal static unsafe ulong dia(DotNetInvokerNS.CDotNetInvoker* s)
+    {
+        return DotNetInvokerNS.CRealInstanceManager.Add(new DotNetInvokerNS.CDotNetObjectReal());
+    }
+
+    /// <summary>
+    /// Objects that use the separate domain also keep a copy there, which must be dropped before
+    /// the local entry. The Remove runs even when the handle is unknown.
+    /// </summary>
+    internal static unsafe void dib(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle)
+    {
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        // A mode of 0 means no separate domain is in use, so there is no remote copy to remove.
+        if (null != cDotNetObjectReal && 0 != cDotNetObjectReal.GetIsUseAppDomain())
+        {
+            cDotNetObjectReal.RemoveDomainRealObject(nHandle);
+        }
+        DotNetInvokerNS.CRealInstanceManager.Remove(nHandle);
+    }
+
+    /// <summary>
+    /// Each handle-based accessor below follows the same rule: it returns -1 when the handle does
+    /// not resolve to an object, and otherwise returns whatever the object method returns.
+    /// </summary>
+    internal static unsafe int did(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, ulong nNativeObject, char* lpRegisterID)
+    {
+        int result = -1;
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            result = cDotNetObjectReal.RegisterObject(nHandle, nNativeObject, lpRegisterID);
+        }
+        return result;
+    }
+
+    internal static unsafe int die(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpRegisterID)
+    {
+        int result = -1;
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            result = cDotNetObjectReal.UnRegisterObject(lpRegisterID);
+        }
+        return result;
+    }
+
+    internal static unsafe int dif(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, DotNetNS.IPBValue* pValue)
+    {
+        int result = -1;
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            result = cDotNetObjectReal.SetProperty(lpPropertyName, pValue);
+        }
+        return result;
+    }
+
+    internal static unsafe int dih(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nIndex, DotNetNS.IPBValue* pValue)
+    {
+        int result = -1;
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            result = cDotNetObjectReal.SetOneDimensionalArrayProperty(lpPropertyName, nIndex, pValue);
+        }
+        return result;
+    }
+
+    internal static unsafe int dii(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nIndex, DotNetNS.IPBValue** ppReturnValue)
+    {
+        int result = -1;
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            result = cDotNetObjectReal.GetOneDimensionalArrayProperty(lpPropertyName, nIndex, ppReturnValue);
+        }
+        return result;
+    }
+
+    internal static unsafe int dij(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nFirstIndex, int nSecondIndex, DotNetNS.IPBValue* pValue)
+    {
+        int result = -1;
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            result = cDotNetObjectReal.SetTwoDimensionalArrayProperty(lpPropertyName, nFirstIndex, nSecondIndex, pValue);
+        }
+        return result;
+    }
+
+    internal static unsafe int dik(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nFirstIndex, int nSecondIndex, DotNetNS.IPBValue** ppReturnValue)
+    {
+        int result = -1;
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            result = cDotNetObjectReal.GetTwoDimensionalArrayProperty(lpPropertyName, nFirstIndex, nSecondIndex, ppReturnValue);
+        }
+        return result;
+    }
+
+    internal static unsafe void dil(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pErrorText)
+    {
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            cDotNetObjectReal.GetErrorText(pErrorText);
+        }
+    }
+
+    internal static unsafe void dim(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pAssemblyPath)
+    {
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            cDotNetObjectReal.GetAssemblyPath(pAssemblyPath);
+        }
+    }
+
+    internal static unsafe void din(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pClassName)
+    {
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            cDotNetObjectReal.GetClassName(pClassName);
+        }
+    }
+
+    /// <summary>
+    /// This unloads the whole separate domain for every handle at once, not per object.
+    /// </summary>
+    internal static unsafe void dio(DotNetInvokerNS.CDotNetInvoker* s)
+    {
+        DotNetInvokerNS.CAppDomainContext.GetInstance().UnLoad();
+    }
+
+    internal static unsafe void dip(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle)
+    {
+        DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
+        if (null != cDotNetObjectReal)
+        {
+            cDotNetObjectReal.CleanUp();
+        }
+    }
+}

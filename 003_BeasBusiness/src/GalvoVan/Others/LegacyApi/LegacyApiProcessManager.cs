@@ -1,0 +1,274 @@
+using System.Diagnostics;
+using System.Net.Http;
+using System.Net.Sockets;
+using BeasBusiness.Models.LegacyApi;
+using Microsoft.Extensions.Options;
+
+namespace BeasBusiness.Others.LegacyApi;
+
+/// <summary>
+/// The pool of legacy engine processes (beas.exe in API mode): one or more per company, each
+/// serving HTTP on its own port from <see cref="LegacyApiSettings.BasePort"/> upward.
+/// </summary>
+public class LegacyApiProcessManager
+{
+    private readonly LegacyApiSettings settings;
+    private readonly LegacyApiConnectionStore connectionStore;
+    private readonly IHttpClientFactory httpClientFactory;
+    private readonly ILogger<LegacyApiProcessManager> logger;
+    private readonly SemaphoreSlim poolLock = new(1, 1);
+    private readonly List<LegacyApiInstance> instances = new();
+
+    public LegacyApiProcessManager(
+        IOptions<LegacyApiSettings> settings,
+        LegacyApiConnectionStore connectionStore,
+        IHttpClientFactory httpClientFactory,
+        ILogger<LegacyApiProcessManager> logger)
+    {
+        this.settings = settings.Value;
+        this.connectionStore = connectionStore;
+        this.httpClientFactory = httpClientFactory;
+        this.logger = logger;
+    }
+
+    /// <summary>
+    /// Leases a free, healthy instance of the company, starting one while the company has fewer
+    /// than <see cref="LegacyApiSettings.MaxInstancesPerCompany"/>; otherwise waits for one to free up.
+    /// </summary>
+    public async Task<LegacyApiLease> AcquireInstanceAsync(string companyDB, CancellationToken ct = default)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(settings.RequestTimeoutSeconds);
+        while (true)
+        {
+            ct.ThrowIfCancellationRequested();
+            LegacyApiInstance? leased = null;
+            await poolLock.WaitAsync(ct);
+            try
+            {
+                await RemoveDeadAsync(companyDB);
+                foreach (var instance in ForCompany(companyDB))
+                {
+                    if (await instance.TryAcquireAsync(TimeSpan.Zero, ct)) { leased = instance; break; }
+                }
+                if (leased == null && ForCompany(companyDB).Count() < Math.Max(1, settings.MaxInstancesPerCompany))
+                {
+                    var started = await StartInstanceAsync(companyDB, ct);
+                    if (await started.TryAcquireAsync(TimeSpan.Zero, ct)) leased = started;
+                }
+            }
+            finally
+            {
+                poolLock.Release();
+            }
+            if (leased != null) return Lease(leased);
+            if (DateTime.UtcNow >= deadline)
+                throw new LegacyApiException($"All {settings.MaxInstancesPerCompany} legacy API instances of '{companyDB}' are busy.");
+            await Task.Delay(200, ct);
+        }
+    }
+
+    /// <summary>Adopts the instances the database lists as active for the company and that answer.</summary>
+    public async Task EnsureDetectedAsync(string companyDB)
+    {
+        try
+        {
+            foreach (var (port, company) in await connectionStore.GetActiveConnectionsAsync(companyDB))
+            {
+                if (!string.Equals(company, companyDB, StringComparison.OrdinalIgnoreCase)) continue;
+                await poolLock.WaitAsync();
+                try
+                {
+                    if (instances.Any(i => i.Port == port)) continue;
+                    var external = new LegacyApiInstance(port, company, null, isExternal: true);
+                    if (await external.CheckHealthAsync(httpClientFactory.CreateClient("LegacyApiInternal")))
+                    {
+                        external.MarkVerified();
+                        instances.Add(external);
+                        logger.LogInformation("Adopted the running legacy API instance on port {Port} for {CompanyDB}", port, company);
+                    }
+                    else
+                    {
+                        external.Dispose();
+                        await connectionStore.MarkOrphanedConnectionEndedAsync(port, company);
+                    }
+                }
+                finally
+                {
+                    poolLock.Release();
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            logger.LogWarning(ex, "Legacy API detection failed for {CompanyDB}", companyDB);
+        }
+    }
+
+    public LegacyApiStatusDto GetStatus(string? companyDB = null)
+    {
+        lock (instances)
+        {
+            return new LegacyApiStatusDto
+            {
+                ExecutablePath = settings.ExecutablePath,
+                BasePort = settings.BasePort,
+                MaxInstancesPerCompany = settings.MaxInstancesPerCompany,
+                RequestTimeoutSeconds = settings.RequestTimeoutSeconds,
+                StartupTimeoutSeconds = settings.StartupTimeoutSeconds,
+                DebugPort = settings.DebugPort,
+                Instances = instances
+                    .Where(i => companyDB == null || string.Equals(i.CompanyDB, companyDB, StringComparison.OrdinalIgnoreCase))
+                    .Select(i => new LegacyApiInstanceDto
+                    {
+                        Port = i.Port,
+                        CompanyDB = i.CompanyDB,
+                        IsExternal = i.IsExternal,
+                        IsHealthy = i.IsHealthy && !i.IsManagedProcessExited,
+                        IsBusy = i.IsBusy,
+                        StartedAtUtc = i.StartedAtUtc,
+                        LastUsedUtc = i.LastUsedUtc,
+                    }).ToList(),
+            };
+        }
+    }
+
+    /// <summary>Ends the instance on the port (of the company, when given); the next call starts a fresh one.</summary>
+    public async Task KillInstance(int port, string? companyDB = null)
+    {
+        LegacyApiInstance? instance;
+        await poolLock.WaitAsync();
+        try
+        {
+            instance = instances.FirstOrDefault(i => i.Port == port
+                && (companyDB == null || string.Equals(i.CompanyDB, companyDB, StringComparison.OrdinalIgnoreCase)));
+            if (instance != null) Remove(instance);
+        }
+        finally
+        {
+            poolLock.Release();
+        }
+        if (instance == null)
+        {
+            await connectionStore.MarkOrphanedConnectionEndedAsync(port, companyDB);
+            return;
+        }
+        await connectionStore.RecordConnectionEndAsync(instance, "Killed");
+        instance.Dispose();
+    }
+
+    /// <summary>Ends every instance this service started (on shutdown).</summary>
+    public void ShutdownAll()
+    {
+        List<LegacyApiInstance> all;
+        lock (instances) { all = instances.ToList(); instances.Clear(); }
+        foreach (var instance in all)
+        {
+            try { connectionStore.RecordConnectionEndAsync(instance, "Shutdown").GetAwaiter().GetResult(); }
+            catch (Exception ex) { logger.LogWarning(ex, "Could not record the end of port {Port}", instance.Port); }
+            instance.Dispose();
+        }
+    }
+
+    private IEnumerable<LegacyApiInstance> ForCompany(string companyDB)
+    {
+        lock (instances)
+            return instances.Where(i => string.Equals(i.CompanyDB, companyDB, StringComparison.OrdinalIgnoreCase)).ToList();
+    }
+
+    private void Remove(LegacyApiInstance instance)
+    {
+        lock (instances) instances.Remove(instance);
+    }
+
+    /// <summary>Drops exited processes and free instances marked unhealthy that fail a new check.</summary>
+    private async Task RemoveDeadAsync(string companyDB)
+    {
+        foreach (var instance in ForCompany(companyDB))
+        {
+            if (instance.IsBusy) continue;
+            bool dead = instance.IsManagedProcessExited
+                || (!instance.IsHealthy && !await instance.CheckHealthAsync(httpClientFactory.CreateClient("LegacyApiInternal")));
+            if (!dead) continue;
+            Remove(instance);
+            logger.LogWarning("Legacy API instance on port {Port} for {CompanyDB} is gone; it will be replaced", instance.Port, instance.CompanyDB);
+            await connectionStore.RecordConnectionEndAsync(instance, "Unhealthy");
+            instance.Dispose();
+        }
+    }
+
+    private async Task<LegacyApiInstance> StartInstanceAsync(string companyDB, CancellationToken ct)
+    {
+        if (settings.DebugPort > 0)
+        {
+            // A debug engine runs by hand on DebugPort and serves every company.
+            var debug = new LegacyApiInstance(settings.DebugPort, companyDB, null, isExternal: true);
+            lock (instances) instances.Add(debug);
+            return debug;
+        }
+        if (!File.Exists(settings.ExecutablePath))
+            throw new LegacyApiException($"The legacy API cannot be started: '{settings.ExecutablePath}' does not exist.");
+
+        int port = settings.BasePort;
+        while (true)
+        {
+            lock (instances)
+                while (instances.Any(i => i.Port == port)) port++;
+            if (!IsPortListening(port)) break;
+            await connectionStore.RecordPortInUseErrorAsync(companyDB, port, $"Port {port} is in use by another process.");
+            port++;
+        }
+
+        var process = Process.Start(new ProcessStartInfo
+        {
+            FileName = settings.ExecutablePath,
+            Arguments = $"apiport={port} database={companyDB.Replace(' ', '³')}",
+            WorkingDirectory = Path.GetDirectoryName(settings.ExecutablePath) ?? string.Empty,
+            UseShellExecute = false,
+            CreateNoWindow = true,
+        }) ?? throw new LegacyApiException($"'{settings.ExecutablePath}' did not start a process.");
+        var instance = new LegacyApiInstance(port, companyDB, process, isExternal: false);
+        logger.LogInformation("Starting legacy API instance on port {Port} for {CompanyDB} (process {ProcessId})", port, companyDB, process.Id);
+
+        var client = httpClientFactory.CreateClient("LegacyApiInternal");
+        var until = DateTime.UtcNow.AddSeconds(settings.StartupTimeoutSeconds);
+        while (!IsPortListening(port))
+        {
+            if (process.HasExited || DateTime.UtcNow >= until)
+            {
+                instance.Dispose();
+                throw new LegacyApiException($"The legacy API on port {port} for '{companyDB}' did not answer within {settings.StartupTimeoutSeconds} s.");
+            }
+            await Task.Delay(100, ct);
+        }
+        await instance.CheckHealthAsync(client);
+        instance.MarkVerified();
+        lock (instances) instances.Add(instance);
+        await connectionStore.RecordConnectionStartAsync(instance);
+        return instance;
+    }
+
+    private LegacyApiLease Lease(LegacyApiInstance instance)
+    {
+        var client = httpClientFactory.CreateClient("LegacyApiInternal");
+        client.BaseAddress = instance.BaseAddress;
+        client.Timeout = TimeSpan.FromSeconds(settings.RequestTimeoutSeconds);
+        return new LegacyApiLease(client, () =>
+        {
+            instance.Release();
+            _ = connectionStore.RecordConnectionActivityAsync(instance);
+        }, instance.MarkUnhealthy);
+    }
+
+    private static bool IsPortListening(int port)
+    {
+        try
+        {
+            using var tcp = new TcpClient();
+            return tcp.ConnectAsync("localhost", port).Wait(300) && tcp.Connected;
+        }
+        catch
+        {
+            return false;
+        }
+    }
+}
