@@ -1,10 +1,33 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.OData;
 using ValdaVex.Extensions;
+using ValdaVex.Infrastructure.Authorization;
+using ValdaVex.Infrastructure.Errors;
+using ValdaVex.Infrastructure.Filters;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.AddBeasLogging();
 builder.AddBeasHosting();
 
+builder.Services.AddAuthorization();
+builder.Services.AddSingleton<IAuthorizationPolicyProvider, PermissionPolicyProvider>();
+builder.Services.AddScoped<IAuthorizationHandler, PermissionAuthorizationHandler>();
+
+builder.Services
+    .AddControllers(options =>
+    {
+        options.Filters.Add<ODataErrorResultFilter>();
+        options.Filters.Add(new RenrizaEnableQueryAttribute());
+    })
+    .AddOData(options => options.EnableQueryFeatures());
+
 var app = builder.Build();
+
+app.UseStatusCodePages(context => ApiStatusCodePages.WriteAsync(context.HttpContext));
+app.UseRouting();
+app.UseAuthorization();
+app.MapControllers();
+
 app.Run();
 
 public partial class Program;
