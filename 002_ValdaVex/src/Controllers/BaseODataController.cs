@@ -29,7 +29,7 @@ public abstract class BaseODataController : Microsoft.AspNetCore.OData.Routing.C
 	{
 		// A superuser claim grants full control. Otherwise full control needs write level on at
 		// least one of the resources. An empty list is false for non-superusers.
-		return User.HasClaim("IsSuperuser", "true") || resources.Any(resource => (User.FindFirst("Perm:" + resource)?.Value).ParseCode().Satisfies(AccessLevel.Write));
+		return User.HasClaim("IsSuperuser", "true") || resources.Any(resource => AccessLevelExtensions.ParseCode(User.FindFirst("Perm:" + resource)?.Value).Satisfies(AccessLevel.Write));
 	}
 
 	protected StatusCodeResult RENRIZAForbidden()

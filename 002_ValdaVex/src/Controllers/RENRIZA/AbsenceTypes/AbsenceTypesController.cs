@@ -1,6 +1,7 @@
 using ValdaVex.Infrastructure.Filters;
 using BeasBusiness.Models.AbsenceType;
 using BeasBusiness.Models.Permission;
+using Permission = BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
 using ValdaVex.Infrastructure.Authorization;
 using Microsoft.AspNetCore.Http;

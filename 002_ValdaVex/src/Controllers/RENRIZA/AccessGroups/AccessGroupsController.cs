@@ -1,6 +1,7 @@
 using ValdaVex.Infrastructure.Authorization;
 using BeasBusiness.Models.AccessGroup;
 using BeasBusiness.Models.Permission;
+using Permission = BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

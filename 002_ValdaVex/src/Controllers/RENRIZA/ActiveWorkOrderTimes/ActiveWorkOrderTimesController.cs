@@ -1,5 +1,6 @@
 using ValdaVex.Infrastructure.Authorization;
 using BeasBusiness.Models.Permission;
+using Permission = BeasBusiness.Models.Permission;
 using BeasBusiness.Models.Views.ActiveWorkOrderTime;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Http;

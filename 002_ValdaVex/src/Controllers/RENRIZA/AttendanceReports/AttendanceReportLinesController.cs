@@ -2,6 +2,7 @@ using ValdaVex.Infrastructure.Serialization;
 using ValdaVex.Infrastructure.Authorization;
 using BeasBusiness.Models.AttendanceReport;
 using BeasBusiness.Models.Permission;
+using Permission = BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

@@ -2,6 +2,7 @@ using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 using BeasBusiness.Models.AttendanceReport;
 using BeasBusiness.Models.Permission;
+using Permission = BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

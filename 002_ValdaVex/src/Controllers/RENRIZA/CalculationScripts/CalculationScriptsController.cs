@@ -27,8 +27,8 @@ namespace ValdaVex.Controllers.RENRIZA.CalculationScripts
 
         // GET api/renriza/CalculationScripts
         [HttpGet]
-        [ProducesResponseType(typeof(System.Linq.IQueryable<CalculationScriptDto>), 200)]
-        public ActionResult<System.Linq.IQueryable<CalculationScriptDto>> Get()
+        [ProducesResponseType(typeof(global::System.Linq.IQueryable<CalculationScriptDto>), 200)]
+        public ActionResult<global::System.Linq.IQueryable<CalculationScriptDto>> Get()
         {
             // The query stays deferred so OData options can shape it.
             return Ok(calculationScriptsService.Get());

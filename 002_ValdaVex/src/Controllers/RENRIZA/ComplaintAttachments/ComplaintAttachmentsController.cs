@@ -27,8 +27,8 @@ namespace ValdaVex.Controllers.RENRIZA.ComplaintAttachments
 
         // GET api/renriza/ComplaintAttachments
         [HttpGet]
-        [ProducesResponseType(typeof(System.Linq.IQueryable<ComplaintAttachmentDto>), 200)]
-        public ActionResult<System.Linq.IQueryable<ComplaintAttachmentDto>> Get()
+        [ProducesResponseType(typeof(global::System.Linq.IQueryable<ComplaintAttachmentDto>), 200)]
+        public ActionResult<global::System.Linq.IQueryable<ComplaintAttachmentDto>> Get()
         {
             // Returned as a queryable so OData options apply before any rows are fetched.
             return Ok(complaintAttachmentsService.Get());

@@ -28,8 +28,8 @@ namespace ValdaVex.Controllers.RENRIZA.ComplaintOriginLines
 
         // GET api/renriza/ComplaintOriginLines
         [HttpGet]
-        [ProducesResponseType(typeof(System.Linq.IQueryable<ComplaintOriginLineDto>), 200)]
-        public ActionResult<System.Linq.IQueryable<ComplaintOriginLineDto>> Get()
+        [ProducesResponseType(typeof(global::System.Linq.IQueryable<ComplaintOriginLineDto>), 200)]
+        public ActionResult<global::System.Linq.IQueryable<ComplaintOriginLineDto>> Get()
         {
             // The queryable is passed on unexecuted so that OData filtering and paging run against
             // the source.

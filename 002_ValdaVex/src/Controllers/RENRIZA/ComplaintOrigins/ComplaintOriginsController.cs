@@ -28,8 +28,8 @@ namespace ValdaVex.Controllers.RENRIZA.ComplaintOrigins
 
         // GET api/renriza/ComplaintOrigins
         [HttpGet]
-        [ProducesResponseType(typeof(System.Linq.IQueryable<ComplaintOriginDto>), 200)]
-        public ActionResult<System.Linq.IQueryable<ComplaintOriginDto>> Get()
+        [ProducesResponseType(typeof(global::System.Linq.IQueryable<ComplaintOriginDto>), 200)]
+        public ActionResult<global::System.Linq.IQueryable<ComplaintOriginDto>> Get()
         {
             // The query is handed back without being materialized, so OData query options from the
             // request can still shape it before it runs.

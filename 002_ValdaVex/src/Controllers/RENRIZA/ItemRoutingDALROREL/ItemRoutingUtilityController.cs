@@ -1,4 +1,4 @@
-using ValdaVex.Others.Authorization;
+using ValdaVex.Infrastructure.Authorization;
 using BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;

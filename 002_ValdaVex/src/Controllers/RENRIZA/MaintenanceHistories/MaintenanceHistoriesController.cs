@@ -37,8 +37,8 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenanceHistories
         // ---- Documentos de una serie. Complementan al OData. ----
 
         [HttpGet("service-calls")]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<MaintenanceServiceCallDto>), StatusCodes.Status200OK)]
-        public async Task<ActionResult<System.Collections.Generic.List<MaintenanceServiceCallDto>>> GetServiceCalls(
+        [ProducesResponseType(typeof(global::System.Collections.Generic.List<MaintenanceServiceCallDto>), StatusCodes.Status200OK)]
+        public async Task<ActionResult<global::System.Collections.Generic.List<MaintenanceServiceCallDto>>> GetServiceCalls(
             [FromQuery] int maintenanceNumber,
             [FromQuery] string? planId = null)
         {
@@ -50,8 +50,8 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenanceHistories
         }
 
         [HttpGet("activities")]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<MaintenanceActivityDto>), StatusCodes.Status200OK)]
-        public async Task<ActionResult<System.Collections.Generic.List<MaintenanceActivityDto>>> GetActivities(
+        [ProducesResponseType(typeof(global::System.Collections.Generic.List<MaintenanceActivityDto>), StatusCodes.Status200OK)]
+        public async Task<ActionResult<global::System.Collections.Generic.List<MaintenanceActivityDto>>> GetActivities(
             [FromQuery] int maintenanceNumber,
             [FromQuery] string? planId = null)
         {
@@ -62,8 +62,8 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenanceHistories
         }
 
         [HttpGet("interruptions")]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<BeasBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto>), StatusCodes.Status200OK)]
-        public async Task<ActionResult<System.Collections.Generic.List<BeasBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto>>> GetInterruptions(
+        [ProducesResponseType(typeof(global::System.Collections.Generic.List<BeasBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto>), StatusCodes.Status200OK)]
+        public async Task<ActionResult<global::System.Collections.Generic.List<BeasBusiness.Models.Resource.ResourceDowntime.ResourceDowntimeDto>>> GetInterruptions(
             [FromQuery] int maintenanceNumber,
             [FromQuery] string? planId = null)
         {

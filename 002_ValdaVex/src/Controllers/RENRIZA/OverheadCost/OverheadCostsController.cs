@@ -125,7 +125,7 @@ public class OverheadCostsController : BaseODataController
         // CreatedAtAction is not used here, so the Location is built by hand, with invariant
         // culture so the id is never formatted with culture-specific digits or separators.
         Response.Headers.Location = "/api/renriza/OverheadCosts/"
-            + created.BuchNrId.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            + created.BuchNrId.ToString(global::System.Globalization.CultureInfo.InvariantCulture);
 
         // The PascalCase options keep the copy's property names in the same casing as the Options
         // and wage-type endpoints.

@@ -29,7 +29,7 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
 
         /// <summary>Alle Buchungen einer Person.</summary>
         [HttpGet]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<BeasBusiness.Models.Personnel.AttendanceDto>), 200)]
+        [ProducesResponseType(typeof(global::System.Collections.Generic.List<BeasBusiness.Models.Personnel.AttendanceDto>), 200)]
         public async Task<ActionResult> Get([FromQuery] string persId)
         {
             // The person ID is trimmed before lookup, so padded IDs match stored ones. The persId

@@ -102,8 +102,8 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
         /// </summary>
         [HttpPost("lock")]
         [RequirePermission("personnel", AccessLevel.Write)]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<MonthlyFiguresDto>), 200)]
-        public async Task<ActionResult> Lock([FromBody] System.Collections.Generic.List<MonthlyFiguresKeyDto> keys)
+        [ProducesResponseType(typeof(global::System.Collections.Generic.List<MonthlyFiguresDto>), 200)]
+        public async Task<ActionResult> Lock([FromBody] global::System.Collections.Generic.List<MonthlyFiguresKeyDto> keys)
         {
             // Locking and unlocking share SetLockAsync and differ only in the flag. The list of
             // changed rows is returned so clients can refresh them in one step.
@@ -114,8 +114,8 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
         /// <summary>Monat(e) wieder öffnen.</summary>
         [HttpPost("unlock")]
         [RequirePermission("personnel", AccessLevel.Write)]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<MonthlyFiguresDto>), 200)]
-        public async Task<ActionResult> Unlock([FromBody] System.Collections.Generic.List<MonthlyFiguresKeyDto> keys)
+        [ProducesResponseType(typeof(global::System.Collections.Generic.List<MonthlyFiguresDto>), 200)]
+        public async Task<ActionResult> Unlock([FromBody] global::System.Collections.Generic.List<MonthlyFiguresKeyDto> keys)
         {
             // Reopening is the same call with the flag set to false, and needs the same write
             // access as locking.

@@ -29,7 +29,7 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
 
         /// <summary>Alle Kontierungs-Zeilen einer Person.</summary>
         [HttpGet]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<PersonnelAccountPlanDto>), 200)]
+        [ProducesResponseType(typeof(global::System.Collections.Generic.List<PersonnelAccountPlanDto>), 200)]
         public async Task<ActionResult> Get([FromQuery] string persId)
         {
             // The ID is trimmed for reading, so padded IDs still find their rows.
@@ -42,11 +42,11 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
         /// </summary>
         [HttpPut("{persId}")]
         [RequirePermission("personnel", AccessLevel.Write)]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<PersonnelAccountPlanDto>), 200)]
+        [ProducesResponseType(typeof(global::System.Collections.Generic.List<PersonnelAccountPlanDto>), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
         [ProducesResponseType(409)]
-        public async Task<ActionResult> Put([FromRoute] string persId, [FromBody] System.Collections.Generic.List<PersonnelAccountPlanDto> rows)
+        public async Task<ActionResult> Put([FromRoute] string persId, [FromBody] global::System.Collections.Generic.List<PersonnelAccountPlanDto> rows)
         {
             // The whole list replaces the existing rows. An empty list therefore leaves the person
             // with no assignments, and any row left out of the body is removed.

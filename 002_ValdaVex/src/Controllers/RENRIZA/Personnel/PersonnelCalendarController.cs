@@ -32,7 +32,7 @@ namespace ValdaVex.Controllers.RENRIZA.Personnel
         /// <param name="from">Von (Tag).</param>
         /// <param name="to">Bis (Tag).</param>
         [HttpGet]
-        [ProducesResponseType(typeof(System.Collections.Generic.List<PersonnelCalendarDayDto>), 200)]
+        [ProducesResponseType(typeof(global::System.Collections.Generic.List<PersonnelCalendarDayDto>), 200)]
         public async Task<ActionResult> Get([FromQuery] string persId, [FromQuery] DateTime from, [FromQuery] DateTime to)
         {
             // The from and to values are bound as full DateTime values even though they are

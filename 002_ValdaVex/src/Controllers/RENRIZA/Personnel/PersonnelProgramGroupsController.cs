@@ -2,6 +2,7 @@ using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Serialization;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Models.Personnel;
+using ProgramGroupAssignmentDto = BeasBusiness.Models.Personnel.ProgramGroupAssignmentDto;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

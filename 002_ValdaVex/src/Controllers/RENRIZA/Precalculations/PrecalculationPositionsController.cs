@@ -32,7 +32,7 @@ public class PrecalculationPositionsController(
         // A null list means the costing was not found and gives a 404. An empty list is a normal
         // answer: the costing has no variants.
         if (variants is null)
-            return RENRIZANotFound(nameof(Precalculation), ("Id", precalculationId));
+            return RENRIZANotFound("Precalculation", ("Id", precalculationId));
 
         // Sent through JsonResult with the PascalCase options rather than Ok, so these property
         // names do not follow the default MVC JSON naming. A client reading this list must expect
@@ -72,7 +72,7 @@ public class PrecalculationPositionsController(
         // The 404 names line type 100 as part of the key. That is the line type this endpoint
         // reports for the costing's own row.
         if (root is null)
-            return RENRIZANotFound(nameof(PrecalculationPosition), ("PrecalculationId", precalculationId),
+            return RENRIZANotFound("PrecalculationPosition", ("PrecalculationId", precalculationId),
                 ("LineType", 100));
 
         return Ok(root);
@@ -87,7 +87,7 @@ public class PrecalculationPositionsController(
     {
         var position = await positionsService.GetAsync(precalculationId, lineId, ct);
         if (position is null)
-            return RENRIZANotFound(nameof(PrecalculationPosition), ("PrecalculationId", precalculationId), ("LineId", lineId));
+            return RENRIZANotFound("PrecalculationPosition", ("PrecalculationId", precalculationId), ("LineId", lineId));
 
         return Ok(position);
     }
@@ -124,7 +124,7 @@ public class PrecalculationPositionsController(
     {
         var cell = await positionsService.GetCostAsync(precalculationId, lineId, ct);
         if (cell is null)
-            return RENRIZANotFound(nameof(PrecalculationCostPosition), ("PrecalculationId", precalculationId), ("LineId", lineId));
+            return RENRIZANotFound("PrecalculationCostPosition", ("PrecalculationId", precalculationId), ("LineId", lineId));
 
         return Ok(cell);
     }
@@ -158,7 +158,7 @@ public class PrecalculationPositionsController(
     {
         var cell = await positionsService.GetOperationAsync(precalculationId, lineId, ct);
         if (cell is null)
-            return RENRIZANotFound(nameof(PrecalculationOperationPosition), ("PrecalculationId", precalculationId), ("LineId", lineId));
+            return RENRIZANotFound("PrecalculationOperationPosition", ("PrecalculationId", precalculationId), ("LineId", lineId));
 
         return Ok(cell);
     }
@@ -422,7 +422,7 @@ public class PrecalculationPositionsController(
             case "scrap":
                 // A missing scrap value is taken as zero, as the summary above says. No range
                 // check happens here, so negative or very large values reach the service as sent.
-                await positionsService.ApplyScrapAsync(precalculationId, dto.Scrap ?? 0d, ct);
+                await positionsService.ApplyScrapAsync(precalculationId, dto.Scrap ?? 0m, ct);
                 break;
             case "refreshschema":
                 await positionsService.RefreshSchemaAsync(precalculationId, ct);
@@ -459,7 +459,7 @@ public class PrecalculationPositionsController(
         // A null from the calculator is read as an unknown costing and answers 404. An empty list
         // is a valid structure.
         if (structure is null)
-            return RENRIZANotFound(nameof(PrecalculationStructure), ("PrecalculationId", precalculationId));
+            return RENRIZANotFound("PrecalculationStructure", ("PrecalculationId", precalculationId));
 
         return new JsonResult(structure, Infrastructure.Serialization.RenrizaJsonOptions.PascalCase);
     }
@@ -475,7 +475,7 @@ public class PrecalculationPositionsController(
     {
         var costElements = await calculator.CalculateCostElementsAsync(precalculationId, ct);
         if (costElements is null)
-            return RENRIZANotFound(nameof(PrecalculationStructure), ("PrecalculationId", precalculationId));
+            return RENRIZANotFound("PrecalculationStructure", ("PrecalculationId", precalculationId));
 
         return new JsonResult(costElements, Infrastructure.Serialization.RenrizaJsonOptions.PascalCase);
     }

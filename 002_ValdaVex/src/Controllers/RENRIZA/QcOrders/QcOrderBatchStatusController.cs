@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
-using ValdaVex.Others.Authorization;
-using ValdaVex.Others.Shared;
+using ValdaVex.Infrastructure.Authorization;
+using ValdaVex.Infrastructure.Serialization;
 using BeasBusiness.Models.QcOrder;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;

@@ -88,7 +88,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceDowntimes
         private bool CanWriteDowntimeOf(string? resourceType)
         {
             if (User.HasClaim("IsSuperuser", "true")) return true;
-            var domain = string.Equals(resourceType, ToolResourceType, System.StringComparison.OrdinalIgnoreCase)
+            var domain = string.Equals(resourceType, ToolResourceType, global::System.StringComparison.OrdinalIgnoreCase)
                 ? "tools"
                 : "resources";
             var claim = User.FindFirst("Perm:" + domain)?.Value;

@@ -115,7 +115,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceDowntimes
         /// </summary>
         private bool CanWriteDowntimeOf(string? resourceType)
         {
-            var domain = string.Equals(resourceType, ToolResourceType, System.StringComparison.OrdinalIgnoreCase)
+            var domain = string.Equals(resourceType, ToolResourceType, global::System.StringComparison.OrdinalIgnoreCase)
                 ? "tools"
                 : "resources";
             return HasFullControl(domain);

@@ -1,4 +1,5 @@
 using ValdaVex.Infrastructure.Authorization;
+using Permission = BeasBusiness.Models.Permission;
 using ValdaVex.Infrastructure.Serialization;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
@@ -79,7 +80,7 @@ public class TimeReceiptActionsController(ITimeReceiptsRepository timeReceiptsSe
     [RequirePermission("production-times", Permission.AccessLevel.Edit)]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status502BadGateway)]
-    public async Task<ActionResult> StartRunning([FromBody] System.Text.Json.JsonElement payload)
+    public async Task<ActionResult> StartRunning([FromBody] global::System.Text.Json.JsonElement payload)
     {
         // The payload is passed through as raw JSON without a typed model, and the response body
         // is returned verbatim with a JSON content type.
@@ -92,7 +93,7 @@ public class TimeReceiptActionsController(ITimeReceiptsRepository timeReceiptsSe
     [RequirePermission("production-times", Permission.AccessLevel.Edit)]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status502BadGateway)]
-    public async Task<ActionResult> Stop([FromBody] System.Text.Json.JsonElement payload)
+    public async Task<ActionResult> Stop([FromBody] global::System.Text.Json.JsonElement payload)
     {
         // Same pass-through as StartRunning; the upstream body is not parsed before being
         // returned.

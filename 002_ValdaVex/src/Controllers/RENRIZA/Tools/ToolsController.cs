@@ -1,4 +1,5 @@
 using ValdaVex.Infrastructure.Authorization;
+using Permission = BeasBusiness.Models.Permission;
 using ValdaVex.Infrastructure.Filters;
 using ValdaVex.Infrastructure.Serialization;
 using BeasBusiness.Services.Repositories.Entities;

@@ -405,7 +405,7 @@ public class WorkOrderPositionsController : BaseODataController
         // The print flag is only set when the caller asks for it and also holds full control over
         // work order positions. A caller with only read access can still preview or print, but the
         // position is left unflagged. The report name is always passed empty from here.
-        var result = await workOrderPositionsService.PrintAsync(keyDocEntry, keyLineNumber, outputType, report: "", setPrintFlag && CanModifyPositions(), cancellationToken);
+        var result = await workOrderPositionsService.PrintAsync(keyDocEntry, keyLineNumber, outputType, printer: "", setPrintFlag && CanModifyPositions(), cancellationToken);
         return new JsonResult(result, ValdaVex.Infrastructure.Serialization.RenrizaJsonOptions.PascalCase);
     }
     

@@ -41,7 +41,7 @@ public class WorkOrderRoutingsController : BaseODataController
     /// work order routing.
     /// </summary>
     [HttpGet("{keyDocEntry}/{keyLineNumber}/planned-times")]
-    [ProducesResponseType(typeof(System.Collections.Generic.IReadOnlyList<BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderOperationPlannedTimeDto>), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(global::System.Collections.Generic.IReadOnlyList<BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderOperationPlannedTimeDto>), StatusCodes.Status200OK)]
     public async Task<ActionResult> GetPlannedTimes(
         [FromRoute] int keyDocEntry,
         [FromRoute] int keyLineNumber,
