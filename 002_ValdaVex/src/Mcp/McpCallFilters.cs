@@ -121,7 +121,7 @@ public static class McpCallFilters
             var grant = McpAuthorization.HasExplicitGrant(user, "mcp.personal-data");
 
             var plan = McpPersonalData.PlanFor(
-                request.Params?.Name ?? string.Empty, request.Params?.Arguments, redacted: !grant);
+                request.Params?.Name ?? string.Empty, request.Params?.Arguments, redactPersonalData: !grant);
             return McpPersonalData.Apply(result, plan);
         };
     }

@@ -51,7 +51,7 @@ public static class McpPaging
   /// <param name="limit">Rows to return; clamped to 1..<see cref="MaxLimit"/>.</param>
   /// <param name="cancellationToken">Cancellation token.</param>
   public static async Task<McpPage<T>> ToPageAsync<T>(
-    IQueryable<T> orderedQuery, int? skip, int? limit, CancellationToken cancellationToken)
+    this IQueryable<T> orderedQuery, int? skip, int? limit, CancellationToken cancellationToken)
   {
     int take = ClampLimit(limit);
     int offset = Math.Max(skip ?? 0, 0);

@@ -17,7 +17,7 @@ namespace ValdaVex.Mcp;
 /// strings, stack traces, and framework detail belong in the server log, not in an LLM's
 /// context window.
 /// </summary>
-public static partial class McpToolExecutor
+public static class McpToolExecutor
 {
     /// <summary>
     /// Executes <paramref name="action"/> and serializes its result for MCP transport.

@@ -15,7 +15,7 @@ namespace ValdaVex.Mcp;
 /// <summary>
 /// Runs an MCP tool and translates failures into safe, client-facing MCP errors.
 /// </summary>
-public static partial class McpToolExecutor
+public static class McpToolExecutor
 {
     /// <summary>
     /// Executes a tool and embeds its result (serialized PascalCase via

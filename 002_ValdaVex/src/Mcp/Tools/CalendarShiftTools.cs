@@ -15,7 +15,7 @@ namespace ValdaVex.Mcp.Tools;
 /// JSON string the caller receives.
 /// </summary>
 [McpServerToolType]
-public sealed partial class CalendarShiftTools
+public sealed class CalendarShiftTools
 {
     [McpServerTool(Name = "resource_calendars_search"), Description("Searches resource calendar entries by resource or group.")]
     public static Task<string> SearchResourceCalendarsAsync(

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
+using ModelContextProtocol.Protocol;
 using ModelContextProtocol.Server;
 
 namespace ValdaVex.Mcp.Tools;
@@ -14,7 +15,7 @@ namespace ValdaVex.Mcp.Tools;
 public sealed class CostingTools
 {
 	[McpServerTool(Name = "calculation_schemas_list"), Description("Lists costing calculation schemas by code or description.")]
-	public static Task<string> ListCalculationSchemasAsync(
+	public static Task<CallToolResult> ListCalculationSchemasAsync(
 		ICalculationSchemasRepository calculationSchemas,
 		ILogger<CostingTools> logger,
 		[Description("Text contained in the schema code. Case-sensitive on HANA databases.")]
@@ -58,7 +59,7 @@ public sealed class CostingTools
 	}
 
 	[McpServerTool(Name = "cost_centers_search"), Description("Searches cost centers by code or name.")]
-	public static Task<string> SearchCostCentersAsync(
+	public static Task<CallToolResult> SearchCostCentersAsync(
 		ICostCentersRepository costCenters,
 		ILogger<CostingTools> logger,
 		[Description("Text contained in the cost center code. Case-sensitive on HANA databases.")]
@@ -88,7 +89,7 @@ public sealed class CostingTools
 	}
 
 	[McpServerTool(Name = "cost_carriers_search"), Description("Searches cost carriers by code or description.")]
-	public static Task<string> SearchCostCarriersAsync(
+	public static Task<CallToolResult> SearchCostCarriersAsync(
 		ICostCarriersRepository costCarriers,
 		ILogger<CostingTools> logger,
 		[Description("Text contained in the cost carrier code. Case-sensitive on HANA databases.")]
@@ -118,7 +119,7 @@ public sealed class CostingTools
 	}
 
 	[McpServerTool(Name = "precalculations_search"), Description("Searches precalculations (cost estimates) by item or customer.")]
-	public static Task<string> SearchPrecalculationsAsync(
+	public static Task<CallToolResult> SearchPrecalculationsAsync(
 		IPrecalculationsRepository precalculations,
 		ILogger<CostingTools> logger,
 		[Description("Text contained in the item code. Case-sensitive on HANA databases.")]
@@ -152,7 +153,7 @@ public sealed class CostingTools
 	}
 
 	[McpServerTool(Name = "work_order_calculation_headers_search"), Description("Searches work order calculation headers by document entry or schema.")]
-	public static Task<string> SearchWorkOrderCalculationHeadersAsync(
+	public static Task<CallToolResult> SearchWorkOrderCalculationHeadersAsync(
 		IWorkOrderCalculationHeadersRepository workOrderCalculationHeaders,
 		ILogger<CostingTools> logger,
 		[Description("Work order document entry (DocEntry) to match exactly.")]
@@ -186,7 +187,7 @@ public sealed class CostingTools
 	}
 
 	[McpServerTool(Name = "work_order_calculation_schemas_list"), Description("Lists work order calculation schema lines, optionally for one document entry.")]
-	public static Task<string> ListWorkOrderCalculationSchemasAsync(
+	public static Task<CallToolResult> ListWorkOrderCalculationSchemasAsync(
 		IWorkOrderCalculationSchemasRepository workOrderCalculationSchemas,
 		ILogger<CostingTools> logger,
 		[Description("Work order document entry (DocEntry) to match exactly.")]
@@ -209,7 +210,7 @@ public sealed class CostingTools
 	}
 
 	[McpServerTool(Name = "material_groups_list"), Description("Lists material groups by code or description.")]
-	public static Task<string> ListMaterialGroupsAsync(
+	public static Task<CallToolResult> ListMaterialGroupsAsync(
 		IMaterialGroupsRepository materialGroups,
 		ILogger<CostingTools> logger,
 		[Description("Text contained in the material group code. Case-sensitive on HANA databases.")]
@@ -239,7 +240,7 @@ public sealed class CostingTools
 	}
 
 	[McpServerTool(Name = "material_group_surcharges_list"), Description("Lists material group surcharge lines, optionally for one material group.")]
-	public static Task<string> ListMaterialGroupSurchargesAsync(
+	public static Task<CallToolResult> ListMaterialGroupSurchargesAsync(
 		IMaterialGroupSurchargesRepository materialGroupSurcharges,
 		ILogger<CostingTools> logger,
 		[Description("Material group code to match exactly.")]

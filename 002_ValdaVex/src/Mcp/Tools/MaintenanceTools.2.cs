@@ -14,7 +14,7 @@ namespace ValdaVex.Mcp.Tools;
 /// Read-only maintenance search tools; each result is capped at 1 to 200 rows, 50 by default.
 /// </summary>
 [McpServerToolType]
-public sealed partial class MaintenanceTools
+public sealed class MaintenanceTools
 {
     [McpServerTool(Name = "maintenance_objects_search"), Description("Searches maintenance objects by maintenance id, status, or item.")]
     public static Task<string> SearchMaintenanceObjectsAsync(

@@ -12,7 +12,7 @@ namespace ValdaVex.Mcp.Tools;
 /// repeat a call without side effects. Each one checks its own permission area before it runs.
 /// </summary>
 [McpServerToolType]
-public sealed partial class MaintenanceTools
+public sealed class MaintenanceTools
 {
     /// <summary>Searches maintenance objects.</summary>
     [McpServerTool(Name = "maintenance_objects_search", ReadOnly = true, Idempotent = true, OpenWorld = false)]

@@ -15,7 +15,7 @@ namespace ValdaVex.Mcp.Tools;
 /// Read-only MCP tools over Beas master data.
 /// </summary>
 [McpServerToolType]
-public sealed partial class MasterDataTools
+public sealed class MasterDataTools
 {
     /// <summary>
     /// Each filter is applied only when its argument is non-empty, so an empty string behaves like

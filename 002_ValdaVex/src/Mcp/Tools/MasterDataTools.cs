@@ -20,7 +20,7 @@ namespace ValdaVex.Mcp.Tools;
 /// "what exists" questions without touching transactional documents.
 /// </summary>
 [McpServerToolType]
-public sealed partial class MasterDataTools
+public sealed class MasterDataTools
 {
     /// <summary>
     /// Every tool here is marked read-only, idempotent and closed-world. Each one checks read

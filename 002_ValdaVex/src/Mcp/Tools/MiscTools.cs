@@ -23,7 +23,7 @@ namespace ValdaVex.Mcp.Tools;
 /// assignments, period rules and absence types, so the agent can resolve a bare code.
 /// </summary>
 [McpServerToolType]
-public sealed partial class CalendarShiftTools
+public sealed class CalendarShiftTools
 {
     /// <summary>
     /// Each tool here is marked ReadOnly and Idempotent. Repeating a call with the same arguments

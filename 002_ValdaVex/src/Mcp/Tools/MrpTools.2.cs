@@ -14,7 +14,7 @@ namespace ValdaVex.Mcp.Tools;
 /// Read-only MCP tools over MRP scenarios, orders, results, and reservations.
 /// </summary>
 [McpServerToolType]
-public sealed partial class MrpTools
+public sealed class MrpTools
 {
     /// <summary>
     /// Each filter is ANDed on only when given. Description text is a substring match, and the

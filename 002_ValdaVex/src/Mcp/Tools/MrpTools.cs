@@ -21,7 +21,7 @@ namespace ValdaVex.Mcp.Tools
     /// failures are reported as tool results, not thrown to the host.
     /// </summary>
     [McpServerToolType]
-    public sealed partial class MrpTools
+    public sealed class MrpTools
     {
         /// <summary>
         /// The permission is checked before the tool runs. The order, result, detail and

@@ -18,7 +18,7 @@ namespace ValdaVex.Mcp.Tools;
 /// (default 50) and orders by a fixed key so results are repeatable.
 /// </summary>
 [McpServerToolType]
-public sealed partial class QcPlanTools
+public sealed class QcPlanTools
 {
     [McpServerTool(Name = "qc_inspection_plans_search")]
     [Description("Searches QC inspection plans by item, group, or customer.")]

@@ -18,7 +18,7 @@ namespace ValdaVex.Mcp.Tools;
 
 /// <summary>Quality-control reference data: inspection plans, templates, groups, valuations, samples. Read-only.</summary>
 [McpServerToolType]
-public sealed partial class QcPlanTools
+public sealed class QcPlanTools
 {
     /// <summary>
     /// Every filter is optional and they combine with AND, so a call with no arguments pages

@@ -13,7 +13,7 @@ namespace ValdaVex.Mcp.Tools;
 /// Write tool kept in its own type from the read-only resource tools.
 /// </summary>
 [McpServerToolType]
-public sealed partial class ResourceWriteTools
+public sealed class ResourceWriteTools
 {
     [McpServerTool(Name = "resource_downtimes_create"), Description("Creates a downtime (planned stop) for a production resource. The downtime blocks capacity in the given date range — verify the resource with resources_get first.")]
     public static Task<string> CreateResourceDowntimeAsync(

@@ -17,7 +17,7 @@ namespace ValdaVex.Mcp.Tools;
 /// consent switch, a PUT-level permission, and the connector approval prompt.
 /// </summary>
 [McpServerToolType]
-public sealed partial class ResourceWriteTools
+public sealed class ResourceWriteTools
 {
     [McpServerTool(
         Name = "resource_downtimes_create",
@@ -26,8 +26,8 @@ public sealed partial class ResourceWriteTools
         Idempotent = false,
         OpenWorld = false)]
     [Description("Creates a downtime (planned stop) for a production resource. The downtime blocks capacity in the given date range — verify the resource with resources_get first. The user is asked to approve the downtime before it is saved.")]
-    [RequirePermission("mcp.write-tools", AccessLevel.Get)]
-    [RequirePermission("resources", AccessLevel.Put)]
+    [RequirePermission("mcp.write-tools", AccessLevel.Read)]
+    [RequirePermission("resources", AccessLevel.FullControl)]
     public static Task<CallToolResult> CreateResourceDowntimeAsync(
         IResourceDowntimesRepository resourceDowntimes,
         IHttpContextAccessor httpContextAccessor,
@@ -51,7 +51,7 @@ public sealed partial class ResourceWriteTools
             // Permissions are checked again in code in addition to the attributes, so the write is
             // refused even if the attributes are bypassed.
             await McpAuthorization.EnsureWriteToolsAsync(httpContextAccessor, authorizationService);
-            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "resources", AccessLevel.Put);
+            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "resources", AccessLevel.FullControl);
 
             // Equal dates are accepted; only a range ending before it starts is rejected, and
             // before the user is asked to approve.

@@ -11,7 +11,7 @@ namespace ValdaVex.Mcp.Tools;
 /// lists; every list call clamps its limit to 1..200 with a default of 50.
 /// </summary>
 [McpServerToolType]
-public sealed partial class RoutingTools
+public sealed class RoutingTools
 {
     [McpServerTool(Name = "operations_search"), Description("Searches operations (routing steps) by code, description, or resource.")]
     public static Task<string> SearchOperationsAsync(

@@ -15,7 +15,7 @@ namespace ValdaVex.Mcp.Tools;
 [McpServerToolType]
 public sealed class ShopFloorTools
 {
-	[RequirePermission("interruptions", AccessLevel.READ)]
+	[RequirePermission("interruptions", AccessLevel.Read)]
 	[McpServerTool(
 		Name = "interruptions_search",
 		ReadOnly = true,
@@ -76,7 +76,7 @@ public sealed class ShopFloorTools
 		});
 	}
 
-	[RequirePermission("production-times", AccessLevel.READ)]
+	[RequirePermission("production-times", AccessLevel.Read)]
 	[McpServerTool(
 		Name = "time_receipts_search",
 		ReadOnly = true,
@@ -137,9 +137,9 @@ public sealed class ShopFloorTools
 }
 
 [McpServerToolType]
-public sealed partial class WorkOrderTimeTools
+public sealed class WorkOrderTimeTools
 {
-	[RequirePermission("active-work-order-times", AccessLevel.READ)]
+	[RequirePermission("active-work-order-times", AccessLevel.Read)]
 	[McpServerTool(
 		Name = "active_work_order_times_list",
 		ReadOnly = true,
@@ -176,7 +176,7 @@ public sealed partial class WorkOrderTimeTools
 		});
 	}
 
-	[RequirePermission("production-times", AccessLevel.READ)]
+	[RequirePermission("production-times", AccessLevel.Read)]
 	[McpServerTool(
 		Name = "production_times_list",
 		ReadOnly = true,

@@ -11,7 +11,7 @@ namespace ValdaVex.Mcp.Tools;
 /// (<c>V_ActiveWorkOrderTimes</c>) and posted production time receipts (<c>ProductionTimes</c>).
 /// </summary>
 [McpServerToolType]
-public sealed partial class WorkOrderTimeTools
+public sealed class WorkOrderTimeTools
 {
     [McpServerTool(Name = "active_work_order_times_list"), Description("Lists work order time bookings (time stamps), including running and closed ones, with personnel, resource, operation, and work order context.")]
     public static Task<string> ListActiveWorkOrderTimesAsync(IActiveWorkOrderTimesRepository activeWorkOrderTimes, ILogger<WorkOrderTimeTools> logger,

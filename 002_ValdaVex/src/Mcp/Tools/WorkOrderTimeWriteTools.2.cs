@@ -14,7 +14,7 @@ namespace ValdaVex.Mcp.Tools;
 /// attributed to the calling user.
 /// </summary>
 [McpServerToolType]
-public sealed partial class WorkOrderTimeWriteTools
+public sealed class WorkOrderTimeWriteTools
 {
     [McpServerTool(Name = "production_times_create"), Description("Posts a manual production time receipt against a work order operation. This books real production time and quantities — verify the work order and operation with work_order_routings_list first. Quantities are in the position's unit of measure.")]
     public static Task<string> CreateProductionTimeAsync(IProductionTimesRepository productionTimes, IHttpContextAccessor httpContextAccessor, IAuthorizationService authorizationService, ILogger<WorkOrderTimeWriteTools> logger,

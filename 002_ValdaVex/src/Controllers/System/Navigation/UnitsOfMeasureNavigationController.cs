@@ -1,3 +1,5 @@
+using BeasBusiness.Models.UnitOfMeasure;
+using BeasBusiness.Services.Repositories.Entities;
 namespace ValdaVex.Controllers.System.Navigation;
 
 [ApiController]

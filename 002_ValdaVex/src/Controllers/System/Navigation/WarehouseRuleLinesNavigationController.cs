@@ -1,3 +1,4 @@
+using BeasBusiness.Services.Repositories.Entities;
 using System.Globalization;
 
 namespace ValdaVex.Controllers.System.Navigation;

@@ -1,4 +1,5 @@
 using ValdaVex.Infrastructure.Authentication;
+using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Errors;
 using ValdaVex.Infrastructure.Serialization;
 using BeasBusiness.Models.Auth;

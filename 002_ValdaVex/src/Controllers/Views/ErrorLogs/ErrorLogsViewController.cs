@@ -12,7 +12,7 @@ namespace ValdaVex.Controllers.Views.ErrorLogs;
 /// </summary>
 [Route("api/views/error-logs")]
 [Tags("ErrorLogs")]
-[RequirePermission("error-logs", BeasBusiness.Models.Permission.AccessLevel.Browser)]
+[RequirePermission("error-logs", BeasBusiness.Models.Permission.AccessLevel.Read)]
 public class ErrorLogsViewController : BaseViewController
 {
     private readonly IErrorLogRepository errorLogService;
@@ -63,7 +63,7 @@ public class ErrorLogsViewController : BaseViewController
     }
 
     [HttpDelete("purge")]
-    [RequirePermission("admin.configuration", BeasBusiness.Models.Permission.AccessLevel.Editor)]
+    [RequirePermission("admin.configuration", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
     [ProducesResponseType(typeof(object), 200)]
     public async Task<IActionResult> Purge([FromQuery] int retentionDays = 90)
     {
@@ -117,7 +117,7 @@ public class ErrorLogsViewController : BaseViewController
         var logsDir = BeasBusiness.Others.Shared.ServerLayout.LogsDirectory;
         var filePath = Path.Combine(logsDir, fileName);
 
-        if (!System.IO.File.Exists(filePath))
+        if (!global::System.IO.File.Exists(filePath))
         {
             return NotFound();
         }

@@ -17,7 +17,7 @@ namespace ValdaVex.Controllers.Views.InventoryHistory
     [ApiController]
     [Route("api/views/inventory-history")]
     [Tags("Views")]
-    [RequirePermission("inventory-history", AccessLevel.View)]
+    [RequirePermission("inventory-history", AccessLevel.Read)]
     public class InventoryHistoryController(
         IInventoryHistoryRepository inventoryHistoryService,
         ILogger<InventoryHistoryController> logger) : ControllerBase
