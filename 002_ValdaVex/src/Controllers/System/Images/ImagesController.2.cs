@@ -74,38 +74,4 @@ public class ImagesController : ControllerBase
         // PhysicalFile serves the file stream directly.
         return PhysicalFile(imagePath, mimeType, enableRangeProcessing: false);
     }
-
-    /// <summary>
-    /// Upload an image into the SAP PictureFolder. consumes a multipart form.
-    /// </summary>
-    [HttpPost]
-    [RequirePermission("resources", AccessLevel.ReadWrite)]
-    [RequestSizeLimit(10 * 1024 * 1024)] // mirrors the frontend 10 MB cap
-    [ProducesResponseType(typeof(SapImageUploadResult), 201)]
-    [ProducesResponseType(400)]
-    [ProducesResponseType(409)]
-    public async Task<ActionResult> Upload(
-        IFormFile file,
-        [FromQuery] bool overwrite = false)
-    {
-        // Zero-length uploads are refused before the repository sees them.
-        if (file == null || file.Length == 0)
-            return BadRequest(new { error = new { code = 400, message = "No file provided." } });
-
-        // The stream is disposed when this method returns, after UploadAsync has finished reading
-        // it.
-        using var stream = file.OpenReadStream();
-        var result = await sapImagesService.UploadAsync(file.FileName, stream, overwrite);
-
-        // Without overwrite=true, a name collision becomes 409 instead of replacing the existing
-        // file.
-        if (result.Conflict)
-            return Conflict(new { error = new { code = 409, message = $"A file named '{result.FileName}' already exists in the picture folder." } });
-
-        // PascalCase so the SPA reads `SapPath` / `RelativePath` / `FileSize`
-        // (TS `ImageUploadResult`) — matches IframePreflightController. The
-        // default `new ObjectResult(...)` path serializes via AddOData's
-        // camelCase resolver.
-        return new JsonResult(result, RenrizaJsonOptions.PascalCase) { StatusCode = StatusCodes.Status201Created };
-    }
 }

@@ -1,6 +1,10 @@
 using System.Linq;
+using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Files;
 using ValdaVex.Infrastructure.Localization;
+using ValdaVex.Infrastructure.Serialization;
+using BeasBusiness.Models.Permission;
+using BeasBusiness.Models.System.SapImages;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.System;
 using Microsoft.AspNetCore.Http;
@@ -55,5 +59,39 @@ public class ImagesController : ControllerBase
         // The content type comes from the already validated extension, not from the file's
         // contents.
         return PhysicalFile(fullPath, FileDownloads.ContentType(ext));
+    }
+
+    /// <summary>
+    /// Upload an image into the SAP PictureFolder. consumes a multipart form.
+    /// </summary>
+    [HttpPost]
+    [RequirePermission("resources", AccessLevel.FullControl)]
+    [RequestSizeLimit(10 * 1024 * 1024)] // mirrors the frontend 10 MB cap
+    [ProducesResponseType(typeof(SapImageUploadResult), 201)]
+    [ProducesResponseType(400)]
+    [ProducesResponseType(409)]
+    public async Task<ActionResult> Upload(
+        IFormFile file,
+        [FromQuery] bool overwrite = false)
+    {
+        // Zero-length uploads are refused before the repository sees them.
+        if (file == null || file.Length == 0)
+            return BadRequest(new { error = new { code = 400, message = "No file provided." } });
+
+        // The stream is disposed when this method returns, after UploadAsync has finished reading
+        // it.
+        using var stream = file.OpenReadStream();
+        var result = await sapImagesService.UploadAsync(file.FileName, stream, overwrite);
+
+        // Without overwrite=true, a name collision becomes 409 instead of replacing the existing
+        // file.
+        if (result.Conflict)
+            return Conflict(new { error = new { code = 409, message = $"A file named '{result.FileName}' already exists in the picture folder." } });
+
+        // PascalCase so the SPA reads `SapPath` / `RelativePath` / `FileSize`
+        // (TS `ImageUploadResult`) — matches IframePreflightController. The
+        // default `new ObjectResult(...)` path serializes via AddOData's
+        // camelCase resolver.
+        return new JsonResult(result, RenrizaJsonOptions.PascalCase) { StatusCode = StatusCodes.Status201Created };
     }
 }
