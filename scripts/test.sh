@@ -3,6 +3,12 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build Enterprise.slnx -v q -clp:NoSummary
+# PostgreSQL stands in for SAP HANA (stubs/Sap.Hana): start it for the tests that use the database.
+if bash scripts/pg.sh > /dev/null; then
+  set -a; . .run/pg.env; set +a
+else
+  echo "test.sh: PostgreSQL could not be started; tests that need it will fail" >&2
+fi
 out=$(mktemp)
 set +e
 dotnet test Enterprise.slnx --no-build 2>&1 | tee "$out"

@@ -38,6 +38,37 @@ namespace Sap.Data.Hana
     {
         public HanaException(string message, int nativeError, Exception? inner = null) : base(message, inner) => NativeError = nativeError;
         public int NativeError { get; }
+
+        /// <summary>PostgreSQL's SQLSTATE of the error this one stands for.</summary>
+        public override string? SqlState => Data["SqlState"] as string;
+
+        /// <summary>
+        /// HANA's number and message for a PostgreSQL error, or null when HANA has no counterpart here.
+        /// The message starts with HANA's wording and keeps PostgreSQL's text, which names the column in
+        /// double quotes. The PostgreSQL error is not kept as inner exception: callers take the deepest
+        /// database error of the chain as the engine's own.
+        /// </summary>
+        public static HanaException? FromPostgres(PostgresException pg, bool schemaMissing = false)
+        {
+            (int code, string text) = pg.SqlState switch
+            {
+                PostgresErrorCodes.InvalidSchemaName => (362, "invalid schema name"),
+                PostgresErrorCodes.UndefinedTable when schemaMissing => (362, "invalid schema name"),
+                PostgresErrorCodes.UndefinedTable => (259, "invalid table name"),
+                PostgresErrorCodes.UndefinedColumn => (260, "invalid column name"),
+                PostgresErrorCodes.NotNullViolation => (287, "cannot insert NULL or update to NULL"),
+                PostgresErrorCodes.UniqueViolation => (301, "unique constraint violated"),
+                PostgresErrorCodes.ForeignKeyViolation => (461, "foreign key constraint violation"),
+                PostgresErrorCodes.SyntaxError => (257, "sql syntax error"),
+                PostgresErrorCodes.UndefinedFunction => (328, "invalid name of function or procedure"),
+                PostgresErrorCodes.QueryCanceled => (139, "current operation cancelled by request"),
+                _ => (0, ""),
+            };
+            if (code == 0) return null;
+            var e = new HanaException($"[{code}]: {text}: {pg.MessageText}", code);
+            e.Data["SqlState"] = pg.SqlState;
+            return e;
+        }
     }
 }
 
@@ -73,9 +104,9 @@ namespace Sap.EntityFrameworkCore.Hana.Infrastructure.Internal
                         b.Host = hostPort[0];
                         if (hostPort.Length > 1 && int.TryParse(hostPort[1], out var port)) b.Port = port;
                         break;
-                    case "userid": case "user id": case "uid": case "user": b.Username = value; break;
+                    case "userid": case "user id": case "uid": case "user": case "username": case "user name": b.Username = value; break;
                     case "password": case "pwd": b.Password = value; break;
-                    case "currentschema": b.SearchPath = value.Trim('"'); break;
+                    case "currentschema": b.SearchPath = $"\"{value.Trim('"')}\", public"; break;
                     case "databasename": case "database": b.Database = value; break;
                     case "max pool size": case "maxpoolsize": if (int.TryParse(value, out var max)) b.MaxPoolSize = max; break;
                     case "connection lifetime": case "connectionlifetime": if (int.TryParse(value, out var life)) b.ConnectionLifetime = life; break;
@@ -90,13 +121,96 @@ namespace Sap.EntityFrameworkCore.Hana.Infrastructure.Internal
 
 namespace Sap.EntityFrameworkCore.Hana
 {
+    using Microsoft.EntityFrameworkCore.Storage;
+    using Npgsql.EntityFrameworkCore.PostgreSQL.Infrastructure.Internal;
+    using Sap.Data.Hana;
     using Sap.EntityFrameworkCore.Hana.Infrastructure;
     using Sap.EntityFrameworkCore.Hana.Infrastructure.Internal;
 
     public static class HanaDbContextOptionsExtensions
     {
+        /// <summary>HANA's TIMESTAMP has no time zone: DateTime values of any kind are stored as they are.</summary>
+        static HanaDbContextOptionsExtensions() => AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+
         public static DbContextOptionsBuilder UseHana(this DbContextOptionsBuilder builder, string connectionString,
             Action<HanaDbContextOptionsBuilder>? hanaOptions = null)
-            => builder.UseNpgsql(HanaConnectionString.ToNpgsql(connectionString), o => hanaOptions?.Invoke(new HanaDbContextOptionsBuilder(o)));
+            => builder
+                .UseNpgsql(HanaConnectionString.ToNpgsql(connectionString), o =>
+                {
+                    o.ExecutionStrategy(d => new HanaExecutionStrategy(d));
+                    hanaOptions?.Invoke(new HanaDbContextOptionsBuilder(o));
+                })
+                .ReplaceService<IDatabaseProvider, DatabaseProvider<NpgsqlOptionsExtension>, HanaDatabaseProvider>();
+    }
+
+    /// <summary>The provider as the program sees it: its name says HANA (the code checks for "Hana").</summary>
+    public class HanaDatabaseProvider(DatabaseProviderDependencies dependencies) : DatabaseProvider<NpgsqlOptionsExtension>(dependencies)
+    {
+        public override string Name => "Sap.EntityFrameworkCore.Hana";
+    }
+
+    /// <summary>
+    /// Runs each operation once, as HANA's provider does, and hands PostgreSQL's errors on as
+    /// <see cref="HanaException"/> with HANA's native numbers (inside DbUpdateException for saves).
+    /// </summary>
+    public class HanaExecutionStrategy(ExecutionStrategyDependencies dependencies) : IExecutionStrategy
+    {
+        public bool RetriesOnFailure => false;
+
+        public TResult Execute<TState, TResult>(TState state, Func<DbContext, TState, TResult> operation,
+            Func<DbContext, TState, ExecutionResult<TResult>>? verifySucceeded)
+        {
+            var context = dependencies.CurrentContext.Context;
+            try { return operation(context, state); }
+            catch (Exception e) when (Translate(context, e) is { } hana) { throw hana; }
+        }
+
+        public async Task<TResult> ExecuteAsync<TState, TResult>(TState state,
+            Func<DbContext, TState, CancellationToken, Task<TResult>> operation,
+            Func<DbContext, TState, CancellationToken, Task<ExecutionResult<TResult>>>? verifySucceeded,
+            CancellationToken cancellationToken = default)
+        {
+            var context = dependencies.CurrentContext.Context;
+            try { return await operation(context, state, cancellationToken); }
+            catch (Exception e) when (Translate(context, e) is { } hana) { throw hana; }
+        }
+
+        private static Exception? Translate(DbContext context, Exception e)
+        {
+            var pg = e as PostgresException ?? e.InnerException as PostgresException;
+            if (pg is null) return null;
+            var hana = HanaException.FromPostgres(pg,
+                pg.SqlState == PostgresErrorCodes.UndefinedTable && !SchemaExists(context.Database.GetConnectionString()));
+            if (hana is null) return null;
+            return e switch
+            {
+                DbUpdateConcurrencyException => null,
+                DbUpdateException update => new DbUpdateException(update.Message, hana, update.Entries),
+                PostgresException => hana,
+                _ => null,
+            };
+        }
+
+        /// <summary>Whether the connection's schema (HANA's CurrentSchema) is there; asked on a connection of its own.</summary>
+        private static bool SchemaExists(string? connectionString)
+        {
+            if (connectionString is null) return true;
+            var b = new NpgsqlConnectionStringBuilder(connectionString) { Pooling = false };
+            var schema = b.SearchPath?.Split(',')[0].Trim().Trim('"');
+            if (string.IsNullOrEmpty(schema)) return true;
+            b.SearchPath = null;
+            try
+            {
+                using var connection = new NpgsqlConnection(b.ConnectionString);
+                connection.Open();
+                using var command = new NpgsqlCommand("SELECT 1 FROM pg_namespace WHERE nspname = @schema", connection);
+                command.Parameters.AddWithValue("schema", schema);
+                return command.ExecuteScalar() is not null;
+            }
+            catch (NpgsqlException)
+            {
+                return true;
+            }
+        }
     }
 }

@@ -1,0 +1,435 @@
+// Stand-in for the SAP Business One Service Layer's entity writes: each POST/PATCH/DELETE of an entity
+// (items, business partners, marketing documents, inventory documents, manufacturers, ...) becomes an
+// INSERT/UPDATE/DELETE in the company's schema, with the Service Layer's field names turned into the
+// company tables' column names. Values always travel as parameters.
+using System.Globalization;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Npgsql;
+using NpgsqlTypes;
+
+namespace ServiceLayerStandIn;
+
+/// <summary>A Service Layer entity: its table, its key, its document lines and its field names.</summary>
+record Entity(string Table, string KeyField, string KeyColumn, string? LineTable = null, string LinesField = "DocumentLines",
+    Dictionary<string, string>? Fields = null);
+
+class Writes(string connectionString)
+{
+    static readonly Dictionary<string, string> DocumentFields = new()
+    {
+        ["DocEntry"] = "DocEntry", ["DocNum"] = "DocNum", ["Reference1"] = "Ref1", ["Reference2"] = "Ref2",
+        ["JournalMemo"] = "JrnlMemo", ["DocCurrency"] = "DocCur", ["BPL_IDAssignedToInvoice"] = "BPLId",
+        ["FromWarehouse"] = "Filler", ["ToWarehouse"] = "ToWhsCode", ["RequriedDate"] = "ReqDate",
+        ["RequesterName"] = "ReqName", ["DocObjectCode"] = "ObjType",
+    };
+
+    static readonly Dictionary<string, string> LineFields = new()
+    {
+        ["ItemDescription"] = "Dscription", ["WarehouseCode"] = "WhsCode", ["FromWarehouseCode"] = "FromWhsCod",
+        ["UnitPrice"] = "PriceBefDi", ["DiscountPercent"] = "DiscPrcnt", ["AccountCode"] = "AcctCode",
+        ["CostingCode"] = "OcrCode", ["ProjectCode"] = "Project", ["UoMEntry"] = "UomEntry", ["UoMCode"] = "UomCode",
+        ["RequiredDate"] = "PQTReqDate", ["LineVendor"] = "LineVendor", ["ShipDate"] = "ShipDate",
+    };
+
+    static readonly Dictionary<string, string> ItemFields = new()
+    {
+        ["ForeignName"] = "FrgnName", ["ItemsGroupCode"] = "ItmsGrpCod", ["BarCode"] = "CodeBars",
+        ["InventoryUOM"] = "InvntryUom", ["ProcurementMethod"] = "PrcrmntMtd", ["DefaultWarehouse"] = "DfltWH",
+        ["Mainsupplier"] = "CardCode", ["SalesUnitWeight1"] = "SWeight1", ["ManageBatchNumbers"] = "ManBtchNum",
+        ["ManageSerialNumbers"] = "ManSerNum", ["Valid"] = "validFor", ["ValidFrom"] = "validFrom", ["ValidTo"] = "validTo",
+        ["ValidRemarks"] = "ValidComm", ["Frozen"] = "frozenFor", ["FrozenFrom"] = "frozenFrom", ["FrozenTo"] = "frozenTo",
+        ["FrozenRemarks"] = "FrozenComm", ["User_Text"] = "UserText", ["SalesItem"] = "SellItem",
+        ["PurchaseItem"] = "PrchseItem", ["InventoryItem"] = "InvntItem", ["PlanningSystem"] = "PlaningSys",
+        ["IssueMethod"] = "IssueMthd", ["IsPhantom"] = "Phantom", ["MinOrderQuantity"] = "MinOrdrQty",
+        ["MinInventory"] = "MinLevel", ["MaxInventory"] = "MaxLevel", ["DesiredInventory"] = "ReorderQty",
+        ["ManageStockByWarehouse"] = "ByWh", ["PurchaseUnit"] = "BuyUnitMsr", ["SalesUnit"] = "SalUnitMsr",
+        ["Manufacturer"] = "FirmCode", ["UoMGroupEntry"] = "UgpEntry",
+    };
+
+    static readonly Dictionary<string, Entity> Entities = new(StringComparer.Ordinal)
+    {
+        ["Items"] = new("OITM", "ItemCode", "ItemCode", Fields: ItemFields),
+        ["BusinessPartners"] = new("OCRD", "CardCode", "CardCode", Fields: new()
+        {
+            ["FederalTaxID"] = "LicTradNum", ["EmailAddress"] = "E_Mail", ["Phone1"] = "Phone1", ["PriceListNum"] = "ListNum",
+        }),
+        ["Orders"] = new("ORDR", "DocEntry", "DocEntry", "RDR1"),
+        ["Quotations"] = new("OQUT", "DocEntry", "DocEntry", "QUT1"),
+        ["DeliveryNotes"] = new("ODLN", "DocEntry", "DocEntry", "DLN1"),
+        ["Invoices"] = new("OINV", "DocEntry", "DocEntry", "INV1"),
+        ["PurchaseOrders"] = new("OPOR", "DocEntry", "DocEntry", "POR1"),
+        ["PurchaseRequests"] = new("OPRQ", "DocEntry", "DocEntry", "PRQ1"),
+        ["PurchaseQuotations"] = new("OPQT", "DocEntry", "DocEntry", "PQT1"),
+        ["PurchaseDeliveryNotes"] = new("OPDN", "DocEntry", "DocEntry", "PDN1"),
+        ["PurchaseReturns"] = new("ORPD", "DocEntry", "DocEntry", "RPD1"),
+        ["InventoryGenEntries"] = new("OIGN", "DocEntry", "DocEntry", "IGN1"),
+        ["InventoryGenExits"] = new("OIGE", "DocEntry", "DocEntry", "IGE1"),
+        ["StockTransfers"] = new("OWTR", "DocEntry", "DocEntry", "WTR1", "StockTransferLines"),
+        ["InventoryTransferRequests"] = new("OWTQ", "DocEntry", "DocEntry", "WTQ1", "StockTransferLines"),
+        ["Drafts"] = new("ODRF", "DocEntry", "DocEntry", "DRF1"),
+        ["ProductionOrders"] = new("OWOR", "AbsoluteEntry", "DocEntry", "WOR1", "ProductionOrderLines", new()
+        {
+            ["ItemNo"] = "ItemCode", ["PlannedQuantity"] = "PlannedQty", ["DueDate"] = "DueDate", ["Warehouse"] = "Warehouse",
+        }),
+        ["Manufacturers"] = new("OMRC", "Code", "FirmCode", Fields: new() { ["ManufacturerName"] = "FirmName" }),
+        ["ServiceCalls"] = new("OSCL", "ServiceCallID", "callID", Fields: new()
+        {
+            ["Subject"] = "subject", ["CustomerCode"] = "customer", ["CustomerName"] = "custmrName", ["ItemCode"] = "itemCode",
+            ["Status"] = "status", ["Priority"] = "priority", ["Description"] = "descrption", ["Resolution"] = "resolution",
+        }),
+        ["Activities"] = new("OCLG", "ActivityCode", "ClgCode", Fields: new()
+        {
+            ["ActivityDate"] = "Recontact", ["EndDueDate"] = "endDate", ["HandledBy"] = "AttendUser",
+        }),
+        ["BatchNumberDetails"] = new("OBTN", "DocEntry", "AbsEntry", Fields: new()
+        {
+            ["Batch"] = "DistNumber", ["BatchAttribute1"] = "MnfSerial", ["BatchAttribute2"] = "LotNumber",
+            ["AdmissionDate"] = "InDate", ["ManufacturingDate"] = "MnfDate", ["ExpirationDate"] = "ExpDate", ["Details"] = "Notes",
+        }),
+        ["SerialNumberDetails"] = new("OSRN", "DocEntry", "AbsEntry", Fields: new()
+        {
+            ["SerialNumber"] = "DistNumber", ["MfrSerialNo"] = "MnfSerial", ["AdmissionDate"] = "InDate",
+            ["ManufacturingDate"] = "MnfDate", ["ExpirationDate"] = "ExpDate", ["MfrWarrantyStart"] = "GrntStart",
+            ["MFrWarrantyEnd"] = "GrntExp", ["Details"] = "Notes",
+        }),
+        ["UnitOfMeasurements"] = new("OUOM", "AbsEntry", "UomEntry", Fields: new() { ["Code"] = "UomCode", ["Name"] = "UomName" }),
+        ["Users"] = new("OUSR", "InternalKey", "USERID", Fields: new()
+        {
+            ["UserCode"] = "USER_CODE", ["UserName"] = "U_NAME", ["eMail"] = "E_Mail", ["MobilePhoneNumber"] = "PortNum",
+        }),
+    };
+
+    /// <summary>Enumeration values the Service Layer takes, as the company tables store them.</summary>
+    static readonly Dictionary<string, string> EnumValues = new()
+    {
+        ["tYES"] = "Y", ["tNO"] = "N", ["cCustomer"] = "C", ["cSupplier"] = "S", ["cLid"] = "L",
+        ["bom_Buy"] = "B", ["bom_Make"] = "M", ["itItems"] = "I", ["itLabor"] = "L", ["itTravel"] = "T",
+        ["im_Backflush"] = "B", ["im_Manual"] = "M", ["bop_MRP"] = "M", ["bop_None"] = "N",
+        ["bdsStatus_Released"] = "0", ["bdsStatus_NotAccessible"] = "1", ["bdsStatus_Locked"] = "2",
+        ["iNotATree"] = "N", ["iProductionTree"] = "P", ["iSalesTree"] = "S", ["iAssemblyTree"] = "A", ["iTemplateTree"] = "T",
+        ["bost_Open"] = "O", ["bost_Close"] = "C", ["boposCanceled"] = "C",
+    };
+
+    record Column(string Name, string Type, bool Nullable, bool HasDefault, int? Length);
+
+    public async Task<IResult> HandleAsync(string company, string method, string path, JsonObject body)
+    {
+        var (name, key, action) = Parse(path);
+        if (!Entities.TryGetValue(name, out var entity))
+            return Errors.Result(404, -1, $"Resource not found for the segment '{name}'.");
+        try
+        {
+            await using var connection = await OpenAsync(company);
+            return (method, key, action) switch
+            {
+                ("POST", null, null) => await CreateAsync(connection, entity, body),
+                ("PATCH", not null, null) or ("PUT", not null, null) => await UpdateAsync(connection, entity, key, body),
+                ("DELETE", not null, null) => await DeleteAsync(connection, entity, key),
+                ("POST", not null, "Close") => await SetAsync(connection, entity, key, "DocStatus", "C"),
+                ("POST", not null, "Cancel") => await SetAsync(connection, entity, key, "CANCELED", "Y"),
+                ("GET", not null, null) => await ReadAsync(connection, entity, key),
+                _ => Errors.Result(405, -1, $"{method} is not supported on '{path}'."),
+            };
+        }
+        catch (PostgresException e)
+        {
+            return Errors.Result(400, -10, e.MessageText);
+        }
+        catch (FormatException e)
+        {
+            return Errors.Result(400, -5002, e.Message);
+        }
+    }
+
+    /// <summary>The company's B1 user (OUSR) with the Service Layer's field names, or null.</summary>
+    public async Task<Dictionary<string, object?>?> FindUserAsync(string company, string userName)
+    {
+        await using var connection = await OpenAsync(company);
+        await using var command = new NpgsqlCommand(
+            "SELECT \"USERID\", \"USER_CODE\", \"U_NAME\" FROM \"OUSR\" WHERE upper(\"USER_CODE\") = upper(@user)", connection);
+        command.Parameters.AddWithValue("user", userName);
+        try
+        {
+            await using var reader = await command.ExecuteReaderAsync();
+            if (!await reader.ReadAsync()) return null;
+            return new() { ["InternalKey"] = reader.GetValue(0), ["UserCode"] = reader.GetValue(1), ["UserName"] = reader.GetValue(2) };
+        }
+        catch (PostgresException) { return null; }
+    }
+
+    /// <summary>CompanyService_GetItemPrice: the item's price on the business partner's price list (ITM1).</summary>
+    public async Task<IResult> ItemPriceAsync(string company, JsonObject parameters)
+    {
+        await using var connection = await OpenAsync(company);
+        await using var command = new NpgsqlCommand(
+            "SELECT p.\"Price\", p.\"Currency\" FROM \"ITM1\" p WHERE p.\"ItemCode\" = @item AND p.\"PriceList\" = " +
+            "COALESCE((SELECT b.\"ListNum\" FROM \"OCRD\" b WHERE b.\"CardCode\" = @card), @list)", connection);
+        command.Parameters.AddWithValue("item", (string?)parameters["ItemCode"] ?? "");
+        command.Parameters.AddWithValue("card", (string?)parameters["CardCode"] ?? "");
+        command.Parameters.AddWithValue("list", (int?)parameters["PriceList"] ?? 1);
+        try
+        {
+            await using var reader = await command.ExecuteReaderAsync();
+            if (!await reader.ReadAsync()) return Errors.Result(404, -2028, "No matching records found (ODBC -2028)");
+            return Results.Json(new { Price = reader.IsDBNull(0) ? 0m : System.Convert.ToDecimal(reader.GetValue(0)), Discount = 0m,
+                Currency = reader.IsDBNull(1) ? null : reader.GetString(1) });
+        }
+        catch (PostgresException e) { return Errors.Result(400, -10, e.MessageText); }
+    }
+
+    async Task<NpgsqlConnection> OpenAsync(string company)
+    {
+        var builder = new NpgsqlConnectionStringBuilder(connectionString) { SearchPath = $"\"{company.Replace("\"", "")}\", public" };
+        var connection = new NpgsqlConnection(builder.ConnectionString);
+        await connection.OpenAsync();
+        return connection;
+    }
+
+    /// <summary>"Items('A1')/Action" → ("Items", "A1", "Action"); "Orders(12)" → ("Orders", "12", null).</summary>
+    static (string Name, string? Key, string? Action) Parse(string path)
+    {
+        var slash = path.IndexOf(")/", StringComparison.Ordinal);
+        var action = slash >= 0 ? path[(slash + 2)..] : null;
+        var head = slash >= 0 ? path[..(slash + 1)] : path;
+        var open = head.IndexOf('(');
+        if (open < 0 || !head.EndsWith(')')) return (head, null, action);
+        var key = head[(open + 1)..^1];
+        if (key.StartsWith('\'') && key.EndsWith('\'') && key.Length >= 2) key = key[1..^1].Replace("''", "'");
+        return (head[..open], key, action);
+    }
+
+    async Task<IResult> CreateAsync(NpgsqlConnection connection, Entity entity, JsonObject body)
+    {
+        await using var tx = await connection.BeginTransactionAsync();
+        var columns = await ColumnsAsync(connection, entity.Table);
+        if (columns.Count == 0) return Errors.Result(404, -1, $"Table {entity.Table} is not in this company.");
+        var values = Map(body, entity.Fields, columns, entity.LinesField);
+        var keyColumn = columns[entity.KeyColumn];
+        if (!values.ContainsKey(keyColumn.Name))
+        {
+            if (keyColumn.Type is "text" or "character varying" or "character")
+                return Errors.Result(400, -5002, $"Field '{entity.KeyField}' is mandatory.");
+            values[keyColumn.Name] = await NextAsync(connection, entity.Table, keyColumn.Name);
+        }
+        var key = values[keyColumn.Name]!;
+        if (columns.TryGetValue("DocNum", out var docNum) && !values.ContainsKey(docNum.Name)) values[docNum.Name] = key;
+        Stamp(values, columns, created: true);
+        await InsertAsync(connection, entity.Table, values, columns);
+
+        if (entity.LineTable is not null && body[entity.LinesField] is JsonArray lines)
+        {
+            var lineColumns = await ColumnsAsync(connection, entity.LineTable);
+            var fields = new Dictionary<string, string>(LineFields);
+            foreach (var field in entity.Fields ?? []) fields.TryAdd(field.Key, field.Value);
+            var lineNum = 0;
+            foreach (var line in lines.OfType<JsonObject>())
+            {
+                var lineValues = Map(line, fields, lineColumns, null);
+                lineValues[lineColumns[entity.KeyColumn].Name] = key;
+                lineValues[lineColumns["LineNum"].Name] = (int?)line["LineNum"] ?? lineNum;
+                if (lineColumns.TryGetValue("VisOrder", out var vis)) lineValues.TryAdd(vis.Name, lineNum);
+                Stamp(lineValues, lineColumns, created: true);
+                await InsertAsync(connection, entity.LineTable, lineValues, lineColumns);
+                lineNum++;
+            }
+        }
+        await tx.CommitAsync();
+
+        var answer = body.DeepClone().AsObject();
+        answer[entity.KeyField] = JsonValue.Create(key);
+        if (entity.KeyField == "DocEntry") answer["DocNum"] = JsonValue.Create(values.GetValueOrDefault(docNum?.Name ?? "DocNum") ?? key);
+        return Results.Json(answer, statusCode: 201);
+    }
+
+    async Task<IResult> UpdateAsync(NpgsqlConnection connection, Entity entity, string key, JsonObject body)
+    {
+        var columns = await ColumnsAsync(connection, entity.Table);
+        var values = Map(body, entity.Fields, columns, entity.LinesField);
+        values.Remove(columns[entity.KeyColumn].Name);
+        Stamp(values, columns, created: false);
+        if (values.Count == 0) return Results.NoContent();
+        await using var command = new NpgsqlCommand { Connection = connection };
+        var sets = values.Select((v, i) =>
+        {
+            command.Parameters.Add(Parameter($"p{i}", v.Value, columns[v.Key]));
+            return $"\"{v.Key}\" = @p{i}";
+        });
+        command.CommandText = $"UPDATE \"{entity.Table}\" SET {string.Join(", ", sets)} WHERE \"{columns[entity.KeyColumn].Name}\" = @key";
+        command.Parameters.Add(Parameter("key", Convert(key, columns[entity.KeyColumn]), columns[entity.KeyColumn]));
+        return await command.ExecuteNonQueryAsync() == 0 ? NotFound() : Results.NoContent();
+    }
+
+    async Task<IResult> DeleteAsync(NpgsqlConnection connection, Entity entity, string key)
+    {
+        var columns = await ColumnsAsync(connection, entity.Table);
+        var keyColumn = columns[entity.KeyColumn];
+        if (entity.LineTable is not null)
+            await ExecuteAsync(connection, $"DELETE FROM \"{entity.LineTable}\" WHERE \"{keyColumn.Name}\" = @key", Parameter("key", Convert(key, keyColumn), keyColumn));
+        var count = await ExecuteAsync(connection, $"DELETE FROM \"{entity.Table}\" WHERE \"{keyColumn.Name}\" = @key", Parameter("key", Convert(key, keyColumn), keyColumn));
+        return count == 0 ? NotFound() : Results.NoContent();
+    }
+
+    async Task<IResult> SetAsync(NpgsqlConnection connection, Entity entity, string key, string column, string value)
+    {
+        var columns = await ColumnsAsync(connection, entity.Table);
+        if (!columns.TryGetValue(column, out var target)) return Errors.Result(400, -1, $"{entity.Table} has no {column}.");
+        var keyColumn = columns[entity.KeyColumn];
+        var count = await ExecuteAsync(connection, $"UPDATE \"{entity.Table}\" SET \"{target.Name}\" = @value WHERE \"{keyColumn.Name}\" = @key",
+            Parameter("value", value, target), Parameter("key", Convert(key, keyColumn), keyColumn));
+        return count == 0 ? NotFound() : Results.NoContent();
+    }
+
+    async Task<IResult> ReadAsync(NpgsqlConnection connection, Entity entity, string key)
+    {
+        var columns = await ColumnsAsync(connection, entity.Table);
+        var keyColumn = columns[entity.KeyColumn];
+        await using var command = new NpgsqlCommand($"SELECT * FROM \"{entity.Table}\" WHERE \"{keyColumn.Name}\" = @key", connection);
+        command.Parameters.Add(Parameter("key", Convert(key, keyColumn), keyColumn));
+        await using var reader = await command.ExecuteReaderAsync();
+        if (!await reader.ReadAsync()) return NotFound();
+        var names = (entity.Fields ?? []).ToDictionary(f => f.Value, f => f.Key, StringComparer.OrdinalIgnoreCase);
+        var row = new Dictionary<string, object?>();
+        for (var i = 0; i < reader.FieldCount; i++)
+            row[names.GetValueOrDefault(reader.GetName(i), reader.GetName(i))] = reader.IsDBNull(i) ? null : reader.GetValue(i);
+        row[entity.KeyField] = row.GetValueOrDefault(keyColumn.Name);
+        return Results.Json(row);
+    }
+
+    static IResult NotFound() => Errors.Result(404, -2028, "No matching records found (ODBC -2028)");
+
+    /// <summary>The body's fields as column values: the entity's own names first, then a column of the same name.</summary>
+    static Dictionary<string, object?> Map(JsonObject body, Dictionary<string, string>? fields, Dictionary<string, Column> columns, string? linesField)
+    {
+        var values = new Dictionary<string, object?>();
+        foreach (var (field, node) in body)
+        {
+            if (field == linesField || node is JsonArray or JsonObject) continue;
+            var name = fields?.GetValueOrDefault(field) ?? DocumentFields.GetValueOrDefault(field) ?? field;
+            if (!columns.TryGetValue(name, out var column) && !columns.TryGetValue(field, out column)) continue;
+            values[column.Name] = Convert(node, column);
+        }
+        return values;
+    }
+
+    /// <summary>Create and update dates, and the open status of a new document, as the Service Layer sets them.</summary>
+    static void Stamp(Dictionary<string, object?> values, Dictionary<string, Column> columns, bool created)
+    {
+        var today = DateTime.Today;
+        if (columns.TryGetValue("UpdateDate", out var update)) values.TryAdd(update.Name, Convert(today, update));
+        if (!created) return;
+        if (columns.TryGetValue("CreateDate", out var create)) values.TryAdd(create.Name, Convert(today, create));
+        if (columns.TryGetValue("DocStatus", out var status)) values.TryAdd(status.Name, "O");
+        if (columns.TryGetValue("CANCELED", out var canceled)) values.TryAdd(canceled.Name, "N");
+        if (columns.TryGetValue("DocDate", out var docDate)) values.TryAdd(docDate.Name, Convert(today, docDate));
+        // What the Service Layer fills itself: every other column that can't be empty gets its type's blank value.
+        foreach (var column in columns.Values.Where(c => !c.Nullable && !c.HasDefault && !values.ContainsKey(c.Name)))
+            values[column.Name] = Blank(column);
+    }
+
+    static object Blank(Column column) => column.Type switch
+    {
+        "integer" or "smallint" or "bigint" or "numeric" or "real" or "double precision" => Convert(0, column)!,
+        "boolean" => false,
+        "date" or "timestamp without time zone" or "timestamp with time zone" => DateTime.Today,
+        _ => "",
+    };
+
+    static object? Convert(object? value, Column column)
+    {
+        if (value is JsonNode node)
+            value = node.GetValueKind() switch
+            {
+                JsonValueKind.String => (string?)node,
+                JsonValueKind.Number => decimal.Parse(node.ToJsonString(), CultureInfo.InvariantCulture),
+                JsonValueKind.True => true,
+                JsonValueKind.False => false,
+                _ => null,
+            };
+        if (value is string s && EnumValues.TryGetValue(s, out var stored)) value = stored;
+        if (value is null) return null;
+        return column.Type switch
+        {
+            "integer" => System.Convert.ToInt32(Number(value), CultureInfo.InvariantCulture),
+            "smallint" => System.Convert.ToInt16(Number(value), CultureInfo.InvariantCulture),
+            "bigint" => System.Convert.ToInt64(Number(value), CultureInfo.InvariantCulture),
+            "numeric" => System.Convert.ToDecimal(Number(value), CultureInfo.InvariantCulture),
+            "real" or "double precision" => System.Convert.ToDouble(Number(value), CultureInfo.InvariantCulture),
+            "boolean" => value is bool b ? b : value is "Y" or "1" or "true",
+            "date" or "timestamp without time zone" or "timestamp with time zone" =>
+                value is DateTime d ? d : DateTime.Parse(value.ToString()!, CultureInfo.InvariantCulture),
+            _ => value switch
+            {
+                bool b => b ? "Y" : "N",
+                decimal m => m.ToString(CultureInfo.InvariantCulture),
+                DateTime d => d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                _ => value.ToString(),
+            },
+        };
+    }
+
+    static object Number(object value) => value is bool b ? (b ? 1 : 0) : value;
+
+    static NpgsqlParameter Parameter(string name, object? value, Column column) => new(name, value ?? DBNull.Value)
+    {
+        NpgsqlDbType = column.Type switch
+        {
+            "integer" => NpgsqlDbType.Integer, "smallint" => NpgsqlDbType.Smallint, "bigint" => NpgsqlDbType.Bigint,
+            "numeric" => NpgsqlDbType.Numeric, "real" => NpgsqlDbType.Real, "double precision" => NpgsqlDbType.Double,
+            "boolean" => NpgsqlDbType.Boolean, "date" => NpgsqlDbType.Date,
+            "timestamp without time zone" => NpgsqlDbType.Timestamp, "timestamp with time zone" => NpgsqlDbType.TimestampTz,
+            _ => NpgsqlDbType.Varchar,
+        },
+    };
+
+    static async Task InsertAsync(NpgsqlConnection connection, string table, Dictionary<string, object?> values, Dictionary<string, Column> columns)
+    {
+        await using var command = new NpgsqlCommand { Connection = connection };
+        var names = new List<string>();
+        foreach (var (name, value) in values)
+        {
+            command.Parameters.Add(Parameter($"p{names.Count}", value, columns[name]));
+            names.Add(name);
+        }
+        command.CommandText = $"INSERT INTO \"{table}\" ({string.Join(", ", names.Select(n => $"\"{n}\""))}) " +
+                              $"VALUES ({string.Join(", ", names.Select((_, i) => $"@p{i}"))})";
+        await command.ExecuteNonQueryAsync();
+    }
+
+    static async Task<object> NextAsync(NpgsqlConnection connection, string table, string column)
+    {
+        await using var command = new NpgsqlCommand($"SELECT COALESCE(MAX(\"{column}\"), 0) + 1 FROM \"{table}\"", connection);
+        return (await command.ExecuteScalarAsync())!;
+    }
+
+    static async Task<int> ExecuteAsync(NpgsqlConnection connection, string sql, params NpgsqlParameter[] parameters)
+    {
+        await using var command = new NpgsqlCommand(sql, connection);
+        command.Parameters.AddRange(parameters);
+        return await command.ExecuteNonQueryAsync();
+    }
+
+    /// <summary>The table's columns in the company's schema, looked up by name regardless of case.</summary>
+    static async Task<Dictionary<string, Column>> ColumnsAsync(NpgsqlConnection connection, string table)
+    {
+        await using var command = new NpgsqlCommand(
+            "SELECT column_name, data_type, is_nullable = 'YES', column_default IS NOT NULL OR is_identity = 'YES', character_maximum_length " +
+            "FROM information_schema.columns WHERE table_schema = current_schema() AND table_name = @table", connection);
+        command.Parameters.AddWithValue("table", table);
+        var columns = new Dictionary<string, Column>(StringComparer.OrdinalIgnoreCase);
+        await using var reader = await command.ExecuteReaderAsync();
+        while (await reader.ReadAsync())
+            columns[reader.GetString(0)] = new Column(reader.GetString(0), reader.GetString(1), reader.GetBoolean(2), reader.GetBoolean(3),
+                reader.IsDBNull(4) ? null : reader.GetInt32(4));
+        return columns;
+    }
+}
+
+/// <summary>Error bodies in the Service Layer's shape: { "error": { "code": n, "message": { "lang", "value" } } }.</summary>
+static class Errors
+{
+    public static IResult Result(int status, int code, string message) =>
+        Results.Json(new { error = new { code, message = new { lang = "en-us", value = message } } }, statusCode: status);
+
+    public static IResult Session() => Result(401, 301, "Invalid session or session already timeout.");
+}
