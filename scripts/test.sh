@@ -3,11 +3,13 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build Enterprise.slnx -v q -clp:NoSummary
-# PostgreSQL stands in for SAP HANA (stubs/Sap.Hana): start it for the tests that use the database.
-if bash scripts/pg.sh > /dev/null; then
-  set -a; . .run/pg.env; set +a
+# The stand-ins (PostgreSQL for SAP HANA with the demo company, the Service Layer / SLD stand-in) for the
+# tests that use them; their settings reach the tests as environment variables.
+if bash scripts/standins.sh > /dev/null; then
+  set -a; . .run/standins.env; set +a
+  trap 'bash scripts/standins.sh stop > /dev/null 2>&1 || true' EXIT
 else
-  echo "test.sh: PostgreSQL could not be started; tests that need it will fail" >&2
+  echo "test.sh: the stand-ins could not be started; tests that need them will fail" >&2
 fi
 out=$(mktemp)
 set +e

@@ -140,7 +140,62 @@ namespace Sap.EntityFrameworkCore.Hana
                     o.ExecutionStrategy(d => new HanaExecutionStrategy(d));
                     hanaOptions?.Invoke(new HanaDbContextOptionsBuilder(o));
                 })
-                .ReplaceService<IDatabaseProvider, DatabaseProvider<NpgsqlOptionsExtension>, HanaDatabaseProvider>();
+                .ReplaceService<IDatabaseProvider, DatabaseProvider<NpgsqlOptionsExtension>, HanaDatabaseProvider>()
+                .ReplaceService<ISqlGenerationHelper, HanaSqlGenerationHelper>()
+                .AddInterceptors(HanaDialectInterceptor.Instance);
+    }
+
+    /// <summary>HANA's national type names in CAST targets (CAST(x AS NVARCHAR(20))), as PostgreSQL spells them.</summary>
+    public class HanaDialectInterceptor : Microsoft.EntityFrameworkCore.Diagnostics.DbCommandInterceptor
+    {
+        public static readonly HanaDialectInterceptor Instance = new();
+        private static readonly System.Text.RegularExpressions.Regex NationalType = new(
+            @"\bAS\s+N(VARCHAR|CHAR|CLOB)\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
+
+        private static void Fix(System.Data.Common.DbCommand command)
+        {
+            if (command.CommandText.Contains("AS N", StringComparison.OrdinalIgnoreCase))
+                command.CommandText = NationalType.Replace(command.CommandText,
+                    m => "AS " + (m.Groups[1].Value.Equals("CLOB", StringComparison.OrdinalIgnoreCase) ? "TEXT" : m.Groups[1].Value));
+        }
+
+        public override Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<System.Data.Common.DbDataReader> ReaderExecuting(
+            System.Data.Common.DbCommand command, Microsoft.EntityFrameworkCore.Diagnostics.CommandEventData eventData,
+            Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<System.Data.Common.DbDataReader> result)
+        { Fix(command); return result; }
+
+        public override ValueTask<Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<System.Data.Common.DbDataReader>> ReaderExecutingAsync(
+            System.Data.Common.DbCommand command, Microsoft.EntityFrameworkCore.Diagnostics.CommandEventData eventData,
+            Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<System.Data.Common.DbDataReader> result, CancellationToken cancellationToken = default)
+        { Fix(command); return ValueTask.FromResult(result); }
+
+        public override Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<int> NonQueryExecuting(
+            System.Data.Common.DbCommand command, Microsoft.EntityFrameworkCore.Diagnostics.CommandEventData eventData,
+            Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<int> result)
+        { Fix(command); return result; }
+
+        public override ValueTask<Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<int>> NonQueryExecutingAsync(
+            System.Data.Common.DbCommand command, Microsoft.EntityFrameworkCore.Diagnostics.CommandEventData eventData,
+            Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<int> result, CancellationToken cancellationToken = default)
+        { Fix(command); return ValueTask.FromResult(result); }
+
+        public override Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<object> ScalarExecuting(
+            System.Data.Common.DbCommand command, Microsoft.EntityFrameworkCore.Diagnostics.CommandEventData eventData,
+            Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<object> result)
+        { Fix(command); return result; }
+
+        public override ValueTask<Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<object>> ScalarExecutingAsync(
+            System.Data.Common.DbCommand command, Microsoft.EntityFrameworkCore.Diagnostics.CommandEventData eventData,
+            Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<object> result, CancellationToken cancellationToken = default)
+        { Fix(command); return ValueTask.FromResult(result); }
+    }
+
+    /// <summary>Writes parameter placeholders as HANA does (":name"), which the program's HANA interceptors read.</summary>
+    public class HanaSqlGenerationHelper(RelationalSqlGenerationHelperDependencies dependencies)
+        : Npgsql.EntityFrameworkCore.PostgreSQL.Storage.Internal.NpgsqlSqlGenerationHelper(dependencies)
+    {
+        public override string GenerateParameterNamePlaceholder(string name) => ":" + name;
+        public override void GenerateParameterNamePlaceholder(System.Text.StringBuilder builder, string name) => builder.Append(':').Append(name);
     }
 
     /// <summary>The provider as the program sees it: its name says HANA (the code checks for "Hana").</summary>

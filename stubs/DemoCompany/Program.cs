@@ -1,0 +1,152 @@
+// Stand-in data for an SAP Business One landscape, on the PostgreSQL that stands in for SAP HANA:
+//  1. the server-level company list (SBOCOMMON."SRGC"), made from SapDbContext's own model, with the demo company;
+//  2. the demo company's schema, made from BeasDbContext's own model (its create script, run in that schema);
+//  3. hana-catalog.sql: DUMMY, the SYS catalog views, the HANA functions and the SHEETBEAS tables the hand-written
+//     HANA SQL reads;
+//  4. the rows every fresh company has and the program reads at start: the company's administration row (OADM)
+//     and its first user, manager (OUSR).
+// The contexts are joined as the web API joins them (Database settings, TenantProvider, AddDbContext).
+// Usage: dotnet run --project stubs/DemoCompany -- [--Company SBODEMO] [--Reset true] [--Database:Server beas@host:port]
+using System.Data.Common;
+using BeasBusiness.Data;
+using BeasBusiness.Others.Tenant;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+
+var config = new ConfigurationBuilder()
+    .AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json"), optional: true)
+    .AddEnvironmentVariables()
+    .AddCommandLine(args)
+    .Build();
+var company = config["Company"] ?? "SBODEMO";
+if (!TenantProvider.IsValidCompanyDB(company)) throw new ArgumentException($"Invalid company name '{company}'.");
+
+var services = new ServiceCollection();
+services.AddHttpContextAccessor();
+services.Configure<BeasDbOptions>(config.GetSection("Database"));
+services.AddDbContext<BeasDbContext>();
+services.AddDbContext<SapDbContext>();
+services.AddScoped<TenantProvider>();
+await using var provider = services.BuildServiceProvider();
+await using var scope = provider.CreateAsyncScope();
+
+// 1. The company list.
+var sap = scope.ServiceProvider.GetRequiredService<SapDbContext>();
+var common = await OpenAsync(sap);
+var commonSchema = SchemaOf(common);
+await ExecuteAsync(common, $"CREATE SCHEMA IF NOT EXISTS {Quote(commonSchema)}");
+if (!await TableExistsAsync(common, commonSchema, "SRGC"))
+    await ExecuteAsync(common, CreateScript(sap));
+await ExecuteAsync(common,
+    "INSERT INTO \"SRGC\" (\"dbName\", \"cmpName\", \"versStr\", \"dbUser\") SELECT @db, @name, @version, current_user " +
+    "WHERE NOT EXISTS (SELECT 1 FROM \"SRGC\" WHERE \"dbName\" = @db)",
+    new() { ["db"] = company, ["name"] = config["CompanyName"] ?? company, ["version"] = config["Version"] ?? "1000230" });
+
+// 3. HANA's own objects, once per database.
+await ExecuteAsync(common, await File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, "hana-catalog.sql")));
+
+// 2. The company's schema.
+scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(company);
+var beas = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+var connection = await OpenAsync(beas);
+if (config.GetValue("Reset", false))
+    await ExecuteAsync(connection, $"DROP SCHEMA IF EXISTS {Quote(company)} CASCADE");
+await ExecuteAsync(connection, $"CREATE SCHEMA IF NOT EXISTS {Quote(company)}");
+var created = false;
+if (!await TableExistsAsync(connection, company, "OITM"))
+{
+    await using var tx = await connection.BeginTransactionAsync();
+    await ExecuteAsync(connection, CreateScript(beas));
+    await tx.CommitAsync();
+    created = true;
+}
+
+// 4. What a fresh company holds from its creation on.
+await InsertOnceAsync(connection, "OADM", new() { ["CompnyName"] = config["CompanyName"] ?? company });
+await InsertOnceAsync(connection, "OUSR", new()
+{
+    ["USERID"] = 1, ["INTERNAL_K"] = 1, ["USER_CODE"] = "manager", ["U_NAME"] = "manager", ["SUPERUSER"] = "Y", ["Locked"] = "N",
+});
+
+Console.WriteLine($"Company {company} {(created ? "created" : "present")} in schema {Quote(company)}; company list in {Quote(commonSchema)}.\"SRGC\".");
+return 0;
+
+static async Task<NpgsqlConnection> OpenAsync(DbContext context)
+{
+    var connection = (NpgsqlConnection)context.Database.GetDbConnection();
+    if (connection.State != System.Data.ConnectionState.Open) await connection.OpenAsync();
+    return connection;
+}
+
+static string SchemaOf(NpgsqlConnection connection) =>
+    new NpgsqlConnectionStringBuilder(connection.ConnectionString).SearchPath!.Split(',')[0].Trim().Trim('"');
+
+static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
+
+// The model's create script, with the few SQL Server type names the model spells out made PostgreSQL's.
+static string CreateScript(DbContext context) =>
+    System.Text.RegularExpressions.Regex.Replace(context.Database.GenerateCreateScript(), @"\bntext\b", "text",
+        System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+static async Task<int> ExecuteAsync(NpgsqlConnection connection, string sql, Dictionary<string, object>? parameters = null)
+{
+    await using var command = new NpgsqlCommand(sql, connection);
+    foreach (var (name, value) in parameters ?? []) command.Parameters.AddWithValue(name, value);
+    return await command.ExecuteNonQueryAsync();
+}
+
+static async Task<bool> TableExistsAsync(NpgsqlConnection connection, string schema, string table)
+{
+    await using var command = new NpgsqlCommand(
+        "SELECT 1 FROM information_schema.tables WHERE table_schema = @schema AND table_name = @table", connection);
+    command.Parameters.AddWithValue("schema", schema);
+    command.Parameters.AddWithValue("table", table);
+    return await command.ExecuteScalarAsync() is not null;
+}
+
+// One row into an empty table: the given values where the table has those columns, and for every other
+// column that may not be empty, its type's blank value (as the company's creation leaves it).
+static async Task InsertOnceAsync(NpgsqlConnection connection, string table, Dictionary<string, object> values)
+{
+    await using (var count = new NpgsqlCommand($"SELECT count(*) FROM {Quote(table)}", connection))
+        if ((long)(await count.ExecuteScalarAsync())! > 0) return;
+    var row = new Dictionary<string, (object Value, string Type)>();
+    await using (var columns = new NpgsqlCommand(
+        "SELECT column_name, data_type, is_nullable = 'YES' OR column_default IS NOT NULL OR is_identity = 'YES' " +
+        "FROM information_schema.columns WHERE table_schema = current_schema() AND table_name = @table", connection))
+    {
+        columns.Parameters.AddWithValue("table", table);
+        await using var reader = await columns.ExecuteReaderAsync();
+        while (await reader.ReadAsync())
+        {
+            var (name, type, optional) = (reader.GetString(0), reader.GetString(1), reader.GetBoolean(2));
+            if (values.TryGetValue(name, out var value)) row[name] = (value, type);
+            else if (!optional) row[name] = (Blank(type), type);
+        }
+    }
+    await using var insert = new NpgsqlCommand { Connection = connection };
+    var names = row.Keys.ToList();
+    for (var i = 0; i < names.Count; i++) insert.Parameters.AddWithValue($"p{i}", Fit(row[names[i]].Value, row[names[i]].Type));
+    insert.CommandText = $"INSERT INTO {Quote(table)} ({string.Join(", ", names.Select(Quote))}) " +
+                         $"VALUES ({string.Join(", ", names.Select((_, i) => $"@p{i}"))})";
+    await insert.ExecuteNonQueryAsync();
+}
+
+// A given value in the column's own type.
+static object Fit(object value, string type) => type switch
+{
+    "integer" => Convert.ToInt32(value), "smallint" => Convert.ToInt16(value), "bigint" => Convert.ToInt64(value),
+    "numeric" => Convert.ToDecimal(value), "boolean" => value is bool b ? b : value is "Y" or "J" or 1,
+    "character varying" or "character" or "text" => value.ToString()!,
+    _ => value,
+};
+
+static object Blank(string type) => type switch
+{
+    "integer" => 0, "smallint" => (short)0, "bigint" => 0L, "numeric" => 0m, "real" => 0f, "double precision" => 0d,
+    "boolean" => false, "date" or "timestamp without time zone" or "timestamp with time zone" => DateTime.Today,
+    "bytea" => Array.Empty<byte>(),
+    _ => "",
+};
