@@ -5,7 +5,7 @@
 #  - the SAP Service Layer / SLD stand-in (stubs/ServiceLayer), in the background.
 # Writes the settings that point the web API at them to .run/standins.env (ASP.NET Core's environment form).
 #   bash scripts/standins.sh          start (idempotent)
-#   bash scripts/standins.sh stop     stop the Service Layer stand-in and PostgreSQL
+#   bash scripts/standins.sh stop     stop the Service Layer stand-in (PostgreSQL stops with: bash scripts/pg.sh stop)
 set -euo pipefail
 cd "$(dirname "$0")/.."
 RUN=.run
@@ -17,7 +17,6 @@ sl_running() { [ -f "$RUN/sl.pid" ] && kill -0 "$(cat "$RUN/sl.pid")" 2>/dev/nul
 if [ "${1:-}" = stop ]; then
   if sl_running; then kill "$(cat "$RUN/sl.pid")"; fi
   rm -f "$RUN/sl.pid"
-  bash scripts/pg.sh stop
   exit 0
 fi
 

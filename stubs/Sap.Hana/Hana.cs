@@ -145,18 +145,37 @@ namespace Sap.EntityFrameworkCore.Hana
                 .AddInterceptors(HanaDialectInterceptor.Instance);
     }
 
-    /// <summary>HANA's national type names in CAST targets (CAST(x AS NVARCHAR(20))), as PostgreSQL spells them.</summary>
+    /// <summary>
+    /// The bits of HANA's SQL dialect the program's own SQL uses that PostgreSQL spells otherwise: national type
+    /// names (NVARCHAR, NCHAR, NCLOB) and SQLScript's anonymous block (DO BEGIN DECLARE ...; IF :v ... EXEC '...'; END).
+    /// </summary>
     public class HanaDialectInterceptor : Microsoft.EntityFrameworkCore.Diagnostics.DbCommandInterceptor
     {
         public static readonly HanaDialectInterceptor Instance = new();
-        private static readonly System.Text.RegularExpressions.Regex NationalType = new(
-            @"\bAS\s+N(VARCHAR|CHAR|CLOB)\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
+        private const System.Text.RegularExpressions.RegexOptions Options =
+            System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled;
+        private static readonly System.Text.RegularExpressions.Regex NationalType = new(@"\bN(VARCHAR|CHAR|CLOB)\b", Options);
+        private static readonly System.Text.RegularExpressions.Regex CastNationalType = new(@"\bAS\s+N(VARCHAR|CHAR|CLOB)\b", Options);
+        private static readonly System.Text.RegularExpressions.Regex AnonymousBlock = new(
+            @"^\s*DO\s+BEGIN\s+((?:DECLARE\s+[^;]+;\s*)*)(.*)\bEND\s*;?\s*$", Options | System.Text.RegularExpressions.RegexOptions.Singleline);
+        private static readonly System.Text.RegularExpressions.Regex Variable = new(@"(?<![:\w]):(\w+)", Options);
+
+        private static string National(System.Text.RegularExpressions.Match m) =>
+            m.Value[..^m.Groups[1].Length][..^1] + (m.Groups[1].Value.Equals("CLOB", StringComparison.OrdinalIgnoreCase) ? "TEXT" : m.Groups[1].Value);
 
         private static void Fix(System.Data.Common.DbCommand command)
         {
-            if (command.CommandText.Contains("AS N", StringComparison.OrdinalIgnoreCase))
-                command.CommandText = NationalType.Replace(command.CommandText,
-                    m => "AS " + (m.Groups[1].Value.Equals("CLOB", StringComparison.OrdinalIgnoreCase) ? "TEXT" : m.Groups[1].Value));
+            var sql = command.CommandText;
+            if (AnonymousBlock.Match(sql) is { Success: true } block)
+            {
+                var body = Variable.Replace(block.Groups[2].Value, "$1");
+                body = System.Text.RegularExpressions.Regex.Replace(body, @"\bEXEC\s+'", "EXECUTE '", Options);
+                body = System.Text.RegularExpressions.Regex.Replace(body, @"\bCREATE\s+(COLUMN|ROW)\s+TABLE\b", "CREATE TABLE", Options);
+                sql = $"DO $hana$ DECLARE {block.Groups[1].Value.Replace("DECLARE", "", StringComparison.OrdinalIgnoreCase)} BEGIN {body} END $hana$";
+                command.CommandText = NationalType.Replace(sql, National);
+            }
+            else if (sql.Contains("AS N", StringComparison.OrdinalIgnoreCase))
+                command.CommandText = CastNationalType.Replace(sql, National);
         }
 
         public override Microsoft.EntityFrameworkCore.Diagnostics.InterceptionResult<System.Data.Common.DbDataReader> ReaderExecuting(
