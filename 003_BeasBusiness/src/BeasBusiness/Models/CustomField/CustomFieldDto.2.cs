@@ -246,35 +246,3 @@ public class CustomFieldDto
     public int Editable { get; set; }
     public int? MaxLength { get; set; }
 }
-
-/// <summary>
-/// Describes an entity that can carry custom fields.
-/// </summary>
-public sealed record CustomFieldEntityInfo
-{
-    /// <summary>The custom-field <c>EntityName</c>.</summary>
-    public required string EntityName { get; init; }
-
-    /// <summary>Display name shown in the editor's entity selector.</summary>
-    public required string DisplayName { get; init; }
-
-    /// <summary>Icon identifier consumed by the frontend.</summary>
-    public required string Icon { get; init; }
-
-    /// <summary>Base table name of the entity.</summary>
-    public string TableName { get; init; } = string.Empty;
-
-    /// <summary>
-    /// <c>true</c> when the entity can accept custom fields.
-    /// </summary>
-    public bool Supported { get; init; }
-
-    /// <summary>Whether Related/Formula custom fields can be validated for this entity.</summary>
-    public bool GridValuesSupported { get; init; }
-
-    /// <summary>Base-entity columns accepted as key fields for Related source columns.</summary>
-    public IReadOnlyList<string> KeyFields { get; init; } = Array.Empty<string>();
-
-    /// <summary>Permission resource that governs the runtime grid data endpoint.</summary>
-    public string PermissionResource { get; init; } = string.Empty;
-}

@@ -31,12 +31,6 @@ public sealed class AdminAuditFeature { }
 public sealed class AdminUdfConfigFeature { }
 
 /// <summary>
-/// General Settings; Full Control saves company-wide settings.
-/// </summary>
-[PermissionResource("admin.configuration", Category = "Administration", Module = "Customization", Description = "General Settings — Full Control saves company-wide settings")]
-public sealed class AdminConfigurationFeature { }
-
-/// <summary>
 /// Webhook subscriptions administration.
 /// </summary>
 [PermissionResource("admin.webhooks", Category = "Administration", Module = "Integrations", Description = "Webhook subscriptions administration")]

@@ -312,4 +312,52 @@ namespace BeasBusiness.Models.Analytics
     }
 
     #endregion
+
+/// <summary>
+/// Totals for the chosen reporting period; every count is an int, so an overflow would wrap.
+/// </summary>
+public class AnalyticsKpiDto
+{
+    public int TotalPageViews { get; set; }
+    public int TotalApiCalls { get; set; }
+    public int UniqueUsers { get; set; }
+    public int TotalCreates { get; set; }
+    public int TotalUpdates { get; set; }
+    public int TotalDeletes { get; set; }
+    /// <summary>
+    /// Fractional minutes, for example 90 seconds is 1.5.
+    /// </summary>
+    public double AvgSessionDurationMinutes { get; set; }
+    public int TotalLogins { get; set; }
+}
+
+public class TopEntityDto
+{
+    public string EntityName { get; set; } = string.Empty;
+    public int TotalOperations { get; set; }
+    public int Creates { get; set; }
+    public int Reads { get; set; }
+    public int Updates { get; set; }
+    public int Deletes { get; set; }
+}
+
+public sealed record DailyUsageBreakdown(
+    DateTime Date,
+    IReadOnlyList<PageViewCount> PageViews,
+    IReadOnlyList<ApiCallCount> ApiCalls)
+{
+    /// <summary>
+    /// Gives a day with no recorded activity empty lists rather than null ones, so callers can
+    /// enumerate without checks.
+    /// </summary>
+    public static DailyUsageBreakdown Empty(DateTime date) =>
+        new(date, Array.Empty<PageViewCount>(), Array.Empty<ApiCallCount>());
+}
+
+/// <summary>
+/// One grouped count per route and path pair for a day.
+/// </summary>
+public sealed record PageViewCount(string Route, string PagePath, int Count);
+
+public sealed record ApiCallCount(string EntityName, string Operation, string Source, string UserAgent, int Count);
 }

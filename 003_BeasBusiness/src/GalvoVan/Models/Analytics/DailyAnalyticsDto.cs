@@ -18,23 +18,3 @@ public class DailyAnalyticsDto
     /// </summary>
     public bool Synced { get; set; }
 }
-
-public sealed record DailyUsageBreakdown(
-    DateTime Date,
-    IReadOnlyList<PageViewCount> PageViews,
-    IReadOnlyList<ApiCallCount> ApiCalls)
-{
-    /// <summary>
-    /// Gives a day with no recorded activity empty lists rather than null ones, so callers can
-    /// enumerate without checks.
-    /// </summary>
-    public static DailyUsageBreakdown Empty(DateTime date) =>
-        new(date, Array.Empty<PageViewCount>(), Array.Empty<ApiCallCount>());
-}
-
-/// <summary>
-/// One grouped count per route and path pair for a day.
-/// </summary>
-public sealed record PageViewCount(string Route, string PagePath, int Count);
-
-public sealed record ApiCallCount(string EntityName, string Operation, string Source, string UserAgent, int Count);

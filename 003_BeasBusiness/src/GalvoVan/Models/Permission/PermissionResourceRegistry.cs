@@ -408,4 +408,10 @@ namespace BeasBusiness.Models.Permission
     [PermissionResource("terminal.qc-sample", Category = "Terminal", Module = "Quality",
         ReadOnly = true, Description = "Quality control by sample")]
     public sealed class TerminalQcSampleFeature { }
+
+/// <summary>
+/// General Settings; Full Control saves company-wide settings.
+/// </summary>
+[PermissionResource("admin.configuration", Category = "Administration", Module = "Customization", Description = "General Settings — Full Control saves company-wide settings")]
+public sealed class AdminConfigurationFeature { }
 }

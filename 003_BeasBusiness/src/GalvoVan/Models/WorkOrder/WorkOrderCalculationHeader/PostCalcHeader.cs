@@ -8,23 +8,6 @@ using Microsoft.EntityFrameworkCore;
 namespace BeasBusiness.Models.WorkOrder.WorkOrderCalculationHeader;
 
 /// <summary>
-/// Keyed by CalcHeaderId alone, so each schema line has one description id.
-/// </summary>
-[Table("BEAS_POSTCALC_HEADER")]
-[Auditable("PostCalcHeader", Category = "Calculation")]
-[NoPermissionResource("Covered by 'work-orders'")]
-internal class PostCalcHeaderDB
-{
-	[Key]
-	[Column("CALC_HEADER_ID")]
-	public int CalcHeaderId { get; set; }
-
-	[Column("DESCRIPTION_ID")]
-	[StringLength(100)]
-	public string? DescriptionId { get; set; }
-}
-
-/// <summary>
 /// Read-only projection of BEAS_FTPOS_SCHEMA_HEADER.
 /// </summary>
 [NotAuditable("Read-only projection of BEAS_FTPOS_SCHEMA_HEADER — PostCalcSchemaHeaderDB owns the keyed mapping")]

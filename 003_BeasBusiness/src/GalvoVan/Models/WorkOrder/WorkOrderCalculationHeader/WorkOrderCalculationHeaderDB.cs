@@ -305,3 +305,20 @@ internal class WorkOrderCalculationHeaderDB
     [Precision(19, 6)]
     public decimal? GrossActualFull { get; set; }
 }
+
+/// <summary>
+/// Keyed by CalcHeaderId alone, so each schema line has one description id.
+/// </summary>
+[Table("BEAS_POSTCALC_HEADER")]
+[Auditable("PostCalcHeader", Category = "Calculation")]
+[NoPermissionResource("Covered by 'work-orders'")]
+internal class PostCalcHeaderDB
+{
+	[Key]
+	[Column("CALC_HEADER_ID")]
+	public int CalcHeaderId { get; set; }
+
+	[Column("DESCRIPTION_ID")]
+	[StringLength(100)]
+	public string? DescriptionId { get; set; }
+}
