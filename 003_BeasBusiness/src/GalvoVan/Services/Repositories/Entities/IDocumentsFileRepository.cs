@@ -11,9 +11,9 @@ public interface IDocumentsFileRepository
     /// <summary>
     /// Saves <paramref name="stream"/> (<paramref name="originalFileName"/>, filtered
     /// through <c>DocumentsFiles</c>) under the company's storage product and returns
-    /// the reassembled <c>(folder, fileName)</c> — uri-decoded, original casing.
+    /// the stored file name and the URL it is served under.
     /// </summary>
-    Task<(string Folder, string FileName)> UploadAsync(string type, string identifier, string originalFileName, Stream stream);
+    Task<(string FileName, string Url)> UploadAsync(string type, string identifier, string originalFileName, Stream stream);
 
     /// <summary>
     /// Host path of <paramref name="fileName"/> inside the scope's folder, under the

@@ -3,10 +3,10 @@ namespace BeasBusiness.Services.Repositories.Entities;
 public interface IResourceDocumentsFileRepository
 {
     /// <summary>
-    /// Returns the name the caller uploaded and the name the file was stored under; the two may
-    /// differ.
+    /// Returns the name the file was stored under and the URL it is served under; the stored name may
+    /// differ from the uploaded one.
     /// </summary>
-    Task<(string OriginalName, string Stored)> UploadAsync(string aplatzId, string originalFileName, Stream stream);
+    Task<(string UploadedFileName, string UploadedUrl)> UploadAsync(string aplatzId, string originalFileName, Stream stream);
     /// <summary>
     /// The fileName given here should be the stored name returned by the upload.
     /// </summary>

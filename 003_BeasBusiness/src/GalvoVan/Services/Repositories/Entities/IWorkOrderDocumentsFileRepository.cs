@@ -6,9 +6,9 @@ namespace BeasBusiness.Services.Repositories.Entities;
 public interface IWorkOrderDocumentsFileRepository {
     /// <summary>
     /// Uploads a file into the process folder for the specified work order document.
-    /// Returns a tuple with (pdmnCode, fileName).
+    /// Returns a tuple with (savedFileName, documentUrl).
     /// </summary>
-    Task<(string pdmnCode, string fileName)> UploadAsync(string docEntry, string originalFileName, Stream stream);
+    Task<(string SavedFileName, string DocumentUrl)> UploadAsync(string docEntry, string originalFileName, Stream stream);
 
     /// <summary>
     /// Retrieves the full file path for a stored process document attachment.

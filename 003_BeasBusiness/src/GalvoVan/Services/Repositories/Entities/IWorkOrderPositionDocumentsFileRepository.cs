@@ -6,9 +6,9 @@ namespace BeasBusiness.Services.Repositories.Entities;
 public interface IWorkOrderPositionDocumentsFileRepository {
     /// <summary>
     /// Uploads a file into the process folder for the specified work order position document.
-    /// Returns a tuple with (pdmnCode, fileName).
+    /// Returns a tuple with (savedFileName, documentUrl).
     /// </summary>
-    Task<(string pdmnCode, string fileName)> UploadAsync(int docEntry, int lineNumber, string originalFileName, Stream stream);
+    Task<(string SavedFileName, string DocumentUrl)> UploadAsync(int docEntry, int lineNumber, string originalFileName, Stream stream);
 
     /// <summary>
     /// Retrieves the full file path for a stored process document attachment.

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.BinLocations
     /// </summary>
     public class BinLocationsService : IBinLocationsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.BinLocation.BinLocationDto> Get() => beasContext.BinLocations.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.BinLocation.BinLocationMapper.FromDbToDto);
         // Inject the database context
         private readonly BeasDbContext beasContext;
         public BinLocationsService(BeasDbContext beasContext)

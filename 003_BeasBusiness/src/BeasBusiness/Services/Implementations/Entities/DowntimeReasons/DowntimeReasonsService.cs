@@ -8,6 +8,7 @@ namespace BeasBusiness.Services.Implementations.Entities.DowntimeReasons
 {
     public class DowntimeReasonsService : IDowntimeReasonsRepository
     {
+        public IQueryable<DowntimeReasonDto> Get() => beasContext.DowntimeReasons.AsNoTracking().Select(DowntimeReasonMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public DowntimeReasonsService(BeasDbContext beasContext)

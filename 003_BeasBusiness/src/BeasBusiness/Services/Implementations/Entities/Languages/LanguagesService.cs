@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 using System.Linq.Expressions;
@@ -9,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Languages
     /// </summary>
     public class LanguagesService : ILanguagesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Language.LanguageLookupDto> Get() => beasContext.Languages.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Language.LanguageMapper.FromDbToDto);
         /// <summary>
         /// GUI status value for an installed language.
         /// </summary>

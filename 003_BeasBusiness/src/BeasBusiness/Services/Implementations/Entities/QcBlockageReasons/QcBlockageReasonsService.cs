@@ -10,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcBlockageReasons;
 
 public partial class QcBlockageReasonsService : IQcBlockageReasonsRepository
 {
+    public IQueryable<QcBlockageReasonDto> Get() => beasContext.QcBlockageReasons.AsNoTracking().Select(QcBlockageReasonMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public QcBlockageReasonsService(BeasDbContext beasContext)

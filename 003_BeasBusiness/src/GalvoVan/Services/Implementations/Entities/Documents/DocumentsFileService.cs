@@ -10,6 +10,55 @@ namespace BeasBusiness.Services.Implementations.Entities.Documents;
 /// </summary>
 public class DocumentsFileService : IDocumentsFileRepository
 {
+
+    public async Task<(string FileName, string Url)> UploadAsync(
+        string type,
+        string identifier,
+        string originalFileName,
+        Stream stream)
+    {
+        // Type and identifier become folder names with dots and slashes stripped, so a key such as
+        // "a/../b" lands in one folder "ab" and cannot climb out of the root.
+        string typeDir = SanitizeKeyPart(type);
+        string identifierDir = SanitizeKeyPart(identifier);
+        string extension = Path.GetExtension(originalFileName);
+        // Only the base name is sanitized; the extension is kept as given, so a name without one
+        // yields a file with no extension.
+        string original = SanitizeFileNamePart(Path.GetFileNameWithoutExtension(originalFileName));
+
+        string dir = Path.Combine(ResolveRoot(), typeDir, identifierDir);
+        Directory.CreateDirectory(dir);
+
+        // Unique, traceable name - the original name keeps it recognizable,
+        // the short id avoids collisions within the scope folder.
+        string suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+        // An original name that sanitizes to empty produces a bare id, for example "3f9a1c2b.pdf";
+        // otherwise "report-3f9a1c2b.pdf".
+        string fileName = string.IsNullOrEmpty(original)
+            ? suffix + extension
+            : original + "-" + suffix + extension;
+
+        string physicalPath = Path.Combine(dir, fileName);
+        // FileMode.Create overwrites on the rare collision of the eight-character id.
+        await using var output = new FileStream(physicalPath, FileMode.Create, FileAccess.Write);
+        await stream.CopyToAsync(output);
+
+        // The URL carries the raw, escaped type and identifier, not the sanitized folder names;
+        // readers sanitize again, so both sides must keep using SanitizeKeyPart.
+        string url = UrlPrefix +
+            Uri.EscapeDataString(type) + "/" +
+            Uri.EscapeDataString(identifier) + "/file/" +
+            Uri.EscapeDataString(fileName);
+        return (fileName, url);
+    }
+
+    public async Task DeleteAsync(string type, string identifier, string fileName)
+    {
+        string? filePath = await GetFilePathAsync(type, identifier, fileName);
+        // Deleting an already-missing file is a silent no-op.
+        if (filePath is not null)
+            File.Delete(filePath);
+    }
     private const string UrlPrefix = "/api/renriza/Documents/";
 
     private readonly IWebHostEnvironment environment;

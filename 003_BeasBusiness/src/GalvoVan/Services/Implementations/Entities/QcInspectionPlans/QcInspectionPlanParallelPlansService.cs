@@ -9,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans;
 
 public partial class QcInspectionPlanParallelPlansService : IQcInspectionPlanParallelPlansRepository
 {
+    public IQueryable<QcInspectionPlanParallelPlanDto> Get() => beasContext.QcInspectionPlanParallelPlans.AsNoTracking().Select(QcInspectionPlanParallelPlanMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
 
     public QcInspectionPlanParallelPlansService(BeasDbContext beasContext)

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemOperations
     /// </summary>
     public class ItemOperationsService : IItemOperationsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Item.ItemOperation.ItemOperationDto> Get() => beasContext.Set<global::BeasBusiness.Models.Item.ItemOperation.ItemOperationDB>().AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ItemOperation.ItemOperationMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public ItemOperationsService(BeasDbContext beasContext)

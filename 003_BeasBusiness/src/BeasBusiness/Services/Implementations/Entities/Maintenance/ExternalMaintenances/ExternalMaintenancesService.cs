@@ -20,6 +20,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.ExternalMai
 /// </summary>
 public class ExternalMaintenancesService : IExternalMaintenancesRepository
 {
+    public IQueryable<ExternalMaintenanceDto> Get() => beasContext.MaintenanceObjects.AsNoTracking().Where(x => x.Type == TypeValue).Select(ExternalMaintenanceMapper.FromDbToDto);
     private const string TypeValue = "extern";
     private const string ChangeLogType = "mtc";
     private const string DefaultBaseObjectType = "tool";

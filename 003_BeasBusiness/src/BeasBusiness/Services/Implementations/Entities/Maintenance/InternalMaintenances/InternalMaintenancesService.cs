@@ -22,6 +22,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.InternalMai
 /// </summary>
 public class InternalMaintenancesService : IInternalMaintenancesRepository
 {
+    public IQueryable<InternalMaintenanceDto> Get() => beasContext.MaintenanceObjects.AsNoTracking().Where(x => x.Type == TypeValue).Select(InternalMaintenanceMapper.FromDbToDto);
     private const string TypeValue = "intern";
     private const string ChangeLogType = "mtc";
     private const string DefaultBaseObjectType = "tool";

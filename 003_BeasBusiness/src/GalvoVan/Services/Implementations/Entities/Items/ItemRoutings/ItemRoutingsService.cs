@@ -16,6 +16,9 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemRoutings
     /// </summary>
     public partial class ItemRoutingsService : IItemRoutingsRepository
     {
+
+    public Task<ItemRoutingDto?> GetByKeyAsync(string itemCode, int positionId) =>
+        Get().FirstOrDefaultAsync(x => x.ItemCode == itemCode && x.PositionId == positionId);
         public IQueryable<global::BeasBusiness.Models.Item.ItemRouting.ItemRoutingDto> Get() => beasContext.ItemRoutings.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ItemRouting.ItemRoutingMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
         private readonly ISystemSettingsRepository settingsService;

@@ -14,6 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources.MaintenanceOr
 {
     public partial class MaintenanceOrdersService : IMaintenanceOrdersRepository
     {
+        public IQueryable<MaintenanceOrderDto> Get() => beasContext.MaintenanceOrders.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Resource.MaintenanceOrder.MaintenanceOrderMapper.FromDbToDto);
         private const int DefaultStatus = 1;
         private const int ClosedStatus = 2;
         private const string InterruptionBaseType = "mtc";
