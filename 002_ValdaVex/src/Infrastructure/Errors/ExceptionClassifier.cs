@@ -345,9 +345,9 @@ internal sealed class ExceptionClassifier
         // The bound is only ever stated alongside MaxLength
         FieldRule.MaxLength => MaxLengthExceeded(error.Field, (int)error.Max!, error.ActualLength!.Value),
 
-        FieldRule.ReferenceExists => ReferenceNotFound(error.Field, error.Reference),
+        FieldRule.ReferenceNotFound => ReferenceNotFound(error.Field, error.Reference),
 
-        FieldRule.Unique => AlreadyUsed(error.Field, error.Value, error.UsedBy),
+        FieldRule.AlreadyUsed => AlreadyUsed(error.Field, error.Value, error.UsedBy),
 
         _ => OutOfRange(error.Field, error.Min, error.Max)
     };

@@ -20,7 +20,7 @@ public static class AccessLevelExtensions
     /// <summary>
     /// Unknown, lowercase or empty codes fall back to None, so a bad code grants no access.
     /// </summary>
-    public static AccessLevel ParseCode(string code) => code switch
+    public static AccessLevel ParseCode(this string? code) => code switch
     {
         "F" => AccessLevel.FullControl,
         "R" => AccessLevel.Read,
