@@ -1,9 +1,14 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.OData;
+using ValdaVex.Cli;
 using ValdaVex.Extensions;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Errors;
 using ValdaVex.Infrastructure.Filters;
+
+// Command-line mode: encrypt a secret for the settings file and exit with the mode's code.
+if (args.FirstOrDefault() == EncryptionCli.ArgSwitch)
+    return EncryptionCli.Run(args);
 
 var builder = WebApplication.CreateBuilder(args);
 builder.AddBeasLogging();
@@ -29,5 +34,6 @@ app.UseAuthorization();
 app.MapControllers();
 
 app.Run();
+return 0;
 
 public partial class Program;
