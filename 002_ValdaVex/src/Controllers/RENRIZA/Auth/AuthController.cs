@@ -1,6 +1,6 @@
 using ValdaVex.Mcp;
-using ValdaVex.Middlewares;
-using ValdaVex.Others.Shared;
+using ValdaVex.Infrastructure.Authorization;
+using ValdaVex.Infrastructure.Localization;
 using BeasBusiness.Data;
 using BeasBusiness.Models.Auth;
 using BeasBusiness.Models.Permission;

@@ -24,6 +24,17 @@ namespace ValdaVex.Controllers.RENRIZA.Documents;
 public class DocumentsController : BaseODataController
 {
     /// <summary>
+    /// Upload accepts only these extensions, compared case-insensitively, so ".PDF" passes as
+    /// ".pdf".
+    /// </summary>
+    private static readonly HashSet<string> AllowedExtensions = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ".pdf", ".png", ".jpg", ".jpeg", ".svg", ".webp", ".gif", ".bmp",
+        ".txt", ".csv", ".json", ".xml",
+        ".doc", ".docx", ".xls", ".xlsx", ".ppt", ".pptx"
+    };
+
+    /// <summary>
     /// Metadata and stored files come from separate repositories; deleting a record here does not
     /// itself touch the file store.
     /// </summary>
@@ -97,6 +108,47 @@ public class DocumentsController : BaseODataController
     {
         await _documents.DeleteAsync(type, identifier, number);
         return NoContent();
+    }
+
+    // --- File upload/download ---
+
+    public class UploadResult
+    {
+        public required string FileName { get; set; }
+        public required string Url { get; set; }
+    }
+
+    /// <summary>
+    /// Requests over 10 MB (10 * 1024 * 1024 = 10,485,760 bytes) are rejected before this action
+    /// runs.
+    /// </summary>
+    [HttpPost("upload")]
+    [RequirePermission("documents", AccessLevel.Write)]
+    [RequestSizeLimit(10 * 1024 * 1024)] // 10 MB
+    [ProducesResponseType(typeof(UploadResult), 201)]
+    [ProducesResponseType(400)]
+    public async Task<ActionResult> Upload(
+        [FromForm] string type,
+        [FromForm] string identifier,
+        IFormFile file)
+    {
+        // A null or zero-length file is rejected before any storage call.
+        if (file == null || file.Length == 0)
+            return BadRequest(new { Error = new { Code = 400, Message = "No file provided." } });
+
+        // The extension is taken from the client's file name, so a name with no dot gives an empty
+        // extension and is rejected.
+        var ext = Path.GetExtension(file.FileName);
+        if (string.IsNullOrEmpty(ext) || !AllowedExtensions.Contains(ext))
+            return BadRequest(new { Error = new { Code = 400, Message = $"File type '{ext}' is not allowed." } });
+
+        using var stream = file.OpenReadStream();
+        // The repository returns the name it stored the file under, which may differ from the
+        // uploaded name, and that name is returned to the client.
+        var (storedName, url) = await _documentFiles.UploadAsync(type, identifier, file.FileName, stream);
+
+        var result = new UploadResult { FileName = storedName, Url = url };
+        return new JsonResult(result, RenrizaJsonOptions.PascalCase) { StatusCode = 201 };
     }
 
     /// <summary>

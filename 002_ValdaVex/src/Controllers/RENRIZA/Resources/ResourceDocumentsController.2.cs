@@ -33,52 +33,6 @@ public class ResourceDocumentsController : ControllerBase
     }
 
     /// <summary>
-    /// Uploads a file. Form field name is <c>file</c>. Returns the saved
-    /// filename + the URL of the stored file.
-    /// </summary>
-    [HttpPost]
-    [RequirePermission("resources", AccessLevel.Write)]
-    [RequestSizeLimit(10 * 1024 * 1024)]   // 10 MB cap
-    [ProducesResponseType(typeof(UploadResult), StatusCodes.Status201Created)]
-    [ProducesResponseType(StatusCodes.Status400BadRequest)]
-    public async Task<ActionResult> Upload(
-        [FromRoute] string aplatzId,
-        IFormFile file)
-    {
-        // A missing form field and a zero-byte file both give the same 400, so the repository
-        // never receives an empty upload.
-        if (file == null || file.Length == 0)
-        {
-            return BadRequest(new
-            {
-                error = new
-                {
-                    code = StatusCodes.Status400BadRequest,
-                    message = "No file provided.",
-                },
-            });
-        }
-
-        // The stream is disposed when the action ends, so the repository has to finish reading it
-        // before its task completes.
-        using var stream = file.OpenReadStream();
-        // The client's file name is passed on, but the response reports the name the repository
-        // actually saved under, which may differ.
-        var (savedName, url) = await documentsFileService.UploadAsync(aplatzId, file.FileName, stream);
-
-        return new JsonResult(new UploadResult
-        {
-            FileName = savedName,
-            Url = url,
-        }, RenrizaJsonOptions.PascalCase)
-        {
-            // Overrides JsonResult's default 200 so the upload answers 201 while keeping the
-            // PascalCase serializer.
-            StatusCode = StatusCodes.Status201Created,
-        };
-    }
-
-    /// <summary>
     /// Streams a file with its MIME type guessed from the extension. Permission
     /// is resource-read so the documents tab can render in read-only mode for
     /// users without write access.
@@ -145,24 +99,3 @@ public class ResourceDocumentsController : ControllerBase
         return PhysicalFile(path, contentType);
     }
 
-    /// <summary>
-    /// Deletes a file and returns 204 without a body.
-    /// </summary>
-    [HttpDelete("{**fileName}")]
-    [RequirePermission("resources", AccessLevel.Write)]
-    [ProducesResponseType(StatusCodes.Status204NoContent)]
-    public async Task<ActionResult> Delete(
-        [FromRoute] string aplatzId,
-        [FromRoute] string fileName)
-    {
-        // Always answers 204; whether a missing file is an error is left to the repository.
-        await documentsFileService.DeleteAsync(aplatzId, fileName);
-        return NoContent();
-    }
-
-    public class UploadResult
-    {
-        public required string FileName { get; set; }
-        public required string Url      { get; set; }
-    }
-}
