@@ -181,10 +181,10 @@ public class MrpProposalsController : ControllerBase
     {
         // The attribute admits a user with write on either resource, so this narrows it to full
         // control of the one resource the chosen document creates; without it, work-order rights
-        // alone could issue a production order. Any Document value other than BuildOrder is
+        // alone could issue a production order. Any Document value other than WorkOrder is
         // checked against production-requests.
         this.EnsureFullControl(
-            request.Document == MrpMakeDocument.BuildOrder
+            request.Document == MrpMakeDocument.WorkOrder
                 ? WorkOrdersResource
                 : ProductionRequestsResource);
 
