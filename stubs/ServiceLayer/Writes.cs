@@ -77,10 +77,11 @@ class Writes(string connectionString)
         {
             ["Subject"] = "subject", ["CustomerCode"] = "customer", ["CustomerName"] = "custmrName", ["ItemCode"] = "itemCode",
             ["Status"] = "status", ["Priority"] = "priority", ["Description"] = "descrption", ["Resolution"] = "resolution",
+            ["CreationDate"] = "createDate", ["ClosingDate"] = "closeDate",
         }),
         ["Activities"] = new("OCLG", "ActivityCode", "ClgCode", Fields: new()
         {
-            ["ActivityDate"] = "Recontact", ["EndDueDate"] = "endDate", ["HandledBy"] = "AttendUser",
+            ["ActivityDate"] = "CntctDate", ["ActivityTime"] = "CntctTime", ["ActivityType"] = "CntctType", ["HandledBy"] = "AttendUser",
         }),
         ["BatchNumberDetails"] = new("OBTN", "DocEntry", "AbsEntry", Fields: new()
         {
