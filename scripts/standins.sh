@@ -39,7 +39,7 @@ if sl_running; then
 else
   dotnet build stubs/ServiceLayer/ServiceLayer.csproj -v q -clp:NoSummary > "$RUN/sl-build.log" 2>&1 \
     || { cat "$RUN/sl-build.log" >&2; exit 1; }
-  SL_PORT=${SL_PORT:-50001}
+  SL_PORT=${SL_PORT:-50000}
   while ! port_free "$SL_PORT"; do SL_PORT=$((SL_PORT + 1)); done
   Database__ConnectionString="Host=$PG_HOST;Port=$PG_PORT;Username=$PG_USER;Password=$PG_PASSWORD;Database=$PG_DATABASE" \
     nohup dotnet stubs/ServiceLayer/bin/Debug/net10.0/ServiceLayer.dll --urls "http://127.0.0.1:$SL_PORT" \

@@ -1,6 +1,7 @@
 // Stand-in data for an SAP Business One landscape, on the PostgreSQL that stands in for SAP HANA:
 //  1. the server-level company list (SBOCOMMON."SRGC"), made from SapDbContext's own model, with the demo company;
-//  2. the demo company's schema, made from BeasDbContext's own model (its create script, run in that schema);
+//  2. the demo company's schema, made from BeasDbContext's own model (its create script, run in that schema; the
+//     product's own views the model reads become empty tables with the columns it reads);
 //  3. hana-catalog.sql: DUMMY, the SYS catalog views, the HANA functions and the SHEETBEAS tables the hand-written
 //     HANA SQL reads;
 //  4. the rows every fresh company has and the program reads at start: the company's administration row (OADM)
@@ -59,6 +60,7 @@ if (!await TableExistsAsync(connection, company, "OITM"))
 {
     await using var tx = await connection.BeginTransactionAsync();
     await ExecuteAsync(connection, CreateScript(beas));
+    await ExecuteAsync(connection, ViewScript(beas, company));
     await tx.CommitAsync();
     created = true;
 }
@@ -86,9 +88,31 @@ static string SchemaOf(NpgsqlConnection connection) =>
 static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
 
 // The model's create script, with the few SQL Server type names the model spells out made PostgreSQL's.
-static string CreateScript(DbContext context) =>
-    System.Text.RegularExpressions.Regex.Replace(context.Database.GenerateCreateScript(), @"\bntext\b", "text",
-        System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+static string CreateScript(DbContext context) => PgTypes(context.Database.GenerateCreateScript());
+
+static string PgTypes(string sql) =>
+    System.Text.RegularExpressions.Regex.Replace(sql, @"\bntext\b", "text", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+// The company's own views the model reads (their definitions belong to the product's database, not to this
+// program): each one made as an empty table with the columns the model reads, as in a fresh company.
+static string ViewScript(DbContext context, string schema)
+{
+    var sql = new System.Text.StringBuilder();
+    var views = context.Model.GetEntityTypes()
+        .Where(e => e.GetViewName() is not null && e.GetTableName() is null && e.GetViewSchema() is null)
+        .GroupBy(e => e.GetViewName()!);
+    foreach (var view in views)
+    {
+        var store = Microsoft.EntityFrameworkCore.Metadata.StoreObjectIdentifier.View(view.Key, null);
+        var columns = view.SelectMany(e => e.GetProperties())
+            .Select(p => (Name: p.GetColumnName(store), Type: p.GetColumnType(store)))
+            .Where(c => c.Name is not null)
+            .DistinctBy(c => c.Name)
+            .Select(c => $"{Quote(c.Name!)} {c.Type}");
+        sql.Append($"CREATE TABLE IF NOT EXISTS {Quote(schema)}.{Quote(view.Key)} ({string.Join(", ", columns)});\n");
+    }
+    return PgTypes(sql.ToString());
+}
 
 static async Task<int> ExecuteAsync(NpgsqlConnection connection, string sql, Dictionary<string, object>? parameters = null)
 {
