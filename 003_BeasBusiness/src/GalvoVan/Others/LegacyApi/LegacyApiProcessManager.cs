@@ -18,6 +18,8 @@ public class LegacyApiProcessManager
     private readonly ILogger<LegacyApiProcessManager> logger;
     private readonly SemaphoreSlim poolLock = new(1, 1);
     private readonly List<LegacyApiInstance> instances = new();
+    /// <summary>Ports reserved by starts in progress (guarded by <c>lock (instances)</c>), so starts run outside the pool lock.</summary>
+    private readonly List<(int Port, string CompanyDB)> starting = new();
 
     public LegacyApiProcessManager(
         IOptions<LegacyApiSettings> settings,
@@ -34,14 +36,19 @@ public class LegacyApiProcessManager
     /// <summary>
     /// Leases a free, healthy instance of the company, starting one while the company has fewer
     /// than <see cref="LegacyApiSettings.MaxInstancesPerCompany"/>; otherwise waits for one to free up.
+    /// A start runs outside the pool lock (its port is reserved), so other companies and freed instances
+    /// are not held up while an engine starts.
     /// </summary>
     public async Task<LegacyApiLease> AcquireInstanceAsync(string companyDB, CancellationToken ct = default)
     {
         var deadline = DateTime.UtcNow.AddSeconds(settings.RequestTimeoutSeconds);
+        // A debug engine is one process run by hand on DebugPort: one instance per company leans on it.
+        var cap = settings.DebugPort > 0 ? 1 : Math.Max(1, settings.MaxInstancesPerCompany);
         while (true)
         {
             ct.ThrowIfCancellationRequested();
             LegacyApiInstance? leased = null;
+            int? reservedPort = null;
             await poolLock.WaitAsync(ct);
             try
             {
@@ -50,19 +57,17 @@ public class LegacyApiProcessManager
                 {
                     if (await instance.TryAcquireAsync(TimeSpan.Zero, ct)) { leased = instance; break; }
                 }
-                if (leased == null && ForCompany(companyDB).Count() < Math.Max(1, settings.MaxInstancesPerCompany))
-                {
-                    var started = await StartInstanceAsync(companyDB, ct);
-                    if (await started.TryAcquireAsync(TimeSpan.Zero, ct)) leased = started;
-                }
+                if (leased == null && ForCompany(companyDB).Count() + StartingFor(companyDB) < cap)
+                    reservedPort = await ReservePortAsync(companyDB);
             }
             finally
             {
                 poolLock.Release();
             }
             if (leased != null) return Lease(leased);
+            if (reservedPort != null) return Lease(await StartInstanceAsync(companyDB, reservedPort.Value, ct));
             if (DateTime.UtcNow >= deadline)
-                throw new LegacyApiException($"All {settings.MaxInstancesPerCompany} legacy API instances of '{companyDB}' are busy.");
+                throw new LegacyApiException($"All {cap} legacy API instances of '{companyDB}' are busy.");
             await Task.Delay(200, ct);
         }
     }
@@ -149,6 +154,11 @@ public class LegacyApiProcessManager
         }
         if (instance == null)
         {
+            // Not in the pool: a port the database still lists as active is closed there; any other port is
+            // unknown (404 at the caller).
+            var recorded = await connectionStore.GetActiveConnectionsAsync(companyDB);
+            if (!recorded.Any(c => c.Port == port))
+                throw new KeyNotFoundException($"No legacy API instance runs on port {port}.");
             await connectionStore.MarkOrphanedConnectionEndedAsync(port, companyDB);
             return;
         }
@@ -167,6 +177,31 @@ public class LegacyApiProcessManager
             catch (Exception ex) { logger.LogWarning(ex, "Could not record the end of port {Port}", instance.Port); }
             instance.Dispose();
         }
+    }
+
+    private int StartingFor(string companyDB)
+    {
+        lock (instances)
+            return starting.Count(s => string.Equals(s.CompanyDB, companyDB, StringComparison.OrdinalIgnoreCase));
+    }
+
+    /// <summary>
+    /// Reserves the first port from BasePort that no instance uses, no start has reserved and nothing listens
+    /// on (a port in use elsewhere is recorded for the client); DebugPort when a debug engine is set.
+    /// </summary>
+    private async Task<int> ReservePortAsync(string companyDB)
+    {
+        int port = settings.DebugPort > 0 ? settings.DebugPort : settings.BasePort;
+        while (settings.DebugPort <= 0)
+        {
+            lock (instances)
+                while (instances.Any(i => i.Port == port) || starting.Any(s => s.Port == port)) port++;
+            if (!IsPortListening(port)) break;
+            await connectionStore.RecordPortInUseErrorAsync(companyDB, port, $"Port {port} is in use by another process.");
+            port++;
+        }
+        lock (instances) starting.Add((port, companyDB));
+        return port;
     }
 
     private IEnumerable<LegacyApiInstance> ForCompany(string companyDB)
@@ -196,54 +231,70 @@ public class LegacyApiProcessManager
         }
     }
 
-    private async Task<LegacyApiInstance> StartInstanceAsync(string companyDB, CancellationToken ct)
+    /// <summary>Starts the engine on the reserved port and returns it leased (added to the pool as busy).</summary>
+    private async Task<LegacyApiInstance> StartInstanceAsync(string companyDB, int port, CancellationToken ct)
     {
-        if (settings.DebugPort > 0)
+        LegacyApiInstance? instance = null;
+        try
         {
-            // A debug engine runs by hand on DebugPort and serves every company.
-            var debug = new LegacyApiInstance(settings.DebugPort, companyDB, null, isExternal: true);
-            lock (instances) instances.Add(debug);
-            return debug;
-        }
-        if (!File.Exists(settings.ExecutablePath))
-            throw new LegacyApiException($"The legacy API cannot be started: '{settings.ExecutablePath}' does not exist.");
-
-        int port = settings.BasePort;
-        while (true)
-        {
-            lock (instances)
-                while (instances.Any(i => i.Port == port)) port++;
-            if (!IsPortListening(port)) break;
-            await connectionStore.RecordPortInUseErrorAsync(companyDB, port, $"Port {port} is in use by another process.");
-            port++;
-        }
-
-        var process = Process.Start(new ProcessStartInfo
-        {
-            FileName = settings.ExecutablePath,
-            Arguments = $"apiport={port} database={companyDB.Replace(' ', '³')}",
-            WorkingDirectory = Path.GetDirectoryName(settings.ExecutablePath) ?? string.Empty,
-            UseShellExecute = false,
-            CreateNoWindow = true,
-        }) ?? throw new LegacyApiException($"'{settings.ExecutablePath}' did not start a process.");
-        var instance = new LegacyApiInstance(port, companyDB, process, isExternal: false);
-        logger.LogInformation("Starting legacy API instance on port {Port} for {CompanyDB} (process {ProcessId})", port, companyDB, process.Id);
-
-        var client = httpClientFactory.CreateClient("LegacyApiInternal");
-        var until = DateTime.UtcNow.AddSeconds(settings.StartupTimeoutSeconds);
-        while (!IsPortListening(port))
-        {
-            if (process.HasExited || DateTime.UtcNow >= until)
+            if (settings.DebugPort > 0)
             {
-                instance.Dispose();
-                throw new LegacyApiException($"The legacy API on port {port} for '{companyDB}' did not answer within {settings.StartupTimeoutSeconds} s.");
+                // A debug engine runs by hand on DebugPort and serves every company.
+                instance = new LegacyApiInstance(port, companyDB, null, isExternal: true);
             }
-            await Task.Delay(100, ct);
+            else
+            {
+                // A full path, so the existence check and the start look at the same file whatever the
+                // working directory (a relative FileName is not resolved against WorkingDirectory).
+                var executable = Path.GetFullPath(settings.ExecutablePath);
+                if (!File.Exists(executable))
+                    throw new LegacyApiException($"The legacy API cannot be started: '{executable}' does not exist.");
+
+                Process process;
+                try
+                {
+                    process = Process.Start(new ProcessStartInfo
+                    {
+                        FileName = executable,
+                        Arguments = $"apiport={port} database={companyDB.Replace(' ', '³')}",
+                        WorkingDirectory = Path.GetDirectoryName(executable) ?? string.Empty,
+                        UseShellExecute = false,
+                        CreateNoWindow = true,
+                    }) ?? throw new LegacyApiException($"'{executable}' did not start a process.");
+                }
+                catch (System.ComponentModel.Win32Exception ex)
+                {
+                    throw new LegacyApiException($"The legacy API cannot be started: '{executable}' failed to start ({ex.Message}).", ex);
+                }
+                instance = new LegacyApiInstance(port, companyDB, process, isExternal: false);
+                logger.LogInformation("Starting legacy API instance on port {Port} for {CompanyDB} (process {ProcessId})", port, companyDB, process.Id);
+
+                var until = DateTime.UtcNow.AddSeconds(settings.StartupTimeoutSeconds);
+                while (!IsPortListening(port))
+                {
+                    if (process.HasExited)
+                        throw new LegacyApiException($"The legacy API for '{companyDB}' exited with code {process.ExitCode} before it answered on port {port}.");
+                    if (DateTime.UtcNow >= until)
+                        throw new LegacyApiException($"The legacy API on port {port} for '{companyDB}' did not answer within {settings.StartupTimeoutSeconds} s.");
+                    await Task.Delay(100, ct);
+                }
+                await instance.CheckHealthAsync(httpClientFactory.CreateClient("LegacyApiInternal"));
+                instance.MarkVerified();
+            }
+            // Leased before it joins the pool, so the caller that started it gets it.
+            await instance.TryAcquireAsync(TimeSpan.Zero, ct);
+            lock (instances) instances.Add(instance);
         }
-        await instance.CheckHealthAsync(client);
-        instance.MarkVerified();
-        lock (instances) instances.Add(instance);
-        await connectionStore.RecordConnectionStartAsync(instance);
+        catch
+        {
+            instance?.Dispose();
+            throw;
+        }
+        finally
+        {
+            lock (instances) starting.Remove((port, companyDB));
+        }
+        if (!instance.IsExternal) await connectionStore.RecordConnectionStartAsync(instance);
         return instance;
     }
 
@@ -254,7 +305,15 @@ public class LegacyApiProcessManager
         client.Timeout = TimeSpan.FromSeconds(settings.RequestTimeoutSeconds);
         return new LegacyApiLease(client, () =>
         {
-            instance.Release();
+            try
+            {
+                instance.Release();
+            }
+            catch (ObjectDisposedException)
+            {
+                // Killed or shut down while leased: there is nothing left to give back.
+                return;
+            }
             _ = connectionStore.RecordConnectionActivityAsync(instance);
         }, instance.MarkUnhealthy);
     }
