@@ -1,6 +1,7 @@
 // Stand-in for one MRP run of beas.exe (`beas.exe mrpcalc=<scenario> database=<company> user=<u> pw=<p>`, started
 // by MrpRunLauncher): a plain material requirements planning over the scenario's items (BEAS_MRP_PLANUNG: item
-// range ITEMCODE_VON..ITEMCODE_BIS, warehouses WHSCODES, horizon LIEFERDATUM_BIS or LIEFERDATUM_BIS_DATE days,
+// range ITEMCODE_VON..ITEMCODE_BIS, item groups FILTER_ITMGRP, sales/purchase items FILTER_SALESITEM/_PURCHASEITEM,
+// warehouses WHSCODES, horizon LIEFERDATUM_BIS or LIEFERDATUM_BIS_DATE days,
 // ONLY_WITH_REQUIREMENTS). Per item, level by level through the bills of materials: stock, open demands and
 // receipts in date order; where the balance falls below the minimum stock an order proposal covers it (at least
 // the minimum order quantity, in multiples of the order multiple), and a proposal of a manufactured item passes
@@ -34,6 +35,7 @@ internal static class MrpRun
             && await db.ScalarAsync("SELECT 1 FROM \"OUSR\" WHERE upper(\"USER_CODE\") = upper(@u)", ("u", user)) == null)
         {
             Console.Error.WriteLine($"beas stand-in MRP: logon refused, user '{user}' does not exist in {company}.");
+            await ProtocolAsync(db, 1, "logon", $"Logon refused: user '{user}' does not exist (MRP scenario {scenarioNr}).", user);
             return 5;
         }
 
@@ -46,6 +48,7 @@ internal static class MrpRun
             await db.UpdateAsync(Scenarios, new Dictionary<string, object?> { ["STATUSINFO"] = "ok", ["LETZTEBERECHNUNG"] = DateTime.Now },
                 "\"NR\" = @n", ("n", scenarioNr));
             Console.WriteLine($"beas stand-in MRP: scenario {scenarioNr} of {company} calculated, {results.Count} items.");
+            await ProtocolAsync(db, 3, "MRP", $"MRP scenario {scenarioNr} calculated: {results.Count} items.", user);
             return 0;
         }
         catch (Exception e)
@@ -55,6 +58,22 @@ internal static class MrpRun
             await StatusAsync(db, scenarioNr, text.Length > 50 ? text[..50] : text);
             return 1;
         }
+    }
+
+    /// <summary>A row in the company's beas log (BEAS_PROTOKOLL), where the web API points for a refused run.</summary>
+    private static async Task ProtocolAsync(CompanyDb db, int priority, string area, string text, string user)
+    {
+        if (!await db.HasAsync("BEAS_PROTOKOLL", "NR")) return;
+        await db.InsertAsync("BEAS_PROTOKOLL", new Dictionary<string, object?>
+        {
+            ["NR"] = await db.NextAsync("BEAS_PROTOKOLL", "NR"),
+            ["PRIOR"] = priority,
+            ["BEREICH"] = area,
+            ["INFORMATION"] = text,
+            ["DATUM"] = DateTime.Now,
+            ["STATION"] = Environment.MachineName,
+            ["CURRENTUSER"] = user,
+        });
     }
 
     private static Task StatusAsync(CompanyDb db, int scenarioNr, string status) =>
@@ -78,10 +97,14 @@ internal static class MrpRun
         var items = await Planning.ItemsAsync(db);
         var boms = await Planning.BomsAsync(db);
         var onHand = await Planning.OnHandAsync(db, warehouses);
+        var groups = Planning.Warehouses(scenario.Text("FILTER_ITMGRP"));
         var movements = (await Planning.MovementsAsync(db, warehouses, horizon)).ToLookup(m => m.ItemCode);
 
         var planned = items.Keys.Where(c => Planning.InRange(c, scenario.Text("ITEMCODE_VON"), scenario.Text("ITEMCODE_BIS")))
             .Where(c => items[c].Text("InvntItem") != "N")
+            .Where(c => groups.Count == 0 || groups.Contains(items[c].Text("ItmsGrpCod")))
+            .Where(c => scenario.Int("FILTER_SALESITEM") != 1 || items[c].Text("SellItem") == "Y")
+            .Where(c => scenario.Int("FILTER_PURCHASEITEM") != 1 || items[c].Text("PrchseItem") == "Y")
             .ToHashSet(StringComparer.Ordinal);
         var levels = Levels(planned, boms);
         var dependent = new Dictionary<string, List<Movement>>(StringComparer.Ordinal);

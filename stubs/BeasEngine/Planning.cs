@@ -141,6 +141,7 @@ internal static class Planning
         return known[itemCode];
     }
 
+    /// <summary>A list of codes (warehouses, item groups) as the scenario stores it: separated by commas, semicolons or spaces.</summary>
     public static IReadOnlyCollection<string> Warehouses(string? list) =>
         (list ?? "").Split([',', ';', ' '], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
             .Select(w => w.Trim('\'', '"')).Where(w => w.Length > 0).ToHashSet(StringComparer.Ordinal);
