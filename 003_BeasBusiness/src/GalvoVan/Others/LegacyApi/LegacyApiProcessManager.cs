@@ -83,12 +83,15 @@ public class LegacyApiProcessManager
                 await poolLock.WaitAsync();
                 try
                 {
-                    if (instances.Any(i => i.Port == port)) continue;
+                    // Starts run outside the pool lock, so the list is read and changed under its own lock.
+                    bool known;
+                    lock (instances) known = instances.Any(i => i.Port == port) || starting.Any(s => s.Port == port);
+                    if (known) continue;
                     var external = new LegacyApiInstance(port, company, null, isExternal: true);
                     if (await external.CheckHealthAsync(httpClientFactory.CreateClient("LegacyApiInternal")))
                     {
                         external.MarkVerified();
-                        instances.Add(external);
+                        lock (instances) instances.Add(external);
                         logger.LogInformation("Adopted the running legacy API instance on port {Port} for {CompanyDB}", port, company);
                     }
                     else
@@ -144,8 +147,9 @@ public class LegacyApiProcessManager
         await poolLock.WaitAsync();
         try
         {
-            instance = instances.FirstOrDefault(i => i.Port == port
-                && (companyDB == null || string.Equals(i.CompanyDB, companyDB, StringComparison.OrdinalIgnoreCase)));
+            lock (instances)
+                instance = instances.FirstOrDefault(i => i.Port == port
+                    && (companyDB == null || string.Equals(i.CompanyDB, companyDB, StringComparison.OrdinalIgnoreCase)));
             if (instance != null) Remove(instance);
         }
         finally
