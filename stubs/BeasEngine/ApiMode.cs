@@ -75,6 +75,8 @@ internal static class ApiMode
     public static async Task RunAsync(int port, string company, string? server)
     {
         var builder = WebApplication.CreateSlimBuilder();
+        // The engine inherits the web API's environment (ASPNETCORE_*, Kestrel__*): none of it is its own.
+        builder.Configuration.Sources.Clear();
         builder.Logging.ClearProviders();
         builder.Logging.AddSimpleConsole(o => o.SingleLine = true);
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
