@@ -12,5 +12,5 @@ internal sealed class BeasScriptDatabase(BeasDbContext db) : IBeasScriptSql
     /// A new query helper is built for every call over the shared context; the row values and their
     /// column names are returned together.
     /// </summary>
-    public (object?[] Row, string[] Columns) First(string sql, object?[] args) => new PkSql(db).FirstWithColumns(sql, args);
+    public (object?[] Columns, string[] Names) First(string sql, object?[] args) => new PkSql(db).FirstWithColumns(sql, args);
 }

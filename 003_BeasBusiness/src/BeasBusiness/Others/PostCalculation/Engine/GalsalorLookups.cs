@@ -138,7 +138,7 @@ internal sealed class GalsalorLookups : IGalsalorLookups
     }
 
     /// <inheritdoc/>
-    public async Task<(decimal? Full, decimal? Mtl, string? CostCenter)?> ItemGroupSurchargeAsync(
+    public async Task<(decimal? OverheadPct, decimal? Surcharge, string? WhsCode)?> ItemGroupSurchargeAsync(
         string itemCode, CancellationToken ct)
     {
         var row = await db.Items.AsNoTracking()

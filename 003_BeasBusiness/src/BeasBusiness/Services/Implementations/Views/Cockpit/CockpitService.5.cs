@@ -5,7 +5,7 @@ using BeasBusiness.Models.ResourceGroup;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using BeasBusiness.Others.Shared;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;

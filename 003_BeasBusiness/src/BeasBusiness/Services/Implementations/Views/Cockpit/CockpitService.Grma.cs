@@ -4,7 +4,7 @@ using BeasBusiness.Models.MaterialRequirementsHeader;
 using BeasBusiness.Models.ProductionTime;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;

@@ -3,7 +3,7 @@ using System.Text.Json;
 using BeasBusiness.Data;
 using BeasBusiness.Models.InventoryHistory;
 using BeasBusiness.Others.Shared;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 

@@ -11,7 +11,7 @@ using BeasBusiness.Models.ProductionOrder;
 using BeasBusiness.Models.SalesOrder;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Others.Tenant;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

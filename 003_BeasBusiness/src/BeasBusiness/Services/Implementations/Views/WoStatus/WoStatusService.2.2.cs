@@ -2,7 +2,7 @@ using System.Linq.Expressions;
 using BeasBusiness.Data;
 using BeasBusiness.Models.WoStatus;
 using BeasBusiness.Others.Shared;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 

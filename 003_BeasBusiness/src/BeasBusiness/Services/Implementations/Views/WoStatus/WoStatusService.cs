@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
 using BeasBusiness.Data;
 using BeasBusiness.Models.Views.WorkOrderRoutingStatus;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 
 namespace BeasBusiness.Services.Implementations.Views.WoStatus

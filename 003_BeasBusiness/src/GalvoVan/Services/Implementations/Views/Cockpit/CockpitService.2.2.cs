@@ -13,7 +13,7 @@ using BeasBusiness.Models.WorkOrder.WorkOrderAssigned;
 using BeasBusiness.Models.WorkOrder.WorkOrderFinalized;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Others.Utils;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 

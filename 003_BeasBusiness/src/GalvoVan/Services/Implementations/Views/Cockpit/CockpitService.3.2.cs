@@ -6,7 +6,7 @@ using BeasBusiness.Models.Warehouse.Stock;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Implementations.Business.MaterialRequirementsHeader;
 using BeasBusiness.Services.Implementations.Business.Warehouse;
 using BeasBusiness.Services.Implementations.Business.WorkOrder.WorkOrderOperation;

@@ -7,7 +7,7 @@ using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Others.Tenant;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 using BeasBusiness.Data;
 using Microsoft.EntityFrameworkCore;

@@ -2,7 +2,7 @@ using BeasBusiness.Data;
 using BeasBusiness.Models.InventoryHistory;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Others.Tenant;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using BeasBusiness.Others.WorkOrders;
 using BeasBusiness.Data;
-using BeasBusiness.Others.Utils.Formatters;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
