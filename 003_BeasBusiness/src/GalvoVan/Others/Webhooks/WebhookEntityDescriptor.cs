@@ -1,8 +1,6 @@
 namespace BeasBusiness.Others.Webhooks;
 
 /// <summary>
-/// One subscribable webhook entity: the OData entity set name that event types are built from
-/// ("Items" gives "items.created"). Written from its callers (WebhookEntityRegistry,
-/// WebhookEventInterceptor).
+/// One subscribable entity of the webhook catalog: the OData entity set name its events are named after.
 /// </summary>
 public sealed record WebhookEntityDescriptor(string EntityName);
