@@ -9,10 +9,3 @@ namespace BeasBusiness.Others.Precalculation.Engine;
 /// work-value delegates are optional.
 /// </summary>
 internal sealed record PkBuffer(bool Hana, Func<decimal> Execs, Action<decimal> SetExecs, Func<IReadOnlyCollection<string>, KeyValuePair<string, object?>[]> Read, Action<IReadOnlyCollection<string>, IReadOnlyList<object?>> Write, Func<IDictionary<string, decimal?>, KeyValuePair<string, object?>[]>? ReadWorkValues = null, Action<IReadOnlyCollection<string>, IReadOnlyList<decimal?>>? WriteWorkValues = null);
-
-/// <summary>
-/// Scale holds the decimal places of the column; Type is optional.
-/// </summary>
-internal sealed record PkColumn(string Name, int Scale, Type? Type = null);
-
-internal sealed record PkLoaded(PkBuffer Buffer, PkEnvironment Environment, IReadOnlyDictionary<string, PkColumn> Columns);

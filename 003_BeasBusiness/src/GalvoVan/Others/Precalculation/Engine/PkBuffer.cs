@@ -240,3 +240,11 @@ internal static class PkColumnTypes
         ["mengenausschuss"] = 6, ["ugpentry"] = 0, ["wo_splits"] = 0, ["displayfactor"] = 6
     };
 }
+
+
+/// <summary>
+/// Scale holds the decimal places of the column; Type is optional.
+/// </summary>
+internal sealed record PkColumn(string Name, int Scale, Type? Type = null);
+
+internal sealed record PkLoaded(PkBuffer Buffer, PkEnvironment Environment, IReadOnlyDictionary<string, PkColumn> Columns);

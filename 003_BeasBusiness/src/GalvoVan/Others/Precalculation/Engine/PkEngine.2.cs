@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pb = BeasBusiness.Others.Precalculation.Engine.PkBasic;
 
 namespace BeasBusiness.Others.Precalculation.Engine
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pb = BeasBusiness.OfficialFunctions.DbPrimitives;
 
 namespace BeasBusiness.Others.Precalculation.Engine;
 

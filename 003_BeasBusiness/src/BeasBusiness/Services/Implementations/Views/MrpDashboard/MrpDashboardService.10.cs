@@ -3,7 +3,6 @@ using BeasBusiness.Models.Views.MrpDashboard;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Migrations;
-using Mrp = BeasBusiness.Models.Mrp;
 
 namespace BeasBusiness.Services.Implementations.Views.MrpDashboard;
 

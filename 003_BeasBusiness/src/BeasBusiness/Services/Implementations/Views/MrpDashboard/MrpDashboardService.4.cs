@@ -1,5 +1,3 @@
-using BeasBusiness.Data.Entities.SAP.公用;
-using BeasBusiness.Data.Entities.SAP.計畫;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -1,7 +1,4 @@
 using BeasBusiness.Data;
-using BeasBusiness.Data.Models.Views.MrpDashboard;
-using BeasBusiness.LogicModels.Responses.OdataResponse;
-using BeasBusiness.Services.Handlers.Database;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -197,10 +194,6 @@ namespace BeasBusiness.Services.Implementations.Views.MrpDashboard
 
         // A pegging line with the item code its demand is attributed to.
         private sealed record PeggedLine(DetailRow Line, string PegItemCode);
-
-        // A requirement line with the item codes it could be attributed to and a
-        // fallback code.
-        private sealed partial record PegCandidates(DetailRow Line, List<string> Codes, string? Fallback);
 
         // A planned order of the expanded work order with the item it produces.
         internal sealed class WorkOrderProduct

@@ -1,4 +1,3 @@
-using BeasBusiness.Constants;
 using BeasBusiness.Data;
 using BeasBusiness.Models.Cockpit;
 using BeasBusiness.Models.WoStatus;

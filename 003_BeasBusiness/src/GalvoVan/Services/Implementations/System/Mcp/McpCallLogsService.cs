@@ -1,6 +1,7 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.Mcp;
 using BeasBusiness.Services.Repositories.System.Mcp;
+using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.System.Mcp;
 
@@ -14,6 +15,27 @@ public class McpCallLogsService : IMcpCallLogsRepository
     public McpCallLogsService(BeasDbContext beasContext)
     {
         this.beasContext = beasContext;
+    }
+
+    /// <summary>The recorded calls, read-only, for OData queries.</summary>
+    public IQueryable<McpCallLogDto> Get()
+    {
+        return beasContext.McpCallLogs.AsNoTracking().Select(log => new McpCallLogDto
+        {
+            Id = log.Id,
+            CreatedAtUtc = log.CreatedAtUtc,
+            UserCode = log.UserCode,
+            AuthMethod = log.AuthMethod,
+            ClientName = log.ClientName,
+            ClientVersion = log.ClientVersion,
+            OAuthClientId = log.OAuthClientId,
+            SessionId = log.SessionId,
+            ToolName = log.ToolName,
+            Arguments = log.Arguments,
+            Outcome = log.Outcome,
+            Message = log.Message,
+            DurationMs = log.DurationMs
+        });
     }
 
     public async Task RecordAsync(McpCallLogDto call, CancellationToken cancellationToken = default)
