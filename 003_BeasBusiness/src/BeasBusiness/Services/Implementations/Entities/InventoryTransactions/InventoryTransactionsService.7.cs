@@ -22,7 +22,7 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
         /// Only possible once the valuation calc has run, so this is best-effort. A
         /// line that does not resolve is reported, never guessed.
         /// </summary>
-        public async Task<List<InventoryTransactionBinBookingErrorDto>> BookPostedTransactionBinsAsync(
+        private async Task<List<InventoryTransactionBinBookingErrorDto>> BookPostedTransactionBinsAsync(
             int objectType,
             int documentEntry,
             IReadOnlyList<BeasBinMovement> movements,

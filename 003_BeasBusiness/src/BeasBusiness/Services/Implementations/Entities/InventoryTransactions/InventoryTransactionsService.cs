@@ -371,4 +371,62 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
         if (ReadInt(response, "DocEntry") is not { } posted) { throw new InvalidOperationException($"SAP accepted the {document} but returned no DocEntry; the document may exist without being reported here."); }
         return (posted, ReadInt(response, "DocNum"));
     }
+
+    private sealed record ResolvedItem(
+        string ItemCode,
+        string Description,
+        string? Version,
+        decimal Quantity,
+        bool BatchManaged,
+        bool SerialManaged,
+        string? DefaultWarehouse,
+        string? ProjectCode,
+        string? CostCenter);
+    private sealed record ResolvedWarehouse(string Code, bool SapBins, bool BeasBins)
+    {
+        /// <summary>
+        /// A warehouse counts as bin-managed when either bin flag is set; only when both are false
+        /// is it treated as having no bins.
+        /// </summary>
+        public bool BinManaged => SapBins || BeasBins;
+    }
+    private sealed record IssueLine(
+        GoodsIssueLineRequestDto Request,
+        WorkOrderReservationOwner WorkOrder,
+        string MaterialItemCode
+    )
+    {
+    }
+    private sealed record LineInput(
+        string ItemCode,
+        string? ItemDescription,
+        string? Version,
+        decimal Quantity,
+        string? ProjectCode,
+        string? CostCenter);
+    private sealed record ResolvedBin(string Code, int? AbsEntry);
+
+        private sealed record QcOrderOutcome(
+            List<string> ChargeIds,
+            List<InventoryTransactionQcOrderErrorDto> Errors,
+            HashSet<int> LinesUnderInspection,
+            HashSet<int> LinesDecidedByClosedOrder);
+        private sealed record ResolvedTransferLine(
+            ResolvedLine Source,
+            ResolvedWarehouse ToWarehouse,
+            ResolvedBin ToBin);
+        private sealed record TargetResolution(
+            InventoryTransactionResultDto? Refusal,
+            string WarehouseCode,
+            string BinCode,
+            int? BinAbsEntry,
+            bool BeasBin) {
+
+            /// <summary>
+            /// A refusal carries no target: both codes are empty, BinAbsEntry is null and
+            /// BeasBin is false, so read the other fields only when Refusal is null.
+            /// </summary>
+            public static TargetResolution From(InventoryTransactionResultDto refusal) =>
+                new(refusal, "", "", null, false);
+        }
 }

@@ -20,7 +20,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
         /// this exact item (case-insensitive), and whether such an item-matching order is not
         /// closed.
         /// </summary>
-        public async Task<ExistingOrders> CheckIfOrderExistsByChargeIdItemCodeAndDocNumberAsync(string chargeId, string itemCode, int documentNumber, string orderPerBatch)
+        private async Task<ExistingOrders> CheckIfOrderExistsByChargeIdItemCodeAndDocNumberAsync(string chargeId, string itemCode, int documentNumber, string orderPerBatch)
         {
             // A null ClosedFlag becomes an empty string so Distinct groups it with empty values
             // and IsClosed never gets null.

@@ -17,7 +17,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         return (w?.BeasLocked ?? "").Trim().ToUpper();
     }
 
-    public async Task<DocumentLineOrigin> GetDocumentLineOriginAsync(string orderType, BeasBusiness.Models.QcOrder.QcOrderCreation.QcOrderInventoryDocumentLine line)
+    private async Task<DocumentLineOrigin> GetDocumentLineOriginAsync(string orderType, BeasBusiness.Models.QcOrder.QcOrderCreation.QcOrderInventoryDocumentLine line)
     {
         if (orderType == "W")
         {

@@ -13,7 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
         /// otherwise, only when the item has no reference rows at all, the item's own released
         /// plan; else null.
         /// </summary>
-        public async Task<InspectionPlanMatch?> ResolveInspectionPlanAsync(string itemCode, decimal quantity, DateTime referenceDate, string orderType, string? cardCode, string? whsCode, string? version)
+        private async Task<InspectionPlanMatch?> ResolveInspectionPlanAsync(string itemCode, decimal quantity, DateTime referenceDate, string orderType, string? cardCode, string? whsCode, string? version)
         {
             // Referenz-Zeilen mit übereinstimmendem Artikel vorladen und fachliche
             // Kriterien hier anwenden. Für jede Zeile wird dann gezielt der freigegebene

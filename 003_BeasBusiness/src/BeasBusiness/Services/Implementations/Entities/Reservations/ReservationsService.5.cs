@@ -13,7 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Reservations
         /// never null. Only bin code, bin entry and quantity are filled, other fields stay empty or
         /// zero.
         /// </summary>
-        public async Task<StockPosition[]> GetStockPositionsForItemAsync(
+        private async Task<StockPosition[]> GetStockPositionsForItemAsync(
             string itemCode,
             string warehouseCode,
             bool binManaged,

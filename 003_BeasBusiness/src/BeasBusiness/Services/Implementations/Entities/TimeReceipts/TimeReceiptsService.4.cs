@@ -17,7 +17,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts;
 
 public partial class TimeReceiptsService : ITimeReceiptsRepository
 {
-    public async Task<List<TimeReceiptScrapDB>> GetTimeReceiptTimeRegistrationScrapAsync(
+    internal async Task<List<TimeReceiptScrapDB>> GetTimeReceiptTimeRegistrationScrapAsync(
     TimeReceiptDto dto,
     int systemNumber,
     CancellationToken ct = default)

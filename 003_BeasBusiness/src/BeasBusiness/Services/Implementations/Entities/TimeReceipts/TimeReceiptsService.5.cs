@@ -21,7 +21,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts;
 
 public partial class TimeReceiptsService : ITimeReceiptsRepository
 {
-    public async Task<List<TimeReceiptScrapDB>> BuildScrapLinesFromDistributionAsync(int systemNumber,
+    internal async Task<List<TimeReceiptScrapDB>> BuildScrapLinesFromDistributionAsync(int systemNumber,
         TimeReceiptDto dto,
         CancellationToken ct = default)
     {

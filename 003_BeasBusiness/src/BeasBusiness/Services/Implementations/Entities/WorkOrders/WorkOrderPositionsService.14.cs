@@ -84,30 +84,12 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     /// One inventory transfer line with a from or to bin code
     /// and its optional batch.
     /// </summary>
-    internal sealed record TransferBinRow(
-        int DocEntry,
-        int LineNum,
-        bool IsFrom,
-        string BinCode,
-        int? BatchAbsEntry,
-        string BatchNumber);
 
     /// <summary>
     /// One batch/serial on an inventory document line, with its warehouse,
     /// item, quantity and status. <see cref="IsSerial"/> tells whether
     /// <see cref="DistNumber"/> is a serial number or a batch number.
     /// </summary>
-    internal sealed record DocumentBatchRow(
-        int DocEntry,
-        int LineNum,
-        string? WarehouseCode,
-        string? ItemCode,
-        int? SysNumber,
-        decimal? Quantity,
-        string DistNumber,
-        int? AbsEntry,
-        bool IsSerial,
-        string BatchStatus);
 
     private sealed partial record SubAssemblyDefaults(
         string? Warehouse,

@@ -9,7 +9,6 @@ using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json;
-using UiLangCookieOpts = BeasBusiness.Services.Implementations.Localization.BeasLocalizationConstants.CookieOptions;
 
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {

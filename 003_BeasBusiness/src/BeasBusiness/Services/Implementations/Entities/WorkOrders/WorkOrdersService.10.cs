@@ -17,7 +17,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public partial class WorkOrdersService : IWorkOrdersRepository
 {
-    public async Task<WorkOrderFromCalculationLookups> GetLookupsAsync(CancellationToken ct = default)
+    internal async Task<WorkOrderFromCalculationLookups> GetLookupsAsync(CancellationToken ct = default)
     {
         var branches = await _salesCalculationsClientApi.GetActiveBranchesAsync(cancellationToken: ct);
         // Only the first 5000 calculations are fetched; any beyond that are absent from the

@@ -305,7 +305,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// path always stops. With an override, the preview hash must still match, otherwise the
         /// method throws. On that path warnings are rebuilt only so they can be returned.
         /// </summary>
-        public async Task<WorkOrderFromCalculationResult> PerformCalculationFromWorkOrderFromCalculation(
+        internal async Task<WorkOrderFromCalculationResult> PerformCalculationFromWorkOrderFromCalculation(
             WorkOrderFromCalculationRequestDto request,
             CancellationToken ct = default)
         {

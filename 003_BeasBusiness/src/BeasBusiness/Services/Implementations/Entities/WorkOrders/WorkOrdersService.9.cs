@@ -79,7 +79,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
         }
 
-        public async Task<WorkOrderFromCalculationLookups> GetWorkOrderStructureLookupsAsync(List<PrecalculationStructureDB> structure, PrecalculationDB calculation, CancellationToken ct = default)
+        internal async Task<WorkOrderFromCalculationLookups> GetWorkOrderStructureLookupsAsync(List<PrecalculationStructureDB> structure, PrecalculationDB calculation, CancellationToken ct = default)
         {
             // Production type and work center are taken from the first structure row only. With an
             // empty list, both ids are looked up with null.

@@ -22,34 +22,11 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions {
         /// <summary>
         /// Line numbers sit in hash sets, so adding a line twice keeps one entry.
         /// </summary>
-        private sealed record QcOrderOutcome(
-            List<string> ChargeIds,
-            List<InventoryTransactionQcOrderErrorDto> Errors,
-            HashSet<int> LinesUnderInspection,
-            HashSet<int> LinesDecidedByClosedOrder);
 
-        private sealed record ResolvedTransferLine(
-            ResolvedLine Source,
-            ResolvedWarehouse ToWarehouse,
-            ResolvedBin ToBin);
 
         /// <summary>
         /// Holds either a resolved warehouse and bin for a transfer or the result to return
         /// instead.
         /// </summary>
-        private sealed record TargetResolution(
-            InventoryTransactionResultDto? Refusal,
-            string WarehouseCode,
-            string BinCode,
-            int? BinAbsEntry,
-            bool BeasBin) {
-
-            /// <summary>
-            /// A refusal carries no target: both codes are empty, BinAbsEntry is null and
-            /// BeasBin is false, so read the other fields only when Refusal is null.
-            /// </summary>
-            public static TargetResolution From(InventoryTransactionResultDto refusal) =>
-                new(refusal, "", "", null, false);
-        }
     }
 }

@@ -1,3 +1,4 @@
+using BeasBusiness.Models.MrpResult;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;

@@ -24,7 +24,6 @@ namespace BeasBusiness.Services.Implementations.Entities.MrpScenarios
 {
     public partial class MrpScenariosService(BeasDbContext beasContext, ISystemSettingsRepository systemSettings, TimeProvider timeProvider) : IMrpScenariosRepository
     {
-        public IQueryable<global::BeasBusiness.Models.MrpScenario.MrpScenarioDto> Get() => beasContext.MrpScenarios.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.MrpScenario.MrpScenarioMapper.FromDbToDto);
 
         /// <summary>
         /// Returns an untracked query, so the results cannot be changed and saved through this

@@ -452,5 +452,36 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemRoutingDALROR
                 ModifiedUser      = currentUser
             });
         }
+
+        /// <summary>Tool master type (BEAS_WKZ.WKZTYP_ID) of a utility, see ToolDomain.TypeUtility.</summary>
+        private const string ToolTypeUtility = "H";
+
+        // ============================================================
+        //  LISTS: tools are "W" rows whose tool master is not a utility ("H"), utilities the "H" ones
+        // ============================================================
+        private IQueryable<global::BeasBusiness.Models.Item.ItemRouting.ItemRoutingDALROREL.ItemRoutingTUPADB> Rows(string resourceType) =>
+            beasContext.ItemRoutingTools.AsNoTracking().Where(t => t.ResourceType == resourceType);
+
+        public IQueryable<ItemRoutingToolDto> GetTools() =>
+            Rows(TypeToolOrUtility).Where(t => t.Tool == null || t.Tool.ToolTypeId != ToolTypeUtility).Select(ItemRoutingDALRORELMapper.ToToolDto);
+
+        public IQueryable<ItemRoutingUtilityDto> GetUtilities() =>
+            Rows(TypeToolOrUtility).Where(t => t.Tool != null && t.Tool.ToolTypeId == ToolTypeUtility).Select(ItemRoutingDALRORELMapper.ToUtilityDto);
+
+        public IQueryable<ItemRoutingParallelDto> GetParallelResources() => Rows(TypeParallel).Select(ItemRoutingDALRORELMapper.ToParallelDto);
+
+        public IQueryable<ItemRoutingAlternativeDto> GetAlternativeResources() => Rows(TypeAlternative).Select(ItemRoutingDALRORELMapper.ToAlternativeDto);
+
+        public Task<ItemRoutingToolDto?> GetToolAsync(string itemCode, int positionId, int toolPositionId) =>
+            Rows(TypeToolOrUtility).Where(t => t.ItemCode == itemCode && t.PositionId == positionId && t.ToolPositionId == toolPositionId).Select(ItemRoutingDALRORELMapper.ToToolDto).FirstOrDefaultAsync();
+
+        public Task<ItemRoutingUtilityDto?> GetUtilityAsync(string itemCode, int positionId, int toolPositionId) =>
+            Rows(TypeToolOrUtility).Where(t => t.ItemCode == itemCode && t.PositionId == positionId && t.ToolPositionId == toolPositionId).Select(ItemRoutingDALRORELMapper.ToUtilityDto).FirstOrDefaultAsync();
+
+        public Task<ItemRoutingParallelDto?> GetParallelAsync(string itemCode, int positionId, int toolPositionId) =>
+            Rows(TypeParallel).Where(t => t.ItemCode == itemCode && t.PositionId == positionId && t.ToolPositionId == toolPositionId).Select(ItemRoutingDALRORELMapper.ToParallelDto).FirstOrDefaultAsync();
+
+        public Task<ItemRoutingAlternativeDto?> GetAlternativeAsync(string itemCode, int positionId, int toolPositionId) =>
+            Rows(TypeAlternative).Where(t => t.ItemCode == itemCode && t.PositionId == positionId && t.ToolPositionId == toolPositionId).Select(ItemRoutingDALRORELMapper.ToAlternativeDto).FirstOrDefaultAsync();
     }
 }

@@ -390,5 +390,36 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderRou
                 other.Active = 0;
             }
         }
+
+        /// <summary>Tool master type (BEAS_WKZ.WKZTYP_ID) of a utility, see ToolDomain.TypeUtility.</summary>
+        private const string ToolTypeUtility = "H";
+
+        // ============================================================
+        //  LISTS: tools are "W" rows whose tool master is not a utility ("H"), utilities the "H" ones
+        // ============================================================
+        private IQueryable<WorkOrderRoutingTUPADB> Rows(string resourceType) =>
+            beasContext.WorkOrderRoutingTools.AsNoTracking().Where(t => t.ResourceType == resourceType);
+
+        public IQueryable<WorkOrderRoutingToolDto> GetTools() =>
+            Rows(TypeToolOrUtility).Where(t => t.Tool == null || t.Tool.ToolTypeId != ToolTypeUtility).Select(WorkOrderRoutingDALRORELMapper.ToToolDto);
+
+        public IQueryable<WorkOrderRoutingUtilityDto> GetUtilities() =>
+            Rows(TypeToolOrUtility).Where(t => t.Tool != null && t.Tool.ToolTypeId == ToolTypeUtility).Select(WorkOrderRoutingDALRORELMapper.ToUtilityDto);
+
+        public IQueryable<WorkOrderRoutingParallelDto> GetParallelResources() => Rows(TypeParallel).Select(WorkOrderRoutingDALRORELMapper.ToParallelDto);
+
+        public IQueryable<WorkOrderRoutingAlternativeDto> GetAlternativeResources() => Rows(TypeAlternative).Select(WorkOrderRoutingDALRORELMapper.ToAlternativeDto);
+
+        public Task<WorkOrderRoutingToolDto?> GetToolAsync(int docEntry, int lineNumber, int posId, int toolPositionId) =>
+            Rows(TypeToolOrUtility).Where(t => t.DocEntry == docEntry && t.LineNumber == lineNumber && t.PosId == posId && t.ToolPositionId == toolPositionId).Select(WorkOrderRoutingDALRORELMapper.ToToolDto).FirstOrDefaultAsync();
+
+        public Task<WorkOrderRoutingUtilityDto?> GetUtilityAsync(int docEntry, int lineNumber, int posId, int toolPositionId) =>
+            Rows(TypeToolOrUtility).Where(t => t.DocEntry == docEntry && t.LineNumber == lineNumber && t.PosId == posId && t.ToolPositionId == toolPositionId).Select(WorkOrderRoutingDALRORELMapper.ToUtilityDto).FirstOrDefaultAsync();
+
+        public Task<WorkOrderRoutingParallelDto?> GetParallelAsync(int docEntry, int lineNumber, int posId, int toolPositionId) =>
+            Rows(TypeParallel).Where(t => t.DocEntry == docEntry && t.LineNumber == lineNumber && t.PosId == posId && t.ToolPositionId == toolPositionId).Select(WorkOrderRoutingDALRORELMapper.ToParallelDto).FirstOrDefaultAsync();
+
+        public Task<WorkOrderRoutingAlternativeDto?> GetAlternativeAsync(int docEntry, int lineNumber, int posId, int toolPositionId) =>
+            Rows(TypeAlternative).Where(t => t.DocEntry == docEntry && t.LineNumber == lineNumber && t.PosId == posId && t.ToolPositionId == toolPositionId).Select(WorkOrderRoutingDALRORELMapper.ToAlternativeDto).FirstOrDefaultAsync();
     }
 }

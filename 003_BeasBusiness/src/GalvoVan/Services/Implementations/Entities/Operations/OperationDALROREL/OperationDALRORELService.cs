@@ -468,5 +468,24 @@ namespace BeasBusiness.Services.Implementations.Entities.Operations.OperationDAL
             public string? UDF14 { get; set; }
             public string? UDF15 { get; set; }
         }
+
+        /// <summary>Tool master type (BEAS_WKZ.WKZTYP_ID) of a utility, see ToolDomain.TypeUtility.</summary>
+        private const string ToolTypeUtility = "H";
+
+        // ============================================================
+        //  LISTS: tools are "W" rows whose tool master is not a utility ("H"), utilities the "H" ones
+        // ============================================================
+        private IQueryable<OperationTUPADB> Rows(string resourceType) =>
+            beasContext.OperationTools.AsNoTracking().Where(t => t.ResourceType == resourceType);
+
+        public IQueryable<OperationToolDto> GetTools() =>
+            Rows(TypeToolOrUtility).Where(t => t.Tool == null || t.Tool.ToolTypeId != ToolTypeUtility).Select(OperationDALRORELMapper.ToToolDto);
+
+        public IQueryable<OperationUtilityDto> GetUtilities() =>
+            Rows(TypeToolOrUtility).Where(t => t.Tool != null && t.Tool.ToolTypeId == ToolTypeUtility).Select(OperationDALRORELMapper.ToUtilityDto);
+
+        public IQueryable<OperationParallelDto> GetParallelResources() => Rows(TypeParallel).Select(OperationDALRORELMapper.ToParallelDto);
+
+        public IQueryable<OperationAlternativeDto> GetAlternativeResources() => Rows(TypeAlternative).Select(OperationDALRORELMapper.ToAlternativeDto);
     }
 }
