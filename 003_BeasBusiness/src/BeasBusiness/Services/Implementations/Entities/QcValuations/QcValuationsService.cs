@@ -1,3 +1,4 @@
+using LinqKit;
 using BeasBusiness.Data;
 using BeasBusiness.Mappings.Entities.QcValuation;
 using BeasBusiness.Models.QcValuation;
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcValuations;
 
 public partial class QcValuationsService : IQcValuationsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.QcValuation.QcValuationDto> Get() => from v in beasContext.QcValuations.AsNoTracking().AsExpandable() join g in beasContext.QcGroups.AsNoTracking() on v.GroupId equals g.Code into groups from grp in groups.DefaultIfEmpty() select global::BeasBusiness.Mappings.Entities.QcValuation.QcValuationMapper.FromDbToDto.Invoke(v, grp);
     private readonly BeasDbContext beasContext;
 
     public QcValuationsService(BeasDbContext beasContext)

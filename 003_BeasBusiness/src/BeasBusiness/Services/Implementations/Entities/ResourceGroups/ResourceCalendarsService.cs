@@ -1,3 +1,4 @@
+using LinqKit;
 using System.Security.Claims;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -34,6 +35,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ResourceGroups
     /// </summary>
     public class ResourceCalendarsService(BeasDbContext beasContext) : IResourceCalendarsRepository
     {
+        public IQueryable<ResourceCalendarDto> Get() => from rc in beasContext.ResourceCalendars.AsNoTracking().AsExpandable() join fc in beasContext.FactoryCalendars.AsNoTracking() on rc.DateId equals fc.DateId into days from factoryDay in days.DefaultIfEmpty() select ResourceCalendarMapper.FromDbToDto.Invoke(rc, factoryDay);
         /// <summary>
         /// The primary-constructor parameter is copied into a readonly field so the context
         /// reference cannot be swapped after construction; the context's lifetime belongs to

@@ -22,6 +22,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts;
 /// </summary>
 public partial class TimeReceiptsService : ITimeReceiptsRepository
 {
+    public IQueryable<TimeReceiptDto> Get() => beasContext.ProductionTimes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.TimeReceipt.TimeReceiptMapper.FromDbToDto);
     /// <summary>Resource type "Parallel".</summary>
     private const string ResourceTypeParallel = "A";
 

@@ -35,6 +35,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 /// </summary>
 public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 {
+    public IQueryable<WorkOrderPositionDto> Get() => beasContext.WorkOrdersPositions.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderPosition.WorkOrderPositionMapper.FromDbToDto);
     /// <summary>
     /// Step between line numbers when no other step is given, e.g. 10, 20, 30.
     /// </summary>

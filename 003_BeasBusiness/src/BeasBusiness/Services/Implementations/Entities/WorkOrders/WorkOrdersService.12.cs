@@ -375,55 +375,6 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// when they do not - a preset the user cannot type back in is worse than an empty field.
         /// No counters are consumed: the real number is taken at save.
         /// </summary>
-        public async Task<WorkOrderDto> GetCreateDefaultsAsync(CancellationToken ct = default)
-        {
-            var setup = await ReadCompanySetupAsync(new[] { "auftr_typ", "auftr_name", "auftr_prior_id" });
-            var carriedType = setup.GetValueOrDefault("auftr_typ");
-            var nameFromSetup = setup.GetValueOrDefault("auftr_name");
-            var priorityFromSetup = setup.GetValueOrDefault("auftr_prior_id");
-
-            string priorityId = null;
-            // A code longer than the 20-character column cannot be in the master list, so it is
-            // not looked up.
-            if (FitsColumn(priorityFromSetup, 20))
-                priorityId = (await FindPriorityAsync(priorityFromSetup, ct))?.PriorityId.Trim();
-
-            // Without a valid setup priority, the alphabetically first priority is used; null only
-            // when the list is empty.
-            priorityId ??= (await beasContext.Priorities.AsNoTracking().OrderBy(p => p.PriorityId).Select(p => p.PriorityId).FirstOrDefaultAsync(ct))?.Trim();
-
-            ProductionTypeDB productionType = null;
-            if (FitsColumn(carriedType, 20))
-                productionType = await FindProductionTypeAsync(carriedType, ct);
-
-            // The type comes from the master row, not from the setup, so its stored spelling is
-            // used.
-            var type = productionType?.Code.Trim();
-
-            var today = DateTime.Today;
-
-            var defaults = new WorkOrderDto
-            {
-                DocEntry = 0,
-                Type = type,
-                PriorityId = priorityId,
-                CustomerName = nameFromSetup,
-                OrderDate = today,
-                DeliveryDate = today,
-                Status = "Open",
-                Closed = false
-            };
-
-            // A missing production type leaves TimeCalculate on; the other switches default to
-            // off.
-            defaults.TimeCalculate = (productionType?.TimeCalculate).GetValueOrDefault(1) == 1;
-            defaults.Overhead = productionType?.OverheadCosts == 1;
-            defaults.PlanningOrder = productionType?.PlanningOrder == 1;
-            defaults.Unvisible = productionType?.Invisible == 1;
-            defaults.Locked = productionType?.Locked == 1;
-
-            return defaults;
-        }
 
         /// <summary>
         /// Seeding only fills what is missing and overwrites nothing.

@@ -1,3 +1,4 @@
+using LinqKit;
 using BeasBusiness.Data;
 using BeasBusiness.Models.BatchNumber;
 using BeasBusiness.Services.Repositories.Entities;
@@ -10,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.BatchNumbers;
 /// </summary>
 public class BatchNumbersService : IBatchNumbersRepository
 {
+    public IQueryable<global::BeasBusiness.Models.BatchNumber.BatchNumberDto> Get() => from b in beasContext.BatchNumbers.AsNoTracking().AsExpandable() join i in beasContext.Items.AsNoTracking() on b.ItemCode equals i.ItemCode into items from item in items.DefaultIfEmpty() select global::BeasBusiness.Mappings.Entities.BatchNumber.BatchNumberMapper.FromDbToDto.Invoke(b, item);
     private readonly BeasDbContext beasContext;
 
     public BatchNumbersService(BeasDbContext beasContext)

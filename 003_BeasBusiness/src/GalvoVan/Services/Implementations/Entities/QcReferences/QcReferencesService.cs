@@ -1,3 +1,4 @@
+using LinqKit;
 using BeasBusiness.Data;
 using BeasBusiness.Models.QcReference;
 using Microsoft.EntityFrameworkCore;
@@ -12,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcReferences
         BeasDbContext beasContext,
         ISystemSettingsRepository systemSettings) : IQcReferencesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.QcReference.QcReferenceDto> Get() => from r in beasContext.QcReferences.AsNoTracking().AsExpandable() join p in beasContext.QcInspectionPlans.AsNoTracking().Where(p => p.CustomerId == "") on r.InspectionPlanId equals p.ItemCode into plans from plan in plans.DefaultIfEmpty() join b in beasContext.BusinessPartners.AsNoTracking() on r.CardCode equals b.CardCode into partners from partner in partners.DefaultIfEmpty() join i in beasContext.Items.AsNoTracking() on r.ItemCode equals i.ItemCode into items from item in items.DefaultIfEmpty() select global::BeasBusiness.Mappings.Entities.QcReference.QcReferenceMapper.FromDbToDto.Invoke(r, plan, partner != null ? partner.CardName : null, item != null ? item.InventoryUoMCode : null);
         /// <summary>
         /// The misspelt key is kept as written because it must match the stored setting name
         /// exactly.

@@ -1,3 +1,4 @@
+using LinqKit;
 using BeasBusiness.Data;
 using BeasBusiness.Mappings.Entities.QcTemplate;
 using BeasBusiness.Models.QcInspectionPlan;
@@ -11,6 +12,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcTemplates;
 
 public partial class QcTemplatesService(BeasDbContext beasContext) : IQcTemplatesRepository
 {
+    public IQueryable<QcTemplateDto> Get() => from t in beasContext.QcTemplates.AsNoTracking().AsExpandable() join g in beasContext.QcGroups.AsNoTracking() on t.GroupId equals g.Code into groups from grp in groups.DefaultIfEmpty() select QcTemplateMapper.FromDbToDto.Invoke(t, grp);
     public Task<QcTemplateDto?> GetByKeyAsync(string code)
     {
         return Get().FirstOrDefaultAsync(x => x.Code == code);

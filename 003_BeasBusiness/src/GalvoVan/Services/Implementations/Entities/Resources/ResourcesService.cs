@@ -13,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
 {
     public partial class ResourcesService : IResourcesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Resource.ResourceDto> Get() => beasContext.Resources.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Resource.ResourceMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
         private readonly IBeasResourceCalendarService calendarService;
         private readonly Services.Repositories.System.ISapAttachmentsRepository sapAttachments;

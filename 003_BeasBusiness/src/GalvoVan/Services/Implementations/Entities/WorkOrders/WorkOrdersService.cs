@@ -1,3 +1,22 @@
+using BeasBusiness.Mappings.Entities.WorkOrder;
+using BeasBusiness.Models.BeasSysSetup;
+using BeasBusiness.Models.BusinessPartner;
+using BeasBusiness.Models.BusinessPlace;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.ResourceGroup;
+using BeasBusiness.Models.TransferRequest;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPlanning;
+using BeasBusiness.Models.WorkOrder.WorkOrderPlanningLink;
+using BeasBusiness.Models.WorkOrder.WorkOrderPool;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionParameter;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
+using Microsoft.Extensions.Logging;
+using System.Globalization;
+using Microsoft.EntityFrameworkCore.Storage;
+
 using BeasBusiness.Data;
 using BeasBusiness.Models.ProductionType;
 using BeasBusiness.Models.Priority;
@@ -20,6 +39,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 public partial class WorkOrdersService : IWorkOrdersRepository
 {
+    public IQueryable<WorkOrderDto> Get() => beasContext.WorkOrders.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderMapper.FromDbToDto);
     private const string DesktopStandardPriorityId = "Std";
 
     private readonly BeasDbContext beasContext;
@@ -501,4 +521,54 @@ public partial class WorkOrdersService : IWorkOrdersRepository
             ModifiedUser = currentUser
         };
     }
+
+        public async Task<WorkOrderDto> GetCreateDefaultsAsync(CancellationToken ct = default)
+        {
+            var setup = await ReadCompanySetupAsync(new[] { "auftr_typ", "auftr_name", "auftr_prior_id" });
+            var carriedType = setup.GetValueOrDefault("auftr_typ");
+            var nameFromSetup = setup.GetValueOrDefault("auftr_name");
+            var priorityFromSetup = setup.GetValueOrDefault("auftr_prior_id");
+
+            string priorityId = null;
+            // A code longer than the 20-character column cannot be in the master list, so it is
+            // not looked up.
+            if (FitsColumn(priorityFromSetup, 20))
+                priorityId = (await FindPriorityAsync(priorityFromSetup, ct))?.PriorityId.Trim();
+
+            // Without a valid setup priority, the alphabetically first priority is used; null only
+            // when the list is empty.
+            priorityId ??= (await beasContext.Priorities.AsNoTracking().OrderBy(p => p.PriorityId).Select(p => p.PriorityId).FirstOrDefaultAsync(ct))?.Trim();
+
+            ProductionTypeDB productionType = null;
+            if (FitsColumn(carriedType, 20))
+                productionType = await FindProductionTypeAsync(carriedType, ct);
+
+            // The type comes from the master row, not from the setup, so its stored spelling is
+            // used.
+            var type = productionType?.Code.Trim();
+
+            var today = DateTime.Today;
+
+            var defaults = new WorkOrderDto
+            {
+                DocEntry = 0,
+                Type = type,
+                PriorityId = priorityId,
+                CustomerName = nameFromSetup,
+                OrderDate = today,
+                DeliveryDate = today,
+                Status = "Open",
+                Closed = false
+            };
+
+            // A missing production type leaves TimeCalculate on; the other switches default to
+            // off.
+            defaults.TimeCalculate = (productionType?.TimeCalculate).GetValueOrDefault(1) == 1;
+            defaults.Overhead = productionType?.OverheadCosts == 1;
+            defaults.PlanningOrder = productionType?.PlanningOrder == 1;
+            defaults.Unvisible = productionType?.Invisible == 1;
+            defaults.Locked = productionType?.Locked == 1;
+
+            return defaults;
+        }
 }

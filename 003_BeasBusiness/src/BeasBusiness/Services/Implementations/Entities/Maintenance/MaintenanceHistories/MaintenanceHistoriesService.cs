@@ -1,3 +1,4 @@
+using LinqKit;
 using BeasBusiness.Data;
 using BeasBusiness.Models.Maintenance.MaintenanceHistory;
 using BeasBusiness.Models.Resource.MaintenanceOrder;
@@ -13,6 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
     /// </summary>
     public class MaintenanceHistoriesService : IMaintenanceHistoriesRepository
     {
+        public IQueryable<MaintenanceHistoryDto> Get() => from h in beasContext.MaintenanceHistories.AsNoTracking().AsExpandable() join p in beasContext.MaintenancePlans.AsNoTracking() on new { h.MaintenanceNumber, h.PlanId } equals new { p.MaintenanceNumber, PlanId = (string?)p.PlanId } into plans from plan in plans.DefaultIfEmpty() select global::BeasBusiness.Mappings.Entities.Maintenance.MaintenanceHistoryMapper.FromDbToDto.Invoke(h, plan);
         /// <summary>
         /// BaseType value identifying maintenance interruptions among
         /// resource downtimes.

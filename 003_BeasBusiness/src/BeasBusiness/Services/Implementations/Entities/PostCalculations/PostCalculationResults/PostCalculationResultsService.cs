@@ -1,3 +1,5 @@
+using LinqKit;
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.PostCalculations.PostCa
 /// </summary>
 public class PostCalculationResultsService : IPostCalculationResultsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.PostCalculation.PostCalculationResult.PostCalculationResultDto> Get() => from h in beasContext.WorkOrderCalculationHeaders.AsNoTracking().AsExpandable() join p in beasContext.WorkOrdersPositions.AsNoTracking() on new { h.DocEntry, h.LineNumber } equals new { p.DocEntry, p.LineNumber } into positions from position in positions.DefaultIfEmpty() select global::BeasBusiness.Mappings.Entities.PostCalculation.PostCalculationResult.PostCalculationResultMapper.FromDbToDto.Invoke(h, position);
     /// <summary>
     /// BEAS's context
     /// </summary>

@@ -1,3 +1,4 @@
+using LinqKit;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Implementations.Entities;
 using BeasBusiness.Services.Repositories.Entities;
@@ -9,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Batches.BatchWarehouseS
 /// </summary>
 public class BatchWarehouseStocksService : IBatchWarehouseStocksRepository
 {
+    public IQueryable<global::BeasBusiness.Models.Batch.BatchWarehouseStockDto> Get() => from s in beasContext.BatchNumberWarehouses.AsNoTracking().AsExpandable() join b in beasContext.BatchNumbers.AsNoTracking() on s.MdAbsEntry equals b.AbsEntry join i in beasContext.Items.AsNoTracking() on b.ItemCode equals i.ItemCode into items from item in items.DefaultIfEmpty() select global::BeasBusiness.Mappings.Entities.Batch.BatchWarehouseStockMapper.FromDbToDto.Invoke(b, s, item);
     private readonly BeasDbContext beasContext;
 
     public BatchWarehouseStocksService(BeasDbContext beasContext)
