@@ -1,3 +1,7 @@
+using BeasBusiness.Models.Attachment;
+using BeasBusiness.Models.LegacyApi;
+using BeasBusiness.Models.System.SapAttachments;
+using BeasBusiness.Models.System.SapImages;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.OData;
 using ValdaVex.Cli;
@@ -13,6 +17,12 @@ if (args.FirstOrDefault() == EncryptionCli.ArgSwitch)
 var builder = WebApplication.CreateBuilder(args);
 builder.AddBeasLogging();
 builder.AddBeasHosting();
+
+// Folders the attachment and picture services read and write, when set.
+builder.Services.Configure<AttachmentsOptions>(builder.Configuration.GetSection("AttachmentsOptions"));
+builder.Services.Configure<QcAttachmentsOptions>(builder.Configuration.GetSection("QcAttachments"));
+builder.Services.Configure<SapAttachmentsOptions>(builder.Configuration.GetSection("SapAttachments"));
+builder.Services.Configure<SapImagesOptions>(builder.Configuration.GetSection("SapImages"));
 
 builder.Services.AddAuthorization();
 builder.Services.AddSingleton<IAuthorizationPolicyProvider, PermissionPolicyProvider>();
