@@ -30,7 +30,7 @@ public sealed class BillOfMaterialTools
 
     [McpServerTool(Name = "bill_of_material_headers_search", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Searches bill-of-materials headers: the item, its routing, version, release and block state.")]
-    [RequirePermission("bill-of-materials", AccessLevel.Read)]
+    [RequirePermission("bill-of-materials", AccessLevel.ReadOnly)]
     public static Task<CallToolResult> SearchBillOfMaterialHeadersAsync(
         IBillOfMaterialHeadersRepository headers,
         ILogger<BillOfMaterialTools> logger,
@@ -83,7 +83,7 @@ public sealed class BillOfMaterialTools
     /// </summary>
     [McpServerTool(Name = "bill_of_material_explode", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Explodes an item's bill of materials over several levels. Each row has its level, the parent item, the material and the quantity needed (in the material's stock unit) per unit of the parent and in total for the requested quantity of the top item. Only active positions valid on asOfDate are followed. Totals are net: scrap (ScrapPercentage / ScrapFixedQuantity) and formula quantities are returned per row but not added in. Positions limited to item versions carry their VersionRange. A material that appears in its own ancestry is reported with Cycle = true and not exploded further.")]
-    [RequirePermission("items", AccessLevel.Read)]
+    [RequirePermission("items", AccessLevel.ReadOnly)]
     public static Task<CallToolResult> ExplodeBillOfMaterialAsync(
         IItemMaterialsRepository itemMaterials,
         IItemsRepository items,

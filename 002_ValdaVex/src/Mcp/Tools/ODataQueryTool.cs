@@ -50,7 +50,7 @@ public sealed class ODataQueryTool
     private static readonly Regex QualifiedTypeName = new(@"\b(?:[A-Za-z_]\w*\.){2,}([A-Za-z_]\w*)\b", RegexOptions.Compiled, TimeSpan.FromMilliseconds(100));
 
     [McpServerTool(Name = "beas_odata_query", ReadOnly = true, Idempotent = true, OpenWorld = false)]
-    [RequirePermission("mcp.odata-query", AccessLevel.Read)]
+    [RequirePermission("mcp.odata-query", AccessLevel.View)]
     [Description("Runs a read-only OData query against any ValdaVex entity set not covered by a dedicated tool. Supports $filter, $select, and $orderby with standard OData v4 syntax. Requires session-token authentication. Use small $top values and $select to keep responses compact.")]
     public static async Task<string> QueryAsync(
         IHttpClientFactory httpClientFactory,
@@ -70,7 +70,7 @@ public sealed class ODataQueryTool
         {
             // Permission is checked before the entity-set name is resolved, so the list of
             // available sets is only revealed to callers holding view access.
-            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "mcp.odata-query", AccessLevel.Read);
+            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "mcp.odata-query", AccessLevel.View);
 
             // Resolve the supplied name case-insensitively to the canonical entity set.
             if (!RenrizaEntitySets.Value.TryGetValue(entitySet, out var actualEntitySet))

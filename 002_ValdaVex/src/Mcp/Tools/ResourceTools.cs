@@ -25,7 +25,7 @@ public sealed class ResourceTools
         Idempotent = true,
         OpenWorld = false)]
     [Description("Lists Beas production resources (machines, work centers) with capacity, cost, and grouping data.")]
-    [RequirePermission("resources", AccessLevel.Read)]
+    [RequirePermission("resources", AccessLevel.Get)]
     public static Task<CallToolResult> ListResourcesAsync(
         IResourcesRepository resources,
         ILogger<ResourceTools> logger,
@@ -55,7 +55,7 @@ public sealed class ResourceTools
         Idempotent = true,
         OpenWorld = false)]
     [Description("Gets one Beas production resource by its exact code.")]
-    [RequirePermission("resources", AccessLevel.Read)]
+    [RequirePermission("resources", AccessLevel.Get)]
     public static Task<CallToolResult> GetResourceAsync(
         IResourcesRepository resources,
         ILogger<ResourceTools> logger,
@@ -70,7 +70,7 @@ public sealed class ResourceTools
         Idempotent = true,
         OpenWorld = false)]
     [Description("Lists resource downtimes (planned or unplanned stops) with reason and date range. Newest first.")]
-    [RequirePermission("resources", AccessLevel.Read)]
+    [RequirePermission("resources", AccessLevel.Get)]
     public static Task<CallToolResult> ListResourceDowntimesAsync(
         IResourceDowntimesRepository resourceDowntimes,
         ILogger<ResourceTools> logger,

@@ -26,8 +26,8 @@ public sealed class ResourceWriteTools
         Idempotent = false,
         OpenWorld = false)]
     [Description("Creates a downtime (planned stop) for a production resource. The downtime blocks capacity in the given date range — verify the resource with resources_get first. The user is asked to approve the downtime before it is saved.")]
-    [RequirePermission("mcp.write-tools", AccessLevel.Read)]
-    [RequirePermission("resources", AccessLevel.FullControl)]
+    [RequirePermission("mcp.write-tools", AccessLevel.Get)]
+    [RequirePermission("resources", AccessLevel.Put)]
     public static Task<CallToolResult> CreateResourceDowntimeAsync(
         IResourceDowntimesRepository resourceDowntimes,
         IHttpContextAccessor httpContextAccessor,
@@ -51,7 +51,7 @@ public sealed class ResourceWriteTools
             // Permissions are checked again in code in addition to the attributes, so the write is
             // refused even if the attributes are bypassed.
             await McpAuthorization.EnsureWriteToolsAsync(httpContextAccessor, authorizationService);
-            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "resources", AccessLevel.FullControl);
+            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "resources", AccessLevel.Put);
 
             // Equal dates are accepted; only a range ending before it starts is rejected, and
             // before the user is asked to approve.

@@ -16,7 +16,7 @@ public sealed class RoutingTools
     /// Each search tool builds one query from its filters and pages it. Every filter is optional,
     /// so a call with no arguments pages through the whole catalog.
     /// </summary>
-    [RequirePermission("operation-catalogs", AccessLevel.Read)]
+    [RequirePermission("operation-catalogs", AccessLevel.ReadOnly)]
     [McpServerTool(Name = "operations_search", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Searches operations (routing steps) by code, description, or resource.")]
     public static Task<CallToolResult> SearchOperationsAsync(
@@ -52,7 +52,7 @@ public sealed class RoutingTools
     /// This tool uses its own permission area, separate from the operations catalog, so a caller
     /// may be able to read operation types but not operations, or the reverse.
     /// </summary>
-    [RequirePermission("operation-types", AccessLevel.Read)]
+    [RequirePermission("operation-types", AccessLevel.ReadOnly)]
     [McpServerTool(Name = "operation_types_list", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Lists operation types by code or description.")]
     public static Task<CallToolResult> ListOperationTypesAsync(
@@ -74,7 +74,7 @@ public sealed class RoutingTools
             return await McpPaging.ToPageAsync(query.OrderBy(x => x.Code), skip, limit, cancellationToken);
         });
 
-    [RequirePermission("routing-headers", AccessLevel.Read)]
+    [RequirePermission("routing-headers", AccessLevel.ReadOnly)]
     [McpServerTool(Name = "routing_headers_search", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Searches routing headers by item, type, or status.")]
     public static Task<CallToolResult> SearchRoutingHeadersAsync(
@@ -107,7 +107,7 @@ public sealed class RoutingTools
             return await McpPaging.ToPageAsync(query.OrderBy(x => x.ItemCode), skip, limit, cancellationToken);
         });
 
-    [RequirePermission("operation-catalogs", AccessLevel.Read)]
+    [RequirePermission("operation-catalogs", AccessLevel.ReadOnly)]
     [McpServerTool(Name = "operation_alternative_list", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Lists alternative resources configured on operations.")]
     public static Task<CallToolResult> ListOperationAlternativesAsync(
@@ -133,7 +133,7 @@ public sealed class RoutingTools
             return await McpPaging.ToPageAsync(query.OrderBy(x => x.OperationCode).ThenBy(x => x.AlternativePositionId), skip, limit, cancellationToken);
         });
 
-    [RequirePermission("operation-catalogs", AccessLevel.Read)]
+    [RequirePermission("operation-catalogs", AccessLevel.ReadOnly)]
     [McpServerTool(Name = "operation_parallel_list", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Lists parallel resources configured on operations.")]
     public static Task<CallToolResult> ListOperationParallelsAsync(
@@ -158,7 +158,7 @@ public sealed class RoutingTools
             return await McpPaging.ToPageAsync(query.OrderBy(x => x.OperationCode).ThenBy(x => x.ParallelPositionId), skip, limit, cancellationToken);
         });
 
-    [RequirePermission("operation-catalogs", AccessLevel.Read)]
+    [RequirePermission("operation-catalogs", AccessLevel.ReadOnly)]
     [McpServerTool(Name = "operation_tool_list", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Lists tools assigned to operations.")]
     public static Task<CallToolResult> ListOperationToolsAsync(
@@ -181,7 +181,7 @@ public sealed class RoutingTools
             return await McpPaging.ToPageAsync(query.OrderBy(x => x.OperationCode).ThenBy(x => x.ToolPositionId), skip, limit, cancellationToken);
         });
 
-    [RequirePermission("operation-catalogs", AccessLevel.Read)]
+    [RequirePermission("operation-catalogs", AccessLevel.ReadOnly)]
     [McpServerTool(Name = "operation_utility_list", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Lists utilities (auxiliary means) assigned to operations.")]
     public static Task<CallToolResult> ListOperationUtilitiesAsync(

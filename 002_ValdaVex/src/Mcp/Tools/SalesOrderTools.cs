@@ -17,7 +17,7 @@ public sealed class SalesOrderTools
     /// This tool returns header rows only. The descriptions promise newest first, and that rests on
     /// DocEntry rising with newer documents.
     /// </summary>
-    [RequirePermission("sales-orders", AccessLevel.Read)]
+    [RequirePermission("sales-orders", AccessLevel.ReadOnly)]
     [McpServerTool(Name = "sales_orders_search", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Searches SAP sales orders by customer or status. Returns header data: document number, customer, dates, and status. Newest first.")]
     public static Task<CallToolResult> SearchSalesOrdersAsync(
@@ -50,7 +50,7 @@ public sealed class SalesOrderTools
             return await McpPaging.ToPageAsync(query.OrderByDescending(x => x.DocEntry), skip, limit, cancellationToken);
         });
 
-    [RequirePermission("sales-orders", AccessLevel.Read)]
+    [RequirePermission("sales-orders", AccessLevel.ReadOnly)]
     [McpServerTool(Name = "sales_orders_get", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Gets one SAP sales order header by its DocEntry (integer key).")]
     public static Task<CallToolResult> GetSalesOrderAsync(

@@ -15,7 +15,7 @@ namespace ValdaVex.Mcp.Tools;
 [McpServerToolType]
 public sealed class ShopFloorTools
 {
-	[RequirePermission("interruptions", AccessLevel.Read)]
+	[RequirePermission("interruptions", AccessLevel.READ)]
 	[McpServerTool(
 		Name = "interruptions_search",
 		ReadOnly = true,
@@ -76,7 +76,7 @@ public sealed class ShopFloorTools
 		});
 	}
 
-	[RequirePermission("production-times", AccessLevel.Read)]
+	[RequirePermission("production-times", AccessLevel.READ)]
 	[McpServerTool(
 		Name = "time_receipts_search",
 		ReadOnly = true,
@@ -139,7 +139,7 @@ public sealed class ShopFloorTools
 [McpServerToolType]
 public sealed class WorkOrderTimeTools
 {
-	[RequirePermission("active-work-order-times", AccessLevel.Read)]
+	[RequirePermission("active-work-order-times", AccessLevel.READ)]
 	[McpServerTool(
 		Name = "active_work_order_times_list",
 		ReadOnly = true,
@@ -176,7 +176,7 @@ public sealed class WorkOrderTimeTools
 		});
 	}
 
-	[RequirePermission("production-times", AccessLevel.Read)]
+	[RequirePermission("production-times", AccessLevel.READ)]
 	[McpServerTool(
 		Name = "production_times_list",
 		ReadOnly = true,

@@ -14,8 +14,8 @@ namespace ValdaVex.Mcp.Tools;
 [McpServerToolType]
 public sealed class WorkOrderTimeWriteTools
 {
-	[RequirePermission("mcp.write-tools", AccessLevel.Read)]
-	[RequirePermission("production-times", AccessLevel.FullControl)]
+	[RequirePermission("mcp.write-tools", AccessLevel.READ)]
+	[RequirePermission("production-times", AccessLevel.WRITE)]
 	[McpServerTool(
 		Name = "production_times_create",
 		ReadOnly = false,
@@ -51,7 +51,7 @@ public sealed class WorkOrderTimeWriteTools
 			// The attributes are repeated as explicit checks here, so the tool cannot write when
 			// it is called by a route that skips the attribute filter.
 			await McpAuthorization.EnsureWriteToolsAsync(httpContextAccessor, authorizationService);
-			await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "production-times", AccessLevel.FullControl);
+			await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "production-times", AccessLevel.WRITE);
 
 			// Zero and negative durations are rejected before the user is asked to approve
 			// anything.

@@ -17,7 +17,7 @@ namespace ValdaVex.Mcp.Tools;
 [McpServerToolType]
 public sealed class WorkOrderTools
 {
-    [RequirePermission("work-orders", AccessLevel.Read)]
+    [RequirePermission("work-orders", AccessLevel.View)]
     [McpServerTool(Name = "work_orders_search", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description(
         "Searches Beas work orders (production orders). Returns header data: status, customer, item, " +
@@ -183,7 +183,7 @@ public sealed class WorkOrderTools
         DateTime? StartFrom = null,
         DateTime? StartTo = null);
 
-    [RequirePermission("work-orders", AccessLevel.Read)]
+    [RequirePermission("work-orders", AccessLevel.View)]
     [McpServerTool(Name = "work_orders_get", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Gets one Beas work order header by its DocEntry (integer key).")]
     public static Task<CallToolResult> GetWorkOrderAsync(
@@ -203,7 +203,7 @@ public sealed class WorkOrderTools
     /// This tool needs the separate work-order-positions permission; routings and materials below
     /// use the work-orders one.
     /// </summary>
-    [RequirePermission("work-order-positions", AccessLevel.Read)]
+    [RequirePermission("work-order-positions", AccessLevel.View)]
     [McpServerTool(Name = "work_order_positions_list", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description(
         "Lists the positions (produced items) of one work order: item, planned/made quantities, dates, and status.")]
@@ -222,7 +222,7 @@ public sealed class WorkOrderTools
             .ToListAsync(cancellationToken));
     }
 
-    [RequirePermission("work-orders", AccessLevel.Read)]
+    [RequirePermission("work-orders", AccessLevel.View)]
     [McpServerTool(Name = "work_order_routings_list", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description("Lists the routing operations of one work order: resource, planned setup and run times.")]
     public static Task<CallToolResult> ListWorkOrderRoutingsAsync(
@@ -247,7 +247,7 @@ public sealed class WorkOrderTools
         });
     }
 
-    [RequirePermission("work-orders", AccessLevel.Read)]
+    [RequirePermission("work-orders", AccessLevel.View)]
     [McpServerTool(Name = "work_order_materials_list", ReadOnly = true, Idempotent = true, OpenWorld = false)]
     [Description(
         "Lists the BOM (material) lines of one work order: components, planned/booked quantities, " +

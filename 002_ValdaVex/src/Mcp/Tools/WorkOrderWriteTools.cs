@@ -25,7 +25,7 @@ public sealed class WorkOrderWriteTools
     [McpServerTool(Name = "work_orders_update", ReadOnly = false, Destructive = true, Idempotent = true, OpenWorld = false),
      Description("Updates header fields of an existing Beas work order. Only the provided fields are changed; omitted fields keep their current value. This modifies production data — confirm the DocEntry with work_orders_get first. The user is asked to approve the change before it is saved."),
      RequirePermission("mcp.write-tools", AccessLevel.Read),
-     RequirePermission("work-orders", AccessLevel.FullControl)]
+     RequirePermission("work-orders", AccessLevel.Write)]
     public static Task<CallToolResult> UpdateWorkOrderAsync(
         IWorkOrdersRepository workOrders,
         IWorkOrderStatusesRepository workOrderStatuses,
@@ -50,7 +50,7 @@ public sealed class WorkOrderWriteTools
         {
             var currentUser = McpUserContext.GetWriteUserCode(httpContextAccessor);
             await McpAuthorization.EnsureWriteToolsAsync(httpContextAccessor, authorizationService);
-            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "work-orders", AccessLevel.FullControl);
+            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "work-orders", AccessLevel.Write);
 
             var existing = await workOrders.GetByKeyAsync(docEntry);
             if (existing is null)
@@ -104,7 +104,7 @@ public sealed class WorkOrderWriteTools
     [McpServerTool(Name = "work_orders_create", ReadOnly = false, Destructive = false, Idempotent = false, OpenWorld = false),
      Description("Creates a new Beas work order with one position for the given item and quantity. This creates real production data and cannot be undone by this tool — verify the item with items_get first. The user is asked to approve the change before it is saved. Returns the new work order DocEntry."),
      RequirePermission("mcp.write-tools", AccessLevel.Read),
-     RequirePermission("work-orders", AccessLevel.FullControl)]
+     RequirePermission("work-orders", AccessLevel.Write)]
     public static Task<CallToolResult> CreateWorkOrderAsync(
         IWorkOrdersRepository workOrders,
         IHttpContextAccessor httpContextAccessor,
@@ -120,7 +120,7 @@ public sealed class WorkOrderWriteTools
         {
             McpUserContext.GetWriteUserCode(httpContextAccessor);
             await McpAuthorization.EnsureWriteToolsAsync(httpContextAccessor, authorizationService);
-            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "work-orders", AccessLevel.FullControl);
+            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "work-orders", AccessLevel.Write);
 
             if (quantity <= 0)
                 throw new McpException("Quantity must be greater than 0.");

@@ -27,7 +27,7 @@ namespace ValdaVex.Controllers.System.Attachments
         /// </summary>
         [HttpPost]
         [RequestSizeLimit(200 * 1024 * 1024)]
-        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.FullControl,
+        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Subscribe,
             "routing-headers",
             "work-orders",
             "operation-catalogs",
@@ -64,7 +64,7 @@ namespace ValdaVex.Controllers.System.Attachments
         }
 
         [HttpGet("rules")]
-        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Read,
+        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.ReadOnly,
             "routing-headers",
             "work-orders",
             "operation-catalogs",
@@ -83,7 +83,7 @@ namespace ValdaVex.Controllers.System.Attachments
         /// download name.
         /// </summary>
         [HttpGet("{**fileName}")]
-        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Read,
+        [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.ReadOnly,
             "routing-headers",
             "work-orders",
             "operation-catalogs",

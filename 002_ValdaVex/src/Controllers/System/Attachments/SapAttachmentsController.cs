@@ -20,7 +20,7 @@ namespace ValdaVex.Controllers.System.Attachments
     [ApiController]
     [Route("api/system/sap-attachments")]
     [Tags("Attachments")]
-    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Read,
+    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.ReadOnly,
         "documents",
         "work-orders",
         "work-order-positions",

@@ -16,7 +16,7 @@ namespace ValdaVex.Controllers.System.Audit
     [ApiController]
     [Route("api/system/AuditChain")]
     [Tags("AuditChain")]
-    [RequirePermission("admin.audit", AccessLevel.Read)]
+    [RequirePermission("admin.audit", AccessLevel.ReadOnly)]
     public class AuditChainController : ControllerBase
     {
         private readonly IAuditLogsRepository auditLogs;

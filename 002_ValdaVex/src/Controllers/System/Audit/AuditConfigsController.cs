@@ -26,7 +26,7 @@ namespace ValdaVex.Controllers.System.Audit
         /// </summary>
         [HttpGet]
         // ReadOnly: ver la configuración de auditoría (admin.audit o admin.configuration).
-        [RequirePermissionAny(AccessLevel.Read, "admin.audit", "admin.configuration")]
+        [RequirePermissionAny(AccessLevel.ReadOnly, "admin.audit", "admin.configuration")]
         [ProducesResponseType(typeof(IQueryable<AuditConfigDto>), 200)]
         public async Task<ActionResult<IQueryable<AuditConfigDto>>> Get(CancellationToken ct)
         {
@@ -37,7 +37,7 @@ namespace ValdaVex.Controllers.System.Audit
         }
 
         [HttpGet("{key}")]
-        [RequirePermissionAny(AccessLevel.Read, "admin.audit", "admin.configuration")]
+        [RequirePermissionAny(AccessLevel.ReadOnly, "admin.audit", "admin.configuration")]
         [ProducesResponseType(typeof(AuditConfigDto), 200)]
         [ProducesResponseType(404)]
         public async Task<ActionResult<AuditConfigDto>> Get([FromRoute] string key, CancellationToken ct)
@@ -55,7 +55,7 @@ namespace ValdaVex.Controllers.System.Audit
         /// view them, on either of the two permissions.
         /// </summary>
         [HttpPatch("{key}")]
-        [RequirePermissionAny(AccessLevel.FullControl, "admin.audit", "admin.configuration")]
+        [RequirePermissionAny(AccessLevel.Subscribe, "admin.audit", "admin.configuration")]
         [ProducesResponseType(typeof(AuditConfigDto), 200)]
         [ProducesResponseType(404)]
         public async Task<ActionResult<AuditConfigDto>> Patch(

@@ -11,7 +11,7 @@ namespace ValdaVex.Controllers.System.Audit
     [Route("api/system/AuditLogs")]
     [Tags("AuditLogs")]
     // La lectura de los logs de auditoría se restringe a quienes tienen permiso de auditoría.
-    [RequirePermission("admin.audit", AccessLevel.Read)]
+    [RequirePermission("admin.audit", AccessLevel.ReadOnly)]
     public class AuditLogsController : BaseODataController
     {
         private readonly IAuditLogsRepository auditLogs;

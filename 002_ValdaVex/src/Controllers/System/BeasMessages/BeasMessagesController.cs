@@ -33,7 +33,7 @@ namespace ValdaVex.Controllers.System.BeasMessages
         /// Marks a BEAS_MESSAGES notification as processed for the current user.
         /// </summary>
         [HttpPost("{eventNumber:int}/process")]
-        [RequirePermission("home.beas-messages", AccessLevel.Read)]
+        [RequirePermission("home.beas-messages", AccessLevel.View)]
         [ProducesResponseType(204)]
         [ProducesResponseType(404)]
         public async Task<ActionResult> Process([FromRoute] int eventNumber, CancellationToken cancellationToken = default)

@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.System.CustomFields
 {
     [Route("api/system/CustomFields")]
     [Tags("Custom Field Configuration")]
-    [RequirePermission("grid-custom-fields", AccessLevel.Read)]
+    [RequirePermission("grid-custom-fields", AccessLevel.View)]
     public class CustomFieldsController : BaseODataController
     {
         private readonly ICustomFieldsRepository customFieldsService;
@@ -68,7 +68,7 @@ namespace ValdaVex.Controllers.System.CustomFields
         /// Validates the posted <see cref="CustomFieldDto"/> without saving it.
         /// </summary>
         [HttpPost("validate")]
-        [RequirePermission("grid-custom-fields", AccessLevel.FullControl)]
+        [RequirePermission("grid-custom-fields", AccessLevel.Update)]
         [ProducesResponseType(typeof(CustomFieldValidationResult), 200)]
         public async Task<ActionResult> Validate([FromBody] CustomFieldDto dto)
         {
@@ -112,7 +112,7 @@ namespace ValdaVex.Controllers.System.CustomFields
         }
 
         [HttpPost]
-        [RequirePermission("grid-custom-fields", AccessLevel.FullControl)]
+        [RequirePermission("grid-custom-fields", AccessLevel.Update)]
         [ProducesResponseType(typeof(CustomFieldDto), 201)]
         [ProducesResponseType(400)]
         public async Task<ActionResult> Post([FromBody] CustomFieldDto dto)
@@ -122,7 +122,7 @@ namespace ValdaVex.Controllers.System.CustomFields
         }
 
         [HttpPut("{key:int}")]
-        [RequirePermission("grid-custom-fields", AccessLevel.FullControl)]
+        [RequirePermission("grid-custom-fields", AccessLevel.Update)]
         [ProducesResponseType(typeof(CustomFieldDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -133,7 +133,7 @@ namespace ValdaVex.Controllers.System.CustomFields
         }
 
         [HttpDelete("{key:int}")]
-        [RequirePermission("grid-custom-fields", AccessLevel.FullControl)]
+        [RequirePermission("grid-custom-fields", AccessLevel.Update)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -221,7 +221,7 @@ namespace ValdaVex.Controllers.System.CustomFields
         }
 
         [HttpPost("batch/{entityName}")]
-        [RequirePermission("grid-custom-fields", AccessLevel.FullControl)]
+        [RequirePermission("grid-custom-fields", AccessLevel.Update)]
         [ProducesResponseType(typeof(List<CustomFieldDto>), 200)]
         [ProducesResponseType(400)]
         public async Task<ActionResult> BatchSave(

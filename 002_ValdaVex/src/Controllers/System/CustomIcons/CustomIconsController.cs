@@ -98,7 +98,7 @@ namespace ValdaVex.Controllers.System.CustomIcons
         /// Deletes a stored custom icon file.
         /// </summary>
         [HttpDelete("{**fileName}")]
-        [RequirePermission("admin.configuration", AccessLevel.FullControl)]
+        [RequirePermission("admin.configuration", AccessLevel.Update)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]

@@ -65,7 +65,7 @@ public class ImagesController : ControllerBase
     /// Upload an image into the SAP PictureFolder. consumes a multipart form.
     /// </summary>
     [HttpPost]
-    [RequirePermission("resources", AccessLevel.FullControl)]
+    [RequirePermission("resources", AccessLevel.ReadWrite)]
     [RequestSizeLimit(10 * 1024 * 1024)] // mirrors the frontend 10 MB cap
     [ProducesResponseType(typeof(SapImageUploadResult), 201)]
     [ProducesResponseType(400)]

@@ -11,7 +11,7 @@ namespace ValdaVex.Controllers.System.Mcp;
 
 [Tags("McpCallLogs")]
 [Route("api/system/McpCallLogs")]
-[RequirePermission("mcp-call-log", AccessLevel.Read)]
+[RequirePermission("mcp-call-log", AccessLevel.ReadOnly)]
 public class McpCallLogsController : BaseODataController
 {
     private readonly IMcpCallLogsRepository mcpCallLogs;

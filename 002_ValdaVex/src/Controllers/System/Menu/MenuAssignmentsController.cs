@@ -44,7 +44,7 @@ public class MenuAssignmentsController(IMenuAssignmentsRepository service) : Bas
     ///     }
     /// </remarks>
     [HttpPut]
-    [RequirePermission("menu-management", AccessLevel.FullControl)]
+    [RequirePermission("menu-management", AccessLevel.ReadWrite)]
     [ProducesResponseType(typeof(MenuAssignmentDto), 200)]
     [ProducesResponseType(400)]
     public async Task<ActionResult> Put([FromBody] MenuAssignmentDto dto)
@@ -72,7 +72,7 @@ public class MenuAssignmentsController(IMenuAssignmentsRepository service) : Bas
     /// Removes an assignment by composite key.
     /// </summary>
     [HttpDelete]
-    [RequirePermission("menu-management", AccessLevel.FullControl)]
+    [RequirePermission("menu-management", AccessLevel.ReadWrite)]
     [ProducesResponseType(204)]
     public async Task<ActionResult> Delete([FromQuery] string targetType, [FromQuery] string targetId)
     {

@@ -16,7 +16,7 @@ namespace ValdaVex.Controllers.System.Menu;
 /// </summary>
 [Route("api/system/MenuPresets")]
 [Tags("Menu Presets")]
-[RequirePermission("menu-management", AccessLevel.Read)]
+[RequirePermission("menu-management", AccessLevel.ReadOnly)]
 public class MenuPresetsController : BaseODataController
 {
     /// <summary>
@@ -50,7 +50,7 @@ public class MenuPresetsController : BaseODataController
     }
 
     [HttpPut("{presetId}")]
-    [RequirePermission("menu-management", AccessLevel.FullControl)]
+    [RequirePermission("menu-management", AccessLevel.Edit)]
     [ProducesResponseType(typeof(MenuPresetDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public async Task<ActionResult> Put(string presetId, [FromBody] MenuPresetDto dto)
@@ -76,7 +76,7 @@ public class MenuPresetsController : BaseODataController
     }
 
     [HttpDelete("{presetId}")]
-    [RequirePermission("menu-management", AccessLevel.FullControl)]
+    [RequirePermission("menu-management", AccessLevel.Edit)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     public async Task<ActionResult> Delete(string presetId)
     {

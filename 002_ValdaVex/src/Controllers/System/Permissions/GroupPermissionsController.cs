@@ -90,7 +90,7 @@ public class GroupPermissionsController : BaseODataController
     /// Cria ou atualiza uma permissão.
     /// </summary>
     [HttpPut]
-    [RequirePermission("admin.groups", AccessLevel.FullControl)]
+    [RequirePermission("admin.groups", AccessLevel.ReadWrite)]
     [ProducesResponseType<GroupPermissionDto>(StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public async Task<ActionResult<GroupPermissionDto>> Upsert(
@@ -101,7 +101,7 @@ public class GroupPermissionsController : BaseODataController
     /// Copia as permissões de um grupo origem para os N grupos destinos.
     /// </summary>
     [HttpPost("copy")]
-    [RequirePermission("admin.groups", AccessLevel.FullControl)]
+    [RequirePermission("admin.groups", AccessLevel.ReadWrite)]
     [ProducesResponseType<PermissionCopyResultDto>(StatusCodes.Status200OK)]
     public async Task<ActionResult> Copy(
         [FromBody] GroupPermissionCopyRequestDto request, CancellationToken ct)
@@ -111,7 +111,7 @@ public class GroupPermissionsController : BaseODataController
     /// Remove uma permissão.
     /// </summary>
     [HttpDelete("{groupId:int}/{permissionCode}")]
-    [RequirePermission("admin.groups", AccessLevel.FullControl)]
+    [RequirePermission("admin.groups", AccessLevel.ReadWrite)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<IActionResult> Delete(

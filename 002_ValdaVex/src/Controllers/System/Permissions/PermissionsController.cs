@@ -47,7 +47,7 @@ public class PermissionsController : BaseODataController
 
     /// <summary>Cria uma nova entrada no catálogo de permissões.</summary>
     [HttpPost]
-    [RequirePermission("admin.permissions", AccessLevel.FullControl)]
+    [RequirePermission("admin.permissions", AccessLevel.ReadWrite)]
     [ProducesResponseType<PermissionDto>(StatusCodes.Status201Created)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status409Conflict)]
@@ -57,7 +57,7 @@ public class PermissionsController : BaseODataController
 
     /// <summary>Atualiza uma entrada do catálogo.</summary>
     [HttpPut("{code}")]
-    [RequirePermission("admin.permissions", AccessLevel.FullControl)]
+    [RequirePermission("admin.permissions", AccessLevel.ReadWrite)]
     [ProducesResponseType<PermissionDto>(StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
@@ -70,7 +70,7 @@ public class PermissionsController : BaseODataController
     /// Deleta uma entrada do catálogo.
     /// </summary>
     [HttpDelete("{code}")]
-    [RequirePermission("admin.permissions", AccessLevel.FullControl)]
+    [RequirePermission("admin.permissions", AccessLevel.ReadWrite)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     [ProducesResponseType(StatusCodes.Status409Conflict)]

@@ -67,7 +67,7 @@ namespace ValdaVex.Controllers.System.Permissions
         /// repository.
         /// </summary>
         [HttpPut]
-        [RequirePermission("admin.users", AccessLevel.FullControl)]
+        [RequirePermission("admin.users", AccessLevel.Write)]
         [ProducesResponseType(typeof(UserPermissionDto), StatusCodes.Status200OK)]
         [ProducesResponseType(StatusCodes.Status400BadRequest)]
         [ProducesResponseType(StatusCodes.Status403Forbidden)]
@@ -78,7 +78,7 @@ namespace ValdaVex.Controllers.System.Permissions
         }
 
         [HttpPost("copy")]
-        [RequirePermission("admin.users", AccessLevel.FullControl)]
+        [RequirePermission("admin.users", AccessLevel.Write)]
         [ProducesResponseType(typeof(PermissionCopyResultDto), StatusCodes.Status200OK)]
         public async Task<ActionResult> Copy([FromBody] UserPermissionCopyRequestDto request, CancellationToken ct)
         {
@@ -89,7 +89,7 @@ namespace ValdaVex.Controllers.System.Permissions
         }
 
         [HttpDelete("{userId:int}/{permissionCode}")]
-        [RequirePermission("admin.users", AccessLevel.FullControl)]
+        [RequirePermission("admin.users", AccessLevel.Write)]
         [ProducesResponseType(StatusCodes.Status204NoContent)]
         [ProducesResponseType(StatusCodes.Status404NotFound)]
         public async Task<IActionResult> Delete([FromRoute] short userId, [FromRoute] string permissionCode, CancellationToken ct)

@@ -16,7 +16,7 @@ namespace ValdaVex.Controllers.System.UdfConfigs;
 /// </summary>
 [Route("api/system/UdfConfigs")]
 [Tags("UDF Configuration")]
-[RequirePermission("admin.udf-config", AccessLevel.Read)]
+[RequirePermission("admin.udf-config", AccessLevel.ReadOnly)]
 public class UdfConfigsController : BaseODataController
 {
     /// <summary>

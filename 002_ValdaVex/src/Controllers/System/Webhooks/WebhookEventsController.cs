@@ -82,7 +82,7 @@ public class WebhookEventsController : BaseODataController
     /// <param name="id">ID do evento (GUID)</param>
     /// <returns>Webhook event atualizado</returns>
     [HttpPost("{id}/retry")]
-    [RequirePermission("admin.webhooks", AccessLevel.FullControl)]
+    [RequirePermission("admin.webhooks", AccessLevel.All)]
     [ProducesResponseType(typeof(WebhookEventDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]

@@ -81,7 +81,7 @@ public class WebhookSubscriptionsController : BaseODataController
     /// <param name="dto">Dados da subscrição</param>
     /// <returns>Subscrição criada</returns>
     [HttpPost]
-    [RequirePermission("admin.webhooks", AccessLevel.FullControl)]
+    [RequirePermission("admin.webhooks", AccessLevel.All)]
     [ProducesResponseType(typeof(WebhookSubscriptionDto), StatusCodes.Status201Created)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public async Task<ActionResult> Post([FromBody] WebhookSubscriptionDto dto)
@@ -105,7 +105,7 @@ public class WebhookSubscriptionsController : BaseODataController
     /// <param name="dto">Dados atualizados</param>
     /// <returns>Subscrição atualizada</returns>
     [HttpPut("{key}")]
-    [RequirePermission("admin.webhooks", AccessLevel.FullControl)]
+    [RequirePermission("admin.webhooks", AccessLevel.All)]
     [ProducesResponseType(typeof(WebhookSubscriptionDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
@@ -124,7 +124,7 @@ public class WebhookSubscriptionsController : BaseODataController
     /// </summary>
     /// <param name="key">Key da subscrição</param>
     [HttpDelete("{key}")]
-    [RequirePermission("admin.webhooks", AccessLevel.FullControl)]
+    [RequirePermission("admin.webhooks", AccessLevel.All)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> Delete([FromRoute] string key)
@@ -141,7 +141,7 @@ public class WebhookSubscriptionsController : BaseODataController
     /// <param name="key">Key da subscrição</param>
     /// <returns>Subscrição com novo secret</returns>
     [HttpPost("{key}/regenerate-secret")]
-    [RequirePermission("admin.webhooks", AccessLevel.FullControl)]
+    [RequirePermission("admin.webhooks", AccessLevel.All)]
     [ProducesResponseType(typeof(WebhookSubscriptionDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> RegenerateSecret([FromRoute] string key)
@@ -160,7 +160,7 @@ public class WebhookSubscriptionsController : BaseODataController
     /// <param name="key">Key da subscrição</param>
     /// <returns>Resultado do ping</returns>
     [HttpPost("{key}/ping")]
-    [RequirePermission("admin.webhooks", AccessLevel.FullControl)]
+    [RequirePermission("admin.webhooks", AccessLevel.All)]
     [ProducesResponseType(typeof(WebhookPingResultDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> Ping([FromRoute] string key)

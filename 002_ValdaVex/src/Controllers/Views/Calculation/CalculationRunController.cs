@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.Views.Calculation;
 [ApiController]
 [Route("api/views/calculation")]
 [Tags("Views")]
-[RequirePermission("calculation", BeasBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("calculation", BeasBusiness.Models.Permission.AccessLevel.Browser)]
 public class CalculationRunController : BaseODataController
 {
     /// <summary>
@@ -28,7 +28,7 @@ public class CalculationRunController : BaseODataController
     }
 
     [HttpGet("calculate/{itemCode}")]
-    [RequirePermission("calculation", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
+    [RequirePermission("calculation", BeasBusiness.Models.Permission.AccessLevel.Editor)]
     [ProducesResponseType(typeof(CalculationRunResult), 200)]
     [ProducesResponseType(400)]
     public async Task<IActionResult> Calculate(

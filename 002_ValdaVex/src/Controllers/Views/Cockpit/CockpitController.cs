@@ -39,7 +39,7 @@ public class CockpitController : ControllerBase
     /// Loads the production statuses.
     /// </summary>
     [HttpGet("production-statuses")]
-    [RequirePermission(Cockpit, BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [RequirePermission(Cockpit, BeasBusiness.Models.Permission.AccessLevel.Browser)]
     [ProducesResponseType(typeof(ProductionStatusesDto), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<ProductionStatusesDto>> GetProductionStatuses(CancellationToken cancellationToken)
@@ -57,7 +57,7 @@ public class CockpitController : ControllerBase
     /// Loads the cockpit's resources.
     /// </summary>
     [HttpPost("resources")]
-    [RequirePermission(Cockpit, BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [RequirePermission(Cockpit, BeasBusiness.Models.Permission.AccessLevel.Browser)]
     [ProducesResponseType(typeof(BeasResults<ResourceDto>), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<BeasResults<ResourceDto>>> GetResources(CancellationToken cancellationToken, [FromBody] GridQuery query)
@@ -80,7 +80,7 @@ public class CockpitController : ControllerBase
     /// Loads the cockpit's work-order grid.
     /// </summary>
     [HttpPost("workorders")]
-    [RequirePermission(Cockpit, BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [RequirePermission(Cockpit, BeasBusiness.Models.Permission.AccessLevel.Browser)]
     [ProducesResponseType(typeof(BeasResults<CockpitWorkOrderDto>), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<BeasResults<CockpitWorkOrderDto>>> GetWorkOrders(CancellationToken cancellationToken, [FromBody] GridQuery query)
@@ -100,7 +100,7 @@ public class CockpitController : ControllerBase
     /// Loads the cockpit's material requirements.
     /// </summary>
     [HttpPost("material-requirements")]
-    [RequirePermission(Cockpit, BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [RequirePermission(Cockpit, BeasBusiness.Models.Permission.AccessLevel.Browser)]
     [ProducesResponseType(typeof(BeasResults<MaterialRequirementsDto>), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<BeasResults<MaterialRequirementsDto>>> GetMaterialRequirements(CancellationToken cancellationToken, [FromBody] GridQuery query)
@@ -120,7 +120,7 @@ public class CockpitController : ControllerBase
     /// Loads the cockpit KPIs.
     /// </summary>
     [HttpGet("kpis")]
-    [RequirePermission(Cockpit, BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [RequirePermission(Cockpit, BeasBusiness.Models.Permission.AccessLevel.Browser)]
     [ProducesResponseType(typeof(CockpitKpisDto), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<CockpitKpisDto>> GetKpis(CancellationToken cancellationToken)
@@ -139,7 +139,7 @@ public class CockpitController : ControllerBase
     /// Available with either the cockpit or the home production-efficiency permission.
     /// </summary>
     [HttpGet("kpis/production-efficiency-monthly")]
-    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Read, "cockpit", "home.production-efficiency")]
+    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Browser, "cockpit", "home.production-efficiency")]
     [ProducesResponseType(typeof(ProductionEfficiencyMonthlyDto), 200)]
     public async Task<ActionResult<ProductionEfficiencyMonthlyDto>> GetProductionEfficiencyMonthly(
         CancellationToken cancellationToken, [FromQuery] int months = 6)
@@ -155,7 +155,7 @@ public class CockpitController : ControllerBase
     /// Available with either the cockpit or the home throughput permission.
     /// </summary>
     [HttpGet("kpis/throughput-weekly")]
-    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Read, "cockpit", "home.throughput")]
+    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Browser, "cockpit", "home.throughput")]
     [ProducesResponseType(typeof(ThroughputWeeklyDto), 200)]
     public async Task<ActionResult<ThroughputWeeklyDto>> GetThroughputWeekly(
         CancellationToken cancellationToken, [FromQuery] int weeks = 6)
@@ -169,7 +169,7 @@ public class CockpitController : ControllerBase
     /// Loads status information for a resource. Returns 404 when no information applies.
     /// </summary>
     [HttpGet("resource-status-info")]
-    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Read, Cockpit, "wo-status", "so-to-po")]
+    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Browser, Cockpit, "wo-status", "so-to-po")]
     [ProducesResponseType(typeof(ResourceStatusInfo), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<ResourceStatusInfo>> GetResourceStatus(
@@ -188,7 +188,7 @@ public class CockpitController : ControllerBase
     /// Loads the progression info for a work order operation.
     /// </summary>
     [HttpGet("wo-operation-progression-info")]
-    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Read, Cockpit, "wo-status", "so-to-po")]
+    [RequirePermissionAny(BeasBusiness.Models.Permission.AccessLevel.Browser, Cockpit, "wo-status", "so-to-po")]
     [ProducesResponseType(typeof(WOOperationProgressionInfoDto), 200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<BeasResults<WOOperationProgressionInfoDto>>> GetWOOperationStatus(

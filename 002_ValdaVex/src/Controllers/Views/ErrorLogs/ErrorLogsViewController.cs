@@ -12,7 +12,7 @@ namespace ValdaVex.Controllers.Views.ErrorLogs;
 /// </summary>
 [Route("api/views/error-logs")]
 [Tags("ErrorLogs")]
-[RequirePermission("error-logs", BeasBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("error-logs", BeasBusiness.Models.Permission.AccessLevel.Browser)]
 public class ErrorLogsViewController : BaseViewController
 {
     private readonly IErrorLogRepository errorLogService;
@@ -63,7 +63,7 @@ public class ErrorLogsViewController : BaseViewController
     }
 
     [HttpDelete("purge")]
-    [RequirePermission("admin.configuration", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
+    [RequirePermission("admin.configuration", BeasBusiness.Models.Permission.AccessLevel.Editor)]
     [ProducesResponseType(typeof(object), 200)]
     public async Task<IActionResult> Purge([FromQuery] int retentionDays = 90)
     {

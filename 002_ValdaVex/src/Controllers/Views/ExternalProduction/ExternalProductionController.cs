@@ -25,7 +25,7 @@ public class ExternalProductionController(
     /// <response code="200">Returns the external production line-operations</response>
     /// <response code="400">At least one filter criterion must be provided</response>
     [HttpPost]
-    [RequirePermission("work-orders", AccessLevel.Read)]
+    [RequirePermission("work-orders", AccessLevel.View)]
     [ProducesResponseType(typeof(ExternalProductionResult), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public async Task<ActionResult<ExternalProductionResult>> GetExternalProduction(
@@ -51,7 +51,7 @@ public class ExternalProductionController(
 
     /// <summary>Places the order for an external production operation of a work order position.</summary>
     [HttpPost("{workOrderId:int}/positions/{workOrderPositionId:int}/operations/{operationId:int}/order")]
-    [RequirePermission("work-orders", AccessLevel.FullControl)]
+    [RequirePermission("work-orders", AccessLevel.Modify)]
     [ProducesResponseType(typeof(ExternalProductionOrderResultDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public async Task<ActionResult<ExternalProductionOrderResultDto>> Order(

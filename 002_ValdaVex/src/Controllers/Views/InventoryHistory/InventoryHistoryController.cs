@@ -17,7 +17,7 @@ namespace ValdaVex.Controllers.Views.InventoryHistory
     [ApiController]
     [Route("api/views/inventory-history")]
     [Tags("Views")]
-    [RequirePermission("inventory-history", AccessLevel.Read)]
+    [RequirePermission("inventory-history", AccessLevel.View)]
     public class InventoryHistoryController(
         IInventoryHistoryRepository inventoryHistoryService,
         ILogger<InventoryHistoryController> logger) : ControllerBase

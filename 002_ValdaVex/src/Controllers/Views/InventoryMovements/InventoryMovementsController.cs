@@ -35,7 +35,7 @@ namespace ValdaVex.Controllers.Views.InventoryMovements
         /// <returns>Movements with pagination info</returns>
         /// <response code="200">Returns movements</response>
         [HttpPost]
-        [RequirePermission(InventoryMovementsResource, AccessLevel.Read)]
+        [RequirePermission(InventoryMovementsResource, AccessLevel.View)]
         [ProducesResponseType(typeof(StockMovementResponseDto), StatusCodes.Status200OK)]
         public async Task<ActionResult<StockMovementResponseDto>> GetMovements(CancellationToken cancellationToken, [FromBody] StockMovementQueryDto query)
         {
@@ -53,7 +53,7 @@ namespace ValdaVex.Controllers.Views.InventoryMovements
         /// <returns>List of unique receipt prices</returns>
         /// <response code="200">Returns list of unique receipt prices</response>
         [HttpPost("receipt-prices")]
-        [RequirePermissionAny(AccessLevel.Read, "inventory-movements", "product-cost")]
+        [RequirePermissionAny(AccessLevel.View, "inventory-movements", "product-cost")]
         [ProducesResponseType(typeof(List<StockMovementReceiptPriceDto>), StatusCodes.Status200OK)]
         [ProducesResponseType(StatusCodes.Status400BadRequest)]
         public async Task<ActionResult<List<StockMovementReceiptPriceDto>>> GetReceiptPrices(CancellationToken cancellationToken, [FromBody] StockMovementReceiptPriceQueryDto query)

@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.Views.InventoryTransactionCostCenters
     /// </summary>
     [Route("api/renriza/InventoryTransactionCostCenters")]
     [Tags("Inventory Transactions")]
-    [RequirePermissionAny(AccessLevel.Read, "goods-issue", "goods-receipt")]
+    [RequirePermissionAny(AccessLevel.View, "goods-issue", "goods-receipt")]
     public class InventoryTransactionCostCentersController : BaseODataController
     {
         private readonly IInventoryTransactionsRepository inventoryTransactionsService;

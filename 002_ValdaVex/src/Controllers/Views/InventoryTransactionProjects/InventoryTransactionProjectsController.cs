@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.Views.InventoryTransactionProjects
     /// </summary>
     [Route("api/renriza/InventoryTransactionProjects")]
     [Tags("Inventory Transactions")]
-    [RequirePermissionAny(AccessLevel.Read, "goods-issue", "goods-receipt")]
+    [RequirePermissionAny(AccessLevel.View, "goods-issue", "goods-receipt")]
     public class InventoryTransactionProjectsController : BaseODataController
     {
         private readonly IInventoryTransactionsRepository inventoryTransactionsService;

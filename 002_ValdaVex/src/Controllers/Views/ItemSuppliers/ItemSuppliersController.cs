@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.Views.ItemSuppliers
     /// </summary>
     [Route("api/renriza/ItemSuppliers")]
     [Tags("MRP Results")]
-    [RequirePermission("mrp-scenarios", AccessLevel.Read)]
+    [RequirePermission("mrp-scenarios", AccessLevel.View)]
     public class ItemSuppliersController : BaseODataController
     {
         private readonly IItemSuppliersRepository itemSuppliersService;

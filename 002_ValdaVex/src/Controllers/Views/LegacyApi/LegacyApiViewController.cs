@@ -50,7 +50,7 @@ public class LegacyApiViewController : BaseViewController
     /// Admin diagnostic.
     /// </summary>
     [HttpGet("environment")]
-    [RequirePermission("admin.configuration", AccessLevel.Read)]
+    [RequirePermission("admin.configuration", AccessLevel.View)]
     [ProducesResponseType(typeof(LegacyApiEnvironmentDto), StatusCodes.Status200OK)]
     public async Task<IActionResult> GetEnvironment()
     {
@@ -62,7 +62,7 @@ public class LegacyApiViewController : BaseViewController
 
     /// <summary>Returns pool metrics and one entry per running instance.</summary>
     [HttpGet("status")]
-    [RequirePermission("sessions", AccessLevel.Read)]
+    [RequirePermission("sessions", AccessLevel.View)]
     [ProducesResponseType(typeof(LegacyApiStatusDto), StatusCodes.Status200OK)]
     public async Task<IActionResult> GetStatus()
     {
@@ -79,8 +79,8 @@ public class LegacyApiViewController : BaseViewController
 
     /// <summary>Force-kills the instance on the specified port.</summary>
     [HttpPost("{port}/kill")]
-    [RequirePermission("sessions", AccessLevel.Read)]
-    [RequirePermission("admin.configuration", AccessLevel.FullControl)]
+    [RequirePermission("sessions", AccessLevel.View)]
+    [RequirePermission("admin.configuration", AccessLevel.Edit)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<IActionResult> KillInstance([FromRoute] int port)
@@ -93,7 +93,7 @@ public class LegacyApiViewController : BaseViewController
 
     /// <summary>Last 200 connections ordered by creation date descending.</summary>
     [HttpGet("history")]
-    [RequirePermission("sessions", AccessLevel.Read)]
+    [RequirePermission("sessions", AccessLevel.View)]
     [ProducesResponseType(typeof(List<LegacyApiConnectionDto>), StatusCodes.Status200OK)]
     public async Task<IActionResult> GetHistory()
     {
@@ -129,7 +129,7 @@ public class LegacyApiViewController : BaseViewController
     /// Each point represents the number of connections that were still active on that day.
     /// </summary>
     [HttpGet("chart")]
-    [RequirePermission("sessions", AccessLevel.Read)]
+    [RequirePermission("sessions", AccessLevel.View)]
     [ProducesResponseType(typeof(List<LegacyApiConnectionChartPointDto>), StatusCodes.Status200OK)]
     public async Task<IActionResult> GetChart([FromQuery] int days = 30)
     {
@@ -177,7 +177,7 @@ public class LegacyApiViewController : BaseViewController
     /// (the global view).
     /// </summary>
     [HttpGet("analytics-kpis")]
-    [RequirePermission("usage-analytics", AccessLevel.Read)]
+    [RequirePermission("usage-analytics", AccessLevel.View)]
     public async Task<IActionResult> GetAnalyticsKpis(
         [FromQuery] int days = 30, [FromQuery] string? version = null)
     {
@@ -191,7 +191,7 @@ public class LegacyApiViewController : BaseViewController
     /// <paramref name="version"/> as in <see cref="GetAnalyticsKpis"/>.
     /// </summary>
     [HttpGet("analytics-chart")]
-    [RequirePermission("usage-analytics", AccessLevel.Read)]
+    [RequirePermission("usage-analytics", AccessLevel.View)]
     public async Task<IActionResult> GetAnalyticsChart(
         [FromQuery] int days = 30, [FromQuery] string? version = null)
     {
@@ -204,7 +204,7 @@ public class LegacyApiViewController : BaseViewController
     /// <see cref="GetAnalyticsKpis"/>.
     /// </summary>
     [HttpGet("method-breakdown")]
-    [RequirePermission("usage-analytics", AccessLevel.Read)]
+    [RequirePermission("usage-analytics", AccessLevel.View)]
     public async Task<IActionResult> GetMethodBreakdown(
         [FromQuery] int days = 30, [FromQuery] string? version = null)
     {
@@ -217,7 +217,7 @@ public class LegacyApiViewController : BaseViewController
     /// <see cref="GetAnalyticsKpis"/>.
     /// </summary>
     [HttpGet("recent-calls")]
-    [RequirePermission("usage-analytics", AccessLevel.Read)]
+    [RequirePermission("usage-analytics", AccessLevel.View)]
     public async Task<IActionResult> GetRecentCalls(
         [FromQuery] int limit = 100, [FromQuery] string? version = null)
     {

@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.Views.MaterialRequirements;
 [ApiController]
 [Route("api/views/material-requirements")]
 [Tags("Material Requirements")]
-[RequirePermission("material-requirements", BeasBusiness.Models.Permission.AccessLevel.Read)]
+[RequirePermission("material-requirements", BeasBusiness.Models.Permission.AccessLevel.ReadOnly)]
 public class MaterialRequirementsController : ControllerBase
 {
     private readonly IMaterialRequirementRepository _repository;

@@ -12,7 +12,7 @@ namespace ValdaVex.Controllers.Views.Mrp
     [ApiController]
     [Route("api/renriza/MrpScenarios")]
     [Tags("MRP Scenarios")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-scenarios", BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-scenarios", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class MrpCalculationController : BaseODataController
     {
         private readonly IMrpCalculationRepository mrpCalculationService;
@@ -34,7 +34,7 @@ namespace ValdaVex.Controllers.Views.Mrp
         }
 
         [HttpPost("{key}/calculate")]
-        [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-calculate", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
+        [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-calculate", BeasBusiness.Models.Permission.AccessLevel.RW)]
         [ProducesResponseType(typeof(BeasBusiness.Models.MrpScenario.MrpScenarioDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -53,7 +53,7 @@ namespace ValdaVex.Controllers.Views.Mrp
         /// not against a scenario.
         /// </summary>
         [HttpPut("calculate/data-check-opt-out")]
-        [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-calculate", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
+        [ValdaVex.Infrastructure.Authorization.RequirePermission("mrp-calculate", BeasBusiness.Models.Permission.AccessLevel.RW)]
         [ProducesResponseType(204)]
         public async Task<IActionResult> OptOutDataCheck(CancellationToken ct)
         {

@@ -13,7 +13,7 @@ namespace ValdaVex.Controllers.Views.MrpAlternatives;
 /// </summary>
 [Route("api/views/mrp-alternatives")]
 [Tags("MRP Results")]
-[RequirePermission("mrp-scenarios", AccessLevel.Read)]
+[RequirePermission("mrp-scenarios", AccessLevel.ReadOnly)]
 public class MrpAlternativesController : BaseViewController
 {
     private readonly IMrpAlternativesRepository mrpAlternativesService;

@@ -13,7 +13,7 @@ namespace ValdaVex.Controllers.Views.MrpCurrentIncome;
 /// </summary>
 [Route("api/renriza/MrpCurrentIncome")]
 [Tags("MRP Results")]
-[RequirePermission("mrp-scenarios", AccessLevel.Read)]
+[RequirePermission("mrp-scenarios", AccessLevel.ReadOnly)]
 public class MrpCurrentIncomeController : BaseODataController
 {
     private readonly IMrpCurrentIncomeRepository mrpCurrentIncomeService;

@@ -13,7 +13,7 @@ namespace ValdaVex.Controllers.Views.MrpDashboard;
 /// </summary>
 [Route("api/views/mrp-dashboard")]
 [Tags("MrpDashboard")]
-[RequirePermission("mrp-scenarios", AccessLevel.Read)]
+[RequirePermission("mrp-scenarios", AccessLevel.ReadOnly)]
 public class MrpDashboardController : BaseViewController
 {
     private readonly IMrpDashboardRepository mrpDashboardService;

@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.Views.MrpItemWarehouses;
 /// </summary>
 [Route("api/renriza/MrpItemWarehouses")]
 [Tags("MRP Results")]
-[RequirePermission("mrp-scenarios", AccessLevel.Read)]
+[RequirePermission("mrp-scenarios", AccessLevel.ReadOnly)]
 public class MrpItemWarehousesController : BaseODataController
 {
     private readonly IMrpItemWarehousesRepository mrpItemWarehousesService;

@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.Views.MrpOrigins;
 /// </summary>
 [Route("api/views/mrp-origins")]
 [Tags("MRP Results")]
-[RequirePermission("mrp-scenarios", AccessLevel.Read)]
+[RequirePermission("mrp-scenarios", AccessLevel.ReadOnly)]
 public class MrpOriginsController : BaseViewController
 {
     private readonly IMrpOriginsRepository mrpOriginsService;

@@ -14,7 +14,7 @@ namespace ValdaVex.Controllers.Views.MrpResourceUtilizations;
 /// </summary>
 [Route("api/renriza/MrpResourceUtilizations")]
 [Tags("MRP Resource Utilization")]
-[RequirePermission("mrp-scenarios", AccessLevel.Read)]
+[RequirePermission("mrp-scenarios", AccessLevel.ReadOnly)]
 public class MrpResourceUtilizationsController : BaseODataController
 {
     private readonly IMrpResourceUtilizationsRepository mrpResourceUtilizationsService;

@@ -10,7 +10,7 @@ namespace ValdaVex.Controllers.Views.OpenPurchaseOrderLines
     /// </summary>
     [Route("api/renriza/OpenPurchaseOrderLines")]
     [Tags("Inventory Transactions")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("goods-receipt-po", BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("goods-receipt-po", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class OpenPurchaseOrderLinesController : BaseODataController
     {
         private readonly IInventoryTransactionsRepository inventoryTransactionsService;

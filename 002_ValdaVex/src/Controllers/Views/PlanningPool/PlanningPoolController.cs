@@ -12,7 +12,7 @@ namespace ValdaVex.Controllers.Views.PlanningPool
 
     [Route("api/views/planning-pool")]
     [Tags("Planning Pool")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("planning-pool", BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("planning-pool", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class PlanningPoolController : BaseViewController
     {
         private readonly IPlanningPoolRepository planningPoolService;
@@ -104,7 +104,7 @@ namespace ValdaVex.Controllers.Views.PlanningPool
             // A missing "Perm:planning-pool" claim gives ParseCode a null value. Sharing then
             // depends on what that parse returns satisfying RW.
             var level = AccessLevelExtensions.ParseCode(User.FindFirst("Perm:planning-pool")?.Value);
-            return level.Satisfies(AccessLevel.FullControl);
+            return level.Satisfies(AccessLevel.RW);
         }
     }
 }

@@ -27,7 +27,7 @@ namespace ValdaVex.Controllers.Views.ProductCostingAnalyses
         /// </summary>
         [HttpGet("{docEntry}/defaults")]
         [ValdaVex.Infrastructure.Authorization.RequirePermissionAny(
-            BeasBusiness.Models.Permission.AccessLevel.Read,
+            BeasBusiness.Models.Permission.AccessLevel.R,
             "work-orders", "work-order-positions")]
         [ProducesResponseType(typeof(ProductCostingAnalysisDefaultsDto), 200)]
         [ProducesResponseType(404)]
@@ -44,7 +44,7 @@ namespace ValdaVex.Controllers.Views.ProductCostingAnalyses
         /// "work-order-positions" can fetch defaults but cannot calculate.
         /// </summary>
         [HttpPost]
-        [ValdaVex.Infrastructure.Authorization.RequirePermission("work-orders", BeasBusiness.Models.Permission.AccessLevel.Read)]
+        [ValdaVex.Infrastructure.Authorization.RequirePermission("work-orders", BeasBusiness.Models.Permission.AccessLevel.R)]
         [ProducesResponseType(typeof(ProductCostingAnalysisDto), 200)]
         [ProducesResponseType(404)]
         [ProducesResponseType(422)]

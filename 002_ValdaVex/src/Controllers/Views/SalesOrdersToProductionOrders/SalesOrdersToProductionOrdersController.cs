@@ -10,7 +10,7 @@ namespace ValdaVex.Controllers.Views.SalesOrdersToProductionOrders
     [ApiController]
     [Route("api/views/sales-orders-to-production-orders")]
     [Tags("Views")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("so-to-po", BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("so-to-po", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class SalesOrdersToProductionOrdersController : ControllerBase
     {
         private readonly ISalesOrdersToProductionOrdersRepository salesOrdersToProductionOrdersService;

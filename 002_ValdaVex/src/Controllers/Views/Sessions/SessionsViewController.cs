@@ -6,7 +6,7 @@ namespace ValdaVex.Controllers.Views.Sessions
 {
     [Route("api/views/sessions")]
     [Tags("Sessions")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("sessions", BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("sessions", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class SessionsViewController : BaseViewController
     {
         private readonly ISessionsRepository sessionsService;
@@ -57,7 +57,7 @@ namespace ValdaVex.Controllers.Views.Sessions
         /// Revokes a session with a forced logout, then drops the session's revocation entry.
         /// </summary>
         [HttpPost("{sessionId}/revoke")]
-        [ValdaVex.Infrastructure.Authorization.RequirePermission("admin.users", BeasBusiness.Models.Permission.AccessLevel.FullControl)]
+        [ValdaVex.Infrastructure.Authorization.RequirePermission("admin.users", BeasBusiness.Models.Permission.AccessLevel.RW)]
         [ProducesResponseType(204)]
         [ProducesResponseType(404)]
         public async Task<ActionResult> Revoke([FromRoute] string sessionId, [FromBody] RevokeSessionRequest? request)

@@ -11,7 +11,7 @@ namespace ValdaVex.Controllers.Views.UnreservedStocks
     [Route("api/renriza/UnreservedStocks")]
     [Tags("Unreserved Stocks")]
     [ValdaVex.Infrastructure.Authorization.RequirePermissionAny(
-        BeasBusiness.Models.Permission.AccessLevel.Read,
+        BeasBusiness.Models.Permission.AccessLevel.R,
         "goods-issue", "goods-receipt", "stock-transfer", "goods-receipt-po")]
     public class UnreservedStocksController : BaseODataController
     {

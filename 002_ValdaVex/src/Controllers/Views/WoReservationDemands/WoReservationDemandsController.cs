@@ -11,7 +11,7 @@ namespace ValdaVex.Controllers.Views.WoReservationDemands
     /// </summary>
     [Route("api/renriza/WoReservationDemands")]
     [Tags("Wo Reservation Demands")]
-    [ValdaVex.Infrastructure.Authorization.RequirePermission("wo-reservation", BeasBusiness.Models.Permission.AccessLevel.Read)]
+    [ValdaVex.Infrastructure.Authorization.RequirePermission("wo-reservation", BeasBusiness.Models.Permission.AccessLevel.R)]
     public class WoReservationDemandsController : BaseODataController
     {
         private readonly IWoReservationDemandsRepository woReservationDemandsService;
