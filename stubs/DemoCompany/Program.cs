@@ -1,7 +1,7 @@
 // Stand-in data for an SAP Business One landscape, on the PostgreSQL that stands in for SAP HANA:
 //  1. the server-level company list (SBOCOMMON."SRGC"), made from SapDbContext's own model, with the demo company;
-//  2. the demo company's schema, made from BeasDbContext's own model (its create script, run in that schema; the
-//     product's own views the model reads become empty tables with the columns it reads);
+//  2. the demo company's schema, made from BeasDbContext's own model (its create script, run in that schema, without
+//     foreign keys as B1 makes them; the product's own views the model reads become empty tables with its columns);
 //  3. hana-catalog.sql: DUMMY, the SYS catalog views, the HANA functions and the SHEETBEAS tables the hand-written
 //     HANA SQL reads;
 //  4. the rows every fresh company has and the program reads at start: the company's administration row (OADM)
@@ -61,12 +61,24 @@ if (!await TableExistsAsync(connection, company, "OITM"))
     await using var tx = await connection.BeginTransactionAsync();
     await ExecuteAsync(connection, CreateScript(beas));
     await ExecuteAsync(connection, ViewScript(beas, company));
+    // A company database as SAP Business One makes it declares no foreign keys: the model's relationships
+    // stay in the model, and the Service Layer writes rows in any order.
+    await ExecuteAsync(connection,
+        "DO $$ DECLARE r record; BEGIN FOR r IN SELECT conrelid::regclass AS t, conname FROM pg_constraint " +
+        $"WHERE contype = 'f' AND connamespace = '{Quote(company).Replace("'", "''")}'::regnamespace " +
+        "LOOP EXECUTE format('ALTER TABLE %s DROP CONSTRAINT %I', r.t, r.conname); END LOOP; END $$");
     await tx.CommitAsync();
     created = true;
 }
 
 // 4. What a fresh company holds from its creation on.
-await InsertOnceAsync(connection, "OADM", new() { ["CompnyName"] = config["CompanyName"] ?? company });
+// The administration row with the settings B1 asks for when it creates a company: name, currencies, decimals.
+var currency = config["Currency"] ?? "EUR";
+await InsertOnceAsync(connection, "OADM", new()
+{
+    ["CompnyName"] = config["CompanyName"] ?? company, ["MainCurncy"] = currency, ["SysCurrncy"] = currency,
+    ["SumDec"] = 2, ["PriceDec"] = 2, ["RateDec"] = 4, ["QtyDec"] = 3, ["PercentDec"] = 2, ["MeasureDec"] = 2, ["QueryDec"] = 2,
+});
 await InsertOnceAsync(connection, "OUSR", new()
 {
     ["USERID"] = 1, ["INTERNAL_K"] = 1, ["USER_CODE"] = "manager", ["U_NAME"] = "manager", ["SUPERUSER"] = "Y", ["Locked"] = "N",
@@ -94,7 +106,8 @@ static string PgTypes(string sql) =>
     System.Text.RegularExpressions.Regex.Replace(sql, @"\bntext\b", "text", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
 // The company's own views the model reads (their definitions belong to the product's database, not to this
-// program): each one made as an empty table with the columns the model reads, as in a fresh company.
+// program): each one made as an empty table with the columns the model reads, as in a fresh company; a view named
+// like one of the model's tables adds the columns it reads to that table.
 static string ViewScript(DbContext context, string schema)
 {
     var sql = new System.Text.StringBuilder();
@@ -108,8 +121,12 @@ static string ViewScript(DbContext context, string schema)
             .Select(p => (Name: p.GetColumnName(store), Type: p.GetColumnType(store)))
             .Where(c => c.Name is not null)
             .DistinctBy(c => c.Name)
-            .Select(c => $"{Quote(c.Name!)} {c.Type}");
-        sql.Append($"CREATE TABLE IF NOT EXISTS {Quote(schema)}.{Quote(view.Key)} ({string.Join(", ", columns)});\n");
+            .Select(c => $"{Quote(c.Name!)} {c.Type}")
+            .ToList();
+        var table = $"{Quote(schema)}.{Quote(view.Key)}";
+        sql.Append($"CREATE TABLE IF NOT EXISTS {table} ({string.Join(", ", columns)});\n");
+        // A view over one of the model's own tables: that table gets the further columns the view reads.
+        foreach (var column in columns) sql.Append($"ALTER TABLE {table} ADD COLUMN IF NOT EXISTS {column};\n");
     }
     return PgTypes(sql.ToString());
 }
@@ -153,8 +170,10 @@ static async Task InsertOnceAsync(NpgsqlConnection connection, string table, Dic
     await using var insert = new NpgsqlCommand { Connection = connection };
     var names = row.Keys.ToList();
     for (var i = 0; i < names.Count; i++) insert.Parameters.AddWithValue($"p{i}", Fit(row[names[i]].Value, row[names[i]].Type));
-    insert.CommandText = $"INSERT INTO {Quote(table)} ({string.Join(", ", names.Select(Quote))}) " +
-                         $"VALUES ({string.Join(", ", names.Select((_, i) => $"@p{i}"))})";
+    insert.CommandText = names.Count == 0
+        ? $"INSERT INTO {Quote(table)} DEFAULT VALUES"
+        : $"INSERT INTO {Quote(table)} ({string.Join(", ", names.Select(Quote))}) " +
+          $"VALUES ({string.Join(", ", names.Select((_, i) => $"@p{i}"))})";
     await insert.ExecuteNonQueryAsync();
 }
 
