@@ -23,6 +23,8 @@ internal static class Calculation
         var item = itemCode.Length == 0 ? null : await WorkOrders.ItemAsync(db, itemCode);
         if (itemCode.Length > 0 && item == null) throw new EngineRefusal(400, $"Item '{itemCode}' does not exist.");
 
+        await using var transaction = await db.BeginAsync();
+        await db.LockAsync(Structure);
         // The object goes right below the line it is inserted at, one level deeper; the rows below move down
         // (through negative numbers, so they stay distinct while they move).
         var row = lineId + 1;
@@ -54,6 +56,7 @@ internal static class Calculation
             ["ERFTSTAMP"] = now,
             ["ANDTSTAMP"] = now,
         });
+        await transaction.CommitAsync();
         return Results.Json(new { value = row.ToString(CultureInfo.InvariantCulture) });
     }
 

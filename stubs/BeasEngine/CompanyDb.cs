@@ -11,6 +11,8 @@ internal sealed class CompanyDb : IAsyncDisposable
 {
     private readonly NpgsqlConnection connection;
     private readonly Dictionary<string, Dictionary<string, string>> columns = new(StringComparer.Ordinal);
+    /// <summary>Per table, the NOT NULL columns without a default (an insert must give them a value).</summary>
+    private readonly Dictionary<string, HashSet<string>> required = new(StringComparer.Ordinal);
 
     public string Company { get; }
 
@@ -59,13 +61,20 @@ internal sealed class CompanyDb : IAsyncDisposable
         if (columns.TryGetValue(table, out var known)) return known;
         var result = new Dictionary<string, string>(StringComparer.Ordinal);
         await using (var command = new NpgsqlCommand(
-            "SELECT column_name, data_type FROM information_schema.columns WHERE table_schema = @schema AND table_name = @table",
+            "SELECT column_name, data_type, is_nullable = 'NO' AND column_default IS NULL AND is_identity = 'NO' " +
+            "FROM information_schema.columns WHERE table_schema = @schema AND table_name = @table",
             connection))
         {
             command.Parameters.AddWithValue("schema", Company);
             command.Parameters.AddWithValue("table", table);
             await using var reader = await command.ExecuteReaderAsync();
-            while (await reader.ReadAsync()) result[reader.GetString(0)] = reader.GetString(1);
+            var mustHave = new HashSet<string>(StringComparer.Ordinal);
+            while (await reader.ReadAsync())
+            {
+                result[reader.GetString(0)] = reader.GetString(1);
+                if (reader.GetBoolean(2)) mustHave.Add(reader.GetString(0));
+            }
+            required[table] = mustHave;
         }
         columns[table] = result;
         return result;
@@ -113,7 +122,10 @@ internal sealed class CompanyDb : IAsyncDisposable
     {
         var cols = await ColumnsAsync(table);
         if (cols.Count == 0) return false;
-        var present = values.Where(v => cols.ContainsKey(v.Key)).ToList();
+        var present = values.Where(v => cols.ContainsKey(v.Key) && (v.Value != null || !required[table].Contains(v.Key))).ToList();
+        // NOT NULL columns the engine has no value for get the type's empty value (0, '', false, now).
+        present.AddRange(required[table].Where(c => !present.Any(p => p.Key == c))
+            .Select(c => new KeyValuePair<string, object?>(c, Empty(cols[c]))));
         var sql = $"INSERT INTO \"{table}\" ({string.Join(", ", present.Select(v => $"\"{v.Key}\""))}) " +
                   $"VALUES ({string.Join(", ", present.Select((_, i) => $"@p{i}"))})";
         await using var command = Command(sql, present.Select((v, i) => ($"p{i}", Convert(v.Value, cols[v.Key]))).ToArray());
@@ -142,6 +154,13 @@ internal sealed class CompanyDb : IAsyncDisposable
         return System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
     }
 
+    /// <summary>
+    /// Holds the table's numbering until the transaction ends, so engines of the same company that insert at the same
+    /// time do not take the same next number (<see cref="NextAsync"/>).
+    /// </summary>
+    public Task LockAsync(string table) =>
+        ExecuteAsync("SELECT pg_advisory_xact_lock(hashtext(@k))", ("k", Company + "." + table));
+
     /// <summary>A transaction on the connection; the commands run until it ends take part in it.</summary>
     public async Task<NpgsqlTransaction> BeginAsync() => await connection.BeginTransactionAsync();
 
@@ -151,6 +170,14 @@ internal sealed class CompanyDb : IAsyncDisposable
         foreach (var (name, value) in parameters) command.Parameters.AddWithValue(name, value ?? DBNull.Value);
         return command;
     }
+
+    private static object Empty(string dataType) => dataType switch
+    {
+        "integer" or "smallint" or "bigint" or "numeric" or "money" or "double precision" or "real" => 0,
+        "boolean" => false,
+        "timestamp without time zone" or "timestamp with time zone" or "date" => DateTime.Now,
+        _ => "",
+    };
 
     /// <summary>Brings a value to the .NET type that matches the column's PostgreSQL type.</summary>
     private static object Convert(object? value, string dataType)

@@ -28,6 +28,8 @@ internal static class TimeReceipts
         if (!await db.HasAsync(Receipts, "BUCHNR_ID")) throw new EngineRefusal(500, $"The company has no {Receipts} table.");
         var numbers = new List<int>();
         var now = DateTime.Now;
+        await using var transaction = await db.BeginAsync();
+        await db.LockAsync(Receipts);
         foreach (var row in rows)
         {
             var docEntry = WorkOrders.Int(row, "DocEntry") ?? 0;
@@ -103,6 +105,7 @@ internal static class TimeReceipts
                 await db.UpdateAsync("BEAS_FTAPL", new Dictionary<string, object?> { ["ABGKZ"] = "J" },
                     "\"BELNR_ID\" = @d AND \"BELPOS_ID\" = @l AND \"POS_ID\" = @o", ("d", docEntry), ("l", line), ("o", operation));
         }
+        await transaction.CommitAsync();
         return Results.Json(new { SystemNumber = numbers }, statusCode: 201);
     }
 

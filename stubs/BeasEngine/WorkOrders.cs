@@ -39,6 +39,7 @@ internal static class WorkOrders
         }
 
         await using var transaction = await db.BeginAsync();
+        await db.LockAsync(Header);
         var docEntry = await db.NextAsync(Header, "BELNR_ID");
         var now = DateTime.Now;
         var cardCode = Text(body, "CardCode") ?? Text(body, "CustomerId");
@@ -90,6 +91,8 @@ internal static class WorkOrders
             ("d", docEntry))).FirstOrDefault() ?? throw new EngineRefusal(404, $"Work order {docEntry} does not exist.");
         if (order["IsOpen"] is false) throw new EngineRefusal(409, $"Work order {docEntry} is closed.");
 
+        await using var transaction = await db.BeginAsync();
+        await db.LockAsync(Positions);
         var lineNumber = Int(body, "LineNumber") ?? 0;
         if (lineNumber <= 0)
             lineNumber = await db.NextAsync(Positions, "BELPOS_ID", "\"BELNR_ID\" = @d", ("d", docEntry)) - 1 + await LineStepAsync(db);
@@ -97,7 +100,6 @@ internal static class WorkOrders
                      ("d", docEntry), ("l", lineNumber)) != null)
             throw new EngineRefusal(409, $"Work order {docEntry} already has position {lineNumber}.");
 
-        await using var transaction = await db.BeginAsync();
         await AddPositionAsync(db, docEntry, lineNumber, itemCode, quantity, Date(body, "DeliveryDate") ?? order.Date("LFGDAT"),
             Text(body, "WhsCode"), DateTime.Now);
         await transaction.CommitAsync();
@@ -178,6 +180,8 @@ internal static class WorkOrders
         if (string.IsNullOrWhiteSpace(variance))
             return ApiMode.Failure($"Item {position.Text("ItemCode")} has no WIP variance account in warehouse {position.Text("WhsCode")}.");
 
+        await using var transaction = await db.BeginAsync();
+        await db.LockAsync("OJDT");
         var transId = await db.NextAsync("OJDT", "TransId");
         var now = DateTime.Now;
         var total = wip.Sum(w => w.Number("Balance"));
@@ -194,6 +198,7 @@ internal static class WorkOrders
             await JournalLineAsync(db, transId, lineId++, account.Text("Account"), balance < 0 ? -balance : 0, balance > 0 ? balance : 0, docEntry, line, now);
         }
         await JournalLineAsync(db, transId, lineId, variance.Trim(), total > 0 ? total : 0, total < 0 ? -total : 0, docEntry, line, now);
+        await transaction.CommitAsync();
         return ApiMode.Done();
     }
 
