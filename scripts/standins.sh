@@ -2,10 +2,12 @@
 # Brings up the stand-ins the web API and the tests need, all from stubs/ and all on loopback:
 #  - PostgreSQL standing in for SAP HANA (scripts/pg.sh);
 #  - the demo company on it (stubs/DemoCompany: company list, company schema from the program's EF model);
-#  - the SAP Service Layer / SLD stand-in (stubs/ServiceLayer), in the background.
+#  - the SAP Service Layer / SLD stand-in (stubs/ServiceLayer), in the background;
+#  - the outbound stand-in (stubs/Outbound: SAP B1 IAM, Google/Microsoft sign-in, webhook subscriber, analytics
+#    collector, iframe-preflight pages), in the background.
 # Writes the settings that point the web API at them to .run/standins.env (ASP.NET Core's environment form).
 #   bash scripts/standins.sh          start (idempotent)
-#   bash scripts/standins.sh stop     stop the Service Layer stand-in (PostgreSQL stops with: bash scripts/pg.sh stop)
+#   bash scripts/standins.sh stop     stop the Service Layer and outbound stand-ins (PostgreSQL: bash scripts/pg.sh stop)
 set -euo pipefail
 cd "$(dirname "$0")/.."
 RUN=.run
@@ -13,10 +15,12 @@ COMPANY=${COMPANY:-SBODEMO}
 mkdir -p "$RUN"
 
 sl_running() { [ -f "$RUN/sl.pid" ] && kill -0 "$(cat "$RUN/sl.pid")" 2>/dev/null; }
+ob_running() { [ -f "$RUN/outbound.pid" ] && kill -0 "$(cat "$RUN/outbound.pid")" 2>/dev/null; }
 
 if [ "${1:-}" = stop ]; then
   if sl_running; then kill "$(cat "$RUN/sl.pid")"; fi
-  rm -f "$RUN/sl.pid"
+  if ob_running; then kill "$(cat "$RUN/outbound.pid")"; fi
+  rm -f "$RUN/sl.pid" "$RUN/outbound.pid"
   exit 0
 fi
 
@@ -53,6 +57,43 @@ else
   done
 fi
 
+# The outbound stand-in: HTTP on loopback (webhooks, collector, Google/Microsoft, the IAM token endpoint for the
+# collector's client-credentials token), the IAM realm over HTTPS on loopback (self-signed; the web API pins its
+# SHA-256 thumbprint). The iframe preflight refuses loopback and private addresses, so its pages are also served
+# on this machine's first IPv4 address outside the ranges it refuses, when it has one.
+public_ipv4() {
+  for a in $(hostname -I 2>/dev/null); do
+    case "$a" in *:*|0.*|10.*|127.*|169.254.*|192.168.*|172.1[6-9].*|172.2[0-9].*|172.3[01].*) continue ;; esac
+    IFS=. read -r o1 o2 _ <<< "$a"
+    { [ "$o1" -ge 224 ] || { [ "$o1" = 100 ] && [ "$o2" -ge 64 ] && [ "$o2" -le 127 ]; }; } && continue
+    echo "$a"; return
+  done
+}
+if ob_running; then
+  read -r OB_PORT OB_TLS_PORT OB_PUBLIC < "$RUN/outbound.ports" || true
+else
+  dotnet build stubs/Outbound/Outbound.csproj -v q -clp:NoSummary > "$RUN/outbound-build.log" 2>&1 \
+    || { cat "$RUN/outbound-build.log" >&2; exit 1; }
+  OB_PORT=${OB_PORT:-40030}
+  while ! port_free "$OB_PORT"; do OB_PORT=$((OB_PORT + 1)); done
+  OB_TLS_PORT=${OB_TLS_PORT:-40020}
+  while ! port_free "$OB_TLS_PORT" || [ "$OB_TLS_PORT" = "$OB_PORT" ]; do OB_TLS_PORT=$((OB_TLS_PORT + 1)); done
+  OB_PUBLIC=$(public_ipv4)
+  rm -f "$RUN/outbound.thumbprint"
+  nohup dotnet stubs/Outbound/bin/Debug/net10.0/Outbound.dll --Http:Port "$OB_PORT" --Https:Port "$OB_TLS_PORT" \
+    --PreflightAddress "$OB_PUBLIC" --ThumbprintFile "$PWD/$RUN/outbound.thumbprint" > "$RUN/outbound.log" 2>&1 &
+  echo $! > "$RUN/outbound.pid"
+  echo "$OB_PORT $OB_TLS_PORT $OB_PUBLIC" > "$RUN/outbound.ports"
+  for _ in $(seq 60); do
+    curl -fs "http://127.0.0.1:$OB_PORT/standin/health" > /dev/null 2>&1 && break
+    ob_running || { cat "$RUN/outbound.log" >&2; exit 1; }
+    sleep 0.5
+  done
+fi
+IAM="https://127.0.0.1:$OB_TLS_PORT/auth/realms/sapb1"
+OB="http://127.0.0.1:$OB_PORT"
+IAM_HTTP_TOKEN="$OB/auth/realms/sapb1/protocol/openid-connect/token"
+
 cat > "$RUN/standins.env" <<EOF
 Database__Provider=HANA
 Database__Server=$Database__Server
@@ -62,6 +103,28 @@ API__SapSLUrl__BaseUrl=http://127.0.0.1:$SL_PORT/b1s/v1/
 API__SapSLUrl__SldUrl=http://127.0.0.1:$SL_PORT/
 API__SapSLUrl__VerifySSL=false
 STANDIN_COMPANY=$COMPANY
+Authentication__SapB1Iam__Enabled=true
+Authentication__SapB1Iam__Authority=$IAM
+Authentication__SapB1Iam__ClientId=beas-web
+Authentication__SapB1Iam__ClientSecret=beas-web-secret
+Authentication__SapB1Iam__AuthorityCertificateThumbprint=$(cat "$RUN/outbound.thumbprint")
+Mcp__OAuth__Authority=$IAM
+Mcp__OAuth__Audience=beas-mcp
+Mcp__OAuth__ValidateAuthorityCertificate=false
+ExternalAuth__Google__ClientId=google-client
+ExternalAuth__Google__ClientSecret=google-secret
+ExternalAuth__Microsoft__ClientId=microsoft-client
+ExternalAuth__Microsoft__ClientSecret=microsoft-secret
+ExternalAuth__Microsoft__TenantId=common
+Webhooks__AllowHttp=true
+Webhooks__AllowPrivateNetwork=true
+Analytics__Sync__TokenUrl=$IAM_HTTP_TOKEN
+Analytics__Sync__CollectorUrl=$OB/collector
+Analytics__Sync__ClientId=beas-telemetry
+Analytics__Sync__ClientSecret=beas-telemetry-secret
+STANDIN_OUTBOUND_URL=$OB
+STANDIN_WEBHOOK_URL=$OB/webhooks
+STANDIN_PREFLIGHT_URL=${OB_PUBLIC:+http://$OB_PUBLIC:$OB_PORT/frame}
 EOF
 cat "$RUN/pg.env" >> "$RUN/standins.env"
 cat "$RUN/standins.env"
