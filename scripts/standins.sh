@@ -59,16 +59,7 @@ fi
 
 # The outbound stand-in: HTTP on loopback (webhooks, collector, Google/Microsoft, the IAM token endpoint for the
 # collector's client-credentials token), the IAM realm over HTTPS on loopback (self-signed; the web API pins its
-# SHA-256 thumbprint). The iframe preflight refuses loopback and private addresses, so its pages are also served
-# on this machine's first IPv4 address outside the ranges it refuses, when it has one.
-public_ipv4() {
-  for a in $(hostname -I 2>/dev/null); do
-    case "$a" in *:*|0.*|10.*|127.*|169.254.*|192.168.*|172.1[6-9].*|172.2[0-9].*|172.3[01].*) continue ;; esac
-    IFS=. read -r o1 o2 _ <<< "$a"
-    { [ "$o1" -ge 224 ] || { [ "$o1" = 100 ] && [ "$o2" -ge 64 ] && [ "$o2" -le 127 ]; }; } && continue
-    echo "$a"; return
-  done
-}
+# SHA-256 thumbprint). Everything stays on loopback, which the iframe preflight refuses.
 if ob_running; then
   read -r OB_PORT OB_TLS_PORT OB_PUBLIC < "$RUN/outbound.ports" || true
 else
@@ -78,10 +69,10 @@ else
   while ! port_free "$OB_PORT"; do OB_PORT=$((OB_PORT + 1)); done
   OB_TLS_PORT=${OB_TLS_PORT:-40020}
   while ! port_free "$OB_TLS_PORT" || [ "$OB_TLS_PORT" = "$OB_PORT" ]; do OB_TLS_PORT=$((OB_TLS_PORT + 1)); done
-  OB_PUBLIC=$(public_ipv4)
+  OB_PUBLIC=
   rm -f "$RUN/outbound.thumbprint"
   nohup dotnet stubs/Outbound/bin/Debug/net10.0/Outbound.dll --Http:Port "$OB_PORT" --Https:Port "$OB_TLS_PORT" \
-    --PreflightAddress "$OB_PUBLIC" --ThumbprintFile "$PWD/$RUN/outbound.thumbprint" > "$RUN/outbound.log" 2>&1 &
+    --ThumbprintFile "$PWD/$RUN/outbound.thumbprint" > "$RUN/outbound.log" 2>&1 &
   echo $! > "$RUN/outbound.pid"
   echo "$OB_PORT $OB_TLS_PORT $OB_PUBLIC" > "$RUN/outbound.ports"
   for _ in $(seq 60); do
@@ -124,7 +115,6 @@ Analytics__Sync__ClientId=beas-telemetry
 Analytics__Sync__ClientSecret=beas-telemetry-secret
 STANDIN_OUTBOUND_URL=$OB
 STANDIN_WEBHOOK_URL=$OB/webhooks
-STANDIN_PREFLIGHT_URL=${OB_PUBLIC:+http://$OB_PUBLIC:$OB_PORT/frame}
 EOF
 cat "$RUN/pg.env" >> "$RUN/standins.env"
 cat "$RUN/standins.env"

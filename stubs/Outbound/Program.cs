@@ -6,9 +6,8 @@
 //  - a webhook subscriber (/webhooks/{name}) that records the deliveries and can be told to fail;
 //  - the analytics OpenTelemetry collector (/collector/v1/logs) that takes the IAM stand-in's client-credentials
 //    tokens and records the exports;
-//  - pages for the iframe preflight's HEAD check (/frame/...). The preflight refuses loopback and private
-//    addresses, so these pages are also served on PreflightAddress (a public-range address of this machine).
-// Everything but /frame listens on 127.0.0.1 only: HTTP on Http:Port, the IAM realm on Https:Port.
+//  - pages for the iframe preflight's HEAD check (/frame/...).
+// Everything listens on 127.0.0.1 only: HTTP on Http:Port, the IAM realm on Https:Port.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
@@ -21,27 +20,17 @@ var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = ar
 var config = builder.Configuration;
 var httpPort = config.GetValue("Http:Port", 40030);
 var httpsPort = config.GetValue("Https:Port", 40020);
-var preflightAddress = config["PreflightAddress"];
 var certificate = SelfSignedCertificate();
 builder.WebHost.ConfigureKestrel(kestrel =>
 {
     kestrel.Listen(IPAddress.Loopback, httpPort);
     kestrel.Listen(IPAddress.Loopback, httpsPort, listen => listen.UseHttps(certificate));
-    if (!string.IsNullOrWhiteSpace(preflightAddress))
-        kestrel.Listen(IPAddress.Parse(preflightAddress), httpPort);
 });
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 
 var app = builder.Build();
 if (config["ThumbprintFile"] is { Length: > 0 } thumbprintFile)
     File.WriteAllText(thumbprintFile, certificate.GetCertHashString(HashAlgorithmName.SHA256));
-
-// Off loopback only the iframe pages answer.
-app.Use((context, next) =>
-    context.Connection.LocalIpAddress is { } local && !IPAddress.IsLoopback(local)
-    && !context.Request.Path.StartsWithSegments("/frame")
-        ? Results.NotFound().ExecuteAsync(context)
-        : next(context));
 
 var jwt = new Jwt();
 var realm = "/auth/realms/" + config.GetValue("Iam:Realm", "sapb1");
