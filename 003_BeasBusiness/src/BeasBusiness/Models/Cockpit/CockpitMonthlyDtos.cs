@@ -1,6 +1,6 @@
 namespace BeasBusiness.Models.Cockpit;
 
-// Written from their callers, the cockpit's monthly and weekly series (CockpitService).
+// Written from their callers, the cockpit's monthly series (CockpitService).
 
 /// <summary>
 /// One month of an on-time rate series (late work orders, schedule adherence): the first day of
@@ -29,13 +29,4 @@ public class ReworkMonthlyDto
 {
     public DateTime MonthStart { get; set; }
     public decimal RateMins { get; set; }
-}
-
-/// <summary>
-/// A weekly series: one label ("Week 12") and one value per week.
-/// </summary>
-public class WeeklyDataResult
-{
-    public List<string> Labels { get; set; } = [];
-    public List<int> Values { get; set; } = [];
 }
