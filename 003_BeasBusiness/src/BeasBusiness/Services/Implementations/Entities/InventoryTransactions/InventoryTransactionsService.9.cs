@@ -10,8 +10,8 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
     /// <summary>
     /// Throws EntityNotFoundException rather than returning null when the item is unknown.
     /// </summary>
-    public async Task<InventoryTransactionItemDefaultsDto?> GetItemDefaultsAsync(
-        string itemCode, bool takesOut, CancellationToken ct = default)
+    public async Task<InventoryTransactionItemDefaultsDto> GetItemDefaultsAsync(
+        string itemCode, CancellationToken ct = default, bool takesOut = false)
     {
         // A null code becomes empty and is trimmed, so lookup never sees leading or trailing
         // spaces.

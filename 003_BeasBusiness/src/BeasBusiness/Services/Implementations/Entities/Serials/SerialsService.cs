@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Serials;
 
 public partial class SerialsService : ISerialsRepository
 {
+    public async Task<List<SerialWarehouseDto>> GetWarehousesAsync(int absEntry) => await (from s in beasContext.SerialNumberWarehouses.AsNoTracking() where s.MdAbsEntry == absEntry && s.Quantity > 0 join w in beasContext.Warehouses.AsNoTracking() on s.WhsCode equals w.WhsCode into whs from w in whs.DefaultIfEmpty() join i in beasContext.Items.AsNoTracking() on s.ItemCode equals i.ItemCode into items from i in items.DefaultIfEmpty() orderby s.WhsCode select new SerialWarehouseDto { WhsCode = s.WhsCode ?? string.Empty, WhsName = w != null ? w.WhsName : null, Quantity = s.Quantity ?? 0m, InventoryUoM = i != null ? i.InventoryUoMCode : null }).ToListAsync();
     public IQueryable<global::BeasBusiness.Models.Serial.SerialDto> Get() => beasContext.SerialNumbers.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Serial.SerialMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
     private readonly ISapServiceLayerClient sapClient;

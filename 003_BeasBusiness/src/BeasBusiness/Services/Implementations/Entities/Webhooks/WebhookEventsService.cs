@@ -11,6 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Webhooks
 {
     public class WebhookEventsService(BeasDbContext beasContext) : IWebhookEventsRepository
     {
+        public IQueryable<global::BeasBusiness.Models.Webhook.WebhookDeliveryDto> GetDeliveries(string eventId) => beasContext.WebhookDeliveries.AsNoTracking().Where(d => d.EventId == eventId).OrderBy(d => d.AttemptNumber).Select(global::BeasBusiness.Mappings.Entities.Webhook.WebhookDeliveryMapper.FromDbToDto);
         public IQueryable<global::BeasBusiness.Models.Webhook.WebhookEventDto> Get() => beasContext.WebhookEvents.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Webhook.WebhookEventMapper.FromDbToDto);
         private readonly BeasDbContext beasContext = beasContext;
 

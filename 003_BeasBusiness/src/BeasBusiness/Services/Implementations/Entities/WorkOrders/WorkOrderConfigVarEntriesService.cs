@@ -16,6 +16,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 /// </summary>
 public partial class WorkOrderConfigVarEntriesService : IWorkOrderConfigVarEntriesRepository
 {
+    public Task<List<WorkOrderConfigVarEntryDto>> GetByPositionAsync(int docEntry, int lineNumber, CancellationToken ct = default) => beasContext.WorkOrderConfigVarEntries.AsNoTracking().Where(e => e.DocEntry == docEntry && e.LineNumber == lineNumber).Select(global::BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderConfigVarEntry.WorkOrderConfigVarEntryMapper.FromDbToDto).ToListAsync(ct);
     private readonly BeasDbContext beasContext;
 
     public WorkOrderConfigVarEntriesService(BeasDbContext beasContext)

@@ -14,6 +14,7 @@ using Microsoft.EntityFrameworkCore;
 namespace BeasBusiness.Services.Implementations.Entities.Batches;
 public partial class BatchesService : IBatchesRepository
 {
+    public async Task<List<global::BeasBusiness.Models.Batch.BatchWarehouseDto>> GetWarehousesAsync(int absEntry) => await (from s in beasContext.BatchNumberWarehouses.AsNoTracking() where s.MdAbsEntry == absEntry && s.Quantity > 0 join w in beasContext.Warehouses.AsNoTracking() on s.WhsCode equals w.WhsCode into whs from w in whs.DefaultIfEmpty() join i in beasContext.Items.AsNoTracking() on s.ItemCode equals i.ItemCode into items from i in items.DefaultIfEmpty() orderby s.WhsCode select new global::BeasBusiness.Models.Batch.BatchWarehouseDto { WhsCode = s.WhsCode ?? string.Empty, WhsName = w != null ? w.WhsName : null, Quantity = s.Quantity ?? 0m, InventoryUoM = i != null ? i.InventoryUoMCode : null }).ToListAsync();
     public IQueryable<global::BeasBusiness.Models.QcOrder.QcOrderBatchOption.QcOrderBatchDto> Get() => beasContext.BatchNumbers.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.QcOrder.QcOrderBatchMapper.FromDbToDto);
     private readonly BeasDbContext beasContext;
     private readonly ISapServiceLayerClient sapClient;

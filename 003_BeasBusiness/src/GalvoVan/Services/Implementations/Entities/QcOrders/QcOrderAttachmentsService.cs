@@ -13,6 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
 public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
 {
+    public Task<QcOrderAttachmentDto?> GetByKeyAsync(string? chargeId, int documentNumber, string nodeId, int positionId, int lineId) => beasContext.QcOrderAttachments.AsNoTracking().Where(x => x.ChargeId == chargeId && x.DocumentNumber == documentNumber && x.NodeId == nodeId && x.PositionId == positionId && x.LineId == lineId).Select(global::BeasBusiness.Mappings.Entities.QcOrder.QcOrderAttachment.QcOrderAttachmentMapper.FromDbToDto).FirstOrDefaultAsync();
     private const string TypeFile = "A";
 
     private const string UserDocumentYes = "Y";

@@ -10,6 +10,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemVersions
 {
     public partial class ItemVersionsService(BeasDbContext beasContext) : IItemVersionsRepository
     {
+        public IQueryable<ItemVersionStatusDto> GetStatuses() => beasContext.ItemVersionStatuses.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ItemVersion.ItemVersionMapper.StatusFromDbToDto);
         public IQueryable<global::BeasBusiness.Models.Item.ItemVersion.ItemVersionDto> Get() => beasContext.ItemVersions.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ItemVersion.ItemVersionMapper.FromDbToDto);
         private const int KeepVersionFlag = 2;
 
