@@ -1,3 +1,4 @@
+using BeasBusiness.Models.Maintenance.ExternalMaintenance;
 using BeasBusiness.Models.ChangeLog;
 
 using System.Linq;

@@ -1,3 +1,4 @@
+using BeasBusiness.Models.Maintenance.InternalMaintenance;
 using BeasBusiness.Models.ChangeLog;
 
 using System.Linq;

@@ -1,3 +1,4 @@
+using BeasBusiness.Models.Language;
 
 using System.Linq;
 

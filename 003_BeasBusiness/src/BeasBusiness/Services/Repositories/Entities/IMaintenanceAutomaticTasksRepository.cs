@@ -1,3 +1,4 @@
+using BeasBusiness.Models.Maintenance.MaintenancePlan;
 using System.Threading.Tasks;
 
 namespace BeasBusiness.Services.Repositories.Entities

@@ -1,3 +1,4 @@
+using BeasBusiness.Models.Language;
 using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;

@@ -1,3 +1,4 @@
+using BeasBusiness.Models.Maintenance.InternalMaintenance;
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
 using BeasBusiness.Data;
