@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 
@@ -8,6 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.NumberingSeries
     /// </summary>
     public class NumberingSeriesService : INumberingSeriesRepository
     {
+        public IQueryable<global::BeasBusiness.Models.NumberingSeries.NumberingSeriesDto> Get() => beasContext.NumberingSeries.AsNoTracking().Select(s => new global::BeasBusiness.Models.NumberingSeries.NumberingSeriesDto { Series = s.Series, SeriesName = s.SeriesName, ObjectCode = s.ObjectCode, Locked = s.Locked == "Y", IsManual = s.IsManual == "Y" });
         private readonly BeasDbContext beasContext;
 
         public NumberingSeriesService(BeasDbContext beasContext)

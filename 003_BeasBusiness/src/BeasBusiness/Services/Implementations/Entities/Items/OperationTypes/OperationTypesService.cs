@@ -1,3 +1,4 @@
+using BeasBusiness.Mappings.Entities.Item.OperationType;
 using BeasBusiness.Data;
 using BeasBusiness.Models.Item.OperationType;
 using BeasBusiness.Models.Item.ItemRouting;
@@ -16,6 +17,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.OperationTypes
     /// </summary>
     public class OperationTypesService(BeasDbContext beasContext) : IOperationTypesRepository
     {
+        public IQueryable<OperationTypeDto> Get() => beasContext.OperationTypes.AsNoTracking().Select(OperationTypeMapper.FromDbToDto);
 
         private readonly BeasDbContext beasContext = beasContext;
 
