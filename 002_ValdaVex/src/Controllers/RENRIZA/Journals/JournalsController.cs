@@ -34,6 +34,6 @@ public class JournalsController : BaseODataController
 
         // Serialised with PascalCase options, so property names keep their casing instead of the
         // default camelCase.
-        return new JsonResult(result, ValdaVex.Others.Shared.RenrizaJsonOptions.PascalCase);
+        return new JsonResult(result, ValdaVex.Infrastructure.Serialization.RenrizaJsonOptions.PascalCase);
     }
 }
