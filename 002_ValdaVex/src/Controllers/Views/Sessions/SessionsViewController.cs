@@ -62,9 +62,9 @@ namespace ValdaVex.Controllers.Views.Sessions
         [ProducesResponseType(404)]
         public async Task<ActionResult> Revoke([FromRoute] string sessionId, [FromBody] RevokeSessionRequest? request)
         {
-            // The session is revoked with forceLogout set before its revocation entry is
+            // The session is revoked with clearCredential set before its revocation entry is
             // forgotten.
-            await sessionsService.RevokeAsync(sessionId, request?.Reason, forceLogout: true);
+            await sessionsService.RevokeAsync(sessionId, request?.Reason, clearCredential: true);
 
             // The company database comes from the caller's own "CompanyDB" claim. Without that
             // claim, an empty name is passed to Forget.
