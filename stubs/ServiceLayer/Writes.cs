@@ -172,7 +172,8 @@ class Writes(string connectionString)
         try
         {
             await using var reader = await command.ExecuteReaderAsync();
-            if (!await reader.ReadAsync()) return Errors.Result(404, -2028, "No matching records found (ODBC -2028)");
+            // No price on the list: the answer carries no price and no currency.
+            if (!await reader.ReadAsync()) return Results.Json(new { Price = 0m, Discount = 0m, Currency = "" });
             return Results.Json(new { Price = reader.IsDBNull(0) ? 0m : System.Convert.ToDecimal(reader.GetValue(0)), Discount = 0m,
                 Currency = reader.IsDBNull(1) ? null : reader.GetString(1) });
         }
