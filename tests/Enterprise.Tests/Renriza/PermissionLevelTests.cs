@@ -46,4 +46,25 @@ public class PermissionLevelTests
         Assert.False(await Allowed(CancelPolicy, new Claim("Perm:items", "F")));
         Assert.True(await Allowed(CancelPolicy, new Claim("IsSuperuser", "true")));
     }
+
+    [Fact]
+    public async Task Every_permission_attribute_of_the_RENRIZA_controllers_asks_for_read_or_full_control()
+    {
+        var provider = new PermissionPolicyProvider(Microsoft.Extensions.Options.Options.Create(new AuthorizationOptions()));
+        var policies = typeof(TimeReceiptActionsController).Assembly.GetTypes()
+            .Where(t => t.Namespace?.StartsWith("ValdaVex.Controllers.RENRIZA", StringComparison.Ordinal) == true)
+            .SelectMany(t => t.GetMethods().Cast<MemberInfo>().Append(t))
+            .SelectMany(m => m.GetCustomAttributes<AuthorizeAttribute>(false))
+            .Select(a => a.Policy!)
+            .Distinct()
+            .ToList();
+
+        Assert.NotEmpty(policies);
+        foreach (var name in policies)
+        {
+            var requirement = Assert.Single((await provider.GetPolicyAsync(name))!.Requirements.OfType<PermissionRequirement>());
+            Assert.Contains(requirement.RequiredLevel, new[] { BeasBusiness.Models.Permission.AccessLevel.Read, BeasBusiness.Models.Permission.AccessLevel.FullControl });
+            Assert.NotEmpty(requirement.Resources);
+        }
+    }
 }
