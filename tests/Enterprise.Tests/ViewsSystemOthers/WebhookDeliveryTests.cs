@@ -98,3 +98,15 @@ public class WebhookDeliveryTests
         Assert.Equal(refused, WebhookUrlValidator.ValidateSubscriptionHost(new Uri(url), allowPrivate) != null);
     }
 }
+
+public class WebhookRetryTests
+{
+    [Fact]
+    public void Failed_deliveries_wait_twice_as_long_each_attempt_up_to_the_cap()
+    {
+        var settings = new BeasBusiness.Models.Webhook.WebhookSettings { BaseDelaySeconds = 30, MaxDelayMinutes = 60 };
+        Assert.Equal(TimeSpan.FromSeconds(30), WebhookDispatchOrchestrator.RetryDelay(1, settings));
+        Assert.Equal(TimeSpan.FromSeconds(120), WebhookDispatchOrchestrator.RetryDelay(3, settings));
+        Assert.Equal(TimeSpan.FromMinutes(60), WebhookDispatchOrchestrator.RetryDelay(12, settings));
+    }
+}
