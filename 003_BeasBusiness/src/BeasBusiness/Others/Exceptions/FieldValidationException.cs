@@ -7,12 +7,6 @@ public sealed partial class FieldValidationException : ArgumentException
 {
     public IReadOnlyList<FieldError> Errors { get; }
 
-    public FieldValidationException(IReadOnlyList<FieldError> errors)
-        : base($"Invalid {string.Join(", ", errors.Select(error => $"{error.Field} ({error.Rule})"))}.")
-    {
-        Errors = errors;
-    }
-
     /// <summary>
     /// These factories serve checks that end at once on a single fact, without building a
     /// FieldErrors first.
