@@ -30,14 +30,11 @@ export Database__Provider=HANA
 export Database__Server="$PG_DATABASE@$PG_HOST:$PG_PORT"
 export Database__User="$PG_USER" Database__Password="$PG_PASSWORD"
 
-# The demo company is made from the library's own EF model, so it needs the library's DbContexts in the build.
-if grep -qE 'Data/(BeasDbContext|SapDbContext)\.cs' 003_BeasBusiness/NotBuiltYet.DataModels.props 2>/dev/null; then
-  echo "standins.sh: the library's DbContexts are not built yet; demo company not made" >&2
-elif ! dotnet build stubs/DemoCompany/DemoCompany.csproj -v q -clp:NoSummary > "$RUN/democompany-build.log" 2>&1; then
-  echo "standins.sh: stubs/DemoCompany does not build (see $RUN/democompany-build.log); demo company not made" >&2
-elif ! dotnet stubs/DemoCompany/bin/Debug/net10.0/DemoCompany.dll --Company "$COMPANY"; then
-  echo "standins.sh: the demo company could not be made" >&2
-fi
+# The demo company is made from the library's own EF model.
+dotnet build stubs/DemoCompany/DemoCompany.csproj -v q -clp:NoSummary > "$RUN/democompany-build.log" 2>&1 \
+  || { cat "$RUN/democompany-build.log" >&2; exit 1; }
+dotnet stubs/DemoCompany/bin/Debug/net10.0/DemoCompany.dll --Company "$COMPANY" \
+  || { echo "standins.sh: the demo company could not be made" >&2; exit 1; }
 
 port_free() { ! (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 if sl_running; then
