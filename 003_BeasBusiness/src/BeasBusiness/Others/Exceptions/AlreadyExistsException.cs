@@ -6,6 +6,11 @@ namespace BeasBusiness.Others.Exceptions;
 /// </summary>
 public sealed class AlreadyExistsException : InvalidOperationException
 {
+    public AlreadyExistsException(string entity, params object?[] key)
+        : this(new EntityReference(entity, key)) { }
+
+    private AlreadyExistsException(EntityReference record) : base($"{record} already exists.") => Record = record;
+
     /// <summary>The row that already exists.</summary>
     public EntityReference Record { get; }
 }

@@ -6,6 +6,12 @@ namespace BeasBusiness.Others.Exceptions;
 /// </summary>
 public sealed class EntityInUseException : InvalidOperationException
 {
+    public EntityInUseException(string entity, object?[] key, IReadOnlyList<string> usedBy)
+        : this(new EntityReference(entity, key), usedBy) { }
+
+    private EntityInUseException(EntityReference record, IReadOnlyList<string> usedBy)
+        : base($"{record} is in use by {string.Join(", ", usedBy)}.") => (Record, UsedBy) = (record, usedBy);
+
     /// <summary>The record the operation asked to remove.</summary>
     public EntityReference Record { get; }
 

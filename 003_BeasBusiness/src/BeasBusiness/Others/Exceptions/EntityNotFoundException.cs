@@ -10,6 +10,11 @@ namespace BeasBusiness.Others.Exceptions;
 /// </summary>
 public sealed class EntityNotFoundException : KeyNotFoundException
 {
+    public EntityNotFoundException(string entity, params object?[] key)
+        : this(new EntityReference(entity, key)) { }
+
+    private EntityNotFoundException(EntityReference record) : base($"{record} was not found.") => Record = record;
+
     /// <summary>The row the caller named.</summary>
     public EntityReference Record { get; }
 }
