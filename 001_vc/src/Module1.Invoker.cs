@@ -348,7 +348,7 @@ internal partial class Module1
                 cDotNetAssemblyReal.SetIsUseAppDomain(bIsAppdomain);
                 DotNetInvokerNS.CRealInstanceManager.Set(nHandle, cDotNetAssemblyReal);
             }
-            num = cDotNetAssemblyReal.Load(lpLibraryPath);
+            num = cDotNetAssemblyReal.Load((IntPtr)lpLibraryPath);
             // After loading from the default domain, the assembly wrapper is mirrored into the
             // separate domain under the same handle, so later calls made there can find it.
             if (AppDomain.CurrentDomain.IsDefaultAppDomain())

@@ -112,8 +112,11 @@ public unsafe class InvokerTests
     }
 
     [Fact]
-    public void Custom_AppDomain_is_created_and_unloaded()
+    public void Custom_AppDomain_loads_an_assembly_and_is_unloaded()
     {
+        ulong hAsm = inv->CreateAssembly();
+        Assert.Equal(1, inv->LoadAssembly(hAsm, S(lib), 1));
+        Assert.True(RemotingServices.IsTransparentProxy(CRealInstanceManager.Get(hAsm)));
         CDotNetObjectReal remote = CAppDomainContext.GetInstance().CreateInstanceAndUnwrap<CDotNetObjectReal>(1);
         remote.SetIsUseAppDomain(1);
         Assert.True(RemotingServices.IsTransparentProxy(remote));

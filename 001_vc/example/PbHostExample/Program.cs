@@ -61,8 +61,8 @@ internal static unsafe class Program
         inv->DestroyAssembly(hAsm);
 
         // The custom AppDomain ("CustomDomain", one per process) that LoadAssembly(..., 1) creates, and UnloadAppDomain.
-        // Mono's remoting cannot carry the native pointers that LoadAssembly(..., 1) and the object slots then pass
-        // into that domain (.NET Framework passes them as they are), so here it is reached by a call without one.
+        ulong hRemote = inv->CreateAssembly();
+        Show("LoadAssembly(SampleLib.dll, custom AppDomain)", inv->LoadAssembly(hRemote, S(lib), 1) + ", " + (RemotingServices.IsTransparentProxy(CRealInstanceManager.Get(hRemote)) ? "proxy" : "local"));
         CDotNetObjectReal remote = CAppDomainContext.GetInstance().CreateInstanceAndUnwrap<CDotNetObjectReal>(1);
         remote.SetIsUseAppDomain(1);
         Show("CreateInstanceAndUnwrap(custom AppDomain)", (RemotingServices.IsTransparentProxy(remote) ? "proxy" : "local") + ", mode " + remote.GetIsUseAppDomain());

@@ -43,14 +43,14 @@ namespace DotNetInvokerNS
         /// Returns 1 on success, -2 when the file is missing, and -3 for a bad image or any other
         /// failure.
         /// </summary>
-        public unsafe int Load(char* lpLibraryPath)
+        public unsafe int Load(IntPtr lpLibraryPath)
         {
             int num = 1;
             try
             {
                 // Cleared first so that an earlier message does not outlive a success.
                 this.ClearErrorText();
-                Assembly assembly = Assembly.LoadFrom(new string(lpLibraryPath));
+                Assembly assembly = Assembly.LoadFrom(new string((char*)lpLibraryPath));
                 this.m_assembly = assembly;
                 if (assembly == (Assembly) null)
                 {
