@@ -200,14 +200,14 @@ public class AuthController : BaseODataController
         var resolved = await autoLoginService.ResolveAsync(request.Token);
 
         // Invalid token → treated as a login failure.
-        if (resolved.Status == AutoLoginStatus.Invalid)
+        if (resolved.Status == AutoLoginStatus.Rejected)
         {
             return Unauthorized(new LoginResponseDto { Success = false, Error = localizer["AuthenticationFailed"] });
         }
 
         // Token anulado: el portal pide el password.
         // 200 + error sobre el wire (no 401): es un código de contrato para el portal.
-        if (resolved.Status == AutoLoginStatus.RequiresPassword)
+        if (resolved.Status == AutoLoginStatus.CredentialUnavailable)
         {
             // Success is false but the status is 200. Clients must match Error against the
             // constant, not the HTTP status.

@@ -105,6 +105,10 @@ namespace BeasBusiness.Models.Analytics
         [Column("VISITID"), StringLength(50)]
         public string? VisitId { get; set; }
 
+        [Column("ROUTE")]
+        [StringLength(200)]
+        public string? Route { get; set; }
+
         [Column("CREATEDATE")]
         public DateTime? CreatedAt { get; set; }
     }
@@ -309,6 +313,20 @@ namespace BeasBusiness.Models.Analytics
         /// </summary>
         public int IntervalHours { get; set; } = 6;
         public string InstallationId { get; set; } = string.Empty;
+        public string CollectorUrl { get; set; } = string.Empty;
+        public string TokenUrl { get; set; } = string.Empty;
+        public string ClientId { get; set; } = string.Empty;
+        public string ClientSecret { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Sync counts as configured only when all four endpoint and credential values are non-blank;
+        /// Enabled is not part of this check.
+        /// </summary>
+        public bool IsConfigured() =>
+            !string.IsNullOrWhiteSpace(CollectorUrl) &&
+            !string.IsNullOrWhiteSpace(TokenUrl) &&
+            !string.IsNullOrWhiteSpace(ClientId) &&
+            !string.IsNullOrWhiteSpace(ClientSecret);
     }
 
     #endregion

@@ -109,18 +109,18 @@ public class SapImagesService : ISapImagesRepository
         else
         {
             // CreateNew fails if the file exists, so two uploads with one name cannot both write
-            // it; the loser reports AlreadyExists.
+            // it; the loser reports a conflict.
             fileStream = TryCreateNew(filePath);
 
             if (fileStream is null)
             {
-                return new SapImageUploadResult(fileName, url, AlreadyExists: true);
+                return new SapImageUploadResult(fileName, url, Conflict: true);
             }
         }
 
         await WriteAndCloseAsync(fileStream, stream, filePath);
 
-        return new SapImageUploadResult(fileName, url, AlreadyExists: false);
+        return new SapImageUploadResult(fileName, url, Conflict: false);
     }
 
     private static FileStream? TryCreateNew(string filePath)
