@@ -1,3 +1,4 @@
+using BeasBusiness.Models.Language;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;

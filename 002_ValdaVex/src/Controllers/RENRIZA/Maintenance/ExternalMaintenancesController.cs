@@ -6,6 +6,7 @@ using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 using BeasBusiness.Models.ChangeLog;
 using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Maintenance.ExternalMaintenance;
 
 namespace ValdaVex.Controllers.RENRIZA.Maintenance;
 

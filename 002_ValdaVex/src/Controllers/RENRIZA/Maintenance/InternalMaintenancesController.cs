@@ -2,6 +2,7 @@ using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Filters;
 using ValdaVex.Infrastructure.Serialization;
 using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Maintenance.InternalMaintenance;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

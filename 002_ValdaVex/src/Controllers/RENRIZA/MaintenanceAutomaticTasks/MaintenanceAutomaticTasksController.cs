@@ -5,6 +5,7 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenanceAutomaticTasks
     using Microsoft.AspNetCore.Http;
     using BeasBusiness.Models.Permission;
     using BeasBusiness.Services.Repositories.Entities;
+    using BeasBusiness.Models.Maintenance.MaintenancePlan;
 
     /// <summary>
     /// Class-level attribute lets callers with read access to either internal or external

@@ -122,7 +122,7 @@ namespace ValdaVex.Controllers.RENRIZA.WorkOrders
             // refused here rather than passed on to the repository.
             if (dto is null)
             {
-                throw new System.ArgumentException("Work order header payload is required.");
+                throw new global::System.ArgumentException("Work order header payload is required.");
             }
 
             var user = GetCurrentUser();

@@ -1,4 +1,5 @@
 using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Models.Maintenance.ExternalMaintenance;
 using System.Linq.Expressions;
 
 namespace ValdaVex.Controllers.System.Navigation;

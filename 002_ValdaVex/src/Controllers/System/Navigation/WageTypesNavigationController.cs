@@ -1,3 +1,6 @@
+using BeasBusiness.Models.WageType;
+using BeasBusiness.Services.Repositories.Entities;
+
 namespace ValdaVex.Controllers.System.Navigation;
 
 [ApiController]
