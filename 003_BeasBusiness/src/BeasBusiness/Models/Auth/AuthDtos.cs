@@ -198,4 +198,8 @@ public class ExternalAuthProviderSettings
     public required string ClientSecret { get; set; }
     public required string RedirectUri { get; set; }
     public string? TenantId { get; set; }
+    /// <summary>Origin of the sign-in (token) host; unset = oauth2.googleapis.com / login.microsoftonline.com.</summary>
+    public string? SignInHost { get; set; }
+    /// <summary>Origin of the user-info host; unset = www.googleapis.com / graph.microsoft.com.</summary>
+    public string? ApiHost { get; set; }
 }

@@ -21,8 +21,8 @@ public sealed class SapB1IamTokens
     public bool IsTransientFailure { get; init; }
 
     /// <summary>Creates a failed token result.</summary>
-    public static SapB1IamTokens Failed(string error, bool transient = false)
+    public static SapB1IamTokens Failed(string error, bool retry = false)
     {
-        return new SapB1IamTokens { Success = false, Error = error, IsTransientFailure = transient };
+        return new SapB1IamTokens { Success = false, Error = error, IsTransientFailure = retry };
     }
 }

@@ -798,8 +798,8 @@ public class AuthService : IAuthRepository
         // provider throws before any settings are read.
         var tokenEndpoint = provider.ToLower() switch
         {
-            "google" => "https://oauth2.googleapis.com/token",
-            "microsoft" => $"https://login.microsoftonline.com/{authSettings.Microsoft?.TenantId ?? "common"}/oauth2/v2.0/token",
+            "google" => $"{authSettings.Google?.SignInHost ?? "https://oauth2.googleapis.com"}/token",
+            "microsoft" => $"{authSettings.Microsoft?.SignInHost ?? "https://login.microsoftonline.com"}/{authSettings.Microsoft?.TenantId ?? "common"}/oauth2/v2.0/token",
             _ => throw new ArgumentException($"Unknown provider: {provider}")
         };
 
@@ -850,8 +850,8 @@ public class AuthService : IAuthRepository
 
         var userInfoEndpoint = provider.ToLower() switch
         {
-            "google" => "https://www.googleapis.com/oauth2/v2/userinfo",
-            "microsoft" => "https://graph.microsoft.com/v1.0/me",
+            "google" => $"{authSettings.Google?.ApiHost ?? "https://www.googleapis.com"}/oauth2/v2/userinfo",
+            "microsoft" => $"{authSettings.Microsoft?.ApiHost ?? "https://graph.microsoft.com"}/v1.0/me",
             _ => throw new ArgumentException($"Unknown provider: {provider}")
         };
 
