@@ -32,7 +32,7 @@ public partial class WorkOrderConfigVarEntriesService : IWorkOrderConfigVarEntri
         {
             var order = await beasContext.WorkOrders.AsNoTracking()
                 .Where(o => o.DocEntry == docEntry)
-                .Select(o => o.Closed)
+                .Select(o => (bool?)o.Closed)
                 .FirstOrDefaultAsync(ct);
             if (order == null)
                 throw new EntityNotFoundException("WORK_ORDER", docEntry);

@@ -65,7 +65,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             // Serializable transaction while the new id is computed and inserted, so two
             // concurrent inserts cannot pick the same BomLineId.
             await using var transaction = beasContext.Database.IsRelational()
-                ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
+                ? await beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable)
                 : null;
 
             // Must run inside the transaction above; computed outside it, two creates could both

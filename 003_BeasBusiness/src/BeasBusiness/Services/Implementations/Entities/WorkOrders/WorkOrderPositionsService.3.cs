@@ -3,7 +3,6 @@ using BeasBusiness.Models.Delivery;
 using BeasBusiness.Models.Invoice;
 using BeasBusiness.Models.SalesOrder;
 using BeasBusiness.Models.WorkOrder;
-using BeasBusiness.Services.Implementations.Entities.Documents;
 using BeasBusiness.Services.Implementations.Entities.Items;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;

@@ -581,7 +581,7 @@ public class WorkOrderPositionStructureService(
         if (LegacyFunctionResponse.IsFailure(content))
             throw new RenrizaOperationException(
                 "The legacy service could not refresh the structure. Check the work order position's documents and phantom assemblies.",
-                StatusCodes.Status502BadGateway);
+                Microsoft.AspNetCore.Http.StatusCodes.Status502BadGateway);
 
         // The legacy result reports the whole subtree, with no lines skipped.
         var affected = await CollectPositionAndSubassembliesAsync(docEntry, lineNumber, CancellationToken.None);
