@@ -68,6 +68,83 @@ internal sealed class DispatchPlanReader
             .ToList();
     }
 
+    /// <summary>
+    /// The routing of a position in SortId order, each operation with the minutes it reserves, or
+    /// the refusal for the first operation that uses something this planning doesn't handle.
+    /// </summary>
+    public async Task<DispatchOperationSet> ReadOperationsAsync(int docEntry, DispatchPosition position, CancellationToken ct = default)
+    {
+        var sumType = await ReadSetupAsync(SumTypeKey, ct);
+        var rows = await beasContext.WorkOrderRoutings.AsNoTracking()
+            .Where(o => o.DocEntry == docEntry && o.LineNumber == position.LineNumber)
+            .OrderBy(o => o.SortId ?? o.PosId).ThenBy(o => o.PosId)
+            .Select(o => new
+            {
+                o.PosId, o.SortId, o.ResourceId, o.Description, o.HandlingTime, o.PlannedRunTime, o.TeardownTime,
+                o.PlannedSetupTime, o.Utilization, o.OperationCount, o.QuantityPer, o.TimePerQuantity, o.ScrapPercent,
+                o.OverlapLimit, o.BomLink, o.MultiMachineAllocation, o.MultiMachineAllocationQty, o.Closed, o.Bde,
+                WithoutTime = beasContext.OperationTypes.Any(t => t.Code == o.OperationType && t.WithoutTime == 1),
+                ResourceGroup = o.Resource == null ? null : o.Resource.Group,
+                PoolLimit = o.Resource == null ? null : o.Resource.PoolLimit,
+                ApsView = o.Resource == null ? null : o.Resource.ApsView,
+                TransitDays = o.Resource == null ? null : o.Resource.TransitionTime,
+                TimeEfficiency = o.Resource == null ? null : o.Resource.TimeEfficiency,
+                CapacityCheck = o.Resource == null ? null : o.Resource.CapacityCheckLimit,
+                Outsourcing = o.Resource == null ? null : o.Resource.Outsourcing
+            })
+            .ToListAsync(ct);
+
+        var parallelByOperation = await ReadParallelResourcesAsync(docEntry, position.LineNumber, ct);
+        var operations = new List<DispatchOperation>(rows.Count);
+        foreach (var r in rows)
+        {
+            var unported = FindUnportedFeature(r.PosId, r.WithoutTime, r.OverlapLimit, r.BomLink);
+            if (unported != null)
+                return new DispatchOperationSet([], DispatchRefusal.UnportedFeature, $"position {position.LineNumber}: {unported}");
+
+            var target = TargetMinutes(sumType, r.HandlingTime, r.PlannedRunTime, r.TeardownTime, r.QuantityPer,
+                position.OperationQuantity, r.OperationCount, r.ScrapPercent);
+            var setup = r.PlannedSetupTime ?? 0m;
+            // The operation takes its reserved minutes on the calendar: target and setup together.
+            var reserved = ReservedMinutes(target, setup, r.Utilization, TimeFactor(r.TimePerQuantity, r.TimeEfficiency));
+            parallelByOperation.TryGetValue(r.PosId, out var parallel);
+            operations.Add(new DispatchOperation(
+                new SchedulingOperation(r.PosId, r.SortId ?? r.PosId, (r.ResourceId ?? string.Empty).Trim(),
+                    reserved - setup, setup, r.TransitDays ?? 0m, r.WithoutTime, r.Outsourcing == "J", r.CapacityCheck == "J",
+                    MultiMachineAllocation.From(r.MultiMachineAllocation, r.MultiMachineAllocationQty), parallel),
+                r.Description ?? string.Empty, r.ResourceGroup ?? string.Empty, r.PoolLimit ?? 0, r.ApsView,
+                r.Bde == "J", r.Closed));
+        }
+        return new DispatchOperationSet(operations, DispatchRefusal.None, string.Empty);
+    }
+
+    /// <summary>Every additional resource (tools and parallel person/machine) of the routing, keyed by operation.</summary>
+    private async Task<Dictionary<int, List<ParallelResource>>> ReadParallelResourcesAsync(int docEntry, int lineNumber, CancellationToken ct)
+    {
+        var rows = await beasContext.WorkOrderRoutingTools.AsNoTracking()
+            .Where(r => r.DocEntry == docEntry && r.LineNumber == lineNumber)
+            .OrderBy(r => r.PosId).ThenBy(r => r.ToolPositionId)
+            .Select(r => new
+            {
+                r.PosId, r.ResourceType, r.ToolCode, r.Share,
+                ResourceGroup = r.Resource == null ? null : r.Resource.Group,
+                ResourceActive = r.Resource == null ? null : r.Resource.Active,
+                HasResourceMaster = r.Resource != null
+            })
+            .ToListAsync(ct);
+
+        // A missing type counts as a tool; share and group are only kept for a resource ("A").
+        return rows.GroupBy(r => r.PosId).ToDictionary(g => g.Key, g => g.Select(row =>
+        {
+            var type = row.ResourceType ?? ParallelResource.TypeTool;
+            var isResource = type == ParallelResource.TypeResource;
+            return new ParallelResource((row.ToolCode ?? string.Empty).Trim(), type,
+                isResource && row.Share is { } share && share != 0m ? share : 100m,
+                isResource && row.ResourceActive == "J" ? row.ResourceGroup ?? string.Empty : string.Empty,
+                row.HasResourceMaster);
+        }).ToList());
+    }
+
     private static decimal TargetMinutes(
         string? sumType,
         decimal? handling,
