@@ -37,6 +37,8 @@ namespace BeasBusiness.Models.CustomField
         /// <summary>Catalogue fields using the column.</summary>
         public string? UsedBy { get; init; }
 
+        public string? LinkedTo { get; init; }
+
         /// <summary>True when the column can be selected for a new catalogue field.</summary>
         public bool Selectable => !Mapped && !InUse;
     }

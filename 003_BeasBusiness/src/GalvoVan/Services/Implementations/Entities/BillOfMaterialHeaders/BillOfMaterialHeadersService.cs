@@ -268,7 +268,7 @@ public class BillOfMaterialHeadersService : IBillOfMaterialHeadersRepository
         {
             // Checked before anything is removed, so a refused delete leaves both the header and
             // its lines in place.
-            throw new EntityInUseException("BILL_OF_MATERIALS", itemCode, "ITEM_VERSION");
+            throw new EntityInUseException("BILL_OF_MATERIALS", new object[] { itemCode }, new[] { "ITEM_VERSION" });
         }
 
         // Components are loaded and removed in the same SaveChanges as the header, so the whole

@@ -103,7 +103,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ComplaintTypes
             // Lines with a null type code are skipped; any line still pointing at this code blocks
             // the delete.
             if (await beasContext.ComplaintTypeLines.AnyAsync(x => x.ComplaintTypeCode != null && x.ComplaintTypeCode.Trim() == trimmedCode))
-                throw new EntityInUseException("COMPLAINT_TYPE", new object[] { trimmedCode }, "COMPLAINT");
+                throw new EntityInUseException("COMPLAINT_TYPE", new object[] { trimmedCode }, new[] { "COMPLAINT" });
 
             beasContext.ComplaintTypes.Remove(db);
             await beasContext.SaveChangesAsync();

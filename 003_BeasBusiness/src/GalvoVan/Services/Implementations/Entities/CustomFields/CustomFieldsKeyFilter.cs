@@ -131,7 +131,7 @@ internal static class CustomFieldKeyFilter
     {
         // The list is typed to the key's CLR type so Contains binds with matching generic
         // arguments.
-        var typedKeys = (System.Collections.IList)Activator.CreateInstance(
+        var typedKeys = (global::System.Collections.IList)Activator.CreateInstance(
             typeof(List<>).MakeGenericType(property.ClrType))!;
         foreach (var key in keys)
         {

@@ -74,7 +74,7 @@ namespace BeasBusiness.Services.Implementations.Entities.CustomFields
             {
                 // A column that has disappeared from the table keeps its stored length rather than
                 // failing the whole listing.
-                if (columns.TryGetValue(config.SourceColumn!, out CustomFieldColumnType? column))
+                if (columns.TryGetValue(config.SourceColumn!, out CustomFieldColumnType column))
                     config.MaxLength = column.MaxLength;
             }
 
@@ -500,7 +500,7 @@ namespace BeasBusiness.Services.Implementations.Entities.CustomFields
             // go unchecked and the submitted length is kept.
             if (columnTypes.Count == 0) return;
 
-            if (!columnTypes.TryGetValue(domain.SourceColumn!, out CustomFieldColumnType? column))
+            if (!columnTypes.TryGetValue(domain.SourceColumn!, out CustomFieldColumnType column))
             {
                 throw new ValidationException(
                     $"Column '{domain.SourceColumn}' does not exist on the table behind '{domain.EntityName}'.");
@@ -679,7 +679,7 @@ namespace BeasBusiness.Services.Implementations.Entities.CustomFields
                 {
                     // A column missing from the schema, or a failed schema read (empty
                     // dictionary), falls back to the declared data type.
-                    Type? type = r.SourceColumn != null && columnTypes.TryGetValue(r.SourceColumn.Trim(), out CustomFieldColumnType? column)
+                    Type? type = r.SourceColumn != null && columnTypes.TryGetValue(r.SourceColumn.Trim(), out CustomFieldColumnType column)
                         ? CustomFieldTypeRules.ClrTypeForNativeType(column.NativeType)
                         : null;
 

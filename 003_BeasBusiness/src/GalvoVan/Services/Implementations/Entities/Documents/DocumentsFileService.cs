@@ -156,4 +156,10 @@ public class DocumentsFileService : IDocumentsFileRepository
         // up.
         return new string(trimmed.Where(ch => !invalid.Contains(ch) && ch != '/' && ch != '\\' && ch != '.').ToArray());
     }
+
+    private static string SanitizeFileNamePart(string name)
+    {
+        var invalid = Path.GetInvalidFileNameChars();
+        return new string(name.Where(c => !invalid.Contains(c)).ToArray());
+    }
 }

@@ -227,6 +227,18 @@ namespace BeasBusiness.Services.Implementations.Entities.MonthlyFigures
                 .FirstOrDefault();
         }
 
+        /// <summary>
+        /// All personnel rows by trimmed id; the first row wins when several trim to the same id.
+        /// </summary>
+        private Dictionary<string, PersonRef> PersonInfoByKey()
+        {
+            var byKey = new Dictionary<string, PersonRef>();
+            foreach (var p in beasContext.Personnel.AsNoTracking()
+                         .Select(p => new { p.PersId, Ref = new PersonRef(p.Name1, p.Name2, p.Name3, p.PersgrpId, p.KststId) }))
+                byKey.TryAdd(p.PersId.Trim(), p.Ref);
+            return byKey;
+        }
+
         private async Task<MonthlyFiguresDB> FindTrackedAsync(string trimmedPersId, int jahr, int monat)
         {
             // The entity is tracked so that changes made afterwards are written by

@@ -11,7 +11,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemPriceLists
     /// </summary>
     public class ItemPriceListsService(BeasDbContext beasContext) : IItemPriceListsRepository
     {
-        public IQueryable<global::BeasBusiness.Models.Item.ItemPriceList.ItemPriceListDto> Get() => stored.ItemPriceLists.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ItemPriceList.ItemPriceListMapper.FromDbToDto);
+        public IQueryable<global::BeasBusiness.Models.Item.ItemPriceList.ItemPriceListDto> Get() => beasContext.ItemPriceLists.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Item.ItemPriceList.ItemPriceListMapper.FromDbToDto);
         private readonly BeasDbContext beasContext = beasContext;
     }
 }

@@ -147,7 +147,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemVersions
                 .FirstOrDefaultAsync(s => s.Status == dbEntity.Status);
 
             if (statusRule is null)
-                throw new System.ComponentModel.DataAnnotations.ValidationException($"Status '{dbEntity.Status}' does not exist.");
+                throw new global::System.ComponentModel.DataAnnotations.ValidationException($"Status '{dbEntity.Status}' does not exist.");
 
             // A status field equal to KeepVersionFlag (2), or null, leaves the version's flag as
             // it is; any other value (such as 0 or 1) overwrites it. So the status can force

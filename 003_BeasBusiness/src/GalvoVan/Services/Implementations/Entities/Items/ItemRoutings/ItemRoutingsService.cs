@@ -40,7 +40,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemRoutings
         /// </summary>
         public async Task<ItemRoutingDto> CreateAsync(ItemRoutingDto dto, string currentUser, int? insertAfterPositionId = null)
         {
-            ItemRouting entity = ItemRoutingMapper.FromDtoToDomain(dto);
+            ItemRoutingDomain entity = ItemRoutingMapper.FromDtoToDomain(dto);
             entity.Validate();
 
             string itemCode = dto.ItemCode.Trim();
@@ -110,7 +110,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemRoutings
             if (positionId == 0)
                 throw FieldValidationException.Required(nameof(dto.PositionId));
 
-            ItemRouting entity = ItemRoutingMapper.FromDtoToDomain(dto);
+            ItemRoutingDomain entity = ItemRoutingMapper.FromDtoToDomain(dto);
             entity.Validate();
 
             await EnsureCanModifyAsync(itemCode);
