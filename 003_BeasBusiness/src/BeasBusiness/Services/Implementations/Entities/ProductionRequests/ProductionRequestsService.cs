@@ -242,7 +242,8 @@ public class ProductionRequestsService : IProductionRequestsRepository
         from order in beasContext.SalesOrders.AsNoTracking()
         join line in beasContext.SalesOrderLines.AsNoTracking() on order.DocEntry equals line.DocEntry
         where order.DocEntry == docEntry && line.LineNum == lineNum
-        select new LinkedDocumentLine(order.DocNum, (line.VisOrder ?? 0) + 1);
+        where order.DocNum != null
+        select new LinkedDocumentLine(order.DocNum!.Value, (line.VisOrder ?? 0) + 1);
 
     /// <summary>The invoice line a <c>BaseType 'V'</c> request grew from, built like
     /// <see cref="SalesOrderLineQuery"/>.</summary>

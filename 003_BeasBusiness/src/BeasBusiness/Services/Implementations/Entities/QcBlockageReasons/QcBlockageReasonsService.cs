@@ -5,12 +5,13 @@ using BeasBusiness.Models.QcGroup;
 using BeasBusiness.Data;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
+using LinqKit;
 
 namespace BeasBusiness.Services.Implementations.Entities.QcBlockageReasons;
 
 public partial class QcBlockageReasonsService : IQcBlockageReasonsRepository
 {
-    public IQueryable<QcBlockageReasonDto> Get() => beasContext.QcBlockageReasons.AsNoTracking().Select(QcBlockageReasonMapper.FromDbToDto);
+    public IQueryable<QcBlockageReasonDto> Get() => from r in beasContext.QcBlockageReasons.AsNoTracking().AsExpandable() join g in beasContext.QcGroups.AsNoTracking() on r.GroupId equals g.Code into groups from grp in groups.DefaultIfEmpty() select QcBlockageReasonMapper.FromDbToDto.Invoke(r, grp);
     private readonly BeasDbContext beasContext;
 
     public QcBlockageReasonsService(BeasDbContext beasContext)

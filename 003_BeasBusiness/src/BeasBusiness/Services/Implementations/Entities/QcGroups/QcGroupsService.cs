@@ -38,13 +38,13 @@ public partial class QcGroupsService : IQcGroupsRepository
         // code that is actually stored.
         dto.Code = trimmedCode;
 
-        var domain = dto.FromDtoToDomain();
+        var domain = QcGroupMapper.FromDtoToDomain(dto);
         domain.Validate();
 
         // Created and modified stamps share one local-time value, so a new row shows them equal.
         var timestamp = DateTime.Now;
 
-        var db = domain.FromDomainToDb();
+        var db = QcGroupMapper.FromDomainToDb(domain);
         db.CreatedTimestamp = timestamp;
         db.CreatedUser = currentUser;
         db.ModifiedTimestamp = timestamp;
@@ -72,10 +72,10 @@ public partial class QcGroupsService : IQcGroupsRepository
         // The route code wins over any code in the body; the key itself is never changed.
         dto.Code = code;
 
-        var domain = dto.FromDtoToDomain();
+        var domain = QcGroupMapper.FromDtoToDomain(dto);
         domain.Validate();
 
-        var updated = domain.FromDomainToDb();
+        var updated = QcGroupMapper.FromDomainToDb(domain);
         // Only description, bitmap and colour are copied; created fields and the code keep their
         // stored values.
         db.Description = updated.Description;

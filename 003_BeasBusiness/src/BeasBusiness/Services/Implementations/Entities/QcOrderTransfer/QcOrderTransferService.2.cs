@@ -63,7 +63,7 @@ public partial class QcOrderTransferService : IQcOrderTransferRepository
         {
             int? priceList = await beasContext.Warehouses.AsNoTracking()
                 .Where(w => w.WhsCode == sourceWarehouse).Select(w => w.BeasProductionPriceList).FirstOrDefaultAsync();
-            if (priceList is > 0) priceType = priceList.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            if (priceList is > 0) priceType = priceList.Value.ToString(global::System.Globalization.CultureInfo.InvariantCulture);
         }
         // When neither setting yields a price type, "E" is used as the fallback.
         if (priceType == "") priceType = "E";
@@ -179,7 +179,7 @@ public partial class QcOrderTransferService : IQcOrderTransferRepository
         // batch name otherwise.
         if (change == null)
             return line.Source.Serial
-                ? line.Source.SysNumber.GetValueOrDefault().ToString(System.Globalization.CultureInfo.InvariantCulture)
+                ? line.Source.SysNumber.GetValueOrDefault().ToString(global::System.Globalization.CultureInfo.InvariantCulture)
                 : line.Source.DistNumber;
         if (change.SerialManaged)
         {
@@ -187,7 +187,7 @@ public partial class QcOrderTransferService : IQcOrderTransferRepository
                 .Where(s => s.ItemCode == change.ItemCode && s.DistNumber == change.BatchNumber)
                 .Select(s => (int?)s.SysNumber).FirstOrDefaultAsync();
             // An unknown serial is keyed as "0" instead of failing.
-            return (serialSysNumber ?? 0).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return (serialSysNumber ?? 0).ToString(global::System.Globalization.CultureInfo.InvariantCulture);
         }
         // Items managed by neither batch nor serial use an empty batch key.
         return change.BatchManaged ? change.BatchNumber : "";

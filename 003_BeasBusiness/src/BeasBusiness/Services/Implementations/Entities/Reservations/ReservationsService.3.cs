@@ -69,7 +69,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Reservations
                         p.BatchNum,
                         p.OnHand,
                         p.BatchNum,
-                        sysNumberOf.TryGetValue(p.BatchNum, out var sys) ? sys.ToString(System.Globalization.CultureInfo.InvariantCulture) : "",
+                        sysNumberOf.TryGetValue(p.BatchNum, out var sys) ? sys.ToString(global::System.Globalization.CultureInfo.InvariantCulture) : "",
                         p.OnHand))
                     .ToArray();
             }
@@ -113,7 +113,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Reservations
                         p.BatchNum,
                         p.OnHand,
                         distNumberOf.TryGetValue(p.SysNumber!.Value, out var dist) ? dist : "",
-                        p.SysNumber!.Value.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                        p.SysNumber!.Value.ToString(global::System.Globalization.CultureInfo.InvariantCulture),
                         p.OnHand))
                     .ToArray();
             }

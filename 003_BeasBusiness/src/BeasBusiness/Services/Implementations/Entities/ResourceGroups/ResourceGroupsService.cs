@@ -237,7 +237,7 @@ public partial class ResourceGroupsService : IResourceGroupsRepository
 
         // Every resource pointing at the group blocks deletion, including a placeholder.
         bool hasMembers = await beasContext.Resources.CountAsync( r => r.Group == code ) > 0;
-        if ( hasMembers ) throw new EntityInUseException( "RESOURCE_GROUP", new object[] { code }, "RESOURCE" );
+        if ( hasMembers ) throw new EntityInUseException( "RESOURCE_GROUP", new object[] { code }, new[] { "RESOURCE" } );
 
         beasContext.ResourceGroups.Remove(entity);
         await beasContext.SaveChangesAsync();

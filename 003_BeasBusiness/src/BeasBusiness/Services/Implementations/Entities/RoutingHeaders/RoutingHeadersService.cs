@@ -168,10 +168,10 @@ public class RoutingHeadersService : IRoutingHeadersRepository
         // A bill of materials whose item code equals its routing id uses its own routing and does
         // not block deletion.
         if (await beasContext.BillOfMaterialHeaders.AnyAsync(x => x.RoutingId == itemCode && x.ItemCode != x.RoutingId))
-            throw new EntityInUseException("ITEM_ROUTING", itemCode, "BILL_OF_MATERIALS");
+            throw new EntityInUseException("ITEM_ROUTING", new object[] { itemCode }, new[] { "BILL_OF_MATERIALS" });
 
         if (await beasContext.ItemVersions.AnyAsync(x => x.RoutingId == itemCode))
-            throw new EntityInUseException("ITEM_ROUTING", itemCode, "ITEM_VERSION");
+            throw new EntityInUseException("ITEM_ROUTING", new object[] { itemCode }, new[] { "ITEM_VERSION" });
 
         // Tools and routing lines are loaded and removed with the header in one save, so the
         // delete is all or nothing.

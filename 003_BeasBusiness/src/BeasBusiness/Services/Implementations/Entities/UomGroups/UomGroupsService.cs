@@ -9,7 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.UomGroups
     /// </summary>
     public class UomGroupsService : IUomGroupsRepository
     {
-        public IQueryable<global::BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupDto> Get() => beasContext.UomGroups.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.UnitOfMeasure.UomGroup.UomGroupMapper.FromDbToDto);
+        public IQueryable<global::BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupDto> Get() => beasContext.UomGroups.AsNoTracking().Select(g => new global::BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupDto { UgpEntry = g.UgpEntry, UgpCode = g.UgpCode.Trim(), UgpName = g.UgpName, Lines = g.Lines.OrderBy(l => l.LineNumber).Select(l => new global::BeasBusiness.Models.UnitOfMeasure.UomGroup.UomGroupLine.UomGroupLineDto { UgpEntry = l.UgpEntry, LineNumber = l.LineNumber, UomEntry = l.UomEntry, UnitQuantity = l.UnitQuantity, BaseQuantity = l.BaseQuantity }).ToList() });
         private readonly BeasDbContext beasContext;
 
         public UomGroupsService(BeasDbContext beasContext)

@@ -30,7 +30,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Webhooks
             // generated. Any other value is kept as given.
             var secret = string.IsNullOrWhiteSpace(dto.Secret) || dto.Secret == "********"
                 ? GenerateSecret() : dto.Secret;
-            var domain = dto.FromDtoToDomain(secret);
+            var domain = WebhookSubscriptionMapper.FromDtoToDomain(dto, secret);
             // Validation runs before anything is added to the context, so invalid input writes
             // nothing.
             domain.Validate(settings.AllowHttp, settings.AllowPrivateNetwork, entityRegistry);
@@ -68,7 +68,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Webhooks
 
             // The stored secret is passed, so an update never changes it, whatever dto.Secret
             // holds. Use RegenerateSecretAsync to change it.
-            var domain = dto.FromDtoToDomain(dbEntity.Secret);
+            var domain = WebhookSubscriptionMapper.FromDtoToDomain(dto, dbEntity.Secret);
             domain.Validate(settings.AllowHttp, settings.AllowPrivateNetwork, entityRegistry);
 
             dbEntity.Name = domain.Name.Trim();
@@ -127,7 +127,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Webhooks
             var envelope = new WebhookEnvelope(eventId, "ping", DateTime.UtcNow, new { });
             // The outbox writer's options are reused, so the ping payload is serialized the same
             // way as queued events.
-            var payloadJson = System.Text.Json.JsonSerializer.Serialize(envelope,
+            var payloadJson = global::System.Text.Json.JsonSerializer.Serialize(envelope,
                 WebhookOutboxWriter.PayloadJsonOptions);
 
             // CancellationToken.None means the caller cannot cancel the request once it is sent.

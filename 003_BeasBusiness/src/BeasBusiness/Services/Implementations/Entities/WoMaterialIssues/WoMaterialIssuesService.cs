@@ -118,7 +118,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WoMaterialIssues
         /// </summary>
         public IQueryable<WoReservationDemandDto> GetDemandLines(int workOrderId, int? positionId)
         {
-            return demandsService.Get(workOrderId, positionId);
+            return demandsService.Get(workOrderId, positionId, null);
         }
 
         /// <summary>
@@ -499,7 +499,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WoMaterialIssues
                     // successful line, so one work order's lines share one document.
                     docEntry = reservation.DocEntry;
                 }
-                catch (Exception exception) when (exception is System.ComponentModel.DataAnnotations.ValidationException
+                catch (Exception exception) when (exception is global::System.ComponentModel.DataAnnotations.ValidationException
                     || (exception is InvalidOperationException && exception.InnerException == null))
                 {
                     logger.LogWarning("Allocated {Quantity} of {ItemCode} for work order {WorkOrderId}/{PositionId}/{BomLineId}, but could not reserve it at {Warehouse}: {Reason}",
@@ -643,7 +643,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WoMaterialIssues
             // Each distinct work order is loaded once, with all its lines, and then filtered to
             // the requested keys.
             foreach (int workOrderId in requested.Select(k => k.WorkOrderId).Distinct())
-                lines.AddRange(await demandsService.Get(workOrderId).ToListAsync());
+                lines.AddRange(await demandsService.Get(workOrderId, null, null).ToListAsync());
 
             return lines
                 .Where(l => requested.Contains(new WoMaterialIssueLedger.LineKey(l.WorkOrderId, l.WorkOrderPositionId, l.BomLineId)))

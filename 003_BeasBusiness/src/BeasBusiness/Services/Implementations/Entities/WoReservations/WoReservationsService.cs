@@ -107,7 +107,7 @@ public class WoReservationsService : IWoReservationsRepository
         {
             // Serializable, so two concurrent writers cannot over-reserve the same stock.
             IDbContextTransaction? transaction = beasContext.Database.IsRelational()
-                ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
+                ? await beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable)
                 : null;
             try
             {
@@ -160,7 +160,7 @@ public class WoReservationsService : IWoReservationsRepository
     internal static bool IsWriteConflict(Exception ex) =>
         ex is DbUpdateException
         || (ex is InvalidOperationException
-            && ex.InnerException is System.Data.Common.DbException or DbUpdateException);
+            && ex.InnerException is global::System.Data.Common.DbException or DbUpdateException);
 
     // ──────────────────────────────────────────────────────────────────────────────────────────────
     // Delete

@@ -59,8 +59,8 @@ public partial class OverheadCostsService : IOverheadCostsRepository
         }
 
         domain.ApplyRules(
-            accountFullCostChanged: dto.AccountFullCost is not null,
-            accountVariableCostChanged: dto.AccountMarginalCost is not null || dto.AccountManufacturing is not null);
+            fullCostAccountSent: dto.AccountFullCost is not null,
+            splitAccountSent: dto.AccountMarginalCost is not null || dto.AccountManufacturing is not null);
 
         domain.Validate();
 
@@ -134,8 +134,8 @@ public partial class OverheadCostsService : IOverheadCostsRepository
         }
 
         domain.ApplyRules(
-            accountFullCostChanged: OverheadCostDomain.AccountChanged(dto.AccountFullCost, OverheadCostMapper.FromDbToDomain(dbEntity).AccountFullCost),
-            accountVariableCostChanged: OverheadCostDomain.AccountChanged(dto.AccountMarginalCost, OverheadCostMapper.FromDbToDomain(dbEntity).AccountMarginalCost)
+            fullCostAccountSent: OverheadCostDomain.AccountChanged(dto.AccountFullCost, OverheadCostMapper.FromDbToDomain(dbEntity).AccountFullCost),
+            splitAccountSent: OverheadCostDomain.AccountChanged(dto.AccountMarginalCost, OverheadCostMapper.FromDbToDomain(dbEntity).AccountMarginalCost)
                                         || OverheadCostDomain.AccountChanged(dto.AccountManufacturing, OverheadCostMapper.FromDbToDomain(dbEntity).AccountManufacturing));
 
         // validated against the stored type and reference of the row

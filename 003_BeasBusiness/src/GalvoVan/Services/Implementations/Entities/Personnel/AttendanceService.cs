@@ -126,7 +126,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
 
             // The roster is rewritten only after SaveChangesAsync, so the day calculation sees the
             // new booking. The valuation date wins over the start date when it is set.
-            await new FdcRosterWriter(beasContext).RewriteDaysAsync(domain.PersId, entity.BewertungDat ?? entity.VonDat);
+            await new FdcRosterWriter(beasContext).RewriteDaysAsync(domain.PersId, [entity.BewertungDat ?? entity.VonDat]);
 
             return await GetByKeyAsync(buchNrId);
         }
@@ -171,7 +171,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
 
             // Both the old and the new valuation day are rewritten, so a booking moved to another
             // day leaves no stale roster on the day it left.
-            await new FdcRosterWriter(beasContext).RewriteDaysAsync(dto.PersId, oldValuationDay, (db.BewertungDat ?? db.VonDat).Date);
+            await new FdcRosterWriter(beasContext).RewriteDaysAsync(dto.PersId, [oldValuationDay, (db.BewertungDat ?? db.VonDat).Date]);
 
             return await GetByKeyAsync(buchNrId);
         }
@@ -197,7 +197,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
             beasContext.AttendanceTimes.Remove(db);
             await beasContext.SaveChangesAsync();
 
-            await new FdcRosterWriter(beasContext).RewriteDaysAsync(persId, valuationDay);
+            await new FdcRosterWriter(beasContext).RewriteDaysAsync(persId, [valuationDay]);
         }
 
         public async Task<AttendancePreviewDto> PreviewAsync(AttendanceDto draft)

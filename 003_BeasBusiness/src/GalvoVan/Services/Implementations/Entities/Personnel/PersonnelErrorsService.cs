@@ -1,4 +1,5 @@
 using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.BeasProtokoll;
 using BeasBusiness.Models.BeasProtokoll;
 using BeasBusiness.Models.Personnel;
 using BeasBusiness.Others.Exceptions;

@@ -164,9 +164,9 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
             // Field-to-code map of the stored row, used so that only codes which differ from what
             // is already saved are looked up; on create it is empty and every non-null code is
             // checked.
-            var storedShifts = stored?.ShiftCodes().ToDictionary(c => c.Field, c => c.Code)
+            var storedShifts = stored?.ShiftCodes().ToDictionary(c => c.Label, c => c.Code)
                 ?? new Dictionary<string, string>();
-            var storedAbsences = stored?.AbsenceCodes().ToDictionary(c => c.Field, c => c.Code)
+            var storedAbsences = stored?.AbsenceCodes().ToDictionary(c => c.Label, c => c.Code)
                 ?? new Dictionary<string, string>();
 
             // ChangedCode.Of yields the code to verify, or null when there is nothing to check, so

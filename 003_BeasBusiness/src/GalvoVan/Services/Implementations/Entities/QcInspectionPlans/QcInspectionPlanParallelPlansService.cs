@@ -3,13 +3,14 @@ using BeasBusiness.Models.QcInspectionPlan;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
+using LinqKit;
 using static BeasBusiness.Mappings.Entities.QcInspectionPlan.QcInspectionPlanParallelPlanMapper;
 
 namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans;
 
 public partial class QcInspectionPlanParallelPlansService : IQcInspectionPlanParallelPlansRepository
 {
-    public IQueryable<QcInspectionPlanParallelPlanDto> Get() => beasContext.QcInspectionPlanParallelPlans.AsNoTracking().Select(QcInspectionPlanParallelPlanMapper.FromDbToDto);
+    public IQueryable<QcInspectionPlanParallelPlanDto> Get() => from pp in beasContext.QcInspectionPlanParallelPlans.AsNoTracking().AsExpandable() join sp in beasContext.QcInspectionPlans.AsNoTracking() on new { pp.SubItemCode, pp.SubCustomerId } equals new { SubItemCode = sp.ItemCode, SubCustomerId = sp.CustomerId } into subPlans from subPlan in subPlans.DefaultIfEmpty() select FromDbToDto.Invoke(pp, subPlan);
     private readonly BeasDbContext beasContext;
 
     public QcInspectionPlanParallelPlansService(BeasDbContext beasContext)

@@ -56,7 +56,7 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
         // never starts with a bare hyphen.
         string fileName = string.IsNullOrEmpty(baseName) ? suffix + extension : baseName + "-" + suffix + extension;
 
-        string fullPath = System.IO.Path.Combine(storageRoot, fileName);
+        string fullPath = global::System.IO.Path.Combine(storageRoot, fileName);
         // FILENAME is VARCHAR(255); reject early rather than let the DBMS truncate silently.
         if (fullPath.Length > 255)
         {
@@ -180,14 +180,14 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
 
         // FILENAME is an absolute path for a stored copy; ignore anything that is not absolute rather than
         // resolving it against the worker's working directory.
-        if (!System.IO.Path.IsPathFullyQualified(dbEntity.FileName))
+        if (!global::System.IO.Path.IsPathFullyQualified(dbEntity.FileName))
         {
             return null;
         }
 
         // GetFullPath normalises segments such as ".." before the existence check, so the returned
         // path is the one actually tested.
-        string fullPath = System.IO.Path.GetFullPath(dbEntity.FileName);
+        string fullPath = global::System.IO.Path.GetFullPath(dbEntity.FileName);
         return File.Exists(fullPath) ? fullPath : null;
     }
 
@@ -206,12 +206,12 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
 
         try
         {
-            string root = System.IO.Path.GetFullPath(await ResolveStorageRootAsync());
-            string stored = System.IO.Path.GetFullPath(copiedFilePath);
+            string root = global::System.IO.Path.GetFullPath(await ResolveStorageRootAsync());
+            string stored = global::System.IO.Path.GetFullPath(copiedFilePath);
 
             // A trailing separator is added to the root so a sibling folder that shares its prefix
             // (for example "copies2" next to "copies") does not count as inside it.
-            if (stored.StartsWith(root.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar,
+            if (stored.StartsWith(root.TrimEnd(global::System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar,
                     StringComparison.OrdinalIgnoreCase)
                 && File.Exists(stored))
             {

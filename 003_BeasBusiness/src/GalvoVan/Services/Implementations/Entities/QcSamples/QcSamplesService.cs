@@ -85,7 +85,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcSamples
             // roll-up commit or fail together. Providers that are not relational get none and save
             // step by step.
             var transaction = beasContext.Database.IsRelational()
-                ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
+                ? await beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable)
                 : null;
             try
             {

@@ -109,21 +109,21 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc
 
             // A pause starting at 0 seconds is treated as unused. Only the first three remaining
             // pauses are shown, in their stored order.
-            var pauses = windows.Pauses.Where(p => p.Start != 0).ToList();
+            var pauses = windows.Pauses.Where(p => p.VonSec != 0).ToList();
             if (pauses.Count > 0)
             {
-                preview.Break1FromMin = pauses[0].Start / 60;
-                preview.Break1ToMin = pauses[0].End / 60;
+                preview.Break1FromMin = pauses[0].VonSec / 60;
+                preview.Break1ToMin = pauses[0].BisSec / 60;
             }
             if (pauses.Count > 1)
             {
-                preview.Break2FromMin = pauses[1].Start / 60;
-                preview.Break2ToMin = pauses[1].End / 60;
+                preview.Break2FromMin = pauses[1].VonSec / 60;
+                preview.Break2ToMin = pauses[1].BisSec / 60;
             }
             if (pauses.Count > 2)
             {
-                preview.Break3FromMin = pauses[2].Start / 60;
-                preview.Break3ToMin = pauses[2].End / 60;
+                preview.Break3FromMin = pauses[2].VonSec / 60;
+                preview.Break3ToMin = pauses[2].BisSec / 60;
             }
         }
 

@@ -8,13 +8,14 @@ using BeasBusiness.Others;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
+using LinqKit;
 
 
 namespace BeasBusiness.Services.Implementations.Entities.Resources.MaintenanceOrders
 {
     public partial class MaintenanceOrdersService : IMaintenanceOrdersRepository
     {
-        public IQueryable<MaintenanceOrderDto> Get() => beasContext.MaintenanceOrders.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.Resource.MaintenanceOrder.MaintenanceOrderMapper.FromDbToDto);
+        public IQueryable<MaintenanceOrderDto> Get() => from o in beasContext.MaintenanceOrders.AsNoTracking().AsExpandable() join p in beasContext.MaintenancePlans.AsNoTracking() on new { o.MaintenanceNumber, o.PlanId } equals new { p.MaintenanceNumber, p.PlanId } into plans from plan in plans.DefaultIfEmpty() select MaintenanceOrderMapper.FromDbToDto.Invoke(o, plan);
         private const int DefaultStatus = 1;
         private const int ClosedStatus = 2;
         private const string InterruptionBaseType = "mtc";

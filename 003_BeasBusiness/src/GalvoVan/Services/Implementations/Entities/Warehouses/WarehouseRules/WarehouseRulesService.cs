@@ -93,9 +93,9 @@ public partial class WarehouseRulesService : IWarehouseRulesRepository
             if (usedByItems > 0)
             {
                 throw new BusinessRuleException(
-                    errorCode: "WAREHOUSE_RULE_IN_USE",
+                    code: "WAREHOUSE_RULE_IN_USE",
                     messageKey: "SYSTEM.MESSAGES.ERRORS.WAREHOUSE_RULE_IN_USE",
-                    message: $"Warehouse rule '{code}' is the rule group of {usedByItems} item(s).")
+                    englishMessage: $"Warehouse rule '{code}' is the rule group of {usedByItems} item(s).")
                 {
                     Params = new Dictionary<string, object?>
                     {
@@ -212,9 +212,9 @@ public partial class WarehouseRulesService : IWarehouseRulesRepository
         if (await beasContext.WarehouseRules.AsNoTracking().AnyAsync(x => x.Code == code))
         {
             throw new BusinessRuleException(
-                errorCode: "WAREHOUSE_RULE_EXISTS",
+                code: "WAREHOUSE_RULE_EXISTS",
                 messageKey: "SYSTEM.MESSAGES.ERRORS.WAREHOUSE_RULE_EXISTS",
-                message: $"A warehouse rule with code '{code}' exists already.")
+                englishMessage: $"A warehouse rule with code '{code}' exists already.")
             {
                 Params = new Dictionary<string, object?> { ["code"] = code },
                 MessageParams = new Dictionary<string, object?> { ["code"] = code }
