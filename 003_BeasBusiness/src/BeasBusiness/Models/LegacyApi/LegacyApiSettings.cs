@@ -17,4 +17,8 @@ public class LegacyApiSettings
     /// Defaults to 0 when not configured.
     /// </summary>
     public int DebugPort { get; set; }
+    /// <summary>
+    /// How long an MRP run of beas.exe may take before its process tree is killed.
+    /// </summary>
+    public int MrpRunTimeoutMinutes { get; set; } = 120;
 }

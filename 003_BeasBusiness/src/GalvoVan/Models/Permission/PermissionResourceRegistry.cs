@@ -27,6 +27,9 @@ namespace BeasBusiness.Models.Permission
         /// </summary>
         public bool ReadOnly { get; init; }
 
+        /// <summary>ExplicitGrantOnly marks a resource that only an explicit grant opens.</summary>
+        public bool ExplicitGrantOnly { get; init; }
+
         /// <summary>
         /// A null resource is rejected at construction, so every catalog entry has a key.
         /// </summary>

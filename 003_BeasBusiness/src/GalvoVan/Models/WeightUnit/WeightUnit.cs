@@ -24,6 +24,14 @@ internal class WeightUnitDB
     [Column("UnitDisply")]
     [StringLength(20)]
     public string? UnitDisplay { get; set; }
+
+    /// <summary>
+    /// Conversion to milligrams: how many mg one unit is worth.
+    /// Null when the unit has no weight relation.
+    /// </summary>
+    [Column("WightInMG")]
+    [Precision(19, 6)]
+    public decimal? WeightInMg { get; set; }
 }
 
 /// <summary>

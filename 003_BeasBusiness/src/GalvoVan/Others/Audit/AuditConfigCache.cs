@@ -10,7 +10,7 @@ public sealed class AuditConfigCache : IAuditConfigCache
     /// <summary>
     /// Returned for entities without a config row: not audited, no reason required.
     /// </summary>
-    private static readonly AuditConfigEntry Default = new(Enabled: false, RequiresReason: false);
+    private static readonly AuditConfigEntry Default = new(IsEnabled: false, RequiresReason: false);
 
     /// <summary>
     /// Inner maps are built once under the lock and only read afterwards, so a plain Dictionary is

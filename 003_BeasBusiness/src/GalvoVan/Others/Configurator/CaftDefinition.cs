@@ -59,6 +59,15 @@ internal record CaftResolution
     internal static CaftResolution Unsupported(string reason) =>
         new() { UnsupportedReason = reason };
 
+    /// <summary>The code of the unsupported case, or <c>null</c>.</summary>
+    public string? UnsupportedCode { get; init; }
+
+    /// <summary>Named details of the unsupported case.</summary>
+    public IReadOnlyList<(string Name, string Value)> UnsupportedDetails { get; init; } = [];
+
+    internal static CaftResolution Unsupported(string code, string reason, params (string Name, string Value)[] details) =>
+        new() { UnsupportedCode = code, UnsupportedReason = reason, UnsupportedDetails = details };
+
     /// <summary>
     /// The variable passed here already carries the memory key as its name, so the answer can be
     /// filed under the same key it is later read back with.

@@ -463,9 +463,9 @@ internal static class CaftExpression
 
             // A variable is looked up only when no "(" follows, so a call always resolves as a
             // function even if a variable has the same name.
-            if (variables.TryGetValue(token.Value, out CaftValue? value))
+            if (variables.TryGetValue(token.Value, out CaftValue variableValue))
             {
-                return value;
+                return variableValue;
             }
             else
             {

@@ -41,7 +41,7 @@ internal sealed class GalsalorLookups : IGalsalorLookups
         var (price, currency) = await valuation.PriceDeterminationAsync(method, itemCode, "",
             -99, whsCode ?? "", ct, quantity);
         // The determined price is converted with the rate of its own currency.
-        return price * await valuation.RateAsync(currency, ct: ct);
+        return price * await valuation.RateAsync(currency, null, ct);
     }
 
     /// <inheritdoc/>
@@ -75,7 +75,7 @@ internal sealed class GalsalorLookups : IGalsalorLookups
         // than null, so callers cannot tell "no price" from "free".
         if (row == null || (row.LastPurchasePrice ?? 0m) <= 0m) return 0m;
         decimal value = row.LastPurchasePrice!.Value;
-        return value * await valuation.RateAsync(row.LastPurchaseCurrency, ct: ct);
+        return value * await valuation.RateAsync(row.LastPurchaseCurrency, null, ct);
     }
 
     /// <inheritdoc/>

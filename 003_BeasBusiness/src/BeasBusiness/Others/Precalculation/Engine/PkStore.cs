@@ -155,40 +155,40 @@ internal sealed class PkStore
 		// case-insensitive map is used.
 		IReadOnlyDictionary<string, string?> scriptSetupValues = scriptSetup.Count == 0 ? new Dictionary<string, string?>( StringComparer.OrdinalIgnoreCase ) : await settings.GetMapAsync( scriptSetup );
 
-		var value = new PkEnvironment();
-		value.Temporary = temporary;
-		value.Setup = setup;
-		value.SchemaHeader = schemaRows.Count > 0 ? schemaRows[0] : new Dictionary<string, object?>( StringComparer.OrdinalIgnoreCase );
-		value.ScaleQuantities = new decimal?[] { NumberOrNull(header, "MENGE1"), NumberOrNull(header, "MENGE2"), NumberOrNull(header, "MENGE3"), NumberOrNull(header, "MENGE4") };
-		value.SalesPrices = new decimal?[] { NumberOrNull(header, "PREIS1"), NumberOrNull(header, "PREIS2"), NumberOrNull(header, "PREIS3"), NumberOrNull(header, "PREIS4") };
-		value.ShortVariant = header.GetValueOrDefault( "SHORTVARIANT" ) as string;
-		value.SchemaDetail = header.GetValueOrDefault( "SCHEMADETAIL" ) as string;
-		value.OneLevel = NumberOrNull(header, "ONELEVEL") == 1m;
+		var value = new PkEnvironment {
+		Temporary = temporary,
+		Setup = setup,
+		SchemaHeader = schemaRows.Count > 0 ? schemaRows[0] : new Dictionary<string, object?>( StringComparer.OrdinalIgnoreCase ),
+		ScaleQuantities = new decimal?[] { NumberOrNull(header, "MENGE1"), NumberOrNull(header, "MENGE2"), NumberOrNull(header, "MENGE3"), NumberOrNull(header, "MENGE4") },
+		SalesPrices = new decimal?[] { NumberOrNull(header, "PREIS1"), NumberOrNull(header, "PREIS2"), NumberOrNull(header, "PREIS3"), NumberOrNull(header, "PREIS4") },
+		ShortVariant = header.GetValueOrDefault( "SHORTVARIANT" ) as string,
+		SchemaDetail = header.GetValueOrDefault( "SCHEMADETAIL" ) as string,
+		OneLevel = NumberOrNull(header, "ONELEVEL") == 1m,
 		// The fractional part of ActualPrice is truncated, so 2.9 becomes 2.
-		value.ActualPrice = (long)(NumberOrNull(header, "ActualPrice") ?? 0);
-		value.SpecialPrice = HeaderSwitch(header, "SPECIALPRICE", setup, "kalk_bsonderpreis", "N");
-		value.BlanketAgreementPrice = HeaderSwitch(header, "BLANKETAGREEMENTPRICE", setup, "kalk_bblanketagreementprice", "J");
+		ActualPrice = (long)(NumberOrNull(header, "ActualPrice") ?? 0),
+		SpecialPrice = HeaderSwitch(header, "SPECIALPRICE", setup, "kalk_bsonderpreis", "N"),
+		BlanketAgreementPrice = HeaderSwitch(header, "BLANKETAGREEMENTPRICE", setup, "kalk_bblanketagreementprice", "J"),
 		// A temporary state always counts as automatic, whatever the header says.
-		value.CalculateAutomatic = temporary || PrecalculationDomain.IsAutomatic(NumberOrNull( header, "CALCULATEAUTOMATIC" )?.Let( x => (int)x ), NumberOrNull( header, "ActualPrice" )?.Let( x => (int)x ) );
-		value.WeightManual = header.GetValueOrDefault( "GEWICHT_MANUELL" ) as string;
-		value.WeightNet = NumberOrNull( header, "GEWICHT_NETTO" );
-		value.WeightGross = NumberOrNull( header, "GEWICHT_BRUTTO" );
-		value.WeightConversion = NumberOrNull( header, "GEWICHT_UMR" );
+		CalculateAutomatic = temporary || PrecalculationDomain.IsAutomatic(NumberOrNull( header, "CALCULATEAUTOMATIC" )?.Let( x => (int)x ), NumberOrNull( header, "ActualPrice" )?.Let( x => (int)x ) ),
+		WeightManual = header.GetValueOrDefault( "GEWICHT_MANUELL" ) as string,
+		WeightNet = NumberOrNull( header, "GEWICHT_NETTO" ),
+		WeightGross = NumberOrNull( header, "GEWICHT_BRUTTO" ),
+		WeightConversion = NumberOrNull( header, "GEWICHT_UMR" ),
 		// A missing or non-date delivery date defaults to the current local time.
-		value.DeliveryDate = header.GetValueOrDefault( "FERTIGDATUM" ) is DateTime date ? date : DateTime.Now;
-		value.DisplayUnit = header.GetValueOrDefault( "DISPLAYUNIT" ) as string;
-		value.DefaultWeightUnit = defaultUnit?.UnitDisplay;
+		DeliveryDate = header.GetValueOrDefault( "FERTIGDATUM" ) is DateTime date ? date : DateTime.Now,
+		DisplayUnit = header.GetValueOrDefault( "DISPLAYUNIT" ) as string,
+		DefaultWeightUnit = defaultUnit?.UnitDisplay,
 		// Without a company default weight unit, the weight in mg is 1, so the unit converts 1:1.
-		value.DefaultWeightInMg = defaultUnit?.WeightInMg ?? 1;
-		value.TimeTypeGroups = timeTypeGroups;
-		value.FreightHouseRates = freightRates;
-		value.FreightDistances = freightDistances;
-		value.UnitFactors = unitFactors;
-		value.Densities = densities;
-		value.Header = header;
-		value.Scripts = scripts;
-		value.ScriptSql = new BeasScriptDatabase( db );
-		value.ScriptSetup = scriptSetupValues;
+		DefaultWeightInMg = defaultUnit?.WeightInMg ?? 1,
+		TimeTypeGroups = timeTypeGroups,
+		FreightHouseRates = freightRates,
+		FreightDistances = freightDistances,
+		UnitFactors = unitFactors,
+		Densities = densities,
+		Header = header,
+		Scripts = scripts,
+		ScriptSql = new BeasScriptDatabase( db ),
+		ScriptSetup = scriptSetupValues, };
 		return new PkLoaded( buffer, value, columns ); }
 
 	/// <summary>Persistiert die geänderten Werte des Puffers zurück in BEAS_PK_POS. Gibt die Anzahl geänderter Zeilen zurück.</summary>

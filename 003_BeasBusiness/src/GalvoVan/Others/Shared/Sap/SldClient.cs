@@ -1,4 +1,5 @@
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.Json;
@@ -297,7 +298,9 @@ public class SldClient : ISldClient
     {
         Database = company.GetProperty("Name").GetString() ?? string.Empty,
         Company = OptionalString(company, "CompanyName"),
-        Version = OptionalString(company, "Version")
+        Version = OptionalString(company, "Version"),
+        // The SLD list names no database owner; only the server's own company list has it.
+        Owner = string.Empty
     };
 
     private static CompanyListResult Succeed(List<SBOCompanyDto> companies) => new()

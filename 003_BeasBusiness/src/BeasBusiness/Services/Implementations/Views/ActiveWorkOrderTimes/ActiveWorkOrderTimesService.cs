@@ -32,7 +32,7 @@ public class ActiveWorkOrderTimesService : IActiveWorkOrderTimesRepository
                    on new { DocEntry = stamp.DocEntry, LineNumber = stamp.LineNumber, PosId = stamp.PosId }
                    equals new { DocEntry = (int?)operation.DocEntry, LineNumber = (int?)operation.LineNumber, PosId = (int?)operation.PosId } into operations
                from operation in operations.DefaultIfEmpty()
-               join position in beasContext.WorkOrderPositions.AsNoTracking()
+               join position in beasContext.WorkOrdersPositions.AsNoTracking()
                    on new { DocEntry = stamp.DocEntry, LineNumber = stamp.LineNumber }
                    equals new { DocEntry = (int?)position.DocEntry, LineNumber = (int?)position.LineNumber } into positions
                from position in positions.DefaultIfEmpty()

@@ -61,7 +61,7 @@ public class ApsDashboardService : IApsDashboardRepository
             return null;
         }
 
-        var gantt = await apsService.GetGanttAsync(scenarioId, resource: null, cancellationToken) ?? new ApsGanttDto();
+        var gantt = await apsService.GetGanttAsync(scenarioId, docEntries: null, cancellationToken) ?? new ApsGanttDto();
         var today = DateTime.Today;
         var dashboard = Build(gantt, selection, today);
 
@@ -430,7 +430,7 @@ public class ApsDashboardService : IApsDashboardRepository
     /// ISO week.
     /// </summary>
     private static string WeekLabel(DateTime monday)
-        => $"{System.Globalization.ISOWeek.GetYear(monday):D4}-W{System.Globalization.ISOWeek.GetWeekOfYear(monday):D2}";
+        => $"{global::System.Globalization.ISOWeek.GetYear(monday):D4}-W{global::System.Globalization.ISOWeek.GetWeekOfYear(monday):D2}";
 
     private static string NormalizeResource(string code) => code.Trim().ToUpperInvariant();
 
@@ -584,7 +584,7 @@ public class ApsDashboardService : IApsDashboardRepository
                 continue;
             }
 
-            var position = order.Positions.FirstOrDefault(p => p.LineNumber == workOrder.Value.Line);
+            var position = order.Positions.FirstOrDefault(p => p.LineNumber == workOrder.Value.Position);
             // When the named line is not among the scheduled positions, the order's operations
             // across all positions are used instead, so the start date still comes from the order.
             var operations = position?.Operations
@@ -596,7 +596,7 @@ public class ApsDashboardService : IApsDashboardRepository
             lines.Add(new ApsDashboardComponentShortageDto
             {
                 DocEntry = order.DocEntry,
-                LineNumber = workOrder.Value.Line,
+                LineNumber = workOrder.Value.Position,
                 ProductCode = position?.ItemCode ?? order.ItemCode,
                 CustomerName = order.CustomerName,
                 ComponentCode = row.ItemCode,

@@ -43,7 +43,7 @@ internal sealed class TraceNode
     /// </summary>
     public static TraceNode Child(int index, TraceNode parent, TraceLink link) => new()
     {
-        NodeId = index.ToString(System.Globalization.CultureInfo.InvariantCulture),
+        NodeId = index.ToString(global::System.Globalization.CultureInfo.InvariantCulture),
         Parent = parent,
         Level = parent.Level + 1,
         ItemCode = link.ItemCode,

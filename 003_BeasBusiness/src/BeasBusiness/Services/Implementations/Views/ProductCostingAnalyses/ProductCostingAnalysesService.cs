@@ -136,7 +136,7 @@ namespace BeasBusiness.Services.Implementations.Views.ProductCostingAnalyses
             // the valuation engine runs rule scripts for the calling user and the UI language
             data.ScriptHost = new BeasScriptHost(
                 httpContextAccessor?.HttpContext?.User.FindFirst("UserCode")?.Value,
-                DesktopLanguageMap.FromCulture(System.Globalization.CultureInfo.CurrentUICulture),
+                DesktopLanguageMap.FromCulture(global::System.Globalization.CultureInfo.CurrentUICulture),
                 logger);
             // ..and texts/captions in the user interface language
             data.Translate = dictionary is null ? null : await dictionary.ForUserInterfaceAsync(ct);

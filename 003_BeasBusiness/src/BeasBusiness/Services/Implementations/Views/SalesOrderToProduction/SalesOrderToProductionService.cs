@@ -401,7 +401,7 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
         /// </summary>
         private string BuildMssqlSoFilters(string[] itemCodes, string cardCode, string warehouse)
         {
-            System.Text.StringBuilder filters = new();
+            global::System.Text.StringBuilder filters = new();
 
             if (itemCodes is { Length: > 0 })
             {
@@ -436,7 +436,7 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
         /// </summary>
         private string BuildMssqlInvFilters(string[] itemCodes, string cardCode, string warehouse)
         {
-            System.Text.StringBuilder filters = new();
+            global::System.Text.StringBuilder filters = new();
 
             if (itemCodes is { Length: > 0 })
             {
@@ -637,7 +637,7 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
 
         private string BuildHanaSoFilters(string[] itemCodes, string cardCode, string warehouse)
         {
-            System.Text.StringBuilder filters = new();
+            global::System.Text.StringBuilder filters = new();
 
             if (itemCodes is { Length: > 0 })
             {
@@ -667,7 +667,7 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
         /// </summary>
         private string BuildHanaInvFilters(string[] itemCodes, string cardCode, string warehouse)
         {
-            System.Text.StringBuilder filters = new();
+            global::System.Text.StringBuilder filters = new();
 
             if (itemCodes is { Length: > 0 })
             {

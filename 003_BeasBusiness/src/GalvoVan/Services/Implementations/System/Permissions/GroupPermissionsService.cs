@@ -6,6 +6,7 @@ using BeasBusiness.Others.Audit;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.System.Permissions;
 using LinqKit;
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.System.Permissions;
