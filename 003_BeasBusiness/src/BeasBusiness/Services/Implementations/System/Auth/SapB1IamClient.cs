@@ -68,7 +68,7 @@ public class SapB1IamClient : ISapB1IamClient
         // Without settings no request is sent, and the failure is marked non-retryable.
         if (!settings.IsConfigured)
         {
-            return SapB1IamTokens.Failed("not_configured", transient: false);
+            return SapB1IamTokens.Failed("not_configured", retry: false);
         }
 
         // This adds to the caller's dictionary. The secret is sent only when one is configured.
@@ -92,7 +92,7 @@ public class SapB1IamClient : ISapB1IamClient
                 logger.LogWarning(
                     "SAP B1 IAM token request ({GrantType}) failed: HTTP {Status}",
                     form["grant_type"], (int)response.StatusCode);
-                return SapB1IamTokens.Failed($"http_{(int)response.StatusCode}", transient: true);
+                return SapB1IamTokens.Failed($"http_{(int)response.StatusCode}", retry: true);
             }
 
             // A 4xx or 2xx body that is not JSON throws JsonException, which is reported below as
@@ -106,7 +106,7 @@ public class SapB1IamClient : ISapB1IamClient
                 // "error".
                 var error = root.TryGetProperty("error", out var e) ? e.GetString() ?? "error" : $"http_{(int)response.StatusCode}";
                 logger.LogWarning("SAP B1 IAM token request ({GrantType}) failed: {Error}", form["grant_type"], error);
-                return SapB1IamTokens.Failed(error, transient: false);
+                return SapB1IamTokens.Failed(error, retry: false);
             }
 
             var accessToken = root.TryGetProperty("access_token", out var at) ? at.GetString() ?? string.Empty : string.Empty;
@@ -117,7 +117,7 @@ public class SapB1IamClient : ISapB1IamClient
             // Only the access token is required; the refresh token may be empty.
             if (string.IsNullOrEmpty(accessToken))
             {
-                return SapB1IamTokens.Failed("no_access_token", transient: false);
+                return SapB1IamTokens.Failed("no_access_token", retry: false);
             }
 
             return new SapB1IamTokens
@@ -134,13 +134,13 @@ public class SapB1IamClient : ISapB1IamClient
             // until the configured certificate is updated.
             logger.LogError(exception,
                 "SAP B1 IAM refused: its server certificate is not accepted. If it was renewed, update Authentication:SapB1Iam:AuthorityCertificateThumbprint (rerun DeployExtensions.ps1 -SsoOnly).");
-            return SapB1IamTokens.Failed("certificate_rejected", transient: false);
+            return SapB1IamTokens.Failed("certificate_rejected", retry: false);
         }
         catch (Exception exception) when (
             exception is HttpRequestException or TaskCanceledException or global::System.Text.Json.JsonException)
         {
             logger.LogWarning(exception, "SAP B1 IAM token request ({GrantType}) could not be completed", form["grant_type"]);
-            return SapB1IamTokens.Failed("unreachable", transient: true);
+            return SapB1IamTokens.Failed("unreachable", retry: true);
         }
     }
 }
