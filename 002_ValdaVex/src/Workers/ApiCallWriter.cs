@@ -40,6 +40,7 @@ internal sealed class ApiCallWriter : BackgroundService
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
+        _logger.LogInformation("Worker API-call writer started; it writes the queued API calls as they arrive.");
         try
         {
             // WaitToReadAsync returns false only once the writer side completes the channel, which

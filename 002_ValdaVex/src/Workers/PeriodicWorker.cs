@@ -56,6 +56,8 @@ internal abstract class PeriodicWorker : BackgroundService
             return;
         }
 
+        logger.LogInformation("Worker {WorkName} started; first run in {Delay}.", WorkName, DelayBeforeFirstRun());
+
         // A delay cut short by shutdown returns false, and the worker stops before its first
         // iteration.
         if (!await ShutdownSafeDelay.WaitAsync(DelayBeforeFirstRun(), stoppingToken))

@@ -1,4 +1,5 @@
 using ValdaVex.Mcp;
+using ValdaVex.Infrastructure.Authentication;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Localization;
 using BeasBusiness.Data;
@@ -56,6 +57,7 @@ public class AuthController : BaseODataController
     private readonly IHostApplicationLifetime lifetime;
     private readonly McpOptions mcpOptions;
     private readonly IWorkOrdersRepository workOrders;
+    private readonly SessionRevocationCheck sessionRevocation;
     private readonly ILogger<AuthController> logger;
 
     public AuthController(
@@ -72,9 +74,11 @@ public class AuthController : BaseODataController
         IHostApplicationLifetime lifetime,
         IOptions<McpOptions> mcpOptions,
         IWorkOrdersRepository workOrders,
+        SessionRevocationCheck sessionRevocation,
         ILogger<AuthController> logger)
     {
         this.workOrders = workOrders;
+        this.sessionRevocation = sessionRevocation;
         this.logger = logger;
         this.authService = authService;
         this.autoLoginService = autoLoginService;
@@ -404,6 +408,10 @@ public class AuthController : BaseODataController
                 await sessionsService.RevokeAsync(sessionId, "Logout");
             }
             catch { /* ignore revocation failure */ }
+
+            // The cookie check caches an active session for a while; the revoked one must not
+            // pass it again.
+            sessionRevocation.Forget(User.FindFirst("CompanyDB")?.Value ?? string.Empty, sessionId);
         }
         else if (User.FindFirst("SapSessionId")?.Value is { Length: > 0 } staleSapSessionId)
         {
