@@ -129,7 +129,7 @@ internal sealed class DispatchPlanReader
                 r.PosId, r.ResourceType, r.ToolCode, r.Share,
                 ResourceGroup = r.Resource == null ? null : r.Resource.Group,
                 ResourceActive = r.Resource == null ? null : r.Resource.Active,
-                HasResourceMaster = r.Resource != null
+                ResourceCode = r.Resource == null ? null : r.Resource.Code
             })
             .ToListAsync(ct);
 
@@ -141,7 +141,7 @@ internal sealed class DispatchPlanReader
             return new ParallelResource((row.ToolCode ?? string.Empty).Trim(), type,
                 isResource && row.Share is { } share && share != 0m ? share : 100m,
                 isResource && row.ResourceActive == "J" ? row.ResourceGroup ?? string.Empty : string.Empty,
-                row.HasResourceMaster);
+                row.ResourceCode != null);
         }).ToList());
     }
 

@@ -46,17 +46,17 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
         public async Task<IReadOnlyList<WorkOrderOperationPlannedTimeDto>> GetPlannedTimesAsync(int docEntry, int lineNumber, CancellationToken ct = default)
         {
-            // a. the sum-type rule from the time settings (KEY "timetyp_sp")
-            string sumType = (await beasContext.TimeSettings.AsNoTracking()
-                    .Where(x => x.Key == TimeSumTypeKey)
-                    .Select(x => x.Value1)
+            // a. the sum-type rule from the company setup (KEY "timetyp_sp", the global row)
+            string sumType = (await beasContext.BeasSysSetup.AsNoTracking()
+                    .Where(x => x.VariableId.Trim().ToLower() == TimeSumTypeKey && x.User.Trim() == "")
+                    .Select(x => x.Value)
                     .FirstOrDefaultAsync(ct))
                 ?.Trim() ?? DefaultTimeSumType;
 
-            // b. order quantity (header) - drives the x / quantityper factor
-            decimal operationQuantity = await beasContext.WorkOrders.AsNoTracking()
-                .Where(x => x.DocEntry == docEntry)
-                .Select(x => x.OrderQuantity)
+            // b. the position's planned quantity - drives the x / quantityper factor
+            decimal operationQuantity = await beasContext.WorkOrdersPositions.AsNoTracking()
+                .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
+                .Select(x => x.QuantityPlanned ?? 0m)
                 .FirstOrDefaultAsync(ct);
 
             // c. the operations with their times; the planned-time number itself is the shared
@@ -66,7 +66,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 .Select(x => new
                 {
                     x.PosId,
-                    x.WithoutTime,
+                    WithoutTime = beasContext.OperationTypes.Where(t => t.Code == x.OperationType).Select(t => t.WithoutTime).FirstOrDefault(),
                     x.HandlingTime,
                     x.PlannedRunTime,
                     x.TeardownTime,
@@ -75,7 +75,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     x.Utilization,
                     x.OperationCount,
                     x.ScrapPercent,
-                    x.TimeEfficiency,
+                    TimeEfficiency = x.Resource == null ? null : x.Resource.TimeEfficiency,
                     x.TimePerQuantity
                 })
                 .OrderBy(x => x.PosId)
@@ -100,7 +100,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         //   base         = sum type S: handling + runtime + teardown | N,E: runtime | P: the single largest time
         //   × (operationQuantity / quantityPer, or 1 if quantityPer=0) / utilization
         //   × operationCount × (1 + scrapPercent/100) × (100/timeEfficiency) + setupTime2, × timePerQuantity (1 if 0)
-        // operationQuantity is the order's quantity; a 0 utilization, count, efficiency or time-per-quantity counts as 1.
+        // operationQuantity is the position's planned quantity; a 0 utilization, count, efficiency or time-per-quantity counts as 1.
         internal static decimal PlannedMinutes(string sumType, decimal? handling, decimal? run, decimal? teardown, decimal? setup,
             decimal? quantityPer, decimal operationQuantity, decimal? utilization, decimal? operationCount, decimal? scrapPercent,
             decimal? timeEfficiency, int? timePerQuantity)
@@ -117,8 +117,8 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 "P" => h > t && h > r ? h : t > h && t > r ? t : r,
                 _ => h + t + r
             };
-            // A null quantityPer divides by 1, so the factor equals the order quantity; only an
-            // explicit 0 gives a factor of 1. Example: order quantity 50 with quantityPer 10 gives
+            // A null quantityPer divides by 1, so the factor equals the quantity; only an
+            // explicit 0 gives a factor of 1. Example: quantity 50 with quantityPer 10 gives
             // 5.
             decimal factor = quantityPer == 0 ? 1m : operationQuantity / (quantityPer ?? 1m);
             decimal utilizationUsed = (utilization ?? 0) == 0 ? 1m : utilization!.Value;
@@ -146,7 +146,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             // SERIALIZABLE, not READ COMMITTED: two concurrent creates must never read the same
             // MAX(PosId) and then collide at INSERT.
             IDbContextTransaction? transaction = beasContext.Database.IsRelational()
-                ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
+                ? await beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable)
                 : null;
 
             try
