@@ -238,14 +238,14 @@ internal static class CalculationSchemaMapper
     /// </summary>
     private static readonly Func<CalculationSchemaDB, CalculationSchemaDto> FromDbToDtoCompiled = FromDbToDto.Compile();
 
-    public static CalculationSchemaDto ToDto(CalculationSchemaDB db) =>
+    public static CalculationSchemaDto ToDto(this CalculationSchemaDB db) =>
         FromDbToDtoCompiled(db);
 
     /// <summary>
     /// Each formula is copied into a new object, so later edits to the domain list do not reach the
     /// DTO's list. A null UserFormulas stays null rather than becoming an empty list.
     /// </summary>
-    public static CalculationSchemaDomain FromDtoToDomain(CalculationSchemaDto dto) =>
+    public static CalculationSchemaDomain FromDtoToDomain(this CalculationSchemaDto dto) =>
         new()
         {
             Code = dto.Code,
@@ -279,7 +279,7 @@ internal static class CalculationSchemaMapper
     /// IndexOutOfRangeException. The casts require the properties to hold string and int values;
     /// any other stored type throws InvalidCastException.
     /// </summary>
-    public static CalculationSchemaUserFormulaDto ReadUserFormula(CalculationSchemaDB db, int index) =>
+    public static CalculationSchemaUserFormulaDto ReadUserFormula(this CalculationSchemaDB db, int index) =>
         new()
         {
             Index = index,
@@ -292,7 +292,7 @@ internal static class CalculationSchemaMapper
     /// Uses formula.Index with the same 1-to-25 rule as ReadUserFormula. The other 24 slots are
     /// left untouched.
     /// </summary>
-    public static void WriteUserFormula(CalculationSchemaDB db, CalculationSchemaUserFormulaDto formula)
+    public static void WriteUserFormula(this CalculationSchemaDB db, CalculationSchemaUserFormulaDto formula)
     {
         // The three writes are not atomic. If a later SetValue throws, the slots written before it
         // keep their new values on db.

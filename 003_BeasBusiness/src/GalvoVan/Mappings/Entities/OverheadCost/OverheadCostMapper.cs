@@ -222,7 +222,7 @@ internal static class OverheadCostMapper
     /// Builds a copy of the source entity with a new key, designation and audit fields.
     /// </summary>
     public static OverheadCostDB Copy(
-        OverheadCostDB source, int buchNrId, string schemaId, string designation, string currentUser, DateTime now)
+        this OverheadCostDB source, int buchNrId, string schemaId, string designation, string currentUser, DateTime now)
     {
         // Copies the stored flag representations ("J"/"N" and 1/0) as they are, without going
         // through the domain conversion, so unusual stored values are kept exactly. Question is

@@ -1,10 +1,12 @@
 using BeasBusiness.Data;
+using BeasBusiness.Models.ItemAlternative;
 using BeasBusiness.Services.Repositories.Entities;
+using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.Entities.ItemAlternatives
 {
     /// <summary>
-    /// Holds only the context so far; it exposes no members of its own.
+    /// Alternative items (OALI) with the alternative's description and unit from the item master.
     /// </summary>
     public class ItemAlternativesService : IItemAlternativesRepository
     {
@@ -15,5 +17,22 @@ namespace BeasBusiness.Services.Implementations.Entities.ItemAlternatives
             this.beasContext = beasContext;
         }
 
+        /// <summary>
+        /// Read outside a scenario: ScenarioId stays 0 and Inventory/Balance stay null, as no
+        /// target warehouse scopes the stock.
+        /// </summary>
+        public IQueryable<ItemAlternativeDto> Get() =>
+            from a in beasContext.ItemAlternatives.AsNoTracking()
+            join i in beasContext.Items.AsNoTracking() on a.AltItem equals i.ItemCode into items
+            from i in items.DefaultIfEmpty()
+            select new ItemAlternativeDto
+            {
+                OrigItem = a.OrigItem,
+                AltItem = a.AltItem,
+                Description = i != null ? i.ItemName : null,
+                Uom = i != null ? i.InventoryUoMCode : null,
+                Match = a.Match,
+                Remarks = a.Remarks
+            };
     }
 }

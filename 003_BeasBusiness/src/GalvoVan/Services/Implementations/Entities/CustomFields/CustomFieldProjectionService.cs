@@ -177,13 +177,13 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
     {
         if (!CustomFieldEntityRegistry.IsSupported(entityName))
         {
-            throw new System.ComponentModel.DataAnnotations.ValidationException($"Entity '{entityName}' is not supported for custom fields.");
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException($"Entity '{entityName}' is not supported for custom fields.");
         }
 
         // IsSupported has just passed, so the registry is assumed to resolve the type here.
         Type clrType = CustomFieldEntityRegistry.ResolveClrType(entityName)!;
         IEntityType? entityType = beasContext.Model.FindEntityType(clrType)
-            ?? throw new System.ComponentModel.DataAnnotations.ValidationException($"Entity '{entityName}' is not mapped.");
+            ?? throw new global::System.ComponentModel.DataAnnotations.ValidationException($"Entity '{entityName}' is not mapped.");
 
         List<CustomFieldDB> definitions = await beasContext.CustomFields
             .AsNoTracking()
@@ -196,7 +196,7 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
 
         if (problems.Count > 0)
         {
-            throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", problems));
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", problems));
         }
     }
 
@@ -374,10 +374,10 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
         }
 
         Type clrType = CustomFieldEntityRegistry.ResolveClrType(entityName)
-            ?? throw new System.ComponentModel.DataAnnotations.ValidationException($"Entity '{entityName}' is not supported for custom fields.");
+            ?? throw new global::System.ComponentModel.DataAnnotations.ValidationException($"Entity '{entityName}' is not supported for custom fields.");
 
         IEntityType entityType = beasContext.Model.FindEntityType(clrType)
-            ?? throw new System.ComponentModel.DataAnnotations.ValidationException($"Entity '{entityName}' is not mapped.");
+            ?? throw new global::System.ComponentModel.DataAnnotations.ValidationException($"Entity '{entityName}' is not mapped.");
 
         // A column keeps its declared length wherever it lives. SAP's U_ fields carry their
         // length in the column itself; a shadow column takes it from the declaration, so
@@ -385,7 +385,7 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
         await EnsureWithinColumnLengthAsync(entityName, writable, values, cancellationToken);
 
         LambdaExpression recordFilter = CustomFieldKeyFilter.ForRecord(entityType, key)
-            ?? throw new System.ComponentModel.DataAnnotations.ValidationException($"The supplied key does not match the primary key of '{entityName}'.");
+            ?? throw new global::System.ComponentModel.DataAnnotations.ValidationException($"The supplied key does not match the primary key of '{entityName}'.");
 
         // A SAP table is written through its Service Layer, the same layer SAP itself uses.
         // Entities that live in BEAS's own tables keep the direct write — which needs no SAP
@@ -458,7 +458,7 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
         // The entity's own Service Layer resource — Service Layer does not name an entity's
         // resource after its table.
         string container = CustomFieldEntityRegistry.ServiceLayerResourceFor(entityName)
-            ?? throw new System.ComponentModel.DataAnnotations.ValidationException(
+            ?? throw new global::System.ComponentModel.DataAnnotations.ValidationException(
                 $"'{entityName}' is stored in a SAP table without a Service Layer resource, so its custom fields cannot be saved.");
 
         if (sapClient == null || string.IsNullOrEmpty(sapSessionId))
@@ -474,14 +474,14 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
         ResolvedCustomColumn? userField = writable.FirstOrDefault(c => !c.SourceColumn.Trim().StartsWith("U_", StringComparison.OrdinalIgnoreCase));
         if (userField != null)
         {
-            throw new System.ComponentModel.DataAnnotations.ValidationException(
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException(
                 $"'{userField.SourceColumn}' is a standard SAP column of '{entityName}'; only user fields (U_) can be saved as custom fields.");
         }
 
         IReadOnlyList<IProperty> keyParts = entityType.FindPrimaryKey()?.Properties ?? Array.Empty<IProperty>();
         if (keyParts.Count != 1)
         {
-            throw new System.ComponentModel.DataAnnotations.ValidationException(
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException(
                 $"'{entityName}' does not have a single-column key, so it cannot be addressed in Service Layer.");
         }
 
@@ -530,7 +530,7 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
             // without a declared length is not checked.
             if (text is null
                 || string.IsNullOrEmpty(column.SourceColumn)
-                || !columnTypes.TryGetValue(column.SourceColumn, out CustomFieldColumnType? declared)
+                || !columnTypes.TryGetValue(column.SourceColumn, out CustomFieldColumnType declared)
                 || declared.MaxLength is not { } max
                 || text.Length <= max)
             {
@@ -539,7 +539,7 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
 
             // The message names the field by its label when it has one, else by its field name.
             string label = string.IsNullOrEmpty(column.Label) ? column.FieldName : column.Label;
-            throw new System.ComponentModel.DataAnnotations.ValidationException(
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException(
                 $"'{label}' allows at most {max} characters; {text.Length} were entered.");
         }
     }
@@ -559,14 +559,14 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
         BeasDbContext context = contextLease.Context;
 
         IEntityType entityType = context.Model.FindEntityType(clrType)
-            ?? throw new System.ComponentModel.DataAnnotations.ValidationException($"Entity '{entityName}' is not mapped.");
+            ?? throw new global::System.ComponentModel.DataAnnotations.ValidationException($"Entity '{entityName}' is not mapped.");
 
         // LoadTrackedAsync is generic over the entity type, so it is closed over the CLR type and
         // invoked through reflection.
         object? loaded = await (Task<object?>)LoadTrackedMethod.MakeGenericMethod(clrType).Invoke(null, new object[] { context, recordFilter, cancellationToken })!;
         if (loaded is null)
         {
-            throw new System.ComponentModel.DataAnnotations.ValidationException($"No '{entityName}' record matches the supplied key.");
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException($"No '{entityName}' record matches the supplied key.");
         }
 
         // The entity is tracked, so only the properties set below are marked modified and sent in
@@ -579,7 +579,7 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
             // refused with a retry hint rather than writing to a missing property.
             if (entityType.FindProperty(column.FieldName) == null)
             {
-                throw new System.ComponentModel.DataAnnotations.ValidationException(
+                throw new global::System.ComponentModel.DataAnnotations.ValidationException(
                     $"Custom field '{column.FieldName}' is not available on the current model yet. Retry the save.");
             }
 
@@ -858,7 +858,7 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
             // The column's own declared type, not the data type the definition names;
             // the latter only applies when the column's type is unknown.
             Type? clrType = CustomFieldTypeRules.ClrTypeForNativeType(
-                columnTypes.TryGetValue(column, out CustomFieldColumnType? declared) ? declared.NativeType : null);
+                columnTypes.TryGetValue(column, out CustomFieldColumnType declared) ? declared.NativeType : null);
             // When the column's native type is unknown, the definition's data type decides, with a
             // missing type taken as text.
             clrType ??= CustomFieldExpressionBuilder.ClrTypeForDataType((dataType ?? "text").ToLowerInvariant());

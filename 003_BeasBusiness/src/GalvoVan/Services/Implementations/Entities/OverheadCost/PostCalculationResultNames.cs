@@ -25,7 +25,7 @@ namespace BeasBusiness.Services.Implementations.Entities.OverheadCost
             // blank values leave no key, so the result can be empty.
             for (int variableNumber = 1; variableNumber <= Count; variableNumber++)
             {
-                string variableId = VariablePrefix + variableNumber.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string variableId = VariablePrefix + variableNumber.ToString(global::System.Globalization.CultureInfo.InvariantCulture);
                 string? value = rows
                     .Where(row => row.VariableId == variableId)
                     .Select(row => row.Value)
