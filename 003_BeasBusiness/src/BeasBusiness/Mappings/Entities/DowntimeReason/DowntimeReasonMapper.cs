@@ -1,4 +1,5 @@
 using BeasBusiness.Models.DowntimeReason;
+using BeasBusiness.Models.InterruptionReason;
 using System;
 using System.Linq.Expressions;
 
@@ -14,7 +15,7 @@ namespace BeasBusiness.Mappings.Entities.DowntimeReason
         /// An expression tree rather than a delegate, so Entity Framework can translate it into
         /// SQL; the Trim runs in the database and strips padding from the key column.
         /// </summary>
-        public static readonly Expression<Func<DowntimeReasonDB, DowntimeReasonDto>> FromDbToDto = db => new DowntimeReasonDto
+        public static readonly Expression<Func<InterruptionReasonDB, DowntimeReasonDto>> FromDbToDto = db => new DowntimeReasonDto
         {
             ReasonId = db.ReasonId.Trim(),
             Description = db.Description,
@@ -25,10 +26,10 @@ namespace BeasBusiness.Mappings.Entities.DowntimeReason
             FilterResourceId = db.FilterResourceId,
             FilterPersonId = db.FilterPersonId,
             DontStopTimeCounter = db.DontStopTimeCounter,
-            Udf1 = db.Udf1,
-            Udf2 = db.Udf2,
-            Udf3 = db.Udf3,
-            Udf4 = db.Udf4,
+            Udf1 = db.UDF1,
+            Udf2 = db.UDF2,
+            Udf3 = db.UDF3,
+            Udf4 = db.UDF4,
             BitmapName = db.BitmapName,
             CreateMaintenance = db.CreateMaintenance,
             Color = db.Color,

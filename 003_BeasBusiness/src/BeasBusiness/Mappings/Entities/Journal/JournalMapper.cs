@@ -1,10 +1,11 @@
 using System.Linq.Expressions;
+using BeasBusiness.Models.BeasJournal;
 using BeasBusiness.Models.Journal;
 
 namespace BeasBusiness.Mappings.Entities.Journal;
 
 /// <summary>
-/// Expression-based mapping from JournalDB to JournalDto.
+/// Expression-based mapping from BeasJournalDB (BEAS_JOURNAL) to JournalDto.
 /// </summary>
 internal static class JournalMapper
 {
@@ -14,7 +15,7 @@ internal static class JournalMapper
     /// null, and also applies when the expression is compiled and run in memory. All other fields
     /// copy unchanged.
     /// </summary>
-    public static readonly Expression<Func<JournalDB, JournalDto>> FromDbToDto = db => new JournalDto
+    public static readonly Expression<Func<BeasJournalDB, JournalDto>> FromDbToDto = db => new JournalDto
     {
         DocEntry = db.DocEntry,
         DocNum = db.DocNum,

@@ -1,6 +1,7 @@
 using BeasBusiness.Data;
 using BeasBusiness.Mappings.Entities.DowntimeReason;
 using BeasBusiness.Models.DowntimeReason;
+using BeasBusiness.Models.InterruptionReason;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
 
@@ -8,7 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.DowntimeReasons
 {
     public class DowntimeReasonsService : IDowntimeReasonsRepository
     {
-        public IQueryable<DowntimeReasonDto> Get() => beasContext.DowntimeReasons.AsNoTracking().Select(DowntimeReasonMapper.FromDbToDto);
+        public IQueryable<DowntimeReasonDto> Get() => beasContext.InterruptionReasons.AsNoTracking().Select(DowntimeReasonMapper.FromDbToDto);
         private readonly BeasDbContext beasContext;
 
         public DowntimeReasonsService(BeasDbContext beasContext)
@@ -19,7 +20,7 @@ namespace BeasBusiness.Services.Implementations.Entities.DowntimeReasons
         public async Task<DowntimeReasonDto?> GetByKeyAsync(string reasonId)
         {
             // No tracking is needed because the entity is only mapped and returned.
-            var dbEntity = await beasContext.DowntimeReasons.AsNoTracking()
+            var dbEntity = await beasContext.InterruptionReasons.AsNoTracking()
                 .FirstOrDefaultAsync(x => x.ReasonId == reasonId);
 
             if (dbEntity == null)
@@ -36,7 +37,7 @@ namespace BeasBusiness.Services.Implementations.Entities.DowntimeReasons
             // row.
             var now = DateTime.Now;
 
-            var dbEntity = new DowntimeReasonDB
+            var dbEntity = new InterruptionReasonDB
             {
                 ReasonId = dto.ReasonId.Trim(),
                 Description = dto.Description,
@@ -47,10 +48,10 @@ namespace BeasBusiness.Services.Implementations.Entities.DowntimeReasons
                 FilterResourceId = dto.FilterResourceId,
                 FilterPersonId = dto.FilterPersonId,
                 DontStopTimeCounter = dto.DontStopTimeCounter ?? 0,
-                Udf1 = dto.Udf1,
-                Udf2 = dto.Udf2,
-                Udf3 = dto.Udf3,
-                Udf4 = dto.Udf4,
+                UDF1 = dto.Udf1,
+                UDF2 = dto.Udf2,
+                UDF3 = dto.Udf3,
+                UDF4 = dto.Udf4,
                 BitmapName = dto.BitmapName,
                 CreateMaintenance = dto.CreateMaintenance ?? 0,
                 Color = dto.Color,
@@ -60,7 +61,7 @@ namespace BeasBusiness.Services.Implementations.Entities.DowntimeReasons
                 ModifiedUser = currentUser
             };
 
-            beasContext.DowntimeReasons.Add(dbEntity);
+            beasContext.InterruptionReasons.Add(dbEntity);
             await beasContext.SaveChangesAsync();
 
             // The DTO is built after saving so it reflects the stored values.
@@ -76,7 +77,7 @@ namespace BeasBusiness.Services.Implementations.Entities.DowntimeReasons
         {
             // Tracked query, unlike the read path, so the assignments below are saved by
             // SaveChangesAsync.
-            var dbEntity = await beasContext.DowntimeReasons
+            var dbEntity = await beasContext.InterruptionReasons
                 .FirstOrDefaultAsync(x => x.ReasonId == reasonId);
 
             // Update and delete throw KeyNotFoundException for an unknown ID, while the get method
@@ -94,10 +95,10 @@ namespace BeasBusiness.Services.Implementations.Entities.DowntimeReasons
             dbEntity.FilterResourceId = dto.FilterResourceId;
             dbEntity.FilterPersonId = dto.FilterPersonId;
             dbEntity.DontStopTimeCounter = dto.DontStopTimeCounter;
-            dbEntity.Udf1 = dto.Udf1;
-            dbEntity.Udf2 = dto.Udf2;
-            dbEntity.Udf3 = dto.Udf3;
-            dbEntity.Udf4 = dto.Udf4;
+            dbEntity.UDF1 = dto.Udf1;
+            dbEntity.UDF2 = dto.Udf2;
+            dbEntity.UDF3 = dto.Udf3;
+            dbEntity.UDF4 = dto.Udf4;
             dbEntity.BitmapName = dto.BitmapName;
             dbEntity.CreateMaintenance = dto.CreateMaintenance;
             dbEntity.Color = dto.Color;
@@ -111,7 +112,7 @@ namespace BeasBusiness.Services.Implementations.Entities.DowntimeReasons
 
         public async Task DeleteAsync(string reasonId)
         {
-            var dbEntity = await beasContext.DowntimeReasons
+            var dbEntity = await beasContext.InterruptionReasons
                 .FirstOrDefaultAsync(x => x.ReasonId == reasonId);
 
             if (dbEntity == null)
@@ -119,7 +120,7 @@ namespace BeasBusiness.Services.Implementations.Entities.DowntimeReasons
                 throw new KeyNotFoundException($"Downtime reason with ID '{reasonId}' not found.");
             }
 
-            beasContext.DowntimeReasons.Remove(dbEntity);
+            beasContext.InterruptionReasons.Remove(dbEntity);
             await beasContext.SaveChangesAsync();
         }
     }

@@ -9,6 +9,48 @@ namespace BeasBusiness.Services.Implementations.Entities.InterruptionReasons;
 
 public class InterruptionReasonsService(BeasDbContext beasContext) : IInterruptionReasonsRepository
 {
+    public IQueryable<global::BeasBusiness.Models.InterruptionReason.InterruptionReasonDto> Get() => beasContext.InterruptionReasons.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.InterruptionReason.InterruptionReasonMapper.FromDbToDto);
+
+    public IQueryable<InterruptionReasonDto> GetForCfl(string resourceType, string currentUser, string aplatzId) =>
+        CflQuery(resourceType, currentUser, aplatzId).Select(InterruptionReasonMapper.FromDbToDto);
+
+    public IQueryable<InterruptionReasonDto> GetForCflDropdown(string resourceType, string currentUser, string aplatzId) =>
+        CflQuery(resourceType, currentUser, aplatzId).Select(x => new InterruptionReasonDto
+        {
+            ReasonId = x.ReasonId,
+            Description = x.Description,
+            Active = x.Active == "J" || x.Active == "Y"
+        });
+
+    /// <summary>
+    /// Active reasons ("J" or "Y") whose filters let the context through. An empty filter, and a base
+    /// type of "all", admit everything; otherwise the filter is a comma-separated list that must
+    /// name the value. A context value left empty skips its filter.
+    /// </summary>
+    internal IQueryable<InterruptionReasonDB> CflQuery(string? resourceType, string? currentUser, string? aplatzId)
+    {
+        var query = beasContext.InterruptionReasons.AsNoTracking().Where(x => x.Active == "J" || x.Active == "Y");
+        if (!string.IsNullOrWhiteSpace(resourceType))
+        {
+            var type = "," + resourceType.Trim() + ",";
+            query = query.Where(x => x.FilterBaseType == null || x.FilterBaseType.Trim() == "" || x.FilterBaseType.Trim() == "all"
+                || ("," + x.FilterBaseType.Replace(" ", "") + ",").Contains(type));
+        }
+        if (!string.IsNullOrWhiteSpace(aplatzId))
+        {
+            var resource = "," + aplatzId.Trim() + ",";
+            query = query.Where(x => x.FilterResourceId == null || x.FilterResourceId.Trim() == ""
+                || ("," + x.FilterResourceId.Replace(" ", "") + ",").Contains(resource));
+        }
+        if (!string.IsNullOrWhiteSpace(currentUser))
+        {
+            var person = "," + currentUser.Trim() + ",";
+            query = query.Where(x => x.FilterPersonId == null || x.FilterPersonId.Trim() == ""
+                || ("," + x.FilterPersonId.Replace(" ", "") + ",").Contains(person));
+        }
+        return query;
+    }
+
     public async Task<InterruptionReasonDto?> GetByKeyAsync(string reasonId)
     {
         var entity = await beasContext.InterruptionReasons
@@ -17,7 +59,7 @@ public class InterruptionReasonsService(BeasDbContext beasContext) : IInterrupti
 
         return entity == null
             ? null
-            : InterruptionReasonMapper.FromDbToDto(entity);
+            : InterruptionReasonMapper.FromDbToDto.Compile()(entity);
     }
 
     public async Task<InterruptionReasonDto> CreateAsync(InterruptionReasonDto dto, string currentUser)
@@ -55,7 +97,7 @@ public class InterruptionReasonsService(BeasDbContext beasContext) : IInterrupti
         beasContext.InterruptionReasons.Add(dbEntity);
         await beasContext.SaveChangesAsync();
 
-        return InterruptionReasonMapper.FromDbToDto(dbEntity);
+        return InterruptionReasonMapper.FromDbToDto.Compile()(dbEntity);
     }
 
     public async Task<InterruptionReasonDto> UpdateAsync(string reasonId, InterruptionReasonDto dto, string currentUser)
@@ -74,7 +116,7 @@ public class InterruptionReasonsService(BeasDbContext beasContext) : IInterrupti
 
         await beasContext.SaveChangesAsync();
 
-        return InterruptionReasonMapper.FromDbToDto(dbEntity);
+        return InterruptionReasonMapper.FromDbToDto.Compile()(dbEntity);
     }
 
     public async Task DeleteAsync(string reasonId)

@@ -20,7 +20,7 @@ public class JournalsService : IJournalsRepository
 
     public async Task<JournalDto?> GetByKeyAsync(int docEntry)
     {
-        var dbEntity = await beasContext.Journals.AsNoTracking()
+        var dbEntity = await beasContext.BeasJournals.AsNoTracking()
             .FirstOrDefaultAsync(j => j.DocEntry == docEntry);
 
         if (dbEntity == null)
