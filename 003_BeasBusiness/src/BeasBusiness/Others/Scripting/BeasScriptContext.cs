@@ -23,7 +23,7 @@ namespace BeasBusiness.Others.Scripting
 
         public int ScriptId { get; }
 
-        public required Func<string, string> Resolve { get; init; }
+        public Func<string, string?>? Resolve { get; init; }
 
         public required IBeasScriptSql Sql { get; init; }
 
