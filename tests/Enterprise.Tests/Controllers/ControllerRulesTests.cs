@@ -89,6 +89,40 @@ public class ControllerRulesTests
     }
 
     [Fact]
+    public void Every_optimistic_concurrency_attribute_names_one_mapped_table_and_the_actions_key_parameters()
+    {
+        // The filter reads a missing key parameter as null, which never finds the record, and the
+        // record version throws on a table mapped by no entity or a key of the wrong arity.
+        var options = Microsoft.Extensions.Options.Options.Create(new BeasBusiness.Data.BeasDbOptions { Provider = "HANA", Server = "localhost:5432", User = "beas", Password = "beas" });
+        using var db = new BeasBusiness.Data.BeasDbContext(new Microsoft.EntityFrameworkCore.DbContextOptions<BeasBusiness.Data.BeasDbContext>(),
+            new BeasBusiness.Others.Tenant.TenantProvider(new Microsoft.AspNetCore.Http.HttpContextAccessor(), options), options);
+        var entities = db.Model.GetEntityTypes().ToList();
+
+        var faults = new List<string>();
+        var checkedActions = 0;
+        foreach (var action in Controllers("ValdaVex.Controllers").SelectMany(c => c.GetMethods()))
+        {
+            foreach (var attribute in action.GetCustomAttributes<TypeFilterAttribute>(true).Where(a => a.ImplementationType.Name == "OptimisticConcurrencyFilter"))
+            {
+                checkedActions++;
+                var table = (string)attribute.Arguments![0]!;
+                var keys = (string[])attribute.Arguments[1]!;
+                var where = $"{action.DeclaringType!.Name}.{action.Name} ({table})";
+                var parameters = action.GetParameters().Select(p => p.Name).ToHashSet(StringComparer.OrdinalIgnoreCase);
+                faults.AddRange(keys.Where(k => !parameters.Contains(k)).Select(k => $"{where}: no parameter '{k}'"));
+                var mapped = entities.Where(e => string.Equals(Microsoft.EntityFrameworkCore.RelationalEntityTypeExtensions.GetTableName(e), table, StringComparison.OrdinalIgnoreCase)).ToList();
+                if (mapped.Count != 1)
+                    faults.Add($"{where}: mapped by {mapped.Count} entities");
+                else if (mapped[0].FindPrimaryKey()!.Properties.Count != keys.Length)
+                    faults.Add($"{where}: {mapped[0].FindPrimaryKey()!.Properties.Count}-column key, {keys.Length} key parameters");
+            }
+        }
+
+        Assert.True(checkedActions > 0);
+        Assert.True(faults.Count == 0, string.Join("\n", faults));
+    }
+
+    [Fact]
     public void The_mcp_server_registers_every_tool_prompt_and_resource_the_code_declares()
     {
         var configuration = new ConfigurationBuilder()
