@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Mvc.Routing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using ModelContextProtocol.Server;
+using Microsoft.OData.Edm;
 using ValdaVex.Controllers;
 using ValdaVex.Extensions;
 using ValdaVex.Infrastructure.Authorization;
@@ -120,6 +121,24 @@ public class ControllerRulesTests
 
         Assert.True(checkedActions > 0);
         Assert.True(faults.Count == 0, string.Join("\n", faults));
+    }
+
+    [Fact]
+    public void Every_entity_set_the_odata_query_tool_offers_is_served_by_a_renriza_controller()
+    {
+        // beas_odata_query takes the RENRIZA model's entity sets as the list of what it can query
+        // and calls GET api/renriza/{set} on this program for each.
+        var served = Controllers("ValdaVex.Controllers")
+            .Where(c => c.GetMethods().Any(m => m.GetCustomAttributes<HttpGetAttribute>().Any(a => a.Template is null)))
+            .SelectMany(c => c.GetCustomAttributes<RouteAttribute>(false).Select(r => r.Template.TrimEnd('/')))
+            .ToHashSet(StringComparer.OrdinalIgnoreCase);
+
+        var unserved = BeasBusiness.Data.ODataEdmModel.GetRenrizaEdmModel().EntityContainer.EntitySets()
+            .Select(s => s.Name)
+            .Where(name => !served.Contains("api/renriza/" + name))
+            .ToList();
+
+        Assert.True(unserved.Count == 0, string.Join(", ", unserved));
     }
 
     [Fact]
