@@ -1,3 +1,4 @@
+using BeasBusiness.Data;
 using BeasBusiness.Models.Attachment;
 using BeasBusiness.Models.LegacyApi;
 using BeasBusiness.Models.System.SapAttachments;
@@ -9,6 +10,7 @@ using ValdaVex.Extensions;
 using ValdaVex.Infrastructure.Authorization;
 using ValdaVex.Infrastructure.Errors;
 using ValdaVex.Infrastructure.Filters;
+using ValdaVex.Infrastructure.Middlewares;
 
 // Command-line mode: encrypt a secret for the settings file and exit with the mode's code.
 if (args.FirstOrDefault() == EncryptionCli.ArgSwitch)
@@ -18,11 +20,30 @@ var builder = WebApplication.CreateBuilder(args);
 builder.AddBeasLogging();
 builder.AddBeasHosting();
 
+var config = builder.Configuration;
+builder.Services
+    .AddBeasOptions(config)
+    .AddBeasInfrastructure()
+    .AddBeasCookieAuthentication(config, builder.Environment)
+    .AddAuthServices()
+    .AddEntityRepositories()
+    .AddViewRepositories()
+    .AddSystemServices()
+    .AddAuditServices()
+    .AddWebhookServices(config)
+    .AddSapIntegration(config)
+    .AddLegacyApiIntegration(config)
+    .AddAnalyticsServices(config)
+    .AddIframePreflightClient()
+    .AddBeasOpenApi(builder.Environment)
+    .AddBeasCors(config)
+    .AddBeasRateLimiting(config);
+
 // Folders the attachment and picture services read and write, when set.
-builder.Services.Configure<AttachmentsOptions>(builder.Configuration.GetSection("AttachmentsOptions"));
-builder.Services.Configure<QcAttachmentsOptions>(builder.Configuration.GetSection("QcAttachments"));
-builder.Services.Configure<SapAttachmentsOptions>(builder.Configuration.GetSection("SapAttachments"));
-builder.Services.Configure<SapImagesOptions>(builder.Configuration.GetSection("SapImages"));
+builder.Services.Configure<AttachmentsOptions>(config.GetSection("AttachmentsOptions"));
+builder.Services.Configure<QcAttachmentsOptions>(config.GetSection("QcAttachments"));
+builder.Services.Configure<SapAttachmentsOptions>(config.GetSection("SapAttachments"));
+builder.Services.Configure<SapImagesOptions>(config.GetSection("SapImages"));
 
 builder.Services.AddAuthorization();
 builder.Services.AddSingleton<IAuthorizationPolicyProvider, PermissionPolicyProvider>();
@@ -32,16 +53,42 @@ builder.Services
     .AddControllers(options =>
     {
         options.Filters.Add<ODataErrorResultFilter>();
+        options.Filters.Add<FieldLengthValidationFilter>();
         options.Filters.Add(new RenrizaEnableQueryAttribute());
     })
-    .AddOData(options => options.EnableQueryFeatures());
+    .ConfigureApiBehaviorOptions(options => options.InvalidModelStateResponseFactory = ModelStateErrorResult.Create)
+    .AddOData(options => options
+        .EnableQueryFeatures()
+        .AddRouteComponents("api/renriza", ODataEdmModel.GetRenrizaEdmModel()));
+
+// After OData, the database and authentication, as the MCP server needs them.
+builder.Services.AddBeasMcpServer(config);
 
 var app = builder.Build();
 
+app.LogStartupDiagnostics();
+app.UseSecurityHeaders();
 app.UseStatusCodePages(context => ApiStatusCodePages.WriteAsync(context.HttpContext));
+// Analytics wraps the exception handling so it sees the status the error became.
+app.UseMiddleware<AnalyticsMiddleware>();
+app.UseMiddleware<ExceptionHandlingMiddleware>();
+app.UseBeasRequestLocalization();
+app.UseJsonBodyBuffering();
+var spaFiles = app.UseSpaAndDocs();
 app.UseRouting();
+app.UseCors("WhiteListCORS");
+app.UseBeasMcpApiKeyThrottle();
+app.UseAuthentication();
+app.UseMiddleware<CrossSiteRequestMiddleware>();
+app.UseBeasRateLimiter(string.Equals(config["Database:Provider"], "HANA", StringComparison.OrdinalIgnoreCase));
+app.UseMiddleware<AuthMiddleware>();
+app.UseMiddleware<SchemaMigrationMiddleware>();
 app.UseAuthorization();
+
 app.MapControllers();
+app.MapOpenApi();
+app.MapBeasMcp();
+app.MapFallbackToFile("index.html", spaFiles);
 
 app.Run();
 return 0;
