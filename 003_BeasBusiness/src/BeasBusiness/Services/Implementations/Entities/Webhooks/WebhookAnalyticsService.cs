@@ -43,7 +43,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Webhooks
                 .Select(s => new WebhookSubscriptionRow(s.Id, s.Name, s.Active == 1))
                 .ToList();
 
-            return WebhookAnalyticsAggregator.Compose(days, startDate, events, deliveries, subscriptionRows);
+            return WebhookAnalyticsAggregator.Compose(days, startDate, events, deliveries, subscriptionRows, topEventTypes);
         }
     }
 }
