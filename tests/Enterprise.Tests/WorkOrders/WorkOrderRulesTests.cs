@@ -1,4 +1,5 @@
 using BeasBusiness.Data;
+using BeasBusiness.Models.Item.OperationType;
 using BeasBusiness.Models.Resource;
 using BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
@@ -76,6 +77,31 @@ public class WorkOrderRulesTests
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => service.ReplaceAsync(DocEntry, 2, [Row("a"), Row(" a")]));
         Assert.Single(await service.ReplaceAsync(DocEntry, 2, [Row("a")]));
+    }
+
+    [Fact]
+    public async Task Planned_operation_times_scale_with_the_position_quantity_and_an_operation_type_without_time_has_none()
+    {
+        await using var db = Company(out var scope);
+        await using var tx = await db.Database.BeginTransactionAsync();
+        var noTime = "WOT" + DocEntry;
+        db.OperationTypes.Add(new OperationTypeDB { Code = noTime, WithoutTime = 1 });
+        var position = Position(1, null, 0, DateTime.Today);
+        position.QuantityPlanned = 4m;
+        db.WorkOrdersPositions.Add(position);
+        var timed = Operation(1, "R1");
+        timed.PlannedRunTime = 15m;
+        var untimed = Operation(1, "R1");
+        untimed.PosId = 20;
+        untimed.OperationType = noTime;
+        db.WorkOrderRoutings.AddRange(timed, untimed);
+        await db.SaveChangesAsync();
+
+        var times = await new WorkOrderRoutingsService(db).GetPlannedTimesAsync(DocEntry, 1);
+
+        // 15 minutes per piece, for the 4 pieces the position plans.
+        Assert.Equal(60m, times.Single(t => t.PosId == 10).PlannedMinutes);
+        Assert.Null(times.Single(t => t.PosId == 20).PlannedMinutes);
     }
 
     private static WorkOrderPositionDB Position(int line, int? parent, short stage, DateTime delivery) => new()
