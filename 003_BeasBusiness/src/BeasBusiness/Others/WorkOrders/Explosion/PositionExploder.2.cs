@@ -29,11 +29,11 @@ internal sealed partial class PositionExploder
         string currentUser,
         DateTime now,
         Func<SubPositionSeed, CancellationToken, Task<WorkOrderPositionDB>> subPositionFactory,
-        bool refresh,
-        StructureRefresh merge,
-        List<ExplosionFormulaSite> formulaSites,
         int lastLineNumber,
-        CancellationToken ct)
+        CancellationToken ct,
+        bool refresh = false,
+        StructureRefresh? merge = null,
+        List<ExplosionFormulaSite>? formulaSites = null)
     {
         if (header.CollectiveOrder == 1)
             throw new ExplosionUnsupportedException("the work order is a collective order");

@@ -81,7 +81,7 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
                     .FirstOrDefaultAsync(g => g.Code == groupLocal, ct);
                 if (grp == null) return ((decimal?)null, (decimal?)null);
 
-                return (grp.FullCostSurcharge, grp.MarginalCostSurcharge);
+                return (grp.FullCostsSurchargePercent, grp.MarginalCostsSurchargePercent);
             });
             line.FullCostSurcharge = surcharges.full.GetValueOrDefault();
             line.MarginalCostSurcharge = surcharges.marginal.GetValueOrDefault();
@@ -142,7 +142,7 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
             decimal percentScrap = 0M;
             if (!string.IsNullOrEmpty(scrapTable))
             {
-                List<ScrapTableValueDB> values = await this.RememberAsync<List<ScrapTableValueDB>>("scraptable:" + scrapTable, () => this.beasContext.ScrapTableValues.AsNoTracking().Where(s => s.TableCode == scrapTable).ToListAsync(ct));
+                List<ScrapTableValueDB> values = await this.RememberAsync<List<ScrapTableValueDB>>("scraptable:" + scrapTable, () => this.beasContext.ScrapTableValues.AsNoTracking().Where(s => s.ScrapTableCode == scrapTable).ToListAsync(ct));
                 ScrapTableValueDB scrapTableValueDb = values
                     .OrderBy(e => e.From)
                     .FirstOrDefault(e => e.From >= (double)quantity);

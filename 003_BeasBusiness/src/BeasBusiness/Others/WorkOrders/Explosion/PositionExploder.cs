@@ -207,7 +207,7 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
                     if (run.FormulasActive && (item.ItemName ?? "").Contains('<') && (item.ItemName ?? "").Contains('>'))
                         throw new ExplosionUnsupportedException($"the name of {material} carries a formula placeholder");
 
-                    lineVersion = await FillItemValuesAsync(line, master, item, densityFromItem, ct);
+                    lineVersion = await ApplyItemDataAsync(item, line, master, densityFromItem, ct);
 
                     if (level.IsPhantom)
                     {
@@ -261,7 +261,7 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
                     }
 
                     decimal desired = consumption + fixedScrap;
-                    itemScrap = await ItemScrapAsync(desired, item.ScrapTableCode, item.Scrap ?? 0, ct);
+                    itemScrap = await ScrapQuantityAsync(item.ScrapTableCode, desired, item.Scrap ?? 0, ct);
                     decimal routingFactor = RoutingScrapFactor(
                         routingScrapBehavior, scrappingOperations, level.ShortVariant, version,
                         allLines, master, index);

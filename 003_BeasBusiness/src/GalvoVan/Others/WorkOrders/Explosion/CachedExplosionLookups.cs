@@ -63,7 +63,7 @@ internal sealed class CachedExplosionLookups : IExplosionLookups
         }
     }
 
-    public async Task<(decimal Multiplier, decimal Divisor)?> ConvertAsync(string fromUnit, string toUnit,
+    public async Task<(decimal Multiplier, decimal Converted)?> ConvertAsync(string fromUnit, string toUnit,
         decimal? length, decimal? width, decimal? height, decimal? density, int? uomGroupEntry,
         decimal quantity, CancellationToken ct)
     {

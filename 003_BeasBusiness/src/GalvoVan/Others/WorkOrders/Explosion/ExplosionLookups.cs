@@ -31,7 +31,7 @@ internal sealed class ExplosionLookups : IExplosionLookups
 	const long NoUomGroup = -99;
 
 	// Only a defined conversion is returned.
-	public async Task<(decimal Multiplier, decimal Divisor)?> ConvertAsync(
+	public async Task<(decimal Multiplier, decimal Converted)?> ConvertAsync(
 		string fromUnit, string toUnit, decimal? length, decimal? width, decimal? height, decimal? density,
 		int? uomGroupEntry, decimal quantity, CancellationToken ct)
 	{

@@ -12,7 +12,7 @@ internal interface IExplosionLookups
   /// <summary>
   /// Factor and divisor between two units, or null when no conversion exists.
   /// </summary>
-  Task<(decimal Multiplier, decimal Divisor)?> ConvertAsync(string fromUnit,
+  Task<(decimal Multiplier, decimal Converted)?> ConvertAsync(string fromUnit,
     string toUnit, decimal? length, decimal? width, decimal? height,
     decimal? density, int? uomGroupEntry, decimal quantity, CancellationToken ct);
 }

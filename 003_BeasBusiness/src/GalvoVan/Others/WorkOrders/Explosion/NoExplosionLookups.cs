@@ -8,7 +8,7 @@ internal sealed class NoExplosionLookups : IExplosionLookups
         decimal quantity, string cardCode, CancellationToken ct)
         => Task.FromResult(0m);
 
-    public Task<(decimal Multiplier, decimal Divisor)?> ConvertAsync(string fromUnit, string toUnit,
+    public Task<(decimal Multiplier, decimal Converted)?> ConvertAsync(string fromUnit, string toUnit,
         decimal? length, decimal? width, decimal? height, decimal? density, int? uomGroupEntry,
         decimal quantity, CancellationToken ct)
         => Task.FromResult<(decimal factor, decimal qty)?>((1, quantity));

@@ -172,7 +172,7 @@ internal sealed partial class PositionExploder
 
             added.Add((master, operation));
 
-            var tools = await BuildToolsAsync(run, level, operation,
+            var tools = await CopyToolsAsync(run, level, operation,
                 [.. masterTools.Where(tool => tool.PositionId == master.PositionId).OrderBy(tool => tool.ToolPositionId)],
                 costDivisor, ct);
             run.Tools.AddRange(tools);
@@ -272,9 +272,9 @@ internal sealed partial class PositionExploder
         // are cached too, as null.
         if (timeType == null) return (currentGk, currentVk);
         var lookup = await RememberAsync<(decimal? Gk, decimal? Vk)?>($"timetype:{timeType}", () => beasContext.TimeTypes.AsNoTracking()
-            .Where(t => t.Id == timeType).Select(t => new { t.SurchargePercentGk, t.SurchargePercentVk })
+            .Where(t => t.Code == timeType).Select(t => new { t.AdditionalCostGkPercent, t.AdditionalCostVkPercent })
             .FirstOrDefaultAsync(ct)
-            .ContinueWith<(decimal? Gk, decimal? Vk)?>(task => task.Result is { } row ? (row.SurchargePercentGk, row.SurchargePercentVk) : null, CancellationToken.None));
+            .ContinueWith<(decimal? Gk, decimal? Vk)?>(task => task.Result is { } row ? (row.AdditionalCostGkPercent, row.AdditionalCostVkPercent) : null, CancellationToken.None));
         return lookup ?? (currentGk, currentVk);
     }
 

@@ -87,7 +87,7 @@ internal sealed partial class PositionExploder
         /// <summary>
         /// Each material maps to its own group, its parent's group and its depth in the tree.
         /// </summary>
-        public Dictionary<WorkOrderMaterialDB, (long Group, long ParentGroup, int Depth)> Links { get; } = [];
+        public Dictionary<WorkOrderMaterialDB, (long BomGroup, long OperationGroup, int PositionId)> Links { get; } = [];
         public long GroupCounter { get; set; }
         public int LastLineNumber { get; set; }
         public bool LocksWorkOrder { get; set; }

@@ -275,7 +275,7 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
                 return $"(checkrelease5) The BOM {bomCode} for product version {itemCode} / {versionKey} has not ben released or is blocked.";
 
             var routingRelease = await RememberAsync($"routingrelease:{routingCode}",
-                () => FindHeaderReleaseAsync(beasContext.WorkingPlanHeaders.AsNoTracking(), routingCode, ct));
+                () => FindHeaderReleaseAsync(beasContext.RoutingHeaders.AsNoTracking(), routingCode, ct));
             if (routingRelease is { } routing && ((routing.Item1 ?? 0) != 0 || (routing.Item2 ?? 1) != 1))
                 return $"(checkrelease7) The routing {routingCode} for item version {itemCode} / {versionKey} has not been released or blocked.";
 

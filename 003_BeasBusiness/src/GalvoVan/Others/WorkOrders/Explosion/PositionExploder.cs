@@ -76,6 +76,34 @@ internal sealed partial class PositionExploder
 			select r).FirstOrDefaultAsync(ct));
 	}
 
+	private Task<BeasBusiness.Models.Tool.ToolDB?> ToolAsync(string code, CancellationToken ct)
+	{
+		return beasContext.Tools.AsNoTracking().FirstOrDefaultAsync(t => t.Code == code, ct);
+	}
+
+	private Task<decimal?> LookupDensityAsync(string rawMaterialCode, CancellationToken ct)
+	{
+		return beasContext.RawMaterials.AsNoTracking().Where(r => r.Code == rawMaterialCode).Select(r => r.Density).FirstOrDefaultAsync(ct);
+	}
+
+	// 1 when the work order type may create orders for locked versions, so releases are not checked.
+	private Task<int?> FindTypeBlockAsync(string type, CancellationToken ct)
+	{
+		return beasContext.ProductionTypes.AsNoTracking().Where(t => t.Code == type).Select(t => t.CanCreateForLockedVersion).FirstOrDefaultAsync(ct);
+	}
+
+	private async Task<(int? Block, int? Release)?> FindHeaderReleaseAsync(IQueryable<BeasBusiness.Models.BillOfMaterialHeader.BillOfMaterialHeaderDB> headers, string code, CancellationToken ct)
+	{
+		var row = await headers.Where(h => h.ItemCode == code).Select(h => new { h.Block, h.Release }).FirstOrDefaultAsync(ct);
+		return row is null ? null : (row.Block, row.Release);
+	}
+
+	private async Task<(int? Block, int? Release)?> FindHeaderReleaseAsync(IQueryable<BeasBusiness.Models.RoutingHeader.RoutingHeaderDB> headers, string code, CancellationToken ct)
+	{
+		var row = await headers.Where(h => h.ItemCode == code).Select(h => new { h.Block, h.Release }).FirstOrDefaultAsync(ct);
+		return row is null ? null : (row.Block, row.Release);
+	}
+
 	private Task<(bool HasBom, string? Routing)> BomHeaderRoutingAsync(string bomCode, CancellationToken ct)
 	{
 		return RememberAsync<(bool HasBom, string? Routing)>("bomheader:" + bomCode, async delegate
