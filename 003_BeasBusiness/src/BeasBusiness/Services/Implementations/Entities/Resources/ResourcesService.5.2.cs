@@ -14,7 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
 {
     public partial class ResourcesService : IResourcesRepository
     {
-        public async Task<List<ResourceOperationalDto>> GetProductionResourcesAsync()
+        public async Task<List<ResourceOperationalDto>> GetOperationalAsync()
         {
             // The window runs from midnight today through today plus the configured number of
             // days.

@@ -46,8 +46,8 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
     /// material rows of the requested operation (or of no operation) minus the on-hand stock per item and
     /// warehouse. Closed rows are excluded.
     /// </summary>
-    public async Task<IReadOnlyList<TimeReceiptShortageDto>> CheckShortage(
-        int docEntry, int lineNumber, int lineNumber2, decimal quantity, CancellationToken ct)
+    public async Task<IReadOnlyList<TimeReceiptShortageDto>> GetShortagesAsync(
+        int docEntry, int lineNumber, int lineNumber2, decimal quantity, CancellationToken ct = default)
     {
         if (docEntry <= 0 || lineNumber <= 0 || lineNumber2 <= 0)
         {

@@ -1,4 +1,6 @@
 using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.UdfConfig;
+using LinqKit;
 using BeasBusiness.Models.UdfConfig;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.Entities;
@@ -14,6 +16,8 @@ namespace BeasBusiness.Services.Implementations.Entities.UdfConfigs
         {
             this.beasContext = beasContext;
         }
+
+        public IQueryable<UdfConfigDto> Get() => beasContext.UdfConfigs.AsNoTracking().Select(UdfConfigMapper.FromDbToDto());
 
         public async Task<UdfConfigDto?> GetByKeyAsync(string code)
         {
