@@ -160,6 +160,34 @@ public partial class PlanningPoolService : IPlanningPoolRepository
         return await BuildComponentsQuery(docEntries).ToListAsync(cancellationToken);
     }
 
+    /// <summary>
+    /// The material lines of the given orders with the start of the operation they are issued to:
+    /// required and issued in the warehouse unit, the producing position (ZU_BELPOS_ID) as source.
+    /// </summary>
+    private IQueryable<ComponentRow> BuildComponentsQuery(List<int> docEntries)
+    {
+        return beasContext.WorkOrderMaterials.AsNoTracking()
+            .Where(m => docEntries.Contains(m.DocEntry) && m.ItemCode != null)
+            .Select(m => new ComponentRow
+            {
+                DocEntry = m.DocEntry,
+                LineNumber = m.LineNumber,
+                BomLineId = m.BomLineId,
+                SourceLineNumber = m.ToLineNumber,
+                ItemCode = m.ItemCode!,
+                Required = m.TotalQuantityWarehouseUnit ?? 0m,
+                Issued = m.BookedQuantity ?? 0m,
+                WarehouseCode = m.WarehouseCode ?? "",
+                DeliveryDate = m.DeliveryDate,
+                OperationStart = beasContext.WorkOrderRoutings
+                    .Where(o => o.DocEntry == m.DocEntry && o.LineNumber == m.LineNumber && o.PosId == m.OperationId)
+                    .Select(o => o.StartDate)
+                    .FirstOrDefault(),
+                SortId = m.SortId ?? 0
+            })
+            .OrderBy(c => c.DocEntry).ThenBy(c => c.LineNumber).ThenBy(c => c.BomLineId);
+    }
+
     // --- pool assembly ----------------------------------------------------------
 
     internal static List<PlanningPoolPositionDto> BuildPositions(
@@ -349,7 +377,7 @@ public partial class PlanningPoolService : IPlanningPoolRepository
                 ItemCode = x.line.ItemCode!,
                 Warehouse = x.line.WhsCode ?? "",
                 Quantity = x.line.OpenQuantity ?? 0m,
-                DocNum = x.order.DocNum,
+                DocNum = x.order.DocNum ?? 0,
                 CardName = x.order.CardName
             })
             .ToListAsync(cancellationToken);
