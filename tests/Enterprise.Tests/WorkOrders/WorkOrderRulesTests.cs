@@ -1,5 +1,8 @@
 using BeasBusiness.Data;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemMaterial;
 using BeasBusiness.Models.Item.OperationType;
+using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.Resource;
 using BeasBusiness.Models.WorkOrder.WorkOrderConfigVarEntry;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
@@ -7,6 +10,7 @@ using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Others.WorkOrders.Explosion;
 using BeasBusiness.Services.Implementations.Entities.WorkOrders;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -102,6 +106,38 @@ public class WorkOrderRulesTests
         // 15 minutes per piece, for the 4 pieces the position plans.
         Assert.Equal(60m, times.Single(t => t.PosId == 10).PlannedMinutes);
         Assert.Null(times.Single(t => t.PosId == 20).PlannedMinutes);
+    }
+
+    [Fact]
+    public async Task Exploding_a_position_takes_its_bill_of_materials_with_quantities_for_consumption_and_waste()
+    {
+        await using var db = Company(out var scope);
+        await using var tx = await db.Database.BeginTransactionAsync();
+        string product = "WOP" + DocEntry, material = "WOM" + DocEntry;
+        var productItem = new ItemDB { ItemCode = product, ItemName = "product" };
+        db.Items.AddRange(productItem, new ItemDB { ItemCode = material, ItemName = "material" });
+        db.ItemMaterials.Add(new ItemMaterialDB
+        {
+            ItemCode = product, Item = productItem, PositionId = 10, SortId = 10, IsActiveRaw = "J", MaterialCode = material,
+            ConsumptionQuantity = 2m, StockQuantity = 2m
+        });
+        await db.SaveChangesAsync();
+        db.ChangeTracker.Clear();
+        var position = Position(1, null, 0, DateTime.Today);
+        position.ItemCode = product;
+        position.QuantityConsumption = 3m;
+        position.QuantityWaste = 1m;
+
+        var result = await new PositionExploder(db, new NoExplosionLookups()).ExplodeAsync(
+            new WorkOrderDB { DocEntry = DocEntry }, position, "manager", DateTime.Now, PositionExploder.BuildSubPositionAsync, 1, default);
+
+        var line = Assert.Single(result.Materials);
+        Assert.Equal(material, line.ItemCode?.Trim());
+        Assert.Equal(1, line.LineNumber);
+        Assert.Equal(2m, line.ConsumptionQuantity);
+        // Two per piece, for the three consumed and the one wasted.
+        Assert.Equal(8m, line.TotalQuantityWarehouseUnit);
+        Assert.Empty(result.SubPositions);
     }
 
     private static WorkOrderPositionDB Position(int line, int? parent, short stage, DateTime delivery) => new()
