@@ -101,7 +101,7 @@ public class HanaCommandInterceptor : DbCommandInterceptor
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     private static readonly Regex BareBoolProjectionPattern = new(
-        @"((?:""[^""]+""\.)?""[^""]+""\s*(?:=|<>|IS\s+NULL|IS\s+NOT\s+NULL|<|>|<=|>=)\s*(?::\w+)?)\s+AS\s+(""[^""]+"")",
+        @"((?:(?:""[^""]+""|\w+)\.)?""[^""]+""\s*(?:=|<>|IS\s+NULL|IS\s+NOT\s+NULL|<|>|<=|>=)\s*(?::\w+)?)\s+AS\s+(""[^""]+"")",
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     private static readonly Regex TrailingAliasPattern = new(
