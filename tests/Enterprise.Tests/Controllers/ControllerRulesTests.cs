@@ -24,10 +24,7 @@ public class ControllerRulesTests
     [Fact]
     public async Task Every_resource_a_controller_permission_names_is_in_the_permission_catalog()
     {
-        var catalog = typeof(AccessLevel).Assembly.GetTypes()
-            .Select(t => t.GetCustomAttribute<PermissionResourceAttribute>(false)?.Resource)
-            .OfType<string>()
-            .ToHashSet(StringComparer.Ordinal);
+        var catalog = new BeasBusiness.Others.Permissions.PermissionRegistry().GetAll().Select(p => p.Code).ToHashSet(StringComparer.Ordinal);
         var provider = new PermissionPolicyProvider(Microsoft.Extensions.Options.Options.Create(new AuthorizationOptions()));
 
         var missing = new SortedSet<string>(StringComparer.Ordinal);
