@@ -614,7 +614,7 @@ public class WoReservationsService : IWoReservationsRepository
         // demand twice.
         foreach (int workOrderId in request.Lines.Select(l => l.WorkOrderId).Distinct())
         {
-            lines.AddRange(await woReservationDemandsService.Get(workOrderId).ToListAsync());
+            lines.AddRange(await woReservationDemandsService.Get(workOrderId, null, null).ToListAsync());
         }
 
         HashSet<(int WorkOrderId, int PositionId, int BomLineId)> requested = request.Lines
