@@ -430,7 +430,7 @@ public class ApsDashboardService : IApsDashboardRepository
     /// ISO week.
     /// </summary>
     private static string WeekLabel(DateTime monday)
-        => $"{global::System.Globalization.ISOWeek.GetYear(monday):D4}-W{global::System.Globalization.ISOWeek.GetWeekOfYear(monday):D2}";
+        => $"{(global::System.Globalization.ISOWeek.GetYear(monday)):D4}-W{(global::System.Globalization.ISOWeek.GetWeekOfYear(monday)):D2}";
 
     private static string NormalizeResource(string code) => code.Trim().ToUpperInvariant();
 

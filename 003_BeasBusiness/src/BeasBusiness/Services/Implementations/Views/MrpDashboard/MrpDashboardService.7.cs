@@ -26,6 +26,35 @@ namespace BeasBusiness.Services.Implementations.Views.MrpDashboard
 
 
         /// <summary>
+        /// Sales-driven demand (type "A", or "S" from a sales order or invoice) per customer, item
+        /// and version: the customer of a sales order line, else only the name the line carries.
+        /// </summary>
+        internal IQueryable<CustomerDemandTotals> CustomerDemandTotalsQuery(int scenarioId)
+            => DetailFlowsQuery(scenarioId)
+                .Where(f => f.Outflow > 0
+                            && (f.FlowType == "A"
+                                || (f.FlowType == "S" && (f.TableRef == "ORDR" || f.TableRef == "OINV"))))
+                .Select(f => new
+                {
+                    Flow = f,
+                    CardCode = f.TableRef == "ORDR"
+                        ? beasContext.SalesOrders.Where(o => o.DocEntry == f.DocEntry).Select(o => o.CardCode).FirstOrDefault()
+                        : null
+                })
+                .GroupBy(x => new { x.CardCode, Name = x.Flow.Name ?? "", x.Flow.ItemCode, x.Flow.ItemVersion })
+                .Select(g => new CustomerDemandTotals
+                {
+                    CardCode = g.Key.CardCode,
+                    Name = g.Key.Name,
+                    ItemCode = g.Key.ItemCode,
+                    ItemVersion = g.Key.ItemVersion,
+                    FirstPosition = g.Min(x => x.Flow.Position),
+                    Lines = g.Count(),
+                    Quantity = g.Sum(x => x.Flow.Outflow),
+                    LargestLine = g.Max(x => x.Flow.Outflow),
+                });
+
+        /// <summary>
         /// Open demand per order line, item and version. TableRef is null-coalesced and trimmed
         /// before comparing, so null or padded values still match; FirstPosition is the lowest
         /// Position in each group and breaks ties in the sort.

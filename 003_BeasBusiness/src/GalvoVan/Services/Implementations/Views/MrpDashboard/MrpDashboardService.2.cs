@@ -139,7 +139,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
         => await beasContext.ItemGroups
             .AsNoTracking()
             .ToDictionaryAsync(
-                g => g.GroupCode,
+                g => (int)g.GroupCode,
                 g => g.GroupName ?? string.Empty,
                 cancellationToken);
 

@@ -90,23 +90,25 @@ public partial class MrpDashboardService : IMrpDashboardRepository
             .ToList();
 
     /// <summary>
-    /// Link values of zero or below are dropped. Groups without a known name keep a null GroupName.
-    /// Equal quantities fall back to the line count so the order stays predictable.
+    /// One entry per item group of the results, the rows without a group under a null code; a
+    /// group without a known name shows an empty name. The largest shortage value comes first.
     /// </summary>
     private static List<MrpDashboardGroupDto> BuildGroups(
         List<ResultGroupTotals> groups,
         Dictionary<int, string> groupNames) =>
         groups
-            .Where(g => g.GroupScenarioLink > 0)
             .Select(g => new MrpDashboardGroupDto
             {
-                GroupScenarioLink = g.GroupScenarioLink,
-                GroupName = groupNames.GetValueOrDefault(g.GroupScenarioLink),
-                Quantity = g.Quantity,
-                Lines = g.Lines
+                GroupCode = g.GroupCode,
+                GroupName = g.GroupCode is short code ? groupNames.GetValueOrDefault(code) ?? string.Empty : string.Empty,
+                Items = g.Rows,
+                ShortageItems = g.Shortage,
+                ShortageQuantity = g.ShortageQuantity,
+                ShortageValue = g.ShortageValue,
+                StockValue = g.StockValue
             })
-            .OrderByDescending(g => g.Quantity)
-            .ThenByDescending(g => g.Lines)
+            .OrderByDescending(g => g.ShortageValue)
+            .ThenByDescending(g => g.Items)
             .ToList();
 
     /// <summary>
@@ -164,6 +166,32 @@ public partial class MrpDashboardService : IMrpDashboardRepository
     /// </summary>
     private async Task<List<MrpDashboardPlannedOrderDto>> LoadPlannedOrdersAsync(CancellationToken cancellationToken) =>
         await PlannedOrdersQuery().ToListAsync(cancellationToken);
+
+    /// <summary>
+    /// The open planned orders (status null or 0) with their item's name and unit, earliest
+    /// delivery first, at most MaxPlannedOrders; type "B" is a purchase, any other a production.
+    /// </summary>
+    internal IQueryable<MrpDashboardPlannedOrderDto> PlannedOrdersQuery() =>
+        beasContext.MrpOrders.AsNoTracking()
+            .Where(o => o.Status == null || o.Status == 0)
+            .GroupJoin(beasContext.Items.AsNoTracking(), o => o.ItemCode, i => i.ItemCode, (o, items) => new { o, items })
+            .SelectMany(x => x.items.DefaultIfEmpty(), (x, item) => new MrpDashboardPlannedOrderDto
+            {
+                Id = x.o.Id,
+                ItemCode = x.o.ItemCode,
+                ItemName = item != null ? item.ItemName : null,
+                OrderType = x.o.Typ == "B" ? "PURCHASE" : "PRODUCTION",
+                Quantity = x.o.Quantity ?? 0m,
+                Uom = item != null ? item.InventoryUoMCode : null,
+                DeliveryDate = x.o.DeliveryDate,
+                CardCode = x.o.CardCode,
+                Price = x.o.Price,
+                Currency = x.o.Currency,
+                WhsCode = x.o.WhsCode
+            })
+            .OrderBy(o => o.DeliveryDate)
+            .ThenBy(o => o.Id)
+            .Take(MaxPlannedOrders);
 
     // One grouped query provides the exploded/direct item counts and the current
     // shortage count per scenario.
