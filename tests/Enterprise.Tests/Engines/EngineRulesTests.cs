@@ -1,4 +1,7 @@
 using BeasBusiness.Data;
+using BeasBusiness.Models.MrpDetail;
+using BeasBusiness.Models.MrpResult;
+using BeasBusiness.Models.MrpScenario;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Models.SapUser;
 using BeasBusiness.Others.Audit;
@@ -6,6 +9,7 @@ using BeasBusiness.Others.Permissions;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Services.Implementations.System.Audit;
 using BeasBusiness.Services.Implementations.System.Permissions;
+using BeasBusiness.Services.Implementations.Views.MrpDashboard;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -13,10 +17,10 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Enterprise.Tests.Engines;
 
 /// <summary>
-/// Permission resolution and the audit trail through the program's own classes, on the PostgreSQL stand-in
+/// Permission resolution, the audit trail and the MRP dashboard through the program's own classes, on the PostgreSQL stand-in
 /// for the company database; each test writes its rows inside a transaction it rolls back.
 /// </summary>
-public class PermissionAndAuditTests
+public class EngineRulesTests
 {
     private static readonly IConfiguration Settings = new ConfigurationBuilder()
         .AddInMemoryCollection(StandInSettings())
@@ -93,6 +97,31 @@ public class PermissionAndAuditTests
         Assert.Equal(logs[0].Hash, logs[1].PreviousHash);
     }
 
+    [Fact]
+    public async Task The_mrp_dashboard_of_a_scenario_sums_its_demand_by_customer_and_source()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        await using var tx = await db.Database.BeginTransactionAsync();
+        db.MrpScenarios.Add(new MrpScenarioDB { Id = 9901, Description = "test" });
+        db.MrpResults.AddRange(
+            new MrpResultDB { ScenarioId = 9901, ItemCode = "T-A", ItemVersion = "", SalesDemand = 7, OnHand = 2, Balance = -5 },
+            new MrpResultDB { ScenarioId = 9901, ItemCode = "T-B", ItemVersion = "", PurchaseInflow = 4, OnHand = 0, Balance = 4 });
+        db.MrpDetails.AddRange(
+            new MrpDetailDB { ScenarioId = 9901, ItemCode = "T-A", Version = "", Position = 1, Art = "A", Name = "Customer X", SalesDemand = 3, Date = DateTime.Today },
+            new MrpDetailDB { ScenarioId = 9901, ItemCode = "T-A", Version = "", Position = 2, Art = "A", Name = "Customer X", SalesDemand = 4, Date = DateTime.Today },
+            new MrpDetailDB { ScenarioId = 9901, ItemCode = "T-B", Version = "", Position = 1, Art = "B", TableRef = "OPOR", PurchaseInflow = 4, Date = DateTime.Today });
+        await db.SaveChangesAsync();
+
+        var summary = await scope.ServiceProvider.GetRequiredService<MrpDashboardService>().GetSummaryAsync(9901, CancellationToken.None);
+
+        var customer = Assert.Single(summary!.DemandCustomers);
+        Assert.Equal("Customer X", customer.Label);
+        Assert.Equal(7m, customer.Quantity);
+        Assert.Equal(2, customer.Lines);
+        Assert.Equal(4m, summary.SupplySources.Sum(s => s.Quantity));
+    }
+
     private static IServiceScope Scope()
     {
         var services = new ServiceCollection();
@@ -108,6 +137,7 @@ public class PermissionAndAuditTests
         services.AddScoped<TenantProvider>();
         services.AddScoped<PermissionResolutionService>();
         services.AddScoped<AuditConfigsService>();
+        services.AddScoped<MrpDashboardService>();
         var scope = services.BuildServiceProvider().CreateScope();
         scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(Company);
         return scope;
