@@ -12,6 +12,53 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
     public partial class InventoryTransactionsService : IInventoryTransactionsRepository
     {
         /// <summary>
+        /// Only open lines with an item, no drop ship and no work-order produce quantity, on open,
+        /// uncancelled, confirmed item-type orders, can be received.
+        /// </summary>
+        private IQueryable<PurchaseOrderLineDB> ReceivableOrderLines()
+        {
+            return beasContext.PurchaseOrderLines.AsNoTracking()
+                .Where(l => l.LineStatus == "O"
+                            && l.ItemCode != null
+                            && (l.DropShip ?? "") != "Y"
+                            && (l.WoProduceQuantity ?? 0) == 0
+                            && beasContext.PurchaseOrders.Any(o =>
+                                o.DocEntry == l.DocEntry && o.DocStatus == "O"
+                                                         && o.Canceled != "Y"
+                                                         && o.DocType == "I" && o.Confirmed == "Y"));
+        }
+
+        /// <summary>
+        /// The receivable purchase-order lines for the open-PO picker, with the order's header
+        /// fields; LineNumber is the 1-based line shown to users.
+        /// </summary>
+        public IQueryable<OpenPurchaseOrderLineDto> GetOpenPurchaseOrderLines()
+        {
+            return ReceivableOrderLines()
+                .Join(
+                    beasContext.PurchaseOrders.AsNoTracking(),
+                    line => line.DocEntry,
+                    order => order.DocEntry,
+                    (line, order) => new OpenPurchaseOrderLineDto
+                    {
+                        DocEntry = line.DocEntry,
+                        LineNum = line.LineNum,
+                        DocNum = order.DocNum,
+                        LineNumber = line.VisOrder + 1,
+                        CardCode = order.CardCode,
+                        CardName = order.CardName,
+                        VendorReference = order.NumAtCard,
+                        DrawingNumber = line.DrawingNumber,
+                        ItemCode = line.ItemCode,
+                        ItemDescription = line.ItemDescription,
+                        OpenQuantity = line.OpenQuantity,
+                        UoM = line.UnitMeasure,
+                        WarehouseCode = line.WarehouseCode,
+                        ShipDate = line.ShipDate
+                    });
+        }
+
+        /// <summary>
         /// Finds one receivable line of a purchase order by document number and the 1-based line
         /// number shown to users, then fills in blanks from the item's defaults. Throws
         /// EntityNotFoundException when no such line exists.

@@ -41,23 +41,6 @@ public partial class InventoryTransactionsService
         return b;
     }
 
-    /// <summary>
-    /// Only open lines with an item, no drop ship and no work-order produce quantity, on open,
-    /// uncancelled, confirmed item-type orders, can be received.
-    /// </summary>
-    private IQueryable<PurchaseOrderLineDB> ReceivableOrderLines()
-    {
-        return beasContext.PurchaseOrderLines.AsNoTracking()
-            .Where(l => l.LineStatus == "O"
-                        && l.ItemCode != null
-                        && (l.DropShip ?? "") != "Y"
-                        && (l.WoProduceQuantity ?? 0) == 0
-                        && beasContext.PurchaseOrders.Any(o =>
-                            o.DocEntry == l.DocEntry && o.DocStatus == "O"
-                                                     && o.Canceled != "Y"
-                                                     && o.DocType == "I" && o.Confirmed == "Y"));
-    }
-
     public async Task<PurchaseOrderLineInfoDto?> GetPurchaseOrderLineAsync(
         int docNum, int lineNumber, CancellationToken ct = default)
     {

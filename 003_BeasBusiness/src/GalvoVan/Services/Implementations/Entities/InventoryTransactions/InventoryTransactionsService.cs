@@ -273,6 +273,21 @@ public partial class InventoryTransactionsService(
         return BookableCostCenters().Select(c => new CostCenterDto { Code = c.Code, Name = c.Name });
     }
     // ------------------------------------------------------------------ Projects
+    /// <summary>
+    /// Projects open for posting today; the status text and percent come from the project's
+    /// status row and stay null when it has none.
+    /// </summary>
+    public IQueryable<InventoryTransactionProjectDto> GetProjects() =>
+        from p in BookableProjects(DateTime.Today)
+        join s in beasContext.ProjectStatuses.AsNoTracking() on p.Status equals s.StatusId into statuses
+        from s in statuses.DefaultIfEmpty()
+        select new InventoryTransactionProjectDto
+        {
+            Code = p.Code!,
+            Name = p.Name,
+            StatusText = s == null ? null : s.Description,
+            StatusPercent = s == null ? null : s.PercentId
+        };
     /// <summary>Projects that may be posted on the given day.</summary>
     private IQueryable<ProjectDB> BookableProjects(DateTime today) =>
         beasContext.Projects.AsNoTracking().Where(p => p.Locked == NotLockedFlag && p.Active == "Y"
