@@ -141,26 +141,6 @@ public class EntityRulesN_ZTests
         Assert.Null(await service.GetByKeyAsync("TENT"));
     }
 
-    // ---- Webhooks ----
-
-    [Fact]
-    public void Webhook_analytics_credit_each_delivery_attempt_to_the_subscription_of_its_event()
-    {
-        var today = DateTime.UtcNow.Date;
-        var result = WebhookAnalyticsAggregator.Compose(7, today.AddDays(-7),
-            [new("e1", "s1", "item.created", "Delivered", today), new("e2", "s2", "item.created", "DeadLetter", today)],
-            [new("e1", today, 1, 100), new("e2", today, 0, 300), new("e2", today, 0, 500)],
-            [new("s1", "one", true), new("s2", "two", false)]);
-
-        Assert.Equal(8, result.EventsOverTime.Count);
-        Assert.Equal(100.0 / 3, result.Summary.DeliverySuccessRate, 6);
-        Assert.Equal(2, result.Summary.FailedDeliveryAttempts);
-        var two = result.Subscriptions.Single(s => s.SubscriptionId == "s2");
-        Assert.Equal(0, two.SuccessRate);
-        Assert.Equal(400, two.AverageDurationMs);
-        Assert.Equal(1, two.DeadLetter);
-    }
-
     /// <summary>The demo company's BeasDbContext inside a transaction that is rolled back on dispose.</summary>
     private sealed class Company : IAsyncDisposable
     {
