@@ -3,7 +3,7 @@
 //  2. the demo company's schema, made from BeasDbContext's own model (its create script, run in that schema, without
 //     foreign keys as B1 makes them; the product's own views the model reads become empty tables with its columns);
 //  3. hana-catalog.sql: DUMMY, the SYS catalog views, the HANA functions and the SHEETBEAS tables the hand-written
-//     HANA SQL reads;
+//     HANA SQL reads; company-tables.sql: B1's own columns and tables that SQL reads in the company and the model lacks;
 //  4. the rows every fresh company has and the program reads at start: the company's administration row (OADM)
 //     and its first user, manager (OUSR).
 // The contexts are joined as the web API joins them (Database settings, TenantProvider, AddDbContext).
@@ -71,6 +71,9 @@ if (!await TableExistsAsync(connection, company, "OITM"))
     created = true;
 }
 
+// B1's own columns the hand-written SQL reads beside the model's (company-tables.sql).
+await ExecuteAsync(connection, await File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, "company-tables.sql")));
+
 // 4. What a fresh company holds from its creation on.
 // The administration row with the settings B1 asks for when it creates a company: name, currencies, decimals.
 var currency = config["Currency"] ?? "EUR";
@@ -78,6 +81,7 @@ await InsertOnceAsync(connection, "OADM", new()
 {
     ["CompnyName"] = config["CompanyName"] ?? company, ["MainCurncy"] = currency, ["SysCurrncy"] = currency,
     ["SumDec"] = 2, ["PriceDec"] = 2, ["RateDec"] = 4, ["QtyDec"] = 3, ["PercentDec"] = 2, ["MeasureDec"] = 2, ["QueryDec"] = 2,
+    ["DateFormat"] = 1, ["TimeFormat"] = 0, ["DateSep"] = ".", ["DecSep"] = ",", ["ThousSep"] = ".", ["CurOnRight"] = "N", ["PriceSys"] = "N",
 });
 await InsertOnceAsync(connection, "OUSR", new()
 {

@@ -1,0 +1,22 @@
+-- SAP Business One's own columns and tables that the program's hand-written SQL reads and its EF model does not
+-- map (the sign-in's user and display settings): made in the company's schema (the connection's search path) when
+-- missing, with B1's types. Safe to re-run.
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "CompnyName" varchar(100);
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "SysCurrncy" varchar(3);
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "DateFormat" smallint;
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "TimeFormat" smallint;
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "PriceDec" smallint;
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "RateDec" smallint;
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "PercentDec" smallint;
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "QtyDec" smallint;
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "MeasureDec" smallint;
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "QueryDec" smallint;
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "DateSep" varchar(1);
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "DecSep" varchar(1);
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "ThousSep" varchar(1);
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "CurOnRight" varchar(1);
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "PriceSys" varchar(1);
+ALTER TABLE "OHEM" ADD COLUMN IF NOT EXISTS "userId" integer;
+ALTER TABLE "OHEM" ADD COLUMN IF NOT EXISTS "picture" varchar(200);
+CREATE TABLE IF NOT EXISTS "OADP" ("BitmapPath" varchar(254));
+INSERT INTO "OADP" ("BitmapPath") SELECT NULL WHERE NOT EXISTS (SELECT 1 FROM "OADP");
