@@ -374,14 +374,6 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         }
 
         /// <summary>
-        /// A material line (line type 50, cost element kind K or B) that carries no item code yet.
-        /// </summary>
-        private static bool IsMaterialWithoutItemCode(PrecalculationStructureDB line)
-            => line.LineType == 50
-               && line.CostElementKind is "K" or "B"
-               && string.IsNullOrWhiteSpace(line.ItemCode);
-
-        /// <summary>
         /// Writes the item numbers the stock bookings page assigned back to the calculation lines (NOW-454).
         /// Without that step a later take-over builds a work order line whose number is empty, cannot resolve it to a
         /// BOM line and refuses to take the calculation over. Only the item number is written, the calculation

@@ -130,30 +130,5 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             result.CanDispatch = true;
             return result;
         }
-
-        public async Task<List<WorkOrderFromCalculationMissingItemDto>> GetMaterialsMissingItemCodeAsync(int precalculationId, CancellationToken ct = default)
-        {
-            // This existence check keeps an unknown precalculation apart from one that simply has
-            // no matching lines. The second case returns an empty list.
-            var exists = await beasContext.Precalculations.AnyAsync(x => x.Id == precalculationId, ct);
-            if (!exists) throw new EntityNotFoundException("PRECALCULATION", precalculationId);
-
-            var rows = await beasContext.PrecalculationStructures
-                .AsNoTracking()
-                .Where(x => x.PrecalculationId == precalculationId && x.LineType == 50)
-                .OrderBy(x => x.BuchnrId)
-                .ToListAsync(ct);
-
-            // The filter runs in memory on the loaded rows. The order by BuchnrId is kept.
-            return rows
-                .Where(IsMaterialWithoutItemCode)
-                .Select(x => new WorkOrderFromCalculationMissingItemDto
-                {
-                    LineId = x.BuchnrId,
-                    Description = x.Description,
-                    CostElementKind = x.CostElementKind
-                })
-                .ToList();
-        }
     }
 }

@@ -106,7 +106,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             // creates cannot draw the same number. Non-relational providers do not support
             // transactions, so none is opened.
             var tx = beasContext.Database.IsRelational()
-                ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
+                ? await beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable, ct)
                 : null;
             try
             {

@@ -41,7 +41,7 @@ public partial class WorkOrdersService
         // in one consistent unit, so two concurrent copies cannot take the same number. Providers
         // that are not relational get no transaction and run without this protection.
         await using var tx = beasContext.Database.IsRelational()
-            ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
+            ? await beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable, ct)
             : null;
         try
         {

@@ -34,6 +34,7 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System.Text;
 using System.Text.Json;
 using static BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderMapper;
+using Microsoft.AspNetCore.Http;
 
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 

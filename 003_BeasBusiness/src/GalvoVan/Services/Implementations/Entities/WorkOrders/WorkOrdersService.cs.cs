@@ -28,7 +28,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// Fills a work order with positions, materials, routings and tools built from
         /// the stored cost structure of a Precalculation via <see cref="WorkOrderFromCalculationBuilder"/>.
         /// </summary>
-        public async Task<WorkOrderFromCalculationResultDto> CreateFromCalculationAsync(
+        public async Task<WorkOrderFromCalculationResultDto> TakeOverCalculationAsync(
             int docEntry, WorkOrderFromCalculationRequestDto request, string currentUser, CancellationToken ct)
         {
             // Zero and negative quantities are rejected before any database access.
