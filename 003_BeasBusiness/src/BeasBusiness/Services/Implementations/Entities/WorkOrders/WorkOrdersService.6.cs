@@ -30,7 +30,6 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
         // sentinel date (same for every unscheduled work order)
         private static readonly DateTime NoScheduleSentinel = new DateTime(1900, 1, 1);
-        private static readonly TimeSpan FromCalculationFollowUpBudget = TimeSpan.FromSeconds(30);
 
         /// <summary>
         /// Removes an additional work order from the capacity plan (entlasten, NOW-213): deletes its
@@ -374,109 +373,6 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         }
 
         /// <summary>
-        /// Writes the item numbers the stock bookings page assigned back to the calculation lines (NOW-454).
-        /// Without that step a later take-over builds a work order line whose number is empty, cannot resolve it to a
-        /// BOM line and refuses to take the calculation over. Only the item number is written, the calculation
-        /// number stays untouched.
-        /// </summary>
-        private async Task ApplyCalculationItemCodesAsync(int precalculationId, List<PrecalculationStructureDB> structure, List<WorkOrderFromCalculationItemCodeDto> itemCodes, CancellationToken ct)
-        {
-            // Match the posted lines to their target lines and keep only those that are still materials without
-            // an item code; other or disappeared lines are ignored here.
-            var assigned = itemCodes
-                .Where(x => !string.IsNullOrWhiteSpace(x.ItemCode))
-                .GroupBy(x => x.LineId)
-                .Select(group => group.Last())
-                .Select(x => (Line: structure.FirstOrDefault(line => line.BuchnrId == x.LineId && IsMaterialWithoutItemCode(line)),
-                    ItemCode: x.ItemCode.Trim()))
-                .Where(x => x.Line is not null)
-                .Select(x => (x.Line!, x.ItemCode))
-                .ToList();
-            // When nothing matches, no lookup or write happens.
-            if (assigned.Count == 0)
-                return;
-
-            // Item codes are matched case-insensitively against the item master, so the backfill writes the
-            // exact master code and the later work order build finds it. Assigning a material that has no item
-            // master entry is an error instead.
-            var typed = assigned.Select(x => x.ItemCode).Distinct().ToList();
-            var existingItems = await beasContext.Items.AsNoTracking()
-                .Where(i => typed.Contains(i.ItemCode))
-                .Select(i => i.ItemCode)
-                .ToListAsync(ct);
-            // Codes are trimmed and matched without regard to case. If the master holds two codes
-            // that differ only in case, the first one returned wins.
-            var itemCodeOf = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (var existing in existingItems)
-                itemCodeOf.TryAdd(existing.Trim(), existing.Trim());
-
-            var unknown = typed.FirstOrDefault(code => !itemCodeOf.ContainsKey(code));
-            // A single unknown code fails the whole batch before any line is written.
-            if (unknown is not null)
-                throw new EntityNotFoundException("ITEM", unknown);
-
-            foreach (var (line, typedCode) in assigned)
-            {
-                var itemCode = itemCodeOf[typedCode];
-                // Each line gets its own UPDATE statement. The in-memory copy is updated as well,
-                // so the caller's structure matches the database without a reload.
-                await beasContext.PrecalculationStructures
-                    .Where(x => x.PrecalculationId == precalculationId && x.BuchnrId == line.BuchnrId)
-                    .ExecuteUpdateAsync(s => s.SetProperty(x => x.ItemCode, itemCode), ct);
-                line.ItemCode = itemCode;
-            }
-        }
-
-        /// <summary>
-        /// Rounds every decimal property that is persisted with a fixed scale to that column's scale using
-        /// MidpointRounding.AwayFromZero, so the work order hand-over doesn't carry extra precision into the work order.
-        /// </summary>
-        private void RoundDecimalsToColumnScale(IEnumerable<object> rows)
-        {
-            foreach (var row in rows)
-            {
-                // Types that are not in the model, and properties without a CLR property, such as
-                // shadow properties, are left untouched.
-                var entity = beasContext.Model.FindEntityType(row.GetType());
-                foreach (var property in entity?.GetProperties() ?? [])
-                {
-                    var pi = property.PropertyInfo;
-                    if (pi is null)
-                        continue;
-                    // Values are only rounded, never padded. A value with fewer decimals than the
-                    // column scale stays as it is.
-                    if (pi.GetValue(row) is decimal value && property.GetScale() is { } scale && value.Scale > scale)
-                        pi.SetValue(row, Math.Round(value, scale, MidpointRounding.AwayFromZero));
-                }
-            }
-        }
-        /// <summary>
-        /// Step widths, cost basis, inactive operations, scrap behaviour and renumbering for the take-over,
-        /// read from the system settings.
-        /// </summary>
-        private async Task<BeasBusiness.Others.WorkOrders.FromCalculation.WorkOrderFromCalculationSettings> LoadFromCalculationSettingsAsync()
-        {
-            var values = await systemSettings.GetMapAsync([
-                "st_stl_schritt", "st_apl_schritt", "arbplatz_kstje",
-                "wonew_inactivwo",
-                "RoutingMatScrapBehavior", "MatScrapCalculation",
-                "auftr_stleigen", "auftr_apleigen"
-            ]);
-
-            return new BeasBusiness.Others.WorkOrders.FromCalculation.WorkOrderFromCalculationSettings
-            {
-                BomStep = IntSetting(values, "st_stl_schritt", 10),
-                RoutingStep = IntSetting(values, "st_apl_schritt", 10),
-                CostPer = IntSetting(values, "arbplatz_kstje", 1),
-                TakeInactiveOperations = BoolSetting(values, "wonew_inactivwo"),
-                RoutingMaterialScrapBehavior = values.Int("RoutingMatScrapBehavior", 1),
-                MaterialScrapCalculation = values.Int("MatScrapCalculation", 1),
-                RenumberBom = BoolSetting(values, "auftr_stleigen"),
-                RenumberRouting = BoolSetting(values, "auftr_apleigen")
-            };
-        }
-
-        /// <summary>
         /// The master data the take-over resolves against, in one place: calculation group and type labels,
         /// system number range, item prices, bill of material revisions and resource cost defaults.
         /// </summary>
@@ -551,16 +447,5 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 GlAccounts = glAccounts
             };
         }
-
-        internal static int IntSetting(IReadOnlyDictionary<string, string> settings, string key, int fallback)
-        {
-            var value = settings.Int(key, fallback);
-            // A stored 0 is treated as unset, so a step width or cost basis can never be 0. For
-            // example, "0" for st_stl_schritt gives 10.
-            return value == 0 ? fallback : value;
-        }
-
-        internal static bool BoolSetting(IReadOnlyDictionary<string, string> settings, string key)
-            => settings.TryGetValue(key, out var raw) && raw?.Trim() == "J";
     }
 }

@@ -361,45 +361,6 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 WorkOrderBuilt: built, CalculationLinked: linked);
         }
 
-        private async Task ResolveWipAccountsAsync(
-            WorkOrderFromCalculationResult built,
-            CancellationToken ct)
-        {
-            // Empty item codes are dropped from the query, but their requests are still resolved
-            // below with a null item.
-            var itemCodes = built.WipAccountRequests
-                .Select(r => r.ItemCode)
-                .Where(c => c != "")
-                .Distinct()
-                .ToList();
-
-            // An empty list skips the database round trip entirely.
-            var items = itemCodes.Count == 0
-                ? []
-                : await beasContext.Items.AsNoTracking()
-                    .Where(i => itemCodes.Contains(i.ItemCode))
-                    .Select(i => new { i.ItemCode, i.SetGlAccountsBy, i.ItemsGroupCode })
-                    .ToListAsync(ct);
-
-            foreach (var request in built.WipAccountRequests)
-            {
-                // Item codes are matched after trimming and ignoring case, so a padded stored code
-                // such as "A1  " still matches "a1".
-                var item = items.FirstOrDefault(i =>
-                    string.Equals(i.ItemCode.Trim(), request.ItemCode, StringComparison.OrdinalIgnoreCase));
-
-                var (wipAccount, varianceAccount) = await WorkOrderWipAccounts.ResolveAsync(
-                    beasContext, request.ItemCode, request.Warehouse ?? "",
-                    item?.SetGlAccountsBy, item?.ItemsGroupCode, ct);
-
-                // Position is assigned through a reference, so setting the accounts writes them
-                // onto the built result.
-                var position = request.Position;
-                position.AccountWip = wipAccount;
-                position.AccountVariance = varianceAccount;
-            }
-        }
-
         /// <summary>
         /// This step has side effects. It deletes structure rows for item codes the caller marked
         /// as missing item data, and for items based on unit "A" it may revert a unit re-anchor.

@@ -34,7 +34,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
     // Alle Nachschlagedaten, die der Init-Schritt aus SAP und dem uebergebenen Arbeitsplan benoetigt.
     
 
-    private async Task<WorkOrderFromCalculationLookups> LoadWorkOrderFromCalculationLookupsAsync(List<PrecalculationStructureDB> structure, CalculationNormDB calculation, CancellationToken ct)
+    private async Task<WorkOrderFromCalculationLookups> LoadWorkOrderFromCalculationLookupsAsync(List<PrecalculationStructureDB> structure, PrecalculationDB calculation, CancellationToken ct)
     {
       // Die für die Einsteuerung benötigten Nachschlagedaten aus SAP: das Fertigungslager der Vorkalkulation, die Standardlager der Artikel und
       // — je Artikel, der im Arbeitsplan mit einer anderen als seiner Basismengeneinheit erfasst wurde — die aktiven Mengeneinheiten seiner Mengeneinheiten-Gruppe.

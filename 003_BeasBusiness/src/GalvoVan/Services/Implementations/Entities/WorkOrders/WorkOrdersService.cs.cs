@@ -14,6 +14,7 @@ using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using BeasBusiness.Others.WorkOrders;
+using BeasBusiness.Models.System.SystemSetting;
 using System.Data;
 using System.Runtime.ExceptionServices;
 using System.Text.Json;
@@ -69,7 +70,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             // caller.
             IDbContextTransaction? transaction = this.beasContext.Database.IsRelational()
                 && this.beasContext.Database.CurrentTransaction == null
-                ? await this.beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
+                ? await this.beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable, ct)
                 : null;
 
             WorkOrderFromCalculationResultDto? built = null;
@@ -109,11 +110,11 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     Settings = await this.LoadFromCalculationSettingsAsync()
                 };
 
-                WorkOrderFromCalculationLookups lookups = await this.LoadFromCalculationLookupsAsync(calculation, structure, ct);
-                WorkOrderFromCalculationContent content = WorkOrderFromCalculationBuilder.Build(structure, input, lookups);
+                WorkOrderFromCalculationLookups lookups = await this.LoadWorkOrderFromCalculationLookupsAsync(structure, calculation, ct);
+                WorkOrderFromCalculationResult content = WorkOrderFromCalculationBuilder.Build(structure, input, lookups);
 
                 //Assign the WIP accounts to the built rows before anything is written.
-                await this.ApplyFromCalculationWipAccountsAsync(content, ct);
+                await this.ResolveWipAccountsAsync(content, ct);
 
                 // With no sales order on the work order, its DocEntry is stored as the production
                 // order reference on the precalculation.
@@ -139,8 +140,8 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                         .SetProperty(x => x.LeadTime, decimal.Zero)
                         .SetProperty(x => x.Processing, decimal.Zero)
                         .SetProperty(x => x.LastProductionDate, input.Now)
-                        .SetProperty(x => x.UpdatedAt, input.Now)
-                        .SetProperty(x => x.UpdatedUser, input.User), ct);
+                        .SetProperty(x => x.ModifiedTimestamp, input.Now)
+                        .SetProperty(x => x.ModifiedUser, input.User), ct);
 
                 // Barcode numbers are taken after all validation has passed; materials and
                 // routings draw from separate sequences, each counting up by one per row in build
@@ -223,6 +224,162 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             // last step of the try block.
             return built!;
         }
+
+        private static readonly TimeSpan FromCalculationFollowUpBudget = TimeSpan.FromSeconds(30);
+
+        private async Task ResolveWipAccountsAsync(
+            WorkOrderFromCalculationResult built,
+            CancellationToken ct)
+        {
+            // Empty item codes are dropped from the query, but their requests are still resolved
+            // below with a null item.
+            var itemCodes = built.WipAccountRequests
+                .Select(r => r.ItemCode)
+                .Where(c => c != "")
+                .Distinct()
+                .ToList();
+
+            // An empty list skips the database round trip entirely.
+            var items = itemCodes.Count == 0
+                ? []
+                : await beasContext.Items.AsNoTracking()
+                    .Where(i => itemCodes.Contains(i.ItemCode))
+                    .Select(i => new { i.ItemCode, i.SetGlAccountsBy, i.ItemsGroupCode })
+                    .ToListAsync(ct);
+
+            foreach (var request in built.WipAccountRequests)
+            {
+                // Item codes are matched after trimming and ignoring case, so a padded stored code
+                // such as "A1  " still matches "a1".
+                var item = items.FirstOrDefault(i =>
+                    string.Equals(i.ItemCode.Trim(), request.ItemCode, StringComparison.OrdinalIgnoreCase));
+
+                var (wipAccount, varianceAccount) = await WorkOrderWipAccounts.ResolveAsync(
+                    beasContext, request.ItemCode, request.Warehouse ?? "",
+                    item?.SetGlAccountsBy, item?.ItemsGroupCode, ct);
+
+                // Position is assigned through a reference, so setting the accounts writes them
+                // onto the built result.
+                var position = request.Position;
+                position.AccountWip = wipAccount;
+                position.AccountVariance = varianceAccount;
+            }
+        }
+
+        /// <summary>
+        /// Writes the item numbers the stock bookings page assigned back to the calculation lines (NOW-454).
+        /// Without that step a later take-over builds a work order line whose number is empty, cannot resolve it to a
+        /// BOM line and refuses to take the calculation over. Only the item number is written, the calculation
+        /// number stays untouched.
+        /// </summary>
+        private async Task ApplyCalculationItemCodesAsync(int precalculationId, List<PrecalculationStructureDB> structure, List<WorkOrderFromCalculationItemCodeDto> itemCodes, CancellationToken ct)
+        {
+            // Match the posted lines to their target lines and keep only those that are still materials without
+            // an item code; other or disappeared lines are ignored here.
+            var assigned = itemCodes
+                .Where(x => !string.IsNullOrWhiteSpace(x.ItemCode))
+                .GroupBy(x => x.LineId)
+                .Select(group => group.Last())
+                .Select(x => (Line: structure.FirstOrDefault(line => line.BuchnrId == x.LineId && IsMaterialWithoutItemCode(line)),
+                    ItemCode: x.ItemCode.Trim()))
+                .Where(x => x.Line is not null)
+                .Select(x => (x.Line!, x.ItemCode))
+                .ToList();
+            // When nothing matches, no lookup or write happens.
+            if (assigned.Count == 0)
+                return;
+
+            // Item codes are matched case-insensitively against the item master, so the backfill writes the
+            // exact master code and the later work order build finds it. Assigning a material that has no item
+            // master entry is an error instead.
+            var typed = assigned.Select(x => x.ItemCode).Distinct().ToList();
+            var existingItems = await beasContext.Items.AsNoTracking()
+                .Where(i => typed.Contains(i.ItemCode))
+                .Select(i => i.ItemCode)
+                .ToListAsync(ct);
+            // Codes are trimmed and matched without regard to case. If the master holds two codes
+            // that differ only in case, the first one returned wins.
+            var itemCodeOf = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var existing in existingItems)
+                itemCodeOf.TryAdd(existing.Trim(), existing.Trim());
+
+            var unknown = typed.FirstOrDefault(code => !itemCodeOf.ContainsKey(code));
+            // A single unknown code fails the whole batch before any line is written.
+            if (unknown is not null)
+                throw new EntityNotFoundException("ITEM", unknown);
+
+            foreach (var (line, typedCode) in assigned)
+            {
+                var itemCode = itemCodeOf[typedCode];
+                // Each line gets its own UPDATE statement. The in-memory copy is updated as well,
+                // so the caller's structure matches the database without a reload.
+                await beasContext.PrecalculationStructures
+                    .Where(x => x.PrecalculationId == precalculationId && x.BuchnrId == line.BuchnrId)
+                    .ExecuteUpdateAsync(s => s.SetProperty(x => x.ItemCode, itemCode), ct);
+                line.ItemCode = itemCode;
+            }
+        }
+
+        /// <summary>
+        /// Rounds every decimal property that is persisted with a fixed scale to that column's scale using
+        /// MidpointRounding.AwayFromZero, so the work order hand-over doesn't carry extra precision into the work order.
+        /// </summary>
+        private void RoundDecimalsToColumnScale(IEnumerable<object> rows)
+        {
+            foreach (var row in rows)
+            {
+                // Types that are not in the model, and properties without a CLR property, such as
+                // shadow properties, are left untouched.
+                var entity = beasContext.Model.FindEntityType(row.GetType());
+                foreach (var property in entity?.GetProperties() ?? [])
+                {
+                    var pi = property.PropertyInfo;
+                    if (pi is null)
+                        continue;
+                    // Values are only rounded, never padded. A value with fewer decimals than the
+                    // column scale stays as it is.
+                    if (pi.GetValue(row) is decimal value && property.GetScale() is { } scale && value.Scale > scale)
+                        pi.SetValue(row, Math.Round(value, scale, MidpointRounding.AwayFromZero));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Step widths, cost basis, inactive operations, scrap behaviour and renumbering for the take-over,
+        /// read from the system settings.
+        /// </summary>
+        private async Task<BeasBusiness.Others.WorkOrders.FromCalculation.WorkOrderFromCalculationSettings> LoadFromCalculationSettingsAsync()
+        {
+            var values = await systemSettings.GetMapAsync([
+                "st_stl_schritt", "st_apl_schritt", "arbplatz_kstje",
+                "wonew_inactivwo",
+                "RoutingMatScrapBehavior", "MatScrapCalculation",
+                "auftr_stleigen", "auftr_apleigen"
+            ]);
+
+            return new BeasBusiness.Others.WorkOrders.FromCalculation.WorkOrderFromCalculationSettings
+            {
+                BomStep = IntSetting(values, "st_stl_schritt", 10),
+                RoutingStep = IntSetting(values, "st_apl_schritt", 10),
+                CostPer = IntSetting(values, "arbplatz_kstje", 1),
+                TakeInactiveOperations = BoolSetting(values, "wonew_inactivwo"),
+                RoutingMaterialScrapBehavior = values.Int("RoutingMatScrapBehavior", 1),
+                MaterialScrapCalculation = values.Int("MatScrapCalculation", 1),
+                RenumberBom = BoolSetting(values, "auftr_stleigen"),
+                RenumberRouting = BoolSetting(values, "auftr_apleigen")
+            };
+        }
+
+        internal static int IntSetting(IReadOnlyDictionary<string, string> settings, string key, int fallback)
+        {
+            var value = settings.Int(key, fallback);
+            // A stored 0 is treated as unset, so a step width or cost basis can never be 0. For
+            // example, "0" for st_stl_schritt gives 10.
+            return value == 0 ? fallback : value;
+        }
+
+        internal static bool BoolSetting(IReadOnlyDictionary<string, string> settings, string key)
+            => settings.TryGetValue(key, out var raw) && raw?.Trim() == "J";
 
         #endregion
     }
