@@ -7,17 +7,33 @@ namespace BeasBusiness.Mappings.Entities.Serial
     internal static class SerialMapper
     {
         /// <summary>
-        /// Maps no fields, so every projected SerialDto carries only its default values.
+        /// Maps the serial master row; ItemName is left to the caller.
         /// </summary>
         public static readonly Expression<Func<SerialNumberDB, SerialDto>> FromDbToDto = webRequest => new SerialDto
         {
+            AbsEntry = webRequest.AbsEntry,
+            ItemCode = webRequest.ItemCode ?? "",
+            DistNumber = webRequest.DistNumber ?? "",
+            SysNumber = webRequest.SysNumber ?? 0,
+            Status = webRequest.Status,
+            Version = webRequest.Version,
+            ManufacturerSerial = webRequest.MnfSerial,
+            LotNumber = webRequest.LotNumber,
+            Location = webRequest.Location,
+            Notes = webRequest.Notes,
+            AdmissionDate = webRequest.InDate,
+            ManufacturingDate = webRequest.MnfDate,
+            ExpirationDate = webRequest.ExpDate,
+            GuaranteeStart = webRequest.GrntStart,
+            GuaranteeEnd = webRequest.GrntExp,
+            CreateDate = webRequest.CreateDate
         };
 
         /// <summary>
         /// Null strings are sent as "" while missing dates become null and are dropped, so a date
         /// is only sent when it has a value.
         /// </summary>
-        public static Dictionary<string, object> BuildSapSLRequest(SerialDto dto)
+        public static Dictionary<string, object> BuildSapSLRequest(this SerialDto dto)
         {
 
             var payload = new Dictionary<string, object?>

@@ -94,7 +94,7 @@ public partial class SerialsService : ISerialsRepository
         // refused.
         if (stored is not null && incoming is null)
         {
-            throw new System.ComponentModel.DataAnnotations.ValidationException(
+            throw new global::System.ComponentModel.DataAnnotations.ValidationException(
                 $"{fieldName} cannot be cleared once it is set on the SAP serial number.");
         }
     }
