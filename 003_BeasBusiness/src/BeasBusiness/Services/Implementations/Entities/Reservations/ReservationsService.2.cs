@@ -25,7 +25,7 @@ public partial class ReservationsService : IReservationsRepository
     {
         // All reservations of the item in the warehouse are loaded once and matched in memory per
         // stock position, so one query serves every bin and batch.
-        var reservations = await Context.Set<ReservationDto>().AsNoTracking()
+        var reservations = await Get()
             .Where(r => r.ItemCode == itemCode && r.WarehouseCode == warehouseCode).ToListAsync(ct);
 
         var beasBins = await IsBeasBinFieldEnabledAsync(itemCode, warehouseCode, ct);
