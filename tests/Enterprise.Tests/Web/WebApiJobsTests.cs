@@ -20,10 +20,6 @@ public class WebApiJobsTests(WebApiJobsTests.Host factory) : IClassFixture<WebAp
         protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseEnvironment("Production");
     }
 
-    // The login controller takes IWorkOrdersRepository, whose WorkOrdersService is not built yet
-    // (003 NotBuiltYet.Services.props); the sign-in jobs run once it is.
-    private const string NeedsWorkOrders = "IWorkOrdersRepository (WorkOrdersService) is not built yet";
-
     private static readonly string Company = Environment.GetEnvironmentVariable("STANDIN_COMPANY") ?? "SBODEMO";
 
     private static Task<HttpResponseMessage> LoginAsync(HttpClient client, string password) =>
@@ -32,7 +28,7 @@ public class WebApiJobsTests(WebApiJobsTests.Host factory) : IClassFixture<WebAp
     private static async Task<JsonElement> JsonAsync(HttpResponseMessage response) =>
         JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
 
-    [Fact(Skip = NeedsWorkOrders)]
+    [Fact]
     public async Task LoginWithAServiceLayerUserSetsTheSessionCookieAndMigratesTheSchema()
     {
         using var client = factory.CreateClient();
@@ -50,7 +46,7 @@ public class WebApiJobsTests(WebApiJobsTests.Host factory) : IClassFixture<WebAp
         Assert.True((await JsonAsync(permissions)).GetProperty("isSuperuser").GetBoolean());
     }
 
-    [Fact(Skip = NeedsWorkOrders)]
+    [Fact]
     public async Task WrongPasswordAnswersTheMappedServiceLayerError()
     {
         using var client = factory.CreateClient();
@@ -73,7 +69,7 @@ public class WebApiJobsTests(WebApiJobsTests.Host factory) : IClassFixture<WebAp
         Assert.Contains((await JsonAsync(response)).EnumerateArray(), c => c.GetProperty("database").GetString() == Company);
     }
 
-    [Fact(Skip = NeedsWorkOrders)]
+    [Fact]
     public async Task SignedInClientReadsTheMetadataAndAnEntitySet()
     {
         using var client = factory.CreateClient();
@@ -101,7 +97,7 @@ public class WebApiJobsTests(WebApiJobsTests.Host factory) : IClassFixture<WebAp
         Assert.Equal("Your session is not valid or has expired. Please sign in again.", error.GetProperty("message").GetString());
     }
 
-    [Fact(Skip = NeedsWorkOrders)]
+    [Fact]
     public async Task LogoutRevokesTheSessionSoItsCookieNoLongerPasses()
     {
         using var client = factory.CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = factory.ClientOptions.BaseAddress, HandleCookies = false });

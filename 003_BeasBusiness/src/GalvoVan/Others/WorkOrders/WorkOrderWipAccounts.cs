@@ -92,7 +92,7 @@ internal static class WorkOrderWipClear
     /// with e.g. 0.004 at 2 decimals is treated as balanced and not cleared.
     /// </summary>
     public static IReadOnlyList<Engine.GalsalorAccount> AccountsToClear(IEnumerable<Engine.GalsalorJournalLine> lines, int amountDecimals)
-        => [.. Engine.GalsalorEngine.Journal(lines).Accounts.Where(a =>
+        => [.. Engine.GalsalorEngine.Journal(lines, null).Accounts.Where(a =>
             a.Wip && Math.Round(a.Amount, amountDecimals, MidpointRounding.AwayFromZero) != 0)];
 
     /// <summary>

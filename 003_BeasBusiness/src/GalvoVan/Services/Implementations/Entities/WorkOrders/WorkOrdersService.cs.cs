@@ -127,19 +127,12 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 await this.beasContext.Precalculations
                     .Where(x => x.Id == request.PrecalculationId)
                     .ExecuteUpdateAsync(setter => setter
-                        .SetProperty(x => x.ProductionOrderCreatedAt, input.Now)
                         .SetProperty(x => x.ProductionOrder, productionOrder), ct);
 
-                // The header cost values are reset to zero here and rebuilt later by the totals
-                // refresh.
+                // The header's change stamp; its cost values are rebuilt later by the totals refresh.
                 await this.beasContext.WorkOrders
                     .Where(x => x.DocEntry == docEntry)
                     .ExecuteUpdateAsync(setter => setter
-                        .SetProperty(x => x.ValueQuote, decimal.Zero)
-                        .SetProperty(x => x.Scrap, decimal.Zero)
-                        .SetProperty(x => x.LeadTime, decimal.Zero)
-                        .SetProperty(x => x.Processing, decimal.Zero)
-                        .SetProperty(x => x.LastProductionDate, input.Now)
                         .SetProperty(x => x.ModifiedTimestamp, input.Now)
                         .SetProperty(x => x.ModifiedUser, input.User), ct);
 
