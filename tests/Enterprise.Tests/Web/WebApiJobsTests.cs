@@ -84,6 +84,20 @@ public class WebApiJobsTests(WebApiJobsTests.Host factory) : IClassFixture<WebAp
     }
 
     [Fact]
+    public async Task ItemCreatedThroughTheApiIsReadBackThroughTheODataSet()
+    {
+        using var client = factory.CreateClient();
+        (await LoginAsync(client, "manager")).EnsureSuccessStatusCode();
+        var code = "T" + Guid.NewGuid().ToString("N")[..12];
+
+        using var created = await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = code, ItemName = "Test item" });
+        var read = await JsonAsync(await client.GetAsync($"/api/renriza/Items?$filter=ItemCode eq '{code}'"));
+
+        Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+        Assert.Equal("Test item", Assert.Single(read.GetProperty("value").EnumerateArray()).GetProperty("ItemName").GetString());
+    }
+
+    [Fact]
     public async Task RequestWithoutSessionGets401WithTheCataloguedText()
     {
         using var client = factory.CreateClient();
