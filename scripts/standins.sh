@@ -93,6 +93,7 @@ API__SapSLUrl__BaseUrl=http://127.0.0.1:$SL_PORT/b1s/v1/
 API__SapSLUrl__SldUrl=http://127.0.0.1:$SL_PORT/
 API__SapSLUrl__VerifySSL=false
 STANDIN_COMPANY=$COMPANY
+API__BeasLegacyApi__ExecutablePath=$PWD/stubs/BeasEngine/beas.exe
 Authentication__SapB1Iam__Enabled=true
 Authentication__SapB1Iam__Authority=$IAM
 Authentication__SapB1Iam__ClientId=beas-web
