@@ -33,5 +33,8 @@ namespace BeasBusiness.Services.Repositories.Entities
         /// Deletes a QC order header.
         /// </summary>
         Task DeleteAsync(string? chargeId, int documentNumber, string? nodeId);
+
+        /// <summary>Locks or releases the order's batch in SAP and returns the order read back.</summary>
+        Task<QcOrderDto> SetBatchBlockedAsync(string chargeId, int documentNumber, string nodeId, bool blocked);
     }
 }

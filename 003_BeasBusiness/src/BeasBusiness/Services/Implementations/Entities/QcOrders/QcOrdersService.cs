@@ -9,6 +9,8 @@ using System.ComponentModel.DataAnnotations;
 using BeasBusiness.Mappings.Entities.QcOrder;
 using BeasBusiness.Mappings.Entities.QcOrder.QcOrderAttachment;
 using Microsoft.EntityFrameworkCore;
+using BeasBusiness.Others.Shared.Sap;
+using LinqKit;
 
 namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
@@ -16,12 +18,43 @@ public partial class QcOrdersService : IQcOrdersRepository
 {
     private readonly BeasDbContext beasContext;
     private readonly QcStatusCatalogLookup catalogLookup;
+    private readonly ISapServiceLayerClient sapClient;
 
-    public QcOrdersService(BeasDbContext beasContext)
+    public QcOrdersService(BeasDbContext beasContext, ISapServiceLayerClient sapClient)
     {
         this.beasContext = beasContext;
+        this.sapClient = sapClient;
         catalogLookup = new QcStatusCatalogLookup(beasContext);
     }
+
+    // Header rows with the values the mapper takes from samples, parent order, batch, partner,
+    // inspection plan, item and work order.
+    public IQueryable<QcOrderDto> Get() =>
+        from db in beasContext.QcOrders.AsNoTracking().AsExpandable()
+        let samples = beasContext.QcOrderMeasurements.Where(m => m.ChargeId == db.ChargeId && m.DocumentNumber == db.DocumentNumber)
+        let parent = beasContext.QcOrders.Where(p => p.ChargeId == db.ParentChargeId).OrderBy(p => p.DocumentNumber).FirstOrDefault()
+        let batch = beasContext.BatchNumbers.Where(b => b.ItemCode == db.ItemCode && b.DistNumber == db.BatchNumber).FirstOrDefault()
+        let partner = beasContext.BusinessPartners.Where(bp => bp.CardCode == db.CardCode).FirstOrDefault()
+        let plan = beasContext.QcInspectionPlans.Where(q => q.ItemCode == db.ItemCode)
+            .OrderBy(q => q.CustomerId == db.CardCode ? 0 : 1).FirstOrDefault()
+        let item = beasContext.Items.Where(i => i.ItemCode == db.ItemCode).FirstOrDefault()
+        let workOrder = beasContext.WorkOrders.Where(w => w.DocEntry == db.ProductionDocEntry).FirstOrDefault()
+        select QcOrderMapper.FromDbToDto.Invoke(db,
+            samples.Count(m => QcSampleOutcome.IsOpen.Invoke(m)),
+            samples.Count(m => QcSampleOutcome.IsOk.Invoke(m)),
+            samples.Count(m => QcSampleOutcome.IsError.Invoke(m)),
+            parent == null ? (int?)null : parent.DocumentNumber,
+            parent == null ? null : parent.NodeId,
+            batch == null ? null : batch.Status,
+            partner == null ? null : partner.CardName,
+            plan == null ? null : plan.RecordingType,
+            plan == null ? null : plan.OrderRelease,
+            item == null ? null : item.MatchCode,
+            item == null ? null : item.RawMaterialCode,
+            item == null ? null : item.MaterialGroupCode,
+            plan == null ? null : plan.GroupId,
+            workOrder == null ? null : workOrder.SalesOrder,
+            item == null ? null : item.ManageBatchNumbers);
 
     public async Task<QcOrderDto?> GetByKeyAsync(string chargeId, int documentNumber, string nodeId)
     {
@@ -190,7 +223,7 @@ public partial class QcOrdersService : IQcOrdersRepository
         // The delete runs in an explicit Serializable transaction, but only against a
         // relational provider; otherwise there is no isolation level to raise.
         var transaction = beasContext.Database.IsRelational()
-            ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
+            ? await beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable)
             : null;
         try
         {
@@ -214,5 +247,45 @@ public partial class QcOrdersService : IQcOrdersRepository
             if (transaction != null)
                 await transaction.DisposeAsync();
         }
+    }
+
+    /// <summary>
+    /// Locks or releases the order's batch in SAP and changes no local row; the read-back shows
+    /// SAP's new status only through whatever Get projects.
+    /// </summary>
+    public async Task<QcOrderDto> SetBatchBlockedAsync(string chargeId, int documentNumber, string nodeId, bool blocked)
+    {
+        var entity = await beasContext.QcOrders.AsNoTracking()
+            .FirstOrDefaultAsync(x => x.ChargeId == chargeId && x.DocumentNumber == documentNumber && x.NodeId == nodeId);
+        if (entity == null)
+            throw new KeyNotFoundException(
+                $"QC Order with ChargeId '{chargeId}', DocumentNumber '{documentNumber}' and NodeId '{nodeId}' not found.");
+
+        // An order without both an item and a batch has nothing in SAP to address.
+        if (string.IsNullOrEmpty(entity.ItemCode) || string.IsNullOrEmpty(entity.BatchNumber))
+            throw new InvalidOperationException("This order has no item/batch number to block or release.");
+
+        // Trailing spaces are removed before matching the batch table, so padded values still find
+        // their row.
+        var itemCode = entity.ItemCode.TrimEnd();
+        var batchNumber = entity.BatchNumber.TrimEnd();
+
+        var absEntry = await beasContext.BatchNumbers
+            .Where(b => b.ItemCode == itemCode && b.DistNumber == batchNumber)
+            .Select(b => b.AbsEntry)
+            .FirstOrDefaultAsync();
+        // Without a batch row there is no key for the SAP Service Layer entity, so the call would
+        // have no target.
+        if (absEntry == null)
+            throw new InvalidOperationException(
+                $"Batch '{batchNumber}' for item '{itemCode}' is not registered in SAP (no matching OBTN row).");
+
+        // These are SAP Service Layer enum names for the batch status field.
+        var status = blocked ? "bdsStatus_Locked" : "bdsStatus_Released";
+        // Only the status is sent, so the patch changes no other batch detail.
+        await sapClient.PatchAsync($"BatchNumberDetails({absEntry})", new { Status = status });
+
+        return await Get()
+            .FirstAsync(x => x.ChargeId == chargeId && x.DocumentNumber == documentNumber && x.NodeId == nodeId);
     }
 }
