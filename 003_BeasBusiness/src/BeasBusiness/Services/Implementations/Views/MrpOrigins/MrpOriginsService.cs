@@ -116,6 +116,47 @@ public partial class MrpOriginsService : IMrpOriginsRepository
             .Select(detail => detail.Id);
     }
 
+    /// <summary>La posicion de una orden de fabricacion como documento de origen.</summary>
+    internal IQueryable<MrpOriginDocument> WorkOrderDocument(int workOrder, int position)
+    {
+        return beasContext.WorkOrdersPositions
+            .AsNoTracking()
+            .Where(pos => pos.DocEntry == workOrder && pos.LineNumber == position)
+            .Select(pos => new MrpOriginDocument
+            {
+                ItemCode = pos.ItemCode,
+                ItemName = pos.ItemName,
+                DrawingNumber = pos.DrawingNumber,
+                Quantity = pos.QuantityPlanned,
+                InventoryUom = pos.UnitOfMeasureCode,
+                OrderNumber = pos.Header.SalesOrder,
+                DocNum = pos.DocEntry,
+                CardName = pos.Header.CustomerName
+            });
+    }
+
+    /// <summary>La linea 'DocEntry-LineNum' de un pedido de compra como documento de origen.</summary>
+    internal IQueryable<MrpOriginDocument> PurchaseOrderDocument(int docEntry, int lineNum)
+    {
+        return beasContext.PurchaseOrderLines
+            .AsNoTracking()
+            .Where(line => line.DocEntry == docEntry && line.LineNum == lineNum)
+            .Join(beasContext.PurchaseOrders.AsNoTracking(),
+                line => line.DocEntry, order => order.DocEntry, (line, order) => new { line, order })
+            .GroupJoin(beasContext.Items.AsNoTracking(),
+                joined => joined.line.ItemCode, item => item.ItemCode, (joined, items) => new { joined, items })
+            .SelectMany(j => j.items.DefaultIfEmpty(), (j, item) => new MrpOriginDocument
+            {
+                ItemCode = j.joined.line.ItemCode,
+                ItemName = j.joined.line.ItemDescription ?? (item != null ? item.ItemName : null),
+                DrawingNumber = j.joined.line.DrawingNumber ?? (item != null ? item.DrawingNumber : null),
+                Quantity = j.joined.line.Quantity,
+                InventoryUom = item != null ? item.InventoryUoMCode : null,
+                DocNum = j.joined.order.DocNum,
+                CardName = j.joined.order.CardName
+            });
+    }
+
     // ------------------------------------------------------------------
     // Base
     // ------------------------------------------------------------------
