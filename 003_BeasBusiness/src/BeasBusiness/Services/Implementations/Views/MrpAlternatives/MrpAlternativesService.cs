@@ -95,6 +95,54 @@ public partial class MrpAlternativesService : IMrpAlternativesRepository
         return rows;
     }
 
+    // the work order bom line with the contingency script of the item bom line it was copied from
+    internal IQueryable<BomLineAlternatives> BomLineSource(MrpAlternativeBomLine bomLine) =>
+        beasContext.WorkOrderMaterials.AsNoTracking()
+            .Where(material => material.DocEntry == bomLine.WorkOrder
+                && material.LineNumber == bomLine.Position
+                && material.BomLineId == bomLine.BomLine)
+            .Join(beasContext.WorkOrdersPositions.AsNoTracking(),
+                material => new { material.DocEntry, material.LineNumber },
+                position => new { position.DocEntry, position.LineNumber },
+                (material, position) => new { material, position.ItemCode })
+            .GroupJoin(beasContext.ItemMaterials.AsNoTracking(),
+                joined => new { ItemCode = joined.ItemCode!, PositionId = joined.material.OriginalPositionId ?? joined.material.BomLineId },
+                itemMaterial => new { itemMaterial.ItemCode, itemMaterial.PositionId },
+                (joined, itemMaterials) => new { joined, itemMaterials })
+            .SelectMany(j => j.itemMaterials.DefaultIfEmpty(), (j, itemMaterial) => new BomLineAlternatives
+            {
+                Script = itemMaterial != null ? itemMaterial.Scripts : null,
+                ConsumptionPerUnit = j.joined.material.QuantityPer ?? 0,
+                MaterialCode = j.joined.material.ItemCode ?? string.Empty
+            });
+
+    // one planning row per item of the scenario: stock, inflows and outflows summed over its lines
+    internal IQueryable<MrpAlternativeDto> Rows(int scenarioId, List<string> itemCodes) =>
+        beasContext.MrpDetails.AsNoTracking()
+            .Where(detail => detail.ScenarioId == scenarioId && detail.ItemCode != null && itemCodes.Contains(detail.ItemCode))
+            .GroupBy(detail => detail.ItemCode!)
+            .Select(byItem => new
+            {
+                ItemCode = byItem.Key,
+                Inventory = byItem.Max(detail => detail.OnHand),
+                Inflow = byItem.Sum(detail => (detail.PurchaseInflow ?? 0) + (detail.ProductionInflow ?? 0)),
+                Outflow = byItem.Sum(detail => (detail.SalesDemand ?? 0) + (detail.ProductionOutflow ?? 0)),
+                Supplier = byItem.Max(detail => detail.Supplier)
+            })
+            .GroupJoin(beasContext.Items.AsNoTracking(), row => row.ItemCode, item => item.ItemCode, (row, items) => new { row, items })
+            .SelectMany(j => j.items.DefaultIfEmpty(), (j, item) => new MrpAlternativeDto
+            {
+                ItemCode = j.row.ItemCode,
+                ItemName = item != null ? item.ItemName : null,
+                Uom = item != null ? item.InventoryUoMCode : null,
+                DrawingNumber = item != null ? item.DrawingNumber : null,
+                Inventory = j.row.Inventory,
+                Inflow = j.row.Inflow,
+                Outflow = j.row.Outflow,
+                Balance = (j.row.Inventory ?? 0) + j.row.Inflow - j.row.Outflow,
+                Supplier = j.row.Supplier
+            });
+
     internal IQueryable<SapAlternative> SapAlternatives(string itemCode) =>
         beasContext.ItemAlternatives.AsNoTracking()
             .Where(alternative => alternative.OrigItem == itemCode)
