@@ -31,6 +31,10 @@ internal class CostCenterDB
     [Column("Locked")]
     [StringLength(1)]
     public string? Locked { get; set; }
+
+    [Column("Active")]
+    [StringLength(1)]
+    public string? Active { get; set; }
 }
 
 /// <summary>

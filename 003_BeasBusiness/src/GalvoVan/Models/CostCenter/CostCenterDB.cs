@@ -34,8 +34,4 @@ internal class CostCenterDB
 	[Column("Locked")]
 	[StringLength(1)]
 	public string? Locked { get; set; }
-
-	[Column("Active")]
-	[StringLength(1)]
-	public string? Active { get; set; }
 }

@@ -136,5 +136,37 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
                 Pricing = defaults.Pricing
             };
         }
+
+    /// <summary>
+    /// When <c>mw_wareneingang_qsy</c> is i, receipts go to the warehouse's QC warehouse
+    /// (or <c>mw_wareneingang_whs</c>) if the item is kept there.
+    /// </summary>
+    private async Task<string> ReceiptWarehouseAsync(string itemCode, string warehouse, CancellationToken ct)
+    {
+        var setup = await systemSettings.GetMapAsync(
+            [ReceiptQcWarehouseSetting, ReceiptQcWarehouseRuleSetting], null);
+        // Only the setting value "i" (trimmed, any case) turns on QC routing; any other value or a
+        // missing setting keeps the requested warehouse.
+        if (!string.Equals(setup.GetValueOrDefault(ReceiptQcWarehouseRuleSetting)?.Trim(), "i",
+                StringComparison.OrdinalIgnoreCase))
+            return warehouse;
+
+        var itemQcWarehouse = await beasContext.Warehouses.AsNoTracking()
+            .Where(w => w.WhsCode == warehouse)
+            .Select(w => w.BeasQcWarehouseCode)
+            .FirstOrDefaultAsync(ct);
+        // The warehouse's own QC warehouse wins; the global setting is only the fallback, and
+        // blank values count as unset.
+        var qcWarehouse = EmptyToNull(itemQcWarehouse)
+                          ?? EmptyToNull(setup.GetValueOrDefault(ReceiptQcWarehouseSetting));
+        if (qcWarehouse == null) return warehouse;
+
+        // Stock is moved to the QC warehouse only when the item is already kept there, so the
+        // posting never targets a warehouse the item is not assigned to.
+        return await beasContext.ItemWarehouses.AsNoTracking()
+            .AnyAsync(w => w.ItemCode == itemCode && w.WhsCode == qcWarehouse, ct)
+            ? qcWarehouse
+            : warehouse;
+    }
     }
 }

@@ -15,7 +15,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
     /// Checks run in a fixed order (order exists, not closed, not locked, position given, exists,
     /// open, material line) and the first failure is returned with its key.
     /// </summary>
-    private async Task<Resolution<TransactionContext>> ResolveTransactionAsync(
+    private async Task<Resolution<TransactionContext>> ResolveContextAsync(
         TransactionOrigin origin,
         CancellationToken ct)
     {
@@ -86,7 +86,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
         string? itemCode = null;
         if (bomLineId.HasValue)
         {
-            itemCode = await FindMaterialItemAsync(workOrderId, positionId, bomLineId.Value, ct);
+            itemCode = await ResolveOriginItemCodeAsync(workOrderId, positionId, bomLineId.Value, ct);
             if (itemCode == null)
             {
                 return Resolution<TransactionContext>.Refused(
@@ -98,7 +98,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
         return Resolution<TransactionContext>.Resolved(new TransactionContext(type, new WorkOrderReservationOwner(workOrderId, positionId, bomLineId), itemCode));
     }
 
-    private async Task<Resolution<ResolvedBatch>> ResolveBatchAsync(
+    private async Task<Resolution<ResolvedBatch>> ResolveExistingBatchAsync(
         ResolvedItem item,
         string? requested,
         CancellationToken ct)

@@ -84,7 +84,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
     /// <summary>Resolves the batch/serial identity against the item's flags: a
     /// managed item needs one, an unmanaged one gets None, and a serial arrives
     /// only with quantity 1 and is refused when that serial is already in stock.</summary>
-    private async Task<Resolution<ResolvedBatch>> ResolveBatchAsync(
+    private async Task<Resolution<ResolvedBatch>> ResolveReceivedBatchAsync(
         ResolvedItem item, string? requested, CancellationToken ct)
     {
         // Items without batch or serial management ignore any requested number.

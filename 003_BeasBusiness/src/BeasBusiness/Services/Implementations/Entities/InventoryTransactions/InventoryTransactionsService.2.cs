@@ -57,87 +57,6 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
             };
         }
 
-        /// <summary>Books each BEAS-managed line into its bin through the service bin location.</summary>
-        private async Task<List<InventoryTransactionBinBookingErrorDto>> BookBeasBinsAsync(
-            int objectType,
-            string document,
-            int documentEntry,
-            IReadOnlyList<BeasBinMovement> movements)
-        {
-            var errors = new List<InventoryTransactionBinBookingErrorDto>();
-
-            // The lease context lives only in BEAS - SAP has no equivalent for it.
-            var leaseContexts = await LeaseContextOptInRepository.GetEnabledInputSettingsAsync(beasContext).ConfigureAwait(false);
-
-            foreach (var m in movements)
-            {
-                // The lease context to create is looked up per movement, one at a time, because
-                // the calls share the BEAS context.
-                var prepareRequest = new ServiceBinLocation.PrepareBinLocationRequest(
-                    vBinAbsEntry: 0,
-                    vWarehouse: m.Warehouse,
-                    vBinCode: m.BinCode,
-                    vItemCode: m.Line.ItemCode,
-                    vItemDescription: m.Line.ItemDescription,
-                    vLotNumber: m.Line.BatchNumber ?? m.Line.SerialNumber,
-                    vSysNumber: m.Line.SysNumber,
-                    vObjType: objectType,
-                    vDocEntry: documentEntry,
-                    vDocNumber: 0,
-                    vLineNum: m.LineNumber,
-                    vQuantity: m.Line.Quantity,
-                    vHideItems: false,
-                    vIsProductionIssue: false,
-                    vRCOption: "0",
-                    vAccountingDocumentType: 1,
-                    vbeasCalcFactor: 0,
-                    p_id_item: null,
-                    p_id_batch: null,
-                    p_id_serial: null,
-                    p_id_doc: null,
-                    p_id_doc_position: null,
-                    p_id_ware: null,
-                    p_id_bin: null,
-                    p_id_doc_state: null,
-                    unit_and_pack_unit_on_the_spot: null,
-                    p_to_booking: true,
-                    p_bom_type: null,
-                    p_leaseContextToCreate: await LeaseContextOptInRepository
-                        .FindContextToCreateAsync(beasContext, leaseContexts, m.Line.ItemCode, m.Line.BatchNumber ?? m.Line.SerialNumber)
-                        .ConfigureAwait(false),
-                    p_leaseContextToValidate: 0);
-
-                // A failed book-in is recorded and the loop moves on. One bad bin does not stop
-                // the remaining lines, and the posted document stays as it is.
-                string errorMessage = null;
-                try
-                {
-                    // The service call commits its own transaction, so the document is
-                    // already booked whether or not the bin book-in succeeded.
-                    await ServiceBinLocation.PrepareItemInBinLocation(beasContext, prepareRequest).ConfigureAwait(false);
-                }
-                catch (Exception ex)
-                {
-                    errorMessage = ex.Message;
-                    logger.LogError(ex, "Bin book-in into '{BinCode}' of warehouse '{Warehouse}' failed.", m.BinCode, m.Warehouse);
-                }
-
-                if (errorMessage != null)
-                {
-                    errors.Add(new InventoryTransactionBinBookingErrorDto
-                    {
-                        ItemCode = m.Line.ItemCode,
-                        WarehouseCode = m.Warehouse,
-                        BinCode = m.BinCode,
-                        Quantity = m.Line.Quantity,
-                        ErrorMessage = errorMessage
-                    });
-                }
-            }
-
-            return errors;
-        }
-
         /// <summary>Returns the BEAS batch key a line resolved, or the system number of the serial it names when it has none.</summary>
         private async Task<string> BeasBatchKeyAsync(ResolvedLine line)
         {
@@ -156,53 +75,6 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
             // When no registry row matches, the result is an empty string rather than null, so
             // callers always get a string.
             return sysNumber?.ToString(CultureInfo.InvariantCulture) ?? "";
-        }
-
-        /// <summary>Validates the parent item and transaction data, and resolves the BEAS origin when the document arrived through a
-        /// material reservation.</summary>
-        private async Task<Resolution<TransactionContext>> ResolveContextAsync(
-            TransactionOrigin origin,
-            CancellationToken ct)
-        {
-            // With no work-order field set, the document is a plain manual entry. The given
-            // transaction type is trimmed and upper-cased, and defaults to "M" when absent.
-            if (origin.WorkOrderId == null && origin.PositionId == null && origin.BomLineId == null)
-            {
-                return Resolution<TransactionContext>.Ok(
-                    new TransactionContext(origin.TransactionType?.Trim()?.ToUpperInvariant() ?? "M", null));
-            }
-
-            // A production material is tied to its bill-of-materials row. The line only
-            // optionally says which reservation consumed that material.
-            var workOrderId = origin.WorkOrderId.GetValueOrDefault();
-            var positionId = origin.PositionId.GetValueOrDefault();
-            var bomLineId = origin.BomLineId.GetValueOrDefault();
-            // All three work-order identifiers must be positive together. A request that sets only
-            // some of them, or sets zero, is refused rather than treated as a manual entry.
-            if (workOrderId <= 0 || positionId <= 0 || bomLineId <= 0)
-                return Resolution<TransactionContext>.No(
-                    "INVENTORY_TRANSACTIONS.REFUSED_REQUIRED_FIELDS");
-
-            // The type must name a procedure-step transaction and must be one that may back-flush
-            // a component order. Otherwise the work-order link is refused.
-            if (!Enum.TryParse(origin.TransactionType, ignoreCase: true, out ProcedureStepTransactionType procedureStepType)
-                || !ProcedureStepTransaction.CanBackFlushComponentOrder(procedureStepType))
-                return Resolution<TransactionContext>.No(
-                    "INVENTORY_TRANSACTIONS.REFUSED_WORK_ORDER_TRANSACTION");
-
-            // The BOM must have a direct member row and the reservation must belong to
-            // the same work-order position and material.
-            var materialItem = await FindMaterialItemAsync(workOrderId, positionId, bomLineId, ct);
-            if (materialItem == null)
-                return Resolution<TransactionContext>.No(
-                    $"INVENTORY_TRANSACTIONS.REFUSED_RESERVATION_NOT_FOUND:WO {workOrderId} POS-{positionId}".AsDetail());
-
-            // A resolved work-order origin always posts as type "E", whatever type the request
-            // sent. The material item is carried so each line can be checked against it.
-            return Resolution<TransactionContext>.Ok(new TransactionContext(
-                "E",
-                new WorkOrderReservationOwner(workOrderId, positionId, bomLineId),
-                materialItem));
         }
 
         /// <summary>Records the app origin and free-form InventoryGenEntry columns that identify an inserted document in SAP Business One.</summary>
@@ -489,7 +361,7 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
             if (request.Price < 0)
                 return Resolution<ResolvedLine>.Refused("INVENTORY_TRANSACTIONS.REFUSED_PRICE", request.Price!.Value.ToString("0.######"));
 
-            var warehouse = await ResolveLineWarehouseAsync(request.WarehouseCode, item.Value, requireSelected: true, ct);
+            var warehouse = await ResolveLineWarehouseAsync(request.WarehouseCode, item.Value, putsIn: true, ct);
 
             if (warehouse.Refusal != null)
                 return Resolution<ResolvedLine>.From(warehouse.Refusal);

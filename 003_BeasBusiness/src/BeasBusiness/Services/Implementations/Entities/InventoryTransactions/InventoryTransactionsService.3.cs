@@ -212,7 +212,7 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
             var absEntry = await beasContext.BatchNumbers
                 .AsNoTracking()
                 .Where(b => b.ItemCode == itemCode && b.DistNumber == batchNumber)
-                .Select(b => b.AbsEntry)
+                .Select(b => (int?)b.AbsEntry)
                 .FirstOrDefaultAsync();
             // A batch that cannot be found is skipped without an error, so nothing is reported for
             // that line.

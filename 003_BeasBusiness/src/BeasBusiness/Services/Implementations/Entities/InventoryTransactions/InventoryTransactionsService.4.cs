@@ -29,7 +29,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             // Checked once per distinct position, so repeated positions cost a single access
             // resolution.
             var origin = new TransactionOrigin("F",
-                WorkOrderId: request.WorkOrderId, WorkOrderLine: workOrderId);
+                WorkOrderId: request.WorkOrderId, PositionId: workOrderId, BomLineId: null);
             var resolved = await ResolveContextAsync(origin, ct);
             if (resolved.Refusal is not null)
                 return (resolved.Refusal, []);
@@ -46,7 +46,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             var key = (line.WorkOrderPositionId, line.BomLineId);
             if (!materialItems.TryGetValue(key, out var item))
             {
-                item = await FindMaterialItemAsync(request.WorkOrderId, line.WorkOrderPositionId, line.BomLineId, ct);
+                item = await ResolveOriginItemCodeAsync(request.WorkOrderId, line.WorkOrderPositionId, line.BomLineId, ct);
                 materialItems[key] = item;
             }
             // A line whose raw material does not exist refuses the whole request, and the refusal

@@ -22,11 +22,11 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
         /// Only possible once the valuation calc has run, so this is best-effort. A
         /// line that does not resolve is reported, never guessed.
         /// </summary>
-        private async Task<List<InventoryTransactionBinBookingErrorDto>> BookPostedTransactionBinsAsync(
+        private async Task<List<InventoryTransactionBinBookingErrorDto>> BookBeasBinsAsync(
             int objectType,
+            string document,
             int documentEntry,
-            IReadOnlyList<BeasBinMovement> movements,
-            string document)
+            IReadOnlyList<BeasBinMovement> movements)
         {
             var errors = new List<InventoryTransactionBinBookingErrorDto>();
             // With no movements nothing is queried or logged and an empty list comes back.
@@ -53,7 +53,6 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
                     layer.Instance
                 }).ToListAsync();
 
-            var enteredBy = $"BeasWeb {AppVersion.Current}";
             var computerName = Environment.MachineName;
 
             foreach (var movement in movements)
@@ -85,26 +84,24 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
 
                 var batchNumber = await BeasBatchKeyAsync(movement.Line);
 
-                // one posting line can be several SAP batch allocations
-                var batchAllocations = movement.TakesOut
-                    ? await AllocateToLoadCarriersAsync(movement.Line)
-                    : new List<(string Batch, decimal Quantity)>
-                    {
-                        ("", movement.Line.Quantity)
-                    };
+                // A posting line books its own batch key and quantity, in or out alike.
+                var batchAllocations = new List<(string Batch, decimal Quantity)>
+                {
+                    (batchNumber, movement.Line.Quantity)
+                };
 
                 foreach (var (batch, quantity) in batchAllocations)
                 {
                     var result = await binBooking.BookAsync(new BeasBinBookingRequest(
-                        ObjectType: layer.TransNum.Value,
+                        TransNum: layer.TransNum.Value,
                         Instance: layer.Instance.Value,
-                        ItemCode: batchNumber,
+                        BatchNum: batch,
                         BinCode: movement.BinCode,
-                        BatchNumber: batch,
+                        Rfid: movement.Line.Rfid,
                         Quantity: quantity,
-                        SerialNumber: "",
-                        ComputerName: computerName,
-                        EnteredBy: enteredBy));
+                        PersonnelId: "",
+                        StationId: computerName,
+                        Version: movement.Line.Version ?? ""));
 
                     // On the first failed allocation the rest of that line's allocations are
                     // skipped, but the other lines are still booked, so errors hold at most one

@@ -76,7 +76,7 @@ public partial class InventoryTransactionsService: IInventoryTransactionsReposit
   			// The time part is dropped so the admission date and the expiry are computed from the
   			// calendar day.
   			var date=receiptDate.Value.Date;
-  		 	var (exp, days, rule) = await ItemExpiryAsync(code, date, ct);
+  		 	var (exp, days, rule) = await ResolveSystemBatchExpiryDateAsync(code, date, ct);
   				
   				return new InventoryTransactionBatchDetailsDto
   				{
@@ -92,43 +92,5 @@ public partial class InventoryTransactionsService: IInventoryTransactionsReposit
   		}
   		
   		throw new EntityNotFoundException("BATCH_OR_SERIAL_NUMBER", code, number);
-  	}
-  	
-  	public async Task<InventoryTransactionItemDefaultsDto> GetDefaultAccountAndWhsAsync(string? itemCode, bool takesOut, CancellationToken ct=default)
-  	{
-  		
-  		var code = (itemCode??"").Trim();
-	  	// A blank code is rejected before any query runs.
-	  	if (code=="")
-		 	throw new EntityNotFoundException("EMPTY_ITEM_CODE");
-	  	
-	  	var dto = await (
-			from i in beasContext.Items.AsNoTracking()
-			where i.ItemCode==code
-			select new InventoryTransactionItemDefaultsDto
-			{
-				BarCode=i.ItemCode,
-				Description=i.ItemName,
-				ExemptIVA=i.ExemptIva,
-				Salable=i.Salable,
-				Purchaseable=i.Purchaseable,
-				Inventory=i.InventoryItem,
-			}).FirstOrDefaultAsync(ct);
-		
-		if (dto==null)
-		 	throw new EntityNotFoundException("ITEM", code);
-		
-		// The account depends on direction: outgoing stock uses the exit account, incoming the
-		// entry account. The warehouse is the same either way.
-		var accountCode = takesOut
-			?await Jdn_MonCtaSalida(code, ct)
-			:await Jdn_MonCtaEntrada(code, ct);
-		
-		var whsCode = await Jdn_WhsCodeX(code, ct);
-			
-		dto.AccountCode=accountCode;
-		dto.WarehouseCode=whsCode;
-		
-	 	return dto;
   	}
 }

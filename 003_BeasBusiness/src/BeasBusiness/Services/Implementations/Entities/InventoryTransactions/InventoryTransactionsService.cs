@@ -1,5 +1,7 @@
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Models.Reservation;
 using BeasBusiness.Others.Shared.Sap;
@@ -25,7 +27,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             DocDate = documentDate.ToString("yyyy-MM-dd"),
             Reference2 = EmptyToNull(header.Reference),
             Comments = EmptyToNull(header.EntryReason),
-            DocumentLines = [.. resolved.Select((line, index) => BuildDocumentLine(line, index, negative: false, IsHana))],
+            DocumentLines = [.. resolved.Select((line, index) => BuildDocumentLine(line, index, createsBatchesAndSerials: false, IsHana))],
             UserFields = userFields
         };
         // Stamped after the payload is built and before posting, so the origin travels with the
@@ -41,7 +43,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
         LogPosted(GoodsIssueDocument, screen, resolved, documentEntry);
 
         var binWarnings = await BookBeasBinsAsync(GoodsIssueObjectType, GoodsIssueDocument, documentEntry,
-            [.. resolved.Select((line, index) => new BeasBinMovement(index, line, line.WarehouseCode, line.BinCode, Take: true)).Where(m => m.Line.BeasBins)]);
+            [.. resolved.Select((line, index) => new BeasBinMovement(index, line, line.WarehouseCode, line.BinCode, TakesOut: true)).Where(m => m.Line.BeasBins)]);
         return PostedResult(documentEntry, documentNumber, resolved, binWarnings);
     }
 
@@ -84,24 +86,6 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             Notes = EmptyToNull(request.Notes)
         });
 
-    /// <summary>An item by its code, falling back to a barcode; refuses when neither names one SAP knows.</summary>
-    private async Task<Resolution<ResolvedItem>> ResolveItemAsync(LineInput input, CancellationToken ct)
-    {
-        var code = EmptyToNull(input.ItemCode);
-        var trimmed = code is null ? null : await FindItemByCodeAsync(code, ct);
-        // The code is looked up as a barcode only when the item-code lookup found nothing, so an
-        // item code always wins over a barcode with the same text.
-        var byBarcode = trimmed is not null || code is null ? null : await FindItemByBarcodeAsync(code, ct);
-        var found = trimmed ?? byBarcode;
-        // The item's foreign name wins over the typed description; the description is only a
-        // fallback when that name is empty.
-        return (found, code, input.ItemDescription?.Trim(), input.Quantity) is ({ } row, _, var description, var quantity)
-            ? Resolution<ResolvedItem>.Resolved(
-                new ResolvedItem(row.ItemCode, string.IsNullOrEmpty(row.FrgnName) ? description ?? string.Empty : row.FrgnName, row.BeasVersion, row.DefaultWarehouse,
-                    row.SerialManaged, quantity, EmptyToNull(input.ProjectCode), EmptyToNull(input.CostCenter)))
-            : Resolution<ResolvedItem>.Refused(code is null || description is null ? "INVENTORY_TRANSACTIONS.REFUSED_NO_ITEM" : "INVENTORY_TRANSACTIONS.REFUSED_NO_ITEM_AT", code is null ? "" : $"{code} - {description}");
-    }
-
     /// <summary>The line's warehouse: its own when it names one, else the item's default.</summary>
     private async Task<Resolution<ResolvedWarehouse>> ResolveLineWarehouseAsync(string? requested, ResolvedItem item, bool putsIn, CancellationToken ct)
     {
@@ -113,47 +97,29 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             : await ResolveWarehouseAsync(warehouse, putsIn, ct);
     }
 
-    private async Task<Resolution<ResolvedWarehouse>> ResolveWarehouseAsync(string warehouse, bool putsIn, CancellationToken ct) =>
-        await FindWarehouseAsync(warehouse, ct) is not { } row ? Resolution<ResolvedWarehouse>.Refused("INVENTORY_TRANSACTIONS.REFUSED_NO_WAREHOUSE", warehouse)
-        : row.Locked == "Y" ? Resolution<ResolvedWarehouse>.Refused("INVENTORY_TRANSACTIONS.REFUSED_WAREHOUSE_LOCKED", warehouse)
-        : !putsIn && row.BeasBins == "Y" && string.IsNullOrEmpty(row.DefaultBin) ? Resolution<ResolvedWarehouse>.Refused("INVENTORY_TRANSACTIONS.REFUSED_NO_DEFAULT_BIN", warehouse)
-        : Resolution<ResolvedWarehouse>.Resolved(new ResolvedWarehouse(row.Code, row.BeasBins == "Y", row.DefaultBin));
-
-    /// <summary>The movement's bin: the requested one, else - when the movement does not take stock out - the
-    /// warehouse's default bin; without either the movement posts without a bin.</summary>
+    /// <summary>The movement's bin, checked against the warehouse's SAP or BEAS bins; without one the movement
+    /// posts without a bin.</summary>
     private async Task<Resolution<ResolvedBin>> ResolveBinAsync(ResolvedWarehouse warehouse, string? requested, bool takesOut, CancellationToken ct)
     {
-        // A take never falls back to the default bin, so a take without a bin posts with a null
-        // bin, and in a BeasBins warehouse the bin-stock check then refuses it unless a bin-less
-        // position holds enough.
-        var code = EmptyToNull(requested) ?? (takesOut ? null : EmptyToNull(warehouse.DefaultBin));
-        if (code is null) { return new(new(warehouse.Code, null)); }
-        var row = await FindBinAsync(warehouse.Code, code, ct);
-        return row is not null ? new ResolvedBin(new(row.WhsCode!, row.BinCode)) : Refuse<ResolvedBin>("INVENTORY_TRANSACTIONS.REFUSED_NO_BIN", warehouse.Code + "/" + code);
+        // A take without a bin posts with no bin, and in a BeasBins warehouse the bin-stock check
+        // then refuses it unless a bin-less position holds enough.
+        var code = EmptyToNull(requested);
+        if (code is null || !warehouse.BinManaged) { return Resolution<ResolvedBin>.Resolved(new ResolvedBin("", null)); }
+        if (warehouse.SapBins)
+        {
+            var absEntry = await beasContext.BinLocations.AsNoTracking()
+                .Where(b => b.WhsCode == warehouse.Code && b.BinCode == code && (b.Disabled ?? "N") != "Y")
+                .Select(b => (int?)b.AbsEntry).FirstOrDefaultAsync(ct);
+            return absEntry is not null ? Resolution<ResolvedBin>.Resolved(new ResolvedBin(code, absEntry)) : Resolution<ResolvedBin>.Refused("INVENTORY_TRANSACTIONS.REFUSED_NO_BIN", warehouse.Code + "/" + code);
+        }
+        // A BEAS bin that is deleted is unknown; one locked for removal cannot be taken from.
+        var row = await beasContext.BeasBinLocations.AsNoTracking()
+            .Where(b => b.WhsCode == warehouse.Code && b.BinCode == code && (b.DeleteFlag ?? "N") != "Y")
+            .Select(b => new { b.RemoveLocked }).FirstOrDefaultAsync(ct);
+        return row is null ? Resolution<ResolvedBin>.Refused("INVENTORY_TRANSACTIONS.REFUSED_NO_BIN", warehouse.Code + "/" + code)
+            : takesOut && row.RemoveLocked == RemoveLockedFlag ? Resolution<ResolvedBin>.Refused("INVENTORY_TRANSACTIONS.REFUSED_BIN_LOCKED", warehouse.Code + "/" + code)
+            : Resolution<ResolvedBin>.Resolved(new ResolvedBin(code, null));
     }
-
-    /// <summary>A line's batch, resolved against a movement that takes stock out.</summary>
-    private async Task<Resolution<ResolvedBatch>> ResolveExistingBatchAsync(ResolvedItem item, string? requested, CancellationToken ct)
-    {
-        var number = EmptyToNull(requested);
-        // The 36-character limit is checked before the serial check, so an over-long number is
-        // refused for length whatever the item.
-        if (number?.Length > 36) { return Refuse<ResolvedBatch>("INVENTORY_TRANSACTIONS.REFUSED_BATCH_TEXT_TOO_LONG", 36.ToString()); }
-        // A serial-managed item takes no batch number on this path, so a typed one is refused
-        // rather than ignored.
-        if (number is not null && item.SerialManaged) { return Refuse<ResolvedBatch>("INVENTORY_TRANSACTIONS.REFUSED_BATCH_NOT_NEEDED", item.ItemCode); }
-        var batch = item.SerialManaged || number is null ? null : await FindExistingBatchAsync(item, number, ct);
-        return batch is not null ? Resolution<ResolvedBatch>.Resolved(new ResolvedBatch(batch.SysNumber, batch.BatchNumber, null, null, null, batch.PriceUnit))
-        : number is not null ? Refuse<ResolvedBatch>("INVENTORY_TRANSACTIONS.REFUSED_NO_BATCH", item.ItemCode + "/" + number)
-        : Resolution<ResolvedBatch>.Resolved(new ResolvedBatch(0, null, null, null, null));
-    }
-
-    private async Task<ExistingBatch?> FindExistingBatchAsync(ResolvedItem item, string number, CancellationToken ct) =>
-        item.SerialManaged
-            ? await FindSerialAsync(item.ItemCode, new SerialLookup(item.ItemCode, number, "", "", ""), ct) is { } serial
-                ? new ExistingBatch(serial.SysNumber, serial.BatchNumber, serial.PriceUnit)
-                : null
-            : await FindBatchAsync(item.ItemCode, number, ct);
 
     private static Resolution<ResolvedLine> RefuseMaterialMismatch(ResolvedLine line, string? materialItemCode) =>
         materialItemCode is null || string.Equals(line.ItemCode, materialItemCode, StringComparison.OrdinalIgnoreCase)
@@ -176,7 +142,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
 
     /// <summary>The refusals a document's header and line count can trigger without any lookup.</summary>
     private static InventoryTransactionResultDto? RefuseHeader(DocumentHeader header, int lineCount) =>
-        lineCount == 0 ? Refuse("INVENTORY_TRANSACTIONS.REFUSED_NO_LINES")
+        lineCount == 0 ? Refuse("INVENTORY_TRANSACTIONS.REFUSED_NO_LINES", "")
         : EmptyToNull(header.EntryReason) is { Length: > CommentsMaxLength } reason ? Refuse("INVENTORY_TRANSACTIONS.REFUSED_ENTRY_REASON_TOO_LONG", CommentsMaxLength.ToString())
         : null;
 
@@ -247,12 +213,12 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             var key = (line.ItemCode, line.WarehouseCode, owner);
             if (!stockByItemAndWarehouse.TryGetValue(key, out var stock))
             {
-                stock = await GetItemStockInWarehouseSelectedAsync(line.ItemCode, line.WarehouseCode, ct, owner);
+                stock = await reservationsService.GetUnreservedStockAsync(line.ItemCode, line.WarehouseCode, owner, ct);
                 stockByItemAndWarehouse[key] = stock;
             }
-            // A position matches only when bin, system number and BeasBins batch key all agree; a
-            // missing position key counts as empty, so it matches a line whose key is empty.
-            return stock.FirstOrDefault(position => position.BinAbsEntry == line.BinAbsEntry && position.SysNumber == line.SysNumber && (position.BeasBatchKey ?? "") == line.BeasBatchKey);
+            // A position matches only when bin and system number agree; a line without a bin
+            // matches the bin-less position (entry 0).
+            return stock.FirstOrDefault(position => position.BinAbsEntry == (line.BinAbsEntry ?? 0) && position.SysNumber == line.SysNumber);
         }
 
         // Lines are grouped before checking, so two rows taking 3 each from a bin holding 5 are
@@ -311,7 +277,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
         var lineMatch = Regex.Match(integration, @"\[line:\s*(\d+)\]", RegexOptions.IgnoreCase);
         // A line number outside 1..count is ignored, so indexing into lineItems below cannot go
         // out of range.
-        var line = lineMatch.Success && int.Parse(lineMatch.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) is var number && number >= 1 && number <= lineItems.Count
+        var line = lineMatch.Success && int.Parse(lineMatch.Groups[1].Value, global::System.Globalization.CultureInfo.InvariantCulture) is var number && number >= 1 && number <= lineItems.Count
             ? (int?)number
             : null;
         string ItemOf(string? named) =>

@@ -195,8 +195,8 @@ public class MrpProposalsService : IMrpProposalsRepository
         var queries = priced.Select(p => new SapItemPriceQuery(
             CardCode: p.Supplier!,
             ItemCode: p.ItemCode,
-            DocDate: p.ProposedDeliveryDate,
-            Quantity: p.Quantity,
+            Date: p.ProposedDeliveryDate,
+            InventoryQuantity: p.Quantity,
             AgreementNumber: p.AgreementNumber)).ToList();
         var answers = await itemPrices.GetManyAsync(queries, ct);
         // Answers are matched to proposals by position, so GetManyAsync must return them in query
@@ -474,7 +474,7 @@ public class MrpProposalsService : IMrpProposalsRepository
     public async Task<MrpItemPriceDto> GetPriceAsync(string itemCode, string? supplier, DateTime date, decimal? quantity, int? agreementNumber, CancellationToken ct = default)
     {
         var answer = await itemPrices.GetAsync(new SapItemPriceQuery(
-            CardCode: supplier!, ItemCode: itemCode, DocDate: date, Quantity: quantity, AgreementNumber: agreementNumber), ct);
+            CardCode: supplier!, ItemCode: itemCode, Date: date, InventoryQuantity: quantity, AgreementNumber: agreementNumber), ct);
         // No price answer is shown as price 0 with no currency, not as an error.
         if (answer == null)
             return new MrpItemPriceDto { Price = 0, Currency = null };
@@ -567,7 +567,8 @@ public class MrpProposalsService : IMrpProposalsRepository
             : productionRequests.CreateWorkOrdersAsync(new ProductionRequestWorkOrdersRequestDto
             {
                 Ids = ids,
-                Shape = ids.Count == 1 ? ProductionRequestShape.Single : ProductionRequestShape.Split,
+                // One work order per request: several rows each become their own order.
+                Shape = ProductionRequestShape.Single,
             }, ct);
 
     internal IQueryable<MrpResultDto> RunRowQuery(int scenarioId, string itemCode) =>

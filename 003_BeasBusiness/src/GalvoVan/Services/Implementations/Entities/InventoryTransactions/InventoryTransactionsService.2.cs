@@ -31,7 +31,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             return Resolution<ResolvedTransferLine>.From(item.Refusal);
 
         Resolution<ResolvedWarehouse> from = await ResolveLineWarehouseAsync(
-            request.FromWarehouseCode, item.Value, allowForeign: false, ct);
+            request.FromWarehouseCode, item.Value, putsIn: false, ct);
         if (from.Refusal is not null)
             return Resolution<ResolvedTransferLine>.From(from.Refusal);
 
@@ -42,7 +42,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             return Resolution<ResolvedTransferLine>.From(batch.Refusal);
 
         Resolution<ResolvedBin> fromBin = await ResolveBinAsync(
-            from.Value, request.FromBinCode, mustHoldStock: true, ct);
+            from.Value, request.FromBinCode, takesOut: true, ct);
         if (fromBin.Refusal is not null)
             return Resolution<ResolvedTransferLine>.From(fromBin.Refusal);
 
@@ -52,14 +52,13 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
         if (toCode.Length == 0)
             return Resolution<ResolvedTransferLine>.Refused(
                 "INVENTORY_TRANSACTIONS.REFUSED_TO_WAREHOUSE_REQUIRED", item.Value.ItemCode);
-        // The destination may be a foreign warehouse; the source above is resolved with
-        // allowForeign false.
-        Resolution<ResolvedWarehouse> to = await ResolveWarehouseAsync(toCode, allowForeign: true, ct);
+        // The destination takes stock in, so a warehouse locked for receipts is refused there.
+        Resolution<ResolvedWarehouse> to = await ResolveWarehouseAsync(toCode, putsIn: true, ct);
         if (to.Refusal is not null)
             return Resolution<ResolvedTransferLine>.From(to.Refusal);
 
-        // The destination bin need not hold stock, unlike the source bin.
-        Resolution<ResolvedBin> toBin = await ResolveBinAsync(to.Value, request.ToBinCode, mustHoldStock: false, ct);
+        // Stock goes into the destination bin, unlike the source bin.
+        Resolution<ResolvedBin> toBin = await ResolveBinAsync(to.Value, request.ToBinCode, takesOut: false, ct);
         if (toBin.Refusal is not null)
             return Resolution<ResolvedTransferLine>.From(toBin.Refusal);
 
@@ -163,12 +162,12 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             ResolvedTransferLine line = lines[i];
             if (line.Source.BeasBins)
                 movements.Add(new BeasBinMovement(
-                    i, line.Source, line.Source.WarehouseCode, line.Source.BinCode, IsSource: true));
+                    i, line.Source, line.Source.WarehouseCode, line.Source.BinCode, TakesOut: true));
             // The destination movement carries the source line, so the lot booked in is the lot
             // booked out.
             if (line.ToWarehouse.BeasBins)
                 movements.Add(new BeasBinMovement(
-                    i, line.Source, line.ToWarehouse.Code, line.ToBin.Code, IsSource: false));
+                    i, line.Source, line.ToWarehouse.Code, line.ToBin.Code, TakesOut: false));
         }
         return movements;
     }

@@ -219,7 +219,7 @@ public partial class InventoryTransactionsService(
     private async Task<DateTime?> ItemExpirationDateAsync(string itemCode, DateTime date, CancellationToken ct)
     {
         // Only the date part of the expiry result is used here.
-        return (await ItemExpiryAsync(itemCode, date, ct)).Item1;
+        return (await ResolveSystemBatchExpiryDateAsync(itemCode, date, ct)).Item1;
     }
 
     /// <summary>Status of a new batch per the receipt settings.</summary>
@@ -246,7 +246,7 @@ public partial class InventoryTransactionsService(
             quantity *= ratio;
         }
         // Whether posting this line would create a QC order decides which status setting applies.
-        QcOrderCreation.QcOrderInventoryDocumentLine receiptLine = new(
+        Models.QcOrder.QcOrderCreation.QcOrderInventoryDocumentLine receiptLine = new(
             0, itemCode, (receipt.WarehouseCode ?? "").Trim(), quantity, batchNumber,
             EmptyToNull(receipt.Version), null, receipt.WorkOrderId, receipt.WorkOrderPositionId,
             receipt.BomLineId, EmptyToNull(receipt.CardCode));
@@ -372,7 +372,7 @@ public partial class InventoryTransactionsService(
             // looked up only once before the refusal.
             if (!materialItems.TryGetValue(line.BomLineId, out string? materialItemCode))
             {
-                materialItemCode = await FindMaterialItemAsync(request.WorkOrderId, request.WorkOrderPositionId, line.BomLineId, ct);
+                materialItemCode = await ResolveOriginItemCodeAsync(request.WorkOrderId, request.WorkOrderPositionId, line.BomLineId, ct);
                 materialItems[line.BomLineId] = materialItemCode;
             }
 

@@ -54,7 +54,7 @@ namespace BeasBusiness.Services.Implementations.Entities.MrpScenarios
                     RightsView = db.RightsView,
                     RightsCalculate = db.RightsCalculate,
                     ResourceScheduling = db.ResourceScheduling == "J" ? true : false,
-                    AutomaticCalculation = db.AutomaticCalculation != null ? db.AutomaticCalculation.Trim() : null,
+                    ExecuteIn = db.ExecuteIn != null ? db.ExecuteIn.Trim() : null,
                     QuantityMultiLevel = db.QuantityMultiLevel,
                     TimeMultiLevel = db.TimeMultiLevel,
                     TotalLines = db.TotalLines ?? 0,
@@ -108,8 +108,8 @@ namespace BeasBusiness.Services.Implementations.Entities.MrpScenarios
                 scenario.OrderProposalTitle16, scenario.OrderProposalTitle17, scenario.OrderProposalTitle18];
             return new MrpScenarioPeriodsDto
             {
-                OrderRecommendationBy = scenario.OrderProposalCalculate ?? false,
-                ShowWeeks = scenario.ShowWeeks ?? false,
+                OrderRecommendationBy = scenario.OrderProposalCalculate ?? 0,
+                ShowWeeks = scenario.ShowWeeks ?? 0,
                 Periods = from.Select((from, index) => new MrpScenarioPeriodDto
                 {
                     Index = index + 1,
@@ -351,15 +351,15 @@ namespace BeasBusiness.Services.Implementations.Entities.MrpScenarios
 
         private async Task EnsureNotStandardScenarioAsync(int id)
         {
-            Dictionary<string, SystemSettingsItem?> settings = await systemSettings.GetMapAsync([StandardScenarioVariable]);
+            IReadOnlyDictionary<string, string> settings = await systemSettings.GetMapAsync([StandardScenarioVariable]);
             // The setting is compared as trimmed text against the invariant-culture id. For
             // example, " 3 " blocks deleting scenario 3. A missing setting blocks nothing.
-            if (settings.String(StandardScenarioVariable)?.Trim() == id.ToString(System.Globalization.CultureInfo.InvariantCulture))
+            if (settings.String(StandardScenarioVariable)?.Trim() == id.ToString(global::System.Globalization.CultureInfo.InvariantCulture))
             {
                 throw new BusinessRuleException("MRP_SCENARIO_IS_STANDARD", "SYSTEM.MESSAGES.ERRORS.MRP_SCENARIO_IS_STANDARD",
                     "The standard MRP scenario cannot be deleted.")
                 {
-                    Params = new() { ["key"] = id },
+                    Params = new Dictionary<string, object?> { ["key"] = id },
                 };
             }
         }
@@ -394,6 +394,6 @@ namespace BeasBusiness.Services.Implementations.Entities.MrpScenarios
         /// The invariant culture keeps the date text in the error message and its parameters
         /// identical on every server.
         /// </summary>
-        private static string Format(DateOnly date) => date.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+        private static string Format(DateOnly date) => date.ToString("yyyy-MM-dd", global::System.Globalization.CultureInfo.InvariantCulture);
     }
 }
