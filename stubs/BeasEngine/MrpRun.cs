@@ -247,7 +247,9 @@ internal static class MrpRun
                     ["BEDARFSDATUM"] = plan.RequirementDate,
                     ["LETZTESDATUM"] = plan.LastDate,
                     ["UNTERSCHREITUNG"] = plan.RequirementDate != null ? "J" : "N",
-                    ["DIRECT_ITEM"] = 0,
+                    // Every row is an item the scenario's own filters select (planned directly, not only reached
+                    // through a bill of materials), which the MRP results and dashboard read as DIRECT_ITEM = 1.
+                    ["DIRECT_ITEM"] = 1,
                 };
                 for (var w = 0; w < Weeks; w++) row[$"KW{w + 1}"] = plan.WeekProposals[w];
                 await db.InsertAsync("BEAS_MRP", row);
