@@ -10,7 +10,12 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Enterprise.Tests.Outbound;
 
+/// <summary>Runs alone: another test host's own dispatcher worker would take the test's events.</summary>
+[CollectionDefinition(nameof(WebhookDispatchTests), DisableParallelization = true)]
+public class WebhookDispatchCollection;
+
 /// <summary>Webhook delivery as AddWebhookServices joins it (publisher, outbox, dispatcher, sender) to the stand-in subscriber.</summary>
+[Collection(nameof(WebhookDispatchTests))]
 public class WebhookDispatchTests(OutboundFactory factory) : IClassFixture<OutboundFactory>
 {
     [Fact]
