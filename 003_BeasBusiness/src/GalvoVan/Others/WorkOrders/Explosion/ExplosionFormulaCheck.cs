@@ -38,7 +38,7 @@ internal static class ExplosionFormulaCheck
 		{
 			// A fresh stack per site keeps one site's computed variables out of the next;
 			// non-interactive so a missing answer is reported, not asked for.
-			var resolver = new CaftResolver(definitions, dataSource, new CaftVariableStack(), interactive: false, employeeCode: null);
+			var resolver = new CaftResolver(definitions, dataSource, new CaftVariableStack());
 			var question = FindQuestion(site, docEntry, resolver);
 			if (question is not null)
 				return question;

@@ -67,7 +67,8 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         if (!valid)
         {
             throw new RenrizaOperationException(
-                $"Warehouse '{warehouse}' does not exist, is locked, or is not available for item '{item}'.");
+                $"Warehouse '{warehouse}' does not exist, is locked, or is not available for item '{item}'.",
+                Microsoft.AspNetCore.Http.StatusCodes.Status400BadRequest);
         }
     }
 
@@ -225,7 +226,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // Defaults are applied before the warehouse check, so a warehouse filled in from the item
         // is checked too.
-        dto = await ApplyItemDefaultsAsync(dto, docEntry, createAsDefault: true, ct);
+        dto = await ApplyItemDefaultsAsync(dto, docEntry, refuseSchema: true, ct);
         await EnsureWarehouseAvailableForItemAsync(dto.ItemCode, dto.WarehouseCode, ct);
 
         var exploder = new PositionExploder(beasContext, ExplosionLookups());
@@ -409,7 +410,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                 [$"/odata4/v1/WorkorderPos/SerialNumberReservation({docEntry},0)"],
                 QuantityFollowUpBudget,
                 "Position-create follow-up");
-            await ApplyCapacityAfterSaveAsync(new PositionCapacityPlanner(beasContext, logger), position, force: false);
+            await ApplyCapacityAfterSaveAsync(new PositionCapacityPlanner(beasContext, logger), position, replan: false);
         }
 
         return await ReadPositionAsync(docEntry, position.LineNumber);

@@ -90,13 +90,4 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     /// item, quantity and status. <see cref="IsSerial"/> tells whether
     /// <see cref="DistNumber"/> is a serial number or a batch number.
     /// </summary>
-
-    private sealed partial record SubAssemblyDefaults(
-        string? Warehouse,
-        string? QcPlan,
-        string? SchemaId,
-        string? AccountWip,
-        string? AccountVariance,
-        bool SetsItemAccount,
-        string? ItemAccount);
 }

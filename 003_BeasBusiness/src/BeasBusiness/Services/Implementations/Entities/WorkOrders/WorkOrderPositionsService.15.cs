@@ -14,12 +14,21 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         {
         }
 
+        private sealed partial record SubAssemblyDefaults(
+            string? Warehouse,
+            string? QcPlan,
+            string? SchemaId,
+            string? AccountWip,
+            string? AccountVariance,
+            bool SetsItemAccount,
+            string? ItemAccount);
+
         /// <summary>
         /// Positional record holding the state gathered before a structure merge: the header, the
         /// target position, the affected ids, the lists of positions, materials, operations and
         /// tools, and the merge and explosion results. Now is captured once, so every step shares
         /// one timestamp.
         /// </summary>
-        private sealed record MergePreparation(string NotNative, WorkOrderDB Header, WorkOrderPositionDB Position, List<int> Affected, List<WorkOrderPositionDB> Positions, List<WorkOrderMaterialDB> Materials, List<WorkOrderRoutingDB> Operations, List<WorkOrderRoutingTUPADB> Tools, StructureRefresh Merge, ExplosionResult Structure, DateTime Now);
+        private sealed record MergePreparation(string? NotNative, WorkOrderDB Header, WorkOrderPositionDB Position, List<int> Affected, List<WorkOrderPositionDB> Positions, List<WorkOrderMaterialDB> Materials, List<WorkOrderRoutingDB> Operations, List<WorkOrderRoutingTUPADB> Tools, StructureRefresh Merge, ExplosionResult Structure, DateTime Now);
     }
 }

@@ -21,7 +21,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// applying the item's scrap factor and, when the item belongs to a scrap table,
         /// the matching values found in that table (quantity range / percentage).
         /// </summary>
-        public async Task<decimal> ComputeRecommendedQuantityAsync(decimal quantity, string itemCode, CancellationToken ct = default)
+        public async Task<decimal> CalculateCutOffQuantityAsync(string itemCode, decimal quantity, CancellationToken ct = default)
         {
             // A null or whitespace-only item code is rejected, the same as an empty one.
             var code = (itemCode ?? string.Empty).Trim();
@@ -82,7 +82,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// The SubAssembly behaviour and the open sub-assemblies are returned for every
         /// company setting, so the caller can treat the listed messages according to the company setting.
         /// </summary>
-        public async Task<WorkOrderPositionCloseCheckDto> CheckCanClosePositionAsync(
+        public async Task<WorkOrderPositionCloseCheckDto> CanCloseAsync(
             int docEntry, int lineNumber, CancellationToken ct = default)
         {
             // Existence is checked first, so the item code read below refers to an existing
@@ -94,15 +94,14 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                                                                 .Select(p => p.ItemCode)
                                                                 .FirstOrDefaultAsync(ct);
 
+            var setting = await ReadCompanySetupAsync(SubAssemblyCloseSetting, ct);
             var result = new WorkOrderPositionCloseCheckDto
             {
                 DocEntry  = docEntry,
                 LineNumber = lineNumber,
-                CanClose  = true
+                CanClose  = true,
+                SubAssemblyBehaviour = SubAssemblyBehaviourOf(setting)
             };
-
-            var setting = await ReadCompanySetupAsync(SubAssemblyCloseSetting, ct);
-            result.SubAssemblyBehaviour = SubAssemblyBehaviourOf(setting);
 
             result.ItemCode = itemCode?.Trim();
 

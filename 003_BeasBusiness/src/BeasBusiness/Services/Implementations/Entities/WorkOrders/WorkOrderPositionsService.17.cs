@@ -20,7 +20,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// Read-only check that reports the reservation state of one position before its quantity
         /// is changed.
         /// </summary>
-        public async Task<WorkOrderPositionQuantityChangeCheckDto> GetQuantityChangeCheckAsync(
+        public async Task<WorkOrderPositionQuantityChangeCheckDto> CheckQuantityChangeAsync(
             int docEntry,
             int lineNumber,
             CancellationToken ct = default)
@@ -48,7 +48,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 DocEntry = docEntry,
                 LineNumber = lineNumber,
                 HasLinkedReservations = hasLinkedReservations,
-                HasMaterialReservations = await HasOpenMaterialReservationsAsync(docEntry, lineNumber, ct)
+                HasMaterialReservations = await HasPositionReservationAsync(docEntry, lineNumber, ct)
             };
         }
     }

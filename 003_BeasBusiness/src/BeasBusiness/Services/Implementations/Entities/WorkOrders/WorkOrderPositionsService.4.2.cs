@@ -8,7 +8,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 {
     public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
-        public async Task<WorkOrderPositionDto> CopyWithSubassembliesAsync(
+        public async Task<WorkOrderPositionDto> CopyAsync(
             int docEntry, int lineNumber, string currentUser, CancellationToken ct = default)
         {
             // The check runs before any collection or transaction starts.
@@ -46,7 +46,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
             // Flat copy → wrap in a transaction for atomicity (InMemory skips it).
             await using var tx = beasContext.Database.IsRelational()
-                ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
+                ? await beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable, ct)
                 : null;
 
             // Existing line numbers are read inside the serializable transaction, so a concurrent

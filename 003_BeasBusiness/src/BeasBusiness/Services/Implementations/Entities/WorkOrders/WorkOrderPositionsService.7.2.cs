@@ -6,17 +6,12 @@ using System.Threading.Tasks;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
-using BeasBusiness.Models.WorkOrder.WorkOrderPosition.Gantt;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Others;
 using BeasBusiness.Others.Webhooks;
 using BeasBusiness.Others.WorkOrders;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.Entities;
-using BeasBusiness.Services.Repositories.ProdAndDisp.GanttProductionOrders;
-using BeasBusiness.Services.Repositories.ProdAndDisp.SchedualedProductionOrders;
-using BeasBusiness.Services.Repositories.ProdAndDisp.WorkOrders;
-using BeasBusiness.Services.Repositories.ProdAndDisp.WorkOrderOperations;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 

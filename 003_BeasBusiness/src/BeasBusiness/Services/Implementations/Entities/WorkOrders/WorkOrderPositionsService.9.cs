@@ -118,34 +118,6 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         => candidates.FirstOrDefault(c => !string.IsNullOrWhiteSpace(c));
 
     /// <summary>
-    /// Add-form start values for an operation that already exists - resource, planned
-    /// quantity and remark carry over.
-    /// </summary>
-    public async Task<WorkOrderPositionDto> GetCreateDefaultsAsync(
-        int docEntry, CancellationToken ct = default)
-    {
-        // Copies values from the most recently created position of the same work order. With no
-        // positions yet, the work center is empty and the quantity and remark are null.
-        var row = await beasContext.WorkOrderPositions
-            .AsNoTracking()
-            .Where(p => p.DocEntry == docEntry)
-            .OrderByDescending(p => p.CreatedAt)
-            .Select(p => new { p.WorkCenter, p.QuantityPlanned, p.Remark })
-            .FirstOrDefaultAsync(ct);
-
-        var dto = new WorkOrderPositionDto
-        {
-            DocEntry        = docEntry,
-            WorkCenter      = row?.WorkCenter ?? "",
-            QuantityPlanned = row?.QuantityPlanned,
-            Remark          = row?.Remark,
-        };
-
-        // Item-based defaults are applied on top of the carried-over values.
-        return await ApplyItemDefaultsAsync(dto, ct);
-    }
-
-    /// <summary>
     /// Uses the work order of the position itself, with refuseSchema off.
     /// </summary>
     public Task<WorkOrderPositionDto> ApplyItemDefaultsAsync(
@@ -166,8 +138,8 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         var resolved = await WorkOrderWipAccounts.ResolveAsync(
             beasContext, dto.ItemCode, dto.WarehouseCode, itemGlMethod, itemGroupCode, ct);
-        string? wip = resolved.Wip;
-        string? variance = resolved.Variance;
+        string? wip = resolved.Account;
+        string? variance = resolved.VarianceAccount;
 
         if (string.IsNullOrWhiteSpace(dto.AccountWip))
             dto.AccountWip = wip;
@@ -210,76 +182,9 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // Changing from one plan to another keeps the current warehouse, and losing the plan
         // leaves the warehouse as it was.
         if (cutoff != "" && previousPlan == "")
-            dto.WarehouseCode = await ResolveDefaultWarehouseAsync(itemCode, previousWarehouse, customer, project, ct);
-
-        // Compared with the trimmed previous code, so a warehouse that only gains or loses
-        // surrounding spaces still counts as changed and its fields are refreshed.
-        if ((dto.WarehouseCode ?? "") != previousWarehouse)
-            await ApplyWarehouseChangeAsync(dto, ct);
+            dto.WarehouseCode = await ResolveWarehouseForPositionAsync(itemCode, previousWarehouse, customer, project, ct);
 
         return dto;
-    }
-
-    /// <summary>
-    /// The item's fusion category picks its default warehouse; the current warehouse stays
-    /// when none is found.
-    /// </summary>
-    private async Task<string> ResolveDefaultWarehouseAsync(
-        string itemCode, string currentWarehouse, string customer, string project, CancellationToken ct)
-    {
-        // Item and group are resolved in one query. If the item is unknown or its group has no
-        // fusion category, the result is null and the current warehouse is kept.
-        var fusionCategory = await beasContext.ItemGroups.AsNoTracking()
-            .Where(g => g.GroupCode == (
-                from i in beasContext.Items.AsNoTracking()
-                where i.ItemCode == itemCode
-                select i.ItemGroup).FirstOrDefault())
-            .Select(g => g.FusionCategory!.WcatCode)
-            .FirstOrDefaultAsync(ct);
-        if (fusionCategory == null)
-            return currentWarehouse;
-
-        // Only the four known fusion categories have a default-warehouse rule. Any other category
-        // yields null, and the current warehouse stays.
-        var warehouse = fusionCategory switch
-        {
-            FusionIntegrationConsts.CatIDRof => await WorkOrderQcInspectionPlan.RoffnGetDefaultWarehouseAsync(beasContext, customer, project, ct),
-            FusionIntegrationConsts.CatIDBuc => await WorkOrderQcInspectionPlan.BugeaGetDefaultWarehouseAsync(beasContext, customer, project, ct),
-            FusionIntegrationConsts.CatIDAlG => await WorkOrderQcInspectionPlan.BugagGetDefaultWarehouseAsync(beasContext, customer, project, ct),
-            FusionIntegrationConsts.CatIDFox => await WorkOrderQcInspectionPlan.FoxunGetDefaultWarehouseAsync(beasContext, customer, project, ct),
-            _                                      => null
-        };
-        // An empty or null result from a category rule falls back to the current warehouse, so
-        // resolution never blanks a warehouse that was set.
-        return !string.IsNullOrEmpty(warehouse) ? warehouse : currentWarehouse;
-    }
-    /// <summary>
-    /// Refreshes the name, default status and status description after a warehouse change. A blank
-    /// code clears all three. An unknown code leaves them untouched, so values from the previous
-    /// warehouse remain.
-    /// </summary>
-    private async Task ApplyWarehouseChangeAsync(WorkOrderPositionDto dto, CancellationToken ct)
-    {
-        var warehouse = (dto.WarehouseCode ?? "").Trim();
-
-        if (warehouse == "")
-        {
-            dto.WarehouseName = null;
-            dto.WarehouseDefaultStatus = null;
-            dto.WarehouseDefaultStatusDescription = null;
-        }
-        else if (await beasContext.Warehouses.AsNoTracking()
-                     .FirstOrDefaultAsync(w => w.WhsCode == warehouse, ct) is {} found)
-        {
-            dto.WarehouseName = found.WhsName;
-            dto.WarehouseDefaultStatus = found.DefaultStatus;
-            // The status description is looked up by matching a station name to the warehouse's
-            // default status. It is null when no station has that name.
-            dto.WarehouseDefaultStatusDescription = await beasContext.Stations.AsNoTracking()
-                .Where(s => s.Name == found.DefaultStatus)
-                .Select(s => s.Description)
-                .FirstOrDefaultAsync(ct);
-        }
     }
 
     /// <summary>

@@ -145,7 +145,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         int? calcHeaderId = null,
         int? calcNrId = null,
         CancellationToken ct = default) =>
-        journalReader.GetJournalAsync(docEntry, lineNumber, calcHeaderId, calcNrId, ct);
+        GetRecalculationJournalAsync(docEntry, lineNumber, calcNrId, calcHeaderId, ct);
 
     /// <inheritdoc />
     public Task<List<WorkOrderPositionBeasJournalDto>> GetBeasJournalAsync(
@@ -332,80 +332,4 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         int? AbsEntry,
         bool IsSerial,
         string BatchStatus);
-
-        public async Task<WorkOrderPositionDeleteCheckDto> CanDeleteAsync(
-            int docEntry, int lineNumber, CancellationToken ct = default)
-        {
-            var position = await beasContext.WorkOrdersPositions
-                .AsNoTracking()
-                .FirstOrDefaultAsync(p => p.DocEntry == docEntry && p.LineNumber == lineNumber, ct);
-            if (position is null) return new WorkOrderPositionDeleteCheckDto { Exists = false };
-
-            var affected = await CollectPositionAndSubassembliesAsync(docEntry, lineNumber, ct);
-
-            // Assembly chain is deleted wholesale, so blockers anywhere in it count.
-            var project = await beasContext.Project
-                .AsNoTracking()
-                .Where(p => p.DocEntry == docEntry && p.PositionLineNumber != null && affected.Contains(p.PositionLineNumber.Value))
-                .Select(p => new { p.Code, p.Name })
-                .FirstOrDefaultAsync(ct);
-
-            // Each query counts rows for any line in the subassembly chain; the flags are read
-            // back by index below, so their order must match the assignments.
-            var children = new[]
-            {
-                await beasContext.WorkOrderRoutingOperations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.WorkOrderRoutingMaterials.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.WorkOrderRoutingTools.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.WorkOrderMaterials.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.ResourceAllocations.AsNoTracking().AnyAsync(x => x.DocumentId == docEntry && x.DocumentPositionId != null && affected.Contains(x.DocumentPositionId.Value), ct),
-                await beasContext.WorkOrderPools.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.WorkOrderPositionParameters.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.WorkOrderCalculationSchemas.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.WorkOrderAllocations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                // Children whose presence Legacy ProductionEngine.CanDelete also refuses.
-                await beasContext.WorkOrderPositionJournals.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.WorkOrderConfigVarEntries.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.WorkOrderPositionReservations.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.WorkOrderPlannings.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-                await beasContext.WorkOrderPlanningLinks.AsNoTracking().AnyAsync(x => x.DocEntry == docEntry && affected.Contains(x.LineNumber), ct),
-            };
-
-            var result = new WorkOrderPositionDeleteCheckDto
-            {
-                Exists = true,
-                AffectedLineNumbers = affected,
-                ProjectNameFallbackUsed = project is not null && string.IsNullOrEmpty(project.Name),
-                ProjectCode = project?.Code,
-                RoutingOperations = children[0],
-                RoutingMaterials = children[1],
-                RoutingTools = children[2],
-                RequiredMaterials = children[3],
-                ResourceAllocations = children[4],
-                Pool = children[5],
-                PositionParameters = children[6],
-                CalculationSchemas = children[7],
-                Allocations = children[8],
-                PositionJournals = children[9],
-                ConfigVarEntries = children[10],
-                PositionReservations = children[11],
-                Plannings = children[12],
-                PlanningLinks = children[13],
-            };
-
-            // Blockers are checked in this order and the first match wins, so a position linked to
-            // a project reports LinkedToProject even if it is also approved or has child records.
-            if (!string.IsNullOrEmpty(project?.Code))       return Blocked(result, WorkOrderPositionDeleteBlocker.LinkedToProject);
-            if (position.Confirmed == 1)                    return Blocked(result, WorkOrderPositionDeleteBlocker.Approved);
-            // Status values 3 and 4 are treated as finished here and in UpdateAsync, which
-            // refreshes completed quantities for them.
-            if (position.StatusId is 3 or 4)                return Blocked(result, WorkOrderPositionDeleteBlocker.Finished);
-            if (position.CanModifyWo == 0)                  return Blocked(result, WorkOrderPositionDeleteBlocker.ChangesNotAllowed);
-            // HasBlockingUsage is computed on the DTO from the child flags set above, so the flags
-            // must be filled in before this check.
-            if (result.HasBlockingUsage)                    return Blocked(result, WorkOrderPositionDeleteBlocker.ChildObjectsInUse);
-
-            result.CanDelete = true;
-            return result;
-        }
 }

@@ -145,7 +145,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     {
         // The invariant culture keeps the line number in the message free of locale-specific
         // formatting.
-        var positionId = question.PositionId.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        var positionId = question.PositionId.ToString(global::System.Globalization.CultureInfo.InvariantCulture);
         return new BusinessRuleException(
             code, $"SYSTEM.MESSAGES.ERRORS.{code}",
             $"The configurator formulas of item {question.StructureCode}, line {positionId}, need an answer " +

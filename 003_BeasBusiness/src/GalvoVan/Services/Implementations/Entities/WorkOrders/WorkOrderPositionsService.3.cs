@@ -21,7 +21,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// order (line.DocEntry), and may be empty.
         /// </summary>
         private async Task<bool> CanDeleteInternalPositionLineAsync(
-            WorkOrderPositionsLineDB line,
+            WorkOrderMaterialDB line,
             IReadOnlyCollection<int> below,
             CancellationToken cancellationToken)
         {

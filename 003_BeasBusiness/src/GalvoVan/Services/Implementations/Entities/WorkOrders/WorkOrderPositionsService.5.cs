@@ -2,6 +2,7 @@ using System.Data;
 using BeasBusiness.Models.Reservation;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionStructure;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDALROREL;
 using BeasBusiness.Others.WorkOrders;
@@ -17,7 +18,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
     {
         // Merges the refreshed structure into the position. Returns the reason
         // when the merge cannot be applied natively, otherwise null.
-        public async Task<string?> RefreshStructureMergedAsync(int docEntry, int lineNumber, StructureRefreshScope? scope,
+        public async Task<string?> MergeStructureAsync(int docEntry, int lineNumber, WorkOrderPositionRefreshCheckDto scope,
                                                                string currentUser, CancellationToken ct)
         {
             MergePreparation preparation = await PrepareMergeAsync(docEntry, lineNumber, scope, currentUser, ct);
@@ -73,14 +74,14 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 while (pending.Count > 0) {
                     int current = pending.Dequeue();
 
-                    // A position reached twice through LevelForAbove is taken only once, so the
+                    // A position reached twice through ParentLineNumber is taken only once, so the
                     // walk ends even when the links form a cycle.
                     if (below.Contains(current))
                         continue;
 
                     below.Add(current);
 
-                    foreach (WorkOrderPositionDB subPosition in positionsAtAndBelow.Where(p => p.LevelForAbove == current))
+                    foreach (WorkOrderPositionDB subPosition in positionsAtAndBelow.Where(p => p.ParentLineNumber == current))
                         pending.Enqueue(subPosition.LineNumber);
                 }
 
@@ -112,9 +113,9 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                                                               below.Contains(x.LinkLineNum!.Value))
                                                   .ExecuteDeleteAsync(ct);
 
-                    // Positions are removed ordered by LevelForAbove, highest first.
+                    // Positions are removed ordered by ParentLineNumber, highest first.
                     beasContext.WorkOrdersPositions.RemoveRange(positionsAtAndBelow.Where(p => below.Contains(p.LineNumber))
-                                                                                   .OrderByDescending(p => p.LevelForAbove));
+                                                                                   .OrderByDescending(p => p.ParentLineNumber));
                 }
 
                 int bomLineId = deleted.BomLineId;
@@ -141,9 +142,9 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             beasContext.WorkOrdersPositions.AddRange(structure.SubPositions);
             beasContext.WorkOrderPositionParameters.AddRange(structure.Parameters);
 
-            // Only added lines with a null LineType get a number and are added here.
+            // Only added lines without a number get one and are added here.
             List<WorkOrderMaterialDB> freshBomLines = merge.RefreshBom
-                                                          ? merge.AddedMaterials.Where(material => material.LineType == null).ToList()
+                                                          ? merge.AddedMaterials.Where(material => material.Number == null).ToList()
                                                           : new List<WorkOrderMaterialDB>();
 
             if (freshBomLines.Count > 0) {
@@ -158,7 +159,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             }
 
             List<WorkOrderRoutingDB> freshRoutingLines = merge.RefreshRouting
-                                                             ? merge.AddedOperations.Where(operation => operation.LineType == null).ToList()
+                                                             ? merge.AddedOperations.Where(operation => operation.Number == null).ToList()
                                                              : new List<WorkOrderRoutingDB>();
 
             if (freshRoutingLines.Count > 0) {
@@ -178,10 +179,10 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             // again afterwards, so they see the saved rows.
             await beasContext.SaveChangesAsync(ct);
 
-            await ResumBookedQuantitiesAsync(docEntry, lineNumber, ct);
+            await UpdateAllocatedAndBookedQuantityOnPositionsAsync(docEntry, lineNumber, ct);
 
             // The change log is written before the commit, so it is part of the same transaction.
-            await changeLog.WriteChangesAsync([.. merge.Changes.SelectMany(change => change.Entries)], ct);
+            await changeLog.WriteChangesAsync([.. merge.Changes.SelectMany(change => WorkOrderPositionChangeLog.StructureRows(docEntry, change, currentUser, ChangeLogOrigin))], ct);
             await changeLog.WriteInfoAsync(WorkOrderPositionChangeLog.StructureRefreshed(docEntry, lineNumber, currentUser, ChangeLogOrigin), ct);
 
             if (transaction != null) {

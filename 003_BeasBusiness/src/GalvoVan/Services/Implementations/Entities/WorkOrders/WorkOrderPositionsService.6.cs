@@ -25,7 +25,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// <param name="currentUser">The user that sends the position to production.</param>
         /// <param name="ct">The cancellation token.</param>
         /// <returns>Null when the structure was rebuilt, otherwise the reason why the position cannot be exploded.</returns>
-        public async Task<string?> ExplodeAsync(int docEntry, int lineNumber, string currentUser, CancellationToken ct)
+        public async Task<string?> RebuildStructureAsync(int docEntry, int lineNumber, string currentUser, CancellationToken ct)
         {
             WorkOrderPositionDB position = await beasContext.WorkOrdersPositions.FirstOrDefaultAsync(p =>
                 p.DocEntry == docEntry && p.LineNumber == lineNumber, ct)
@@ -43,12 +43,11 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             List<int> subAssemblies = lines.Where(l => l > lineNumber).ToList();
             DateTime today = DateTime.Now;
 
-            // The highest line number in use from StructureLineStart up is where the new
-            // sub-assembly numbering begins. Max throws when no such line exists, so at least one
-            // line at or above StructureLineStart must already be present.
+            // The highest line number in use on the work order is where the new sub-assembly
+            // numbering begins; the position read above makes sure there is one.
             int seed = (await beasContext.WorkOrdersPositions.AsNoTracking()
                 .Where(p => p.DocEntry == docEntry).Select(p => p.LineNumber)
-                .ToListAsync(ct)).Where(n => n >= StructureLineStart).Max();
+                .ToListAsync(ct)).Max();
 
             ExplosionResult result;
             try
@@ -58,7 +57,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 // is touched.
                 result = await new PositionExploder(beasContext, ExplosionLookups()).ExplodeAsync(
                     header, position, currentUser, today,
-                    (subSeed, t) => positionsRepository.CreateNextAsync(positionInsertValues, docEntry, subSeed, t),
+                    (subSeed, t) => BuildSubAssemblyPositionAsync(header, subSeed, t),
                     seed, ct);
             }
             catch (ExplosionUnsupportedException e)
@@ -73,7 +72,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             // From here every statement writes; a relational store runs them in one
             // serializable transaction.
             IDbContextTransaction? transaction = beasContext.Database.IsRelational()
-                ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable, ct)
+                ? await beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable, ct)
                 : null;
 
             try
@@ -131,7 +130,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
                 // The booked quantities are summed again only after the new rows are saved, so the
                 // totals come from the rebuilt structure.
-                await ResumBookedQuantitiesAsync(docEntry, lineNumber, ct);
+                await UpdateAllocatedAndBookedQuantityOnPositionsAsync(docEntry, lineNumber, ct);
                 await changeLog.WriteInfoAsync(WorkOrderPositionChangeLog.StructureRefreshed(docEntry, lineNumber,
                     currentUser, ChangeLogOrigin), ct);
 
@@ -164,7 +163,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 // Capacity is planned again only when the header's TimeCalculate flag is 1, and
                 // always from the top position the walk reached.
                 if (header.TimeCalculate == 1)
-                    await ApplyCapacityAfterSaveAsync(new PositionCapacityPlanner(beasContext, logger), produced, requireReservation: true);
+                    await ApplyCapacityAfterSaveAsync(new PositionCapacityPlanner(beasContext, logger), produced, replan: true);
 
                 logger.LogInformation(
                     "Structure of work order position {DocEntry}/{LineNumber} rebuilt: {Positions} sub-assembly positions, {Materials} BOM lines, {Operations} operations (explosion {ExplodeMs} ms of which prices and units {LookupMs} ms in {LookupCalls} lookups, {LookupHits} more from memory; delete {DeleteMs} ms, save {SaveMs} ms, capacity {CapacityMs} ms).",

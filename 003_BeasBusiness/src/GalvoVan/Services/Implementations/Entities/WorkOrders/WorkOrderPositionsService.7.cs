@@ -67,7 +67,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     /// <summary>
     /// Bulk-fetches batch & serial associations for many documents at once.
     /// </summary>
-    private async Task<List<DocumentBatchRow>> ReadManyDocumentBatchesDescsAsync(
+    private async Task<List<DocumentBatchRow>> ResolveDocumentBatchesAsync(
         int docType, List<int> docEntries, CancellationToken ct)
     {
         // Skips the database round-trip for an empty input list.
@@ -104,13 +104,11 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             // through to the serial lookup and then to the row's own values.
             var bn = batchNumbersetup.FirstOrDefault(x => x.ItemCode == m.ItemCode && x.SysNumber == m.SysNumber);
             var sn = serialNumberSetup.FirstOrDefault(x => x.ItemCode == m.ItemCode && x.SysNumber == m.SysNumber);
-            return new DocumentBatchRow
+            return m with
             {
-                ItemCode   = m.ItemCode,
-                SysNumber  = m.SysNumber,
                 DistNumber = bn?.DistNumber ?? sn?.DistNumber ?? m.DistNumber,
                 AbsEntry   = bn?.AbsEntry ?? sn?.AbsEntry ?? m.AbsEntry,
-                Status     = bn?.Status ?? m.Status
+                BatchStatus = bn?.Status ?? m.BatchStatus
             };
         })];
     }

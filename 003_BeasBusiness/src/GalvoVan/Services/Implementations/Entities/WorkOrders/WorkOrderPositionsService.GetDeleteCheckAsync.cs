@@ -22,7 +22,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// Checks run in a fixed order and stop at the first hit, so the reported blocker is the
         /// first matching rule and later queries are never sent.
         /// </summary>
-        public async Task<WorkOrderPositionDeleteCheckDto> GetDeleteCheckAsync(int docEntry, int lineNumber, CancellationToken ct = default)
+        public async Task<WorkOrderPositionDeleteCheckDto> CanDeleteAsync(int docEntry, int lineNumber, CancellationToken ct = default)
         {
             // Only CanModifyWo is read from this row. An unknown docEntry/lineNumber pair throws
             // instead of returning a DTO.

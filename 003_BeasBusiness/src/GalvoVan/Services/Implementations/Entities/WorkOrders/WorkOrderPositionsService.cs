@@ -78,7 +78,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             };
             await ResolveCalculationSchemaAsync(
                 temp, position.DocEntry,
-                seed.Item.CalculationSchemaCode, replaceExisting: false, ct);
+                seed.Item.CalculationSchemaCode, refuse: false, ct);
 
             await ApplyWipAccountsAsync(temp, seed.Item.SetGlAccountsBy, seed.Item.ItemsGroupCode, ct);
 
@@ -143,14 +143,14 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         var rule = await WorkOrderWarehouseRule.FindAsync(
             beasContext,
             new WarehouseRuleQuestion(
-                Prefix: "WOSUB",
+                DocType: "WOSUB",
                 ItemCode: itemCode,
-                MatCode: item.WareHouseRuleCode?.Trim() ?? "",
-                ItemWarehouse: itemWarehouse,
+                RuleGroup: item.WareHouseRuleCode?.Trim() ?? "",
+                Warehouse: itemWarehouse,
                 FromWarehouse: fromWarehouse,
                 Customer: customer,
                 Project: project,
-                IsMultiLevel: false),
+                ExcludeOnlyQc: false),
             ct);
         if (rule is not null)
         {
@@ -296,9 +296,9 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             "workorderpositions.created",
             entityKey,
             new WebhookEventData(
-                Origin: ChangeLogOrigin,
-                OperationType: "created",
-                EntityKey: entityKey));
+                Entity: ChangeLogOrigin,
+                Operation: "created",
+                Key: entityKey));
 
         ApplyTypedFields(created, dto, await ResolveProjectTaskUidAsync(dto.Project, dto.ProjectTask),
             deliveryDate, currentUser);

@@ -53,7 +53,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             if (lines.Count == 0)
             {
                 var live = await GalsalorLookups.JournalLinesAsync(beasContext, docEntry, lineNumber, ct);
-                var liveJournal = GalsalorEngine.Journal(live);
+                var liveJournal = GalsalorEngine.Journal(live, null);
                 lines = [.. liveJournal.Accounts.Select(a => (a.Account, a.Wip, (decimal?)a.Amount))];
             }
 
@@ -85,23 +85,15 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             var result = lines.Select(r => new WorkOrderPositionJournalDto
             {
                 Account = r.Account,
-                AccountDescription = accounts.GetValueOrDefault(r.Account.ToLowerInvariant())?.AcctName,
-                IncomePstVa = accounts.GetValueOrDefault(r.Account.ToLowerInvariant())?.IncomeVatText,
-                ExpensePstVa = accounts.GetValueOrDefault(r.Account.ToLowerInvariant())?.ExpenseTaxText,
-                Account2 = accounts.GetValueOrDefault(r.Account.ToLowerInvariant())?.Account2,
-                AccDescription = accounts.GetValueOrDefault(r.Account.ToLowerInvariant())?.AcctName,
-                IncomeVatText = accounts.GetValueOrDefault(r.Account.ToLowerInvariant())?.IncomeVatText,
-                ExpenseTaxText = accounts.GetValueOrDefault(r.Account.ToLowerInvariant())?.ExpenseTaxText,
+                Description = JournalAccountDisplay(r.Account, accounts.GetValueOrDefault(r.Account.ToLowerInvariant())),
                 Wip = r.Wip,
-                Amount = r.Amount,
-                WipAmount = amountOf(r.Account, wip: true),
-                DownAmount = amountOf(r.Account, wip: false)
+                Amount = r.Amount
             }).ToList();
 
             return result;
         }
 
-        public async Task<WorkOrderPositionDto> InitializePositionAsync(int docEntry, CancellationToken ct = default)
+        public async Task<WorkOrderPositionDto> GetCreateDefaultsAsync(int docEntry, CancellationToken ct = default)
         {
             var wo = await beasContext.WorkOrders
                 .AsNoTracking()
@@ -109,7 +101,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 ?? throw new EntityNotFoundException("WORK_ORDER", new object[] { docEntry });
 
             var nextLine = await NextLineNumberAsync(docEntry, ct);
-            var today = System.DateTime.Today;
+            var today = global::System.DateTime.Today;
 
             var dto = new WorkOrderPositionDto
             {

@@ -262,9 +262,9 @@ internal sealed class WorkOrderPositionFormulaRun
                     Origin = origin,
                     Reason = resolution.UnsupportedReason,
                     ReasonCode = resolution.UnsupportedCode ?? "FAILED",
-                    ReasonParameters = resolution.UnsupportedParameters is null
+                    ReasonParameters = resolution.UnsupportedDetails.Count == 0
                         ? new Dictionary<string, string> { ["detail"] = resolution.UnsupportedReason }
-                        : new Dictionary<string, string>(resolution.UnsupportedParameters),
+                        : resolution.UnsupportedDetails.ToDictionary(d => d.Name, d => d.Value),
                 });
                 continue;
             }

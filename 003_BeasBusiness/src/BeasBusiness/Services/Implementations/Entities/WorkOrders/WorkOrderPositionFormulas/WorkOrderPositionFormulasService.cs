@@ -33,11 +33,11 @@ public class WorkOrderPositionFormulasService : IWorkOrderPositionFormulasReposi
         WorkOrderPositionFormulaRun? run = null;
         // The callback captures run before it is assigned, so the resolver must not look up
         // answers until run is set a few lines below.
-        CaftResolver resolver = new CaftResolver(definitions, dataSource, stack, requireCalculationVariables: true,
+        CaftResolver resolver = new CaftResolver(definitions, dataSource, stack,
             onAnswerLookup: lookup => run!.RecordAnswerLookup(lookup));
 
         run = new WorkOrderPositionFormulaRun(beasContext, resolver, stack);
-        await run.WalkPositionAsync(docEntry, lineNumber, ct: ct);
+        await run.WalkPositionAsync(docEntry, lineNumber, level: 0, ct: ct);
         // Items changed by the walk are cascaded before the unresolved check, so unresolved
         // variables they raise also block the save.
         await run.CascadeChangedItemsAsync(ct);
@@ -75,14 +75,14 @@ public class WorkOrderPositionFormulasService : IWorkOrderPositionFormulasReposi
         CaftVariableStack stack = new CaftVariableStack();
 
         WorkOrderPositionFormulaRun? run = null;
-        CaftResolver resolver = new CaftResolver(definitions, dataSource, stack, requireCalculationVariables: true,
+        CaftResolver resolver = new CaftResolver(definitions, dataSource, stack,
             onAnswerLookup: lookup => run!.RecordAnswerLookup(lookup));
 
         run = new WorkOrderPositionFormulaRun(beasContext, resolver, stack);
 
         try
         {
-            await run.WalkPositionAsync(docEntry, lineNumber, ct: ct);
+            await run.WalkPositionAsync(docEntry, lineNumber, level: 0, ct: ct);
         }
         finally
         {

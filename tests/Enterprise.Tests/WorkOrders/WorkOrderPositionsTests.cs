@@ -1,0 +1,121 @@
+using BeasBusiness.Data;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Others.Exceptions;
+using BeasBusiness.Others.Tenant;
+using BeasBusiness.Services.Repositories.Entities;
+using Enterprise.Tests.Outbound;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Enterprise.Tests.WorkOrders;
+
+/// <summary>
+/// Work order positions through IWorkOrderPositionsRepository as the web API's host resolves it, on the
+/// company database of the stand-ins (PostgreSQL standing in for SAP HANA).
+/// </summary>
+public class WorkOrderPositionsTests(OutboundFactory factory) : IClassFixture<OutboundFactory>
+{
+    private static readonly int DocEntry = 800_000 + Random.Shared.Next(90_000);
+
+    [Fact]
+    public async Task Copying_a_position_copies_its_sub_assembly_and_material_under_free_line_numbers()
+    {
+        using var scope = Scope(out var db, out var positions);
+        db.WorkOrders.Add(Header());
+        db.WorkOrdersPositions.AddRange(Position(1, null), Position(2, 1), Position(5, null));
+        db.WorkOrderMaterials.Add(new WorkOrderMaterialDB
+        {
+            DocEntry = DocEntry, LineNumber = 2, BomLineId = 10, ItemCode = "WOP-PART", BookedQuantity = 3m, Closed = true,
+        });
+        await db.SaveChangesAsync();
+        db.ChangeTracker.Clear();
+        try
+        {
+            var copy = await positions.CopyAsync(DocEntry, 1, "manager");
+
+            // Lines 1 and 2 are copied to the first free numbers above the source: 3 and 4.
+            Assert.Equal(3, copy.LineNumber);
+            var rows = await db.WorkOrdersPositions.AsNoTracking().Where(p => p.DocEntry == DocEntry).ToListAsync();
+            Assert.Equal([1, 2, 3, 4, 5], rows.Select(p => p.LineNumber).Order());
+            var child = rows.Single(p => p.LineNumber == 4);
+            Assert.Equal(3, child.ParentLineNumber);
+            Assert.Equal(0m, child.QuantityMade);
+            Assert.Equal("manager", child.CreatedUser);
+            var material = await db.WorkOrderMaterials.AsNoTracking().SingleAsync(m => m.DocEntry == DocEntry && m.LineNumber == 4);
+            Assert.Equal(0m, material.BookedQuantity);
+            Assert.False(material.Closed);
+            Assert.NotNull(material.Number);
+
+            await Assert.ThrowsAsync<EntityNotFoundException>(() => positions.CopyAsync(DocEntry, 99, "manager"));
+        }
+        finally
+        {
+            await db.WorkOrderMaterials.Where(m => m.DocEntry == DocEntry).ExecuteDeleteAsync();
+            await db.WorkOrdersPositions.Where(p => p.DocEntry == DocEntry).ExecuteDeleteAsync();
+            await db.WorkOrders.Where(w => w.DocEntry == DocEntry).ExecuteDeleteAsync();
+        }
+    }
+
+    [Fact]
+    public async Task A_position_with_a_made_sub_assembly_or_without_change_rights_cannot_be_deleted()
+    {
+        using var scope = Scope(out var db, out var positions);
+        await using var tx = await db.Database.BeginTransactionAsync();
+        var made = Position(2, 1);
+        made.QuantityMade = 5m;
+        var locked = Position(3, null);
+        locked.CanModifyWo = 0;
+        db.WorkOrdersPositions.AddRange(Position(1, null), made, locked, Position(4, null));
+        await db.SaveChangesAsync();
+
+        var parent = await positions.CanDeleteAsync(DocEntry, 1);
+        Assert.False(parent.CanDelete);
+        Assert.Equal(WorkOrderPositionDeleteBlocker.HasProducedQuantity, parent.Blocker);
+        Assert.Equal([1, 2], parent.AffectedLineNumbers);
+
+        var noRights = await positions.CanDeleteAsync(DocEntry, 3);
+        Assert.Equal(WorkOrderPositionDeleteBlocker.ChangesNotAllowed, noRights.Blocker);
+        Assert.Equal("WORK_ORDER_POSITIONS.DELETE_BLOCKED_CHANGES_NOT_ALLOWED", noRights.ReasonKey);
+
+        var free = await positions.CanDeleteAsync(DocEntry, 4);
+        Assert.True(free.CanDelete);
+        Assert.Equal(WorkOrderPositionDeleteBlocker.None, free.Blocker);
+
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => positions.CanDeleteAsync(DocEntry, 99));
+    }
+
+    [Fact]
+    public async Task The_cut_off_quantity_needs_an_item_and_a_positive_quantity()
+    {
+        using var scope = Scope(out _, out var positions);
+        await Assert.ThrowsAsync<ArgumentException>(() => positions.CalculateCutOffQuantityAsync(" ", 5m));
+        await Assert.ThrowsAsync<ArgumentException>(() => positions.CalculateCutOffQuantityAsync("WOP-PART", 0m));
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => positions.CalculateCutOffQuantityAsync("WOP-NO-SUCH-ITEM", 5m));
+    }
+
+    private static WorkOrderPositionDB Position(int line, int? parent) => new()
+    {
+        DocEntry = DocEntry, LineNumber = line, ParentLineNumber = parent, Stage = (short)(parent is null ? 0 : 1),
+        ItemCode = "WOP-" + line, QuantityPlanned = 1m, QuantityConsumption = 1m, CanModifyWo = 1,
+    };
+
+    /// <summary>A work order head whose text columns are blank, as the company schema holds none of them null.</summary>
+    private static WorkOrderDB Header()
+    {
+        var header = new WorkOrderDB { DocEntry = DocEntry };
+        foreach (var text in typeof(WorkOrderDB).GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite))
+            text.SetValue(header, "");
+        return header;
+    }
+
+    private IServiceScope Scope(out BeasDbContext db, out IWorkOrderPositionsRepository positions)
+    {
+        var scope = factory.Services.CreateScope();
+        scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(StandIns.Company);
+        db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        positions = scope.ServiceProvider.GetRequiredService<IWorkOrderPositionsRepository>();
+        return scope;
+    }
+}
