@@ -31,6 +31,22 @@ public sealed class WebhookEventInterceptor : SaveChangesInterceptor
     /// </summary>
     private static readonly AsyncLocal<bool> InWebhookWrite = new();
 
+    /// <summary>
+    /// Until the returned scope is disposed, saves in the current async flow raise no webhook
+    /// events; disposing restores the previous value, so nested scopes unwind correctly.
+    /// </summary>
+    public static IDisposable Suppress()
+    {
+        var previous = InWebhookWrite.Value;
+        InWebhookWrite.Value = true;
+        return new SuppressionScope(previous);
+    }
+
+    private sealed class SuppressionScope(bool previous) : IDisposable
+    {
+        public void Dispose() => InWebhookWrite.Value = previous;
+    }
+
     private static readonly JsonSerializerOptions KeyJsonOptions = new()
     {
         WriteIndented = false,

@@ -29,7 +29,7 @@ public class PersonnelProgramGroupsService : IPersonnelProgramGroupsRepository
     {
         var trimmed = persId.Trim();
 
-        var programs = await beasContext.BeasPrograms.AsNoTracking()
+        var programs = await beasContext.BeasWebPrograms.AsNoTracking()
                                .OrderBy(p => p.ProgramId)
                                .Select(p => new { p.ProgramId, p.Description })
                                .ToListAsync();

@@ -3,6 +3,7 @@ using BeasBusiness.Mappings.Entities.PersonnelOrders;
 using BeasBusiness.Models.PersonnelOrders;
 using BeasBusiness.Services.Repositories.Entities;
 using System.Data;
+using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.Entities.PersonnelOrders;
 
@@ -23,4 +24,40 @@ public partial class PersonnelOrdersService : IPersonnelOrdersRepository
 
         return result;
     }
+
+    /// <summary>The time bookings of one person on work orders, with their operation, position and order.</summary>
+    private IQueryable<PersonnelOrderRow> BuildRowQuery(string persId) =>
+        beasContext.ProductionTimes.AsNoTracking()
+            .Where(t => t.PersId != null && t.PersId.Trim() == persId)
+            .Select(t => new PersonnelOrderRow
+            {
+                BuchNrId = t.BuchNrId,
+                PersId = t.PersId,
+                Typ = t.Typ,
+                TypeName = t.TimeOperator != null ? t.TimeOperator.Name : null,
+                BelnrId = t.BelnrId,
+                BelposId = t.BelposId,
+                PosId = t.PosId,
+                PosText = t.Operation != null ? t.Operation.PositionText : null,
+                AnfZeit = t.AnfZeit,
+                EndZeit = t.EndZeit,
+                Zeit = t.Zeit,
+                MengeGutRm = t.MengeGutRm,
+                MengeSchlechtRm = t.MengeSchlechtRm,
+                RmMe = t.RmMe,
+                OperationClosed = t.Operation != null && t.Operation.Closed,
+                PositionClosed = t.Position != null && t.Position.Closed,
+                HeaderClosed = t.WorkOrder != null && t.WorkOrder.Closed,
+                Cancel = t.Cancel,
+                Grund = t.Grund,
+                Activity = t.Operation != null ? t.Operation.Description : null,
+                AplatzId = t.APlatzId,
+                KststId = t.KststId,
+                Auftrag = t.Auftrag,
+                Beldat = t.WorkOrder != null ? t.WorkOrder.OrderDate : null,
+                KndId = t.WorkOrder != null ? t.WorkOrder.CustomerId : null,
+                KndName = t.WorkOrder != null ? t.WorkOrder.CustomerName : null,
+                ItemCode = t.Position != null ? t.Position.ItemCode : null,
+                Project = t.Project
+            });
 }

@@ -182,6 +182,198 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
         //
         // One row per resource with its work orders grouped by calendar day.
         // -------------------------------------------------------------------
+        public async Task<List<ResourceSchedulingDto>> GetSchedulingAsync()
+        {
+            // Example: today is the 10th and periodDays is 8, so periodStart is the 10th and
+            // periodEnd is the 17th, both included.
+            DateTime now = DateTime.Now;
+            DateOnly periodStart = DateOnly.FromDateTime(now);
+            int periodDays = await GetSchedulingPeriodDaysAsync();
+            DateOnly periodEnd = periodStart.AddDays(periodDays - 1);
+
+            // The issue window reaches periodDays back before today. In the example above it runs
+            // from the 2nd to the 17th.
+            List<IssueNotification> issues = await GetIssueNotificationsAsync((DateOnly.FromDateTime(now.Date.AddDays(-periodDays))), periodEnd);
+            bool typemitGebucht = await GetTypemitGebuchtSettingAsync();
+            bool kapwaechter = await GetKapwaechterSettingAsync();
+
+            // The query returns flat joined rows, one per combination of resource, day, work
+            // order, operation, issue and text. They are regrouped in memory below.
+            List<ResourceSchedulingRowDto> rows = await BuildSchedulingQuery(issues, periodStart, periodDays, typemitGebucht, kapwaechter)
+                .ToListAsync();
+
+            // The status per resource is the value GetStatusesAsync() returns,
+            // carried onto every one of that resource's rows.
+            Dictionary<string, string?> statusByResource = (await GetStatusesAsync())
+                .ToDictionary(s => s.Code, s => s.Status, StringComparer.Ordinal);
+
+            return rows
+                .GroupBy(r => r.ResourceId)
+                .Select(g =>
+                {
+                    // Resource-level fields repeat on every joined row, so the first row of the
+                    // group carries them.
+                    ResourceSchedulingRowDto first = g.First();
+
+                    return new ResourceSchedulingDto
+                    {
+                        ResourceId = first.ResourceId,
+                        ResourceCode = first.ResourceCode,
+                        ResourceOpenform = first.ResourceOpenform,
+                        ResourceIsGroup = first.ResourceIsGroup,
+                        ResourceIsSemiFinishMachine = first.ResourceIsSemiFinishMachine,
+                        ResourcePlanningDepartment = first.ResourcePlanningDepartment,
+                        Status = statusByResource.GetValueOrDefault(first.ResourceCode?.Trim() ?? ""),
+                        ResourceStatus = first.ResourceStatus,
+                        ResourceDowntime = first.ResourceDowntime,
+                        Planned = BuildSchedulingPlanned(first),
+                        Days = g
+                            .Where(r => r.WorkOrderId != null)
+                            .GroupBy(r => r.Day!.Value)
+                            .OrderBy(d => d.Key)
+                            .Select(d => new ResourceSchedulingDayDto
+                            {
+                                Day = d.Key,
+                                Weekday = d.Key.DayOfWeek.ToString(),
+                                Status = d.First().DayStatus,
+                                WorkOrders = d
+                                    .GroupBy(r => r.WorkOrderId!.Value)
+                                    .OrderBy(w => w.Key)
+                                    .Select(w =>
+                                    {
+                                        // Work-order fields repeat across that order's operation
+                                        // rows, so the first row is representative.
+                                        ResourceSchedulingRowDto wfirst = w.First();
+
+                                        return new ResourceSchedulingWorkOrderDto
+                                        {
+                                            Id = wfirst.WorkOrderId!.Value,
+                                            Number = wfirst.WorkOrderNumber,
+                                            SalesOrder = wfirst.SalesOrder,
+                                            SalesPositionArea = wfirst.SalesPositionArea,
+                                            PlannedStart = wfirst.WorkOrderStart,
+                                            PlannedEnd = wfirst.WorkOrderEnd,
+                                            ActualStart = wfirst.WorkOrderActualStart,
+                                            ActualEnd = wfirst.WorkOrderActualEnd,
+                                            Percentage = wfirst.WorkOrderStatus == WorkOrderStatus.Finished ? SchedulingResidualPercent * 100 : null,
+                                            State = wfirst.WorkOrderState ?? wfirst.WorkOrderStatus,
+                                            Status = wfirst.WorkOrderStatus,
+                                            WorkOrderHold = wfirst.WorkOrderHold,
+                                            DevStatus = wfirst.DevStatus,
+                                            PStatus = wfirst.PStatus,
+                                            Slots = SchedulingSlots(wfirst.WorkOrderStart, wfirst.WorkOrderEnd, wfirst.WorkOrderActualStart),
+                                            Operations = w
+                                                .Where(r => r.OperationId != null)
+                                                .GroupBy(r => r.OperationId!.Value)
+                                                .OrderBy(o => o.Key)
+                                                .Select(o =>
+                                                {
+                                                    ResourceSchedulingRowDto ofirst = o.First();
+
+                                                    return new ResourceSchedulingOperationDto
+                                                    {
+                                                        Id = ofirst.OperationId!.Value,
+                                                        Number = ofirst.OperationNumber,
+                                                        Text = ofirst.OperationText,
+                                                        NumberOfResources = ofirst.OperationNumberOfResources,
+                                                        PlannerClosed = ofirst.OperationPlannerClosed,
+                                                        Status = ofirst.OperationStatus,
+                                                        TimeSchedStart = ofirst.OperationTimeSchedStart,
+                                                        TimeSchedEnd = ofirst.OperationTimeSchedEnd,
+                                                        TimeActualStart = ofirst.OperationTimeActualStart,
+                                                        TimeActualEnd = ofirst.OperationTimeActualEnd,
+                                                        QuantityPlanned = ofirst.OperationQuantityPlanned ?? 0,
+                                                        QuantityScrap = ofirst.OperationQuantityScrap ?? 0,
+                                                        QuantityDone = ofirst.OperationQuantityDone ?? 0,
+                                                        OpQty = (ofirst.OperationQuantityPlanned ?? 0) - (ofirst.OperationQuantityDone ?? 0) - (ofirst.OperationQuantityScrap ?? 0),
+                                                        PresenceDay = o
+                                                            .Where(r => r.PresenceDay != null)
+                                                            .Select(r => r.PresenceDay!.Value)
+                                                            .Distinct()
+                                                            .OrderBy(day => day)
+                                                            .ToList(),
+                                                        Issues = o
+                                                            .Where(r => r.IssueId != null)
+                                                            .GroupBy(r => r.IssueId!.Value)
+                                                            .OrderByDescending(i => i.First().IssueEntryDate)
+                                                            .Select(i =>
+                                                            {
+                                                                // Among an issue's rows, the one with the latest
+                                                                // queue date supplies the issue fields. Rows with a
+                                                                // null queue date sort after dated ones in a
+                                                                // descending sort.
+                                                                ResourceSchedulingRowDto ifirst = i.OrderByDescending(r => r.QueueDate).First();
+
+                                                                return new ResourceSchedulingIssueDto
+                                                                {
+                                                                    Id = ifirst.IssueId!.Value,
+                                                                    Number = ifirst.IssueNumber,
+                                                                    Operator = ifirst.IssueOperator,
+                                                                    EntryDate = ifirst.IssueEntryDate,
+                                                                    InProgress = ifirst.IssueState == "im Prozess",
+                                                                    State = ifirst.IssueState,
+                                                                    Queued = ifirst.QueueDate != null
+                                                                        ? i
+                                                                            .Where(r => r.QueueDate != null)
+                                                                            .OrderBy(r => r.QueueDate)
+                                                                            .Select(r => new ResourceSchedulingIssueDto.Queued
+                                                                            {
+                                                                                Date = r.QueueDate!.Value,
+                                                                                Free = true
+                                                                            })
+                                                                            .ToList()
+                                                                        : null
+                                                                };
+                                                            })
+                                                            .ToList(),
+                                                        Texts = o
+                                                            .Where(r => r.TextId != null)
+                                                            .GroupBy(r => r.TextId!.Value)
+                                                            .OrderByDescending(t => t.First().TextDate)
+                                                            .Select(t =>
+                                                            {
+                                                                ResourceSchedulingRowDto tfirst = t.First();
+
+                                                                return new ResourceSchedulingTextDto
+                                                                {
+                                                                    Id = tfirst.TextId!.Value,
+                                                                    Visibility = tfirst.TextVisibility,
+                                                                    Text = tfirst.TextMessage,
+                                                                    Author = tfirst.TextAuthor,
+                                                                    Date = tfirst.TextDate
+                                                                };
+                                                            })
+                                                            .ToList()
+                                                    };
+                                                })
+                                                .ToList()
+                                        };
+                                    })
+                                    .ToList()
+                            })
+                            .ToList(),
+                        Texts = g
+                            .Where(r => r.TextId != null && r.OperationId == null)
+                            .GroupBy(r => r.TextId!.Value)
+                            .OrderByDescending(t => t.First().TextDate)
+                            .Select(t =>
+                            {
+                                ResourceSchedulingRowDto tfirst = t.First();
+
+                                return new ResourceSchedulingTextDto
+                                {
+                                    Id = tfirst.TextId!.Value,
+                                    Visibility = tfirst.TextVisibility,
+                                    Text = tfirst.TextMessage,
+                                    Author = tfirst.TextAuthor,
+                                    Date = tfirst.TextDate
+                                };
+                            })
+                            .ToList()
+                    };
+                })
+                .ToList();
+        }
 
         // The scheduling period in days, read from the system setup
         // (USER = '', VARIABLE_ID = 'fert_kapanztag').  A positive value is

@@ -9,7 +9,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
 {
     public partial class ResourcesService : IResourcesRepository
     {
-        public async Task<List<ResourceSchedulingDto>> GetWorkCenterSchedulingPlanAsync(string code)
+        public async Task<List<ResourceSchedulingDto>> GetSchedulingAsync()
         {
             int futureDays = await GetSchedulingPeriodDaysAsync();
             var windowStart = DateTime.Today;

@@ -14,7 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
         /// an empty list, not null. Each block keeps its own database ordering, and the blocks are
         /// never sorted against each other.
         /// </summary>
-        public async Task<List<ResourceUsageEntryDto>> GetResourceUsagesAsync(string code)
+        public async Task<List<ResourceUsageEntryDto>> GetUsageAsync(string code)
         {
             // 1) Операции каталога, ссылающиеся на ресурс
             var fromOperations = await beasContext.Operations

@@ -23,6 +23,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts;
 public partial class TimeReceiptsService : ITimeReceiptsRepository
 {
     public IQueryable<TimeReceiptDto> Get() => beasContext.ProductionTimes.AsNoTracking().Select(global::BeasBusiness.Mappings.Entities.TimeReceipt.TimeReceiptMapper.FromDbToDto);
+    public IQueryable<TimeReceiptOperationDto> GetOperations() => beasContext.WorkOrderRoutings.AsNoTracking().Select(TimeReceiptMapper.FromRoutingToOperationDto);
     /// <summary>Resource type "Parallel".</summary>
     private const string ResourceTypeParallel = "A";
 

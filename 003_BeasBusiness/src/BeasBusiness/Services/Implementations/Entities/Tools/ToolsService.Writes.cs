@@ -227,37 +227,37 @@ public partial class ToolsService : IToolsRepository
         // belong to other resources and do not block the delete.
         if (await beasContext.ItemRoutingTools.AnyAsync(t =>
             t.ToolCode == code && (t.ResourceType ?? "W") == "W"))
-            throw new EntityInUseException("TOOL", code, "ITEM_ROUTING_RESOURCE");
+            throw new EntityInUseException("TOOL", [code], ["ITEM_ROUTING_RESOURCE"]);
 
         if (await beasContext.OperationTools.AnyAsync(t =>
             t.ToolCode == code && (t.ResourceType ?? "W") == "W"))
-            throw new EntityInUseException("TOOL", code, "OPERATION_RESOURCE");
+            throw new EntityInUseException("TOOL", [code], ["OPERATION_RESOURCE"]);
 
         if (await beasContext.WorkOrderRoutingTools.AnyAsync(t =>
             t.ToolCode == code && (t.ResourceType ?? "W") == "W"))
-            throw new EntityInUseException("TOOL", code, "WORK_ORDER_OPERATION_RESOURCE");
+            throw new EntityInUseException("TOOL", [code], ["WORK_ORDER_OPERATION_RESOURCE"]);
 
         // Time bookings refer to the tool through WkzId.
         if (await beasContext.ProductionTimes.AnyAsync(p => p.WkzId == code))
-            throw new EntityInUseException("TOOL", code, "TIME_RECEIPT");
+            throw new EntityInUseException("TOOL", [code], ["TIME_RECEIPT"]);
 
         if (await beasContext.QcTemplates.AnyAsync(q => q.ToolId == code))
-            throw new EntityInUseException("TOOL", code, "QC_TEMPLATE");
+            throw new EntityInUseException("TOOL", [code], ["QC_TEMPLATE"]);
 
         if (await beasContext.QcInspectionPlanPositions.AnyAsync(q => q.ToolId == code))
-            throw new EntityInUseException("TOOL", code, "QC_INSPECTION_PLAN_POSITION");
+            throw new EntityInUseException("TOOL", [code], ["QC_INSPECTION_PLAN_POSITION"]);
 
         if (await beasContext.QcOrderLines.AnyAsync(q => q.ToolId == code))
-            throw new EntityInUseException("TOOL", code, "QC_ORDER_POSITION");
+            throw new EntityInUseException("TOOL", [code], ["QC_ORDER_POSITION"]);
 
         if (await beasContext.MaintenanceObjects.AnyAsync(m =>
             m.BaseObjectType == MaintenanceBaseObjectType && m.BaseObjectId == code))
-            throw new EntityInUseException("TOOL", code, "MAINTENANCE_OBJECT");
+            throw new EntityInUseException("TOOL", [code], ["MAINTENANCE_OBJECT"]);
 
         // Usada como componente por otra herramienta.
         if (await beasContext.ToolComponents.AnyAsync(c =>
             c.ComponentCode == code && c.ToolCode != code))
-            throw new EntityInUseException("TOOL", code, "TOOL_COMPONENT");
+            throw new EntityInUseException("TOOL", [code], ["TOOL_COMPONENT"]);
 
         // The child rows are removed in the same save as the header, so the delete is all or
         // nothing within that save.

@@ -1,4 +1,7 @@
+using System.Linq.Expressions;
 using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Account;
+using BeasBusiness.Mappings.Entities.Warehouse;
 using BeasBusiness.Models.Account;
 using BeasBusiness.Models.Warehouse;
 using BeasBusiness.Services.Repositories.Entities;
@@ -34,7 +37,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Warehouses
         {
             // Setup rows keyed by the warehouse code in the user column list extra account
             // descriptions; blanks are dropped and duplicates removed after loading.
-            string[] setupCodes = await Task.Run(() =>
+            string[] setupCodes = await Task.Run<string[]>(() =>
             {
                 return [.. beasContext.BeasSysSetup
                 .Where(s => s.VariableId.Trim() == BeasSysSetupKeys.GlAccToFertSerProtVariableId && s.User.Trim() == whsCode)
@@ -53,19 +56,30 @@ namespace BeasBusiness.Services.Implementations.Entities.Warehouses
             {
                 // An account matches either by its own code equal to the warehouse code or by a
                 // description in the collected codes.
-                return beasContext.OglAccounts
-                    .Where(v => v.AcctCode.Trim() == whsCode || codes.Contains(v.Dscription.Trim()))
-                    .Select(v => new GlAccountDto()
-                    {
-                        Key = v.AcctCode.Trim(),
-                        Code = v.AcctCode.Trim(),
-                        Description = string.IsNullOrEmpty(v.Dscription) ?
-                            "" :
-                            v.Dscription.Trim(),
-                    }).ToList();
+                return beasContext.GlAccounts
+                    .Where(v => v.AcctCode!.Trim() == whsCode || codes.Contains(v.AcctName!.Trim()))
+                    .Select(GlAccountMapper.FromDbToDto).ToList();
             });
 
             return accounts;
+        }
+
+        /// <summary>
+        /// The warehouses through the mapper's projection, with IsProductionReceiptWarehouse set on
+        /// the one named by the finished-goods receipt setting.
+        /// </summary>
+        private IQueryable<WarehouseDto> Query(string? productionWhsCode)
+        {
+            string? code = productionWhsCode?.Trim();
+            Expression<Func<string?>> captured = () => code;
+            var map = WarehouseMapper.FromDbToDto;
+            var init = (MemberInitExpression)map.Body;
+            var flag = Expression.Bind(
+                typeof(WarehouseDto).GetProperty(nameof(WarehouseDto.IsProductionReceiptWarehouse))!,
+                Expression.Equal(Expression.Property(map.Parameters[0], nameof(WarehouseDB.WhsCode)), captured.Body));
+            var projection = Expression.Lambda<Func<WarehouseDB, WarehouseDto>>(
+                Expression.MemberInit(init.NewExpression, init.Bindings.Append(flag)), map.Parameters);
+            return beasContext.Warehouses.AsNoTracking().Select(projection);
         }
 
         public Task<WarehouseDto?> GetByKeyAsync(string whsCode)

@@ -548,8 +548,8 @@ public partial class FactoryCalendarService(BeasBusiness.Data.BeasDbContext beas
         {
             FirstDayOfWeek = firstDay,
             FirstWeekAnchorDay = anchorDay,
-            FirstWeek = FactoryCalendarWeek.WeekPart(FactoryCalendarWeek.Of(new DateTime(year, 1, 1), anchorDay)),
-            LastWeek = FactoryCalendarWeek.WeekPart(FactoryCalendarWeek.Of(new DateTime(year, 12, 31), anchorDay))
+            FirstWeek = FactoryCalendarWeek.WeekPart(FactoryCalendarWeek.Of(new DateTime(year, 1, 1), anchorDay, firstDay)),
+            LastWeek = FactoryCalendarWeek.WeekPart(FactoryCalendarWeek.Of(new DateTime(year, 12, 31), anchorDay, firstDay))
         };
     }
 

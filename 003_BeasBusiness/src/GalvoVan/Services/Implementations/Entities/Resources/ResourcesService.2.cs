@@ -133,7 +133,7 @@ public partial class ResourcesService : IResourcesRepository
 
         // Regenerate must come before Recompute, because Recompute works on the regenerated
         // calendar.
-        await calendarService.RegenerateAsync(code, from, to, currentUser, catalogReady: true);
+        await calendarService.RegenerateAsync(code, from, to, currentUser, aggregateGroup: true);
         await calendarService.RecomputeAsync(code, currentUser);
 
         // El capacity vigente cambió: se versiona en el Resource para los cálculos de capacidad.
@@ -164,8 +164,8 @@ public partial class ResourcesService : IResourcesRepository
         {
             var code = target.Code.Trim();
 
-            // The catalog is not marked ready here, unlike the single-resource path.
-            await calendarService.RegenerateAsync(code, from, to, currentUser, catalogReady: false);
+            // The group is not aggregated here, unlike the single-resource path; groups follow below.
+            await calendarService.RegenerateAsync(code, from, to, currentUser, aggregateGroup: false);
 
             await calendarService.RecomputeAsync(code, currentUser);
 

@@ -17,9 +17,9 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources;
 public partial class ResourcesService : IResourcesRepository
 {
     // ── UPDATE ──────────────────────────────────────────────────────
-    public async Task<ResourceDto> UpdateRecordAsync(string code, ResourceDto dto, string currentUser)
+    public async Task<ResourceDto> UpdateAsync(string code, ResourceDto dto, string currentUser)
     {
-        var domain = dto.FromDtoToDomain();
+        var domain = ResourceMapper.FromDtoToDomain(dto);
         domain.Validate(false);
 
         await ValidatePlaceholderInvariantsAsync(dto, code);

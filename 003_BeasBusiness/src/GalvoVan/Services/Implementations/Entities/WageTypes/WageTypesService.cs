@@ -124,40 +124,40 @@ public class WageTypesService : IWageTypesRepository
         // table is reported even if several use the wage type.
         if (await beasContext.Personnel.AnyAsync(x => x.WageType == wageType))
         {
-            throw new EntityInUseException("WAGE_TYPE", wageType, "PERSONNEL");
+            throw new EntityInUseException("WAGE_TYPE", [wageType], ["PERSONNEL"]);
         }
         if (await beasContext.AttendanceStamps.AnyAsync(x => x.WageType == wageType))
         {
-            throw new EntityInUseException("WAGE_TYPE", wageType, "ATTENDANCE_STAMP");
+            throw new EntityInUseException("WAGE_TYPE", [wageType], ["ATTENDANCE_STAMP"]);
         }
         if (await beasContext.PresenceTypes.AnyAsync(x => x.WageType == wageType))
         {
-            throw new EntityInUseException("WAGE_TYPE", wageType, "PRESENCE_TYPE");
+            throw new EntityInUseException("WAGE_TYPE", [wageType], ["PRESENCE_TYPE"]);
         }
         // Both wage type columns on absence types and absence bookings count as usage.
         if (await beasContext.AbsenceTypes.AnyAsync(x => x.WageType1 == wageType || x.WageType2 == wageType))
         {
-            throw new EntityInUseException("WAGE_TYPE", wageType, "ABSENCE_TYPE");
+            throw new EntityInUseException("WAGE_TYPE", [wageType], ["ABSENCE_TYPE"]);
         }
         if (await beasContext.PeriodRules.AnyAsync(PeriodRuleReferences(wageType)))
         {
-            throw new EntityInUseException("WAGE_TYPE", wageType, "PERIOD_RULE");
+            throw new EntityInUseException("WAGE_TYPE", [wageType], ["PERIOD_RULE"]);
         }
         if (await beasContext.ShiftWorkHours.AnyAsync(x => x.Wagetype == wageType))
         {
-            throw new EntityInUseException("WAGE_TYPE", wageType, "SHIFT");
+            throw new EntityInUseException("WAGE_TYPE", [wageType], ["SHIFT"]);
         }
         if (await beasContext.AttendanceTimes.AnyAsync(x => x.WageType == wageType || x.RechWageType == wageType))
         {
-            throw new EntityInUseException("WAGE_TYPE", wageType, "ATTENDANCE_BOOKING");
+            throw new EntityInUseException("WAGE_TYPE", [wageType], ["ATTENDANCE_BOOKING"]);
         }
         if (await beasContext.AbsenceTimes.AnyAsync(x => x.WageType1 == wageType || x.WageType2 == wageType))
         {
-            throw new EntityInUseException("WAGE_TYPE", wageType, "ABSENCE_BOOKING");
+            throw new EntityInUseException("WAGE_TYPE", [wageType], ["ABSENCE_BOOKING"]);
         }
         if (await beasContext.PersonnelWageTypes.AnyAsync(x => x.WageType == wageType))
         {
-            throw new EntityInUseException("WAGE_TYPE", wageType, "PERSONNEL_WAGE_TYPE");
+            throw new EntityInUseException("WAGE_TYPE", [wageType], ["PERSONNEL_WAGE_TYPE"]);
         }
     }
 
