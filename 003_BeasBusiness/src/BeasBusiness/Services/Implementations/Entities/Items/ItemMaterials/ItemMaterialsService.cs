@@ -1,4 +1,5 @@
 using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Item.ItemMaterial;
 using BeasBusiness.Models.BillOfMaterialHeader;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ItemMaterial;
@@ -20,6 +21,9 @@ namespace BeasBusiness.Services.Implementations.Entities.Items.ItemMaterials
             this.beasContext = beasContext;
             this.settingsService = settingsService;
         }
+
+        public IQueryable<ItemMaterialDto> Get() =>
+            beasContext.ItemMaterials.AsNoTracking().Select(ItemMaterialMapper.FromDbToDto);
 
         public Task<ItemMaterialDto?> GetByKeyAsync(string itemCode, int positionId)
         {
