@@ -37,8 +37,20 @@ internal class QcOrderAttachmentDB
     /// </summary>
     [Key, Column("LINEID", Order = 4)]
     public required int LineId { get; set; }
+    [Column("DocEntry")]
+    public int? DocEntry { get; set; }
     [Column("SortId")]
     public int? SortId { get; set; }
+    [Column("COLORID")]
+    public int? ColorId { get; set; }
+    [Column("RICHTEXT")]
+    public string? RichText { get; set; }
+    [Column("ConfirmType")]
+    public int? ConfirmType { get; set; }
+    [Column("UNIQUEID")]
+    public int? UniqueId { get; set; }
+    [Column("OriginalUniqueId")]
+    public int? OriginalUniqueId { get; set; }
     [Column("Category")]
     [StringLength(20)]
     public string? Category { get; set; }

@@ -191,6 +191,37 @@ public partial class QcOrderBatchOptionsService : IQcOrderBatchOptionsRepository
 
     private static readonly string[] OriginReferenceTypes = new[] { "C", "U" };
 
+    // The batches the order's source document line moved (OITL/ITL1 by object type, entry and
+    // line), one option per batch with the summed quantity. An order without a numeric base
+    // type or a base entry has none. The mapped log carries no warehouse, so originalWarehouse
+    // does not narrow the list.
+    private async Task<List<QcOrderBatchOptionDto>> GetDocumentBatches(
+        string? baseType, int? baseDocEntry, int? baseLineNumber, string? originalWarehouse)
+    {
+        if (!int.TryParse((baseType ?? "").Trim(), out var docType) || baseDocEntry is null)
+            return new List<QcOrderBatchOptionDto>();
+
+        var rows = await (from log in beasContext.InventoryTransactionLogs.AsNoTracking()
+                          where log.DocType == docType && log.DocEntry == baseDocEntry.Value
+                                && (baseLineNumber == null || log.DocLine == baseLineNumber.Value)
+                          join line in beasContext.InventoryTransactionLogLines.AsNoTracking() on log.LogEntry equals line.LogEntry
+                          join batch in beasContext.BatchNumbers.AsNoTracking()
+                              on new { line.ItemCode, line.SysNumber } equals new { batch.ItemCode, batch.SysNumber }
+                          group line.Quantity by new { batch.AbsEntry, batch.DistNumber, batch.Status } into g
+                          select new { g.Key.AbsEntry, g.Key.DistNumber, g.Key.Status, Quantity = g.Sum() ?? 0m })
+                         .ToListAsync();
+
+        return rows.OrderBy(r => r.DistNumber)
+            .Select(r => new QcOrderBatchOptionDto
+            {
+                DistNumber = (r.DistNumber ?? "").Trim(),
+                Quantity = Math.Abs(r.Quantity),
+                AbsEntry = r.AbsEntry,
+                Status = ToStatusCode(r.Status)
+            })
+            .ToList();
+    }
+
     // Batch status per the OBTN status codes
     private static string? ToStatusCode(string? obtnStatus) => (obtnStatus ?? "").Trim() switch
     {

@@ -13,6 +13,8 @@ using BeasBusiness.Services.Implementations.Entities.QcTemplates;
 using BeasBusiness.Services.Repositories.Entities;
 
 using Microsoft.EntityFrameworkCore;
+using BeasBusiness.Mappings.Entities.QcInspectionPlan;
+using LinqKit;
 
 namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans
 {
@@ -24,6 +26,16 @@ namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans
 		{
 			this.beasContext = beasContext;
 		}
+
+		/// <summary>
+		/// Every inspection plan with its group's looks and whether a QC reference names it.
+		/// QcPlan1 and QcPlan2 have no source in the model and stay empty.
+		/// </summary>
+		public IQueryable<QcInspectionPlanDto> Get() =>
+			from db in beasContext.QcInspectionPlans.AsNoTracking().AsExpandable()
+			let grp = beasContext.QcGroups.FirstOrDefault(g => g.Code == db.GroupId)
+			select QcInspectionPlanMapper.FromDbToDto.Invoke(db, grp!, null!, null!,
+				beasContext.QcReferences.Any(r => r.InspectionPlanId == db.ItemCode));
 
 		public Task<QcInspectionPlanDto?> GetByKeyAsync(string itemCode, string customerId)
 		{
@@ -326,13 +338,13 @@ namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans
 
 			if (!await beasContext.QcInspectionPlans.AnyAsync(x => x.ItemCode == trimmedItemCode && x.CustomerId == trimmedCustomerId)) return null;
 
-			var usage = new QcInspectionPlanCrossReferenceDto { ItemCode = trimmedItemCode, CustomerId = trimmedCustomerId };
-			usage.ItemAssignments = await ItemAssignmentUsages(trimmedItemCode).ToListAsync();
-			usage.OperationCatalogs = await OperationCatalogUsages(trimmedItemCode).ToListAsync();
-			usage.ItemRoutingOperations = await ItemRoutingUsages(trimmedItemCode).ToListAsync();
-			usage.WorkOrderOperations = await WorkOrderOperationUsages(trimmedItemCode).ToListAsync();
-			usage.OpenQcOrders = await OpenQcOrderUsages(trimmedItemCode).ToListAsync();
-			usage.ParallelPlanUsages = await ParallelPlanUsages(trimmedItemCode, trimmedCustomerId).ToListAsync();
+			var usage = new QcInspectionPlanCrossReferenceDto { ItemCode = trimmedItemCode, CustomerId = trimmedCustomerId,
+			ItemAssignments = await ItemAssignmentUsages(trimmedItemCode).ToListAsync(),
+			OperationCatalogs = await OperationCatalogUsages(trimmedItemCode).ToListAsync(),
+			ItemRoutingOperations = await ItemRoutingUsages(trimmedItemCode).ToListAsync(),
+			WorkOrderOperations = await WorkOrderOperationUsages(trimmedItemCode).ToListAsync(),
+			OpenQcOrders = await OpenQcOrderUsages(trimmedItemCode).ToListAsync(),
+			ParallelPlanUsages = await ParallelPlanUsages(trimmedItemCode, trimmedCustomerId).ToListAsync() };
 			return usage;
 		}
 

@@ -72,7 +72,7 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
         }
 
         // Append after the existing lines and the current max SortId.
-        IQueryable<QcOrderAttachmentDB> numberQuery = beasContext.QcOrderAttachments
+        IQueryable<AttachmentNumbers> numberQuery = beasContext.QcOrderAttachments
             .AsNoTracking()
             .Where(x => x.ChargeId == chargeId && x.DocumentNumber == documentNumber && x.NodeId == nodeId)
             .Select(x => new AttachmentNumbers(x.LineId, x.SortId));
@@ -211,7 +211,7 @@ public class QcOrderAttachmentsService : IQcOrderAttachmentsRepository
 
             // A trailing separator is added to the root so a sibling folder that shares its prefix
             // (for example "copies2" next to "copies") does not count as inside it.
-            if (stored.StartsWith(root.TrimEnd(global::System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar,
+            if (stored.StartsWith(root.TrimEnd(global::System.IO.Path.DirectorySeparatorChar) + global::System.IO.Path.DirectorySeparatorChar,
                     StringComparison.OrdinalIgnoreCase)
                 && File.Exists(stored))
             {

@@ -3,6 +3,7 @@ using BeasBusiness.Models.QcOrder.QcOrderQualityEvolution;
 using BeasBusiness.Services.Implementations.Entities;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.EntityFrameworkCore;
+using LinqKit;
 
 namespace BeasBusiness.Services.Implementations.Entities.QcOrders;
 
@@ -85,6 +86,17 @@ public partial class QcOrderQualityEvolutionService : IQcOrderQualityEvolutionRe
             })
             .ToList(),
     };
+
+    // The item's dated orders from (inclusive) up to (exclusive), each with its released and
+    // locked sample counts.
+    private IQueryable<OrderOutcome> OrdersOfItem(string itemCode, DateTime start, DateTime upTo) =>
+        from order in beasContext.QcOrders.AsNoTracking().AsExpandable()
+        where order.ItemCode == itemCode && order.ProducedDate != null
+              && order.ProducedDate >= start && order.ProducedDate < upTo
+        let samples = beasContext.QcOrderMeasurements.Where(m => m.ChargeId == order.ChargeId && m.DocumentNumber == order.DocumentNumber)
+        select new OrderOutcome(order.DocEntry, order.ChargeId, order.ProducedDate,
+            samples.Count(m => QcSampleOutcome.IsOk.Invoke(m)),
+            samples.Count(m => QcSampleOutcome.IsError.Invoke(m)));
 
     private static DateTime FirstOfMonth(DateTime date) => new(date.Year, date.Month, 1);
 

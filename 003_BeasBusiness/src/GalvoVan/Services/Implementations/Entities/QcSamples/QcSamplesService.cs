@@ -42,6 +42,69 @@ namespace BeasBusiness.Services.Implementations.Entities.QcSamples
 
         private IQueryable<QcSampleDto> GetIncludingSamplesWithoutAPlan() => BuildQuery(excludeQtcSubLines: false);
 
+        // Samples with their order header, catalogue looks and measure-point counts. With
+        // excludeQtcSubLines only samples whose order has a general inspection plan are listed.
+        private IQueryable<QcSampleDto> BuildQuery(bool excludeQtcSubLines) =>
+            from m in beasContext.QcOrderMeasurements.AsNoTracking()
+            join o in beasContext.QcOrders.AsNoTracking()
+                on new { m.ChargeId, m.DocumentNumber } equals new { o.ChargeId, o.DocumentNumber }
+            let plan = beasContext.QcInspectionPlans.FirstOrDefault(p => p.ItemCode == o.InspectionOrder && p.CustomerId == "")
+            where !excludeQtcSubLines || plan != null
+            let block = beasContext.QcBlockageReasons.FirstOrDefault(b => b.Code == m.BlockReasonId)
+            let valuation = beasContext.QcValuations.FirstOrDefault(v => v.ValuationId == m.ValuationId)
+            let lines = beasContext.QcOrderLines.Where(l => l.ChargeId == m.ChargeId && l.DocumentNumber == m.DocumentNumber
+                                                            && l.NodeId == m.NodeId && (l.Relevant ?? "J") == "J")
+            select new QcSampleDto
+            {
+                DocumentNumber = m.DocumentNumber,
+                ItemCode = o.ItemCode,
+                DrawingNumber = o.DrawingNumber,
+                Type = o.Type,
+                InspectionOrder = o.InspectionOrder,
+                BatchNumber = o.BatchNumber,
+                ChargeId = m.ChargeId,
+                NodeId = m.NodeId,
+                Info = o.Info,
+                ProductionDocEntry = m.ProductionDocEntry,
+                ProductionPositionId = m.ProductionPositionId,
+                ProductionPosId = m.ProductionPosId,
+                ClosedFlag = o.ClosedFlag,
+                OrderNodeId = o.NodeId,
+                UDF1 = m.UDF1,
+                UDF2 = m.UDF2,
+                UDF3 = m.UDF3,
+                UDF4 = m.UDF4,
+                ProductionMeasurement = m.ProductionMeasurement,
+                InspectionFlag = m.InspectionFlag,
+                BlockReason = m.BlockReason,
+                BlockReasonId = m.BlockReasonId,
+                ValuationId = m.ValuationId,
+                ValuationText = m.ValuationText,
+                ReleaseAutomatic = m.ReleaseAutomatic,
+                Release = m.Release,
+                ReleasePersonId = m.ReleasePersonId,
+                ReleasePersonName = m.ReleasePersonName,
+                ReleaseStationId = m.ReleaseStationId,
+                ReleaseDate = m.ReleaseDate,
+                DocEntry = m.DocEntry,
+                DistNumber = m.DistNumber,
+                CreatedTimestamp = m.CreatedTimestamp,
+                CreatedUser = m.CreatedUser,
+                ModifiedTimestamp = m.ModifiedTimestamp,
+                ModifiedUser = m.ModifiedUser,
+                BlockReasonBitmap = block == null ? null : block.Bitmap,
+                BlockReasonColorId = block == null ? null : block.ColorId,
+                BlockReasonReleaseBlock = block == null ? null : block.ReleaseBlock,
+                ValuationBitmap = valuation == null ? null : valuation.Bitmap,
+                ValuationColorId = valuation == null ? null : valuation.ColorId,
+                InspectionPlanGroupId = plan == null ? null : plan.GroupId,
+                InspectionPlanColorId = plan == null ? null : plan.ColorId,
+                OpenMeasurePoints = lines.Count(l => (l.Ok ?? "") == ""),
+                ErrorMeasurePoints = lines.Count(l => l.Ok == "N"),
+                OpenReleasePoints = lines.Count(l => (l.Release ?? 0) != 1),
+                LastChange = m.ModifiedTimestamp ?? m.CreatedTimestamp,
+            };
+
         public async Task<QcSampleDto> ReleaseAsync(string chargeId, int documentNumber, string nodeId, string currentUser)
         {
             // This read is untracked. The status update reads the sample again inside its own
