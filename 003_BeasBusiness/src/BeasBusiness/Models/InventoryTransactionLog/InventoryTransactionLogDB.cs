@@ -31,4 +31,19 @@ internal class InventoryTransactionLogDB
 
     [Column("DocLine")]
     public int DocLine { get; set; }
+
+    [Column("DocNum")]
+    public int? DocNum { get; set; }
+
+    [Column("DocDate")]
+    public DateTime? DocDate { get; set; }
+
+    [Column("CardCode")]
+    public string? CardCode { get; set; }
+
+    [Column("CardName")]
+    public string? CardName { get; set; }
+
+    [Column("LocCode")]
+    public string? WarehouseCode { get; set; }
 }

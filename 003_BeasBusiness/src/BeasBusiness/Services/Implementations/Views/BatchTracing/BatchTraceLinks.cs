@@ -22,6 +22,9 @@ internal sealed class TraceNode
     /// </summary>
     public bool NotExpanded { get; set; }
 
+    /// <summary>A node without a system number was never posted, so it has no log positions to follow.</summary>
+    public bool StandingOrder => SysNumber is null;
+
     /// <summary>
     /// Identity is item plus distribution number only; SysNumber is not part of it, so instances
     /// sharing both count as the same batch.

@@ -46,7 +46,7 @@ public partial class BatchTracingService(
     {
         // Settings are read on every trace, so changes in the setup take effect without restart.
         var limits = BatchTraceSettings.From(
-            await settings.GetMapAsync(BatchTraceSettings.VariableIds, evaluator: null));
+            await settings.GetMapAsync(BatchTraceSettings.VariableIds, user: null));
 
         var root = TraceNode.Root(
             request.ItemCode.Trim(),

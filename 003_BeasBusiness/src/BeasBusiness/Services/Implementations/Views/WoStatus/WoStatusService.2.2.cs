@@ -4,6 +4,7 @@ using BeasBusiness.Models.WoStatus;
 using BeasBusiness.Others.Shared;
 using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
+using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
 namespace BeasBusiness.Services.Implementations.Views.WoStatus
@@ -32,10 +33,23 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
                 .Date("woDeliveryDate", x => x.Pos.DeliveryDate)
                 .Bool("isClosed", x => x.Pos.Closed)
                 .Custom("woStatus", (c, f, v, neg) => ApplyStatus(c, f, v, neg, ctx), WoStatusExpression(ctx))
-                .Text("workOrder", x => x.Pos.DocEntry.ToString() + "/" + x.Pos.LineNumber.ToString(), x => x.Pos.DocEntry);
+                .Text("workOrder", x => x.Pos.DocEntry.ToString() + "/" + x.Pos.LineNumber.ToString(), (Expression<Func<GridRow, int>>)(x => x.Pos.DocEntry));
 
 
 
+
+        /// <summary>
+        /// The "woStatus" filter: rows whose status (see <see cref="WoStatusExpression"/>) equals the
+        /// given number, or differs from it when excluded. A value that is not a number filters nothing.
+        /// </summary>
+        private static Expression<Func<GridRow, bool>> ApplyStatus(string value, string? value2, string strategy, bool exclude, BeasDbContext ctx)
+        {
+            if (!int.TryParse(value?.Trim(), out var wanted))
+                return x => true;
+            var status = WoStatusExpression(ctx);
+            var equal = Expression.Equal(status.Body, Expression.Constant(wanted));
+            return Expression.Lambda<Func<GridRow, bool>>(exclude ? Expression.Not(equal) : equal, status.Parameters[0]);
+        }
 
         // =========================================================
         // LOAD GRID
@@ -45,42 +59,61 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
             WoStatusGridQuery query,
             CancellationToken cancellationToken)
         {
-            try
-            {
-                // With no requested order, rows sort by DocDate descending, so paging is never
-                // applied to an unsorted query.
-                if (query.Order == null || query.Order.Count == 0)
-                    query.Order = new List<OrderParam>
+            // A position belongs to the sales order it was created from (base type "K"); positions
+            // without one keep So null.
+            var q = from pos in _beasContext.WorkOrdersPositions.AsNoTracking()
+                    join header in _beasContext.WorkOrders.AsNoTracking() on pos.DocEntry equals header.DocEntry
+                    join so in _beasContext.SalesOrders.AsNoTracking()
+                        on new { Type = pos.BaseType, Entry = pos.BaseEntry } equals new { Type = (string?)"K", Entry = (int?)so.DocEntry } into sos
+                    from so in sos.DefaultIfEmpty()
+                    select new GridRow { Pos = pos, Header = header, So = so };
+
+            q = ApplyStaticFilters(q, query);
+            q = ApplyRiskTagsFilter(q, query.Filter);
+            q = BuildFilter(q, query.Filter, _gridMap);
+            var total = await q.CountAsync(cancellationToken);
+
+            // With no requested order, rows sort by work order and line, so paging is never applied
+            // to an unsorted query.
+            var sorted = query.Sort is { Count: > 0 }
+                ? BuildSort(q, query.Sort, _gridMap)
+                : q.OrderBy(x => x.Pos.DocEntry).ThenBy(x => x.Pos.LineNumber);
+            var status = WoStatusExpression(_beasContext);
+            var rows = await sorted
+                .Skip((query.Page - 1) * query.MaxToShow)
+                .Take(query.MaxToShow)
+                .AsExpandable()
+                .Select(x => new WoStatusGridRowDto
                 {
-                    new OrderParam { ColumnName = "DocDate", Dir = "desc" }
-                };
+                    WoId = x.Pos.DocEntry,
+                    WoPosId = x.Pos.LineNumber,
+                    SoNumber = x.So == null ? 0 : x.So.DocNum ?? 0,
+                    SalesOrderLine = x.Pos.SalesOrderLine,
+                    ItemCode = x.Pos.ItemCode,
+                    ItemName = x.Pos.ItemName,
+                    CardCode = x.So == null ? null : x.So.CardCode,
+                    CardName = x.So == null ? null : x.So.CardName,
+                    QuantityPlanned = x.Pos.QuantityPlanned ?? 0,
+                    QuantityMade = x.Pos.QuantityMade ?? 0,
+                    Uom = x.Pos.UnitOfMeasureCode,
+                    PlanStartDate = x.Pos.StartDate,
+                    SoDeliveryDate = x.So == null ? null : x.So.DocDueDate,
+                    WoDeliveryDate = x.Pos.DeliveryDate,
+                    WoStatus = status.Invoke(x),
+                    IsClosed = x.Pos.Closed ? 1 : 0,
+                    IsBlocked = x.Header.Locked ? 1 : 0
+                })
+                .ToListAsync(cancellationToken);
 
-
-                // Normalize must run before the filter lambda is built from query.Columns.
-                GridQueryFilterParser.Normalize(query);
-                BeasDbContext ctx = contextFactory.Create();
-                var q = ctx.WoStatusGridRows.AsNoTracking();
-
-                var map = BuildGridMap(ctx);
-                var filter = map.BuildFilterLambda(query.Columns);
-                if (filter != null) q = q.Where(filter);
-
-                // When meta is false, Length becomes int.MaxValue, so Take returns every row from
-                // Start onward.
-                if (!query.meta) query.Length = int.MaxValue;
-                var sorted = GridExpressionSorter.ApplySorting(q, query.Order, map);
-                // The "workOrder" key filters on the "DocEntry/LineNumber" text but sorts on
-                // DocEntry alone.
-                var page = sorted.Skip(query.Start).Take(query.Length);
-                var rows = await page.ToListAsync(cancellationToken);
-
-                return new BeasResults<WoStatusGridRowDto>(null, rows.Select(ToDto).ToList());
-            }
-            catch (Exception)
+            await PopulateGridOperationProgress(rows, cancellationToken);
+            ComputeGridDerivedFields(rows);
+            return new BeasResults<WoStatusGridRowDto>
             {
-
-                throw;
-            }
+                Results = rows,
+                TotalCount = total,
+                Page = query.Page,
+                PageSize = query.MaxToShow
+            };
         }
     }
 }

@@ -124,15 +124,11 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
 
             foreach (var row in rows)
             {
-                // Rows without routing data keep whatever OperationProgress they already had.
+                // Rows without routing data keep the empty ProductionProgress they start with.
                 if (!routingByPosition.TryGetValue((row.WoId, row.WoPosId), out var progress) || progress.PlannedOps == 0)
                     continue;
 
-                var plannedOps = progress.PlannedOps;
-
-                row.OperationProgress =
-                    $"{plannedOps}/{plannedOps}:" +
-                    string.Join("+", progress.Operations);
+                row.ProductionProgress = new WorkOrderProgressDto { Total = progress.PlannedOps, Results = progress.Operations };
             }
         }
 
@@ -141,7 +137,9 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
             var today = DateTime.Today;
             foreach (var r in rows)
             {
-                r.QuantitySummary = $"{r.QuantityMade}/{r.QuantityPlanned}";
+                // Quantities come with their column's scale (10.000000); the format drops the trailing
+                // zeros, so 5 made of 8 planned reads "5/8".
+                r.QuantitySummary = $"{r.QuantityMade:0.######}/{r.QuantityPlanned:0.######}";
 
                 r.RiskTags = new List<string>();
                 if (r.IsClosed == 0 && r.WoDeliveryDate.HasValue && r.WoDeliveryDate.Value.Date <= today)
@@ -157,33 +155,30 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
             }
         }
 
+        /// <summary>
+        /// Returns an empty list when no sales order has this number; nothing is tracked, so changes to
+        /// results are never saved.
+        /// </summary>
         public async Task<List<SalesOrderLineLookupDto>> GetSalesOrderLinesAsync(int soNumber, CancellationToken cancellationToken)
         {
-            using var scope = Logger.BeginPairedScope(soNumber);
-
-            // A separate context from the factory keeps the 120-second timeout off the shared
-            // _beasContext. It is disposed when the method returns.
-            await using var ctx = _beasContext.DbFactory.CreateDbContext();
-            ctx.Database.SetCommandTimeout(120);
-            var query =
-                from so in ctx.Set<BeasBusiness.Models.SalesOrder.SalesOrderDB>().AsNoTracking()
-                join it in ctx.Set<BeasBusiness.Models.Documents.OITM.OitmDB>().AsNoTracking()
-                    on so.ItemCode equals it.ItemCode
-                where so.DocNum == soNumber
-                orderby so.LineNumber
-                select new SalesOrderLineLookupDto
+            // Lines link to orders by DocEntry, but the filter is on DocNum, so the join is needed to
+            // select lines by order number.
+            return await _beasContext.SalesOrderLines
+                .AsNoTracking()
+                .Join(_beasContext.SalesOrders.AsNoTracking(),
+                    line => line.DocEntry,
+                    so => so.DocEntry,
+                    (line, so) => new { line, so })
+                .Where(x => x.so.DocNum == soNumber)
+                .OrderBy(x => x.line.LineNum)
+                .Select(x => new SalesOrderLineLookupDto
                 {
-                    SoDocNum = so.DocNum,
-                    SoLineNumber = so.LineNumber,
-                    ItemCode = so.ItemCode,
-                    ItemDescription = it.ItemName,
-                    HasBom = it.HasBom == "Y",
-                    QuantityPlanned = FilterHelper.NormalizeNumber(so.OpenQuantity),
-                };
-            var list = await query
-                .TimeQuery(nameof(GetSalesOrderLinesAsync))
+                    LineNum = x.line.LineNum,
+                    ItemCode = x.line.ItemCode,
+                    ItemName = x.line.Dscription,
+                    Quantity = x.line.Quantity
+                })
                 .ToListAsync(cancellationToken);
-            return list;
         }
     }
 }
