@@ -19,4 +19,8 @@ ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "PriceSys" varchar(1);
 ALTER TABLE "OHEM" ADD COLUMN IF NOT EXISTS "userId" integer;
 ALTER TABLE "OHEM" ADD COLUMN IF NOT EXISTS "picture" varchar(200);
 CREATE TABLE IF NOT EXISTS "OADP" ("BitmapPath" varchar(254));
+ALTER TABLE "OADP" ADD COLUMN IF NOT EXISTS "AttachPath" varchar(254);
 INSERT INTO "OADP" ("BitmapPath") SELECT NULL WHERE NOT EXISTS (SELECT 1 FROM "OADP");
+-- The item's stock per warehouse location that the reservations' hand-written SQL reads unquoted (FROM ITW1),
+-- hence in lower case here.
+CREATE TABLE IF NOT EXISTS itw1 ("ItemCode" varchar(50) NOT NULL, "WhsCode" varchar(8) NOT NULL, "AbsEntry" integer NOT NULL, "OnHandQty" numeric(19,6));

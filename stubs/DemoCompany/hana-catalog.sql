@@ -68,6 +68,10 @@ CREATE OR REPLACE FUNCTION public.to_nvarchar(v anyelement) RETURNS text
     LANGUAGE sql IMMUTABLE AS 'SELECT v::text';
 CREATE OR REPLACE FUNCTION public.to_varchar(v anyelement) RETURNS text
     LANGUAGE sql IMMUTABLE AS 'SELECT v::text';
+CREATE OR REPLACE FUNCTION public.to_nvarchar(v text) RETURNS text
+    LANGUAGE sql IMMUTABLE AS 'SELECT v';
+CREATE OR REPLACE FUNCTION public.to_int(v anyelement) RETURNS integer
+    LANGUAGE sql IMMUTABLE AS 'SELECT v::integer';
 CREATE OR REPLACE FUNCTION public.current_utctimestamp() RETURNS timestamp
     LANGUAGE sql STABLE AS 'SELECT (now() AT TIME ZONE ''UTC'')';
 

@@ -94,7 +94,8 @@ namespace ValdaVex.Infrastructure.Filters
             if (expected is not null && await IsStaleAsync(expected, key, cancellation))
             {
                 // The action never runs, so the record stays as the conflicting client left it.
-                context.Result = ApiErrorWriter.ToResult(context.HttpContext, classifier.ConcurrencyConflict());
+                // The If-Match precondition failed: 412, with the conflict's code and text.
+                context.Result = ApiErrorWriter.ToResult(context.HttpContext, classifier.ConcurrencyConflict() with { Status = StatusCodes.Status412PreconditionFailed });
                 return;
             }
 

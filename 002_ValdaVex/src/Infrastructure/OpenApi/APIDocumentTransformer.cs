@@ -184,7 +184,7 @@ internal class APIDocumentTransformer : IOpenApiDocumentTransformer
                 | `AlreadyExists` | 409 | A record with that key or name already exists (`params.entity`, `params.key`). |
                 | `InUse` | 409 | The record cannot be deleted while others still use it; `params.usedBy` lists their entities. |
                 | `InsufficientStock` | 409 | Not enough stock for the requested quantity. |
-                | `ConcurrencyConflict` | 409 | Someone else changed the record; reload and retry. |
+                | `ConcurrencyConflict` | 409/412 | Someone else changed the record (412: since the `If-Match` version); reload and retry. |
                 | `ConfiguratorRuleError` | 409 | A configurator rule could not be evaluated. |
                 | `NotSupported` | 422 | The request is well formed but asks for something this API does not do (e.g. a raw custom filter). |
                 | `SapRejected` | 409 | SAP Business One refused the operation; `message` is SAP's text. |

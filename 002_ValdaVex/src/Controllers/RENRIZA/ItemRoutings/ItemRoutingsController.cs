@@ -1,4 +1,5 @@
 using ValdaVex.Infrastructure.Authorization;
+using ValdaVex.Infrastructure.Serialization;
 using BeasBusiness.Models.Item.ItemRouting;
 using BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
@@ -41,8 +42,8 @@ public class ItemRoutingsController : BaseODataController
     {
         var result = await itemRoutingsRepository.GetByKeyAsync(keyItemCode, keyPositionId);
         if (result is null)
-            return RENRIZANotFound("Item Routing", ("ItemCode", keyItemCode), ("PositionId", keyPositionId));
-        return Ok(result);
+            return RENRIZANotFound("ITEM_ROUTING", keyItemCode, keyPositionId);
+        return new JsonResult(result, RenrizaJsonOptions.PascalCase);
     }
 
     /// <summary>
@@ -80,7 +81,7 @@ public class ItemRoutingsController : BaseODataController
         // A missing row is not checked here; the 404 declared above has to come from the
         // repository.
         var result = await itemRoutingsRepository.UpdateAsync(keyItemCode, keyPositionId, dto, userName);
-        return Ok(result);
+        return new JsonResult(result, RenrizaJsonOptions.PascalCase);
     }
 
     [HttpDelete("{keyItemCode}/{keyPositionId}")]

@@ -38,9 +38,7 @@ public class ItemVersionsController(IItemVersionsRepository itemVersionsService)
 
         // A missing pair gives a not-found reply naming both key parts.
         if (result == null)
-            return RENRIZANotFound("Item Version",
-                new("ItemCode", keyItemCode),
-                new("Version", keyVersion));
+            return RENRIZANotFound("ITEM_VERSION", keyItemCode, keyVersion);
 
         return Ok(result);
     }

@@ -32,7 +32,7 @@ public class PrecalculationPositionsController(
         // A null list means the costing was not found and gives a 404. An empty list is a normal
         // answer: the costing has no variants.
         if (variants is null)
-            return RENRIZANotFound("Precalculation", ("Id", precalculationId));
+            return RENRIZANotFound("PRECALCULATION", precalculationId);
 
         // Sent through JsonResult with the PascalCase options rather than Ok, so these property
         // names do not follow the default MVC JSON naming. A client reading this list must expect

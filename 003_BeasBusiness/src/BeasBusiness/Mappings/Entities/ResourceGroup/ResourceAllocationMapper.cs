@@ -30,7 +30,7 @@ internal static class ResourceAllocationMapper
                     r.DocEntry == db.DocumentId &&
                     r.LineNumber == db.DocumentPositionId &&
                     r.PosId == db.PositionId)
-                .Max((Expression<Func<Models.WorkOrder.WorkOrderRouting.WorkOrderRoutingDB, string>>)(r => r.PositionText)),
+                .Max(r => r.PositionText),
             StartDate = db.StartDate,
             EndDate = db.EndDate,
             CalendarWeek = db.CalendarWeek,

@@ -13,8 +13,7 @@ namespace BeasBusiness.Mappings.Entities.Complaint
         /// <summary>
         /// Kept as an expression tree so Entity Framework can translate it into the SELECT; only
         /// members the provider can translate belong here, as a method call or local function would
-        /// fail or force client evaluation. The projection leaves the quantities, remarks,
-        /// warranty, costs and Udf fields unset, so a DTO read through it carries their defaults.
+        /// fail or force client evaluation.
         /// </summary>
         public static readonly Expression<Func<ComplaintDB, ComplaintDto>> FromDbToDto =
         cms => new ComplaintDto
@@ -55,7 +54,23 @@ namespace BeasBusiness.Mappings.Entities.Complaint
             ComplaintDate = cms.ComplaintDate,
             ComplaintQuantity = cms.ComplaintQuantity,
             ComplaintUnit = cms.ComplaintUnit,
+            OrderQuantity = cms.OrderQuantity,
+            DeclineQuantity = cms.DeclineQuantity,
+            ReuseQuantity = cms.ReuseQuantity,
+            FixQuantity = cms.FixQuantity,
+            ComplaintInfo = cms.ComplaintInfo,
+            Remarks1 = cms.Remarks1,
+            Remarks2 = cms.Remarks2,
+            Warranty = cms.Warranty == 1,
+            TotalCosts = cms.TotalCosts,
             RepairType = cms.RepairTypeCode,
+            Udf1 = cms.Udf1, Udf2 = cms.Udf2, Udf3 = cms.Udf3, Udf4 = cms.Udf4, Udf5 = cms.Udf5,
+            Udf6 = cms.Udf6, Udf7 = cms.Udf7, Udf8 = cms.Udf8, Udf9 = cms.Udf9, Udf10 = cms.Udf10,
+            Udf11 = cms.Udf11, Udf12 = cms.Udf12, Udf13 = cms.Udf13, Udf14 = cms.Udf14, Udf15 = cms.Udf15,
+            CreatedTimestamp = cms.CreatedTimestamp,
+            CreatedUser = cms.CreatedUser,
+            ModifiedTimestamp = cms.ModifiedTimestamp,
+            ModifiedUser = cms.ModifiedUser,
         };
         /// <summary>
         /// Copies every header field one to one; the DTO's RepairType lands in RepairTypeCode.

@@ -59,7 +59,7 @@ internal static class WorkOrderPositionListMapper
         UDF14 = db.UDF14,
         UDF15 = db.UDF15,
 
-        IsDelayed = !db.Closed
+        IsDelayed = db.Closed == false
             && db.DeliveryDate.HasValue
             && db.DeliveryDate.Value.Date < DateTime.Today,
 

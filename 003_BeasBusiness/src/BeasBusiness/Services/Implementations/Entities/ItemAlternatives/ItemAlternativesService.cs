@@ -27,6 +27,7 @@ namespace BeasBusiness.Services.Implementations.Entities.ItemAlternatives
             from i in items.DefaultIfEmpty()
             select new ItemAlternativeDto
             {
+                ScenarioId = 0,
                 OrigItem = a.OrigItem,
                 AltItem = a.AltItem,
                 Description = i != null ? i.ItemName : null,

@@ -48,6 +48,7 @@ namespace BeasBusiness.Services.Implementations.Entities.MrpOrders
                             Id = orders.o.Id,
                             ItemCode = orders.o.ItemCode ?? "",
                             OrderType = orders.o.Typ == "B" ? "PURCHASE" : "PRODUCTION",
+                            Typ = orders.o.Typ,
                             Confirmed = orders.o.Confirmed == 1,
                             CardCode = orders.o.CardCode,
                             Quantity = orders.o.Quantity,

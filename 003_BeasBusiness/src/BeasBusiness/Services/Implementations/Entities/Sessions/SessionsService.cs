@@ -108,9 +108,22 @@ namespace BeasBusiness.Services.Implementations.Entities.Sessions
                 ExpiresAt = expiresAt,
             };
 
-            beasContext.Sessions.Add(session);
-            // The row is saved before mapping, so the returned DTO carries the stored values.
-            await beasContext.SaveChangesAsync();
+            // The row is saved before mapping, so the returned DTO carries the stored values. A sign-in
+            // at the same moment may take the same max + 1 id first: the next free id is taken then.
+            for (int attempt = 1; ; attempt++)
+            {
+                beasContext.Sessions.Add(session);
+                try
+                {
+                    await beasContext.SaveChangesAsync();
+                    break;
+                }
+                catch (DbUpdateException) when (attempt < 5)
+                {
+                    beasContext.Entry(session).State = EntityState.Detached;
+                    session.Id = await GetNextIdAsync();
+                }
+            }
 
             // PERF: compile-once per (type -> SessionMapper.FromDbToDto).
             return SessionMapper.FromDbToDto.CompileCached()(session);

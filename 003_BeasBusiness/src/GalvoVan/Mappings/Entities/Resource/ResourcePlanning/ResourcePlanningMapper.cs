@@ -1,6 +1,7 @@
 using System.Globalization;
 using BeasBusiness.Models.Resource.ResourcePlanning;
 using System.Linq.Expressions;
+using LinqKit;
 
 namespace BeasBusiness.Mappings.Entities.Resource.ResourcePlanning
 {
@@ -16,7 +17,8 @@ namespace BeasBusiness.Mappings.Entities.Resource.ResourcePlanning
             HoursOf.Compile().Invoke(minutes.Value).ToString("D2")
                 + ":" + (minutes.Value % 60).ToString("D2");
         
-        public static readonly Expression<Func<ResourcePlanningDB, ResourcePlanningDto>> FromDbToDto = db => new ResourcePlanningDto
+        /// <remarks>Expanded (LinqKit), so the HH:mm helpers stand inlined in the query rather than as compiled delegates.</remarks>
+        public static readonly Expression<Func<ResourcePlanningDB, ResourcePlanningDto>> FromDbToDto = ((Expression<Func<ResourcePlanningDB, ResourcePlanningDto>>)(db => new ResourcePlanningDto
         {
             Resource = db.Resource.Trim(),
             DateFrom = db.DateFrom,
@@ -25,13 +27,13 @@ namespace BeasBusiness.Mappings.Entities.Resource.ResourcePlanning
             MachinePersonCount = db.MachinePersonCount,
             Reason = db.Reason,
             CheckCalendar = db.CheckCalendar,
-            DayStart = Hhmm.Compile()(db.DayStartMinutes),
-            DayEnd = Hhmm.Compile()(db.DayEndMinutes),
+            DayStart = Hhmm.Invoke(db.DayStartMinutes),
+            DayEnd = Hhmm.Invoke(db.DayEndMinutes),
             CreatedTimestamp = db.CreatedTimestamp,
             CreatedUser = db.CreatedUser,
             ModifiedTimestamp = db.ModifiedTimestamp,
             ModifiedUser = db.ModifiedUser
-        };
+        })).Expand();
         
         // "HH:mm" -> minutes since midnight. Null/blank -> null.
         public static int? FromHhmm(string time)
