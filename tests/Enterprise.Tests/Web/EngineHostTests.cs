@@ -13,6 +13,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Enterprise.Tests.Web;
 
 /// <summary>The engine pool and the MRP run through the host, with the stand-in engine (stubs/BeasEngine/beas.exe).</summary>
+[Collection(StandInHost.Collection)]
 public class EngineHostTests
 {
     private static Task<System.Text.Json.JsonElement> StatusAsync(HttpClient client) =>

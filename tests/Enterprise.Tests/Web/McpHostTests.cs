@@ -16,9 +16,18 @@ using ModelContextProtocol.Protocol;
 
 namespace Enterprise.Tests.Web;
 
+/// <summary>
+/// The tests through these hosts run on their own, after the others: the hosts share the demo company, where parallel
+/// sign-ins of one user collide (SessionsService numbers sessions by max + 1) and revoke each other's sessions.
+/// </summary>
+[CollectionDefinition(StandInHost.Collection, DisableParallelization = true)]
+public class StandInHostCollection;
+
 /// <summary>The host Program.cs builds (Production, HTTPS as its cookie needs) on the stand-ins, with the given settings.</summary>
 public class StandInHost : WebApplicationFactory<Program>
 {
+    public const string Collection = "Web hosts on the stand-ins";
+
     private readonly IDictionary<string, string?> settings;
 
     public StandInHost(IDictionary<string, string?> settings)
@@ -64,6 +73,7 @@ public class StandInHost : WebApplicationFactory<Program>
 }
 
 /// <summary>The MCP server (Mcp:Enabled) at /mcp through the host, reached with the package's own client.</summary>
+[Collection(StandInHost.Collection)]
 public class McpHostTests(McpHostTests.Host host) : IClassFixture<McpHostTests.Host>
 {
     private const string ApiKey = "test-mcp-key-0123456789";
@@ -145,6 +155,8 @@ public class McpHostTests(McpHostTests.Host host) : IClassFixture<McpHostTests.H
         // The permission screen reads the catalog first, which brings it up to date with the program's declarations.
         Assert.Contains((await StandInHost.OkJsonAsync(manager.GetAsync("/api/system/Permissions"))).EnumerateArray(),
             p => StandInHost.Prop(p, "Code").GetString() == "mcp.write-tools");
+        // A grant left by an earlier run is taken back first.
+        await manager.DeleteAsync($"/api/system/UserPermissions/{beas}/mcp.write-tools");
         foreach (var (code, level) in new[] { ("items", "R"), ("work-orders", "F") })
             await StandInHost.OkJsonAsync(manager.PutAsJsonAsync("/api/system/UserPermissions", new { UserId = beas, PermissionCode = code, Level = level }));
         var order = new Dictionary<string, object?> { ["itemCode"] = item, ["quantity"] = 2, ["deliveryDate"] = "2027-01-15" };
@@ -213,6 +225,7 @@ public class McpHostTests(McpHostTests.Host host) : IClassFixture<McpHostTests.H
 }
 
 /// <summary>The API-key throttle at /mcp (its own host: the throttle counts per client address).</summary>
+[Collection(StandInHost.Collection)]
 public class McpApiKeyThrottleHostTests(McpApiKeyThrottleHostTests.Host host) : IClassFixture<McpApiKeyThrottleHostTests.Host>
 {
     public sealed class Host() : StandInHost(new Dictionary<string, string?>

@@ -23,8 +23,13 @@ public class WebhookPublishingSapClient(
     public async Task<HttpResponseMessage> DeleteAsync(string endpoint, string sapSessionId) =>
         await Published<object?>(endpoint, WebhookEventTypes.Deleted, null, await inner.DeleteAsync(endpoint, sapSessionId));
 
-    public Task<JsonDocument> PostAndReadAsync<T>(string endpoint, T body, string sapSessionId) =>
-        inner.PostAndReadAsync(endpoint, body, sapSessionId);
+    public async Task<JsonDocument> PostAndReadAsync<T>(string endpoint, T body, string sapSessionId)
+    {
+        // The inner client throws when the write fails, so reaching here means it was created.
+        var created = await inner.PostAndReadAsync(endpoint, body, sapSessionId);
+        await PublishAsync(endpoint, WebhookEventTypes.Created);
+        return created;
+    }
 
     public async Task<HttpResponseMessage> PostAsync<T>(string endpoint, T body) =>
         await Published(endpoint, WebhookEventTypes.Created, body, await inner.PostAsync(endpoint, body));
@@ -35,13 +40,23 @@ public class WebhookPublishingSapClient(
     public async Task<HttpResponseMessage> DeleteAsync(string endpoint) =>
         await Published<object?>(endpoint, WebhookEventTypes.Deleted, null, await inner.DeleteAsync(endpoint));
 
-    public Task<JsonDocument> PostAndReadAsync<T>(string endpoint, T body) => inner.PostAndReadAsync(endpoint, body);
+    public async Task<JsonDocument> PostAndReadAsync<T>(string endpoint, T body)
+    {
+        var created = await inner.PostAndReadAsync(endpoint, body);
+        await PublishAsync(endpoint, WebhookEventTypes.Created);
+        return created;
+    }
 
     private async Task<HttpResponseMessage> Published<T>(string endpoint, string verb, T body, HttpResponseMessage response)
     {
-        if (!response.IsSuccessStatusCode) return response;
+        if (response.IsSuccessStatusCode) await PublishAsync(endpoint, verb);
+        return response;
+    }
+
+    private async Task PublishAsync(string endpoint, string verb)
+    {
         var (resource, key) = SplitEndpoint(endpoint);
-        if (!registry.TryGetBySapResource(resource, out var descriptor) || descriptor == null) return response;
+        if (!registry.TryGetBySapResource(resource, out var descriptor) || descriptor == null) return;
         try
         {
             await publisher.PublishAsync(descriptor.EntityName.ToLowerInvariant() + "." + verb, key,
@@ -51,7 +66,6 @@ public class WebhookPublishingSapClient(
         {
             logger.LogError(ex, "Publishing the webhook event for {Endpoint} failed", endpoint);
         }
-        return response;
     }
 
     /// <summary>"Orders(12)/Lines" gives ("Orders", "12"); "Items('A1')" gives ("Items", "A1").</summary>
