@@ -1,10 +1,12 @@
 using System.Text.Json;
 using BeasBusiness.Data;
 using BeasBusiness.Models.BatchTracing;
+using BeasBusiness.Models.ExternalProduction;
 using BeasBusiness.Models.PurchaseOrder;
 using BeasBusiness.Models.WoStatus;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Services.Repositories.Views;
 using Enterprise.Tests.Outbound;
@@ -136,5 +138,30 @@ public class ViewServicesTests(OutboundFactory factory) : IClassFixture<Outbound
 
         var row = Assert.Single(rows);
         Assert.Equal(($"PurchaseOrder|{Run}|0", 12m, true, "S1"), (row.Key, row.Quantity, row.Released, row.CardCode));
+    }
+
+    [Fact]
+    public async Task External_production_lists_an_open_subcontracted_operation_with_what_is_ordered_and_still_open()
+    {
+        var (scope, db) = Company();
+        using var _ = scope;
+        await using var tx = await db.Database.BeginTransactionAsync();
+        var buy = $"EP{Run}";
+        await db.Database.ExecuteSqlAsync($"""INSERT INTO "OITM" ("ItemCode","ItemName") VALUES ({buy}, 'coating')""");
+        db.WorkOrders.Add(Blank(new WorkOrderDB { DocEntry = Run }));
+        db.WorkOrdersPositions.Add(Blank(new WorkOrderPositionDB { DocEntry = Run, LineNumber = 1, ItemCode = "PART", QuantityPlanned = 10 }));
+        db.WorkOrderRoutings.Add(Blank(new WorkOrderRoutingDB { DocEntry = Run, LineNumber = 1, PosId = 10, SubcontractFlag = "J", VendorCode = "S1", SubcontractItemCode = buy }));
+        db.WorkOrderRoutings.Add(Blank(new WorkOrderRoutingDB { DocEntry = Run, LineNumber = 1, PosId = 20, SubcontractFlag = "N" }));
+        db.PurchaseOrders.Add(Blank(new PurchaseOrderDB { DocEntry = Run, DocNum = Run, CardCode = "S1", Canceled = "N" }));
+        db.PurchaseOrderLines.Add(Blank(new PurchaseOrderLineDB { DocEntry = Run, LineNum = 0, ItemCode = buy, Quantity = 4, WoId = Run, WoPosId = 1, WoOperationId = 10, WoProduceQuantity = -1 }));
+        await db.SaveChangesAsync();
+        var external = scope.ServiceProvider.GetRequiredService<IExternalProductionRepository>();
+
+        var result = await external.LoadExternalProductionAsync(new ExternalProductionRequest { WorkOrderId = Run });
+
+        var line = Assert.Single(result.Results);
+        Assert.Equal((10, 10m, 4m, 6m, false, buy), (line.OperationId, line.PlannedQuantity, line.OrderedQuantity, line.OpenQuantity, line.IsFullyOrdered, line.PurchaseItemCode));
+        Assert.Null(line.BlockedReasonKey);
+        Assert.Empty((await external.LoadExternalProductionAsync(new ExternalProductionRequest { WorkOrderId = Run, SupplierCode = "OTHER" })).Results);
     }
 }

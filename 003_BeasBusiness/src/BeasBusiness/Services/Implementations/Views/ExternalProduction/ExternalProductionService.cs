@@ -237,7 +237,7 @@ public partial class ExternalProductionService : IExternalProductionRepository
         {
             var found = await context.Items.AsNoTracking()
                 .Where(i => batch.Contains(i.ItemCode))
-                .Select(i => new PurchaseItem(i.ItemCode, i.ItemName, i.InventoryUoMEntry, i.DefaultWarehouse))
+                .Select(i => new PurchaseItem(i.ItemCode, i.ItemName, i.InventoryUoMCode, i.DefaultWarehouse))
                 .ToListAsync(ct);
 
             items.AddRange(found);
