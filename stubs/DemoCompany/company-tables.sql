@@ -20,3 +20,23 @@ ALTER TABLE "OHEM" ADD COLUMN IF NOT EXISTS "userId" integer;
 ALTER TABLE "OHEM" ADD COLUMN IF NOT EXISTS "picture" varchar(200);
 CREATE TABLE IF NOT EXISTS "OADP" ("BitmapPath" varchar(254));
 INSERT INTO "OADP" ("BitmapPath") SELECT NULL WHERE NOT EXISTS (SELECT 1 FROM "OADP");
+-- What the precalculation engine's SQL (Others/Precalculation/Engine) reads besides the model: item UDFs (HANA's
+-- U_beas_ names), price per unit (ITM9), agreement lines' units and periods (OAT1, OAT2, OOAT), special prices per
+-- unit (SPP2) and inventory layers (IVL1).
+ALTER TABLE "OITM" ADD COLUMN IF NOT EXISTS "U_beas_text_d" varchar(254);
+ALTER TABLE "OITM" ADD COLUMN IF NOT EXISTS "U_beas_text_eng" varchar(254);
+ALTER TABLE "OITM" ADD COLUMN IF NOT EXISTS "U_beas_verfb" varchar(254);
+ALTER TABLE "OAT1" ADD COLUMN IF NOT EXISTS "UomCode" varchar(20);
+ALTER TABLE "OAT1" ADD COLUMN IF NOT EXISTS "UomEntry" integer;
+ALTER TABLE "OOAT" ADD COLUMN IF NOT EXISTS "StartDate" timestamp;
+ALTER TABLE "SPP2" ADD COLUMN IF NOT EXISTS "UomEntry" integer;
+CREATE TABLE IF NOT EXISTS "ITM9" ("ItemCode" varchar(50), "PriceList" smallint, "UomEntry" integer, "Price" numeric(19,6), "Currency" varchar(3));
+CREATE TABLE IF NOT EXISTS "OAT2" ("AgrNo" integer, "AgrLnNum" integer, "FromDate" timestamp, "ToDate" timestamp);
+CREATE TABLE IF NOT EXISTS "IVL1" ("TransSeq" integer, "LayerID" integer, "CalcPrice" numeric(19,6), "LayerInQty" numeric(19,6), "LayerOutQ" numeric(19,6));
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "DirectRate" varchar(1);
+ALTER TABLE "OCRY" ADD COLUMN IF NOT EXISTS "IsEC" varchar(1);
+ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "ItemCode" varchar(50);
+ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "Warehouse" varchar(8);
+ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "OpenQty" numeric(19,6);
+ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "OpenValue" numeric(19,6);
+ALTER TABLE "OIVL" ADD COLUMN IF NOT EXISTS "Price" numeric(19,6);

@@ -40,6 +40,13 @@ internal static class MaintenanceChangeLog
         };
 
     /// <summary>
+    /// Builds the creation record of an object that has none yet (created before the log was
+    /// kept), so that its log starts with an entry.
+    /// </summary>
+    public static ChangeLogChangeEntry Reconstructed(int maintenanceNumber, string origin)
+        => Created(maintenanceNumber, null, null, origin);
+
+    /// <summary>
     /// Builds the changed-field records of a tracked entity.
     /// Modified columns with an unchanged value and audit-trail columns are excluded.
     /// </summary>

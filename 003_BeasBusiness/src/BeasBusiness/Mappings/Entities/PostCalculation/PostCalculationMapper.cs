@@ -67,7 +67,7 @@ namespace BeasBusiness.Mappings.Entities.PostCalculation
         /// The domain object has no Id or audit fields, so callers must keep track of which record
         /// is being updated.
         /// </summary>
-        public static PostCalculationDomain FromDtoToDomain(PostCalculationDto dto)
+        public static PostCalculationDomain FromDtoToDomain(this PostCalculationDto dto)
         {
             return new PostCalculationDomain
             {
@@ -109,7 +109,7 @@ namespace BeasBusiness.Mappings.Entities.PostCalculation
         /// Overwrites the settings fields of an existing entity in place; Id, runs and audit
         /// columns are left untouched.
         /// </summary>
-        public static void FromDomainToDb(PostCalculationDomain domain, PostCalculationDB db)
+        public static void FromDomainToDb(this PostCalculationDomain domain, PostCalculationDB db)
         {
             // Only Description is trimmed on save; CalculationType and Valuation are written as
             // given and trimmed only when read.

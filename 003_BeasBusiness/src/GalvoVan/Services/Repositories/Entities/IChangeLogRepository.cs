@@ -20,4 +20,13 @@ public interface IChangeLogRepository
   /// </summary>
   Task<IReadOnlyList<int>> WriteChangesAsync(
     IReadOnlyCollection<ChangeLogChangeEntry> entries, CancellationToken ct = default);
+
+  /// <summary>True when a change-log row exists for the type and the first identifier.</summary>
+  Task<bool> ExistsForMaintenanceNumberAsync(string type, string key, CancellationToken ct = default);
+
+  /// <summary>The rows of the type and the first identifier, newest first.</summary>
+  Task<List<ChangeLogEntryDto>> GetByTypeAndKeyAsync(string type, string key, CancellationToken ct = default);
+
+  /// <summary>The rows of the type and the first identifier, newest first.</summary>
+  Task<List<ChangeLogEntryDto>> GetByEntityKeyAsync(string type, string key, CancellationToken ct = default);
 }

@@ -198,6 +198,21 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     }
 
     /// <summary>
+    /// Sets the short variant (A to Z) of the calculation and recalculates it, so that only the
+    /// lines whose variant definition admits it count.
+    /// </summary>
+    public async Task ReplaceVariantAsync(int precalculationId, string variant, CancellationToken ct = default)
+    {
+        var header = await beasContext.Precalculations.FirstAsync(x => x.Id == precalculationId, ct);
+        header.ShortVariant = variant.Trim().ToUpperInvariant();
+        await InTransactionAsync(async () =>
+        {
+            await beasContext.SaveChangesAsync(ct);
+            await calculator.RecalculateAsync(precalculationId, ct);
+        }, ct);
+    }
+
+    /// <summary>
     /// Applies the root item's calculation schema to the calculation and its items.
     /// Unlike <see cref="ReplaceSchemaAsync"/> the schema itself is taken from the root item
     /// and the header's schema and template flags are left as they are.

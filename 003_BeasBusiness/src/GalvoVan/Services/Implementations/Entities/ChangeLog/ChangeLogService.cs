@@ -49,6 +49,29 @@ namespace BeasBusiness.Services.Implementations.Entities.ChangeLog
             return WriteRowsAsync(rows, ct);
         }
 
+        public Task<bool> ExistsForMaintenanceNumberAsync(string type, string key, CancellationToken ct = default) =>
+            beasContext.ChangeLogs.AsNoTracking().AnyAsync(x => x.Type == type && x.Identifier1 == key, ct);
+
+        public Task<List<ChangeLogEntryDto>> GetByTypeAndKeyAsync(string type, string key, CancellationToken ct = default) =>
+            beasContext.ChangeLogs.AsNoTracking()
+                .Where(x => x.Type == type && x.Identifier1 == key)
+                .OrderByDescending(x => x.ChangedTimestamp).ThenByDescending(x => x.Number)
+                .Select(x => new ChangeLogEntryDto
+                {
+                    ChangeNumber = x.Number,
+                    ChangeType = x.ChangeType,
+                    FieldName = x.FieldName,
+                    OldValue = x.OldValue,
+                    NewValue = x.NewValue,
+                    ChangedAt = x.ChangedTimestamp,
+                    ChangedBy = x.ChangedUser,
+                    Identifier2 = x.Identifier2
+                })
+                .ToListAsync(ct);
+
+        public Task<List<ChangeLogEntryDto>> GetByEntityKeyAsync(string type, string key, CancellationToken ct = default) =>
+            GetByTypeAndKeyAsync(type, key, ct);
+
         private async Task<IReadOnlyList<int>> WriteRowsAsync(IReadOnlyList<ChangeLogDB> rows, CancellationToken ct)
         {
             // Nothing to write means no transaction and no number read.

@@ -236,7 +236,7 @@ public class PrecalculationCalculator : IPrecalculationCalculator
         // language the texts are picked from, and a logger so a script's output shows in the server log.
         loaded.Environment.ScriptHost = new BeasScriptHost(
             httpContextAccessor?.HttpContext?.User.FindFirst("UserCode")?.Value,
-            DesktopLanguageMap.FromCulture(System.Globalization.CultureInfo.CurrentUICulture),
+            DesktopLanguageMap.FromCulture(global::System.Globalization.CultureInfo.CurrentUICulture),
             logger);
         var engine = new PkEngine(loaded.Buffer, loaded.Environment);
         // SetScale runs before the first Calculate, so every pricing pass works at the chosen
@@ -300,7 +300,7 @@ public class PrecalculationCalculator : IPrecalculationCalculator
                 // Numeric columns arrive as decimals. ChangeType narrows them to the property's
                 // own type, so an int column with 12.7 converts to 13, and a value outside that
                 // type's range throws rather than wrapping.
-                value = number is { } n ? Convert.ChangeType(n, type, System.Globalization.CultureInfo.InvariantCulture) : null;
+                value = number is { } n ? Convert.ChangeType(n, type, global::System.Globalization.CultureInfo.InvariantCulture) : null;
             }
 
             property.SetValue(entity, value);

@@ -30,8 +30,8 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
             // allows group separators, so after the replacement "1,234.5" becomes "1.234.5" and
             // fails, moving on to the next key.
             foreach (var key in keys)
-                if (values.TryGetValue(key, out var value) && value != "" && decimal.TryParse(value.Replace(',', '.'), System.Globalization.NumberStyles.Number,
-                        System.Globalization.CultureInfo.InvariantCulture, out var number)) return number;
+                if (values.TryGetValue(key, out var value) && value != "" && decimal.TryParse(value.Replace(',', '.'), global::System.Globalization.NumberStyles.Number,
+                        global::System.Globalization.CultureInfo.InvariantCulture, out var number)) return number;
             return null;
         }
 

@@ -13,7 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 {
 	public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
 	{
-		public async Task<PrecalculationStructureChangeDto> InsertLineAsync(int precalculationId, PrecalculationInsertObjectDto dto, string currentUser, CancellationToken ct = default)
+		public async Task<PrecalculationStructureChangeDto> InsertAsync(int precalculationId, PrecalculationInsertObjectDto dto, string? currentUser = null, CancellationToken ct = default)
 		{
 			if (!InsertTypes.Contains(dto.Type))
 				throw new ValidationException($"Unknown structure object type {dto.Type}.");

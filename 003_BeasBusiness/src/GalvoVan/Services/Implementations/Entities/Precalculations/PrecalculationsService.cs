@@ -73,7 +73,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
                 }
             }
 
-            domain.Validate(isNew: true, quantityChanged: true);
+            domain.Validate(isNew: true, lotSizeChanged: true);
             await ValidateReferencesAsync(domain, isNew: true);
 
             // A transaction is opened only on a relational provider and only when none is running,
@@ -140,7 +140,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 
             // Quantity rules only check quantity 1 when it actually changed, so stored records
             // with old values can still be edited.
-            domain.Validate(isNew: false, quantityChanged: domain.Quantity1 != entity.Quantity1);
+            domain.Validate(isNew: false, lotSizeChanged: domain.Quantity1 != entity.Quantity1);
             await ValidateReferencesAsync(domain, isNew: false);
 
             // the previous customer and inputs decide below whether the name, the waste and the
@@ -211,7 +211,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
                 (domain.Quantity2.GetValueOrDefault() != stored.Quantity2.GetValueOrDefault() ||
                  domain.Quantity3.GetValueOrDefault() != stored.Quantity3.GetValueOrDefault() ||
                  domain.Quantity4.GetValueOrDefault() != stored.Quantity4.GetValueOrDefault()))
-                throw new System.ComponentModel.DataAnnotations.ValidationException(
+                throw new global::System.ComponentModel.DataAnnotations.ValidationException(
                     "The calculation schema keeps no scale prices: quantities 2 to 4 cannot be changed.");
 
             // Every scale price follows the first price, overriding whatever was sent.
@@ -309,12 +309,12 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
             // Only typed values are checked, so a negative value already stored does not block
             // other edits.
             if (sent.Where((_, i) => typed[i]).Any(waste => waste < 0))
-                throw new System.ComponentModel.DataAnnotations.ValidationException(
+                throw new global::System.ComponentModel.DataAnnotations.ValidationException(
                     "A cut-off quantity must not be negative.");
 
             // without best offers only the first step is possible
             if (noScalePrices && typed.Skip(1).Contains(true))
-                throw new System.ComponentModel.DataAnnotations.ValidationException(
+                throw new global::System.ComponentModel.DataAnnotations.ValidationException(
                     "The calculation schema keeps no scale prices: cut-off quantities 2 to 4 cannot be changed.");
 
             if (typed[0]) entity.Waste1 = sent[0];
@@ -367,7 +367,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
             var usedOrderId = await beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .Where(x => x.PrecalculationId == id)
-                .Select(x => x.DocEntry)
+                .Select(x => (int?)x.DocEntry)
                 .FirstOrDefaultAsync();
 
             if (usedOrderId is not null)
@@ -473,7 +473,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
             {
                 // Purchased items are refused unless the setup enables them with J.
                 if (setup.GetValueOrDefault("assistkaufteil") != "J")
-                    throw new System.ComponentModel.DataAnnotations.ValidationException(
+                    throw new global::System.ComponentModel.DataAnnotations.ValidationException(
                         "Calculating purchased items is not allowed. It can be enabled in the configuration wizard (assistkaufteil).");
 
                 defaults.ManualWeight = true;
@@ -607,7 +607,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
             // All problems are joined into one message so the caller sees every failing reference
             // at once.
             if (problems.Count > 0)
-                throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", problems));
+                throw new global::System.ComponentModel.DataAnnotations.ValidationException(string.Join(" ", problems));
         }
 
         /// <summary>
@@ -635,5 +635,23 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
                 }
             }
         }
+
+        /// <summary>The setup variables the create form's defaults read (global values).</summary>
+        private static readonly string[] SetupKeys =
+        [
+            "kalk_schema", "kalk_bewertung", "kalk_bewertung2", "kalk_bsonderpreis",
+            "kalk_bblanketagreementprice", "assistkaufteil", "kalk_ekbewertung", "item_routing_choose"
+        ];
+
+        private async Task<IReadOnlyDictionary<string, string>> ReadSetupAsync(CancellationToken ct) =>
+            await new global::BeasBusiness.Services.Implementations.System.SystemSettings.SystemSettingsService(beasContext)
+                .GetMapAsync(SetupKeys);
+
+        /// <summary>
+        /// Default display lot size and factor of the standard analyses: the values the
+        /// precalculation store fills into a header that has none (<c>PkStore</c>, 1 and 1).
+        /// </summary>
+        private static Task<(int?, decimal?)> ReadDisplayDefaultsAsync(CancellationToken ct) =>
+            Task.FromResult<(int?, decimal?)>((1, 1m));
     }
 }

@@ -43,7 +43,7 @@ public class ExternalMaintenancesService : IExternalMaintenancesRepository
     {
         MaintenanceObjectDB? entity = await beasContext.MaintenanceObjects.AsNoTracking()
             .FirstOrDefaultAsync(x => x.MaintenanceNumber == maintenanceNumber && x.Type == TypeValue);
-        return entity?.FromDbToDto();
+        return entity == null ? null : ExpressionCompileCache.CompileCached(ExternalMaintenanceMapper.FromDbToDto)(entity);
     }
 
     /// <inheritdoc />
@@ -73,7 +73,7 @@ public class ExternalMaintenancesService : IExternalMaintenancesRepository
 
         beasContext.MaintenanceObjects.Add(entity);
         await SaveWithChangeLogAsync([MaintenanceChangeLog.Created(entity.MaintenanceNumber, null, currentUser, ChangeLogOrigin)]);
-        return entity.FromDbToDto();
+        return ExpressionCompileCache.CompileCached(ExternalMaintenanceMapper.FromDbToDto)(entity);
     }
 
     /// <inheritdoc />
@@ -103,7 +103,7 @@ public class ExternalMaintenancesService : IExternalMaintenancesRepository
         }
 
         await SaveWithChangeLogAsync(changes);
-        return entity.FromDbToDto();
+        return ExpressionCompileCache.CompileCached(ExternalMaintenanceMapper.FromDbToDto)(entity);
     }
 
     /// <inheritdoc />

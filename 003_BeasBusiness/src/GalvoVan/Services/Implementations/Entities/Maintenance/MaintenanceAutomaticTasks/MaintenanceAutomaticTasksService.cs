@@ -109,7 +109,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
             // transaction.
             await using Microsoft.EntityFrameworkCore.Storage.IDbContextTransaction? tx =
                 beasContext.Database.IsRelational()
-                    ? await beasContext.Database.BeginTransactionAsync(System.Data.IsolationLevel.Serializable)
+                    ? await beasContext.Database.BeginTransactionAsync(global::System.Data.IsolationLevel.Serializable)
                     : null;
 
             // Names are compared trimmed, so an existing row padded with spaces still counts as

@@ -82,7 +82,7 @@ public class WorkOrderPostCalculationsService : IWorkOrderPostCalculationsReposi
 
     // The script host uses the current UI culture of the request thread, so scripts see the
     // caller's language.
-    data.ScriptHost = new BeasScriptHost(user, DesktopLanguageMap.FromCulture(System.Globalization.CultureInfo.CurrentUICulture), logger);
+    data.ScriptHost = new BeasScriptHost(user, DesktopLanguageMap.FromCulture(global::System.Globalization.CultureInfo.CurrentUICulture), logger);
     // With no dictionary, Translate stays null and strings are used untranslated.
     data.Translate = dictionary is null ? null : await dictionary.ForUserInterfaceAsync(ct);
 
