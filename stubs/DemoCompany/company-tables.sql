@@ -24,3 +24,23 @@ INSERT INTO "OADP" ("BitmapPath") SELECT NULL WHERE NOT EXISTS (SELECT 1 FROM "O
 -- The item's stock per warehouse location that the reservations' hand-written SQL reads unquoted (FROM ITW1),
 -- hence in lower case here.
 CREATE TABLE IF NOT EXISTS itw1 ("ItemCode" varchar(50) NOT NULL, "WhsCode" varchar(8) NOT NULL, "AbsEntry" integer NOT NULL, "OnHandQty" numeric(19,6));
+-- What the precalculation engine's SQL (Others/Precalculation/Engine) reads besides the model: item UDFs (HANA's
+-- U_beas_ names), price per unit (ITM9), agreement lines' units and periods (OAT1, OAT2, OOAT), special prices per
+-- unit (SPP2) and inventory layers (IVL1).
+ALTER TABLE "OITM" ADD COLUMN IF NOT EXISTS "U_beas_text_d" varchar(254);
+ALTER TABLE "OITM" ADD COLUMN IF NOT EXISTS "U_beas_text_eng" varchar(254);
+ALTER TABLE "OITM" ADD COLUMN IF NOT EXISTS "U_beas_verfb" varchar(254);
+ALTER TABLE "OAT1" ADD COLUMN IF NOT EXISTS "UomCode" varchar(20);
+ALTER TABLE "OAT1" ADD COLUMN IF NOT EXISTS "UomEntry" integer;
+ALTER TABLE "OOAT" ADD COLUMN IF NOT EXISTS "StartDate" timestamp;
+ALTER TABLE "SPP2" ADD COLUMN IF NOT EXISTS "UomEntry" integer;
+CREATE TABLE IF NOT EXISTS "ITM9" ("ItemCode" varchar(50), "PriceList" smallint, "UomEntry" integer, "Price" numeric(19,6), "Currency" varchar(3));
+CREATE TABLE IF NOT EXISTS "OAT2" ("AgrNo" integer, "AgrLnNum" integer, "FromDate" timestamp, "ToDate" timestamp);
+CREATE TABLE IF NOT EXISTS "IVL1" ("TransSeq" integer, "LayerID" integer, "CalcPrice" numeric(19,6), "LayerInQty" numeric(19,6), "LayerOutQ" numeric(19,6));
+ALTER TABLE "OADM" ADD COLUMN IF NOT EXISTS "DirectRate" varchar(1);
+ALTER TABLE "OCRY" ADD COLUMN IF NOT EXISTS "IsEC" varchar(1);
+ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "ItemCode" varchar(50);
+ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "Warehouse" varchar(8);
+ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "OpenQty" numeric(19,6);
+ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "OpenValue" numeric(19,6);
+ALTER TABLE "OIVL" ADD COLUMN IF NOT EXISTS "Price" numeric(19,6);
