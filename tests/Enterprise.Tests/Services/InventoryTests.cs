@@ -1,16 +1,19 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.BatchNumber;
+using BeasBusiness.Models.BeasInventoryMovement;
 using BeasBusiness.Models.BillOfMaterialHeader;
 using BeasBusiness.Models.BinLocation;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.StockMovement;
 using BeasBusiness.Models.Warehouse;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Services.Implementations.Entities.Batches.BatchStocks;
 using BeasBusiness.Services.Implementations.Entities.InventoryTransactions;
 using BeasBusiness.Services.Implementations.Entities.Items.ItemMaterials;
 using BeasBusiness.Services.Implementations.System.SystemSettings;
+using BeasBusiness.Services.Implementations.Views.InventoryMovements;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,7 +22,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 namespace Enterprise.Tests.Services;
 
 /// <summary>
-/// Inventory jobs (batch stock, bills of materials, inventory transactions) on the demo company that
+/// Inventory jobs (batch stock, bills of materials, inventory transactions and movements) on the demo company that
 /// scripts/test.sh brings up; each test writes inside a transaction that is rolled back.
 /// </summary>
 public class InventoryTests
@@ -113,6 +116,25 @@ public class InventoryTests
 
         Assert.Equal(("INVENTORY_TRANSACTIONS.REFUSED_NOT_ENOUGH_STOCK", "T_B", 2), (refusal!.ReasonKey, refusal.ReasonDetail, refusal.LineNumber));
         Assert.Null(unknown);
+    }
+
+    [Fact]
+    public async Task Inventory_movements_list_beas_receipts_and_issues_newest_first()
+    {
+        await WithDb(async db =>
+        {
+            db.BeasInventoryMovements.AddRange(
+                new BeasInventoryMovementDB { TransNum = 990201, ItemCode = "T_MOVED", In0Out1 = 1, Quantity = 2, Warehouse = "T_W1", DocDate = DateTime.Today.AddDays(-1), TransType = 60 },
+                new BeasInventoryMovementDB { TransNum = 990202, ItemCode = "T_MOVED", In0Out1 = 0, Quantity = 5, Warehouse = "T_W1", DocDate = DateTime.Today, TransType = 59 },
+                new BeasInventoryMovementDB { TransNum = 990203, ItemCode = "T_MOVED", In0Out1 = 0, Quantity = 7, Warehouse = "T_W9", DocDate = DateTime.Today, TransType = 59 });
+            await db.SaveChangesAsync();
+            var service = new InventoryMovementsService(db, null!, NullLogger<InventoryMovementsService>.Instance);
+
+            var page = await service.GetMovements(new StockMovementQueryDto { ItemCodes = "T_MOVED", Warehouse = "T_W1", Page = 1, MaxToShow = 50 }, CancellationToken.None);
+
+            Assert.Equal(2, page.TotalCount);
+            Assert.Equal([(5m, 0m), (0m, 2m)], page.Results.Select(r => (r.InQty, r.OutQty)));
+        });
     }
 
     private static ItemMaterialDto Line(string itemCode, string material) =>

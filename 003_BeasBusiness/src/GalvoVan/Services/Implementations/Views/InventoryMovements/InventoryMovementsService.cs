@@ -1,4 +1,6 @@
 using BeasBusiness.Data;
+using BeasBusiness.Models.BeasInventoryMovement;
+using BeasBusiness.Models.SapInventoryMovement;
 using BeasBusiness.Models.StockMovement;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Others.Utils;
@@ -147,6 +149,138 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryMovements
 			return await db.CompanyInfo.AsNoTracking()
 				.Select(x => x.MainCurrency ?? "")
 				.FirstOrDefaultAsync(cancellationToken) ?? "";
+		}
+			/// <summary>
+		/// SAP's stock postings (B1_OinmWithBinTransfer), filtered by item, batch or serial number,
+		/// warehouse and document date. Only with a batch or serial number do the rows carry it: the
+		/// postings are then narrowed to the document lines whose batch or serial log names it.
+		/// </summary>
+		private IQueryable<StockMovementDto> BuildSapQuery(string[]? itemCodes, string? batchSerial, string? warehouse, DateTime? dateFrom, DateTime? dateTo, string mainCurrency)
+		{
+			IQueryable<SapInventoryMovementDB> movements = db.SapInventoryMovements.AsNoTracking();
+			if (itemCodes != null) movements = movements.Where(m => itemCodes.Contains(m.ItemCode!));
+			if (!string.IsNullOrWhiteSpace(warehouse)) movements = movements.Where(m => m.Warehouse == warehouse);
+			if (dateFrom != null) movements = movements.Where(m => m.DocDate >= dateFrom.Value.Date);
+			if (dateTo != null) movements = movements.Where(m => m.DocDate < dateTo.Value.Date.AddDays(1));
+
+			string number = (batchSerial ?? "").Trim();
+			if (number.Length > 0)
+			{
+				IQueryable<int> batchSystemNumbers = db.BatchNumbers.Where(b => b.DistNumber == number).Select(b => b.SysNumber ?? 0);
+				IQueryable<int> serialSystemNumbers = db.SerialNumbers.Where(s => s.DistNumber == number).Select(s => s.SysNumber ?? 0);
+				var loggedLines =
+					from log in db.InventoryTransactionLogs.AsNoTracking()
+					join line in db.InventoryTransactionLogLines.AsNoTracking() on log.LogEntry equals line.LogEntry
+					where batchSystemNumbers.Contains(line.SysNumber ?? 0) || serialSystemNumbers.Contains(line.SysNumber ?? 0)
+					select new { log.ItemCode, log.DocType, log.DocEntry, log.DocLine };
+				movements = movements.Where(m => loggedLines.Any(l => l.ItemCode == m.ItemCode && l.DocType == m.TransType && l.DocEntry == m.CreatedBy && l.DocLine == m.DocLineNum));
+			}
+
+			return from m in movements
+				   from i in db.Items.AsNoTracking().Where(i => i.ItemCode == m.ItemCode).DefaultIfEmpty()
+				   from u in db.SapUsers.AsNoTracking().Where(u => u.UserId == m.UserSign).DefaultIfEmpty()
+				   select new StockMovementDto
+				   {
+					   ItemCode = m.ItemCode ?? "",
+					   Description = m.Description ?? "",
+					   BaseRef = m.BaseRef ?? "",
+					   // OINM's CreatedBy holds the entry of the document that posted the line.
+					   DocNum = m.CreatedBy ?? 0,
+					   DocLineNum = m.DocLineNum,
+					   DocDate = m.DocDate,
+					   DistNumber = number,
+					   MnfSerial = "",
+					   LotNumber = "",
+					   InQty = m.InQty ?? 0,
+					   OutQty = m.OutQty ?? 0,
+					   CalcInQty = m.InQty ?? 0,
+					   CalcOutQty = m.OutQty ?? 0,
+					   Price = m.Price ?? 0,
+					   InvPLPrice = m.InvPLPrice ?? 0,
+					   CalcPrice = m.CalcPrice ?? 0,
+					   Currency = m.Currency ?? "",
+					   ProjectCode = m.ProjectCode ?? "",
+					   CardName = m.CardName ?? "",
+					   CardCode = m.CardCode ?? "",
+					   Ref1 = m.Ref1 ?? "",
+					   Ref2 = m.Ref2 ?? "",
+					   Comments = m.Comments ?? "",
+					   JrnlMemo = m.JrnlMemo ?? "",
+					   Warehouse = m.Warehouse ?? "",
+					   BinLocation = "",
+					   InvPLCurrency = m.InvPLCurrency ?? "",
+					   MainCurrency = mainCurrency,
+					   InvntryUom = i != null ? i.InventoryUoMCode ?? "" : "",
+					   TransNum = m.TransNum,
+					   TransType = m.TransType,
+					   UserName = u != null ? u.UserName ?? "" : "",
+					   PersonId = "",
+					   PersonDisplayName = "",
+					   StationName = "",
+					   U_znr = i != null ? i.DrawingNumber ?? "" : "",
+					   U_din = "",
+					   U_match = i != null ? i.MatchCode ?? "" : "",
+					   U_wst_id = ""
+				   };
+		}
+
+		/// <summary>
+		/// BEAS's own stock postings (BEAS_OINM), filtered by item, warehouse and document date;
+		/// In0Out1 0 is a receipt, 1 an issue.
+		/// </summary>
+		private IQueryable<StockMovementDto> BuildBeasQuery(string[]? itemCodes, string? warehouse, DateTime? dateFrom, DateTime? dateTo, string mainCurrency)
+		{
+			IQueryable<BeasInventoryMovementDB> movements = db.BeasInventoryMovements.AsNoTracking();
+			if (itemCodes != null) movements = movements.Where(m => itemCodes.Contains(m.ItemCode!));
+			if (!string.IsNullOrWhiteSpace(warehouse)) movements = movements.Where(m => m.Warehouse == warehouse);
+			if (dateFrom != null) movements = movements.Where(m => m.DocDate >= dateFrom.Value.Date);
+			if (dateTo != null) movements = movements.Where(m => m.DocDate < dateTo.Value.Date.AddDays(1));
+
+			return from m in movements
+				   from i in db.Items.AsNoTracking().Where(i => i.ItemCode == m.ItemCode).DefaultIfEmpty()
+				   from p in db.Personnel.AsNoTracking().Where(p => p.PersId == m.PersId).DefaultIfEmpty()
+				   select new StockMovementDto
+				   {
+					   ItemCode = m.ItemCode ?? "",
+					   Description = i != null ? i.ItemName ?? "" : "",
+					   BaseRef = m.BaseRef ?? "",
+					   DocNum = 0,
+					   DocLineNum = m.DocLineNum ?? 0,
+					   DocDate = m.DocDate,
+					   DistNumber = "",
+					   MnfSerial = "",
+					   LotNumber = "",
+					   InQty = m.In0Out1 == 0 ? m.Quantity ?? 0 : 0,
+					   OutQty = m.In0Out1 == 1 ? m.Quantity ?? 0 : 0,
+					   CalcInQty = m.In0Out1 == 0 ? m.Quantity ?? 0 : 0,
+					   CalcOutQty = m.In0Out1 == 1 ? m.Quantity ?? 0 : 0,
+					   Price = 0,
+					   InvPLPrice = 0,
+					   CalcPrice = 0,
+					   Currency = "",
+					   ProjectCode = "",
+					   CardName = "",
+					   CardCode = "",
+					   Ref1 = "",
+					   Ref2 = m.Ref2 ?? "",
+					   Comments = m.Comments ?? "",
+					   JrnlMemo = "",
+					   Warehouse = m.Warehouse ?? "",
+					   BinLocation = "",
+					   InvPLCurrency = "",
+					   MainCurrency = mainCurrency,
+					   InvntryUom = i != null ? i.InventoryUoMCode ?? "" : "",
+					   TransNum = m.TransNum,
+					   TransType = m.TransType,
+					   UserName = m.ErfUser ?? "",
+					   PersonId = m.PersId ?? "",
+					   PersonDisplayName = p != null ? p.DisplayName ?? "" : "",
+					   StationName = m.StationId ?? "",
+					   U_znr = i != null ? i.DrawingNumber ?? "" : "",
+					   U_din = "",
+					   U_match = i != null ? i.MatchCode ?? "" : "",
+					   U_wst_id = ""
+				   };
 		}
 	}
 }
