@@ -6,12 +6,14 @@ using BeasBusiness.Models.BinLocation;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.PurchaseRequest;
 using BeasBusiness.Models.StockMovement;
 using BeasBusiness.Models.Warehouse;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Services.Implementations.Entities.Batches.BatchStocks;
 using BeasBusiness.Services.Implementations.Entities.InventoryTransactions;
 using BeasBusiness.Services.Implementations.Entities.Items.ItemMaterials;
+using BeasBusiness.Services.Implementations.Entities.PurchaseRequests;
 using BeasBusiness.Services.Implementations.System.SystemSettings;
 using BeasBusiness.Services.Implementations.Views.InventoryMovements;
 using Microsoft.EntityFrameworkCore;
@@ -22,7 +24,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 namespace Enterprise.Tests.Services;
 
 /// <summary>
-/// Inventory jobs (batch stock, bills of materials, inventory transactions and movements) on the demo company that
+/// Inventory jobs (batch stock, bills of materials, purchase requests, inventory transactions and movements) on the demo company that
 /// scripts/test.sh brings up; each test writes inside a transaction that is rolled back.
 /// </summary>
 public class InventoryTests
@@ -116,6 +118,23 @@ public class InventoryTests
 
         Assert.Equal(("INVENTORY_TRANSACTIONS.REFUSED_NOT_ENOUGH_STOCK", "T_B", 2), (refusal!.ReasonKey, refusal.ReasonDetail, refusal.LineNumber));
         Assert.Null(unknown);
+    }
+
+    [Fact]
+    public async Task Purchase_request_is_stored_in_inventory_units_and_listed_in_purchase_units()
+    {
+        await WithDb(async db =>
+        {
+            db.Items.Add(new ItemDB { ItemCode = "T_BUY", ItemName = "bought", PurchaseItem = "Y", PurchaseConversionFactor = 12, PurchaseUoM = "box" });
+            await db.SaveChangesAsync();
+            var service = new PurchaseRequestsService(db, null!, null!, TimeProvider.System, NullLogger<PurchaseRequestsService>.Instance);
+
+            var created = await service.CreateAsync(new PurchaseRequestCreateDto { ItemCode = "T_BUY", PurchaseQuantity = 3, Price = 2 }, "tester");
+            await Assert.ThrowsAsync<ArgumentException>(() => service.CreateAsync(new PurchaseRequestCreateDto { ItemCode = "T_BUY", PurchaseQuantity = 0 }, "tester"));
+
+            Assert.Equal((36m, 3m, 12m, "box", 6m), (created.Quantity!.Value, created.PurchaseQuantity!.Value, created.NumInBuy, created.PurchaseUom, created.Total!.Value));
+            Assert.Null(created.DocumentKind);
+        });
     }
 
     [Fact]

@@ -55,6 +55,95 @@ public partial class PurchaseRequestsService(
 
     private const int PriceDecimals = 6;
 
+    /// <summary>
+    /// Every listed request with its item's purchase units and the document it was turned into:
+    /// a purchase order first, then a draft, a quotation and an SAP purchase request.
+    /// </summary>
+    public IQueryable<PurchaseRequestDto> Get()
+    {
+        var orders = PurchaseOrderDocuments();
+        var drafts = DraftDocuments();
+        var quotations = QuotationDocuments();
+        var sapRequests = SapPurchaseRequestDocuments();
+        return from o in Requests().AsNoTracking()
+               from i in beasContext.Items.AsNoTracking().Where(i => i.ItemCode == o.ItemCode).DefaultIfEmpty()
+               from p in beasContext.BusinessPartners.AsNoTracking().Where(p => p.CardCode == o.CardCode).DefaultIfEmpty()
+               let poEntry = orders.Where(d => d.RequestId == o.Id).Select(d => d.DocEntry).FirstOrDefault()
+               let poNum = orders.Where(d => d.RequestId == o.Id).Select(d => d.DocNum).FirstOrDefault()
+               let drEntry = drafts.Where(d => d.RequestId == o.Id).Select(d => d.DocEntry).FirstOrDefault()
+               let drNum = drafts.Where(d => d.RequestId == o.Id).Select(d => d.DocNum).FirstOrDefault()
+               let quEntry = quotations.Where(d => d.RequestId == o.Id).Select(d => d.DocEntry).FirstOrDefault()
+               let quNum = quotations.Where(d => d.RequestId == o.Id).Select(d => d.DocNum).FirstOrDefault()
+               let prEntry = sapRequests.Where(d => d.RequestId == o.Id).Select(d => d.DocEntry).FirstOrDefault()
+               let prNum = sapRequests.Where(d => d.RequestId == o.Id).Select(d => d.DocNum).FirstOrDefault()
+               // The stored quantity is in inventory units; the purchase quantity divides it by the
+               // item's units per purchase unit, a missing or non-positive factor counting as 1.
+               let numInBuy = i != null && i.PurchaseConversionFactor > 0 ? i.PurchaseConversionFactor!.Value : 1m
+               select new PurchaseRequestDto
+               {
+                   Id = o.Id,
+                   ItemCode = o.ItemCode ?? "",
+                   ItemName = i != null ? i.ItemName : null,
+                   OrderType = "PURCHASE",
+                   Typ = o.Typ,
+                   Status = o.Status,
+                   Confirmed = o.Confirmed == 1,
+                   CardCode = o.CardCode,
+                   Quantity = o.Quantity,
+                   Price = o.Price,
+                   Currency = o.Currency,
+                   Uom = i != null ? i.InventoryUoMCode : null,
+                   WhsCode = o.WhsCode,
+                   BinCode = o.BinCode,
+                   ProductionLine = o.ProductionLine,
+                   DeliveryDate = o.DeliveryDate,
+                   BaseType = o.BaseType,
+                   BaseDocEntry = o.BaseDocEntry,
+                   BaseDocNum = o.BaseDocNum,
+                   BaseLine = o.BaseLine,
+                   BaseLine2 = o.BaseLine2,
+                   Info = o.Info,
+                   AdditionalText = o.AdditionalText,
+                   Project = o.Project,
+                   ProjectUid = o.ProjectUid,
+                   ProfitCenter = o.ProfitCenter,
+                   BlanketAgreementNo = o.BlanketAgreementNo,
+                   ProductionType = o.ProductionType,
+                   Version = o.Version,
+                   DrawingNumber = o.DrawingNumber,
+                   ShortVariant = o.ShortVariant,
+                   Configuration = o.Configuration,
+                   Udf1 = o.Udf1,
+                   Udf2 = o.Udf2,
+                   Udf3 = o.Udf3,
+                   Udf4 = o.Udf4,
+                   BranchId = o.BranchId,
+                   BranchName = o.BranchName,
+                   CreatedOn = o.CreatedOn,
+                   CreatedBy = o.CreatedBy,
+                   ModifiedOn = o.ModifiedOn,
+                   ModifiedBy = o.ModifiedBy,
+                   IsGrossPrice = o.IsGrossPrice == Yes,
+                   Length = o.Length,
+                   Width = o.Width,
+                   Height = o.Height,
+                   NumInBuy = numInBuy,
+                   PurchaseQuantity = o.Quantity / numInBuy,
+                   PurchaseUom = i != null ? i.PurchaseUoM : null,
+                   InventoryUom = i != null ? i.InventoryUoMCode : null,
+                   LeadTime = i != null ? i.LeadTime : null,
+                   Total = o.Quantity / numInBuy * o.Price,
+                   SupplierName = p != null ? p.CardName : null,
+                   DocumentKind = poEntry != null ? nameof(PurchaseDocumentKind.PurchaseOrder)
+                       : drEntry != null ? nameof(PurchaseDocumentKind.Draft)
+                       : quEntry != null ? nameof(PurchaseDocumentKind.Quotation)
+                       : prEntry != null ? nameof(PurchaseDocumentKind.PurchaseRequest)
+                       : null,
+                   DocumentEntry = poEntry ?? drEntry ?? quEntry ?? prEntry,
+                   DocumentNumber = poEntry != null ? poNum : drEntry != null ? drNum : quEntry != null ? quNum : prNum,
+               };
+    }
+
     /// <inheritdoc />
     public Task<PurchaseRequestDto?> GetByKeyAsync(int id)
     {
@@ -367,7 +456,31 @@ public partial class PurchaseRequestsService(
     {
         return beasContext.ContactPersons.AsNoTracking()
                 .Where(c => c.CardCode == cardCode && c.Name == contactName)
-                .Select(c => c.Code);
+                .Select(c => (int?)c.Code);
+    }
+
+    /// <summary>
+    /// The vendors of the requests the given users created (all users when none is given), with
+    /// their open and closed request counts; closed requests count only with includeClosed.
+    /// </summary>
+    internal IQueryable<PurchaseRequestSupplierDto> SuppliersQuery(IReadOnlyCollection<string> requestedBy, bool includeClosed)
+    {
+        string[] users = requestedBy.ToArray();
+        var requests = Requests().AsNoTracking().Where(o => o.CardCode != null && o.CardCode != "");
+        if (users.Length > 0)
+            requests = requests.Where(o => users.Contains(o.CreatedBy!));
+        if (!includeClosed)
+            requests = requests.Where(o => o.Status == null || o.Status == 0);
+        return requests
+                .GroupBy(o => o.CardCode!)
+                .Select(g => new PurchaseRequestSupplierDto
+                {
+                    CardCode    = g.Key,
+                    CardName    = beasContext.BusinessPartners.Where(p => p.CardCode == g.Key).Select(p => p.CardName).FirstOrDefault(),
+                    OpenCount   = g.Count(o => o.Status == null || o.Status == 0),
+                    ClosedCount = g.Count(o => o.Status != null && o.Status != 0),
+                })
+                .OrderBy(v => v.CardCode);
     }
 
     /// <summary>
