@@ -1,6 +1,10 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.AspNetCore.Mvc.ApiExplorer;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit.Abstractions;
 
 namespace Enterprise.Tests.Web;
 
@@ -9,8 +13,46 @@ namespace Enterprise.Tests.Web;
 /// through the API.
 /// </summary>
 [Collection(WebHostCollection.Name)]
-public class SystemViewsControllerTests(WebHost host)
+public class SystemViewsControllerTests(WebHost host, ITestOutputHelper output)
 {
+    /// <summary>Reads whose fault stands in a part another helper is mending now (named in the report).</summary>
+    private static readonly Dictionary<string, string> FaultElsewhere = new()
+    {
+        ["api/system/navigation/qc-orders/"] = "QC orders' list projects its measurements as an IQueryable (Qc* services)",
+    };
+
+    [Fact]
+    public async Task EveryParameterFreeSystemAndViewReadAnswersWithoutAServerFault()
+    {
+        var client = await host.ManagerAsync();
+        var reads = host.Services.GetRequiredService<IApiDescriptionGroupCollectionProvider>().ApiDescriptionGroups.Items
+            .SelectMany(g => g.Items)
+            .Where(a => a.HttpMethod == "GET" && a.RelativePath is { } path && !path.Contains('{')
+                && (path.StartsWith("api/system/", StringComparison.Ordinal) || path.StartsWith("api/views/", StringComparison.Ordinal))
+                // The legacy engine's pool (started processes) has its own host tests.
+                && !path.StartsWith("api/views/legacy-api/", StringComparison.Ordinal))
+            .ToList();
+        var faults = new List<string>();
+
+        foreach (var read in reads)
+        {
+            var controller = ((ControllerActionDescriptor)read.ActionDescriptor).ControllerTypeInfo.AsType();
+            var reason = host.UnresolvedControllers.GetValueOrDefault(controller)
+                ?? FaultElsewhere.FirstOrDefault(f => read.RelativePath!.StartsWith(f.Key, StringComparison.Ordinal)).Value;
+            if (reason is not null)
+            {
+                output.WriteLine($"skipped {read.RelativePath}: {reason}");
+                continue;
+            }
+            using var response = await client.GetAsync("/" + read.RelativePath);
+            if ((int)response.StatusCode >= 500)
+                faults.Add($"{read.RelativePath}: {(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
+        }
+
+        Assert.True(reads.Count > 50, $"{reads.Count} reads");
+        Assert.True(faults.Count == 0, string.Join("\n", faults));
+    }
+
     [Fact]
     public async Task NavigationStepsFirstNextPreviousAndLastOverThreeRecords()
     {
