@@ -31,7 +31,6 @@ public partial class QcOrdersService : IQcOrdersRepository
     // inspection plan, item and work order.
     public IQueryable<QcOrderDto> Get() =>
         from db in beasContext.QcOrders.AsNoTracking().AsExpandable()
-        let samples = beasContext.QcOrderMeasurements.Where(m => m.ChargeId == db.ChargeId && m.DocumentNumber == db.DocumentNumber)
         let parent = beasContext.QcOrders.Where(p => p.ChargeId == db.ParentChargeId).OrderBy(p => p.DocumentNumber).FirstOrDefault()
         let batch = beasContext.BatchNumbers.Where(b => b.ItemCode == db.ItemCode && b.DistNumber == db.BatchNumber).FirstOrDefault()
         let partner = beasContext.BusinessPartners.Where(bp => bp.CardCode == db.CardCode).FirstOrDefault()
@@ -40,9 +39,9 @@ public partial class QcOrdersService : IQcOrdersRepository
         let item = beasContext.Items.Where(i => i.ItemCode == db.ItemCode).FirstOrDefault()
         let workOrder = beasContext.WorkOrders.Where(w => w.DocEntry == db.ProductionDocEntry).FirstOrDefault()
         select QcOrderMapper.FromDbToDto.Invoke(db,
-            samples.Count(m => QcSampleOutcome.IsOpen.Invoke(m)),
-            samples.Count(m => QcSampleOutcome.IsOk.Invoke(m)),
-            samples.Count(m => QcSampleOutcome.IsError.Invoke(m)),
+            beasContext.QcOrderMeasurements.Count(m => m.ChargeId == db.ChargeId && m.DocumentNumber == db.DocumentNumber && QcSampleOutcome.IsOpen.Invoke(m)),
+            beasContext.QcOrderMeasurements.Count(m => m.ChargeId == db.ChargeId && m.DocumentNumber == db.DocumentNumber && QcSampleOutcome.IsOk.Invoke(m)),
+            beasContext.QcOrderMeasurements.Count(m => m.ChargeId == db.ChargeId && m.DocumentNumber == db.DocumentNumber && QcSampleOutcome.IsError.Invoke(m)),
             parent == null ? (int?)null : parent.DocumentNumber,
             parent == null ? null : parent.NodeId,
             batch == null ? null : batch.Status,

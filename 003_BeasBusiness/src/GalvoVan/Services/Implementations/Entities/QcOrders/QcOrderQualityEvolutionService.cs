@@ -93,10 +93,9 @@ public partial class QcOrderQualityEvolutionService : IQcOrderQualityEvolutionRe
         from order in beasContext.QcOrders.AsNoTracking().AsExpandable()
         where order.ItemCode == itemCode && order.ProducedDate != null
               && order.ProducedDate >= start && order.ProducedDate < upTo
-        let samples = beasContext.QcOrderMeasurements.Where(m => m.ChargeId == order.ChargeId && m.DocumentNumber == order.DocumentNumber)
         select new OrderOutcome(order.DocEntry, order.ChargeId, order.ProducedDate,
-            samples.Count(m => QcSampleOutcome.IsOk.Invoke(m)),
-            samples.Count(m => QcSampleOutcome.IsError.Invoke(m)));
+            beasContext.QcOrderMeasurements.Count(m => m.ChargeId == order.ChargeId && m.DocumentNumber == order.DocumentNumber && QcSampleOutcome.IsOk.Invoke(m)),
+            beasContext.QcOrderMeasurements.Count(m => m.ChargeId == order.ChargeId && m.DocumentNumber == order.DocumentNumber && QcSampleOutcome.IsError.Invoke(m)));
 
     private static DateTime FirstOfMonth(DateTime date) => new(date.Year, date.Month, 1);
 

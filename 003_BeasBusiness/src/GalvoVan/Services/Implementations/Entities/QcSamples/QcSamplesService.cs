@@ -52,8 +52,6 @@ namespace BeasBusiness.Services.Implementations.Entities.QcSamples
             where !excludeQtcSubLines || plan != null
             let block = beasContext.QcBlockageReasons.FirstOrDefault(b => b.Code == m.BlockReasonId)
             let valuation = beasContext.QcValuations.FirstOrDefault(v => v.ValuationId == m.ValuationId)
-            let lines = beasContext.QcOrderLines.Where(l => l.ChargeId == m.ChargeId && l.DocumentNumber == m.DocumentNumber
-                                                            && l.NodeId == m.NodeId && (l.Relevant ?? "J") == "J")
             select new QcSampleDto
             {
                 DocumentNumber = m.DocumentNumber,
@@ -99,9 +97,12 @@ namespace BeasBusiness.Services.Implementations.Entities.QcSamples
                 ValuationColorId = valuation == null ? null : valuation.ColorId,
                 InspectionPlanGroupId = plan == null ? null : plan.GroupId,
                 InspectionPlanColorId = plan == null ? null : plan.ColorId,
-                OpenMeasurePoints = lines.Count(l => (l.Ok ?? "") == ""),
-                ErrorMeasurePoints = lines.Count(l => l.Ok == "N"),
-                OpenReleasePoints = lines.Count(l => (l.Release ?? 0) != 1),
+                OpenMeasurePoints = beasContext.QcOrderLines.Count(l => l.ChargeId == m.ChargeId && l.DocumentNumber == m.DocumentNumber && l.NodeId == m.NodeId && (l.Relevant ?? "J") == "J"
+                    && (l.Ok ?? "") == ""),
+                ErrorMeasurePoints = beasContext.QcOrderLines.Count(l => l.ChargeId == m.ChargeId && l.DocumentNumber == m.DocumentNumber && l.NodeId == m.NodeId && (l.Relevant ?? "J") == "J"
+                    && l.Ok == "N"),
+                OpenReleasePoints = beasContext.QcOrderLines.Count(l => l.ChargeId == m.ChargeId && l.DocumentNumber == m.DocumentNumber && l.NodeId == m.NodeId && (l.Relevant ?? "J") == "J"
+                    && (l.Release ?? 0) != 1),
                 LastChange = m.ModifiedTimestamp ?? m.CreatedTimestamp,
             };
 
