@@ -82,7 +82,7 @@ internal IQueryable<ResourceDispatchReported> BuildReportedQuantityQuery(List<in
     public async Task<List<ChangeLogEntryDto>> GetChangeLogAsync(string code)
     {
         var result = BuildChangeLogResources(code)
-            .OrderByDescending(x => x.DateInsert);
+            .OrderByDescending(x => x.ChangedAt);
 
         return await result.ToListAsync();
     }
@@ -107,8 +107,8 @@ public async Task<List<ResourceStatusDto>> GetStatusesAsync()
             .FirstOrDefaultAsync();
 
         var costRateEurPerH = !string.IsNullOrWhiteSpace(rawKsTje)
-                              && int.TryParse(rawKsTje.Trim(), System.Globalization.NumberStyles.Integer,
-                                  System.Globalization.CultureInfo.InvariantCulture, out var kstje)
+                              && int.TryParse(rawKsTje.Trim(), global::System.Globalization.NumberStyles.Integer,
+                                  global::System.Globalization.CultureInfo.InvariantCulture, out var kstje)
                               && kstje == 60;
 
         return new ResourceCostSetupDto

@@ -58,6 +58,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
 
             return rows.Select(c => new ResourceConsumableDto
             {
+                AplatzId = c.AplatzId,
                 ItemCode = c.ItemCode,
                 Info = c.Info,
             }).ToList();
