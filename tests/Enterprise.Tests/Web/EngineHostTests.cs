@@ -3,8 +3,6 @@ using System.Net.Http.Json;
 using System.Net.Sockets;
 using BeasBusiness.Data;
 using BeasBusiness.Models.BeasSysStation;
-using BeasBusiness.Models.MrpScenario;
-using BeasBusiness.Others.Mrp;
 using BeasBusiness.Others.Tenant;
 using Enterprise.Tests.Outbound;
 using Microsoft.EntityFrameworkCore;
@@ -51,24 +49,27 @@ public class EngineHostTests
     }
 
     [Fact]
-    public async Task An_mrp_run_of_the_programs_launcher_calculates_and_its_result_shows_in_the_mrp_dashboard()
+    public async Task An_mrp_run_started_through_the_api_calculates_and_its_result_shows_in_the_mrp_dashboard()
     {
         await using var host = new StandInHost();
         using var manager = await host.SignedInAsync();
         // An item below its minimum stock: the run must propose an order for it.
         var item = "R" + Guid.NewGuid().ToString("N")[..12];
         await StandInHost.OkJsonAsync(manager.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item, ItemName = "MRP test item", MinInventory = 5m }));
-        using var scope = host.Services.CreateScope();
-        scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(StandIns.Company);
-        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
-        if (!await db.BeasSysStations.AnyAsync(s => s.StationId == Environment.MachineName))
-            db.BeasSysStations.Add(new BeasSysStationDB { StationId = Environment.MachineName, DiApiUser = "manager", DiApiPassword = "manager" });
-        // The scenario as MrpScenarios creates it and claimed as api/renriza/MrpScenarios/{key}/calculate claims it (that
-        // endpoint waits for MrpScenariosService, not built yet), then started by the launcher the endpoint calls.
-        var scenario = 8000 + Random.Shared.Next(0, 999);
-        db.MrpScenarios.Add(new MrpScenarioDB { Id = scenario, Description = "run " + item, ItemFrom = item, ItemTo = item, CalculationStatus = "starting" });
-        await db.SaveChangesAsync();
-        await scope.ServiceProvider.GetRequiredService<IMrpRunLauncher>().StartAsync(scenario, StandIns.Company, "ok", CancellationToken.None);
+        // The engine's DI API login of this machine (BEAS_SYS_STATION, stored by the configuration wizard).
+        using (var scope = host.Services.CreateScope())
+        {
+            scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(StandIns.Company);
+            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+            if (!await db.BeasSysStations.AnyAsync(s => s.StationId == Environment.MachineName))
+                db.BeasSysStations.Add(new BeasSysStationDB { StationId = Environment.MachineName, DiApiUser = "manager", DiApiPassword = "manager" });
+            await db.SaveChangesAsync();
+        }
+        var created = await StandInHost.OkJsonAsync(manager.PostAsJsonAsync("/api/renriza/MrpScenarios", new { Description = "run " + item, BranchName = "", ItemFrom = item, ItemTo = item }));
+        var scenario = StandInHost.Prop(created, "Id").GetInt32();
+        var preflight = await StandInHost.OkJsonAsync(manager.GetAsync($"/api/renriza/MrpScenarios/{scenario}/calculate/preflight"));
+        Assert.False(StandInHost.Prop(preflight, "Running").GetBoolean());
+        await StandInHost.OkJsonAsync(manager.PostAsync($"/api/renriza/MrpScenarios/{scenario}/calculate", null));
 
         string? status = null;
         for (var i = 0; i < 300 && status != "ok"; i++)
@@ -80,6 +81,7 @@ public class EngineHostTests
         Assert.Equal("ok", status);
         var kpis = StandInHost.Prop(await StandInHost.OkJsonAsync(manager.GetAsync($"/api/views/mrp-dashboard/scenarios/{scenario}/summary")), "Kpis");
         Assert.Equal(1, StandInHost.Prop(kpis, "ItemsPlanned").GetInt32());
+        Assert.Equal(1, StandInHost.Prop(kpis, "ItemsBelowMinimum").GetInt32());
     }
 
     private static async Task<bool> ListeningAsync(int port)
