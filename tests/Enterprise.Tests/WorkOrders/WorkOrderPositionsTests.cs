@@ -2,6 +2,7 @@ using BeasBusiness.Data;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderPositionStructure;
 using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Services.Repositories.Entities;
@@ -84,6 +85,30 @@ public class WorkOrderPositionsTests(OutboundFactory factory) : IClassFixture<Ou
         Assert.Equal(WorkOrderPositionDeleteBlocker.None, free.Blocker);
 
         await Assert.ThrowsAsync<EntityNotFoundException>(() => positions.CanDeleteAsync(DocEntry, 99));
+    }
+
+    [Fact]
+    public async Task The_structure_of_a_collective_order_is_neither_rebuilt_nor_merged_here_and_the_reason_comes_back()
+    {
+        using var scope = Scope(out var db, out var positions);
+        await using var tx = await db.Database.BeginTransactionAsync();
+        var header = Header();
+        header.CollectiveOrder = 1;
+        db.WorkOrders.Add(header);
+        db.WorkOrdersPositions.Add(Position(1, null));
+        await db.SaveChangesAsync();
+        var refresh = new WorkOrderPositionRefreshCheckDto
+        {
+            DocEntry = DocEntry, LineNumber = 1, ConfiguredBehaviour = "Refresh", EffectiveBehaviour = "Refresh",
+            CanRefresh = true, RefreshesBom = true, RefreshesRouting = true,
+        };
+
+        const string reason = "the work order is a collective order";
+        Assert.Equal(reason, await positions.WhyNotNativeAsync(DocEntry, 1, refresh));
+        Assert.Equal(reason, await positions.MergeStructureAsync(DocEntry, 1, refresh, "manager"));
+        Assert.Equal(reason, await positions.RebuildStructureAsync(DocEntry, 1, "manager"));
+        Assert.Single(await db.WorkOrdersPositions.AsNoTracking().Where(p => p.DocEntry == DocEntry).ToListAsync());
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => positions.WhyNotNativeAsync(DocEntry, 99, refresh));
     }
 
     [Fact]
