@@ -150,7 +150,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     /// <summary>
     /// Quantity/UOM changed: the quality plan resolves from item + customer + planned quantity +
     /// version - the customer read off the header's work order. A newly found plan re-resolves
-    /// the default warehouse, and a changed warehouse refreshes its dependent fields.
+    /// the default warehouse.
     /// </summary>
     public async Task<WorkOrderPositionDto> ApplyQuantityDefaultsAsync(
         WorkOrderPositionDto dto, CancellationToken ct = default)

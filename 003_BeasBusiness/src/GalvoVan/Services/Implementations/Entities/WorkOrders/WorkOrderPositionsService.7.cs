@@ -108,6 +108,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             {
                 DistNumber = bn?.DistNumber ?? sn?.DistNumber ?? m.DistNumber,
                 AbsEntry   = bn?.AbsEntry ?? sn?.AbsEntry ?? m.AbsEntry,
+                IsSerial   = bn is null && sn is not null,
                 BatchStatus = bn?.Status ?? m.BatchStatus
             };
         })];
