@@ -112,6 +112,30 @@ public class WorkOrderPositionsTests(OutboundFactory factory) : IClassFixture<Ou
     }
 
     [Fact]
+    public async Task An_update_refuses_a_quantity_changed_to_zero_and_any_quantity_change_on_a_collective_order()
+    {
+        using var scope = Scope(out var db, out var positions);
+        await using var tx = await db.Database.BeginTransactionAsync();
+        var header = Header();
+        header.CollectiveOrder = 1;
+        db.WorkOrders.Add(header);
+        db.WorkOrdersPositions.Add(Position(1, null));
+        await db.SaveChangesAsync();
+        db.ChangeTracker.Clear();
+
+        var zero = await positions.Get().SingleAsync(p => p.DocEntry == DocEntry && p.LineNumber == 1);
+        zero.QuantityConsumption = 0m;
+        var refused = await Assert.ThrowsAsync<ArgumentException>(() => positions.UpdateAsync(DocEntry, 1, zero, "manager"));
+        Assert.Equal("Please enter production quantity.", refused.Message);
+
+        var more = await positions.Get().SingleAsync(p => p.DocEntry == DocEntry && p.LineNumber == 1);
+        more.QuantityConsumption = 2m;
+        var conflict = await Assert.ThrowsAsync<RenrizaOperationException>(() => positions.UpdateAsync(DocEntry, 1, more, "manager"));
+        Assert.Equal(409, conflict.StatusCode);
+        Assert.Equal(1m, (await db.WorkOrdersPositions.AsNoTracking().SingleAsync(p => p.DocEntry == DocEntry && p.LineNumber == 1)).QuantityConsumption);
+    }
+
+    [Fact]
     public async Task The_cut_off_quantity_needs_an_item_and_a_positive_quantity()
     {
         using var scope = Scope(out _, out var positions);
