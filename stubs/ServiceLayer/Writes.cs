@@ -12,7 +12,7 @@ namespace ServiceLayerStandIn;
 
 /// <summary>A Service Layer entity: its table, its key, its document lines and its field names.</summary>
 record Entity(string Table, string KeyField, string KeyColumn, string? LineTable = null, string LinesField = "DocumentLines",
-    Dictionary<string, string>? Fields = null);
+    Dictionary<string, string>? Fields = null, int Stock = 0);
 
 class Writes(string connectionString)
 {
@@ -63,8 +63,8 @@ class Writes(string connectionString)
         ["PurchaseQuotations"] = new("OPQT", "DocEntry", "DocEntry", "PQT1"),
         ["PurchaseDeliveryNotes"] = new("OPDN", "DocEntry", "DocEntry", "PDN1"),
         ["PurchaseReturns"] = new("ORPD", "DocEntry", "DocEntry", "RPD1"),
-        ["InventoryGenEntries"] = new("OIGN", "DocEntry", "DocEntry", "IGN1"),
-        ["InventoryGenExits"] = new("OIGE", "DocEntry", "DocEntry", "IGE1"),
+        ["InventoryGenEntries"] = new("OIGN", "DocEntry", "DocEntry", "IGN1", Stock: 1),
+        ["InventoryGenExits"] = new("OIGE", "DocEntry", "DocEntry", "IGE1", Stock: -1),
         ["StockTransfers"] = new("OWTR", "DocEntry", "DocEntry", "WTR1", "StockTransferLines"),
         ["InventoryTransferRequests"] = new("OWTQ", "DocEntry", "DocEntry", "WTQ1", "StockTransferLines"),
         ["Drafts"] = new("ODRF", "DocEntry", "DocEntry", "DRF1"),
@@ -234,6 +234,11 @@ class Writes(string connectionString)
                 Stamp(lineValues, lineColumns, created: true);
                 await InsertAsync(connection, entity.LineTable, lineValues, lineColumns);
                 lineNum++;
+                // A goods receipt puts the line's quantity into its warehouse, a goods issue takes it out; SAP refuses
+                // an issue that would leave the warehouse below zero and posts nothing of the document.
+                if (entity.Stock != 0 && !await MoveStockAsync(connection, (string?)line["ItemCode"] ?? "", (string?)line["WarehouseCode"] ?? "",
+                        entity.Stock * (decimal)(line["Quantity"] ?? 0)))
+                    return Errors.Result(400, -10, $"Quantity falls into negative inventory [{entity.LineTable}.ItemCode][line: {lineNum}]");
             }
         }
         await tx.CommitAsync();
@@ -396,6 +401,21 @@ class Writes(string connectionString)
         command.CommandText = $"INSERT INTO \"{table}\" ({string.Join(", ", names.Select(n => $"\"{n}\""))}) " +
                               $"VALUES ({string.Join(", ", names.Select((_, i) => $"@p{i}"))})";
         await command.ExecuteNonQueryAsync();
+    }
+
+    /// <summary>Changes the item's stock in the warehouse (OITW) and in total (OITM); false when it would fall below zero.</summary>
+    static async Task<bool> MoveStockAsync(NpgsqlConnection connection, string item, string warehouse, decimal quantity)
+    {
+        await using var command = new NpgsqlCommand(
+            "INSERT INTO \"OITW\" (\"ItemCode\", \"WhsCode\", \"OnHand\") VALUES (@item, @whs, @qty) " +
+            "ON CONFLICT (\"ItemCode\", \"WhsCode\") DO UPDATE SET \"OnHand\" = COALESCE(\"OITW\".\"OnHand\", 0) + @qty RETURNING \"OnHand\"", connection);
+        command.Parameters.AddWithValue("item", item);
+        command.Parameters.AddWithValue("whs", warehouse);
+        command.Parameters.AddWithValue("qty", quantity);
+        if ((decimal)(await command.ExecuteScalarAsync())! < 0) return false;
+        await ExecuteAsync(connection, "UPDATE \"OITM\" SET \"OnHand\" = COALESCE(\"OnHand\", 0) + @qty WHERE \"ItemCode\" = @item",
+            new NpgsqlParameter("qty", quantity), new NpgsqlParameter("item", item));
+        return true;
     }
 
     static async Task<object> NextAsync(NpgsqlConnection connection, string table, string column)
