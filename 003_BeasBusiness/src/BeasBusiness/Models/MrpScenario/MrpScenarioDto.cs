@@ -40,11 +40,7 @@ namespace BeasBusiness.Models.MrpScenario
 
         public int? BranchId { get; set; }
 
-        /// <summary>
-        /// Non-nullable but never initialized, so it stays null until a mapper or the client fills
-        /// it.
-        /// </summary>
-        public string BranchName { get; set; }
+        public string? BranchName { get; set; }
 
         public string? FilterItemGroups { get; set; }
 

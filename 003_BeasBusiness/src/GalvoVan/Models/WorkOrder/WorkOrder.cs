@@ -28,7 +28,7 @@ public class WorkOrderDto
     public DateTime? StartDate { get; set; }
     public DateTime? EndDate { get; set; }
     public DateTime? OrderDate { get; set; }
-    public string RescheduleReasonKey { get; set; }
+    public string? RescheduleReasonKey { get; set; }
     public string SalesOrder { get; set; }
     public string CustomerId { get; set; }
     public string CustomerName { get; set; }
