@@ -149,7 +149,8 @@ public class EntityControllerTests(WebHost host, ITestOutputHelper output)
         var admin = await host.ManagerAsync();
         // The administration screen reads the catalog (which brings in the program's permissions) before granting.
         (await admin.GetAsync("/api/system/Permissions")).EnsureSuccessStatusCode();
-        await admin.DeleteAsync($"/api/system/UserPermissions/{userId}/complaints");
+        // Grants other tests left to the same user (e.g. items, which warehouse rules require) are taken back first.
+        await WebHost.ExecuteCompanySqlAsync("DELETE FROM {0}.\"BEASWEB_USER_PERMISSIONS\" WHERE \"USERID\" = @id", ("id", (int)userId));
 
         using var before = await host.SignInAsync("beas", "beas");
         using var refused = await before.GetAsync("/api/renriza/Complaints?$top=1");

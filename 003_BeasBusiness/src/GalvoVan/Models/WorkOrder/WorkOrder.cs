@@ -29,26 +29,26 @@ public class WorkOrderDto
     public DateTime? EndDate { get; set; }
     public DateTime? OrderDate { get; set; }
     public string? RescheduleReasonKey { get; set; }
-    public string SalesOrder { get; set; }
-    public string CustomerId { get; set; }
-    public string CustomerName { get; set; }
-    public string CustomerStreet { get; set; }
-    public string CustomerZip { get; set; }
-    public string CustomerCity { get; set; }
-    public string CustomerCountry { get; set; }
-    public string CustomerPhone { get; set; }
-    public string CustomerShipToCode { get; set; }
-    public string Item { get; set; }
-    public string Type { get; set; }
-    public string PicturBitmap { get; set; }
-    public string AdditionalText { get; set; }
-    public string Project { get; set; }
-    public string StatusId { get; set; }
-    public string PrintFlag { get; set; }
+    public string? SalesOrder { get; set; }
+    public string? CustomerId { get; set; }
+    public string? CustomerName { get; set; }
+    public string? CustomerStreet { get; set; }
+    public string? CustomerZip { get; set; }
+    public string? CustomerCity { get; set; }
+    public string? CustomerCountry { get; set; }
+    public string? CustomerPhone { get; set; }
+    public string? CustomerShipToCode { get; set; }
+    public string? Item { get; set; }
+    public string? Type { get; set; }
+    public string? PicturBitmap { get; set; }
+    public string? AdditionalText { get; set; }
+    public string? Project { get; set; }
+    public string? StatusId { get; set; }
+    public string? PrintFlag { get; set; }
     public decimal? Worktime { get; set; }
     public DateTime? IstZeit { get; set; }
     public int? ReceiptCount { get; set; }
-    public string PriorityId { get; set; }
+    public string? PriorityId { get; set; }
     public bool PlanningOrder { get; set; }
     public bool Overhead { get; set; }
     public bool ApsStatus { get; set; }
@@ -74,19 +74,19 @@ public class WorkOrderDto
     /// <summary>
     /// Documents is the stored text; DocumentEntries may be null, unlike Positions.
     /// </summary>
-    public string Documents { get; set; }
+    public string? Documents { get; set; }
     public List<WorkOrderDocumentEntryDto>? DocumentEntries { get; set; }
     public int? BPLId { get; set; }
-    public string BPLName { get; set; }
-    public string ProjectUser1 { get; set; }
-    public string ProjectUser2 { get; set; }
-    public string ProjectState { get; set; }
-    public string ProjInfo1 { get; set; }
-    public string ProjInfo2 { get; set; }
-    public string ProjUDF1 { get; set; }
-    public string ProjUDF2 { get; set; }
-    public string ProjUDF3 { get; set; }
-    public string ProjUDF4 { get; set; }
+    public string? BPLName { get; set; }
+    public string? ProjectUser1 { get; set; }
+    public string? ProjectUser2 { get; set; }
+    public string? ProjectState { get; set; }
+    public string? ProjInfo1 { get; set; }
+    public string? ProjInfo2 { get; set; }
+    public string? ProjUDF1 { get; set; }
+    public string? ProjUDF2 { get; set; }
+    public string? ProjUDF3 { get; set; }
+    public string? ProjUDF4 { get; set; }
     /// <summary>
     /// Not nullable, so an unset value reads as 0.
     /// </summary>
@@ -98,24 +98,24 @@ public class WorkOrderDto
     public string? StatusDescription { get; set; }
     public int? StatusPercentId { get; set; }
     public DateTime? LastMessage { get; set; }
-    public string CreatedUser { get; set; }
+    public string? CreatedUser { get; set; }
     public DateTime? ModifiedTimestamp { get; set; }
-    public string ModifiedUser { get; set; }
-    public string UDF1 { get; set; }
-    public string UDF2 { get; set; }
-    public string UDF3 { get; set; }
-    public string UDF4 { get; set; }
-    public string UDF5 { get; set; }
-    public string UDF6 { get; set; }
-    public string UDF7 { get; set; }
-    public string UDF8 { get; set; }
-    public string UDF9 { get; set; }
-    public string UDF10 { get; set; }
-    public string UDF11 { get; set; }
-    public string UDF12 { get; set; }
-    public string UDF13 { get; set; }
-    public string UDF14 { get; set; }
-    public string UDF15 { get; set; }
+    public string? ModifiedUser { get; set; }
+    public string? UDF1 { get; set; }
+    public string? UDF2 { get; set; }
+    public string? UDF3 { get; set; }
+    public string? UDF4 { get; set; }
+    public string? UDF5 { get; set; }
+    public string? UDF6 { get; set; }
+    public string? UDF7 { get; set; }
+    public string? UDF8 { get; set; }
+    public string? UDF9 { get; set; }
+    public string? UDF10 { get; set; }
+    public string? UDF11 { get; set; }
+    public string? UDF12 { get; set; }
+    public string? UDF13 { get; set; }
+    public string? UDF14 { get; set; }
+    public string? UDF15 { get; set; }
     /// <summary>
     /// Starts as an empty sequence rather than null.
     /// </summary>
