@@ -12,12 +12,12 @@ internal sealed partial class GalsalorStore
     /// GalsalorTool. An unknown docEntry, or an order with no such lines, yields an empty list. The
     /// query is read-only and untracked, so changes to the returned objects are never saved.
     /// </summary>
-    public async Task<List<GalsalorTool>> LoadWorkOrderToolsAsync(int docEntry, CancellationToken ct)
+    public async Task<List<GalsalorTool>> LoadToolsAsync(int docEntry, CancellationToken ct)
     {
         // A null or zero TimeCostTimePer becomes 1, so it can safely serve as a divisor later: 0
         // or null gives 1, while 60 stays 60. A null Description becomes an empty string, and
         // other nullable columns pass through unchanged.
-        return await _db.WorkOrderRoutingTools
+        return await dbContext.WorkOrderRoutingTools
             .AsNoTracking()
             .Where(t => t.DocEntry == docEntry
                         && t.ResourceType == "W"

@@ -14,18 +14,18 @@ internal sealed partial class GalsalorStore
     /// Liest die Materialzeilen eines Fertigungsauftrags samt Artikelstammdaten
     /// (Artikel über ItemCode, fehlender Artikel liefert leere Stammdatenfelder).
     /// </summary>
-    private async Task<List<GalsalorBomLine>> LoadBomLinesAsync(int docEntry, List<GalsalorPosition> positions, CancellationToken ct = default)
+    private async Task<List<GalsalorBomLine>> LoadBomAsync(int docEntry, List<GalsalorPosition> positions, CancellationToken ct = default)
     {
         // GroupJoin followed by SelectMany over DefaultIfEmpty forms a left join. Every material
         // line of the work order is kept even when no item matches its ItemCode, and a line yields
         // one row per matching item. The null checks on item let the missing-item case produce
         // null master data fields instead of failing. AsNoTracking on both sources fits the
         // read-only use, since the engine only simulates costs from these rows.
-        var rows = await klx.WorkOrderMaterials
+        var rows = await dbContext.WorkOrderMaterials
             .AsNoTracking()
             .Where(s => s.DocEntry == docEntry)
             .GroupJoin(
-                klx.Items.AsNoTracking(),
+                dbContext.Items.AsNoTracking(),
                 s => s.ItemCode, i => i.ItemCode,
                 (s, items) => new { s, items })
             .SelectMany(x => x.items.DefaultIfEmpty(),
@@ -69,31 +69,25 @@ internal sealed partial class GalsalorStore
         return rows
             .Select(r => new GalsalorBomLine
             {
-                PositionNumber = r.LineNumber,
-                CoordinationNumber = r.BomLineId,
+                LineNumber = r.LineNumber,
+                PositionId = r.BomLineId,
                 ItemCode = r.ItemCode,
                 MaterialCost = r.MaterialCost,
-                FullCostSurcharge = r.FullCostSurcharge,
-                MarginalCostSurcharge = r.MarginalCostSurcharge,
-                ToLineNumber = r.ToLineNumber,
-                RoundType = r.RoundType,
-                RoundDecimals = r.RoundDecimals,
-                WarehouseCode = r.WarehouseCode,
+                FullSurcharge = r.FullCostSurcharge,
+                MarginalSurcharge = r.MarginalCostSurcharge,
+                SubassemblyLine = r.ToLineNumber,
+                RoundType = r.RoundType?.ToString(),
+                RoundDecimals = r.RoundDecimals?.ToString(),
+                WhsCode = r.WarehouseCode,
                 PositionText = r.PositionText,
-                WarehouseUnit = r.WarehouseUnit,
-                StatusIcon = r.StatusIcon,
-                ColorId = r.ColorId,
-                PositionClosed = r.Closed,
-                ItemName = r.ItemName,
+                StockUnit = r.WarehouseUnit,
+                Bitmap = r.StatusIcon,
+                ColorId = r.ColorId ?? 0,
+                Closed = r.Closed ? "J" : "N",
+                Description = r.ItemName,
                 DrawingNumber = r.DrawingNumber,
-                QuantityPer = r.QuantityPer,
-                ConsumptionQuantity = r.ConsumptionQuantity,
-                WasteQuantity = r.WasteQuantity,
-                DontBookScrap = r.DontBookScrap,
-                Scrap = r.Scrap,
-                UnitConversionFactor = r.UnitConversionFactor,
-                DefaultWarehouse = r.DefaultWarehouse,
-                ProfitCenter = r.ProfitCenter,
+                StockQuantity = r.ConsumptionQuantity,
+                ItemProfitCenter = r.ProfitCenter,
                 ProcurementMethod = r.ProcurementMethod,
                 AveragePrice = r.AveragePrice
             })

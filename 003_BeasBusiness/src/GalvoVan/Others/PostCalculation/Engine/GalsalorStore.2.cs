@@ -11,7 +11,7 @@ internal sealed partial class GalsalorStore
 {
 	/// <summary>Lädt die Galsalor-Daten eines Dokuments für die Periode (Start/Ende); null, wenn das Dokument
 	/// nicht existiert.</summary>
-	internal async Task<GalsalorData?> LoadDataAsync(int docEntry, string? costRate, DateTime periodStart,
+	internal async Task<GalsalorData?> LoadAsync(int docEntry, string? costRate, DateTime periodStart,
 		DateTime periodEnd, CancellationToken ct)
 	{
 		// Dokumentdatum (ohne Auftragsdatum: heute).

@@ -23,10 +23,10 @@ internal sealed partial class GalsalorStore
         // The window is half-open: a line dated exactly at periodEnd is excluded, so consecutive
         // windows never count a line twice. The inner join drops any line whose ItemCode has no
         // item master row.
-        var grePeriodRows = await _db.GoodsReceiptLines.AsNoTracking()
+        var grePeriodRows = await dbContext.GoodsReceiptLines.AsNoTracking()
             .Where(l => l.WoId == docEntry
                 && l.DocDate >= periodStart && l.DocDate < periodEnd)
-            .Join(_db.Items.AsNoTracking(), l => l.ItemCode, i => i.ItemCode,
+            .Join(dbContext.Items.AsNoTracking(), l => l.ItemCode, i => i.ItemCode,
                 (l, i) => new { l, i })
             .OrderBy(h => h.l.DocEntry).ThenBy(h => h.l.LineNum)
             .Select(h => new
@@ -40,10 +40,10 @@ internal sealed partial class GalsalorStore
 
         // This uses the same filter, join and projection as the receipt query, so both row shapes
         // line up for the shared conversion below.
-        var giRows = await _db.GoodsIssueLines.AsNoTracking()
+        var giRows = await dbContext.GoodsIssueLines.AsNoTracking()
             .Where(l => l.WoId == docEntry
                 && l.DocDate >= periodStart && l.DocDate < periodEnd)
-            .Join(_db.Items.AsNoTracking(), l => l.ItemCode, i => i.ItemCode,
+            .Join(dbContext.Items.AsNoTracking(), l => l.ItemCode, i => i.ItemCode,
                 (l, i) => new { l, i })
             .OrderBy(h => h.l.DocEntry).ThenBy(h => h.l.LineNum)
             .Select(h => new

@@ -13,16 +13,16 @@ internal sealed partial class GalsalorStore {
     /// master's processing rates. Missing quantities, yield, count and active default to 1, share
     /// to 100 and time-type percentages to 0, so downstream cost arithmetic never sees null there.
     /// </summary>
-    public async Task<List<GalsalorParallelResource>> GetParallelResourcesAsync(
+    public async Task<List<GalsalorParallelResource>> LoadParallelResourcesAsync(
         int   docEntry,
         CancellationToken ct) {
 
         //  Всё в одном проэкшене — никакого N+1
-        return await _db.WorkOrderRoutingTools
+        return await dbContext.WorkOrderRoutingTools
             .AsNoTracking()
             .Where(r => r.DocEntry == docEntry && r.ResourceType == "A")
             .Join(
-                _db.Resources.AsNoTracking(),
+                dbContext.Resources.AsNoTracking(),
                 r => r.ToolCode,
                 a => a.Code,
                 (r, a) => new GalsalorParallelResource {

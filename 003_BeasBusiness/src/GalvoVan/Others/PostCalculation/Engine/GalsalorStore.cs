@@ -5,7 +5,8 @@ namespace BeasBusiness.Others.PostCalculation.Engine;
 /// <summary>
 /// Payload store: post calculation's data access layer.
 /// </summary>
-internal sealed partial class GalsalorStore
+internal sealed partial class GalsalorStore(BeasBusiness.Data.BeasDbContext dbContext,
+    BeasBusiness.Services.Repositories.System.ISystemSettingsRepository setupStore)
 {
     /// <summary>Maps a WorkOrderCalculationSchemaDB record to the spec-named schema line.</summary>
     private static BeasBusiness.Others.PostCalculation.Engine.GalsalorSchemaLine FromPositionSchema(

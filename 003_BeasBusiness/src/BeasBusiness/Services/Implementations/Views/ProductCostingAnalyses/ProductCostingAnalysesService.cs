@@ -115,7 +115,7 @@ namespace BeasBusiness.Services.Implementations.Views.ProductCostingAnalyses
             // Validation of the caller's request happens before any data is touched.
             await GalsalorRequestRules.EnsureRunnableAsync(beasContext, request, ct);
 
-            GalsalorParameters parameters = ProductCostingAnalysisMapper.ToParameters(request);
+            GalsalorParameters parameters = ProductCostingAnalysisMapper.ToParameters(request, save: false, null!);
             GalsalorStore store = new GalsalorStore(beasContext, settings);
             // A null result from the store means the work order vanished between validation and
             // loading, and it is reported the same way as an unknown docEntry.
