@@ -4,6 +4,7 @@ using BeasBusiness.Models.ProductionTime;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
+using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Services.Implementations.System.SystemSettings;
 using BeasBusiness.Services.Implementations.Views.ProductCostingAnalyses;
@@ -47,6 +48,14 @@ public class PostCalculationTests
         // The cancelled receipt counts neither its minutes nor its cost.
         Assert.Equal(60m, position.Minutes);
         Assert.True(position.LabourFull > 0m);
+    }
+
+    [Fact]
+    public async Task A_work_order_that_does_not_exist_is_reported_as_not_found()
+    {
+        using var scope = Scope();
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => scope.ServiceProvider.GetRequiredService<ProductCostingAnalysesService>()
+            .CalculateAsync(new ProductCostingAnalysisRequestDto { DocEntry = 99599, LineNumber = 0 }));
     }
 
     // The stand-in's header columns are NOT NULL like the company database's; the test fills them blank.

@@ -177,22 +177,30 @@ internal sealed partial class GalsalorStore
             .ToDictionary(g => g.Key, g => (IReadOnlyList<GalsalorSchemaLine>)g.Select(FromPositionSchema).ToList());
     }
 
-    // The schema templates by schema id (lower case): the lines saved under a schema's id on document 0.
+    // The schema templates by schema id (lower case): the cost-type lines of each schema (BEAS_PK_TYPEN), in their sort order.
     private async Task<Dictionary<string, IReadOnlyList<GalsalorSchemaLine>>> LoadSchemaTemplatesAsync(CancellationToken ct)
     {
-        var codes = await dbContext.CalculationSchemas.AsNoTracking().Select(c => c.Code).ToListAsync(ct);
-        var rows = await dbContext.WorkOrderCalculationSchemas.AsNoTracking()
-            .Where(s => s.DocEntry == 0 && s.CalcNrId == 0)
-            .OrderBy(s => s.CalcHeaderId).ThenBy(s => s.SortOrder)
+        var rows = await dbContext.OverheadCosts.AsNoTracking()
+            .Where(t => t.SchemaId != null)
+            .OrderBy(t => t.SchemaId).ThenBy(t => t.SortOrder)
             .ToListAsync(ct);
-        var result = new Dictionary<string, IReadOnlyList<GalsalorSchemaLine>>();
-        foreach (var code in codes)
-        {
-            var id = code.Trim().ToLowerInvariant();
-            if (int.TryParse(id, out var header))
-                result[id] = rows.Where(s => s.CalcHeaderId == header).Select(FromPositionSchema).ToList();
-        }
-        return result;
+        return rows.GroupBy(t => t.SchemaId!.Trim().ToLowerInvariant())
+            .ToDictionary(g => g.Key, g => (IReadOnlyList<GalsalorSchemaLine>)g.Select(t => new GalsalorSchemaLine
+            {
+                Sort = t.SortOrder, BookingId = t.BuchNrId, Description = t.Designation, Bitmap = t.Bitmap, Color = t.Color,
+                Kind = t.Type, SumPriceType = t.SumPriceType, PercentBase = t.PercentReference,
+                PercentBaseFixed = t.PercentReferenceToFixed, PercentOnDiscount = t.PercentDiscountSurcharge,
+                Reference = t.Reference, SumRange = t.SumRange, TimeTypeOrGroup = t.TimeTypeIdOrGroup,
+                MarginalPercent = t.MarginalCostPercent, FullPercent = t.FullCostPercent,
+                MarginalValue = t.MarginalCostValue, FullValue = t.FullCostValue,
+                MarginalPerPiece = t.MarginalCostPerPiece, FullPerPiece = t.FullCostPerPiece,
+                AccountPlanned = t.AccountDebit, AccountMarginal = t.AccountMarginalCost, AccountFull = t.AccountFullCost,
+                AccountFixed = t.AccountManufacturing, AccountWip = t.AccountWip, SaveAs = t.SaveAs,
+                VisibleTime = t.VisibleTime, CalculatePlanned = t.CalculateInPrecalculation,
+                CalculateActual = t.CalculateInPostcalculation, ScriptId = t.ScriptId,
+                PlannedMinutes = t.TimeTarget, ActualMinutes = t.TimeActual,
+                Prices = { [0] = t.Price1, [1] = t.Price2, [2] = t.Price3, [3] = t.Price4 }
+            }).ToList());
     }
 
     private static GalsalorMovement _AsGre(dynamic h) => Movement((object)h, "N", 59);
