@@ -24,6 +24,13 @@ internal class CountryDB
     [Column("Name")]
     [StringLength(100)]
     public string? Name { get; set; }
+
+    /// <summary>
+    /// One-letter flag from the IsEC column, exposed as IsEu.
+    /// </summary>
+    [Column("IsEC")]
+    [StringLength(1)]
+    public string? IsEu { get; set; }
 }
 
 /// <summary>

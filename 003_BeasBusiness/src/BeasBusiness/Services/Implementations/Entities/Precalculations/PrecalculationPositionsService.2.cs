@@ -51,7 +51,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
                 type == NewAssembly ? "An assembly cannot be inserted at this line." : "An item cannot be inserted at this line.");
         // The new line never goes to row 1. That row holds the root item, which ApplySchemaAsync
         // reads from the first row.
-        var position = Math.Max(place.position, 2);
+        var position = Math.Max(place.Row, 2);
         var setup = await settingsService.GetMapAsync(
             ["st_quellkaufteil", "st_stl_schritt", "item_routing_choose"], null);
 
@@ -64,7 +64,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             if (type == 50)
             {
                 var version_info = await VersionInfoAsync(itemCode, version, setup, ct);
-                await explosion.InsertItemAsync(position, place.level, itemCode, version_info.version, sn, 0m, "", version_info.description, version_info.ke, ct);
+                await explosion.InsertItemAsync(position, place.Level, itemCode, version_info.version, sn, 0m, "", version_info.description, version_info.ke, ct);
                 // The new item line is valued at its own position, with an empty key.
                 await explosion.ValuateAsync("", position, ct);
             }
@@ -73,7 +73,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
                 var source = setup.String("st_quellkaufteil") ?? "";
                 // A new assembly: a material line from st_quellkaufteil, marked with KE "E"
                 // and the assembly icon.
-                await explosion.InsertItemAsync(position, place.level, source, "", sn, 0m, "", "", "", ct);
+                await explosion.InsertItemAsync(position, place.Level, source, "", sn, 0m, "", "", "", ct);
                 var added = loaded.Buffer[position];
                 added.Set("st_itemcode", "");
                 added.Set("st_ke", "E");

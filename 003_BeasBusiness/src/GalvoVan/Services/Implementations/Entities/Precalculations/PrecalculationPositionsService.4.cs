@@ -50,7 +50,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             templateCode = setup.String("st_quellkaufteil") ?? string.Empty;
         }
         var item = templateCode.Length == 0 ? null : await beasContext.Items.AsNoTracking().FirstOrDefaultAsync(x => x.ItemCode == templateCode, ct);
-        var line = await NewMaterialLineAsync(item, setup, ct);
+        var line = await BuildMaterialPositionAsync(item, setup, ct);
         line.PrecalculationId = precalculationId;
         line.BuchnrId = row;
         line.Level = place.Level;

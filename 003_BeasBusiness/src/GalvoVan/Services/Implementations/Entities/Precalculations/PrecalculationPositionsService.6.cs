@@ -35,6 +35,9 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
             return null;
         }
 
+        /// <summary>The first of the keys whose value parses as a decimal (see ParseFirstDecimal).</summary>
+        private static decimal? Num(IReadOnlyDictionary<string, string> values, params string[] keys) => ParseFirstDecimal(keys, values);
+
         /// <summary>
         /// Ties one rate to its field on the sent DTO and to the getter and setter of the stored
         /// structure line, so every rate is read, compared and written through a single table

@@ -50,7 +50,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 			}
 			if (dto.Type == 52)
 			{
-				var change = await InsertOperationAsync(precalculationId, dto.LineId, currentUser, ct);
+				var change = await AddOperationAtLineAsync(precalculationId, dto.LineId, currentUser, ct);
 				return change;
 			}
 

@@ -359,7 +359,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             return null;
         }
 
-        var dto = line.ToOperationDto();
+        var dto = ToOperationDto(line);
         await FillMasterDataNamesAsync(dto, ct);
 
         return dto;
