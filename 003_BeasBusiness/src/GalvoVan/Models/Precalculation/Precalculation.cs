@@ -156,6 +156,19 @@ public class PrecalculationCostPositionDto
     /// Labels for Udf1 to Udf4; starts empty, never null.
     /// </summary>
     public List<string> UdfLabels { get; set; } = new();
+
+    /// <summary>Bit 0x800 of the SumFlag setting: marginal sums leave resources out.</summary>
+    public bool SumMarginalWithoutResource { get; set; }
+    public List<PrecalculationCostDropdownDto> Units { get; set; } = new();
+    public List<PrecalculationCostDropdownDto> TimeTypes { get; set; } = new();
+    public List<PrecalculationCostDropdownDto> ExtendedScripts { get; set; } = new();
+}
+
+/// <summary>One choice of a cost line's drop-down: the stored value and its label.</summary>
+public class PrecalculationCostDropdownDto
+{
+    public required string Value { get; set; }
+    public required string Label { get; set; }
 }
 
 /// <summary>

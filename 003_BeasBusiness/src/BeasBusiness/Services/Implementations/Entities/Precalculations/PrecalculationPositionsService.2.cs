@@ -63,8 +63,8 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             // assembly.
             if (type == 50)
             {
-                var version_info = await VersionInfoAsync(itemCode, version, setup, ct);
-                await explosion.InsertItemAsync(position, place.Level, itemCode, version_info.version, sn, 0m, "", version_info.description, version_info.ke, ct);
+                var version_info = await ResolveItemVersionAsync(itemCode, version, setup, ct);
+                await explosion.InsertItemAsync(position, place.Level, itemCode, version_info.Version, sn, 0m, "", version_info.StlItemCode, version_info.RoutingId, ct);
                 // The new item line is valued at its own position, with an empty key.
                 await explosion.ValuateAsync("", position, ct);
             }

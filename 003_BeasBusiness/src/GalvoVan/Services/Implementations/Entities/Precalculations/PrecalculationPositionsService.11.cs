@@ -13,7 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
         /// Edits one material line, re-prices it when supplier, blanket agreement or quantity sign
         /// changes, then recalculates the whole precalculation and returns the reloaded line.
         /// </summary>
-        public async Task<PrecalculationPositionDto> SaveAsync(int precalculationId, int lineId, PrecalculationPositionDto dto,
+        public async Task<PrecalculationPositionDto> UpdateAsync(int precalculationId, int lineId, PrecalculationPositionDto dto,
             string? currentUser = null, CancellationToken ct = default)
         {
             var item = await beasContext.PrecalculationStructures

@@ -16,7 +16,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations;
 /// <summary>
 /// Разрешение позиций калькуляции.
 /// </summary>
-public partial class PrecalculationPositionsService(BeasDbContext beasContext) : IPrecalculationPositionsRepository
+public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
 {
     /// <summary>
     /// Выбирает версию изделия, её plan-number и маршрут.

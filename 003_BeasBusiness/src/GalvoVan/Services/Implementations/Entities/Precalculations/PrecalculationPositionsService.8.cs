@@ -284,5 +284,135 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 
             return true;
         }
+
+    public async Task<PrecalculationPositionDto?> GetByLineIdAsync(
+        int precalculationId,
+        int lineId,
+        CancellationToken ct = default)
+    {
+        var line = await beasContext.PrecalculationStructures
+            .AsNoTracking()
+            .FirstOrDefaultAsync(
+                x => x.PrecalculationId == precalculationId &&
+                     x.BuchnrId == lineId,
+                ct);
+
+        // Only item and operation lines are returned; any other line type yields null, as a
+        // missing line does.
+        if (line == null ||
+            (line.LineType != (short)LineType.Item &&
+             line.LineType != (short)LineType.Operation))
+        {
+            return null;
+        }
+
+        var header = await beasContext.Precalculations
+            .AsNoTracking()
+            .Where(x => x.Id == precalculationId)
+            .Select(x => new
+            {
+                x.ActualPrice,
+                x.Quantity1,
+                x.Quantity2,
+                x.Quantity3,
+                x.Quantity4
+            })
+            .FirstOrDefaultAsync(ct);
+
+        var result = ToDto(line);
+        // A missing header reads as unlocked, and its quantities reach the price breaks as null.
+        result.PricesLocked = header?.ActualPrice == 1;
+
+        await FillMasterDataNamesAsync(result, ct);
+        
+        result.RoutingPositions = await GetRoutingPositionsAsync(line, ct);
+        result.ScaleSteps = PrecalculationScaleStepDto.FromLine(line,
+        [
+            header?.Quantity1, header?.Quantity2,
+            header?.Quantity3, header?.Quantity4
+        ],
+        [
+            line.ScaleSalesPrice1, line.ScaleSalesPrice2,
+            line.ScaleSalesPrice3, line.ScaleSalesPrice4
+        ]);
+
+        return result;
+    }
+
+    private async Task<List<PrecalculationRoutingPositionOption>>
+        GetRoutingPositionsAsync(
+            PrecalculationStructureDB line,
+            CancellationToken ct)
+    {
+        // Mirror Bree V5 RoutingPositionFromPrecalc: only positions carrying a
+        // planning type (work center group) of Cost center may be assigned to
+        // a BOM node. The snapshots replace the former Ziduf4/3-to-master joins.
+        var bomDocument = await beasContext.BomDocuments
+            .AsNoTracking()
+            .Where(p => p.Code == line.BomItemCode &&
+                        p.Version == line.Version &&
+                        p.Revision == line.Revision)
+            .Select(p => new { p.RoutingId, p.BomDatevOrder })
+            .FirstOrDefaultAsync(ct);
+
+        // A missing BOM document or empty order falls back to "A". Normalising here keeps the
+        // ordering comparison below exact.
+        var datevOrder = (bomDocument?.BomDatevOrder ?? "A")
+            .Trim()
+            .ToUpperInvariant();
+
+        var positions = await beasContext.SpecificationStructures
+            .AsNoTracking()
+            .Where(p => p.ItemCode == line.ItemCode &&
+                        p.VersionId == line.Version &&
+                        p.RevisionId == line.Revision &&
+                        p.RoutingId == line.BomRoutingId &&
+                        p.PlanningGroup == CostCenterPlanningGroup.Code &&
+                        !string.IsNullOrWhiteSpace(p.OperationCode))
+            .GroupBy(p => new
+            {
+                p.OperationCode,
+                p.OperationSequence,
+                p.Operation,
+                p.WorkCenterGroup,
+                p.UnitGroup,
+                p.SetupRate,
+                p.RunRate,
+                p.SetupTime,
+                p.Description,
+                p.LongDescription
+            })
+            .Select(p => new PrecalculationRoutingPositionOption
+            {
+                RoutingId = line.BomRoutingId ?? string.Empty,
+                OperationCode = p.Key.OperationCode!,
+                OperationSequence = p.Key.OperationSequence,
+                Operation = p.Key.Operation,
+                WorkCenterGroup = p.Key.WorkCenterGroup,
+                UnitGroup = p.Key.UnitGroup,
+                SetupRate = p.Key.SetupRate,
+                RunRate = p.Key.RunRate,
+                SetupTime = p.Key.SetupTime,
+                Destination = p.Key.Description,
+                Description = p.Key.LongDescription,
+                DatevOrder = datevOrder,
+                // Bree V5 neComRouderPosFromPrecalc: a position with no sequence
+                // yet (never run through routing assignment) gets the next free
+                // value. Min+1 stays below 10000 and above every used number.
+                OperationNumber = p.Key.OperationSequence > 0
+                    ? p.Key.OperationSequence
+                    : p.Min(q => q.OperationSequence) + 1
+            })
+            .ToListAsync(ct);
+
+        // Duplicate codes with differing sequences resolve to the BOM datev
+        // order, then the lower sequence. One entry per operation code.
+        return positions
+            .OrderBy(p => p.OperationCode)
+            .ThenBy(p => p.DatevOrder == "V 150" ? 0 : 1)
+            .ThenBy(p => p.OperationSequence)
+            .DistinctBy(p => p.OperationCode)
+            .ToList();
+    }
     }
 }

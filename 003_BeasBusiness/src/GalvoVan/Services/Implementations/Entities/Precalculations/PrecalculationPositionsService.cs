@@ -52,7 +52,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             return null;
         }
 
-        var dto = line.ToPositionDto();
+        var dto = ToDto(line);
         await FillMasterDataNamesAsync(dto, ct);
 
         return dto;
@@ -86,61 +86,10 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     /// <inheritdoc/>
     public async Task<PrecalculationPositionDto?> GetRootAsync(int precalculationId, CancellationToken ct = default)
     {
-        // Rows whose IsRootLine is 1 are the root; when several are marked, the lowest BuchnrId
-        // wins.
-        const short rootFlag = 1;
-
-        var root = await beasContext.PrecalculationStructures.AsNoTracking()
-            .Where(x => x.PrecalculationId == precalculationId && x.IsRootLine == rootFlag)
-            .OrderBy(x => x.BuchnrId)
-            .FirstOrDefaultAsync(ct);
-
-        if (root != null)
-        {
-            return await GetAsync(precalculationId, root.BuchnrId, ct);
-        }
-
-        // No row is flagged as root: fall back to the root's schema path.
-        const string rootPath1 = "0000", rootPath2 = "000101";
-        // Either of the two root paths is accepted, again taking the lowest BuchnrId.
-        root = await beasContext.PrecalculationStructures.AsNoTracking()
-            .Where(x => x.PrecalculationId == precalculationId && (x.Path == rootPath1 || x.Path == rootPath2))
-            .OrderBy(x => x.BuchnrId)
-            .FirstOrDefaultAsync(ct);
+        // The root is the line of type 100; when several are marked, the lowest BuchnrId wins.
+        var root = await PrecalculationRootLine.FindAsync(beasContext, precalculationId, ct);
 
         return root == null ? null : await GetAsync(precalculationId, root.BuchnrId, ct);
-    }
-
-    /// <summary>
-    /// Updates the general part of a position and recalculates.
-    /// </summary>
-    /// <inheritdoc/>
-    public async Task<PrecalculationPositionDto?> UpdateAsync(
-        int precalculationId, int lineId, PrecalculationPositionDto dto, string? currentUser = null, CancellationToken ct = default)
-    {
-        var line = await beasContext.PrecalculationStructures
-            .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
-            ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
-
-        // Validation runs before anything is changed on the tracked entity, so a rejected row
-        // leaves nothing pending in the context.
-        Validate(dto, line.LineType);
-        ApplyPosition(dto, line);
-        line.PositionText = dto.PositionText.Trim();
-        await StampChildSaveAsync(line, dto.Revision, currentUser, ct);
-
-        // Cost fields are applied only for type 2 and types 200..299, so other line types keep
-        // their stored cost values.
-        if (IsCostLine(line.LineType))
-        {
-            ApplyCost(dto, line);
-        }
-
-        await SaveAndCalculateAsync(precalculationId, ct);
-
-        // The line is read again after recalculation so the caller sees the computed values and
-        // the filled-in names.
-        return await GetAsync(precalculationId, lineId, ct);
     }
 
     // ── overheads and surcharges ─────────────────────────────────────────
@@ -172,18 +121,12 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     }
 
     /// <summary>
-    /// Writes the entered price straight to the header table and resets the variant price and text.
-    /// This raw SQL runs at once, outside the context's pending changes, so it is committed before
-    /// SaveAndCalculateAsync saves the line.
+    /// Writes the entered price to the tracked header (Price1, and Price2..4 for a single-price
+    /// schema); SaveAndCalculateAsync saves it together with the line.
     /// </summary>
     private async Task ApplyEnteredSalesPriceAsync(int precalculationId, decimal salesPrice, CancellationToken ct)
     {
-        await beasContext.Database.ExecuteSqlRawAsync(
-            $@"UPDATE {Config.SapSchema}.""@BY_BDO_FERTIGUNGSSTRUKT""
-               SET ""Price1"" = {{0}}, ""VariantPriceAndCost"" = 0, ""VariantKalkText"" = NULL
-               WHERE ""PrecalculationID"" = {{1}}",
-            new object[] { salesPrice, precalculationId },
-            ct);
+        await ApplyScalePricesAsync(precalculationId, salesPrice, ct);
     }
 
     private async Task<PrecalculationCostPositionDto> WithCostSetupAsync(PrecalculationCostPositionDto dto, CancellationToken ct)
@@ -192,54 +135,94 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // marginal sums to exclude resources; a missing setting counts as off.
         const long sumFlagB = 0x800;
         dto.SumMarginalWithoutResource =
-            (await settingsService.GetSettingAsync(Config.SystemDatabase, "SumFlag", ct)).AsDouble() is { } flags &&
+            (await settingsService.GetMapAsync(["SumFlag"], null)).TryGetValue("SumFlag", out var sumFlag) &&
+            double.TryParse(sumFlag, global::System.Globalization.NumberStyles.Float, global::System.Globalization.CultureInfo.InvariantCulture, out var flags) &&
             ((long)Math.Round(flags) & sumFlagB) == sumFlagB;
 
-        // Only saleable units are offered, with the base unit first.
-        var units = (await unitsOfMeasure.GetAllAsync(ct))
-            .Where(x => x.IsSaleable)
-            .OrderByDescending(x => x.IsBase);
+        // The units of measure, the time types (cost type of a line) and the calculation scripts
+        // (reference Script) are offered as the line's choices.
+        var units = await unitsOfMeasure.Get().Select(x => x.UomCode).ToListAsync(ct);
 
-        dto.Units = units.Select(x => new PrecalculationCostDropdownDto { Value = x.Code, Label = x.Code.Trim() }).ToList();
-        dto.TimeTypes = CostTimeTypes.Select(x => new PrecalculationCostDropdownDto { Value = x.Key, Label = x.Value }).ToList();
-        dto.ExtendedScripts = CostScripts.Select(x => new PrecalculationCostDropdownDto { Value = x.Key, Label = x.Value }).ToList();
+        dto.Units = units.Select(x => new PrecalculationCostDropdownDto { Value = x, Label = x.Trim() }).ToList();
+        dto.TimeTypes = await beasContext.TimeTypes.AsNoTracking().OrderBy(x => x.Code)
+            .Select(x => new PrecalculationCostDropdownDto { Value = x.Code, Label = x.Description ?? x.Code }).ToListAsync(ct);
+        dto.ExtendedScripts = await beasContext.CalculationScripts.AsNoTracking().OrderBy(x => x.ScriptId)
+            .Select(x => new PrecalculationCostDropdownDto { Value = x.ScriptId.ToString(), Label = x.Description ?? "" }).ToListAsync(ct);
 
         return dto;
     }
 
-    /// <inheritdoc/>
-    public async Task<PrecalculationCostPositionDto?> UpdateCostAsync(
-        int precalculationId,
-        int lineId,
-        PrecalculationCostPositionDto dto,
-        string? currentUser = null,
-        CancellationToken ct = default)
-    {
-        var line = await beasContext.PrecalculationStructures
-            .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
-            ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
-
-        if (!IsCostLine(line.LineType))
+        public async Task<PrecalculationCostPositionDto> UpdateCostAsync(int precalculationId, int lineId, PrecalculationCostPositionDto dto, string? currentUser, CancellationToken ct)
         {
-            throw new ValidationException("Only overhead and surcharge lines can be edited here.");
+            // The line is looked up by BuchnrId within the given precalculation. A missing line
+            // raises KeyNotFoundException.
+            var line = await beasContext.PrecalculationStructures
+                .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct)
+                ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
+            // Non-cost lines are rejected before any field is touched, so a refused request leaves
+            // the tracked entity unchanged.
+            if (!IsCostLine(line.LineType)) throw new ValidationException("Only cost lines can be edited here.");
+
+            // The null-forgiving Value relies on IsCostLine having accepted the line type.
+            ValidateCost(dto, line.LineType!.Value);
+            line.Description = dto.Description;
+            // The cost element reference is written only on a cost element (2) line.
+            if (line.LineType == 2) line.CostElementKind = Blank(dto.RefersTo);
+            line.CostArea = dto.SurchargeTo;
+            // A null Reference clears LotCount instead of keeping the old value.
+            line.LotCount = dto.Reference is { } lc ? lc : null;
+            line.TimeTypeId = Blank(dto.TimeType);
+            // ShowTime is stored as the flag text "J" or "N", not as a boolean.
+            line.ActiveFormula = dto.ShowTime ? "J" : "N";
+            line.MarginalCostSurchargePercent = dto.MarginalCostPercent;
+            line.FullCostSurchargePercent = dto.FullCostPercent;
+            // These boolean flags are stored as 1 or 0 in integer columns whose names do not match
+            // their meaning.
+            line.TransportPriceA = dto.PercentRefersToResult ? 1 : 0;
+            line.MarginalCostValue = dto.MarginalCostValue;
+            line.FullCostValue = dto.FullCostValue;
+            line.MarginalCostPerUnit = dto.MarginalCostPerUnit;
+            line.FullCostPerUnit = dto.FullCostPerUnit;
+            // A null PercentRefersTo likewise clears WaitTime.
+            line.WaitTime = dto.PercentRefersTo is { } prt ? prt : null;
+            line.ExternalPricePer = dto.MarginalToFixedCost ? 1 : 0;
+            line.TypeUser6 = Blank(dto.SaveAs);
+
+            // Reference = Script on a cost element line links the line to a calculation script.
+            if (line.LineType == 2 && dto.Reference == ScriptReference)
+            {
+                var scriptId = dto.ScriptId;
+                // HasValue — a script id of 0 is valid.
+                if (!scriptId.HasValue || !await beasContext.CalculationScripts.AnyAsync(x => x.ScriptId == scriptId.Value, ct))
+                    throw new ValidationException("A cost line with the reference Script needs an existing calculation script.");
+                // The script id is stored in CostExtended. When the reference is not Script, the
+                // previous value is left as it was.
+                line.CostExtended = scriptId.Value;
+            }
+
+            // An entered sales price on a 210 line is applied before the save so the recalculation sees it.
+            if (line.LineType == 210 && dto.SalesPrice is { } sp)
+                await ApplyEnteredSalesPriceAsync(precalculationId, sp, ct);
+
+            line.TypeUser1 = Blank(dto.AccountMarginal);
+            line.TypeUser2 = Blank(dto.AccountFixed);
+            line.TypeUser3 = Blank(dto.AccountFull);
+            line.TypeUser5 = Blank(dto.AccountTo);
+            line.TypeUser4 = Blank(dto.AccountWip);
+            line.ActiveValue1 = dto.ValuateInPrecalculation ? 1 : 0;
+            line.ActiveValue2 = dto.ValuateInPostCalculation ? 1 : 0;
+            await StampChildSaveAsync(line, dto.Revision, currentUser, ct);
+            line.Udf1 = Blank(dto.Udf1);
+            line.Udf2 = Blank(dto.Udf2);
+            line.Udf3 = Blank(dto.Udf3);
+            line.Udf4 = Blank(dto.Udf4);
+
+            // Every validation above throws before this point, so a rejected update never saves
+            // partial changes.
+            await SaveAndCalculateAsync(precalculationId, ct);
+            // Re-read the just-saved line so the response carries its recomputed values.
+            return await GetCostAsync(precalculationId, lineId, ct);
         }
-
-        ValidateCost(dto, line.LineType!.Value);
-        ApplyPosition(dto, line);
-        line.PositionText = dto.PositionText.Trim();
-        await StampChildSaveAsync(line, dto.Revision, currentUser, ct);
-        ApplyCost(dto, line);
-
-        if (line.LineType == 210)
-        {
-            // A cleared sales price is stored as 0.
-            await ApplyEnteredSalesPriceAsync(precalculationId, dto.SalesPrice ?? 0, ct);
-        }
-
-        await SaveAndCalculateAsync(precalculationId, ct);
-
-        return await GetCostAsync(precalculationId, lineId, ct);
-    }
 
     /// <summary>
     /// Type 2 is a surcharge line; types 200 to 299 are overhead lines.
@@ -360,7 +343,6 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         }
 
         var dto = ToOperationDto(line);
-        await FillMasterDataNamesAsync(dto, ct);
 
         return dto;
     }
