@@ -6,6 +6,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using BeasBusiness.Data;
 using BeasBusiness.Models.QcOrder.QcOrderTransfer;
+using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Services.Repositories.Entities;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
@@ -73,38 +74,58 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderTransfer
         private sealed record ChangeTarget(string ItemCode, string BatchNumber, bool BatchManaged, bool SerialManaged);
 
         /// <summary>
-        /// Aktarma için sevk yeri önerisi.
+        /// Suggests the target warehouse and bin for a QC order after inspection; rejected selects the
+        /// QCBAD rules, otherwise QCGOOD. Throws EntityNotFoundException when the order does not exist.
         /// </summary>
         public async Task<QcOrderWarehouseProposalDto> GetWarehouseProposalAsync(int docEntry, bool rejected)
         {
-            // The creation type sent to the service-layer action chooses the reject (STB) or the
-            // accepted (QCASTB) proposal. OrderType below must match this same flag.
-            string form = rejected ? "STB" : "QCASTB";
-            string created = (await ServiceLayerClient.ExecuteAsync(
-                $"QualityControlOrders({docEntry})/BEAS.SDSiparisToBeasTransfer",
-                HttpVerb.POST, new { CreationType = form })).Payload;
-            using JsonDocument doc = JsonDocument.Parse(created);
-            // GetProperty throws KeyNotFoundException if the response lacks Success or strErrMsg.
-            // A null value is read as "", which counts as a failure.
-            string success = doc.RootElement.GetProperty("Success").GetString() ?? "";
-            string strErrMsg = doc.RootElement.GetProperty("strErrMsg").GetString() ?? "";
-            // Any value other than "Y", after trimming, throws with the service's own message.
-            // This includes an empty or missing flag.
-            if (success.Trim() != "Y")
-                throw new DataProcessException(strErrMsg);
+            var order = await beasContext.QcOrders.AsNoTracking()
+                .FirstOrDefaultAsync(x => x.DocEntry == docEntry)
+                ?? throw new EntityNotFoundException("QC_ORDER", docEntry);
 
-            // On success, strErrMsg is still passed on as Message, because it may hold a note from
-            // the service.
+            // Values are right-trimmed so they compare equal to the trimmed rule codes below.
+            var itemCode = order.ItemCode.TrimEnd();
+            var cardCode = (order.CardCode ?? "").TrimEnd();
+            var project = (order.Project ?? "").TrimEnd();
+            var sourceWarehouse = (order.OriginalWarehouse ?? "").TrimEnd();
+
+            var itemRule = await beasContext.Items.AsNoTracking()
+                .Where(i => i.ItemCode == itemCode)
+                .Select(i => new { DefaultWarehouse = i.DefaultWarehouse, WareHouseRuleCode = i.WareHouseRuleCode })
+                .FirstOrDefaultAsync();
+
+            var defaultWarehouse = (itemRule?.DefaultWarehouse ?? "").TrimEnd();
+            var ruleGroup = (itemRule?.WareHouseRuleCode ?? "").TrimEnd();
+            var docType = rejected ? "QCBAD" : "QCGOOD";
+
+            // Rule match: item rule ("I") or the item's group rule ("G"); an empty card, project or
+            // from-warehouse on a rule acts as a wildcard.
+            var rule = await beasContext.WarehouseRuleLines.AsNoTracking()
+                .Where(r => r.DocType == docType
+                            && ((r.Code == itemCode && r.Type == "I")
+                                || (ruleGroup != "" && r.Code == ruleGroup && r.Type == "G"))
+                            && ((r.CardCode ?? "") == "" || r.CardCode == cardCode)
+                            && ((r.ProjectCode ?? "") == "" || r.ProjectCode == project)
+                            && (r.WarehouseCode == defaultWarehouse
+                                || (r.FromWarehouseCode ?? "") == ""
+                                || r.FromWarehouseCode == sourceWarehouse))
+                .OrderByDescending(r => r.Type)
+                .ThenBy(r => r.SortId)
+                .FirstOrDefaultAsync();
+
+            // No matching rule falls back to the item's default warehouse, which is empty when the
+            // item is missing.
+            if (rule == null)
+                return new QcOrderWarehouseProposalDto { ToWarehouse = defaultWarehouse };
+
             return new QcOrderWarehouseProposalDto
             {
-                OrderType = rejected ? QcOrderTransferBaseTypeCodes.Reject : QcOrderTransferBaseTypeCodes.Sevk,
-                SourceWarehouse = doc.RootElement.GetProperty("fromBins").GetString(),
-                SourceBinCode = doc.RootElement.GetProperty("fromBinsCode").GetString(),
-                TargetWarehouse = doc.RootElement.GetProperty("belongsTo").GetString(),
-                TargetBinCode = doc.RootElement.GetProperty("toBins").GetString(),
-                SourceBinAbsEntry = ReadInt(doc, "fromBinsAbsEntry"),
-                TargetBinAbsEntry = ReadInt(doc, "toBinsAbsEntry"),
-                Message = strErrMsg,
+                ToWarehouse = (rule.ToWarehouseCode ?? "").TrimEnd(),
+                ToBin = (rule.ToBinCode ?? "").TrimEnd(),
+                RuleId = (rule.RuleId ?? "").TrimEnd(),
+                RuleCode = rule.Code.TrimEnd(),
+                RuleType = rule.Type.TrimEnd(),
+                Description = rule.Description ?? ""
             };
         }
 
@@ -179,77 +200,47 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderTransfer
         /// </summary>
         internal IEnumerable<(string DocumentType, IQueryable<PostedDocumentRow> Rows)> ExistingDocumentQueries(int docEntry)
         {
-            IQueryable<PostedDocumentRow> TransferRequests(string baseType)
-            {
-                // A document belongs to this order when its base entry is the order and its base
-                // line is one of the order's lines of the given base type. This is how the sevk
-                // and reject rows are kept apart.
-                IQueryable<int> lineNums = db.QualityControlOrdersLines
-                    .Where(l => l.DocEntry == docEntry && l.BaseType == baseType)
-                    .Select(l => l.LineNum);
+            // A document belongs to this order when a line of it carries the order as its base
+            // entry and a QC base type; the base type on each row is how the sevk and reject rows
+            // are kept apart. One row per document line; BuildExistingDocuments adds them up.
+            IQueryable<PostedDocumentRow> TransferRequests() =>
+                from l in beasContext.TransferRequestLines
+                where l.BeasBaseDocEntry == docEntry && QcBaseTypes.Contains(l.BeasBaseType)
+                join d in beasContext.TransferRequests on l.DocEntry equals d.DocEntry
+                select new PostedDocumentRow(d.DocEntry, d.DocNum, d.DocDate, l.BeasBaseType,
+                    l.FromWarehouseCode, l.WarehouseCode, null, l.Quantity ?? 0);
 
-                return db.InventoryTransferRequests
-                    .Where(d => d.U_beas_baseEntry == docEntry && lineNums.Contains(d.U_beas_baseLine))
-                    .Select(d => new PostedDocumentRow(
-                        d.DocEntry, d.DocNum, d.DocDate, d.Canceled,
-                        d.InventoryTransferRequestLines.Sum(l => (decimal?)l.Quantity) ?? 0,
-                        string.Join(", ", d.InventoryTransferRequestLines
-                            .Where(l => l.U_beas_BeasTargetBin == "")
-                            .Select(l => (l.FromWarehouseCode ?? "").TrimEnd()).Distinct()),
-                        string.Join(", ", d.InventoryTransferRequestLines
-                            .Where(l => l.U_beas_BeasTargetBin == "")
-                            .Select(l => (l.WarehouseCode ?? "").TrimEnd()).Distinct())));
-            }
+            IQueryable<PostedDocumentRow> StockTransfers() =>
+                from l in beasContext.StockTransferLines
+                where l.BeasBaseDocEntry == docEntry && QcBaseTypes.Contains(l.BeasBaseType)
+                join d in beasContext.StockTransfers on l.DocEntry equals d.DocEntry
+                select new PostedDocumentRow(d.DocEntry, d.DocNum, d.DocDate, l.BeasBaseType,
+                    l.FromWarehouseCode, l.WarehouseCode, null, l.Quantity ?? 0);
 
-            IQueryable<PostedDocumentRow> StockTransfers(string baseType)
-            {
-                IQueryable<int> lineNums = db.QualityControlOrdersLines
-                    .Where(l => l.DocEntry == docEntry && l.BaseType == baseType)
-                    .Select(l => l.LineNum);
+            // A goods issue has no target warehouse, so WhsCode is used as the source and the
+            // target is "".
+            IQueryable<PostedDocumentRow> Issues() =>
+                from l in beasContext.GoodsIssueLines
+                where l.BeasBaseDocEntry == docEntry && QcBaseTypes.Contains(l.BeasBaseType)
+                join d in beasContext.GoodsIssues on l.DocEntry equals d.DocEntry
+                select new PostedDocumentRow(d.DocEntry, d.DocNum, d.DocDate, l.BeasBaseType,
+                    l.WhsCode, "", null, l.Quantity ?? 0);
 
-                return db.StockTransfers
-                    .Where(d => d.U_beas_baseEntry == docEntry && lineNums.Contains(d.U_beas_baseLine))
-                    .Select(d => new PostedDocumentRow(
-                        d.DocEntry, d.DocNum, d.DocDate, d.Canceled,
-                        d.StockTransferLines.Sum(l => (decimal?)l.Quantity) ?? 0,
-                        string.Join(", ", d.StockTransferLines
-                            .Where(l => l.U_beas_BeasTargetBin == "")
-                            .Select(l => (l.FromWarehouseCode ?? "").TrimEnd()).Distinct()),
-                        string.Join(", ", d.StockTransferLines
-                            .Where(l => l.U_beas_BeasTargetBin == "")
-                            .Select(l => (l.WarehouseCode ?? "").TrimEnd()).Distinct())));
-            }
+            // The return lines carry no warehouse column in this model, so both warehouses stay
+            // empty.
+            IQueryable<PostedDocumentRow> PurchaseReturns() =>
+                from l in beasContext.PurchaseReturnLines
+                where l.BeasBaseDocEntry == docEntry && QcBaseTypes.Contains(l.BeasBaseType)
+                join d in beasContext.PurchaseReturns on l.DocEntry equals d.DocEntry
+                select new PostedDocumentRow(d.DocEntry, d.DocNum, d.DocDate, l.BeasBaseType,
+                    null, "", d.Canceled, l.Quantity ?? 0);
 
-            IQueryable<PostedDocumentRow> Issues(string baseType)
-            {
-                IQueryable<int> lineNums = db.QualityControlOrdersLines
-                    .Where(l => l.DocEntry == docEntry && l.BaseType == baseType)
-                    .Select(l => l.LineNum);
-
-                // A goods issue has no target warehouse, so WarehouseCode is used as the source
-                // and the target is "".
-                return db.InventoryGenExits
-                    .Where(d => d.U_beas_baseEntry == docEntry && lineNums.Contains(d.U_beas_baseLine))
-                    .Select(d => new PostedDocumentRow(
-                        d.DocEntry, d.DocNum, d.DocDate, d.Canceled,
-                        d.InventoryGenExitLines.Sum(l => (decimal?)l.Quantity) ?? 0,
-                        string.Join(", ", d.InventoryGenExitLines
-                            .Where(l => l.U_beas_BeasTargetBin == "")
-                            .Select(l => (l.WarehouseCode ?? "").TrimEnd()).Distinct()),
-                        ""));
-            }
-
-            // Both stock transfers and transfer requests are reported under the TransferRequest
-            // type, so each document keeps the TransferRequest object type in the list and its
-            // batch/serial lookup. Sevk and reject rows of the same document stay apart because
-            // the grouping key includes the base type.
-            yield return (QcOrderTransferDocumentTypeCodes.TransferRequest,
-                StockTransfers(QcOrderTransferBaseTypeCodes.Sevk)
-                    .Concat(StockTransfers(QcOrderTransferBaseTypeCodes.Reject))
-                    .Concat(TransferRequests(QcOrderTransferBaseTypeCodes.Sevk))
-                    .Concat(TransferRequests(QcOrderTransferBaseTypeCodes.Reject)));
-            yield return (QcOrderTransferDocumentTypeCodes.Issue,
-                Issues(QcOrderTransferBaseTypeCodes.Sevk).Concat(Issues(QcOrderTransferBaseTypeCodes.Reject)));
+            // Each document type keeps its own object type, so the batch/serial lookup of
+            // NumbersPerDocumentAsync (keyed by the OITL document type) finds its rows.
+            yield return (QcOrderTransferDocumentTypeCodes.Transfer, StockTransfers());
+            yield return (QcOrderTransferDocumentTypeCodes.TransferRequest, TransferRequests());
+            yield return (QcOrderTransferDocumentTypeCodes.Issue, Issues());
+            yield return (QcOrderTransferDocumentTypeCodes.PoReturn, PurchaseReturns());
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ public partial class QcOrderTransferService : IQcOrderTransferRepository
     /// line is located in the inventory journal (OIVL/OIVK) of the document. Problems are
     /// collected and returned instead of thrown.
     /// </summary>
-    private async Task<List<string>> BookBeasBinsAsync(int objectType, int createdDocEntry,
+    private async Task<List<string>> BookBeasTargetBinsAsync(int objectType, int createdDocEntry,
         IReadOnlyList<ResolvedLine> lines)
     {
         var errors = new List<string>();
@@ -55,7 +55,7 @@ public partial class QcOrderTransferService : IQcOrderTransferRepository
             // DocLineNum, and only rows in the line's warehouse count; the lowest LayerId wins
             // when several layers match.
             var entry = journal
-                .Where(e => e.DocLineNum == index && e.LocCode == line.Warehouse)
+                .Where(e => e.DocLineNum == index && e.LocCode == line.TargetWarehouse)
                 .OrderBy(e => e.LayerId)
                 .FirstOrDefault();
             // With no match, FirstOrDefault yields a tuple of defaults, so null TransNum or

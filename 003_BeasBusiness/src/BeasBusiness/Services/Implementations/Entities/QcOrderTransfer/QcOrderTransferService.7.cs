@@ -35,10 +35,10 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderTransfer
                 .FirstOrDefaultAsync();
 
             var documentItem = new LineItem(
-                batchManaged: item?.ManageBatchNumbers == "Y",
-                serialManaged: item?.ManageSerialNumbers == "Y",
+                BatchManaged: item?.ManageBatchNumbers == "Y",
+                SerialManaged: item?.ManageSerialNumbers == "Y",
                 // The item's inventory unit of measure, which need not be the order's.
-                uomCode: (item?.InventoryUoMCode ?? order.UnitOfMeasure)?.TrimEnd());
+                Unit: (item?.InventoryUoMCode ?? order.UnitOfMeasure)?.TrimEnd());
 
             // What has already been posted against the order's base line, per number and
             // per warehouse.
