@@ -15,7 +15,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
     /// worded by <paramref name="describeRefusal"/>, reported back in Failed, and the loop
     /// moves on. Only a cancellation ends the pass early.
     /// </summary>
-    public async Task<QcOrdersFromBlockedBatchesResultDto> CreateOrdersFromBlockedBatchesAsync(
+    public async Task<QcOrdersFromBlockedBatchesResultDto> CreateForBlockedBatchesAsync(
         string? currentUser,
         Func<Exception, string> describeRefusal)
     {

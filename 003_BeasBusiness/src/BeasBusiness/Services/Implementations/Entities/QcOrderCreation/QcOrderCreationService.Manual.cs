@@ -13,7 +13,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
     /// </summary>
     public partial class QcOrderCreationService : IQcOrderCreationRepository
     {
-        public async Task<QcOrderFromBatchResultDto> CreateForItemAsync(
+        public async Task<QcOrderFromBatchResultDto> CreateManualAsync(
             QcOrderManualRequestDto request,
             string? currentUser)
         {
@@ -45,7 +45,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
 
             // The stock cell is resolved before the stock check, so the quantity is measured
             // against the same DistNumber the order will carry.
-            var distNumber = await ManualOrderNumberAsync(itemCode, request.DistNumber);
+            var distNumber = await ResolveRequestedNumberAsync(itemCode, request.DistNumber);
 
             await EnsureActiveSupplierAsync(cardCode);
 
@@ -73,31 +73,13 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
             var transfers = (warehouse.BeasLocked ?? "").Trim() == "W"
                 || plan.Plan.TransferOnAllWhs == 1;
 
-            // The plan's ValidDays defaults to 30 working days when unset, counted from the order
-            // date.
+            // The header is filled from the request, the item master and the plan.
             return await CreateOrdersAsync(
                 "U", plan, request.Quantity, cardCode, currentUser,
                 null,
-                (key, orderPlan, today) => new QcOrderDB
-                {
-                    //******  BEAS ERP FIELDS  ******
-                    ItemCode = key.ItemCode,
-                    WhsCode = key.WhsCode,
-                    Transfers = transfers,
-                    DistNumber = key.DistNumber,
-                    CardCode = cardCode,
-                    BeasLocked = "U",
-                    OrderDate = today,
-                    ValidDate = QcOrderCreationService.addWorkingDays(
-                        today, orderPlan.ValidDays ?? 30),
-                    DocEntry = orderPlan.DocEntry,
-                    //******  SAP B1 FIELDS (header of the report)  ******
-                    ItemName = item.ItemName,
-                    UomCode = item.InventoryUoMCode,
-                    DrawingNumber = item.DrawingNumber,
-                    IVersionCode = item.IVersionCode,
-                    Revision = plan.Revision
-                });
+                (key, orderPlan, today) => BuildManualHeader(
+                    key, request, itemCode, distNumber, cardCode, whsCode,
+                    item, plan.Reference, orderPlan, transfers, currentUser, today));
         }
             /// <summary>
             /// Checks that the business partner exists and is a supplier that

@@ -66,7 +66,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 	/// <inheritdoc />
 	public async Task<QcOrderFromBatchResultDto> CreateFromBatchAsync(QcOrderFromBatchRequestDto request, string currentUser)
 	{
-		var (batch, batchStock, item) = await LoadValidatedBatchAsync(request);
+		var (batch, batchStock, item) = await LoadBatchAndItemAsync(request);
 
 		// Without an explicit quantity the whole batch stock is inspected.
 		var quantity = request.Quantity ?? batchStock;
@@ -85,63 +85,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 			buildHeader: (key, orderPlan, now) => BuildHeader(key, request, quantity, cardCode, batch, item, plan.Reference, orderPlan, currentUser, now));
 	}
 
-	/// <inheritdoc />
-	public async Task<QcOrdersFromBlockedBatchesResultDto> CreateForBlockedBatchesAsync(string currentUser, Func<Exception, string> describeRefusal)
-	{
-		var task = await BlockedStock.Map.LoadAsync(beasContext);
-		var items = new List<QcOrderFromBlockedBatchDto>(task.Blocked.Count);
-
-		foreach (var batchAndWarehouse in task.Blocked)
-		{
-			var request = new QcOrderFromBatchRequestDto
-			{
-				ItemCode = batchAndWarehouse.Item.Trim(),
-				DistNumber = batchAndWarehouse.DistNumber.Trim(),
-				WhsCode = batchAndWarehouse.WhsCode.Trim(),
-				Quantity = task.Stock[batchAndWarehouse]
-			};
-
-			string chargeId;
-			try
-			{
-				// This call commits its own transaction. The plan deactivation below is saved
-				// afterwards and separately, so a failure there still leaves the order in place.
-				// That is why its result carries both the charge id and the error.
-				var created = await CreateFromBatchAsync(request, currentUser);
-				chargeId = created.ChargeId;
-			}
-			catch (Exception exception)
-			{
-				// A refused batch is recorded and the loop moves on; one failure never stops the
-				// remaining batches.
-				items.Add(ToBlockedBatchResult(request, null, null, describeRefusal(exception)));
-				continue;
-			}
-
-			try
-			{
-				// Index is 1-based into Positions. The entry is only deactivated when it really
-				// carries the same Index, which guards against a list with gaps.
-				if (task.Positions.Count >= batchAndWarehouse.Index)
-				{
-					var position = task.Positions[(int)batchAndWarehouse.Index - 1];
-					if (position.Index == batchAndWarehouse.Index)
-						position.QcInspectionPlanActive = "N";
-				}
-
-				await beasContext.SaveChangesAsync();
-				items.Add(ToBlockedBatchResult(request, chargeId, null, null));
-			}
-			catch (Exception exception)
-			{
-				items.Add(ToBlockedBatchResult(request, chargeId, null, describeRefusal(exception)));
-			}
-		}
-
-		return new QcOrdersFromBlockedBatchesResultDto { Items = items };
-	}
-
-	private static QcOrderFromBlockedBatchDto ToBlockedBatchResult(QcOrderFromBatchRequestDto batch, string? chargeId, int? docEntry, string? error) =>
+	private static QcOrderFromBlockedBatchDto ToBlockedBatchResult(QcOrderFromBatchRequestDto batch, string? chargeId, int? docEntry, string? error = null) =>
 		new()
 		{
 			ItemCode = batch.ItemCode,
@@ -151,92 +95,6 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 			DocEntry = docEntry,
 			Error = error,
 		};
-
-	/// <inheritdoc />
-	public async Task<QcOrderFromBatchResultDto> CreateManualAsync(QcOrderManualRequestDto request, string currentUser)
-	{
-		var quantity = request.Quantity;
-		if (quantity <= 0)
-			throw new ValidationException("The quantity must be greater than zero.");
-
-		var whsCode = (request.WhsCode ?? "").Trim();
-		var cardCode = (request.CardCode ?? "").Trim();
-		var batchNumber = (request.DistNumber ?? "").Trim();
-		IReadOnlyList<ManualHeaderField> headerFields;
-		try
-		{
-			// When no header field setup exists for this tab, the default manual header fields are
-			// used instead.
-			headerFields = await systemSettings.RequiredHeaderFieldsAsync(TabName.QA_PROD_ORDER.ToDbValueStatic());
-		}
-		catch (EntityNotFoundException)
-		{
-			headerFields = systemSettings.ManualHeaderFields;
-		}
-
-		// Each field is resolved only when header fields are configured; otherwise the request
-		// values are used as sent.
-		if (headerFields.Count > 0)
-		{
-			request.Version = ManualHeaders.Resolve(headerFields, ManualHeaderField.Data.VersionCode, request.Version);
-			request.Revision = ManualHeaders.Resolve(headerFields, ManualHeaderField.Data.RevisionCode, request.Revision);
-			request.DrawingNumber = ManualHeaders.Resolve(headerFields, ManualHeaderField.Data.DrawingNumber, request.DrawingNumber);
-			request.WarehouseOfOrigin = ManualHeaders.Resolve(headerFields, ManualHeaderField.Data.WarehouseOfOrigin, request.WarehouseOfOrigin);
-			request.UDF1 = ManualHeaders.Resolve(headerFields, ManualHeaderField.Data.UharticleDateField1, request.UDF1);
-			request.UDF2 = ManualHeaders.Resolve(headerFields, ManualHeaderField.Data.UharticleDateField2, request.UDF2);
-			request.UDF3 = ManualHeaders.Resolve(headerFields, ManualHeaderField.Data.UharticleDateField3, request.UDF3);
-			request.UDF4 = ManualHeaders.Resolve(headerFields, ManualHeaderField.Data.UharticleDateField4, request.UDF4);
-		}
-
-		var item = await beasContext.Items
-			.Where(i => i.ItemCode == request.ItemCode)
-			.Select(i => new ItemHeaderFields
-			{
-				ItemCode = i.ItemCode,
-				ItemName = i.ItemName,
-				InventoryUoMCode = i.InventoryUoMCode,
-				IVersionCode = i.IVersionCode,
-				DrawingNumber = i.DrawingNumber,
-				BatchOrSerial = i.BatchOrSerial,
-				Manufacturer = i.Manufacturer
-			})
-			.FirstOrDefaultAsync()
-			?? throw new EntityNotFoundException(EntityNames.Item, request.ItemCode);
-
-		if (batchNumber != "")
-		{
-			var batch = await beasContext.BatchNumbers
-				.Where(b => b.ItemCode == request.ItemCode && b.DistNumber == batchNumber && b.WhsCode == whsCode)
-				.Select(b => new { b.DistNumber })
-				.FirstOrDefaultAsync();
-
-			if (batch == null)
-				throw new EntityNotFoundException(EntityNames.BatchNumber, batchNumber);
-		}
-
-		if (cardCode != "" && !await beasContext.BusinessPartners.AnyAsync(bp => bp.CardCode == cardCode))
-			throw new EntityNotFoundException(EntityNames.BusinessPartner, cardCode);
-
-		var plan = await FindInspectionPlanAsync(request.ItemCode, whsCode, quantity, request.Version, ManualOrderType, cardCode);
-
-		// This duplicate check runs before any transaction begins. It only considers batch orders
-		// whose status is not C, D or F.
-		if (batchNumber != "")
-		{
-			var duplicate = await beasContext.QcOrderMeasurements.AnyAsync(m =>
-				m.ChargeId.StartsWith(BatchChargeIdPrefix)
-				&& m.ItemCode == request.ItemCode && m.Type == BatchOrderTypeCode && m.WhsCode == whsCode
-				&& m.BaseOrder == batchNumber && m.QcItemNumber == plan.Reference!.Number
-				&& m.Status != "C" && m.Status != "D" && m.Status != "F");
-
-			if (duplicate)
-				throw new InvalidOperationException($"A QC order for batch '{batchNumber}' in warehouse '{whsCode}' already exists.");
-		}
-
-		return await CreateOrdersAsync(ManualOrderType, plan, quantity, cardCode, currentUser,
-			checkInsideTransaction: null,
-			buildHeader: (key, orderPlan, now) => BuildManualHeader(key, request, request.ItemCode, batchNumber, cardCode, whsCode, item, plan.Reference, orderPlan, headerFields.Any(f => f.Field == ManualHeaderField.Data.InboundStockTransfer), currentUser, now));
-	}
 
 	private async Task<QcOrderFromBatchResultDto> CreateOrdersAsync(
 		string orderType, InspectionPlanMatch plan, decimal quantity, string cardCode, string currentUser,
@@ -295,7 +153,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 		// against the positions.
 		var orderRule = (plan.Reference?.RuleId ?? "").Trim().ToLower();
 		var orderCardCode = cardCode.ToLower();
-		var linkedPlans = await QualifyingParallelPlans(plan.Plan.ItemCode, orderRule, orderCardCode, DateTime.Now).ToListAsync();
+		var linkedPlans = await LoadParallelPlansAsync(plan, orderCardCode);
 		// With no parallel plans the own order keeps the bare charge id. With parallel plans it
 		// becomes row 1 and they take rows 2, 3 and so on. For example, charge id "Q7" with two
 		// parallel plans gives "Q7-1", "Q7-2" and "Q7-3".
@@ -323,7 +181,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 	private async Task<PlannedOrder> PlanOrderAsync(QcInspectionPlanDB orderPlan, int? parallelRow, decimal quantity, string orderRule, string orderCardCode, QcOrderPlanDocuments documents, bool requirePositions)
 	{
 		var positions = await LoadPositionsAsync(orderPlan.ItemCode, orderRule, orderCardCode, requirePositions);
-		var sampleCount = await ComputeSampleCountAsync(orderPlan, quantity);
+		var sampleCount = await ResolveSampleCountAsync(orderPlan, quantity);
 		var staged = await documents.StageAsync(orderPlan, orderCardCode, orderRule);
 		return new PlannedOrder(orderPlan, parallelRow, positions, sampleCount, staged);
 	}
@@ -473,22 +331,6 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 			throw new InvalidOperationException($"Batch '{request.DistNumber}' in warehouse '{request.WhsCode}' already has an open QC order.");
 	}
 
-	private async Task<(BatchNumberDB Batch, decimal Stock, ItemHeaderFields Item)> LoadValidatedBatchAsync(QcOrderFromBatchRequestDto request)
-	{
-		var state = await BatchOrderState.LoadAsync(beasContext, request.ItemCode, request.DistNumber, request.WhsCode);
-
-		if (state == null)
-			throw new EntityNotFoundException(EntityNames.BatchNumber, request.DistNumber);
-
-		if (state.Unreleased)
-			throw new InvalidOperationException($"Batch '{request.DistNumber}' is blocked (BEARBEITUNGSSTATUS).");
-
-		if (state.HasOpenQcOrder)
-			throw new InvalidOperationException($"Batch '{request.DistNumber}' already has an open QC order.");
-
-		return (state.Batch, state.Stock, state.Item);
-	}
-
 	private async Task<List<QcInspectionPlanPositionDB>> LoadPositionsAsync(string planItemCode, string orderRule, string orderCardCode, bool requirePositions)
 	{
 		var positions = await beasContext.QcInspectionPlanPositions.AsNoTracking()
@@ -515,56 +357,12 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
 	private async Task<InspectionPlanMatch> FindInspectionPlanAsync(string itemCode, string whsCode, decimal quantity, string? version, string orderType, string? cardCode)
 	{
-		var match = await TryFindInspectionPlanAsync(itemCode, whsCode, quantity, version, orderType, cardCode, DateTime.Today);
+		var match = await ResolveInspectionPlanAsync(itemCode, quantity, DateTime.Today, orderType, cardCode, whsCode, version);
 		if (match != null)
 			return match;
 
 		var orderKind = orderType == BatchOrderType ? "batch" : "manual";
 		throw new InvalidOperationException($"No released inspection plan applies to a {orderKind} inspection of item '{itemCode}' in warehouse '{whsCode}'.");
-	}
-
-	private async Task<InspectionPlanMatch?> TryFindInspectionPlanAsync(string itemCode, string whsCode, decimal quantity, string? version, string orderType, string? cardCode, DateTime referenceDate)
-	{
-		var orderVersion = (version ?? "").Trim();
-		var thresholds = await QualifyingThresholds(itemCode, referenceDate).ToListAsync();
-
-		// Thresholds are tried in query order, and the first plan that yields a reference wins.
-		foreach (var qualifyingPlan in thresholds)
-		{
-			var reference = await beasContext.QcReferences.AsNoTracking().FirstOrDefaultAsync(r =>
-				r.ItemCode == itemCode
-				&& r.WhsCode == whsCode
-				&& MatchesWhenSet(r.Version, orderVersion)
-				&& MatchesWhenSet(r.FromVersion, orderVersion)
-				&& MatchesWhenSet(r.ToVersion, orderVersion)
-				&& (r.ExpirationDate == null || referenceDate <= r.ExpirationDate)
-				&& (r.Manufacturer == "" || r.Manufacturer == qualifyingPlan.Manufacturer)
-				&& (r.TopArticleClass == "" || r.TopArticleClass == qualifyingPlan.TopArticleClass)
-				&& (r.QcAutomatic == null || r.QcAutomatic == 0
-				|| (r.QcAutomatic == 1 && r.QcAutomaticCounter + 1 <= r.QcInspectionFor))
-				&& (r.Quantity == 0 || quantity <= r.Quantity));
-
-			// Order types other than batch and manual accept the plan even without a reference.
-			if (reference != null || (orderType != BatchOrderType && orderType != ManualOrderType))
-				return new InspectionPlanMatch(qualifyingPlan, reference);
-
-			// The fallback ignores expiration and the from/to versions, but it accepts only
-			// automatic references that still have runs left.
-			reference = await beasContext.QcReferences.AsNoTracking().FirstOrDefaultAsync(r =>
-				r.ItemCode == itemCode
-				&& r.WhsCode == whsCode
-				&& MatchesWhenSet(r.Version, orderVersion)
-				&& (r.Quantity == 0 || quantity <= r.Quantity)
-				&& (r.Manufacturer == "" || r.Manufacturer == qualifyingPlan.Manufacturer)
-				&& (r.TopArticleClass == "" || r.TopArticleClass == qualifyingPlan.TopArticleClass)
-				&& r.QcAutomatic == 1
-				&& r.QcAutomaticCounter + 1 <= r.QcInspectionFor);
-
-			if (reference != null)
-				return new InspectionPlanMatch(qualifyingPlan, reference);
-		}
-
-		return null;
 	}
 
 	private async Task<InspectionPlanMatch?> MatchSuppliedPlanAsync(string planId, string itemCode, string whsCode, decimal quantity, string? version, string? cardCode)

@@ -62,8 +62,8 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
             /// Shared empty result, returned when there is nothing to attach.
             /// </summary>
             internal static readonly Staged None = new Staged(
-                System.Array.Empty<StagedDocument>(),
-                System.Array.Empty<(int, string)>(),
+                global::System.Array.Empty<StagedDocument>(),
+                global::System.Array.Empty<(int, string)>(),
                 0, 0);
 
             /// <summary>
