@@ -52,13 +52,17 @@ public class TimeReceiptDefaultsDto
     public int LineNumber2 { get; set; }
     public int? Barcode { get; set; }
     public string? OrderName { get; set; }
+    public string? ProductionType {get; set;}
     public string? CustomerName { get; set; }
     public string? ItemCode { get; set; }
     public string? ItemName { get; set; }
     public string? Activity { get; set; }
+    public string? OperationText {get; set;}
+    public string? DrawingNumber {get; set;}
     public string? ResourceId { get; set; }
     public string? ResourceName { get; set; }
     public bool ExternalWork { get; set; }
+    public bool GroupResource {get; set;}
     public bool CostExtended { get; set; }
     public string? DefaultCostCenter { get; set; }
     public string? DefaultCostElementId { get; set; }

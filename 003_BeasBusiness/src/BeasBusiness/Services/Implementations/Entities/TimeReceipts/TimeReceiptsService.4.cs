@@ -219,4 +219,52 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
             })
             .ToList();
     }
+
+    private async Task<List<TimeReceiptScrapDB>?> BuildValidatedScrapRowsAsync(
+        int systemNumber, TimeReceiptDto dto, CancellationToken ct)
+    {
+        // The per-reason quantities are verified against the operation data.
+        if (dto.TimeReceiptScrap is null)
+        {
+            return null;
+        }
+
+        string? unit = ProductionUnit.Normalize(dto.ProductionUnit);
+        List<TimeReceiptScrapDB> rows = new();
+
+        foreach (TimeReceiptScrapDto scrap in dto.TimeReceiptScrap)
+        {
+            // Rows with zero or negative quantity are skipped without being stored, so they also
+            // disappear on replacement.
+            if (scrap.Quantity <= 0)
+            {
+                continue;
+            }
+
+            // The unit is checked only once a positive quantity exists, so a list of only empty
+            // rows needs no unit.
+            if (!ProductionUnit.IsValid(unit))
+            {
+                throw new RenrizaOperationException("A valid production unit (Quantity or Weight) is required when booking scrap quantities.");
+            }
+
+            decimal quantity = scrap.Quantity;
+
+            // Example: 2 units with factor 12 are checked as 24. "EA", null or a non-positive
+            // factor leaves the quantity unchanged.
+            if (scrap.QuantityUoM is not (null or "EA") && scrap.UoMFactor is > 0)
+            {
+                quantity *= scrap.UoMFactor.Value;
+            }
+
+            await QuantityCheck.ValidateScrapAsync(beasContext, dto.DocEntry, dto.LineNumber, dto.LineNumber2, systemNumber,
+                scrap.ReasonId, quantity, unit!, ct);
+
+            // The stored row is built from the submitted scrap, not the converted quantity used
+            // for the check.
+            rows.Add(TimeReceiptMapper.ToScrapRow(systemNumber, scrap));
+        }
+
+        return rows;
+    }
 }

@@ -7,7 +7,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts
 {
     public partial class TimeReceiptsService : ITimeReceiptsRepository
     {
-        public async Task<IReadOnlyList<TimeReceiptShortageDto>> GetWorkOrderOperationShortages(int docEntry, int lineNumber, int lineNumber2, decimal quantity, CancellationToken ct)
+        public async Task<IReadOnlyList<TimeReceiptShortageDto>> GetShortagesAsync(int docEntry, int lineNumber, int lineNumber2, decimal quantity, CancellationToken ct = default)
         {
             if (docEntry <= 0 || lineNumber <= 0 || lineNumber2 <= 0)
             {

@@ -48,23 +48,21 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
 
     public async Task<TimeReceiptDto?> GetByKeyAsync(int systemNumber)
     {
-        ProductionTimeDB? header = await beasContext.ProductionTimes
-            .FirstOrDefaultAsync(t => t.BuchNrId == systemNumber);
+        TimeReceiptDto? header = await Get()
+            .FirstOrDefaultAsync(t => t.SystemNumber == systemNumber);
 
         if (header is null)
         {
             return null;
         }
 
-        List<TimeReceiptScrapDB> scrapRows = await beasContext.TimeReceiptScraps
+        header.TimeReceiptScrap = await beasContext.TimeReceiptScraps.AsNoTracking()
             .Where(s => s.SystemNumber == systemNumber)
-            .OrderBy(s => s.Id)
+            .OrderBy(s => s.ScrapId)
+            .Select(TimeReceiptMapper.FromScrapDbToDto)
             .ToListAsync();
 
-        OperationNameLookup lookup = await ReadOperationNamesAsync(
-            [new WorkOrderOperationRef(header.BelnrId, header.BelposId, header.PosId)]);
-
-        return TimeReceiptMapper.ToDto(header, scrapRows, lookup.Names(header));
+        return header;
     }
 
     // ──────────────────────────────────────────────────────────────────
@@ -219,7 +217,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
         // A null scrap list leaves existing scrap rows untouched; an empty list removes them all.
         List<TimeReceiptScrapDB>? scrapRows = dto.TimeReceiptScrap is null
             ? null
-            : await BuildValidatedScrapRowsAsync(systemNumber, dto, ct);
+            : await GetScrapDbFromDto(systemNumber, dto, ct);
 
         // Quantity, duration, end time or resource position changes
         // recalculate the operation sums.
@@ -341,10 +339,10 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
     // ──────────────────────────────────────────────────────────────────
 
     public Task DeleteAsync(int systemNumber, CancellationToken ct = default)
-        => CancelOrDeleteAsync(systemNumber, deleteInsteadOfCancel: true, currentUser: null, ct);
+        => CancelOrDeleteAsync(systemNumber, hardDelete: true, currentUser: null, ct);
 
     public Task CancelAsync(int systemNumber, string currentUser, CancellationToken ct = default)
-        => CancelOrDeleteAsync(systemNumber, deleteInsteadOfCancel: false, currentUser, ct);
+        => CancelOrDeleteAsync(systemNumber, hardDelete: false, currentUser, ct);
 
     // ──────────────────────────────────────────────────────────────────
     // CALCULATION / RUNNING (legacy API)
@@ -521,54 +519,6 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
     {
         // Example: a 30-character user name is stored as its first 25 characters.
         return user.Length <= AuditUserLength ? user : user.Substring(0, AuditUserLength);
-    }
-
-    private async Task<List<TimeReceiptScrapDB>?> BuildValidatedScrapRowsAsync(
-        int systemNumber, TimeReceiptDto dto, CancellationToken ct)
-    {
-        // The per-reason quantities are verified against the operation data.
-        if (dto.TimeReceiptScrap is null)
-        {
-            return null;
-        }
-
-        string? unit = ProductionUnit.Normalize(dto.ProductionUnit);
-        List<TimeReceiptScrapDB> rows = new();
-
-        foreach (TimeReceiptScrapDto scrap in dto.TimeReceiptScrap)
-        {
-            // Rows with zero or negative quantity are skipped without being stored, so they also
-            // disappear on replacement.
-            if (scrap.Quantity <= 0)
-            {
-                continue;
-            }
-
-            // The unit is checked only once a positive quantity exists, so a list of only empty
-            // rows needs no unit.
-            if (!ProductionUnit.IsValid(unit))
-            {
-                throw new RenrizaOperationException("A valid production unit (Quantity or Weight) is required when booking scrap quantities.");
-            }
-
-            decimal quantity = scrap.Quantity;
-
-            // Example: 2 units with factor 12 are checked as 24. "EA", null or a non-positive
-            // factor leaves the quantity unchanged.
-            if (scrap.QuantityUoM is not (null or "EA") && scrap.UoMFactor is > 0)
-            {
-                quantity *= scrap.UoMFactor.Value;
-            }
-
-            await QuantityCheck.ValidateScrapAsync(beasContext, dto.DocEntry, dto.LineNumber, dto.LineNumber2, systemNumber,
-                scrap.ReasonId, quantity, unit!, ct);
-
-            // The stored row is built from the submitted scrap, not the converted quantity used
-            // for the check.
-            rows.Add(TimeReceiptMapper.ToScrapRow(systemNumber, scrap));
-        }
-
-        return rows;
     }
 
     private async Task<bool> IsExternalOperationAsync(

@@ -25,16 +25,17 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts
                 // Without an operation there is no item, order or quantity context, so only the
                 // resource fields get filled.
                 TimeReceiptDefaultsDto plain = new TimeReceiptDefaultsDto();
-                await ApplyResourceDefaultsAsync(plain, resourceId, ct);
+                await EnrichWithResourceDetailsAsync(resourceId, plain, ct);
                 return plain;
             }
 
             int? barcodeNumber = null;
+            int parsedBarcode = 0;
             // A non-blank barcode must parse as a plain invariant-culture integer, for example
             // "1042", or the request fails with 400. Blank or whitespace counts as no barcode.
             if (!string.IsNullOrWhiteSpace(barcode)
                 && !int.TryParse(barcode, NumberStyles.Integer,
-                   CultureInfo.InvariantCulture, out int parsedBarcode))
+                   CultureInfo.InvariantCulture, out parsedBarcode))
                 throw new RenrizaOperationException($"'{barcode}' is not a valid barcode.", 400);
             else if (!string.IsNullOrWhiteSpace(barcode))
                 barcodeNumber = parsedBarcode;
@@ -144,12 +145,12 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts
                 dto.GroupResource = IsYes(row.ResourceIsGroup);
             }
             else
-                await ApplyResourceDefaultsAsync(dto, resourceId, ct);
+                await EnrichWithResourceDetailsAsync(resourceId, dto, ct);
 
             // This runs after the resource fields are set, and tool and parallel defaults run
             // last, so each step can read what the earlier ones filled in.
-            await ApplyQuantityDefaultsAsync(dto, row.QuantityPlanned, ct);
-            await ApplyToolAndParallelDefaultsAsync(dto, ct);
+            await SetPlannedAndOpenQuantityAsync(dto, row.QuantityPlanned, ct);
+            await LoadToolsAndParallelPositionsAsync(dto, ct);
 
             return dto;
         }

@@ -1,5 +1,6 @@
 using LinqKit;
 using BeasBusiness.Data;
+using BeasBusiness.Mappings.Entities.Maintenance;
 using BeasBusiness.Models.Maintenance.MaintenanceHistory;
 using BeasBusiness.Models.Resource.MaintenanceOrder;
 using BeasBusiness.Models.Resource.ResourceDowntime;
@@ -35,35 +36,18 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
             int maintenanceNumber,
             string planId)
         {
-            // Dates and times are stored in separate columns, so ordering uses the date first and
-            // then the time. InternalNumber breaks ties, so rows with equal timestamps always come
-            // back in the same order.
+            // The history row's DocumentNumber is the SAP service call number; newest call first,
+            // the call number breaks ties so rows with equal dates always come back in the same order.
             return await EventsOfType(
                     maintenanceNumber,
                     planId,
-                    MaintenanceHistoryType.ServiceCall)
-                .Select(x => new MaintenanceServiceCallDto
-                {
-                    InternalNumber = x.InternalNumber,
-                    MaintenanceNumber = x.MaintenanceNumber,
-                    DocumentNumber = x.DocumentNumber,
-                    PlanId = x.PlanId,
-                    DocumentNumberLink = x.DocumentNumberLink,
-                    DocumentType = x.DocumentType,
-                    CreationDate = x.CreationDate,
-                    CreationTime = x.CreationTime,
-                    DueDate = x.DueDate,
-                    DueTime = x.DueTime,
-                    CloseDate = x.CloseDate,
-                    CloseTime = x.CloseTime,
-                    UpdateDate = x.UpdateDate,
-                    UpdateTime = x.UpdateTime,
-                    Notes = x.Notes,
-                    Status = x.Status
-                })
-                .OrderByDescending(x => x.CreationDate)
-                .ThenByDescending(x => x.CreationTime)
-                .ThenByDescending(x => x.InternalNumber)
+                    MaintenanceHistoryTypes.ServiceCallCreated)
+                .AsExpandable()
+                .Join(beasContext.ServiceCalls.AsNoTracking(), x => x.DocumentNumber, c => (int?)c.CallId, (x, c) => new { x, c })
+                .GroupJoin(beasContext.ServiceCallStatuses.AsNoTracking(), xc => xc.c.Status, st => (short?)st.StatusId, (xc, st) => new { xc.x, xc.c, st })
+                .SelectMany(g => g.st.DefaultIfEmpty(), (g, st) => MaintenanceHistoryMapper.ToServiceCallDto.Invoke(g.x, g.c, st))
+                .OrderByDescending(x => x.CreateDate)
+                .ThenByDescending(x => x.CallId)
                 .ToListAsync();
         }
 
@@ -74,29 +58,16 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
             return await EventsOfType(
                     maintenanceNumber,
                     planId,
-                    MaintenanceHistoryType.Activity)
-                .Select(x => new MaintenanceActivityDto
-                {
-                    InternalNumber = x.InternalNumber,
-                    MaintenanceNumber = x.MaintenanceNumber,
-                    DocumentNumber = x.DocumentNumber,
-                    PlanId = x.PlanId,
-                    DocumentNumberLink = x.DocumentNumberLink,
-                    DocumentType = x.DocumentType,
-                    CreationDate = x.CreationDate,
-                    CreationTime = x.CreationTime,
-                    DueDate = x.DueDate,
-                    DueTime = x.DueTime,
-                    CloseDate = x.CloseDate,
-                    CloseTime = x.CloseTime,
-                    UpdateDate = x.UpdateDate,
-                    UpdateTime = x.UpdateTime,
-                    Notes = x.Notes,
-                    Status = x.Status
-                })
-                .OrderByDescending(x => x.CreationDate)
-                .ThenByDescending(x => x.CreationTime)
-                .ThenByDescending(x => x.InternalNumber)
+                    MaintenanceHistoryTypes.ActivityCreated)
+                .AsExpandable()
+                .Join(beasContext.Activities.AsNoTracking(), x => x.DocumentNumber, a => (int?)a.ClgCode, (x, a) => new { x, a })
+                .GroupJoin(beasContext.BusinessPartners.AsNoTracking(), xa => xa.a.CardCode, p => p.CardCode, (xa, p) => new { xa.x, xa.a, p })
+                .SelectMany(g => g.p.DefaultIfEmpty(), (g, p) => new { g.x, g.a, p })
+                .GroupJoin(beasContext.ActivityTypes.AsNoTracking(), xap => xap.a.ContactType, t => (short?)t.Code, (xap, t) => new { xap.x, xap.a, xap.p, t })
+                .SelectMany(g => g.t.DefaultIfEmpty(), (g, t) => MaintenanceHistoryMapper.ToActivityDto.Invoke(g.x, g.a, g.p, t))
+                .OrderByDescending(x => x.ContactDate)
+                .ThenByDescending(x => x.ContactTime)
+                .ThenByDescending(x => x.ActivityCode)
                 .ToListAsync();
         }
 
@@ -119,7 +90,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
             // Orders with no matching downtime give an empty list, not an error. An unknown
             // maintenance number also yields an empty list.
             return await InterruptionsOfOrders(
-                    orders.Select(x => x.DocEntry))
+                    orders.Select(x => (int?)x.DocEntry))
                 .ToListAsync();
         }
 

@@ -515,9 +515,8 @@ public class MaintenanceOrderDocumentsService : IMaintenanceOrderDocumentsReposi
             return;
         }
 
-        // Only an order still open is closed, and closing also asks for the close report to be
-        // printed.
-        await workOrders.CloseAsync(workOrder, currentUser, printCloseReport: true).ConfigureAwait(false);
+        // Only an order still open is closed.
+        await workOrders.CloseAsync(workOrder, currentUser).ConfigureAwait(false);
     }
 
     private async Task CloseServiceCallsAsync(MaintenanceOrderDB order)

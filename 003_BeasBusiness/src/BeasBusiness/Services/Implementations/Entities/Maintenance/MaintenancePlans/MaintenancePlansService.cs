@@ -200,7 +200,7 @@ public partial class MaintenancePlansService(BeasDbContext beasContext, IChangeL
 
         var lastCheck = await beasContext.MaintenanceHistories
             .Where(x => x.MaintenanceNumber == maintenanceNumber && x.PlanId == planId
-                        && x.HistoryType == MaintenanceHistoryType.Check)
+                        && x.HistoryType == MaintenanceHistoryTypes.CounterChanged)
             .MaxAsync(x => (DateTime?)x.EventTimestamp);
 
         var now = DateTime.Now;
@@ -345,10 +345,10 @@ public partial class MaintenancePlansService(BeasDbContext beasContext, IChangeL
         dto.Active ??= 1;
         dto.StartDate ??= DateTime.Today;
         dto.StartDisposition ??= (int)MaintenanceStartDisposition.None;
-        dto.WorkOrderCreateMode ??= (int)MaintenanceCreateMode.None;
-        dto.ServiceCallCreateMode ??= (int)MaintenanceCreateMode.None;
-        dto.ActivityCreateMode ??= (int)MaintenanceCreateMode.None;
-        dto.InterruptionCreateMode ??= (int)MaintenanceCreateMode.None;
+        dto.WorkOrderCreateMode ??= MaintenancePlanCreateModes.No;
+        dto.ServiceCallCreateMode ??= MaintenancePlanCreateModes.No;
+        dto.ActivityCreateMode ??= MaintenancePlanCreateModes.No;
+        dto.InterruptionCreateMode ??= MaintenancePlanCreateModes.No;
     }
 
     private static void NormalizeAndValidate(MaintenancePlanDto dto, MaintenanceObjectDB maintenanceObject)
@@ -360,7 +360,7 @@ public partial class MaintenancePlansService(BeasDbContext beasContext, IChangeL
         // subject is not required.
         if (!linkedToCrm)
         {
-            dto.ServiceCallCreateMode = (int)MaintenanceCreateMode.None;
+            dto.ServiceCallCreateMode = MaintenancePlanCreateModes.No;
         }
 
         var errors = new List<FieldError>();
@@ -369,25 +369,25 @@ public partial class MaintenancePlansService(BeasDbContext beasContext, IChangeL
         ValidateCreateMode(errors, nameof(dto.ActivityCreateMode), dto.ActivityCreateMode);
         ValidateCreateMode(errors, nameof(dto.InterruptionCreateMode), dto.InterruptionCreateMode);
 
-        if (dto.WorkOrderCreateMode > (int)MaintenanceCreateMode.None)
+        if (dto.WorkOrderCreateMode > MaintenancePlanCreateModes.No)
         {
             RequireText(errors, nameof(dto.WorkOrderItemCode), dto.WorkOrderItemCode);
             RequireText(errors, nameof(dto.WorkOrderType), dto.WorkOrderType);
         }
 
-        if (dto.ServiceCallCreateMode > (int)MaintenanceCreateMode.None)
+        if (dto.ServiceCallCreateMode > MaintenancePlanCreateModes.No)
         {
             RequireText(errors, nameof(dto.ServiceCallSubject), dto.ServiceCallSubject);
         }
 
         // Activity details are required only for CRM-linked objects, and interruption settings
         // only for objects that are not external.
-        if (linkedToCrm && dto.ActivityCreateMode > (int)MaintenanceCreateMode.None)
+        if (linkedToCrm && dto.ActivityCreateMode > MaintenancePlanCreateModes.No)
         {
             RequireText(errors, nameof(dto.ActivityDetails), dto.ActivityDetails);
         }
 
-        if (!external && dto.InterruptionCreateMode > (int)MaintenanceCreateMode.None)
+        if (!external && dto.InterruptionCreateMode > MaintenancePlanCreateModes.No)
         {
             RequireText(errors, nameof(dto.InterruptionReasonId), dto.InterruptionReasonId);
             RequireClockTime(errors, nameof(dto.InterruptionFrom), dto.InterruptionFrom);
@@ -405,12 +405,12 @@ public partial class MaintenancePlansService(BeasDbContext beasContext, IChangeL
     private static void ValidateCreateMode(List<FieldError> errors, string field, int? mode)
     {
         // A null mode passes this range check; only values outside None..Create are reported.
-        if (mode is < (int)MaintenanceCreateMode.None or > (int)MaintenanceCreateMode.Create)
+        if (mode is < MaintenancePlanCreateModes.No or > MaintenancePlanCreateModes.Automatic)
         {
             errors.Add(new FieldError(field, FieldRule.Range)
             {
-                Min = (int)MaintenanceCreateMode.None,
-                Max = (int)MaintenanceCreateMode.Create,
+                Min = MaintenancePlanCreateModes.No,
+                Max = MaintenancePlanCreateModes.Automatic,
                 Value = mode
             });
         }

@@ -119,7 +119,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
                 DateTime now = DateTime.Now;
                 // The number is one above the current highest. When no task exists, MaxAsync on
                 // the nullable column yields null, so the number becomes 1.
-                int number = (await beasContext.ServerTasks.MaxAsync(x => x.Number)).GetValueOrDefault() + 1;
+                int number = (await beasContext.ServerTasks.MaxAsync(x => (int?)x.Number)).GetValueOrDefault() + 1;
 
                 beasContext.ServerTasks.Add(new ServerTaskDB
                 {
