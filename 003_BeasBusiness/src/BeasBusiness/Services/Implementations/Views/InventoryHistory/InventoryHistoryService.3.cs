@@ -4,7 +4,7 @@ using BeasBusiness.Data;
 using BeasBusiness.Models.InventoryHistory;
 using BeasBusiness.Models.TransferRequest;
 using BeasBusiness.Others.Shared;
-using BeasBusiness.Others.Utils;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 
 namespace BeasBusiness.Services.Implementations.Views.InventoryHistory;
@@ -14,8 +14,8 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
     private async Task<List<PurchaseOrderSummaryDto>> GetPurchaseOrdersPage(string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
     {
         var query = BuildPurchaseOrdersQuery(itemCode);
-        var filteredQuery = query.BuildFilter(gridQuery.Filter, PurchaseOrdersMap);
-        var orderedQuery = filteredQuery.BuildSort(gridQuery.Sort, PurchaseOrdersMap);
+        var filteredQuery = BuildFilter(query, gridQuery.Filter, PurchaseOrdersMap);
+        var orderedQuery = BuildSort(filteredQuery, gridQuery.Sort, PurchaseOrdersMap);
 
         // Skip/Take need an order to give repeatable pages. Newest document date is used only when
         // the grid sends no sort.
@@ -77,8 +77,7 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
     {
         // This uses the same filter as GetTransferRequestsPage but no sort, because ordering does
         // not change the count. Keep the two filters in step so the total matches the pages.
-        return await BuildTransferRequestsQuery(itemCode)
-            .BuildFilter(gridQuery.Filter, TransferRequestsMap)
+        return await BuildFilter(BuildTransferRequestsQuery(itemCode), gridQuery.Filter, TransferRequestsMap)
             .CountAsync(cancellationToken);
     }
 
@@ -88,8 +87,8 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
         CancellationToken cancellationToken)
     {
         var query = BuildTransferRequestsQuery(itemCode);
-        var filteredQuery = query.BuildFilter(gridQuery.Filter, TransferRequestsMap);
-        var orderedQuery = filteredQuery.BuildSort(gridQuery.Sort, TransferRequestsMap);
+        var filteredQuery = BuildFilter(query, gridQuery.Filter, TransferRequestsMap);
+        var orderedQuery = BuildSort(filteredQuery, gridQuery.Sort, TransferRequestsMap);
         var defaultSortedQuery = (gridQuery.Sort is null || gridQuery.Sort.Count == 0)
             ? orderedQuery.OrderByDescending(x => x.DocDate)
             : orderedQuery;
@@ -107,7 +106,7 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
                 ItemCode = x.ItemCode,
                 FromWarehouse = x.FromWarehouse,
                 ToWarehouse = x.ToWarehouse,
-                Quantity = x.Quantity
+                Quantity = x.Quantity ?? 0
             })
             .ToListAsync(cancellationToken);
     }
@@ -132,7 +131,7 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
 
     private async Task<List<ReservationSummaryDto>> GetReservations(string itemCode, CancellationToken cancellationToken)
     {
-        return await ReservationSummaryHandler.GetAsync(beasContext, itemCode, cancellationToken);
+        return await GetReservationsByItemCodeAsync(itemCode, cancellationToken);
     }
 
     private async Task<decimal> GetOnProductionFromWorkOrdersSafe(string itemCode, CancellationToken cancellationToken)
@@ -150,19 +149,7 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
 
     private async Task<decimal> GetOnProductionFromWorkOrders(string itemCode, CancellationToken cancellationToken)
     {
-        // Counts what is still to be produced on released ("RL") jobs that are not closed and have
-        // a target warehouse. For example, Quantity 100 with 40 done adds 60, and a null
-        // QuantityDone counts as 0. The cast to decimal? lets SumAsync return null when no job
-        // matches, which becomes 0.
-        return (await beasContext.Jobs.AsNoTracking()
-            .Where(x => x.ProductCode == itemCode
-                     && x.JobStatus != "C"
-                     && x.Status != "C"
-                     && x.State == "RL"
-                     && x.TargetWarehouse != null
-                     && x.TargetWarehouse != "")
-            .Select(x => (decimal?)(x.Quantity - (x.QuantityDone ?? 0m)))
-            .SumAsync(cancellationToken)) ?? 0m;
+        return await ComputeProducedQtyAsync(itemCode, cancellationToken);
     }
 
     private async Task<decimal> GetBlockedStockSafe(string itemCode, CancellationToken cancellationToken)
@@ -180,11 +167,7 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
 
     private async Task<decimal> GetBlockedStock(string itemCode, CancellationToken cancellationToken)
     {
-        // The nullable cast makes an item with no quarantine rows sum to null, which becomes 0.
-        return await beasContext.WarehouseStockQuarantine.AsNoTracking()
-            .Where(x => x.ItemCode == itemCode)
-            .Select(x => (decimal?)x.Quantity)
-            .SumAsync(cancellationToken) ?? 0m;
+        return await GetActiveItemWarehouseOnHandAsync(itemCode, cancellationToken);
     }
 
     private async Task<List<ConsumptionHistoryDto>> GetConsumptionHistorySafe(string itemCode, CancellationToken cancellationToken)
@@ -202,7 +185,7 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
 
     private async Task<List<ConsumptionHistoryDto>> GetConsumptionHistory(string itemCode, CancellationToken cancellationToken)
     {
-        return await ConsumptionHistoryHandler.GetAsync(beasContext, itemCode, cancellationToken);
+        return await GetItemConsumptionHistoryAsync(itemCode, cancellationToken);
     }
 
     private async Task<List<WarehouseStockDto>> GetWarehouseStockSafe(string itemCode, CancellationToken cancellationToken)
@@ -234,9 +217,8 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
         // Filtering runs in memory over every warehouse row for the item, not in the database, so
         // each count call loads the item's full stock list. The filter must stay the same as in
         // GetWarehouseStockPage, or the total will not match the pages.
-        return (await query.ToListAsync(cancellationToken))
-            .AsQueryable()
-            .BuildFilter(gridQuery.Filter, WarehouseStockGridMap)
+        return BuildFilter((await query.ToListAsync(cancellationToken))
+            .AsQueryable(), gridQuery.Filter, WarehouseStockGridMap)
             .Count();
     }
 
@@ -246,8 +228,8 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
         // Filtering, sorting and paging all run on the loaded list, so this call and the count
         // call each load every warehouse row for the item.
         var list = await query.ToListAsync(cancellationToken);
-        var filtered = list.AsQueryable().BuildFilter(gridQuery.Filter, WarehouseStockGridMap);
-        var sorted = filtered.BuildSort(gridQuery.Sort, WarehouseStockGridMap);
+        var filtered = BuildFilter(list.AsQueryable(), gridQuery.Filter, WarehouseStockGridMap);
+        var sorted = BuildSort(filtered, gridQuery.Sort, WarehouseStockGridMap);
 
         // Warehouse code is the default order only when the caller gives no sort, so paging still
         // has a fixed order.
@@ -266,21 +248,21 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
     /// </summary>
     public async Task<List<BinLocationStockDto>> LoadBinLocations(string itemCode, string warehouseCode, CancellationToken cancellationToken)
     {
-        return await ExpandedViewHandler.GetBinLocationsAsync(beasContext, itemCode, warehouseCode, cancellationToken);
+        return await GetBinLocationsAsync(itemCode, warehouseCode, cancellationToken);
     }
 
     public async Task<List<BatchStockDto>> LoadBatchNumbers(string itemCode, string warehouseCode, CancellationToken cancellationToken)
     {
-        return await ExpandedViewHandler.GetBatchNumbersAsync(beasContext, itemCode, warehouseCode, cancellationToken);
+        return await GetBatchNumbersAsync(itemCode, warehouseCode, cancellationToken);
     }
 
     public async Task<List<SerialNumberStockDto>> LoadSerialNumbers(string itemCode, string warehouseCode, CancellationToken cancellationToken)
     {
-        return await ExpandedViewHandler.GetSerialNumbersAsync(beasContext, itemCode, warehouseCode, cancellationToken);
+        return await GetSerialNumbersAsync(itemCode, warehouseCode, cancellationToken);
     }
 
     public async Task<List<ReservationSummaryDto>> LoadWarehouseReservations(string itemCode, string warehouseCode, CancellationToken cancellationToken)
     {
-        return await ExpandedViewHandler.GetWarehouseReservationsAsync(beasContext, itemCode, warehouseCode, cancellationToken);
+        return await GetReservationsAsync(itemCode, warehouseCode, cancellationToken);
     }
 }

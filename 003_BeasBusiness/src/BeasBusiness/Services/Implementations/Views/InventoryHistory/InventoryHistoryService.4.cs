@@ -1,8 +1,6 @@
-using BeasBusiness.Context;
 using BeasBusiness.Models.InventoryHistory;
 using BeasBusiness.Others.Utils;
-using BeasBusiness.Others.Utils.Formatters;
-using BeasBusiness.Others.Utils.Helpers;
+using static BeasBusiness.Others.Utils.Formatters;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
@@ -39,8 +37,8 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
                 .Number("plannedQty", x => x.PlannedQty)
                 .Number("producedQty", x => x.ProducedQty)
                 .Date("dueDate", x => x.DueDate)
-                .Custom("woId", BuildWorkOrderFilter, x => x.WoId)
-                .Custom("woPos", BuildWorkOrderFilter, x => x.WoPosId);
+                .Custom("woId", BuildWorkOrderFilter, (ProductionOrderRow x) => x.WoId)
+                .Custom("woPos", BuildWorkOrderFilter, (ProductionOrderRow x) => x.WoPosId);
 
         /// <summary>
         /// The (decimal?) casts make each of these columns a nullable decimal, so every Number

@@ -100,20 +100,16 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
     {
         try
         {
-            // Unlike the batch query, rows with a null Quantity are excluded explicitly. Negative
-            // quantities still pass, since only zero is filtered out.
-            var result = await this.beasContext.SerialNumbersInWarehouse.AsNoTracking()
+            // OSRI status 0 is a serial number in stock; any other status is shown as unavailable.
+            var result = await this.beasContext.SerialsInWarehouse.AsNoTracking()
                 .Where(s => s.ItemCode == itemCode && 
-                           s.WhsCode == warehouseCode && 
-                           s.Quantity != null && 
-                           s.Quantity != 0)
+                           s.WhsCode == warehouseCode)
                 .OrderBy(s => s.SysSerial)
                 .Select(s => new SerialNumberStockDto
                 {
-                    SerialNumber = s.SysSerial ?? string.Empty,
-                    BatchNumber = !string.IsNullOrWhiteSpace(s.BatchNum) ? s.BatchNum : null,
-                    Quantity = s.Quantity ?? 0,
-                    WarehouseCode = s.WhsCode ?? string.Empty
+                    SerialNumber = s.IntrSerial ?? string.Empty,
+                    Status = s.Status ?? 0,
+                    StatusDescription = (s.Status ?? 0) == 0 ? "Available" : "Unavailable"
                 })
                 .ToListAsync(cancellationToken);
 
@@ -128,7 +124,7 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
     }
 
     /// <summary>
-    /// Get reserved quantities (open sales order lines) for a specific item and warehouse
+    /// Get the reservations of a specific item in a warehouse
     /// </summary>
     public async Task<List<ReservationSummaryDto>> GetReservationsAsync(
         string itemCode,
@@ -137,28 +133,10 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
     {
         try
         {
-            // Only lines with open quantity above zero and a status other than "C" count as
-            // reserved. The join matches on both DocEntry and ObjType, and lines of the same order
-            // are summed under its DocNum. DocNum becomes text before sorting, so "100" sorts
-            // before "99".
-            var result = await this.beasContext.OrderLines.AsNoTracking()
-                .Where(ol => ol.ItemCode == itemCode && 
-                            ol.WhsCode == warehouseCode && 
-                            ol.OpenQty != null && 
-                            ol.OpenQty > 0 &&
-                            ol.LineStatus != "C")
-                .Join(this.beasContext.Orders,
-                    ol => new { ol.DocEntry, ol.ObjType },
-                    o => new { o.DocEntry, o.ObjType },
-                    (ol, o) => new { ol, o })
-                .GroupBy(x => x.o.DocNum)
-                .Select(g => new ReservationSummaryDto
-                {
-                    DocNum = g.Key.ToString(),
-                    ReservedQuantity = g.Sum(x => x.ol.OpenQty ?? 0)
-                })
-                .OrderBy(r => r.DocNum)
-                .ToListAsync(cancellationToken);
+            // The item's reservations (see GetReservationsByItemCodeAsync) held in this warehouse.
+            var result = (await GetReservationsByItemCodeAsync(itemCode, cancellationToken))
+                .Where(r => r.WarehouseCode == warehouseCode)
+                .ToList();
 
             return result;
         }

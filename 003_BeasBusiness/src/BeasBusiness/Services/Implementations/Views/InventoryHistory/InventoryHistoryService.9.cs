@@ -55,7 +55,7 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
                 .Select(g => new SalesOrderRow
                 {
                     DocEntry = g.Key.DocEntry,
-                    DocNum = g.Key.DocNum,
+                    DocNum = g.Key.DocNum ?? 0,
                     CustomerCode = g.Key.CardCode,
                     CustomerName = g.Key.CardName,
 
@@ -79,7 +79,7 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
         {
             var base_ = BuildSalesOrdersQuery(itemCode);
 
-            var query = base_.BuildFilter(gridQuery.Filter, SalesOrdersMap);
+            var query = BuildFilter(base_, gridQuery.Filter, SalesOrdersMap);
 
             return await query.CountAsync(cancellationToken);
         }
@@ -91,8 +91,8 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
         {
             var base_ = BuildSalesOrdersQuery(itemCode);
 
-            var filtered = base_.BuildFilter(gridQuery.Filter, SalesOrdersMap);
-            var sorted = filtered.BuildSort(gridQuery.Sort, SalesOrdersMap);
+            var filtered = BuildFilter(base_, gridQuery.Filter, SalesOrdersMap);
+            var sorted = BuildSort(filtered, gridQuery.Sort, SalesOrdersMap);
 
             // With no sort requested, newest DocDate first gives paging a defined row order.
             if (gridQuery.Sort == null || gridQuery.Sort.Count == 0)

@@ -24,70 +24,11 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
     private readonly BeasDbContext beasContext;
     private readonly ILogger<InventoryHistoryService> logger;
 
-    /// <summary>
-    /// Maps grid column keys sent by the client to row expressions. The same map drives both
-    /// filtering and sorting, so a key missing here can be neither filtered nor sorted.
-    /// </summary>
-    private static readonly ExpressionFilterMap<MrpDetailRow> MrpDetailsMap = new()
-    {
-        ["Art"] = x => x.Art,
-        ["Pos"] = x => x.Position,
-        ["Art_name"] = x => x.Name,
-        ["Info"] = x => x.Info,
-        ["Ausg"] = x => x.Outflow,
-        ["Balance"] = x => x.Balance,
-        ["Bezad"] = x => x.Date,
-        ["Eing"] = x => x.Inflow,
-        ["Ltable"] = x => x.TableRef,
-        ["Lbstd"] = x => x.OnHand
-    };
-
     private const string ProductionSourceHeader = "P";
     private const string ProductionSourceComponent = "M";
     private const string ProductionStatusClosed = "Closed";
     private const string ProductionStatusInProgress = "In Progress";
     private const string ProductionStatusOpen = "Open";
-    private static readonly ExpressionFilterMap<ProductionOrderRow> ProductionOrdersMap = new()
-    {
-        ["woPosId"] = x => x.WoId,
-        ["OriginatorPosId"] = x => x.PosId,
-        ["DocDate"] = x => x.Date
-    };
-
-    /// <summary>
-    /// Code and name are joined with a space so one filter text can match either part. Null parts
-    /// become empty, so code "C100" with no name yields "C100 ".
-    /// </summary>
-    private static readonly ExpressionFilterMap<SalesOrderRow> SalesOrdersMap = new()
-    {
-        ["customer"] = x => (x.CardCode ?? "") + " " + (x.CardName ?? ""),
-        ["number"] = x => x.PosId,
-        ["deliveryDate"] = x => x.Date
-    };
-
-    private static readonly ExpressionFilterMap<PurchaseOrderRow> PurchaseOrdersMap = new()
-    {
-        ["supplier"] = x => (x.CardCode ?? "") + " " + (x.CardName ?? ""),
-        ["number"] = x => x.PosId,
-        ["deliveryDate"] = x => x.Date
-    };
-
-    private static readonly ExpressionFilterMap<TransferRequestRow> TransferRequestsMap = new()
-    {
-        ["description"] = x => x.Name,
-        ["number"] = x => (long?)x.PosId,
-        ["date"] = x => x.Date,
-        ["warehouseFrom"] = x => (x.WhseFrom ?? "") + " " + (x.WhseFromName ?? ""),
-        ["warehouseTo"] = x => (x.WhseTo ?? "") + " " + (x.WhseToName ?? "")
-    };
-
-    private static readonly ExpressionFilterMap<WarehouseStockDto> WarehouseStockGridMap = new()
-    {
-        ["warehouse"] = x => x.Warehouse,
-        ["description"] = x => x.WarehouseDescription,
-        ["stock"] = x => x.Stock,
-        ["blocked"] = x => x.Blocked
-    };
 
     public InventoryHistoryService(
         BeasDbContext beasContext,
@@ -243,22 +184,37 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
 
 
     /// <summary>
-    /// Yields null when no item has this code. The customer fields are always null in this result.
+    /// Yields null when no item has this code. Available is SAP's on hand - committed + ordered.
     /// </summary>
     private async Task<ItemInfoCardDto?> GetItemInfo(string itemCode, CancellationToken cancellationToken)
     {
-        return await beasContext.Items
+        var info = await beasContext.Items
             .AsNoTracking()
-            .Where(i => i.CodigoItem == itemCode)
+            .Where(i => i.ItemCode == itemCode)
             .Select(i => new ItemInfoCardDto
             {
-                DefaultSuppCode = i.DefaultSuppCode != null ? i.DefaultSuppCode.Trim() : null,
-                DefaultSuppName = i.VendorName != null ? i.VendorName.Trim() : null,
-                CustCode = null,
-                CustName = null,
-                CustPartNo = null
+                ItemCode = i.ItemCode,
+                ItemName = i.ItemName != null ? i.ItemName.Trim() : string.Empty,
+                ItemGroup = i.ItemsGroupCode != null ? i.ItemsGroupCode.ToString() : null,
+                UnitOfMeasure = i.InventoryUoMCode,
+                OnHand = i.OnHand ?? 0,
+                OnOrder = i.OnOrder ?? 0,
+                Committed = i.IsCommitted ?? 0,
+                Available = (i.OnHand ?? 0) - (i.IsCommitted ?? 0) + (i.OnOrder ?? 0),
+                MinStock = i.MinLevel ?? 0,
+                MaxStock = i.MaxLevel ?? 0,
+                ProcurementMethod = i.ProcurementMethod,
+                Disposition = i.Disposition,
+                ManageBatchNumbers = i.ManageBatchNumbers == "Y",
+                ManageSerialNumbers = i.ManageSerialNumbers == "Y",
+                PictureName = i.PictureName
             })
             .FirstOrDefaultAsync(cancellationToken);
+        if (info != null)
+            info.Reserved = await beasContext.Reservations.AsNoTracking()
+                .Where(r => r.ItemCode == itemCode)
+                .SumAsync(r => r.Quantity ?? 0, cancellationToken);
+        return info;
     }
 
     /// <summary>
@@ -346,45 +302,8 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
         // Applies the same filter as the page query but no sort or paging, so the count covers all
         // matching rows.
         var query = BuildMrpDetailsQuery(itemCode, mrpId);
-        query = query.BuildFilter(gridQuery.Filter, MrpDetailsMap);
+        query = BuildFilter(query, gridQuery.Filter, MrpDetailsMap);
         return await query.CountAsync(cancellationToken);
-    }
-
-    private async Task<List<MrpDetailDto>> GetMrpDetailsPage(
-        string itemCode,
-        int mrpId,
-        GridQuery gridQuery,
-        CancellationToken cancellationToken
-    )
-    {
-        IQueryable<MrpDetailRow> query = BuildMrpDetailsQuery(itemCode, mrpId);
-        query = query.BuildFilter(gridQuery.Filter, MrpDetailsMap);
-
-        if (!string.IsNullOrWhiteSpace(gridQuery.SortColumn))
-            query = query.OrderWithMap(gridQuery.SortColumn, gridQuery.SortDirection, MrpDetailsMap);
-
-        query = query
-            .Skip(gridQuery.Skip)
-            .Take(gridQuery.MaxToShow);
-
-        var rows = await query.ToListAsync(cancellationToken);
-
-        // Stock is the net movement of the row, not the on-hand figure. For example, Inflow 10 and
-        // Outflow 4 give a Stock of 6.
-        return rows.Select(x => new MrpDetailDto
-        {
-            Position = x.Position,
-            Art = x.Art,
-            TableRef = x.TableRef,
-            Name = x.Name,
-            Info = x.Info,
-            OnHand = x.OnHand,
-            Stock = x.Inflow - x.Outflow,
-            Balance = x.Balance,
-            Inflow = x.Inflow,
-            Outflow = x.Outflow,
-            Date = x.Date
-        }).ToList();
     }
 
     /// <summary>
@@ -407,8 +326,8 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
             // The negated body keeps the original parameter. A new parameter would leave the body
             // bound to one the lambda does not declare.
             var param = predicate.Parameters[0];
-            var notBody = System.Linq.Expressions.Expression.Not(predicate.Body);
-            return System.Linq.Expressions.Expression.Lambda<Func<ProductionOrderRow, bool>>(notBody, param);
+            var notBody = Expression.Not(predicate.Body);
+            return Expression.Lambda<Func<ProductionOrderRow, bool>>(notBody, param);
         }
 
         return predicate;
@@ -420,52 +339,77 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
         CancellationToken cancellationToken)
     {
         var query = BuildProductionOrdersQuery(itemCode);
-        query = query.BuildFilter(gridQuery.Filter, ProductionOrdersMap);
+        query = BuildFilter(query, gridQuery.Filter, ProductionOrdersMap);
         return await query.CountAsync(cancellationToken);
     }
 
-    private async Task<List<ProductionOrderSummaryDto>> GetProductionOrdersPage(
-        string itemCode,
-        GridQuery gridQuery,
-        CancellationToken cancellationToken
-    )
+    /// <summary>
+    /// Open work order lines that touch the item: positions that make it (source "P": planned and
+    /// made quantity) and material lines that use it (source "M": quantity needed in warehouse
+    /// units and quantity booked). A line is "In Progress" once something was made or booked.
+    /// </summary>
+    private IQueryable<ProductionOrderRow> BuildProductionOrdersQuery(string itemCode)
     {
-        var query = BuildProductionOrdersQuery(itemCode);
-        query = query.BuildFilter(gridQuery.Filter, ProductionOrdersMap);
-
-        if (!string.IsNullOrWhiteSpace(gridQuery.SortColumn))
-            query = query.OrderWithMap(gridQuery.SortColumn, gridQuery.SortDirection, ProductionOrdersMap);
-
-        query = query
-            .Skip(gridQuery.Skip)
-            .Take(gridQuery.MaxToShow);
-
-        var rows = await query.ToListAsync(cancellationToken);
-        // Only positive source ids from the current page are collected, once each. This lets
-        // document numbers be looked up in one batch for the page instead of once per row.
-        var sourcePosIds = rows
-            .Select(x => x.SourcePosId)
-            .Where(id => id > 0)
-            .Distinct()
-            .ToList();
-        var docNumbersBySourcePosId = await LoadProductionOrderDocNumbers(sourcePosIds, cancellationToken);
-
-        return rows.Select(x =>
-        {
-            var type = MapProductionOrderType(x);
-            return new ProductionOrderSummaryDto
+        var made = beasContext.WorkOrdersPositions.AsNoTracking()
+            .Where(p => p.ItemCode == itemCode && !p.Closed)
+            .Select(p => new ProductionOrderRow
             {
-                Type = type,
-                WoId = x.WoId,
-                PosId = x.PosId,
-                SourceDocNum = GetSourceDocNum(x, docNumbersBySourcePosId),
-                Warehouse = x.Warehouse != null ? x.Warehouse.Trim() : null,
-                Description = x.Description != null ? x.Description.Trim() : null,
-                Remaining = x.Remaining,
-                DocState = x.DocState,
-                DisplayStatus = string.IsNullOrWhiteSpace(x.DocState) ? ProductionStatusOpen : ProductionStatusInProgress,
-                Date = x.Date
-            };
-        }).ToList();
+                WoId = p.DocEntry,
+                WoPosId = p.LineNumber,
+                PosId = 0,
+                Source = ProductionSourceHeader,
+                Status = (p.QuantityMade ?? 0) > 0 ? ProductionStatusInProgress : ProductionStatusOpen,
+                PlannedQty = p.QuantityPlanned,
+                ProducedQty = p.QuantityMade ?? 0,
+                DueDate = p.DeliveryDate
+            });
+        var used = beasContext.WorkOrderMaterials.AsNoTracking()
+            .Where(m => m.ItemCode == itemCode && !m.Closed)
+            .Select(m => new ProductionOrderRow
+            {
+                WoId = m.DocEntry,
+                WoPosId = m.LineNumber,
+                PosId = m.BomLineId,
+                Source = ProductionSourceComponent,
+                Status = (m.BookedQuantity ?? 0) > 0 ? ProductionStatusInProgress : ProductionStatusOpen,
+                PlannedQty = m.TotalQuantityWarehouseUnit,
+                ProducedQty = m.BookedQuantity ?? 0,
+                DueDate = m.DeliveryDate
+            });
+        return made.Concat(used);
+    }
+
+    /// <summary>
+    /// One row per warehouse that holds the item (OITW). Production figures come from open work
+    /// order lines of that warehouse; Locked is the stock of a warehouse locked for Beas;
+    /// Available is on hand - committed + ordered, as SAP counts it.
+    /// </summary>
+    private IQueryable<WarehouseStockDto> BuildWarehouseStockQuery(string itemCode)
+    {
+        return beasContext.ItemWarehouses.AsNoTracking()
+            .Where(iw => iw.ItemCode == itemCode)
+            .Select(iw => new WarehouseStockDto
+            {
+                WarehouseCode = iw.WhsCode,
+                WarehouseName = iw.Warehouse.WhsName,
+                OnHand = iw.OnHand ?? 0,
+                OnOrder = iw.OnOrder ?? 0,
+                Committed = iw.IsCommitted ?? 0,
+                CommittedFromProduction = beasContext.WorkOrderMaterials
+                    .Where(m => m.ItemCode == itemCode && m.WarehouseCode == iw.WhsCode && !m.Closed)
+                    .Sum(m => (m.TotalQuantityWarehouseUnit ?? 0) - (m.BookedQuantity ?? 0)),
+                OnOrderFromProduction = beasContext.WorkOrdersPositions
+                    .Where(p => p.ItemCode == itemCode && p.WarehouseCode == iw.WhsCode && !p.Closed)
+                    .Sum(p => (p.QuantityPlanned ?? 0) - (p.QuantityMade ?? 0)),
+                Reservations = beasContext.Reservations
+                    .Where(r => r.ItemCode == itemCode && r.WarehouseCode == iw.WhsCode)
+                    .Sum(r => r.Quantity ?? 0),
+                Locked = iw.Warehouse.BeasLocked == "Y" ? iw.OnHand ?? 0 : 0,
+                Available = (iw.OnHand ?? 0) - (iw.IsCommitted ?? 0) + (iw.OnOrder ?? 0),
+                MinStock = iw.MinStock ?? 0,
+                MaxStock = iw.MaxStock ?? 0,
+                MinOrder = iw.MinOrder ?? 0,
+                HasBinLocations = beasContext.BinLocationItems.Any(b => b.ItemCode == itemCode && b.WhsCode == iw.WhsCode)
+            });
     }
 }

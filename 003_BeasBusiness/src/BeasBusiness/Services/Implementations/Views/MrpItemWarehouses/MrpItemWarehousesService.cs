@@ -28,6 +28,81 @@ public partial class MrpItemWarehousesService(BeasDbContext beasContext) : IMrpI
         return WarehouseRows(ReplenishmentWarehouses());
     }
 
+    /// <summary>
+    /// The staging scenario (id 0) that the MRP item-warehouse load fills.
+    /// </summary>
+    private const int StagingScenarioId = 0;
+
+    /// <summary>
+    /// The warehouses the staging scenario plans with: its warehouse list (WHSCODES, comma
+    /// separated), or every warehouse when the scenario's warehouse filter is off or the list is
+    /// empty.
+    /// </summary>
+    internal IQueryable<ScenarioWarehouse> PlannedWarehouses()
+    {
+        return beasContext.MrpScenarios.AsNoTracking()
+            .Where(scenario => scenario.Id == StagingScenarioId)
+            .SelectMany(scenario => beasContext.Warehouses.AsNoTracking()
+                .Where(warehouse => scenario.WarehousesActive == null || scenario.WarehousesActive == NoWarehouses
+                    || scenario.WarehouseCodes == null || scenario.WarehouseCodes.Trim() == ""
+                    || (ListSeparator + scenario.WarehouseCodes.Replace(" ", "") + ListSeparator)
+                        .Contains(ListSeparator + warehouse.WhsCode + ListSeparator))
+                .Select(warehouse => new ScenarioWarehouse { ScenarioId = scenario.Id, WhsCode = warehouse.WhsCode }));
+    }
+
+    /// <summary>
+    /// The staging scenario's replenishment warehouses (WHSCODESREPLENISHMENT, comma separated);
+    /// none when the list is empty.
+    /// </summary>
+    internal IQueryable<ScenarioWarehouse> ReplenishmentWarehouses()
+    {
+        return beasContext.MrpScenarios.AsNoTracking()
+            .Where(scenario => scenario.Id == StagingScenarioId && scenario.ReplenishmentWarehouseCodes != null)
+            .SelectMany(scenario => beasContext.Warehouses.AsNoTracking()
+                .Where(warehouse => (ListSeparator + scenario.ReplenishmentWarehouseCodes!.Replace(" ", "") + ListSeparator)
+                    .Contains(ListSeparator + warehouse.WhsCode + ListSeparator))
+                .Select(warehouse => new ScenarioWarehouse { ScenarioId = scenario.Id, WhsCode = warehouse.WhsCode }));
+    }
+
+    /// <summary>
+    /// One row per item stocked (OITW) in one of the given warehouses, with the warehouse's SAP
+    /// and Beas attributes and the open work order receipts and issues of that item there. By-product
+    /// material lines (negative stock quantity) count as receipts.
+    /// </summary>
+    internal IQueryable<MrpItemWarehouseDto> WarehouseRows(IQueryable<ScenarioWarehouse> warehouses)
+    {
+        var receipts = PositionReceipts();
+        var materials = MaterialSums();
+        return from scenarioWarehouse in warehouses
+               join itemWarehouse in beasContext.ItemWarehouses.AsNoTracking() on scenarioWarehouse.WhsCode equals itemWarehouse.WhsCode
+               join warehouse in beasContext.Warehouses.AsNoTracking() on itemWarehouse.WhsCode equals warehouse.WhsCode
+               join item in beasContext.Items.AsNoTracking() on itemWarehouse.ItemCode equals item.ItemCode
+               from receipt in receipts.Where(r => r.ItemCode == itemWarehouse.ItemCode && r.WhsCode == itemWarehouse.WhsCode).DefaultIfEmpty()
+               from material in materials.Where(m => m.ItemCode == itemWarehouse.ItemCode && m.WhsCode == itemWarehouse.WhsCode).DefaultIfEmpty()
+               select new MrpItemWarehouseDto
+               {
+                   ScenarioId = scenarioWarehouse.ScenarioId,
+                   ItemCode = itemWarehouse.ItemCode,
+                   WhsCode = itemWarehouse.WhsCode,
+                   WhsName = warehouse.WhsName,
+                   OnHand = itemWarehouse.OnHand,
+                   MinStock = itemWarehouse.MinStock,
+                   MaxStock = itemWarehouse.MaxStock,
+                   Uom = item.InventoryUoMCode,
+                   IsCommitted = itemWarehouse.IsCommitted,
+                   OnOrder = itemWarehouse.OnOrder,
+                   WoReceipt = (receipt.Quantity ?? 0) - (material.ByProduct ?? 0),
+                   WoIssue = material.Issue ?? 0,
+                   MinOrder = itemWarehouse.MinOrder,
+                   InventoryLocked = itemWarehouse.Locked == YesFlag,
+                   WarehouseLocked = warehouse.Locked == YesFlag || warehouse.BeasLocked == YesFlag || warehouse.BeasLocked == GermanYesFlag,
+                   ForReservation = warehouse.BeasReservation == YesFlag || warehouse.BeasReservation == GermanYesFlag,
+                   ForProduction = warehouse.BeasProduction == YesFlag || warehouse.BeasProduction == GermanYesFlag,
+                   Icon = warehouse.BeasBitmap,
+                   Color = warehouse.BeasColor
+               };
+    }
+
     internal IQueryable<WarehouseSum> PositionReceipts()
     {
         return beasContext.WorkOrdersPositions

@@ -16,15 +16,14 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
         /// Loads one page of planning details for the item and MRP run. Null quantities are
         /// returned as 0.
         /// </summary>
-        private async Task<List<MrpDetailDto>> LoadMrpDetailsAsync(
+        private async Task<List<MrpDetailDto>> GetMrpDetailsPage(
             string itemCode, int mrpId, GridQuery gridQuery, CancellationToken cancellationToken)
         {
             try
             {
                 var query = BuildMrpDetailsQuery(itemCode, mrpId);
-                var filtered = query
-                    .BuildFilter(gridQuery.Filter, MrpDetailsMap)
-                    .BuildSort(gridQuery.Sort, MrpDetailsMap);
+                var filtered = Formatters.BuildSort(
+                    Formatters.BuildFilter(query, gridQuery.Filter, MrpDetailsMap), gridQuery.Sort, MrpDetailsMap);
 
                 // Without a requested sort, a fixed order keeps Skip/Take pages stable between
                 // requests.
@@ -76,13 +75,12 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
             return val;
         }
 
-        private async Task<List<ProductionOrderSummaryDto>> LoadProductionOrdersAsync(
+        private async Task<List<ProductionOrderSummaryDto>> GetProductionOrdersPage(
             string itemCode, GridQuery gridQuery, CancellationToken cancellationToken)
         {
             var query = BuildProductionOrdersQuery(itemCode);
-            var filtered = query
-                .BuildFilter(gridQuery.Filter, ProductionOrdersMap)
-                .BuildSort(gridQuery.Sort, ProductionOrdersMap);
+            var filtered = Formatters.BuildSort(
+                Formatters.BuildFilter(query, gridQuery.Filter, ProductionOrdersMap), gridQuery.Sort, ProductionOrdersMap);
 
             // Newest due dates come first unless the caller sorts.
             if (gridQuery.Sort == null || gridQuery.Sort.Count == 0)
