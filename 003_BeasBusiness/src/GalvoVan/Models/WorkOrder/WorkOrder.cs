@@ -165,7 +165,7 @@ internal class WorkOrderDB
     /// </summary>
     [Column("AUFTRAG")]
     [StringLength(50)]
-    public string SalesOrder { get; set; }
+    public string? SalesOrder { get; set; }
     /// <summary>
     /// Stored alongside the text form in AUFTRAG. Nothing in this class ties the two together.
     /// </summary>
@@ -183,43 +183,43 @@ internal class WorkOrderDB
     public int? PrecalculationId { get; set; }
     [Column("KND_ID")]
     [StringLength(20)]
-    public string CustomerId { get; set; }
+    public string? CustomerId { get; set; }
     [Column("KNDNAME")]
     [StringLength(100)]
-    public string CustomerName { get; set; }
+    public string? CustomerName { get; set; }
     [Column("KNDSTRASSE")]
     [StringLength(100)]
-    public string CustomerStreet { get; set; }
+    public string? CustomerStreet { get; set; }
     [Column("KNDPLZ")]
     [StringLength(20)]
-    public string CustomerZip { get; set; }
+    public string? CustomerZip { get; set; }
     [Column("KNDORT")]
     [StringLength(100)]
-    public string CustomerCity { get; set; }
+    public string? CustomerCity { get; set; }
     [Column("KNDLAND")]
     [StringLength(50)]
-    public string CustomerCountry { get; set; }
+    public string? CustomerCountry { get; set; }
     [Column("KNDTELEFON1")]
     [StringLength(50)]
-    public string CustomerPhone { get; set; }
+    public string? CustomerPhone { get; set; }
     [Column("KND_SHIPTOCODE")]
     [StringLength(50)]
-    public string CustomerShipToCode { get; set; }
+    public string? CustomerShipToCode { get; set; }
     [Column("ItemCode")]
     [StringLength(50)]
-    public string Item { get; set; }
+    public string? Item { get; set; }
     [Column("ZUSATZTEXT")]
     [StringLength(4000)]
-    public string AdditionalText { get; set; }
+    public string? AdditionalText { get; set; }
     [Column("Project")]
     [StringLength(20)]
-    public string Project { get; set; }
+    public string? Project { get; set; }
     [Column("STATUS_ID")]
     [StringLength(20)]
-    public string StatusId { get; set; }
+    public string? StatusId { get; set; }
     [Column("DRUCKKZ")]
     [StringLength(1)]
-    public string PrintFlag { get; set; }
+    public string? PrintFlag { get; set; }
     [Column("SAMMELAUFTRAG")]
     public int? CollectiveOrder { get; set; }
     /// <summary>
@@ -229,10 +229,10 @@ internal class WorkOrderDB
     public int? TimeCalculate { get; set; }
     [Column("TYP")]
     [StringLength(30)]
-    public string Type { get; set; }
+    public string? Type { get; set; }
     [Column("BITMAPCLOSE")]
     [StringLength(50)]
-    public string PicturBitmap { get; set; }
+    public string? PicturBitmap { get; set; }
     [Column("WORKTIME")]
     public decimal? Worktime { get; set; }
     [Column("ISTZEIT")]
@@ -241,7 +241,7 @@ internal class WorkOrderDB
     public int? ReceiptCount { get; set; }
     [Column("PRIOR_ID")]
     [StringLength(20)]
-    public string PriorityId { get; set; }
+    public string? PriorityId { get; set; }
     /// <summary>
     /// This and the following flags are nullable ints in the table, while WorkOrderDto exposes them
     /// as bool.
@@ -264,7 +264,7 @@ internal class WorkOrderDB
     /// No StringLength, so no maximum length is declared for EF or validation.
     /// </summary>
     [Column("DOCUMENTS")]
-    public string Documents { get; set; }
+    public string? Documents { get; set; }
     [Column("PRJUID")]
     public int? Prjuid { get; set; }
     [Column("COLORNR")]
@@ -273,87 +273,87 @@ internal class WorkOrderDB
     public int? BPLId { get; set; }
     [Column("BPLName")]
     [StringLength(100)]
-    public string BPLName { get; set; }
+    public string? BPLName { get; set; }
     [Column("PROJECTUSER1")]
     [StringLength(25)]
-    public string ProjectUser1 { get; set; }
+    public string? ProjectUser1 { get; set; }
     [Column("PROJECTUSER2")]
     [StringLength(25)]
-    public string ProjectUser2 { get; set; }
+    public string? ProjectUser2 { get; set; }
     [Column("PROJECTSTATE")]
     [StringLength(20)]
-    public string ProjectState { get; set; }
+    public string? ProjectState { get; set; }
     [Column("PRJINFO1")]
     [StringLength(100)]
-    public string ProjInfo1 { get; set; }
+    public string? ProjInfo1 { get; set; }
     [Column("PRJINFO2")]
     [StringLength(100)]
-    public string ProjInfo2 { get; set; }
+    public string? ProjInfo2 { get; set; }
     [Column("PRJUDF1")]
     [StringLength(100)]
-    public string ProjUDF1 { get; set; }
+    public string? ProjUDF1 { get; set; }
     [Column("PRJUDF2")]
     [StringLength(100)]
-    public string ProjUDF2 { get; set; }
+    public string? ProjUDF2 { get; set; }
     [Column("PRJUDF3")]
     [StringLength(100)]
-    public string ProjUDF3 { get; set; }
+    public string? ProjUDF3 { get; set; }
     [Column("PRJUDF4")]
     [StringLength(100)]
-    public string ProjUDF4 { get; set; }
+    public string? ProjUDF4 { get; set; }
     [Column("ERFUSER")]
     [StringLength(25)]
-    public string CreatedUser { get; set; }
+    public string? CreatedUser { get; set; }
     [Column("ANDTSTAMP")]
     public DateTime? ModifiedTimestamp { get; set; }
     [Column("ANDUSER")]
     [StringLength(25)]
-    public string ModifiedUser { get; set; }
+    public string? ModifiedUser { get; set; }
     [Column("UDF1")]
     [StringLength(100)]
-    public string UDF1 { get; set; }
+    public string? UDF1 { get; set; }
     [Column("UDF2")]
     [StringLength(100)]
-    public string UDF2 { get; set; }
+    public string? UDF2 { get; set; }
     [Column("UDF3")]
     [StringLength(100)]
-    public string UDF3 { get; set; }
+    public string? UDF3 { get; set; }
     [Column("UDF4")]
     [StringLength(100)]
-    public string UDF4 { get; set; }
+    public string? UDF4 { get; set; }
     [Column("UDF5")]
     [StringLength(100)]
-    public string UDF5 { get; set; }
+    public string? UDF5 { get; set; }
     [Column("UDF6")]
     [StringLength(100)]
-    public string UDF6 { get; set; }
+    public string? UDF6 { get; set; }
     [Column("UDF7")]
     [StringLength(100)]
-    public string UDF7 { get; set; }
+    public string? UDF7 { get; set; }
     [Column("UDF8")]
     [StringLength(100)]
-    public string UDF8 { get; set; }
+    public string? UDF8 { get; set; }
     [Column("UDF9")]
     [StringLength(100)]
-    public string UDF9 { get; set; }
+    public string? UDF9 { get; set; }
     [Column("UDF10")]
     [StringLength(100)]
-    public string UDF10 { get; set; }
+    public string? UDF10 { get; set; }
     [Column("UDF11")]
     [StringLength(100)]
-    public string UDF11 { get; set; }
+    public string? UDF11 { get; set; }
     [Column("UDF12")]
     [StringLength(100)]
-    public string UDF12 { get; set; }
+    public string? UDF12 { get; set; }
     [Column("UDF13")]
     [StringLength(100)]
-    public string UDF13 { get; set; }
+    public string? UDF13 { get; set; }
     [Column("UDF14")]
     [StringLength(100)]
-    public string UDF14 { get; set; }
+    public string? UDF14 { get; set; }
     [Column("UDF15")]
     [StringLength(100)]
-    public string UDF15 { get; set; }
+    public string? UDF15 { get; set; }
 
     /// <summary>
     /// StatusInfo is resolved through StatusId. A null StatusId leaves it null.

@@ -132,6 +132,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     CustomerCountry = dto.CustomerCountry ?? "",
                     CustomerPhone = dto.CustomerPhone ?? "",
                     CustomerShipToCode = dto.CustomerShipToCode ?? " ",
+                    Item = dto.Item,
                     Type = dto.Type,
                     PriorityId = priorityId,
                     Project = dto.Project,

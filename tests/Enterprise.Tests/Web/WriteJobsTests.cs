@@ -1,0 +1,128 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using ValdaVex.Controllers.RENRIZA.QcOrders;
+using Xunit.Abstractions;
+
+namespace Enterprise.Tests.Web;
+
+/// <summary>
+/// The write jobs of the RENRIZA entity controllers through the host: a work order header, a resource and a QC
+/// order, each written, read back, changed and ended (the engine's work order: EngineWriteJobsTests).
+/// </summary>
+[Collection(WebHostCollection.Name)]
+public class WriteJobsTests(WebHost host, ITestOutputHelper output)
+{
+    [Fact]
+    public async Task WorkOrderHeaderKeepsTheItemGivenAndABlankCustomer()
+    {
+        var client = await host.ManagerAsync();
+        // A header takes the setup's default priority or the first one the company has.
+        (await client.PostAsJsonAsync("/api/renriza/Priorities", new { PriorityId = "Std", Description = "Standard" })).Dispose();
+
+        using var created = await client.PostAsJsonAsync("/api/renriza/WorkOrders/header", new { DocEntry = 0, Item = "HEADERITEM" });
+        Assert.True(created.IsSuccessStatusCode, await created.Content.ReadAsStringAsync());
+        var key = (await WebHost.JsonAsync(created)).GetInt32();
+        var read = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/WorkOrders/{key}"));
+
+        Assert.Equal("HEADERITEM", read.GetProperty("Item").GetString());
+        Assert.True(string.IsNullOrEmpty(read.GetProperty("CustomerId").GetString()));
+    }
+
+    [Fact]
+    public async Task ResourceIsCreatedReadChangedAndDeleted()
+    {
+        var client = await host.ManagerAsync();
+        var code = "R" + Guid.NewGuid().ToString("N")[..7].ToUpperInvariant();
+
+        using var created = await client.PostAsJsonAsync("/api/renriza/Resources", new { Code = code, Description = "resource" });
+        using var read = await client.GetAsync($"/api/renriza/Resources/{code}");
+        using var change = new HttpRequestMessage(HttpMethod.Put, $"/api/renriza/Resources/{code}")
+        {
+            Content = JsonContent.Create(new { Code = code, Description = "changed resource", CapacityHoursPerDay = 8m })
+        };
+        change.Headers.IfMatch.Add(read.Headers.ETag!);
+        using var changed = await client.SendAsync(change);
+        var listed = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/Resources?$filter=Code eq '{code}'"));
+        using var tooLong = await client.PutAsJsonAsync($"/api/renriza/Resources/{code}", new { Code = code, CapacityHoursPerDay = 25m });
+        using var deleted = await client.DeleteAsync($"/api/renriza/Resources/{code}");
+
+        Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, changed.StatusCode);
+        var row = Assert.Single(listed.GetProperty("value").EnumerateArray());
+        Assert.Equal("changed resource", row.GetProperty("Description").GetString());
+        Assert.Equal(8m, row.GetProperty("CapacityHoursPerDay").GetDecimal());
+        Assert.Equal(HttpStatusCode.BadRequest, tooLong.StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, deleted.StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/renriza/Resources/{code}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task QcOrderIsReadChangedAndDeleted()
+    {
+        // Its create path (QcOrderCreationService) and the transfer service the controller also takes are
+        // built by other parts; until both stand, the controller cannot be made.
+        if (host.UnresolvedControllers.TryGetValue(typeof(QcOrdersController), out var reason))
+        {
+            output.WriteLine($"QcOrders not yet served: {reason}");
+            return;
+        }
+        var client = await host.ManagerAsync();
+        var docEntry = Random.Shared.Next(100_000, int.MaxValue);
+        var charge = "QC" + docEntry;
+        // The order as the creation path writes its header: charge, document number, node and item.
+        await WebHost.ExecuteCompanySqlAsync(
+            "INSERT INTO {0}.\"BEAS_QSFTHAUPT\" (\"CHARGE_ID\", \"BELNR_ID\", \"KND_ID\", \"DocEntry\", \"ItemCode\", \"ABGKZ\") "
+            + "VALUES (@c, 1, '', @d, 'QCITEM', 'N')", ("c", charge), ("d", docEntry));
+        var key = $"/api/renriza/QcOrders/by-doc-entry?docEntry={docEntry}";
+
+        using var read = await client.GetAsync(key);
+        using var changed = await client.PutAsJsonAsync(key,
+            new { ChargeId = charge, DocumentNumber = 1, NodeId = "", ItemCode = "QCITEM", QcInfo = "checked" });
+        var after = await WebHost.JsonAsync(await client.GetAsync(key));
+        using var deleted = await client.DeleteAsync(key);
+
+        Assert.Equal(HttpStatusCode.OK, read.StatusCode);
+        Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
+        Assert.Equal("checked", after.GetProperty("QcInfo").GetString());
+        Assert.Equal(HttpStatusCode.NoContent, deleted.StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(key)).StatusCode);
+    }
+}
+
+/// <summary>The work order the engine makes from its positions, through a host on the stand-ins.</summary>
+[Collection(StandInHost.Collection)]
+public class EngineWriteJobsTests
+{
+    [Fact]
+    public async Task WorkOrderIsCreatedReadChangedAndClosed()
+    {
+        // The engine (stubs/BeasEngine) writes the order; the stand-in hosts give it its own ports and time to start.
+        await using var host = new StandInHost();
+        using var client = await host.SignedInAsync();
+        var item = "W" + Guid.NewGuid().ToString("N")[..12].ToUpperInvariant();
+        (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item, ItemName = "Work order item" })).EnsureSuccessStatusCode();
+
+        // The engine takes the payload as sent, with its names as the program writes them (PascalCase).
+        using var created = await client.PostAsJsonAsync("/api/renriza/WorkOrders",
+            new { WorkorderPos = new[] { new { ItemCode = item, Quantity = 2m } } }, new JsonSerializerOptions());
+        Assert.True(created.IsSuccessStatusCode, await created.Content.ReadAsStringAsync());
+        var key = (await WebHost.JsonAsync(created)).GetProperty("value").GetInt32();
+        using var read = await client.GetAsync($"/api/renriza/WorkOrders/{key}");
+        var order = JsonSerializer.Deserialize<Dictionary<string, object?>>(await read.Content.ReadAsStringAsync())!;
+        order.Remove("@odata.context");
+        order["AdditionalText"] = "changed";
+
+        using var change = new HttpRequestMessage(HttpMethod.Put, $"/api/renriza/WorkOrders/{key}") { Content = JsonContent.Create(order) };
+        change.Headers.IfMatch.Add(read.Headers.ETag!);
+        using var changed = await client.SendAsync(change);
+        using var closed = await client.PostAsync($"/api/renriza/WorkOrders/{key}/close", null);
+        var after = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/WorkOrders/{key}"));
+
+        Assert.Equal(item, order["Item"]!.ToString());
+        Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
+        Assert.True(closed.IsSuccessStatusCode, await closed.Content.ReadAsStringAsync());
+        Assert.Equal("changed", after.GetProperty("AdditionalText").GetString());
+        Assert.True(after.GetProperty("Closed").GetBoolean());
+    }
+}
