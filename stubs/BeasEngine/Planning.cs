@@ -101,7 +101,10 @@ internal static class Planning
         var result = new Dictionary<string, List<BomLine>>(StringComparer.Ordinal);
         if (!await db.HasAsync("BEAS_STL", "ItemCode", "ART1_ID", "MENGE_VERBRAUCH")) return result;
         var per = await db.ColumnAsync("BEAS_STL", "MENGE_JE") != null ? "\"MENGE_JE\"" : "1";
-        foreach (var row in await db.QueryAsync($"SELECT \"ItemCode\", \"ART1_ID\", \"MENGE_VERBRAUCH\", {per} AS \"Per\" FROM \"BEAS_STL\""))
+        // A line the web client entered carries its quantity as entered (INPUT_QTY) until the consumption is set.
+        var quantity = await db.ColumnAsync("BEAS_STL", "INPUT_QTY") != null
+            ? "COALESCE(NULLIF(\"MENGE_VERBRAUCH\", 0), \"INPUT_QTY\", 0)" : "\"MENGE_VERBRAUCH\"";
+        foreach (var row in await db.QueryAsync($"SELECT \"ItemCode\", \"ART1_ID\", {quantity} AS \"MENGE_VERBRAUCH\", {per} AS \"Per\" FROM \"BEAS_STL\""))
         {
             var perQuantity = row.Number("Per") is > 0 and var p ? p : 1m;
             if (row.Text("ART1_ID").Length == 0) continue;

@@ -12,7 +12,7 @@ namespace ServiceLayerStandIn;
 
 /// <summary>A Service Layer entity: its table, its key, its document lines and its field names.</summary>
 record Entity(string Table, string KeyField, string KeyColumn, string? LineTable = null, string LinesField = "DocumentLines",
-    Dictionary<string, string>? Fields = null, int Stock = 0);
+    Dictionary<string, string>? Fields = null, int Stock = 0, int ObjType = 0);
 
 class Writes(string connectionString)
 {
@@ -63,8 +63,8 @@ class Writes(string connectionString)
         ["PurchaseQuotations"] = new("OPQT", "DocEntry", "DocEntry", "PQT1"),
         ["PurchaseDeliveryNotes"] = new("OPDN", "DocEntry", "DocEntry", "PDN1"),
         ["PurchaseReturns"] = new("ORPD", "DocEntry", "DocEntry", "RPD1"),
-        ["InventoryGenEntries"] = new("OIGN", "DocEntry", "DocEntry", "IGN1", Stock: 1),
-        ["InventoryGenExits"] = new("OIGE", "DocEntry", "DocEntry", "IGE1", Stock: -1),
+        ["InventoryGenEntries"] = new("OIGN", "DocEntry", "DocEntry", "IGN1", Stock: 1, ObjType: 59),
+        ["InventoryGenExits"] = new("OIGE", "DocEntry", "DocEntry", "IGE1", Stock: -1, ObjType: 60),
         ["StockTransfers"] = new("OWTR", "DocEntry", "DocEntry", "WTR1", "StockTransferLines"),
         ["InventoryTransferRequests"] = new("OWTQ", "DocEntry", "DocEntry", "WTQ1", "StockTransferLines"),
         ["Drafts"] = new("ODRF", "DocEntry", "DocEntry", "DRF1"),
@@ -237,8 +237,10 @@ class Writes(string connectionString)
                 // A goods receipt puts the line's quantity into its warehouse, a goods issue takes it out; SAP refuses
                 // an issue that would leave the warehouse below zero and posts nothing of the document.
                 if (entity.Stock != 0 && !await MoveStockAsync(connection, (string?)line["ItemCode"] ?? "", (string?)line["WarehouseCode"] ?? "",
-                        entity.Stock * (decimal)(line["Quantity"] ?? 0)))
+                        entity.Stock * (decimal)(line["Quantity"] ?? 0), (decimal?)line["UnitPrice"]))
                     return Errors.Result(400, -10, $"Quantity falls into negative inventory [{entity.LineTable}.ItemCode][line: {lineNum}]");
+                if (entity.Stock != 0 && line["BatchNumbers"] is JsonArray batches)
+                    await LogBatchesAsync(connection, entity, key, System.Convert.ToInt32(lineValues[lineColumns["LineNum"].Name]), line, batches);
             }
         }
         await tx.CommitAsync();
@@ -329,6 +331,10 @@ class Writes(string connectionString)
         if (columns.TryGetValue("DocStatus", out var status)) values.TryAdd(status.Name, "O");
         if (columns.TryGetValue("CANCELED", out var canceled)) values.TryAdd(canceled.Name, "N");
         if (columns.TryGetValue("DocDate", out var docDate)) values.TryAdd(docDate.Name, Convert(today, docDate));
+        // A new document line is open for its whole quantity.
+        if (columns.TryGetValue("LineStatus", out var lineStatus)) values.TryAdd(lineStatus.Name, "O");
+        if (columns.TryGetValue("OpenQty", out var openQty) && columns.TryGetValue("Quantity", out var ordered) && values.TryGetValue(ordered.Name, out var quantity))
+            values.TryAdd(openQty.Name, quantity);
         // What the Service Layer fills itself: every other column that can't be empty gets its type's blank value.
         foreach (var column in columns.Values.Where(c => !c.Nullable && !c.HasDefault && !values.ContainsKey(c.Name)))
             values[column.Name] = Blank(column);
@@ -403,8 +409,11 @@ class Writes(string connectionString)
         await command.ExecuteNonQueryAsync();
     }
 
-    /// <summary>Changes the item's stock in the warehouse (OITW) and in total (OITM); false when it would fall below zero.</summary>
-    static async Task<bool> MoveStockAsync(NpgsqlConnection connection, string item, string warehouse, decimal quantity)
+    /// <summary>
+    /// Changes the item's stock in the warehouse (OITW) and in total (OITM), and on a receipt with a price the item's
+    /// moving average price (OITM.AvgPrice); false when the stock would fall below zero.
+    /// </summary>
+    static async Task<bool> MoveStockAsync(NpgsqlConnection connection, string item, string warehouse, decimal quantity, decimal? price = null)
     {
         await using var command = new NpgsqlCommand(
             "INSERT INTO \"OITW\" (\"ItemCode\", \"WhsCode\", \"OnHand\") VALUES (@item, @whs, @qty) " +
@@ -413,9 +422,44 @@ class Writes(string connectionString)
         command.Parameters.AddWithValue("whs", warehouse);
         command.Parameters.AddWithValue("qty", quantity);
         if ((decimal)(await command.ExecuteScalarAsync())! < 0) return false;
-        await ExecuteAsync(connection, "UPDATE \"OITM\" SET \"OnHand\" = COALESCE(\"OnHand\", 0) + @qty WHERE \"ItemCode\" = @item",
-            new NpgsqlParameter("qty", quantity), new NpgsqlParameter("item", item));
+        await ExecuteAsync(connection, "UPDATE \"OITM\" SET \"OnHand\" = COALESCE(\"OnHand\", 0) + @qty, \"AvgPrice\" = CASE WHEN @price IS NULL OR @qty <= 0 "
+            + "THEN \"AvgPrice\" ELSE (COALESCE(\"OnHand\", 0) * COALESCE(\"AvgPrice\", 0) + @qty * @price) / (COALESCE(\"OnHand\", 0) + @qty) END WHERE \"ItemCode\" = @item",
+            new NpgsqlParameter("qty", quantity), new NpgsqlParameter("item", item),
+            new NpgsqlParameter("price", NpgsqlDbType.Numeric) { Value = (object?)price ?? DBNull.Value });
         return true;
+    }
+
+    /// <summary>
+    /// The batches of an inventory document line, as SAP records them: the batch (OBTN, its system number counted per
+    /// item) and the line's inventory log (OITL) with a quantity per batch (ITL1), positive in, negative out.
+    /// </summary>
+    static async Task LogBatchesAsync(NpgsqlConnection connection, Entity entity, object docEntry, int lineNum, JsonObject line, JsonArray batches)
+    {
+        var item = (string?)line["ItemCode"] ?? "";
+        var logEntry = await NextAsync(connection, "OITL", "LogEntry");
+        await ExecuteAsync(connection, "INSERT INTO \"OITL\" (\"LogEntry\", \"ItemCode\", \"DocType\", \"DocEntry\", \"DocLine\", \"DocNum\", \"DocDate\", \"LocCode\") "
+            + "VALUES (@log, @item, @type, @doc, @line, @doc, @date, @whs)", new NpgsqlParameter("log", logEntry), new NpgsqlParameter("item", item),
+            new NpgsqlParameter("type", entity.ObjType), new NpgsqlParameter("doc", System.Convert.ToInt32(docEntry)), new NpgsqlParameter("line", lineNum),
+            new NpgsqlParameter("date", DateTime.Today), new NpgsqlParameter("whs", (string?)line["WarehouseCode"] ?? ""));
+        foreach (var batch in batches.OfType<JsonObject>())
+        {
+            var number = (string?)batch["BatchNumber"] ?? "";
+            await using var find = new NpgsqlCommand("SELECT \"SysNumber\" FROM \"OBTN\" WHERE \"ItemCode\" = @item AND \"DistNumber\" = @number", connection);
+            find.Parameters.AddWithValue("item", item);
+            find.Parameters.AddWithValue("number", number);
+            var sysNumber = await find.ExecuteScalarAsync();
+            if (sysNumber is null)
+            {
+                await using var next = new NpgsqlCommand("SELECT COALESCE(MAX(\"SysNumber\"), 0) + 1 FROM \"OBTN\" WHERE \"ItemCode\" = @item", connection);
+                next.Parameters.AddWithValue("item", item);
+                sysNumber = await next.ExecuteScalarAsync();
+                await ExecuteAsync(connection, "INSERT INTO \"OBTN\" (\"ItemCode\", \"SysNumber\", \"DistNumber\", \"InDate\") VALUES (@item, @sys, @number, @date)",
+                    new NpgsqlParameter("item", item), new NpgsqlParameter("sys", sysNumber), new NpgsqlParameter("number", number), new NpgsqlParameter("date", DateTime.Today));
+            }
+            await ExecuteAsync(connection, "INSERT INTO \"ITL1\" (\"LogEntry\", \"ItemCode\", \"SysNumber\", \"Quantity\") VALUES (@log, @item, @sys, @qty)",
+                new NpgsqlParameter("log", logEntry), new NpgsqlParameter("item", item), new NpgsqlParameter("sys", sysNumber),
+                new NpgsqlParameter("qty", entity.Stock * (decimal)(batch["Quantity"] ?? 0)));
+        }
     }
 
     static async Task<object> NextAsync(NpgsqlConnection connection, string table, string column)

@@ -11,6 +11,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Data.Common;
 using System.Diagnostics;
 using System.Net.Http;
+using System.Text.Json;
 using ValidationException = System.ComponentModel.DataAnnotations.ValidationException;
 
 namespace ValdaVex.Infrastructure.Errors;
@@ -202,6 +203,13 @@ internal sealed class ExceptionClassifier
                 badRequest.StatusCode,
                 ErrorCodes.InvalidRequest,
                 _messages.Text("SYSTEM.MESSAGES.ERRORS.INVALID_REQUEST")),
+
+            // A body the endpoint reads itself that isn't the JSON it expects is the
+            // client's too: 400, not the blanket 500
+            JsonException => new ApiError(
+                StatusCodes.Status400BadRequest,
+                ErrorCodes.InvalidRequest,
+                _messages.Text("SYSTEM.VALIDATION.INVALID_BODY")),
 
             // Gateway timeout, not 500
             TimeoutException or OperationCanceledException => new ApiError(

@@ -219,14 +219,17 @@ public class LegacyApiProcessManager
         lock (instances) instances.Remove(instance);
     }
 
-    /// <summary>Drops exited processes and free instances marked unhealthy that fail a new check.</summary>
+    /// <summary>
+    /// Drops exited processes and free instances that fail a new check: those marked unhealthy, and adopted
+    /// ones, whose process this service does not watch (a stale registration whose engine has died).
+    /// </summary>
     private async Task RemoveDeadAsync(string companyDB)
     {
         foreach (var instance in ForCompany(companyDB))
         {
             if (instance.IsBusy) continue;
             bool dead = instance.IsManagedProcessExited
-                || (!instance.IsHealthy && !await instance.CheckHealthAsync(httpClientFactory.CreateClient("LegacyApiInternal")));
+                || ((!instance.IsHealthy || instance.IsExternal) && !await instance.CheckHealthAsync(httpClientFactory.CreateClient("LegacyApiInternal")));
             if (!dead) continue;
             Remove(instance);
             logger.LogWarning("Legacy API instance on port {Port} for {CompanyDB} is gone; it will be replaced", instance.Port, instance.CompanyDB);
