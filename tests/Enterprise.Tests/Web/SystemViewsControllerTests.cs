@@ -15,12 +15,6 @@ namespace Enterprise.Tests.Web;
 [Collection(WebHostCollection.Name)]
 public class SystemViewsControllerTests(WebHost host, ITestOutputHelper output)
 {
-    /// <summary>Reads whose fault stands in a part another helper is mending now (named in the report).</summary>
-    private static readonly Dictionary<string, string> FaultElsewhere = new()
-    {
-        ["api/system/navigation/qc-orders/"] = "QC orders' list projects its measurements as an IQueryable (Qc* services)",
-    };
-
     [Fact]
     public async Task EveryParameterFreeSystemAndViewReadAnswersWithoutAServerFault()
     {
@@ -37,8 +31,7 @@ public class SystemViewsControllerTests(WebHost host, ITestOutputHelper output)
         foreach (var read in reads)
         {
             var controller = ((ControllerActionDescriptor)read.ActionDescriptor).ControllerTypeInfo.AsType();
-            var reason = host.UnresolvedControllers.GetValueOrDefault(controller)
-                ?? FaultElsewhere.FirstOrDefault(f => read.RelativePath!.StartsWith(f.Key, StringComparison.Ordinal)).Value;
+            var reason = host.UnresolvedControllers.GetValueOrDefault(controller);
             if (reason is not null)
             {
                 output.WriteLine($"skipped {read.RelativePath}: {reason}");
