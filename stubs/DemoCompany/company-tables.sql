@@ -45,3 +45,6 @@ ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "Warehouse" varchar(8);
 ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "OpenQty" numeric(19,6);
 ALTER TABLE "OINM" ADD COLUMN IF NOT EXISTS "OpenValue" numeric(19,6);
 ALTER TABLE "OIVL" ADD COLUMN IF NOT EXISTS "Price" numeric(19,6);
+-- The precalculation header's schema detail (its cost schema lines as text) that the positions service and the
+-- engine's store read and write by hand-written SQL.
+ALTER TABLE "BEAS_PK_HAUPT" ADD COLUMN IF NOT EXISTS "SCHEMADETAIL" text;

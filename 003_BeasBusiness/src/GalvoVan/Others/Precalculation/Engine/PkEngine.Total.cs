@@ -66,7 +66,7 @@ internal sealed partial class PkEngine
 
         // Rows deeper than ll_first_parent are skipped here and handled by the recursive calls; a
         // row shallower than the starting level ends this subtree.
-        while (al_pos < dw.RowCount && Lvl(al_pos) >= ll_first_pos)
+        while (al_pos <= dw.RowCount && Lvl(al_pos) >= ll_first_pos)
         {
             // ac_anzahl is zeroed for inactive or non-matching components further down, so it is
             // restored to the caller's quantity at the start of every row.

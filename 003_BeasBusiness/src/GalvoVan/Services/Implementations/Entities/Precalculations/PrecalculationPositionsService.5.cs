@@ -111,9 +111,8 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         rows.RemoveAt(current - 1);
         // Each removal shifts the next row into index current - 1, so the loop keeps testing the
         // same slot and stops at the first row not deeper than the deleted line. A null s_level
-        // compares false and ends the loop. The loop also stops once current reaches rows.Count,
-        // so the last row is never removed here even if it is deeper.
-        while (current < rows.Count && rows[current - 1].Dec("s_level") > level)
+        // compares false and ends the loop, as does the end of the rows.
+        while (current <= rows.Count && rows[current - 1].Dec("s_level") > level)
         {
             rows.RemoveAt(current - 1);
         }
