@@ -3,6 +3,7 @@ using BeasBusiness.Data;
 using BeasBusiness.Models.CalculationSchema;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ItemMaterial;
+using BeasBusiness.Models.OverheadCost;
 using BeasBusiness.Models.Precalculation;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Services.Repositories.Entities;
@@ -70,6 +71,31 @@ public class PrecalculationPositionsTests(OutboundFactory factory) : IClassFixtu
         await Assert.ThrowsAsync<ValidationException>(() => positions.UpdateAsync(id, root.LineId, root, "manager"));
         await Assert.ThrowsAsync<ValidationException>(() => positions.RemoveAsync(id, root.LineId));
         await Assert.ThrowsAsync<KeyNotFoundException>(() => positions.RemoveAsync(id, 9999));
+    }
+
+    [Fact]
+    public async Task A_surcharge_line_of_the_schema_is_edited_as_a_cost_cell_and_an_unknown_reference_is_refused()
+    {
+        using var scope = Scope(out var db, out var precalculations, out var positions);
+        await using var tx = await db.Database.BeginTransactionAsync();
+        db.OverheadCosts.Add(new OverheadCostDB
+        {
+            BuchNrId = 900_000 + Random.Shared.Next(90_000), SchemaId = "PKT", SortOrder = 1, Designation = "surcharge",
+            Type = 2, Question = "", PrecalculationDefault = "J", MarginalCostPercent = 10m, FullCostPercent = 10m,
+        });
+        var id = await NewCostingAsync(db, precalculations, positions, "PPS.D.P");
+        var line = await db.PrecalculationStructures.AsNoTracking().SingleAsync(x => x.PrecalculationId == id && x.LineType == 2);
+
+        var cell = await positions.GetCostAsync(id, line.BuchnrId);
+        Assert.Equal((10m, "surcharge"), (cell.MarginalCostPercent, cell.Description));
+        cell.Udf1 = "checked";
+        Assert.Equal("checked", (await positions.UpdateCostAsync(id, line.BuchnrId, cell, "manager")).Udf1);
+
+        // Reference 2 is not one a surcharge line takes.
+        cell.Reference = 2;
+        await Assert.ThrowsAsync<ValidationException>(() => positions.UpdateCostAsync(id, line.BuchnrId, cell, "manager"));
+        var material = await LineAsync(db, id, "PPS.D.C1");
+        await Assert.ThrowsAsync<ValidationException>(() => positions.UpdateCostAsync(id, material.BuchnrId, cell, "manager"));
     }
 
     /// <summary>An assembly of 2 x C1 (average price 2) and 1 x C2 (average price 3), its costing and its structure.</summary>

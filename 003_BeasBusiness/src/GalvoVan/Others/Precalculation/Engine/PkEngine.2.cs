@@ -169,7 +169,7 @@ namespace BeasBusiness.Others.Precalculation.Engine
 				// Child rows are every following row with a deeper level. The loop leaves al_pos
 				// on the last child, and it is reset to ll_at before the second pass over the same
 				// rows.
-				while (al_pos < dw.RowCount - (1) && (Lvl(al_pos + 1) > ll_lvl))
+				while (al_pos < dw.RowCount && (Lvl(al_pos + 1) > ll_lvl))
 				{
 					al_pos += (1);
 					PkRow al_dw1 = dw[al_pos];
@@ -669,7 +669,7 @@ namespace BeasBusiness.Others.Precalculation.Engine
 			ld_fag_gk = 0m;
 			if (Lvl(al_pos + 1) > Lvl(al_pos))
 			{
-				while (al_pos < dw.RowCount - (1) && (Lvl(al_pos + 1) > ll_lvl))
+				while (al_pos < dw.RowCount && (Lvl(al_pos + 1) > ll_lvl))
 				{
 					al_pos += (1);
 					PkRow al_dw1 = dw[al_pos];
