@@ -75,6 +75,24 @@ public class QcOrderTransferTests(WebApiJobsTests.Host factory) : IClassFixture<
         Assert.Contains("already booked", booked.Message);
     }
 
+    [Fact]
+    public async Task The_warehouse_proposal_takes_the_items_rule_for_rejected_stock_and_the_default_warehouse_otherwise()
+    {
+        using var scope = SignedIn(await ServiceLayerLoginAsync());
+        var (docEntry, code) = await SeedAsync(scope, planned: 10, stock: 10);
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        (await db.Items.SingleAsync(i => i.ItemCode == code)).DefaultWarehouse = code + "G";
+        db.WarehouseRuleLines.Add(new() { Code = code, Type = "I", LineId = 1, SortId = 1, DocType = "QCBAD", RuleId = "R1", ToWarehouseCode = "REJECT", ToBinCode = "B1" });
+        await db.SaveChangesAsync();
+        var service = scope.ServiceProvider.GetRequiredService<IQcOrderTransferRepository>();
+
+        var rejected = await service.GetWarehouseProposalAsync(docEntry, rejected: true);
+        var accepted = await service.GetWarehouseProposalAsync(docEntry, rejected: false);
+
+        Assert.Equal(("REJECT", "B1", "R1", code, "I"), (rejected.ToWarehouse, rejected.ToBin, rejected.RuleId, rejected.RuleCode, rejected.RuleType));
+        Assert.Equal((code + "G", ""), (accepted.ToWarehouse, accepted.RuleId));
+    }
+
     private async Task<string> ServiceLayerLoginAsync()
     {
         using var scope = factory.Services.CreateScope();

@@ -398,6 +398,7 @@ namespace BeasBusiness.Data
         internal DbSet<BeasBusiness.Models.QcInspectionPlan.QcInspectionPlanPositionDB> QcInspectionPlanPositions { get; set; }
         internal DbSet<BeasBusiness.Models.QcInspectionPlan.QcInspectionPlanSamplingDB> QcInspectionPlanSamplings { get; set; }
         internal DbSet<BeasBusiness.Models.QcReference.QcReferenceDB> QcReferences { get; set; }
+        internal DbSet<BeasBusiness.Models.QcExpiringBatch.QcOriginBatchDb> QcOriginBatches { get; set; }
         internal DbSet<SessionDB> Sessions { get; set; }
         internal DbSet<PriorityDB> Priorities { get; set; }
         internal DbSet<MilestoneDB> Milestones { get; set; }

@@ -89,7 +89,7 @@ public class QcExpiringBatchesService : IQcExpiringBatchesRepository
         var rows = await (from b in beasContext.QcOriginBatches
                           where b.OriginType == QcOriginBatchDb.BnOriginType
                                 && b.ExpDate != null
-                          join d in beasContext.BatchNumberDetails on b.BatchNumber equals d.AbsEntry
+                          join d in beasContext.BatchNumbers on b.BatchNumber equals d.AbsEntry
                           where d.Status == ReleasedStatus
                           join i in beasContext.Items on b.ItemCode equals i.ItemCode
                           select new
@@ -101,10 +101,13 @@ public class QcExpiringBatchesService : IQcExpiringBatchesRepository
                               i.ItemName,
                               b.DistNumber,
                               b.WhsCode,
-                              d.Quantity,
+                              // The batch's quantity in the row's warehouse (OBTQ).
+                              Quantity = beasContext.BatchNumberWarehouses
+                                  .Where(q => q.MdAbsEntry == d.AbsEntry && q.WhsCode == b.WhsCode)
+                                  .Sum(q => q.Quantity),
                               d.ExpDate,
                               d.MnfDate,
-                              SecondShelfLife = i.QryGroup0 != null && i.QryGroup0.Value ? i.U_SDP_SSL : 0
+                              SecondShelfLife = i.SecondShelfLife ?? 0
                           })
                          .ToListAsync();
 
