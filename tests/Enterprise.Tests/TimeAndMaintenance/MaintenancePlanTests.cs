@@ -23,12 +23,15 @@ public class MaintenancePlanTests
         await WithObjectAsync("TM.MTC.1", async (scope, number) =>
         {
             var plans = scope.ServiceProvider.GetRequiredService<IMaintenancePlansRepository>();
-            await plans.CreateAsync(new MaintenancePlanDto
+            var created = await plans.CreateAsync(new MaintenancePlanDto
             {
                 MaintenanceNumber = number, PlanId = " P1 ", WorkOrderCreateMode = MaintenancePlanCreateModes.Automatic,
                 WorkOrderItemCode = "MTC-ITEM", WorkOrderType = "M", ServiceCallCreateMode = MaintenancePlanCreateModes.Automatic,
                 EveryPieces = 100m, MaxDays = 30
             }, "manager");
+            // The plan is read back through the entity set's own query, with all its columns.
+            Assert.Equal("MTC-ITEM", created.WorkOrderItemCode);
+            Assert.Equal(0, created.OrderCount);
 
             var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
             var stored = await db.MaintenancePlans.AsNoTracking().SingleAsync(p => p.MaintenanceNumber == number);

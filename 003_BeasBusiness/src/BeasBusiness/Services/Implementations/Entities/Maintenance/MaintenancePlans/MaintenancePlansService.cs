@@ -1,4 +1,5 @@
 using BeasBusiness.Data;
+using LinqKit;
 using BeasBusiness.Mappings.Entities.Maintenance;
 using BeasBusiness.Models.ChangeLog;
 using BeasBusiness.Models.Maintenance.MaintenanceHistory;
@@ -25,20 +26,12 @@ public partial class MaintenancePlansService(BeasDbContext beasContext, IChangeL
 	{
 		// Every plan appears once per matching object; a plan with no object still appears once
 		// with null object fields.
-		return from plan in beasContext.MaintenancePlans.AsNoTracking()
+		return from plan in beasContext.MaintenancePlans.AsNoTracking().AsExpandable()
 			join obj in beasContext.MaintenanceObjects
 				on plan.MaintenanceNumber equals obj.MaintenanceNumber into matchingObjects
 			from obj in matchingObjects.DefaultIfEmpty() // left join
-			select new MaintenancePlanDto
-			{
-				MaintenanceNumber = plan.MaintenanceNumber,
-				PlanId = plan.PlanId.Trim(),
-				Active = plan.Active,
-				Remarks = plan.Remarks,
-				SortId = plan.SortId,
-				BaseObjectType = obj != null ? obj.BaseObjectType : null,
-				BaseObjectId = obj != null && obj.BaseObjectId != null ? obj.BaseObjectId.Trim() : null,
-			};
+			select MaintenancePlanMapper.FromDbToDto.Invoke(plan, obj, beasContext.MaintenanceOrders
+				.Count(o => o.MaintenanceNumber == plan.MaintenanceNumber && o.PlanId == plan.PlanId));
 	}
     private const int PlanIdMaxLength = 20;
     private const string ExternalObjectType = "extern";
