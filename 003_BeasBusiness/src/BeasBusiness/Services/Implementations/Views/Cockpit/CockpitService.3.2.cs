@@ -15,8 +15,8 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
                 .AsNoTracking()
                 .Where(l => l.DocEntry == docEntry);
 
-            query = query.BuildFilter(gridQuery.Filter, MaterialRequirementsGridMap);
-            query = query.BuildSort(gridQuery.Sort, MaterialRequirementsGridMap);
+            query = Formatters.BuildFilter(query, gridQuery.Filter, MaterialRequirementsGridMap);
+            query = Formatters.BuildSort(query, gridQuery.Sort, MaterialRequirementsGridMap);
 
             if (gridQuery.Sort == null || gridQuery.Sort.Count == 0)
             {

@@ -7,8 +7,10 @@ using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Others.Tenant;
+using BeasBusiness.Others.Utils;
 using BeasBusiness.Services.Repositories.Views;
 using Microsoft.EntityFrameworkCore;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using static BeasBusiness.Others.Utils.Formatters;
@@ -20,8 +22,15 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
         private readonly TenantProvider tenantProvider;
         private readonly BeasDbContext beasContext;
 
-        private static readonly ExpressionFilterMap<MaterialRequirementsLineDB> MaterialRequirementsGridMap;
-        private static readonly ExpressionFilterMap<WorkOrderPositionDB> WorkOrdersGridMap;
+        // Grid columns by their JSON names, for filtering and sorting the requirement lines and
+        // the work order positions.
+        private static readonly ExpressionFilterMap<MaterialRequirementsLineDB> MaterialRequirementsGridMap = new ExpressionFilterMap<MaterialRequirementsLineDB>()
+            .Text("itemCode", l => l.ItemCode).Text("itemName", l => l.ItemName).Number("balance", l => l.Balance)
+            .Text("unitOfMeasure", l => l.Unit).Text("warehouseId", l => l.WhsCode).Text("version", l => l.Version);
+        private static readonly ExpressionFilterMap<WorkOrderPositionDB> WorkOrdersGridMap = new ExpressionFilterMap<WorkOrderPositionDB>()
+            .Number("woId", p => p.DocEntry).Number("woPosId", p => p.LineNumber).Text("itemCode", p => p.ItemCode).Text("itemName", p => p.ItemName)
+            .Date("startDate", p => p.StartDate).Date("deliveryDate", p => p.DeliveryDate).Number("quantityPlanned", p => p.QuantityPlanned)
+            .Number("quantityMade", p => p.QuantityMade).Text("unitOfMeasure", p => p.UnitOfMeasureCode);
 
         public CockpitService(BeasDbContext beasContext, TenantProvider tenantProvider)
         {
@@ -65,7 +74,7 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
             int totalCount = await GetWorkOrdersTotalCount(cancellationToken, gridQuery);
             List<CockpitWorkOrderDto> workOrders = totalCount == 0
                 ? new List<CockpitWorkOrderDto>()
-                : await GetWorkOrdersPage(cancellationToken, gridQuery);
+                : await GetWorkOrders(gridQuery, cancellationToken);
 
             return new BeasResults<CockpitWorkOrderDto>
             {
@@ -78,7 +87,7 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
 
         public async Task<BeasResults<MaterialRequirementsDto>> LoadMaterialRequirements(CancellationToken cancellationToken, GridQuery gridQuery)
         {
-            MaterialRequirementsHeaderDto? header = await GetMaterialRequirementsHeader(cancellationToken);
+            MaterialRequirementsHeaderDto? header = await MaterialRequirementsInfo(cancellationToken);
 
             // Without a header, or with a zero total, an empty page is returned and no line query
             // is run. CalculationDate is null when there is no header.
@@ -102,7 +111,7 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
                 totalCount = await GetMaterialRequirementsFilteredCount(gridQuery, header.Id);
             }
 
-            List<MaterialRequirementsDto> results = await GetMaterialRequirementsPage(gridQuery, header.Id);
+            List<MaterialRequirementsDto> results = await GetMaterialRequirements(header.Id, gridQuery);
 
             return new BeasResults<MaterialRequirementsDto>
             {
@@ -120,7 +129,7 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
             // The KPIs are awaited one after another because a DbContext allows only one operation
             // at a time.
             var scheduleAdherence = await GetScheduleAdherence(cancellationToken);
-            var productionEfficiency = await GetProductionEfficiency(cancellationToken);
+            var productionEfficiency = await GetKpiPeriodValuesAsync(cancellationToken);
 
             return new CockpitKpisDto
             {
@@ -157,110 +166,20 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
 
             return new KpiPeriodValues
             {
-                    Day = await Indicator(today, today.AddDays(1)),
-                    Week = await Indicator(weekStart, weekStart.AddDays(7)),
-                    Month = await Indicator(new DateTime(today.Year, today.Month, 1), new DateTime(today.Year, today.Month, 1).AddMonths(1)),
-                    Quarter = await Indicator(new DateTime(today.Year, ((today.Month - 1) / 3) * 3 + 1, 1), new DateTime(today.Year, ((today.Month - 1) / 3) * 3 + 1, 1).AddMonths(3)),
-                    Year = await Indicator(new DateTime(today.Year, 1, 1), new DateTime(today.Year + 1, 1, 1)),
-            };
-        }
-
-        private async Task<KpiPeriodValues> GetProductionEfficiency(CancellationToken cancellationToken)
-        {
-            DateTime today = DateTime.Today;
-            DateTime weekStart = GetMonday(today);
-
-            async Task<decimal> Indicator(DateTime from, DateTime to)
-            {
-                // Only receipts that both start and end inside [from, to) are counted, so a
-                // receipt crossing a period boundary is counted in neither period.
-                decimal worked = (await beasContext.WorkOrderTimeReceipts.AsNoTracking()
-                        .Where(r => r.IniTime != null && r.IniTime >= from && r.IniTime < to
-                            && r.EndTime != null && r.EndTime >= from && r.EndTime < to)
-                        .Select(r => (decimal?)((r.EndTimestamp - r.IniTimestamp) / 60.0))
-                        .SumAsync(cancellationToken)) ?? 0;
-
-                decimal assigned = (await beasContext.WorkOrderTimeReceipts.AsNoTracking()
-                        .Where(r => r.IniTime != null && r.IniTime >= from && r.IniTime < to
-                            && r.EndTime != null && r.EndTime >= from && r.EndTime < to)
-                        .Select(r => (decimal?)((double?)r.Teoricos ?? 0.0))
-                        .SumAsync(cancellationToken)) ?? 0;
-
-                // A period with no assigned time gives 0. For example, 90 worked against 120
-                // assigned gives 75.
-                return assigned > 0 ? worked / assigned * 100 : 0;
-            }
-
-            return new KpiPeriodValues
-            {
-                    Day = await Indicator(today, today.AddDays(1)),
-                    Week = await Indicator(weekStart, weekStart.AddDays(7)),
-                    Month = await Indicator(new DateTime(today.Year, today.Month, 1), new DateTime(today.Year, today.Month, 1).AddMonths(1)),
-                    Quarter = await Indicator(new DateTime(today.Year, ((today.Month - 1) / 3) * 3 + 1, 1), new DateTime(today.Year, ((today.Month - 1) / 3) * 3 + 1, 1).AddMonths(3)),
-                    Year = await Indicator(new DateTime(today.Year, 1, 1), new DateTime(today.Year + 1, 1, 1)),
+                    Last7Days = await Indicator(today.AddDays(-7), today.AddDays(1)),
+                    Last30Days = await Indicator(today.AddDays(-30), today.AddDays(1)),
+                    Ytd = await Indicator(new DateTime(today.Year, 1, 1), today.AddDays(1)),
             };
         }
 
         public async Task<ProductionEfficiencyMonthlyDto> LoadProductionEfficiencyMonthly(int months, CancellationToken cancellationToken)
         {
-            return await GetProductionEfficiencyMonthly(months, cancellationToken);
+            return await GetProductionEfficiencyMonthlyAsync(months, cancellationToken);
         }
 
         public async Task<ThroughputWeeklyDto> LoadThroughputWeekly(int weeks, CancellationToken cancellationToken)
         {
-            return await GetThroughputWeekly(weeks, cancellationToken);
-        }
-
-        private async Task<ProductionEfficiencyMonthlyDto> GetProductionEfficiencyMonthly(int months, CancellationToken cancellationToken)
-        {
-            // Takes rows from the first day of the previous month onward, newest first, and only
-            // those whose order reference is null or "0".
-            DateTime fromDate = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
-            List<MonthPerformanceClosureDB> rows = await beasContext.MonthPerformanceClosures.AsNoTracking()
-                .Where(r => r.Period >= fromDate.Date && (r.ParsedOrderReference == null || r.ParsedOrderReference == "0"))
-                .OrderByDescending(r => r.Period)
-                .ToListAsync(cancellationToken);
-            return new ProductionEfficiencyMonthlyDto
-            {
-                    Labels = rows.Select(r => r.Period.ToString("MMM yyyy")).ToList(),
-                    Values = rows.Select(r => r.PerformancePercent ?? 0).ToList()
-            };
-        }
-
-        private async Task<ThroughputWeeklyDto> GetThroughputWeekly(int weeks, CancellationToken cancellationToken)
-        {
-            WeeklyDataResult data = await GetPreviousWeeklyDataByStatus("C", cancellationToken, weeks);
-            return new ThroughputWeeklyDto
-            {
-                    Labels = data.Labels,
-                    Values = data.Values
-            };
-        }
-
-        // ==================== MATERIAL REQUIREMENTS ====================
-        private async Task<MaterialRequirementsHeaderDto?> GetMaterialRequirementsHeader(CancellationToken cancellationToken)
-        {
-            // The header with the highest DocEntry is treated as the latest calculation.
-            var header = await beasContext.MaterialRequirementsHeaders.AsNoTracking()
-                    .OrderByDescending(h => h.DocEntry)
-                    .Select(h => new MaterialRequirementsHeaderDto
-                    {
-                            Id = h.DocEntry,
-                            CalculationDate = h.LastCalculationDate!.Value,
-                            Total = h.NumWOWithMaterialRequirements ?? 0
-                    })
-                    .FirstOrDefaultAsync(cancellationToken);
-
-            if (header != null)
-            {
-                // ProductionAtRisk adds up the per-line on-hand/needed percentages of that
-                // header's lines whose route delivery date is today or later.
-                header.ProductionAtRisk = (await beasContext.MaterialRequirementsLines.AsNoTracking()
-                        .Where(l => l.BlnrDocEntry == header.Id && l.RouteDeliveryDate >= DateTime.Today)
-                        .SumAsync(l => (decimal?)(l.OnHandQty / l.NeededQty * 100), cancellationToken));
-            }
-
-            return header;
+            return await GetThroughputWeeklyAsync(weeks, cancellationToken);
         }
 
         private async Task<int> GetMaterialRequirementsFilteredCount(GridQuery gridQuery, int docEntry)
@@ -268,115 +187,6 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
             IQueryable<MaterialRequirementsLineDB> query = BuildFilter(beasContext.MaterialRequirementsLines.AsNoTracking().Where(l => l.DocEntry == docEntry),
                 gridQuery.Filter, MaterialRequirementsGridMap);
             return await query.CountAsync();
-        }
-
-        private async Task<List<MaterialRequirementsDto>> GetMaterialRequirementsPage(GridQuery gridQuery, int docEntry)
-        {
-            IQueryable<MaterialRequirementsLineDB> query = BuildFilter(beasContext.MaterialRequirementsLines.AsNoTracking().Where(l => l.DocEntry == docEntry),
-                gridQuery.Filter, MaterialRequirementsGridMap);
-
-            query = ApplySorting(query, gridQuery.Sort, MaterialRequirementsGridMap)
-                ?? query.OrderBy(l => l.ItemCode).ThenBy(l => l.RequiredDate);
-
-            // Page is zero-based. For example, page 2 with MaxToShow 25 skips 50 rows.
-            return await query
-                    .Skip(gridQuery.Page * gridQuery.MaxToShow)
-                    .Take(gridQuery.MaxToShow)
-                    .Select(l => new MaterialRequirementsDto
-                    {
-                            Id = l.Id,
-                            DocEntry = l.DocEntry,
-                            ItemCode = l.ItemCode,
-                            ItemName = l.ItemName,
-                            RequiredDate = l.RequiredDate,
-                            Blnr_DocEntry = l.BlnrDocEntry,
-                            Blnr_DocNum = l.BlnrDocNum,
-                            SalesOrder_DocEntry = l.SalesOrderDocEntry,
-                            SalesOrder_DocNum = l.SalesOrderDocNum,
-                            SalesOrder_ItemCode = l.SalesOrderItemCode,
-                            SalesOrder_ItemName = l.SalesOrderItemName,
-                            SalesOrder_Quantity = l.SalesOrderQuantity,
-                            SalesOrder_Unit = l.SalesOrderUnit,
-                            SalesOrder_DeliveryDate = l.SalesOrderDeliveryDate,
-                            StartDate = l.StartDate,
-                            Operator_Code = l.OperatorCode,
-                            Operator_Name = l.OperatorName,
-                            Route_Code = l.RouteCode,
-                            Route_Description = l.RouteDescription,
-                            RouteDelivery_Date = l.RouteDeliveryDate,
-                            WarehouseCode = l.WarehouseCode,
-                            OnHandQty = l.OnHandQty!.Value,
-                            NeededQty = l.NeededQty,
-                            ShortageQty = 0m,
-                            IsRisk = l.IsRisk,
-                    })
-                    .ToListAsync();
-        }
-
-        // ==================== WO POSITIONS ====================
-        private async Task<int> GetWorkOrdersTotalCount(CancellationToken cancellationToken, GridQuery gridQuery)
-        {
-            IQueryable<WorkOrderPositionDB> query = beasContext.WorkOrderPositions.AsNoTracking();
-            query = BuildFilter(query, gridQuery.Filter, WorkOrdersGridMap);
-            return await query.CountAsync(cancellationToken);
-        }
-
-        private async Task<List<CockpitWorkOrderDto>> GetWorkOrdersPage(CancellationToken cancellationToken, GridQuery gridQuery)
-        {
-            IQueryable<WorkOrderPositionDB> query = beasContext.WorkOrderPositions.AsNoTracking();
-            query = BuildFilter(query, gridQuery.Filter, WorkOrdersGridMap);
-            // DocEntry breaks ties on the start date so that consecutive pages don't overlap or
-            // skip rows.
-            query = ApplySorting(query, gridQuery.Sort, WorkOrdersGridMap) ?? query.OrderBy(r => r.RealWOStartDate).ThenBy(r => r.DocEntry);
-
-            // Skip and Take run on positions before any join, so the page size counts positions,
-            // not joined rows. The inner join drops positions that have no work order, so a page
-            // can come back shorter than MaxToShow.
-            return (await query
-                    .Skip(gridQuery.Page * gridQuery.MaxToShow)
-                    .Take(gridQuery.MaxToShow)
-                    .Join(beasContext.WorkOrders.AsNoTracking(), p => p.DocEntry, w => w.DocEntry, (p, w) => new
-                    {
-                            p.DocEntry,
-                            p.DocSubEntry,
-                            w.Location,
-                            w.Closed,
-                            RouteCode = p.RouteCode,
-                            RouteDescription = p.RouteName,
-                            p.RealWOStartDate,
-                            w.DeliveryDate,
-                            p.Operator_Comment,
-                            p.LastOperationName,
-                            p.LastOperationStatusCode,
-                            p.ParentWO,
-                            p.ExistsForecast
-                    })
-                    .GroupJoin(beasContext.SalesOrderLines.AsNoTracking(), p => new { p.DocEntry, p.DocSubEntry }, so => new { DocEntry = so.WorkOrderDocEntry, DocSubEntry = so.WorkOrderDocSubEntry }, (p, so) => new { p, so })
-                    .SelectMany(x => x.so.DefaultIfEmpty(), (p, so) => new CockpitWorkOrderDto
-                    {
-                            WOPosition_DocEntry = p.p.DocEntry,
-                            WOPosition_DocSubEntry = p.p.DocSubEntry,
-                            WOPositionName = p.p.DocEntry + "-" + p.p.DocSubEntry,
-                            Location = p.p.Location,
-                            Closed = p.p.Closed,
-                            IsManual = p.p.ParentWO.HasValue,
-                            ExistsForecast = p.p.ExistsForecast,
-                            Route_Code = p.p.RouteCode,
-                            Route_Description = p.p.RouteDescription,
-                            RealWOStartDate = p.p.RealWOStartDate,
-                            DeliveryDate = p.p.DeliveryDate,
-                            SO_DocEntry = so == null ? null : so.SalesOrderDocEntry,
-                            SO_DocNum = so == null ? null : so.SalesOrderDocNum,
-                            SO_Client_Code = so == null ? null : so.SalesOrderClientCode,
-                            SO_Client_Name = so == null ? null : so.SalesOrderClientCode,
-                            SO_Line_DeliveryDate = so == null ? null : so.DeliveryDate,
-                            SO_MaterialRelease_Date = so == null ? null : so.MaterialReleaseDate,
-                            Operator_Comment = p.p.Operator_Comment,
-                            LastOperationName = p.p.LastOperationName,
-                            LastOperationStatus = p.p.LastOperationStatusCode
-                    })
-                    .ToListAsync(cancellationToken))
-                .GroupBy(row => new { row.WOPosition_DocEntry, row.WOPosition_DocSubEntry }).Select(g => g.First()).ToList();
         }
 
         private async Task<ProductionStatusesDto> GetProductionStatuses(CancellationToken cancellationToken)
@@ -430,150 +240,371 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
             };
         }
 
-        // ==================== RESOURCES ====================
-        private async Task<int> GetResourcesTotalCount(CancellationToken cancellationToken, GridQuery gridQuery)
+        public async Task<List<CockpitWorkOrderDto>> GetWorkOrders(GridQuery gridQuery, CancellationToken cancellationToken)
         {
-            return await beasContext.Resources.AsNoTracking().CountAsync(cancellationToken);
+            // Filter → Sort (fallback DocEntry/LineNumber) → Paginação, aplicados no SQL.
+            var query = Formatters.BuildFilter(BuildWorkOrdersBaseQuery(), gridQuery.Filter, WorkOrdersGridMap);
+            query = Formatters.BuildSort(query, gridQuery.Sort, WorkOrdersGridMap);
+
+            // Skip and Take need a defined order, so DocEntry then LineNumber is applied only when
+            // the client sends no sort.
+            if (gridQuery.Sort is null or { Count: 0 })
+            {
+                query = query
+                    .OrderBy(p => p.DocEntry)
+                    .ThenBy(p => p.LineNumber);
+            }
+
+            // Page is 1-based: Page 3 with MaxToShow 20 skips 40 rows.
+            var skip = (gridQuery.Page - 1) * gridQuery.MaxToShow;
+
+            var workOrders = await query
+                .Skip(skip)
+                .Take(gridQuery.MaxToShow)
+                // Select() evita trazer linhas inteiras de WorkOrderPositionDB: EF traduz a
+                // projeção para uma query enxuta (SELECT colA, colB, ... ) em vez de SELECT *.
+                .Select(p => new CockpitWorkOrderDto
+                {
+                    WoId = p.DocEntry,
+                    WoPosId = p.LineNumber,
+                    ItemCode = p.ItemCode ?? string.Empty,
+                    ItemName = p.ItemName,
+                    StartDate = p.StartDate,
+                    DeliveryDate = p.DeliveryDate,
+                    QuantityPlanned = p.QuantityPlanned ?? 0,
+                    QuantityMade = p.QuantityMade ?? 0,
+                    UnitOfMeasure = p.UnitOfMeasureCode
+                })
+                .ToListAsync(cancellationToken);
+
+            await PopulateOperationProgress(cancellationToken, workOrders);
+
+            return workOrders;
         }
 
-        private async Task<int> GetResourcePeriodDays(CancellationToken cancellationToken)
+        private async Task PopulateOperationProgress(CancellationToken cancellationToken, List<CockpitWorkOrderDto> workOrders)
         {
-            DateTime today = DateTime.Today;
-            // Period length for the load column: the highest whole-unit usage of any active
-            // resource of this branch over the last seven days, or 20 when there is no such
-            // resource. The cast to int truncates the decimal sum.
-            return await beasContext.Resources.AsNoTracking()
-                .Where(o => o.BPLId == (int?)tenantProvider.BPLId && o.Active == "Y")
-                .Select(o => new
+            // An empty page skips the routing query entirely.
+            if (workOrders.Count == 0)
+            {
+                return;
+            }
+
+            // Apenas as OSs retornadas na página atual.
+            var woKeys = workOrders.Select(w => (w.WoId, w.WoPosId)).ToHashSet();
+            var docEntries = workOrders.Select(w => w.WoId).Distinct().ToList();
+
+            // The SQL filter narrows only by DocEntry, so it can return positions outside the
+            // page; the exact (DocEntry, LineNumber) match happens in memory at the progressMap
+            // step.
+            var routingStatus = await beasContext.WorkOrderRoutingStatus.AsNoTracking()
+                .Where(r => r.PositionType == "master" && docEntries.Contains(r.DocEntry))
+                .OrderBy(r => r.DocEntry)
+                .ThenBy(r => r.LineNumber)
+                .ThenBy(r => r.LineNumber2)
+            .Select(r=> new
                 {
-                        ProductionUnits = beasContext.WorkOrderTimeReceipts.AsNoTracking()
-                            .Where(t => t.ResourceId == o.Code && tenantProvider.TenantDbForBPLId
-                                .SelectMany(bpl => bpl.TenantDb == null ? new[] { new { UnitCode = 0m, NumHour = 0m } }
-                                    : bpl.TenantDb.ProductionUnits.Where(pu => pu.Active == "Y")
-                                        .Select(pu => new { UnitCode = (decimal?)pu.Code ?? 0m, NumHour = (decimal?)pu.NumHour ?? 0m }))
-                                .Any(pu => pu.UnitCode == o.ProductionUnitCode))
-                            .Where(t => t.EndTime != null && t.EndTime < DateTime.Now
-                                && ((t.IniTime != null && t.IniTime < DateTime.Now && t.IniTime >= today.AddDays(-7))
-                                    || (t.EndTime != null && t.EndTime < DateTime.Now && t.EndTime >= today.AddDays(-7))))
-                            .Sum(t => (decimal?)((t.EndTimestamp.HasValue && t.IniTimestamp.HasValue)
-                                ? (((decimal)(t.EndTimestamp.Value - t.IniTimestamp.Value) * 8m / 480m / 60m)
-                                    * tenantProvider.TenantDbForBPLId
-                                        .SelectMany(bpl => bpl.TenantDb == null ? new[] { new { UnitCode = 0m, NumHour = 0m } }
-                                            : bpl.TenantDb.ProductionUnits.Where(pu => pu.Active == "Y")
-                                                .Select(pu => new { UnitCode = (decimal?)pu.Code ?? 0m, NumHour = (decimal?)pu.NumHour ?? 0m }))
-                                        .Where(pu => pu.UnitCode == o.ProductionUnitCode)
-                                        .Select(pu => (decimal?)pu.NumHour).FirstOrDefault()!) : 0))
-                    })
-                    .MaxAsync(o => (int?)o.ProductionUnits) ?? 20;
+                    r.DocEntry,
+                    r.LineNumber,
+                    r.LineNumber2,
+                    r.InWork,
+                    r.Closed
+
+                }).ToListAsync(cancellationToken);
+
+            var progressMap = routingStatus
+                .Where(r => woKeys.Contains((r.DocEntry, r.LineNumber)))
+                .GroupBy(r => (r.DocEntry, r.LineNumber))
+                .ToDictionary(
+                    g => g.Key,
+                    g =>
+                    {
+                        // LineNumber2 (sequência de operações no roteiro) é o critério
+                        // de ordenação: o resultado global e a lista usada para calcular
+                        // a fase atual seguem a mesma ordem.
+                        var tasks = g.OrderBy(x => x.LineNumber2).ToList();
+                        // Total counts every master operation of the position, but only the first
+                        // 10 by LineNumber2 are detailed; 14 operations give Total 14 and 10
+                        // results.
+                        var details = tasks.Take(10)
+                            .Select(x => new WorkOrderProgressResultDto
+                            {
+                                WoId = x.DocEntry,
+                                WoPosId = x.LineNumber,
+                                WoOperationId = x.LineNumber2,
+                                ProgressionId = (x.InWork, x.Closed) switch
+                                {
+                                    (2, 1) => 3, // finalizado
+                                    (1, 0) => 2, // em andamento
+                                    (2, 0) => 1, // iniciado
+                                    _ => 0    // não iniciado
+                                }
+                            })
+                            .ToList();
+                        return (Total: tasks.Count, Details: details);
+                    });
+
+            foreach (var wo in workOrders)
+            {
+                if (progressMap.TryGetValue((wo.WoId, wo.WoPosId), out var progress))
+                {
+                    wo.ProductionProgress = new WorkOrderProgressDto
+                    {
+                        Total = progress.Total,
+                        Results = progress.Details
+                    };
+                }
+                else
+                {
+                    // Orders with no master routing rows still get a non-null progress object with
+                    // Total 0 and an empty list.
+                    wo.ProductionProgress = new WorkOrderProgressDto
+                    {
+                        Total = 0,
+                        Results = []
+                    };
+                }
+            }
+        }
+
+        /// <summary>
+        /// The latest calculation is the header with the highest DocEntry. CalculationDate is not
+        /// used for ordering. Returns null when there are no headers at all.
+        /// </summary>
+        public async Task<MaterialRequirementsHeaderDto?> MaterialRequirementsInfo(CancellationToken cancellationToken)
+        {
+            var latest = await beasContext.MaterialRequirementsHeaders
+                .AsNoTracking()
+                .OrderByDescending(h => h.DocEntry)
+                .Select(h => new { h.DocEntry, h.CalculationDate })
+                .FirstOrDefaultAsync(cancellationToken);
+
+            if (latest == null)
+                return null;
+
+            // This is a second query counting the lines of that header. A header with no lines
+            // gives a Total of 0, not null.
+            int total = await beasContext.MaterialRequirementsLines
+                .Where(l => l.DocEntry == latest.DocEntry)
+                .CountAsync(cancellationToken);
+
+            return new MaterialRequirementsHeaderDto
+            {
+                Id = latest.DocEntry,
+                CalculationDate = latest.CalculationDate.GetValueOrDefault(),
+                Total = total
+            };
+        }
+
+        /// <summary>
+        /// The inner join on PersonId drops any interruption whose person has no matching Personnel
+        /// row, so such an interruption is never reported here.
+        /// </summary>
+        public async Task<InterruptionStatusInfo> InterruptionStatusInfo(string resourceId, CancellationToken cancellationToken)
+        {
+            InterruptionStatusInfo result = await beasContext.Interruptions.AsNoTracking()
+                            .Join(
+                                beasContext.Personnel,
+                                i => i.PersonId,
+                                p => p.PersId,
+                                (i, p) => new { i, p })
+                            .Where(h => h.i.AplatzId == resourceId)
+                            .Select(h => new BeasBusiness.Models.Cockpit.InterruptionStatusInfo
+                            {
+                                Employee = h.p.DisplayName ?? string.Empty,
+                                StartDate = h.i.DateFrom ?? default,
+                                InterruptionID = h.i.ReasonId ?? string.Empty,
+                                InterruptionReason = h.i.ReasonInfo ?? string.Empty
+                            })
+                            .FirstOrDefaultAsync(cancellationToken);
+
+            // When no interruption matches, this returns an object with empty strings and a
+            // default StartDate instead of null, so callers never get null from this method.
+            if (result == null)
+            {
+                result = new BeasBusiness.Models.Cockpit.InterruptionStatusInfo()
+                {
+                    Employee = string.Empty,
+                    StartDate = default,
+                    InterruptionID = string.Empty,
+                    InterruptionReason = string.Empty
+                };
+            }
+
+            return result;
+        }
+
+    public async Task<WaitingStatusInfo> GetLastWaitingStatusManuallyCreated(string resourceId, CancellationToken cancellationToken)
+    {
+        // Earliest StartDate among this resource's routing steps wins; each step joins its
+        // position on DocEntry and LineNumber. Null item parts become empty, giving e.g. "A100 -
+        // Bolt" or " - ".
+        var info = await beasContext.WorkOrdersPositions.AsNoTracking()
+            .Join(
+                beasContext.WorkOrderRoutings,
+                pos => new { pos.DocEntry, pos.LineNumber },
+                op => new { op.DocEntry, op.LineNumber },
+                (pos, op) => new { pos, op }
+            )
+            .Where(h => h.op.ResourceId == resourceId)
+            .OrderBy(h => h.op.StartDate)
+            .Select(h => new
+            {
+                Item = (h.pos.ItemCode ?? string.Empty) + " - " + (h.pos.ItemName ?? string.Empty),
+                WOOperation = h.op.DocEntry + "/" + h.op.LineNumber + "/" + h.op.PosId,
+                StartDate = h.op.StartDate
+            })
+            .FirstOrDefaultAsync(cancellationToken);
+
+        // No matching step yields all-null fields, never a null result.
+        return new WaitingStatusInfo
+        {
+            Item = info?.Item,
+            WOOperation = info?.WOOperation,
+            StartDate = info?.StartDate
+        };
+    }
+        public async Task<ThroughputWeeklyDto> GetThroughputWeeklyAsync(int weeks, CancellationToken cancellationToken)
+        {
+            // Out-of-range counts are clamped to 1..104 rather than rejected.
+            if (weeks < 1) weeks = 1;
+            if (weeks > 104) weeks = 104;
+
+            var today = DateTime.Today;
+            // Exclusive upper bound, so receipts dated today with a time part still count.
+            var tomorrow = today.AddDays(1);
+
+            // Monday start of week containing today
+            var dowStart = (int)today.DayOfWeek; // Sun=0..Sat=6
+            // Shifts Sunday-based numbering so Monday is 0 and Sunday is 6; on a Wednesday (3) the
+            // offset is 2.
+            var mondayOffset = (dowStart + 6) % 7;
+            var thisWeekMonday = today.AddDays(-mondayOffset);
+            // The window covers exactly weeks Mondays ending with this one; for 4 weeks it starts
+            // 21 days earlier.
+            var firstWeekStart = thisWeekMonday.AddDays(-(weeks - 1) * 7);
+
+            var rows = await (from l in beasContext.GoodsReceiptLines.AsNoTracking()
+                              join h in beasContext.GoodsReceipts.AsNoTracking() on l.DocEntry equals h.DocEntry
+                              where l.WoId != null
+                                 && l.WoOperationId == 0
+                                 && h.Canceled != "Y"
+                                 && h.DocDate != null
+                                 && h.DocDate >= firstWeekStart
+                                 && h.DocDate < tomorrow
+                              select new { DocDate = h.DocDate!.Value, Quantity = l.Quantity })
+                .ToListAsync(cancellationToken);
+
+            // Group by ISO Monday date (date alone — week boundaries already established)
+            var sumByWeekStart = rows
+                .GroupBy(r => GetMonday(r.DocDate))
+                .ToDictionary(g => g.Key, g => g.Sum(r => r.Quantity ?? 0m));
+
+            var result = new List<ThroughputWeekPoint>(weeks);
+            for (int i = 0; i < weeks; i++)
+            {
+                var mondayDate = firstWeekStart.AddDays(i * 7);
+                // Weeks without receipts leave sum at 0, giving a zero-filled series.
+                sumByWeekStart.TryGetValue(mondayDate, out var sum);
+
+                // Uses the ISO year, not the calendar year, since a late-December Monday can fall
+                // in week 1 of the next year.
+                var year = ISOWeek.GetYear(mondayDate);
+                var week = ISOWeek.GetWeekOfYear(mondayDate);
+                result.Add(new ThroughputWeekPoint
+                {
+                    Week = $"{year:D4}-W{week:D2}",
+                    Units = sum
+                });
+            }
+
+            return new ThroughputWeeklyDto { Weeks = result };
         }
 
         private async Task<List<ResourceDto>> GetResourcesPage(CancellationToken cancellationToken, GridQuery gridQuery, int periodDays)
         {
-            DateTime today = DateTime.Today;
-            DateTime weekStart = GetMonday(today);
-
-            var resources = await beasContext.Resources.AsNoTracking()
-                .Where(o => o.BPLId == (int?)tenantProvider.BPLId && o.Active == "Y")
-                .OrderBy(o => o.Code).Skip(gridQuery.Page * gridQuery.MaxToShow).Take(gridQuery.MaxToShow)
-                .Select(o => new
+            // Same base query and filter map as the count; sorted by code unless the grid sends a
+            // sort, and the page is one-based.
+            var map = BuildResourcesGridMap();
+            var query = BuildSort(BuildFilter(BuildResourcesBaseQuery(), gridQuery.Filter, map), gridQuery.Sort, map);
+            if (gridQuery.Sort == null || gridQuery.Sort.Count == 0)
+                query = query.OrderBy(r => r.Code);
+            DateTime now = DateTime.Now;
+            var rows = await query
+                .Skip((gridQuery.Page - 1) * gridQuery.MaxToShow)
+                .Take(gridQuery.MaxToShow)
+                .Select(r => new
                 {
-                        o.Code,
-                        o.Description,
-                        WOOperation_PreviousStatus_Code = "",
-                        WOOperation_Status_Code = !beasContext.CurrentOperators.Any(co => co.ResourceCode == o.Code) ? "" : "I",
-                        WOOperation_WorkOrderDocEntry = beasContext.CurrentOperators.Where(co => co.ResourceCode == o.Code).Take(1).Sum(co => (int?)co.DocEntry)!.Value,
-                        WOOperation_WorkOrderDocSubEntry = beasContext.CurrentOperators.Where(co => co.ResourceCode == o.Code).Take(1).Sum(co => (int?)co.DocSubEntry)!.Value,
-                        WOOperation_OperationSerialId = beasContext.CurrentOperators.Where(co => co.ResourceCode == o.Code).Take(1).Sum(co => (int?)co.WOOperationSerialId)!.Value,
-                        Department = (string?)null,
-                        Section = (string?)null,
-                        ProductionUnit = (string?)null,
-                        DailyLoad = (decimal?)null,
-                        WeeklyLoad = (decimal?)null,
-                        PeriodUsage = beasContext.WorkOrderTimeReceipts.AsNoTracking()
-                            .Where(t => t.ResourceId == o.Code && tenantProvider.TenantDbForBPLId
-                                .SelectMany(bpl => bpl.TenantDb == null ? new[] { new { UnitCode = 0m, NumHour = 0m } }
-                                    : bpl.TenantDb.ProductionUnits.Where(pu => pu.Active == "Y")
-                                        .Select(pu => new { UnitCode = (decimal?)pu.Code ?? 0m, NumHour = (decimal?)pu.NumHour ?? 0m }))
-                                .Any(pu => pu.UnitCode == o.ProductionUnitCode))
-                            .Where(t => t.EndTime != null && t.EndTime < DateTime.Now
-                                && ((t.IniTime != null && t.IniTime < DateTime.Now && t.IniTime >= today.AddDays(-periodDays))
-                                    || (t.EndTime != null && t.EndTime < DateTime.Now && t.EndTime >= today.AddDays(-periodDays))))
-                            .Sum(t => (decimal?)((t.EndTimestamp.HasValue && t.IniTimestamp.HasValue)
-                                ? (((decimal)(t.EndTimestamp.Value - t.IniTimestamp.Value) * 8m / 480m / 60m)
-                                    * tenantProvider.TenantDbForBPLId
-                                        .SelectMany(bpl => bpl.TenantDb == null ? new[] { new { UnitCode = 0m, NumHour = 0m } }
-                                            : bpl.TenantDb.ProductionUnits.Where(pu => pu.Active == "Y")
-                                                .Select(pu => new { UnitCode = (decimal?)pu.Code ?? 0m, NumHour = (decimal?)pu.NumHour ?? 0m }))
-                                        .Where(pu => pu.UnitCode == o.ProductionUnitCode)
-                                        .Select(pu => (decimal?)pu.NumHour).FirstOrDefault()!) : 0))
-                    })
-                    .ToListAsync(cancellationToken);
+                    r.Code,
+                    r.Description,
+                    // Daily hours of one unit times the number of machines or persons.
+                    DailyHours = (r.CapacityHoursPerDay ?? 0m) * (r.MachinePersonCount ?? 1m),
+                    // The same precedence as the status column of the grid map: "I", then "P", else "W".
+                    Status = beasContext.Interruptions.Any(i =>
+                            i.AplatzId == r.Code &&
+                            i.StatusId == 0 &&
+                            (i.DateFrom ?? InterruptionSentinel.UnboundedStart) <= now &&
+                            (i.DateTo ?? InterruptionSentinel.IndefiniteEnd) >= now)
+                        ? "I"
+                        : beasContext.WorkOrderTimeReceipts.Any(t => t.ResourceId == r.Code) ? "P" : "W"
+                })
+                .ToListAsync(cancellationToken);
 
-            var resultDtos = resources.Select(o => new ResourceDto
+            // Capacity is the hours the resource offers over the period.
+            List<ResourceDto> resources = rows.Select(r => new ResourceDto
             {
-                    Code = o.Code,
-                    Description = o.Description,
-                    WOOperation_PreviousStatus_Code = o.WOOperation_PreviousStatus_Code,
-                    WOOperation_Status_Code = o.WOOperation_Status_Code,
-                    WOOperation_WorkOrderDocEntry = o.WOOperation_WorkOrderDocEntry,
-                    WOOperation_WorkOrderDocSubEntry = o.WOOperation_WorkOrderDocSubEntry,
-                    WOOperation_OperationSerialId = o.WOOperation_OperationSerialId,
-                    Department = o.Department,
-                    Section = o.Section,
-                    ProductionUnit = o.ProductionUnit,
-                    DailyLoad = o.DailyLoad,
-                    WeeklyLoad = o.WeeklyLoad,
-                    PeriodUsage = o.PeriodUsage,
+                Id = r.Code.TrimEnd(),
+                Description = r.Description?.TrimEnd(),
+                Status = r.Status,
+                Capacity = FormatCapacity(r.DailyHours * periodDays)
             }).ToList();
 
-            // Daily load counts receipts that ended before now and whose start or end is on or
-            // after yesterday's midnight, limited to active production units of the tenant.
-            // Grouping by ResourceId keeps the dictionary keys unique.
-            var dailyHoursDict = await beasContext.WorkOrderTimeReceipts.AsNoTracking()
-                .Where(t => t.EndTime != null && t.EndTime < DateTime.Now
-                    && ((t.IniTime != null && t.IniTime < DateTime.Now && t.IniTime >= today.AddDays(-1))
-                        || (t.EndTime != null && t.EndTime < DateTime.Now && t.EndTime >= today.AddDays(-1)))
-                    && tenantProvider.TenantDbForBPLId.SelectMany(bpl => bpl.TenantDb == null ? new[] { new { UnitCode = 0m, NumHour = 0m } }
-                        : bpl.TenantDb.ProductionUnits.Where(pu => pu.Active == "Y")
-                            .Select(pu => new { UnitCode = (decimal?)pu.Code ?? 0m, NumHour = (decimal?)pu.NumHour ?? 0m })).Any(pu => pu.UnitCode == t.ProductionUnitCode))
-                .GroupBy(t => t.ResourceId)
-                .Select(g => new { ResourceId = g.Key, TotalHours = g.Sum(t => (decimal?)((t.EndTimestamp.HasValue && t.IniTimestamp.HasValue)
-                    ? (((decimal)(t.EndTimestamp.Value - t.IniTimestamp.Value) * 8m / 480m / 60m)
-                        * tenantProvider.TenantDbForBPLId
-                            .SelectMany(bpl => bpl.TenantDb == null ? new[] { new { UnitCode = 0m, NumHour = 0m } }
-                                : bpl.TenantDb.ProductionUnits.Where(pu => pu.Active == "Y")
-                                    .Select(pu => new { UnitCode = (decimal?)pu.Code ?? 0m, NumHour = (decimal?)pu.NumHour ?? 0m }))
-                            .Where(pu => pu.UnitCode == t.ProductionUnitCode)
-                            .Select(pu => (decimal?)pu.NumHour).FirstOrDefault()!) : 0))})
-                .ToDictionaryAsync(x => x.ResourceId, x => x.TotalHours ?? 0, cancellationToken);
+            await LoadWorkOrders(resources, periodDays, cancellationToken);
+            return resources;
+        }
 
-            // Weekly load uses the same rules as the daily load, but counts from Monday of the
-            // current week.
-            var weeklyHoursDict = await beasContext.WorkOrderTimeReceipts.AsNoTracking()
-                .Where(t => t.EndTime != null && t.EndTime < DateTime.Now
-                    && ((t.IniTime != null && t.IniTime < DateTime.Now && t.IniTime >= weekStart)
-                        || (t.EndTime != null && t.EndTime < DateTime.Now && t.EndTime >= weekStart))
-                    && tenantProvider.TenantDbForBPLId.SelectMany(bpl => bpl.TenantDb == null ? new[] { new { UnitCode = 0m, NumHour = 0m } }
-                        : bpl.TenantDb.ProductionUnits.Where(pu => pu.Active == "Y")
-                            .Select(pu => new { UnitCode = (decimal?)pu.Code ?? 0m, NumHour = (decimal?)pu.NumHour ?? 0m })).Any(pu => pu.UnitCode == t.ProductionUnitCode))
-                .GroupBy(t => t.ResourceId)
-                .Select(g => new { ResourceId = g.Key, TotalHours = g.Sum(t => (decimal?)((t.EndTimestamp.HasValue && t.IniTimestamp.HasValue)
-                    ? (((decimal)(t.EndTimestamp.Value - t.IniTimestamp.Value) * 8m / 480m / 60m)
-                        * tenantProvider.TenantDbForBPLId
-                            .SelectMany(bpl => bpl.TenantDb == null ? new[] { new { UnitCode = 0m, NumHour = 0m } }
-                                : bpl.TenantDb.ProductionUnits.Where(pu => pu.Active == "Y")
-                                    .Select(pu => new { UnitCode = (decimal?)pu.Code ?? 0m, NumHour = (decimal?)pu.NumHour ?? 0m }))
-                            .Where(pu => pu.UnitCode == t.ProductionUnitCode)
-                            .Select(pu => (decimal?)pu.NumHour).FirstOrDefault()!) : 0))})
-                .ToDictionaryAsync(x => x.ResourceId, x => x.TotalHours ?? 0, cancellationToken);
+        private async Task<ProductionStatusInfo?> GetProductionStatus(CancellationToken cancellationToken, string resourceId)
+        {
+            // The resource produces on its latest time receipt: who booked it, since when, on which
+            // operation (work order/position/operation) and for which item. Null when it has none.
+            var receipt = await beasContext.WorkOrderTimeReceipts.AsNoTracking()
+                .Where(t => t.ResourceId == resourceId)
+                .Join(beasContext.WorkOrdersPositions.AsNoTracking(),
+                    t => new { t.DocEntry, t.LineNumber },
+                    p => new { p.DocEntry, p.LineNumber },
+                    (t, p) => new { t.PersId, t.StartDate, t.DocEntry, t.LineNumber, t.PosId, p.ItemCode, p.ItemName })
+                .OrderByDescending(x => x.StartDate)
+                .FirstOrDefaultAsync(cancellationToken);
+            if (receipt == null)
+                return null;
 
-            return resultDtos.Select(r =>
+            string? employee = await beasContext.Personnel.AsNoTracking()
+                .Where(p => p.PersId == receipt.PersId)
+                .Select(p => p.DisplayName)
+                .FirstOrDefaultAsync(cancellationToken);
+
+            return new ProductionStatusInfo
             {
-                // Resources that have no receipts in the window get 0.
-                r.DailyLoad = dailyHoursDict.ContainsKey(r.Code) ? dailyHoursDict[r.Code] : 0;
-                r.WeeklyLoad = weeklyHoursDict.ContainsKey(r.Code) ? weeklyHoursDict[r.Code] : 0;
-                return r;
-            }).ToList();
+                Employee = employee ?? receipt.PersId,
+                StartDate = receipt.StartDate ?? default,
+                WOOperation = receipt.DocEntry + "/" + receipt.LineNumber + "/" + receipt.PosId,
+                Item = (receipt.ItemCode ?? string.Empty) + " - " + (receipt.ItemName ?? string.Empty)
+            };
+        }
+
+        private async Task<List<WOOperationProgressionInfoResults>> GetInProgressTimeReceipts(CancellationToken cancellationToken, int woId, int woPositionId, int woOperationId)
+        {
+            // At most three open bookings of the operation, with the booking person's name.
+            return await beasContext.WorkOrderTimeReceipts.AsNoTracking()
+                .Where(t => t.DocEntry == woId && t.LineNumber == woPositionId && t.PosId == woOperationId)
+                .OrderBy(t => t.StartDate).Take(3)
+                .Select(t => new WOOperationProgressionInfoResults
+                {
+                    Employee = beasContext.Personnel.Where(p => p.PersId == t.PersId).Select(p => p.DisplayName).FirstOrDefault() ?? t.PersId,
+                    StartDate = t.StartDate,
+                    QuantityMade = null,
+                    Resource = t.ResourceId
+                }).ToListAsync(cancellationToken);
         }
 
         private static DateTime GetMonday(DateTime date)
@@ -582,41 +613,6 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
             // of days since Monday: Wednesday (3) goes back 2 days, Sunday (0) goes back 6.
             int daysToSubtract = ((int)date.DayOfWeek + 6) % 7;
             return date.Date.AddDays(-daysToSubtract);
-        }
-
-        // ==================== CHART WEEKLY DATA (generalized) ====================
-        private async Task<WeeklyDataResult> GetPreviousWeeklyDataByStatus(string statusCode, CancellationToken cancellationToken, int weeks)
-        {
-            DateTime today = DateTime.Today;
-            DateTime weekStart = GetMonday(today);
-            DateTime weekEnd = weekStart.AddDays(7);
-
-            var data = new List<int>();
-            // Runs from the oldest week to the current one, so the values come out in
-            // chronological order. i = 0 is the current, still running week. With weeks = 4 the
-            // starts are weekStart - 21, -14, -7 and 0.
-            for (int i = weeks - 1; i >= 0; i--)
-            {
-                DateTime start = weekStart.AddDays(-7 * i);
-                DateTime end = start.AddDays(7);
-                // Only positions without a parent work order are counted, bucketed by their real
-                // start date within [start, end).
-                int qty = await beasContext.WorkOrderPositions.AsNoTracking()
-                    .Where(p => p.LastOperationStatusCode == statusCode && p.ParentWO == null && p.RealWOStartDate != null && p.RealWOStartDate >= start && p.RealWOStartDate < end)
-                    .CountAsync(cancellationToken);
-                data.Add(qty);
-            }
-
-            var labels = new List<string>();
-            for (int i = 0; i < weeks; i++)
-            {
-                // weekEnd + 7 * (i - weeks) equals weekStart - 7 * (weeks - 1 - i), so label i
-                // names the same week as value i. When weeks <= 0, both lists stay empty.
-                DateTime start = weekEnd.AddDays(7 * (i - weeks));
-                labels.Add("Week " + GetIsoWeekNumber(start));
-            }
-
-            return new WeeklyDataResult { Labels = labels, Values = data };
         }
 
         private static int GetIsoWeekNumber(DateTime date)
@@ -638,8 +634,8 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
             return statusCode switch
             {
                     "P" => await GetProductionStatus(cancellationToken, resourceId),
-                    "I" => await GetInterruptionStatus(cancellationToken, resourceId),
-                    _ => await GetWaitingStatus(cancellationToken, resourceId)
+                    "I" => await InterruptionStatusInfo(resourceId, cancellationToken),
+                    _ => await GetLastWaitingStatusManuallyCreated(resourceId, cancellationToken)
             };
         }
 

@@ -1,0 +1,87 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using BeasBusiness.Data;
+using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Others.Tenant;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Enterprise.Tests.Web;
+
+/// <summary>
+/// The cockpit view (api/views/cockpit) over two work orders, read through the API: its statuses and
+/// KPIs are counted from the company's work orders.
+/// </summary>
+[Collection(WebHostCollection.Name)]
+public class CockpitViewTests(WebHost host)
+{
+    [Fact]
+    public async Task CockpitCountsTwoNewWorkOrdersOneLateOneClosedAndTheirScheduleAdherence()
+    {
+        var client = await host.ManagerAsync();
+        async Task<JsonElement> Get(string path)
+        {
+            using var response = await client.GetAsync("/api/views/cockpit/" + path);
+            Assert.True(response.IsSuccessStatusCode, $"{path}: {(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
+            return await WebHost.JsonAsync(response);
+        }
+        // The work order header endpoint cannot make an order on the stand-in yet (BEAS_FTHAUPT.ItemCode
+        // is NOT NULL there and the header leaves it empty), so the orders are written through the
+        // program's own DbContext; closing one goes through the API.
+        async Task<int> Create(DateTime delivery)
+        {
+            using var scope = host.Services.CreateScope();
+            scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(WebHost.Company);
+            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+            var order = new WorkOrderDB
+            {
+                DocEntry = 800_000 + Random.Shared.Next(99_000), OrderDate = DateTime.Today.AddDays(-10),
+                StartDate = DateTime.Today.AddDays(-10), DeliveryDate = delivery, CreateDate = DateTime.Now, Closed = false
+            };
+            foreach (var text in typeof(WorkOrderDB).GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite))
+                text.SetValue(order, text.GetValue(order) ?? "");
+            db.WorkOrders.Add(order);
+            await db.SaveChangesAsync();
+            return order.DocEntry;
+        }
+        static int Count(JsonElement statuses, string name) => Prop(statuses, name).GetInt32();
+        static decimal Rate(JsonElement kpis) => Prop(Prop(kpis, "ScheduleAdherence"), "Last7Days").GetDecimal();
+
+        var before = await Get("production-statuses");
+        var kpisBefore = await Get("kpis");
+        await Create(DateTime.Today.AddDays(-3));
+        var closed = await Create(DateTime.Today.AddDays(-1));
+        using var closing = await client.PostAsync($"/api/renriza/WorkOrders/{closed}/close?force=true", null);
+        var after = await Get("production-statuses");
+        var kpisAfter = await Get("kpis");
+
+        Assert.True(closing.IsSuccessStatusCode, await closing.Content.ReadAsStringAsync());
+        Assert.Equal(2, Count(after, "New") - Count(before, "New"));
+        Assert.Equal(1, Count(after, "Total") - Count(before, "Total"));
+        Assert.Equal(1, Count(after, "Delayed") - Count(before, "Delayed"));
+        Assert.Equal(1, Count(after, "FinishedToday") - Count(before, "FinishedToday"));
+        Assert.True(Prop(after, "MaxDelayDays").GetInt32() >= 3);
+        // Both were due in the last seven days and neither was closed by its delivery date, so the
+        // share of orders done on time can only fall (or stay at 0).
+        var rate = Rate(kpisAfter);
+        Assert.InRange(rate, 0m, 100m);
+        Assert.True(rate <= Rate(kpisBefore) && (rate < Rate(kpisBefore) || rate == 0m), $"{Rate(kpisBefore)} -> {rate}");
+    }
+
+    [Fact]
+    public async Task ResourceStatusOfAResourceWithoutBookingsIsWaitingAndAnEmptyProgressionHasNoRows()
+    {
+        var client = await host.ManagerAsync();
+        var waiting = await WebHost.JsonAsync(await client.GetAsync("/api/views/cockpit/resource-status-info?statusCode=W&resourceId=NO-SUCH-RES"));
+        var progression = await WebHost.JsonAsync(await client.GetAsync("/api/views/cockpit/wo-operation-progression-info?progressionId=0&woId=1&woPosId=1&woOperationId=1"));
+        using var production = await client.GetAsync("/api/views/cockpit/resource-status-info?statusCode=P&resourceId=NO-SUCH-RES");
+
+        Assert.Equal("W", Prop(waiting, "StatusCode").GetString());
+        Assert.Equal(0, Prop(progression, "Total").GetInt32());
+        Assert.Equal(HttpStatusCode.NotFound, production.StatusCode);
+    }
+
+    /// <summary>A property of the view's answer, whatever the casing the host writes.</summary>
+    private static JsonElement Prop(JsonElement element, string name) =>
+        element.EnumerateObject().First(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Value;
+}
