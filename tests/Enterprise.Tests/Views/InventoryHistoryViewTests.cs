@@ -4,7 +4,11 @@ using BeasBusiness.Data;
 using BeasBusiness.Models.InventoryTransaction;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ItemWarehouse;
+using BeasBusiness.Models.MaterialRequirement;
 using BeasBusiness.Models.PostingPeriod;
+using BeasBusiness.Models.Reservation;
+using BeasBusiness.Models.SalesOrder;
+using BeasBusiness.Models.SalesOrdersToProductionOrders;
 using BeasBusiness.Models.Warehouse;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
@@ -55,6 +59,29 @@ public class InventoryHistoryViewTests(WebApiJobsTests.Host factory) : IClassFix
         Assert.Equal((code, "view test"), (history.ItemInfo.ItemCode, history.ItemInfo.ItemName));
         var stock = Assert.Single(history.WarehouseStock);
         Assert.Equal((code, 3m, 3m), (stock.WarehouseCode, stock.OnHand, stock.Available));
+    }
+
+    [Fact]
+    public async Task Consumption_history_sums_receipts_and_issues_per_month_of_the_last_year()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        await db.Database.BeginTransactionAsync();
+        var item = Code();
+        AddItemAndWarehouses(db, item, null);
+        await db.SaveChangesAsync();
+        var (now, before, old) = (DateTime.Today, DateTime.Today.AddMonths(-1), DateTime.Today.AddYears(-2));
+        var entry = Random.Shared.Next(100_000_000, 900_000_000);
+        await db.Database.ExecuteSqlAsync($"""
+            INSERT INTO "B1_OinmWithBinTransfer" ("TransNum", "DocLineNum", "TransType", "ItemCode", "DocDate", "InQty", "OutQty")
+            VALUES ({entry}, 0, 59, {item}, {now}, 5, 0), ({entry + 1}, 0, 60, {item}, {now}, 0, 2), ({entry + 2}, 0, 60, {item}, {before}, 0, 1),
+                   ({entry + 3}, 0, 59, {item}, {old}, 9, 0), ({entry + 4}, 0, 67, {item}, {now}, 4, 0)
+            """);
+
+        var history = await scope.ServiceProvider.GetRequiredService<IInventoryHistoryRepository>().LoadInventoryHistory(item, default);
+
+        Assert.Equal([(before.Month, 0m, 1m), (now.Month, 5m, 2m)],
+            history!.ConsumptionHistory.Select(m => (m.Month, m.ProducedQty, m.ConsumedQty)));
     }
 
     [Fact]
@@ -118,6 +145,57 @@ public class InventoryHistoryViewTests(WebApiJobsTests.Host factory) : IClassFix
         var row = Assert.Single(rows);
         Assert.Equal((0, planned, 7m, 6m, 0m), (row.ScenarioId, row.WhsCode, row.OnHand, row.WoReceipt, row.WoIssue));
         Assert.Equal(replenishment, Assert.Single(refill).WhsCode);
+    }
+
+    [Fact]
+    public async Task Material_requirements_of_a_work_order_mark_the_line_the_stock_cannot_cover_as_a_shortage()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        await db.Database.BeginTransactionAsync();
+        string scarce = Code(), plenty = Code();
+        var order = Random.Shared.Next(100_000_000, 900_000_000);
+        db.Items.AddRange(Blank(new ItemDB { ItemCode = scarce, ItemName = "scarce", OnHand = 2 }), Blank(new ItemDB { ItemCode = plenty, ItemName = "plenty", OnHand = 50 }));
+        db.WorkOrders.Add(Blank(new WorkOrderDB { DocEntry = order }));
+        db.WorkOrdersPositions.Add(Blank(new WorkOrderPositionDB { DocEntry = order, LineNumber = 1, ItemCode = "ASSEMBLY", QuantityPlanned = 5 }));
+        db.WorkOrderMaterials.AddRange(
+            Blank(new WorkOrderMaterialDB { DocEntry = order, LineNumber = 1, BomLineId = 1, ItemCode = scarce, TotalQuantityWarehouseUnit = 10, BookedQuantity = 3 }),
+            Blank(new WorkOrderMaterialDB { DocEntry = order, LineNumber = 1, BomLineId = 2, ItemCode = plenty, TotalQuantityWarehouseUnit = 4 }));
+        await db.SaveChangesAsync();
+        var requirements = scope.ServiceProvider.GetRequiredService<IMaterialRequirementRepository>();
+
+        var all = await requirements.LoadMaterialRequirementsAsync(new MaterialRequirementRequest { WorkOrderId = order });
+        var shortage = await requirements.LoadMaterialRequirementsAsync(new MaterialRequirementRequest { WorkOrderId = order, OnlyShortage = true });
+
+        Assert.Equal((2, 1, 1), (all.Summary!.TotalMaterials, all.Summary.MaterialsOk, all.Summary.MaterialsNotOk));
+        var line = Assert.Single(shortage.Results);
+        Assert.Equal((scarce, 7m, MaterialStatus.NotOk, "ASSEMBLY"), (line.ItemCode, line.OpenQuantity, line.Status, line.AssemblyItemCode));
+    }
+
+    [Fact]
+    public async Task Sales_order_lines_left_for_production_are_the_open_quantity_less_reservations_and_planned_work_orders()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        await db.Database.BeginTransactionAsync();
+        var item = Code();
+        var order = Random.Shared.Next(100_000_000, 900_000_000);
+        db.SalesOrders.Add(Blank(new SalesOrderDB { DocEntry = order, DocNum = order, CardCode = "C1", DocStatus = "O", ObjType = "17" }));
+        db.SalesOrderLines.AddRange(
+            Blank(new SalesOrderLineDB { DocEntry = order, LineNum = 0, ItemCode = item, Quantity = 10, OpenQuantity = 10, LineStatus = "O" }),
+            Blank(new SalesOrderLineDB { DocEntry = order, LineNum = 1, ItemCode = item, Quantity = 4, OpenQuantity = 4, LineStatus = "O" }));
+        db.Reservations.Add(Blank(new ReservationDB { DocEntry = order, LineNumber = 1, ItemCode = item, BaseType = "17", BaseDocEntry = order, BaseLineNum = 0, Quantity = 3 }));
+        db.WorkOrders.Add(Blank(new WorkOrderDB { DocEntry = order }));
+        db.WorkOrdersPositions.AddRange(
+            Blank(new WorkOrderPositionDB { DocEntry = order, LineNumber = 1, ItemCode = item, BaseType = "K", BaseEntry = order, BaseLine = 0, QuantityPlanned = 2 }),
+            Blank(new WorkOrderPositionDB { DocEntry = order, LineNumber = 2, ItemCode = item, BaseType = "K", BaseEntry = order, BaseLine = 1, QuantityPlanned = 4 }));
+        await db.SaveChangesAsync();
+
+        var grid = await scope.ServiceProvider.GetRequiredService<ISalesOrdersToProductionOrdersRepository>()
+            .LoadGridAsync(new SalesOrdersToProductionOrdersGridQuery { ItemCodes = item }, default);
+
+        var row = Assert.Single(grid.Results);
+        Assert.Equal((order, 0, 10m, 3m, 2m, 5m), (row.DocEntry, row.LineNum, row.OpenQty, row.QuantityFromWarehouse, row.Gesamtmenge, row.RemainingQty));
     }
 
     private static string Code() => "V" + Guid.NewGuid().ToString("N")[..7];

@@ -156,7 +156,8 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrdersToProductionOrd
         private async Task<Settings> ReadSettings(CancellationToken ct)
         {
             string[] keys = new[] { "BEAS_RES_DISABLE", "BEAS_AUFTR_LINK", "BEAS_AUFTR_ORDERTYP" };
-            var rows = await beasContext.GetBeasSysSetupListAsync(ct, keys);
+            var rows = await beasContext.BeasSysSetup.AsNoTracking()
+                .Where(s => s.VariableId != null && keys.Contains(s.VariableId.Trim())).ToListAsync(ct);
 
             // Both the key and the value are end-trimmed before use. A missing row or a null value
             // yields "N", and if a key occurs twice the first row wins.
@@ -166,6 +167,150 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrdersToProductionOrd
                 ReservationDisable: Pick("BEAS_RES_DISABLE"),
                 AuftrLink: Pick("BEAS_AUFTR_LINK"),
                 AuftrOrderType: Pick("BEAS_AUFTR_ORDERTYP"));
+        }
+
+        /// <summary>
+        /// Open lines of open sales orders. RemainingQty is the open quantity less what
+        /// is reserved from stock for the line (unless reservations are disabled) and less what work
+        /// order positions based on the line (base type K) already plan.
+        /// </summary>
+        private IQueryable<SalesOrdersToProductionOrdersDto> BuildSalesOrdersQuery(Settings settings, string[]? itemCodes, string[]? cardCodes,
+            string[]? warehouses, DateTime? dateFrom, DateTime? dateTo)
+        {
+            bool reservationsOn = settings.ReservationDisable != "Y";
+            var rows = from h in beasContext.SalesOrders.AsNoTracking()
+                       join l in beasContext.SalesOrderLines.AsNoTracking() on h.DocEntry equals l.DocEntry
+                       where h.DocStatus == "O" && l.LineStatus == "O"
+                       select new { h, l };
+            if (itemCodes != null)
+                rows = rows.Where(x => itemCodes.Contains(x.l.ItemCode));
+            if (cardCodes != null)
+                rows = rows.Where(x => cardCodes.Contains(x.h.CardCode));
+            if (warehouses != null)
+                rows = rows.Where(x => warehouses.Contains(x.l.WhsCode));
+            if (dateFrom.HasValue)
+                rows = rows.Where(x => (x.l.ShipDate ?? x.h.DocDueDate) >= dateFrom.Value.Date);
+            if (dateTo.HasValue)
+                rows = rows.Where(x => (x.l.ShipDate ?? x.h.DocDueDate) < dateTo.Value.Date.AddDays(1));
+
+            return from x in rows
+                   join item in beasContext.Items.AsNoTracking() on x.l.ItemCode equals item.ItemCode into items
+                   from i in items.DefaultIfEmpty()
+                   join warehouse in beasContext.Warehouses.AsNoTracking() on x.l.WhsCode equals warehouse.WhsCode into warehouseRows
+                   from w in warehouseRows.DefaultIfEmpty()
+                   let reserved = reservationsOn
+                       ? beasContext.Reservations.Where(r => r.BaseType == SoReservationBaseType && r.BaseDocEntry == x.l.DocEntry && r.BaseLineNum == x.l.LineNum)
+                           .Sum(r => r.Quantity ?? 0)
+                       : 0
+                   let planned = beasContext.WorkOrdersPositions
+                       .Where(p => p.BaseType == SoBaseType && p.BaseEntry == x.l.DocEntry && p.BaseLine == x.l.LineNum)
+                       .Sum(p => p.QuantityPlanned ?? 0)
+                   select new SalesOrdersToProductionOrdersDto
+                   {
+                       ObjType = x.h.ObjType ?? "",
+                       DocEntry = x.l.DocEntry,
+                       LineNum = x.l.LineNum,
+                       DocNum = x.h.DocNum ?? 0,
+                       CardCode = x.h.CardCode ?? "",
+                       CardName = x.h.CardName ?? "",
+                       CreateDate = x.h.CreateDate,
+                       ItemCode = x.l.ItemCode ?? "",
+                       Description = x.l.Dscription ?? "",
+                       Warehouse = x.l.WhsCode ?? "",
+                       WarehouseName = w.WhsName ?? "",
+                       Source = SoBaseType,
+                       UoM = i.InventoryUoMCode ?? "",
+                       OpenQty = (x.l.OpenQuantity ?? 0),
+                       RemainingQty = (x.l.OpenQuantity ?? 0) - reserved - planned,
+                       Gesamtmenge = planned,
+                       QuantityFromWarehouse = reserved,
+                       Version = x.l.UBeasVer ?? "",
+                       Project = x.l.Project ?? "",
+                       ShipDate = x.l.ShipDate ?? x.h.DocDueDate,
+                       RequestedDeliveryDate = x.l.UBeasRequestDel,
+                       ShortVariant = x.l.UBeasShortVariant ?? "",
+                       DeliveryConfirmed = x.l.UBeasDelConfirm == "Y",
+                       Released = x.h.Confirmed == "Y",
+                       OnHand = i.OnHand ?? 0,
+                       OnOrder = i.OnOrder ?? 0,
+                       IsCommitted = i.IsCommitted ?? 0,
+                       NumAtCard = x.h.NumAtCard ?? "",
+                       Position = (x.l.VisOrder ?? x.l.LineNum) + 1,
+                       OrderOnHand = beasContext.ItemWarehouses.Where(s => s.ItemCode == x.l.ItemCode && s.WhsCode == x.l.WhsCode).Sum(s => s.OnHand ?? 0),
+                       DrawingNumber = x.l.UBeasZnr ?? i.DrawingNumber ?? ""
+                   };
+        }
+
+        /// <summary>
+        /// Open lines of AR reserve invoices (delivered later, so still to be produced). RemainingQty is the open quantity less what
+        /// is reserved from stock for the line (unless reservations are disabled) and less what work
+        /// order positions based on the line (base type V) already plan.
+        /// </summary>
+        private IQueryable<SalesOrdersToProductionOrdersDto> BuildArInvoicesQuery(Settings settings, string[]? itemCodes, string[]? cardCodes,
+            string[]? warehouses, DateTime? dateFrom, DateTime? dateTo)
+        {
+            bool reservationsOn = settings.ReservationDisable != "Y";
+            var rows = from h in beasContext.Invoices.AsNoTracking()
+                       join l in beasContext.InvoiceLines.AsNoTracking() on h.DocEntry equals l.DocEntry
+                       where h.ReserveInvoice == "Y" && l.LineStatus == "O"
+                       select new { h, l };
+            if (itemCodes != null)
+                rows = rows.Where(x => itemCodes.Contains(x.l.ItemCode));
+            if (cardCodes != null)
+                rows = rows.Where(x => cardCodes.Contains(x.h.CardCode));
+            if (warehouses != null)
+                rows = rows.Where(x => warehouses.Contains(x.l.WhsCode));
+            if (dateFrom.HasValue)
+                rows = rows.Where(x => (x.l.ShipDate ?? x.h.DocDueDate) >= dateFrom.Value.Date);
+            if (dateTo.HasValue)
+                rows = rows.Where(x => (x.l.ShipDate ?? x.h.DocDueDate) < dateTo.Value.Date.AddDays(1));
+
+            return from x in rows
+                   join item in beasContext.Items.AsNoTracking() on x.l.ItemCode equals item.ItemCode into items
+                   from i in items.DefaultIfEmpty()
+                   join warehouse in beasContext.Warehouses.AsNoTracking() on x.l.WhsCode equals warehouse.WhsCode into warehouseRows
+                   from w in warehouseRows.DefaultIfEmpty()
+                   let reserved = reservationsOn
+                       ? beasContext.Reservations.Where(r => r.BaseType == InvReservationBaseType && r.BaseDocEntry == x.l.DocEntry && r.BaseLineNum == x.l.LineNum)
+                           .Sum(r => r.Quantity ?? 0)
+                       : 0
+                   let planned = beasContext.WorkOrdersPositions
+                       .Where(p => p.BaseType == InvBaseType && p.BaseEntry == x.l.DocEntry && p.BaseLine == x.l.LineNum)
+                       .Sum(p => p.QuantityPlanned ?? 0)
+                   select new SalesOrdersToProductionOrdersDto
+                   {
+                       ObjType = x.h.ObjType ?? "",
+                       DocEntry = x.l.DocEntry,
+                       LineNum = x.l.LineNum,
+                       DocNum = x.h.DocNum ?? 0,
+                       CardCode = x.h.CardCode ?? "",
+                       CardName = x.h.CardName ?? "",
+                       CreateDate = x.h.CreateDate,
+                       ItemCode = x.l.ItemCode ?? "",
+                       Description = x.l.Dscription ?? "",
+                       Warehouse = x.l.WhsCode ?? "",
+                       WarehouseName = w.WhsName ?? "",
+                       Source = InvBaseType,
+                       UoM = i.InventoryUoMCode ?? "",
+                       OpenQty = (x.l.OpenQty ?? 0),
+                       RemainingQty = (x.l.OpenQty ?? 0) - reserved - planned,
+                       Gesamtmenge = planned,
+                       QuantityFromWarehouse = reserved,
+                       Version = x.l.UBeasVer ?? "",
+                       Project = x.l.Project ?? "",
+                       ShipDate = x.l.ShipDate ?? x.h.DocDueDate,
+                       RequestedDeliveryDate = x.l.UBeasRequestDel,
+                       ShortVariant = x.l.UBeasShortVariant ?? "",
+                       DeliveryConfirmed = x.l.UBeasDelConfirm == "Y",
+                       Released = x.h.Confirmed == "Y",
+                       OnHand = i.OnHand ?? 0,
+                       OnOrder = i.OnOrder ?? 0,
+                       IsCommitted = i.IsCommitted ?? 0,
+                       NumAtCard = x.h.NumAtCard ?? "",
+                       Position = (x.l.VisOrder ?? x.l.LineNum) + 1,
+                       OrderOnHand = beasContext.ItemWarehouses.Where(s => s.ItemCode == x.l.ItemCode && s.WhsCode == x.l.WhsCode).Sum(s => s.OnHand ?? 0),
+                       DrawingNumber = x.l.UBeasZnr ?? i.DrawingNumber ?? ""
+                   };
         }
 
         /// <summary>Query side settings value object.</summary>

@@ -88,7 +88,7 @@ public partial class MaterialRequirementService : IMaterialRequirementRepository
         .Bool("isNegative", m => m.IsNegative)
         .Bool("isBookingAllowed", m => m.IsBookingAllowed)
         .Custom("status",
-            buildPredicate: (value, _, strategy, exclude) =>
+            factory: (value, _, strategy, exclude) =>
             {
                 // Only equality strategies have a meaning for status, so any other strategy yields
                 // no predicate.
@@ -107,7 +107,7 @@ public partial class MaterialRequirementService : IMaterialRequirementRepository
                     _ => null
                 };
             },
-            toComparable: m => m.Status);
+            sortAccessor: (MaterialRequirementLineDto m) => m.Status);
 
     public MaterialRequirementService(BeasDbContext context, ILogger<MaterialRequirementService> logger)
     {
@@ -232,10 +232,10 @@ public partial class MaterialRequirementService : IMaterialRequirementRepository
         }
 
         // Apply custom column filters (frontend grid filters) - AFTER IsClosed computation
-        filteredMaterials = filteredMaterials.BuildFilter(request.Filter, GridMap);
+        filteredMaterials = BuildFilter(filteredMaterials, request.Filter, GridMap);
         // Filters and sorting run in memory on the final DTO values. An openQuantity filter
         // therefore sees the reservation-adjusted number, and the sort is applied before paging.
-        filteredMaterials = filteredMaterials.BuildSort(request.Sort, GridMap);
+        filteredMaterials = BuildSort(filteredMaterials, request.Sort, GridMap);
 
         // Calculate total count and apply pagination
         var allMaterials = filteredMaterials.ToList();
@@ -353,6 +353,117 @@ public partial class MaterialRequirementService : IMaterialRequirementRepository
             IsClosed = workOrder.Closed,
             IsLocked = workOrder.Locked
         };
+    }
+
+    private const string ReservationWorkOrderBaseType = "wo";
+
+    /// <summary>
+    /// The material lines (BEAS_FTSTL) of the selected work orders with their position, header and
+    /// item master: quantities in warehouse units, what is booked and reserved ("wo" reservations of
+    /// the line), the stock of the line's warehouse and the item's stock less its reservations.
+    /// Zero quantities and grouping are handled on the loaded rows.
+    /// </summary>
+    private IQueryable<MaterialRequirementRawData> BuildMaterialRequirementsQuery(
+        List<int>? workOrderIds,
+        int? workOrderPositionId,
+        int? bomLineId,
+        int? salesOrderId,
+        int? salesOrderLineId,
+        bool includeClosed,
+        bool includeZeroQuantity,
+        bool groupByItem,
+        DateTime? dateFrom,
+        DateTime? dateTo)
+    {
+        var materials = _context.WorkOrderMaterials.AsNoTracking();
+        if (workOrderIds is { Count: > 0 })
+            materials = materials.Where(m => workOrderIds.Contains(m.DocEntry));
+        if (workOrderPositionId.HasValue)
+            materials = materials.Where(m => m.LineNumber == workOrderPositionId.Value);
+        if (bomLineId.HasValue)
+            materials = materials.Where(m => m.BomLineId == bomLineId.Value);
+        if (!includeClosed)
+            materials = materials.Where(m => !m.Closed);
+        if (dateFrom.HasValue)
+            materials = materials.Where(m => m.DeliveryDate >= dateFrom.Value.Date);
+        if (dateTo.HasValue)
+            materials = materials.Where(m => m.DeliveryDate < dateTo.Value.Date.AddDays(1));
+
+        return from m in materials
+               join p in _context.WorkOrdersPositions.AsNoTracking() on new { m.DocEntry, m.LineNumber } equals new { p.DocEntry, p.LineNumber }
+               join h in _context.WorkOrders.AsNoTracking() on m.DocEntry equals h.DocEntry
+               join item in _context.Items.AsNoTracking() on m.ItemCode equals item.ItemCode into items
+               from i in items.DefaultIfEmpty()
+               join assembly in _context.Items.AsNoTracking() on p.ItemCode equals assembly.ItemCode into assemblies
+               from a in assemblies.DefaultIfEmpty()
+               where (salesOrderId == null || h.BaseEntry == salesOrderId)
+                     && (salesOrderLineId == null || h.SalesOrderLine == salesOrderLineId)
+               orderby m.DocEntry, m.LineNumber, m.SortId, m.BomLineId
+               select new MaterialRequirementRawData
+               {
+                   WorkOrderId = m.DocEntry,
+                   WorkOrderPositionId = m.LineNumber,
+                   BomLineId = m.BomLineId,
+                   DisplayLineNumber = m.SortId ?? m.BomLineId,
+                   PositionText = m.PositionText,
+                   Barcode = p.Barcode,
+                   WorkOrderNumber = h.DocEntry.ToString(),
+                   CustomerCode = h.CustomerId,
+                   CustomerName = h.CustomerName,
+                   ProjectCode = h.Project,
+                   BranchId = h.BPLId,
+                   BranchName = h.BPLName,
+                   ItemCode = m.ItemCode ?? string.Empty,
+                   ItemDescription = m.ItemName,
+                   DrawingNumber = m.DrawingNumber ?? i.DrawingNumber,
+                   Version = m.Version,
+                   ShortVariant = m.ShortVariant,
+                   VariantRoutingIndex = m.Vri,
+                   UnitOfMeasure = m.WarehouseUnit,
+                   ManagedBySerialNumberRaw = i.ManageSerialNumbers,
+                   ManagedByBatchNumberRaw = i.ManageBatchNumbers,
+                   RawRequiredQuantity = m.TotalQuantityWarehouseUnit ?? 0,
+                   AssemblyQuantity = p.QuantityPlanned,
+                   BookedQuantity = m.BookedQuantity ?? 0,
+                   ReservedQuantity = _context.Reservations
+                       .Where(r => r.BaseType == ReservationWorkOrderBaseType && r.BaseDocEntry == m.DocEntry
+                                   && r.BaseLineNum == m.LineNumber && r.BaseLineNum2 == m.BomLineId)
+                       .Sum(r => r.Quantity ?? 0),
+                   WarehouseCode = m.WarehouseCode,
+                   BinCode = m.BinCode,
+                   StockInDefaultWarehouse = _context.ItemWarehouses
+                       .Where(w => w.ItemCode == m.ItemCode && w.WhsCode == m.WarehouseCode)
+                       .Sum(w => w.OnHand ?? 0),
+                   TotalReservations = _context.Reservations.Where(r => r.ItemCode == m.ItemCode).Sum(r => r.Quantity ?? 0),
+                   TotalAvailableStock = (i.OnHand ?? 0) - _context.Reservations.Where(r => r.ItemCode == m.ItemCode).Sum(r => r.Quantity ?? 0),
+                   OnOrderQuantity = i.OnOrder ?? 0,
+                   CommittedQuantity = i.IsCommitted ?? 0,
+                   LeadTimeDays = i.LeadTime,
+                   AssemblyItemCode = p.ItemCode,
+                   AssemblyItemName = p.ItemName,
+                   AssemblyDrawingNumber = a.DrawingNumber,
+                   AssemblyManagedBySerialNumberRaw = a.ManageSerialNumbers,
+                   AssemblyManagedByBatchNumberRaw = a.ManageBatchNumbers,
+                   OperationId = m.OperationId ?? 0,
+                   FirstOperationDate = p.StartDate,
+                   LastOperationDate = p.EndDate,
+                   Dimension1 = m.Dimension1,
+                   Dimension2 = m.Dimension2,
+                   Dimension3 = m.Dimension3,
+                   IsClosedRaw = m.Closed ? 1 : 0,
+                   IsBookingAllowedRaw = !m.Closed && !h.Closed && !h.Locked ? 1 : 0,
+                   ColorId = m.ColorId,
+                   StatusIcon = m.StatusIcon,
+                   RoundType = m.RoundType,
+                   RoundDecimals = m.RoundDecimals,
+                   DontBookScrap = m.DontBookScrap ?? 0,
+                   CustomField1 = m.UDF1,
+                   CustomField2 = m.UDF2,
+                   CustomField3 = m.UDF3,
+                   CustomField4 = m.UDF4,
+                   CustomField5 = m.UDF5,
+                   CustomField6 = m.UDF6
+               };
     }
 
     /// <summary>
