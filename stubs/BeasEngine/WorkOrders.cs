@@ -234,6 +234,7 @@ internal static class WorkOrders
             ["ABGKZ"] = "N",
             ["STUFE"] = 0,
             ["SORTIERUNG"] = lineNumber,
+            ["CanModifyWo"] = 1, // a new position may be changed (and deleted) until the order is released
             ["InvntItem"] = item.Text("InvntItem"),
             ["ERFTSTAMP"] = now,
             ["ANDTSTAMP"] = now,

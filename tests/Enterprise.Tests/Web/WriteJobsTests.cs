@@ -95,7 +95,7 @@ public class WriteJobsTests(WebHost host, ITestOutputHelper output)
 public class EngineWriteJobsTests
 {
     [Fact]
-    public async Task WorkOrderIsCreatedReadChangedAndClosed()
+    public async Task WorkOrderIsCreatedReadChangedItsPositionDeletedAndClosed()
     {
         // The engine (stubs/BeasEngine) writes the order; the stand-in hosts give it its own ports and time to start.
         await using var host = new StandInHost();
@@ -116,11 +116,15 @@ public class EngineWriteJobsTests
         using var change = new HttpRequestMessage(HttpMethod.Put, $"/api/renriza/WorkOrders/{key}") { Content = JsonContent.Create(order) };
         change.Headers.IfMatch.Add(read.Headers.ETag!);
         using var changed = await client.SendAsync(change);
+        using var positionDeleted = await client.DeleteAsync($"/api/renriza/WorkOrderPositions/{key}/10");
+        using var positionGone = await client.GetAsync($"/api/renriza/WorkOrderPositions/{key}/10");
         using var closed = await client.PostAsync($"/api/renriza/WorkOrders/{key}/close", null);
         var after = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/WorkOrders/{key}"));
 
         Assert.Equal(item, order["Item"]!.ToString());
         Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.NoContent, positionDeleted.StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, positionGone.StatusCode);
         Assert.True(closed.IsSuccessStatusCode, await closed.Content.ReadAsStringAsync());
         Assert.Equal("changed", after.GetProperty("AdditionalText").GetString());
         Assert.True(after.GetProperty("Closed").GetBoolean());
