@@ -159,7 +159,7 @@ public class QcTests
             db.QcReferences.Add(new QcReferenceDB { Number = 990002, ItemCode = Item, InspectionPlanId = "T_PLAN" });
             await db.SaveChangesAsync();
 
-            var plans = await new QcInspectionPlansService(db).Get().Where(p => p.ItemCode.StartsWith("T_")).OrderBy(p => p.ItemCode).ToListAsync();
+            var plans = await new QcInspectionPlansService(db).Get().Where(p => p.ItemCode == "T_PLAN" || p.ItemCode == "T_FREE").OrderBy(p => p.ItemCode).ToListAsync();
 
             Assert.Equal([("T_FREE", false), ("T_PLAN", true)], plans.Select(p => (p.ItemCode, p.Reference)));
         });
