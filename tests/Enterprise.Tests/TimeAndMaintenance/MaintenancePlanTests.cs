@@ -20,7 +20,7 @@ public class MaintenancePlanTests
     [Fact]
     public async Task A_plan_created_for_an_object_stores_its_create_modes_and_counters_with_the_defaults_filled_in()
     {
-        await WithObjectAsync("TM.MTC.1", async (scope, number) =>
+        await WithObjectAsync("TM.MTC.1", async (host, scope, number) =>
         {
             var plans = scope.ServiceProvider.GetRequiredService<IMaintenancePlansRepository>();
             var created = await plans.CreateAsync(new MaintenancePlanDto
@@ -32,6 +32,9 @@ public class MaintenancePlanTests
             // The plan is read back through the entity set's own query, with all its columns.
             Assert.Equal("MTC-ITEM", created.WorkOrderItemCode);
             Assert.Equal(0, created.OrderCount);
+            using var client = await host.SignedInAsync();
+            var listed = await StandInHost.OkJsonAsync(client.GetAsync($"/api/renriza/MaintenancePlans?$filter=MaintenanceNumber eq {number}"));
+            Assert.Equal("MTC-ITEM", StandInHost.Prop(Assert.Single(StandInHost.Prop(listed, "value").EnumerateArray()), "WorkOrderItemCode").GetString());
 
             var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
             var stored = await db.MaintenancePlans.AsNoTracking().SingleAsync(p => p.MaintenanceNumber == number);
@@ -49,7 +52,7 @@ public class MaintenancePlanTests
     [Fact]
     public async Task A_plan_that_creates_work_orders_needs_their_item_and_type_and_a_mode_in_range()
     {
-        await WithObjectAsync("TM.MTC.2", async (scope, number) =>
+        await WithObjectAsync("TM.MTC.2", async (host, scope, number) =>
         {
             var plans = scope.ServiceProvider.GetRequiredService<IMaintenancePlansRepository>();
             var missing = await Assert.ThrowsAsync<FieldValidationException>(() => plans.CreateAsync(
@@ -66,7 +69,7 @@ public class MaintenancePlanTests
     [Fact]
     public async Task The_history_lists_the_service_calls_the_plan_raised_with_their_subject()
     {
-        await WithObjectAsync("TM.MTC.3", async (scope, number) =>
+        await WithObjectAsync("TM.MTC.3", async (host, scope, number) =>
         {
             var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
             await using var tx = await db.Database.BeginTransactionAsync();
@@ -94,7 +97,7 @@ public class MaintenancePlanTests
     }
 
     /// <summary>A maintenance object made through its own service; it and all it gathered are removed afterwards.</summary>
-    private static async Task WithObjectAsync(string id, Func<IServiceScope, int, Task> work)
+    private static async Task WithObjectAsync(string id, Func<StandInHost, IServiceScope, int, Task> work)
     {
         await using var host = new StandInHost();
         using var scope = host.Services.CreateScope();
@@ -104,7 +107,7 @@ public class MaintenancePlanTests
         {
             var created = await scope.ServiceProvider.GetRequiredService<IInternalMaintenancesRepository>()
                 .CreateAsync(new InternalMaintenanceDto { MaintenanceId = id, Description = "maintenance test" }, "manager");
-            await work(scope, created.MaintenanceNumber);
+            await work(host, scope, created.MaintenanceNumber);
         }
         finally
         {
