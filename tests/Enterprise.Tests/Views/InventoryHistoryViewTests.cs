@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Http.Json;
 using System.Security.Claims;
 using System.Text.Json;
 using BeasBusiness.Data;
@@ -267,5 +269,25 @@ public class InventoryHistoryViewTests(WebApiJobsTests.Host factory) : IClassFix
         return new(sp.GetRequiredService<BeasDbContext>(), sp.GetRequiredService<ISapServiceLayerClient>(), sp.GetRequiredService<IReservationsRepository>(),
             sp.GetRequiredService<ISystemSettingsRepository>(), sp.GetRequiredService<IBeasBinBookingRepository>(), null!,
             sp.GetRequiredService<ILogger<InventoryTransactionsService>>());
+    }
+}
+
+/// <summary>The inventory history endpoint through the web host, for an item created through the API.</summary>
+[Collection(WebHostCollection.Name)]
+public class InventoryHistoryEndpointTests(WebHost host)
+{
+    [Fact]
+    public async Task Item_created_through_the_api_has_a_history_and_an_unknown_item_answers_404()
+    {
+        var client = await host.ManagerAsync();
+        var item = "W" + Guid.NewGuid().ToString("N")[..12].ToUpperInvariant();
+        (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item, ItemName = "history item" })).EnsureSuccessStatusCode();
+
+        using var found = await client.GetAsync($"/api/views/inventory-history/{item}");
+        using var missing = await client.GetAsync($"/api/views/inventory-history/{item}X");
+
+        var info = (await WebHost.JsonAsync(found)).GetProperty("itemInfo");
+        Assert.Equal((item, "history item"), (info.GetProperty("itemCode").GetString(), info.GetProperty("itemName").GetString()));
+        Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
     }
 }
