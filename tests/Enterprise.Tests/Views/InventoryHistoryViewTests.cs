@@ -290,4 +290,16 @@ public class InventoryHistoryEndpointTests(WebHost host)
         Assert.Equal((item, "history item"), (info.GetProperty("itemCode").GetString(), info.GetProperty("itemName").GetString()));
         Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
     }
+
+    [Fact]
+    public async Task Mrp_item_warehouse_lists_are_served_through_odata()
+    {
+        var client = await host.ManagerAsync();
+
+        using var planned = await client.GetAsync("/api/renriza/MrpItemWarehouses?$top=5");
+        using var replenishment = await client.GetAsync("/api/renriza/MrpItemWarehouses?replenishment=true&$top=5");
+
+        Assert.Equal(JsonValueKind.Array, (await WebHost.JsonAsync(planned)).GetProperty("value").ValueKind);
+        Assert.Equal(JsonValueKind.Array, (await WebHost.JsonAsync(replenishment)).GetProperty("value").ValueKind);
+    }
 }

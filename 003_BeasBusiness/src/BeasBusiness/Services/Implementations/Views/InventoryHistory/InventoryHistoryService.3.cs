@@ -244,7 +244,7 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
             .ToList();
     }
     /// <summary>
-    /// These per-warehouse drill-downs are not wrapped, so exceptions reach the caller.
+    /// The per-warehouse drill-downs log a failure and answer an empty list (see the Get*Async methods).
     /// </summary>
     public async Task<List<BinLocationStockDto>> LoadBinLocations(string itemCode, string warehouseCode, CancellationToken cancellationToken)
     {
