@@ -81,6 +81,21 @@ public class CockpitViewTests(WebHost host)
         Assert.Equal(HttpStatusCode.NotFound, production.StatusCode);
     }
 
+    [Fact]
+    public async Task CockpitGridsReturnOnePageAndCountEveryRow()
+    {
+        var client = await host.ManagerAsync();
+        foreach (var grid in new[] { "resources", "workorders", "material-requirements" })
+        {
+            using var response = await client.PostAsJsonAsync("/api/views/cockpit/" + grid, new { Page = 1, MaxToShow = 2, Sort = Array.Empty<object>() });
+            Assert.True(response.IsSuccessStatusCode, $"{grid}: {(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
+            var page = await WebHost.JsonAsync(response);
+            var rows = Prop(page, "Results").GetArrayLength();
+            Assert.InRange(rows, 0, 2);
+            Assert.True(Prop(page, "TotalCount").GetInt32() >= rows, grid);
+        }
+    }
+
     /// <summary>A property of the view's answer, whatever the casing the host writes.</summary>
     private static JsonElement Prop(JsonElement element, string name) =>
         element.EnumerateObject().First(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Value;
