@@ -3,6 +3,8 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using BeasBusiness.Data;
 using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
+using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using BeasBusiness.Others.Tenant;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -30,18 +32,12 @@ public class CockpitViewTests(WebHost host)
         // program's own DbContext; closing one goes through the API.
         async Task<int> Create(DateTime delivery)
         {
-            using var scope = host.Services.CreateScope();
-            scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(WebHost.Company);
-            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
             var order = new WorkOrderDB
             {
                 DocEntry = 800_000 + Random.Shared.Next(99_000), OrderDate = DateTime.Today.AddDays(-10),
                 StartDate = DateTime.Today.AddDays(-10), DeliveryDate = delivery, CreateDate = DateTime.Now, Closed = false
             };
-            foreach (var text in typeof(WorkOrderDB).GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite))
-                text.SetValue(order, text.GetValue(order) ?? "");
-            db.WorkOrders.Add(order);
-            await db.SaveChangesAsync();
+            await WriteAsync(order);
             return order.DocEntry;
         }
         static int Count(JsonElement statuses, string name) => Prop(statuses, name).GetInt32();
@@ -94,6 +90,46 @@ public class CockpitViewTests(WebHost host)
             Assert.InRange(rows, 0, 2);
             Assert.True(Prop(page, "TotalCount").GetInt32() >= rows, grid);
         }
+    }
+
+    [Fact]
+    public async Task AResourceBookedOnAnOperationShowsItsProductionAndTheOperationsOpenBooking()
+    {
+        var client = await host.ManagerAsync();
+        var docEntry = 700_000 + Random.Shared.Next(99_000);
+        var resource = "CKR" + docEntry;
+        await WriteAsync(
+            new WorkOrderDB { DocEntry = docEntry, DeliveryDate = DateTime.Today.AddDays(5), CreateDate = DateTime.Now },
+            new WorkOrderPositionDB { DocEntry = docEntry, LineNumber = 1, ItemCode = "CK-ITEM", ItemName = "Cockpit item", QuantityPlanned = 1m },
+            new WorkOrderTimeReceiptDB { ReceiptId = docEntry, DocEntry = docEntry, LineNumber = 1, PosId = 10, PersId = "CKP1", ResourceId = resource, StartDate = DateTime.Today.AddHours(6) });
+
+        var production = await WebHost.JsonAsync(await client.GetAsync($"/api/views/cockpit/resource-status-info?statusCode=P&resourceId={resource}"));
+        var progression = await WebHost.JsonAsync(await client.GetAsync(
+            $"/api/views/cockpit/wo-operation-progression-info?progressionId=2&woId={docEntry}&woPosId=1&woOperationId=10"));
+
+        Assert.Equal("CK-ITEM - Cockpit item", Prop(production, "Item").GetString());
+        Assert.Equal($"{docEntry}/1/10", Prop(production, "WOOperation").GetString());
+        Assert.Equal("CKP1", Prop(production, "Employee").GetString());
+        Assert.Equal(1, Prop(progression, "Total").GetInt32());
+        Assert.Equal(resource, Prop(Prop(progression, "Results")[0], "Resource").GetString());
+    }
+
+    /// <summary>
+    /// Writes rows through the program's own DbContext; text columns left unset hold "" (the stand-in
+    /// keeps them NOT NULL).
+    /// </summary>
+    private async Task WriteAsync(params object[] rows)
+    {
+        using var scope = host.Services.CreateScope();
+        scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(WebHost.Company);
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        foreach (var row in rows)
+        {
+            foreach (var text in row.GetType().GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite))
+                text.SetValue(row, text.GetValue(row) ?? "");
+            db.Add(row);
+        }
+        await db.SaveChangesAsync();
     }
 
     /// <summary>A property of the view's answer, whatever the casing the host writes.</summary>
