@@ -14,7 +14,7 @@ namespace Enterprise.Tests.Web;
 public class WriteJobsTests(WebHost host, ITestOutputHelper output)
 {
     [Fact]
-    public async Task WorkOrderHeaderKeepsTheItemGivenAndABlankCustomer()
+    public async Task WorkOrderHeaderKeepsTheItemGivenUntilItsFirstPositionNamesOne()
     {
         var client = await host.ManagerAsync();
         // A header takes the setup's default priority or the first one the company has.
@@ -25,8 +25,16 @@ public class WriteJobsTests(WebHost host, ITestOutputHelper output)
         var key = (await WebHost.JsonAsync(created)).GetInt32();
         var read = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/WorkOrders/{key}"));
 
+        var item = "W" + Guid.NewGuid().ToString("N")[..12].ToUpperInvariant();
+        (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item, ItemName = "Position item" })).EnsureSuccessStatusCode();
+        // A position sent without document entries; the header then takes its first position's item.
+        using var position = await client.PostAsJsonAsync($"/api/renriza/WorkOrderPositions/{key}", new { DocEntry = key, LineNumber = 0, ItemCode = item, QuantityConsumption = 2m });
+        var after = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/WorkOrders/{key}"));
+
         Assert.Equal("HEADERITEM", read.GetProperty("Item").GetString());
         Assert.True(string.IsNullOrEmpty(read.GetProperty("CustomerId").GetString()));
+        Assert.True(position.StatusCode == HttpStatusCode.Created, await position.Content.ReadAsStringAsync());
+        Assert.Equal(item, after.GetProperty("Item").GetString());
     }
 
     [Fact]

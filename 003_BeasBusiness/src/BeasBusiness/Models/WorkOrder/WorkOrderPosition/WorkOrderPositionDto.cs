@@ -89,7 +89,7 @@ namespace BeasBusiness.Models.WorkOrder.WorkOrderPosition
         /// This has no initializer, so it stays null unless it is assigned. Callers must check for
         /// null before enumerating it.
         /// </summary>
-        public List<WorkOrderPositionDocumentEntryDto> DocumentEntries { get; set; }
+        public List<WorkOrderPositionDocumentEntryDto>? DocumentEntries { get; set; }
         public bool Closed { get; set; }
         public DateTime? ClosedDate { get; set; }
         public string? ClosedUser { get; set; }
