@@ -1,8 +1,6 @@
 using BeasBusiness.Models.Cockpit;
-using BeasBusiness.Models.Entry;
 using BeasBusiness.Models.ProductionTime;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
-using BeasBusiness.Models.WorkOrder.WorkOrderStates;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
 using Microsoft.EntityFrameworkCore;
 
