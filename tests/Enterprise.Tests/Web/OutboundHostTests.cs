@@ -70,7 +70,7 @@ public class OutboundHostTests(OutboundHostTests.Host host) : IClassFixture<Outb
         var name = "h" + Guid.NewGuid().ToString("N")[..12];
         var url = $"{StandIns.OutboundUrl}/webhooks/{name}";
         (await Outside.PostAsJsonAsync(url + "/config", new { FailCount = 1, FailStatus = 503 })).EnsureSuccessStatusCode();
-        await StandInHost.OkJsonAsync(manager.PostAsJsonAsync("/api/system/WebhookSubscriptions",
+        var subscription = await StandInHost.OkJsonAsync(manager.PostAsJsonAsync("/api/system/WebhookSubscriptions",
             new { Name = name, Url = url, EventTypes = "items.created", Active = true }));
 
         var item = "W" + Guid.NewGuid().ToString("N")[..12];
@@ -85,6 +85,8 @@ public class OutboundHostTests(OutboundHostTests.Host host) : IClassFixture<Outb
             await Task.Delay(200);
             deliveries = (await Outside.GetFromJsonAsync<JsonElement[]>(url + "/deliveries"))!;
         }
+        // Later runs on this database queue no events for it.
+        (await manager.DeleteAsync($"/api/system/WebhookSubscriptions/{StandInHost.Prop(subscription, "Id")}")).EnsureSuccessStatusCode();
         Assert.Equal(503, deliveries[0].GetProperty("AnsweredStatus").GetInt32());
         Assert.True(Retried());
         Assert.Equal("items.created", deliveries[0].GetProperty("Event").GetString());
