@@ -18,7 +18,7 @@ public class ServiceProviderTests(WebHost host, ITestOutputHelper output)
         foreach (var (controller, reason) in host.UnresolvedControllers)
         {
             // A service whose implementation (or one of whose dependencies' implementations) is not
-            // in the build yet is listed, not failed; anything else that cannot be made is a fault.
+            // in the build is named apart from the other faults.
             var missing = controller.GetConstructors().SelectMany(c => c.GetParameters())
                 .Select(p => p.ParameterType)
                 .Concat(MentionedTypes(reason))
@@ -30,6 +30,7 @@ public class ServiceProviderTests(WebHost host, ITestOutputHelper output)
         output.WriteLine($"{WebHost.Controllers().Count()} controllers; waiting for an implementation in the build ({notBuilt.Count}):");
         foreach (var line in notBuilt) output.WriteLine("  " + line);
         Assert.Empty(faults);
+        Assert.Empty(notBuilt);
     }
 
     /// <summary>The service types named in a resolution error ("Unable to resolve service for type 'X'").</summary>
