@@ -1,8 +1,11 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
-using ValdaVex.Controllers.RENRIZA.QcOrders;
-using Xunit.Abstractions;
+using BeasBusiness.Data;
+using BeasBusiness.Models.Warehouse;
+using BeasBusiness.Others.Tenant;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Enterprise.Tests.Web;
 
@@ -11,7 +14,7 @@ namespace Enterprise.Tests.Web;
 /// order, each written, read back, changed and ended (the engine's work order: EngineWriteJobsTests).
 /// </summary>
 [Collection(WebHostCollection.Name)]
-public class WriteJobsTests(WebHost host, ITestOutputHelper output)
+public class WriteJobsTests(WebHost host)
 {
     [Fact]
     public async Task WorkOrderHeaderKeepsTheItemGivenUntilItsFirstPositionNamesOne()
@@ -66,35 +69,50 @@ public class WriteJobsTests(WebHost host, ITestOutputHelper output)
     }
 
     [Fact]
-    public async Task QcOrderIsReadChangedAndDeleted()
+    public async Task QcOrderIsCreatedReadChangedAndDeleted()
     {
-        // Its create path (QcOrderCreationService) and the transfer service the controller also takes are
-        // built by other parts; until both stand, the controller cannot be made.
-        if (host.UnresolvedControllers.TryGetValue(typeof(QcOrdersController), out var reason))
-        {
-            output.WriteLine($"QcOrders not yet served: {reason}");
-            return;
-        }
         var client = await host.ManagerAsync();
-        var docEntry = Random.Shared.Next(100_000, int.MaxValue);
-        var charge = "QC" + docEntry;
-        // The order as the creation path writes its header: charge, document number, node and item.
-        await WebHost.ExecuteCompanySqlAsync(
-            "INSERT INTO {0}.\"BEAS_QSFTHAUPT\" (\"CHARGE_ID\", \"BELNR_ID\", \"KND_ID\", \"DocEntry\", \"ItemCode\", \"ABGKZ\") "
-            + "VALUES (@c, 1, '', @d, 'QCITEM', 'N')", ("c", charge), ("d", docEntry));
-        var key = $"/api/renriza/QcOrders/by-doc-entry?docEntry={docEntry}";
+        var item = "Q" + Guid.NewGuid().ToString("N")[..12].ToUpperInvariant();
+        (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item, ItemName = "QC item", ManageBatchNumbers = "Y" })).EnsureSuccessStatusCode();
+        // A plan is created unreleased, with a measurement position after a template, and is released by changing it.
+        using var template = await client.PostAsJsonAsync("/api/renriza/QcTemplates", new { Code = item, Description = "length" });
+        using var plan = await client.PostAsJsonAsync("/api/renriza/QcInspectionPlans", new { ItemCode = item, CustomerId = "" });
+        using var position = await client.PostAsJsonAsync("/api/renriza/QcInspectionPlanPositions", new { ItemCode = item, CustomerId = "", QualityStandardId = item, Description = "length" });
+        using var released = await client.PutAsJsonAsync($"/api/renriza/QcInspectionPlans/by-key?itemCode={item}", new { ItemCode = item, CustomerId = "", QcReleased = 1 });
+        Assert.True(released.IsSuccessStatusCode, await released.Content.ReadAsStringAsync());
+        await EnsureWarehouseAsync("T_QCAPI");
 
+        using var created = await client.PostAsJsonAsync("/api/renriza/QcOrders/manual", new { ItemCode = item, WhsCode = "T_QCAPI", DistNumber = "LOT1", Quantity = 3m });
+        Assert.True(created.IsSuccessStatusCode, await created.Content.ReadAsStringAsync());
+        var key = $"/api/renriza/QcOrders/by-doc-entry?docEntry={(await WebHost.JsonAsync(created)).GetProperty("DocEntry").GetInt32()}";
         using var read = await client.GetAsync(key);
-        using var changed = await client.PutAsJsonAsync(key,
-            new { ChargeId = charge, DocumentNumber = 1, NodeId = "", ItemCode = "QCITEM", QcInfo = "checked" });
+        var order = JsonSerializer.Deserialize<Dictionary<string, object?>>(await read.Content.ReadAsStringAsync())!;
+        order["QcInfo"] = "checked";
+        using var changed = await client.PutAsJsonAsync(key, order);
         var after = await WebHost.JsonAsync(await client.GetAsync(key));
         using var deleted = await client.DeleteAsync(key);
 
+        Assert.Equal((HttpStatusCode.Created, HttpStatusCode.Created, HttpStatusCode.Created), (template.StatusCode, plan.StatusCode, position.StatusCode));
         Assert.Equal(HttpStatusCode.OK, read.StatusCode);
+        Assert.Equal((item, "LOT1", "T_QCAPI", 3m), (order["ItemCode"]!.ToString(), order["BatchNumber"]!.ToString(), order["OriginalWarehouse"]!.ToString(), ((JsonElement)order["Quantity"]!).GetDecimal()));
         Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
-        Assert.Equal("checked", after.GetProperty("QcInfo").GetString());
+        Assert.Equal(("checked", "LOT1"), (after.GetProperty("QcInfo").GetString(), after.GetProperty("BatchNumber").GetString()));
         Assert.Equal(HttpStatusCode.NoContent, deleted.StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(key)).StatusCode);
+    }
+
+    /// <summary>A warehouse of the company (B1 keeps them; no controller writes one), its text fields blank as B1 leaves them.</summary>
+    private async Task EnsureWarehouseAsync(string code)
+    {
+        using var scope = host.Services.CreateScope();
+        scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(WebHost.Company);
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        if (await db.Warehouses.AnyAsync(w => w.WhsCode == code)) return;
+        var warehouse = new WarehouseDB { WhsCode = code };
+        foreach (var field in typeof(WarehouseDB).GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite))
+            field.SetValue(warehouse, field.GetValue(warehouse) ?? "");
+        db.Warehouses.Add(warehouse);
+        await db.SaveChangesAsync();
     }
 }
 
