@@ -88,7 +88,8 @@ public class WriteJobsTests(WebHost host)
         using var read = await client.GetAsync(key);
         var order = JsonSerializer.Deserialize<Dictionary<string, object?>>(await read.Content.ReadAsStringAsync())!;
         order["QcInfo"] = "checked";
-        using var changed = await client.PutAsJsonAsync(key, order);
+        // The order's own row has an empty node, so its key leaves the node out.
+        using var changed = await client.PutAsJsonAsync($"/api/renriza/QcOrders/by-key?chargeId={order["ChargeId"]}&documentNumber={order["DocumentNumber"]}", order);
         var after = await WebHost.JsonAsync(await client.GetAsync(key));
         using var deleted = await client.DeleteAsync(key);
 

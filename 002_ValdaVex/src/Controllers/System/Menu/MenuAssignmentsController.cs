@@ -74,7 +74,7 @@ public class MenuAssignmentsController(IMenuAssignmentsRepository service) : Bas
     [HttpDelete]
     [RequirePermission("menu-management", AccessLevel.ReadWrite)]
     [ProducesResponseType(204)]
-    public async Task<ActionResult> Delete([FromQuery] string targetType, [FromQuery] string targetId)
+    public async Task<ActionResult> Delete([FromQuery] string? targetType, [FromQuery] string? targetId)
     {
         // Nulls become empty strings so the default slot can be removed with only targetType.
         // Unlike Put, targetType is passed as given, without trimming or upper-casing.
