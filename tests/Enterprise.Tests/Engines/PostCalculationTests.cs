@@ -51,6 +51,27 @@ public class PostCalculationTests
     }
 
     [Fact]
+    public async Task Cost_extension_2_plans_the_TN_time_beside_the_production_time_as_the_precalculation_does()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        await using var tx = await db.Database.BeginTransactionAsync();
+        var day = DateTime.Today.AddDays(-2);
+        db.WorkOrders.Add(Blank(new WorkOrderDB { DocEntry = 99503, OrderDate = day }));
+        db.WorkOrdersPositions.Add(new WorkOrderPositionDB { DocEntry = 99503, LineNumber = 1, ItemCode = "PC-TEST", QuantityPlanned = 1 });
+        db.WorkOrderRoutings.Add(Blank(new WorkOrderRoutingDB { DocEntry = 99503, LineNumber = 1, PosId = 10, Active = "J",
+            Description = "Turning", PlannedRunTime = 30, TeardownTime = 5, HandlingTime = 1000, CostExtended = 2,
+            QuantityPer = 1, TimePerQuantity = 1, Utilization = 1, OperationCount = 1 }));
+        await db.SaveChangesAsync();
+
+        var result = await scope.ServiceProvider.GetRequiredService<ProductCostingAnalysesService>().CalculateAsync(
+            new ProductCostingAnalysisRequestDto { DocEntry = 99503, LineNumber = 1, From = day.AddDays(-1), To = DateTime.Today });
+
+        // 30 TE + 5 TN for the one piece; the TH time counts only from extension 3.
+        Assert.Equal(35m, Assert.Single(result.Positions).PlannedMinutes);
+    }
+
+    [Fact]
     public async Task A_work_order_that_does_not_exist_is_reported_as_not_found()
     {
         using var scope = Scope();
