@@ -652,22 +652,22 @@ namespace BeasBusiness.Models.Warehouse
         /// The fields from this line onward are not on WarehouseDB. They stay at their defaults
         /// unless the query that builds the DTO fills them from other sources.
         /// </summary>
-        public string BinType { get; set; }
+        public string? BinType { get; set; }
         /// <summary>
         /// BeasCreatedAt and BeasModifiedAt are separate from CreateDate and UpdateDate above. Both
         /// pairs can be present with different values, so they should not be merged.
         /// </summary>
         public DateTime? BeasCreatedAt { get; set; }
-        public string BeasCreatedBy { get; set; }
+        public string? BeasCreatedBy { get; set; }
         public DateTime? BeasModifiedAt { get; set; }
-        public string BeasModifiedBy { get; set; }
+        public string? BeasModifiedBy { get; set; }
         /// <summary>
         /// Partner name for display. It belongs to the code held in BeasCardCode, which is the only
         /// partner reference in this type, so it is empty whenever that code is null.
         /// </summary>
-        public string CardName { get; set; }
-        public string BranchName { get; set; }
-        public string BranchBitmapName { get; set; }
+        public string? CardName { get; set; }
+        public string? BranchName { get; set; }
+        public string? BranchBitmapName { get; set; }
         public int? BranchColorId { get; set; }
         /// <summary>
         /// Defaults to false, so a DTO built without setting this flag reports the warehouse as not
