@@ -59,7 +59,9 @@ builder.Services
     .ConfigureApiBehaviorOptions(options => options.InvalidModelStateResponseFactory = ModelStateErrorResult.Create)
     .AddOData(options => options
         .EnableQueryFeatures()
-        .AddRouteComponents("api/renriza", ODataEdmModel.GetRenrizaEdmModel()));
+        .AddRouteComponents("api/renriza", ODataEdmModel.GetRenrizaEdmModel())
+        // The global query filter reaches the views too, whose own top/skip parameters are not $top/$skip.
+        .EnableNoDollarQueryOptions = false);
 
 // After OData, the database and authentication, as the MCP server needs them.
 builder.Services.AddBeasMcpServer(config);

@@ -54,19 +54,19 @@ class Writes(string connectionString)
         {
             ["FederalTaxID"] = "LicTradNum", ["EmailAddress"] = "E_Mail", ["Phone1"] = "Phone1", ["PriceListNum"] = "ListNum",
         }),
-        ["Orders"] = new("ORDR", "DocEntry", "DocEntry", "RDR1"),
-        ["Quotations"] = new("OQUT", "DocEntry", "DocEntry", "QUT1"),
-        ["DeliveryNotes"] = new("ODLN", "DocEntry", "DocEntry", "DLN1"),
-        ["Invoices"] = new("OINV", "DocEntry", "DocEntry", "INV1"),
-        ["PurchaseOrders"] = new("OPOR", "DocEntry", "DocEntry", "POR1"),
-        ["PurchaseRequests"] = new("OPRQ", "DocEntry", "DocEntry", "PRQ1"),
-        ["PurchaseQuotations"] = new("OPQT", "DocEntry", "DocEntry", "PQT1"),
-        ["PurchaseDeliveryNotes"] = new("OPDN", "DocEntry", "DocEntry", "PDN1"),
-        ["PurchaseReturns"] = new("ORPD", "DocEntry", "DocEntry", "RPD1"),
+        ["Orders"] = new("ORDR", "DocEntry", "DocEntry", "RDR1", ObjType: 17),
+        ["Quotations"] = new("OQUT", "DocEntry", "DocEntry", "QUT1", ObjType: 23),
+        ["DeliveryNotes"] = new("ODLN", "DocEntry", "DocEntry", "DLN1", ObjType: 15),
+        ["Invoices"] = new("OINV", "DocEntry", "DocEntry", "INV1", ObjType: 13),
+        ["PurchaseOrders"] = new("OPOR", "DocEntry", "DocEntry", "POR1", ObjType: 22),
+        ["PurchaseRequests"] = new("OPRQ", "DocEntry", "DocEntry", "PRQ1", ObjType: 1470000113),
+        ["PurchaseQuotations"] = new("OPQT", "DocEntry", "DocEntry", "PQT1", ObjType: 540000006),
+        ["PurchaseDeliveryNotes"] = new("OPDN", "DocEntry", "DocEntry", "PDN1", ObjType: 20),
+        ["PurchaseReturns"] = new("ORPD", "DocEntry", "DocEntry", "RPD1", ObjType: 21),
         ["InventoryGenEntries"] = new("OIGN", "DocEntry", "DocEntry", "IGN1", Stock: 1, ObjType: 59),
         ["InventoryGenExits"] = new("OIGE", "DocEntry", "DocEntry", "IGE1", Stock: -1, ObjType: 60),
-        ["StockTransfers"] = new("OWTR", "DocEntry", "DocEntry", "WTR1", "StockTransferLines"),
-        ["InventoryTransferRequests"] = new("OWTQ", "DocEntry", "DocEntry", "WTQ1", "StockTransferLines"),
+        ["StockTransfers"] = new("OWTR", "DocEntry", "DocEntry", "WTR1", "StockTransferLines", ObjType: 67),
+        ["InventoryTransferRequests"] = new("OWTQ", "DocEntry", "DocEntry", "WTQ1", "StockTransferLines", ObjType: 1250000001),
         ["Drafts"] = new("ODRF", "DocEntry", "DocEntry", "DRF1"),
         ["ProductionOrders"] = new("OWOR", "AbsoluteEntry", "DocEntry", "WOR1", "ProductionOrderLines", new()
         {
@@ -216,6 +216,8 @@ class Writes(string connectionString)
         }
         var key = values[keyColumn.Name]!;
         if (columns.TryGetValue("DocNum", out var docNum) && !values.ContainsKey(docNum.Name)) values[docNum.Name] = key;
+        // A document's object type, as SAP writes it on every document.
+        if (entity.ObjType != 0 && columns.TryGetValue("ObjType", out var objType)) values.TryAdd(objType.Name, Convert(entity.ObjType, objType));
         Stamp(values, columns, created: true);
         await InsertAsync(connection, entity.Table, values, columns);
 
@@ -330,11 +332,14 @@ class Writes(string connectionString)
         if (columns.TryGetValue("CreateDate", out var create)) values.TryAdd(create.Name, Convert(today, create));
         if (columns.TryGetValue("DocStatus", out var status)) values.TryAdd(status.Name, "O");
         if (columns.TryGetValue("CANCELED", out var canceled)) values.TryAdd(canceled.Name, "N");
+        if (columns.TryGetValue("Confirmed", out var confirmed)) values.TryAdd(confirmed.Name, "Y");
         if (columns.TryGetValue("DocDate", out var docDate)) values.TryAdd(docDate.Name, Convert(today, docDate));
-        // A new document line is open for its whole quantity.
+        // A new document line is open for its whole quantity, in its own unit and in the inventory unit (one per unit here).
         if (columns.TryGetValue("LineStatus", out var lineStatus)) values.TryAdd(lineStatus.Name, "O");
-        if (columns.TryGetValue("OpenQty", out var openQty) && columns.TryGetValue("Quantity", out var ordered) && values.TryGetValue(ordered.Name, out var quantity))
-            values.TryAdd(openQty.Name, quantity);
+        if (columns.TryGetValue("NumPerMsr", out var perUnit)) values.TryAdd(perUnit.Name, Convert(1, perUnit));
+        foreach (var open in new[] { "OpenQty", "OpenCreQty", "OpenInvQty" })
+            if (columns.TryGetValue(open, out var openQty) && columns.TryGetValue("Quantity", out var ordered) && values.TryGetValue(ordered.Name, out var quantity))
+                values.TryAdd(openQty.Name, quantity);
         // What the Service Layer fills itself: every other column that can't be empty gets its type's blank value.
         foreach (var column in columns.Values.Where(c => !c.Nullable && !c.HasDefault && !values.ContainsKey(c.Name)))
             values[column.Name] = Blank(column);

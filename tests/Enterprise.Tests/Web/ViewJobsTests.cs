@@ -157,6 +157,39 @@ public class ViewJobsTests(WebHost host)
         Assert.Equal(Prop(nodes.Single(n => Prop(n, "Level").GetInt32() == 0), "NodeId").GetString(), Prop(child, "ParentNodeId").GetString());
     }
 
+    [Fact]
+    public async Task SalesOrderToProductionTakesItsOwnPagingAndFiltersTheLinesByShipDate()
+    {
+        var client = await host.ManagerAsync();
+        var item = "V" + Guid.NewGuid().ToString("N")[..12].ToUpperInvariant();
+        (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item, ItemName = "Made to order", ProcurementMethod = "M", Disposition = "A", TreeType = "N" })).EnsureSuccessStatusCode();
+        using var sap = await ServiceLayerAsync();
+        await PostAsync(sap, "Orders", new { ItemCode = item, Quantity = 3m, WarehouseCode = "01", ShipDate = new DateTime(2030, 6, 15) });
+
+        async Task<int> Lines(string dates)
+        {
+            using var response = await client.GetAsync($"/api/views/sales-order-to-production?itemCodes={item}&top=10&skip=0{dates}");
+            Assert.True(response.StatusCode == HttpStatusCode.OK, await response.Content.ReadAsStringAsync());
+            return Prop(await WebHost.JsonAsync(response), "TotalCount").GetInt32();
+        }
+
+        Assert.Equal(1, await Lines(""));
+        Assert.Equal(1, await Lines("&dateFrom=2030-06-15&dateTo=2030-06-15"));
+        Assert.Equal(0, await Lines("&dateFrom=2030-06-16"));
+        Assert.Equal(0, await Lines("&dateTo=2030-06-14"));
+    }
+
+    [Fact]
+    public async Task WoReservationStocksForABomLineAnswersWithItsRows()
+    {
+        var client = await host.ManagerAsync();
+
+        using var response = await client.GetAsync("/api/renriza/WoReservationStocks?itemCode=NO-SUCH-ITEM&workOrderId=1&positionId=10&bomLineId=10&version=0&warehouseCode=01");
+
+        Assert.True(response.StatusCode == HttpStatusCode.OK, await response.Content.ReadAsStringAsync());
+        Assert.Empty(Prop(await WebHost.JsonAsync(response), "value").EnumerateArray());
+    }
+
     /// <summary>An inventory document of one line, posted to the Service Layer stand-in.</summary>
     private static async Task PostAsync(HttpClient sap, string entity, object line)
     {

@@ -89,8 +89,8 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
 
                 // Build the UNION query with parameterized WHERE clauses
                 string unionQuery = dbProvider == "MSSQL"
-                    ? BuildMssqlUnionQuery(itemCodes, cardCode, warehouse)
-                    : BuildHanaUnionQuery(itemCodes, cardCode, warehouse);
+                    ? BuildMssqlUnionQuery(itemCodes, cardCode, warehouse, dateFrom, dateTo)
+                    : BuildHanaUnionQuery(itemCodes, cardCode, warehouse, dateFrom, dateTo);
 
                 // This list holds every a_ (sales order branch) parameter first and every b_
                 // (invoice branch) parameter after it. The filter builders must emit placeholders
@@ -224,12 +224,12 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
         /// SQL Server form of the UNION. Both SELECTs must list the same columns, in the same order
         /// and with compatible types, because UNION ALL pairs columns by position.
         /// </summary>
-        private string BuildMssqlUnionQuery(string[] itemCodes, string cardCode, string warehouse)
+        private string BuildMssqlUnionQuery(string[] itemCodes, string cardCode, string warehouse, DateTime? dateFrom, DateTime? dateTo)
         {
             // The two branches need separate filter strings because they reference differently
             // prefixed parameters.
-            string soFilters = BuildMssqlSoFilters(itemCodes, cardCode, warehouse);
-            string invFilters = BuildMssqlInvFilters(itemCodes, cardCode, warehouse);
+            string soFilters = BuildMssqlSoFilters(itemCodes, cardCode, warehouse, dateFrom, dateTo);
+            string invFilters = BuildMssqlInvFilters(itemCodes, cardCode, warehouse, dateFrom, dateTo);
 
             return $@"
                 -- Sales Orders (Source = 'K')
@@ -399,9 +399,13 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
         /// Produces only " AND ..." fragments appended after the fixed WHERE condition, so an empty
         /// result leaves the base query valid.
         /// </summary>
-        private string BuildMssqlSoFilters(string[] itemCodes, string cardCode, string warehouse)
+        private string BuildMssqlSoFilters(string[] itemCodes, string cardCode, string warehouse, DateTime? dateFrom, DateTime? dateTo)
         {
             global::System.Text.StringBuilder filters = new();
+            if (dateFrom.HasValue)
+                filters.Append(" AND line.[ShipDate] >= @a_dateFrom");
+            if (dateTo.HasValue)
+                filters.Append(" AND line.[ShipDate] <= @a_dateTo");
 
             if (itemCodes is { Length: > 0 })
             {
@@ -434,9 +438,13 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
         /// Same as the sales order filters but with "b_" names, so the invoice branch binds its own
         /// copies of the values.
         /// </summary>
-        private string BuildMssqlInvFilters(string[] itemCodes, string cardCode, string warehouse)
+        private string BuildMssqlInvFilters(string[] itemCodes, string cardCode, string warehouse, DateTime? dateFrom, DateTime? dateTo)
         {
             global::System.Text.StringBuilder filters = new();
+            if (dateFrom.HasValue)
+                filters.Append(" AND line.[ShipDate] >= @b_dateFrom");
+            if (dateTo.HasValue)
+                filters.Append(" AND line.[ShipDate] <= @b_dateTo");
 
             if (itemCodes is { Length: > 0 })
             {
@@ -465,10 +473,10 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
         /// Some source column names differ on HANA: U_beas_von_lag, U_beas_din and U_beas_dispo are
         /// used where SQL Server uses U_von_lag, U_din and U_dispo.
         /// </summary>
-        private string BuildHanaUnionQuery(string[] itemCodes, string cardCode, string warehouse)
+        private string BuildHanaUnionQuery(string[] itemCodes, string cardCode, string warehouse, DateTime? dateFrom, DateTime? dateTo)
         {
-            string soFilters = BuildHanaSoFilters(itemCodes, cardCode, warehouse);
-            string invFilters = BuildHanaInvFilters(itemCodes, cardCode, warehouse);
+            string soFilters = BuildHanaSoFilters(itemCodes, cardCode, warehouse, dateFrom, dateTo);
+            string invFilters = BuildHanaInvFilters(itemCodes, cardCode, warehouse, dateFrom, dateTo);
 
             // Identifiers are double-quoted, so HANA treats them case-sensitively and the spelling
             // must match the schema exactly. RemainingQty follows the same three formulas as the
@@ -635,9 +643,13 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
                   {invFilters}";
         }
 
-        private string BuildHanaSoFilters(string[] itemCodes, string cardCode, string warehouse)
+        private string BuildHanaSoFilters(string[] itemCodes, string cardCode, string warehouse, DateTime? dateFrom, DateTime? dateTo)
         {
             global::System.Text.StringBuilder filters = new();
+            if (dateFrom.HasValue)
+                filters.Append(" AND line.\"ShipDate\" >= :a_dateFrom");
+            if (dateTo.HasValue)
+                filters.Append(" AND line.\"ShipDate\" <= :a_dateTo");
 
             if (itemCodes is { Length: > 0 })
             {
@@ -665,9 +677,13 @@ namespace BeasBusiness.Services.Implementations.Views.SalesOrderToProduction
         /// <summary>
         /// The HANA invoice branch uses "b_" placeholders and mirrors BuildHanaSoFilters.
         /// </summary>
-        private string BuildHanaInvFilters(string[] itemCodes, string cardCode, string warehouse)
+        private string BuildHanaInvFilters(string[] itemCodes, string cardCode, string warehouse, DateTime? dateFrom, DateTime? dateTo)
         {
             global::System.Text.StringBuilder filters = new();
+            if (dateFrom.HasValue)
+                filters.Append(" AND line.\"ShipDate\" >= :b_dateFrom");
+            if (dateTo.HasValue)
+                filters.Append(" AND line.\"ShipDate\" <= :b_dateTo");
 
             if (itemCodes is { Length: > 0 })
             {

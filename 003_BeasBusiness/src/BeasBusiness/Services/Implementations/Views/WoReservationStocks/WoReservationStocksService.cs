@@ -138,6 +138,7 @@ public partial class WoReservationStocksService(BeasDbContext beasContext) : IWo
                     && (r.SysNumber ?? 0) == row.SysNumber
                     && (r.Rfid ?? "") == row.Rfid
                     && (r.BinCode ?? "") == row.BinCode)
+                .AsEnumerable()
         })
         .Select(x => new
         {
