@@ -1,7 +1,11 @@
 using BeasBusiness.Data;
+using BeasBusiness.Models.GoodsIssue;
+using BeasBusiness.Models.GoodsReceipt;
+using BeasBusiness.Models.Item;
 using BeasBusiness.Models.ProductCostingAnalysis;
 using BeasBusiness.Models.ProductionTime;
 using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
 using BeasBusiness.Others.Exceptions;
@@ -69,6 +73,31 @@ public class PostCalculationTests
 
         // 30 TE + 5 TN for the one piece; the TH time counts only from extension 3.
         Assert.Equal(35m, Assert.Single(result.Positions).PlannedMinutes);
+    }
+
+    [Fact]
+    public async Task A_components_goods_receipt_is_a_return_that_lowers_its_consumption()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        await using var tx = await db.Database.BeginTransactionAsync();
+        var day = DateTime.Today.AddDays(-2);
+        db.WorkOrders.Add(Blank(new WorkOrderDB { DocEntry = 99504, OrderDate = day }));
+        db.WorkOrdersPositions.Add(new WorkOrderPositionDB { DocEntry = 99504, LineNumber = 1, ItemCode = "PC-TEST", QuantityPlanned = 1 });
+        db.Items.Add(Blank(new ItemDB { ItemCode = "PC-COMP" }));
+        db.WorkOrderMaterials.Add(new WorkOrderMaterialDB { DocEntry = 99504, LineNumber = 1, BomLineId = 10, ItemCode = "PC-COMP",
+            ConsumptionQuantity = 5, MaterialCost = 10 });
+        db.GoodsIssueLines.Add(new GoodsIssueLineDB { DocEntry = 99504, LineNum = 0, ItemCode = "PC-COMP", Quantity = 5, StockPrice = 10,
+            DocDate = day, WoId = 99504, WoPosId = 1, WoOperationId = 10 });
+        db.GoodsReceiptLines.Add(new GoodsReceiptLineDB { DocEntry = 99504, LineNum = 0, ItemCode = "PC-COMP", Quantity = 2, StockPrice = 10,
+            DocDate = day, WoId = 99504, WoPosId = 1, WoOperationId = 10 });
+        await db.SaveChangesAsync();
+
+        var result = await scope.ServiceProvider.GetRequiredService<ProductCostingAnalysesService>().CalculateAsync(
+            new ProductCostingAnalysisRequestDto { DocEntry = 99504, LineNumber = 1, From = day.AddDays(-1), To = DateTime.Today });
+
+        // 5 issued less 2 returned, at 10 each.
+        Assert.Equal(30m, Assert.Single(result.Positions).MaterialFull);
     }
 
     [Fact]

@@ -203,7 +203,7 @@ internal sealed partial class GalsalorStore
             }).ToList());
     }
 
-    private static GalsalorMovement _AsGre(dynamic h) => Movement((object)h, "N", 59);
+    private static GalsalorMovement _AsGre(dynamic h) => Movement((object)h, "r", 59);
 
     private static GalsalorMovement _AsGreAf(dynamic h) => Movement((object)h, "G", 60);
 
