@@ -48,3 +48,8 @@ ALTER TABLE "OIVL" ADD COLUMN IF NOT EXISTS "Price" numeric(19,6);
 -- The precalculation header's schema detail (its cost schema lines as text) that the positions service and the
 -- engine's store read and write by hand-written SQL.
 ALTER TABLE "BEAS_PK_HAUPT" ADD COLUMN IF NOT EXISTS "SCHEMADETAIL" text;
+-- The journal entries (OJDT, JDT1) that the post-calculation's journal lines (Others/PostCalculation/Engine/
+-- GalsalorLookups) read by hand-written SQL, with the work-order UDFs under HANA's U_beas_ names. TransType is B1's
+-- nvarchar, which HANA compares with that SQL's numbers; PostgreSQL would not, hence integer here.
+CREATE TABLE IF NOT EXISTS "OJDT" ("TransId" integer NOT NULL PRIMARY KEY, "TransType" integer, "CreatedBy" integer, "U_beas_belnrid" integer, "U_beas_belposid" integer);
+CREATE TABLE IF NOT EXISTS "JDT1" ("TransId" integer NOT NULL, "Line_ID" integer NOT NULL, "Account" varchar(15), "Debit" numeric(19,6), "Credit" numeric(19,6), "Ref2" varchar(100), "U_beas_reference" varchar(254), "U_beas_receipttyp" varchar(1), "U_beas_timereceipt" integer, PRIMARY KEY ("TransId", "Line_ID"));

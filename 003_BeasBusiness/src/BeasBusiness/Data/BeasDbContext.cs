@@ -1123,6 +1123,8 @@ namespace BeasBusiness.Data
             // The WIP flag type reads the account table as a keyless view. It is query-only, while
             // GlAccountDB is the writable mapping of the same data.
             modelBuilder.Entity<GlAccountWipFlagDB>().ToView("OACT").HasNoKey();
+            // The item operations read the routing table as a keyless view, beside ItemRoutingDB's writable mapping.
+            modelBuilder.Entity<BeasBusiness.Models.Item.ItemOperation.ItemOperationDB>().ToTable((string?)null).ToView("BEAS_APL").HasNoKey();
 
             // Each routing status row belongs to a position through (DocEntry, LineNumber). The
             // link is optional, so rows without a position still appear.

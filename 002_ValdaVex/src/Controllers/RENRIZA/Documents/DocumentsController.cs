@@ -52,10 +52,9 @@ public class DocumentsController : BaseODataController
     /// </summary>
     [HttpGet]
     [ProducesResponseType(typeof(List<DocumentDto>), 200)]
-    public async Task<ActionResult> Get([FromQuery] string? type, [FromQuery] string? identifier)
+    public async Task<ActionResult> Get([FromQuery] string type, [FromQuery] string identifier)
     {
-        // Both query values may be null; what an absent type or identifier means is left to the
-        // repository.
+        // Both query values are required (non-nullable), so an absent one answers 400 before the repository.
         var list = await _documents.GetByScopeAsync(type, identifier);
         // Results are written with PascalCase options instead of going through the OData
         // formatter, so property names keep their stored casing.

@@ -167,7 +167,7 @@ namespace BeasBusiness.Models.Item.ItemOperation;
         /// </summary>
         [Column("ZEITAUFNKZ")]
         [StringLength(20)]
-        public string TimeRecordingFlag { get; set; }
+        public string? TimeRecordingFlag { get; set; }
 
 
         [Column("ZEITAUFNDAT")]
