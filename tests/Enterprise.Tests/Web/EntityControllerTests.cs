@@ -143,6 +143,21 @@ public class EntityControllerTests(WebHost host, ITestOutputHelper output)
     }
 
     [Fact]
+    public async Task ItemOperationsReadTheItemsRoutingStepsAndDocumentsNeedTheirScope()
+    {
+        var client = await host.ManagerAsync();
+        var item = await CreateItemAsync(client);
+        (await client.PostAsJsonAsync("/api/renriza/ItemRoutings", new { ItemCode = item, PositionId = 10, ResourceCode = "SAW" })).EnsureSuccessStatusCode();
+
+        using var read = await client.GetAsync($"/api/renriza/ItemOperations/{item}/10");
+        using var unscoped = await client.GetAsync("/api/renriza/Documents");
+
+        Assert.Equal(HttpStatusCode.OK, read.StatusCode);
+        Assert.Equal("SAW", (await WebHost.JsonAsync(read)).GetProperty("resourceCode").GetString());
+        Assert.Equal(HttpStatusCode.BadRequest, unscoped.StatusCode);
+    }
+
+    [Fact]
     public async Task AUserIsRefusedUntilGrantedAndTheGrantStopsAtItsLevel()
     {
         var userId = await WebHost.EnsurePlainUserAsync();
