@@ -96,6 +96,23 @@ public class WriteJobsTests(WebHost host, ITestOutputHelper output)
         Assert.Equal(HttpStatusCode.NoContent, deleted.StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(key)).StatusCode);
     }
+
+    [Fact]
+    public async Task QcInspectionPlanWithoutCustomerIsAddressedByItsItemAlone()
+    {
+        var client = await host.ManagerAsync();
+        var item = "W" + Guid.NewGuid().ToString("N")[..12].ToUpperInvariant();
+        (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item, ItemName = "Plan item" })).EnsureSuccessStatusCode();
+        (await client.PostAsJsonAsync("/api/renriza/QcInspectionPlans", new { ItemCode = item, CustomerId = "" })).EnsureSuccessStatusCode();
+
+        using var read = await client.GetAsync($"/api/renriza/QcInspectionPlans/by-key?itemCode={item}");
+        using var proposal = await client.GetAsync($"/api/renriza/QcOrders/manual/plan-proposal?itemCode={item}&whsCode=01&quantity=1");
+        using var deleted = await client.DeleteAsync($"/api/renriza/QcInspectionPlans/by-key?itemCode={item}");
+
+        Assert.Equal(HttpStatusCode.OK, read.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, proposal.StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, deleted.StatusCode);
+    }
 }
 
 /// <summary>The work order the engine makes from its positions, through a host on the stand-ins.</summary>

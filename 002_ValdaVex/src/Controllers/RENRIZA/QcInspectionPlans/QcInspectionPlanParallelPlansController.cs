@@ -40,9 +40,9 @@ public class QcInspectionPlanParallelPlansController : BaseODataController
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> GetByKey(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId,
+        [FromQuery] string? customerId,
         [FromQuery] string subItemCode,
-        [FromQuery] string subCustomerId)
+        [FromQuery] string? subCustomerId)
     {
         // Both customer ids default to an empty string when omitted, so a request without them
         // addresses the rows whose customer part is empty. The item codes are passed unchanged.
@@ -74,9 +74,9 @@ public class QcInspectionPlanParallelPlansController : BaseODataController
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> Put(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId,
+        [FromQuery] string? customerId,
         [FromQuery] string subItemCode,
-        [FromQuery] string subCustomerId,
+        [FromQuery] string? subCustomerId,
         [FromBody] QcInspectionPlanParallelPlanDto dto)
     {
         var currentUser = GetCurrentUser();
@@ -93,9 +93,9 @@ public class QcInspectionPlanParallelPlansController : BaseODataController
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> Delete(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId,
+        [FromQuery] string? customerId,
         [FromQuery] string subItemCode,
-        [FromQuery] string subCustomerId)
+        [FromQuery] string? subCustomerId)
     {
         // Nothing is checked here, so a missing row can only produce 404 if the repository signals
         // it.

@@ -42,7 +42,7 @@ public class QcInspectionPlanPositionsController : BaseODataController
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> GetByKey(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId,
+        [FromQuery] string? customerId,
         [FromQuery] int positionId)
     {
         var item = await qcInspectionPlanPositionsService.GetByKeyAsync(itemCode, customerId ?? string.Empty, positionId);
@@ -74,7 +74,7 @@ public class QcInspectionPlanPositionsController : BaseODataController
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> Put(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId,
+        [FromQuery] string? customerId,
         [FromQuery] int positionId,
         [FromBody] QcInspectionPlanPositionDto dto)
     {
@@ -92,7 +92,7 @@ public class QcInspectionPlanPositionsController : BaseODataController
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult> Delete(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId,
+        [FromQuery] string? customerId,
         [FromQuery] int positionId)
     {
         // Returns 204 whenever the repository completes. A 404 depends on the repository raising
@@ -107,7 +107,7 @@ public class QcInspectionPlanPositionsController : BaseODataController
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     public async Task<ActionResult> Renumber(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId)
+        [FromQuery] string? customerId)
     {
         var currentUser = GetCurrentUser();
         // Renumbers every position of the item/customer plan in one call and returns 204 with no

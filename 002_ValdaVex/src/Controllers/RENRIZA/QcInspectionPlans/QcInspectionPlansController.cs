@@ -53,7 +53,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcInspectionPlans
         [OptimisticConcurrency("BEAS_QSARTIKELHAUPT", new[] { "itemCode", "customerId" }, Including = new[] { "BEAS_QSARTIKELSUB" })]
         [ProducesResponseType(typeof(QcInspectionPlanDto), 200)]
         [ProducesResponseType(404)]
-        public ActionResult GetByKey([FromQuery] string itemCode, [FromQuery] string customerId)
+        public ActionResult GetByKey([FromQuery] string itemCode, [FromQuery] string? customerId)
         {
             // A missing customerId becomes an empty string, so a plan stored without a customer is
             // found by leaving the parameter out. Put, Delete and GetCrossReference apply the same
@@ -121,7 +121,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcInspectionPlans
         [ProducesResponseType(typeof(QcInspectionPlanDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
-        public async Task<ActionResult> Put([FromQuery] string itemCode, [FromQuery] string customerId, [FromBody] QcInspectionPlanDto dto)
+        public async Task<ActionResult> Put([FromQuery] string itemCode, [FromQuery] string? customerId, [FromBody] QcInspectionPlanDto dto)
         {
             var userId = GetCurrentUser();
             // Both key parts come from the query string, not from the body. A key inside the dto
@@ -143,7 +143,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcInspectionPlans
         [RequirePermission("qc-inspection-plans", AccessLevel.Write)]
         [ProducesResponseType(204)]
         [ProducesResponseType(404)]
-        public async Task<ActionResult> Delete([FromQuery] string itemCode, [FromQuery] string customerId)
+        public async Task<ActionResult> Delete([FromQuery] string itemCode, [FromQuery] string? customerId)
         {
             // NoContent is returned only if DeleteAsync completes. The not-found case is whatever
             // the repository does for an unknown key.
@@ -162,7 +162,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcInspectionPlans
         [HttpGet("cross-reference")]
         [ProducesResponseType(typeof(QcInspectionPlanCrossReferenceDto), 200)]
         [ProducesResponseType(404)]
-        public async Task<ActionResult> GetCrossReference([FromQuery] string itemCode, [FromQuery] string customerId)
+        public async Task<ActionResult> GetCrossReference([FromQuery] string itemCode, [FromQuery] string? customerId)
         {
             var effectiveCustomerId = customerId ?? string.Empty;
             // A null result means no plan exists for this item and customer pair, and it is

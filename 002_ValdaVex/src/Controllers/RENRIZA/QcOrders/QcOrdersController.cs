@@ -211,8 +211,8 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders
             [FromQuery] string itemCode,
             [FromQuery] string whsCode,
             [FromQuery] decimal quantity,
-            [FromQuery] string cardCode,
-            [FromQuery] string version)
+            [FromQuery] string? cardCode,
+            [FromQuery] string? version)
         {
             var proposal = await qcOrderCreationService.FindPlanProposalAsync(itemCode, cardCode, whsCode, quantity, version);
             return new JsonResult(proposal, RenrizaJsonOptions.PascalCase);
@@ -224,7 +224,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders
         public async Task<ActionResult> GetAvailableQuantity(
             [FromQuery] string itemCode,
             [FromQuery] string whsCode,
-            [FromQuery] string distNumber)
+            [FromQuery] string? distNumber)
         {
             var result = await qcOrderCreationService.GetAvailableQuantityAsync(itemCode, whsCode, distNumber);
             return new JsonResult(result, RenrizaJsonOptions.PascalCase);
