@@ -85,12 +85,15 @@ public class WriteJobsTests(WebHost host, ITestOutputHelper output)
         var key = $"/api/renriza/QcOrders/by-doc-entry?docEntry={docEntry}";
 
         using var read = await client.GetAsync(key);
+        // The order's node is empty: its by-key address leaves nodeId out.
+        using var byKey = await client.GetAsync($"/api/renriza/QcOrders/by-key?chargeId={charge}&documentNumber=1");
         using var changed = await client.PutAsJsonAsync(key,
             new { ChargeId = charge, DocumentNumber = 1, NodeId = "", ItemCode = "QCITEM", QcInfo = "checked" });
         var after = await WebHost.JsonAsync(await client.GetAsync(key));
         using var deleted = await client.DeleteAsync(key);
 
         Assert.Equal(HttpStatusCode.OK, read.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, byKey.StatusCode);
         Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
         Assert.Equal("checked", after.GetProperty("QcInfo").GetString());
         Assert.Equal(HttpStatusCode.NoContent, deleted.StatusCode);

@@ -45,7 +45,7 @@ public class QcOrderLinesController : BaseODataController
     public async Task<ActionResult> UpdateByKey(
         [FromQuery] string chargeId,
         [FromQuery] int documentNumber,
-        [FromQuery] string nodeId,
+        [FromQuery] string? nodeId,
         [FromQuery] int positionId,
         [FromBody] QcOrderLineUpdateDto changes)
     {
@@ -68,7 +68,7 @@ public class QcOrderLinesController : BaseODataController
     public async Task<ActionResult> UpdateDefinition(
         [FromQuery] string chargeId,
         [FromQuery] int documentNumber,
-        [FromQuery] string nodeId,
+        [FromQuery] string? nodeId,
         [FromQuery] int positionId,
         [FromBody] QcOrderLineDefinitionDto definition)
     {

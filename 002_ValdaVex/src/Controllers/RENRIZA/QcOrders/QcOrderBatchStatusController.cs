@@ -32,7 +32,7 @@ public class QcOrderBatchStatusController : ControllerBase
     public async Task<ActionResult> Block(
         [FromQuery] string chargeId,
         [FromQuery] int documentNumber,
-        [FromQuery] string nodeId)
+        [FromQuery] string? nodeId)
     {
         // A null nodeId means the root row (""). The same call serves both block and release, with
         // only the flag differing.
@@ -47,7 +47,7 @@ public class QcOrderBatchStatusController : ControllerBase
     public async Task<ActionResult> Release(
         [FromQuery] string chargeId,
         [FromQuery] int documentNumber,
-        [FromQuery] string nodeId)
+        [FromQuery] string? nodeId)
     {
         var result = await qcOrdersService.SetBatchBlockedAsync(chargeId, documentNumber, nodeId ?? string.Empty, false);
         return new JsonResult(result, RenrizaJsonOptions.PascalCase);

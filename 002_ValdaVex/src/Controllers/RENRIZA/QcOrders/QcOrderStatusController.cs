@@ -30,7 +30,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders
         public async Task<ActionResult> ReleaseOrder(
             [FromQuery] string chargeId,
             [FromQuery] int documentNumber,
-            [FromQuery] string nodeId)
+            [FromQuery] string? nodeId)
         {
             // Falls back to "System" when the caller has no UserCode claim, so release still runs
             // and is recorded under that name.
@@ -48,7 +48,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders
         public async Task<ActionResult> CloseOrder(
             [FromQuery] string chargeId,
             [FromQuery] int documentNumber,
-            [FromQuery] string nodeId)
+            [FromQuery] string? nodeId)
         {
             // Same "System" fallback as release when the UserCode claim is absent.
             var userCode = User.FindFirst("UserCode")?.Value ?? "System";
@@ -62,7 +62,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders
         public async Task<ActionResult> MarkPrinted(
             [FromQuery] string chargeId,
             [FromQuery] int documentNumber,
-            [FromQuery] string nodeId)
+            [FromQuery] string? nodeId)
         {
             // No user code is passed here, unlike release and close.
             var result = await qcOrderStatusService.MarkPrintedAsync(chargeId, documentNumber, nodeId ?? string.Empty);

@@ -57,7 +57,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders
         public async Task<ActionResult<QcOrderDto>> GetByKey(
             [FromQuery] string chargeId,
             [FromQuery] int documentNumber,
-            [FromQuery] string nodeId)
+            [FromQuery] string? nodeId)
         {
             // A missing node id is treated as the empty string, so an order stored with an empty
             // node is reachable without the parameter.
@@ -94,7 +94,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders
         public async Task<ActionResult> UpdateByKey(
             [FromQuery] string chargeId,
             [FromQuery] int documentNumber,
-            [FromQuery] string nodeId,
+            [FromQuery] string? nodeId,
             [FromBody] QcOrderDto dto)
         {
             var effectiveNodeId = nodeId ?? string.Empty;
@@ -111,7 +111,7 @@ namespace ValdaVex.Controllers.RENRIZA.QcOrders
         public async Task<ActionResult> DeleteByKey(
             [FromQuery] string chargeId,
             [FromQuery] int documentNumber,
-            [FromQuery] string nodeId)
+            [FromQuery] string? nodeId)
         {
             // Same empty-string default for the node as the read and update paths, so all by-key
             // actions address the same order.
