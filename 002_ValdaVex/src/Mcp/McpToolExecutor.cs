@@ -85,8 +85,8 @@ public static class McpToolExecutor
         }
     }
 
-    /// <summary>True when the exception originated inside Beas code (exception Source starts with "Beas").</summary>
-    private static bool IsThrownByBeas(Exception ex) => ex.Source?.StartsWith("Beas", StringComparison.Ordinal) == true;
+    /// <summary>True when the exception originated inside Beas code (exception Source starts with "Beas", or is this web API, whose tools check their own arguments).</summary>
+    private static bool IsThrownByBeas(Exception ex) => ex.Source?.StartsWith("Beas", StringComparison.Ordinal) == true || ex.Source == typeof(McpToolExecutor).Assembly.GetName().Name;
 
     private static McpException Translate(Microsoft.Extensions.Logging.ILogger logger, string toolName, Exception ex)
     {

@@ -309,7 +309,8 @@ public class AuthController : BaseODataController
             new("CompanyDB", companyDB),
             new("UserCode", userName),
             new("SapSessionId", sapSessionId),
-            new("SessionId", dbSession.Code)
+            new("SessionId", dbSession.Code),
+            new(ClaimTypes.NameIdentifier, companyDB + "/" + userName)
         };
 
         // Permission claims: superuser flag + permission level per menu code.
@@ -603,7 +604,8 @@ public class AuthController : BaseODataController
             new("SapSessionId", string.Empty),
             new("SessionId", dbSession.Code),
             new("ExternalProvider", request.Provider),
-            new("ExternalEmail", userInfo.Email)
+            new("ExternalEmail", userInfo.Email),
+            new(ClaimTypes.NameIdentifier, request.CompanyDB + "/" + sapUserCode)
         };
 
         // Permission claims (superuser flag + level per menu code).

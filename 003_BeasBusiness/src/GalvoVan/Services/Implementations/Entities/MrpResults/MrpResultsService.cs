@@ -81,7 +81,8 @@ public class MrpResultsService(
                      Week15 = db.Week15,
                      Week16 = db.Week16,
                      Week17 = db.Week17,
-                     Week18 = db.Week18
+                     Week18 = db.Week18,
+                     DirectItem = db.DirectItem
                  };
         }
     private const string YesFlag = "Y";
