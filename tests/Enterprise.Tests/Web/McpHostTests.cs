@@ -147,6 +147,35 @@ public class McpHostTests(McpHostTests.Host host) : IClassFixture<McpHostTests.H
     }
 
     [Fact]
+    public async Task The_session_token_of_a_sign_in_opens_an_mcp_session()
+    {
+        using var http = host.CreateClient();
+        var login = await StandInHost.OkJsonAsync(http.PostAsJsonAsync("/api/renriza/auth/login", new { CompanyDB = StandIns.Company, UserName = "manager", Password = "manager" }));
+        var item = await NewItemAsync(http);
+
+        await using var client = await ConnectAsync(StandInHost.Prop(login, "sessionId").GetString()!, null);
+        var read = await client.CallToolAsync("items_get", new Dictionary<string, object?> { ["itemCode"] = item });
+
+        Assert.NotEqual(true, read.IsError);
+        Assert.Contains(item, Text(read));
+    }
+
+    [Fact]
+    public async Task Mrp_results_list_and_a_tools_own_argument_error_answer_the_caller()
+    {
+        // Signed in first, as the other tests are: a company's first sign-in brings its schema up to date.
+        using var manager = await host.SignedInAsync();
+        await using var client = await ConnectAsync(ApiKey, "manager");
+        var results = await client.CallToolAsync("mrp_results_list", new Dictionary<string, object?> { ["scenarioId"] = 1 });
+        var badStatus = await client.CallToolAsync("work_orders_search", new Dictionary<string, object?> { ["status"] = "bogus" });
+
+        Assert.NotEqual(true, results.IsError);
+        Assert.Contains("TotalCount", Text(results));
+        Assert.True(badStatus.IsError);
+        Assert.Contains("Unknown status 'bogus'", Text(badStatus));
+    }
+
+    [Fact]
     public async Task An_iam_token_writes_a_work_order_only_with_the_write_grant_and_the_users_confirmation()
     {
         using var manager = await host.SignedInAsync();
