@@ -73,6 +73,52 @@ public class EntityControllerTests(WebHost host, ITestOutputHelper output)
     }
 
     [Fact]
+    public async Task ResourcesAreOrderedByTheirLongTextDescription()
+    {
+        var client = await host.ManagerAsync();
+        var code = "R" + Guid.NewGuid().ToString("N")[..6].ToUpperInvariant();
+        // BEZ is a long text that HANA orders only as TO_NVARCHAR, the table alias before it kept in front.
+        (await client.PostAsJsonAsync("/api/renriza/Resources", new { Code = code + "A", Description = "a resource" })).EnsureSuccessStatusCode();
+        (await client.PostAsJsonAsync("/api/renriza/Resources", new { Code = code + "B", Description = "b resource" })).EnsureSuccessStatusCode();
+
+        var read = await WebHost.JsonAsync(await client.GetAsync(
+            $"/api/renriza/Resources?$filter=startswith(Code,'{code}')&$orderby=Description desc&$select=Code"));
+
+        Assert.Equal([code + "B", code + "A"], read.GetProperty("value").EnumerateArray().Select(r => r.GetProperty("Code").GetString()));
+    }
+
+    [Fact]
+    public async Task WorkOrderPositionsArePagedInTheOrderOfTheirOrdersCustomer()
+    {
+        var client = await host.ManagerAsync();
+        (await client.PostAsJsonAsync("/api/renriza/Priorities", new { PriorityId = "Std", Description = "Standard" })).Dispose();
+        using var created = await client.PostAsJsonAsync("/api/renriza/WorkOrders/header", new { DocEntry = 0, Item = "HEADERITEM" });
+        var key = (await WebHost.JsonAsync(created)).GetInt32();
+        var item = await CreateItemAsync(client);
+        (await client.PostAsJsonAsync($"/api/renriza/WorkOrderPositions/{key}", new { DocEntry = key, LineNumber = 0, ItemCode = item, QuantityConsumption = 2m })).EnsureSuccessStatusCode();
+
+        // The customer is the header's: a page in its order is a subquery whose flag columns have plain aliases.
+        var read = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/WorkOrderPositionList?$filter=DocEntry eq {key}&$orderby=CustomerId desc&$top=5"));
+
+        Assert.Equal(item, Assert.Single(read.GetProperty("value").EnumerateArray()).GetProperty("ItemCode").GetString());
+    }
+
+    [Fact]
+    public async Task AProjectWithoutStatusIsListedForPostings()
+    {
+        var client = await host.ManagerAsync();
+        var code = "P" + Guid.NewGuid().ToString("N")[..7].ToUpperInvariant();
+        // B1 keeps the projects (no controller writes one); this one has no status row.
+        await WebHost.ExecuteCompanySqlAsync(
+            "INSERT INTO {0}.\"OPRJ\" (\"PrjCode\", \"PrjName\", \"Active\", \"Locked\") VALUES (@code, 'project', 'Y', 'N')", ("code", code));
+
+        var read = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/InventoryTransactionProjects?$filter=Code eq '{code}'"));
+
+        var row = Assert.Single(read.GetProperty("value").EnumerateArray());
+        Assert.Equal((JsonValueKind.Null, JsonValueKind.Null), (row.GetProperty("StatusText").ValueKind, row.GetProperty("Bitmap").ValueKind));
+    }
+
+    [Fact]
     public async Task ComplaintIsChangedWithItsETagAndAStaleETagIsRefusedWith412()
     {
         var client = await host.ManagerAsync();

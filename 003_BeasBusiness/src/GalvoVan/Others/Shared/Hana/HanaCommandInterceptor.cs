@@ -105,7 +105,7 @@ public class HanaCommandInterceptor : DbCommandInterceptor
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     private static readonly Regex TrailingAliasPattern = new(
-        @"\s+AS\s+""[^""]+""\s*$",
+        @"\s+AS\s+(?:""[^""]+""|\w+)\s*$",
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     private static readonly Regex SelectListModifierPattern = new(
@@ -147,11 +147,11 @@ public class HanaCommandInterceptor : DbCommandInterceptor
     private static readonly string[] HanaLobOrderColumns = { "SPERRGRUND", "BEZ" };
 
     /// <summary>
-    /// Built from HanaLobOrderColumns; it matches an optional quoted table prefix, e.g. "T"."BEZ",
-    /// or the bare "SPERRGRUND".
+    /// Built from HanaLobOrderColumns; it matches an optional table prefix, quoted or not, e.g. "T"."BEZ"
+    /// or T."BEZ", or the bare "SPERRGRUND".
     /// </summary>
     private static readonly Regex LobOrderColumnPattern = new(
-        string.Concat(@"(""\w+""\.)?""(", string.Join("|", HanaLobOrderColumns), @")"""),
+        string.Concat(@"((?:""\w+""|\w+)\.)?""(", string.Join("|", HanaLobOrderColumns), @")"""),
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     private static readonly Regex IdentityReadBackPattern = new(
