@@ -180,6 +180,22 @@ public class ViewJobsTests(WebHost host)
     }
 
     [Fact]
+    public async Task OpenPurchaseOrderLinesListTheOpenQuantityOfALineWithoutVendorReference()
+    {
+        var client = await host.ManagerAsync();
+        var item = await CreateItemAsync(client);
+        using var sap = await ServiceLayerAsync();
+        (await sap.PostAsJsonAsync("PurchaseOrders", new { CardCode = "S1", DocType = "I",
+            DocumentLines = new[] { new { ItemCode = item, WarehouseCode = "01", Quantity = 7m } } }, Sap)).EnsureSuccessStatusCode();
+
+        using var response = await client.GetAsync($"/api/renriza/OpenPurchaseOrderLines?$filter=ItemCode eq '{item}'");
+
+        Assert.True(response.StatusCode == HttpStatusCode.OK, await response.Content.ReadAsStringAsync());
+        var line = Assert.Single(Prop(await WebHost.JsonAsync(response), "value").EnumerateArray());
+        Assert.Equal(7m, Prop(line, "OpenQuantity").GetDecimal());
+    }
+
+    [Fact]
     public async Task WoReservationStocksForABomLineAnswersWithItsRows()
     {
         var client = await host.ManagerAsync();

@@ -14,13 +14,13 @@ public class OpenPurchaseOrderLineDto
     public int DocNum { get; set; }
     public int LineNumber { get; set; }
     public string CardCode { get; set; }
-    public string CardName { get; set; }
-    public string VendorReference { get; set; }
-    public string DrawingNumber { get; set; }
+    public string? CardName { get; set; }
+    public string? VendorReference { get; set; }
+    public string? DrawingNumber { get; set; }
     public string ItemCode { get; set; }
-    public string ItemDescription { get; set; }
+    public string? ItemDescription { get; set; }
     public decimal? OpenQuantity { get; set; }
-    public string UoM { get; set; }
-    public string WarehouseCode { get; set; }
+    public string? UoM { get; set; }
+    public string? WarehouseCode { get; set; }
     public DateTime? ShipDate { get; set; }
 }
