@@ -33,7 +33,8 @@ internal static class WorkOrders
         {
             var itemCode = Text(line, "ItemCode");
             if (string.IsNullOrEmpty(itemCode)) throw new EngineRefusal(400, "A work order position has no ItemCode.");
-            var quantity = Number(line, "Quantity");
+            // The quantity in the position's unit, or in the warehouse unit (QuantityWhsUnit, one to one here).
+            var quantity = line.TryGetProperty("Quantity", out _) ? Number(line, "Quantity") : Number(line, "QuantityWhsUnit");
             if (quantity <= 0) throw new EngineRefusal(400, $"The quantity of item '{itemCode}' must be greater than zero.");
             positions.Add((itemCode, quantity, Date(line, "DeliveryDate") ?? headerDate, Text(line, "WhsCode")));
         }

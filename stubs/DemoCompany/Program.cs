@@ -4,8 +4,8 @@
 //     foreign keys as B1 makes them; the product's own views the model reads become empty tables with its columns);
 //  3. hana-catalog.sql: DUMMY, the SYS catalog views, the HANA functions and the SHEETBEAS tables the hand-written
 //     HANA SQL reads; company-tables.sql: B1's own columns and tables that SQL reads in the company and the model lacks;
-//  4. the rows every fresh company has and the program reads at start: the company's administration row (OADM)
-//     and its first user, manager (OUSR).
+//  4. the rows every fresh company has and the program reads: the company's administration row (OADM), its first
+//     user, manager (OUSR), and the open posting period of the current year (OFPR).
 // The contexts are joined as the web API joins them (Database settings, TenantProvider, AddDbContext).
 // Usage: dotnet run --project stubs/DemoCompany -- [--Company SBODEMO] [--Reset true] [--Database:Server beas@host:port]
 using System.Data.Common;
@@ -86,6 +86,14 @@ await InsertOnceAsync(connection, "OADM", new()
 await InsertOnceAsync(connection, "OUSR", new()
 {
     ["USERID"] = 1, ["INTERNAL_K"] = 1, ["USER_CODE"] = "manager", ["U_NAME"] = "manager", ["SUPERUSER"] = "Y", ["Locked"] = "N",
+});
+// The posting period of the year the company is made in, open (B1 makes a company with its first periods).
+var yearStart = new DateTime(DateTime.Today.Year, 1, 1);
+var yearEnd = yearStart.AddYears(1).AddDays(-1);
+await InsertOnceAsync(connection, "OFPR", new()
+{
+    ["AbsEntry"] = 1, ["Code"] = yearStart.Year.ToString(), ["PeriodStat"] = "N", ["F_RefDate"] = yearStart, ["T_RefDate"] = yearEnd,
+    ["F_DueDate"] = yearStart, ["T_DueDate"] = yearEnd, ["F_TaxDate"] = yearStart, ["T_TaxDate"] = yearEnd,
 });
 
 Console.WriteLine($"Company {company} {(created ? "created" : "present")} in schema {Quote(company)}; company list in {Quote(commonSchema)}.\"SRGC\".");

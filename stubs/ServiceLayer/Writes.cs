@@ -230,6 +230,8 @@ class Writes(string connectionString)
             foreach (var line in lines.OfType<JsonObject>())
             {
                 var lineValues = Map(line, fields, lineColumns, null);
+                // The unit price is also the line's price after discount (Price), as SAP sets it when no discount is given.
+                if (line["UnitPrice"] is JsonNode unitPrice && lineColumns.TryGetValue("Price", out var price)) lineValues.TryAdd(price.Name, Convert(unitPrice, price));
                 lineValues[lineColumns[entity.KeyColumn].Name] = key;
                 lineValues[lineColumns["LineNum"].Name] = (int?)line["LineNum"] ?? lineNum;
                 if (lineColumns.TryGetValue("VisOrder", out var vis)) lineValues.TryAdd(vis.Name, lineNum);
@@ -333,6 +335,12 @@ class Writes(string connectionString)
         if (columns.TryGetValue("DocStatus", out var status)) values.TryAdd(status.Name, "O");
         if (columns.TryGetValue("CANCELED", out var canceled)) values.TryAdd(canceled.Name, "N");
         if (columns.TryGetValue("Confirmed", out var confirmed)) values.TryAdd(confirmed.Name, "Y");
+        // A new item or business partner is active (Valid tYES, Frozen tNO), and a new item is an inventory, sales and
+        // purchase item, as the Service Layer makes them.
+        if (columns.TryGetValue("validFor", out var valid)) values.TryAdd(valid.Name, "Y");
+        if (columns.TryGetValue("frozenFor", out var frozen)) values.TryAdd(frozen.Name, "N");
+        foreach (var flag in new[] { "InvntItem", "SellItem", "PrchseItem" })
+            if (columns.TryGetValue(flag, out var itemFlag)) values.TryAdd(itemFlag.Name, "Y");
         if (columns.TryGetValue("DocDate", out var docDate)) values.TryAdd(docDate.Name, Convert(today, docDate));
         // A new document line is open for its whole quantity, in its own unit and in the inventory unit (one per unit here).
         if (columns.TryGetValue("LineStatus", out var lineStatus)) values.TryAdd(lineStatus.Name, "O");

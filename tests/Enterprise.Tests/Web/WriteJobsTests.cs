@@ -132,6 +132,30 @@ public class WriteJobsTests(WebHost host)
         Assert.Equal(HttpStatusCode.OK, proposal.StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, deleted.StatusCode);
     }
+
+    [Fact]
+    public async Task WorkOrderIsFilledFromACalculatedPrecalculationWithoutItemCodesSent()
+    {
+        var client = await host.ManagerAsync();
+        var item = "F" + Guid.NewGuid().ToString("N")[..10].ToUpperInvariant();
+        (await client.PostAsJsonAsync("/api/renriza/CalculationSchemas", new { Code = "PKT", Description = "schema" })).Dispose();
+        (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item, ItemName = "made", ProcurementMethod = "M" })).EnsureSuccessStatusCode();
+        (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item + "C", ItemName = "part", ProcurementMethod = "B" })).EnsureSuccessStatusCode();
+        (await client.PostAsJsonAsync("/api/renriza/ItemMaterials", new { ItemCode = item, PositionId = 10, IsActive = true, MaterialCode = item + "C",
+            InputQuantity = 2m, StockQuantity = 2m, ConsumptionQuantity = 2m })).EnsureSuccessStatusCode();
+        using var costing = await client.PostAsJsonAsync("/api/renriza/Precalculations", new { Id = 0, Description = "costing", ItemCode = item,
+            SchemaId = "PKT", BomItemCode = item, RoutingId = item, Quantity1 = 1m, UserFormulaTitles = Array.Empty<object>() });
+        var id = (await WebHost.JsonAsync(costing)).GetProperty("Id").GetInt32();
+        (await client.PostAsync($"/api/renriza/PrecalculationPositions/{id}/Calculate", null)).EnsureSuccessStatusCode();
+        using var header = await client.PostAsJsonAsync("/api/renriza/WorkOrders/header", new { DocEntry = 0, Item = item });
+        var key = (await WebHost.JsonAsync(header)).GetInt32();
+
+        // ItemCodes is left out: only the item codes the precalculation's lines carry count.
+        using var filled = await client.PostAsJsonAsync($"/api/renriza/WorkOrders/{key}/from-calculation", new { PrecalculationId = id, Quantity = 3m });
+
+        Assert.True(filled.IsSuccessStatusCode, await filled.Content.ReadAsStringAsync());
+        Assert.Equal(1, (await WebHost.JsonAsync(filled)).GetProperty("BomLineCount").GetInt32());
+    }
 }
 
 /// <summary>The work order the engine makes from its positions, through a host on the stand-ins.</summary>

@@ -11,7 +11,7 @@ public class WorkOrderFromCalculationRequestDto
     /// <summary>
     /// Left null when not sent, since it has no default, so readers must handle a missing list.
     /// </summary>
-    public List<WorkOrderFromCalculationItemCodeDto> ItemCodes { get; set; }
+    public List<WorkOrderFromCalculationItemCodeDto>? ItemCodes { get; set; }
 }
 
 public class WorkOrderFromCalculationItemCodeDto
