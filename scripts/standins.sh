@@ -9,6 +9,8 @@
 #   bash scripts/standins.sh          start (idempotent)
 #   bash scripts/standins.sh stop     stop the Service Layer and outbound stand-ins (PostgreSQL: bash scripts/pg.sh stop)
 set -euo pipefail
+# The web API's own Kestrel settings (e.g. Kestrel__Endpoints__Http__Url) are not the stand-ins'.
+unset ${!Kestrel__@}
 cd "$(dirname "$0")/.."
 RUN=.run
 COMPANY=${COMPANY:-SBODEMO}
