@@ -139,6 +139,7 @@ public class WriteJobsTests(WebHost host)
         var client = await host.ManagerAsync();
         var item = "F" + Guid.NewGuid().ToString("N")[..10].ToUpperInvariant();
         (await client.PostAsJsonAsync("/api/renriza/CalculationSchemas", new { Code = "PKT", Description = "schema" })).Dispose();
+        (await client.PostAsJsonAsync("/api/renriza/Priorities", new { PriorityId = "Std", Description = "Standard" })).Dispose();
         (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item, ItemName = "made", ProcurementMethod = "M" })).EnsureSuccessStatusCode();
         (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item + "C", ItemName = "part", ProcurementMethod = "B" })).EnsureSuccessStatusCode();
         (await client.PostAsJsonAsync("/api/renriza/ItemMaterials", new { ItemCode = item, PositionId = 10, IsActive = true, MaterialCode = item + "C",
