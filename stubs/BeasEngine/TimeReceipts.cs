@@ -69,8 +69,9 @@ internal static class TimeReceipts
                 ["ZEIT"] = running ? null : duration,
                 ["MENGE_GUT"] = WorkOrders.Number(row, "QuantityGood"),
                 ["MENGE_SCHLECHT"] = WorkOrders.Number(row, "QuantityScrap"),
-                ["MENGE_GUT_RM"] = WorkOrders.Number(row, "QuantityGoodRUoM"),
-                ["MENGE_SCHLECHT_RM"] = WorkOrders.Number(row, "QuantityScrapRUoM"),
+                // Without quantities in the receipt unit the engine takes the pieces times the unit's factor.
+                ["MENGE_GUT_RM"] = WorkOrders.Text(row, "QuantityGoodRUoM") != null ? WorkOrders.Number(row, "QuantityGoodRUoM") : WorkOrders.Number(row, "QuantityGood") * Factor(row),
+                ["MENGE_SCHLECHT_RM"] = WorkOrders.Text(row, "QuantityScrapRUoM") != null ? WorkOrders.Number(row, "QuantityScrapRUoM") : WorkOrders.Number(row, "QuantityScrap") * Factor(row),
                 ["RM_ME"] = WorkOrders.Text(row, "RUoM"),
                 ["RM_FAKTOR"] = WorkOrders.Text(row, "RUoMFactor"),
                 ["EXTERNAL_COST"] = WorkOrders.Number(row, "ExternalCosts"),
@@ -108,6 +109,8 @@ internal static class TimeReceipts
         await transaction.CommitAsync();
         return Results.Json(new { SystemNumber = numbers }, statusCode: 201);
     }
+
+    private static decimal Factor(JsonElement row) => WorkOrders.Number(row, "RUoMFactor") is > 0 and var f ? f : 1m;
 
     /// <summary>TimeCalculation({ PersonnelId, ResourceId, StartDate, StartTime, EndDate, EndTime }).</summary>
     public static async Task<IResult> TimeCalculationAsync(EngineCall call)

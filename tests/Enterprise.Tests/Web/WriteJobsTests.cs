@@ -197,4 +197,33 @@ public class EngineWriteJobsTests
         Assert.Equal("changed", after.GetProperty("AdditionalText").GetString());
         Assert.True(after.GetProperty("Closed").GetBoolean());
     }
+
+    [Fact]
+    public async Task TimeReceiptBookedInPiecesLowersTheOperationsOpenQuantity()
+    {
+        await using var host = new StandInHost();
+        using var client = await host.SignedInAsync();
+        var code = "T" + Guid.NewGuid().ToString("N")[..7].ToUpperInvariant();
+        using (var scope = host.Services.CreateScope())
+        {
+            scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(WebHost.Company);
+            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+            db.Personnel.Add(new BeasBusiness.Models.Personnel.PersonnelDB { PersId = code, Name1 = "Worker", Name2 = "", Name3 = "", KststId = "", PersgrpId = "", Shift1Id = "", StdRglId = "", Aktiv = 1 });
+            await db.SaveChangesAsync();
+        }
+        (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = code, ItemName = "made" })).EnsureSuccessStatusCode();
+        (await client.PostAsJsonAsync("/api/renriza/Resources", new { Code = code, Description = "resource" })).EnsureSuccessStatusCode();
+        (await client.PostAsJsonAsync("/api/renriza/Operations", new { Code = code, Description = "op", ResourceId = code })).EnsureSuccessStatusCode();
+        var key = (await WebHost.JsonAsync(await client.PostAsJsonAsync("/api/renriza/WorkOrders/header", new { DocEntry = 0, Item = code }))).GetInt32();
+        (await client.PostAsJsonAsync($"/api/renriza/WorkOrderPositions/{key}", new { DocEntry = key, LineNumber = 0, ItemCode = code, QuantityConsumption = 2m, AllowChanges = true })).EnsureSuccessStatusCode();
+        (await client.PostAsJsonAsync("/api/renriza/WorkOrderRoutings", new { DocEntry = key, LineNumber = 10, PosId = 10, ResourceId = code, OperationCode = code })).EnsureSuccessStatusCode();
+
+        // Booked in pieces only: the engine keeps the quantity in the receipt unit too, which the open quantity reads first.
+        using var booked = await client.PostAsJsonAsync("/api/renriza/TimeReceipts", new { DocEntry = key, LineNumber = 10, LineNumber2 = 10, PersonnelId = code,
+            StartDateTime = "2026-01-05T08:00:00Z", EndDateTime = "2026-01-05T09:00:00Z", Duration = 60m, QuantityGood = 1m });
+        var defaults = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/TimeReceipts/defaults?docEntry={key}&lineNumber=10&lineNumber2=10"));
+
+        Assert.Equal(HttpStatusCode.Created, booked.StatusCode);
+        Assert.Equal(1m, defaults.GetProperty("OpenQuantity").GetDecimal());
+    }
 }

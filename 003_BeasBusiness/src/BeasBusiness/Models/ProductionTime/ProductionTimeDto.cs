@@ -17,12 +17,12 @@ namespace BeasBusiness.Models.ProductionTime
         public int       BelposId          { get; set; }
         public int       PosId             { get; set; }
         /// <summary>
-        /// Non-nullable reference properties here carry no default, so they are null until mapping
-        /// fills them.
+        /// The reference properties here carry no default and stay null where the booking's column
+        /// is NULL (a booking may leave its order text, type, person, resource or cost center open).
         /// </summary>
-        public string    Typ               { get; set; }
-        public string    Auftrag           { get; set; }
-        public string    PersId            { get; set; }
+        public string?   Typ               { get; set; }
+        public string?   Auftrag           { get; set; }
+        public string?   PersId            { get; set; }
         /// <summary>
         /// Start and end may be missing, so Zeit is the booked duration and is not derived from
         /// them in this type.
@@ -34,9 +34,9 @@ namespace BeasBusiness.Models.ProductionTime
         /// Plain bool, unlike most flags here, so a missing value reads as false.
         /// </summary>
         public bool      Abgkz             { get; set; }
-        public string    TypeName          { get; set; }
-        public string    APlatzId          { get; set; }
-        public string    KststId           { get; set; }
+        public string?   TypeName          { get; set; }
+        public string?   APlatzId          { get; set; }
+        public string?   KststId           { get; set; }
         /// <summary>
         /// Cost pairs ending in Gk and Vk come as two values of the same amount and are always set
         /// or read together.
