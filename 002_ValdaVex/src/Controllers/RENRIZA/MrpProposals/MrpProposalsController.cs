@@ -85,7 +85,7 @@ public class MrpProposalsController : ControllerBase
     [HttpGet("make-defaults")]
     [ProducesResponseType(typeof(MrpMakeDefaultsDto), 200)]
     public async Task<IActionResult> GetMakeDefaults(
-        [FromQuery] string itemCode,
+        [FromQuery] string? itemCode,
         [FromQuery] decimal? quantity,
         CancellationToken ct)
     {
