@@ -82,6 +82,9 @@ public class EngineHostTests
         var kpis = StandInHost.Prop(await StandInHost.OkJsonAsync(manager.GetAsync($"/api/views/mrp-dashboard/scenarios/{scenario}/summary")), "Kpis");
         Assert.Equal(1, StandInHost.Prop(kpis, "ItemsPlanned").GetInt32());
         Assert.Equal(1, StandInHost.Prop(kpis, "ItemsBelowMinimum").GetInt32());
+        // The result row carries the item master's flags that the proposals' checks read.
+        var result = await StandInHost.OkJsonAsync(manager.GetAsync($"/api/renriza/MrpResults?$filter=ScenarioId eq {scenario}"));
+        Assert.True(StandInHost.Prop(result, "value").EnumerateArray().Single().GetProperty("IsPurchaseItem").GetBoolean());
     }
 
     [Fact]

@@ -138,14 +138,14 @@ public class WriteJobsTests(WebHost host)
     {
         var client = await host.ManagerAsync();
         var item = "F" + Guid.NewGuid().ToString("N")[..10].ToUpperInvariant();
-        (await client.PostAsJsonAsync("/api/renriza/CalculationSchemas", new { Code = "PKT", Description = "schema" })).Dispose();
+        (await client.PostAsJsonAsync("/api/renriza/CalculationSchemas", new { Code = "PKWO", Description = "schema" })).Dispose();
         (await client.PostAsJsonAsync("/api/renriza/Priorities", new { PriorityId = "Std", Description = "Standard" })).Dispose();
         (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item, ItemName = "made", ProcurementMethod = "M" })).EnsureSuccessStatusCode();
         (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = item + "C", ItemName = "part", ProcurementMethod = "B" })).EnsureSuccessStatusCode();
         (await client.PostAsJsonAsync("/api/renriza/ItemMaterials", new { ItemCode = item, PositionId = 10, IsActive = true, MaterialCode = item + "C",
             InputQuantity = 2m, StockQuantity = 2m, ConsumptionQuantity = 2m })).EnsureSuccessStatusCode();
         using var costing = await client.PostAsJsonAsync("/api/renriza/Precalculations", new { Id = 0, Description = "costing", ItemCode = item,
-            SchemaId = "PKT", BomItemCode = item, RoutingId = item, Quantity1 = 1m, UserFormulaTitles = Array.Empty<object>() });
+            SchemaId = "PKWO", BomItemCode = item, RoutingId = item, Quantity1 = 1m, UserFormulaTitles = Array.Empty<object>() });
         var id = (await WebHost.JsonAsync(costing)).GetProperty("Id").GetInt32();
         (await client.PostAsync($"/api/renriza/PrecalculationPositions/{id}/Calculate", null)).EnsureSuccessStatusCode();
         using var header = await client.PostAsJsonAsync("/api/renriza/WorkOrders/header", new { DocEntry = 0, Item = item });

@@ -82,7 +82,16 @@ public class MrpResultsService(
                      Week16 = db.Week16,
                      Week17 = db.Week17,
                      Week18 = db.Week18,
-                     DirectItem = db.DirectItem
+                     DirectItem = db.DirectItem,
+                     // The item master's planning fields, which the proposals' checks read (From OITM).
+                     ProcurementMethod = item != null ? item.ProcurementMethod : null,
+                     IsMake = item != null && item.ProcurementMethod == "M",
+                     IsBuy = item != null && item.ProcurementMethod == "B",
+                     IsPurchaseItem = item != null && item.PurchaseItem == YesFlag,
+                     DefaultWarehouse = item != null ? item.DefaultWarehouse : null,
+                     MinimumOrderQuantity = item != null ? item.MinOrderQuantity : null,
+                     OrderMultiple = item != null ? item.OrderMultiple : null,
+                     ReplenishmentStock = db.ReplenishmentStock
                  };
         }
     private const string YesFlag = "Y";
