@@ -87,15 +87,6 @@ public class EngineHostTests
         Assert.True(StandInHost.Prop(result, "value").EnumerateArray().Single().GetProperty("IsPurchaseItem").GetBoolean());
     }
 
-    [Fact]
-    public async Task The_make_defaults_without_an_item_answer_the_setup_defaults()
-    {
-        await using var host = new StandInHost();
-        using var manager = await host.SignedInAsync();
-        var defaults = await StandInHost.OkJsonAsync(manager.GetAsync("/api/renriza/MrpProposals/make-defaults"));
-        Assert.Equal(System.Text.Json.JsonValueKind.Null, StandInHost.Prop(defaults, "BinCode").ValueKind);
-    }
-
     private static async Task<bool> ListeningAsync(int port)
     {
         for (var i = 0; i < 50; i++)

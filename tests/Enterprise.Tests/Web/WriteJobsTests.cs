@@ -134,6 +134,14 @@ public class WriteJobsTests(WebHost host)
     }
 
     [Fact]
+    public async Task TheMrpMakeDefaultsWithoutAnItemAnswerTheSetupDefaults()
+    {
+        var client = await host.ManagerAsync();
+        var defaults = await WebHost.JsonAsync(await client.GetAsync("/api/renriza/MrpProposals/make-defaults"));
+        Assert.Equal(JsonValueKind.Null, defaults.GetProperty("BinCode").ValueKind);
+    }
+
+    [Fact]
     public async Task WorkOrderIsFilledFromACalculatedPrecalculationWithoutItemCodesSent()
     {
         var client = await host.ManagerAsync();
