@@ -12,7 +12,7 @@ namespace ServiceLayerStandIn;
 
 /// <summary>A Service Layer entity: its table, its key, its document lines and its field names.</summary>
 record Entity(string Table, string KeyField, string KeyColumn, string? LineTable = null, string LinesField = "DocumentLines",
-    Dictionary<string, string>? Fields = null, int Stock = 0, int ObjType = 0);
+    Dictionary<string, string>? Fields = null, int Stock = 0, int ObjType = 0, string? Commits = null);
 
 class Writes(string connectionString)
 {
@@ -54,11 +54,11 @@ class Writes(string connectionString)
         {
             ["FederalTaxID"] = "LicTradNum", ["EmailAddress"] = "E_Mail", ["Phone1"] = "Phone1", ["PriceListNum"] = "ListNum",
         }),
-        ["Orders"] = new("ORDR", "DocEntry", "DocEntry", "RDR1", ObjType: 17),
+        ["Orders"] = new("ORDR", "DocEntry", "DocEntry", "RDR1", ObjType: 17, Commits: "IsCommited"),
         ["Quotations"] = new("OQUT", "DocEntry", "DocEntry", "QUT1", ObjType: 23),
         ["DeliveryNotes"] = new("ODLN", "DocEntry", "DocEntry", "DLN1", ObjType: 15),
         ["Invoices"] = new("OINV", "DocEntry", "DocEntry", "INV1", ObjType: 13),
-        ["PurchaseOrders"] = new("OPOR", "DocEntry", "DocEntry", "POR1", ObjType: 22),
+        ["PurchaseOrders"] = new("OPOR", "DocEntry", "DocEntry", "POR1", ObjType: 22, Commits: "OnOrder"),
         ["PurchaseRequests"] = new("OPRQ", "DocEntry", "DocEntry", "PRQ1", ObjType: 1470000113),
         ["PurchaseQuotations"] = new("OPQT", "DocEntry", "DocEntry", "PQT1", ObjType: 540000006),
         ["PurchaseDeliveryNotes"] = new("OPDN", "DocEntry", "DocEntry", "PDN1", ObjType: 20),
@@ -243,6 +243,9 @@ class Writes(string connectionString)
                 if (entity.Stock != 0 && !await MoveStockAsync(connection, (string?)line["ItemCode"] ?? "", (string?)line["WarehouseCode"] ?? "",
                         entity.Stock * (decimal)(line["Quantity"] ?? 0), (decimal?)line["UnitPrice"]))
                     return Errors.Result(400, -10, $"Quantity falls into negative inventory [{entity.LineTable}.ItemCode][line: {lineNum}]");
+                // A sales order commits the line's quantity, a purchase order puts it on order, in the warehouse and in total.
+                if (entity.Commits is not null)
+                    await CommitAsync(connection, entity.Commits, (string?)line["ItemCode"] ?? "", (string?)line["WarehouseCode"] ?? "", (decimal)(line["Quantity"] ?? 0));
                 if (entity.Stock != 0 && line["BatchNumbers"] is JsonArray batches)
                     await LogBatchesAsync(connection, entity, key, System.Convert.ToInt32(lineValues[lineColumns["LineNum"].Name]), line, batches);
             }
@@ -336,8 +339,9 @@ class Writes(string connectionString)
         if (columns.TryGetValue("CANCELED", out var canceled)) values.TryAdd(canceled.Name, "N");
         if (columns.TryGetValue("Confirmed", out var confirmed)) values.TryAdd(confirmed.Name, "Y");
         // A new item or business partner is active (Valid tYES, Frozen tNO), and a new item is an inventory, sales and
-        // purchase item, as the Service Layer makes them.
+        // purchase item of type itItems, as the Service Layer makes them.
         if (columns.TryGetValue("validFor", out var valid)) values.TryAdd(valid.Name, "Y");
+        if (columns.TryGetValue("ItemType", out var itemType)) values.TryAdd(itemType.Name, "I");
         if (columns.TryGetValue("frozenFor", out var frozen)) values.TryAdd(frozen.Name, "N");
         foreach (var flag in new[] { "InvntItem", "SellItem", "PrchseItem" })
             if (columns.TryGetValue(flag, out var itemFlag)) values.TryAdd(itemFlag.Name, "Y");
@@ -440,6 +444,16 @@ class Writes(string connectionString)
             new NpgsqlParameter("qty", quantity), new NpgsqlParameter("item", item),
             new NpgsqlParameter("price", NpgsqlDbType.Numeric) { Value = (object?)price ?? DBNull.Value });
         return true;
+    }
+
+    /// <summary>Adds to the item's committed (IsCommited) or ordered (OnOrder) quantity in the warehouse (OITW) and in total (OITM).</summary>
+    static async Task CommitAsync(NpgsqlConnection connection, string column, string item, string warehouse, decimal quantity)
+    {
+        await ExecuteAsync(connection, $"INSERT INTO \"OITW\" (\"ItemCode\", \"WhsCode\", \"{column}\") VALUES (@item, @whs, @qty) " +
+            $"ON CONFLICT (\"ItemCode\", \"WhsCode\") DO UPDATE SET \"{column}\" = COALESCE(\"OITW\".\"{column}\", 0) + @qty",
+            new NpgsqlParameter("item", item), new NpgsqlParameter("whs", warehouse), new NpgsqlParameter("qty", quantity));
+        await ExecuteAsync(connection, $"UPDATE \"OITM\" SET \"{column}\" = COALESCE(\"{column}\", 0) + @qty WHERE \"ItemCode\" = @item",
+            new NpgsqlParameter("qty", quantity), new NpgsqlParameter("item", item));
     }
 
     /// <summary>
