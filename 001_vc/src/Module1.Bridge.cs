@@ -48,7 +48,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            result = cDotNetObjectReal.InvokeMethod(lpMethodName, pArgList, ppReturnValue);
+            result = cDotNetObjectReal.InvokeMethod((IntPtr)lpMethodName, (IntPtr)pArgList, (IntPtr)ppReturnValue);
         }
         return result;
     }
@@ -59,7 +59,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            result = cDotNetObjectReal.GetProperty(lpPropertyName, ppReturnValue);
+            result = cDotNetObjectReal.GetProperty((IntPtr)lpPropertyName, (IntPtr)ppReturnValue);
         }
         return result;
     }

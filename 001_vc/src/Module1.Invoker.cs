@@ -381,7 +381,7 @@ internal partial class Module1
                 cDotNetObjectReal.SetIsUseAppDomain(cDotNetAssemblyReal.GetIsUseAppDomain());
                 DotNetInvokerNS.CRealInstanceManager.Set(nDotNetObjectHandle, cDotNetObjectReal);
             }
-            num = cDotNetAssemblyReal.CreateInstance(lpClassName, cDotNetObjectReal, pArgList);
+            num = cDotNetAssemblyReal.CreateInstance((IntPtr)lpClassName, cDotNetObjectReal, (IntPtr)pArgList);
             if (AppDomain.CurrentDomain.IsDefaultAppDomain())
             {
                 DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal2 = DotNetInvokerNS.CAppDomainContext.GetInstance().CreateInstanceAndUnwrap<DotNetInvokerNS.CDotNetObjectReal>(1);
@@ -400,7 +400,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetAssemblyReal cDotNetAssemblyReal = (DotNetInvokerNS.CDotNetAssemblyReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetAssemblyReal)
         {
-            cDotNetAssemblyReal.GetErrorText(pErrorText);
+            cDotNetAssemblyReal.GetErrorText((IntPtr)pErrorText);
         }
     }
 
@@ -434,7 +434,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            result = cDotNetObjectReal.RegisterObject(nHandle, nNativeObject, lpRegisterID);
+            result = cDotNetObjectReal.RegisterObject(nHandle, nNativeObject, (IntPtr)lpRegisterID);
         }
         return result;
     }
@@ -445,7 +445,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            result = cDotNetObjectReal.UnRegisterObject(lpRegisterID);
+            result = cDotNetObjectReal.UnRegisterObject((IntPtr)lpRegisterID);
         }
         return result;
     }
@@ -456,7 +456,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            result = cDotNetObjectReal.SetProperty(lpPropertyName, pValue);
+            result = cDotNetObjectReal.SetProperty((IntPtr)lpPropertyName, (IntPtr)pValue);
         }
         return result;
     }
@@ -467,7 +467,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            result = cDotNetObjectReal.SetOneDimensionalArrayProperty(lpPropertyName, nIndex, pValue);
+            result = cDotNetObjectReal.SetOneDimensionalArrayProperty((IntPtr)lpPropertyName, nIndex, (IntPtr)pValue);
         }
         return result;
     }
@@ -478,7 +478,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            result = cDotNetObjectReal.GetOneDimensionalArrayProperty(lpPropertyName, nIndex, ppReturnValue);
+            result = cDotNetObjectReal.GetOneDimensionalArrayProperty((IntPtr)lpPropertyName, nIndex, (IntPtr)ppReturnValue);
         }
         return result;
     }
@@ -489,7 +489,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            result = cDotNetObjectReal.SetTwoDimensionalArrayProperty(lpPropertyName, nFirstIndex, nSecondIndex, pValue);
+            result = cDotNetObjectReal.SetTwoDimensionalArrayProperty((IntPtr)lpPropertyName, nFirstIndex, nSecondIndex, (IntPtr)pValue);
         }
         return result;
     }
@@ -500,7 +500,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            result = cDotNetObjectReal.GetTwoDimensionalArrayProperty(lpPropertyName, nFirstIndex, nSecondIndex, ppReturnValue);
+            result = cDotNetObjectReal.GetTwoDimensionalArrayProperty((IntPtr)lpPropertyName, nFirstIndex, nSecondIndex, (IntPtr)ppReturnValue);
         }
         return result;
     }
@@ -510,7 +510,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            cDotNetObjectReal.GetErrorText(pErrorText);
+            cDotNetObjectReal.GetErrorText((IntPtr)pErrorText);
         }
     }
 
@@ -519,7 +519,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            cDotNetObjectReal.GetAssemblyPath(pAssemblyPath);
+            cDotNetObjectReal.GetAssemblyPath((IntPtr)pAssemblyPath);
         }
     }
 
@@ -528,7 +528,7 @@ internal partial class Module1
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
         {
-            cDotNetObjectReal.GetClassName(pClassName);
+            cDotNetObjectReal.GetClassName((IntPtr)pClassName);
         }
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting;
 using DotNetInvokerNS;
 using DotNetNS;
 using Xunit;
@@ -112,17 +111,25 @@ public unsafe class InvokerTests
     }
 
     [Fact]
-    public void Custom_AppDomain_loads_an_assembly_and_is_unloaded()
+    public void Custom_AppDomain_creates_an_object_there_that_the_vtable_calls_until_unloaded()
     {
         ulong hAsm = inv->CreateAssembly();
+        ulong hObj = inv->CreateObject();
+        IPBValue* value;
+        char* text = null;
         Assert.Equal(1, inv->LoadAssembly(hAsm, S(lib), 1));
-        Assert.True(RemotingServices.IsTransparentProxy(CRealInstanceManager.Get(hAsm)));
-        CDotNetObjectReal remote = CAppDomainContext.GetInstance().CreateInstanceAndUnwrap<CDotNetObjectReal>(1);
-        remote.SetIsUseAppDomain(1);
-        Assert.True(RemotingServices.IsTransparentProxy(remote));
-        Assert.Equal(1, remote.GetIsUseAppDomain());
+        Assert.Equal(1, inv->CreateInstance(hAsm, S("SampleLib.Account"), hObj,
+            IPBArgumentList.Create(V(DataType.PBTYPE_STRING, "Cy"), V(DataType.PBTYPE_DWORD, 10))));
+        Assert.Equal("CustomDomain", Get(hObj, "Domain"));
+        Assert.Equal(1, inv->SetProperty(hObj, S("owner"), (IPBValue*)V(DataType.PBTYPE_STRING, "Dee")));
+        Assert.Equal("Dee", Get(hObj, "Owner"));
+        Assert.Equal(1, inv->InvokeMethod(hObj, S("Deposit"), IPBArgumentList.Create(V(DataType.PBTYPE_DWORD, 5)), &value));
+        Assert.Equal(15, value->GetValue());
+        Assert.Equal(-6, inv->CreateInstance(hAsm, S("SampleLib.Nothing"), inv->CreateObject(), IPBArgumentList.Create()));
+        inv->GetAssemblyErrorText(hAsm, &text);
+        Assert.Contains("SampleLib.Nothing", new string(text));
         inv->UnloadAppDomain();
-        Assert.Throws<AppDomainUnloadedException>(() => remote.GetIsUseAppDomain());
+        Assert.Throws<AppDomainUnloadedException>(() => Get(hObj, "Owner"));
     }
 
     [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting;
 using DotNetInvokerNS;
 using DotNetNS;
 
@@ -62,18 +61,30 @@ internal static unsafe class Program
 
         // The custom AppDomain ("CustomDomain", one per process) that LoadAssembly(..., 1) creates, and UnloadAppDomain.
         ulong hRemote = inv->CreateAssembly();
-        Show("LoadAssembly(SampleLib.dll, custom AppDomain)", inv->LoadAssembly(hRemote, S(lib), 1) + ", " + (RemotingServices.IsTransparentProxy(CRealInstanceManager.Get(hRemote)) ? "proxy" : "local"));
-        CDotNetObjectReal remote = CAppDomainContext.GetInstance().CreateInstanceAndUnwrap<CDotNetObjectReal>(1);
-        remote.SetIsUseAppDomain(1);
-        Show("CreateInstanceAndUnwrap(custom AppDomain)", (RemotingServices.IsTransparentProxy(remote) ? "proxy" : "local") + ", mode " + remote.GetIsUseAppDomain());
+        Show("LoadAssembly(SampleLib.dll, custom AppDomain)", inv->LoadAssembly(hRemote, S(lib), 1));
+        ulong hRemoteObj = inv->CreateObject();
+        Show("  CreateInstance(SampleLib.Account, \"Cy\", 10)", inv->CreateInstance(hRemote, S("SampleLib.Account"), hRemoteObj,
+            Args((IntPtr)V(DataType.PBTYPE_STRING, "Cy"), (IntPtr)V(DataType.PBTYPE_DWORD, 10))));
+        Show("  GetProperty(Domain)", inv->GetProperty(hRemoteObj, S("Domain"), &value) + " -> " + value->GetValue());
+        Show("  SetProperty(owner, \"Dee\")", inv->SetProperty(hRemoteObj, S("owner"), V(DataType.PBTYPE_STRING, "Dee")));
+        Show("  GetProperty(owner)", inv->GetProperty(hRemoteObj, S("owner"), &value) + " -> " + value->GetValue());
+        Show("  SetOneDimensionalArrayProperty(Slots[3], 7)", inv->SetOneDimensionalArrayProperty(hRemoteObj, S("Slots"), 3, V(DataType.PBTYPE_DWORD, 7)));
+        Show("  GetOneDimensionalArrayProperty(Slots[3])", inv->GetOneDimensionalArrayProperty(hRemoteObj, S("Slots"), 3, &value) + " -> " + value->GetValue());
+        Show("  InvokeMethod(Deposit, 5)", inv->InvokeMethod(hRemoteObj, S("Deposit"), Args((IntPtr)V(DataType.PBTYPE_DWORD, 5)), &value) + " -> " + value->GetValue());
+        Show("  RegisterObject(w_remote)", inv->RegisterObject(hRemoteObj, (ulong)pbObject, S("w_remote")));
+        Show("  InvokeMethod(Notify, \"w_remote\")", inv->InvokeMethod(hRemoteObj, S("Notify"), Args((IntPtr)V(DataType.PBTYPE_STRING, "w_remote")), &value) + " -> " + value->GetValue());
+        Show("  UnRegisterObject(w_remote)", inv->UnRegisterObject(hRemoteObj, S("w_remote")));
+        Show("  CreateInstance(SampleLib.Nothing)", inv->CreateInstance(hRemote, S("SampleLib.Nothing"), inv->CreateObject(), Args()));
+        inv->GetAssemblyErrorText(hRemote, &text);
+        Show("    GetAssemblyErrorText", new string(text));
         inv->UnloadAppDomain();
         try
         {
-            Show("UnloadAppDomain, then a call into it", remote.GetIsUseAppDomain());
+            Show("UnloadAppDomain, then GetProperty(owner)", inv->GetProperty(hRemoteObj, S("owner"), &value));
         }
         catch (AppDomainUnloadedException exception)
         {
-            Show("UnloadAppDomain, then a call into it", exception.GetType().Name);
+            Show("UnloadAppDomain, then GetProperty(owner)", exception.GetType().Name);
         }
 
         ulong hBad = inv->CreateAssembly();

@@ -83,7 +83,7 @@ namespace DotNetInvokerNS
         /// Returns 1 on success and -2 with no loaded assembly or a missing file. Returns -6 for an
         /// unknown class and -1 otherwise, including a null objectReal.
         /// </summary>
-        public unsafe int CreateInstance(char* lpClassName, CDotNetObjectReal objectReal, DotNetNS.IPBArgumentList* pPBArgList)
+        public unsafe int CreateInstance(IntPtr lpClassName, CDotNetObjectReal objectReal, IntPtr pPBArgList)
         {
             int num = -1;
             try
@@ -93,7 +93,7 @@ namespace DotNetInvokerNS
                 {
                     return -2;
                 }
-                string name = new string(lpClassName);
+                string name = new string((char*)lpClassName);
                 // Case-insensitive lookup; unknown names throw TypeLoadException rather than
                 // returning null.
                 Type type = this.m_assembly.GetType(name, true, true);
@@ -101,12 +101,12 @@ namespace DotNetInvokerNS
                 {
                     return -6;
                 }
-                this.m_clsClass = new CConstructorMethod(type).Invoke(pPBArgList);
+                this.m_clsClass = new CConstructorMethod(type).Invoke((DotNetNS.IPBArgumentList*)pPBArgList);
                 if (this.m_clsClass == null)
                 {
                     // When no constructor matches, the raw host arguments go to the runtime's own
                     // binder.
-                    object[] args = CCSArgumentList.FromPBArgumentList(pPBArgList).ToArray();
+                    object[] args = CCSArgumentList.FromPBArgumentList((DotNetNS.IPBArgumentList*)pPBArgList).ToArray();
                     this.m_clsClass = this.m_assembly.CreateInstance(name, true, BindingFlags.Default, null, args, null, null);
                 }
                 object obj2 = this.m_clsClass;
@@ -139,7 +139,7 @@ namespace DotNetInvokerNS
         /// <summary>
         /// Writes a 64-bit value into *ppErrorText: the dqw result for non-empty text, otherwise 0.
         /// </summary>
-        public unsafe void GetErrorText(char** ppErrorText)
+        public unsafe void GetErrorText(IntPtr ppErrorText)
         {
             if ((this.m_strErrorText != null) && (this.m_strErrorText.Length > 0))
             {

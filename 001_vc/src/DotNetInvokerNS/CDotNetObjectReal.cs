@@ -84,7 +84,7 @@ namespace DotNetInvokerNS
         /// nRealObject is not used; only the native handle and the ID reach the event handler.
         /// Returns -1 when no class has been set or an exception is caught.
         /// </summary>
-        public unsafe int RegisterObject(ulong nRealObject, ulong nNativeObject, char* lpRegisterID)
+        public unsafe int RegisterObject(ulong nRealObject, ulong nNativeObject, IntPtr lpRegisterID)
         {
             int nRet = -1;
             try
@@ -92,7 +92,7 @@ namespace DotNetInvokerNS
                 ClearErrorText();
                 // The ID must be a null-terminated wide string; a null pointer throws here and
                 // ends up as error text.
-                String registerID = new String(lpRegisterID);
+                String registerID = new String((char*)lpRegisterID);
                 if (null != m_pPBEventHandler)
                 {
                     nRet = m_pPBEventHandler.RegisterObject(nNativeObject, registerID);
@@ -105,13 +105,13 @@ namespace DotNetInvokerNS
             return nRet;
         }
 
-        public unsafe int UnRegisterObject(char* lpRegisterID)
+        public unsafe int UnRegisterObject(IntPtr lpRegisterID)
         {
             int nRet = -1;
             try
             {
                 ClearErrorText();
-                String registerID = new String(lpRegisterID);
+                String registerID = new String((char*)lpRegisterID);
                 if (null != m_pPBEventHandler)
                 {
                     nRet = m_pPBEventHandler.UnRegisterObject(registerID);
@@ -125,7 +125,7 @@ namespace DotNetInvokerNS
         }
 
         // 设置属性值
-        public unsafe int SetProperty(char* lpPropertyName, DotNetNS.IPBValue* pValue)
+        public unsafe int SetProperty(IntPtr lpPropertyName, IntPtr pValue)
         {
             // -5 means no class has been set yet; -13 means an exception was caught and its
             // message was stored.
@@ -135,7 +135,7 @@ namespace DotNetInvokerNS
                 ClearErrorText();
                 if (null != m_property)
                 {
-                    nRet = m_property.SetProperty(lpPropertyName, pValue);
+                    nRet = m_property.SetProperty((char*)lpPropertyName, (DotNetNS.IPBValue*)pValue);
                 }
             }
             catch (Exception excepiont)
@@ -147,7 +147,7 @@ namespace DotNetInvokerNS
         }
 
         // 取得属性值
-        public unsafe int GetProperty(char* lpPropertyName, DotNetNS.IPBValue** ppReturnValue)
+        public unsafe int GetProperty(IntPtr lpPropertyName, IntPtr ppReturnValue)
         {
             int nRet = -5;
             try
@@ -155,7 +155,7 @@ namespace DotNetInvokerNS
                 ClearErrorText();
                 if (null != m_property)
                 {
-                    nRet = m_property.GetProperty(lpPropertyName, ppReturnValue);
+                    nRet = m_property.GetProperty((char*)lpPropertyName, (DotNetNS.IPBValue**)ppReturnValue);
                 }
             }
             catch (Exception excepiont)
@@ -167,7 +167,7 @@ namespace DotNetInvokerNS
         }
 
         // 调用成员方法
-        public unsafe int InvokeMethod(char* lpMethodName, DotNetNS.IPBArgumentList* pArgList, DotNetNS.IPBValue** ppReturnValue)
+        public unsafe int InvokeMethod(IntPtr lpMethodName, IntPtr pArgList, IntPtr ppReturnValue)
         {
             int nRet = -5;
             try
@@ -175,7 +175,7 @@ namespace DotNetInvokerNS
                 ClearErrorText();
                 if (null != m_method)
                 {
-                    nRet = m_method.Invoke(lpMethodName, pArgList, ppReturnValue);
+                    nRet = m_method.Invoke((char*)lpMethodName, (DotNetNS.IPBArgumentList*)pArgList, (DotNetNS.IPBValue**)ppReturnValue);
                 }
             }
             catch (Exception excepiont)
@@ -187,7 +187,7 @@ namespace DotNetInvokerNS
         }
 
         // 设置一维数组的某一个数组元素的值
-        public unsafe int SetOneDimensionalArrayProperty(char* lpPropertyName, Int32 nIndex, DotNetNS.IPBValue* pValue)
+        public unsafe int SetOneDimensionalArrayProperty(IntPtr lpPropertyName, Int32 nIndex, IntPtr pValue)
         {
             int nRet = -5;
             try
@@ -195,7 +195,7 @@ namespace DotNetInvokerNS
                 ClearErrorText();
                 if (null != m_arrayProperty)
                 {
-                    nRet = m_arrayProperty.SetOneDimensionalArrayProperty(lpPropertyName, nIndex, pValue);
+                    nRet = m_arrayProperty.SetOneDimensionalArrayProperty((char*)lpPropertyName, nIndex, (DotNetNS.IPBValue*)pValue);
                 }
             }
             catch (Exception excepiont)
@@ -207,7 +207,7 @@ namespace DotNetInvokerNS
         }
 
         // 取得一维数组的某一个数组元素的值
-        public unsafe int GetOneDimensionalArrayProperty(char* lpPropertyName, Int32 nIndex, DotNetNS.IPBValue** ppReturnValue)
+        public unsafe int GetOneDimensionalArrayProperty(IntPtr lpPropertyName, Int32 nIndex, IntPtr ppReturnValue)
         {
             int nRet = -5;
             try
@@ -215,7 +215,7 @@ namespace DotNetInvokerNS
                 ClearErrorText();
                 if (null != m_arrayProperty)
                 {
-                    nRet = m_arrayProperty.GetOneDimensionalArrayProperty(lpPropertyName, nIndex, ppReturnValue);
+                    nRet = m_arrayProperty.GetOneDimensionalArrayProperty((char*)lpPropertyName, nIndex, (DotNetNS.IPBValue**)ppReturnValue);
                 }
             }
             catch (Exception excepiont)
@@ -227,7 +227,7 @@ namespace DotNetInvokerNS
         }
 
         // 设置二维数组的某一个数组元素的值
-        public unsafe int SetTwoDimensionalArrayProperty(char* lpPropertyName, Int32 nFirstIndex, Int32 nSecondIndex, DotNetNS.IPBValue* pValue)
+        public unsafe int SetTwoDimensionalArrayProperty(IntPtr lpPropertyName, Int32 nFirstIndex, Int32 nSecondIndex, IntPtr pValue)
         {
             int nRet = -5;
             try
@@ -235,7 +235,7 @@ namespace DotNetInvokerNS
                 ClearErrorText();
                 if (null != m_arrayProperty)
                 {
-                    nRet = m_arrayProperty.SetTwoDimensionalArrayProperty(lpPropertyName, nFirstIndex, nSecondIndex, pValue);
+                    nRet = m_arrayProperty.SetTwoDimensionalArrayProperty((char*)lpPropertyName, nFirstIndex, nSecondIndex, (DotNetNS.IPBValue*)pValue);
                 }
             }
             catch (Exception excepiont)
@@ -247,7 +247,7 @@ namespace DotNetInvokerNS
         }
 
         // 取得二维数组的某一个数组元素的值
-        public unsafe int GetTwoDimensionalArrayProperty(char* lpPropertyName, Int32 nFirstIndex, Int32 nSecondIndex, DotNetNS.IPBValue** ppReturnValue)
+        public unsafe int GetTwoDimensionalArrayProperty(IntPtr lpPropertyName, Int32 nFirstIndex, Int32 nSecondIndex, IntPtr ppReturnValue)
         {
             int nRet = -5;
             try
@@ -255,7 +255,7 @@ namespace DotNetInvokerNS
                 ClearErrorText();
                 if (null != m_arrayProperty)
                 {
-                    nRet = m_arrayProperty.GetTwoDimensionalArrayProperty(lpPropertyName, nFirstIndex, nSecondIndex, ppReturnValue);
+                    nRet = m_arrayProperty.GetTwoDimensionalArrayProperty((char*)lpPropertyName, nFirstIndex, nSecondIndex, (DotNetNS.IPBValue**)ppReturnValue);
                 }
             }
             catch (Exception excepiont)
@@ -267,16 +267,16 @@ namespace DotNetInvokerNS
         }
 
         // 取得调用中出现的异常信息
-        public unsafe void GetErrorText(char** ppErrorText)
+        public unsafe void GetErrorText(IntPtr ppErrorText)
         {
             // A null or empty message gives the caller a null pointer rather than an empty string.
             if (null != this.m_strErrorText && m_strErrorText.Length > 0)
             {
-                *ppErrorText = (char*)m_marshalContext.marshal_as(m_strErrorText.ToString());
+                *(char**)ppErrorText = (char*)m_marshalContext.marshal_as(m_strErrorText.ToString());
             }
             else
             {
-                *ppErrorText = null;
+                *(char**)ppErrorText = null;
             }
             GC.KeepAlive(this);
         }
@@ -290,15 +290,15 @@ namespace DotNetInvokerNS
         /// Same contract as GetErrorText: null when unset or empty, otherwise a pointer owned by
         /// the marshal context.
         /// </summary>
-        public unsafe void GetAssemblyPath(char** ppAssemblyPath)
+        public unsafe void GetAssemblyPath(IntPtr ppAssemblyPath)
         {
             if (null != this.m_strAssemblyPath && m_strAssemblyPath.Length > 0)
             {
-                *ppAssemblyPath = (char*)m_marshalContext.marshal_as(m_strAssemblyPath.ToString());
+                *(char**)ppAssemblyPath = (char*)m_marshalContext.marshal_as(m_strAssemblyPath.ToString());
             }
             else
             {
-                *ppAssemblyPath = null;
+                *(char**)ppAssemblyPath = null;
             }
             GC.KeepAlive(this);
         }
@@ -308,15 +308,15 @@ namespace DotNetInvokerNS
             this.m_strClassName = strClassName;
         }
 
-        public unsafe void GetClassName(char** ppClassName)
+        public unsafe void GetClassName(IntPtr ppClassName)
         {
             if (null != this.m_strClassName && m_strClassName.Length > 0)
             {
-                *ppClassName = (char*)m_marshalContext.marshal_as(m_strClassName.ToString());
+                *(char**)ppClassName = (char*)m_marshalContext.marshal_as(m_strClassName.ToString());
             }
             else
             {
-                *ppClassName = null;
+                *(char**)ppClassName = null;
             }
             GC.KeepAlive(this);
         }
