@@ -57,7 +57,9 @@ public class OutboundHostTests(OutboundHostTests.Host host) : IClassFixture<Outb
         using var unmapped = await ExternalLoginAsync(provider, authorizePath, section, "stranger@demo.example");
 
         Assert.Equal(HttpStatusCode.OK, mapped.StatusCode);
-        Assert.True(StandInHost.Prop(await StandInHost.JsonAsync(mapped), "success").GetBoolean());
+        var signedIn = await StandInHost.JsonAsync(mapped);
+        Assert.True(StandInHost.Prop(signedIn, "success").GetBoolean());
+        Assert.Equal("manager", StandInHost.Prop(signedIn, "userCode").GetString());
         Assert.Contains(mapped.Headers.GetValues("Set-Cookie"), c => c.StartsWith("BeasSession=", StringComparison.Ordinal));
         Assert.Equal(HttpStatusCode.Unauthorized, unmapped.StatusCode);
         Assert.Equal("EXTERNAL_NOT_LINKED:stranger@demo.example", StandInHost.Prop(await StandInHost.JsonAsync(unmapped), "error").GetString());

@@ -11,6 +11,7 @@ using BeasBusiness.Others.LegacyApi;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Services.Repositories.Entities;
+using BeasBusiness.Services.Repositories.System;
 using BeasBusiness.Services.Repositories.System.Auth;
 using BeasBusiness.Services.Repositories.System.Permissions;
 using Microsoft.AspNetCore.Authentication;
@@ -58,6 +59,7 @@ public class AuthController : BaseODataController
     private readonly McpOptions mcpOptions;
     private readonly IWorkOrdersRepository workOrders;
     private readonly SessionRevocationCheck sessionRevocation;
+    private readonly ISapUsersRepository sapUsers;
     private readonly ILogger<AuthController> logger;
 
     public AuthController(
@@ -75,8 +77,10 @@ public class AuthController : BaseODataController
         IOptions<McpOptions> mcpOptions,
         IWorkOrdersRepository workOrders,
         SessionRevocationCheck sessionRevocation,
+        ISapUsersRepository sapUsers,
         ILogger<AuthController> logger)
     {
+        this.sapUsers = sapUsers;
         this.workOrders = workOrders;
         this.sessionRevocation = sessionRevocation;
         this.logger = logger;
@@ -566,8 +570,10 @@ public class AuthController : BaseODataController
 
         // 3. Look up email → SAP user mapping
         var mapping = await authService.GetUserMappingAsync(request.Provider, userInfo.Email);
+        // The mapping holds the SAP user's number (OUSR.USERID); the session needs its USER_CODE.
+        var sapUser = mapping == null ? null : await sapUsers.GetByUserIdAsync((short)mapping.SapUserCode);
         // Error carries the provider email after the EXTERNAL_NOT_LINKED: prefix.
-        if (mapping == null)
+        if (mapping == null || sapUser == null)
         {
             return Unauthorized(new LoginResponseDto
             {
@@ -577,7 +583,7 @@ public class AuthController : BaseODataController
         }
 
         // 4. Resolve SAP user and create session
-        var sapUserCode = mapping.SapUserCode.ToString();
+        var sapUserCode = sapUser.UserCode;
 
         var ipAddress = HttpContext.Connection.RemoteIpAddress?.ToString() ?? "unknown";
         var userAgentStr = HttpContext.Request.Headers.UserAgent.ToString();

@@ -22,6 +22,7 @@ internal static class PageViewMapper
         Duration = db.Duration,
         Version = (db.Version ?? "").Trim(),
         VisitId = (db.VisitId ?? "").Trim(),
+        Route = (db.Route ?? "").Trim(),
         CreatedAt = db.CreatedAt
     };
 }
