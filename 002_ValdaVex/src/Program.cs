@@ -57,6 +57,7 @@ builder.Services
         options.Filters.Add(new RenrizaEnableQueryAttribute());
     })
     .ConfigureApiBehaviorOptions(options => options.InvalidModelStateResponseFactory = ModelStateErrorResult.Create)
+    .AddDataAnnotationsLocalization()
     .AddOData(options => options
         .EnableQueryFeatures()
         .AddRouteComponents("api/renriza", ODataEdmModel.GetRenrizaEdmModel())

@@ -45,7 +45,7 @@ namespace ValdaVex.Controllers.RENRIZA.DowntimeReasons
             if (item == null)
             {
                 // No row with this ReasonId gives a 404 naming the entity and key.
-                return RENRIZANotFound("Downtime Reason", ("ReasonId", key));
+                return RENRIZANotFound("INTERRUPTION_REASON", key);
             }
             return Ok(item);
         }

@@ -45,7 +45,7 @@ public class ItemOperationsController : BaseODataController
             .FirstOrDefault(x => x.ItemCode == keyItemCode && x.PositionId == keyPositionId);
 
         if (result == null)
-            return RENRIZANotFound("Item Operation", ("ItemCode", keyItemCode), ("PositionId", keyPositionId));
+            return RENRIZANotFound("ITEM_ROUTING", keyItemCode, keyPositionId);
 
         return Ok(result);
     }

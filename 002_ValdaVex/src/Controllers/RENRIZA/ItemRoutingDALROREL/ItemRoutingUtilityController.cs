@@ -46,7 +46,7 @@ public class ItemRoutingUtilityController : BaseODataController
     {
         var result = await dalrorelRepository.GetUtilityAsync(keyItemCode, keyPositionId, keyUtilityPositionId);
         if (result is null)
-            return RENRIZANotFound("Item Routing Utility", ("ItemCode", keyItemCode), ("PositionId", keyPositionId), ("UtilityPositionId", keyUtilityPositionId));
+            return RENRIZANotFound("ITEM_ROUTING_RESOURCE", keyItemCode, keyPositionId, keyUtilityPositionId);
         return Ok(result);
     }
 

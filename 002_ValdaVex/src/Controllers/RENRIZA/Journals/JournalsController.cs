@@ -30,7 +30,7 @@ public class JournalsController : BaseODataController
         // key is the journal's DocEntry, as the not-found message reports.
         var result = await journalsService.GetByKeyAsync(key);
         if (result == null)
-            return RENRIZANotFound("Journal", ("DocEntry", key));
+            return RENRIZANotFound("BEAS_JOURNAL", key);
 
         // Serialised with PascalCase options, so property names keep their casing instead of the
         // default camelCase.

@@ -72,8 +72,7 @@ public class PrecalculationPositionsController(
         // The 404 names line type 100 as part of the key. That is the line type this endpoint
         // reports for the costing's own row.
         if (root is null)
-            return RENRIZANotFound("PrecalculationPosition", ("PrecalculationId", precalculationId),
-                ("LineType", 100));
+            return RENRIZANotFound("PRECALCULATION_POSITION", precalculationId, 100);
 
         return Ok(root);
     }
@@ -87,7 +86,7 @@ public class PrecalculationPositionsController(
     {
         var position = await positionsService.GetAsync(precalculationId, lineId, ct);
         if (position is null)
-            return RENRIZANotFound("PrecalculationPosition", ("PrecalculationId", precalculationId), ("LineId", lineId));
+            return RENRIZANotFound("PRECALCULATION_POSITION", precalculationId, lineId);
 
         return Ok(position);
     }
@@ -124,7 +123,7 @@ public class PrecalculationPositionsController(
     {
         var cell = await positionsService.GetCostAsync(precalculationId, lineId, ct);
         if (cell is null)
-            return RENRIZANotFound("PrecalculationCostPosition", ("PrecalculationId", precalculationId), ("LineId", lineId));
+            return RENRIZANotFound("PRECALCULATION_POSITION", precalculationId, lineId);
 
         return Ok(cell);
     }
@@ -158,7 +157,7 @@ public class PrecalculationPositionsController(
     {
         var cell = await positionsService.GetOperationAsync(precalculationId, lineId, ct);
         if (cell is null)
-            return RENRIZANotFound("PrecalculationOperationPosition", ("PrecalculationId", precalculationId), ("LineId", lineId));
+            return RENRIZANotFound("PRECALCULATION_POSITION", precalculationId, lineId);
 
         return Ok(cell);
     }
@@ -459,7 +458,7 @@ public class PrecalculationPositionsController(
         // A null from the calculator is read as an unknown costing and answers 404. An empty list
         // is a valid structure.
         if (structure is null)
-            return RENRIZANotFound("PrecalculationStructure", ("PrecalculationId", precalculationId));
+            return RENRIZANotFound("PRECALCULATION", precalculationId);
 
         return new JsonResult(structure, Infrastructure.Serialization.RenrizaJsonOptions.PascalCase);
     }
@@ -475,7 +474,7 @@ public class PrecalculationPositionsController(
     {
         var costElements = await calculator.CalculateCostElementsAsync(precalculationId, ct);
         if (costElements is null)
-            return RENRIZANotFound("PrecalculationStructure", ("PrecalculationId", precalculationId));
+            return RENRIZANotFound("PRECALCULATION", precalculationId);
 
         return new JsonResult(costElements, Infrastructure.Serialization.RenrizaJsonOptions.PascalCase);
     }

@@ -34,7 +34,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         {
             // Zero and negative quantities are rejected before any database access.
             if (request.Quantity <= 0)
-                throw new ArgumentException("WORK_ORDERS.FROM_CALCULATION_QUANTITY_INVALID");
+                throw new LocalizedValidationException("WORK_ORDERS.FROM_CALCULATION_QUANTITY_INVALID", "The quantity must be greater than 0.");
 
             var existing = await this.beasContext.WorkOrders
                 .AsNoTracking()
@@ -46,7 +46,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             // A closed work order cannot be filled; this is checked before the precalculation is
             // loaded.
             if (existing.Closed)
-                throw new InvalidOperationException("WORK_ORDERS.FROM_CALCULATION_BLOCKED_CLOSED");
+                throw new BusinessRuleException("FROM_CALCULATION_BLOCKED_CLOSED", "WORK_ORDERS.FROM_CALCULATION_BLOCKED_CLOSED", "The work order is closed, so no precalculation can be taken over.");
 
             PrecalculationDB calculation = await this.beasContext.Precalculations
                 .AsNoTracking()
@@ -63,7 +63,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
             // A precalculation with no structure rows is rejected before a transaction is opened.
             if (structure.Count == 0)
-                throw new InvalidOperationException("WORK_ORDERS.FROM_CALCULATION_EMPTY");
+                throw new BusinessRuleException("FROM_CALCULATION_EMPTY", "WORK_ORDERS.FROM_CALCULATION_EMPTY", "The precalculation has no structure to take over.");
 
             // A transaction is opened only on a relational provider when none is active; if the
             // caller already owns one, this method joins it and leaves commit and dispose to the
@@ -84,7 +84,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
                 //Every material row must carry an item code before the work order is built.
                 if (structure.Any(IsMaterialWithoutItemCode))
-                    throw new InvalidOperationException("WORK_ORDERS.FROM_CALCULATION_MISSING_ITEM_CODES");
+                    throw new BusinessRuleException("FROM_CALCULATION_MISSING_ITEM_CODES", "WORK_ORDERS.FROM_CALCULATION_MISSING_ITEM_CODES", "Every material line of the precalculation needs an item code.");
 
                 WorkOrderFromCalculationInput input = new WorkOrderFromCalculationInput
                 {
