@@ -4,8 +4,9 @@
 //     foreign keys as B1 makes them; the product's own views the model reads become empty tables with its columns);
 //  3. hana-catalog.sql: DUMMY, the SYS catalog views, the HANA functions and the SHEETBEAS tables the hand-written
 //     HANA SQL reads; company-tables.sql: B1's own columns and tables that SQL reads in the company and the model lacks;
-//  4. the rows every fresh company has and the program reads: the company's administration row (OADM), its first
-//     user, manager (OUSR), and the open posting period of the current year (OFPR).
+//  4. the rows every fresh company has and the program reads: the company's administration row (OADM), its users
+//     (OUSR: manager, and beas, a plain user; the Service Layer stand-in signs them in), and the open posting period
+//     of the current year (OFPR).
 // The contexts are joined as the web API joins them (Database settings, TenantProvider, AddDbContext).
 // Usage: dotnet run --project stubs/DemoCompany -- [--Company SBODEMO] [--Reset true] [--Database:Server beas@host:port]
 using System.Data.Common;
@@ -86,6 +87,9 @@ await InsertOnceAsync(connection, "OADM", new()
 await InsertOnceAsync(connection, "OUSR", new()
 {
     ["USERID"] = 1, ["INTERNAL_K"] = 1, ["USER_CODE"] = "manager", ["U_NAME"] = "manager", ["SUPERUSER"] = "Y", ["Locked"] = "N",
+}, new Dictionary<string, object>
+{
+    ["USERID"] = 2, ["INTERNAL_K"] = 2, ["USER_CODE"] = "beas", ["U_NAME"] = "beas", ["SUPERUSER"] = "N", ["Locked"] = "N",
 });
 // The posting period of the year the company is made in, open (B1 makes a company with its first periods).
 var yearStart = new DateTime(DateTime.Today.Year, 1, 1);
@@ -159,12 +163,17 @@ static async Task<bool> TableExistsAsync(NpgsqlConnection connection, string sch
     return await command.ExecuteScalarAsync() is not null;
 }
 
-// One row into an empty table: the given values where the table has those columns, and for every other
+// Rows into an empty table: the given values where the table has those columns, and for every other
 // column that may not be empty, its type's blank value (as the company's creation leaves it).
-static async Task InsertOnceAsync(NpgsqlConnection connection, string table, Dictionary<string, object> values)
+static async Task InsertOnceAsync(NpgsqlConnection connection, string table, Dictionary<string, object> values, params Dictionary<string, object>[] more)
 {
     await using (var count = new NpgsqlCommand($"SELECT count(*) FROM {Quote(table)}", connection))
         if ((long)(await count.ExecuteScalarAsync())! > 0) return;
+    foreach (var row in more.Prepend(values)) await InsertAsync(connection, table, row);
+}
+
+static async Task InsertAsync(NpgsqlConnection connection, string table, Dictionary<string, object> values)
+{
     var row = new Dictionary<string, (object Value, string Type)>();
     await using (var columns = new NpgsqlCommand(
         "SELECT column_name, data_type, is_nullable = 'YES' OR column_default IS NOT NULL OR is_identity = 'YES' " +

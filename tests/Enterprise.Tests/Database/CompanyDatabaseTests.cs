@@ -34,6 +34,7 @@ public class CompanyDatabaseTests
         var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
         Assert.True(SapWorkOrderLink.UsesHanaNames(db.Database.ProviderName));
         Assert.Contains("manager", await db.SapUsers.Select(u => u.UserCode).ToListAsync());
+        Assert.Equal("N", await db.SapUsers.Where(u => u.UserCode == "beas").Select(u => u.Superuser).SingleAsync());
         Assert.Empty(await db.Items.Select(ItemMapper.FromDbToDto).Where(i => i.ItemCode == "no such item").ToListAsync());
     }
 

@@ -54,17 +54,11 @@ public sealed class WebHost : WebApplicationFactory<Program>
     }
 
     /// <summary>
-    /// The Service Layer stand-in's second user ("beas"), as a company user who is no administrator
-    /// (SAP B1 keeps its users in OUSR; the program only reads them). Returns its user id.
+    /// The Service Layer stand-in's second user ("beas"), which the demo company holds as a company user who is
+    /// no administrator (SAP B1 keeps its users in OUSR; the program only reads them). Returns its user id.
     /// </summary>
-    public static async Task<short> EnsurePlainUserAsync()
-    {
-        const short userId = 2;
-        await ExecuteCompanySqlAsync(
-            "INSERT INTO {0}.\"OUSR\" (\"USERID\", \"INTERNAL_K\", \"USER_CODE\", \"U_NAME\", \"SUPERUSER\", \"Locked\") "
-            + "SELECT @id, @id, 'beas', 'beas', 'N', 'N' WHERE NOT EXISTS (SELECT 1 FROM {0}.\"OUSR\" WHERE \"USER_CODE\" = 'beas')", ("id", userId));
-        return userId;
-    }
+    public static async Task<short> EnsurePlainUserAsync() => Assert.IsType<short>(
+        await ExecuteCompanySqlAsync("SELECT \"USERID\" FROM {0}.\"OUSR\" WHERE \"USER_CODE\" = 'beas' AND \"SUPERUSER\" = 'N'"));
 
     /// <summary>A client signed in through the login endpoint (its cookie kept by the client).</summary>
     public async Task<HttpClient> SignInAsync(string user = "manager", string password = "manager")
@@ -117,7 +111,7 @@ public sealed class WebHost : WebApplicationFactory<Program>
     }
 
     /// <summary>Runs SQL on the stand-in database (company data the program itself does not write); {0} names the company schema.</summary>
-    public static async Task ExecuteCompanySqlAsync(string sql, params (string Name, object Value)[] parameters)
+    public static async Task<object?> ExecuteCompanySqlAsync(string sql, params (string Name, object Value)[] parameters)
     {
         Func<string, string?> env = Environment.GetEnvironmentVariable;
         var connection = $"Host={env("PG_HOST") ?? "127.0.0.1"};Port={env("PG_PORT") ?? "5432"};Username={env("PG_USER") ?? "beas"};"
@@ -126,6 +120,6 @@ public sealed class WebHost : WebApplicationFactory<Program>
         await db.OpenAsync();
         await using var command = new NpgsqlCommand(string.Format(sql, $"\"{Company}\""), db);
         foreach (var (name, value) in parameters) command.Parameters.AddWithValue(name, value);
-        await command.ExecuteNonQueryAsync();
+        return await command.ExecuteScalarAsync();
     }
 }
