@@ -90,6 +90,7 @@ public class OutboundHostTests(OutboundHostTests.Host host) : IClassFixture<Outb
         Assert.Equal(503, deliveries[0].GetProperty("AnsweredStatus").GetInt32());
         Assert.True(Retried());
         Assert.Equal("items.created", deliveries[0].GetProperty("Event").GetString());
+        Assert.Equal(item, deliveries[0].GetProperty("Payload").GetProperty("data").GetProperty("key").GetString());
     }
 
     [Fact]

@@ -50,7 +50,7 @@ public sealed class WebhookEntityRegistry : IWebhookEntityRegistry
             var core = StripSuffix(set.EntityType.Name, "Dto");
             if (optedOut.Contains(core)) continue;
 
-            var descriptor = new WebhookEntityDescriptor(set.Name);
+            var descriptor = new WebhookEntityDescriptor(set.Name, set.EntityType.Key().ToList() is [var key] ? key.Name : null);
             // If two sets share an entity type, the later set overwrites the earlier one here, so
             // the CLR type lookup resolves to the last set seen.
             byCoreName[core] = descriptor;

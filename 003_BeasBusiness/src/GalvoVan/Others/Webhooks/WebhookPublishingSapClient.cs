@@ -6,7 +6,8 @@ namespace BeasBusiness.Others.Webhooks;
 /// <summary>
 /// The Service Layer client the program uses: hands every call to <see cref="SapServiceLayerClient"/> and,
 /// after a successful write on a resource the webhook registry knows, publishes its
-/// "&lt;entity&gt;.created/updated/deleted" event (the key is the one written in the endpoint, e.g. Orders(12)).
+/// "&lt;entity&gt;.created/updated/deleted" event (the key is the one written in the endpoint, e.g. Orders(12), or
+/// for a create the registry entry's key field of the Service Layer's answer or of the body written).
 /// </summary>
 public class WebhookPublishingSapClient(
     SapServiceLayerClient inner,
@@ -27,7 +28,7 @@ public class WebhookPublishingSapClient(
     {
         // The inner client throws when the write fails, so reaching here means it was created.
         var created = await inner.PostAndReadAsync(endpoint, body, sapSessionId);
-        await PublishAsync(endpoint, WebhookEventTypes.Created);
+        await PublishAsync(endpoint, WebhookEventTypes.Created, created.RootElement);
         return created;
     }
 
@@ -43,20 +44,22 @@ public class WebhookPublishingSapClient(
     public async Task<JsonDocument> PostAndReadAsync<T>(string endpoint, T body)
     {
         var created = await inner.PostAndReadAsync(endpoint, body);
-        await PublishAsync(endpoint, WebhookEventTypes.Created);
+        await PublishAsync(endpoint, WebhookEventTypes.Created, created.RootElement);
         return created;
     }
 
     private async Task<HttpResponseMessage> Published<T>(string endpoint, string verb, T body, HttpResponseMessage response)
     {
-        if (response.IsSuccessStatusCode) await PublishAsync(endpoint, verb);
+        if (response.IsSuccessStatusCode) await PublishAsync(endpoint, verb, JsonSerializer.SerializeToElement(body, SapServiceLayerClient.SapJsonOptions));
         return response;
     }
 
-    private async Task PublishAsync(string endpoint, string verb)
+    private async Task PublishAsync(string endpoint, string verb, JsonElement written)
     {
         var (resource, key) = SplitEndpoint(endpoint);
         if (!registry.TryGetBySapResource(resource, out var descriptor) || descriptor == null) return;
+        if (key == "" && descriptor.KeyName != null && written.ValueKind == JsonValueKind.Object && written.TryGetProperty(descriptor.KeyName, out var value))
+            key = value.ValueKind == JsonValueKind.String ? value.GetString()! : value.GetRawText();
         try
         {
             await publisher.PublishAsync(descriptor.EntityName.ToLowerInvariant() + "." + verb, key,
