@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the web API with what it needs from stubs/ (scripts/standins.sh: PostgreSQL standing in for SAP HANA
 # with the demo company, the Service Layer / SLD stand-in), with settings pointing at them.
-# Extra arguments go to the web API (e.g. --urls http://127.0.0.1:5080).
+# Extra arguments go to the web API (e.g. --Kestrel:Endpoints:Http:Url=http://127.0.0.1:5081; its Kestrel endpoint overrides --urls).
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/standins.sh > /dev/null
