@@ -70,7 +70,7 @@ internal static class WorkOrders
         foreach (var (itemCode, quantity, date, warehouse) in positions)
         {
             lineNumber += step;
-            await AddPositionAsync(db, docEntry, lineNumber, itemCode, quantity, date, warehouse, now);
+            await AddPositionAsync(db, docEntry, lineNumber, itemCode, quantity, date, warehouse, now.Date, now);
         }
         await transaction.CommitAsync();
         return Results.Json(new { value = docEntry }, statusCode: 201);
@@ -88,7 +88,7 @@ internal static class WorkOrders
         if (quantity < 0) throw new EngineRefusal(400, "The quantity must not be negative.");
 
         await using var db = await RequireDbAsync(call);
-        var order = (await db.QueryAsync($"SELECT \"LFGDAT\", {OpenFilter} AS \"IsOpen\" FROM \"{Header}\" WHERE \"BELNR_ID\" = @d",
+        var order = (await db.QueryAsync($"SELECT \"LFGDAT\", \"BELDAT\", {OpenFilter} AS \"IsOpen\" FROM \"{Header}\" WHERE \"BELNR_ID\" = @d",
             ("d", docEntry))).FirstOrDefault() ?? throw new EngineRefusal(404, $"Work order {docEntry} does not exist.");
         if (order["IsOpen"] is false) throw new EngineRefusal(409, $"Work order {docEntry} is closed.");
 
@@ -102,7 +102,7 @@ internal static class WorkOrders
             throw new EngineRefusal(409, $"Work order {docEntry} already has position {lineNumber}.");
 
         await AddPositionAsync(db, docEntry, lineNumber, itemCode, quantity, Date(body, "DeliveryDate") ?? order.Date("LFGDAT"),
-            Text(body, "WhsCode"), DateTime.Now);
+            Text(body, "WhsCode"), order.Date("BELDAT") ?? DateTime.Today, DateTime.Now);
         await transaction.CommitAsync();
         return Results.Json(new { DocEntry = docEntry, LineNumber = lineNumber }, statusCode: 201);
     }
@@ -213,8 +213,10 @@ internal static class WorkOrders
         });
 
     private static async Task AddPositionAsync(CompanyDb db, int docEntry, int lineNumber, string itemCode, decimal quantity,
-        DateTime? deliveryDate, string? warehouse, DateTime now)
+        DateTime? deliveryDate, string? warehouse, DateTime orderDate, DateTime now)
     {
+        // Scheduled backwards from the delivery date without operation times (it starts and ends that day), never before the order's date.
+        var scheduled = deliveryDate?.Date > orderDate.Date ? deliveryDate.Value.Date : orderDate.Date;
         var item = await ItemAsync(db, itemCode) ?? throw new EngineRefusal(400, $"Item '{itemCode}' does not exist.");
         var whs = string.IsNullOrEmpty(warehouse) ? item.Text("DfltWH") : warehouse;
         await db.InsertAsync(Positions, new Dictionary<string, object?>
@@ -230,7 +232,8 @@ internal static class WorkOrders
             ["ME_VERBRAUCH"] = item.Text("InvntryUom"),
             ["ME_LAGER"] = item.Text("InvntryUom"),
             ["LIEFERDATUM"] = deliveryDate,
-            ["ENDZEIT"] = deliveryDate,
+            ["ANFZEIT"] = scheduled,
+            ["ENDZEIT"] = scheduled,
             ["WhsCode"] = whs,
             ["ABGKZ"] = "N",
             ["STUFE"] = 0,

@@ -185,6 +185,7 @@ public class EngineWriteJobsTests
             new { WorkorderPos = new[] { new { ItemCode = item, Quantity = 2m } } }, new JsonSerializerOptions());
         Assert.True(created.IsSuccessStatusCode, await created.Content.ReadAsStringAsync());
         var key = (await WebHost.JsonAsync(created)).GetProperty("value").GetInt32();
+        var pool = await StandInHost.OkJsonAsync(client.GetAsync("/api/views/planning-pool"));
         using var read = await client.GetAsync($"/api/renriza/WorkOrders/{key}");
         var order = JsonSerializer.Deserialize<Dictionary<string, object?>>(await read.Content.ReadAsStringAsync())!;
         order.Remove("@odata.context");
@@ -199,6 +200,9 @@ public class EngineWriteJobsTests
         var after = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/WorkOrders/{key}"));
 
         Assert.Equal(item, order["Item"]!.ToString());
+        // Without a delivery date the engine schedules the position on the order's date, so the planning pool shows it.
+        Assert.Contains(StandInHost.Prop(pool, "Positions").EnumerateArray(), p => StandInHost.Prop(p, "DocEntry").GetInt32() == key
+            && StandInHost.Prop(p, "Position").GetInt32() == 10 && StandInHost.Prop(p, "StartDate").GetString() == DateTime.Today.ToString("yyyy-MM-dd"));
         Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.NoContent, positionDeleted.StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, positionGone.StatusCode);
