@@ -56,6 +56,14 @@ public unsafe class InvokerTests
     }
 
     [Fact]
+    public void SetProperty_converts_an_integer_array_to_the_property_element_type()
+    {
+        ulong hObj = NewAccount("Ann", 100);
+        Assert.Equal(1, inv->SetProperty(hObj, S("Slots"), (IPBValue*)V(DataType.PBTYPE_INT, new short[] { 1, 2, 3 })));
+        Assert.Equal(new[] { 1, 2, 3 }, Get(hObj, "Slots"));
+    }
+
+    [Fact]
     public void One_dimensional_element_set_and_get_count_from_one()
     {
         ulong hObj = NewAccount("Ann", 100);

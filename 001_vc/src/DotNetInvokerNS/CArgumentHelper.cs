@@ -111,10 +111,10 @@ namespace DotNetInvokerNS
             {
                 if (typReal.GetArrayRank() == typPB.GetArrayRank())
                 {
-                    Type[] typPBArg = typPB.GetGenericArguments();
+                    Type[] typPBArg = new Type[] { typPB.GetElementType() };
                     if (typPBArg.Length > 0)
                     {
-                        if (typReal.GetElementType() == typPBArg[0])
+                        if (typReal.GetElementType() != typPBArg[0])
                         {
                             return 3;
                         }
