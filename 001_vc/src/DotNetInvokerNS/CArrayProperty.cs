@@ -609,9 +609,8 @@ namespace DotNetInvokerNS
         /***********************************/
         private ICSValue GetOneDimensionalArrayElement( object objArray, int iIndex )
         {
-            // A new wrapper is created before the type checks. As a result, this method returns a
-            // non-null wrapper even when the array type is not listed; only the rank switch in
-            // GetArrayElement produces null.
+            // A new wrapper is created before the type checks. When the array type is not listed,
+            // the wrapper is dropped and this method returns null.
             ICSValue objValue = null;
             
             Type rObj = objArray.GetType();
@@ -752,6 +751,11 @@ namespace DotNetInvokerNS
             {
                 DateTime[] my_data = (DateTime[]) objArray;
                 objValue.SetValue( my_data[iIndex] );
+            }
+            else
+            {
+                GC.KeepAlive( this );
+                return null;
             }
             
             // A null element carries no runtime type. The wrapper is therefore told the array's
@@ -918,6 +922,11 @@ namespace DotNetInvokerNS
             {
                 DateTime[,] my_data = (DateTime[,]) objArray;
                 objValue.SetValue( my_data[iFirstIndex, iSecondIndex] );
+            }
+            else
+            {
+                GC.KeepAlive( this );
+                return null;
             }
             
             // Gives a null element the array's element type. For example, DateTime?[,] gives
