@@ -1850,9 +1850,8 @@ namespace DotNetInvokerNS
         /// </summary>
         public override int IsArrayArray()
         {
-            // This calls Name on m_tCSType without a null check, so it needs a type recorded by an
-            // earlier non-null value.
-            string anInfo = m_tCSType.Name;
+            // When no type has been recorded yet, the empty name makes this return FALSE.
+            string anInfo = ( null != m_tCSType ) ? m_tCSType.Name : "";
 
             return( ( (anInfo.IndexOf("[][]",0) >= 0) || (anInfo.IndexOf("[][,]",0) >= 0) ) ? Constants.TRUE : Constants.FALSE );
         }
