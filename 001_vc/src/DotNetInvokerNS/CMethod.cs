@@ -190,7 +190,10 @@ unsafe public class CMethod
 
 		//如果是resource自己请求的Dll加载请求就直接返回，防止程序死循环
 		if (strAssemblyName.Replace(".", "_").EndsWith("_resources")) 
+		{
+			AppDomain.CurrentDomain.AssemblyResolve += m_LoadEventHandler;
 			return objAssemlby;
+		}
 
 		//加强容错性---------
 		try
