@@ -88,7 +88,12 @@ app.UseMiddleware<AuthMiddleware>();
 app.UseMiddleware<SchemaMigrationMiddleware>();
 app.UseAuthorization();
 
-app.MapControllers();
+// An entity set's $count route takes no part in link generation, so a create's Location names the new entity.
+app.MapControllers().Add(endpoint =>
+{
+    if (endpoint is RouteEndpointBuilder route && route.RoutePattern.RawText?.EndsWith("/$count") == true)
+        endpoint.Metadata.Add(new Microsoft.AspNetCore.Routing.SuppressLinkGenerationMetadata());
+});
 app.MapOpenApi();
 app.MapBeasMcp();
 app.MapFallbackToFile("index.html", spaFiles);

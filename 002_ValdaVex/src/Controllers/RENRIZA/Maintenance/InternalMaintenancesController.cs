@@ -62,7 +62,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
             var dtoResult = await internalMaintenancesService.CreateAsync(dto, currentUser);
             // The Location header targets the single-record Get, using the number returned by
             // CreateAsync rather than anything the client sent.
-            return CreatedAtAction("Get", new { dtoResult.MaintenanceNumber }, dtoResult);
+            return CreatedAtAction("Get", new { key = dtoResult.MaintenanceNumber }, dtoResult);
         }
 
         [HttpPut("{key}")]
