@@ -59,7 +59,7 @@ namespace ValdaVex.Controllers.RENRIZA.Maintenance
             var currentUser = GetCurrentUser();
             var dtoResult = await maintenanceStatusesService.CreateAsync(dto, currentUser);
             // The Created route value is the StatusId returned by CreateAsync.
-            return CreatedAtAction("Get", new { dtoResult.StatusId }, dtoResult);
+            return CreatedAtAction("Get", new { key = dtoResult.StatusId }, dtoResult);
         }
 
         [HttpPut("{key}")]
