@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Http.Json;
 using BeasBusiness.Data;
 using BeasBusiness.Models.Maintenance.InternalMaintenance;
 using BeasBusiness.Models.Maintenance.MaintenanceHistory;
@@ -46,6 +48,18 @@ public class MaintenancePlanTests
             Assert.Equal(100m, stored.EveryPieces);
             Assert.Equal(30, stored.MaxDays);
             Assert.Equal(DateTime.Today, stored.StartDate);
+        });
+    }
+
+    [Fact]
+    public async Task A_plan_posted_to_the_entity_set_answers_201_with_its_own_address()
+    {
+        await WithObjectAsync("TM.MTC.4", async (host, scope, number) =>
+        {
+            using var client = await host.SignedInAsync();
+            using var response = await client.PostAsJsonAsync("/api/renriza/MaintenancePlans", new { MaintenanceNumber = number, PlanId = "P1" });
+            Assert.Equal(HttpStatusCode.Created, response.StatusCode);
+            Assert.Equal($"/api/renriza/MaintenancePlans/{number}/P1", response.Headers.Location!.AbsolutePath);
         });
     }
 

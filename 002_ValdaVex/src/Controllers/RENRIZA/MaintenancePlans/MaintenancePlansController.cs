@@ -62,7 +62,7 @@ namespace ValdaVex.Controllers.RENRIZA.MaintenancePlans
             var result = await maintenancePlansService.CreateAsync(dto, currentUser);
             // Both parts of the composite key come from the created result and are used for the
             // Location header of GetByKey.
-            return CreatedAtAction("GetByKey", new { result.MaintenanceNumber, result.PlanId }, result);
+            return CreatedAtAction("GetByKey", new { keyMaintenanceNumber = result.MaintenanceNumber, keyPlanId = result.PlanId }, result);
         }
 
         [HttpPut("{keyMaintenanceNumber}/{keyPlanId}")]
