@@ -88,10 +88,10 @@ public class ResourceDocumentsController : ControllerBase
 
         // SVG is raw XML and may carry embedded <script>; the CSP header
         // below blocks scripts and plugins in it.
-        if (extension == ".svg")
+        if (extension == ".svg" || extension == ".xml")
         {
-            // The header is set only for .svg, since that is the only mapped type that can carry a
-            // script.
+            // The header is set only for .svg and .xml, since those are the only mapped types that
+            // can carry a script.
             Response.Headers["Content-Security-Policy"] = "script-src 'none'; object-src 'none'";
         }
 
