@@ -50,7 +50,8 @@ public class IframePreflightController : ControllerBase
             return BadRequest(new { error = "url must resolve to a public address" });
         }
 
-        var client = httpClientFactory.CreateClient();
+        // Redirects are not followed, so only the checked host is ever requested.
+        using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
         // A 5-second cap per request; the HEAD and a fallback GET can each use it.
         client.Timeout = TimeSpan.FromSeconds(5);
         client.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (Beas-Iframe-Preflight/1.0)");
