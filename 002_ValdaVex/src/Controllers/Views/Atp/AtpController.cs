@@ -32,8 +32,8 @@ public class AtpController : ControllerBase
             return BadRequest(new { message = "Item code is required" });
 
         // Each string argument is URL-escaped and quoted inside the OData function call; quantity
-        // is inserted unquoted as a number, so its formatting follows the current culture.
-        var renrizaPath = $"/odata4/MRP/CalculateATP(\"{Uri.EscapeDataString(itemCode)}\",\"{Uri.EscapeDataString(version)}\",{quantity},\"{Uri.EscapeDataString(warehouse)}\",\"{Uri.EscapeDataString(variant)}\")";
+        // is inserted unquoted as a number, formatted with the invariant culture.
+        var renrizaPath = $"/odata4/MRP/CalculateATP(\"{Uri.EscapeDataString(itemCode)}\",\"{Uri.EscapeDataString(version)}\",{quantity.ToString(global::System.Globalization.CultureInfo.InvariantCulture)},\"{Uri.EscapeDataString(warehouse)}\",\"{Uri.EscapeDataString(variant)}\")";
         var response = await legacyApiClient.GetAsync(renrizaPath);
         if (!response.IsSuccessStatusCode)
         {
