@@ -91,13 +91,15 @@ public class AuthController : ControllerBase
         // rather than the status code.
         if (!diagnostics.Success)
             logger.LogWarning(
-                "Database connection self-test failed on {Provider} server {Server}: {Reason}",
+                "Database connection self-test failed on {Provider} server {Server}: {Reason} ({TechnicalMessage})",
                 diagnostics.Provider,
                 diagnostics.Server,
-                diagnostics.Reason);
+                diagnostics.Reason,
+                diagnostics.TechnicalMessage);
 
-        // The diagnostics object is serialized as a whole, so every public property it has is
-        // visible to anonymous callers.
+        // Only the technical failure message is withheld (it stays in the log); the rest is the
+        // self-test's report.
+        diagnostics.TechnicalMessage = string.Empty;
         return new JsonResult(diagnostics, RenrizaJsonOptions.PascalCase);
     }
 }
