@@ -75,6 +75,7 @@ public class ErrorLogsViewController : BaseViewController
     /// Purge old error log entries.
     /// </summary>
     [HttpDelete("purge")]
+    [RequirePermission("admin.configuration", AccessLevel.Editor)]
     [ProducesResponseType(typeof(object), 200)]
     public async Task<IActionResult> Purge([FromQuery] int retentionDays = 90)
     {
