@@ -6,13 +6,15 @@ using BeasBusiness.Services.Repositories.Views;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
+using ValdaVex.Others.Authorization;
 
 namespace ValdaVex.Controllers.Views.SalesOrdersToProductionOrders;
 
 /// <summary>
-/// No RequirePermission attribute is applied here, unlike the other view controllers.
+/// The RequirePermission attribute is applied here, as on the other view controllers.
 /// </summary>
 [ApiController]
+[RequirePermission("so-to-po")]
 [Route("api/views/sales-orders-to-production-orders")]
 [Tags("Views")]
 public class SalesOrdersToProductionOrdersController : ControllerBase
