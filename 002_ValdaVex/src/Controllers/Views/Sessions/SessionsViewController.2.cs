@@ -11,7 +11,7 @@ using Microsoft.AspNetCore.Mvc;
 namespace ValdaVex.Controllers.Views.Sessions;
 
 /// <summary>
-/// Every action, including revoke, requires READ on "sessions" only.
+/// Every action requires READ on "sessions"; revoke also requires RW on "admin.users".
 /// </summary>
 [Route("api/views/sessions")]
 [Tags("Sessions")]
@@ -68,6 +68,7 @@ public class SessionsViewController : BaseViewController
 
     /// <summary>Revoca una sesión.</summary>
     [HttpPost("{sessionId}/revoke")]
+    [RequirePermission("admin.users", AccessLevel.RW)]
     [ProducesResponseType(204)]
     [ProducesResponseType(404)]
     public async Task<ActionResult> Revoke([FromRoute] string sessionId, [FromBody] RevokeSessionRequest request)
