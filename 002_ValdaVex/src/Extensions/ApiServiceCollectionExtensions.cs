@@ -189,12 +189,12 @@ internal static class ApiServiceCollectionExtensions
         services.AddScoped<IMrpRunLauncher, MrpRunLauncher>();
         services.TryAddSingleton(TimeProvider.System);
 
-        // The legacy service may use a self-signed certificate, so certificate
-        // validation is off by default; operators can turn it on with
-        // 'API:BeasLegacyApi:VerifySSL' once they install a proper certificate.
+        // The legacy service may use a self-signed certificate; certificate
+        // validation is on by default and operators can turn it off by setting
+        // 'API:BeasLegacyApi:VerifySSL' to false.
         Func<HttpMessageHandler> createLegacyApiHandler = () =>
         {
-            bool verifySSL = apiSettings.GetValue("BeasLegacyApi:VerifySSL", false);
+            bool verifySSL = apiSettings.GetValue("BeasLegacyApi:VerifySSL", true);
             return new HttpClientHandler
             {
                 ServerCertificateCustomValidationCallback = verifySSL
