@@ -47,12 +47,12 @@ public static class McpServiceCollectionExtensions
         // Self-loop OData invoker: an HTTP client that re-enters the pipeline
         // at /api/odata/* carrying the session cookie, reusing the same
         // OData controllers + MCP-Resource overlay as real clients.
-        var verifySsl = configuration.GetValue("Mcp:VerifySSL", false);
+        var verifySsl = configuration.GetValue("Mcp:VerifySSL", true);
         services.AddHttpClient("McpSelf")
             .ConfigurePrimaryHttpMessageHandler(() => new HttpClientHandler
             {
                 // Dev cert is self-signed; certificate validation is skipped
-                // unless explicitly enabled.
+                // only when explicitly disabled.
                 ServerCertificateCustomValidationCallback = verifySsl
                     ? null
                     : (_, _, _, _) => true
