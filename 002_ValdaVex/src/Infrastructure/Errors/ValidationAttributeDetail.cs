@@ -37,10 +37,16 @@ internal static class ValidationAttributeDetail
             if (!TryRead(argument, field, out var property, out var value) || property is null)
                 continue;
 
+            // The object that owns the property gives rules such as a comparison their context.
+            var owner = argument;
+            if (field.Contains('.'))
+                TryRead(argument, field[..field.LastIndexOf('.')], out _, out owner);
+            var validationContext = new ValidationContext(owner!) { MemberName = property.Name };
+
             // Attributes are re-run against the current value to find the one that failed, since
             // model state keeps only the message.
             return property.GetCustomAttributes<ValidationAttribute>()
-                .Where(attribute => !attribute.IsValid(value))
+                .Where(attribute => attribute.GetValidationResult(value, validationContext) != ValidationResult.Success)
                 .Select(attribute => Describe(classifier, attribute, field, value, modelStateMessage))
                 .FirstOrDefault(detail => detail is not null);
         }
