@@ -137,7 +137,7 @@ internal static class RecordVersion
             {
                 // Invariant culture so a string key such as "1.5" converts the same on every
                 // server.
-                typed[i] = Convert.ChangeType(key[i], keyProperties[i].ClrType, CultureInfo.InvariantCulture);
+                typed[i] = Convert.ChangeType(key[i], Nullable.GetUnderlyingType(keyProperties[i].ClrType) ?? keyProperties[i].ClrType, CultureInfo.InvariantCulture);
             }
             catch (Exception caught) when (caught is InvalidCastException or FormatException or OverflowException)
             {
