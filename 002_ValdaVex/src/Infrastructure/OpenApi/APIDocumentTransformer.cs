@@ -206,10 +206,10 @@ internal class APIDocumentTransformer : IOpenApiDocumentTransformer
         document.Info ??= new OpenApiInfo();
 
         var currentDescription = document.Info.Description ?? string.Empty;
-        // The guard keys on the header name itself. The errors section already added above only
-        // names `AuditReasonRequired`, not "X-Audit-Reason", so it does not stop this note from
-        // being added.
-        if (!currentDescription.Contains("X-Audit-Reason"))
+        // The guard keys on this section's own heading. The errors section already added above
+        // also names the header, so the header name alone would stop this note from being
+        // added.
+        if (!currentDescription.Contains("## Audit trail"))
         {
             document.Info.Description = currentDescription + """
 
