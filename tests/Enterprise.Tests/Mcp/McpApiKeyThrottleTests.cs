@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using ValdaVex.Mcp;
 using ValdaVex.Mcp.Auth;
@@ -53,5 +54,22 @@ public class McpApiKeyThrottleTests
 
         request.Headers.Authorization = "Basic abc";
         Assert.False(McpApiKeyThrottle.IsApiKeyRequest(request));
+    }
+
+    [Fact]
+    public async Task A_blocked_client_is_refused_when_the_configured_user_stands_in_for_the_user_header()
+    {
+        var settings = new McpOptions { ApiKeyUser = "manager", ApiKeyRateLimit = { PermitLimit = 1, WindowMinutes = 5 } };
+        var throttle = new McpApiKeyThrottle(new Options(settings), new Clock());
+        var context = new DefaultHttpContext();
+        throttle.RecordFailure(McpApiKeyThrottle.ClientKey(context));
+        context.Request.Path = settings.Path;
+        context.Request.Headers.Authorization = "Bearer abc";
+        context.Request.Headers[McpApiKeyAuthenticationHandler.CompanyDbHeader] = "SBODEMO";
+
+        await new McpApiKeyThrottleMiddleware(_ => Task.CompletedTask, throttle,
+            new OptionsWrapper<McpOptions>(settings), NullLogger<McpApiKeyThrottleMiddleware>.Instance).InvokeAsync(context);
+
+        Assert.Equal(StatusCodes.Status429TooManyRequests, context.Response.StatusCode);
     }
 }

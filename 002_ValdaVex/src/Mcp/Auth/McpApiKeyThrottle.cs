@@ -44,16 +44,18 @@ public sealed class McpApiKeyThrottle
     /// </summary>
     /// <remarks>
     /// Keyed on both headers, matching <see cref="McpApiKeyAuthenticationHandler.HandleAuthenticateAsync"/>,
-    /// so a Bearer token that never opened the scheme is not counted against the caller.
+    /// where a fixed user stands in for the user-code header, so a Bearer token that never opened
+    /// the scheme is not counted against the caller.
     /// </remarks>
-    public static bool IsApiKeyRequest(HttpRequest request)
+    public static bool IsApiKeyRequest(HttpRequest request, string? fixedUser = null)
     {
         if (!request.Headers.Authorization.ToString().StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
             return false;
 
-        // A Bearer token without both headers belongs to another scheme.
+        // A Bearer token without both headers, or the company header and a fixed user, belongs to
+        // another scheme.
         return !string.IsNullOrEmpty(request.Headers[McpApiKeyAuthenticationHandler.CompanyDbHeader].ToString())
-            && !string.IsNullOrEmpty(request.Headers[McpApiKeyAuthenticationHandler.UserCodeHeader].ToString());
+            && (fixedUser is not null || !string.IsNullOrEmpty(request.Headers[McpApiKeyAuthenticationHandler.UserCodeHeader].ToString()));
     }
 
     /// <summary>
@@ -110,6 +112,9 @@ public sealed class McpApiKeyThrottle
 
     private McpApiKeyRateLimitOptions Limit => options.CurrentValue.ApiKeyRateLimit;
 
+    /// <summary>The user the key acts as when one is configured, read as the handler reads it.</summary>
+    internal string? FixedUser => McpApiKeySettings.FixedUser(options.CurrentValue);
+
     private void Prune(DateTimeOffset now)
     {
         foreach (var entry in attempts)
@@ -150,7 +155,7 @@ public sealed class McpApiKeyThrottleMiddleware
 
     public async Task InvokeAsync(HttpContext context)
     {
-        if (context.Request.Path.StartsWithSegments(mcpPath) && McpApiKeyThrottle.IsApiKeyRequest(context.Request))
+        if (context.Request.Path.StartsWithSegments(mcpPath) && McpApiKeyThrottle.IsApiKeyRequest(context.Request, throttle.FixedUser))
         {
             var client = McpApiKeyThrottle.ClientKey(context);
             if (throttle.IsBlocked(client, out var retryAfter))
