@@ -106,10 +106,10 @@ public static class McpToolExecutor
                 handled = true;
                 break;
 
-            case DbUpdateException e:
-                // The inner message is passed to the caller even though the failure is logged as
-                // an error.
-                message = e.InnerException?.Message ?? e.Message;
+            case DbUpdateException:
+                // Generic text keeps table and constraint detail out of the reply; the full
+                // failure is logged as an error.
+                message = "Database error while saving changes. Check the server log for details.";
                 handled = false;
                 break;
 
