@@ -71,9 +71,10 @@ public sealed class ODataQueryTool
             var topValue = Math.Clamp(top ?? 50, 1, 200);
             query = query.Add("$top", topValue.ToString());
 
-            // Scheme and host come from the incoming request, so the self-call reaches the same
-            // server under the address the caller used.
-            var url = $"{http.Request.Scheme}://{http.Request.Host}/api/renriza/{canonicalEntitySet}{query.ToUriComponent()}";
+            // Scheme comes from the incoming request and the address from the local end of the
+            // connection, so the self-call reaches this same server.
+            var selfBase = new UriBuilder(http.Request.Scheme, http.Connection.LocalIpAddress?.ToString(), http.Connection.LocalPort).Uri.GetLeftPart(UriPartial.Authority);
+            var url = $"{selfBase}/api/renriza/{canonicalEntitySet}{query.ToUriComponent()}";
 
             var client = httpClientFactory.CreateClient(SelfHttpClientName);
             using var request = new HttpRequestMessage(HttpMethod.Get, url);
