@@ -37,7 +37,7 @@ public sealed class WorkOrderTimeWriteTools
             var currentUser = McpUserContext.GetWriteUserCode(httpContextAccessor);
             // Write access on active-work-order-times is required before any input is validated or
             // any data is written.
-            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "active-work-order-times", BeasBusiness.Models.Permission.AccessLevel.Write);
+            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "active-work-order-times", BeasBusiness.Models.Permission.AccessLevel.WRITE);
 
             // A zero or negative duration is rejected; quantities, times and ids are passed
             // through without checks here.
