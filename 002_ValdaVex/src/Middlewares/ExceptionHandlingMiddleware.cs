@@ -137,7 +137,7 @@ public class ExceptionHandlingMiddleware(RequestDelegate next, ILogger<Exception
 
     private static bool IsClientAbort(HttpContext context, Exception ex)
         => HanaCancellationGuardMiddleware.ClientHasDisconnected(context) ||
-           ex is OperationCanceledException;
+           (ex is OperationCanceledException && context.RequestAborted.IsCancellationRequested);
 
     private void HandleClientAbort(HttpContext context, Exception ex)
     {
