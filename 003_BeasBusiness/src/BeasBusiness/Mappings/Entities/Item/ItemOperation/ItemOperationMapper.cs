@@ -39,7 +39,7 @@ namespace BeasBusiness.Mappings.Entities.Item.ItemOperation
            LoginBlock = db.Flags != null && db.Flags.Substring(2, 1) == "1" ? true : false,
            BlockClosingWithLessQty = db.Flags != null && db.Flags.Substring(3, 1) == "1" ? true : false,
            InvisibleInPostCalculation = db.Flags != null && db.Flags.Substring(4, 1) == "1" ? true : false,
-           ResourceOptimization = db.Flags != null && db.Flags.Substring(5, 1) == "0" ? true : false,
+           ResourceOptimization = db.Flags == null || db.Flags.Length < 6 || db.Flags.Substring(5, 1) != "1" ? true : false,
            ShortVariantDef = db.ShortVariantDef,
            Image1 = db.Image1,
            Image2 = db.Image2,

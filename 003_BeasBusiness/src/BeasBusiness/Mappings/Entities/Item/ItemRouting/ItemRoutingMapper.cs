@@ -48,7 +48,7 @@ internal static class ItemRoutingMapper
             LoginBlock = db.Flags != null && db.Flags.Substring(2, 1) == "1",
             BlockClosingWithLessQty = db.Flags != null && db.Flags.Substring(3, 1) == "1",
             InvisibleInPostCalculation = db.Flags != null && db.Flags.Substring(4, 1) == "1",
-            ResourceOptimization = db.Flags != null && db.Flags.Substring(5, 1) == "0",
+            ResourceOptimization = db.Flags == null || db.Flags.Length < 6 || db.Flags.Substring(5, 1) != "1",
             VariantsRaw = db.ShortVariantDef,
             Attachment1 = db.Attachment1,
             Attachment2 = db.Attachment2,
