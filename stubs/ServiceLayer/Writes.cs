@@ -92,7 +92,7 @@ class Writes(string connectionString)
         {
             ["SerialNumber"] = "DistNumber", ["MfrSerialNo"] = "MnfSerial", ["AdmissionDate"] = "InDate",
             ["ManufacturingDate"] = "MnfDate", ["ExpirationDate"] = "ExpDate", ["MfrWarrantyStart"] = "GrntStart",
-            ["MFrWarrantyEnd"] = "GrntExp", ["Details"] = "Notes",
+            ["MfrWarrantyEnd"] = "GrntExp", ["Details"] = "Notes",
         }),
         ["UnitOfMeasurements"] = new("OUOM", "AbsEntry", "UomEntry", Fields: new() { ["Code"] = "UomCode", ["Name"] = "UomName" }),
         ["Users"] = new("OUSR", "InternalKey", "USERID", Fields: new()

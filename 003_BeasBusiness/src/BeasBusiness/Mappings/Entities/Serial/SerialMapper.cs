@@ -46,7 +46,7 @@ namespace BeasBusiness.Mappings.Entities.Serial
                 ["ManufacturingDate"] = ToSapDate(dto.ManufacturingDate),
                 ["ExpirationDate"] = ToSapDate(dto.ExpirationDate),
                 ["MfrWarrantyStart"] = ToSapDate(dto.GuaranteeStart),
-                ["MFrWarrantyEnd"] = ToSapDate(dto.GuaranteeEnd),
+                ["MfrWarrantyEnd"] = ToSapDate(dto.GuaranteeEnd),
                 ["U_beas_ver"] = dto.Version ?? ""
             }
                 .Where(kvp => kvp.Value != null)!
