@@ -85,9 +85,10 @@ internal sealed class CaftVariableStack
 
     internal void Set(string name, string value, string? validity)
     {
-        // An empty validity changes nothing: the old value, if any, stays.
+        // An empty validity gives position scope.
         if (string.IsNullOrWhiteSpace(validity))
         {
+            levels[^1][name.Trim()] = new StackEntry(value, false);
             return;
         }
 
