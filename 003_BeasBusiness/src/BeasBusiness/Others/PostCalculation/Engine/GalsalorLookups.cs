@@ -212,11 +212,13 @@ internal sealed class GalsalorLookups : IGalsalorLookups
             + "WHERE \"OJDT\".\"U_belnrid\" = {0} AND \"OJDT\".\"U_belposid\" = {1} AND \"OJDT\".\"TransType\" <> 59 AND \"OJDT\".\"TransType\" <> 60 "
             + "UNION ALL SELECT " + issue + " FROM \"JDT1\" LEFT JOIN \"OACT\" ON \"JDT1\".\"Account\" = \"OACT\".\"AcctCode\" "
             + "LEFT JOIN \"OJDT\" ON \"OJDT\".\"TransId\" = \"JDT1\".\"TransId\" LEFT JOIN \"OIGE\" ON \"OJDT\".\"CreatedBy\" = \"OIGE\".\"DocEntry\" "
-            + "LEFT JOIN \"IGE1\" ON \"OIGE\".\"DocEntry\" = \"IGE1\".\"DocEntry\" "
+            + "LEFT JOIN (SELECT \"DocEntry\", \"U_belnrid\", \"U_belposid\", MIN(\"U_posid\") AS \"U_posid\" FROM \"IGE1\" "
+            + "GROUP BY \"DocEntry\", \"U_belnrid\", \"U_belposid\") \"IGE1\" ON \"OIGE\".\"DocEntry\" = \"IGE1\".\"DocEntry\" "
             + "WHERE \"OJDT\".\"TransType\" = 60 AND \"IGE1\".\"U_belnrid\" = {2} AND \"IGE1\".\"U_belposid\" = {3} "
             + "UNION ALL SELECT " + receipt + " FROM \"JDT1\" LEFT JOIN \"OACT\" ON \"JDT1\".\"Account\" = \"OACT\".\"AcctCode\" "
             + "LEFT JOIN \"OJDT\" ON \"OJDT\".\"TransId\" = \"JDT1\".\"TransId\" LEFT JOIN \"OIGN\" ON \"OJDT\".\"CreatedBy\" = \"OIGN\".\"DocEntry\" "
-            + "LEFT JOIN \"IGN1\" ON \"OIGN\".\"DocEntry\" = \"IGN1\".\"DocEntry\" "
+            + "LEFT JOIN (SELECT \"DocEntry\", \"U_belnrid\", \"U_belposid\", MIN(\"U_posid\") AS \"U_posid\" FROM \"IGN1\" "
+            + "GROUP BY \"DocEntry\", \"U_belnrid\", \"U_belposid\") \"IGN1\" ON \"OIGN\".\"DocEntry\" = \"IGN1\".\"DocEntry\" "
             + "WHERE \"OJDT\".\"TransType\" = 59 AND \"IGN1\".\"U_belnrid\" = {4} AND \"IGN1\".\"U_belposid\" = {5}",
             ct, docEntry, lineNumber, docEntry, lineNumber, docEntry, lineNumber);
         // Column order here must match directCols; null numbers become 0 and null texts become
