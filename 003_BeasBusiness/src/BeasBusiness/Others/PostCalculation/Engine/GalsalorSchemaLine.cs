@@ -56,17 +56,19 @@ internal sealed class GalsalorSchemaLine
     /// <summary>
     /// Prices and Udfs are arrays fixed at four slots, created once for each instance.
     /// </summary>
-    public decimal?[] Prices { get; } = new decimal?[4];
-    public string?[] Udfs { get; } = new string?[4];
+    public decimal?[] Prices { get; private set; } = new decimal?[4];
+    public string?[] Udfs { get; private set; } = new string?[4];
 
     /// <summary>
     /// Produces a fresh line from a template, with the same settings but no results yet.
     /// </summary>
     public GalsalorSchemaLine CopyTemplate()
     {
-        // MemberwiseClone copies the array references, so the copy shares Prices and Udfs with its
-        // source, and writing a slot changes both lines.
+        // MemberwiseClone copies the array references, so the copy is given its own Prices and Udfs
+        // arrays, and writing a slot changes only that line.
         var copy = (GalsalorSchemaLine)MemberwiseClone();
+        copy.Prices = (decimal?[])Prices.Clone();
+        copy.Udfs = (string?[])Udfs.Clone();
         // The cost results are cleared so that nothing computed for the template carries over;
         // assigning null passes through the rounding setter.
         copy.PlannedMarginal = copy.ActualMarginal = copy.PlannedFull = copy.ActualFull = null;
