@@ -96,7 +96,7 @@ internal sealed partial class GalsalorStore
                 ItemName: x.ItemName,
                 QuantityReceived: x.QuantityReceived,
                 QuantityStack: x.QuantityStack,
-                IsUndone: x.Undone == false,
+                IsUndone: x.Undone == true,
                 ProcessingType: x.ProcessingType,
                 CreatedAt: x.CreatedAt,
                 ChangedAt: x.ChangedAt))
