@@ -349,8 +349,8 @@ internal sealed class PkExplosion
                             if (Pb.Nz(Dec(item, "input_qty"), 0m) != 0m)
                             {
                                 // With an input quantity, consumption is stored as input quantity
-                                // times factor. For example, 10 with factor 4 gives 40.
-                                current.Set("st_menge_verbrauch", Dec(item, "input_qty") * Dec(item, "input_factor")); // decimal
+                                // divided by factor. For example, 10 with factor 4 gives 2.5.
+                                current.Set("st_menge_verbrauch", Dec(item, "input_qty") / Dec(item, "input_factor")); // decimal
                                 current.Set("input_qty", Dec(item, "input_qty"));
                                 // The input unit is cut to 20 characters.
                                 current.Set("input_unit", Left(Text(item, "input_unit"), MaxLevels));
