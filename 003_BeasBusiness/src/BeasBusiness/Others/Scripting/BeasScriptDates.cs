@@ -19,9 +19,11 @@ namespace BeasBusiness.Others.Scripting
         public static bool TryParse(string text, out DateTime date)
         {
             var candidate = (text ?? string.Empty).Trim();
-            // Only the first ten characters are parsed, so "2024-05-01 13:45:00" reads as the date
-            // part alone.
-            if (candidate.Length > 10) candidate = candidate[..10].Trim();
+            // Only the part before the first space, or else the first ten characters, is parsed, so
+            // "2024-05-01 13:45:00" reads as the date part alone.
+            var space = candidate.IndexOf(' ');
+            if (space >= 0) candidate = candidate[..space];
+            else if (candidate.Length > 10) candidate = candidate[..10].Trim();
 
             // Exact parsing with invariant culture means a form outside DateFormats fails instead
             // of being read by the server's locale.
