@@ -106,6 +106,10 @@ internal sealed class DispatchRunner
         // so every position's backward schedule reads preloaded days through GetDay.
         await calendarReader.PreloadAsync(calendarResources, oldestDelivery.AddDays(-730), oldestDelivery, ct);
 
+        await using var transaction = beasContext.Database.CurrentTransaction == null
+            ? await beasContext.Database.BeginTransactionAsync(ct)
+            : null;
+
         // All live links of the document are removed once up front. Per-position cleanup then
         // repeats this for each line it reschedules.
         await beasContext.WorkOrderPlanningLinks
@@ -143,6 +147,10 @@ internal sealed class DispatchRunner
         await beasContext.SaveChangesAsync(ct);
 
         var (start, end) = await AggregateHeaderAsync(docEntry, ct);
+        if (transaction != null)
+        {
+            await transaction.CommitAsync(ct);
+        }
 
         return new DispatchOutcome(DispatchRefusal.None, null, start, end, positionsScheduled, operationsScheduled);
     }
@@ -538,10 +546,10 @@ internal sealed class DispatchRunner
         var highest = poolIds.Count == 0 ? 1 : poolIds.Max();
         var lowest = poolIds.Count == 0 ? 1 : poolIds.Min();
 
-        // When every numbered pool on the resource shares one number, the next number is opened.
-        if (highest == lowest)
+        // When the resource has no numbered pools yet, pool 1 is used.
+        if (poolIds.Count == 0)
         {
-            return highest + 1;
+            return 1;
         }
 
         var pools = await beasContext.WorkOrderPools.AsNoTracking()

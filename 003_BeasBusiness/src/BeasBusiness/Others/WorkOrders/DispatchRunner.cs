@@ -571,11 +571,9 @@ internal sealed class DispatchRunner
             .Where(p => p.ResourceId == operation.Resource && p.PoolId != 0)
             .Select(p => p.PoolId)
             .ToListAsync(ct);
-        int highest = poolIds.Count == 0 ? 1 : poolIds.Max();
-        int lowest = poolIds.Count == 0 ? 1 : poolIds.Min();
-
-        // While all non-zero entries share one pool id, the next id is opened.
-        if (highest == lowest) return highest + 1;
+        // While the resource has no numbered pool yet, pool 1 is used.
+        if (poolIds.Count == 0) return 1;
+        int highest = poolIds.Max();
 
         decimal hoursInLastPool = await beasContext.WorkOrderPools
             .AsNoTracking()
