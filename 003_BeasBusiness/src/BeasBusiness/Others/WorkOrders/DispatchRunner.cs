@@ -146,6 +146,10 @@ internal sealed class DispatchRunner
             await calendarReader.PreloadAsync(calendarResources, deepest.AddDays(-730), deepest, ct);
         }
 
+        // Deletes and writes of the run are committed together, so a refusal leaves the order as it was.
+        await using var transaction = beasContext.Database.CurrentTransaction is null
+            ? await beasContext.Database.BeginTransactionAsync(ct) : null;
+
         // Only a whole-order run removes every live link of the order at once; a single-position
         // run removes only the links of the positions it schedules, through
         // ClearPositionPlanAsync.
@@ -178,6 +182,7 @@ internal sealed class DispatchRunner
         await beasContext.SaveChangesAsync(ct);
 
         var (earliest, latest) = await AggregateHeaderAsync(docEntry, ct);
+        if (transaction is not null) await transaction.CommitAsync(ct);
         return new DispatchOutcome(DispatchRefusal.None, null, earliest, latest, positionsScheduled, operationsScheduled);
     }
 
