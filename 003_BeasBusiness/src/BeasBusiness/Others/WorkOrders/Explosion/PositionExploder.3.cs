@@ -144,8 +144,8 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
             {
                 List<ScrapTableValueDB> values = await this.RememberAsync<List<ScrapTableValueDB>>("scraptable:" + scrapTable, () => this.beasContext.ScrapTableValues.AsNoTracking().Where(s => s.ScrapTableCode == scrapTable).ToListAsync(ct));
                 ScrapTableValueDB scrapTableValueDb = values
-                    .OrderBy(e => e.From)
-                    .FirstOrDefault(e => e.From >= (double)quantity);
+                    .OrderByDescending(e => e.From)
+                    .FirstOrDefault(e => e.From <= (double)quantity);
                 fixedScrap = scrapTableValueDb?.Quantity ?? 0M;
                 percentScrap = scrapTableValueDb == null ? 0M : scrapTableValueDb.Percent;
                 // A matching table row with fixed or percentage scrap replaces the item's own
