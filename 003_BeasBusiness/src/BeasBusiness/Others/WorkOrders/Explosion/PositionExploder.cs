@@ -73,11 +73,12 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
             bool ownNumbers = Setting(await ReadSetupAsync("auftr_stleigen", ct), "N")
                 .ToUpperInvariant() == "J";
 
-            // Disposition S marks a phantom; a single phantom component switches the whole level
-            // to renumbering.
+            // Disposition S or the phantom flag marks a phantom; a single phantom component
+            // switches the whole level to renumbering.
             bool hasPhantom = level.IsPhantom
                 || allLines.Any(line => items.GetValueOrDefault(
-                    (line.MaterialCode ?? string.Empty).Trim())?.Disposition == "S");
+                    (line.MaterialCode ?? string.Empty).Trim()) is { } component
+                    && (component.Phantom == "Y" || component.Disposition == "S"));
             bool renumber = hasPhantom || ownNumbers;
             if (run.Merge != null)
             {
