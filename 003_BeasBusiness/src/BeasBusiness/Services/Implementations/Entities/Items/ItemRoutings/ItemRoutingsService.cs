@@ -170,9 +170,8 @@ public class ItemRoutingsService(
             .Where(h => h.ItemCode == itemCode)
             .Select(h => h.CanModify)
             .FirstOrDefaultAsync();
-        // A missing header also reads as 0 here, so an item with no header row is refused as
-        // locked; UpsertHeaderAsync can therefore only create a header after this check has
-        // passed.
+        // A missing header reads as null here and is not refused; UpsertHeaderAsync creates it
+        // unlocked after this check has passed.
         if (header == 0)
             throw new UnauthorizedAccessException(
                 $"Routing for '{itemCode}' is locked (CanModify = 0).");
