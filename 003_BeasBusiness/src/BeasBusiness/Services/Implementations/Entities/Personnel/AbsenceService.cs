@@ -21,6 +21,9 @@ public class AbsenceService : IAbsenceRepository
 {
     private readonly BeasDbContext beasContext;
 
+    // Serialises booking-number allocation and insert so concurrent creates cannot pick the same number.
+    private static readonly SemaphoreSlim NextIdLock = new SemaphoreSlim(1, 1);
+
     public AbsenceService(BeasDbContext beasContext)
     {
         this.beasContext = beasContext;
@@ -86,26 +89,35 @@ public class AbsenceService : IAbsenceRepository
         await PayrollLockGuard.EnsureNotLockedAsync(beasContext, domain.PersId, domain.Von, domain.Bis);
 
         // The row is inserted with the next free booking number ...
-        int nextId = await beasContext.AbsenceTimes.AnyAsync()
-            ? await beasContext.AbsenceTimes.MaxAsync(x => x.BuchNrId) + 1
-            : 1;
-
-        // One timestamp is used for both created and modified so a fresh row shows equal values.
-        DateTime now = DateTime.Now;
-        var newDb = new AbsenceTimeDB
+        int nextId;
+        await NextIdLock.WaitAsync();
+        try
         {
-            BuchNrId = nextId,
-            PersId = domain.PersId,
-            ZeitBeachtung = "J",
-            CreatedTimestamp = now,
-            CreatedUser = currentUser,
-            ModifiedTimestamp = now,
-            ModifiedUser = currentUser,
-        };
+            nextId = await beasContext.AbsenceTimes.AnyAsync()
+                ? await beasContext.AbsenceTimes.MaxAsync(x => x.BuchNrId) + 1
+                : 1;
 
-        Mappings.Entities.Personnel.AbsenceMapper.ApplyFields(domain, newDb);
-        beasContext.AbsenceTimes.Add(newDb);
-        await beasContext.SaveChangesAsync();
+            // One timestamp is used for both created and modified so a fresh row shows equal values.
+            DateTime now = DateTime.Now;
+            var newDb = new AbsenceTimeDB
+            {
+                BuchNrId = nextId,
+                PersId = domain.PersId,
+                ZeitBeachtung = "J",
+                CreatedTimestamp = now,
+                CreatedUser = currentUser,
+                ModifiedTimestamp = now,
+                ModifiedUser = currentUser,
+            };
+
+            Mappings.Entities.Personnel.AbsenceMapper.ApplyFields(domain, newDb);
+            beasContext.AbsenceTimes.Add(newDb);
+            await beasContext.SaveChangesAsync();
+        }
+        finally
+        {
+            NextIdLock.Release();
+        }
 
         // ... then its days are re-baked in the roster.
         await new FdcRosterWriter(beasContext).RewriteDaysAsync(

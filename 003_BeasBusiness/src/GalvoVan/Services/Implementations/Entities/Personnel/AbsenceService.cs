@@ -17,6 +17,9 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
     {
         private readonly BeasDbContext beasContext;
 
+        // Serialises booking-number allocation and insert so concurrent creates cannot pick the same number.
+        private static readonly SemaphoreSlim NextIdLock = new SemaphoreSlim(1, 1);
+
         public AbsenceService(BeasDbContext beasContext)
         {
             this.beasContext = beasContext;
@@ -79,28 +82,37 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
             // Hours left empty is stored as 0.
             domain.Hours ??= 0;
 
-            // The id is max + 1 read before the insert, so two creates running at once can compute
-            // the same BuchNrId; an empty table starts at 1.
-            int nextId = await beasContext.AbsenceTimes.AnyAsync()
-                ? await beasContext.AbsenceTimes.MaxAsync(x => x.BuchNrId) + 1
-                : 1;
-
-            DateTime now = DateTime.Now;
-            AbsenceTimeDB db = new AbsenceTimeDB
+            // The id is max + 1 read under the lock together with the insert, so two creates running
+            // at once cannot compute the same BuchNrId; an empty table starts at 1.
+            int nextId;
+            await NextIdLock.WaitAsync();
+            try
             {
-                BuchNrId = nextId,
-                PersId = domain.PersId,
-                // ZeitBeachtung is mandatory and has no input of its own, so it is always "J".
-                ZeitBeachtung = "J",
-                CreatedTimestamp = now,
-                CreatedUser = currentUser,
-                ModifiedTimestamp = now,
-                ModifiedUser = currentUser
-            };
-            AbsenceMapper.ApplyFields(domain, db);
+                nextId = await beasContext.AbsenceTimes.AnyAsync()
+                    ? await beasContext.AbsenceTimes.MaxAsync(x => x.BuchNrId) + 1
+                    : 1;
 
-            beasContext.AbsenceTimes.Add(db);
-            await beasContext.SaveChangesAsync();
+                DateTime now = DateTime.Now;
+                AbsenceTimeDB db = new AbsenceTimeDB
+                {
+                    BuchNrId = nextId,
+                    PersId = domain.PersId,
+                    // ZeitBeachtung is mandatory and has no input of its own, so it is always "J".
+                    ZeitBeachtung = "J",
+                    CreatedTimestamp = now,
+                    CreatedUser = currentUser,
+                    ModifiedTimestamp = now,
+                    ModifiedUser = currentUser
+                };
+                AbsenceMapper.ApplyFields(domain, db);
+
+                beasContext.AbsenceTimes.Add(db);
+                await beasContext.SaveChangesAsync();
+            }
+            finally
+            {
+                NextIdLock.Release();
+            }
 
             // A booking changes which days have absence text, so the FDC has to follow.
             await new FdcRosterWriter(beasContext)
