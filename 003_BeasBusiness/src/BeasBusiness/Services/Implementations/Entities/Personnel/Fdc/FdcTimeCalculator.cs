@@ -41,7 +41,7 @@ internal static class FdcTimeCalculator
         var beginRounding = r.BegNachRundungMin * 60;
 
         // The start rounding is skipped when the clock time falls within beginRounding seconds
-        // after a full hour. With 5 minutes, 08:03 gives (28980+300)%3600 = 180 <= 300, so it is
+        // before a full hour. With 5 minutes, 07:57 gives (28620+300)%3600 = 120 <= 300, so it is
         // not rounded.
         if (beginRounding > 0 && (von + beginRounding) % 3600 <= beginRounding)
         {
