@@ -30,6 +30,8 @@ public class PrecalculationPositionsTests(OutboundFactory factory) : IClassFixtu
         var at = await LineAsync(db, id, "PPS.A.C2");
         var inserted = await positions.InsertAsync(id, new PrecalculationInsertObjectDto { LineId = at.BuchnrId, Type = 50, ItemCode = "PPS.A.C1" }, "manager");
         Assert.Equal(2, (await db.PrecalculationStructures.AsNoTracking().Where(x => x.PrecalculationId == id && x.ItemCode == "PPS.A.C1").ToListAsync()).Count);
+        // The new line is valued by its own item: C1's average price 2.
+        Assert.Equal(2m, (await db.PrecalculationStructures.AsNoTracking().SingleAsync(x => x.PrecalculationId == id && x.BuchnrId == inserted.Id)).ScalePrice1);
         var c2 = await LineAsync(db, id, "PPS.A.C2");
 
         // Change: C2's input quantity 1 -> 4 is stored and the root is priced again (2 x 2 + 4 x 3 + the inserted C1).

@@ -65,8 +65,8 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             {
                 var version_info = await ResolveItemVersionAsync(itemCode, version, setup, ct);
                 await explosion.InsertItemAsync(position, place.Level, itemCode, version_info.Version, sn, 0m, "", version_info.StlItemCode, version_info.RoutingId, ct);
-                // The new item line is valued at its own position, with an empty key.
-                await explosion.ValuateAsync("", position, ct);
+                // The new item line is valued at its own position, by its item code.
+                await explosion.ValuateAsync(itemCode, position, ct);
             }
             else
             {
