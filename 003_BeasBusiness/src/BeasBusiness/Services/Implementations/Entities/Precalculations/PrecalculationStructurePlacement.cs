@@ -177,6 +177,7 @@ internal static class PrecalculationStructurePlacement
                     break;
                 }
             }
+            if (row > count) row = count;
         }
         else return null;
 
