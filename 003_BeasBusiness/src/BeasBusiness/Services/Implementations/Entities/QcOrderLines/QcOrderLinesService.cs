@@ -118,9 +118,8 @@ public class QcOrderLinesService : IQcOrderLinesRepository
             // Clearing a number empties the value and judges the position again.
             line.MeasuredValue = 0;
             line.MeasuredValueText = "";
-            // A cleared value is judged as 0, so with a minimum of 0 or below it can still judge
-            // OK.
-            line.Ok = await JudgeAsync(line, 0);
+            // An empty value judges not OK, the same as when the position is judged again.
+            line.Ok = "N";
         }
         else if (changes.MeasuredValueText != null)
         {
