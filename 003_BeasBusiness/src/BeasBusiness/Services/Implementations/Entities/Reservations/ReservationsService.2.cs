@@ -89,8 +89,8 @@ public partial class ReservationsService : IReservationsRepository
     async Task<StockPosition[]> PlainPositionsAsync(string itemCode, string warehouseCode, bool binManaged, CancellationToken ct)
     {
         var raw = await SqlQueryAsync<StockPosition>(ct, $"""
-            SELECT T0."WhsCode" AS "BinCode", T0."AbsEntry" AS "BinAbsEntry", TO_INT(0) AS "SysNumber",
-                   TO_NVARCHAR('') AS "BatchNumber", TO_NVARCHAR(T0."WhsCode" || '|' || T0."AbsEntry") AS "ReservationKey", T0."OnHandQty" AS "OnHand"
+            SELECT TO_NVARCHAR('') AS "BinCode", T0."AbsEntry" AS "BinAbsEntry", TO_INT(0) AS "SysNumber",
+                   TO_NVARCHAR('') AS "BatchNumber", TO_NVARCHAR('') AS "ReservationKey", T0."OnHandQty" AS "OnHand"
             FROM ITW1 T0
             WHERE T0."ItemCode" = '{Esc(itemCode)}' AND T0."WhsCode" = '{Esc(warehouseCode)}'
             """);
