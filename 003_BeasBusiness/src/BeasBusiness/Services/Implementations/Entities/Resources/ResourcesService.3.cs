@@ -44,7 +44,7 @@ public partial class ResourcesService : IResourcesRepository
               AND PCCtr.[EndDate] = '18991230'";
 
         var activeSessions = await ctx.Db.Database
-            .SqlQueryRaw<(string Resource, DateTime? LoggedInSince, string? OperatorId)>(sessionsSql)
+            .SqlQueryRaw<(string Resource, string? OperatorId, DateTime? LoggedInSince)>(sessionsSql)
             .ToListAsync();
 
         // ── Resolve operator names ───────────────────────────────────────────────
