@@ -127,10 +127,10 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
                     s => (
                             (DateTime?)s.Min(e => e.LoggedInSince),
                             s.Min(e => e.OperatorId) is var id
-                                ? (id is null
+                                ? (id is null || !personById.TryGetValue(id.Trim(), out var person)
                                     ? null
                                     : ResourcesService.TrimSqlServerStringFromDatabase(
-                                        personById[id].Name1) + personById[id].Name2)
+                                        person.Name1) + person.Name2)
                                 : null
                             )
             );
