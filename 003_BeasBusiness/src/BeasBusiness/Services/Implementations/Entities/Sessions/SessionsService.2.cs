@@ -109,7 +109,26 @@ namespace BeasBusiness.Services.Implementations.Entities.Sessions
             };
 
             beasContext.Sessions.Add(session);
-            await beasContext.SaveChangesAsync();
+            while (true)
+            {
+                try
+                {
+                    await beasContext.SaveChangesAsync();
+                    break;
+                }
+                catch (DbUpdateException)
+                {
+                    // Another create took this id first; take the next free id and insert again.
+                    var idTaken = await beasContext.Sessions
+                        .AsNoTracking()
+                        .AnyAsync(s => s.Id == session.Id);
+                    if (!idTaken) throw;
+
+                    beasContext.Entry(session).State = EntityState.Detached;
+                    session.Id = await GetNextIdAsync();
+                    beasContext.Sessions.Add(session);
+                }
+            }
 
             var mapper = SessionMapper.FromDbToDto.Compile();
             return mapper(session);
