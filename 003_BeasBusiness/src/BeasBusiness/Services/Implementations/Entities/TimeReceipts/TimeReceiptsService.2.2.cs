@@ -62,9 +62,9 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
 
             TimeReceiptScrapDB scrapDb = TimeReceiptMapper.FromScrapDtoToDb(systemNumber, scrapDto);
             scrapDb.ScrapId = scrapId;
-            // A locked description keeps the text the client sent; the catalogue description is
-            // used whenever the reason is not locked or the client sent only blank text.
-            if (reason.LockDescription != 1 || string.IsNullOrWhiteSpace(scrapDb.ScrapReason))
+            // A locked description always takes the catalogue text; an unlocked reason keeps the
+            // text the client sent unless it is blank.
+            if (reason.LockDescription == 1 || string.IsNullOrWhiteSpace(scrapDb.ScrapReason))
             {
                 scrapDb.ScrapReason = reason.Description;
             }
@@ -100,16 +100,15 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
         TimeReceiptDefaultsDto defaults,
         CancellationToken ct)
     {
-        // Rows of type A or W are fetched for the whole routing line regardless of position; other
-        // rows only when their PosId matches LineNumber2, and those are then dropped by both
-        // filters below.
+        // Only rows of type A or W whose PosId matches LineNumber2 are fetched; the filters below
+        // split them by type.
         var candidates =
             await beasContext.WorkOrderRoutingTools.AsNoTracking()
                 .Where(w =>
                     w.DocEntry == defaults.DocEntry &&
                     w.LineNumber == defaults.LineNumber &&
-                    (w.PosId == defaults.LineNumber2 ||
-                     w.ResourceType == "A" ||
+                    w.PosId == defaults.LineNumber2 &&
+                    (w.ResourceType == "A" ||
                      w.ResourceType == "W"))
                 .OrderBy(w => w.SortPosition)
                 .Select(w => new

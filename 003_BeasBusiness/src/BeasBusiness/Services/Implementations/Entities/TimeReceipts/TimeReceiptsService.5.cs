@@ -60,9 +60,9 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
             TimeReceiptScrapDB db = TimeReceiptMapper.FromScrapDtoToDb(systemNumber, line);
             // Stores the trimmed code in place of the mapper's value.
             db.ScrapId = code;
-            // The line keeps its own text only when the reason is locked (LockDescription 1) and
-            // the text is non-blank; otherwise the master data description replaces it.
-            if (reason.LockDescription != 1 || string.IsNullOrWhiteSpace(db.ScrapReason))
+            // A locked reason (LockDescription 1) always takes the master data description; an
+            // unlocked one keeps the line's own text unless it is blank.
+            if (reason.LockDescription == 1 || string.IsNullOrWhiteSpace(db.ScrapReason))
                 db.ScrapReason = reason.Description;
             // Only reasons flagged CheckQuantity 1 add to the sum compared against the receipt
             // total.
