@@ -79,10 +79,10 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
         // make ToDictionary throw, and later duplicates are ignored.
         var headerByScrap =
             headerRows
-                .GroupBy(x => new { x.ScrapId, x.LineId })
+                .GroupBy(x => new { ScrapId = x.ScrapId.Trim(), x.LineId })
                 .Select(g => g.First())
                 .ToDictionary(
-                    x => new { x.ScrapId, x.LineId },
+                    x => new { ScrapId = x.ScrapId.Trim(), x.LineId },
                     x => x);
 
         // View rows are sorted by ScrapReportNo descending before grouping, so for each Id and
@@ -101,8 +101,8 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
 
         foreach (var scrap in scrapLines)
         {
-            // The scrap id is trimmed before lookup, so the key only matches header rows whose
-            // ScrapId is stored without padding; untrimmed header values will never match.
+            // The scrap id is trimmed before lookup, matching the trimmed ScrapId keys of the
+            // header rows.
             var scrapKey = new { ScrapId = scrap.ScrapId.Trim(), LineId = scrap.WorkCodeLine };
             if (!headerByScrap.TryGetValue(scrapKey, out var headerMatch))
                 continue;
