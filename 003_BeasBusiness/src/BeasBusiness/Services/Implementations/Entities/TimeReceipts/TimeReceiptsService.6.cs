@@ -62,7 +62,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts
                 .ToList();
 
             // Keys are trimmed so padded codes group together; several lines for one item and
-            // warehouse yield only the first line's per-unit quantity, not a sum.
+            // warehouse have their per-unit quantities summed.
             var requirements = withWarehouse
                 .GroupBy(l => (ItemCode: l.ItemCode.Trim(), Warehouse: l.WarehouseCode!.Trim()))
                 .Select(g => new
@@ -71,7 +71,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts
                     ItemName = g.First().ItemName,
                     Warehouse = g.Key.Warehouse,
                     WarehouseUnit = g.First().WarehouseUnit,
-                    Requirement = g.First().PerUnit * baseQuantity
+                    Requirement = g.Sum(l => l.PerUnit) * baseQuantity
                 })
                 .ToList();
 
