@@ -89,7 +89,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts
             {
                 if (group.ResourcePosId == 0)
                 {
-                    var routing = routings.FirstOrDefault(r => r.PosId == group.PosId);
+                    var routing = routings.FirstOrDefault(r => r.LineNumber == group.BelposId && r.PosId == group.PosId);
                     if (routing != null)
                     {
                         routing.ActualTime = group.LastTime;
@@ -103,7 +103,7 @@ namespace BeasBusiness.Services.Implementations.Entities.TimeReceipts
                 }
                 else
                 {
-                    var tool = tuPas.FirstOrDefault(t => t.PosId == group.ResourcePosId);
+                    var tool = tuPas.FirstOrDefault(t => t.LineNumber == group.BelposId && t.PosId == group.ResourcePosId);
                     if (tool != null)
                     {
                         tool.ReceiptCount = group.Count;
