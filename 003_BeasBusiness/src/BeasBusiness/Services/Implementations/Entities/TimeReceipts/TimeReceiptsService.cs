@@ -278,7 +278,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
         db.Abgkz = closeEntry;
         // Local time, matching the other timestamps written in this service.
         db.ModifiedTimestamp = DateTime.Now;
-        db.ModifiedUser = currentUser;
+        db.ModifiedUser = ToAuditUser(currentUser);
 
         // Scrap rows + sums together — never a half-applied update. A
         // non-relational provider simply skips the transaction.
