@@ -141,6 +141,18 @@ public class EntityRulesN_ZTests
         Assert.Null(await service.GetByKeyAsync("TENT"));
     }
 
+    [Fact]
+    public async Task A_batch_saves_new_udf_settings_under_the_entity_it_is_sent_for()
+    {
+        await using var c = await Company.OpenAsync();
+
+        var saved = await new UdfConfigsService(c.Db).BatchSaveAsync("TENT",
+            [new UdfConfigDto { Code = "", Name = "", EntityName = "", FieldName = "UDF2", Label = "Size" }]);
+
+        Assert.Equal("Size", Assert.Single(saved, s => s.FieldName == "UDF2").Label);
+        Assert.True(await c.Db.UdfConfigs.AnyAsync(u => u.EntityName == "TENT" && u.FieldName == "UDF2"));
+    }
+
     /// <summary>The demo company's BeasDbContext inside a transaction that is rolled back on dispose.</summary>
     private sealed class Company : IAsyncDisposable
     {

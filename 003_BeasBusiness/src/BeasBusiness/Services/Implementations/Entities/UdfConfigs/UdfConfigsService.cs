@@ -169,12 +169,10 @@ namespace BeasBusiness.Services.Implementations.Entities.UdfConfigs
                 }
                 else
                 {
-                    // The row's entity comes from each item, not from the entityName argument, so
-                    // an item for another entity is saved under that entity and is missing from
-                    // the returned list.
+                    // The row's entity comes from the entityName argument, not from each item.
                     beasContext.UdfConfigs.Add(new UdfConfigDB
                     {
-                        EntityName = config.EntityName.Trim(),
+                        EntityName = entityName,
                         FieldName = config.FieldName.Trim(),
                         Label = config.Label,
                         Visible = config.Visible,
