@@ -104,8 +104,9 @@ namespace BeasBusiness.Services.Implementations.Entities.WoReservations
                 throw new KeyNotFoundException($"Reservation with DocEntry '{docEntry}' and LineNumber '{lineNumber}' not found.");
 
             // CreatedBy is trimmed before comparing, so padded values still count as BEAS rows.
-            // Any other type or creator is refused, never silently skipped.
-            if (reservation.ReservationType != ReservationTypeStock || (reservation.CreatedBy ?? "").Trim() != BeasCreator)
+            // Any other type, creator or base type is refused, never silently skipped.
+            if (reservation.ReservationType != ReservationTypeStock || (reservation.CreatedBy ?? "").Trim() != BeasCreator
+                || (reservation.BaseType ?? "").Trim() != WorkOrderBaseType)
                 throw new InvalidOperationException("Only BEAS reservations can be deleted.");
 
             beasContext.Reservations.Remove(reservation);
