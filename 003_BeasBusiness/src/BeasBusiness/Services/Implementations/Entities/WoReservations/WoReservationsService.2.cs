@@ -256,10 +256,11 @@ namespace BeasBusiness.Services.Implementations.Entities.WoReservations
             var bin = (request.BinCode ?? "").Trim();
             var rfid = (request.Rfid ?? "").Trim();
 
-            // The match is on DistNumber, not SysNumber, and not on CreatedBy. When several rows
-            // match, the oldest DocEntry and LineNumber wins.
+            // The match is on DistNumber, not SysNumber, and only BEAS rows, which delete accepts,
+            // are merged into. When several rows match, the oldest DocEntry and LineNumber wins.
             return beasContext.Reservations
                 .Where(r => r.ReservationType == ReservationTypeStock
+                    && (r.CreatedBy ?? "").Trim() == BeasCreator
                     && r.ItemCode == request.ItemCode
                     && r.WarehouseCode == request.WarehouseCode
                     && (r.DistNumber ?? "") == carrier.DistNumber

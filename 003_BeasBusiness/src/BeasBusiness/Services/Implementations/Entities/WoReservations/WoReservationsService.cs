@@ -377,6 +377,7 @@ public class WoReservationsService : IWoReservationsRepository
         return beasContext.Reservations
             .Where(r =>
                 r.ReservationType == ReservationTypeStock
+                && (r.CreatedBy ?? "").Trim() == BeasCreator
                 && r.ItemCode == request.ItemCode
                 && r.WarehouseCode == request.WarehouseCode
                 && (r.DistNumber ?? "") == carrier.DistNumber
