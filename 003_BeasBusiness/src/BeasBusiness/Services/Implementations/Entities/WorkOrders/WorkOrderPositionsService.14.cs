@@ -23,30 +23,30 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         /// Null when the line is not tied to a posted document number; deconstructing callers must
         /// handle a null here.
         /// </summary>
-        public int? DocNum { get; init; }
-        public int LineNum { get; init; }
-        public int VisOrder { get; init; }
-        public string CardCode { get; init; }
-        public string CardName { get; init; }
+        public int? DocNum { get; init; } = DocNum;
+        public int LineNum { get; init; } = LineNum;
+        public int VisOrder { get; init; } = VisOrder;
+        public string CardCode { get; init; } = CardCode;
+        public string CardName { get; init; } = CardName;
         /// <summary>
         /// Null together with DocNum in the shown summary, so sort or filter on it only after a
         /// null check.
         /// </summary>
-        public DateTime? DocDate { get; init; }
-        public decimal? Quantity { get; init; }
-        public string LineStatus { get; init; }
+        public DateTime? DocDate { get; init; } = DocDate;
+        public decimal? Quantity { get; init; } = Quantity;
+        public string LineStatus { get; init; } = LineStatus;
         /// <summary>
         /// BaseType, BaseEntry and BaseLine are all nullable, so a line can exist without any base
         /// document link.
         /// </summary>
-        public int? BaseType { get; init; }
-        public int? BaseEntry { get; init; }
-        public int? BaseLine { get; init; }
+        public int? BaseType { get; init; } = BaseType;
+        public int? BaseEntry { get; init; } = BaseEntry;
+        public int? BaseLine { get; init; } = BaseLine;
         /// <summary>
         /// Nullable, so any quantity conversion using it has to choose its own fallback when it is
         /// missing.
         /// </summary>
-        public decimal? UnitsPerQuantity { get; init; }
+        public decimal? UnitsPerQuantity { get; init; } = UnitsPerQuantity;
 
         /// <summary>
         /// The order of these out parameters sets positional deconstruction; inserting or
