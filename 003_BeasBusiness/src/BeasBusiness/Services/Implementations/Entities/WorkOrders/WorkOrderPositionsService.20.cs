@@ -171,8 +171,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     // positions and the summary are written.
                     await _db.SaveChangesAsync(ct);
                     // Records the DocEntry so the catch block can delete MES rows. Cleanup removes
-                    // every MES document and position with this DocEntry, not only this
-                    // DocumentId.
+                    // the MES document and positions with this DocEntry and this DocumentId.
                     createdPersistentDocuments.Add(workOrder.DocEntry);
 
                     // The lookup set joins the explosion's valid positions with the raw-material
@@ -414,16 +413,19 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     // Distinct stops the same DocEntry, which may be added twice, from being
                     // cleaned twice.
                     var distinctDocEntries = createdPersistentDocuments.Distinct().ToList();
+                    // Pending changes from the failed unit must not be flushed by the cleanup save.
+                    _db.ChangeTracker.Clear();
                     _logger.LogWarning("Possible persistent state written before atomic rollback. DocEntries: {DocEntries}", string.Join(",", distinctDocEntries));
 
                     foreach (var docToClean in distinctDocEntries)
                     {
                         try
                         {
-                            var orphanRows = await _db.MesDocumentPositionsDB.Where(x => x.DocEntry == docToClean).ToListAsync();
+                            var cleanupDocumentId = $"{docToClean}-{lineNumber}";
+                            var orphanRows = await _db.MesDocumentPositionsDB.Where(x => x.DocEntry == docToClean && x.DocumentId == cleanupDocumentId).ToListAsync();
                             if (orphanRows.Count > 0) _db.MesDocumentPositionsDB.RemoveRange(orphanRows);
 
-                            var orphanDoc = await _db.MesDocumentsDB.FirstOrDefaultAsync(x => x.DocEntry == docToClean);
+                            var orphanDoc = await _db.MesDocumentsDB.FirstOrDefaultAsync(x => x.DocEntry == docToClean && x.DocumentId == cleanupDocumentId);
                             if (orphanDoc != null) _db.MesDocumentsDB.Remove(orphanDoc);
                         }
                         catch(Exception cleanupEx)
