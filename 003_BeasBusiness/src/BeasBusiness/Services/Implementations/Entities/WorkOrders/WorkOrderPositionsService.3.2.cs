@@ -32,11 +32,13 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // Same booking condition as above, narrowed to items in groups 103, 117 or 124. When this
         // is true, HasChildAndNotInvoiceToHour is also true.
+        var invoiceToHourItemCodes = await sapDb.OITM.AsNoTracking().Where(__ =>
+            __.ItmsGrpCod == 103 ||
+            __.ItmsGrpCod == 117 || __.ItmsGrpCod == 124).Select(__ => __.ItemCode).ToListAsync(ct);
         var hasChildAndInvoiceToHour = await beasDb.RcpTimes.AsNoTracking().AnyAsync(_ =>
             _.DocEntry == docEntry && _.LineNum == lineNumber &&
-            (_.MrpItemType == "S" || _.RecType == 2 && _.WoitemId == null) && sapDb.OITM.AsNoTracking().Where(__ =>
-                __.ItmsGrpCod == 103 ||
-                __.ItmsGrpCod == 117 || __.ItmsGrpCod == 124).Select(__ => __.ItemCode).Contains(_.ItemCode), ct);
+            (_.MrpItemType == "S" || _.RecType == 2 && _.WoitemId == null) &&
+            invoiceToHourItemCodes.Contains(_.ItemCode), ct);
 
         // Needs at least one detail row with a batch number. When this is true,
         // HasNormalTransactions is also true.
@@ -49,14 +51,16 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
 
         // Only the first detail row's item code is tested. The group list adds 129 and 107 to the
         // three groups used for bookings.
+        var realTransactionItemCodes = await sapDb.OITM.AsNoTracking().Where(__ => __.ItmsGrpCod == 103 || __.ItmsGrpCod == 117 ||
+                                                                                  __.ItmsGrpCod == 124 || __.ItmsGrpCod == 129 ||
+                                                                                  __.ItmsGrpCod == 107).Select(__ => __.ItemCode)
+            .ToListAsync(ct);
         var hasRealTransactions =
             await beasDb.TransactionsMasters.AsNoTracking()
                 .AnyAsync(_ =>
                         _.TransactionType == "PobranieZasobowDoProdukcji" && _.OrderWorkId == docEntry &&
                         _.OrderWorkLineNr == lineNumber &&
-                        sapDb.OITM.AsNoTracking().Where(__ => __.ItmsGrpCod == 103 || __.ItmsGrpCod == 117 ||
-                                                              __.ItmsGrpCod == 124 || __.ItmsGrpCod == 129 ||
-                                                              __.ItmsGrpCod == 107).Select(__ => __.ItemCode)
+                        realTransactionItemCodes
                             .Contains(_.TransactionsDetails.FirstOrDefault().ItemCode), ct);
 
         return new WorkOrderPositionDeleteCheckDto
