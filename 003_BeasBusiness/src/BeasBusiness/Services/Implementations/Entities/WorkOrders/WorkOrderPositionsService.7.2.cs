@@ -181,13 +181,15 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             .ExecuteUpdateAsync(s => s
               .SetProperty(x => x.PrintFlag, "N")
               .SetProperty(x => x.PrintDate, (DateTime?)null));
+
+        await beasContext.Entry(position).ReloadAsync();
       }
 
       // This runs after all saves, so the follow-ups see the stored quantities.
       await RunQuantityChangeFollowUpsAsync(docEntry, quantityChanged);
 
-      // The result is mapped from the tracked entity, which holds the values assigned in this
-      // method.
+      // The result is mapped from the tracked entity, which holds the stored values of this
+      // position.
       var result = WorkOrderPositionMapper.FromDbToDto.Compile().Invoke(position);
       // The entity stores only the task UID, so the task number is looked up again for the DTO.
       result.ProjectTask = await GetTaskNumberAsync(position.ProjectTaskUid);
