@@ -273,6 +273,8 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 // The header has to be flushed here, because the runner links its rows to the
                 // saved header.
                 await beasContext.SaveChangesAsync(ct);
+                if (transaction is not null)
+                    await transaction.CreateSavepointAsync("BeforeDispatch", ct);
                 // dispatch commits through the same database transaction, so it must run
                 // only after the header that it links to is saved here.
                 BeasBusiness.Others.WorkOrders.DispatchOutcome dispatched;
@@ -297,14 +299,13 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     };
                 }
 
-                // The commit happens only when dispatch scheduled the order. A refusal or a
-                // timeout rolls back the whole transaction, and that includes the header, BOM,
-                // routing lines and journal saved above. The result below still reports
-                // WorkOrderCreated = true.
-                if (dispatched.Scheduled && transaction is not null)
+                // A refusal or a timeout rolls back only the dispatch writes. The header, BOM,
+                // routing lines and journal saved above are committed in every case, so the
+                // result below reports WorkOrderCreated = true.
+                if (!dispatched.Scheduled && transaction is not null)
+                    await transaction.RollbackToSavepointAsync("BeforeDispatch", ct);
+                if (transaction is not null)
                     await transaction.CommitAsync(ct);
-                else if (transaction is not null)
-                    await transaction.RollbackAsync(ct);
 
                 logger.LogInformation("Work order {DocEntry} taken over from calculation {CalculationId}: {Lines} line(s), cost {Cost}, start {Start}, end {End}, scheduling {Scheduling}",
                     docEntry, request.PrecalculationId, built.RoutingLines.Count, result.ManualTotalCosts, result.StartDate, result.EndDate,
@@ -416,7 +417,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             // The comparison has to be translated by the provider. The list is ordered by code and
             // newest ValidFrom first, so the current account comes first for each code.
             var glAccounts = await beasContext.GlAccounts.AsNoTracking()
-                .Where(account => string.Equals(account.DocumentNumberType, "L", StringComparison.OrdinalIgnoreCase))
+                .Where(account => account.DocumentNumberType == "L" || account.DocumentNumberType == "l")
                 .OrderBy(account => account.Code)
                 .ThenByDescending(account => account.ValidFrom)
                 .ToListAsync(ct);
