@@ -78,6 +78,8 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                         bookedTimesExist = (abortedNow || !notDispatched) && !hasProject && !closed
                             && (inactiveItems.Any() || bookedTimes.Any()),
                         hasOpenReceipts = abortedNow && !closed && openTimeReceipts.Any(),
+                        startDateApplies = notDispatched && !abortedNow && !closed && tt != null && tt.IgnoreDatesFrom == null && !hasReservation,
+                        endDateApplies = notDispatched && !abortedNow && !closed && tt != null && tt.IgnoreDatesFromBackwards == null && !hasReservation,
                         startDate = notDispatched && !abortedNow && !closed && tt != null && tt.IgnoreDatesFrom == null && !hasReservation
                             ? (wo.StartDate ?? ((DateTime?)null)) : null,
                         endDate = notDispatched && !abortedNow && !closed && tt != null && tt.IgnoreDatesFromBackwards == null && !hasReservation
@@ -115,11 +117,10 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             if (openTimes) issues.Add(ResourceMessage.Get("WorkOrderDispatchOpenTimes").Value);
             if (bookedTimesExist) issues.Add(ResourceMessage.Get("WorkOrderDispatchBookedTimes").Value);
             if (hasOpenReceipts) issues.Add(ResourceMessage.Get("WorkOrderDispatchOpenReceipts").Value);
-            // A null date means either that the date is missing or that the date check did not
-            // apply. Both cases produce the same message, so a closed or released order always
-            // reports a missing start and end date.
-            if (startDate == null) issues.Add(ResourceMessage.Get("WorkOrderDispatchMissingStartDate").Value);
-            if (endDate == null) issues.Add(ResourceMessage.Get("WorkOrderDispatchMissingEndDate").Value);
+            // A null date is reported as missing only when the date check applied, so a closed or
+            // released order is not reported as missing its start and end date.
+            if (check.startDateApplies && startDate == null) issues.Add(ResourceMessage.Get("WorkOrderDispatchMissingStartDate").Value);
+            if (check.endDateApplies && endDate == null) issues.Add(ResourceMessage.Get("WorkOrderDispatchMissingEndDate").Value);
             if (abortedReservationCount != null)
                 issues.Add(ResourceMessage.Get("WorkOrderDispatchReservationsPresent", $"{abortedReservationCount}").Value);
             if (notDispatchedReservationCount != null)
@@ -201,11 +202,9 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 .Where(i => itemCodes.Contains(i.ItemCode))
                 .Select(i => new { i.ItemCode, i.SetGlAccountsBy, i.ItemsGroupCode })
                 .ToListAsync(ct);
-            // Every code queried here comes from enteredOtherwise, so in practice the final
-            // condition excludes every item. The other tests only flag items whose accounts are
-            // set by "M" with no item group.
+            // Flags items whose accounts are set by "M" with no item group.
             var offendingItemCodes = items
-                .Where(i => i.SetGlAccountsBy == "M" && i.ItemsGroupCode == null && !enteredOtherwise.Contains(i.ItemCode.Trim()))
+                .Where(i => i.SetGlAccountsBy == "M" && i.ItemsGroupCode == null)
                 .Select(i => i.ItemCode.Trim()).ToList();
 
             // Selects items whose entered input unit differs from their stock unit, because those
