@@ -313,11 +313,12 @@ public partial class AuthService : IAuthRepository
     {
         try
         {
-            // The connection comes from EF and is opened here but never closed in this method. A
-            // later OpenAsync on the same connection would throw, which this catch turns into
-            // null.
+            // The connection comes from EF and is opened here but never closed in this method. It
+            // is opened only when it is not already open, so a connection left open earlier is
+            // shared.
             var connection = beasContext.Database.GetDbConnection();
-            await connection.OpenAsync();
+            if (connection.State != global::System.Data.ConnectionState.Open)
+                await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
 
