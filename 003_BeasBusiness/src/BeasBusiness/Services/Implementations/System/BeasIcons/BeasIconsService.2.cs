@@ -126,6 +126,8 @@ public class BeasIconsService : IBeasIconsRepository
         var bmpDir = await EnsureBmpDirectoryAsync();
         var filePath = Path.GetFullPath(Path.Combine(bmpDir, fileName));
         var baseDir = Path.GetFullPath(bmpDir);
+        if (!Path.EndsInDirectorySeparator(baseDir))
+            baseDir += Path.DirectorySeparatorChar;
         // A resolved path that does not start with the base directory is rejected.
         if (!filePath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
             return null;
