@@ -25,12 +25,12 @@ public class AvailableToPromiseService(ILegacyApiClient legacyApiClient, BeasDbC
 
     public async Task<string> GetAnalysisAsync(AvailableToPromiseQuery query, CancellationToken ct)
     {
-        // String arguments are quoted and escaped; Quantity is inserted with the current culture's
-        // formatting, so a decimal may be written with a comma separator.
+        // String arguments are quoted and escaped; Quantity is inserted with invariant culture
+        // formatting.
         var url = $"/odata4/MRP/CalculateATP(" +
             $"\"{Uri.EscapeDataString(query.ItemCode)}\"," +
             $"\"{Uri.EscapeDataString(query.Version)}\"," +
-            $"{query.Quantity}," +
+            $"{Convert.ToString(query.Quantity, global::System.Globalization.CultureInfo.InvariantCulture)}," +
             $"\"{Uri.EscapeDataString(query.Warehouse)}\"," +
             $"\"{Uri.EscapeDataString(query.Variant)}\")";
 

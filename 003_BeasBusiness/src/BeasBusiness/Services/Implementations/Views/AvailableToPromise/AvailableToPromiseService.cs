@@ -31,12 +31,12 @@ public class AvailableToPromiseService(
     public async Task<string> GetAnalysisAsync(
         AvailableToPromiseQuery query, CancellationToken ct)
     {
-        // Text arguments are escaped and double-quoted; Quantity is inserted with the current
-        // culture's formatting and no quoting.
+        // Text arguments are escaped and double-quoted; Quantity is inserted with invariant
+        // culture formatting and no quoting.
         var path =
             $"/odata4/MRP/CalculateATP(" +
             $"\"{Uri.EscapeDataString(query.ItemCode)}\"," +
-            $"\"{Uri.EscapeDataString(query.Version)}\",{query.Quantity}," +
+            $"\"{Uri.EscapeDataString(query.Version)}\",{Convert.ToString(query.Quantity, global::System.Globalization.CultureInfo.InvariantCulture)}," +
             $"\"{Uri.EscapeDataString(query.Warehouse)}\"," +
             $"\"{Uri.EscapeDataString(query.Variant)}\")";
 
