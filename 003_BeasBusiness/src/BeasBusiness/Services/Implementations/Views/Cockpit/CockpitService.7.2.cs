@@ -34,7 +34,7 @@ public partial class CockpitService : ICockpitRepository
         // GoodsReceiptLine ← GoodsReceipt: both come from the same
         // DbContext, so a single server-side join is possible.
         // AsNoTracking: these are read-only query rows.
-        // Filter: WoId != null  AND  WoOperationId != 0  AND
+        // Filter: WoId != null  AND  WoOperationId == 0  AND
         //         Canceled != 'Y'  AND  DocDate is in the requested range.
         // Projection keeps only DocDate (grouping key) and Quantity (sum target).
         // ----------------------------------------------------------------
@@ -47,7 +47,7 @@ public partial class CockpitService : ICockpitRepository
                 (l, h) => new { l, h })
             .Where(t =>
                 t.l.WoId != null
-                && t.l.WoOperationId != 0
+                && t.l.WoOperationId == 0
                 && t.h.Canceled != "Y"
                 && t.h.DocDate != null
                 && t.h.DocDate >= firstWeekStart
