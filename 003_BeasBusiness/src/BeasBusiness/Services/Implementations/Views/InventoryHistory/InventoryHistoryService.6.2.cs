@@ -23,19 +23,19 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
             {
                 var baseQuery = BuildMrpDetailsQuery(itemCode, mrpId);
 
-                var filteredQuery = Formatters.BuildFilter(baseQuery, gridQuery.Filter, MrpDetailsMap);
-                var sortedQuery = Formatters.BuildSort(filteredQuery, gridQuery.Sort, MrpDetailsMap);
+                var filteredQuery = gridQuery == null ? baseQuery : Formatters.BuildFilter(baseQuery, gridQuery.Filter, MrpDetailsMap);
+                var sortedQuery = gridQuery == null ? filteredQuery : Formatters.BuildSort(filteredQuery, gridQuery.Sort, MrpDetailsMap);
 
                 // With no sort from the grid, Position gives a fixed order, so Skip/Take return
                 // stable pages.
-                if (gridQuery.Sort == null || gridQuery.Sort.Count == 0)
+                if (gridQuery?.Sort == null || gridQuery.Sort.Count == 0)
                     sortedQuery = sortedQuery.OrderBy(x => x.Position);
 
                 // Page is 1-based: page 2 with MaxToShow 25 skips 25 rows and takes the next 25.
                 // Page 0 would give a negative skip.
-                var skip = (gridQuery.Page - 1) * gridQuery.MaxToShow;
-                var take = gridQuery.MaxToShow;
-                var pagedRows = sortedQuery.Skip(skip).Take(take);
+                var skip = gridQuery == null ? 0 : (gridQuery.Page - 1) * gridQuery.MaxToShow;
+                var take = gridQuery?.MaxToShow;
+                var pagedRows = take == null ? sortedQuery : sortedQuery.Skip(skip).Take(take.Value);
 
                 // Null quantities become 0 in the DTO, so callers never see null amounts.
                 var result = await pagedRows.Select(x => new MrpDetailDto
@@ -97,17 +97,17 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
             // Unlike the MRP query, errors here are not caught and reach the caller.
             var baseQuery = BuildProductionOrdersQuery(itemCode);
 
-            var filteredQuery = Formatters.BuildFilter(baseQuery, gridQuery.Filter, ProductionOrdersMap);
-            var sortedQuery = Formatters.BuildSort(filteredQuery, gridQuery.Sort, ProductionOrdersMap);
+            var filteredQuery = gridQuery == null ? baseQuery : Formatters.BuildFilter(baseQuery, gridQuery.Filter, ProductionOrdersMap);
+            var sortedQuery = gridQuery == null ? filteredQuery : Formatters.BuildSort(filteredQuery, gridQuery.Sort, ProductionOrdersMap);
 
             // With no sort from the grid, the latest due dates come first, and paging has a fixed
             // order.
-            if (gridQuery.Sort == null || gridQuery.Sort.Count == 0)
+            if (gridQuery?.Sort == null || gridQuery.Sort.Count == 0)
                 sortedQuery = sortedQuery.OrderByDescending(x => x.DueDate);
 
-            var skip = (gridQuery.Page - 1) * gridQuery.MaxToShow;
-            var take = gridQuery.MaxToShow;
-            var pagedRows = sortedQuery.Skip(skip).Take(take);
+            var skip = gridQuery == null ? 0 : (gridQuery.Page - 1) * gridQuery.MaxToShow;
+            var take = gridQuery?.MaxToShow;
+            var pagedRows = take == null ? sortedQuery : sortedQuery.Skip(skip).Take(take.Value);
 
             var result = await pagedRows.Select(x => new ProductionOrderSummaryDto
             {
