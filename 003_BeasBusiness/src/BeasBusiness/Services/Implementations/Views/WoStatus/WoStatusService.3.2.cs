@@ -208,6 +208,7 @@ public partial class WoStatusService : IWoStatusRepository
     // Stock rows for one item code repeat the line.
     var q =
       from so in ctx.SalesOrder
+      where so.DocNum == soNumber
       join x in ctx.SoLink on new { so.DocNum, so.DocEntry } equals new { x.DocNum, x.DocEntry }
       join si in ctx.SalesOrderItem on x.TargetDocEntry equals si.DocEntry
       join s in ctx.Stock on si.ItemCode equals s.ItemCode
