@@ -130,7 +130,7 @@ public partial class WoStatusService : IWoStatusRepository
                 {
                     DocEntry = wo.DocEntry,
                     LineNumber = prodLine.LineNumber,
-                    ItemPlt = item.NumInBuy,
+                    ItemPlt = (int?)item.NumInBuy ?? 0,
                     ScannedPlt = (int?)compPlt.QrCnt ?? 0,
                     ExtraPlt = 0
                 }).ToListAsync(cancellationToken: cancellationToken);
@@ -195,7 +195,8 @@ public partial class WoStatusService : IWoStatusRepository
                     batch.ItemCode,
                     batch.WhsCode,
                     batch.ObjType
-                }
+                } into batchGroup
+            from batch in batchGroup.DefaultIfEmpty()
             join so in _beasContext.SalesOrders on wo.OriginNum equals so.DocNum into soGroup
             from so in soGroup.DefaultIfEmpty()
             join bp in _beasContext.Customers on so.CardCode equals bp.CardCode into bpGroup
@@ -219,7 +220,8 @@ public partial class WoStatusService : IWoStatusRepository
                 DocNum = so.DocNum,
                 Row = wo.DocEntry,
                 CardName = bp.CardName ?? "",
-                DeliveryDate = DateTime.Now,
+                CardCode = so == null ? "" : so.CardCode,
+                DeliveryDate = deliveryDate,
                 Pallet = batch == null ? 0 : batch.AllTo - batch.AllFrom + 1,
                 Checkby = checkedUser.FirstName ?? "",
                 Status = wo.Status,
