@@ -67,14 +67,15 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
                         break;
                     case 0:
                         // Status 0 has no existence check, so a line without master steps matches.
-                        // A line whose steps are all InWork 1, Closed 0 also matches.
+                        // A line with any step at (2,0), (2,1) or (1,0) does not match.
                         statusExpression = x =>
                             ctx.WorkOrderRoutingStatus.Count(r =>
                                 r.PositionType == MasterPositionType &&
                                 r.DocEntry == x.Pos.DocEntry &&
                                 r.LineNumber == x.Pos.LineNumber &&
-                                r.InWork == 2 &&
-                                r.Closed == 0) == 0;
+                                ((r.InWork == 2 && r.Closed == 0) ||
+                                 (r.InWork == 2 && r.Closed == 1) ||
+                                 (r.InWork == 1 && r.Closed == 0))) == 0;
                         break;
                     default:
                         statusExpression = null;
