@@ -93,9 +93,9 @@ public static class CustomFieldEntityRegistry
 
     /// <summary>
     /// Misses are cached too, as null, so an unsupported name scans the assembly only once; names
-    /// match ignoring case.
+    /// match case-sensitively, like the type-name lookup.
     /// </summary>
-    private static readonly ConcurrentDictionary<string, Type?> Cache = new(StringComparer.OrdinalIgnoreCase);
+    private static readonly ConcurrentDictionary<string, Type?> Cache = new(StringComparer.Ordinal);
 
     /// <summary>Whether the entity resolves to a clr type.</summary>
     public static bool IsSupported(string entityName) => ResolveClrType(entityName) != null;

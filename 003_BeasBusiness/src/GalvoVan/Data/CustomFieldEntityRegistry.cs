@@ -78,10 +78,10 @@ namespace BeasBusiness.Data
             };
 
         /// <summary>
-        /// Also caches null results, so an unknown name scans the assembly only once; keys ignore
-        /// case to match Aliases.
+        /// Also caches null results, so an unknown name scans the assembly only once; keys are
+        /// case-sensitive to match the ordinal type-name lookup.
         /// </summary>
-        private static readonly ConcurrentDictionary<string, Type?> Cache = new ConcurrentDictionary<string, Type?>(StringComparer.OrdinalIgnoreCase);
+        private static readonly ConcurrentDictionary<string, Type?> Cache = new ConcurrentDictionary<string, Type?>(StringComparer.Ordinal);
 
         /// <summary>
         /// An entity counts as supported exactly when a matching "...DB" class exists, whether or
