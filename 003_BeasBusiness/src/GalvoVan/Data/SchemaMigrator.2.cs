@@ -179,6 +179,7 @@ END";
                 continue;
             }
             await ApplyMigrationAsync(m, dialect, ct);
+            appliedRows[m.Version] = m.Checksum;
         }
     }
 

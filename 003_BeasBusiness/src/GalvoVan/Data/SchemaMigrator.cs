@@ -165,6 +165,7 @@ END";
             }
 
             await ApplyMigrationAsync(m, dialect, ct);
+            applied[m.Version] = m.Checksum;
         }
     }
 
