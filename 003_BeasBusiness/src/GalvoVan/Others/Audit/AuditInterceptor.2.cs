@@ -180,6 +180,8 @@ public sealed class AuditInterceptor : SaveChangesInterceptor
         // phase ran, so stale entries are not written later.
         if (pending.Count > 0)
             Scratchpad.AddOrUpdate(db, pending);
+        else
+            Scratchpad.Remove(db);
 
         return result;
     }
