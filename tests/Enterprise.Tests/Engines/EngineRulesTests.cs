@@ -98,6 +98,28 @@ public class EngineRulesTests
     }
 
     [Fact]
+    public async Task A_failed_save_leaves_no_audit_record_for_a_later_save()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        var configs = scope.ServiceProvider.GetRequiredService<AuditConfigsService>();
+        await using var tx = await db.Database.BeginTransactionAsync();
+        await configs.EnsureRegistryEntriesAsync();
+        await configs.UpdateAsync("GroupPermission", new() { IsEnabled = true });
+        db.GroupPermissions.Add(new GroupPermissionDB { GroupId = 9912, PermissionCode = "t.audit", Level = "R" });
+        await db.SaveChangesAsync();
+
+        db.ChangeTracker.Clear();
+        db.GroupPermissions.Add(new GroupPermissionDB { GroupId = 9912, PermissionCode = "t.audit", Level = "F" });
+        await Assert.ThrowsAnyAsync<DbUpdateException>(() => db.SaveChangesAsync());
+        db.ChangeTracker.Clear();
+        db.MrpScenarios.Add(new MrpScenarioDB { Id = 9912, Description = "test" });
+        await db.SaveChangesAsync();
+
+        Assert.Equal(1, await db.AuditLogs.CountAsync(l => l.EntityName == "GroupPermission" && l.EntityKey.Contains("9912")));
+    }
+
+    [Fact]
     public async Task The_mrp_dashboard_of_a_scenario_sums_its_demand_by_customer_and_source()
     {
         using var scope = Scope();

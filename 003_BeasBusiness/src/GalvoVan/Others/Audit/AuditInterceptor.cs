@@ -136,6 +136,8 @@ public sealed class AuditInterceptor(
         // Store pending entries on the DbContext scratchpad.
         if (pending.Count > 0)
             Scratchpad.AddOrUpdate(db, pending);
+        else
+            _ = Scratchpad.Remove(db);
 
         return result;
     }
