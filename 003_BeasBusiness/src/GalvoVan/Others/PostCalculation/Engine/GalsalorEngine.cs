@@ -1533,11 +1533,11 @@ internal sealed class GalsalorEngine
                 var plannedMaintenance = Pb.Nz(tool.MaintenanceCost, 0m) / maintenancePer * plannedQuantity;
                 var actualMaintenance = Pb.Nz(tool.MaintenanceCost, 0m) / maintenancePer * usage.Item1;
                 AddCostType(tool.MaintenanceTimeTypeId, plannedMaintenance, plannedMaintenance,
-                        plannedMaintenance / 100m * Pb.Nz(tool.CostTimeTypeMarginalPercent, 0m),
-                        plannedMaintenance / 100m * Pb.Nz(tool.CostTimeTypeFullPercent, 0m), 0m,
+                        plannedMaintenance / 100m * Pb.Nz(tool.MaintenanceTimeTypeMarginalPercent, 0m),
+                        plannedMaintenance / 100m * Pb.Nz(tool.MaintenanceTimeTypeFullPercent, 0m), 0m,
                         actualMaintenance, actualMaintenance,
-                        actualMaintenance / 100m * Pb.Nz(tool.CostTimeTypeMarginalPercent, 0m),
-                        actualMaintenance / 100m * Pb.Nz(tool.CostTimeTypeFullPercent, 0m), 0m);
+                        actualMaintenance / 100m * Pb.Nz(tool.MaintenanceTimeTypeMarginalPercent, 0m),
+                        actualMaintenance / 100m * Pb.Nz(tool.MaintenanceTimeTypeFullPercent, 0m), 0m);
             }
             else if (tool.CostPer == 1m)
             {
@@ -1670,9 +1670,9 @@ internal sealed class GalsalorEngine
         figures.ExternalMarginal += externalSum;
         figures.ProductionFull += externalSum;
         figures.ProductionMarginal += externalSum;
-        AddCostType(timeTypeId, externalSum, externalSum,
-                externalSum / 100m * marginalPercent, externalSum / 100m * fullPercent, 0m,
-                0m, 0m, 0m, 0m, 0m);
+        AddCostType(timeTypeId, 0m, 0m, 0m, 0m, 0m,
+                externalSum, externalSum,
+                externalSum / 100m * marginalPercent, externalSum / 100m * fullPercent, 0m);
 
         // Service purchase orders cost the operation at their price.
         foreach (var service in from p in data.ServicePurchases
@@ -1695,9 +1695,9 @@ internal sealed class GalsalorEngine
             figures.MaterialMarginal += service.Price;
             figures.ExternalFull += service.Price;
             figures.ExternalMarginal += service.Price;
-            AddCostType(timeTypeId, service.Price, service.Price,
-                    service.Price / 100m * marginalPercent, service.Price / 100m * fullPercent, 0m,
-                    0m, 0m, 0m, 0m, 0m);
+            AddCostType(timeTypeId, 0m, 0m, 0m, 0m, 0m,
+                    service.Price, service.Price,
+                    service.Price / 100m * marginalPercent, service.Price / 100m * fullPercent, 0m);
             figures.ProductionFull += service.Price;
             figures.ProductionMarginal += service.Price;
         }
@@ -1875,7 +1875,7 @@ internal sealed class GalsalorEngine
                     previous.SumRange = sumRange;
                 }
             }
-            if (previous != null)
+            if (previous != null && row.Kind <= 999)
             {
                 for (var typ = 1; typ <= 4; typ++)
                 {
@@ -2853,8 +2853,8 @@ internal sealed class GalsalorEngine
                 StructureSort = structureSort.Length > 250
                         ? structureSort[..250] : structureSort,
                 Figures = figures.Copy(),
-                PlannedMaterialSurchargeMarginal = returned.PlannedMaterialSurchargeMarginal,
-                PlannedMaterialSurchargeFull = returned.PlannedMaterialSurchargeFull
+                PlannedMaterialSurchargeMarginal = figures.PlannedMaterialSurchargeMarginal,
+                PlannedMaterialSurchargeFull = figures.PlannedMaterialSurchargeFull
             });
         }
 
