@@ -65,7 +65,7 @@ namespace BeasBusiness.Others.Precalculation.Engine
 
             // Time-type ids are matched lower-cased and trimmed, so "TR " and "tr" add into the
             // same entry.
-            string id = as_timetype_id?.ToLowerInvariant().Trim();
+            string id = as_timetype_id?.ToLowerInvariant().Trim() ?? string.Empty;
             PkTimeType tt = istr_timetype.FirstOrDefault(x => x.TimetypeId == id);
             if (tt == null)
             {
