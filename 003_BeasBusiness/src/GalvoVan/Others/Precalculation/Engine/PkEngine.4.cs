@@ -178,15 +178,18 @@ internal sealed partial class PkEngine
                     }
                     else
                     {
-                        // Bezug 11 uses gross weight in the same way, but without the
-                        // positive-factor check.
-                        zus.GkWert = Pb.Max(
-                            (pos.Dec("st_gewichtbr") / pos.Dec("st_gewicht_umr")) * ic_gewicht_umr * zus.Preis1,
-                            zus.Preis3) / ic_staffelmenge;
+                        // Bezug 11 uses gross weight in the same way. A zero conversion factor
+                        // leaves the values as they were.
+                        if (pos.Dec("st_gewicht_umr") != 0m)
+                        {
+                            zus.GkWert = Pb.Max(
+                                (pos.Dec("st_gewichtbr") / pos.Dec("st_gewicht_umr")) * ic_gewicht_umr * zus.Preis1,
+                                zus.Preis3) / ic_staffelmenge;
 
-                        zus.VkWert = Pb.Max(
-                            (pos.Dec("st_gewichtbr") / pos.Dec("st_gewicht_umr")) * ic_gewicht_umr * zus.Preis2,
-                            zus.Preis4) / ic_staffelmenge;
+                            zus.VkWert = Pb.Max(
+                                (pos.Dec("st_gewichtbr") / pos.Dec("st_gewicht_umr")) * ic_gewicht_umr * zus.Preis2,
+                                zus.Preis4) / ic_staffelmenge;
+                        }
                     }
 
                     zus.GkProzent = 0;
@@ -814,8 +817,12 @@ internal sealed partial class PkEngine
             || pos.Str("st_ke") == "M"
             || Art(al_row) == 100L)
         {
-            cvkgk = (cgesgk + chkgk) / pos.Dec("st_ges_menge_lager");
-            cvkvk = (cgesvk + chkvk) / pos.Dec("st_ges_menge_lager");
+            // With a stock quantity of 0 the unit prices stay at 0.
+            if (pos.Dec("st_ges_menge_lager") != 0m)
+            {
+                cvkgk = (cgesgk + chkgk) / pos.Dec("st_ges_menge_lager");
+                cvkvk = (cgesvk + chkvk) / pos.Dec("st_ges_menge_lager");
+            }
         }
         else
         {
