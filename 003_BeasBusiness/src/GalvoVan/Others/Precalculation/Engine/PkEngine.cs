@@ -236,7 +236,7 @@ internal sealed partial class PkEngine
     {
         var row = dw[al_row];
         bool Step(int n) => ac_menge >= (row.Dec("menge" + n) ?? 0) && row.Dec("preis" + n) is not null && Pb.Nz(row.Dec("menge" + n), 0) > 0;
-        if (Pb.Nz(row.Dec("ordrmulti"), 0) > 0 && ac_menge > 0)
+        if (Pb.Nz(row.Dec("ordrmulti"), 0) > 0 && ac_menge > 0 && ac_menge % row.Dec("ordrmulti")!.Value != 0)
             ac_menge += row.Dec("ordrmulti")!.Value - ac_menge % row.Dec("ordrmulti")!.Value;
 
         // Live prices take precedence over the tiers except in batch costing. They are still asked
