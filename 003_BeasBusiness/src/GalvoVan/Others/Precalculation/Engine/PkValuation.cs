@@ -43,7 +43,7 @@ internal sealed class PkValuation(
 
         // Absent keys and empty settings take the default the call site passes.
         string Setting(string name, string fallback)
-            => setup.TryGetValue(name, out var value) && value is not null ? value : fallback;
+            => setup.TryGetValue(name, out var value) && !string.IsNullOrEmpty(value) ? value : fallback;
 
         // All breaks are cleared before any early return, so a line that is priced again keeps no
         // breaks from an earlier valuation.
@@ -185,7 +185,7 @@ internal sealed class PkValuation(
             else
             {
                 await PriceListAsync(
-                    line, itemCode, priceListNum, valuationSetting, ugpEntry, deliveryDate, ct);
+                    line, itemCode, priceListNum, valuationType, ugpEntry, deliveryDate, ct);
             }
 
             if (line.PurchasePrice > 0) break;
