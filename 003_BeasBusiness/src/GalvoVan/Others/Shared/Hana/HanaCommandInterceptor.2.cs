@@ -16,21 +16,21 @@ namespace BeasBusiness.Others.Shared.Hana
         /// one level of nested parens, such as a function call.
         /// </summary>
         private static readonly Regex CaseLocateAfterEnd = new Regex(
-            @"\(*CASE\s+WHEN\s+.+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*END\s*>\s*0\)*",
+            @"(?<open>\()?CASE\s+WHEN\s+(?:(?!\bCASE\b).)+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*END\s*>\s*0(?(open)\))",
             RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         /// <summary>
         /// Same shape as above, but with "&gt; 0" inside the CASE arm instead of after END.
         /// </summary>
         private static readonly Regex CaseLocateInsideCase = new Regex(
-            @"CASE\s+WHEN\s+.+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*>\s*0\s*END",
+            @"CASE\s+WHEN\s+(?:(?!\bCASE\b).)+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*>\s*0\s*END",
             RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         /// <summary>
         /// Prefix test variant: LOCATE(...) = 1 inside the CASE, reduced to "LOCATE(a, :p) = 1".
         /// </summary>
         private static readonly Regex CaseLocateEqualsInsideCase = new Regex(
-            @"CASE\s+WHEN\s+.+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*=\s*1\s*END",
+            @"CASE\s+WHEN\s+(?:(?!\bCASE\b).)+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*=\s*1\s*END",
             RegexOptions.IgnoreCase | RegexOptions.Compiled);
         /// <summary>
         /// The first argument stops at the first comma and the second at the first ')', so
@@ -219,14 +219,13 @@ namespace BeasBusiness.Others.Shared.Hana
             {
                 if (value is bool b)
                 {
-                    // Plain text replace: a parameter named p1 also matches inside ":p10".
-                    // Parameter order therefore affects the result.
+                    // Whole-name replace: a parameter named p1 does not match inside ":p10".
                     var token = ":" + name;
                     if (sql.Contains(token, StringComparison.Ordinal))
                     {
                         // The parameter stays in the collection but is no longer referenced in the
                         // text.
-                        sql = sql.Replace(token, b ? "'J'" : "'N'", StringComparison.Ordinal);
+                        sql = Regex.Replace(sql, Regex.Escape(token) + @"(?!\w)", b ? "'J'" : "'N'");
                     }
                 }
             }
@@ -637,7 +636,7 @@ namespace BeasBusiness.Others.Shared.Hana
                     }
 
                     var expr = sql[(pos + 1)..close];
-                    var startsWithNull = IsNullKeywordPattern.IsMatch(expr);
+                    var startsWithNull = IsNullKeywordPattern.IsMatch(expr) && IsPredicateValued(expr);
                     var startsWithSelect = DerivedTableStartPattern.IsMatch(expr);
                     // Only grouped expressions that contain IS [NOT] NULL are wrapped. Comparisons
                     // are left to the other passes.

@@ -879,7 +879,7 @@ public class HanaCommandInterceptor : DbCommandInterceptor
             }
 
             var inner = sql.Substring(index + 1, close - index - 1);
-            var hasIsNull = IsNullKeywordPattern.IsMatch(inner);
+            var hasIsNull = IsNullKeywordPattern.IsMatch(inner) && IsPredicateValued(inner);
             var isDerivedTable = DerivedTableStartPattern.IsMatch(inner);
             // Only groups holding IS [NOT] NULL are wrapped, and a parenthesised SELECT is a
             // derived table or subquery, not a predicate.
