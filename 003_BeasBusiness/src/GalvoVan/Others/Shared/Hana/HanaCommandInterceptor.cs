@@ -26,6 +26,44 @@ public class HanaCommandInterceptor : DbCommandInterceptor
         return base.ReaderExecutingAsync(command, eventData, result, cancellationToken);
     }
 
+    public override InterceptionResult<int> NonQueryExecuting(
+        DbCommand command,
+        CommandEventData eventData,
+        InterceptionResult<int> result)
+    {
+        FixCommand(command);
+        return base.NonQueryExecuting(command, eventData, result);
+    }
+
+    public override ValueTask<InterceptionResult<int>> NonQueryExecutingAsync(
+        DbCommand command,
+        CommandEventData eventData,
+        InterceptionResult<int> result,
+        CancellationToken cancellationToken = default)
+    {
+        FixCommand(command);
+        return base.NonQueryExecutingAsync(command, eventData, result, cancellationToken);
+    }
+
+    public override InterceptionResult<object> ScalarExecuting(
+        DbCommand command,
+        CommandEventData eventData,
+        InterceptionResult<object> result)
+    {
+        FixCommand(command);
+        return base.ScalarExecuting(command, eventData, result);
+    }
+
+    public override ValueTask<InterceptionResult<object>> ScalarExecutingAsync(
+        DbCommand command,
+        CommandEventData eventData,
+        InterceptionResult<object> result,
+        CancellationToken cancellationToken = default)
+    {
+        FixCommand(command);
+        return base.ScalarExecutingAsync(command, eventData, result, cancellationToken);
+    }
+
     public override void CommandFailed(DbCommand command, CommandErrorEventData eventData)
     {
         // The failing SQL is logged before the base call, so the statement is on record even if
@@ -65,15 +103,15 @@ public class HanaCommandInterceptor : DbCommandInterceptor
     }
 
     private static readonly Regex CaseLocateAfterEnd = new(
-        @"\(*CASE\s+WHEN\s+.+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*END\s*>\s*0\)*",
+        @"(?<p>\()*CASE\s+WHEN\s+(?:(?!\bCASE\b).)+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*END\s*>\s*0(?<-p>\))*(?(p)(?!))",
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     private static readonly Regex CaseLocateInsideCase = new(
-        @"CASE\s+WHEN\s+.+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*>\s*0\s*END",
+        @"CASE\s+WHEN\s+(?:(?!\bCASE\b).)+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*>\s*0\s*END",
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     private static readonly Regex CaseLocateEqualsInsideCase = new(
-        @"CASE\s+WHEN\s+.+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*=\s*1\s*END",
+        @"CASE\s+WHEN\s+(?:(?!\bCASE\b).)+?\s+IS\s+NULL\s+THEN\s+NULL\s+ELSE\s+LOCATE\(((?:[^(),]+|\([^()]*\))+),\s*(:\w+)\)\s*=\s*1\s*END",
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     private static readonly Regex CharIndexPattern = new(
