@@ -113,23 +113,17 @@ namespace BeasBusiness.Others.Shared.Hana
                     : expr as LambdaExpression;
 
             /// <summary>
-            /// p =&gt; (double)(p.Stk ?? 0): a nullable key is coalesced to zero before it is converted to double.
+            /// p =&gt; (double?)p.Stk: a nullable key is converted to double? and keeps its nulls.
             /// </summary>
             private static LambdaExpression WrapAsDouble(LambdaExpression keySelector)
             {
                 var parameter = keySelector.Parameters[0];
                 Expression body = keySelector.Body;
 
-                // With the coalesce, null keys sort as zero, e.g. null, -1 and 2 order as -1,
-                // null, 2.
-                if (keySelector.ReturnType == typeof(decimal?))
-                {
-                    body = Expression.Coalesce(body, Expression.Constant(decimal.Zero, typeof(decimal)));
-                }
-
+                // A null key stays null, so it keeps its usual position in the ordering.
                 // Converting to double may lose precision beyond about 15 significant digits, so
                 // very close decimals can sort as equal.
-                body = Expression.Convert(body, typeof(double));
+                body = Expression.Convert(body, keySelector.ReturnType == typeof(decimal?) ? typeof(double?) : typeof(double));
 
                 return Expression.Lambda(body, parameter);
             }

@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore.Diagnostics;
 namespace BeasBusiness.Others.Shared.Hana
 {
     // Ordering by a decimal key is rewritten to order by the key converted to
-    // double (nullable keys coalesced to 0 first). The conversion from decimal
+    // double (nullable keys to double?, keeping nulls). The conversion from decimal
     // to double is monotone, so the sort order is preserved.
     public class HanaQueryExpressionInterceptor : IQueryExpressionInterceptor
     {
@@ -57,15 +57,15 @@ namespace BeasBusiness.Others.Shared.Hana
                     : expr as LambdaExpression;
             }
 
-            // Lambda x => x.Amount becomes x => (double)x.Amount ((double)(x.Amount ?? 0m) for nullable).
+            // Lambda x => x.Amount becomes x => (double)x.Amount ((double?)x.Amount for nullable).
             private static LambdaExpression WrapAsDouble(LambdaExpression keySelector)
             {
                 var parameter = keySelector.Parameters[0];
                 Expression body = keySelector.Body;
                 if (keySelector.ReturnType == typeof(decimal?))
                 {
-                    // A null key sorts as 0, so it orders among values that are equal to zero.
-                    body = Expression.Coalesce(body, Expression.Constant(decimal.Zero, typeof(decimal)));
+                    // A null key stays null, so it keeps its usual position in the ordering.
+                    return Expression.Lambda(Expression.Convert(body, typeof(double?)), parameter);
                 }
 
                 // Very close decimal keys can map to the same double, so their order may tie after
