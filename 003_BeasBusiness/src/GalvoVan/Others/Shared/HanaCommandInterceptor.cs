@@ -286,7 +286,7 @@ namespace BeasBusiness.Others.Shared
                 }
 
                 var inner = sql.Substring(i + 1, close - i - 1);
-                bool hasTopLevelNullRef = IsNullKeywordPattern.IsMatch(inner);
+                bool hasTopLevelNullRef = HasTopLevelNullRef(inner);
                 bool isDerivedTable = DerivedTableStartPattern.IsMatch(inner);
                 if (hasTopLevelNullRef && !isDerivedTable)
                 {
@@ -314,6 +314,23 @@ namespace BeasBusiness.Others.Shared
             if (output == null) return sql;
             output.Append(sql, copyStart, sql.Length - copyStart);
             return output.ToString();
+        }
+
+        /// <summary>
+        /// True when IS [NOT] NULL occurs outside any nested parentheses and any CASE ... END.
+        /// </summary>
+        private static bool HasTopLevelNullRef(string inner)
+        {
+            foreach (Match m in IsNullKeywordPattern.Matches(inner))
+            {
+                string before = inner.Substring(0, m.Index);
+                int parenDepth = before.Count(c => c == '(') - before.Count(c => c == ')');
+                int caseDepth = 0;
+                foreach (Match k in Regex.Matches(before, @"\b(?:CASE|END)\b", RegexOptions.IgnoreCase))
+                    caseDepth += k.Value.Equals("CASE", StringComparison.OrdinalIgnoreCase) ? 1 : -1;
+                if (parenDepth == 0 && caseDepth == 0) return true;
+            }
+            return false;
         }
 
         /// <summary>
