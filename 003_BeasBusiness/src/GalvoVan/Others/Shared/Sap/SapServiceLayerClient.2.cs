@@ -37,7 +37,7 @@ public class SapServiceLayerClient : ISapServiceLayerClient
     public async Task<HttpResponseMessage> PostAsync<T>(string endpoint, T body)
     {
         string? sapSessionId = await ResolveSapSessionIdAsync();
-        return await ExecuteWithRetryAsync(sapSessionId, sid => PostAsyncInternal(endpoint, body, sid));
+        return await ExecuteWithSessionRenewalAsync(sapSessionId, sid => PostAsyncInternal(endpoint, body, sid));
     }
 
     public async Task<HttpResponseMessage> PatchAsync<T>(string endpoint, T body)
@@ -65,7 +65,7 @@ public class SapServiceLayerClient : ISapServiceLayerClient
     // Explicit-session overloads: the caller supplies the SAP session id.
     public async Task<HttpResponseMessage> PostAsync<T>(string endpoint, T body, string sapSessionId)
     {
-        return await ExecuteWithRetryAsync(sapSessionId, sid => PostAsyncInternal(endpoint, body, sid));
+        return await ExecuteWithSessionRenewalAsync(sapSessionId, sid => PostAsyncInternal(endpoint, body, sid));
     }
 
     public async Task<HttpResponseMessage> PatchAsync<T>(string endpoint, T body, string sapSessionId)
@@ -79,8 +79,8 @@ public class SapServiceLayerClient : ISapServiceLayerClient
     }
 
     /// <summary>
-    /// This overload goes straight to the request, with no transient retry or session renewal,
-    /// unlike its ambient-session counterpart.
+    /// This overload goes straight to the request, with no session renewal, unlike its
+    /// ambient-session counterpart; neither retries on transient gateway errors.
     /// </summary>
     public async Task<JsonDocument> PostAndReadAsync<T>(string endpoint, T body, string sapSessionId)
     {
