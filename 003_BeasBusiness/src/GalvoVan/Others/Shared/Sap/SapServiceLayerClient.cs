@@ -124,11 +124,14 @@ public class SapServiceLayerClient : ISapServiceLayerClient
     private async Task<string?> OrResolvedAsync(string? sapSessionId)
     {
         // The explicit session is kept when given; with neither an explicit session nor a portal
-        // session, null is passed through rather than resolving, which would throw.
+        // session, the token's own SapSessionId is used, or null is passed through when it is
+        // missing rather than resolving, which would throw.
         if (!string.IsNullOrEmpty(sapSessionId) || string.IsNullOrEmpty(
                 httpContextAccessor.HttpContext?.User.FindFirst("SessionId")?.Value))
         {
-            return sapSessionId;
+            return string.IsNullOrEmpty(sapSessionId)
+                ? httpContextAccessor.HttpContext?.User.FindFirst("SapSessionId")?.Value ?? sapSessionId
+                : sapSessionId;
         }
         return await ResolveSapSessionIdAsync();
     }
