@@ -99,6 +99,8 @@ public sealed class WebhookEventInterceptor : SaveChangesInterceptor
 
         if (pending.Count > 0)
             Scratchpad.AddOrUpdate(dbContext, pending);
+        else
+            Scratchpad.Remove(dbContext);
 
         return new ValueTask<InterceptionResult<int>>(result);
     }
