@@ -169,7 +169,7 @@ internal sealed class DispatchPlanReader
 
         // A zero quantity per unit counts as 1. For example, 10 pieces at 4 per unit give a
         // multiplier of 2.5.
-        var multiplier = quantityPer == 0 ? 1m : quantity / (quantityPer ?? 1m);
+        var multiplier = quantity / (quantityPer is null or 0 ? 1m : quantityPer.Value);
         // A missing or zero operation count counts as one operation, so the target never collapses
         // to zero.
         var operations = operationCount == 0 || operationCount is null ? 1m : operationCount.Value;
