@@ -109,9 +109,10 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
                 // so later lots are not enlarged to make up for it.
                 if (merge is not null && !(existingPosition is not null
                         ? merge.ChangeAllowed(existingPosition.LineNumber)
-                        : existingLine is not null || merge.ChangeAllowed(line.LineNumber)))
+                        : merge.ChangeAllowed(existingLine?.LineNumber ?? line.LineNumber)))
                 {
                     total -= lot;
+                    lotSizeId++;
                     continue;
                 }
                 if (existingPosition is null)
