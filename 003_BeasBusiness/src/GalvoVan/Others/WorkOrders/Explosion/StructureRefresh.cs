@@ -665,8 +665,8 @@ internal sealed class StructureRefresh
             // keep theirs
             var sorted = SortedOperations();
 
-            // The first operation in the sorted order is never renumbered. It only sets the
-            // starting point.
+            // The first operation of each position in the sorted order is never renumbered. It
+            // only sets the starting point for that position.
             if (sorted.Count > 0)
             {
                 // Example: sort numbers 10, 10, 5, 30 become 10, 11, 12, 30. Each one that does
@@ -674,10 +674,16 @@ internal sealed class StructureRefresh
                 // own number, but the counter still steps past it, so the next open one goes above
                 // it.
                 var last = sorted[0].SortId ?? 0;
+                var lastLineNumber = sorted[0].LineNumber;
 
                 foreach (var o in sorted.Skip(1))
                 {
-                    if ((o.SortId ?? 0) <= last)
+                    if (o.LineNumber != lastLineNumber)
+                    {
+                        lastLineNumber = o.LineNumber;
+                        last = o.SortId ?? 0;
+                    }
+                    else if ((o.SortId ?? 0) <= last)
                     {
                         last++;
 
