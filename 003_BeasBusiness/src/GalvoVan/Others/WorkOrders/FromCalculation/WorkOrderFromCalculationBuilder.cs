@@ -399,9 +399,9 @@ internal sealed class WorkOrderFromCalculationBuilder
         var material = rows[row];
         var result = 1m;
 
-        // The scan starts at the first row anywhere in the structure with the material's level,
-        // not at the material's own branch, and stops at the first row of a lower level.
-        var levelIndex = rows.FindIndex(r => (int?)r.Level == (int?)material.Level);
+        // The scan starts at the first row of the material's own branch and stops at the first
+        // row of a lower level.
+        var levelIndex = rows.FindLastIndex(row, r => (int?)r.Level < (int?)material.Level) + 1;
         if (levelIndex < 0)
         {
             return result;
@@ -531,7 +531,7 @@ internal sealed class WorkOrderFromCalculationBuilder
             {
                 // The warehouse is shared by reference, so a line whose item has no default
                 // warehouse reuses the one found for an earlier line.
-                warehouse = pk.WhsCode ?? defaultWhs ?? "";
+                warehouse = defaultWhs ?? "";
             }
 
             if (warehouse != "")
