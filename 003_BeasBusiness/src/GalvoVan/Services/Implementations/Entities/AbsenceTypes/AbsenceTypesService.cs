@@ -219,6 +219,6 @@ public class AbsenceTypesService(BeasDbContext beasContext) : IAbsenceTypesRepos
             domain.WageType1Pc = hasWageType2 ? twoTypePercent : 100m;
 
         if (hasWageType2 && !domain.WageType2Pc.HasValue)
-            domain.WageType2Pc = twoTypePercent;
+            domain.WageType2Pc = hasWageType1 ? twoTypePercent : 100m;
     }
 }
