@@ -101,7 +101,9 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
 
         // An entity whose columns are provided by code rather than BEASCustomField
         // contributes those instead — its catalogue has no recorded definitions.
-        Dictionary<string, ResolvedCustomColumn> byField = WithStorageTypes(entityName, rows).ToDictionary(c => c.FieldName, StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, ResolvedCustomColumn> byField = WithStorageTypes(entityName, rows)
+            .GroupBy(c => c.FieldName, StringComparer.OrdinalIgnoreCase)
+            .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
         // Providers are matched to the entity by name without regard to case.
         foreach (IGridColumnProvider provider in ProvidersFor(entityName))
         {
@@ -236,6 +238,7 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
         ILookup<string, string> originalsByRowKey = keys.ToLookup(CustomFieldKeyFilter.NormaliseRowKey, StringComparer.OrdinalIgnoreCase);
 
         IReadOnlyList<ResolvedCustomColumn> columns = await GetColumnsForEntityAsync(entityName, cancellationToken);
+        IReadOnlyList<ResolvedCustomColumn> allColumns = columns;
         if (fields is { Count: > 0 })
         {
             // An empty or null field list means every column; a non-empty one keeps only the named
@@ -257,7 +260,7 @@ public class CustomFieldProjectionService : ICustomFieldProjectionService
             // page gets provider values alone.
             if (filters.Count > 0)
             {
-                CustomFieldReadResult projected = await ReadProjectedAsync(entityName, clrType, filters, keyProperties, columns, cancellationToken);
+                CustomFieldReadResult projected = await ReadProjectedAsync(entityName, clrType, filters, keyProperties, columns, cancellationToken, allColumns);
 
                 foreach ((string rowKey, Dictionary<string, object?> fieldValues) in projected.ValuesByRowKey)
                 {
