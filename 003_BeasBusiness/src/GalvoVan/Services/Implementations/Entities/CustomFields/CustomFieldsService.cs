@@ -241,6 +241,8 @@ namespace BeasBusiness.Services.Implementations.Entities.CustomFields
                 await EnsureRunsOnDataAsync(domain, entityName);
 
                 resolved.Add((domain, current?.FieldId ?? 0));
+
+                siblings = WithUpserted(siblings, ToCatalogRow(domain, current?.FieldId ?? 0));
             }
 
             beasContext.CustomFields.RemoveRange(removed);
