@@ -61,7 +61,7 @@ internal static class FormulaExpressionParser
     private static Expression ParseUnary(List<Token> t,ref int pos,Func<string,Expression> resolve)
     {
         // Unary minus recurses, so "--5" is accepted and yields 5.
-        if (pos<t.Count && t[pos].Text=="-")
+        if (pos<t.Count && t[pos].Kind==TokenKind.Symbol && t[pos].Text=="-")
         {
             var op=t[pos]; pos++;
             return Expression.Negate(ToDecimal(ParseUnary(t,ref pos,resolve),op));

@@ -71,7 +71,7 @@ internal static class FormulaExpressionParser
     private static Expression ParseUnary(List<Token> t, ref int pos, Func<string, Expression> resolve)
     {
         // Unary minus recurses, so "--3" is 3; it always yields decimal, so negating text fails.
-        if (pos < t.Count && t[pos].Text == "-")
+        if (pos < t.Count && t[pos].Kind == TokenKind.Symbol && t[pos].Text == "-")
         {
             var op = t[pos];
             pos++;
