@@ -59,6 +59,8 @@ public class DayTemplatesService : IDayTemplatesRepository
             ?? throw new KeyNotFoundException($"Day Template '{trimmed}' not found.");
 
         dto.TagmusterId = trimmed;
+        // DAY_TEMPLATE.COLOR_ID is NOT NULL, so default to 0.
+        dto.ColorId ??= 0;
         var domain = DayTemplateMapper.FromDtoToDomain(dto);
         domain.Validate();
         // The row is built from the validated domain object, but only these fields are copied onto

@@ -75,6 +75,8 @@ public class DayTemplatesService : IDayTemplatesRepository
         // The key from the route replaces the body's key, so an update can never rename a
         // template.
         dto.TagmusterId = trimmed;
+        // A missing colour defaults to 0, as on create.
+        dto.ColorId ??= 0;
         var domain = DayTemplateMapper.FromDtoToDomain(dto);
         domain.Validate();
         var mapped = DayTemplateMapper.FromDomainToDb(domain);
