@@ -121,6 +121,17 @@ public class InventoryTests
     }
 
     [Fact]
+    public void An_amount_user_field_reads_thousands_groups_and_refuses_a_decimal_comma()
+    {
+        var amount = new InventoryTransactionUserFieldDto { Name = "U_Amount", Label = "Amount", Type = "B" };
+        var grouped = InventoryTransactionsService.ResolveUserFields([amount], new Dictionary<string, string> { ["U_Amount"] = "1,234.50" });
+        var comma = InventoryTransactionsService.ResolveUserFields([amount], new Dictionary<string, string> { ["U_Amount"] = "1234,5" });
+
+        Assert.Equal(1234.50m, grouped.Values!["U_Amount"]);
+        Assert.Equal("INVENTORY_TRANSACTIONS.REFUSED_USER_FIELD_INVALID", comma.Refused?.ReasonKey);
+    }
+
+    [Fact]
     public async Task Purchase_request_is_stored_in_inventory_units_and_listed_in_purchase_units()
     {
         await WithDb(async db =>

@@ -300,7 +300,8 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
             case "B":
                 // Amount fields use invariant format, so "1,234.50" is read as 1234.50 and
                 // "1234,5" refuses.
-                return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal amount)
+                return HasValidGrouping(text)
+                       && decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal amount)
                     ? amount : null;
             case "D":
                 // Only the date part counts, normalised to yyyy-MM-dd.
@@ -314,6 +315,13 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
                 // Other types pass their trimmed text through unchecked.
                 return text;
         }
+    }
+
+    private static bool HasValidGrouping(string text)
+    {
+        int dot = text.IndexOf('.');
+        string[] groups = (dot >= 0 ? text[..dot] : text).Split(',');
+        return groups.Skip(1).All(g => g.Length == 3);
     }
 
     /// <summary>Moves a work order's allocated material to a target warehouse and bin as one stock
