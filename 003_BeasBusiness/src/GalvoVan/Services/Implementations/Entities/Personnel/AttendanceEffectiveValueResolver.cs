@@ -44,7 +44,7 @@ internal class AttendanceEffectiveValueResolver
         // period model.
         var resolvedRule = Trimmed(row.StdRglId)
             ?? HeaderRule(shift)
-            ?? ResolvePeriodRule(day, computedShift);
+            ?? (shift != null ? Trimmed(person?.StdRglId) : ResolvePeriodRule(day, computedShift));
 
         row.RechSchichtId = resolvedShift;
         row.RechStdRglId = resolvedRule;
