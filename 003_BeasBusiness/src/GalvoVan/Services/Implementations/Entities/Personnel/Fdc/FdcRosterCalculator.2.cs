@@ -360,7 +360,7 @@ internal static class FdcRosterCalculator
                 }
 
                 // Break-adjusted minutes of the overlap.
-                var intersectionFrom = stampFrom < window.From ? window.From : stamp.From;
+                var intersectionFrom = stamp.From < window.From ? window.From : stamp.From;
                 var intersectionTo = Math.Min(stamp.To, window.To);
                 var seconds = FdcTimeCalculator.BreakAdjustedDurationSec(
                     intersectionFrom, intersectionTo, windows, rule);
