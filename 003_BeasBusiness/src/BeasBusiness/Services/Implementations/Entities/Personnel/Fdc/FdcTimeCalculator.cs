@@ -158,7 +158,7 @@ internal static class FdcTimeCalculator
 
         var bookedBisSec = TruncatedSecondsOfDay(bookedBis);
 
-        if (rechVonSec > bookedBisSec && anfVon <= endeVon)
+        if (rechVonSec > bookedBisSec && anfVon <= endeVon && rechVon.Date >= bookedBis.Date)
         {
             return (rechVonSec, rechVon.Date);
         }

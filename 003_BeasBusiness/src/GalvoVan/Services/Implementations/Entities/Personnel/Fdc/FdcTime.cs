@@ -348,9 +348,9 @@ internal static class FdcTimeCalculator
 
         int bis = TruncatedSecondsOfDay(bookedBis);
 
-        // Quirk: a booking crossing midnight on a shift that does not run
-        // overnight produces no rounding.
-        if (von > bis && anfVon <= endeVon)
+        // Quirk: a booking ending before its start on the same day, on a
+        // shift that does not run overnight, produces no rounding.
+        if (von > bis && anfVon <= endeVon && rechVon.Date >= bookedBis.Date)
         {
             return (von, rechVon.Date);
         }
