@@ -117,10 +117,11 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
                                || !NameEquals(entity.Name2, dto.Name2)
                                || !NameEquals(entity.Name3, dto.Name3);
             // The && binds tighter than ||, so an empty DISPLAY_NAME always re-derives. A
-            // non-empty one re-derives only when a name part changed and the incoming DISPLAY_NAME
-            // equals the stored one.
+            // non-empty one re-derives only when a name part changed, the incoming DISPLAY_NAME
+            // equals the stored one, and the stored one equals the name derived from the stored parts.
             if (string.IsNullOrWhiteSpace(dto.DisplayName)
-                || nameChanged && NameEquals(entity.DisplayName, dto.DisplayName))
+                || nameChanged && NameEquals(entity.DisplayName, dto.DisplayName)
+                               && NameEquals(entity.DisplayName, ComposeDisplayName(entity.Name1, entity.Name2, entity.Name3)))
             {
                 dto.DisplayName = ComposeDisplayName(dto);
             }
@@ -429,10 +430,13 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
         }
 
         private static string ComposeDisplayName(PersonnelDto dto)
+            => ComposeDisplayName(dto.Name1, dto.Name2, dto.Name3);
+
+        private static string ComposeDisplayName(string? name1, string? name2, string? name3)
         {
             // The order is first name, postname, surname. Empty or whitespace parts are dropped so
             // that no double spaces appear.
-            string[] parts = [dto.Name1, dto.Name3, dto.Name2];  // first, postname, sur
+            string?[] parts = [name1, name3, name2];  // first, postname, sur
             string composed = string.Join(" ", parts.Select(p => (p ?? string.Empty).Trim()).Where(p => p.Length > 0));
             // The result is cut to 100 characters. For example, a 130-character join keeps its
             // first 100 characters.
