@@ -87,9 +87,9 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         {
             stl = itemCode;
         }
-        // This runs after the header lookup and replaces its result with the item code whenever
-        // the version row has no routing.
-        if (versionControl < 2 || string.IsNullOrEmpty(v?.RoutingId))
+        // This runs after the header lookup and falls back to the item code whenever no routing
+        // has been found.
+        if (versionControl < 2 || string.IsNullOrEmpty(routingId))
         {
             routingId = itemCode;
         }
