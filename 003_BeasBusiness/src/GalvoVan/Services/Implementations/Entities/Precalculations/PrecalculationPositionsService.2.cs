@@ -311,7 +311,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
                     Quantity = line.InputQuantity ?? 0,
                     Length = line.Dimension1,
                     Width = line.Dimension2,
-                    Height = line.Dimension2,
+                    Height = line.Dimension3,
                     Density = line.Density,
                     UgpEntry = line.UnitGroup
                 });
@@ -339,7 +339,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
                 Quantity = line.Quantity ?? 0,
                 Length = line.Dimension1,
                 Width = line.Dimension2,
-                Height = line.Dimension2,
+                Height = line.Dimension3,
                 Density = line.Density,
                 UgpEntry = line.UnitGroup
             });
