@@ -140,9 +140,9 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
                 routing = loadSchemaRolls?.RollNr.ToString();
 
             }
-            else
+            else if (linkSchema != null)
             {
-                // Reached also when no schema was found; linkSchema is null in that case.
+                // Reached only when a schema was found; otherwise the routing stays null.
                 var roll = await beasContext.ColorationNumberMachines
                                             .AsNoTracking()
                                             .FirstOrDefaultAsync(x => x.CalculationSchemaId ==
