@@ -416,16 +416,15 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources.Calendar
 
             if (dayStart <= 0 && dayEnd <= 0)
             {
-                var capH = FallbackShiftHours;
-                // With no shift stored, an 8-hour window is centred on noon: start (12 − 4) × 60 =
-                // 480, end 960.
-                dayStart = (12 - capH / 2) * 60;
-                dayEnd = dayStart + (capH * 60);
+                // With no shift stored, the window covers the whole day, 0 to 1440, matching the
+                // window used when the row was built.
+                dayStart = 0;
+                dayEnd = 24 * 60;
             }
             else if (dayEnd <= 0)
             {
-                // A start with no end gets an 8-hour shift, e.g. start 360 gives end 840.
-                dayEnd = dayStart + (FallbackShiftHours * 60);
+                // A start with no end runs until 24:00, e.g. start 360 gives end 1440.
+                dayEnd = 24 * 60;
             }
 
             return (dayStart, dayEnd);

@@ -22,8 +22,6 @@ public class BeasResourceCalendarService : IBeasResourceCalendarService
 {
     private readonly BeasDbContext beasContext;
 
-    private const int FallbackShiftHours = 8;
-
     /// <summary>
     /// Horizon used when the factory calendar has no day after the start date.
     /// </summary>
@@ -525,8 +523,8 @@ public class BeasResourceCalendarService : IBeasResourceCalendarService
 
     /// <summary>
     /// Shift window in minutes of the day for a calendar row: the explicit
-    /// DayStart/DayEnd when present, otherwise a default shift centred on noon;
-    /// a missing end is start + 480.
+    /// DayStart/DayEnd when present, otherwise the whole day; a missing end is
+    /// 24:00, as when the row was built.
     /// </summary>
     private static (int Start, int End) ResolveShiftWindow(ResourceCalendarDB row)
     {
@@ -534,17 +532,14 @@ public class BeasResourceCalendarService : IBeasResourceCalendarService
         var end = row.DayEnd ?? 0;
         if (start <= 0 && end <= 0)
         {
-            var hours = FallbackShiftHours;
-            // With no start or end, the window is an 8-hour shift centred on noon: 480 to 960
-            // minutes, that is 08:00-16:00.
-            start = (12 - hours / 2) * 60;
-            end = start + hours * 60;
+            // With no start or end, the window is the whole day: 0 to 1440 minutes.
+            start = 0;
+            end = 24 * 60;
         }
         else if (end <= 0)
         {
-            // With only a start, the window is 480 minutes long. 480 is the same length as the
-            // fallback shift.
-            end = start + 480;
+            // With only a start, the window runs until 24:00, e.g. start 360 gives end 1440.
+            end = 24 * 60;
         }
         return (start, end);
     }
