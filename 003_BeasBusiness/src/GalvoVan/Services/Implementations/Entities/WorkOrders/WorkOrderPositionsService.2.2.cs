@@ -238,12 +238,14 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
             // The old item code and its external UDF value are captured before ApplyTypedFields
             // and the first save so the follow-up steps can compare old and new values.
-            if (position.ItemCode != dto.ItemCode)
+            var itemChanged = position.ItemCode != dto.ItemCode;
+            if (itemChanged)
             {
                 oldItemCode = position.ItemCode;
                 oldExternalItemCode = await UdfValueAsync(LegacyWorkOrderMaterialRefreshUdfs.ItemCode1, docEntry, LegacyWorkOrderMaterialRefreshUdfs.LineTableName, lineNumber);
                 var itemInfo = await GetItemInformationAsync(dto.ItemCode);
                 newItemCode = dto.ItemCode;
+                position.ItemCode = dto.ItemCode;
                 newItemsGroupCode = itemInfo?.ItemsGroupCode ?? position.ItemsGroupCode;
                 // Header targets are read before the save so they reflect the state before the
                 // item change; they are reapplied at the end.
@@ -260,9 +262,9 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 await UpsertExternUdfsAsync(docEntry, lineNumber, externUdfs);
             }
 
-            // oldItemCode is null unless the item code differed, so this block runs only after an
+            // itemChanged is true only when the item code differed, so this block runs only after an
             // item change; ApplyTypedFields does not copy ItemCode itself.
-            if (oldItemCode != position.ItemCode)
+            if (itemChanged)
             {
                 await ReflectItemChangeInMaterialsAndHeaderAsync(docEntry, lineNumber, oldItemCode, position.ItemCode, quantityChanged, oldExternalItemCode);
                 // ItemsGroupCode is set after the first save and persisted by the SaveChangesAsync
@@ -304,7 +306,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 routingSideChangeUserId: currentUser);
             await SyncHeaderItemCodeAsync(docEntry, null, position);
 
-            if (oldItemCode != position.ItemCode)
+            if (itemChanged)
             {
                 await RefreshRawMaterialSuppliersAsync(docEntry);
                 await RefreshMachineReservationsAsync(docEntry);
