@@ -129,6 +129,9 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
             var filteredQuery = BuildResourcesBaseQuery().BuildFilter(gridQuery.Filter, BuildResourcesGridMap());
 
             return await filteredQuery
+                .OrderBy(r => r.Code)
+                .Skip(gridQuery.Skip > 0 ? gridQuery.Skip : 0)
+                .Take(gridQuery.Take > 0 ? gridQuery.Take : 50)
                 .Select(r => new ResourceDto
                 {
                     Id = r.Code.TrimEnd(),
@@ -359,10 +362,12 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
                 var progressData = await beasContext.WorkOrdersPositions
                     .AsNoTracking()
                     .Where(wop => wop.DocEntry == workOrder.Id)
-                    .Select((wop, index) => new
+                    .OrderBy(wop => wop.LineNumber)
+                    .Select(wop => new
                     {
                         wop.IdCapacity,
-                        IsLastOperation = index == 0
+                        IsLastOperation = !beasContext.WorkOrdersPositions.Any(o =>
+                            o.DocEntry == wop.DocEntry && o.LineNumber > wop.LineNumber)
                     })
                     .FirstOrDefaultAsync(cancellationToken);
 
