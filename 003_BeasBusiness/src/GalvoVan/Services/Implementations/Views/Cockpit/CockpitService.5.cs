@@ -201,11 +201,11 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
                     .Where(e => e.Date != null && e.Date >= DateTime.Today)
                     .ToList();
 
-                // Because datedEntries already starts at today, the lower bound of today minus
-                // periodDays never excludes anything here; a periodDays of 7 still counts every
-                // future entry with negative Available.
+                // Only entries from today to before today plus periodDays count; a periodDays of 7
+                // counts entries with negative Available within the next seven days.
                 var negativeBalances = datedEntries
-                    .Where(e => e.Date != null && e.Date >= DateTime.Today.AddDays(-periodDays))
+                    .Where(e => e.Date != null && e.Date >= DateTime.Today.AddDays(-periodDays)
+                        && e.Date < DateTime.Today.AddDays(periodDays))
                     .Count(e => e.Available < 0);
 
                 var redDates = 0;
@@ -215,10 +215,10 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
                 foreach (var entry in datedEntries)
                 {
                     if (entry.Date == null) continue;
-                    // Same lower bound as for negative balances, so with datedEntries starting at
-                    // today this check never skips an entry; no upper bound on the period is
-                    // applied.
+                    // Same period as for negative balances; entries from today plus periodDays
+                    // on are skipped.
                     if (entry.Date < DateTime.Today.AddDays(-periodDays)) continue;
+                    if (entry.Date >= DateTime.Today.AddDays(periodDays)) continue;
 
                     var key = (entry.Date.Value, entry.Required);
 
