@@ -165,9 +165,9 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
         public async Task<BeasResults<MaterialRequirementsDto>> LoadMaterialRequirements(CancellationToken cancellationToken, GridQuery gridQuery)
         {
             var header = await GetMaterialRequirementsHeader(cancellationToken);
-            // With no header, or a header reporting zero lines, the method returns an empty page
-            // at once. In that case calculationDate is null only when no header exists.
-            if (header == null || header.Total == 0)
+            // With no header, the method returns an empty page at once, with a null
+            // calculationDate.
+            if (header == null)
                 return new BeasResults<MaterialRequirementsDto>
                 {
                     HeaderInfo = new { calculationDate = header?.CalculationDate },
@@ -177,12 +177,9 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
                     PageSize = gridQuery.MaxToShow
                 };
 
-            // The header's stored total is used as the count for unfiltered requests.
-            var totalCount = header.Total;
-            // The lines are recounted only for a non-empty filter array. For a missing filter, a
-            // non-array filter or an empty array, the header total stands.
-            if (gridQuery.Filter is { ValueKind: JsonValueKind.Array } && gridQuery.Filter.Value.GetArrayLength() > 0)
-                totalCount = await GetMaterialRequirementsFilteredCount(gridQuery, header.Id);
+            // The header's lines are always counted, with the request's filter applied when present,
+            // because the header's stored total counts work orders rather than lines.
+            var totalCount = await GetMaterialRequirementsFilteredCount(gridQuery, header.Id);
 
             var results = await GetMaterialRequirementsPage(gridQuery, header.Id);
 
