@@ -175,6 +175,28 @@ public class InventoryHistoryViewTests(WebApiJobsTests.Host factory) : IClassFix
     }
 
     [Fact]
+    public async Task A_material_line_reserved_in_full_is_no_shortage()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        await db.Database.BeginTransactionAsync();
+        var reserved = Code();
+        var order = Random.Shared.Next(100_000_000, 900_000_000);
+        db.Items.Add(Blank(new ItemDB { ItemCode = reserved, ItemName = "reserved", OnHand = 4 }));
+        db.WorkOrders.Add(Blank(new WorkOrderDB { DocEntry = order }));
+        db.WorkOrdersPositions.Add(Blank(new WorkOrderPositionDB { DocEntry = order, LineNumber = 1, ItemCode = "ASSEMBLY", QuantityPlanned = 4 }));
+        db.WorkOrderMaterials.Add(Blank(new WorkOrderMaterialDB { DocEntry = order, LineNumber = 1, BomLineId = 1, ItemCode = reserved, TotalQuantityWarehouseUnit = 4 }));
+        db.Reservations.Add(Blank(new ReservationDB { DocEntry = order, LineNumber = 1, ItemCode = reserved, BaseType = "wo", BaseDocEntry = order, BaseLineNum = 1, BaseLineNum2 = 1, Quantity = 4 }));
+        await db.SaveChangesAsync();
+
+        var result = await scope.ServiceProvider.GetRequiredService<IMaterialRequirementRepository>()
+            .LoadMaterialRequirementsAsync(new MaterialRequirementRequest { WorkOrderId = order });
+
+        var line = Assert.Single(result.Results);
+        Assert.Equal((0m, MaterialStatus.Ok), (line.OpenQuantity, line.Status));
+    }
+
+    [Fact]
     public async Task Sales_order_lines_left_for_production_are_the_open_quantity_less_reservations_and_planned_work_orders()
     {
         using var scope = Scope();

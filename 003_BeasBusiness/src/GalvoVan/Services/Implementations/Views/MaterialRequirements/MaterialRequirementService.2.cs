@@ -295,10 +295,10 @@ namespace BeasBusiness.Services.Implementations.Views.MaterialRequirements
                 if (!includeNegative && (isNegativePosition || openQty < 0))
                     continue;
 
-                // A line is short only when something is still open and total available stock
-                // cannot cover it; zero or negative open quantity is always Ok. Example: open 10,
-                // stock 4 gives NotOk; open 10, stock 10 gives Ok.
-                var status = openQty > 0 && rawMaterial.TotalAvailableStock < openQty
+                // A line is short only when something is still open after reservations and total
+                // available stock cannot cover it; zero or negative open quantity is always Ok.
+                // Example: open 10, reserved 4, stock 4 gives NotOk; stock 6 gives Ok.
+                var status = openQty - rawMaterial.ReservedQuantity > 0 && rawMaterial.TotalAvailableStock < openQty - rawMaterial.ReservedQuantity
                     ? MaterialStatus.NotOk
                     : MaterialStatus.Ok;
 

@@ -511,7 +511,7 @@ public partial class MaterialRequirementService : IMaterialRequirementRepository
             // Step 5: Calculate Status and CoveragePercentage
             // Formula matches repMaterialAvailabilityPositionsWorkOrder.rpt:
             // coverage = booked + reserved + min(totalAvailable, openQty)
-            var status = openQty > 0m && raw.TotalAvailableStock < openQty
+            var status = openQty - raw.ReservedQuantity > 0m && raw.TotalAvailableStock < openQty - raw.ReservedQuantity
                 ? MaterialStatus.NotOk
                 : MaterialStatus.Ok;
 
@@ -528,8 +528,8 @@ public partial class MaterialRequirementService : IMaterialRequirementRepository
 
             // OpenQuantity is stored minus ReservedQuantity, so a positive position with more
             // reserved than open goes below zero. For example, open 2 and reserved 5 gives -3. The
-            // check that follows drops such lines unless includeNegative is set. This happens even
-            // though Status and coverage were computed from the open quantity before reservations.
+            // check that follows drops such lines unless includeNegative is set. Status uses the
+            // same reservation-adjusted quantity; coverage uses the open quantity before reservations.
             var materialDto = MapToLineDto(raw, requiredQty, assemblyQty, openQty, isNegativePosition, status, coveragePercentage);
 
             // Step 6: Add negative position filtering check
