@@ -676,7 +676,7 @@ public partial class MaterialRequirementService : IMaterialRequirementRepository
             MaterialsNotOk = materials.Count(m => m.Status == MaterialStatus.NotOk),
             NegativeMaterials = materials.Count(m => m.IsNegative),
             ClosedMaterials = materials.Count(m => m.IsClosed),
-            FullyReservedMaterials = materials.Count(m => m.ReservedQuantity > 0m),
+            FullyReservedMaterials = materials.Count(m => m.ReservedQuantity > 0m && m.OpenQuantity <= 0m),
             PartiallyReservedMaterials = materials.Count(m => m.ReservedQuantity > 0m && m.OpenQuantity > 0m)
         };
     }
