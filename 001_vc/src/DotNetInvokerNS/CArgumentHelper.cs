@@ -229,14 +229,14 @@ namespace DotNetInvokerNS
             int lResult = 0;
             int iPBIndex;
             object objArgData;
-            System.Reflection.ParameterInfo refMethodParamtInfo;
+            System.Reflection.ParameterInfo refMethodParamInfo;
             int lPBCount = arrParam.Length;
             if (arrRealParam.Length >= lPBCount)
             {
                 lResult = 1;
                 for (int iIndex = 0; iIndex < lPBCount; iIndex++)
                 {
-                    refMethodParamtInfo = arrRealParam[iIndex];
+                    refMethodParamInfo = arrRealParam[iIndex];
                     objArgData = arrParam[iIndex];
                     // A null argument is not type-checked at all; it is taken to fit any
                     // parameter.
@@ -244,7 +244,7 @@ namespace DotNetInvokerNS
                     {
                         if (bExact != 0)
                         {
-                            if (CArgumentHelper.ObjectTypeIsEqual(refMethodParamtInfo.ParameterType, objArgData.GetType()) == 0)
+                            if (CArgumentHelper.ObjectTypeIsEqual(refMethodParamInfo.ParameterType, objArgData.GetType()) == 0)
                             {
                                 lResult = 0;
                                 break;
@@ -252,7 +252,7 @@ namespace DotNetInvokerNS
                         }
                         else
                         {
-                            if (CArgumentHelper.ObjectTypeIsEqualWithFuzzy(refMethodParamtInfo.ParameterType, objArgData.GetType()) == 0)
+                            if (CArgumentHelper.ObjectTypeIsEqualWithFuzzy(refMethodParamInfo.ParameterType, objArgData.GetType()) == 0)
                             {
                                 lResult = 0;
                                 break;
@@ -279,7 +279,7 @@ namespace DotNetInvokerNS
         public static void DealFuzzyArgumentList(System.Reflection.ParameterInfo[] arrRealParam, ref object[] arrParam)
         {
             int iIndex = 0;
-            System.Reflection.ParameterInfo refMethodParamtInfo;
+            System.Reflection.ParameterInfo refMethodParamInfo;
             // This is the same array object as arrParam, not a copy. The writes below through
             // arrParam therefore also change what the caller passed in.
             object[] arrBPTempObj = arrParam;
@@ -288,24 +288,24 @@ namespace DotNetInvokerNS
             int iIsEqual;
             for (iIndex = 0; iIndex < lPBCount; iIndex++)
             {
-                refMethodParamtInfo = arrRealParam[iIndex];
+                refMethodParamInfo = arrRealParam[iIndex];
                 objArgData = arrBPTempObj[iIndex];
                 if (objArgData != null)
                 {
-                    iIsEqual = CArgumentHelper.ObjectTypeIsEqualWithFuzzy(refMethodParamtInfo.ParameterType, objArgData.GetType());
+                    iIsEqual = CArgumentHelper.ObjectTypeIsEqualWithFuzzy(refMethodParamInfo.ParameterType, objArgData.GetType());
                     // Code 2 means both sides are numeric (plain, ref, nullable or ref nullable),
                     // so the value is converted and clamped as a scalar.
                     if (iIsEqual == 2)
                     {
-                        arrParam[iIndex] = CArgumentHelper.ConvertToObjectFromObject(arrParam[iIndex], refMethodParamtInfo.ParameterType);
+                        arrParam[iIndex] = CArgumentHelper.ConvertToObjectFromObject(arrParam[iIndex], refMethodParamInfo.ParameterType);
                     }
                     else if (iIsEqual == 3)
                     {
-                        arrParam[iIndex] = CArgumentHelper.ConvertToArrayObjectFromArrayObject(arrParam[iIndex], refMethodParamtInfo.ParameterType);
+                        arrParam[iIndex] = CArgumentHelper.ConvertToArrayObjectFromArrayObject(arrParam[iIndex], refMethodParamInfo.ParameterType);
                     }
                     else if (iIsEqual == 4)
                     {
-                        arrParam[iIndex] = CArgumentHelper.ConvertToEnumFromInt32(arrParam[iIndex], refMethodParamtInfo.ParameterType);
+                        arrParam[iIndex] = CArgumentHelper.ConvertToEnumFromInt32(arrParam[iIndex], refMethodParamInfo.ParameterType);
                     }
                 }
             }
@@ -317,10 +317,10 @@ namespace DotNetInvokerNS
             int iLoop;
             object[] arrTemp;
             int lPBCount = arrParam.Length;
-            int lRealPhysicMethodParamtCount = arrRealParam.Length;
-            if (lRealPhysicMethodParamtCount > lPBCount)
+            int lRealPhysicMethodParamCount = arrRealParam.Length;
+            if (lRealPhysicMethodParamCount > lPBCount)
             {
-                arrTemp = new object[lRealPhysicMethodParamtCount];
+                arrTemp = new object[lRealPhysicMethodParamCount];
                 for (iLoop = 0; iLoop < lPBCount; iLoop++)
                 {
                     arrTemp[iLoop] = arrParam[iLoop];

@@ -98,9 +98,9 @@ namespace DotNetInvokerNS
                     nRet = m_pPBEventHandler.RegisterObject(nNativeObject, registerID);
                 }
             }
-            catch(Exception excepiont)
+            catch(Exception exception)
             {
-                HandleErrorText(excepiont);
+                HandleErrorText(exception);
             }
             return nRet;
         }
@@ -117,9 +117,9 @@ namespace DotNetInvokerNS
                     nRet = m_pPBEventHandler.UnRegisterObject(registerID);
                 }
             }
-            catch (Exception excepiont)
+            catch (Exception exception)
             {
-                HandleErrorText(excepiont);
+                HandleErrorText(exception);
             }
             return nRet;
         }
@@ -138,9 +138,9 @@ namespace DotNetInvokerNS
                     nRet = m_property.SetProperty((char*)lpPropertyName, (DotNetNS.IPBValue*)pValue);
                 }
             }
-            catch (Exception excepiont)
+            catch (Exception exception)
             {
-                HandleErrorText(excepiont);
+                HandleErrorText(exception);
                 nRet = -13;
             }
             return nRet;
@@ -158,9 +158,9 @@ namespace DotNetInvokerNS
                     nRet = m_property.GetProperty((char*)lpPropertyName, (DotNetNS.IPBValue**)ppReturnValue);
                 }
             }
-            catch (Exception excepiont)
+            catch (Exception exception)
             {
-                HandleErrorText(excepiont);
+                HandleErrorText(exception);
                 nRet = -13;
             }
             return nRet;
@@ -178,9 +178,9 @@ namespace DotNetInvokerNS
                     nRet = m_method.Invoke((char*)lpMethodName, (DotNetNS.IPBArgumentList*)pArgList, (DotNetNS.IPBValue**)ppReturnValue);
                 }
             }
-            catch (Exception excepiont)
+            catch (Exception exception)
             {
-                HandleErrorText(excepiont);
+                HandleErrorText(exception);
                 nRet = -13;
             }
             return nRet;
@@ -198,9 +198,9 @@ namespace DotNetInvokerNS
                     nRet = m_arrayProperty.SetOneDimensionalArrayProperty((char*)lpPropertyName, nIndex, (DotNetNS.IPBValue*)pValue);
                 }
             }
-            catch (Exception excepiont)
+            catch (Exception exception)
             {
-                HandleErrorText(excepiont);
+                HandleErrorText(exception);
                 nRet = -13;
             }
             return nRet;
@@ -218,9 +218,9 @@ namespace DotNetInvokerNS
                     nRet = m_arrayProperty.GetOneDimensionalArrayProperty((char*)lpPropertyName, nIndex, (DotNetNS.IPBValue**)ppReturnValue);
                 }
             }
-            catch (Exception excepiont)
+            catch (Exception exception)
             {
-                HandleErrorText(excepiont);
+                HandleErrorText(exception);
                 nRet = -13;
             }
             return nRet;
@@ -238,9 +238,9 @@ namespace DotNetInvokerNS
                     nRet = m_arrayProperty.SetTwoDimensionalArrayProperty((char*)lpPropertyName, nFirstIndex, nSecondIndex, (DotNetNS.IPBValue*)pValue);
                 }
             }
-            catch (Exception excepiont)
+            catch (Exception exception)
             {
-                HandleErrorText(excepiont);
+                HandleErrorText(exception);
                 nRet = -13;
             }
             return nRet;
@@ -258,9 +258,9 @@ namespace DotNetInvokerNS
                     nRet = m_arrayProperty.GetTwoDimensionalArrayProperty((char*)lpPropertyName, nFirstIndex, nSecondIndex, (DotNetNS.IPBValue**)ppReturnValue);
                 }
             }
-            catch (Exception excepiont)
+            catch (Exception exception)
             {
-                HandleErrorText(excepiont);
+                HandleErrorText(exception);
                 nRet = -13;
             }
             return nRet;

@@ -14,7 +14,7 @@ using DotNetNS;
 unsafe public class CMethod
 {
 	private Object				m_clsClass			= null;
-	private MethodInfo			[]m_allMehods		= null;
+	private MethodInfo			[]m_allMethods		= null;
 	private MethodInfo			m_CurrentInvokerMethod	= null;
 	private IPBArgumentList*	m_pOutArgList;
 	private IPBValue*			m_pReturnValue;
@@ -27,7 +27,7 @@ unsafe public class CMethod
 		if(null != objClass)
 		{
 			Type type			= objClass.GetType();
-			m_allMehods			= type.GetMethods();
+			m_allMethods			= type.GetMethods();
 		}
 		
 		m_CurrentInvokerMethod	= null;
@@ -43,7 +43,7 @@ unsafe public class CMethod
 	/// </summary>
 	public int Invoke(char* pMethodName, IPBArgumentList* pInArgList, IPBValue** ppReturnValue)
 	{
-		if(null == m_clsClass || null == m_allMehods)
+		if(null == m_clsClass || null == m_allMethods)
 			return -5;
 
 		Object[]	arrInParameters		= CCSArgumentList.FromPBArgumentList(pInArgList).ToArray();
@@ -125,7 +125,7 @@ unsafe public class CMethod
 		else
 		{
 			//如果差模糊参数查找匹配，但是C#类里如果有太多的同名函数也行不通
-			foreach(MethodInfo mi in m_allMehods)
+			foreach(MethodInfo mi in m_allMethods)
 			{
 				if(strMethodName.Equals(mi.Name, System.StringComparison.OrdinalIgnoreCase))
 				{
@@ -168,7 +168,7 @@ unsafe public class CMethod
 
 	private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args) 
 	{	
-		Assembly				objAssemlby				= null;
+		Assembly				objAssembly				= null;
 		String					strAssemblyPath			= null;
 		System.Exception		ex						= null;
 
@@ -177,7 +177,7 @@ unsafe public class CMethod
 		AppDomain.CurrentDomain.AssemblyResolve -= m_LoadEventHandler;
 
 		//防止循环加载，并加强了容错性---------
-		objAssemlby = null;
+		objAssembly = null;
 		
 		//获取dll的名字
 		String strAssemblyName;
@@ -192,19 +192,19 @@ unsafe public class CMethod
 		if (strAssemblyName.Replace(".", "_").EndsWith("_resources")) 
 		{
 			AppDomain.CurrentDomain.AssemblyResolve += m_LoadEventHandler;
-			return objAssemlby;
+			return objAssembly;
 		}
 
 		//加强容错性---------
 		try
 		{	
-			objAssemlby = Assembly.Load(args.Name);
+			objAssembly = Assembly.Load(args.Name);
 
 			// The handler is re-added on each exit path; leaving it detached would stop later
 			// missing assemblies from being resolved.
 			AppDomain.CurrentDomain.AssemblyResolve += m_LoadEventHandler;
 
-			return objAssemlby;
+			return objAssembly;
 		}
 		catch(System.Exception)
 		{
@@ -218,7 +218,7 @@ unsafe public class CMethod
 			strAssemblyPath				= Path.Combine(strAssemblyPath, fullNames[0].Trim() + ".dll");
 			try
 			{	
-				objAssemlby = Assembly.LoadFrom(strAssemblyPath);
+				objAssembly = Assembly.LoadFrom(strAssemblyPath);
 			}
 			catch(System.Exception nex)
 			{
@@ -230,7 +230,7 @@ unsafe public class CMethod
 
 		AppDomain.CurrentDomain.AssemblyResolve += m_LoadEventHandler;
 
-		return objAssemlby;
+		return objAssembly;
 	}
 
 	private MethodInfo	ExactLookUpMethod(string strMethodName, object[] arrInParam, ref object[] arrOutParam)
@@ -239,7 +239,7 @@ unsafe public class CMethod
 
 		arrOutParam				= (object[])arrInParam.Clone();	//克隆新的参数列表
 		
-		foreach(MethodInfo mi in m_allMehods)
+		foreach(MethodInfo mi in m_allMethods)
 		{
 			if(strMethodName.Equals(mi.Name, System.StringComparison.OrdinalIgnoreCase))
 			{
@@ -290,7 +290,7 @@ unsafe public class CMethod
 		// or what later lookups see.
 		arrOutParam				= (object[])arrInParam.Clone();	//克隆新的参数列表
 
-		foreach(MethodInfo mi in m_allMehods)
+		foreach(MethodInfo mi in m_allMethods)
 		{
 			if(strMethodName.Equals(mi.Name, System.StringComparison.OrdinalIgnoreCase))
 			{

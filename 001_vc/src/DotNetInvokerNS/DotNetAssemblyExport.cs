@@ -216,11 +216,11 @@ namespace DotNetInvokerNS
                 try
                 {
                     InitAppDomain();
-                    if (null != m_AppDoamin)
+                    if (null != m_AppDomain)
                     {
                         // The type name is looked up in this assembly's file; a T defined
                         // elsewhere fails and falls back.
-                        T oNew = (T)m_AppDoamin.CreateInstanceFrom(Assembly.GetExecutingAssembly().Location, typeof(T).FullName).Unwrap();
+                        T oNew = (T)m_AppDomain.CreateInstanceFrom(Assembly.GetExecutingAssembly().Location, typeof(T).FullName).Unwrap();
                         if (null == oNew)
                         {
                             oNew = new T();
@@ -242,16 +242,16 @@ namespace DotNetInvokerNS
         {
             try
             {
-                AppDomain appDomain = m_AppDoamin;
+                AppDomain appDomain = m_AppDomain;
                 if (null != appDomain)
                 {
                     AppDomain.Unload(appDomain);
-                    m_AppDoamin = null;
+                    m_AppDomain = null;
                 }
             }
             catch (System.Exception)
             {
-                m_AppDoamin = null;
+                m_AppDomain = null;
             }
         }
 
@@ -263,7 +263,7 @@ namespace DotNetInvokerNS
             try
             {
 
-                if (null == m_AppDoamin)
+                if (null == m_AppDomain)
                 {
                     AppDomainSetup ads = new AppDomainSetup();
                     ads.ActivationArguments = AppDomain.CurrentDomain.SetupInformation.ActivationArguments;
@@ -299,7 +299,7 @@ namespace DotNetInvokerNS
                     }
                     ads.ShadowCopyDirectories = AppDomain.CurrentDomain.SetupInformation.ShadowCopyDirectories;
                     ads.ShadowCopyFiles = AppDomain.CurrentDomain.SetupInformation.ShadowCopyFiles;
-                    m_AppDoamin = AppDomain.CreateDomain(m_strAppDomainName, null, ads);
+                    m_AppDomain = AppDomain.CreateDomain(m_strAppDomainName, null, ads);
                     // The resolve handler goes on the current domain, not the new one.
                     AppDomain.CurrentDomain.AssemblyResolve += m_LoadEventHandler;
                 }
@@ -358,13 +358,13 @@ namespace DotNetInvokerNS
 
         private CAppDomainContext()
         {
-            m_AppDoamin = null;
+            m_AppDomain = null;
         }
 
         private static CAppDomainContext m_sInstance = new CAppDomainContext();
         private static String m_strAppDomainName = "CustomDomain";
         private static ResolveEventHandler m_LoadEventHandler = new ResolveEventHandler(CurrentDomain_AssemblyResolve);
 
-        private AppDomain m_AppDoamin;
+        private AppDomain m_AppDomain;
     }
 }//DotNetInvokerNS
