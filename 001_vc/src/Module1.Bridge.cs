@@ -116,7 +116,7 @@ internal partial class Module1
         switch (pValue->Type)
         {
             case DataType.PBTYPE_INT: if (one) csValue.InitWithIntOneDimensionalArray((short[])v, r); else csValue.InitWithIntTwoDimensionalArray((short[,])v, rows, cols, r); break;
-            case DataType.PBTYPE_UINT: if (one) csValue.InitWithUIntOneDimensionalArray((short[])(object)v, r); else csValue.InitWithUIntTwoDimensionalArray((short[,])(object)v, rows, cols, r); break;
+            case DataType.PBTYPE_UINT: if (one) csValue.InitWithUIntOneDimensionalArray((short[])v, r); else csValue.InitWithUIntTwoDimensionalArray((short[,])v, rows, cols, r); break;
             case DataType.PBTYPE_DWORD: if (one) csValue.InitWithLongOneDimensionalArray((int[])v, r); else csValue.InitWithLongTwoDimensionalArray((int[,])v, rows, cols, r); break;
             case DataType.PBTYPE_UDWORD: if (one) csValue.InitWithULongOneDimensionalArray((uint[])v, r); else csValue.InitWithULongTwoDimensionalArray((uint[,])v, rows, cols, r); break;
             case DataType.PBTYPE_LONGLONG: if (one) csValue.InitWithLongLongOneDimensionalArray((long[])v, r); else csValue.InitWithLongLongTwoDimensionalArray((long[,])v, rows, cols, r); break;

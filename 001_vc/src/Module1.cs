@@ -2070,11 +2070,10 @@ internal partial class Module1
     /// <summary>
     /// Routes an array by rank. Only rank 1 and rank 2 are converted; any other rank leaves
     /// pPBValue untouched. The cast throws InvalidCastException if objValue is not an Array, and a
-    /// null objValue throws before that.
+    /// null objValue throws NullReferenceException.
     /// </summary>
     internal static unsafe void cts(object objValue, DotNetNS.IPBValue* pPBValue)
     {
-        string name = objValue.GetType().Name;
         Array array = (Array)objValue;
         if (1 == array.Rank)
         {
@@ -2338,7 +2337,7 @@ internal partial class Module1
     /// </summary>
     internal static ulong cyv(object objValue, Type type)
     {
-        if (null != objValue && !((Type)null == type))
+        if (null != objValue && null != type)
         {
             DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = new DotNetInvokerNS.CDotNetObjectReal();
             cDotNetObjectReal.SetDotNetClass(objValue);
@@ -3071,7 +3070,6 @@ internal partial class Module1
     internal static unsafe ulong dhv(DotNetInvokerNS.CDotNetInvoker* s)
     {
         DotNetInvokerNS.CDotNetAssemblyReal cDotNetAssemblyReal = new DotNetInvokerNS.CDotNetAssemblyReal();
-        string fullName = System.Reflection.Assembly.GetExecutingAssembly().GetName().FullName;
         return DotNetInvokerNS.CRealInstanceManager.Add(cDotNetAssemblyReal);
     }
 

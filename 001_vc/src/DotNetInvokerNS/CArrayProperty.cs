@@ -22,7 +22,7 @@ namespace DotNetInvokerNS
         /// the type later are not seen, and it stays null when the object is null.
         /// </summary>
         private PropertyInfo[] m_allProperties = null;
-        private unsafe IPBValue* m_pPBValue = (IPBValue*)0;
+        private unsafe IPBValue* m_pPBValue = null;
         
         /// <summary>
         /// objClass may be null. The instance is still created, but every later call reports an
@@ -36,7 +36,7 @@ namespace DotNetInvokerNS
                 Type type = objClass.GetType();
                 m_allProperties = type.GetProperties();
             }
-            m_pPBValue = (IPBValue*)0;
+            m_pPBValue = null;
         }
         
         /// <summary>
@@ -949,7 +949,7 @@ namespace DotNetInvokerNS
         public unsafe void Release()
         {
             IPBValue.Free( m_pPBValue );
-            m_pPBValue = (IPBValue*)0;
+            m_pPBValue = null;
             GC.KeepAlive( this );
         }
         

@@ -17,7 +17,7 @@ namespace DotNetInvokerNS
         {
             this.m_typClass = typClass;
             this.m_arrAllConstructors = null;
-            if (typClass != (Type) null)
+            if (typClass != null)
             {
                 this.m_arrAllConstructors = typClass.GetConstructors();
             }

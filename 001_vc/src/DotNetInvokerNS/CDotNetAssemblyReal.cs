@@ -52,7 +52,7 @@ namespace DotNetInvokerNS
                 this.ClearErrorText();
                 Assembly assembly = Assembly.LoadFrom(new string((char*)lpLibraryPath));
                 this.m_assembly = assembly;
-                if (assembly == (Assembly) null)
+                if (assembly == null)
                 {
                     num = -3;
                 }
@@ -89,7 +89,7 @@ namespace DotNetInvokerNS
             try
             {
                 this.ClearErrorText();
-                if (this.m_assembly == (Assembly) null)
+                if (this.m_assembly == null)
                 {
                     return -2;
                 }
@@ -97,7 +97,7 @@ namespace DotNetInvokerNS
                 // Case-insensitive lookup; unknown names throw TypeLoadException rather than
                 // returning null.
                 Type type = this.m_assembly.GetType(name, true, true);
-                if (type == (Type) null)
+                if (type == null)
                 {
                     return -6;
                 }
@@ -143,7 +143,7 @@ namespace DotNetInvokerNS
         {
             if ((this.m_strErrorText != null) && (this.m_strErrorText.Length > 0))
             {
-                *(((long*) ppErrorText)) = this.m_marshalContext.dqw(this.m_strErrorText.ToString());
+                *(((long*) ppErrorText)) = this.m_marshalContext.dqw(this.m_strErrorText);
             }
             else
             {

@@ -272,7 +272,7 @@ namespace DotNetInvokerNS
             // A null or empty message gives the caller a null pointer rather than an empty string.
             if (null != this.m_strErrorText && m_strErrorText.Length > 0)
             {
-                *(char**)ppErrorText = (char*)m_marshalContext.marshal_as(m_strErrorText.ToString());
+                *(char**)ppErrorText = m_marshalContext.marshal_as(m_strErrorText);
             }
             else
             {
@@ -294,7 +294,7 @@ namespace DotNetInvokerNS
         {
             if (null != this.m_strAssemblyPath && m_strAssemblyPath.Length > 0)
             {
-                *(char**)ppAssemblyPath = (char*)m_marshalContext.marshal_as(m_strAssemblyPath.ToString());
+                *(char**)ppAssemblyPath = m_marshalContext.marshal_as(m_strAssemblyPath);
             }
             else
             {
@@ -312,7 +312,7 @@ namespace DotNetInvokerNS
         {
             if (null != this.m_strClassName && m_strClassName.Length > 0)
             {
-                *(char**)ppClassName = (char*)m_marshalContext.marshal_as(m_strClassName.ToString());
+                *(char**)ppClassName = m_marshalContext.marshal_as(m_strClassName);
             }
             else
             {

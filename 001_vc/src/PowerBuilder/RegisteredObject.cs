@@ -32,7 +32,6 @@ namespace PowerBuilder
         {
             String returnValue = null;
             DotNetInvokerNS.CPBEventHandler pbEventHandler = new DotNetInvokerNS.CPBEventHandler();
-            returnValue = null;
             return pbEventHandler.TriggerEvent(registeredObject, eventName, eventParam, ref returnValue);
         }
 
@@ -45,8 +44,6 @@ namespace PowerBuilder
             String eventParam = null;
             String returnValue = null;
             DotNetInvokerNS.CPBEventHandler pbEventHandler = new DotNetInvokerNS.CPBEventHandler();
-            eventParam = null;
-            returnValue = null;
             return pbEventHandler.TriggerEvent(registeredObject, eventName, eventParam, ref returnValue);
         }
     }
