@@ -173,7 +173,7 @@ namespace DotNetInvokerNS
         public const int PBTYPE_TIME = 15;
         public const int PBTYPE_DATETIME = 16;
         public const int PBTYPE_BLOB = 17;
-        // A .NET object, passed as a handle of the invoker's instance table (CCSValue.GetPBType's literal).
+        // A .NET object, passed as a handle of the invoker's instance table (the number the decompiled CCSValue.GetPBType gave).
         public const int PBTYPE_OBJECT = 0x416D;
 
         public const int ARRAY_DIMENSIONAL_0 = 0;

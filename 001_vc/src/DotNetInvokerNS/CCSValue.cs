@@ -1510,7 +1510,7 @@ namespace DotNetInvokerNS
 					// Any class or interface not matched by name above gets this fixed code, so
 					// arbitrary objects can still be passed through. Value types that match no
 					// branch keep PBTYPE_NULL.
-					nResult = 0x416D;	
+					nResult = DataType.PBTYPE_OBJECT;	
 				}
             }
 
