@@ -4,45 +4,46 @@ using DotNetInvokerNS;
 using DotNetNS;
 
 // The invoker's own Module1 members that the decompiled text lacks, written from their callers: the exported
-// invoker object (bln) and its vtable, the two missing slots (dic InvokeMethod, dig GetProperty), the value
+// invoker object (dotNetInvoker) and its vtable, the two missing slots (InvokeMethod, GetProperty), the value
 // bridge behind CCSValue.FromPBValue/ToPBValue (ctp/ctq) and the array converters that ctt/ctu dispatch to.
 internal partial class Module1
 {
-    internal static unsafe DotNetInvokerNS.CDotNetInvoker* bln = NewDotNetInvoker();
+    internal static unsafe DotNetInvokerNS.CDotNetInvoker* dotNetInvoker = NewDotNetInvoker();
 
     /// <summary>
-    /// The slots are in the order of the thunks' names, dhv to dip.
+    /// The slots are in the order of the thunks' obfuscated names in the decompiled text, dhv to dip (dic and dig
+    /// being the two missing ones).
     /// </summary>
     private static unsafe DotNetInvokerNS.CDotNetInvoker* NewDotNetInvoker()
     {
         IDotNetInvokerVtbl* vtbl = (IDotNetInvokerVtbl*)Marshal.AllocHGlobal(sizeof(IDotNetInvokerVtbl));
-        vtbl->CreateAssembly = (void*)(delegate*<CDotNetInvoker*, ulong>)&dhv;
-        vtbl->DestroyAssembly = (void*)(delegate*<CDotNetInvoker*, ulong, void>)&dhw;
-        vtbl->LoadAssembly = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, int>)&dhx;
-        vtbl->CreateInstance = (void*)(delegate*<CDotNetInvoker*, ulong, char*, ulong, IPBArgumentList*, int>)&dhy;
-        vtbl->GetAssemblyErrorText = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&dhz;
-        vtbl->CreateObject = (void*)(delegate*<CDotNetInvoker*, ulong>)&dia;
-        vtbl->DestroyObject = (void*)(delegate*<CDotNetInvoker*, ulong, void>)&dib;
-        vtbl->InvokeMethod = (void*)(delegate*<CDotNetInvoker*, ulong, char*, IPBArgumentList*, IPBValue**, int>)&dic;
-        vtbl->RegisterObject = (void*)(delegate*<CDotNetInvoker*, ulong, ulong, char*, int>)&did;
-        vtbl->UnRegisterObject = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int>)&die;
-        vtbl->SetProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, IPBValue*, int>)&dif;
-        vtbl->GetProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, IPBValue**, int>)&dig;
-        vtbl->SetOneDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, IPBValue*, int>)&dih;
-        vtbl->GetOneDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, IPBValue**, int>)&dii;
-        vtbl->SetTwoDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, int, IPBValue*, int>)&dij;
-        vtbl->GetTwoDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, int, IPBValue**, int>)&dik;
-        vtbl->GetObjectErrorText = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&dil;
-        vtbl->GetAssemblyPath = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&dim;
-        vtbl->GetClassName = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&din;
-        vtbl->UnloadAppDomain = (void*)(delegate*<CDotNetInvoker*, void>)&dio;
-        vtbl->CleanUp = (void*)(delegate*<CDotNetInvoker*, ulong, void>)&dip;
+        vtbl->CreateAssembly = (void*)(delegate*<CDotNetInvoker*, ulong>)&CreateAssembly;
+        vtbl->DestroyAssembly = (void*)(delegate*<CDotNetInvoker*, ulong, void>)&DestroyAssembly;
+        vtbl->LoadAssembly = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, int>)&LoadAssembly;
+        vtbl->CreateInstance = (void*)(delegate*<CDotNetInvoker*, ulong, char*, ulong, IPBArgumentList*, int>)&CreateInstance;
+        vtbl->GetAssemblyErrorText = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&GetAssemblyErrorText;
+        vtbl->CreateObject = (void*)(delegate*<CDotNetInvoker*, ulong>)&CreateObject;
+        vtbl->DestroyObject = (void*)(delegate*<CDotNetInvoker*, ulong, void>)&DestroyObject;
+        vtbl->InvokeMethod = (void*)(delegate*<CDotNetInvoker*, ulong, char*, IPBArgumentList*, IPBValue**, int>)&InvokeMethod;
+        vtbl->RegisterObject = (void*)(delegate*<CDotNetInvoker*, ulong, ulong, char*, int>)&RegisterObject;
+        vtbl->UnRegisterObject = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int>)&UnRegisterObject;
+        vtbl->SetProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, IPBValue*, int>)&SetProperty;
+        vtbl->GetProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, IPBValue**, int>)&GetProperty;
+        vtbl->SetOneDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, IPBValue*, int>)&SetOneDimensionalArrayProperty;
+        vtbl->GetOneDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, IPBValue**, int>)&GetOneDimensionalArrayProperty;
+        vtbl->SetTwoDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, int, IPBValue*, int>)&SetTwoDimensionalArrayProperty;
+        vtbl->GetTwoDimensionalArrayProperty = (void*)(delegate*<CDotNetInvoker*, ulong, char*, int, int, IPBValue**, int>)&GetTwoDimensionalArrayProperty;
+        vtbl->GetObjectErrorText = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&GetObjectErrorText;
+        vtbl->GetAssemblyPath = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&GetAssemblyPath;
+        vtbl->GetClassName = (void*)(delegate*<CDotNetInvoker*, ulong, char**, void>)&GetClassName;
+        vtbl->UnloadAppDomain = (void*)(delegate*<CDotNetInvoker*, void>)&UnloadAppDomain;
+        vtbl->CleanUp = (void*)(delegate*<CDotNetInvoker*, ulong, void>)&CleanUp;
         DotNetInvokerNS.CDotNetInvoker* invoker = (DotNetInvokerNS.CDotNetInvoker*)Marshal.AllocHGlobal(sizeof(DotNetInvokerNS.CDotNetInvoker));
         invoker->Base.lpVtbl = vtbl;
         return invoker;
     }
 
-    internal static unsafe int dic(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpMethodName, DotNetNS.IPBArgumentList* pArgList, DotNetNS.IPBValue** ppReturnValue)
+    internal static unsafe int InvokeMethod(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpMethodName, DotNetNS.IPBArgumentList* pArgList, DotNetNS.IPBValue** ppReturnValue)
     {
         int result = -1;
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
@@ -53,7 +54,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int dig(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, DotNetNS.IPBValue** ppReturnValue)
+    internal static unsafe int GetProperty(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, DotNetNS.IPBValue** ppReturnValue)
     {
         int result = -1;
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);

@@ -6,7 +6,7 @@ internal partial class Module1
 {
     internal static unsafe DotNetInvokerNS.IDotNetInvoker* CreateDotNetInvoker()
     {
-        return dhu();
+        return GetDotNetInvoker();
     }
 
     /// <summary>
@@ -307,22 +307,22 @@ internal partial class Module1
     /// <summary>
     /// Returns a pointer to the single shared invoker, so no new object is created per call.
     /// </summary>
-    internal static unsafe DotNetInvokerNS.IDotNetInvoker* dhu()
+    internal static unsafe DotNetInvokerNS.IDotNetInvoker* GetDotNetInvoker()
     {
-        return (DotNetInvokerNS.IDotNetInvoker*)bln;
+        return (DotNetInvokerNS.IDotNetInvoker*)dotNetInvoker;
     }
 
     /// <summary>
-    /// Always registers a new, empty assembly wrapper. The returned handle is what dhx and dhy
+    /// Always registers a new, empty assembly wrapper. The returned handle is what LoadAssembly and CreateInstance
     /// expect as nHandle.
     /// </summary>
-    internal static unsafe ulong dhv(DotNetInvokerNS.CDotNetInvoker* s)
+    internal static unsafe ulong CreateAssembly(DotNetInvokerNS.CDotNetInvoker* s)
     {
         DotNetInvokerNS.CDotNetAssemblyReal cDotNetAssemblyReal = new DotNetInvokerNS.CDotNetAssemblyReal();
         return DotNetInvokerNS.CRealInstanceManager.Add(cDotNetAssemblyReal);
     }
 
-    internal static unsafe void dhw(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle)
+    internal static unsafe void DestroyAssembly(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle)
     {
         DotNetInvokerNS.CRealInstanceManager.Remove(nHandle);
     }
@@ -331,7 +331,7 @@ internal partial class Module1
     /// Loads an assembly into the entry at nHandle. It returns -1 when the handle is unknown;
     /// otherwise it returns the result of Load.
     /// </summary>
-    internal static unsafe int dhx(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpLibraryPath, int bIsAppdomain)
+    internal static unsafe int LoadAssembly(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpLibraryPath, int bIsAppdomain)
     {
         int num = -1;
         DotNetInvokerNS.CDotNetAssemblyReal cDotNetAssemblyReal = (DotNetInvokerNS.CDotNetAssemblyReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
@@ -363,7 +363,7 @@ internal partial class Module1
     /// Creates an instance of lpClassName into the object entry. Both handles must resolve;
     /// otherwise the result is -1 and nothing changes.
     /// </summary>
-    internal static unsafe int dhy(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpClassName, ulong nDotNetObjectHandle, DotNetNS.IPBArgumentList* pArgList)
+    internal static unsafe int CreateInstance(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpClassName, ulong nDotNetObjectHandle, DotNetNS.IPBArgumentList* pArgList)
     {
         int num = -1;
         DotNetInvokerNS.CDotNetAssemblyReal cDotNetAssemblyReal = (DotNetInvokerNS.CDotNetAssemblyReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
@@ -393,7 +393,7 @@ internal partial class Module1
     /// <summary>
     /// An unknown handle leaves *pErrorText untouched, so the caller must initialise it.
     /// </summary>
-    internal static unsafe void dhz(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pErrorText)
+    internal static unsafe void GetAssemblyErrorText(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pErrorText)
     {
         DotNetInvokerNS.CDotNetAssemblyReal cDotNetAssemblyReal = (DotNetInvokerNS.CDotNetAssemblyReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetAssemblyReal)
@@ -402,7 +402,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe ulong dia(DotNetInvokerNS.CDotNetInvoker* s)
+    internal static unsafe ulong CreateObject(DotNetInvokerNS.CDotNetInvoker* s)
     {
         return DotNetInvokerNS.CRealInstanceManager.Add(new DotNetInvokerNS.CDotNetObjectReal());
     }
@@ -411,7 +411,7 @@ internal partial class Module1
     /// Objects that use the separate domain also keep a copy there, which must be dropped before
     /// the local entry. The Remove runs even when the handle is unknown.
     /// </summary>
-    internal static unsafe void dib(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle)
+    internal static unsafe void DestroyObject(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle)
     {
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         // A mode of 0 means no separate domain is in use, so there is no remote copy to remove.
@@ -426,7 +426,7 @@ internal partial class Module1
     /// Each handle-based accessor below follows the same rule: it returns -1 when the handle does
     /// not resolve to an object, and otherwise returns whatever the object method returns.
     /// </summary>
-    internal static unsafe int did(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, ulong nNativeObject, char* lpRegisterID)
+    internal static unsafe int RegisterObject(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, ulong nNativeObject, char* lpRegisterID)
     {
         int result = -1;
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
@@ -437,7 +437,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int die(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpRegisterID)
+    internal static unsafe int UnRegisterObject(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpRegisterID)
     {
         int result = -1;
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
@@ -448,7 +448,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int dif(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, DotNetNS.IPBValue* pValue)
+    internal static unsafe int SetProperty(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, DotNetNS.IPBValue* pValue)
     {
         int result = -1;
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
@@ -459,7 +459,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int dih(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nIndex, DotNetNS.IPBValue* pValue)
+    internal static unsafe int SetOneDimensionalArrayProperty(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nIndex, DotNetNS.IPBValue* pValue)
     {
         int result = -1;
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
@@ -470,7 +470,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int dii(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nIndex, DotNetNS.IPBValue** ppReturnValue)
+    internal static unsafe int GetOneDimensionalArrayProperty(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nIndex, DotNetNS.IPBValue** ppReturnValue)
     {
         int result = -1;
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
@@ -481,7 +481,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int dij(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nFirstIndex, int nSecondIndex, DotNetNS.IPBValue* pValue)
+    internal static unsafe int SetTwoDimensionalArrayProperty(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nFirstIndex, int nSecondIndex, DotNetNS.IPBValue* pValue)
     {
         int result = -1;
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
@@ -492,7 +492,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int dik(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nFirstIndex, int nSecondIndex, DotNetNS.IPBValue** ppReturnValue)
+    internal static unsafe int GetTwoDimensionalArrayProperty(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char* lpPropertyName, int nFirstIndex, int nSecondIndex, DotNetNS.IPBValue** ppReturnValue)
     {
         int result = -1;
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
@@ -503,7 +503,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void dil(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pErrorText)
+    internal static unsafe void GetObjectErrorText(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pErrorText)
     {
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
@@ -512,7 +512,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void dim(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pAssemblyPath)
+    internal static unsafe void GetAssemblyPath(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pAssemblyPath)
     {
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
@@ -521,7 +521,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void din(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pClassName)
+    internal static unsafe void GetClassName(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle, char** pClassName)
     {
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)
@@ -533,12 +533,12 @@ internal partial class Module1
     /// <summary>
     /// This unloads the whole separate domain for every handle at once, not per object.
     /// </summary>
-    internal static unsafe void dio(DotNetInvokerNS.CDotNetInvoker* s)
+    internal static unsafe void UnloadAppDomain(DotNetInvokerNS.CDotNetInvoker* s)
     {
         DotNetInvokerNS.CAppDomainContext.GetInstance().UnLoad();
     }
 
-    internal static unsafe void dip(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle)
+    internal static unsafe void CleanUp(DotNetInvokerNS.CDotNetInvoker* s, ulong nHandle)
     {
         DotNetInvokerNS.CDotNetObjectReal cDotNetObjectReal = (DotNetInvokerNS.CDotNetObjectReal)DotNetInvokerNS.CRealInstanceManager.Get(nHandle);
         if (null != cDotNetObjectReal)

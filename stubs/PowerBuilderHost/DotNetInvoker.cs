@@ -1,5 +1,5 @@
 // Stands in for PowerBuilder's C++ header of the .NET invoker: the IDotNetInvoker interface that PowerBuilder's
-// runtime calls (its vtable, one slot per Module1 thunk dhv..dip), the CDotNetInvoker object that the invoker
+// runtime calls (its vtable, one slot per Module1 thunk of the same name), the CDotNetInvoker object that the invoker
 // exports, and the constants both sides share. The numbers are the stand-in's own; nothing in the code fixes
 // them apart from the error codes that the invoker returns as literals (1, -5, -11, -13, -18).
 using DotNetNS;
