@@ -5,7 +5,7 @@ using DotNetNS;
 
 // The invoker's own Module1 members that the decompiled text lacks, written from their callers: the exported
 // invoker object (dotNetInvoker) and its vtable, the two missing slots (InvokeMethod, GetProperty), the value
-// bridge behind CCSValue.FromPBValue/ToPBValue (ctp/ctq) and the array converters that ctt/ctu dispatch to.
+// bridge behind CCSValue.FromPBValue/ToPBValue and the array converters that One/TwoDimensionalArrayToPBValue dispatch to.
 internal partial class Module1
 {
     internal static unsafe DotNetInvokerNS.CDotNetInvoker* dotNetInvoker = NewDotNetInvoker();
@@ -69,7 +69,7 @@ internal partial class Module1
     /// Host value to invoker value. The Init method that fits the script type keeps that type's code; a
     /// .NET object travels as its handle in the instance table; a null value gives an empty CCSValue.
     /// </summary>
-    internal static unsafe DotNetInvokerNS.ICSValue ctp(DotNetNS.IPBValue* pValue)
+    internal static unsafe DotNetInvokerNS.ICSValue FromPBValue(DotNetNS.IPBValue* pValue)
     {
         if (null == pValue)
         {
@@ -138,10 +138,10 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Invoker value to a new host value (the caller frees it with IPBValue.Free). Arrays go through cts; a
-    /// .NET object that has no script type is registered by cyv and travels as its handle.
+    /// Invoker value to a new host value (the caller frees it with IPBValue.Free). Arrays go through ArrayToPBValueByRank; a
+    /// .NET object that has no script type is registered by NewObjectHandle and travels as its handle.
     /// </summary>
-    internal static unsafe DotNetNS.IPBValue* ctq(DotNetInvokerNS.ICSValue pCSValue)
+    internal static unsafe DotNetNS.IPBValue* ToPBValue(DotNetInvokerNS.ICSValue pCSValue)
     {
         DotNetNS.IPBValue* pPBValue = DotNetNS.IPBValue.Create(DataType.PBTYPE_NULL, null);
         if (null == pCSValue)
@@ -156,11 +156,11 @@ internal partial class Module1
             pPBValue->IsNull = Constants.FALSE;
             if (objValue is Array)
             {
-                cts(objValue, pPBValue);
+                ArrayToPBValueByRank(objValue, pPBValue);
             }
             else if (DataType.PBTYPE_OBJECT == pPBValue->Type)
             {
-                pPBValue->Set(cyv(objValue, objValue.GetType()));
+                pPBValue->Set(NewObjectHandle(objValue, objValue.GetType()));
             }
             else
             {

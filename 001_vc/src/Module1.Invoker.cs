@@ -14,16 +14,16 @@ internal partial class Module1
     /// pPBValue untouched. The cast throws InvalidCastException if objValue is not an Array, and a
     /// null objValue throws NullReferenceException.
     /// </summary>
-    internal static unsafe void cts(object objValue, DotNetNS.IPBValue* pPBValue)
+    internal static unsafe void ArrayToPBValueByRank(object objValue, DotNetNS.IPBValue* pPBValue)
     {
         Array array = (Array)objValue;
         if (1 == array.Rank)
         {
-            ctt(objValue, pPBValue);
+            OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (2 == array.Rank)
         {
-            ctu(objValue, pPBValue);
+            TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
     }
 
@@ -33,7 +33,7 @@ internal partial class Module1
     /// are tested before their plain counterparts, but the order does not matter because each type
     /// matches only itself.
     /// </summary>
-    internal static unsafe void ctt(object objValue, DotNetNS.IPBValue* pPBValue)
+    internal static unsafe void OneDimensionalArrayToPBValue(object objValue, DotNetNS.IPBValue* pPBValue)
     {
         Type type = objValue.GetType();
         if (type == typeof(DateTime?[]))
@@ -153,10 +153,10 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// This is the two-dimensional counterpart of ctt. byte[,][] is a 2-D grid of blobs, not a 3-D
+    /// This is the two-dimensional counterpart of OneDimensionalArrayToPBValue. byte[,][] is a 2-D grid of blobs, not a 3-D
     /// array. Unlisted element types fall through with no conversion.
     /// </summary>
-    internal static unsafe void ctu(object objValue, DotNetNS.IPBValue* pPBValue)
+    internal static unsafe void TwoDimensionalArrayToPBValue(object objValue, DotNetNS.IPBValue* pPBValue)
     {
         Type type = objValue.GetType();
         if (type == typeof(DateTime?[,]))
@@ -277,7 +277,7 @@ internal partial class Module1
     /// Wraps a .NET object in a new registry entry and returns its handle. It returns 0 when either
     /// argument is null, so 0 never names a live entry from this path.
     /// </summary>
-    internal static ulong cyv(object objValue, Type type)
+    internal static ulong NewObjectHandle(object objValue, Type type)
     {
         if (null != objValue && null != type)
         {

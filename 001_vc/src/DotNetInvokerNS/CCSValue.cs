@@ -61,14 +61,14 @@ namespace DotNetInvokerNS
         /// </summary>
         public static unsafe ICSValue FromPBValue( DotNetNS.IPBValue* pValue )
         {
-            return Module1.ctp( pValue );
+            return Module1.FromPBValue( pValue );
         }
         /// <summary>
         /// Converts out to the host-side pointer form. The work is done entirely by Module1.
         /// </summary>
         public static unsafe DotNetNS.IPBValue *ToPBValue( ICSValue pCSValue )
         {
-            return Module1.ctq( pCSValue );
+            return Module1.ToPBValue( pCSValue );
         }
         public override void InitWithInt( short nValue, int bIsRef )
         {
