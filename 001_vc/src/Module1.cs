@@ -2096,117 +2096,117 @@ internal partial class Module1
         Type type = objValue.GetType();
         if (type == typeof(DateTime?[]))
         {
-            cwj(objValue, pPBValue);
+            NullableDateTimeOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(byte?[]))
         {
-            cvg(objValue, pPBValue);
+            NullableByteOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(byte[]))
         {
             // byte[] gets its own converter, and byte[][] (a list of blobs) is handled separately
             // below.
-            cxu(objValue, pPBValue);
+            ByteOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(byte[][]))
         {
-            cxc(objValue, pPBValue);
+            ByteArrayOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(char?[]))
         {
-            cwo(objValue, pPBValue);
+            NullableCharOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(short?[]))
         {
-            cvi(objValue, pPBValue);
+            NullableInt16OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(ushort?[]))
         {
-            cvk(objValue, pPBValue);
+            NullableUInt16OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(int?[]))
         {
-            cvm(objValue, pPBValue);
+            NullableInt32OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(uint?[]))
         {
-            cvo(objValue, pPBValue);
+            NullableUInt32OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(long?[]))
         {
-            cvq(objValue, pPBValue);
+            NullableInt64OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(ulong?[]))
         {
-            cvr(objValue, pPBValue);
+            NullableUInt64OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(float?[]))
         {
-            cvu(objValue, pPBValue);
+            NullableSingleOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(double?[]))
         {
-            cvw(objValue, pPBValue);
+            NullableDoubleOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(decimal?[]))
         {
-            cwa(objValue, pPBValue);
+            NullableDecimalOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(string[]))
         {
-            cvy(objValue, pPBValue);
+            StringOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(bool?[]))
         {
-            cve(objValue, pPBValue);
+            NullableBooleanOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(DateTime[]))
         {
-            cyf(objValue, pPBValue);
+            DateTimeOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(char[]))
         {
-            cyg(objValue, pPBValue);
+            CharOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(short[]))
         {
-            cxv(objValue, pPBValue);
+            Int16OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(ushort[]))
         {
-            cxw(objValue, pPBValue);
+            UInt16OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(int[]))
         {
-            cxx(objValue, pPBValue);
+            Int32OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(uint[]))
         {
-            cxy(objValue, pPBValue);
+            UInt32OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(long[]))
         {
-            cxz(objValue, pPBValue);
+            Int64OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(ulong[]))
         {
-            cya(objValue, pPBValue);
+            UInt64OneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(float[]))
         {
-            cyb(objValue, pPBValue);
+            SingleOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(double[]))
         {
-            cyc(objValue, pPBValue);
+            DoubleOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(decimal[]))
         {
-            cye(objValue, pPBValue);
+            DecimalOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(bool[]))
         {
-            cxt(objValue, pPBValue);
+            BooleanOneDimensionalArrayToPBValue(objValue, pPBValue);
         }
     }
 
@@ -2219,115 +2219,115 @@ internal partial class Module1
         Type type = objValue.GetType();
         if (type == typeof(DateTime?[,]))
         {
-            cwk(objValue, pPBValue);
+            NullableDateTimeTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(byte?[,]))
         {
-            cxe(objValue, pPBValue);
+            NullableByteTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(byte[,][]))
         {
-            cwm(objValue, pPBValue);
+            ByteArrayTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(char?[,]))
         {
-            cwl(objValue, pPBValue);
+            NullableCharTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(short?[,]))
         {
-            cxf(objValue, pPBValue);
+            NullableInt16TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(ushort?[,]))
         {
-            cxg(objValue, pPBValue);
+            NullableUInt16TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(int?[,]))
         {
-            cxh(objValue, pPBValue);
+            NullableInt32TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(uint?[,]))
         {
-            cxi(objValue, pPBValue);
+            NullableUInt32TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(long?[,]))
         {
-            cxj(objValue, pPBValue);
+            NullableInt64TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(ulong?[,]))
         {
-            cxk(objValue, pPBValue);
+            NullableUInt64TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(float?[,]))
         {
-            cxl(objValue, pPBValue);
+            NullableSingleTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(double?[,]))
         {
-            cxm(objValue, pPBValue);
+            NullableDoubleTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(decimal?[,]))
         {
-            cxo(objValue, pPBValue);
+            NullableDecimalTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(string[,]))
         {
-            cxn(objValue, pPBValue);
+            StringTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(bool?[,]))
         {
-            cxd(objValue, pPBValue);
+            NullableBooleanTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(DateTime[,]))
         {
-            cyt(objValue, pPBValue);
+            DateTimeTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(byte[,]))
         {
-            cyi(objValue, pPBValue);
+            ByteTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(char[,]))
         {
-            cyu(objValue, pPBValue);
+            CharTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(short[,]))
         {
-            cyj(objValue, pPBValue);
+            Int16TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(ushort[,]))
         {
-            cyk(objValue, pPBValue);
+            UInt16TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(int[,]))
         {
-            cyl(objValue, pPBValue);
+            Int32TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(uint[,]))
         {
-            cym(objValue, pPBValue);
+            UInt32TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(long[,]))
         {
-            cyn(objValue, pPBValue);
+            Int64TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(ulong[,]))
         {
-            cyo(objValue, pPBValue);
+            UInt64TwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(float[,]))
         {
-            cyp(objValue, pPBValue);
+            SingleTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(double[,]))
         {
-            cyq(objValue, pPBValue);
+            DoubleTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(decimal[,]))
         {
-            cys(objValue, pPBValue);
+            DecimalTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
         else if (type == typeof(bool[,]))
         {
-            cyh(objValue, pPBValue);
+            BooleanTwoDimensionalArrayToPBValue(objValue, pPBValue);
         }
     }
 
