@@ -137,13 +137,13 @@ namespace DotNetInvokerNS
         }
 
         /// <summary>
-        /// Writes a 64-bit value into *ppErrorText: the dqw result for non-empty text, otherwise 0.
+        /// Writes a 64-bit value into *ppErrorText: the marshal_as_int64 result for non-empty text, otherwise 0.
         /// </summary>
         public unsafe void GetErrorText(IntPtr ppErrorText)
         {
             if ((this.m_strErrorText != null) && (this.m_strErrorText.Length > 0))
             {
-                *(((long*) ppErrorText)) = this.m_marshalContext.dqw(this.m_strErrorText);
+                *(((long*) ppErrorText)) = this.m_marshalContext.marshal_as_int64(this.m_strErrorText);
             }
             else
             {

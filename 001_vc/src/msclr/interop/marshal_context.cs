@@ -54,7 +54,7 @@ internal class marshal_context : IDisposable {
    /// <summary>
    /// The same copy as marshal_as, as the 64-bit pointer value its callers store.
    /// </summary>
-   public unsafe long dqw(string _from_object) {
+   public unsafe long marshal_as_int64(string _from_object) {
       return (long)marshal_as(_from_object);
    }
 
