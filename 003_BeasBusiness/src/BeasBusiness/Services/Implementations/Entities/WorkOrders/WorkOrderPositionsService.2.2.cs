@@ -107,7 +107,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         };
     }
 
-    // Moved from WorkOrderPositionsService.11.cs and WorkOrderPositionsService.cs: other versions of
+    // Moved from WorkOrderPositionsService.Close.cs and WorkOrderPositionsService.cs: other versions of
     // UpdateAsync, CheckQuantityChangeAsync, CalculateCutOffQuantityAsync, CanCloseAsync and CanDeleteAsync
     // built on models this library no longer has.
         /// <summary>
@@ -650,7 +650,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             return result;
         }
 
-    // Moved from WorkOrderPositionsService.9.cs: other versions of GetCreateDefaultsAsync and the
+    // Moved from WorkOrderPositionsService.BinsJournalAndDefaults.cs: other versions of GetCreateDefaultsAsync and the
     // warehouse helpers, built on fields the models no longer have.
     /// <summary>
     /// Add-form start values for an operation that already exists - resource, planned
