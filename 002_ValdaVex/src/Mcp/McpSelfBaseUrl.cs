@@ -28,7 +28,7 @@ public static class McpSelfBaseUrl
     }
 
     var addresses = server.Features.Get<IServerAddressesFeature>()?.Addresses
-      ?? (ICollection<string>)[];
+      ?? [];
     return FromListenAddresses(addresses)
       ?? throw new InvalidOperationException(
         "Cannot determine this server's own address for the internal call. Set Mcp:SelfBaseUrl.");

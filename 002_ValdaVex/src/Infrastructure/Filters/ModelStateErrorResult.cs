@@ -54,7 +54,7 @@ namespace ValdaVex.Infrastructure.Filters
                 var undeclared = RefusedByTheODataReader(failed) switch
                 {
                     true => JsonBodyTypeMismatch.FindUndeclared(context).Select(field => classifier.InvalidValue(field)),
-                    false => (IEnumerable<ApiErrorDetail>)Array.Empty<ApiErrorDetail>(),
+                    false => Array.Empty<ApiErrorDetail>(),
                 };
                 var specific = fixedOverflow.Concat(movedByTheDotNetReader).Concat(valueTypes).Concat(undeclared).ToList();
                 // The generic details are kept when this search finds nothing.

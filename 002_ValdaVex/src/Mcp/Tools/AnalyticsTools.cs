@@ -120,7 +120,7 @@ public sealed class AnalyticsTools
             }
 
             // Sorted in memory after counting; zero counts stay in the list.
-            return (object)counts
+            return counts
                 .OrderByDescending(row => row.Count)
                 .ToList();
         });
