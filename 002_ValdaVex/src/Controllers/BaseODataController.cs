@@ -20,9 +20,7 @@ public abstract class BaseODataController : Microsoft.AspNetCore.OData.Routing.C
 	{
 		// A missing SapSessionId claim throws UnauthorizedAccessException instead of returning
 		// null.
-		string sessionId = User.FindFirst("SapSessionId")?.Value ?? throw new global::System.UnauthorizedAccessException("No SAP Service Layer session available.");
-
-		return sessionId;
+		return User.FindFirst("SapSessionId")?.Value ?? throw new global::System.UnauthorizedAccessException("No SAP Service Layer session available.");
 	}
 
 	protected bool HasFullControl(params string[] resources)

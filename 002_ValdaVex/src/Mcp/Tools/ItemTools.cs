@@ -36,8 +36,7 @@ public sealed class ItemTools
             // page lines up with the next; without a fixed order the database may return rows in
             // any order and pages could overlap or skip items. Range and default handling of skip
             // and limit happen inside ToPageAsync.
-            var page = await query.OrderBy(x => x.ItemCode).ToPageAsync(skip, limit, cancellationToken);
-            return page;
+            return await query.OrderBy(x => x.ItemCode).ToPageAsync(skip, limit, cancellationToken);
         });
 
     /// <summary>

@@ -114,8 +114,7 @@ public sealed class WorkOrderTimeWriteTools
 			// booking leaves no reason behind in the request.
 			McpAuditReason.Apply(httpContextAccessor, auditReason);
 
-			var created = await productionTimes.CreateAsync(dto, currentUser);
-			return created;
+			return await productionTimes.CreateAsync(dto, currentUser);
 		});
 	}
 }

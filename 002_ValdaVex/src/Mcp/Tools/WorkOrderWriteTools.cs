@@ -80,8 +80,7 @@ public sealed class WorkOrderWriteTools
                 target: $"work order {docEntry}", changes: fieldChanges, cancellationToken);
 
             McpAuditReason.Apply(httpContextAccessor, auditReason);
-            var updated = await workOrders.UpdateAsync(docEntry, existing, currentUser, applyDeliveryDateToPositions);
-            return updated;
+            return await workOrders.UpdateAsync(docEntry, existing, currentUser, applyDeliveryDateToPositions);
         });
 
     /// <summary>
