@@ -179,7 +179,7 @@ internal static class ServiceCollectionExtensions
     }
 
     /// <summary>
-    /// Webhooks salientes fase 1 — registry de entidades liviano (espejo de <c>AddAuditServices</c>),
+    /// Webhooks salientes — registry de entidades liviano (espejo de <c>AddAuditServices</c>),
     /// publisher con lista negra, interceptor del ciclo CommitAsync, sender HTTP con validador anti-SSRF
     /// y el BackgroundService que despacha los outbox PendingSend. El HttpClient "Webhook" se crea acá
     /// para que la guarda de conexiones sea el único camino HTTP hacia URLs externas del emisor.
