@@ -81,10 +81,10 @@ namespace ValdaVex.Controllers.Views.Analytics
         {
             // A blank or whitespace version becomes null, which the repository receives in place
             // of a version filter value.
-            var version_normalized = NormalizeVersion(version);
+            var normalizedVersion = NormalizeVersion(version);
             // days is passed through unchecked; zero, negative or very large values reach the
             // repository as given.
-            var kpis = await analyticsService.GetKpisAsync(days, version_normalized);
+            var kpis = await analyticsService.GetKpisAsync(days, normalizedVersion);
             return new JsonResult(kpis, RenrizaJsonOptions.PascalCase);
         }
 

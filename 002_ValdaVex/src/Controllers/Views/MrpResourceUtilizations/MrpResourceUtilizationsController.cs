@@ -37,10 +37,10 @@ public class MrpResourceUtilizationsController : BaseODataController
         [FromQuery] int scenarioId,
         CancellationToken cancellationToken = default)
     {
-        var asd = await mrpResourceUtilizationsService.GetAsync(scenarioId, cancellationToken);
+        var utilizations = await mrpResourceUtilizationsService.GetAsync(scenarioId, cancellationToken);
         // Materialized results are wrapped as IQueryable so the OData base can apply query options
         // in memory after the repository call.
-        return Ok(asd.AsQueryable());
+        return Ok(utilizations.AsQueryable());
     }
 
     /// <summary>
