@@ -69,7 +69,7 @@ namespace ValdaVex.Controllers.RENRIZA.MrpScenarios
 
         /// <summary>
         /// Returns the techno's default MRP read scope (filters + resolved expands).
-        /// Used by the UI to initialize a plannung page when the user has no personal scenario.
+        /// Used by the UI to initialize a planning page when the user has no personal scenario.
         /// </summary>
         [HttpGet("defaults")]
         [ProducesResponseType(typeof(MrpScenarioDto), 200)]
