@@ -115,7 +115,7 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
         }).ToList();
     }
 
-    public async Task<decimal> GetActiveItemWarehouseOnHandAsync(
+    public async Task<decimal> GetLockedWarehouseOnHandAsync(
         string itemCode,
         CancellationToken cancellationToken = default)
     {

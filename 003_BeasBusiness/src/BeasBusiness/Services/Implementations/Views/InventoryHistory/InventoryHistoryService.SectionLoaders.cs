@@ -167,7 +167,7 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
 
     private async Task<decimal> GetBlockedStock(string itemCode, CancellationToken cancellationToken)
     {
-        return await GetActiveItemWarehouseOnHandAsync(itemCode, cancellationToken);
+        return await GetLockedWarehouseOnHandAsync(itemCode, cancellationToken);
     }
 
     private async Task<List<ConsumptionHistoryDto>> GetConsumptionHistorySafe(string itemCode, CancellationToken cancellationToken)
