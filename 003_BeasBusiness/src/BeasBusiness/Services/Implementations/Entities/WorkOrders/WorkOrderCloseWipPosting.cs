@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore;
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders;
 
 /// <summary>
-/// The desktop-only close gate for the WIP-account posting (refusal ruling #13/#17): SAP stores no WIP
+/// The desktop-only close gate for the WIP-account posting: SAP stores no WIP
 /// account in the projects table, so the SAP COM layer derives it from the work center's cost account
 /// (<c>ISBETrackingDB.GetPrCtrWipAccount</c>, lib5425.dll) — and a direct-DB port would silently invent
 /// one SAP did not. Hence a close that would post overhead to WIP is refused in the web client.

@@ -116,7 +116,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     throw new Exception($"Fallo en Explosión SAP: {explosionResult.ErrorMessage}");
                 
                 // ==========================================================
-                // 5. PHASE 1: ATOMIC PROJECTION
+                // 5. ATOMIC PROJECTION
                 // ==========================================================
                 atomicStart = stopwatch.ElapsedMilliseconds;
                 // Everything from here to Commit is one unit. The group line removal, the MES
