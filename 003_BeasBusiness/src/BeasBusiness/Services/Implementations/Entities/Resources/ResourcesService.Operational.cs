@@ -120,7 +120,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
             // Per trimmed code: the earliest login time and the lowest operator id, with the
             // operator's first name trimmed and the second name appended directly. A resource with
             // no operator keeps a null name.
-            var rawResourceAssignements = resourceSummaries
+            var rawResourceAssignments = resourceSummaries
                 .GroupBy(s => ResourcesService.TrimSqlServerStringFromDatabase(s.Resource))
                 .ToDictionary(
                     s => s.Key,
@@ -137,14 +137,14 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
 
             // The output lists every resource that has either a time receipt or a reservation.
             // Calendar-only resources are left out.
-            var relevantResources = new HashSet<string>(rawResourceAssignements.Keys);
+            var relevantResources = new HashSet<string>(rawResourceAssignments.Keys);
             relevantResources.UnionWith(rawReservationHoursByResource.Keys);
 
             var resources = new List<ResourceOperationalDto>(relevantResources.Count);
 
             foreach (string resource in relevantResources)
             {
-                _ = rawResourceAssignements.TryGetValue(resource, out var res);
+                _ = rawResourceAssignments.TryGetValue(resource, out var res);
                 bool hasReservationHours = rawReservationHoursByResource.TryGetValue(resource, out decimal reservationHours);
                 _ = operationalHoursByResource.TryGetValue(resource, out decimal operationalHours);
 

@@ -39,7 +39,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 .Where(x => x.DocEntry == docEntry && sourceLines.Contains(x.LineNumber))
                 .ToListAsync(ct);
 
-            var params1 = await beasContext.WorkOrderPositionParameters
+            var parameters = await beasContext.WorkOrderPositionParameters
                 .AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && sourceLines.Contains(x.LineNumber))
                 .ToListAsync(ct);
@@ -156,7 +156,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 beasContext.WorkOrderRoutingTools.Add(t);
             }
 
-            foreach (var pp in params1)
+            foreach (var pp in parameters)
             {
                 pp.LineNumber = mapping[pp.LineNumber];
                 pp.CreatedTimestamp = now;

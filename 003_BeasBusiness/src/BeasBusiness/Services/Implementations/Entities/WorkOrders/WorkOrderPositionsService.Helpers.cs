@@ -110,7 +110,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
         #endregion -----------------------------------------------------------------------------------------------------------------
 
-        #region Data Retrival Methods ----------------------------------------------------------------------------------------------
+        #region Data Retrieval Methods ----------------------------------------------------------------------------------------------
 
           #region Nachgelagerte Belegdokumente
 
