@@ -123,11 +123,9 @@ public class HanaQueryExpressionInterceptor : IQueryExpressionInterceptor
             body = Expression.Convert(body, typeof(double));
 
             // Create new lambda as Func<T, double>
-            var newLambda = Expression.Lambda(body, param);
-
             // Converting to double can lose precision past about 15 significant digits, so
             // decimals that differ only beyond that may compare as equal.
-            return newLambda;
+            return Expression.Lambda(body, param);
         }
     }
 }

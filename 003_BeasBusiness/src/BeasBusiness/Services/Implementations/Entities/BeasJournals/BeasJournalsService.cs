@@ -181,13 +181,11 @@ public class BeasJournalsService(BeasDbContext beasContext) : IBeasJournalsRepos
             return null;
         }
 
-        var name = await beasContext.Warehouses
+        return await beasContext.Warehouses
             .AsNoTracking()
             .Where(w => w.WhsCode == code)
             .Select(w => w.WhsName)
             .FirstOrDefaultAsync();
-
-        return name;
     }
 
     internal static string? GetReceiptWarehouseCode(List<ProtokollSectionDto> sections)

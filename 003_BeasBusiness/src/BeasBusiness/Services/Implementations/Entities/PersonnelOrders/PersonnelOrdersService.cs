@@ -20,9 +20,7 @@ public partial class PersonnelOrdersService : IPersonnelOrdersRepository
     {
         // The id is trimmed before the query. Rows are mapped in memory, so the returned queryable
         // no longer runs on the database.
-        var result = BuildRowQuery(persId.Trim()).AsEnumerable().Select(PersonnelOrderMapper.ToDto).AsQueryable();
-
-        return result;
+        return BuildRowQuery(persId.Trim()).AsEnumerable().Select(PersonnelOrderMapper.ToDto).AsQueryable();
     }
 
     /// <summary>The time bookings of one person on work orders, with their operation, position and order.</summary>

@@ -320,13 +320,12 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             int docEntry,
             CancellationToken ct = default)
         {
-            List<int> lineNumbers = await beasContext.WorkOrdersPositions
+            return await beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .Where(p => p.DocEntry == docEntry && !p.Closed)
                 .OrderBy(p => p.LineNumber)
                 .Select(p => p.LineNumber)
                 .ToListAsync(ct);
-            return lineNumbers;
         }
 
     }

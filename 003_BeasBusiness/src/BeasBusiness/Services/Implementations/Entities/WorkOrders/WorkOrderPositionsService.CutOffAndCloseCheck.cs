@@ -70,11 +70,9 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             // Percentages are per hundred of the produced quantity, plus a fixed quantity.
             // Example: quantity 200, scrapPercent 5, scrapQuantity 3 gives 200/100*5 + 3 = 13.
             // With no table row, scrap 2 gives 200/100*2 = 4.
-            var result = quantity / 100m * scrap
-                       + quantity / 100m * scrapPercent
-                       + scrapQuantity;
-
-            return result;
+            return quantity / 100m * scrap
+                 + quantity / 100m * scrapPercent
+                 + scrapQuantity;
         }
 
         /// <summary>

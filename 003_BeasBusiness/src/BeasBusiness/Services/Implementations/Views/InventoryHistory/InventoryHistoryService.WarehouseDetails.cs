@@ -134,11 +134,9 @@ public partial class InventoryHistoryService : IInventoryHistoryRepository
         try
         {
             // The item's reservations (see GetReservationsByItemCodeAsync) held in this warehouse.
-            var result = (await GetReservationsByItemCodeAsync(itemCode, cancellationToken))
+            return (await GetReservationsByItemCodeAsync(itemCode, cancellationToken))
                 .Where(r => r.WarehouseCode == warehouseCode)
                 .ToList();
-
-            return result;
         }
         catch (Exception ex)
         {
