@@ -239,7 +239,7 @@ public class ResourceCalendarReader
             // The window limits capacity. For example, 06:00–18:00 (360–1080) allows at most 12 h
             // even when the master says 16. A window whose end is before its start gives negative
             // hours.
-            hours = Math.Min((decimal)(end - start) / 60m, hours);
+            hours = Math.Min((end - start) / 60m, hours);
             // Only an exactly zero result is replaced. A negative value from a reversed window
             // passes through.
             if (hours == 0)

@@ -63,7 +63,7 @@ namespace BeasBusiness.Mappings.Entities.BatchCalculation
             ErrorFlag = db.ErrorFlag,
             StatusInfo = db.StatusInfo,
             VersionId = db.VersionId,
-            LastCalculated = db.Runs.Max(r => (DateTime?)r.CalculationDate),
+            LastCalculated = db.Runs.Max(r => r.CalculationDate),
             CreatedTimestamp = db.CreatedTimestamp,
             CreatedUser = db.CreatedUser,
             ModifiedTimestamp = db.ModifiedTimestamp,

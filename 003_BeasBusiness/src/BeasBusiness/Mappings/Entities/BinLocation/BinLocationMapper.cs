@@ -19,7 +19,7 @@ namespace BeasBusiness.Mappings.Entities.BinLocation
                 Description = db.Description,
                 // Mapea Disabled a la propiedad genérica Active: 'Y' (deshabilitado) -> "N", resto -> "Y"
                 Active = db.Disabled == "Y" ? "N" : "Y",
-                AbsEntry = (int?)db.AbsEntry
+                AbsEntry = db.AbsEntry
             };
     }
 }

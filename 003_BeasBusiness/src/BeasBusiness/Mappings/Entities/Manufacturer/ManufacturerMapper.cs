@@ -11,7 +11,7 @@ internal static class ManufacturerMapper
     /// </summary>
     public static readonly Expression<Func<ManufacturerDB, ManufacturerDto>> FromDBToDTO = db => new()
     {
-        Code = (int)db.Code,
+        Code = db.Code,
         ManufacturerName = db.ManufacturerName.Trim(),
     };
 }

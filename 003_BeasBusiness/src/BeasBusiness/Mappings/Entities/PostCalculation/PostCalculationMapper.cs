@@ -54,7 +54,7 @@ namespace BeasBusiness.Mappings.Entities.PostCalculation
                 MaterialPlan = db.MaterialPlan == "J",
 
                 // Datum posledního přepočtu (NULL = zatím nepřepočteno).
-                LastCalculated = db.Runs.Max(r => (DateTime?)r.CalcDate),
+                LastCalculated = db.Runs.Max(r => r.CalcDate),
                 RunCount = db.Runs.Count,
 
                 CreatedTimestamp = db.CreatedTimestamp,

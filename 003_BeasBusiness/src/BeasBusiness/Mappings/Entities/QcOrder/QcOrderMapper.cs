@@ -115,11 +115,11 @@ namespace BeasBusiness.Mappings.Entities.QcOrder
                 IsBatchBlocked = batchStatus == "1" || batchStatus == "2",
                 BatchStatus = batchStatus == "0" ? "released" : (batchStatus == "1" ? "notAccessible" : (batchStatus == "2" ? "locked" : null)),
 
-                ItemMatchCode = itemMatchCode == null ? (string?)null : itemMatchCode.Trim(),
-                ItemRawMaterial = itemRawMaterial == null ? (string?)null : itemRawMaterial.Trim(),
-                ItemMaterialGroup = itemMaterialGroup == null ? (string?)null : itemMaterialGroup.Trim(),
-                PlanGroupId = planGroupId == null ? (string?)null : planGroupId.Trim(),
-                WorkOrderReference = workOrderReference == null ? (string?)null : workOrderReference.Trim(),
+                ItemMatchCode = itemMatchCode == null ? null : itemMatchCode.Trim(),
+                ItemRawMaterial = itemRawMaterial == null ? null : itemRawMaterial.Trim(),
+                ItemMaterialGroup = itemMaterialGroup == null ? null : itemMaterialGroup.Trim(),
+                PlanGroupId = planGroupId == null ? null : planGroupId.Trim(),
+                WorkOrderReference = workOrderReference == null ? null : workOrderReference.Trim(),
                 ItemBatchManaged = itemManageBatchNumbers == "Y",
 
                 SampleOpen = sampleOpen,

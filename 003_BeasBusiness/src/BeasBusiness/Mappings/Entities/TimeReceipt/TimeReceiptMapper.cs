@@ -68,8 +68,8 @@ namespace BeasBusiness.Mappings.Entities.TimeReceipt
             BplId = db.BplId,
             BplName = db.BplName,
             CloseEntry = db.Abgkz,
-            OperationClosed = (bool?)(db.Operation != null ? db.Operation.Closed : false),
-            Canceled = (bool?)(db.Cancel != null && db.Cancel != 0 ? true : false),
+            OperationClosed = db.Operation != null ? db.Operation.Closed : false,
+            Canceled = db.Cancel != null && db.Cancel != 0 ? true : false,
             HasJournalEntry = db.JournalEntry,
             LogInfo = db.LogInfo,
 

@@ -261,13 +261,13 @@ public class ItemRoutingDto
     /// <summary>
     /// Number of pieces per batch for a piece count recording (normal pieces).
     /// </summary>
-    [Range((double)SmallestPositive, double.MaxValue)]
+    [Range(SmallestPositive, double.MaxValue)]
     public decimal? Yield { get; set; }
 
     /// <summary>
     /// Number of parts per group for a piece count recording (additional pieces).
     /// </summary>
-    [Range((double)SmallestPositive, double.MaxValue)]
+    [Range(SmallestPositive, double.MaxValue)]
     public decimal? Quantity { get; set; }
 
     /// <summary>
@@ -325,7 +325,7 @@ public class ItemRoutingDto
     /// <summary>
     /// Defines quantity per unit of time.
     /// </summary>
-    [Range((double)SmallestPositive, double.MaxValue)]
+    [Range(SmallestPositive, double.MaxValue)]
     public decimal? QuantityPerTime { get; set; }
 
     /// <summary>

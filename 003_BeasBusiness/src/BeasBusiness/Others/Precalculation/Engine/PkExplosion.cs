@@ -164,7 +164,7 @@ internal sealed class PkExplosion
             // With BOM valuation for a bought item, only a single priced position is inserted, and
             // its per-quantity is forced to 1.
             await InsertPositionAsync(itemCode, newline, 2, 2, 0m, ct);
-            adw[2].Set("st_menge_je", (decimal)newline);
+            adw[2].Set("st_menge_je", newline);
             await ValuateAsync(adw[2].Str("st_itemcode"), 2, ct);
         }
 
@@ -178,7 +178,7 @@ internal sealed class PkExplosion
             if (bomCount == 0 && routeingCount == 0)
             {
                 await InsertPositionAsync(itemCode, newline, 2, 2, 0m, ct);
-                adw[2].Set("st_menge_je", (decimal)newline);
+                adw[2].Set("st_menge_je", newline);
                 await ValuateAsync(adw[2].Str("st_itemcode"), 2, ct);
             }
         }
@@ -693,14 +693,14 @@ internal sealed class PkExplosion
         r.Set("st_me_lager", Text(item, "invntryuom"));
         r.Set("ugpentry", Dec(item, "ugpentry"));
         r.Set("input_unit", Left(Text(item, "u_me_verbr"), 5));
-        r.Set("input_factor", (decimal)tl);
+        r.Set("input_factor", tl);
         r.Set("input_qty", ac_menge);
         r.Set("st_menge_verbrauch", ac_menge);
         r.Set("st_menge_lager", ac_menge);
         r.Set("st_ges_menge_verbrauch", ac_menge);
         r.Set("st_ges_menge_lager", ac_menge);
         r.Set("whscode", Text(item, "dfltwh"));
-        r.Set("st_menge_je", (decimal)stlQuantityPer);
+        r.Set("st_menge_je", stlQuantityPer);
         r.Set("st_abm1", Dec(item, "blength1"));
         r.Set("st_abm2", Dec(item, "bwidth1"));
         r.Set("st_abm3", Dec(item, "bheight1"));

@@ -79,7 +79,7 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
                 var grp = await this.beasContext.MaterialGroups
                     .AsNoTracking()
                     .FirstOrDefaultAsync(g => g.Code == groupLocal, ct);
-                if (grp == null) return ((decimal?)null, (decimal?)null);
+                if (grp == null) return (null, null);
 
                 return (grp.FullCostsSurchargePercent, grp.MarginalCostsSurchargePercent);
             });

@@ -18,12 +18,12 @@ internal static class ItemPriceListMapper
         db => new ItemPriceListDto
         {
             ItemCode = db.ItemCode,
-            PriceListNum = (int)db.PriceListNum,
+            PriceListNum = db.PriceListNum,
             PriceListName = db.PriceList != null ? db.PriceList.ListName.Trim() : null,
             Price = db.Price,
             Currency = db.Currency,
             Overwritten = db.Overwritten == "Y",
-            BasePriceListNum = (int?)db.BasePriceListNum,
+            BasePriceListNum = db.BasePriceListNum,
             BasePriceListName = db.BasePriceList != null ? db.BasePriceList.ListName.Trim() : null,
             Factor = db.Factor
         };

@@ -10,7 +10,7 @@ internal static class PriceListMapper
     public static readonly Expression<Func<PriceListDB, PriceListDto>> FromDbToDto =
         (db) => new PriceListDto
         {
-            ListNum = (int)db.ListNum,
+            ListNum = db.ListNum,
             ListName = db.ListName.Trim()
         };
 }

@@ -21,7 +21,7 @@ internal static class PostCalculationResultLineMapper
             LineNumber = db.LineNumber,
             CalcHeaderId = db.CalcHeaderId,
             CalcNrId = db.CalcNrId,
-            SortOrder = (int?)db.SortOrder,
+            SortOrder = db.SortOrder,
             Description = db.Description,
             Type = db.Type,
             PlannedMarginal = db.PlannedMargCosts ?? 0m,

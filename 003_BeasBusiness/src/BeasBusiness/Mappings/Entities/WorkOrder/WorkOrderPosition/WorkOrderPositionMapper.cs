@@ -55,7 +55,7 @@ namespace BeasBusiness.Mappings.Entities.WorkOrder.WorkOrderPosition
                 // Datos del artículo
                 BatchId = db.BatchId,
                 SortOrder = db.SortOrder,
-                Stage = (int?)db.Stage,
+                Stage = db.Stage,
                 RawMaterialId = db.RawMaterialId,
                 MatchCode = db.MatchCode,
                 RevisionLevel = db.RevisionLevel,

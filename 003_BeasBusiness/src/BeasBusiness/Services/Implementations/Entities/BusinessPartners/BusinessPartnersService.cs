@@ -19,7 +19,7 @@ namespace BeasBusiness.Services.Implementations.Entities.BusinessPartners
         /// </summary>
         public IQueryable<BusinessPartnerDto> Get() =>
             from bp in beasContext.BusinessPartners.AsNoTracking()
-            join g in beasContext.CardGroups.AsNoTracking() on bp.GroupCode equals (short?)g.GroupCode into groups
+            join g in beasContext.CardGroups.AsNoTracking() on bp.GroupCode equals g.GroupCode into groups
             from g in groups.DefaultIfEmpty()
             select new BusinessPartnerDto
             {

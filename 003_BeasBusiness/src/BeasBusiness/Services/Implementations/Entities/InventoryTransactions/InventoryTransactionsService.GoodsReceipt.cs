@@ -69,7 +69,7 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
             // DistNumber alone is unique per item, so the received serial matches exactly one registry row.
             var sysNumber = await beasContext.SerialNumbers.AsNoTracking()
                 .Where(s => s.ItemCode == line.ItemCode && s.DistNumber == line.SerialNumber)
-                .Select(s => (int?)s.SysNumber)
+                .Select(s => s.SysNumber)
                 .FirstOrDefaultAsync();
 
             // When no registry row matches, the result is an empty string rather than null, so

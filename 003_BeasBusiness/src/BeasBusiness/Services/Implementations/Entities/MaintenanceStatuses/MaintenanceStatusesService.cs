@@ -119,7 +119,7 @@ namespace BeasBusiness.Services.Implementations.Entities.MaintenanceStatuses
         private async Task<int> NextSortIdAsync()
         {
             // An empty table gives null, so the first status gets 1.
-            return (await beasContext.MaintenanceStatuses.MaxAsync(x => (int?)x.SortId) ?? 0) + 1;
+            return (await beasContext.MaintenanceStatuses.MaxAsync(x => x.SortId) ?? 0) + 1;
         }
 
         /// <summary>

@@ -120,9 +120,9 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
 
     private static PrecalculationStructurePlacement.Row ToPlacementRow(PkRow r) => new(
         (short)(r.Dec("art") ?? 0),
-        r.Dec("s_level") is not null ? (short)r.Dec("s_level")!.Value : (short?)null,
+        r.Dec("s_level") is not null ? (short)r.Dec("s_level")!.Value : null,
         r.Str("st_ke"),
-        r.Dec("pos_o") is not null ? (int)r.Dec("pos_o")!.Value : (int?)null);
+        r.Dec("pos_o") is not null ? (int)r.Dec("pos_o")!.Value : null);
 
     /// <summary>
     /// Applies the scrap percentage to every item line and recalculates the header.

@@ -27,7 +27,7 @@ internal static class PrecalculationStructurePlacement
         // Row numbers in this class are 1-based; At maps them onto the 0-based list, so a row
         // outside 1..Count throws.
         var type = At(rows, row).LineType;
-        var level = At(rows, row).Level ?? (short)1;
+        var level = At(rows, row).Level ?? 1;
 
         if (type == Root)
         {
@@ -77,7 +77,7 @@ internal static class PrecalculationStructurePlacement
         var count = rows.Count;
         var row = Math.Max(selected, 1);
         var type = At(rows, row).LineType;
-        var level = At(rows, row).Level ?? (short)1;
+        var level = At(rows, row).Level ?? 1;
         var i = row;
         // Walks up to the nearest root row or the first row that is shallower than the selection;
         // this row is the anchor that gives the parent level.
@@ -148,7 +148,7 @@ internal static class PrecalculationStructurePlacement
         var count = rows.Count;
         var row = Math.Max(selected, 1);
         var rowType = At(rows, row).LineType;
-        var level = At(rows, row).Level ?? (short)1;
+        var level = At(rows, row).Level ?? 1;
         if (type == Root)
         {
             // A root can only be placed at a root or end row, and always at level 1.
@@ -194,7 +194,7 @@ internal static class PrecalculationStructurePlacement
     private static int PositionNumber(IReadOnlyList<Row> rows, int row, int step, short lineType)
     {
         var count = rows.Count;
-        var level = At(rows, row).Level ?? (short)1;
+        var level = At(rows, row).Level ?? 1;
         int? nextOverride = 0;
         var previous = 0;
         if (row <= count && row > 1)
@@ -244,15 +244,15 @@ internal static class PrecalculationStructurePlacement
 
     private static Dictionary<int, int> RunningNumbers(IReadOnlyList<Row> rows, int row, int step, short lineType)
     {
-        var level = At(rows, row).Level ?? (short)1;
+        var level = At(rows, row).Level ?? 1;
         var first = row;
-        while (first > 1 && (At(rows, first - 1).Level ?? (short)1) >= level) first--;
+        while (first > 1 && (At(rows, first - 1).Level ?? 1) >= level) first--;
 
         var numbers = new Dictionary<int, int>();
         var value = 0;
         // Renumbers every same-type sibling in the group by step, e.g. step 10 gives 10, 20, 30,
         // keyed by 1-based row.
-        for (var candidate = first; candidate <= rows.Count && (At(rows, candidate).Level ?? (short)1) >= level; candidate++)
+        for (var candidate = first; candidate <= rows.Count && (At(rows, candidate).Level ?? 1) >= level; candidate++)
         {
             if (At(rows, candidate).Level == level && At(rows, candidate).LineType == lineType)
                 numbers[candidate] = value += step;

@@ -86,7 +86,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
                 qty = await beasContext.SerialNumberWarehouses
                     .AsNoTracking()
                     .Where(q => q.ItemCode == item
-                             && (int?)q.SysNumber == sysNumber
+                             && q.SysNumber == sysNumber
                              && q.WhsCode == warehouse)
                     .Select(q => q.Quantity)
                     .FirstOrDefaultAsync();
@@ -96,7 +96,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
                 qty = await beasContext.BatchNumberWarehouses
                     .AsNoTracking()
                     .Where(q => q.ItemCode == item
-                             && (int?)q.SysNumber == sysNumber
+                             && q.SysNumber == sysNumber
                              && q.WhsCode == warehouse)
                     .Select(q => q.Quantity)
                     .FirstOrDefaultAsync();

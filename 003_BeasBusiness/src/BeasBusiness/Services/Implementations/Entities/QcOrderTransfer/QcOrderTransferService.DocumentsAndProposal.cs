@@ -136,7 +136,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderTransfer
         private static int? ReadInt(JsonDocument created, string property) =>
             created.RootElement.TryGetProperty(property, out JsonElement el) && el.ValueKind == JsonValueKind.Number
                 ? el.GetInt32()
-                : (int?)null;
+                : null;
 
         /// <summary>
         /// Bir ürün satırına yansıtılmış aktarma stok hareketinin miktarı.

@@ -185,7 +185,7 @@ public partial class QcOrderTransferService : IQcOrderTransferRepository
         {
             int? serialSysNumber = await beasContext.SerialNumbers.AsNoTracking()
                 .Where(s => s.ItemCode == change.ItemCode && s.DistNumber == change.BatchNumber)
-                .Select(s => (int?)s.SysNumber).FirstOrDefaultAsync();
+                .Select(s => s.SysNumber).FirstOrDefaultAsync();
             // An unknown serial is keyed as "0" instead of failing.
             return (serialSysNumber ?? 0).ToString(global::System.Globalization.CultureInfo.InvariantCulture);
         }

@@ -42,7 +42,7 @@ public partial class QcOrdersService : IQcOrdersRepository
             beasContext.QcOrderMeasurements.Count(m => m.ChargeId == db.ChargeId && m.DocumentNumber == db.DocumentNumber && QcSampleOutcome.IsOpen.Invoke(m)),
             beasContext.QcOrderMeasurements.Count(m => m.ChargeId == db.ChargeId && m.DocumentNumber == db.DocumentNumber && QcSampleOutcome.IsOk.Invoke(m)),
             beasContext.QcOrderMeasurements.Count(m => m.ChargeId == db.ChargeId && m.DocumentNumber == db.DocumentNumber && QcSampleOutcome.IsError.Invoke(m)),
-            parent == null ? (int?)null : parent.DocumentNumber,
+            parent == null ? null : parent.DocumentNumber,
             parent == null ? null : parent.NodeId,
             batch == null ? null : batch.Status,
             partner == null ? null : partner.CardName,

@@ -91,7 +91,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
                     .GroupBy(x => ResourcesService.TrimSqlServerStringFromDatabase(x.Resource))
                     .ToDictionary(
                         g => g.Key,
-                        g => (decimal)g.Sum(x => x.Minutes) / 60m
+                        g => g.Sum(x => x.Minutes) / 60m
                     );
 
             // Capacity for a day is hours per day times the machine/person count, for example 8 h
@@ -125,7 +125,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Resources
                 .ToDictionary(
                     s => s.Key,
                     s => (
-                            (DateTime?)s.Min(e => e.LoggedInSince),
+                            s.Min(e => e.LoggedInSince),
                             s.Min(e => e.OperatorId) is var id
                                 ? (id is null || !personById.TryGetValue(id.Trim(), out var person)
                                     ? null

@@ -27,7 +27,7 @@ public partial class ResourcesService : IResourcesRepository
                 DocEntry = 0,
                 LineNumber = 0,
                 OperationSequence = null,
-                OperationSequenceInternal = (int?)d.InternalNumber,
+                OperationSequenceInternal = d.InternalNumber,
                 Resource = d.ResourceCode,
                 Description = d.ReasonInfo,
                 SalesOrder = d.ReasonId == null ? null : d.ReasonId.Trim(),
@@ -57,7 +57,7 @@ internal IQueryable<ResourceDispatchLoad> BuildDispatchLoadQuery(string code) =>
                 DocEntry = g.Key.D,
                 LineNumber = g.Key.L,
                 OperationSequence = g.Key.P,
-                Minutes = g.Sum(re => (int?)re.TimeMinutes ?? 0)
+                Minutes = g.Sum(re => re.TimeMinutes ?? 0)
             });
 
 /// <summary>

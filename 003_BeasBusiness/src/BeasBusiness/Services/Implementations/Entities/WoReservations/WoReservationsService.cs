@@ -454,7 +454,7 @@ public class WoReservationsService : IWoReservationsRepository
         int lineNumber = (lastLineNumber ?? 0) + 1;
 
         // The internal key is global across all reservations, not per document.
-        int? lastInternalKey = await beasContext.Reservations.MaxAsync(r => (int?)r.InternalKey);
+        int? lastInternalKey = await beasContext.Reservations.MaxAsync(r => r.InternalKey);
         int internalKey = (lastInternalKey ?? 0) + 1;
 
         DateTime now = DateTime.Now;
@@ -648,7 +648,7 @@ public class WoReservationsService : IWoReservationsRepository
                         && r.LinkDocEntry == line.WorkOrderId
                         && r.LinkLineNum == line.WorkOrderPositionId
                         && r.LinkLineNum2 == line.BomLineId)))
-            .SumAsync(r => (decimal?)r.Quantity) ?? 0m;
+            .SumAsync(r => r.Quantity) ?? 0m;
     }
 
     private async Task<PreAssignSetup> LoadPreAssignSetupAsync()

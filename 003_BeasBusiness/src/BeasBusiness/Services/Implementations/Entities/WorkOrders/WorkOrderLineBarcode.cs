@@ -20,12 +20,12 @@ public static class WorkOrderLineBarcode
 
     public static Task<int> NextMaterialAsync(BeasDbContext context) =>
         NextAsync(context, MaterialFloor,
-            ownMax: () => context.WorkOrderMaterials.AsNoTracking().MaxAsync(x => (int?)x.Number),
+            ownMax: () => context.WorkOrderMaterials.AsNoTracking().MaxAsync(x => x.Number),
             takenInOtherTable: candidate => context.WorkOrderRoutings.AsNoTracking().AnyAsync(x => x.Number == candidate));
 
     public static Task<int> NextRoutingAsync(BeasDbContext context) =>
         NextAsync(context, RoutingFloor,
-            ownMax: () => context.WorkOrderRoutings.AsNoTracking().MaxAsync(x => (int?)x.Number),
+            ownMax: () => context.WorkOrderRoutings.AsNoTracking().MaxAsync(x => x.Number),
             takenInOtherTable: candidate => context.WorkOrderMaterials.AsNoTracking().AnyAsync(x => x.Number == candidate));
 
     private static async Task<int> NextAsync(

@@ -375,7 +375,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             int? maxSortId = await beasContext.WorkOrderMaterials
                 .AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
-                .MaxAsync(x => (int?)x.SortId);
+                .MaxAsync(x => x.SortId);
 
             // Also max plus one, so SortId values may skip numbers until RenumberAsync closes the
             // gaps.

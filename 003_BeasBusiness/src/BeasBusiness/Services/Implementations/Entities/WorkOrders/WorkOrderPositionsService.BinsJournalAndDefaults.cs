@@ -50,7 +50,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                 movement.DocLineNum ?? 0,
                 journal.InOrOut == 1,
                 journal.BinCode,
-                (int?)null,
+                null,
                 journal.BatchNumber);
 
     /// <summary>

@@ -29,7 +29,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                        line.WoOperationId.Value,
                        !(line.WoProduceQuantity < 0),
                        order.DocEntry,
-                       (int?)order.DocNum,
+                       order.DocNum,
                        line.LineNum,
                        line.VisOrder,
                        order.CardCode,

@@ -39,7 +39,7 @@ public class WorkOrderStatusesService(BeasDbContext beasContext) : IWorkOrderSta
         // The int? cast lets MaxAsync return null on an empty table, so the first status gets
         // SortId 1; with existing maximum 7 the new one gets 8. Two concurrent creates can read
         // the same maximum.
-        var nextSortId = (await beasContext.WorkOrderStatuses.MaxAsync(x => (int?)x.SortId)).GetValueOrDefault() + 1;
+        var nextSortId = (await beasContext.WorkOrderStatuses.MaxAsync(x => x.SortId)).GetValueOrDefault() + 1;
         var now = DateTime.Now;
 
         // SetLocked and SetLockedReason always start empty; UpdateAsync never changes them or

@@ -58,7 +58,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     // Pick the highest AlternativeMaterial among the matching master rows.
                     AlternativeMaterial = masterLines
                         .Where(b =>
-                            b.PositionId == (int?)x.m.OriginalPositionId
+                            b.PositionId == x.m.OriginalPositionId
                             // Match the ItemCode against, in order of preference:
                             //   A) the phantom assembly group
                             //   B) the STL item code

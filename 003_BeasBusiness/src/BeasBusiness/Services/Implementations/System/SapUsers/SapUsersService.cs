@@ -30,7 +30,7 @@ public class SapUsersService : ISapUsersRepository
             UserName = (u.UserName ?? "").Trim(),
             // SAP Boolean check: superuser = 'Y'.
             IsSuperuser = u.Superuser == "Y",
-            GroupCount = beasContext.SapUserGroupMemberships.Count(m => m.UserId == (int)u.UserId),
+            GroupCount = beasContext.SapUserGroupMemberships.Count(m => m.UserId == u.UserId),
         });
 
     /// <summary>

@@ -36,7 +36,7 @@ public class ActiveWorkOrderTimesService : IActiveWorkOrderTimesRepository
                    on new { DocEntry = stamp.DocEntry, LineNumber = stamp.LineNumber }
                    equals new { DocEntry = (int?)position.DocEntry, LineNumber = (int?)position.LineNumber } into positions
                from position in positions.DefaultIfEmpty()
-               join header in beasContext.WorkOrders.AsNoTracking() on stamp.DocEntry equals (int?)header.DocEntry into headers
+               join header in beasContext.WorkOrders.AsNoTracking() on stamp.DocEntry equals header.DocEntry into headers
                from header in headers.DefaultIfEmpty()
                select new ActiveWorkOrderTimeDto
                {

@@ -437,12 +437,12 @@ public class AnalyticsService : IAnalyticsRepository
             .Where(p => p.CreatedAt >= dayStart && p.CreatedAt < dayEnd
                         && p.Duration > 0)
             .GroupBy(p => p.UserCode)
-            .Select(g => (decimal)g.Sum(p => p.Duration) / 60.0m)
+            .Select(g => g.Sum(p => p.Duration) / 60.0m)
             .ToListAsync();
 
         var avgSessionDurationMinutes = sessionDurations.Count > 0
             ? sessionDurations.Average()
-            : (decimal)0;
+            : 0m;
 
         // An existing row keeps its Synced value, so recomputing a day never marks it as unsent
         // again.

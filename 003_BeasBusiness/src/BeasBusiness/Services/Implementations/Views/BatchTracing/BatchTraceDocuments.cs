@@ -269,14 +269,14 @@ internal sealed partial class BatchTraceDocuments
             return await beasContext.SerialNumbers
                 .AsNoTracking()
                 .Where(serial => serial.ItemCode == itemCode && serial.DistNumber == distNumber)
-                .Select(serial => (int?) serial.SysNumber)
+                .Select(serial => serial.SysNumber)
                 .FirstOrDefaultAsync(ct);
         }
 
         return await beasContext.BatchNumbers
             .AsNoTracking()
             .Where(batch => batch.ItemCode == itemCode && batch.DistNumber == distNumber)
-            .Select(batch => (int?) batch.SysNumber)
+            .Select(batch => batch.SysNumber)
             .FirstOrDefaultAsync(ct);
     }
 

@@ -192,7 +192,7 @@ internal sealed partial class BatchTraceNodeDetails(BeasDbContext beasContext)
 			ItemCode = node.ItemCode,
 			ItemName = item?.ItemName,
 			DistNumber = node.DistNumber,
-			SysNumber = (int?)master?.SysNumber ?? node.SysNumber,
+			SysNumber = master?.SysNumber ?? node.SysNumber,
 			AbsEntry = master?.AbsEntry,
 			IsSerial = serial,
 			MnfSerial = master?.MnfSerial,

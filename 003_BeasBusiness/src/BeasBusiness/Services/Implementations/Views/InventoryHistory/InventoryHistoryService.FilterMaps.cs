@@ -46,9 +46,9 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
         /// </summary>
         private static readonly ExpressionFilterMap<SalesOrderRow> SalesOrdersMap =
             new ExpressionFilterMap<SalesOrderRow>()
-                .Number("docNum", x => (decimal?)x.DocNum)
+                .Number("docNum", x => x.DocNum)
                 .Text("customerName", x => x.CustomerName)
-                .Number("openQuantity", x => (decimal?)x.OpenQuantity)
+                .Number("openQuantity", x => x.OpenQuantity)
                 .Date("shipDate", x => x.ShipDate);
 
         /// <summary>
@@ -57,14 +57,14 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
         /// </summary>
         private static readonly ExpressionFilterMap<PurchaseOrderRow> PurchaseOrdersMap =
             new ExpressionFilterMap<PurchaseOrderRow>()
-                .Number("docNum", x => (decimal?)x.DocNum)
+                .Number("docNum", x => x.DocNum)
                 .Text("vendorName", x => x.VendorName)
-                .Number("openQuantity", x => (decimal?)x.OpenQuantity)
+                .Number("openQuantity", x => x.OpenQuantity)
                 .Date("shipDate", x => x.ShipDate);
 
         private static readonly ExpressionFilterMap<TransferRequestRow> TransferRequestsMap =
             new ExpressionFilterMap<TransferRequestRow>()
-                .Number("docNum", x => (decimal?)x.DocNum)
+                .Number("docNum", x => x.DocNum)
                 .Date("docDate", x => x.DocDate)
                 .Text("fromWarehouse", x => x.FromWarehouse)
                 .Text("toWarehouse", x => x.ToWarehouse)
@@ -77,16 +77,16 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
             new ExpressionFilterMap<WarehouseStockDto>()
                 .Text("warehouseCode", x => x.WarehouseCode)
                 .Text("warehouseName", x => x.WarehouseName)
-                .Number("onHand", x => (decimal?)x.OnHand)
-                .Number("onOrder", x => (decimal?)x.OnOrder)
-                .Number("committed", x => (decimal?)x.Committed)
-                .Number("committedFromProduction", x => (decimal?)x.CommittedFromProduction)
-                .Number("onOrderFromProduction", x => (decimal?)x.OnOrderFromProduction)
-                .Number("reservations", x => (decimal?)x.Reservations)
-                .Number("locked", x => (decimal?)x.Locked)
-                .Number("available", x => (decimal?)x.Available)
-                .Number("minStock", x => (decimal?)x.MinStock)
-                .Number("maxStock", x => (decimal?)x.MaxStock)
-                .Number("minOrder", x => (decimal?)x.MinOrder);
+                .Number("onHand", x => x.OnHand)
+                .Number("onOrder", x => x.OnOrder)
+                .Number("committed", x => x.Committed)
+                .Number("committedFromProduction", x => x.CommittedFromProduction)
+                .Number("onOrderFromProduction", x => x.OnOrderFromProduction)
+                .Number("reservations", x => x.Reservations)
+                .Number("locked", x => x.Locked)
+                .Number("available", x => x.Available)
+                .Number("minStock", x => x.MinStock)
+                .Number("maxStock", x => x.MaxStock)
+                .Number("minOrder", x => x.MinOrder);
     }
 }

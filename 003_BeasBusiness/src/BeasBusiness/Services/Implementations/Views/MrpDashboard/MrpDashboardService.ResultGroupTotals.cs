@@ -38,7 +38,7 @@ namespace BeasBusiness.Services.Implementations.Views.MrpDashboard
                 Balance = g.Sum(f => f.State != 0 ? f.Balance : 0),
                 ShortageToMake = g.Count(f => f.State == 2 && f.ProcurementMethod == "M"),
                 ShortageLeadTime = g.Sum(f => f.State == 2 ? f.LeadTime : 0),
-                MaxShortageLeadTime = (int?)g.Max(f => f.State == 2 ? (int?)f.LeadTime : null)
+                MaxShortageLeadTime = g.Max(f => f.State == 2 ? (int?)f.LeadTime : null)
             }).OrderBy(t => t.FirstItemCode);
     }
 }

@@ -41,7 +41,7 @@ namespace BeasBusiness.Services.Implementations.Views.MrpDashboard
                 DueDate = item.FirstShortageDate,
                 OrderByDate = item.OrderByDate,
                 DaysLate = item.FirstShortageDate.HasValue && item.FirstShortageDate.Value.Date < today
-                    ? (int?)(today - item.FirstShortageDate.Value.Date).Days
+                    ? (today - item.FirstShortageDate.Value.Date).Days
                     : null,
                 LeadTime = item.LeadTime,
                 Supplier = item.SupplierName ?? item.Supplier
@@ -273,7 +273,7 @@ namespace BeasBusiness.Services.Implementations.Views.MrpDashboard
                 MaxLeadTimeShortage = results.MaxShortageLeadTime,
                 FirstShortageDate = firstShortage,
                 DaysToFirstShortage = firstShortage?.Date is { } shortageDate
-                    ? (int?)(shortageDate - today).Days
+                    ? (shortageDate - today).Days
                     : null,
                 ApprovedPercent = lines == 0
                     ? 0m

@@ -128,9 +128,9 @@ public partial class MrpItemWarehousesService(BeasDbContext beasContext) : IMrpI
                 ItemCode = byWarehouse.Key.ItemCode,
                 WhsCode = byWarehouse.Key.WarehouseCode,
                 ByProduct = byWarehouse
-                    .Sum(m => m.StockQuantity >= 0 ? (decimal?)0 : m.TotalQuantityWarehouseUnit - (m.BookedQuantity ?? 0)),
+                    .Sum(m => m.StockQuantity >= 0 ? 0 : m.TotalQuantityWarehouseUnit - (m.BookedQuantity ?? 0)),
                 Issue = byWarehouse
-                    .Sum(m => m.StockQuantity < 0 ? (decimal?)0 : m.TotalQuantityWarehouseUnit - (m.BookedQuantity ?? 0))
+                    .Sum(m => m.StockQuantity < 0 ? 0 : m.TotalQuantityWarehouseUnit - (m.BookedQuantity ?? 0))
             });
     }
 

@@ -46,7 +46,7 @@ namespace BeasBusiness.Services.Implementations.Views.WoReservationDemands
                                    && r.BaseLineNum == bom.LineNumber && r.BaseLineNum2 == bom.BomLineId)
                                || (r.LinkType == WorkOrderBaseType && r.LinkDocEntry == bom.DocEntry
                                    && r.LinkLineNum == bom.LineNumber && r.LinkLineNum2 == bom.BomLineId)))
-                       .Sum(r => (decimal?)r.Quantity) ?? 0m
+                       .Sum(r => r.Quantity) ?? 0m
                    let requirement = total - booked > 0m ? total - booked : 0m
                    select new WoReservationDemandDto
                    {

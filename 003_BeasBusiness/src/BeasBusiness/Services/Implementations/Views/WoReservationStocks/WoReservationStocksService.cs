@@ -298,7 +298,7 @@ public partial class WoReservationStocksService(BeasDbContext beasContext) : IWo
                     == (beasContext.WorkOrdersPositions
                         .Where(p => p.DocEntry == workOrderId
                                  && p.LineNumber == positionId)
-                        .Select(p => (int?)p.BranchId)
+                        .Select(p => p.BranchId)
                         .Max()
                     ?? 0));
 

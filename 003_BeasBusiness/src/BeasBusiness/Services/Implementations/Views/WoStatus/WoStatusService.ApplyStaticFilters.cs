@@ -47,7 +47,7 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
                             b.DocEntry == x.Pos.DocEntry &&
                             b.LineNumber == x.Pos.LineNumber &&
                             b.BaseType == "K" &&
-                            _beasContext.SalesOrders.Any(s => (int?)s.DocEntry == b.BaseDocEntry && s.DocNum == soNum)
+                            _beasContext.SalesOrders.Any(s => s.DocEntry == b.BaseDocEntry && s.DocNum == soNum)
                         )
                     );
                 }

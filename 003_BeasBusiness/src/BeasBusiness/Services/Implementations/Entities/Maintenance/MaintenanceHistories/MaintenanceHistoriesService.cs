@@ -43,8 +43,8 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
                     planId,
                     MaintenanceHistoryTypes.ServiceCallCreated)
                 .AsExpandable()
-                .Join(beasContext.ServiceCalls.AsNoTracking(), x => x.DocumentNumber, c => (int?)c.CallId, (x, c) => new { x, c })
-                .GroupJoin(beasContext.ServiceCallStatuses.AsNoTracking(), xc => xc.c.Status, st => (short?)st.StatusId, (xc, st) => new { xc.x, xc.c, st })
+                .Join(beasContext.ServiceCalls.AsNoTracking(), x => x.DocumentNumber, c => c.CallId, (x, c) => new { x, c })
+                .GroupJoin(beasContext.ServiceCallStatuses.AsNoTracking(), xc => xc.c.Status, st => st.StatusId, (xc, st) => new { xc.x, xc.c, st })
                 .SelectMany(g => g.st.DefaultIfEmpty(), (g, st) => MaintenanceHistoryMapper.ToServiceCallDto.Invoke(g.x, g.c, st))
                 .OrderByDescending(x => x.CreateDate)
                 .ThenByDescending(x => x.CallId)
@@ -60,10 +60,10 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
                     planId,
                     MaintenanceHistoryTypes.ActivityCreated)
                 .AsExpandable()
-                .Join(beasContext.Activities.AsNoTracking(), x => x.DocumentNumber, a => (int?)a.ClgCode, (x, a) => new { x, a })
+                .Join(beasContext.Activities.AsNoTracking(), x => x.DocumentNumber, a => a.ClgCode, (x, a) => new { x, a })
                 .GroupJoin(beasContext.BusinessPartners.AsNoTracking(), xa => xa.a.CardCode, p => p.CardCode, (xa, p) => new { xa.x, xa.a, p })
                 .SelectMany(g => g.p.DefaultIfEmpty(), (g, p) => new { g.x, g.a, p })
-                .GroupJoin(beasContext.ActivityTypes.AsNoTracking(), xap => xap.a.ContactType, t => (short?)t.Code, (xap, t) => new { xap.x, xap.a, xap.p, t })
+                .GroupJoin(beasContext.ActivityTypes.AsNoTracking(), xap => xap.a.ContactType, t => t.Code, (xap, t) => new { xap.x, xap.a, xap.p, t })
                 .SelectMany(g => g.t.DefaultIfEmpty(), (g, t) => MaintenanceHistoryMapper.ToActivityDto.Invoke(g.x, g.a, g.p, t))
                 .OrderByDescending(x => x.ContactDate)
                 .ThenByDescending(x => x.ContactTime)

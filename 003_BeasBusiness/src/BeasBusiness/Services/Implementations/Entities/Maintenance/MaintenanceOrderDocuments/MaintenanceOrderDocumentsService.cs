@@ -250,7 +250,7 @@ public class MaintenanceOrderDocumentsService : IMaintenanceOrderDocumentsReposi
         }
 
         var personnelName = await beasContext.Personnel.AsNoTracking()
-            .Where(x => x.PersId == personnelId && (x.Aktiv == null || x.Aktiv == (short?)ActivePersonnel))
+            .Where(x => x.PersId == personnelId && (x.Aktiv == null || x.Aktiv == ActivePersonnel))
             .Select(x => x.DisplayName ?? x.PersId)
             .FirstOrDefaultAsync()
             .ConfigureAwait(false);

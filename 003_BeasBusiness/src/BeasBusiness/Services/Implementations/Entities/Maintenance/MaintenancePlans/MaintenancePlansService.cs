@@ -194,7 +194,7 @@ public partial class MaintenancePlansService(BeasDbContext beasContext, IChangeL
         var lastCheck = await beasContext.MaintenanceHistories
             .Where(x => x.MaintenanceNumber == maintenanceNumber && x.PlanId == planId
                         && x.HistoryType == MaintenanceHistoryTypes.CounterChanged)
-            .MaxAsync(x => (DateTime?)x.EventTimestamp);
+            .MaxAsync(x => x.EventTimestamp);
 
         var now = DateTime.Now;
         var backingType = (maintenanceObject.BaseObjectType ?? string.Empty).Trim().ToLowerInvariant();
@@ -244,7 +244,7 @@ public partial class MaintenancePlansService(BeasDbContext beasContext, IChangeL
         // A single recurrence id is shared by every order created in this call, and none is taken
         // when nothing is created, so a call whose dates are all taken does not use up a number.
         int? recurrenceId = request.Recurrence && datesToCreate.Count > 0
-            ? (await beasContext.MaintenanceOrders.MaxAsync(x => (int?)x.RecurrenceId) ?? 0) + 1
+            ? (await beasContext.MaintenanceOrders.MaxAsync(x => x.RecurrenceId) ?? 0) + 1
             : null;
         var now = DateTime.Now;
 

@@ -641,7 +641,7 @@ public class ResourceDowntimesService : IResourceDowntimesRepository
         }
 
         // A null Aktiv counts as active; only a set value other than 1 rejects.
-        if (personnel.Aktiv.HasValue && personnel.Aktiv.Value != (short)1)
+        if (personnel.Aktiv.HasValue && personnel.Aktiv.Value != 1)
         {
             throw new ArgumentException($"Personnel '{personnelId}' is not active.");
         }

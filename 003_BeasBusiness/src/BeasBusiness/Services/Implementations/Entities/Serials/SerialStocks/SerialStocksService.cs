@@ -52,7 +52,7 @@ public class SerialStocksService : ISerialStocksRepository
             Reserved = beasContext.Reservations
                 .Where(r => r.ReservationType == SerialReservation && r.ItemCode == q.ItemCode
                          && r.WarehouseCode == q.WhsCode && r.BatchNum == q.SysNumber.ToString())
-                .Sum(r => (decimal?)r.Quantity) ?? 0m,
+                .Sum(r => r.Quantity) ?? 0m,
             Status = s.Status,
             InDate = s.InDate,
             ExpDate = s.ExpDate,
