@@ -78,7 +78,7 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
             bool hasPhantom = level.IsPhantom
                 || allLines.Any(line => items.GetValueOrDefault(
                     (line.MaterialCode ?? string.Empty).Trim()) is { } component
-                    && (component.Phantom == "Y" || component.Disposition == "S"));
+                    && (component.Phantom == "Y" || component.Disposition == DispositionPhantom));
             bool renumber = hasPhantom || ownNumbers;
             if (run.Merge != null)
             {
@@ -269,7 +269,7 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
 
                     // A phantom on a renumbered level is dissolved further down, so its quantities
                     // are not recalculated into the warehouse unit here.
-                    bool skipRecalc = renumber && (item.Phantom == "Y" || DispositionOf(item) == "S");
+                    bool skipRecalc = renumber && (item.Phantom == "Y" || DispositionOf(item) == DispositionPhantom);
                     conversion = await ConvertToWarehouseUnitAsync(line, item.UoMGroupEntry, !skipRecalc, ct);
 
                     decimal operationFactor = master.ScrapPercentage ?? 0;
@@ -302,7 +302,7 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
                         line.WasteQuantity += fixedScrap + level.Scrap;
                         // A manufactured item carries only the operation scrap; its own item scrap
                         // is applied when it is exploded as a sub-assembly.
-                        line.Scrap += item.ProcurementMethod == "M" ? operationScrap : itemScrap + operationScrap;
+                        line.Scrap += item.ProcurementMethod == ProcurementMade ? operationScrap : itemScrap + operationScrap;
                     }
 
                     // Per -1 counts as set and a missing per as 1, so the stock is scaled to the
@@ -357,7 +357,7 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
                     ? level.ShortVariant
                     : line.ShortVariant;
                 string disposition = item == null ? string.Empty : DispositionOf(item);
-                bool isPhantom = item?.Phantom == "Y" || disposition == "S";
+                bool isPhantom = item?.Phantom == "Y" || disposition == DispositionPhantom;
                 if (isPhantom && renumber)
                 {
                     // The phantom's own line is removed below, so its number is handed back and
@@ -395,9 +395,9 @@ namespace BeasBusiness.Others.WorkOrders.Explosion
                             level.ValidDate, containingBom, routingGroup), lastId, ct);
                 }
                 else if (item != null
-                    && (disposition == "A" || run.ExpandAll
-                        || (disposition == "B" && (master.ExpandId ?? "N") is "A" or "W"))
-                    && item.ProcurementMethod == "M" && consumption > 0)
+                    && (disposition == DispositionOrderRelated || run.ExpandAll
+                        || (disposition == DispositionStockRelated && (master.ExpandId ?? "N") is "A" or "W"))
+                    && item.ProcurementMethod == ProcurementMade && consumption > 0)
                 {
                     // consumption > 0, not != 0: a line whose quantity is an amount of a
                     // negative sign is not expanded, but still planned by its own figures

@@ -28,7 +28,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
         {
             // Checked once per distinct position, so repeated positions cost a single access
             // resolution.
-            var origin = new TransactionOrigin("F",
+            var origin = new TransactionOrigin(WorkOrderTransactionType,
                 WorkOrderId: request.WorkOrderId, PositionId: workOrderId, BomLineId: null);
             var resolved = await ResolveContextAsync(origin, ct);
             if (resolved.Refusal is not null)

@@ -83,11 +83,11 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
             // The column holds 20 characters including the leading "#", so the version is cut to
             // 19. For example, a 25-character version keeps its first 19 characters, giving 20 in
             // total.
-            document.U_beas_version = "#" + Truncate(AppVersion.Current, 20 - "#".Length);
+            document.U_beas_version = BeasCreatedMark + Truncate(AppVersion.Current, VersionMaxLength - BeasCreatedMark.Length);
             document.U_beas_station = Truncate(Environment.MachineName, StationMaxLength);
             document.U_beas_type = transactionType;
             document.U_beas_apporigin = AppOrigin;
-            document.U_beas_apporigin2 = Truncate(screen, 100);
+            document.U_beas_apporigin2 = Truncate(screen, ScreenMaxLength);
         }
 
         /// <summary>Caps a string at its column width.</summary>
@@ -326,7 +326,7 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
                 resolved.Select((line, index) => new BeasBinMovement(index, line, line.WarehouseCode, line.BinCode, false)).Where(m => m.Line.BeasBins).ToList());
 
             // A finished good is put under a batch, a merchandise under an entry.
-            var departmentType = transaction.Type == "F" ? "E" : "M";
+            var departmentType = transaction.Type == WorkOrderTransactionType ? "E" : "M";
 
             // Posted goods that open one quality order per line when their item has one.
             var qcOrders = await CreateQcOrdersAsync(
@@ -416,7 +416,7 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
         {
             // A null, empty or "0" bin type all count as not bin managed.
             return await beasContext.BeasWarehouses.AsNoTracking()
-                .AnyAsync(b => b.WhsCode == warehouse && (b.BinType ?? "0") != "0" && (b.BinType ?? "") != "", ct);
+                .AnyAsync(b => b.WhsCode == warehouse && (b.BinType ?? NoBeasBinType) != NoBeasBinType && (b.BinType ?? "") != "", ct);
         }
 
         /// <summary>True when the local posting period for the exact document date is not closed.</summary>

@@ -15,8 +15,8 @@ public partial class InventoryTransactionsService
         var header = RefuseHeader(new DocumentHeader(request.DocumentDate, "", request.Comments), lines.Count);
         if (header != null) return header;
         var vendorReference = EmptyToNull(request.VendorReference);
-        if (vendorReference is { Length: > 100 })
-            return Refuse("INVENTORY_TRANSACTIONS.REFUSED_VENDOR_REFERENCE_TOO_LONG", "100");
+        if (vendorReference is { Length: > VendorReferenceMaxLength })
+            return Refuse("INVENTORY_TRANSACTIONS.REFUSED_VENDOR_REFERENCE_TOO_LONG", VendorReferenceMaxLength.ToString());
 
         // The time part is dropped so the period checks and the PO date comparison work on whole
         // days.
@@ -56,7 +56,7 @@ public partial class InventoryTransactionsService
         };
         // Every checking step comes before this, so nothing is posted for a request that any line
         // would refuse.
-        StampOrigin(document, "B", GoodsReceiptPOScreen);
+        StampOrigin(document, GoodsReceiptPOTransactionType, GoodsReceiptPOScreen);
 
         var (documentEntry, documentNumber, postError) =
             await TryPostToSapAsync(GoodsReceiptPOEntity, document, GoodsReceiptPODocument,
@@ -119,7 +119,7 @@ public partial class InventoryTransactionsService
 
         // A line is receivable only if its order is open and not cancelled and the line itself is
         // open; any other status is refused as closed before the receivable check runs.
-        if (row.DocStatus != "O" || row.Canceled == "Y" || row.LineStatus != "O")
+        if (row.DocStatus != OpenStatus || row.Canceled == CancelledFlag || row.LineStatus != OpenStatus)
             return Resolution<ReceivedOrderLine>.Refused("INVENTORY_TRANSACTIONS.REFUSED_PO_LINE_CLOSED", reference);
 
         if (!row.Receivable)

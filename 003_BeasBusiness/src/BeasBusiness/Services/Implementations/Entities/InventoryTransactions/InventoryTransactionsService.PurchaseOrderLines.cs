@@ -18,14 +18,14 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
         private IQueryable<PurchaseOrderLineDB> ReceivableOrderLines()
         {
             return beasContext.PurchaseOrderLines.AsNoTracking()
-                .Where(l => l.LineStatus == "O"
+                .Where(l => l.LineStatus == OpenStatus
                             && l.ItemCode != null
-                            && (l.DropShip ?? "") != "Y"
+                            && (l.DropShip ?? "") != DropShipFlag
                             && (l.WoProduceQuantity ?? 0) == 0
                             && beasContext.PurchaseOrders.Any(o =>
-                                o.DocEntry == l.DocEntry && o.DocStatus == "O"
-                                                         && o.Canceled != "Y"
-                                                         && o.DocType == "I" && o.Confirmed == "Y"));
+                                o.DocEntry == l.DocEntry && o.DocStatus == OpenStatus
+                                                         && o.Canceled != CancelledFlag
+                                                         && o.DocType == ItemDocumentType && o.Confirmed == ConfirmedFlag));
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
             [ReceiptQcWarehouseSetting, ReceiptQcWarehouseRuleSetting], null);
         // Only the setting value "i" (trimmed, any case) turns on QC routing; any other value or a
         // missing setting keeps the requested warehouse.
-        if (!string.Equals(setup.GetValueOrDefault(ReceiptQcWarehouseRuleSetting)?.Trim(), "i",
+        if (!string.Equals(setup.GetValueOrDefault(ReceiptQcWarehouseRuleSetting)?.Trim(), ReceiptQcWarehouseAlways,
                 StringComparison.OrdinalIgnoreCase))
             return warehouse;
 

@@ -48,7 +48,7 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
                     ?? string.Empty).Trim();
                 // An empty setting or "S" (in any case) sends no request, so the batch keeps its
                 // current SAP status.
-                if (status != "" && !status.Equals("S", StringComparison.OrdinalIgnoreCase))
+                if (status != "" && !status.Equals(StandardBatchStatus, StringComparison.OrdinalIgnoreCase))
                 {
                     var error = await SetBatchStatusAsync(grouping.Key.ItemCode, grouping.Key.BatchNumber, status, grouping.First().LineNum);
                     if (error != null)

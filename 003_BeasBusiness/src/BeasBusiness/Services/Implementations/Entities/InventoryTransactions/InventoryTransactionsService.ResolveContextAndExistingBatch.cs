@@ -21,7 +21,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
     {
         // A blank type defaults to "M", and the type is trimmed and upper-cased before the
         // allowed-set check, so " f " is treated as "F".
-        string type = string.IsNullOrWhiteSpace(origin.Type) ? "M" : origin.Type.Trim().ToUpperInvariant();
+        string type = string.IsNullOrWhiteSpace(origin.Type) ? ManualTransactionType : origin.Type.Trim().ToUpperInvariant();
         if (!TransactionTypes.Contains(type))
         {
             return Resolution<TransactionContext>.Refused("INVENTORY_TRANSACTIONS.REFUSED_TYPE", type);
@@ -29,7 +29,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
 
         // Only "F" movements are tied to a work order; every other allowed type resolves with no
         // owner and no item.
-        if (type != "F")
+        if (type != WorkOrderTransactionType)
             return Resolution<TransactionContext>.Resolved(new TransactionContext(type, null, null));
 
         // A missing WorkOrderId becomes 0 and is refused as required.

@@ -99,9 +99,9 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
                 $"INVENTORY_TRANSACTIONS.REFUSED_{kind}_REQUIRED", item.ItemCode);
         // A fixed 36-character limit applies to batch and serial numbers alike, so the batch
         // message key is used for both kinds.
-        if (batchNumber.Length > 36)
+        if (batchNumber.Length > BatchNumberMaxLength)
             return Resolution<ResolvedBatch>.Refused(
-                "INVENTORY_TRANSACTIONS.REFUSED_BATCH_TOO_LONG", 36.ToString());
+                "INVENTORY_TRANSACTIONS.REFUSED_BATCH_TOO_LONG", BatchNumberMaxLength.ToString());
 
         // A serial identifies a single unit, so a serial-managed line must carry exactly quantity
         // 1; 2 or 0.5 is refused.

@@ -114,7 +114,7 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
         }
         // A BEAS bin that is deleted is unknown; one locked for removal cannot be taken from.
         var row = await beasContext.BeasBinLocations.AsNoTracking()
-            .Where(b => b.WhsCode == warehouse.Code && b.BinCode == code && (b.DeleteFlag ?? "N") != "Y")
+            .Where(b => b.WhsCode == warehouse.Code && b.BinCode == code && (b.DeleteFlag ?? "N") != DeletedFlag)
             .Select(b => new { b.RemoveLocked }).FirstOrDefaultAsync(ct);
         return row is null ? Resolution<ResolvedBin>.Refused("INVENTORY_TRANSACTIONS.REFUSED_NO_BIN", warehouse.Code + "/" + code)
             : takesOut && row.RemoveLocked == RemoveLockedFlag ? Resolution<ResolvedBin>.Refused("INVENTORY_TRANSACTIONS.REFUSED_BIN_LOCKED", warehouse.Code + "/" + code)
@@ -136,8 +136,8 @@ public partial class InventoryTransactionsService : IInventoryTransactionsReposi
     // The length limits on the texts an operator types (a line's notes, a serial's supplier or
     // internal number); each refusal echoes the limit it checked against.
     private static (string Key, string Limit)? RefuseLineTexts(string? notes, string? supplierSerial = null, string? internalSerial = null) =>
-        (EmptyToNull(notes)?.Length ?? 0) > 100 ? ("INVENTORY_TRANSACTIONS.REFUSED_NOTES_TOO_LONG", 100.ToString())
-        : (EmptyToNull(supplierSerial)?.Length ?? 0) > 36 || (EmptyToNull(internalSerial)?.Length ?? 0) > 36 ? ("INVENTORY_TRANSACTIONS.REFUSED_BATCH_TEXT_TOO_LONG", 36.ToString())
+        (EmptyToNull(notes)?.Length ?? 0) > LineNotesMaxLength ? ("INVENTORY_TRANSACTIONS.REFUSED_NOTES_TOO_LONG", LineNotesMaxLength.ToString())
+        : (EmptyToNull(supplierSerial)?.Length ?? 0) > BatchTextMaxLength || (EmptyToNull(internalSerial)?.Length ?? 0) > BatchTextMaxLength ? ("INVENTORY_TRANSACTIONS.REFUSED_BATCH_TEXT_TOO_LONG", BatchTextMaxLength.ToString())
         : null;
 
     /// <summary>The refusals a document's header and line count can trigger without any lookup.</summary>

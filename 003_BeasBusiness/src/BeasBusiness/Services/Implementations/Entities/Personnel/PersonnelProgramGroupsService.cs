@@ -14,7 +14,7 @@ public class PersonnelProgramGroupsService : IPersonnelProgramGroupsRepository
     private const string TerminalProgram = "terminal";
     private const string Terminal20Program = "terminal20";
 
-    private static readonly string[] DerivedPrograms = ["terminal", "terminal20"];
+    private static readonly string[] DerivedPrograms = [TerminalProgram, Terminal20Program];
     private static readonly string[] TerminalConnectTypes = ["U", "W", "T"];
 
     private readonly BeasDbContext beasContext;

@@ -286,7 +286,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
 
         // This drops every schema-owned line: art 2 and art 200 through 250 inclusive. The chosen
         // schema's lines are added back below, so applying a schema twice does not duplicate them.
-        rows.RemoveAll(r => r.Dec("art") is decimal art && (art == 2 || art >= 200 && art <= 250));
+        rows.RemoveAll(r => r.Dec("art") is decimal art && (art == SurchargeLine || art >= 200 && art <= 250));
 
         if (fromItem)
         {
@@ -370,7 +370,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     {
         string itemCode = await beasContext.PrecalculationStructures
             .AsNoTracking()
-            .Where(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId && x.LineType == 50)
+            .Where(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId && x.LineType == MaterialLine)
             .Select(x => x.ItemCode)
             .FirstOrDefaultAsync(ct) ?? string.Empty;
         // Lines without a type-50 item row have no item to price, so no agreements apply.
@@ -396,7 +396,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             .FirstOrDefaultAsync(x => x.PrecalculationId == precalculationId && x.BuchnrId == lineId, ct);
         // Only type-52 lines are operations; a missing row also yields null here because the
         // null-conditional compares null against 52.
-        if (row?.LineType != 52) return null;
+        if (row?.LineType != OperationLine) return null;
 
         PrecalculationOperationPositionDto dto = ToOperationDto(row);
         // Times are reported as all shown only when they are not summed per operation type.

@@ -23,7 +23,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
             var itemInfo = await beasContext.Items
                 .AsNoTracking()
                 .Where(i => i.ItemCode == item)
-                .Select(i => new { Serial = i.ManageSerialNumbers == "Y", Batch = i.ManageBatchNumbers == "Y" })
+                .Select(i => new { Serial = i.ManageSerialNumbers == Managed, Batch = i.ManageBatchNumbers == Managed })
                 .FirstOrDefaultAsync();
 
             if (itemInfo == null)

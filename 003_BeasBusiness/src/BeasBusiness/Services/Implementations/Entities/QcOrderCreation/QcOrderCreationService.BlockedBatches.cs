@@ -90,10 +90,10 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         // A batch number that is empty or only whitespace counts as no batch.
         var batchNumber = string.IsNullOrWhiteSpace(line.BatchNumber) ? null : line.BatchNumber.Trim();
         // Order type "W" takes the prefix "I"; any other type is used as it stands.
-        var chargePrefix = orderType == "W" ? "I" : orderType;
+        var chargePrefix = orderType == PurchaseReceiptOrderType ? PurchaseReceiptChargeIdPrefix : orderType;
         // Setting "e" makes orders per line, so even a batch line then gets a document-keyed
         // charge. For example, order type "W", entry 120 and line 3 give "I120/3".
-        var chargeId = batchNumber is not null && settings.OrderPerBatch != "e"
+        var chargeId = batchNumber is not null && settings.OrderPerBatch != OrderPerLine
             ? BatchChargeIdPrefix + batchNumber
             : $"{chargePrefix}{request.DocEntry}/{line.LineNum}";
 

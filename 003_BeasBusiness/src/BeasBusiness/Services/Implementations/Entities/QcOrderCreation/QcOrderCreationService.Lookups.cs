@@ -61,8 +61,8 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
                 .AsNoTracking()
                 .Where(i => i.ItemCode == itemCode)
                 .Select(i => new ItemNumbering(
-                    i.ManageSerialNumbers == "Y",
-                    i.ManageBatchNumbers == "Y"))
+                    i.ManageSerialNumbers == Managed,
+                    i.ManageBatchNumbers == Managed))
                 .FirstAsync();
 
             // Items managed by neither batches nor serials need no number, so an empty string is

@@ -63,19 +63,19 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
             var plan = inspectionOrder == ""
                 ? await FindInspectionPlanAsync(
                     itemCode, whsCode, request.Quantity,
-                    request.Version, "U", cardCode)
+                    request.Version, ManualOrderType, cardCode)
                 : await MatchSuppliedPlanAsync(
                     inspectionOrder, itemCode, whsCode,
                     request.Quantity, request.Version, cardCode);
 
             // A locked ("W") warehouse or a plan that transfers on all
             // warehouses makes the order move the stock.
-            var transfers = (warehouse.BeasLocked ?? "").Trim() == "W"
+            var transfers = (warehouse.BeasLocked ?? "").Trim() == QcWarehouseLock
                 || plan.Plan.TransferOnAllWhs == 1;
 
             // The header is filled from the request, the item master and the plan.
             return await CreateOrdersAsync(
-                "U", plan, request.Quantity, cardCode, currentUser,
+                ManualOrderType, plan, request.Quantity, cardCode, currentUser,
                 null,
                 (key, orderPlan, today) => BuildManualHeader(
                     key, request, itemCode, distNumber, cardCode, whsCode,
@@ -111,12 +111,12 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
 
                 // Validity limits apply only when ValidFor is "Y"; otherwise the dates are ignored
                 // and the partner counts as valid.
-                var validOpen = supplier.ValidFor != "Y" || InRange(supplier.ValidFrom, supplier.ValidTo);
+                var validOpen = supplier.ValidFor != Yes || InRange(supplier.ValidFrom, supplier.ValidTo);
                 // Freezing counts only when FrozenFor is "Y" and today falls inside the range; an
                 // open end on either side means unbounded.
-                var frozen = supplier.FrozenFor == "Y" && InRange(supplier.FrozenFrom, supplier.FrozenTo);
+                var frozen = supplier.FrozenFor == Yes && InRange(supplier.FrozenFrom, supplier.FrozenTo);
 
-                if (supplier.CardType != "S" || !validOpen || frozen)
+                if (supplier.CardType != SupplierCardType || !validOpen || frozen)
                     throw new ValidationException(
                         $"Business partner {cardCode} is not an active supplier. "
                         + "A QC order takes a supplier that is valid and not frozen.");

@@ -57,7 +57,7 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderCreation
             // "F" is a fixed sample size; otherwise the rate is one sample per that many units.
             decimal samples = rate <= 0m
                 ? 1m
-                : samplingType == "F"
+                : samplingType == FixedSamplingType
                     ? Math.Max(Math.Floor(rate), 1m)
                     : Math.Floor(quantity / rate + 0.5m);
 

@@ -19,14 +19,14 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 
     private async Task<DocumentLineOrigin> GetDocumentLineOriginAsync(string orderType, BeasBusiness.Models.QcOrder.QcOrderCreation.QcOrderInventoryDocumentLine line)
     {
-        if (orderType == "W")
+        if (orderType == PurchaseReceiptOrderType)
         {
             return new DocumentLineOrigin((line.CardCode ?? "").Trim(), line.ProjectCode, null, 0, 0, 0, "");
         }
 
         // Only order type "E" with a positive work-order id reaches the lookup; any other type, or
         // a null, zero or negative id, returns the line's project and no customer.
-        if (orderType != "E" || line.WorkOrderId is not > 0)
+        if (orderType != WorkOrderReceiptOrderType || line.WorkOrderId is not > 0)
         {
             return new DocumentLineOrigin("", line.ProjectCode, null, 0, 0, 0, "");
         }

@@ -59,14 +59,14 @@ public partial class QcOrderTransferService : IQcOrderTransferRepository
         // With the issue-price setting "U", a positive production price list on the source
         // warehouse overrides the procurement-method price type. For example, price list 3 turns
         // the price type into "3".
-        if ((valuation.GetValueOrDefault(IssuePriceSetting) ?? "").Trim() == "U")
+        if ((valuation.GetValueOrDefault(IssuePriceSetting) ?? "").Trim() == IssuePriceByWarehouse)
         {
             int? priceList = await beasContext.Warehouses.AsNoTracking()
                 .Where(w => w.WhsCode == sourceWarehouse).Select(w => w.BeasProductionPriceList).FirstOrDefaultAsync();
             if (priceList is > 0) priceType = priceList.Value.ToString(global::System.Globalization.CultureInfo.InvariantCulture);
         }
         // When neither setting yields a price type, "E" is used as the fallback.
-        if (priceType == "") priceType = "E";
+        if (priceType == "") priceType = LastPurchasePrice;
         var valuationEngine = new PkValuation(beasContext, settings, itemPrices);
         var (price, _) = await valuationEngine.PriceDeterminationAsync(priceType, itemCode, "", -99L, sourceWarehouse,
             CancellationToken.None, order.Quantity ?? 1M, "");
@@ -201,7 +201,7 @@ public partial class QcOrderTransferService : IQcOrderTransferRepository
     #region Open transfer state
 
     internal static bool IsBatchOrder(BeasBusiness.Models.QcOrder.QcOrderDB order)
-        => (order.BaseType ?? "").Trim() == "B";
+        => (order.BaseType ?? "").Trim() == BatchOrderBaseType;
 
     internal static string OrderBatch(BeasBusiness.Models.QcOrder.QcOrderDB order)
     {

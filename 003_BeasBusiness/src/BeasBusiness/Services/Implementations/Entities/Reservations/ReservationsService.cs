@@ -33,11 +33,11 @@ namespace BeasBusiness.Services.Implementations.Entities.Reservations
                     ItemCode = db.ItemCode,
                     WarehouseCode = db.WarehouseCode,
                     BatchNum = db.BatchNum,
-                    BatchNumber = db.Item != null && db.Item.ManageSerialNumbers == "Y" ? beasContext.SerialNumbers.Where(sn => sn.ItemCode == db.ItemCode && sn.SysNumber.ToString() == db.BatchNum).Max(sn => sn.DistNumber) ?? db.DistNumber : db.DistNumber ?? db.BatchNum,
+                    BatchNumber = db.Item != null && db.Item.ManageSerialNumbers == YesFlag ? beasContext.SerialNumbers.Where(sn => sn.ItemCode == db.ItemCode && sn.SysNumber.ToString() == db.BatchNum).Max(sn => sn.DistNumber) ?? db.DistNumber : db.DistNumber ?? db.BatchNum,
                     BinCode = db.BinCode,
                     Rfid = db.Rfid,
                     Quantity = db.Quantity,
-                    ReservedQuantity = db.ReservationType == "P" ? null : db.Quantity,
+                    ReservedQuantity = db.ReservationType == ReservationTypeInflow ? null : db.Quantity,
                     CreatedTimestamp = db.CreatedTimestamp,
                     CreatedUser = db.CreatedUser,
                     ModifiedTimestamp = db.ModifiedTimestamp,
@@ -69,10 +69,10 @@ namespace BeasBusiness.Services.Implementations.Entities.Reservations
                     ItemDrawingNumber = db.Item != null ? db.Item.DrawingNumber : null,
                     ItemDinStandard = db.Item != null ? db.Item.DinStandard : null,
                     OnHand =
-                        db.ReservationType == "P" ? null :
-                        db.Item!.ManageBatchNumbers == "Y" ?
+                        db.ReservationType == ReservationTypeInflow ? null :
+                        db.Item!.ManageBatchNumbers == YesFlag ?
                             beasContext.BatchNumberWarehouses.Where(bq => bq.ItemCode == db.ItemCode && bq.WhsCode == db.WarehouseCode && beasContext.BatchNumbers.Any(bn => bn.ItemCode == db.ItemCode && bn.DistNumber == db.BatchNum && bn.SysNumber == bq.SysNumber)).Sum(bq => bq.Quantity) :
-                        db.Item!.ManageSerialNumbers == "Y" ?
+                        db.Item!.ManageSerialNumbers == YesFlag ?
                             beasContext.SerialNumberWarehouses.Where(sq => sq.ItemCode == db.ItemCode && sq.WhsCode == db.WarehouseCode && beasContext.SerialNumbers.Any(sn => sn.ItemCode == db.ItemCode && sn.SysNumber.ToString() == db.BatchNum && sn.SysNumber == sq.SysNumber)).Sum(sq => sq.Quantity) :
 
                         beasContext.ItemWarehouses.Where(iw => iw.ItemCode == db.ItemCode && iw.WhsCode == db.WarehouseCode ).Sum(iw => iw.OnHand),
@@ -85,13 +85,13 @@ namespace BeasBusiness.Services.Implementations.Entities.Reservations
                                             ((beasContext.WorkOrderMaterials.Where(material => material.DocEntry == db.BaseDocEntry && material.LineNumber == db.BaseLineNum && material.BomLineId == db.BaseLineNum2).Sum(material => material.TotalQuantityWarehouseUnit) 
                                             + beasContext.GoodsReceiptLines.Where(receipt => receipt.WoId == db.BaseDocEntry && receipt.WoPosId == db.BaseLineNum && receipt.WoOperationId == db.BaseLineNum2).Sum(receipt => receipt.Quantity)) 
                                             - beasContext.GoodsIssueLines.Where(issue => issue.WoId == db.BaseDocEntry && issue.WoPosId == db.BaseLineNum && issue.WoOperationId == db.BaseLineNum2).Sum(issue => issue.Quantity))
-                                             : db.InvLockLevel == "D" ? db.Quantity :
+                                             : db.InvLockLevel == DetailLockLevel ? db.Quantity :
                                              0,
                     ReservedForEntry =
-                       db.ReservationType == "P" ? null :
+                       db.ReservationType == ReservationTypeInflow ? null :
                     // Total Quantity of stock reservations with the same ItemCode and base document line
                        beasContext.Reservations.Where(other =>
-                            other.ReservationType == "S" &&
+                            other.ReservationType == ReservationTypeStock &&
                             other.ItemCode == db.ItemCode &&
                             other.BaseType == db.BaseType &&
                             other.BaseDocEntry == db.BaseDocEntry &&
@@ -99,10 +99,10 @@ namespace BeasBusiness.Services.Implementations.Entities.Reservations
                             other.BaseLineNum2 == db.BaseLineNum2
                         ).Sum(other => other.Quantity),
                     ReservedTotal =
-                       db.ReservationType == "P" ? null :
+                       db.ReservationType == ReservationTypeInflow ? null :
                     // Total Quantity of stock reservations with the same ItemCode, WarehouseCode and BatchNum
                        beasContext.Reservations.Where(other =>
-                            other.ReservationType == "S" &&
+                            other.ReservationType == ReservationTypeStock &&
                             other.ItemCode == db.ItemCode &&
                             other.WarehouseCode == db.WarehouseCode &&
                             other.BatchNum == db.BatchNum
@@ -110,10 +110,10 @@ namespace BeasBusiness.Services.Implementations.Entities.Reservations
                     BatchStatus = beasContext.BatchNumbers.Where(bn => bn.ItemCode == db.ItemCode && bn.DistNumber == db.BatchNum)
                     .Max(bn => bn.Status),
                     BinLocked = beasContext.BeasBinLocations.Where(bin => bin.WhsCode == db.WarehouseCode && bin.BinCode == db.BinCode)
-                                .Any(bin => bin.RemoveLocked == "J" ||
+                                .Any(bin => bin.RemoveLocked == RemoveLockedFlag ||
                                  beasContext.BeasWarehouseAreas
                                    .Where(area => area.WhsCode == bin.WhsCode && area.AreaCode == bin.AreaCode)
-                                   .Any(area => area.RemoveLocked == "J")),
+                                   .Any(area => area.RemoveLocked == RemoveLockedFlag)),
 
                 });
     }

@@ -108,8 +108,8 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
                     w.DocEntry == defaults.DocEntry &&
                     w.LineNumber == defaults.LineNumber &&
                     w.PosId == defaults.LineNumber2 &&
-                    (w.ResourceType == "A" ||
-                     w.ResourceType == "W"))
+                    (w.ResourceType == ResourceTypeParallel ||
+                     w.ResourceType == ResourceTypeTool))
                 .OrderBy(w => w.SortPosition)
                 .Select(w => new
                 {
@@ -125,7 +125,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
         // Trim after building the display text removes the trailing space when AdditionalInfo is
         // empty.
         defaults.Tools = candidates
-            .Where(w => w.ResourceType == "W")
+            .Where(w => w.ResourceType == ResourceTypeTool)
             .Select(w => new TimeReceiptToolDto
             {
                 ToolPositionId = w.ToolPositionId,
@@ -135,7 +135,7 @@ public partial class TimeReceiptsService : ITimeReceiptsRepository
             .ToList();
 
         defaults.ParallelPositions = candidates
-            .Where(w => w.ResourceType == "A")
+            .Where(w => w.ResourceType == ResourceTypeParallel)
             .Select(w => new TimeReceiptParallelPositionDto
             {
                 ToolPositionId = w.ToolPositionId,

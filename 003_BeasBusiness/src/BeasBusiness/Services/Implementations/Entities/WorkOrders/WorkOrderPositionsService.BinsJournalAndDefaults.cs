@@ -29,7 +29,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             select new TransferBinRow(
                 allocation.DocEntry,
                 allocation.LineNum,
-                allocation.ActionType == 2,
+                allocation.ActionType == SapBinFromWarehouse,
                 bin.BinCode,
                 allocation.BatchOrSerialAbsEntry,
                 null);
@@ -48,7 +48,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             select new TransferBinRow(
                 movement.CreatedBy!.Value,
                 movement.DocLineNum ?? 0,
-                journal.InOrOut == 1,
+                journal.InOrOut == BeasBinOut,
                 journal.BinCode,
                 null,
                 journal.BatchNumber);

@@ -268,13 +268,13 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
                     .ExecuteUpdateAsync(s => s.SetProperty(x => x.Closed, true), ct);
                 await beasContext.Reservations
-                    .Where(x => x.ReservationType == "P" &&
+                    .Where(x => x.ReservationType == PlannedReservationType &&
                         x.LinkType == ReservationWorkOrderBaseType &&
                         x.LinkDocEntry == docEntry &&
                         x.LinkLineNum == lineNumber)
                     .ExecuteUpdateAsync(s => s.SetProperty(
                         x => x.ReservationType,
-                        "A"),
+                        AssignedReservationType),
                         ct);
                 await changeLog.WriteInfoAsync(
                     WorkOrderPositionChangeLog

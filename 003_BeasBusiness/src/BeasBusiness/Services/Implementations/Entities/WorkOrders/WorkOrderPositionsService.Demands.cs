@@ -42,7 +42,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             OpenQuantity = row?.OpenQuantity,
             UnitOfMeasure = link.ItemCode is not null && unitByItem.TryGetValue(link.ItemCode, out var unit) ? unit : null,
             ShipDate = row?.ShipDate,
-            Closed = link.ReservationType != "P",
+            Closed = link.ReservationType != PlannedReservationType,
             StockReservations = stock.Where(s => s.BaseType?.Trim() == baseType && s.BaseDocEntry == baseEntry && (s.BaseLineNum ?? 0) == lineNum && (s.BaseLineNum2 ?? 0) == documentLine).Select(DemandStock).ToList(),
             Deliveries = int.TryParse(baseType, out var objectType) ? deliveries.Where(d => d.BaseType == objectType && d.BaseEntry == baseEntry && d.BaseLine == documentLine).SelectMany(d => DemandDeliveries(d, deliveryBatches)).ToList() : []
         };
@@ -97,13 +97,13 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         // Only lines linked directly to the work-order line (second link line null or 0) are
         // returned, and only "A" or "P" reservations.
         return beasContext.Reservations.AsNoTracking()
-            .Where(r => r.LinkType == ReservationWorkOrderBaseType && r.LinkDocEntry == docEntry && r.LinkLineNum == lineNumber && (r.LinkLineNum2 ?? 0) == 0 && (r.ReservationType == "A" || r.ReservationType == "P"));
+            .Where(r => r.LinkType == ReservationWorkOrderBaseType && r.LinkDocEntry == docEntry && r.LinkLineNum == lineNumber && (r.LinkLineNum2 ?? 0) == 0 && (r.ReservationType == AssignedReservationType || r.ReservationType == PlannedReservationType));
     }
 
     internal IQueryable<ReservationDB> BuildDemandStockQuery(IReadOnlyCollection<int> baseEntries)
     {
         return beasContext.Reservations.AsNoTracking()
-            .Where(r => r.ReservationType == "S" && r.BaseDocEntry != null && baseEntries.Contains(r.BaseDocEntry.Value));
+            .Where(r => r.ReservationType == StockReservationType && r.BaseDocEntry != null && baseEntries.Contains(r.BaseDocEntry.Value));
     }
 
     internal IQueryable<DemandDocumentRow> BuildSalesOrderDemandLinesQuery(IReadOnlyCollection<int> baseEntries)

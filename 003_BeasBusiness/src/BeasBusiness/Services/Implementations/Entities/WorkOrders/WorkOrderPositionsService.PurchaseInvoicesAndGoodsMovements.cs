@@ -28,7 +28,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
             return lines
                 .Join(documents, line => line.DocEntry, document => document.DocEntry, (line, document) => new { line, document })
-                .Where(x => x.line.BaseType == baseType && x.line.BaseEntry != null && baseEntries.Contains(x.line.BaseEntry.Value) && (x.document.Canceled == null || x.document.Canceled != "Y"))
+                .Where(x => x.line.BaseType == baseType && x.line.BaseEntry != null && baseEntries.Contains(x.line.BaseEntry.Value) && (x.document.Canceled == null || x.document.Canceled != CanceledFlag))
                 .Select(x => new PurchaseLineRow(PurchaseInvoiceKind, 0, false, x.document.DocEntry, x.document.DocNum, x.line.LineNum, x.line.VisOrder, x.document.CardCode, x.document.CardName, x.document.DocDate, x.line.InventoryQuantity, x.line.LineStatus, x.line.BaseType, x.line.BaseEntry, x.line.BaseLine, null));
         }
 
@@ -51,8 +51,8 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     ItemName = l.Description,
                     Quantity = l.Quantity,
                     BomLineId = l.WoOperationId ?? 0,
-                    CancelsDocEntry = l.BeasBaseType == "E" ? l.BeasBaseDocEntry : null,
-                    CancelsLineNum = l.BeasBaseType == "E" ? l.BeasBaseLine : null
+                    CancelsDocEntry = l.BeasBaseType == IssueCancellationBaseType ? l.BeasBaseDocEntry : null,
+                    CancelsLineNum = l.BeasBaseType == IssueCancellationBaseType ? l.BeasBaseLine : null
                 });
         }
 
@@ -71,8 +71,8 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     ItemName = l.Description,
                     Quantity = l.Quantity,
                     BomLineId = l.WoOperationId ?? 0,
-                    CancelsDocEntry = l.BeasBaseType == "N" ? l.BeasBaseDocEntry : null,
-                    CancelsLineNum = l.BeasBaseType == "N" ? l.BeasBaseLine : null
+                    CancelsDocEntry = l.BeasBaseType == ReceiptCancellationBaseType ? l.BeasBaseDocEntry : null,
+                    CancelsLineNum = l.BeasBaseType == ReceiptCancellationBaseType ? l.BeasBaseLine : null
                 });
         }
 
@@ -117,7 +117,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     BomLineId = l.WoOperationId ?? 0,
                     FromWarehouseCode = l.FromWarehouseCode,
                     ToWarehouseCode = l.WarehouseCode,
-                    Closed = l.LineStatus == "C"
+                    Closed = l.LineStatus == ClosedLineStatus
                 });
         }
     }

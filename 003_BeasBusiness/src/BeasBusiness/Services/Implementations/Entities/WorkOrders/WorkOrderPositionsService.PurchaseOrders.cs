@@ -21,8 +21,8 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                    where line.WoId == docEntry
                       && line.WoPosId == lineNumber
                       && line.WoOperationId != null
-                      && (line.WoProduceQuantity < 0 || order.DocType != "S")
-                      && (order.Canceled == null || order.Canceled != "Y")
+                      && (line.WoProduceQuantity < 0 || order.DocType != ServiceDocumentType)
+                      && (order.Canceled == null || order.Canceled != CanceledFlag)
                    orderby order.DocEntry, line.LineNum
                    select new PurchaseLineRow(
                        PurchaseOrderKind,

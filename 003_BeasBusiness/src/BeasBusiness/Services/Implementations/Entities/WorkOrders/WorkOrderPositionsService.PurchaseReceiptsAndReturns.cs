@@ -34,7 +34,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                 x.line.BaseType == PurchaseOrderObjectType &&
                 x.line.BaseEntry != null &&
                 orderEntries.Contains(x.line.BaseEntry.Value) &&
-                (x.receipt.Canceled == null || x.receipt.Canceled != "Y"))
+                (x.receipt.Canceled == null || x.receipt.Canceled != CanceledFlag))
             .Select(x => new PurchaseLineRow(
                 GoodsReceiptKind,
                 0,
@@ -73,7 +73,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                 x.line.BaseType == baseType &&
                 x.line.BaseEntry != null &&
                 baseEntries.Contains(x.line.BaseEntry.Value) &&
-                (x.document.Canceled == null || x.document.Canceled != "Y"))
+                (x.document.Canceled == null || x.document.Canceled != CanceledFlag))
             .Select(x => new PurchaseLineRow(
                 PurchaseReturnKind,
                 0,

@@ -158,6 +158,6 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             CardName = row.CardName?.Trim(),
             DocDate = row.DocDate,
             Quantity = row.Quantity * factor,
-            Closed = row.LineStatus == "C"
+            Closed = row.LineStatus == ClosedLineStatus
         };
 }

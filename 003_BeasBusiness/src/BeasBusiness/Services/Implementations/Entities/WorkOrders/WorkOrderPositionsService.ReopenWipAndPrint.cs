@@ -118,12 +118,12 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
             // Revert absolute reservations of this work order position back to planned
             // (LinkType 'wo'), so they can be issued again afterwards.
             await beasContext.Reservations
-                .Where(x => x.ReservationType == "A"
+                .Where(x => x.ReservationType == AssignedReservationType
                     && x.LinkType == ReservationWorkOrderBaseType
                     && x.LinkDocEntry == docEntry
                     && x.LinkLineNum == lineNumber)
                 .ExecuteUpdateAsync(set => set
-                    .SetProperty(x => x.ReservationType, "P"), ct);
+                    .SetProperty(x => x.ReservationType, PlannedReservationType), ct);
 
             await changeLog.WriteInfoAsync(WorkOrderPositionChangeLog.Reopened(docEntry, lineNumber, currentUser, ChangeLogOrigin), ct);
 

@@ -443,7 +443,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
             var rows = await beasContext.PrecalculationStructures
                 .AsNoTracking()
-                .Where(x => x.PrecalculationId == precalculationId && x.LineType == 50)
+                .Where(x => x.PrecalculationId == precalculationId && x.LineType == CalculationMaterialLine)
                 .OrderBy(x => x.BuchnrId)
                 .ToListAsync(ct);
 
@@ -463,7 +463,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         /// A material line (line type 50, cost element kind K or B) that carries no item code yet.
         /// </summary>
         private static bool IsMaterialWithoutItemCode(PrecalculationStructureDB line)
-            => line.LineType == 50
+            => line.LineType == CalculationMaterialLine
                && line.CostElementKind is "K" or "B"
                && string.IsNullOrWhiteSpace(line.ItemCode);
     }

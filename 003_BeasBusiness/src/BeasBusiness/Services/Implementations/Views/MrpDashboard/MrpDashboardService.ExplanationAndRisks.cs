@@ -354,7 +354,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
 	{
 		if (state == "shortage")
 		{
-			var action = procurementMethod == "M" ? "produce" : "purchase";
+			var action = procurementMethod == MakeProcurement ? "produce" : "purchase";
 			// Without a shortage date, today is the due date. Example: due on the 20th with a lead
 			// time of 5 gives an order-by date of the 15th.
 			var due = (firstShortageDate ?? today).Date;

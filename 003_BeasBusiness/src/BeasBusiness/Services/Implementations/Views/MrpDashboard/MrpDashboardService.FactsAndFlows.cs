@@ -14,10 +14,10 @@ namespace BeasBusiness.Services.Implementations.Views.MrpDashboard
             GroupCode = r.GroupCode,
             ProcurementMethod = r.ProcurementMethod,
             // "Unnecessary": recommend code 1 and no balance discrepancy.
-            State = r.DirectItem != 1 ? 0
-                  : r.Balance < 0 ? 2
-                  : (r.MinLevel > 0 && r.Balance < r.MinLevel) ? 3
-                  : (r.MaxLevel > 0 && r.Balance > r.MaxLevel) ? 4 : 1,
+            State = r.DirectItem != 1 ? NotPlannedState
+                  : r.Balance < 0 ? ShortageState
+                  : (r.MinLevel > 0 && r.Balance < r.MinLevel) ? BelowMinimumState
+                  : (r.MaxLevel > 0 && r.Balance > r.MaxLevel) ? OverMaximumState : HealthyState,
             Deviation = r.Balance < 0 ? -r.Balance
                       : (r.MinLevel > 0 && r.Balance < r.MinLevel) ? r.MinLevel - r.Balance
                       : (r.MaxLevel > 0 && r.Balance > r.MaxLevel) ? r.Balance - r.MaxLevel

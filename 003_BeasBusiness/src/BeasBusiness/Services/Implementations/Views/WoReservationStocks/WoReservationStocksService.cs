@@ -30,8 +30,8 @@ public partial class WoReservationStocksService(BeasDbContext beasContext) : IWo
     /// A serial-numbered row always stands for one unit.
     /// </summary>
     private static readonly decimal SerialRowQuantity = 1m;
-    private static readonly string[] AllLockLevels = ["B", "L", "D"];
-    private static readonly string[] LuidAndDetailLockLevels = ["L", "D"];
+    private static readonly string[] AllLockLevels = [BatchLockLevel, LuidLockLevel, DetailLockLevel];
+    private static readonly string[] LuidAndDetailLockLevels = [LuidLockLevel, DetailLockLevel];
 
     public IQueryable<WoMaterialIssueStockSourceDto> GetForIssue(string itemCode, string version)
     {
