@@ -17,7 +17,7 @@ internal sealed class GalsalorWriter
         "BEAS_FTPOS_SCHEMA_JOURNAL"
     };
 
-    private BeasDbContext kma;
+    private BeasDbContext beasContext;
     private const string PeriodFormat = "yyyy/MM/dd";
     private readonly PkSql sql;
 
@@ -25,8 +25,8 @@ internal sealed class GalsalorWriter
 
     public GalsalorWriter(BeasDbContext db)
     {
-        kma = db;
-        sql = new PkSql(kma);
+        beasContext = db;
+        sql = new PkSql(beasContext);
     }
 
     public async Task<IReadOnlyList<int>> SaveAsync(GalsalorResult result, GalsalorEngine engine, GalsalorParameters parameters, string user, CancellationToken ct)
@@ -428,7 +428,7 @@ internal sealed class GalsalorWriter
     /// </summary>
     private async Task<HashSet<string>> PositionColumnsAsync(CancellationToken ct)
     {
-        var rows = kma.Database.ProviderName?.Contains("Hana", StringComparison.OrdinalIgnoreCase) == true
+        var rows = beasContext.Database.ProviderName?.Contains("Hana", StringComparison.OrdinalIgnoreCase) == true
             ? await sql.AllAsync("SELECT \"COLUMN_NAME\" FROM \"SYS\".\"TABLE_COLUMNS\" WHERE \"SCHEMA_NAME\" = CURRENT_SCHEMA AND \"TABLE_NAME\" = 'BEAS_FTPOS'", ct)
             : await sql.AllAsync("SELECT \"name\" FROM \"sys\".\"columns\" WHERE \"object_id\" = OBJECT_ID('BEAS_FTPOS')", ct);
         return rows.Select(static r => (PkSql.Str(r[0]) ?? "").ToUpperInvariant()).ToHashSet();

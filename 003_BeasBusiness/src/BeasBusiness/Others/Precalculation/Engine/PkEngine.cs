@@ -58,10 +58,10 @@ internal sealed partial class PkEngine
     /// Rounds half away from zero to six places and always prints six decimals with a dot, e.g.
     /// 1.2345675 gives "1.234568"; null prints "0.000000".
     /// </summary>
-    internal static string kgy(decimal? value) =>
+    internal static string FormatSixDecimals(decimal? value) =>
         Math.Round(value ?? 0, 6, MidpointRounding.AwayFromZero).ToString("0.000000", CultureInfo.InvariantCulture);
 
-    private string kgz(string column)
+    private string HeaderText(string column)
     {
         // A missing or null header value yields an empty string, never null.
         return env.Header.TryGetValue(column, out object? v) && v != null

@@ -76,7 +76,7 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
         /// The lines are filtered only by docEntry, so a docEntry with no lines gives an empty
         /// list. This query takes no cancellation token.
         /// </summary>
-        public async Task<List<MaterialRequirementsDto>> GetMaterialRequirementsInfoByDocEnty(int docEntry, GridQuery gridQuery)
+        public async Task<List<MaterialRequirementsDto>> GetMaterialRequirementsInfoByDocEntry(int docEntry, GridQuery gridQuery)
         {
             var mReqline = await beasContext.MaterialRequirementsLines
                     .AsNoTracking()

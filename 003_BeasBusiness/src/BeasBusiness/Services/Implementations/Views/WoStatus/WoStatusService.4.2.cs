@@ -20,7 +20,7 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
             /// not an integer or not one of 0 to 3. The expression is kept as a tree so the
             /// provider can translate it to SQL.
             /// </summary>
-            internal Expression<Func<WoStatusService.GridRow, bool>> BuildRoutingStatusFilter(string value, string a, string strategy, bool exclude)
+            internal Expression<Func<WoStatusService.GridRow, bool>> BuildRoutingStatusFilter(string value, string column, string strategy, bool exclude)
             {
                 int status;
                 if (!int.TryParse(value, out status))

@@ -5,9 +5,9 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
 {
     public partial class WoStatusService : IWoStatusRepository
     {
-        private sealed partial class adn
+        private sealed partial class StatusFilterContext
         {
-            internal Expression<Func<GridRow, bool>>? lae(string value, string column, string strategy, bool exclude)
+            internal Expression<Func<GridRow, bool>>? BuildRoutingStatusFilter(string value, string column, string strategy, bool exclude)
             {
                 // Non-numeric values and codes outside 0–3 return null rather than a condition.
                 if (!int.TryParse(value, out var status))
@@ -81,9 +81,9 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
                         statusExpression = null;
                         break;
                 }
-                var lamdaExpression = statusExpression;
+                var lambdaExpression = statusExpression;
 
-                if (lamdaExpression is null)
+                if (lambdaExpression is null)
                 {
                     return null;
                 }
@@ -92,11 +92,11 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
                 {
                     // The negated body is wrapped with the original parameter so that x inside the
                     // body stays bound. A fresh parameter would leave it unbound.
-                    var xParam = lamdaExpression.Parameters[0];
-                    return Expression.Lambda<Func<GridRow, bool>>(Expression.Not(lamdaExpression.Body), xParam);
+                    var xParam = lambdaExpression.Parameters[0];
+                    return Expression.Lambda<Func<GridRow, bool>>(Expression.Not(lambdaExpression.Body), xParam);
                 }
 
-                return lamdaExpression;
+                return lambdaExpression;
             }
         }
     }
