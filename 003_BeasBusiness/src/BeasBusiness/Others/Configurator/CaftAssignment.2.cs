@@ -1,7 +1,7 @@
 namespace BeasBusiness.Others.Configurator;
 
 // One assignment on a formula variable, read from A187_Z_BEAS_C_FT_SAP_ZUWEISUNG.
-// The field is a position column the evaluated value is written into; the source says where the value comes from. caftspec/08-Integration.md sec 2
+// The field is a position column the evaluated value is written into; the source says where the value comes from.
 internal record CaftAssignment
 {
     /// <summary>

@@ -2,7 +2,7 @@ using System.Text.Json;
 
 namespace BeasBusiness.Others.LegacyApi;
 
-// Reads a legacy RENRIZA response body in either known shape (see metadata/api-response-shapes.md):
+// Reads a legacy RENRIZA response body in either known shape:
 //   iteration A, a bare UTF-8 text body the DF_F_* functions emit verbatim, and
 //   iteration B, the B01_App status payload { "value": ... }.
 internal static partial class LegacyFunctionResponse
@@ -57,7 +57,7 @@ internal static partial class LegacyFunctionResponse
     // True when the body carries the function's failure signal. An empty body is not a failure.
     public static bool IsFailure(string body) => ReadValue(body) == Failure;
 
-    // The human-readable text inside the {"error":{"message":...}} envelope (see metadata/api-response-shapes.md),
+    // The human-readable text inside the {"error":{"message":...}} envelope,
     // or null when there is none. A missing or malformed envelope returns null.
     public static string? ExtractErrorMessage(string body)
     {

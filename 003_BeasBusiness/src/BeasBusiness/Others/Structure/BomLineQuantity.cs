@@ -32,7 +32,7 @@ internal static class BomQuantityCalculator
         decimal assemblyQuantity,         // effective qty at THIS BOM level (BdQuantity at parents)
         decimal phantomFactor,            // IBD1.BomPartSBOQty, else 1; 0 → 1
         decimal? lineFixedScrap,          // IBD1.ScrapFixed
-        decimal inheritedScrap,           // 0 at the assembly origin; 23-STEP-5 else
+        decimal inheritedScrap,           // 0 at the assembly origin
         decimal? unitConversionFactor,    // UGP1.BaseQty; null/<=0 → 1
         bool hasItem = true,              // GITM.ItemCode non-null
         bool isCollectiveOrder = false)
@@ -53,16 +53,16 @@ internal static class BomQuantityCalculator
         // 4 here, while the single-order branch gives 2.
         if (isCollectiveOrder)
         {
-            // 24-STEP-1 — Consumption Quantity, Non-Converted (final, arbitrary rounding)
+            // Consumption Quantity, Non-Converted (final, arbitrary rounding)
             consumption = qPer == 0m ? lineConsumptionQuantity
                           : lineConsumptionQuantity * assemblyQuantity * sboQty / qPer;
 
-            // 24-STEP-2 — Scrap (final, arbitrary precision — NOT rounded)
+            // Scrap (final, arbitrary precision — NOT rounded)
             scrap = qPer == 0m ? 0m : (lineFixedScrap ?? 0m) + inheritedScrap;
 
             // Collective lines always report quantity-per 0, so IsFixedQuantity is true on their
             // results.
-            qPerOut = 0m;                   // 24-STEP-3
+            qPerOut = 0m;
         }
         else
         {
@@ -77,7 +77,7 @@ internal static class BomQuantityCalculator
         return new BomLineQuantity
         {
             ConsumptionQuantity = consumption,
-            StockQuantity       = consumption / factor,   // 24-STEP-1 / 23-STEP-2
+            StockQuantity       = consumption / factor,
             Scrap               = scrap,
             QuantityPer         = qPerOut,
         };

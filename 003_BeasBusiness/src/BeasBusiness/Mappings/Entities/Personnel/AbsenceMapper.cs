@@ -4,8 +4,8 @@ using BeasBusiness.Models.Personnel;
 namespace BeasBusiness.Mappings.Entities.Personnel;
 
 /// <summary>
-/// Hand-written mapper between <see cref="AbsenceTimeDB"/> and the wire contracts
-/// (project-and-reference.md section 2). A <c>Select</c> projection cannot resolve the
+/// Hand-written mapper between <see cref="AbsenceTimeDB"/> and the wire contracts.
+/// A <c>Select</c> projection cannot resolve the
 /// reason / wage type lookups or translate the <c>N</c>/<c>J</c> flags, so the read path
 /// hydrates the database row here.
 /// </summary>

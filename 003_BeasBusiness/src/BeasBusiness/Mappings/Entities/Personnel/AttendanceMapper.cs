@@ -4,8 +4,8 @@ using BeasBusiness.Models.ShiftDefinition;
 namespace BeasBusiness.Mappings.Entities.Personnel;
 
 /// <summary>
-/// Hand-written mapper between <see cref="AttendanceTimeDB"/> and the wire contracts
-/// (project-and-reference.md section 2). A <c>Select</c> projection cannot resolve the
+/// Hand-written mapper between <see cref="AttendanceTimeDB"/> and the wire contracts.
+/// A <c>Select</c> projection cannot resolve the
 /// shift / period-rule / wage-type lookups or translate the <c>M</c>/<c>J</c> flags, so
 /// the read paths hydrate the database row here instead.
 /// </summary>

@@ -4,9 +4,9 @@ using System.Linq.Expressions;
 namespace BeasBusiness.Mappings.Entities.Personnel;
 
 /// <summary>
-/// Read mapper for the synthesized Menu Group lookup (REP-04 section 4.2). It preserves the
-/// stored program id and translates a blank description back to null (project-and-reference.md
-/// section 3 rule 8). The write mappers — <see cref="FromDtoToDomain"/> and
+/// Read mapper for the synthesized Menu Group lookup. It preserves the
+/// stored program id and translates a blank description back to null.
+/// The write mappers — <see cref="FromDtoToDomain"/> and
 /// <see cref="FromDomainToDb"/> — are called only by the registered
 /// <c>StandardCreate/Update/DeleteMapping</c> entries in
 /// <see cref="PersonnelAutoMapping.Register"/>; the controller never references them directly.
@@ -33,7 +33,7 @@ internal static class MenuGroupMapper
     /// <summary>
     /// Promotes a keyless <see cref="MenuGroupLookupDto"/> to the composite-key write model.
     /// The dto has no program id of its own, so the caller supplies it (from the menu-structure
-    /// item's <c>menu</c> id) — the contract itself stays unchanged (REP-04 decision H5).
+    /// item's <c>menu</c> id) — the contract itself stays unchanged.
     /// </summary>
     public static MenuGroupDomain FromDtoToDomain(string programId, MenuGroupLookupDto dto) =>
         new()

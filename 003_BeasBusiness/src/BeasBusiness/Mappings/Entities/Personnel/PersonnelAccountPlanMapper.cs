@@ -6,7 +6,7 @@ namespace BeasBusiness.Mappings.Entities.Personnel;
 /// <summary>
 /// The registered mapping recipe behind every Personnel Account Plan endpoint: read
 /// projections, the compiled write-default, and the domain bridge for the update-existing
-/// branch (project-and-reference.md section 12 rules 9, 9b and 10).
+/// branch.
 /// </summary>
 internal static class PersonnelAccountPlanMapper
 {
@@ -67,7 +67,7 @@ internal static class PersonnelAccountPlanMapper
 
     /// <summary>
     /// Copies the writable columns from the domain row onto an existing row. Returns whether
-    /// anything actually changed, so an identical re-post emits no write (rule 10 no-op).
+    /// anything actually changed, so an identical re-post emits no write.
     /// </summary>
     public static bool ApplyFields(PersonnelAccountPlanDB target, PersonnelAccountPlanDB source)
     {

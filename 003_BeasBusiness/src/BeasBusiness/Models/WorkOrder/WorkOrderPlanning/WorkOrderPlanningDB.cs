@@ -6,7 +6,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace BeasBusiness.Models.WorkOrder.WorkOrderPlanning;
 
 /// <summary>
-/// Row of BEAS_FTPLANUNG. Singular name matches the real table (per ADR-003: real singular -> singular model).
+/// Row of BEAS_FTPLANUNG. Singular name matches the real table.
 /// Natural key ("Nummer"): one row per dependency-graph node (operation or mixer).
 /// </summary>
 // See ProductionCalendarEntryDB for the rationale behind [NotAuditable].

@@ -6,9 +6,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace BeasBusiness.Models.WorkOrder.WorkOrderPlanningLink;
 
 /// <summary>
-/// Row of BEAS_FTPLANUNG_LINK. Singular name matches the real table (per ADR-003).
-/// The SAP query semantic (linkType filter + subquery on the data hub) is NOT in the spec: the old-APS test keeps it as
-/// design deviation F8, the standalone world does not reinvent it. The column set and key for EF are from live DDL.
+/// Row of BEAS_FTPLANUNG_LINK. Singular name matches the real table.
+/// The SAP query semantic (linkType filter + subquery on the data hub) is NOT in the spec: the old-APS test keeps it,
+/// the standalone world does not reinvent it. The column set and key for EF are from live DDL.
 /// </summary>
 // See ProductionCalendarEntryDB for the rationale behind [NotAuditable].
 [Microsoft.EntityFrameworkCore.PrimaryKey(nameof(PlanningId), nameof(FromNumber), nameof(ToNumber))]

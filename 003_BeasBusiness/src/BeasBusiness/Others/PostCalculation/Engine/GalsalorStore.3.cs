@@ -76,7 +76,7 @@ internal sealed partial class GalsalorStore
 
     /// <summary>
     /// Alle Stack-/Received-Qty-Berichtigungen des Belegs (eigener Store.StackPosUkorrektur-
-    /// Service, DRY-Rule 4: kein zweiter ABS-Read-Pfad für dieselbe Tabelle).
+    /// Service: kein zweiter ABS-Read-Pfad für dieselbe Tabelle).
     /// Quelle: PostingContext.Undone im ABS-Service (6 ABS-Caller inkl. OrderRepository).
     /// </summary>
     public async Task<List<GalsalorCorrection>> GetStackReceivedCorrectionsAsync(

@@ -61,7 +61,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
     private const string CanceledFlag = "Y";
     private const string ServiceDocumentType = "S";
     private const string ClosedLineStatus = "C";
-    // SBO-511: Umlagerung (OWTR + WTQ1) und Bestand (OIGN/OIGE + IGN1/IGE1).
+    // Umlagerung (OWTR + WTQ1) und Bestand (OIGN/OIGE + IGN1/IGE1).
     private const int StockTransferObjectType = 67;
     private const int GoodsReceiptObjectType = 59;
     private const int GoodsIssueObjectType = 60;

@@ -32,7 +32,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         private static readonly DateTime NoScheduleSentinel = new DateTime(1900, 1, 1);
 
         /// <summary>
-        /// Removes an additional work order from the capacity plan (entlasten, NOW-213): deletes its
+        /// Removes an additional work order from the capacity plan (entlasten): deletes its
         /// position/pool/planning/link rows and clears the header schedule to the sentinel without
         /// deleting the shop-floor records.
         /// </summary>
@@ -89,7 +89,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         }
 
         /// <summary>
-        /// Side 2 of the takeover flow (NOW-180): schedules a work order with the dispatch A_APL runner
+        /// Side 2 of the takeover flow: schedules a work order with the dispatch A_APL runner
         /// and commits the filled positions, pools and allocations. dispatch only fills missing start
         /// dates, so an explicit dispatch clears the header schedule before the runner works. A refusal
         /// rolls the whole dispatch back and the response carries the refusal reason.
@@ -182,7 +182,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         };
 
         /// <summary>
-        /// Takes a calculated list over into a work order (NOW-178 side 2). The work order opens with the header's
+        /// Takes a calculated list over into a work order (side 2). The work order opens with the header's
         /// default number range, the calculation's BOM and routing lines are copied line by line, and the cost is
         /// carried as a manual total plus one immutable WIP account entry. The dispatch A_APL scheduler runs as well;
         /// without a cancellable request it uses its own thirty-second time limit, and when dispatch then refuses,
@@ -311,7 +311,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     docEntry, request.PrecalculationId, built.RoutingLines.Count, result.ManualTotalCosts, result.StartDate, result.EndDate,
                     dispatched.Scheduled ? "dispatch" : dispatched.RefusalDetail ?? dispatched.Refusal.ToString());
 
-                // A follow-up timeout and the dispatch result map to one attempt outcome (NOW-319).
+                // A follow-up timeout and the dispatch result map to one attempt outcome.
                 var attemptOutcome = BeasBusiness.Models.WorkOrder.WorkOrderHelperExtensions.MapTakeOverAttemptOutcome(
                     built.FollowUpTimedOut,
                     dispatched.Scheduled,

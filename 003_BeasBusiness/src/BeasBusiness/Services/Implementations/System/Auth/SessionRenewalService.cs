@@ -192,7 +192,7 @@ namespace BeasBusiness.Services.Implementations.System.Auth
                 if (string.IsNullOrEmpty(encryptedPassword))
                     throw new UnauthorizedAccessException("No credentials available for session renewal.");
 
-                // ADR 0001 sessions hold the B1 IAM refresh token, not the SAP password.
+                // B1 IAM sessions hold the B1 IAM refresh token, not the SAP password.
                 if (Others.Auth.SapB1IamCredential.IsStored(encryptedPassword))
                     return await RenewSapB1IamBearerAsync(companyDB, sessionId, encryptedPassword);
 
