@@ -75,8 +75,8 @@ public interface IWorkOrdersRepository
 	Task<bool> RemoveFromCapacityPlanningAsync(int docEntry, CancellationToken ct = default);
 
 	/// <summary>
-	/// Removes an unreleased work order's capacity/route DATA when the owning sales order is blocked
-	/// (auto-recalc PR 17). Clears the work order's capacity bookings, .NET time bookings,
+	/// Removes an unreleased work order's capacity/route DATA when the owning sales order is blocked.
+	/// Clears the work order's capacity bookings, .NET time bookings,
 	/// reservations and its WoCapacityAssignments + WoOptimizationRuns, and resets its SuggestedStart/
 	/// End. Does NOT touch DocumentStatus or DocLock.
 	/// </summary>

@@ -20,7 +20,7 @@ public interface IMetadataService
 		CancellationToken cancellationToken = default);
 
 	/// <summary>
-	/// DTO/view overload (PR 5-19): validates constraints against the DTO's own
+	/// DTO/view overload: validates constraints against the DTO's own
 	/// destination table rather than the view itself, since views propagate
 	/// MaxLength/IsRequired from the underlying base table. Defaults to the
 	/// nearest registered entity metadata reachable from <paramref name="dtoType"/>

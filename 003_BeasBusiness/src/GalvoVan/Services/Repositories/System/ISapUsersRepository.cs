@@ -26,7 +26,6 @@ public interface ISapUsersRepository
 	Task<SapUserListDto?> GetByUserCodeAsync(string userCode, CancellationToken ct = default);
 
 	// One user's group memberships. Returns one entry per user's group (UserGroupCode + UserGroupName).
-	// QUIRK #2 deliberately NOT worked around — see PLAN_PERMISSIONS.md.
 	Task<List<SapUserGroupDto>> GetMembershipsAsync(short userId, CancellationToken ct = default);
 
 	// Bulk membership lookup — used by GET /api/permissions/resolved to get every user's memberships

@@ -3,7 +3,7 @@ using BeasBusiness.Models.System.Metadata;
 namespace BeasBusiness.Services.Repositories.System;
 
 /// <summary>
-/// PR 5-19: reads per-column schema facts from INFORMATION_SCHEMA.COLUMNS for a
+/// Reads per-column schema facts from INFORMATION_SCHEMA.COLUMNS for a
 /// given table, using the existing OData /Self/sqlquery transport (no DbConnection
 /// is opened here — this service must play nicely with the EF
 /// SuppressTransactionWarning setting and never run concurrent raw queries).

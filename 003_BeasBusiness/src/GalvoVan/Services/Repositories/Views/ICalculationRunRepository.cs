@@ -4,16 +4,15 @@ namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Per-item material calculation run (RM and subassemblies). Mirrors the delivered MP
-/// (jsonSqlResults) singleton contract ONLY: the DataService provider options, the Rule #2
-/// ambient scope (CALCULATION_RUN_DATASERVICE_STRATEGY.md §"The Rule #2 context binding (the
-/// lock decision)") and the no-Data-schema blast-radius bypass are copied literally from the
+/// (jsonSqlResults) singleton contract ONLY: the DataService provider options, the
+/// ambient scope and the no-Data-schema blast-radius bypass are copied literally from the
 /// delivered MP runner DI (BeasServices.cs) — NOT routed through the *Any/multi-backend
 /// providers, which would break this singleton read and silently change the N=1 call count.
-/// PR-CR-1/PR-MP-1 own the BEAS.* grouping inside usp_Calculation_Material_Requirements_v1;
+/// The BEAS.* grouping stays inside usp_Calculation_Material_Requirements_v1;
 /// this wiring reads the existing seam and forwards batchCalculationId unchanged. The
 /// jsonSqlResults fetch and its JObject→C#-record deserialization build ONLY behind
-/// <c>BEAS:CalculationMaterialRequirementRunner:UseNativeJson=true</c> (default off; flip
-/// after the parity gate) — the daemon's MarkStaleBatchesAsync is the first native-JSON
+/// <c>BEAS:CalculationMaterialRequirementRunner:UseNativeJson=true</c> (default off)
+/// — the daemon's MarkStaleBatchesAsync is the first native-JSON
 /// consumer and shares this exact work unit; the cockpit calculationBatchCalculationIds
 /// lookup stays on the delivered /Data inline read.
 /// </summary>

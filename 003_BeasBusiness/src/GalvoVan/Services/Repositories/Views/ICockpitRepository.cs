@@ -24,14 +24,14 @@ public interface ICockpitRepository
 	/// </summary>
 	Task<WOOperationProgressionInfoDto> LoadWOOperationProgressionInfo(CancellationToken cancellationToken, int progressionId, int woId, int positionId, int woOperationId);
 
-	/// <summary>Exit criterion #3 dashboard tiles (PLAN_AI_ANALYTICS_PIPELINE.md): open-WO age histogram,
+	/// <summary>Dashboard tiles: open-WO age histogram,
 	/// planned-vs-actual slip averages, 30-day throughput per resource. Read-side control tiles only —
-	/// the learning loop's health itself is measured by the optimization program's previous-run context
-	/// (LAST_OPTIMIZATION_RUN_CONTEXT_V1_PLAN.md §4); these tiles do not duplicate that signal.</summary>
+	/// the learning loop's health itself is measured by the optimization program's previous-run context;
+	/// these tiles do not duplicate that signal.</summary>
 	Task<CockpitKpisDto> LoadCockpitKpis(CancellationToken cancellationToken);
 
 	/// <summary>Per-month productive-hours factor over the last <paramref name="months"/> calendar
-	/// months (Analyze Realized Production Efficiency plan, PR 1): for each Stationary/Mobile
+	/// months: for each Stationary/Mobile
 	/// capacity resource, SUM(booked times) / SUM(elapsed windows), optionally filtered to one
 	/// resource. Read-side analysis — the resource cards apply the factor for display only; the
 	/// factor persists only when a user clicks apply (a separate control_study.rconfigurationresource

@@ -4,10 +4,10 @@ namespace BeasBusiness.Services.Repositories.Views;
 
 /// <summary>
 /// Read repository for the material-requirement analysis (<c>MATERIAL_REQUIREMENT_V2</c>).
-/// Executes BEAS.<c>usp_MaterialRequirement_Analysis_V1</c> over the shared, UR-080 host-by-host
+/// Executes BEAS.<c>usp_MaterialRequirement_Analysis_V1</c> over the shared, host-by-host
 /// connected <c>ISqlJsonService</c> singleton — the identical transport as Api/Production/API.js,
-/// NOT the Rule #2 multi-backend path — and projects the JSON envelope to typed rows in one
-/// server-side pass. Behind the provider's source-level ambient filter (Rule #2): stage only.
+/// NOT the multi-backend path — and projects the JSON envelope to typed rows in one
+/// server-side pass. Behind the provider's source-level ambient filter: stage only.
 /// </summary>
 public interface IMaterialRequirementRepository
 {

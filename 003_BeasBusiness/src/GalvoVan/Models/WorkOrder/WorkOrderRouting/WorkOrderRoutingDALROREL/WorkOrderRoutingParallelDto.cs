@@ -92,14 +92,14 @@ public class WorkOrderRoutingParallelDto
     public decimal? TimeTypeGkPercent { get; set; }      // TIMETYPE_GK_PZ
     public decimal? TimeTypeVkPercent { get; set; }      // TIMETYPE_VK_PZ
 
-    // Ist-Mengen (BDE-Erfassung, Phase 2)
+    // Ist-Mengen (BDE-Erfassung)
     public decimal? GoodQuantity { get; set; }            // QUANTITY_GOOD
     public decimal? GoodQuantityRu { get; set; }          // QUANTITY_GOOD_RU
     public decimal? ScrapQuantityActual { get; set; }     // QUANTITY_SCRAP
     public decimal? ScrapQuantityActualRu { get; set; }   // QUANTITY_SCRAP_RU
     public int? ReceiptCount { get; set; }                // RECEIPT_COUNT
 
-    // Ist-Zeiten (BDE-Erfassung, Phase 2)
+    // Ist-Zeiten (BDE-Erfassung)
     public decimal? WorkTime { get; set; }                // WORKTIME
     /// <summary>
     /// Distribution value, not a time; per the entity it is stored with scale 6.

@@ -318,7 +318,7 @@ class WorkOrderRoutingTUPADB
     [Precision(19, 6)]
     public decimal? KTimeTypeVkPercent { get; set; }   // Störung Vollkosten %
 
-    // Ist-Mengen (BDE-Erfassung, Phase 2)
+    // Ist-Mengen (BDE-Erfassung)
     [Column("QUANTITY_GOOD")]
     [Precision(19, 6)]
     public decimal? GoodQuantity { get; set; }            // Gutmenge [LE]
@@ -342,7 +342,7 @@ class WorkOrderRoutingTUPADB
     [Column("RECEIPT_COUNT")]
     public int? ReceiptCount { get; set; }                // Zugangsbuchungs-Anzahl
 
-    // Ist-Zeiten (BDE-Erfassung, Phase 2)
+    // Ist-Zeiten (BDE-Erfassung)
     [Column("WORKTIME")]
     [Precision(19, 6)]
     public decimal? WorkTime { get; set; }                // Ist-Bearbeitungszeit [min]

@@ -118,7 +118,7 @@ public class WorkOrderRoutingToolDto
     public decimal? KTimeTypeGkPercent { get; set; }  // KTIMETYPE_GK_PZ
     public decimal? KTimeTypeVkPercent { get; set; }  // KTIMETYPE_VK_PZ
 
-    // Ist-Mengen (BDE-Erfassung, Phase 2)
+    // Ist-Mengen (BDE-Erfassung)
     public decimal? GoodQuantity { get; set; }            // QUANTITY_GOOD
     /// <summary>
     /// Quantities with the Ru suffix are the same counts in the second unit of measure; keep each
@@ -129,7 +129,7 @@ public class WorkOrderRoutingToolDto
     public decimal? ScrapQuantityActualRu { get; set; }   // QUANTITY_SCRAP_RU
     public int? ReceiptCount { get; set; }                // RECEIPT_COUNT
 
-    // Ist-Zeiten (BDE-Erfassung, Phase 2)
+    // Ist-Zeiten (BDE-Erfassung)
     public decimal? WorkTime { get; set; }                // WORKTIME
     public decimal? TimeGrade { get; set; }               // ZEITGRAD
     public DateTime? StartTime { get; set; }              // ANFZEIT

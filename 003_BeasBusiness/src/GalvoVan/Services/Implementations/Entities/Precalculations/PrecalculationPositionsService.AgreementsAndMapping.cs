@@ -219,7 +219,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             // the same columns.
             line.SchemaValue = dto.ScalePrice3 ?? 0;
             line.SchemaValueMarginal = dto.ScalePrice4 ?? 0;
-            // Bree V5 R9(5): an assembly's purchase price is read-only.
+            // Bree V5: an assembly's purchase price is read-only.
             if (line.CostElementKind != "E")
             {
                 line.PurchasePrice = dto.PurchasePrice;
@@ -235,7 +235,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             Level = x.Level == null ? null : (int)x.Level,
             CostElementKind = x.CostElementKind?.Trim(),
             // Bree V5 vwPreCalc / spPC_GetStruPreCalc: DCostInKG = 'E' marks
-            // an assembly. R9(5) keeps its purchase price manual only.
+            // an assembly, whose purchase price stays manual only.
             IsAssembly = x.CostElementKind?.Trim() == "E",
             PositionText = x.PositionText?.Trim(),
             Change = x.Change == "J",

@@ -756,7 +756,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
             }
         }
 
-        // Own final decisions (D/R, SD-322): released (A) and not-accepted (N) orders, outranking
+        // Own final decisions (D/R): released (A) and not-accepted (N) orders, outranking
         // a purchasing order's A/N.
         var ownClosed = await SearchOwnClosedOrder(chargeId, itemCode, beasContext, provisionalDocumentNumber);
         if (ownClosed != null)

@@ -405,7 +405,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         var now = DateTime.Now;
 
         // Allocate, write and commit every plan in ONE transaction: concurrent generation calls
-        // can never be allocated the same DocEntry (SD-347) — the second call's transaction waits
+        // can never be allocated the same DocEntry — the second call's transaction waits
         // for the first one's commit and then allocates the next value.
         await using var transaction = beasContext.Database.IsRelational()
             ? await beasContext.Database.BeginTransactionAsync(IsolationLevel.Serializable)

@@ -260,7 +260,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         }
 
         /// <summary>
-        /// Writes the item numbers the stock bookings page assigned back to the calculation lines (NOW-454).
+        /// Writes the item numbers the stock bookings page assigned back to the calculation lines.
         /// Without that step a later take-over builds a work order line whose number is empty, cannot resolve it to a
         /// BOM line and refuses to take the calculation over. Only the item number is written, the calculation
         /// number stays untouched.

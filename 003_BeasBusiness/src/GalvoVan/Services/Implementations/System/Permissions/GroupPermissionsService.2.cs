@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore;
 namespace BeasBusiness.Services.Implementations.System.Permissions
 {
     /// <summary>
-    /// EF Core implementation of <see cref="IGroupPermissionsRepository"/> (BEAS-009).
+    /// EF Core implementation of <see cref="IGroupPermissionsRepository"/>.
     /// </summary>
     /// <remarks>
     /// All writes go through the request-scoped <see cref="BeasDbContext"/> so

@@ -7,7 +7,7 @@ namespace BeasBusiness.Services.Implementations.System.Permissions
 {
     /// <summary>
     /// EF Core implementation of <see cref="IPermissionResolutionService"/>
-    /// (BEAS-009). Resolves the effective access level for a SAP user by
+    /// Resolves the effective access level for a SAP user by
     /// collecting group permissions from all memberships and applying user
     /// overrides on top. <c>Superuser = 'Y'</c> short-circuits with
     /// <c>IsSuperuser</c> set.

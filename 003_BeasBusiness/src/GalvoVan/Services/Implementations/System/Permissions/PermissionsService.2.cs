@@ -11,7 +11,7 @@ namespace BeasBusiness.Services.Implementations.System.Permissions
 {
     /// <summary>
     /// EF Core implementation of <see cref="IPermissionsRepository"/>
-    /// (BEAS-009). Reads project to <see cref="PermissionDto"/> via
+    /// Reads project to <see cref="PermissionDto"/> via
     /// <see cref="PermissionMapper"/> and cover both <c>IsSystem</c>
     /// catalog rows and admin-added custom rows in one shape.
     /// </summary>

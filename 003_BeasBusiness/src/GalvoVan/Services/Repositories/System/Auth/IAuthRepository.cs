@@ -17,14 +17,14 @@ public interface IAuthRepository
 
     /// <summary>
     /// Returns the SAP installation's company databases (CompaniesService) for the login dropdown.
-    /// Goes through <c>SapDataService.GetAllAsync</c>, so it rides the UR-080 host failover. A
+    /// Goes through <c>SapDataService.GetAllAsync</c>, so it rides the host failover. A
     /// transient failure leaves <see cref="CompanyListResult.HadError"/> true (list empty) so this
-    /// call is safe to retry — see the caching exception in <c>PLAN_MULTI_CONFIGS.md</c>.
+    /// call is safe to retry.
     /// </summary>
     Task<CompanyListResult> GetCompaniesAsync(CancellationToken cancellationToken = default);
 
     /// <summary>Reports the configured SAPbobsCOM connection target and whether a login
-    /// round-trip succeeds (PLAN_MULTI_CONFIGS slice 12). On failure, includes a structured error
+    /// round-trip succeeds. On failure, includes a structured error
     /// (0x80004005 / DI API code) plus DI error detail — the shape healthy profiles rely on.</summary>
     Task<DbConnectionDiagnostics> DiagnoseConnectionAsync(CancellationToken cancellationToken = default);
     /// <summary>
