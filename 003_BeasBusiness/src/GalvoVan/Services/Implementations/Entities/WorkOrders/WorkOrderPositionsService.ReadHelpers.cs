@@ -86,7 +86,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         var sysNumbers  = flat.Where(f => f.SysNumber is not null).Select(f => f.SysNumber).Distinct().ToList();
 
         // Bulk fetch batch numbers.
-        var batchNumbersetup = await beasContext.BatchNumbers.AsNoTracking()
+        var batchNumberSetup = await beasContext.BatchNumbers.AsNoTracking()
             .Where(b => b.ItemCode != null && itemCodes.Contains(b.ItemCode) && sysNumbers.Contains(b.SysNumber))
             .Select(b => new { b.ItemCode, b.SysNumber, b.DistNumber, b.AbsEntry, b.Status })
             .ToListAsync(ct);
@@ -102,7 +102,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         {
             // Linear scan per row, so this join costs rows × batches; a missing match falls
             // through to the serial lookup and then to the row's own values.
-            var bn = batchNumbersetup.FirstOrDefault(x => x.ItemCode == m.ItemCode && x.SysNumber == m.SysNumber);
+            var bn = batchNumberSetup.FirstOrDefault(x => x.ItemCode == m.ItemCode && x.SysNumber == m.SysNumber);
             var sn = serialNumberSetup.FirstOrDefault(x => x.ItemCode == m.ItemCode && x.SysNumber == m.SysNumber);
             return m with
             {

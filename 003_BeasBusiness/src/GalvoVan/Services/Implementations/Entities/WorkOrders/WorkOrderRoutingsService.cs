@@ -262,7 +262,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         {
             // Only fields whose text differs beyond trailing blanks count, so re-saving the same
             // padded values is allowed.
-            var chancedFields = beasContext.Entry(db).Properties
+            var changedFields = beasContext.Entry(db).Properties
                 .Where(p => p.IsModified && !IsSameText(p.OriginalValue, p.CurrentValue))
                 .Select(p => p.Metadata.Name)
                 .Where(name => name != nameof(WorkOrderRoutingDB.Closed)
@@ -270,10 +270,10 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     && name != nameof(WorkOrderRoutingDB.CloseFrom))
                 .ToList();
 
-            if (chancedFields.Count > 0)
+            if (changedFields.Count > 0)
             {
                 throw new InvalidOperationException(
-                    $"Work order operation {docEntry}/{lineNumber}/{posId} is closed; only the closed flag can be changed. Rejected: {string.Join(", ", chancedFields)}.");
+                    $"Work order operation {docEntry}/{lineNumber}/{posId} is closed; only the closed flag can be changed. Rejected: {string.Join(", ", changedFields)}.");
             }
         }
 

@@ -58,8 +58,8 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
       // The calculation's own warehouse wins over the item's default; if both are null it becomes
       // an empty string, but if the calculation item is not found in SAP it stays null, so callers
       // see null only when the item itself is missing.
-      if (calculation.ItemCode != null && itemDefaultWarehouses.TryGetValue(calculation.ItemCode.Trim(), out string? artiklelager)) {
-        calcWarehouse = calculation.WarehouseCode ?? artiklelager ?? "";
+      if (calculation.ItemCode != null && itemDefaultWarehouses.TryGetValue(calculation.ItemCode.Trim(), out string? itemDefaultWarehouse)) {
+        calcWarehouse = calculation.WarehouseCode ?? itemDefaultWarehouse ?? "";
       }
       var enteredOtherwise = structure.Where(r => r.Unit != null && r.InputUnit != null && r.InputUnit != r.Unit && !string.IsNullOrWhiteSpace(r.ItemCode)).Select(
         r => r.ItemCode.Trim()).ToHashSet(StringComparer.OrdinalIgnoreCase);

@@ -249,10 +249,10 @@ public class BeasResourceCalendarService : IBeasResourceCalendarService
         {
             var header = await beasContext.ResourceLayerPlans.AsNoTracking().FirstOrDefaultAsync(x => x.LayerPlan == effectiveLayerPlan);
             calendarId = header?.CalendarId;
-            var postions = await beasContext.ResourceLayerPlanPositions.AsNoTracking().Where(p => p.LayerPlan == effectiveLayerPlan).ToListAsync();
+            var positions = await beasContext.ResourceLayerPlanPositions.AsNoTracking().Where(p => p.LayerPlan == effectiveLayerPlan).ToListAsync();
             // Positions are keyed by the trimmed DayPatternId and compared case-insensitively.
             // ToDictionary throws if two positions of one plan trim to the same pattern.
-            layerPositions = postions.ToDictionary(p => p.DayPatternId.Trim(), p => p, StringComparer.OrdinalIgnoreCase);
+            layerPositions = positions.ToDictionary(p => p.DayPatternId.Trim(), p => p, StringComparer.OrdinalIgnoreCase);
         }
 
 
