@@ -150,9 +150,9 @@ internal sealed partial class PositionExploder
 		{
 			return new ExplosionFormulaScan(sites, ex.Message);
 		}
-		catch (Exception ex3) when (!(ex3 is OperationCanceledException) && !(ex3 is LocalizedValidationException))
+		catch (Exception ex) when (!(ex is OperationCanceledException) && !(ex is LocalizedValidationException))
 		{
-			return new ExplosionFormulaScan(sites, ex3.Message);
+			return new ExplosionFormulaScan(sites, ex.Message);
 		}
 	}
 

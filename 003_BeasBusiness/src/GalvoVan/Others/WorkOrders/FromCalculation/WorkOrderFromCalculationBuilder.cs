@@ -95,7 +95,7 @@ internal sealed class WorkOrderFromCalculationBuilder
     /// <returns>The row index where the recursion for the current level had to stop.</returns>
     private int Walk(int startRow, int level, decimal quantity, int parentLine, decimal phantomFactor, ref int sortId)
     {
-        var insertLineNumber2 = 0;
+        var insertPosition = 0;
         var insertLineNumber = 0;
         var warehouse = "";
         var marginalPercent = 0m;
@@ -103,7 +103,7 @@ internal sealed class WorkOrderFromCalculationBuilder
         int? apsView = 0;
         int? capacityPlanning = 0;
         var renumberOp = false;
-        var tmpListOpsCount = new List<(WorkOrderMaterialDB Material, int OperationId)>();
+        var materialsWithOperation = new List<(WorkOrderMaterialDB Material, int OperationId)>();
 
         var row = startRow;
         for (; row < rows.Count; row++)
@@ -151,7 +151,7 @@ internal sealed class WorkOrderFromCalculationBuilder
                     var routingScrap = 1m;
                     if ((int?)pk.LineType != LineTypeRoot)
                     {
-                        routingScrap = RoutingScrapFactor(row, ref insertLineNumber2);
+                        routingScrap = RoutingScrapFactor(row, ref insertPosition);
                     }
 
                     // Routing scrap is applied on top of material scrap: consumption 10, material
@@ -208,7 +208,7 @@ internal sealed class WorkOrderFromCalculationBuilder
 
                     // The requested BOM position is moved up to the first one not yet used under
                     // this parent, so duplicate positions in the calculation do not collide.
-                    insertLineNumber2 = FirstFreeBomLine(parentLine, InitialPosition(pk));
+                    insertPosition = FirstFreeBomLine(parentLine, InitialPosition(pk));
 
                     var inventoryUnit = pk.InventoryUnit ?? "";
                     var consumptionUnit = pk.Unit ?? "";
@@ -252,7 +252,7 @@ internal sealed class WorkOrderFromCalculationBuilder
                         (int?)pk.LineType == LineTypeRoot)
                     {
                         var itemCode = (pk.ItemCode ?? "").Trim();
-                        var newPosition = NewPosition(pk, level, positionQuantity, inventoryUnit, consumptionUnit, parentLine, insertLineNumber2, ref warehouse);
+                        var newPosition = NewPosition(pk, level, positionQuantity, inventoryUnit, consumptionUnit, parentLine, insertPosition, ref warehouse);
                         insertLineNumber = newPosition.LineNumber;
                         result.WipAccountRequests.Add(new WipAccountRequest(newPosition, itemCode, warehouse));
 
@@ -260,14 +260,14 @@ internal sealed class WorkOrderFromCalculationBuilder
                         {
                             // Each new position numbers its sort order from zero, separate from
                             // the caller's counter.
-                            var sortId2 = 0;
+                            var childSortId = 0;
                             // Children of a new position are computed from the rounded position
                             // quantity, as the position will actually be produced.
                             var quantityForPosition = WorkOrderMaterialQuantity.Round(
                                 positionQuantity,
                                 pk.RoundType,
                                 pk.RoundDecimals);
-                            recursionEnd = Walk(row + 1, level + 1, quantityForPosition, newPosition.LineNumber, phantomFactor, ref sortId2);
+                            recursionEnd = Walk(row + 1, level + 1, quantityForPosition, newPosition.LineNumber, phantomFactor, ref childSortId);
                         }
                     }
 
@@ -275,7 +275,7 @@ internal sealed class WorkOrderFromCalculationBuilder
                     {
                         // The BOM line links to the position just created (insertLineNumber); the
                         // link is reset so the next material line does not inherit it.
-                        var insertedMaterial = NewBomLine(pk, parentLine, insertLineNumber2, sortId++, insertLineNumber, phantomFactor, whsFixed * scrapMultiplier, ref warehouse);
+                        var insertedMaterial = NewBomLine(pk, parentLine, insertPosition, sortId++, insertLineNumber, phantomFactor, whsFixed * scrapMultiplier, ref warehouse);
                         insertLineNumber = 0;
                         var operationCode = ToLong(pk.OperationCode);
                         // The operation code is remembered so the material can be re-pointed to
@@ -283,7 +283,7 @@ internal sealed class WorkOrderFromCalculationBuilder
                         if (operationCode > 0)
                         {
                             insertedMaterial.OperationId = operationCode;
-                            tmpListOpsCount.Add((insertedMaterial, operationCode));
+                            materialsWithOperation.Add((insertedMaterial, operationCode));
                         }
                     }
 
@@ -326,22 +326,22 @@ internal sealed class WorkOrderFromCalculationBuilder
                     continue;
                 }
 
-                insertLineNumber2 = FirstFreeRoutingLine(parentLine, InitialPosition(pk));
+                insertPosition = FirstFreeRoutingLine(parentLine, InitialPosition(pk));
 
                 // The active operations assigned to the material
                 // must be updated with the new position ID.
-                foreach (var (material, sourceOp) in tmpListOpsCount)
+                foreach (var (material, sourceOp) in materialsWithOperation)
                 {
                     // Only the first material pointing at this operation's calculation position is
                     // moved to the routing position it received here.
                     if (pk.PositionOverride != null && sourceOp == pk.PositionOverride)
                     {
-                        material.OperationId = insertLineNumber2;
+                        material.OperationId = insertPosition;
                         break;
                     }
                 }
 
-                NewOperation(pk, parentLine, insertLineNumber2, sortId++, activeFlag, phantomFactor, ref marginalPercent, ref fullPercent);
+                NewOperation(pk, parentLine, insertPosition, sortId++, activeFlag, phantomFactor, ref marginalPercent, ref fullPercent);
                 continue;
             }
 
@@ -352,9 +352,9 @@ internal sealed class WorkOrderFromCalculationBuilder
                 // Tools and resources share one running id, counted in steps of 10 across the
                 // whole order.
                 toolPositionId += 10;
-                // insertLineNumber2 still holds the position of the last operation placed, which
+                // insertPosition still holds the position of the last operation placed, which
                 // is the one the tool belongs to.
-                NewTool(pk, parentLine, insertLineNumber2, ref apsView);
+                NewTool(pk, parentLine, insertPosition, ref apsView);
                 continue;
             }
 
@@ -362,7 +362,7 @@ internal sealed class WorkOrderFromCalculationBuilder
                 (int?)pk.Level == level + 1 && pk.TotalQuantityInventory > 0m)
             {
                 toolPositionId += 10;
-                NewResource(pk, parentLine, insertLineNumber2, ref apsView, ref capacityPlanning, ref marginalPercent, ref fullPercent);
+                NewResource(pk, parentLine, insertPosition, ref apsView, ref capacityPlanning, ref marginalPercent, ref fullPercent);
             }
         }
 

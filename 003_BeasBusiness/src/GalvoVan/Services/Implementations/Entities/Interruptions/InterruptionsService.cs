@@ -33,12 +33,12 @@ public class InterruptionsService : IInterruptionsRepository
 
     public async Task<InterruptionDto?> GetByKeyAsync(string aplatzId, int intNr)
     {
-        var c = await beasContext.Interruptions
+        var interruption = await beasContext.Interruptions
             .AsNoTracking()
             .FirstOrDefaultAsync(x => x.AplatzId == aplatzId && x.IntNr == intNr);
-        if (c == null)
+        if (interruption == null)
             return null;
-        return InterruptionMapper.FromDbToDto.Compile().Invoke(c);
+        return InterruptionMapper.FromDbToDto.Compile().Invoke(interruption);
     }
 
     public async Task<InterruptionDto> CreateAsync(InterruptionDto dto, string currentUser)

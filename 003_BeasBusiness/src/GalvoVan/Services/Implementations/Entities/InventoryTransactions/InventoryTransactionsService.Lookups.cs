@@ -49,20 +49,20 @@ namespace BeasBusiness.Services.Implementations.Entities.InventoryTransactions
             {
                 // A null item code becomes an empty string, so a found line yields "" while a
                 // missing line yields null.
-                var t = await beasContext.WorkOrdersPositions.AsNoTracking()
+                var positionItemCode = await beasContext.WorkOrdersPositions.AsNoTracking()
                     .Where(p => p.DocEntry == workOrderId && p.LineNumber == positionId)
                     .Select(p => p.ItemCode ?? "")
                     .FirstOrDefaultAsync(ct);
                 // Trimming keeps padded codes comparable with other item codes.
-                return t?.Trim();
+                return positionItemCode?.Trim();
             }
 
-            var m = await beasContext.WorkOrderMaterials.AsNoTracking()
+            var materialItemCode = await beasContext.WorkOrderMaterials.AsNoTracking()
                 .Where(m => m.DocEntry == workOrderId && m.LineNumber == positionId && m.BomLineId == bomLineId)
                 .Select(m => m.ItemCode ?? "")
                 .FirstOrDefaultAsync(ct);
 
-            return m?.Trim();
+            return materialItemCode?.Trim();
         }
     }
 }

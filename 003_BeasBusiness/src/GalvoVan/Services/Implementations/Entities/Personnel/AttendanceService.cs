@@ -334,12 +334,12 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel
 
             if (string.IsNullOrWhiteSpace(db.OrginalZeit))
             {
-                var originalFre = oldVonDat.ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
+                var originalVon = oldVonDat.ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
                 var originalBis = oldBisDat?.ToString("HH:mm", CultureInfo.InvariantCulture) ?? string.Empty;
 
                 // With no end time the text ends in "- " and TrimEnd removes the trailing space,
                 // e.g. "03.05.2024 08:00 -".
-                db.OrginalZeit = $"{originalFre} - {originalBis}".TrimEnd();
+                db.OrginalZeit = $"{originalVon} - {originalBis}".TrimEnd();
             }
         }
 

@@ -50,7 +50,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         var chosen = !string.IsNullOrWhiteSpace(version) ? version.Trim() : item.Version ?? "";
         var versionControl = item.VersionControl ?? 0;
 
-        var v = await beasContext.ItemVersions.AsNoTracking()
+        var versionRow = await beasContext.ItemVersions.AsNoTracking()
             .Where(x => x.ItemCode == itemCode && x.Version == chosen)
             .Select(x => new { BomItemCode = x.StlItemCode, x.RoutingId }).FirstOrDefaultAsync(ct);
 
@@ -60,10 +60,10 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // and routing.
         if (versionControl > 1)
         {
-            if (!string.IsNullOrEmpty(v?.BomItemCode))
+            if (!string.IsNullOrEmpty(versionRow?.BomItemCode))
             {
-                stl = v.BomItemCode;
-                routingId = v.RoutingId;
+                stl = versionRow.BomItemCode;
+                routingId = versionRow.RoutingId;
             }
         }
 
@@ -83,7 +83,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         }
 
         // Нет конкретной версии или без plan-number: сами на себя.
-        if (versionControl < 2 || string.IsNullOrEmpty(v?.BomItemCode))
+        if (versionControl < 2 || string.IsNullOrEmpty(versionRow?.BomItemCode))
         {
             stl = itemCode;
         }

@@ -25,11 +25,11 @@ internal static class PrecalculationSchemaHeader
         // Only a blank global setting row, with an empty user, supplies the default scheme code.
         if (code.Length == 0)
         {
-            var fromDta = await db.BeasSysSetup.AsNoTracking()
+            var fromSetting = await db.BeasSysSetup.AsNoTracking()
                 .Where(s => s.User.Trim() == "" && s.VariableId.Trim() == "kalk_schema")
                 .Select(s => s.Value)
                 .FirstOrDefaultAsync(ct);
-            code = fromDta?.Trim() ?? string.Empty;
+            code = fromSetting?.Trim() ?? string.Empty;
         }
 
         // Std is the last fallback, used when neither the argument nor the setting yields a code.

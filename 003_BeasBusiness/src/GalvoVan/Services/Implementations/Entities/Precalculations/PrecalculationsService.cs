@@ -34,12 +34,12 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 
         public async Task<PrecalculationDto?> GetByKeyAsync(int id)
         {
-            var e = await beasContext.Precalculations
+            var precalculation = await beasContext.Precalculations
                 .AsNoTracking()
                 .FirstOrDefaultAsync(x => x.Id == id);
 
             // A missing record returns null instead of throwing, unlike update and delete.
-            return e is null ? null : await WithSchemaAsync(ExpressionCompileCache.CompileCached(PrecalculationMapper.FromDbToDto).Invoke(e));
+            return precalculation is null ? null : await WithSchemaAsync(ExpressionCompileCache.CompileCached(PrecalculationMapper.FromDbToDto).Invoke(precalculation));
         }
 
         private async Task<PrecalculationDto> WithSchemaAsync(PrecalculationDto dto,

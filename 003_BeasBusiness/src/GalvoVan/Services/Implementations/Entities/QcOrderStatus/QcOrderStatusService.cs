@@ -67,13 +67,13 @@ namespace BeasBusiness.Services.Implementations.Entities.QcOrderStatus
             string blockReasonId = (order.BlockReasonId ?? "").Trim();
             if (blockReasonId != "")
             {
-                var w = await beasContext.QcBlockageReasons.AsNoTracking()
+                var blockReason = await beasContext.QcBlockageReasons.AsNoTracking()
                     .FirstOrDefaultAsync(r => r.Code.Trim() == blockReasonId);
-                if (w == null)
+                if (blockReason == null)
                     throw new InvalidOperationException($"Block Reason '{blockReasonId}' not found.");
                 // A block reason that exists but has ReleaseBlock other than 1 does not stop the
                 // release.
-                if (w.ReleaseBlock.GetValueOrDefault() == 1)
+                if (blockReason.ReleaseBlock.GetValueOrDefault() == 1)
                     throw new InvalidOperationException($"QC Order '{chargeId}': Release blocked by Block Reason {blockReasonId}");
             }
 

@@ -289,12 +289,12 @@ public partial class WorkOrdersService : IWorkOrdersRepository
 
         // If the reload finds nothing, the entity just saved is mapped directly, so the caller
         // still receives a result.
-        var dto2 = await GetByKeyAsync(docEntry) ??
+        var saved = await GetByKeyAsync(docEntry) ??
                    ExpressionCompileCache.CompileCached<Func<WorkOrderDB, WorkOrderDto>>(
                        Mappings.Entities.WorkOrder.WorkOrderMapper.FromDbToDto)(dbEntity);
         // Stays null when the reschedule ran or was never attempted.
-        dto2.RescheduleReasonKey = rescheduleReasonKey;
-        return dto2;
+        saved.RescheduleReasonKey = rescheduleReasonKey;
+        return saved;
     }
 
     private async Task<WorkOrderDispatchResultDto> ApplyDeliveryDateAndRescheduleAsync(int docEntry,
