@@ -53,7 +53,7 @@ internal sealed partial class GalsalorStore
 
 		// Each load is awaited one after another because one EF Core DbContext does not allow
 		// parallel queries.
-		var data = new GalsalorData
+		return new GalsalorData
 		{
 			DocumentDate = docDate.Value,
 			Positions = posLines,
@@ -105,6 +105,5 @@ internal sealed partial class GalsalorStore
 			DirectRate = directRate,
 			PriceDecimals = (int)(PkSql.Long(contRow?[2]) ?? 2),
 		};
-		return data;
 	}
 }

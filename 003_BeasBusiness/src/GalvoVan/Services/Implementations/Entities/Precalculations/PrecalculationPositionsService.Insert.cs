@@ -45,13 +45,11 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 
 			if (dto.Type == NewMaterial)
 			{
-				var change = await InsertNewMaterialAsync(precalculationId, dto.LineId, ct);
-				return change;
+				return await InsertNewMaterialAsync(precalculationId, dto.LineId, ct);
 			}
 			if (dto.Type == 52)
 			{
-				var change = await AddOperationAtLineAsync(precalculationId, dto.LineId, currentUser, ct);
-				return change;
+				return await AddOperationAtLineAsync(precalculationId, dto.LineId, currentUser, ct);
 			}
 
 			if (dto.Type == NewAssembly)

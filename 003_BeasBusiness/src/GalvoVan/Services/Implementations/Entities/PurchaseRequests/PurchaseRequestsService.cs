@@ -1269,7 +1269,7 @@ public partial class PurchaseRequestsService(
     /// </summary>
     private async Task<RequestItem> RequestItemAsync(int id, CancellationToken ct)
     {
-        var request = await Requests().AsNoTracking().Where(o => o.Id == id)
+        return await Requests().AsNoTracking().Where(o => o.Id == id)
                 .Select(o => new RequestItem
                 {
                     ItemCode = o.ItemCode ?? "",
@@ -1278,6 +1278,5 @@ public partial class PurchaseRequestsService(
                 })
                 .FirstOrDefaultAsync(ct)
                 ?? throw new EntityNotFoundException("PURCHASE_REQUEST", id);
-        return request;
     }
 }

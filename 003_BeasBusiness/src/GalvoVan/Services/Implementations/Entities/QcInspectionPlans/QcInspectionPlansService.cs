@@ -338,14 +338,13 @@ namespace BeasBusiness.Services.Implementations.Entities.QcInspectionPlans
 
 			if (!await beasContext.QcInspectionPlans.AnyAsync(x => x.ItemCode == trimmedItemCode && x.CustomerId == trimmedCustomerId)) return null;
 
-			var usage = new QcInspectionPlanCrossReferenceDto { ItemCode = trimmedItemCode, CustomerId = trimmedCustomerId,
+			return new QcInspectionPlanCrossReferenceDto { ItemCode = trimmedItemCode, CustomerId = trimmedCustomerId,
 			ItemAssignments = await ItemAssignmentUsages(trimmedItemCode).ToListAsync(),
 			OperationCatalogs = await OperationCatalogUsages(trimmedItemCode).ToListAsync(),
 			ItemRoutingOperations = await ItemRoutingUsages(trimmedItemCode).ToListAsync(),
 			WorkOrderOperations = await WorkOrderOperationUsages(trimmedItemCode).ToListAsync(),
 			OpenQcOrders = await OpenQcOrderUsages(trimmedItemCode).ToListAsync(),
 			ParallelPlanUsages = await ParallelPlanUsages(trimmedItemCode, trimmedCustomerId).ToListAsync() };
-			return usage;
 		}
 
 		internal IQueryable<QcInspectionPlanItemAssignmentUsageDto> ItemAssignmentUsages(string trimmedItemCode)

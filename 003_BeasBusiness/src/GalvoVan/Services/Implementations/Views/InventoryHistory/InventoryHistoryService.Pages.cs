@@ -63,7 +63,7 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
             // Sums, over open positions only, consumption divided by the unit conversion factor
             // (null or 0 counts as 1), less manual finished and made quantities. Example:
             // consumption 120, factor 12, manual 2, made 3 gives 120/12 - 2 - 3 = 5.
-            decimal val = await beasContext.WorkOrdersPositions
+            return await beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .Where(p => p.ItemCode == itemCode && p.Closed == false)
                 .Select(p =>
@@ -72,7 +72,6 @@ namespace BeasBusiness.Services.Implementations.Views.InventoryHistory
                     - (p.ManualFinishedQty ?? 0)
                     - (p.QuantityMade ?? 0))
                 .SumAsync(cancellationToken);
-            return val;
         }
 
         private async Task<List<ProductionOrderSummaryDto>> GetProductionOrdersPage(
