@@ -149,7 +149,7 @@ internal static class BeasScriptFunctions
             : null,
         "eoy" => Take(name, args, 1, scriptId) is [var arg, ..] ? DateOf(arg).Year.ToString(CultureInfo.InvariantCulture) + "/12/31" : null,
         "boy" => Take(name, args, 1, scriptId) is [var arg, ..] ? DateOf(arg).Year.ToString(CultureInfo.InvariantCulture) + "/01/01" : null,
-        "relativedate" when args.Count == 2 => BeasScriptDates.Text(DateOf(args[0]).AddDays((double)Whole(args[1]))),
+        "relativedate" when args.Count == 2 => BeasScriptDates.Text(DateOf(args[0]).AddDays(Whole(args[1]))),
         "relativedate" => null,
         "month" => Take(name, args, 1, scriptId) is [var arg, ..] ? DateOf(arg).Month.ToString(CultureInfo.InvariantCulture) : null,
         "day" => Take(name, args, 1, scriptId) is [var arg, ..] ? DateOf(arg).Day.ToString(CultureInfo.InvariantCulture) : null,

@@ -213,7 +213,7 @@ public static class BackwardScheduler
                 // Capped at the day's own target window — a resource with several machines works
                 // more of it at once, never more of the clock.
                 if (usableMinutes * effectiveCount > effectiveHours)
-                    usableMinutes = (decimal)SchedulingTime.RoundToMinutes(effectiveHours / effectiveCount);
+                    usableMinutes = SchedulingTime.RoundToMinutes(effectiveHours / effectiveCount);
 
                 if (usableMinutes * effectiveCount >= remaining)
                 {

@@ -199,7 +199,7 @@ internal sealed class DispatchPlanReader
     {
         // A missing or zero time per quantity counts as 1. The null check comes first, so the
         // forced Value is only read when a value is present.
-        var quantity = (timePerQuantity ?? 0) == 0 ? 1m : (decimal)timePerQuantity!.Value;
+        var quantity = (timePerQuantity ?? 0) == 0 ? 1m : timePerQuantity!.Value;
         // Efficiency is a percentage and acts inversely. For example, 80 gives a factor of 1.25.
         var efficiency = timeEfficiency == 0 || timeEfficiency is null ? 1m : 100m / timeEfficiency.Value;
         return quantity * efficiency;

@@ -25,7 +25,7 @@ internal static class WorkOrderWipAccounts
             case "C":
                 // Group-level lookup needs the item group; without it both accounts stay null.
                 if (itemGroupCode is null) { break; }
-                accounts = await beasContext.ItemGroups.AsNoTracking().Where(g => (short)g.GroupCode == itemGroupCode)
+                accounts = await beasContext.ItemGroups.AsNoTracking().Where(g => g.GroupCode == itemGroupCode)
                         .Select(g => ValueTuple.Create(g.WipAccount, g.WipVarianceAccount)).FirstOrDefaultAsync(ct);
                 break;
             case "L":

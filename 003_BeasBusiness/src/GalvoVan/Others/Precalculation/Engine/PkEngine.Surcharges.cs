@@ -72,7 +72,7 @@ internal sealed partial class PkEngine
         if (ic_staffelmenge == 0m) ic_staffelmenge = 1m;
         // A quantity of zero counts as one unit, so the per-quantity divisions and the ac_quantity
         // multiplications later do not go to zero.
-        if (Pb.Eq(ac_quantity, (decimal?)0m)) ac_quantity = UNIT;
+        if (Pb.Eq(ac_quantity, 0m)) ac_quantity = UNIT;
 
         // The top row uses the tier quantity. Lower rows use the quantity passed in, which is used
         // as n_mge to spread fixed values per piece.
@@ -276,18 +276,18 @@ internal sealed partial class PkEngine
                         {
                             if (zus.Bezug == 50)
                             {
-                                zus.VkWert = (decimal?)rtbl.Vksum;
-                                zus.GkWert = (decimal?)rtbl.Gksum;
+                                zus.VkWert = rtbl.Vksum;
+                                zus.GkWert = rtbl.Gksum;
                             }
                             else
                             {
-                                zus.VkWert = (decimal?)rtbl.Vkadditional;
-                                zus.GkWert = (decimal?)rtbl.Gkadditional;
+                                zus.VkWert = rtbl.Vkadditional;
+                                zus.GkWert = rtbl.Gkadditional;
                             }
 
                             zus.GkProzent = 0;
                             zus.VkProzent = 0;
-                            zus.Zeit = Pb.ToLong((decimal?)rtbl.Zeit);
+                            zus.Zeit = Pb.ToLong(rtbl.Zeit);
                             zus.Fixwert = 1L;
                             break;
                         }
@@ -344,7 +344,7 @@ internal sealed partial class PkEngine
                 p.Set("ges_vollkosten_pz", zus.VkProzent);
                 p.Set("matkst", pos.Dec("matkst"));
                 p.Set("st_fag_kosten", pos.Dec("st_fag_kosten"));
-                p.Set("ag_te", (decimal?)zus.Zeit);
+                p.Set("ag_te", zus.Zeit);
             }
         }
 
@@ -422,7 +422,7 @@ internal sealed partial class PkEngine
             // A production surcharge that comes before any production cost has been folded folds
             // the pending production amount first, so the percent below has a base. The GK and VK
             // sides are checked separately.
-            if (str_actzus.Art == 2L && Pb.Eq(cfertgk, (decimal?)0m))
+            if (str_actzus.Art == 2L && Pb.Eq(cfertgk, 0m))
             {
                 if (cfertzusgk > 0m && str_actzus.Aufschlag == 2L)
                 {
@@ -432,7 +432,7 @@ internal sealed partial class PkEngine
                 }
             }
 
-            if (str_actzus.Art == 2L && Pb.Eq(cfertvk, (decimal?)0m))
+            if (str_actzus.Art == 2L && Pb.Eq(cfertvk, 0m))
             {
                 if (cfertzusvk > 0m && str_actzus.Aufschlag == 2L)
                 {
@@ -830,11 +830,11 @@ internal sealed partial class PkEngine
             // written back to the row.
             if (Pb.Nz(pos.Dec("st_menge_je"), -1m) == -1m)
             {
-                pos.Set("st_menge_je", (decimal?)il_stl_menge_je);
+                pos.Set("st_menge_je", il_stl_menge_je);
             }
 
             decimal? cpreismenge;
-            if (Pb.Eq(pos.Dec("st_menge_je"), (decimal?)0m))
+            if (Pb.Eq(pos.Dec("st_menge_je"), 0m))
             {
                 cpreismenge = Pb.Nz(pos.Dec("st_ges_menge_lager"), 0m);
             }
@@ -871,7 +871,7 @@ internal sealed partial class PkEngine
                     if (ll_row == 0) ll_row = 1;
                     else if (ll_row > dw.RowCount) ll_row = dw.RowCount;
 
-                    if (Pb.Nz((decimal?)str_actzus.Bezug, 0m) == 99m)
+                    if (Pb.Nz(str_actzus.Bezug, 0m) == 99m)
                     {
                         of_calc_script(str_actzus, al_row, ll_row);
                     }
@@ -926,7 +926,7 @@ internal sealed partial class PkEngine
 
                             // As a last fallback the computed total is used: marginal cost when
                             // TimetypeId is "bgk", full cost otherwise.
-                            if (Pb.Eq(fgkzusgesamt, (decimal?)0m))
+                            if (Pb.Eq(fgkzusgesamt, 0m))
                             {
                                 fgkzusgesamt =
                                     str_actzus.TimetypeId == "bgk" ? cgk6 : cvk6;
@@ -1004,7 +1004,7 @@ internal sealed partial class PkEngine
 
                             if (str_actzus.Prozentzuskonto == 1L)
                             {
-                                if (Pb.Ne(fgkzusgesamt, (decimal?)0m))
+                                if (Pb.Ne(fgkzusgesamt, 0m))
                                 {
                                     // Margin in percent of the price. For example, price 200,
                                     // deductions 20 and cost 150 give 15 %.
@@ -1012,7 +1012,7 @@ internal sealed partial class PkEngine
                                         (fgkzusgesamt - czussumme - zuschlaggk) / fgkzusgesamt * PERCENT;
                                 }
 
-                                if (Pb.Ne(fgkzusgesamt, (decimal?)0m))
+                                if (Pb.Ne(fgkzusgesamt, 0m))
                                 {
                                     str_actzus.Hvk =
                                         (fgkzusgesamt - czussumme - zuschlagvk) / fgkzusgesamt * PERCENT;
@@ -1020,7 +1020,7 @@ internal sealed partial class PkEngine
                             }
                             else
                             {
-                                if (Pb.Ne(zuschlaggk, (decimal?)0m))
+                                if (Pb.Ne(zuschlaggk, 0m))
                                 {
                                     // Margin in percent of cost. For example, (200 - 20 - 150) /
                                     // 150 gives 20 %.
@@ -1028,7 +1028,7 @@ internal sealed partial class PkEngine
                                         (fgkzusgesamt - czussumme - zuschlaggk) / zuschlaggk * PERCENT;
                                 }
 
-                                if (Pb.Ne(zuschlagvk, (decimal?)0m))
+                                if (Pb.Ne(zuschlagvk, 0m))
                                 {
                                     str_actzus.Hvk =
                                         (fgkzusgesamt - czussumme - zuschlagvk) / zuschlagvk * PERCENT;

@@ -27,7 +27,7 @@ namespace BeasBusiness.Others.Precalculation.Engine
                     // never holds 0 after loading.
                     il_apl_je = System.Math.Max(1L, long.TryParse(env.Mget("st_apl_je", ""), out je) ? je : 0L);
                 }
-                r.Set("ag_menge_je", (decimal?)il_apl_je);
+                r.Set("ag_menge_je", il_apl_je);
             }
             if (!r.Dec("ag_menge_zeitje").HasValue)
             {
@@ -38,7 +38,7 @@ namespace BeasBusiness.Others.Precalculation.Engine
                     long zeitje;
                     il_apl_zeitje = System.Math.Max(1L, long.TryParse(env.Mget("st_apl_zeit", ""), out zeitje) ? zeitje : 0L);
                 }
-                r.Set("ag_menge_zeitje", (decimal?)il_apl_zeitje);
+                r.Set("ag_menge_zeitje", il_apl_zeitje);
             }
         }
 
@@ -156,8 +156,8 @@ namespace BeasBusiness.Others.Precalculation.Engine
                 }
                 // && binds tighter than ||. The condition therefore holds for art 201 or 202, for
                 // art 2 with ag_anzls 6, and for art 2 already in area 2.
-                if (art == 2L && Pb.Eq(r.Dec("ag_anzls"), (decimal?)li_anzls_sum)
-                    || (art == 201L || art == 202L || art == 2L && Pb.Eq(r.Dec("ges_bereich"), (decimal?)li_bereich_two)))
+                if (art == 2L && Pb.Eq(r.Dec("ag_anzls"), li_anzls_sum)
+                    || (art == 201L || art == 202L || art == 2L && Pb.Eq(r.Dec("ges_bereich"), li_bereich_two)))
                 {
                     // Only the first matching row counts. 9999999 marks "not found" and leaves
                     // every row before this boundary.
@@ -197,30 +197,30 @@ namespace BeasBusiness.Others.Precalculation.Engine
                 }
 
                 // Rows with ges_bereich -1 keep their area and get no surcharge step.
-                if (Pb.Ne(r.Dec("ges_bereich"), (decimal?)li_bereich_none))
+                if (Pb.Ne(r.Dec("ges_bereich"), li_bereich_none))
                 {
                     // If there is no art-200 row, ll_first200 stays 0 and no row is put into area
                     // 0.
                     if (row < ll_first200)
                     {
-                        r.Set("ges_bereich", (decimal?)0m);
+                        r.Set("ges_bereich", 0m);
                     }
                     else if (row < ll_firstbereich2)
                     {
-                        r.Set("ges_bereich", (decimal?)li_bereich_one);
+                        r.Set("ges_bereich", li_bereich_one);
                     }
                     else if (row < ll_first202)
                     {
-                        r.Set("ges_bereich", (decimal?)li_bereich_two);
+                        r.Set("ges_bereich", li_bereich_two);
                     }
                     else if (ll_bereich_ke > 0L && Pb.Nz(r.Dec("ag_tl"), 0m) == 0m)
                     {
-                        r.Set("ges_bereich", (decimal?)ll_bereich_ke);
+                        r.Set("ges_bereich", ll_bereich_ke);
                     }
                     else
                     {
                         // Any remaining row gets at least area 3. An empty area also becomes 3.
-                        r.Set("ges_bereich", (decimal?)System.Math.Max(3m, Pb.Nz(r.Dec("ges_bereich"), 3m)));
+                        r.Set("ges_bereich", System.Math.Max(3m, Pb.Nz(r.Dec("ges_bereich"), 3m)));
                     }
 
                     // Aufschlag is read after the area assignment above, so it carries the area
@@ -228,7 +228,7 @@ namespace BeasBusiness.Others.Precalculation.Engine
                     PkSurcharge zuschlag = new PkSurcharge
                     {
                         Row = row,
-                        BuchnrId = Pb.ToLong((decimal?)Pb.Nz(r.Dec("pcostaktiv"), 0m)),
+                        BuchnrId = Pb.ToLong(Pb.Nz(r.Dec("pcostaktiv"), 0m)),
                         Bez = r.Str("bez"),
                         Bmp = Pb.Nz(r.Str("bmpname"), ""),
                         Farbe = Pb.ToLong(r.Dec("farbe")),
@@ -238,18 +238,18 @@ namespace BeasBusiness.Others.Precalculation.Engine
                         GkStueck = Pb.Nz(r.Dec("ges_grenzkosten_stueck"), 0m),
                         VkProzent = Pb.Nz(r.Dec("ges_vollkosten_pz"), 0m),
                         GkProzent = Pb.Nz(r.Dec("ges_grenzkosten_pz"), 0m),
-                        Aufschlag = Pb.ToLong((decimal?)Pb.Nz(r.Dec("ges_bereich"), 0m)),
+                        Aufschlag = Pb.ToLong(Pb.Nz(r.Dec("ges_bereich"), 0m)),
                         Saveas = LongOf(Pb.Nz(r.Str("typuser6"), "0")),
-                        Bezug = Pb.ToLong((decimal?)Pb.Nz(r.Dec("ag_anzls"), 0m)),
+                        Bezug = Pb.ToLong(Pb.Nz(r.Dec("ag_anzls"), 0m)),
                         Preis1 = Pb.Nz(r.Dec("st_ekpreis_gk"), 0m),
                         Preis2 = Pb.Nz(r.Dec("st_ekpreis_vk"), 0m),
                         Preis3 = Pb.Nz(r.Dec("ag_grenzkosten"), 0m),
                         Preis4 = Pb.Nz(r.Dec("ag_vollkosten"), 0m),
-                        Prozentbezug = Pb.ToLong((decimal?)Pb.Nz(r.Dec("ag_tl"), 0m)),
-                        Prozentbezugzufix = Pb.ToLong((decimal?)Pb.Nz(r.Dec("fag_priceje"), 0m)),
+                        Prozentbezug = Pb.ToLong(Pb.Nz(r.Dec("ag_tl"), 0m)),
+                        Prozentbezugzufix = Pb.ToLong(Pb.Nz(r.Dec("fag_priceje"), 0m)),
                         Prozentzuskonto = Pb.ToLong(r.Dec("fag_transportpricea")),
                         Summenpreisfeld = Pb.Nz(r.Str("st_ke"), "H"),
-                        Bewertung = Pb.ToLong((decimal?)Pb.Nz(r.Dec("aktiv_wert1"), 1m)),
+                        Bewertung = Pb.ToLong(Pb.Nz(r.Dec("aktiv_wert1"), 1m)),
                         Art = Art(row),
                         TimetypeId = r.Str("timetype_id"),
                         Scriptid = Pb.ToLong(r.Dec("costextented"))
@@ -258,7 +258,7 @@ namespace BeasBusiness.Others.Precalculation.Engine
                     // rows.
                     if (!zuschlag.Prozentzuskonto.HasValue)
                     {
-                        zuschlag.Prozentzuskonto = Pb.Eq(r.Dec("ges_bereich"), (decimal?)li_bereich_five) ? 1L : 0L;
+                        zuschlag.Prozentzuskonto = Pb.Eq(r.Dec("ges_bereich"), li_bereich_five) ? 1L : 0L;
                     }
                     istr_zuschlag.Add(zuschlag);
                 }

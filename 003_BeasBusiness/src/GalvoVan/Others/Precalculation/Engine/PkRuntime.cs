@@ -124,12 +124,12 @@ internal static class Pb
                 // Rounding up uses at most six decimals, and a negative setting means six: 1.2341
                 // with 2 gives 1.24.
                 decimals2 = decimals2 < 0 ? 6 : Math.Min(decimals2, 6);
-                decimal factor = (decimal)Math.Pow(10, (double)decimals2);
+                decimal factor = (decimal)Math.Pow(10, decimals2);
                 return Math.Ceiling(quantity * factor) / factor;
             case 2:
                 // Rounding down truncates towards zero: 1.239 with 2 gives 1.23, and -1.239 gives
                 // -1.23.
-                decimal factorDown = (decimal)Math.Pow(10, (double)Math.Clamp(decimals2, 0, 28));
+                decimal factorDown = (decimal)Math.Pow(10, Math.Clamp(decimals2, 0, 28));
                 return Math.Truncate(quantity * factorDown) / factorDown;
             case 3:
                 // With a step of 0 or less the quantity is returned unchanged.
@@ -138,8 +138,8 @@ internal static class Pb
                     // The quantity is rounded up to a whole number, then up to the next multiple
                     // of the step: 7.2 with step 5 gives 8, then 10.
                     quantity = Math.Ceiling(quantity);
-                    if(quantity % (decimal)decimals2 != 0M)
-                        quantity += (decimal)decimals2 - quantity % (decimal)decimals2;
+                    if(quantity % decimals2 != 0M)
+                        quantity += decimals2 - quantity % decimals2;
                 }
                 return quantity;
             default:

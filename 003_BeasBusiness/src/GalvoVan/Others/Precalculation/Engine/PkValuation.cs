@@ -1056,8 +1056,8 @@ internal sealed class PkValuation(
             EntityFrameworkQueryableExtensions.AsNoTracking(
                 db.UomGroups
             ),
-            item => (int?)item.UoMGroupEntry,
-            (uomGroup) => (int?)uomGroup.UgpEntry,
+            item => item.UoMGroupEntry,
+            (uomGroup) => uomGroup.UgpEntry,
             (item, uomGroup) => new
             {
                 uomGroup.UgpEntry,

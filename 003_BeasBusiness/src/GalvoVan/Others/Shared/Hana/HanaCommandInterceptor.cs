@@ -224,7 +224,7 @@ public class HanaCommandInterceptor : DbCommandInterceptor
 
         var parameters = command.Parameters
             .Cast<DbParameter>()
-            .Select(p => (p.ParameterName, (object)p.Value!));
+            .Select(p => (p.ParameterName, p.Value!));
         var fixedSql = FixSql(sql, parameters);
         // FixSql returns the same instance when no rewrite applied; in that case the command text
         // and parameters stay untouched.

@@ -553,7 +553,7 @@ internal sealed class StructureRefresh
 
         // the number each operation carried before this run adopted anything: the sorting change is
         // reported per row, and the reported change is the persisted one
-        var sortBefore = Operations.ToDictionary(o => o, o => (int?)o.SortId, ReferenceEqualityComparer.Instance);
+        var sortBefore = Operations.ToDictionary(o => o, o => o.SortId, ReferenceEqualityComparer.Instance);
 
         var matched = new List<(WorkOrderRoutingDB Row, List<ColumnChange> Changes)>();
 

@@ -116,14 +116,14 @@ internal sealed class WorkOrderFromCalculationBuilder
 
             // Rows are ordered depth-first, so the first row with a lower level closes the current
             // branch; its index is returned so the caller can skip the rows already consumed.
-            if ((int?)pk.Level < level)
+            if (pk.Level < level)
             {
                 break;
             }
 
-            if ((int?)pk.LineType == LineTypeRoot || (int?)pk.LineType == LineTypeMaterial)
+            if (pk.LineType == LineTypeRoot || pk.LineType == LineTypeMaterial)
             {
-                if ((int?)pk.Level == level)
+                if (pk.Level == level)
                 {
                     var recursionEnd = 0;
                     var quantityInventory = pk.QuantityInventory;
@@ -149,7 +149,7 @@ internal sealed class WorkOrderFromCalculationBuilder
                     }
 
                     var routingScrap = 1m;
-                    if ((int?)pk.LineType != LineTypeRoot)
+                    if (pk.LineType != LineTypeRoot)
                     {
                         routingScrap = RoutingScrapFactor(row, ref insertPosition);
                     }
@@ -186,7 +186,7 @@ internal sealed class WorkOrderFromCalculationBuilder
 
                     // The root always gets the full requested quantity, whatever its own inventory
                     // quantity holds.
-                    if ((int?)pk.LineType == LineTypeRoot || quantityInventory == null)
+                    if (pk.LineType == LineTypeRoot || quantityInventory == null)
                     {
                         quantityInventory = quantity;
                     }
@@ -201,7 +201,7 @@ internal sealed class WorkOrderFromCalculationBuilder
 
                     // Only non-optional lines ("N") are taken; any other value, including null,
                     // skips the row.
-                    if (pk.Optional != "N" && (int?)pk.LineType != LineTypeRoot)
+                    if (pk.Optional != "N" && pk.LineType != LineTypeRoot)
                     {
                         continue;
                     }
@@ -214,9 +214,9 @@ internal sealed class WorkOrderFromCalculationBuilder
                     var consumptionUnit = pk.Unit ?? "";
 
                     // Phantoms
-                    if (pk.CostElementKind == "E" && pk.PlanningType == "S" && (int?)pk.Active == 1)
+                    if (pk.CostElementKind == "E" && pk.PlanningType == "S" && pk.Active == 1)
                     {
-                        if ((int?)pk.LineType != LineTypeRoot && pk.Quantity > 0m)
+                        if (pk.LineType != LineTypeRoot && pk.Quantity > 0m)
                         {
                             decimal childPhantomFactor;
                             if (pk.Scrap > 0m)
@@ -249,7 +249,7 @@ internal sealed class WorkOrderFromCalculationBuilder
                     // Self-made ("A") lines and the root become their own order position; their
                     // children are walked with that new position as parent.
                     if ((pk.CostElementKind == "E" && pk.PlanningType == "A" && (pk.Active ?? 1) == 1) ||
-                        (int?)pk.LineType == LineTypeRoot)
+                        pk.LineType == LineTypeRoot)
                     {
                         var itemCode = (pk.ItemCode ?? "").Trim();
                         var newPosition = NewPosition(pk, level, positionQuantity, inventoryUnit, consumptionUnit, parentLine, insertPosition, ref warehouse);
@@ -271,7 +271,7 @@ internal sealed class WorkOrderFromCalculationBuilder
                         }
                     }
 
-                    if ((int?)pk.LineType != LineTypeRoot && pk.PlanningType != "S" && (pk.Active ?? 1) == 1)
+                    if (pk.LineType != LineTypeRoot && pk.PlanningType != "S" && (pk.Active ?? 1) == 1)
                     {
                         // The BOM line links to the position just created (insertLineNumber); the
                         // link is reset so the next material line does not inherit it.
@@ -298,7 +298,7 @@ internal sealed class WorkOrderFromCalculationBuilder
                 }
             }
 
-            if ((int?)pk.LineType == LineTypeOperation && (int?)pk.Level == level &&
+            if (pk.LineType == LineTypeOperation && pk.Level == level &&
                 pk.TotalQuantityInventory > 0m && pk.Optional == "N")
             {
                 // An operation is dropped when its quantity formula, validity dates, flag digit 2
@@ -347,7 +347,7 @@ internal sealed class WorkOrderFromCalculationBuilder
 
             // Tools hang below an operation, so any deeper level counts; resources below require
             // exactly the next level.
-            if ((int?)pk.LineType == LineTypeTool && (int?)pk.Level > level && pk.TotalQuantityInventory > 0m)
+            if (pk.LineType == LineTypeTool && pk.Level > level && pk.TotalQuantityInventory > 0m)
             {
                 // Tools and resources share one running id, counted in steps of 10 across the
                 // whole order.
@@ -358,8 +358,8 @@ internal sealed class WorkOrderFromCalculationBuilder
                 continue;
             }
 
-            if (((int?)pk.LineType == LineTypePersonnel || (int?)pk.LineType == LineTypeParallelResource || (int?)pk.LineType == LineTypeAlternativeResource) &&
-                (int?)pk.Level == level + 1 && pk.TotalQuantityInventory > 0m)
+            if ((pk.LineType == LineTypePersonnel || pk.LineType == LineTypeParallelResource || pk.LineType == LineTypeAlternativeResource) &&
+                pk.Level == level + 1 && pk.TotalQuantityInventory > 0m)
             {
                 toolPositionId += 10;
                 NewResource(pk, parentLine, insertPosition, ref apsView, ref capacityPlanning, ref marginalPercent, ref fullPercent);
@@ -401,7 +401,7 @@ internal sealed class WorkOrderFromCalculationBuilder
 
         // The scan starts at the first row of the material's own branch and stops at the first
         // row of a lower level.
-        var levelIndex = rows.FindLastIndex(row, r => (int?)r.Level < (int?)material.Level) + 1;
+        var levelIndex = rows.FindLastIndex(row, r => r.Level < material.Level) + 1;
         if (levelIndex < 0)
         {
             return result;
@@ -410,12 +410,12 @@ internal sealed class WorkOrderFromCalculationBuilder
         for (var index = levelIndex; index < rows.Count; index++)
         {
             var pk = rows[index];
-            if ((int?)pk.Level < (int?)material.Level)
+            if (pk.Level < material.Level)
             {
                 break;
             }
 
-            if ((int?)pk.LineType != LineTypeOperation || (int?)pk.Level != (int?)material.Level)
+            if (pk.LineType != LineTypeOperation || pk.Level != material.Level)
             {
                 continue;
             }
@@ -510,7 +510,7 @@ internal sealed class WorkOrderFromCalculationBuilder
             ModifiedUser = input.User
         };
 
-        if ((int?)pk.LineType == LineTypeRoot)
+        if (pk.LineType == LineTypeRoot)
         {
             // The root position uses the calculation warehouse when one is set; otherwise it keeps
             // the warehouse carried in from earlier rows.
@@ -721,10 +721,10 @@ internal sealed class WorkOrderFromCalculationBuilder
             SlaveOpBelongsToMaster = ToInt(pk.Dimension1),
             MultiMachineAllocation = root.MultiMachineAssignment ?? "N",
             MultiMachineAllocationQty = root.MultiMachineAssignmentCount,
-            SubcontractPrice = (decimal?)pk.ExternalPrice ?? 0m,
-            SubcontractPricePer = (decimal?)pk.ExternalPricePer ?? 1m,
-            SubcontractMinPrice = (decimal?)pk.ExternalMinPrice ?? 0m,
-            SubcontractTransportPrice = (decimal?)pk.TransportPrice ?? 0m,
+            SubcontractPrice = pk.ExternalPrice ?? 0m,
+            SubcontractPricePer = pk.ExternalPricePer ?? 1m,
+            SubcontractMinPrice = pk.ExternalMinPrice ?? 0m,
+            SubcontractTransportPrice = pk.TransportPrice ?? 0m,
             SubcontractTransportPriceType = pk.TransportPriceA ?? 0,
             VendorCode = pk.CardCode,
             SubcontractItemCode = pk.MatchCode,
@@ -749,34 +749,34 @@ internal sealed class WorkOrderFromCalculationBuilder
             QualityControlId = pk.QcId,
             Milestone = pk.Milestone,
             ConfirmInUnits = pk.Unit,
-            ConfirmFactor = (decimal?)pk.UnitConversion ?? 1m,
+            ConfirmFactor = pk.UnitConversion ?? 1m,
             Bde = pk.TimeRecording ?? "J",
             CostExtended = pk.CostExtended,
             Instructions = pk.Info,
             TimeTypeId = pk.TimeTypeId,
             TimeTypeGkPercent = pk.TimeTypeMarginalPercent,
             TimeTypeVkPercent = pk.TimeTypeFullPercent,
-            FullCostPerMinute = RoundCost((decimal?)pk.OperationFullCost / costPer),
-            MarginalCostPerMinute = RoundCost((decimal?)pk.OperationMarginalCost / costPer),
+            FullCostPerMinute = RoundCost(pk.OperationFullCost / costPer),
+            MarginalCostPerMinute = RoundCost(pk.OperationMarginalCost / costPer),
             TrTimeTypeId = pk.SetupTimeTypeId,
             SetupTimeTypeGkPercent = pk.SetupTimeTypeMarginalPercent,
             SetupTimeTypeVkPercent = pk.SetupTimeTypeFullPercent,
-            SetupCostGk = (decimal?)pk.TrGk / costPer,
-            SetupCostVk = (decimal?)pk.TrVk / costPer,
+            SetupCostGk = pk.TrGk / costPer,
+            SetupCostVk = pk.TrVk / costPer,
             ThTimeTypeId = pk.AuxiliaryTimeTypeId,
             HandlingTimeTypeGkPercent = pk.AuxiliaryTimeTypeMarginalPercent,
             HandlingTimeTypeVkPercent = pk.AuxiliaryTimeTypeFullPercent,
-            HandlingCostGk = (decimal?)pk.ThGk / costPer,
-            HandlingCostVk = (decimal?)pk.ThVk / costPer,
+            HandlingCostGk = pk.ThGk / costPer,
+            HandlingCostVk = pk.ThVk / costPer,
             TnTimeTypeId = pk.IdleTimeTypeId,
             TeardownTimeTypeGkPercent = pk.IdleTimeTypeMarginalPercent,
             TeardownTimeTypeVkPercent = pk.IdleTimeTypeFullPercent,
-            TeardownCostGk = (decimal?)pk.TnGk / costPer,
-            TeardownCostVk = (decimal?)pk.TnVk / costPer,
+            TeardownCostGk = pk.TnGk / costPer,
+            TeardownCostVk = pk.TnVk / costPer,
             PersonCostActive = pk.PersonnelCostActive,
             PTimeTypeId = pk.PersonnelTimeTypeId,
-            PersonCostGk = (decimal?)pk.PGk / costPer,
-            PersonCostVk = (decimal?)pk.PVk / costPer,
+            PersonCostGk = pk.PGk / costPer,
+            PersonCostVk = pk.PVk / costPer,
             PersonTimeTypeGkPercent = pk.PersonnelTimeTypeMarginalPercent,
             PersonTimeTypeVkPercent = pk.PersonnelTimeTypeFullPercent,
             Flags = pk.Flags,
@@ -820,7 +820,7 @@ internal sealed class WorkOrderFromCalculationBuilder
         wot.UDF4 = pk.Udf4;
         wot.TimeCostTimePer = pk.ToolTimeCostPer;
         wot.CostCenter = pk.TransportPrice;
-        wot.OperatingDuration = (decimal?)pk.TransportPriceA;
+        wot.OperatingDuration = pk.TransportPriceA;
         wot.OperatingTime = pk.ExternalMinPrice;
         wot.KTimeTypeId = pk.SetupTimeTypeId;
         wot.CostPer = ToLong(pk.TypeUser2);
@@ -828,8 +828,8 @@ internal sealed class WorkOrderFromCalculationBuilder
         wot.KTimeTypeVkPercent = pk.SetupTimeTypeFullPercent;
         wot.MaintenanceCost = pk.ExternalPrice;
         wot.MaintenanceCostPer = pk.ExternalPricePer;
-        wot.TimeCostGk = (decimal?)pk.OperationMarginalCost / costPer;
-        wot.TimeCostVk = (decimal?)pk.OperationFullCost / costPer;
+        wot.TimeCostGk = pk.OperationMarginalCost / costPer;
+        wot.TimeCostVk = pk.OperationFullCost / costPer;
         wot.WTimeTypeId = pk.AuxiliaryTimeTypeId;
         wot.WTimeTypeGkPercent = pk.AuxiliaryTimeTypeMarginalPercent;
         wot.WTimeTypeVkPercent = pk.AuxiliaryTimeTypeFullPercent;
@@ -904,8 +904,8 @@ internal sealed class WorkOrderFromCalculationBuilder
         wot.TimeTypeId = pk.TimeTypeId;
         wot.QuantityPer = pk.OperationQuantityPer;
         wot.QuantityTimePer = pk.OperationTimePer;
-        wot.FullCostPerMinute = RoundCost((decimal?)pk.OperationFullCost / costPer);
-        wot.MarginalCostPerMinute = RoundCost((decimal?)pk.OperationMarginalCost / costPer);
+        wot.FullCostPerMinute = RoundCost(pk.OperationFullCost / costPer);
+        wot.MarginalCostPerMinute = RoundCost(pk.OperationMarginalCost / costPer);
         wot.TimeTypeGkPercent = pk.TimeTypeMarginalPercent;
         wot.TimeTypeVkPercent = pk.TimeTypeFullPercent;
         if (pk.TimeTypeMarginalPercent == null && !string.IsNullOrEmpty(pk.TimeTypeId))
@@ -990,7 +990,7 @@ internal sealed class WorkOrderFromCalculationBuilder
         var formula = pk.ActiveFormula ?? "";
         return formula switch
         {
-            "" => (int?)pk.Active != 0,
+            "" => pk.Active != 0,
             "N" => false,
             "K" => quantity < activeLimit,
             "G" => quantity > activeLimit,

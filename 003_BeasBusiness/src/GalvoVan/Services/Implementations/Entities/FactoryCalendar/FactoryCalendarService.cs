@@ -340,7 +340,7 @@ public partial class FactoryCalendarService(BeasBusiness.Data.BeasDbContext beas
         {
             // The increment is evaluated on the server per row, so the numbers never pass through
             // the client. An empty range updates nothing.
-            await days.ExecuteUpdateAsync(s => s.SetProperty(x => x.DayNumber, x => x.DayNumber + (decimal)delta));
+            await days.ExecuteUpdateAsync(s => s.SetProperty(x => x.DayNumber, x => x.DayNumber + delta));
             return;
         }
 

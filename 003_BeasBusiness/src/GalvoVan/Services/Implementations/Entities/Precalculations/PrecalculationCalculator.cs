@@ -326,12 +326,12 @@ public class PrecalculationCalculator : IPrecalculationCalculator
         {
             // PriceDeterminationAsync takes the actual quantity the position was recorded at, so a price
             // listed per quantity range is judged at that quantity.
-            var (price, _) = await valuation.PriceDeterminationAsync(request.Valuation, request.ItemCode, "", -99, request.WarehouseCode, ct, (decimal)request.Quantity, request.CardCode, request.CheckAgreement);
+            var (price, _) = await valuation.PriceDeterminationAsync(request.Valuation, request.ItemCode, "", -99, request.WarehouseCode, ct, request.Quantity, request.CardCode, request.CheckAgreement);
             // The second valuation is tried only when the first yields exactly zero and a second
             // one is set. Both an empty string and "N" count as unset.
             if (price == 0 && request.Valuation2 is not "" and not "N")
             {
-                (price, _) = await valuation.PriceDeterminationAsync(request.Valuation2, request.ItemCode, "", -99, request.WarehouseCode, ct, (decimal)request.Quantity, request.CardCode, request.CheckAgreement);
+                (price, _) = await valuation.PriceDeterminationAsync(request.Valuation2, request.ItemCode, "", -99, request.WarehouseCode, ct, request.Quantity, request.CardCode, request.CheckAgreement);
             }
 
             prices.Set(request, price);

@@ -26,7 +26,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 			// line row does not exist.
 			var dividerType = await beasContext.PrecalculationStructures.AsNoTracking()
 				.Where(x => x.PrecalculationId == precalculationId && x.BuchnrId == dto.LineId)
-				.Select(x => (short?)(x.LineType ?? (short)0))
+				.Select(x => (short?)(x.LineType ?? 0))
 				.FirstOrDefaultAsync(ct);
 			// A line that exists but has no type gets past this check as type 0.
 			if (dividerType == null)

@@ -410,7 +410,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
             // Uses the first line of type 100, ordered by BuchnrId; a missing line is passed on as
             // null.
             var line = await beasContext.PrecalculationStructures.AsNoTracking()
-                .Where(x => x.PrecalculationId == id && (int?)x.LineType == 100)
+                .Where(x => x.PrecalculationId == id && x.LineType == 100)
                 .OrderBy(x => x.BuchnrId)
                 .FirstOrDefaultAsync();
 

@@ -86,7 +86,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
     {
         var counter = await counters.GetOrCreateAsync(DocEntryCounterVariable);
         var fromCounter = BeasSetupCounters.Parse(counter.Value) + 1;
-        var fromTable = (await beasContext.QcOrders.MaxAsync(x => (int?)x.DocEntry) ?? 0) + 1;
+        var fromTable = (await beasContext.QcOrders.MaxAsync(x => x.DocEntry) ?? 0) + 1;
 
         // Taking the larger of counter and table maximum keeps DocEntry unique even when rows were
         // written without advancing the counter; counter 10 and table maximum 14 give 15, and the

@@ -44,7 +44,7 @@ internal static class QcOrderCreatorStamp
 
         // The short key is widened to int; a missing SAP user leaves it null instead of failing
         // the create.
-        return new Creator(Fit(person.Id, PersonIdLength), internalKey is null ? null : (int)internalKey.Value);
+        return new Creator(Fit(person.Id, PersonIdLength), internalKey is null ? null : internalKey.Value);
     }
 
     /// <summary>Stamps the creator identity and the basic station identification onto the order being created.</summary>

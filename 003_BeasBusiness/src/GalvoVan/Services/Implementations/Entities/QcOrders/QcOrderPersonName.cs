@@ -29,7 +29,7 @@ internal static class QcOrderPersonName
         PersonRow? person = await beasContext.SapUsers
             .AsNoTracking()
             .Join(beasContext.Personnel.AsNoTracking(),
-                user => (int?)user.InternalK,
+                user => user.InternalK,
                 person => person.InternalK,
                 (user, person) => new { user, person })
             .Where(row => row.user.UserCode == currentUser && (row.person.Aktiv ?? Active) == Active)

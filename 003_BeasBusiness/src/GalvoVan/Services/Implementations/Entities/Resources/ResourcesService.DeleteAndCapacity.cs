@@ -236,7 +236,7 @@ public partial class ResourcesService : IResourcesRepository
         var loadHoursByOperation = loads
             .ToDictionary(
                 l => (l.DocEntry, l.LineNumber, l.OperationSequence),
-                l => (decimal)l.Minutes / 60m);
+                l => l.Minutes / 60m);
 
         // An empty list skips the query, so no empty Contains filter is sent to the database.
         var reportedQuantities = receiptDocEntries.Count == 0

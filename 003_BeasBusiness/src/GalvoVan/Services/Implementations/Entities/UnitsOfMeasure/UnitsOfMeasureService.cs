@@ -52,7 +52,7 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
         // A missing item and an item with no unit group both end up as -1, and the whole unit set
         // is returned.
         var itemUgp = beasContext.Items.AsNoTracking()
-            .Where(i => i.ItemCode == itemCode).Select(i => (int?)i.UoMGroupEntry).FirstOrDefault() ?? -1;
+            .Where(i => i.ItemCode == itemCode).Select(i => i.UoMGroupEntry).FirstOrDefault() ?? -1;
 
         var sapSet = beasContext.UnitsOfMeasure.AsNoTracking();
         if (itemUgp != -1)
@@ -303,7 +303,7 @@ public partial class UnitsOfMeasureService : IUnitsOfMeasureRepository
         var groupRow = await beasContext.UomGroups.AsNoTracking()
             .Where(group => group.UgpEntry == ugpEntry)
             .Join(beasContext.UnitsOfMeasure.AsNoTracking(),
-                group => group.BaseUomEntry, uom => (int?)uom.UomEntry,
+                group => group.BaseUomEntry, uom => uom.UomEntry,
                 (group, uom) => uom.UomCode)
             .FirstOrDefaultAsync();
 

@@ -553,7 +553,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         {
             int? current = await beasContext.WorkOrderRoutings.AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
-                .MaxAsync(x => (int?)x.SortId);
+                .MaxAsync(x => x.SortId);
 
             return (current ?? 0) + 1;
         }
@@ -572,7 +572,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
         {
             int? current = await beasContext.WorkOrderRoutings.AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
-                .MaxAsync(x => (int?)x.RowNumber);
+                .MaxAsync(x => x.RowNumber);
 
             return (current ?? 0) + 1;
         }

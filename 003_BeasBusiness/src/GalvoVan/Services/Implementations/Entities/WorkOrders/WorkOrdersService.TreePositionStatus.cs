@@ -97,7 +97,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                     StartBookingPending = (p.StartBooking ?? 1) == 0,
                     StartTimeRequestPending = (p.StartTimeRequest ?? 1) == 0,
                     ScrapQuantity = p.LastOperationId == null
-                        ? (decimal?)null
+                        ? null
                         : bookedTimes
                             .Where(t => t.BelnrId == p.DocEntry && t.BelposId == p.LineNumber
                                 && (int?)t.PosId == p.LastOperationId)

@@ -206,7 +206,7 @@ public sealed class SchemaConstraintsProvider : ISchemaConstraintsProvider
     {
         // Zero, negative or null lengths become "no maximum"; on SQL Server -1 marks a MAX column,
         // so it is left unbounded.
-        var maxLength = row.Length is > 0 ? row.Length : (int?)null;
+        var maxLength = row.Length is > 0 ? row.Length : null;
 
         if (!hana)
         {

@@ -177,7 +177,7 @@ internal sealed partial class BatchTraceLinks
 			ItemCode = itemCode,
 			DistNumber = distNumber,
 			SysNumber = num,
-			Quantity = ((!num.HasValue) ? ((decimal?)null) : LinkedQuantity(itemCode, num.Value, rows, moved)),
+			Quantity = ((!num.HasValue) ? null : LinkedQuantity(itemCode, num.Value, rows, moved)),
 			LinkType = "direct"
 		};
 	}

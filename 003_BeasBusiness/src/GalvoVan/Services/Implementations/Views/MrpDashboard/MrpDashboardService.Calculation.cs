@@ -47,7 +47,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
         customerDemand
             .GroupBy(t =>
                 string.IsNullOrWhiteSpace(t.CardCode)
-                    ? (Reference: (string?)null, Name: t.Name.Trim())
+                    ? (Reference: null, Name: t.Name.Trim())
                     : (Reference: t.CardCode.Trim(), Name: (string?)null))
             .Select(g =>
             {

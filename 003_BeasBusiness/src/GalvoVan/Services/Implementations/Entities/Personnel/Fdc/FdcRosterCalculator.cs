@@ -290,7 +290,7 @@ internal static class FdcRosterCalculator
             // These are the booked seconds inside the lunch window.
             if (s <= bisSec && e >= vonSec) booked += Math.Min(e, bisSec) - Math.Max(s, vonSec);
         }
-        var shortfall = (int)(bisSec - vonSec - booked);
+        var shortfall = bisSec - vonSec - booked;
         var mittag    = (int)shift.MittagDauer.Value.TimeOfDay.TotalSeconds;
         // Example: window 12:00–13:00, Dauer 30 min, fully booked: unbooked 0 s, so 0.5 h is
         // deducted. With 30 min unbooked, nothing is deducted.

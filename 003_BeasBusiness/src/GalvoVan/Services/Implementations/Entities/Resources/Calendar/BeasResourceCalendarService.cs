@@ -207,7 +207,7 @@ public class BeasResourceCalendarService : IBeasResourceCalendarService
                     // InterruptionTime records the whole downtime span on this date, including
                     // minutes outside the shift, so it can exceed the capacity actually removed.
                     day.InterruptionTime = (day.InterruptionTime ?? 0) + downSpan;
-                    var gross = (day.CapacityHoursPerDay ?? 0) - (decimal)overlap / 60m;
+                    var gross = (day.CapacityHoursPerDay ?? 0) - overlap / 60m;
                     day.CapacityHoursPerDay = gross < 0 ? 0 : gross;
                 }
                 if (e > cursorFloor) cursorFloor = e;
@@ -330,7 +330,7 @@ public class BeasResourceCalendarService : IBeasResourceCalendarService
             }
 
             // Cap the capacity at the day's declared time window.
-            var winStart = (decimal)(dayStart ?? 0) / 60m;
+            var winStart = (dayStart ?? 0) / 60m;
             // A DayEnd of 0 means the window runs to midnight, so a day with neither start nor end
             // allows up to 24 hours.
             var winEnd = dayEnd == 0 ? 24m : (decimal)dayEnd! / 60m;
