@@ -1877,7 +1877,7 @@ internal sealed class GalsalorEngine
             }
             if (previous != null && row.Kind <= 999)
             {
-                for (var typ = 1; typ <= 4; typ++)
+                for (var typ = PlannedMarginal; typ <= ActualFull; typ++)
                 {
                     EvaluateLine(previous, totals, surcharges, typ, salesPrice, shown);
                 }
@@ -1946,7 +1946,7 @@ internal sealed class GalsalorEngine
         decimal?[] values = [null, line.PlannedMarginal, line.ActualMarginal,
             line.PlannedFull, line.ActualFull];
         var target = line.SaveAs ?? 0;
-        for (var typ = 1; typ <= 4; typ++)
+        for (var typ = PlannedMarginal; typ <= ActualFull; typ++)
         {
             var value = values[typ] ?? 0m;
             if (target == 1)
@@ -2177,11 +2177,11 @@ internal sealed class GalsalorEngine
         };
         (string Typ, decimal Material, decimal Labor, decimal Manufacturing, decimal Quantity) typed = typ switch
         {
-            1 => ("mc.plan", f.PlannedMaterialMarginal - f.PlannedExternalMarginal,
+            PlannedMarginal => ("mc.plan", f.PlannedMaterialMarginal - f.PlannedExternalMarginal,
                     f.PlannedLabourMarginal, f.PlannedExternalMarginal, plannedStockQuantity),
-            2 => ("mc.actual", f.MaterialMarginal - f.ExternalMarginal, f.LabourMarginal,
+            ActualMarginal => ("mc.actual", f.MaterialMarginal - f.ExternalMarginal, f.LabourMarginal,
                     f.ExternalMarginal, goodQuantity),
-            3 => ("fc.plan", f.PlannedMaterialFull - f.PlannedExternalFull,
+            PlannedFull => ("fc.plan", f.PlannedMaterialFull - f.PlannedExternalFull,
                     f.PlannedLabourFull, f.PlannedExternalFull, plannedStockQuantity),
             _ => ("fc.actual", f.MaterialFull - f.ExternalFull, f.LabourFull,
                     f.ExternalFull, goodQuantity)

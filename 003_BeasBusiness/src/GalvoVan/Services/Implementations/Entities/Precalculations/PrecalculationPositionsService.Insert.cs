@@ -19,7 +19,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 				throw new ValidationException($"Unknown structure object type {dto.Type}.");
 			// Type 50 copies an existing item, so it cannot go on without an item code. The Trim
 			// further down relies on this check.
-			if (dto.Type == 50 && string.IsNullOrWhiteSpace(dto.ItemCode))
+			if (dto.Type == MaterialLine && string.IsNullOrWhiteSpace(dto.ItemCode))
 				throw new ValidationException("An item is required to insert an existing item.");
 
 			// The projection maps a missing line type to 0 so that a null result can only mean the
@@ -47,7 +47,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 			{
 				return await InsertNewMaterialAsync(precalculationId, dto.LineId, ct);
 			}
-			if (dto.Type == 52)
+			if (dto.Type == OperationLine)
 			{
 				return await AddOperationAtLineAsync(precalculationId, dto.LineId, currentUser, ct);
 			}
@@ -58,7 +58,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 				var newId = await InsertExplodedAsync(precalculationId, dto.LineId, dto.Type, null, null, ct);
 				return StructureChange(newId, null);
 			}
-			if (dto.Type == 50)
+			if (dto.Type == MaterialLine)
 			{
 				// The trimmed code is used both for the existence check and for the insert, so the
 				// two always match.

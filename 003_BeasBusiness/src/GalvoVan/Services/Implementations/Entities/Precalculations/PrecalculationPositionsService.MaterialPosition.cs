@@ -38,7 +38,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
                 // ---- Positionsidentifikation --------------------------------
                 PrecalculationId = 0,
                 BuchnrId = 0,
-                LineType = 50,
+                LineType = MaterialLine,
 
                 Description = item?.ItemName ?? "Material",
                 ItemCode = string.Empty,

@@ -14,7 +14,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
     public partial class PrecalculationPositionsService : IPrecalculationPositionsRepository
     {
         private static readonly string[] SchemaValueKeys = ["gpz", "vpz", "gw", "vw", "gs", "vs"];
-        private static readonly int[] InsertTypes = [500, 501, 52, 50, 999];
+        private static readonly int[] InsertTypes = [NewAssembly, NewMaterial, OperationLine, MaterialLine, InsertCalculationObject];
         private static readonly int[] SurchargeReferences = [0, 1, 3, 4, 6, 50, 51, 60, 61, 99];
         private static readonly int[] SalesPriceReferences = [0, 1, 2, 3, 4, 5, 6, 7, 8];
 

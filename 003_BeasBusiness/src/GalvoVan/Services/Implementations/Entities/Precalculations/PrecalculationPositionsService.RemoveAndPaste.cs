@@ -55,8 +55,8 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
                 FullValue = Num(pairs, "vw", "vollkosten_wert"),
                 MarginalPerUnit = Num(pairs, "gs", "grenzkosten_stueck"),
                 FullPerUnit = Num(pairs, "vs", "vollkosten_stueck"),
-                SurchargeMarginal = Num(pairs, "art") == 2 ? Num(pairs, "zgk", "zuschlag_gk") : null,
-                SurchargeFull = Num(pairs, "art") == 2 ? Num(pairs, "zvk", "zuschlag_vk") : null,
+                SurchargeMarginal = Num(pairs, "art") == SurchargeLine ? Num(pairs, "zgk", "zuschlag_gk") : null,
+                SurchargeFull = Num(pairs, "art") == SurchargeLine ? Num(pairs, "zvk", "zuschlag_vk") : null,
                 MaterialMarginal = Num(pairs, "mgk"),
                 MaterialFull = Num(pairs, "mvk"),
                 ProductionMarginal = Num(pairs, "fgk"),
@@ -83,7 +83,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         short type = (short)rows[current - 1].Dec("art").GetValueOrDefault();
         // Row 1, a structure of a single row and type 100 all stand for the whole precalculation,
         // which cannot be removed line by line.
-        if (current == 1 || rows.Count <= 1 || type == 100)
+        if (current == 1 || rows.Count <= 1 || type == RootLine)
         {
             throw new ValidationException("The whole precalculation is deleted from the precalculation itself.");
         }
@@ -151,7 +151,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             throw new ValidationException("The end point cannot be copied or moved.");
         }
 
-        if (type == 100)
+        if (type == RootLine)
         {
             throw new ValidationException("The whole precalculation cannot be copied or moved here.");
         }
@@ -179,7 +179,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         decimal? level_start = rows[cursor - 1].Dec("s_level");
         // Only types 50 and 52 take their deeper following rows along. For any other type, end
         // stays at cursor and the block is that single line.
-        if (type is 50 or 52 && end < rows.Count && rows[end].Dec("s_level") > level_start)
+        if (type is MaterialLine or OperationLine && end < rows.Count && rows[end].Dec("s_level") > level_start)
         {
             // the line takes its sub-lines along
             end++;
@@ -220,7 +220,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             }
 
             rows.InsertRange(row - 1, block);
-            if (type == 52)
+            if (type == OperationLine)
             {
                 // The position read here comes from the moved line, now at row, before it is
                 // renumbered below. RelinkOperation compares against this old value.
@@ -240,7 +240,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             for (int index = row; index < row + count; index++)
             {
                 // For type 2 every row of the block is set to level 1 rather than shifted.
-                rows[index - 1].Set("s_level", type == 2 ? new_line : rows[index - 1].Dec("s_level") + delta);
+                rows[index - 1].Set("s_level", type == SurchargeLine ? new_line : rows[index - 1].Dec("s_level") + delta);
             }
         }
 
@@ -258,8 +258,8 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         // are renumbered, and only the pasted line itself, not its sub-lines.
         int? new_position = type switch
         {
-            50 => PrecalculationStructurePlacement.MaterialPositionNumber(placed, row, settings.Int("st_stl_schritt", range) > 0 ? settings.Int("st_stl_schritt", range) : range),
-            52 => PrecalculationStructurePlacement.OperationPositionNumber(placed, row, settings.Int("st_apl_schritt", range) > 0 ? settings.Int("st_apl_schritt", range) : range),
+            MaterialLine => PrecalculationStructurePlacement.MaterialPositionNumber(placed, row, settings.Int("st_stl_schritt", range) > 0 ? settings.Int("st_stl_schritt", range) : range),
+            OperationLine => PrecalculationStructurePlacement.OperationPositionNumber(placed, row, settings.Int("st_apl_schritt", range) > 0 ? settings.Int("st_apl_schritt", range) : range),
             _ => null,
         };
 
@@ -281,14 +281,12 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     }
 
     /// <summary>
-    /// Points the operations above a master operation that moved to <paramref name="row"/>
+    /// Points the material lines above an operation that moved to <paramref name="row"/>
     /// to the new place: those on its level whose <c>ag_ag_id</c> carries the old position
     /// are re-linked to the moved row.
     /// </summary>
     private static void RelinkOperation(List<PkRow> rows, int row, string oldPosition)
     {
-        const int operation = 50;
-
         PkRow moved = rows[row - 1];
         decimal? level = moved.Dec("s_level");
         string newPosition = Pb.ToLong(moved.Dec("pos_o"))?.ToString(CultureInfo.InvariantCulture) ?? "";
@@ -297,7 +295,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         for (int index = row - 1; index >= 1; index--)
         {
             PkRow candidate = rows[index - 1];
-            if (Pb.Eq(candidate.Dec("s_level"), level) && Pb.Eq(candidate.Dec("art"), operation))
+            if (Pb.Eq(candidate.Dec("s_level"), level) && Pb.Eq(candidate.Dec("art"), MaterialLine))
             {
                 // Rows linked to the old position get pointed at the new one: qs_id takes the text
                 // form and ag_ag_id the integer form.
@@ -322,7 +320,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         decimal? type = row.Dec("art");
         // In C# 'and' binds tighter than 'or', so this reads as type 2, or type in 200..299. A
         // null type matches neither.
-        return type is 2 or >= 200 and < 300;
+        return type is SurchargeLine or >= 200 and < 300;
     }
 
     /// <summary>

@@ -231,12 +231,12 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
         var valuation = line.Str("st_ke")?.Trim() ?? "";
         // Type 100 lines always show the schema; type 50 lines only when valued E or M and the
         // schema calculates per subassembly, with both flags set to 1.
-        if (Pb.Eq(line.Dec("art"), 100m))
+        if (Pb.Eq(line.Dec("art"), RootLine))
         {
             result.Available = true;
             result.Rows = ParseSchemaDetail(DetailOf(line, loaded));
         }
-        else if (Pb.Eq(line.Dec("art"), 50m) && valuation is "E" or "M")
+        else if (Pb.Eq(line.Dec("art"), MaterialLine) && valuation is "E" or "M")
         {
             if (!Pb.Eq(SchemaFlag(loaded, "calcsubassembly"), 1m) || !Pb.Eq(SchemaFlag(loaded, "schema_by_subassembly"), 1m))
             {

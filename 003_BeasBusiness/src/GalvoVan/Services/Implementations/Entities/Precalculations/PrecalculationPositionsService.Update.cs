@@ -21,7 +21,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
                 ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
 
             // Line type 50 is the only one accepted here.
-            if (item.LineType != 50)
+            if (item.LineType != MaterialLine)
             {
                 throw new ValidationException("Only material lines can be edited here.");
             }

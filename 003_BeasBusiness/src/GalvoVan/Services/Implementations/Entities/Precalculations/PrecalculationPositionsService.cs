@@ -109,7 +109,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
 
         // Type 210 is the sales price line; its sales price lives on the precalculation header
         // (Price1), not on the line itself.
-        if (line.LineType == 210)
+        if (line.LineType == SalesPriceLine)
         {
             dto.SalesPrice = await beasContext.Precalculations.AsNoTracking()
                 .Where(x => x.Id == precalculationId)
@@ -167,7 +167,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             ValidateCost(dto, line.LineType!.Value);
             line.Description = dto.Description;
             // The cost element reference is written only on a cost element (2) line.
-            if (line.LineType == 2) line.CostElementKind = Blank(dto.RefersTo);
+            if (line.LineType == SurchargeLine) line.CostElementKind = Blank(dto.RefersTo);
             line.CostArea = dto.SurchargeTo;
             // A null Reference clears LotCount instead of keeping the old value.
             line.LotCount = dto.Reference is { } lc ? lc : null;
@@ -189,7 +189,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             line.TypeUser6 = Blank(dto.SaveAs);
 
             // Reference = Script on a cost element line links the line to a calculation script.
-            if (line.LineType == 2 && dto.Reference == ScriptReference)
+            if (line.LineType == SurchargeLine && dto.Reference == ScriptReference)
             {
                 var scriptId = dto.ScriptId;
                 // HasValue — a script id of 0 is valid.
@@ -201,7 +201,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             }
 
             // An entered sales price on a 210 line is applied before the save so the recalculation sees it.
-            if (line.LineType == 210 && dto.SalesPrice is { } sp)
+            if (line.LineType == SalesPriceLine && dto.SalesPrice is { } sp)
                 await ApplyEnteredSalesPriceAsync(precalculationId, sp, ct);
 
             line.TypeUser1 = Blank(dto.AccountMarginal);
@@ -227,30 +227,30 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
     /// <summary>
     /// Type 2 is a surcharge line; types 200 to 299 are overhead lines.
     /// </summary>
-    private static bool IsCostLine(short? lineType) => lineType == 2 || (lineType is >= 200 and < 300);
+    private static bool IsCostLine(short? lineType) => lineType == SurchargeLine || (lineType is >= 200 and < 300);
 
     private static void ValidateCost(PrecalculationCostPositionDto dto, short lineType)
     {
         var errors = new List<string>();
 
-        if (lineType == 2 && dto.Reference is { } surcharge && !SurchargeReferences.Contains(surcharge))
+        if (lineType == SurchargeLine && dto.Reference is { } surcharge && !SurchargeReferences.Contains(surcharge))
         {
             errors.Add($"Unknown reference {surcharge}.");
         }
 
-        if (lineType == 210 && dto.Reference is { } basis && !SalesPriceReferences.Contains(basis))
+        if (lineType == SalesPriceLine && dto.Reference is { } basis && !SalesPriceReferences.Contains(basis))
         {
             errors.Add($"Unknown contribution margin basis {basis}.");
         }
 
         // For the sales price line only an empty value, "bgk" or "bvk" is accepted.
-        if (lineType == 210 && dto.TimeType is not (null or "" or "bgk" or "bvk"))
+        if (lineType == SalesPriceLine && dto.TimeType is not (null or "" or "bgk" or "bvk"))
         {
             errors.Add("The sales price default is bvk (gross full cost) or bgk (gross marginal cost).");
         }
 
         // A null sales price passes this check, because the comparison with null is false.
-        if (lineType == 210 && dto.SalesPrice < 0)
+        if (lineType == SalesPriceLine && dto.SalesPrice < 0)
         {
             errors.Add("The sales price must not be negative.");
         }
@@ -361,7 +361,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             ?? throw new KeyNotFoundException($"Line {lineId} of precalculation {precalculationId} not found.");
 
         // Only type 52 lines are operation lines.
-        if (line.LineType != 52)
+        if (line.LineType != OperationLine)
         {
             throw new ValidationException("Only operation lines can be edited here.");
         }

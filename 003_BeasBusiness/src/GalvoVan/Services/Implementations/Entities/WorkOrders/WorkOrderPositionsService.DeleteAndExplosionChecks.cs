@@ -199,7 +199,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         var now = DateTime.Now;
         foreach (var notice in notices)
         {
-            for (var attempt = 1; attempt <= 5; attempt++)
+            for (var attempt = 1; attempt <= ProtocolNumberAttempts; attempt++)
             {
                 BeasProtokollDB? row = null;
                 try
@@ -241,7 +241,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                     // Only update failures are retried, up to five attempts in all. Any other
                     // error, or the fifth failure, is logged and the notice is skipped.
                     // Cancellation is never caught here.
-                    if (ex is DbUpdateException && attempt < 5)
+                    if (ex is DbUpdateException && attempt < ProtocolNumberAttempts)
                     {
                         continue;
                     }

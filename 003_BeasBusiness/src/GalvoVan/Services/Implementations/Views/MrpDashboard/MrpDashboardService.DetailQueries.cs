@@ -81,7 +81,7 @@ public partial class MrpDashboardService : IMrpDashboardRepository
             .ThenBy(d => d.ItemCode)
             .ThenBy(d => d.Version)
             .ThenBy(d => d.Position)
-            .Take(200));
+            .Take(MaxOverdueSupplies));
 
     // Runs an IQueryable<DetailRow> and trims its string columns.
     private static async Task<List<DetailRow>> LoadDetailRowsAsync(
