@@ -4,7 +4,7 @@ using System.Linq;
 namespace BeasBusiness.Services.Repositories.Entities;
 
 /// <summary>
-/// Data layer for work-order position list-view reads (phase 1: read-only).
+/// Data layer for work-order position list-view reads (read-only).
 /// Returns the combined flat surface (header + position + item + route-stage +
 /// warehouse + calculation schema), one Dto per position.
 /// </summary>
