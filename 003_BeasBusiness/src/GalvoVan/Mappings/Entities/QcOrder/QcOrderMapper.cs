@@ -9,7 +9,7 @@ internal static class QcOrderMapper
   /// Besides the entity, takes numbering settings: leading zero count, length, minimum length,
   /// optional starting number, prefix and suffix.
   /// </summary>
-  public static readonly Expression<Func<QcOrderDB, int, int, int, int?, string, string, QcOrderDto>> FromDbToDto = (x, leadingZerosCount, lenghtNumbering, minLenghtNumbering, startingNumber, prefixSetting, suffixSetting) => new QcOrderDto()
+  public static readonly Expression<Func<QcOrderDB, int, int, int, int?, string, string, QcOrderDto>> FromDbToDto = (x, leadingZerosCount, lengthNumbering, minLengthNumbering, startingNumber, prefixSetting, suffixSetting) => new QcOrderDto()
   {
     AbsEntry = x.DocEntry,
     Code = QcOrderMappingHelper.PadWithLeadingZeros(leadingZerosCount, x.DocEntry.ToString()),
@@ -17,9 +17,9 @@ internal static class QcOrderMapper
     NumberingDocName = x.DocType.Type == QcOrderType.INCOMING ? Constants.ByQuotation : Constants.ByOrder,
     SetsSerialNumber = x.DocEntry,
     TypeOfDocument = x.DocType.Value,
-    NumberingLenght = lenghtNumbering,
+    NumberingLenght = lengthNumbering,
     StartingNumber = startingNumber,
-    ValuePrefixSettings = QcOrderMappingHelper.BuildPrefixDto(x.DocType.Type, x.WarehouseCode, lenghtNumbering, minLenghtNumbering, prefixSetting, x.ProductionOrder!),
+    ValuePrefixSettings = QcOrderMappingHelper.BuildPrefixDto(x.DocType.Type, x.WarehouseCode, lengthNumbering, minLengthNumbering, prefixSetting, x.ProductionOrder!),
     ValueSufixSettings = suffixSetting
   };
 }

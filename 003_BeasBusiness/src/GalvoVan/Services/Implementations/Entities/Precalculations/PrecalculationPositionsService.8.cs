@@ -277,9 +277,9 @@ namespace BeasBusiness.Services.Implementations.Entities.Precalculations
 
             // The children are loaded only to test for existence; the delete runs on the query
             // itself and always reports true, even when nothing was deleted.
-            var childrens = await query.ToListAsync(ct);
+            var children = await query.ToListAsync(ct);
 
-            if (childrens.Any())
+            if (children.Any())
                 await queryConnector.BulkDeleteAsync(query, ct);
 
             return true;
