@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Diagnostics;
-using HanaEntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 
 using System.Runtime.CompilerServices;
@@ -115,8 +114,8 @@ public sealed class AuditInterceptor : SaveChangesInterceptor
     }
 
     /// <summary>
-    /// Pre-save phase. Detects <see cref="HanaEntityState.Added"/>,
-    /// <see cref="HanaEntityState.Modified"/>, and <see cref="HanaEntityState.Deleted"/> entries
+    /// Pre-save phase. Detects <see cref="EntityState.Added"/>,
+    /// <see cref="EntityState.Modified"/>, and <see cref="EntityState.Deleted"/> entries
     /// whose <see cref="Type"/> is in <see cref="IAuditableEntityRegistry"/>,
     /// validates the reason header when required, and queues pending audit entries via
     /// <see cref="Scratchpad"/>. No rows are written to the database here — actual writes
@@ -146,9 +145,9 @@ public sealed class AuditInterceptor : SaveChangesInterceptor
         // Materialised with ToList so the tracker is not enumerated while awaits run inside the
         // loop.
         var entries = db.ChangeTracker.Entries()
-            .Where(e => e.State == HanaEntityState.Added ||
-                        e.State == HanaEntityState.Modified ||
-                        e.State == HanaEntityState.Deleted)
+            .Where(e => e.State == EntityState.Added ||
+                        e.State == EntityState.Modified ||
+                        e.State == EntityState.Deleted)
             .ToList();
 
         foreach (var entry in entries)
@@ -235,9 +234,9 @@ public sealed class AuditInterceptor : SaveChangesInterceptor
         // method.
         var operation = entry.State switch
         {
-            HanaEntityState.Added => "I",
-            HanaEntityState.Modified => "U",
-            HanaEntityState.Deleted => "D",
+            EntityState.Added => "I",
+            EntityState.Modified => "U",
+            EntityState.Deleted => "D",
             _ => "?"
         };
 
@@ -247,7 +246,7 @@ public sealed class AuditInterceptor : SaveChangesInterceptor
 
         // Updates record only modified properties, so an update with no modified properties still
         // yields a row with empty value objects.
-        if (entry.State == HanaEntityState.Modified)
+        if (entry.State == EntityState.Modified)
         {
             oldValues = [];
             newValues = [];
@@ -261,7 +260,7 @@ public sealed class AuditInterceptor : SaveChangesInterceptor
                 changedProperties.Add(prop.Metadata.Name);
             }
         }
-        else if (entry.State == HanaEntityState.Added)
+        else if (entry.State == EntityState.Added)
         {
             // Insert values are read before the save, so store-generated values such as identity
             // keys are not in NewValues.
@@ -269,7 +268,7 @@ public sealed class AuditInterceptor : SaveChangesInterceptor
                 p => p.Metadata.Name,
                 p => p.CurrentValue);
         }
-        else if (entry.State == HanaEntityState.Deleted)
+        else if (entry.State == EntityState.Deleted)
         {
             oldValues = entry.Properties.ToDictionary(
                 p => p.Metadata.Name,
