@@ -307,7 +307,7 @@ internal static class CalculationSchemaMapper
     /// FromDbToDto.
     /// </summary>
     private static PropertyInfo[] UserFormulaProperties(string suffix) =>
-        Enumerable.Range(1, 25)
+        Enumerable.Range(1, CalculationSchemaDomain.UserFormulaCount)
             .Select(index => typeof(CalculationSchemaDB)
                 .GetProperty($"UserFormula{index}{suffix}") ??
                     throw new InvalidOperationException($"CalculationSchemaDB has no UserFormula{index}{suffix}."))

@@ -54,7 +54,7 @@ namespace BeasBusiness.Mappings.Entities.ProductCostingAnalysis
                 Valuation = parameters.Valuation,
                 From = result.From,
                 To = result.To,
-                Lines = result.Lines.Where(l => l.Kind != 2).Select(FromLine).ToList(),
+                Lines = result.Lines.Where(l => l.Kind != GalsalorLineKind.SchemaLine).Select(FromLine).ToList(),
                 Positions = result.Runs.Select(FromRun).ToList()
             };
         }
@@ -90,7 +90,7 @@ namespace BeasBusiness.Mappings.Entities.ProductCostingAnalysis
                 ProductionMarginal = line.ProductionMarginal,
                 ProductionFull = line.ProductionFull,
                 Minutes = line.Minutes,
-                Use = line.Kind == 52 ? line.Yield : null,
+                Use = line.Kind == GalsalorLineKind.Operation ? line.Yield : null,
                 PlannedCostMarginal = line.PlannedCostMarginal,
                 PlannedCostFull = line.PlannedCostFull,
                 PlannedMaterialMarginal = line.PlannedMaterialMarginal,

@@ -334,7 +334,7 @@ internal sealed class GalsalorEngine
                         });
             }
 
-            var positionLine = AddLine(50, 2, lineNumber, 0);
+            var positionLine = AddLine(GalsalorLineKind.Item, 2, lineNumber, 0);
             positionLine.HasChildren = true;
             positionLine.ProcurementMethod = "E";
             positionLine.DrawingNumber = position.DrawingNumber;
@@ -870,7 +870,7 @@ internal sealed class GalsalorEngine
             efficiency = 100m;
         }
 
-        var line = AddLine(52, level, lineNumber, operation.PositionId);
+        var line = AddLine(GalsalorLineKind.Operation, level, lineNumber, operation.PositionId);
         line.PositionText = operation.PositionText;
         line.Bitmap = operation.Bitmap;
         line.Color = operation.Color;
@@ -1375,7 +1375,7 @@ internal sealed class GalsalorEngine
             return last;
         }
 
-        var line = AddLine(52, level + 1, lineNumber, parallel.ResourcePositionId);
+        var line = AddLine(GalsalorLineKind.Operation, level + 1, lineNumber, parallel.ResourcePositionId);
         line.Bitmap = "operation_parallel";
         line.Description = "";
         line.Quantity = 0m;
@@ -1500,7 +1500,7 @@ internal sealed class GalsalorEngine
                 .Where(t => t.LineNumber == lineNumber && t.PositionId == operation.PositionId)
                 .OrderBy(t => t.ToolPositionId))
         {
-            var line = AddLine(58, level + 1, lineNumber, tool.ToolPositionId);
+            var line = AddLine(GalsalorLineKind.Tool, level + 1, lineNumber, tool.ToolPositionId);
             line.Bitmap = "mservice";
             line.Description = tool.Description;
             line.ResourceId = tool.ToolId;
@@ -1639,7 +1639,7 @@ internal sealed class GalsalorEngine
                 continue;
             }
 
-            var line = AddLine(100, level, lineNumber, positionId);
+            var line = AddLine(GalsalorLineKind.Booking, level, lineNumber, positionId);
             line.PersonnelId = purchase.CardCode?.Trim();
             line.PersonnelName = purchase.CardName?.Trim();
             line.Bitmap = "operation_external";
@@ -1679,7 +1679,7 @@ internal sealed class GalsalorEngine
                                  where p.LineNumber == lineNumber && p.PositionId == positionId
                                  select p)
         {
-            var line = AddLine(100, level, lineNumber, positionId);
+            var line = AddLine(GalsalorLineKind.Booking, level, lineNumber, positionId);
             line.PersonnelId = service.CardCode?.Trim();
             line.PersonnelName = service.CardName?.Trim();
             line.Bitmap = "operation_external";
@@ -1743,7 +1743,7 @@ internal sealed class GalsalorEngine
             var full = Pb.Nz(receipt.Full, 0m) + receipt.ExternalCost;
             var marginal = Pb.Nz(receipt.Marginal, 0m) + receipt.ExternalCost;
             var external = receipt.External == "J";
-            var line = AddLine(100, level, lineNumber, positionId);
+            var line = AddLine(GalsalorLineKind.Booking, level, lineNumber, positionId);
             line.PersonnelId = receipt.PersonnelId;
             line.PersonnelName = receipt.PersonnelName;
             line.ResourceId = receipt.ResourceId;
@@ -1854,7 +1854,7 @@ internal sealed class GalsalorEngine
                     ApplyJournal(previous, journalLines);
                 }
             }
-            var shown = AddLine(2, 0, parameters.DocEntry, 0);
+            var shown = AddLine(GalsalorLineKind.SchemaLine, 0, parameters.DocEntry, 0);
             shown.Description = data.Translate == null ? row.Description
                     : data.Translate(row.Description);
             shown.Color = row.Color;
@@ -3108,7 +3108,7 @@ internal sealed class GalsalorEngine
 
     private GalsalorLine AddBomLine(GalsalorBomLine bomLine, int level, int lineNumber)
     {
-        var line = AddLine(50, level, lineNumber, bomLine.PositionId);
+        var line = AddLine(GalsalorLineKind.Item, level, lineNumber, bomLine.PositionId);
         // A color of 0 shows no color.
         line.Color = bomLine.ColorId == 0 ? null : bomLine.ColorId;
         line.DrawingNumber = bomLine.DrawingNumber;
@@ -3243,7 +3243,7 @@ internal sealed class GalsalorEngine
             {
                 movement.Total = -movement.Total;
             }
-            var shown = AddLine(101, level, originalLineNumber, movement.DocEntry);
+            var shown = AddLine(GalsalorLineKind.Movement, level, originalLineNumber, movement.DocEntry);
             shown.ItemCode = movement.ItemCode;
             shown.Description = FirstLine(movement.Description);
             shown.Unit = stockUnit;

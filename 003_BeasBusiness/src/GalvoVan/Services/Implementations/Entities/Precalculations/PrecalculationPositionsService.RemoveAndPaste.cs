@@ -146,7 +146,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             throw SchemaLockedError();
         }
 
-        if (type == 101)
+        if (type == PrecalculationStructurePlacement.End)
         {
             throw new ValidationException("The end point cannot be copied or moved.");
         }

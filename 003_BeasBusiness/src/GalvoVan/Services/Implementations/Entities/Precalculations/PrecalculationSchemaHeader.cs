@@ -75,7 +75,7 @@ internal static class PrecalculationSchemaHeader
         }
 
         // Slots 1 to 25 are read, and each keeps its own index, so gaps survive in Index.
-        for (var i = 1; i <= 25; i++)
+        for (var i = 1; i <= CalculationSchemaDomain.UserFormulaCount; i++)
         {
             var text = CalculationSchemaMapper.ReadUserFormula(schema, i).Text;
             if (string.IsNullOrWhiteSpace(text))

@@ -1,4 +1,5 @@
 using BeasBusiness.Data;
+using BeasBusiness.Models.Maintenance.MaintenanceHistory;
 using BeasBusiness.Models.Maintenance.MaintenancePlan;
 using BeasBusiness.Models.Resource.MaintenanceOrder;
 using BeasBusiness.Models.ServerTask;
@@ -60,7 +61,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
             result.ServiceCallsCreated = await CreateDocumentsAsync(
                 openOrders.Where(x =>
                     x.Plan.ServiceCallCreateMode == CreateAutomatically &&
-                    !HasHistory(historyByOrder, x.Order, 2) &&
+                    !HasHistory(historyByOrder, x.Order, MaintenanceHistoryTypes.ServiceCallCreated) &&
                     IsDue(x.Order, x.Plan.ServiceCallLeadDays, today)),
                 orderDocuments.CreateServiceCallAsync,
                 currentUser,
@@ -69,7 +70,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
             result.ActivitiesCreated = await CreateDocumentsAsync(
                 openOrders.Where(x =>
                     x.Plan.ActivityCreateMode == CreateAutomatically &&
-                    !HasHistory(historyByOrder, x.Order, 5) &&
+                    !HasHistory(historyByOrder, x.Order, MaintenanceHistoryTypes.ActivityCreated) &&
                     IsDue(x.Order, x.Plan.ActivityLeadDays, today)),
                 orderDocuments.CreateActivityAsync,
                 currentUser,
@@ -78,7 +79,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
             result.InterruptionsCreated = await CreateDocumentsAsync(
                 openOrders.Where(x =>
                     x.Plan.InterruptionCreateMode == CreateAutomatically &&
-                    !HasHistory(historyByOrder, x.Order, 6) &&
+                    !HasHistory(historyByOrder, x.Order, MaintenanceHistoryTypes.InterruptionCreated) &&
                     IsDue(x.Order, x.Plan.InterruptionLeadDays, today)),
                 orderDocuments.CreateInterruptionAsync,
                 currentUser,
@@ -198,7 +199,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Maintenance.Maintenance
                         order.MaintenanceNumber,
                         order.PlanId,
                         order.DocEntry,
-                        7,
+                        MaintenanceHistoryTypes.MaintenanceOrderCreated,
                         order.DocEntry,
                         remarks,
                         currentUser);
