@@ -342,9 +342,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             return null;
         }
 
-        var dto = ToOperationDto(line);
-
-        return dto;
+        return ToOperationDto(line);
     }
 
     // Updates an operation line in place.

@@ -103,7 +103,7 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
         decimal quantity, string cardCode, Models.BatchNumber.BatchNumberDB batch, ItemHeaderFields item, QcReferenceDB? reference,
         QcInspectionPlanDB orderPlan, string currentUser, DateTime now)
     {
-        var header = new QcOrderDB
+        return new QcOrderDB
         {
             ChargeId = key.ChargeId,
             DocumentNumber = 0,
@@ -152,8 +152,6 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
             ModifiedTimestamp = now,
             ModifiedUser = currentUser
         };
-
-        return header;
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
         if (reservationDisabledVariable?.Trim().ToUpperInvariant() == "J")
             return false;
 
-        var hasMaterialReservation = await beasContext.Reservations
+        return await beasContext.Reservations
             .AsNoTracking()
             .AnyAsync(r =>
                 r.ReservationType == "S" &&
@@ -34,7 +34,5 @@ public partial class WorkOrderPositionsService : IWorkOrderPositionsRepository
                     m.BomLineId == r.BaseLineNum2 &&
                     m.Closed == false),
                 ct);
-
-        return hasMaterialReservation;
     }
 }

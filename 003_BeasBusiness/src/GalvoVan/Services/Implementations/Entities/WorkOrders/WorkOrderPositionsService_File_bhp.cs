@@ -82,15 +82,13 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 accounts = glRows.GroupBy(a => a.AcctCode.ToLowerInvariant()).ToDictionary(g => g.Key, g => g.First());
             }
 
-            var result = lines.Select(r => new WorkOrderPositionJournalDto
+            return lines.Select(r => new WorkOrderPositionJournalDto
             {
                 Account = r.Account,
                 Description = JournalAccountDisplay(r.Account, accounts.GetValueOrDefault(r.Account.ToLowerInvariant())),
                 Wip = r.Wip,
                 Amount = r.Amount
             }).ToList();
-
-            return result;
         }
 
         public async Task<WorkOrderPositionDto> GetCreateDefaultsAsync(int docEntry, CancellationToken ct = default)
