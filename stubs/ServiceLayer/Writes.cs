@@ -489,8 +489,10 @@ class Writes(string connectionString)
         }
     }
 
+    /// <summary>The next free key; a lock held to the end of the caller's transaction keeps two posts from taking the same one.</summary>
     static async Task<object> NextAsync(NpgsqlConnection connection, string table, string column)
     {
+        await ExecuteAsync(connection, "SELECT pg_advisory_xact_lock(hashtext(current_schema() || '.' || @table))", new NpgsqlParameter("table", table));
         await using var command = new NpgsqlCommand($"SELECT COALESCE(MAX(\"{column}\"), 0) + 1 FROM \"{table}\"", connection);
         return (await command.ExecuteScalarAsync())!;
     }
