@@ -220,12 +220,14 @@ public class EntityControllerTests(WebHost host, ITestOutputHelper output)
         using var read = await after.GetAsync("/api/renriza/Complaints?$top=1");
         using var write = await after.PostAsJsonAsync("/api/renriza/Complaints", new { Kind = 3, ItemCode = "X" });
         using var otherArea = await after.GetAsync("/api/renriza/WarehouseRules?$top=1");
+        using var reasonWrite = await after.DeleteAsync("/api/renriza/DowntimeReasons/X");
 
         Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
         Assert.Equal(HttpStatusCode.OK, grant.StatusCode);
         Assert.Equal(HttpStatusCode.OK, read.StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, write.StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, otherArea.StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, reasonWrite.StatusCode);
     }
 
     private static HttpRequestMessage Put(string uri, System.Net.Http.Headers.EntityTagHeaderValue etag, object body)

@@ -1,4 +1,6 @@
+using ValdaVex.Infrastructure.Authorization;
 using BeasBusiness.Models.DowntimeReason;
+using BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -52,12 +54,13 @@ namespace ValdaVex.Controllers.RENRIZA.DowntimeReasons
 
         // POST: api/renriza/DowntimeReasons
         [HttpPost]
+        [RequirePermission("interruption-reasons", AccessLevel.Write)]
         [ProducesResponseType(typeof(DowntimeReasonDto), 201)]
         [ProducesResponseType(400)]
         public async Task<ActionResult<DowntimeReasonDto>> Post([FromBody] DowntimeReasonDto dto)
         {
-            // The "UserCode" claim is recorded as the author of the change; when it is missing, as
-            // for an unauthenticated caller, "System" is recorded instead.
+            // The "UserCode" claim is recorded as the author of the change; when it is missing,
+            // "System" is recorded instead.
             var userCode = User.FindFirst("UserCode")?.Value ?? "System";
             var created = await downtimeReasonsService.CreateAsync(dto, userCode);
             // The Location header points to the single-item Get, keyed by the ReasonId returned
@@ -67,6 +70,7 @@ namespace ValdaVex.Controllers.RENRIZA.DowntimeReasons
 
         // PUT: api/renriza/DowntimeReasons/{key}
         [HttpPut("{key}")]
+        [RequirePermission("interruption-reasons", AccessLevel.Write)]
         [ProducesResponseType(typeof(DowntimeReasonDto), 200)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -80,6 +84,7 @@ namespace ValdaVex.Controllers.RENRIZA.DowntimeReasons
 
         // DELETE: api/renriza/DowntimeReasons/{key}
         [HttpDelete("{key}")]
+        [RequirePermission("interruption-reasons", AccessLevel.Write)]
         [ProducesResponseType(204)]
         [ProducesResponseType(404)]
         public async Task<ActionResult> Delete(
