@@ -1,3 +1,4 @@
+using ValdaVex.Others.Authorization;
 using ValdaVex.Others.Shared;
 using BeasBusiness.Models.CustomIcon;
 using BeasBusiness.Services.Repositories.System;
@@ -75,6 +76,7 @@ public class CustomIconsController : ControllerBase
 
     // ── Delete a custom icon file ─────────────────────────
     [HttpDelete("{**fileName}")]
+    [RequirePermission("admin.configuration", BeasBusiness.Models.Permission.AccessLevel.Update)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
