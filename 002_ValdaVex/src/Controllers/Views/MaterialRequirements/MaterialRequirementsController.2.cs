@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using ValdaVex.Others.Authorization;
 using BeasBusiness.Models.MaterialRequirement;
 using BeasBusiness.Others.Shared;
 using BeasBusiness.Services.Repositories.Views;
@@ -15,11 +16,9 @@ namespace ValdaVex.Controllers.Views.MaterialRequirements;
 [ApiController]
 [Route("api/views/material-requirements")]
 [Tags("Material Requirements")]
+[RequirePermission("material-requirements", BeasBusiness.Models.Permission.AccessLevel.ReadOnly)]
 public class MaterialRequirementsController : ControllerBase
 {
-    /// <summary>
-    /// This controller also has no RequirePermission attribute.
-    /// </summary>
     private readonly IMaterialRequirementRepository _repository;
     private readonly ILogger<MaterialRequirementsController> _logger;
 
