@@ -1,14 +1,17 @@
 using BeasBusiness.Models.CostCarrier;
+using BeasBusiness.Models.Permission;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Mvc;
+using ValdaVex.Others.Authorization;
 
 namespace ValdaVex.Controllers.RENRIZA.CostCarriers;
 
 /// <summary>
-/// This controller is read-only and has no permission attribute, unlike cost centres.
+/// This controller is read-only.
 /// </summary>
 [Route("api/renriza/CostCarriers")]
 [Tags("Cost Carriers")]
+[RequirePermissionAny(AccessLevel.Read, "wage-types", "personnel")]
 public class CostCarriersController : BaseODataController
 {
     private readonly ICostCarriersRepository costCarriersService;
