@@ -1,6 +1,9 @@
 using System.ComponentModel;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using BeasBusiness.Models.Permission;
 using BeasBusiness.Models.QcOrder;
 using BeasBusiness.Services.Repositories.Entities;
 using ModelContextProtocol.Server;
@@ -18,6 +21,8 @@ public sealed class QcTools
     [Description("Searches quality control (QC) orders with item, batch, inspection, and origin document context.")]
     public static Task<string> SearchQcOrdersAsync(
         IQcOrdersRepository qcOrders,
+        IHttpContextAccessor httpContextAccessor,
+        IAuthorizationService authorizationService,
         ILogger<QcTools> logger,
         [Description("Exact item code under inspection.")] string? itemCode = null,
         [Description("Exact batch number under inspection.")] string? batchNumber = null,
@@ -25,6 +30,7 @@ public sealed class QcTools
         CancellationToken cancellationToken = default)
         => McpToolExecutor.ExecuteJsonAsync(logger, "qc_orders_search", async () =>
         {
+            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "qc-orders", AccessLevel.Read);
             // Null limit becomes 50; other values are clamped into 1..200.
             var take = Math.Clamp(limit ?? 50, 1, 200);
             var query = qcOrders.Get();
@@ -44,9 +50,14 @@ public sealed class QcTools
     [Description("Gets the QC order rows for one charge id (a QC order can have multiple nodes per charge).")]
     public static Task<string> GetQcOrderAsync(
         IQcOrdersRepository qcOrders,
+        IHttpContextAccessor httpContextAccessor,
+        IAuthorizationService authorizationService,
         ILogger<QcTools> logger,
         [Description("Exact QC charge id.")] string chargeId,
         CancellationToken cancellationToken = default)
         => McpToolExecutor.ExecuteJsonAsync(logger, "qc_orders_get", async () =>
-            await qcOrders.Get().Where(x => x.ChargeId == chargeId).OrderBy(x => x.NodeId).ToListAsync(cancellationToken));
+        {
+            await McpAuthorization.EnsureAsync(httpContextAccessor, authorizationService, "qc-orders", AccessLevel.Read);
+            return await qcOrders.Get().Where(x => x.ChargeId == chargeId).OrderBy(x => x.NodeId).ToListAsync(cancellationToken);
+        });
 }
