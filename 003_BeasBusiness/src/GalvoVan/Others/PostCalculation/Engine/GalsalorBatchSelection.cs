@@ -95,7 +95,7 @@ internal static partial class GalsalorBatchSelection
         return $"({filter})";
     }
 
-    [GeneratedRegex(@"(?<![\w\.""])(insert|update|delete|merge|exec|execute|drop|alter|create|truncate|grant|revoke|call|into|waitfor|openrowset|openquery|opendatasource|bulk|" +
+    [GeneratedRegex(@"(?<![\w\.""])(insert|update|delete|merge|union|intersect|except|minus|exec|execute|drop|alter|create|truncate|grant|revoke|call|into|waitfor|openrowset|openquery|opendatasource|bulk|" +
         @"shutdown|backup|restore|dbcc|declare|kill|reconfigure|use|go|xp_\w*|sp_\w*|fn_\w*)(?![\w""])", RegexOptions.IgnoreCase)]
     private static partial Regex ForbiddenKeyword();
 
