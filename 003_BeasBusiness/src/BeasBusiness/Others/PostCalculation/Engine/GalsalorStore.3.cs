@@ -31,6 +31,7 @@ internal sealed partial class GalsalorStore
         CancellationToken ct)
     {
         return await db.ProductionTimeReceiptsGalsalor.AsNoTracking()
+            .Where(t => t.BelNrId == docEntry && t.Datum >= periodStart && t.Datum < periodEnd)
             .OrderByDescending(t => t.Datum)
             .ThenByDescending(t => t.Uhrzeit)
             .ToListAsync(ct);
