@@ -36,34 +36,37 @@ public partial class OverheadCostsService : IOverheadCostsRepository
             throw new InvalidOperationException($"Calculation schema '{schemaId}' does not exist.");
         }
 
-        // The next booking number is the current maximum plus one; the nullable cast makes an
-        // empty table yield 0, so the first entry gets 1. With rows 1, 2 and 7 the new entry gets
-        // 8.
-        int nextBuchNrId = (await beasContext.OverheadCosts.MaxAsync(x => (int?)x.BuchNrId)) ?? 0;
-        nextBuchNrId += 1;
-        DateTime now = DateTime.Now;
-
-        OverheadCostDB dbEntity = new OverheadCostDB
+        // The next booking number is the current maximum plus one, so with rows 1, 2 and 7 the new
+        // entry gets 8. It is allocated and saved inside one OverheadCostKeys.WriteAsync call, so
+        // two creates at the same moment cannot take the same number.
+        int createdId = await OverheadCostKeys.WriteAsync(beasContext, async () =>
         {
-            BuchNrId = nextBuchNrId,
-            SchemaId = schemaId,
-            Designation = dto.Designation,
-            Question = dto.Question,
-            CreatedTimestamp = now,
-            CreatedUser = currentUser,
-            ModifiedTimestamp = now,
-            ModifiedUser = currentUser
-        };
+            int nextBuchNrId = await OverheadCostKeys.NextAsync(beasContext);
+            DateTime now = DateTime.Now;
 
-        // Applying the dto again overwrites the designation and question set above with the same
-        // dto values, and sets all other fields.
-        ApplyDto(dbEntity, dto);
-        beasContext.OverheadCosts.Add(dbEntity);
-        await beasContext.SaveChangesAsync();
+            OverheadCostDB dbEntity = new OverheadCostDB
+            {
+                BuchNrId = nextBuchNrId,
+                SchemaId = schemaId,
+                Designation = dto.Designation,
+                Question = dto.Question,
+                CreatedTimestamp = now,
+                CreatedUser = currentUser,
+                ModifiedTimestamp = now,
+                ModifiedUser = currentUser
+            };
+
+            // Applying the dto again overwrites the designation and question set above with the same
+            // dto values, and sets all other fields.
+            ApplyDto(dbEntity, dto);
+            beasContext.OverheadCosts.Add(dbEntity);
+            await beasContext.SaveChangesAsync();
+            return nextBuchNrId;
+        });
 
         // The result is re-read through the query used for lookups, so the caller gets the same
         // shape as a plain get.
-        return (await GetByKeyAsync(dbEntity.BuchNrId))!;
+        return (await GetByKeyAsync(createdId))!;
     }
 
     public async Task<OverheadCostDto> UpdateAsync(int buchNrId, OverheadCostDto dto, string currentUser)
