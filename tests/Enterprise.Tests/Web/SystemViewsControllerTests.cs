@@ -153,7 +153,7 @@ public class SystemViewsControllerTests(WebHost host, ITestOutputHelper output)
     {
         await WebHost.EnsurePlainUserAsync();
 
-        var logins = await Task.WhenAll(Enumerable.Range(0, 4).Select(async _ =>
+        var logins = await Task.WhenAll(Enumerable.Range(0, 16).Select(async _ =>
         {
             using var client = host.CreateClient();
             using var login = await client.PostAsJsonAsync("/api/renriza/auth/login", new { CompanyDB = WebHost.Company, UserName = "beas", Password = "beas" });
@@ -161,7 +161,7 @@ public class SystemViewsControllerTests(WebHost host, ITestOutputHelper output)
         }));
 
         Assert.All(logins, l => Assert.True(l.StatusCode == HttpStatusCode.OK, l.Body));
-        Assert.Equal(4, logins.Select(l => JsonDocument.Parse(l.Body).RootElement.GetProperty("sessionId").GetString()).Distinct().Count());
+        Assert.Equal(16, logins.Select(l => JsonDocument.Parse(l.Body).RootElement.GetProperty("sessionId").GetString()).Distinct().Count());
     }
 
     [Fact]

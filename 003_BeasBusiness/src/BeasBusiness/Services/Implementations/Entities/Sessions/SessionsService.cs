@@ -17,6 +17,9 @@ namespace BeasBusiness.Services.Implementations.Entities.Sessions
 
         private readonly BeasDbContext beasContext;
 
+        // Serialises id allocation and insert so sign-ins at the same moment cannot pick the same id.
+        private static readonly SemaphoreSlim NextIdLock = new SemaphoreSlim(1, 1);
+
         public SessionsService(BeasDbContext beasContext)
         {
             this.beasContext = beasContext;
@@ -89,40 +92,50 @@ namespace BeasBusiness.Services.Implementations.Entities.Sessions
         public async Task<SessionDto> CreateAsync(string userCode, string userName, string sapSessionId,
             string encryptedPassword, string? ipAddress, string? userAgent, DateTime expiresAt)
         {
-            int nextId = await GetNextIdAsync();
-
-            // Both timestamps start at creation, so a fresh session adds about zero to the
-            // duration average.
-            SessionDB session = new SessionDB
+            SessionDB session;
+            await NextIdLock.WaitAsync();
+            try
             {
-                Id = nextId,
-                UserCode = userCode,
-                UserName = userName,
-                SapSessionId = sapSessionId,
-                EncryptedPassword = encryptedPassword,
-                IpAddress = ipAddress,
-                UserAgent = userAgent,
-                IsActive = "Y",
-                CreatedAt = DateTime.Now,
-                LastActivityAt = DateTime.Now,
-                ExpiresAt = expiresAt,
-            };
+                int nextId = await GetNextIdAsync();
 
-            // The row is saved before mapping, so the returned DTO carries the stored values. A sign-in
-            // at the same moment may take the same max + 1 id first: the next free id is taken then.
-            for (int attempt = 1; ; attempt++)
+                // Both timestamps start at creation, so a fresh session adds about zero to the
+                // duration average.
+                session = new SessionDB
+                {
+                    Id = nextId,
+                    UserCode = userCode,
+                    UserName = userName,
+                    SapSessionId = sapSessionId,
+                    EncryptedPassword = encryptedPassword,
+                    IpAddress = ipAddress,
+                    UserAgent = userAgent,
+                    IsActive = "Y",
+                    CreatedAt = DateTime.Now,
+                    LastActivityAt = DateTime.Now,
+                    ExpiresAt = expiresAt,
+                };
+
+                // The row is saved before mapping, so the returned DTO carries the stored values.
+                // Another server on the same database may take the same max + 1 id first: the next
+                // free id is taken then.
+                for (int attempt = 1; ; attempt++)
+                {
+                    beasContext.Sessions.Add(session);
+                    try
+                    {
+                        await beasContext.SaveChangesAsync();
+                        break;
+                    }
+                    catch (DbUpdateException) when (attempt < 5)
+                    {
+                        beasContext.Entry(session).State = EntityState.Detached;
+                        session.Id = await GetNextIdAsync();
+                    }
+                }
+            }
+            finally
             {
-                beasContext.Sessions.Add(session);
-                try
-                {
-                    await beasContext.SaveChangesAsync();
-                    break;
-                }
-                catch (DbUpdateException) when (attempt < 5)
-                {
-                    beasContext.Entry(session).State = EntityState.Detached;
-                    session.Id = await GetNextIdAsync();
-                }
+                NextIdLock.Release();
             }
 
             // PERF: compile-once per (type -> SessionMapper.FromDbToDto).
