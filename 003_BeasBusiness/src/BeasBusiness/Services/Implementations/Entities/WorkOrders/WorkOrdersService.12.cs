@@ -149,13 +149,13 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             dbEntity.StatusId = dto.StatusId;
             dbEntity.Overhead = dto.Overhead ? 1 : 0;
             dbEntity.PlanningOrder = dto.PlanningOrder ? 1 : 0;
+            var wasBlocked = dbEntity.Locked;
             dbEntity.Locked = dto.Locked;
             dbEntity.PrintFlag = dto.PrintFlag;
             dbEntity.ApsStatus = dto.ApsStatus ? 1 : 0;
             dbEntity.Unvisible = dto.Unvisible ? 1 : 0;
             // Detect a switch from "nicht planen" (0) to "einplanen" (1) before overwriting.
             var wasScheduledAutomatically = dbEntity.TimeCalculate == 1;
-            var wasBlocked = dbEntity.Locked;
             dbEntity.TimeCalculate = dto.TimeCalculate ? 1 : 0;
             dbEntity.PlannedCosts = dto.PlannedCosts;
             dbEntity.PlannedHours = dto.PlannedHours;
