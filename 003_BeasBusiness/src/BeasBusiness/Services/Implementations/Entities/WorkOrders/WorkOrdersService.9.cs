@@ -152,11 +152,12 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
             else
             {
-                // Only internal-assembly precalculation positions count. A stored step id is
-                // accepted only when its position and its normalized code were both collected from
-                // the structure.
+                // Only internal-assembly positions of this precalculation count. A stored step id
+                // is accepted only when its position and its normalized code were both collected
+                // from the structure.
                 var workingSteps = await beasContext.PrecalculationPositions.AsNoTracking()
-                    .Where(i => positionsKeys.Contains(i.Pos)
+                    .Where(i => i.PrecalculationId == calculation.Id
+                             && positionsKeys.Contains(i.Pos)
                              && i.Assembly == WorkOrderAssemblyMode.Internal
                              && workingStepValues.Contains(i.WsId))
                     .Select(i => new
