@@ -1,5 +1,6 @@
 using System.Text.Json;
 using BeasBusiness.Data;
+using BeasBusiness.Models.ApsScenario;
 using BeasBusiness.Models.BatchTracing;
 using BeasBusiness.Models.ExternalProduction;
 using BeasBusiness.Models.PurchaseOrder;
@@ -163,5 +164,22 @@ public class ViewServicesTests(OutboundFactory factory) : IClassFixture<Outbound
         Assert.Equal((10, 10m, 4m, 6m, false, buy), (line.OperationId, line.PlannedQuantity, line.OrderedQuantity, line.OpenQuantity, line.IsFullyOrdered, line.PurchaseItemCode));
         Assert.Null(line.BlockedReasonKey);
         Assert.Empty((await external.LoadExternalProductionAsync(new ExternalProductionRequest { WorkOrderId = Run, SupplierCode = "OTHER" })).Results);
+    }
+
+    [Fact]
+    public async Task Aps_orders_of_a_start_window_keep_a_position_without_start_dates_as_starting_now()
+    {
+        var (scope, db) = Company();
+        using var _ = scope;
+        await using var tx = await db.Database.BeginTransactionAsync();
+        db.ApsScenarios.Add(Blank(new ApsScenarioDB { Id = $"APS{Run}", StartWindowDays = 7 }));
+        db.WorkOrders.Add(Blank(new WorkOrderDB { DocEntry = Run, TimeCalculate = 1 }));
+        db.WorkOrdersPositions.Add(Blank(new WorkOrderPositionDB { DocEntry = Run, LineNumber = 1, Stage = 0, ItemCode = $"AP{Run}", QuantityPlanned = 1 }));
+        db.WorkOrdersPositions.Add(Blank(new WorkOrderPositionDB { DocEntry = Run, LineNumber = 2, Stage = 0, ItemCode = $"AP{Run}", QuantityPlanned = 1, StartDate = DateTime.Today.AddDays(30) }));
+        await db.SaveChangesAsync();
+
+        var orders = await scope.ServiceProvider.GetRequiredService<IApsRepository>().GetOrdersAsync($"APS{Run}", CancellationToken.None);
+
+        Assert.Equal(1, Assert.Single(orders!, o => o.DocEntry == Run).LineNumber);
     }
 }

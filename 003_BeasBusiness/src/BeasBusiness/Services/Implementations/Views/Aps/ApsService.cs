@@ -141,8 +141,8 @@ public class ApsService : IApsRepository
             var windowEnd = EndOfDay(DateTime.Today.AddDays((double)scenario.StartWindowDays!));
             var now = DateTime.Now;
             // The planned start is preferred over the start. An order with neither is compared
-            // against the current time for the upper bound.
-            positions = positions.Where(p => (p.StartDatePlanned ?? p.StartDate) >= windowStart &&
+            // against the current time for both bounds.
+            positions = positions.Where(p => (p.StartDatePlanned ?? p.StartDate ?? now) >= windowStart &&
                                              (p.StartDatePlanned ?? p.StartDate ?? now) <= windowEnd);
         }
 
