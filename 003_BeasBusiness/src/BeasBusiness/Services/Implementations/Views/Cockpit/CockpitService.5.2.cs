@@ -14,7 +14,8 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
     {
         /// <summary>
         /// Returns at most gridQuery.MaxToShow resources for page gridQuery.Page, counted from 1;
-        /// status, booked hours and planned hours are computed only for the resources on that page.
+        /// status, booked hours and planned hours are computed only for the resources on that page,
+        /// and the hours are returned as Capacity "booked/planned".
         /// </summary>
         public async Task<List<ResourceDto>> GetResources(
             CancellationToken cancellationToken,
@@ -142,6 +143,8 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
                     Code = p.Item1,
                     Description = p.Item2,
                     Status = p.Item3,
+                    Capacity = FormatCapacity(actualByResource.GetValueOrDefault(NormalizeResourceKey(p.Item1)))
+                        + "/" + FormatCapacity(plannedByResource.GetValueOrDefault(NormalizeResourceKey(p.Item1))),
                 })
                 .ToList();
             await PopulateResourceWorkOrders(cancellationToken, response, periodDays);
