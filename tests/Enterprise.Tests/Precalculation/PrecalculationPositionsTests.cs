@@ -100,6 +100,21 @@ public class PrecalculationPositionsTests(OutboundFactory factory) : IClassFixtu
         await Assert.ThrowsAsync<ValidationException>(() => positions.UpdateCostAsync(id, material.BuchnrId, cell, "manager"));
     }
 
+    [Fact]
+    public async Task A_copied_material_line_takes_its_sub_lines_along_to_the_end_of_the_structure()
+    {
+        using var scope = Scope(out var db, out var precalculations, out var positions);
+        await using var tx = await db.Database.BeginTransactionAsync();
+        // C2 is an assembly of C3, so C3 is C2's sub-line and the last row of the structure.
+        db.Items.Add(new ItemDB { ItemCode = "PPS.E.C3", ItemName = "part 3", ProcurementMethod = "B", AvgPrice = 5m, InventoryItem = "Y", Valid = "N", Frozen = "N" });
+        db.ItemMaterials.Add(new ItemMaterialDB { ItemCode = "PPS.E.C2", Item = null!, PositionId = 10, IsActiveRaw = "J", MaterialCode = "PPS.E.C3", StockQuantity = 1m, ConsumptionQuantity = 1m, QuantityPer = 1m });
+        var id = await NewCostingAsync(db, precalculations, positions, "PPS.E.P");
+
+        await positions.PasteAsync(id, (await LineAsync(db, id, "PPS.E.C2")).BuchnrId, (await LineAsync(db, id, "PPS.E.C1")).BuchnrId, move: false);
+
+        Assert.Equal(2, await db.PrecalculationStructures.AsNoTracking().CountAsync(x => x.PrecalculationId == id && x.ItemCode == "PPS.E.C3"));
+    }
+
     /// <summary>An assembly of 2 x C1 (average price 2) and 1 x C2 (average price 3), its costing and its structure.</summary>
     private static async Task<int> NewCostingAsync(BeasDbContext db, IPrecalculationsRepository precalculations,
         IPrecalculationPositionsRepository positions, string parentCode)

@@ -186,7 +186,7 @@ public partial class PrecalculationPositionsService : IPrecalculationPositionsRe
             // The loop leaves end one past the last sub-line, and the decrement below steps back.
             // Example: cursor 3 at level 1, rows 4 and 5 at level 2 and row 6 at level 1 give end
             // 5.
-            while (end < rows.Count && rows[end - 1].Dec("s_level") > level_start)
+            while (end <= rows.Count && rows[end - 1].Dec("s_level") > level_start)
             {
                 end++;
             }
