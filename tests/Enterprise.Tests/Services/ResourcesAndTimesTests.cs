@@ -1,9 +1,11 @@
 using BeasBusiness.Data;
 using BeasBusiness.Models.BeasSysSetup;
+using BeasBusiness.Models.PeriodRule;
 using BeasBusiness.Models.Personnel;
 using BeasBusiness.Models.ProductionTime;
 using BeasBusiness.Models.TimeOperator;
 using BeasBusiness.Models.Resource;
+using BeasBusiness.Models.Resource.FactoryCalendar;
 using BeasBusiness.Models.Resource.ResourceDowntime;
 using BeasBusiness.Models.Warehouse;
 using BeasBusiness.Models.WageType;
@@ -11,6 +13,7 @@ using BeasBusiness.Others.Exceptions;
 using BeasBusiness.Others.Tenant;
 using BeasBusiness.Services.Implementations.Entities.FactoryCalendar;
 using BeasBusiness.Services.Implementations.Entities.Personnel;
+using BeasBusiness.Services.Implementations.Entities.Personnel.Fdc;
 using BeasBusiness.Services.Implementations.Entities.PersonnelOrders;
 using BeasBusiness.Services.Implementations.Entities.Resources;
 using BeasBusiness.Services.Implementations.Entities.Warehouses;
@@ -120,6 +123,24 @@ public class ResourcesAndTimesTests
         var preview = new FactoryCalendarService(null!, null!, null!).PreviewYear(2027, system, null, null);
 
         Assert.Equal((firstWeek, lastWeek), (preview.FirstWeek, preview.LastWeek));
+    }
+
+    [Fact]
+    public async Task A_rule_counting_holidays_as_workdays_gives_a_holiday_full_soll_but_not_a_free_weekend_day()
+    {
+        await using var c = await Company.OpenAsync();
+        c.Db.Personnel.Add(Filled(new PersonnelDB { PersId = "TRP4" }));
+        c.Db.PeriodRules.Add(Filled(new PeriodRuleDB { StdRglId = "TRHW", HolidayWorkDay = 1 }));
+        c.Db.PersonnelRuleWorkingTimes.Add(Filled(new PersonnelRuleWorkingTimeDB { PersId = "TRP4", VonDatum = new DateTime(2091, 3, 1), StdRglId = "TRHW", Sollstunden = 8m }));
+        // Friday 2 March 2091 is a full workday, Saturday the 3rd a free day, Monday the 5th a holiday.
+        foreach (var (day, percent, info) in new[] { (2, 100m, ""), (3, 0m, ""), (5, 0m, "Holiday") })
+            c.Db.FactoryCalendars.Add(Filled(new FactoryCalendarDB { DayNumber = day, DateId = new DateTime(2091, 3, day), WorkingDay = percent, DayPatternId = "", Info = info }));
+        await c.Db.SaveChangesAsync();
+
+        var data = await FdcDataSetLoader.LoadAsync(c.Db, "TRP4", new DateTime(2091, 3, 2), new DateTime(2091, 3, 5));
+        int? Soll(int day) => FdcRosterCalculator.CalculateDay(data, data.CreateResolver(), "TRP4", new DateTime(2091, 3, day), new DateTime(2091, 3, day)).PlanMinutes;
+
+        Assert.Equal((480, 0, 480), (Soll(2), Soll(3), Soll(5)));
     }
 
     /// <summary>Blank text in every unset non-nullable text column, which the company schema declares NOT NULL.</summary>

@@ -11,6 +11,7 @@ internal sealed class FdcDataSet
     public required List<BeasBusiness.Models.Personnel.PersonnelRuleWorkingTimeDB> ShiftModels { get; init; }
     public required Dictionary<DateTime, string> DayTemplateByDate { get; init; }       // Normalized to .Date
     public required Dictionary<DateTime, decimal> WorkdayPercentByDate { get; init; }
+    public required HashSet<DateTime> HolidayDates { get; init; }
     public required Dictionary<string, BeasBusiness.Models.ShiftDefinition.ShiftDefinitionDB> ShiftsById { get; init; }
     public required Dictionary<(string TemplateKey, string ShiftId), string> WageTypeByTemplateAndShift { get; init; }
     public required Dictionary<(string TemplateKey, string ShiftId), FdcShiftWindows> WindowsByTemplateAndShift { get; init; }

@@ -21,6 +21,7 @@ internal sealed class FdcDataSet
     public required List<PersonnelRuleWorkingTimeDB> ShiftModels { get; init; }
     public required Dictionary<DateTime, string> DayTemplateByDate { get; init; }
     public required Dictionary<DateTime, decimal> WorkdayPercentByDate { get; init; }
+    public required HashSet<DateTime> HolidayDates { get; init; }
     public required Dictionary<string, ShiftDefinitionDB> ShiftsById { get; init; }
     public required FdcWorkHours WorkHours { get; init; }
     public required Dictionary<string, FdcRoundingRule> RulesById { get; init; }

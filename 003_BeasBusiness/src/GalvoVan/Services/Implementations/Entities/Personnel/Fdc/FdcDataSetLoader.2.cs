@@ -50,6 +50,14 @@ internal static partial class FdcDataSetLoader
         var workdayPercentByDate = calendar
             .GroupBy(k => k.DateId.Date)
             .ToDictionary(g => g.Key, g => g.First().WorkPercentage ?? 0m);
+        // A calendar date with a text (INFO) is a holiday, as the factory calendar marks it.
+        var holidayDates = (await beasContext.FactoryCalendars
+            .AsNoTracking()
+            .Where(k => k.DateId >= calendarStart && k.DateId < calendarEnd && k.Info != null && k.Info != "")
+            .Select(k => k.DateId)
+            .ToListAsync())
+            .Select(d => d.Date)
+            .ToHashSet();
 
         var shifts = await beasContext.ShiftDefinitions.AsNoTracking().ToListAsync();
         var shiftsById = shifts
@@ -108,6 +116,7 @@ internal static partial class FdcDataSetLoader
             ShiftModels = shiftModels,
             DayTemplateByDate = dayTemplateByDate,
             WorkdayPercentByDate = workdayPercentByDate,
+            HolidayDates = holidayDates,
             ShiftsById = shiftsById,
             WageTypeByTemplateAndShift = wageTypeByTemplateAndShift,
             WindowsByTemplateAndShift = windowsByTemplateAndShift,

@@ -61,6 +61,14 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc
             var workdayPercentByDate = calendarRows
                 .GroupBy(k => k.DateId.Date)
                 .ToDictionary(g => g.Key, g => g.First().WorkPercentage ?? 0m);
+            // A calendar date with a text (INFO) is a holiday, as the factory calendar marks it.
+            var holidayDates = (await beasContext.FactoryCalendars
+                .AsNoTracking()
+                .Where(k => k.DateId >= calendarStart && k.DateId < calendarEnd && k.Info != null && k.Info != "")
+                .Select(k => k.DateId)
+                .ToListAsync())
+                .Select(d => d.Date)
+                .ToHashSet();
 
             var shifts = await beasContext.ShiftDefinitions
                 .AsNoTracking()
@@ -121,6 +129,7 @@ namespace BeasBusiness.Services.Implementations.Entities.Personnel.Fdc
                 ShiftModels = shiftModels,
                 DayTemplateByDate = dayTemplateByDate,
                 WorkdayPercentByDate = workdayPercentByDate,
+                HolidayDates = holidayDates,
                 ShiftsById = shiftsById,
                 WorkHours = workHours,
                 RulesById = rulesById,

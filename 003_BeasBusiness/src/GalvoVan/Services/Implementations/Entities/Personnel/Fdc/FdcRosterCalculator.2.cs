@@ -62,10 +62,10 @@ internal static class FdcRosterCalculator
             ? data.RulesById.GetValueOrDefault(rosterRuleId)
             : null;
 
-        // Day factor: a holiday workday rule raises the day percentage to at least 100.
+        // Day factor: a holiday workday rule raises a holiday's day percentage to at least 100.
         var dayPercent = data.WorkdayPercentByDate.GetValueOrDefault(day, 0m);
         // Only percentages below 100 are raised. A day already above 100 % keeps its value.
-        if (rule is { HolidayWorkday: true } && dayPercent < 100m)
+        if (rule is { HolidayWorkday: true } && data.HolidayDates.Contains(day) && dayPercent < 100m)
         {
             dayPercent = 100m;
         }

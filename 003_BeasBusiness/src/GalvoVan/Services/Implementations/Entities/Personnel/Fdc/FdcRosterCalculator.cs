@@ -34,7 +34,7 @@ internal static class FdcRosterCalculator
         var rule    = stdRglId is not null ? data.RulesById.GetValueOrDefault(stdRglId) : null;
         var wsekDay = data.WorkdayPercentByDate.GetValueOrDefault(day);
         // A holiday counted as workday is a full workday.
-        if (rule?.HolidayWorkday == true && wsekDay < 100m) wsekDay = 100m;
+        if (rule?.HolidayWorkday == true && data.HolidayDates.Contains(day) && wsekDay < 100m) wsekDay = 100m;
         var targetSeconds = TargetHoursSeconds(data, resolver, day, windows);
         // Example: 28,800 s (8 h) on a 50 % workday gives 4 h of Soll.
         var dailySoll     = (targetSeconds / 3600m) * (wsekDay / 100m); // Soll hours on the Wochenstunden scale
