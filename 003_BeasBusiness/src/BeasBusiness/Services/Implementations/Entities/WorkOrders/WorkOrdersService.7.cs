@@ -300,9 +300,9 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
 
         /// <summary>
         /// Without OverrideWarnings, any warning stops creation and the warnings are returned with
-        /// Success false. Because BuildWarningsAsync always adds the active-priority entry, this
-        /// path always stops. With an override, the preview hash must still match, otherwise the
-        /// method throws. On that path warnings are rebuilt only so they can be returned.
+        /// Success false. The active-priority entry that BuildWarningsAsync always adds is only
+        /// information and does not stop it. With an override, the preview hash must still match,
+        /// otherwise the method throws. On that path warnings are rebuilt only so they can be returned.
         /// </summary>
         internal async Task<WorkOrderFromCalculationResult> PerformCalculationFromWorkOrderFromCalculation(
             WorkOrderFromCalculationRequestDto request,
@@ -330,7 +330,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
             else
             {
                 warnings = await BuildWarningsAsync(request.PrecalculationId, ct);
-                if (warnings.Count > 0)
+                if (warnings.Any(w => !w.StartsWith("GeneralCostPriorityActive:")))
                 {
                     logger.LogWarning(
                         "WO-from-calc: warnings for {ItemCode}: {Warnings}",
