@@ -156,7 +156,10 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 			catch (Exception exception)
 			{
 				// A refused batch is recorded and the loop moves on; one failure never stops the
-				// remaining batches.
+				// remaining batches. What the failed order added or changed is dropped from the
+				// tracker, so the next save does not write it again; the loaded positions stay tracked.
+				foreach (var entry in beasContext.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
+					entry.State = EntityState.Detached;
 				items.Add(ToBlockedBatchResult(request, null, null, describeRefusal(exception)));
 				continue;
 			}
@@ -177,6 +180,8 @@ public partial class QcOrderCreationService : IQcOrderCreationRepository
 			}
 			catch (Exception exception)
 			{
+				foreach (var entry in beasContext.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
+					entry.State = EntityState.Detached;
 				items.Add(ToBlockedBatchResult(request, chargeId, null, describeRefusal(exception)));
 			}
 		}
