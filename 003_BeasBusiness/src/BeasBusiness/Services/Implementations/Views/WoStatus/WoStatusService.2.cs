@@ -12,7 +12,7 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
     {
         static ExpressionFilterMap<GridRow> BuildGridMap(BeasDbContext ctx)
         {
-            // Built once, then reused by the woStatus filter.
+            // Built once, then used to sort the woStatus column.
             var woStatusExpr = WoStatusExpression(ctx);
 
             // So comes from a left join and can be null, so its columns need a null branch. The
@@ -30,7 +30,7 @@ namespace BeasBusiness.Services.Implementations.Views.WoStatus
                 .Date("soDeliveryDate",    x => x.So != null ? (System.Nullable<System.DateTime>)x.So.DocDueDate : null)
                 .Date("woDeliveryDate",    x => x.Pos.DeliveryDate)
                 .Bool("isClosed",          x => x.Pos.Closed)
-                .Custom("woStatus", (op, v1, v2, neg) => l => EvalWoStatus(l, woStatusExpr), woStatusExpr)
+                .Custom("woStatus", (c, f, v, neg) => ApplyStatus(c, f, v, neg, ctx), woStatusExpr)
                 .Text("workOrder", x => x.Pos.DocEntry.ToString() + "/" + x.Pos.LineNumber.ToString(), x => x.Pos.DocEntry);
         }
 
