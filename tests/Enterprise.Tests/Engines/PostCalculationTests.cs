@@ -5,6 +5,7 @@ using BeasBusiness.Models.Item;
 using BeasBusiness.Models.ProductCostingAnalysis;
 using BeasBusiness.Models.ProductionTime;
 using BeasBusiness.Models.WorkOrder;
+using BeasBusiness.Models.WorkOrder.WorkOrderCalculationSchema;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderRouting;
@@ -98,6 +99,32 @@ public class PostCalculationTests
 
         // 5 issued less 2 returned, at 10 each.
         Assert.Equal(30m, Assert.Single(result.Positions).MaterialFull);
+    }
+
+    [Fact]
+    public async Task A_production_surcharge_counts_once_in_the_actual_marginal_cost_of_sales()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        await using var tx = await db.Database.BeginTransactionAsync();
+        var day = DateTime.Today.AddDays(-2);
+        db.WorkOrders.Add(Blank(new WorkOrderDB { DocEntry = 99505, OrderDate = day }));
+        db.WorkOrdersPositions.Add(new WorkOrderPositionDB { DocEntry = 99505, LineNumber = 1, ItemCode = "PC-TEST", QuantityPlanned = 1 });
+        // Material sum, a production surcharge of 10, the production cost sum and the cost of sales sum.
+        db.WorkOrderCalculationSchemas.AddRange(
+            Blank(new WorkOrderCalculationSchemaDB { DocEntry = 99505, LineNumber = 1, SortOrder = 10, Type = 200 }),
+            Blank(new WorkOrderCalculationSchemaDB { DocEntry = 99505, LineNumber = 1, SortOrder = 20, Type = 2, Reference = 0,
+                SumRange = 3, MarginalCostValue = 10, FullCostValue = 10 }),
+            Blank(new WorkOrderCalculationSchemaDB { DocEntry = 99505, LineNumber = 1, SortOrder = 30, Type = 202, SumPriceType = "H" }),
+            Blank(new WorkOrderCalculationSchemaDB { DocEntry = 99505, LineNumber = 1, SortOrder = 40, Type = 202, SumPriceType = "S" }));
+        await db.SaveChangesAsync();
+
+        var result = await scope.ServiceProvider.GetRequiredService<ProductCostingAnalysesService>().CalculateAsync(
+            new ProductCostingAnalysisRequestDto { DocEntry = 99505, LineNumber = 1, From = day.AddDays(-1), To = DateTime.Today });
+
+        var costOfSales = Assert.Single(result.Positions).SchemaLines.Single(l => l.Sort == 40);
+        Assert.Equal(10m, costOfSales.ActualFull);
+        Assert.Equal(10m, costOfSales.ActualMarginal);
     }
 
     [Fact]

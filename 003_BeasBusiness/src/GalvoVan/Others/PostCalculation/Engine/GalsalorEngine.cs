@@ -2472,17 +2472,15 @@ internal sealed class GalsalorEngine
         switch (line.SumRange)
         {
             // Closing range 3 moves the production surcharge into the production cost. For actual
-            // marginal figures it clears the cost of sales surcharge instead.
+            // marginal figures it also clears the cost of sales surcharge.
             case 3:
                 sum.ProductionCost += sum.ProductionSurcharge;
                 if (typ == ActualMarginal)
                 {
                     sum.CostOfSalesSurcharge = 0m;
                 }
-                else
-                {
-                    sum.ProductionSurcharge = 0m;
-                }
+
+                sum.ProductionSurcharge = 0m;
 
                 value = sum.ProductionCost;
                 break;
