@@ -77,8 +77,18 @@ namespace BeasBusiness.Services.Implementations.Entities.Reservations
                 })
                 .ToListAsync(ct);
 
+            // The reservations of the given own work order position (and BOM line, when one is
+            // given) leave its stock free.
+            bool IsOwn(string? baseType, int? baseDocEntry, int? baseLineNum, int? baseLineNum2)
+                => ownReservationsOf != null
+                && (baseType ?? "").Trim() == WorkOrderBaseType
+                && baseDocEntry == ownReservationsOf.WorkOrderId
+                && baseLineNum == ownReservationsOf.PositionId
+                && (!ownReservationsOf.BomLineId.HasValue || baseLineNum2 == ownReservationsOf.BomLineId);
+
             // Rows with zero or negative stock are dropped. A null bin or RFID becomes an empty
-            // string, so those rows sort first.
+            // string, so those rows sort first. The other reservations on a row's batch, bin and
+            // RFID are taken off its quantity.
             return positions
                 .Where(p => p.OnHand > 0)
                 .Select(p => new UnreservedStockDto
@@ -86,7 +96,12 @@ namespace BeasBusiness.Services.Implementations.Entities.Reservations
                     BatchNumber = p.Batch,
                     BinCode = p.BinCode ?? "",
                     Rfid = p.Rfid ?? "",
-                    Quantity = p.OnHand
+                    Quantity = p.OnHand - reservations
+                        .Where(r => (r.BatchNum ?? "").Trim() == (p.Batch ?? "").Trim()
+                            && (r.BinCode ?? "").Trim() == (p.BinCode ?? "").Trim()
+                            && (r.Rfid ?? "").Trim() == (p.Rfid ?? "").Trim()
+                            && !IsOwn(r.BaseType, r.BaseDocEntry, r.BaseLineNum, r.BaseLineNum2))
+                        .Sum(r => r.Quantity ?? 0)
                 })
                 .OrderBy(s => s.BinCode)   // then-by batch
                 .ThenBy(s => s.BatchNumber)
