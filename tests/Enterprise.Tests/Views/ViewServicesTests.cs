@@ -74,6 +74,26 @@ public class ViewServicesTests(OutboundFactory factory) : IClassFixture<Outbound
     }
 
     [Fact]
+    public async Task Batch_trace_gives_a_linked_component_batch_without_a_system_number_no_quantity()
+    {
+        var (scope, db) = Company();
+        using var _ = scope;
+        await using var tx = await db.Database.BeginTransactionAsync();
+        string product = $"VP{Run}", component = $"VC{Run}";
+        await WriteBatchRouteAsync(db, product, component, Run);
+        await db.Database.ExecuteSqlAsync($"""
+            INSERT INTO "BEAS_FTZUORDNUNG" ("LFDNR","BELNR_ID","BELPOS_ID","POS_ID","BASEDOCENTRY","BaseLine","From_ItemCode","FROM_ITEM","To_ItemCode","TO_ITEM")
+            VALUES (3, {Run}, 1, 1, {Run}, 0, {component}, 'CB2', {product}, 'PB1')
+            """);
+
+        var result = await scope.ServiceProvider.GetRequiredService<IBatchTracingRepository>().TraceAsync(
+            new BatchTraceRequestDto { ItemCode = product, DistNumber = "PB1", Direction = "madeFrom", Area = "direct" });
+
+        Assert.Equal(5m, Assert.Single(result.Nodes, n => n.DistNumber == "CB1").Quantity);
+        Assert.Null(Assert.Single(result.Nodes, n => n.DistNumber == "CB2").Quantity);
+    }
+
+    [Fact]
     public async Task Start_candidates_for_an_unknown_item_fall_back_to_every_item_with_the_number_and_its_stock()
     {
         var (scope, db) = Company();

@@ -144,9 +144,9 @@ internal sealed partial class BatchTraceLinks
 
 	private async Task<Dictionary<(int,int,string,int),decimal>> LinkedQuantitiesAsync(List<DirectLinkRow> rows, CancellationToken ct)
 	{
-		// Only rows with both a document and a line can be looked up. The others later make
-		// LinkedQuantity return null.
-		List<DirectLinkRow> linked = rows.Where((DirectLinkRow row) => row.LinkedDocEntry.HasValue && row.LinkedLine.HasValue).ToList();
+		// Only rows with a document, a line and a child system number can be looked up. The others
+		// later make LinkedQuantity return null, or DirectLink give no quantity.
+		List<DirectLinkRow> linked = rows.Where((DirectLinkRow row) => row.LinkedDocEntry.HasValue && row.LinkedLine.HasValue && row.ChildSysNumber.HasValue).ToList();
 		if (linked.Count == 0)
 		{
 			return new Dictionary<(int, int, string, int), decimal>();
