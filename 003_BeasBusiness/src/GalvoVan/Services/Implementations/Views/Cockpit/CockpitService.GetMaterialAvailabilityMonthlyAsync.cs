@@ -73,9 +73,9 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
 
                     decimal created;
                     // BeasId is the yyyyMM text of DocDate followed by Id. Rows whose last 19
-                    // characters do not parse, that exceed the bound, or that are dated on or
-                    // after monthEnd are not counted for this month.
-                    if (!decimal.TryParse(row.BeasId[^19..], out created)
+                    // characters (all of them when shorter) do not parse, that exceed the bound, or
+                    // that are dated on or after monthEnd are not counted for this month.
+                    if (!decimal.TryParse(row.BeasId[Math.Max(0, row.BeasId.Length - 19)..], out created)
                         || created > decimal.Parse("30000000000000000000")
                         || row.DocDate >= monthEnd)
                         continue;
