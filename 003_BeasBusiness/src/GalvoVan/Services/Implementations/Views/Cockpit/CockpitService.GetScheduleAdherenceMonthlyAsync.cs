@@ -10,8 +10,8 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
         /// Monthly on-time rate for one-passage positions (TCD_WORKORDERPOSITIONSVIEW) over the most
         /// recent <paramref name="months"/> months as (month-start, percent) — the same monthly series
         /// the Production efficiency, Material availability and Late orders lines carry. A month's rate
-        /// is scheduled-on-time / closed: among positions finished in that month, those whose finish
-        /// date falls within that month. A month with no finished positions charts as 0. One DB
+        /// is scheduled-on-time / closed: among positions finished in that month, those finished on or
+        /// before their delivery date. A month with no finished positions charts as 0. One DB
         /// round-trip fetches the whole window; the per-month grouping is done in memory.
         /// </summary>
         public async Task<List<MonthlyOnTimeRateDto>> GetScheduleAdherenceMonthlyAsync(
@@ -25,18 +25,18 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
             var tomorrow = today.AddDays(1);
             var oldest = firstOfMonth.AddMonths(-(months - 1));
 
-            // Positions without a StartDate are filtered out, so they count in neither total nor
+            // Positions without a DeliveryDate are filtered out, so they count in neither total nor
             // onTime.
             var rows = await this.beasContext.WorkOrderPositionsView
                 .AsNoTracking()
                 .Where(v => v.PositionClosed == 1
                             && v.EndDate != null
                             && v.EndDate >= oldest && v.EndDate < tomorrow
-                            && v.StartDate != null)
+                            && v.DeliveryDate != null)
                 .Select(v => new
                 {
                     EndDate = v.EndDate!.Value,
-                    OnTime  = v.EndDate!.Value.Date <= v.StartDate!.Value.Date,
+                    OnTime  = v.EndDate!.Value.Date <= v.DeliveryDate!.Value.Date,
                 })
                 .ToListAsync(cancellationToken);
 
