@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using BeasBusiness.Data;
+using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.Resource.ResourceDowntime;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
 using BeasBusiness.Models.WorkOrder.WorkOrderTimeReceipt;
@@ -75,6 +77,21 @@ public class CockpitViewTests(WebHost host)
         Assert.Equal("W", Prop(waiting, "StatusCode").GetString());
         Assert.Equal(0, Prop(progression, "Total").GetInt32());
         Assert.Equal(HttpStatusCode.NotFound, production.StatusCode);
+    }
+
+    [Fact]
+    public async Task AResourceWithOnlyAClosedPastInterruptionShowsNoInterruptionDetails()
+    {
+        var client = await host.ManagerAsync();
+        var resource = "CKI" + Random.Shared.Next(99_000);
+        await WriteAsync(
+            new PersonnelDB { PersId = resource, DisplayName = "Past interrupter" },
+            new ResourceDowntimeDB { ResourceCode = resource, InternalNumber = 1, StatusId = 1, PersonnelId = resource, ReasonId = "OLD",
+                DateFrom = DateTime.Today.AddDays(-3), DateTo = DateTime.Today.AddDays(-2) });
+
+        var info = await WebHost.JsonAsync(await client.GetAsync($"/api/views/cockpit/resource-status-info?statusCode=I&resourceId={resource}"));
+
+        Assert.Equal(("I", "", ""), (Prop(info, "StatusCode").GetString(), Prop(info, "Employee").GetString(), Prop(info, "InterruptionID").GetString()));
     }
 
     [Fact]

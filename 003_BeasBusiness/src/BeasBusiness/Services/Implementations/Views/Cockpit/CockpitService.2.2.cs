@@ -30,9 +30,11 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
 	{
 		public async Task<InterruptionStatusInfo> ResourceInterruptionInformation(string resourceId, CancellationToken cancellationToken)
 		{
-			// The inner join drops any interruption whose PersonId has no Personnel row, so such a
-			// resource reads as not interrupted. With no ordering, if several rows match the
-			// resource, which one is returned is not fixed.
+			// Only an active interruption counts: status 0 with now inside its range, a missing start
+			// or end read as open-ended. The inner join drops any interruption whose PersonId has no
+			// Personnel row, so such a resource reads as not interrupted. With no ordering, if several
+			// rows match the resource, which one is returned is not fixed.
+			var now = DateTime.Now;
 			var interruptionInformation = await beasContext.Interruptions.
 				AsNoTracking().
 				Join(beasContext.Personnel,
@@ -43,7 +45,10 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
 					i,
 					p
 				}).
-				Where(ip => ip.i.AplatzId == resourceId).
+				Where(ip => ip.i.AplatzId == resourceId &&
+					ip.i.StatusId == 0 &&
+					(ip.i.DateFrom ?? InterruptionSentinel.UnboundedStart) <= now &&
+					(ip.i.DateTo ?? InterruptionSentinel.IndefiniteEnd) >= now).
 				Select(ip => new InterruptionStatusInfo
 				{
 					Employee = ip.p.DisplayName ?? string.Empty,

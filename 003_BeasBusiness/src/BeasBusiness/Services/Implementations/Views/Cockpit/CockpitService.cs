@@ -397,18 +397,23 @@ namespace BeasBusiness.Services.Implementations.Views.Cockpit
         }
 
         /// <summary>
-        /// The inner join on PersonId drops any interruption whose person has no matching Personnel
-        /// row, so such an interruption is never reported here.
+        /// Only an active interruption is reported: status 0 with now inside its range, as in the
+        /// grid's status. The inner join on PersonId drops any interruption whose person has no
+        /// matching Personnel row, so such an interruption is never reported here.
         /// </summary>
         public async Task<InterruptionStatusInfo> InterruptionStatusInfo(string resourceId, CancellationToken cancellationToken)
         {
+            var now = DateTime.Now;
             InterruptionStatusInfo result = await beasContext.Interruptions.AsNoTracking()
                             .Join(
                                 beasContext.Personnel,
                                 i => i.PersonId,
                                 p => p.PersId,
                                 (i, p) => new { i, p })
-                            .Where(h => h.i.AplatzId == resourceId)
+                            .Where(h => h.i.AplatzId == resourceId &&
+                                h.i.StatusId == 0 &&
+                                (h.i.DateFrom ?? InterruptionSentinel.UnboundedStart) <= now &&
+                                (h.i.DateTo ?? InterruptionSentinel.IndefiniteEnd) >= now)
                             .Select(h => new BeasBusiness.Models.Cockpit.InterruptionStatusInfo
                             {
                                 Employee = h.p.DisplayName ?? string.Empty,
