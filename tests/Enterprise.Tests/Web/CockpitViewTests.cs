@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using BeasBusiness.Data;
 using BeasBusiness.Models.Personnel;
+using BeasBusiness.Models.Resource;
 using BeasBusiness.Models.Resource.ResourceDowntime;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
@@ -107,6 +108,12 @@ public class CockpitViewTests(WebHost host)
             Assert.InRange(rows, 0, 2);
             Assert.True(Prop(page, "TotalCount").GetInt32() >= rows, grid);
         }
+        // A status filter compares each resource's status with the filter's value: a resource without bookings is waiting.
+        var resource = "CKW" + Random.Shared.Next(99_000);
+        await WriteAsync(new ResourceDB { Code = resource, Description = "Idle machine" });
+        using var waiting = await client.PostAsJsonAsync("/api/views/cockpit/resources", new { Page = 1, MaxToShow = 2, Sort = Array.Empty<object>(),
+            Filter = new object[] { new { selector = "status", value = "W", strategy = "equals" }, new { selector = "id", value = resource } } });
+        Assert.Equal(1, Prop(await WebHost.JsonAsync(waiting), "TotalCount").GetInt32());
     }
 
     [Fact]

@@ -44,7 +44,7 @@ public partial class CockpitService : ICockpitRepository
             .Text("description", r => r.Description == null
                 ? null
                 : r.Description.TrimEnd())
-            .Custom("status", (_, _, value, _) => r =>
+            .Custom("status", (value, _, _, _) => r =>
                 (beasContext.Interruptions.Any(i =>
                     i.AplatzId == r.Code &&
                     i.StatusId == 0 &&
