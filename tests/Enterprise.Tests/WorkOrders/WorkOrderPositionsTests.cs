@@ -144,6 +144,20 @@ public class WorkOrderPositionsTests(OutboundFactory factory) : IClassFixture<Ou
         await Assert.ThrowsAsync<EntityNotFoundException>(() => positions.CalculateCutOffQuantityAsync("WOP-NO-SUCH-ITEM", 5m));
     }
 
+    [Fact]
+    public async Task A_document_whose_name_holds_two_dots_in_a_row_can_be_fetched_and_deleted_after_upload()
+    {
+        using var scope = factory.Services.CreateScope();
+        var documents = scope.ServiceProvider.GetRequiredService<IWorkOrderPositionDocumentsFileRepository>();
+        var (saved, _) = await documents.UploadAsync(DocEntry, 1, "drawing v1..2.pdf", new MemoryStream([1, 2, 3]));
+
+        var path = await documents.GetFilePathAsync(DocEntry, 1, saved);
+        Assert.NotNull(path);
+        await documents.DeleteAsync(DocEntry, 1, saved);
+        Assert.False(File.Exists(path));
+        Directory.Delete(Path.GetDirectoryName(path)!);
+    }
+
     private static WorkOrderPositionDB Position(int line, int? parent) => new()
     {
         DocEntry = DocEntry, LineNumber = line, ParentLineNumber = parent, Stage = (short)(parent is null ? 0 : 1),
