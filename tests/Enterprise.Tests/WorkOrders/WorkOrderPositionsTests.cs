@@ -1,4 +1,6 @@
 using BeasBusiness.Data;
+using BeasBusiness.Models.Item;
+using BeasBusiness.Models.Item.ItemMaterial;
 using BeasBusiness.Models.WorkOrder;
 using BeasBusiness.Models.WorkOrder.WorkOrderMaterial;
 using BeasBusiness.Models.WorkOrder.WorkOrderPosition;
@@ -109,6 +111,52 @@ public class WorkOrderPositionsTests(OutboundFactory factory) : IClassFixture<Ou
         Assert.Equal(reason, await positions.RebuildStructureAsync(DocEntry, 1, "manager"));
         Assert.Single(await db.WorkOrdersPositions.AsNoTracking().Where(p => p.DocEntry == DocEntry).ToListAsync());
         await Assert.ThrowsAsync<EntityNotFoundException>(() => positions.WhyNotNativeAsync(DocEntry, 99, refresh));
+    }
+
+    [Fact]
+    public async Task Refreshing_a_structure_deletes_a_bom_line_gone_from_the_bill_of_materials_and_keeps_its_position()
+    {
+        using var scope = Scope(out var db, out var positions);
+        string product = "WOP-P" + DocEntry, kept = "WOP-K" + DocEntry, gone = "WOP-G" + DocEntry;
+        var productItem = new ItemDB { ItemCode = product, ItemName = "product" };
+        db.Items.AddRange(productItem, new ItemDB { ItemCode = kept, ItemName = "kept" }, new ItemDB { ItemCode = gone, ItemName = "gone" });
+        db.ItemMaterials.Add(new ItemMaterialDB
+        {
+            ItemCode = product, Item = productItem, PositionId = 10, SortId = 10, IsActiveRaw = "J", MaterialCode = kept,
+            ConsumptionQuantity = 1m, StockQuantity = 1m,
+        });
+        db.WorkOrders.Add(Header());
+        var position = Position(1, null);
+        position.ItemCode = product;
+        db.WorkOrdersPositions.Add(position);
+        db.WorkOrderMaterials.AddRange(
+            new WorkOrderMaterialDB { DocEntry = DocEntry, LineNumber = 1, BomLineId = 10, OriginalPositionId = 10, ItemCode = kept },
+            new WorkOrderMaterialDB { DocEntry = DocEntry, LineNumber = 1, BomLineId = 20, OriginalPositionId = 20, ItemCode = gone });
+        await db.SaveChangesAsync();
+        db.ChangeTracker.Clear();
+        try
+        {
+            var refresh = new WorkOrderPositionRefreshCheckDto
+            {
+                DocEntry = DocEntry, LineNumber = 1, ConfiguredBehaviour = "Refresh", EffectiveBehaviour = "Refresh",
+                CanRefresh = true, RefreshesBom = true, DeletesRemovedBom = true,
+            };
+
+            Assert.Null(await positions.MergeStructureAsync(DocEntry, 1, refresh, "manager"));
+            Assert.Single(await db.WorkOrdersPositions.AsNoTracking().Where(p => p.DocEntry == DocEntry).ToListAsync());
+            var lines = await db.WorkOrderMaterials.AsNoTracking().Where(m => m.DocEntry == DocEntry).ToListAsync();
+            Assert.Equal(kept, Assert.Single(lines).ItemCode?.Trim());
+        }
+        finally
+        {
+            db.ChangeTracker.Clear();
+            await db.ChangeLogs.Where(c => c.Identifier1 == DocEntry.ToString() && c.Type == "Workorder").ExecuteDeleteAsync();
+            await db.WorkOrderMaterials.Where(m => m.DocEntry == DocEntry).ExecuteDeleteAsync();
+            await db.WorkOrdersPositions.Where(p => p.DocEntry == DocEntry).ExecuteDeleteAsync();
+            await db.WorkOrders.Where(w => w.DocEntry == DocEntry).ExecuteDeleteAsync();
+            await db.ItemMaterials.Where(m => m.ItemCode == product).ExecuteDeleteAsync();
+            await db.Items.Where(i => i.ItemCode == product || i.ItemCode == kept || i.ItemCode == gone).ExecuteDeleteAsync();
+        }
     }
 
     [Fact]

@@ -63,12 +63,12 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders
                 // Collect the positions created for the deleted line and everything below them.
                 List<int> below = new List<int>();
 
-                // The walk starts from positions whose line number equals the deleted material's
-                // line number; if none match, below stays empty and only the material and its own
+                // The walk starts from the positions hanging off the deleted material's line and BOM
+                // line id; if none match, below stays empty and only the material and its own
                 // reservations are removed.
                 Queue<int> pending = new Queue<int>(
                     positionsAtAndBelow
-                        .Where(p => p.LineNumber == deleted.LineNumber)
+                        .Where(p => p.ParentLineNumber == deleted.LineNumber && p.ParentOperationId == deleted.BomLineId)
                         .Select(p => p.LineNumber));
 
                 while (pending.Count > 0) {
