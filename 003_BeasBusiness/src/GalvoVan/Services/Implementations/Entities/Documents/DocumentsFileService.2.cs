@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using BeasBusiness.Services.Repositories.Entities;
 using Microsoft.AspNetCore.Hosting;
 
@@ -158,6 +159,7 @@ public class DocumentsFileService : IDocumentsFileRepository
     private static string SanitizeFileNamePart(string name)
     {
         var invalid = Path.GetInvalidFileNameChars();
-        return new string(name.Where(c => !invalid.Contains(c)).ToArray());
+        // A run of dots becomes one, as the lookup refuses any name that contains "..".
+        return Regex.Replace(new string(name.Where(c => !invalid.Contains(c)).ToArray()), @"\.{2,}", ".");
     }
 }

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using BeasBusiness.Services.Repositories.Entities;
 
 namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderDocuments;
@@ -119,6 +120,7 @@ public class WorkOrderDocumentsFileService : IWorkOrderDocumentsFileRepository
     private static string SanitizeFileNamePart(string name)
     {
         char[] invalid = Path.GetInvalidFileNameChars();
-        return new string(name.Where(c => !invalid.Contains(c)).ToArray());
+        // A run of dots becomes one, as the lookup refuses any name that contains "..".
+        return Regex.Replace(new string(name.Where(c => !invalid.Contains(c)).ToArray()), @"\.{2,}", ".");
     }
 }
