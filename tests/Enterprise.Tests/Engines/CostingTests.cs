@@ -106,6 +106,22 @@ public class CostingTests
     }
 
     [Fact]
+    public async Task An_operation_prices_its_scale_with_its_parallel_step()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        // An operation of 2 time units at rate 60 with a parallel step (art 55) at rate 30 that takes the same time: the
+        // operation's scale costs are its own and half as much again.
+        var rows = await CalculateAsync(db, 1m,
+            Row(1, 100),
+            Row(2, 52, ("ag_te", 2m), ("ag_grenzkosten", 60m), ("ag_vollkosten", 60m), ("costextented", 0m)),
+            Row(3, 55, ("ag_grenzkosten", 30m), ("ag_vollkosten", 30m)));
+
+        Assert.Equal(rows[2].Dec("fertkst_gk") * 1.5m, rows[2].Dec("fkgk1"));
+        Assert.Equal(rows[2].Dec("fertkst_vk") * 1.5m, rows[2].Dec("hkvk1"));
+    }
+
+    [Fact]
     public async Task A_maintenance_object_logs_its_creation_and_a_counter_change_with_history()
     {
         using var scope = Scope();
@@ -189,6 +205,34 @@ public class CostingTests
         Quantity1 = 1m,
         MaterialValuation = "D"
     };
+
+    /// <summary>
+    /// Calculates structure rows as the calculator does, without saving them, and returns them with the results (row 1
+    /// first). Without a lot size the rows are an unsaved working state, as a saved costing skips a scale without quantity.
+    /// </summary>
+    private static async Task<PkBuffer> CalculateAsync(BeasDbContext db, decimal? lotSize, params Dictionary<string, object?>[] rows)
+    {
+        var settings = new SystemSettingsService(db);
+        var units = new UnitsOfMeasureService(db, null!);
+        var store = new PkStore(db, settings, units);
+        var buffer = new PkBuffer(rows.Select(r => new PkRow(r)));
+        var header = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase) { ["MENGE1"] = lotSize };
+        var loaded = await store.ComposeAsync(buffer, await store.ColumnsAsync(), header, temporary: lotSize is null);
+        await new PrecalculationCalculator(db, settings, units).CalculateLoadedAsync(loaded, null, default);
+        return buffer;
+    }
+
+    /// <summary>A structure row of the given level and type; quantities 1 per 1 unless the values say otherwise.</summary>
+    private static Dictionary<string, object?> Row(int level, int type, params (string Column, object? Value)[] values)
+    {
+        var row = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["s_level"] = level, ["art"] = type, ["st_menge_verbrauch"] = 1m, ["st_menge_lager"] = 1m, ["st_menge_je"] = 1m, ["st_umr"] = 1m,
+        };
+        foreach (var (column, value) in values)
+            row[column] = value;
+        return row;
+    }
 
     /// <summary>An assembly made of 2 x PK.T.C1 (average price 2) and 1 x PK.T.C2 (average price 3), and schema PKT.</summary>
     private static ItemDB AddBom(BeasDbContext db, string parentCode, string? variants)

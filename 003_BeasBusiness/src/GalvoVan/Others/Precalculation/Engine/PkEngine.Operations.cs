@@ -722,6 +722,12 @@ namespace BeasBusiness.Others.Precalculation.Engine
 						al_dw1.Set("matkst", 0m);
 						ld_sum_vk += ld_child_vk;
 						ld_sum_gk += ld_child_gk;
+						// The operation's scale columns, written above before any child was priced,
+						// take the parallel children's sums as they grow.
+						al_dw.Set("fkgk" + ii_staffel.ToString(), ld_fkgk + ld_sum_gk);
+						al_dw.Set("fkvk" + ii_staffel.ToString(), ld_fkvk + ld_sum_vk);
+						al_dw.Set("hkgk" + ii_staffel.ToString(), ld_fkgk + ld_sum_gk);
+						al_dw.Set("hkvk" + ii_staffel.ToString(), ld_fkvk + ld_sum_vk);
 						al_dw1.Set("ag_tgesamt", ld_child_zeit);
 						if (Pb.Nz(al_dw1.Str("timetype_id"), "") != "")
 						{
