@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using BeasBusiness.Data;
 using BeasBusiness.Models.CalculationSchema;
+using BeasBusiness.Models.CalculationScript;
 using BeasBusiness.Models.Item;
 using BeasBusiness.Models.Item.ItemMaterial;
 using BeasBusiness.Models.Maintenance.InternalMaintenance;
@@ -119,6 +120,23 @@ public class CostingTests
 
         Assert.Equal(rows[2].Dec("fertkst_gk") * 1.5m, rows[2].Dec("fkgk1"));
         Assert.Equal(rows[2].Dec("fertkst_vk") * 1.5m, rows[2].Dec("hkvk1"));
+    }
+
+    [Fact]
+    public async Task A_calculation_script_reads_the_material_overheads()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        await using var tx = await db.Database.BeginTransactionAsync();
+        db.CalculationScripts.Add(new CalculationScriptDB { ScriptId = 9901, Scripting = "setvar=fccost=<sum.materialoverheads>" });
+        await db.SaveChangesAsync();
+        // A component at 10 with 20 % full-cost overheads, and a script line (art 2, reference 99) that runs script 9901.
+        var rows = await CalculateAsync(db, 1m,
+            Row(1, 100),
+            Row(2, 50, ("st_ekpreis", 10m), ("ges_vollkosten_pz", 20m)),
+            Row(0, 2, ("ges_bereich", 3m), ("ag_anzls", 99m), ("costextented", 9901m)));
+
+        Assert.Equal(2m, rows[3].Dec("ges_vollkosten_wert"));
     }
 
     [Fact]

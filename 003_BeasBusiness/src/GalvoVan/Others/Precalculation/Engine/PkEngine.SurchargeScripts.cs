@@ -370,7 +370,7 @@ internal sealed partial class PkEngine
             {
                 "material" => N(r.Dec("matkst") - r.Dec("st_fag_kosten")),
                 "manufatcuring" => N(r.Dec("st_fag_kosten")),
-                "materialoverheads" => N(r.Dec("st_fag_kosten")),
+                "materialoverheads" => N(r.Dec("st_ekpreis_vk")),
                 "tool" => N(r.Dec("wik")),
                 "mc.labor" => N(r.Dec("fertkst_gk")),
                 "fc.labor" => N(r.Dec("fertkst_vk")),
