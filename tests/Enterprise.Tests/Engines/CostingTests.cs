@@ -140,6 +140,23 @@ public class CostingTests
     }
 
     [Fact]
+    public async Task A_component_of_the_second_assembly_takes_the_scrap_of_its_own_operation()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        // Two assemblies on one level; the second one's operation (pos 10) scraps 10 % and its component is bound to it.
+        var rows = await CalculateAsync(db, 1m,
+            Row(1, 100),
+            Row(2, 50, ("st_ke", "E")),
+            Row(3, 50),
+            Row(2, 50, ("st_ke", "E")),
+            Row(3, 50, ("ag_ag_id", "10")),
+            Row(3, 52, ("pos", 10m), ("ausschuss", 10m)));
+
+        Assert.Equal(1.111111m, rows[5].Dec("st_ges_menge_lager"));
+    }
+
+    [Fact]
     public async Task A_maintenance_object_logs_its_creation_and_a_counter_change_with_history()
     {
         using var scope = Scope();

@@ -450,13 +450,13 @@ internal sealed partial class PkEngine
                         }
 
                         // Wird Komponente als normales Material verschrottet, wenn ein Ag hierauf gebucht wird
-                        long ll_row = 1;
-                        // Finds the first row on the component's level from the top of the grid,
-                        // then scans that level for operations (art 52) with a scrap rate below
-                        // 100 %.
-                        for (; ll_row <= dw.RowCount; ll_row++)
+                        long ll_row = al_posfirst;
+                        // Goes back to the first row of the component's own assembly (the row
+                        // after its parent), then scans that level for operations (art 52) with a
+                        // scrap rate below 100 %.
+                        for (; ll_row > 1; ll_row--)
                         {
-                            if (Lvl(ll_row) == Lvl(al_posfirst))
+                            if (Lvl(ll_row - 1) < Lvl(al_posfirst))
                                 break;
                         }
                         for (; ll_row <= dw.RowCount; ll_row++)
