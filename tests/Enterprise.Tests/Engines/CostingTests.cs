@@ -157,6 +157,18 @@ public class CostingTests
     }
 
     [Fact]
+    public async Task A_working_state_without_a_lot_size_is_calculated_for_one_piece()
+    {
+        using var scope = Scope();
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+
+        // A component of 2 per piece.
+        var rows = await CalculateAsync(db, null, Row(1, 100), Row(2, 50, ("st_menge_verbrauch", 2m), ("st_menge_lager", 2m)));
+
+        Assert.Equal(2m, rows[2].Dec("st_ges_menge_lager"));
+    }
+
+    [Fact]
     public async Task A_maintenance_object_logs_its_creation_and_a_counter_change_with_history()
     {
         using var scope = Scope();

@@ -83,7 +83,7 @@ internal sealed partial class PkEngine
 
                     ic_staffelmenge = losgroesse ?? 0;
                     // The scale quantity becomes the main lot; when losgroesse is null both are 0,
-                    // and the quantity formulas further down then divide by zero.
+                    // and the component quantity further down then counts the scale quantity as 1.
                     ic_MainLot = ic_staffelmenge;
                     //
                     // Allgemein für alle Ag's  ----------
@@ -512,14 +512,16 @@ internal sealed partial class PkEngine
                         // Mengenberechnung inkl. Schrott und AG-Ausschuss
                         ld_ges_menge_lager = ld_ges_menge_lager + ld_costs + (ld_ges_menge_lager + ld_costs) * (ld_scrap_factor - OneBase);
                         // Scaled to the scale quantity plus the fixed lot quantity; the order
-                        // matters because ld_umr is already an absolute quantity.
+                        // matters because ld_umr is already an absolute quantity. A scale quantity
+                        // of 0 counts as 1, as in of_calc_ag.
+                        if (ic_staffelmenge == 0)
+                            ic_staffelmenge = 1;
                         ld_ges_menge_lager = ld_ges_menge_lager * ic_staffelmenge + ld_umr;
                         //                            
                         // Runden 
                         ld_ges_menge_lager = Pb.OfRound(rec.Dec("round_type"), rec.Dec("round_dec"), Pb.Nz(ld_ges_menge_lager, 0));
                         ld_quantity = ld_ges_menge_lager;
-                        // Stored per unit of the scale again; this divides by zero when
-                        // ic_staffelmenge is 0.
+                        // Stored per unit of the scale again.
                         ld_ges_menge_lager = ld_ges_menge_lager / ic_staffelmenge;
                     }
                     rec.Set("st_ges_menge_lager", ld_ges_menge_lager); //zur Weiterbearbeitung nach Kalkulation
