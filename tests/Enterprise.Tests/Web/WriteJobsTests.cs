@@ -141,6 +141,25 @@ public class WriteJobsTests(WebHost host)
         Assert.Equal(JsonValueKind.Null, defaults.GetProperty("BinCode").ValueKind);
     }
 
+
+    [Fact]
+    public async Task MrpScenarioReadAndSavedBackKeepsItsPlanningEnd()
+    {
+        var client = await host.ManagerAsync();
+        using var created = await client.PostAsJsonAsync("/api/renriza/MrpScenarios", new { Description = "horizon", BranchName = "", PlanningEndDays = 120 });
+        var id = (await WebHost.JsonAsync(created)).GetProperty("Id").GetInt32();
+        using var read = await client.GetAsync($"/api/renriza/MrpScenarios/{id}");
+        var body = JsonSerializer.Deserialize<Dictionary<string, object?>>(await read.Content.ReadAsStringAsync())!;
+        body.Remove("@odata.context");
+        body["Description"] = "horizon renamed";
+        using var change = new HttpRequestMessage(HttpMethod.Put, $"/api/renriza/MrpScenarios/{id}") { Content = JsonContent.Create(body) };
+        change.Headers.IfMatch.Add(read.Headers.ETag!);
+        (await client.SendAsync(change)).EnsureSuccessStatusCode();
+        var after = await WebHost.JsonAsync(await client.GetAsync($"/api/renriza/MrpScenarios/{id}"));
+        (await client.DeleteAsync($"/api/renriza/MrpScenarios/{id}")).Dispose();
+
+        Assert.Equal(120, after.GetProperty("PlanningEndDays").GetInt32());
+    }
     [Fact]
     public async Task WorkOrderIsFilledFromACalculatedPrecalculationWithoutItemCodesSent()
     {

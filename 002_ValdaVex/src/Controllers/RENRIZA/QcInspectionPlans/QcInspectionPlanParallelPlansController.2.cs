@@ -43,11 +43,11 @@ public class QcInspectionPlanParallelPlansController : BaseODataController
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetByKey(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId,
+        [FromQuery] string? customerId,
         [FromQuery] string subItemCode,
-        [FromQuery] string subCustomerId)
+        [FromQuery] string? subCustomerId)
     {
-        var result = await qcInspectionPlanParallelPlansService.GetByKeyAsync(itemCode, customerId, subItemCode, subCustomerId);
+        var result = await qcInspectionPlanParallelPlansService.GetByKeyAsync(itemCode, customerId ?? string.Empty, subItemCode, subCustomerId ?? string.Empty);
         if (result == null)
         {
             // The 404 details list only the two item codes, not the customer ids.
@@ -83,13 +83,13 @@ public class QcInspectionPlanParallelPlansController : BaseODataController
     [ProducesResponseType(404)]
     public async Task<ActionResult> Put(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId,
+        [FromQuery] string? customerId,
         [FromQuery] string subItemCode,
-        [FromQuery] string subCustomerId,
+        [FromQuery] string? subCustomerId,
         [FromBody] QcInspectionPlanParallelPlanDto dto)
     {
         string currentUser = GetCurrentUser();
-        var result = await qcInspectionPlanParallelPlansService.UpdateAsync(itemCode, customerId, subItemCode, subCustomerId, dto, currentUser);
+        var result = await qcInspectionPlanParallelPlansService.UpdateAsync(itemCode, customerId ?? string.Empty, subItemCode, subCustomerId ?? string.Empty, dto, currentUser);
         return new JsonResult(result, RenrizaJsonOptions.PascalCase);
     }
 
@@ -99,13 +99,13 @@ public class QcInspectionPlanParallelPlansController : BaseODataController
     [ProducesResponseType(404)]
     public async Task<ActionResult> Delete(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId,
+        [FromQuery] string? customerId,
         [FromQuery] string subItemCode,
-        [FromQuery] string subCustomerId)
+        [FromQuery] string? subCustomerId)
     {
         // Returns 204 as soon as the repository call finishes. A not-found result can only come
         // from an exception thrown by the repository.
-        await qcInspectionPlanParallelPlansService.DeleteAsync(itemCode, customerId, subItemCode, subCustomerId);
+        await qcInspectionPlanParallelPlansService.DeleteAsync(itemCode, customerId ?? string.Empty, subItemCode, subCustomerId ?? string.Empty);
         return NoContent();
     }
 }

@@ -44,7 +44,7 @@ public class QcInspectionPlansController : BaseODataController
     [ProducesResponseType(404)]
     public ActionResult GetByKey(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId)
+        [FromQuery] string? customerId)
     {
         // Normalizes the customer id first, so the query compares against an empty string and
         // never against null.
@@ -84,7 +84,7 @@ public class QcInspectionPlansController : BaseODataController
     [ProducesResponseType(404)]
     public async Task<ActionResult> Put(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId,
+        [FromQuery] string? customerId,
         [FromBody] QcInspectionPlanDto dto)
     {
         string currentUser = GetCurrentUser();
@@ -100,7 +100,7 @@ public class QcInspectionPlansController : BaseODataController
     [ProducesResponseType(404)]
     public async Task<ActionResult> Delete(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId)
+        [FromQuery] string? customerId)
     {
         // Returns 204 after the repository call. There is no existence check here.
         await qcInspectionPlansService.DeleteAsync(itemCode, customerId ?? string.Empty);
@@ -115,7 +115,7 @@ public class QcInspectionPlansController : BaseODataController
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetCrossReference(
         [FromQuery] string itemCode,
-        [FromQuery] string customerId)
+        [FromQuery] string? customerId)
     {
         // Applies the same empty-customer rule as the other plan actions.
         var effectiveCustomerId = customerId ?? string.Empty;

@@ -33,32 +33,7 @@ namespace BeasBusiness.Services.Implementations.Entities.MrpScenarios
         {
             return beasContext.MrpScenarios
                 .AsNoTracking()
-                .Select(db => new MrpScenarioDto
-                {
-                    Id = db.Id,
-                    Description = db.Description != null ? db.Description.Trim() : null,
-                    BranchId = db.BranchId,
-                    BranchName = db.BranchName,
-                    BitmapName = db.BitmapName,
-                    ColorId = db.ColorId,
-                    SortId = db.SortId,
-                    CalculationStatus = db.CalculationStatus,
-                    CalculateSwitch = db.CalculateSwitch == "J" ? true : false,
-                    LastCalculation = db.LastCalculation,
-                    ItemFrom = db.ItemFrom,
-                    ItemTo = db.ItemTo,
-                    Order = db.Order != null ? db.Order.Trim() : null,
-                    StartDate = db.StartDate,
-                    EndDate = db.EndDate,
-                    RightsEdit = db.RightsEdit,
-                    RightsView = db.RightsView,
-                    RightsCalculate = db.RightsCalculate,
-                    ResourceScheduling = db.ResourceScheduling == "J" ? true : false,
-                    ExecuteIn = db.ExecuteIn != null ? db.ExecuteIn.Trim() : null,
-                    QuantityMultiLevel = db.QuantityMultiLevel,
-                    TimeMultiLevel = db.TimeMultiLevel,
-                    TotalLines = db.TotalLines ?? 0,
-                });
+                .Select(MrpScenarioMapper.FromDbToDto);
         }
         // The standard scenario is the one MRP planning runs when the caller names no scenario.
         // It is protected: it can be edited but not deleted.
