@@ -69,6 +69,27 @@ public class WriteJobsTests(WebHost host)
     }
 
     [Fact]
+    public async Task ResourceDowntimeStartedWithoutReasonTextTakesTheReasonsDescription()
+    {
+        var client = await host.ManagerAsync();
+        var code = "D" + Guid.NewGuid().ToString("N")[..7].ToUpperInvariant();
+        using (var scope = host.Services.CreateScope())
+        {
+            scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(WebHost.Company);
+            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+            db.Personnel.Add(new BeasBusiness.Models.Personnel.PersonnelDB { PersId = code, Name1 = "Worker", Name2 = "", Name3 = "", KststId = "", PersgrpId = "", Shift1Id = "", StdRglId = "", Aktiv = 1 });
+            await db.SaveChangesAsync();
+        }
+        (await client.PostAsJsonAsync("/api/renriza/Resources", new { Code = code, Description = "resource" })).EnsureSuccessStatusCode();
+        (await client.PostAsJsonAsync("/api/renriza/InterruptionReasons", new { ReasonId = code, Description = "Breakdown", Active = true })).EnsureSuccessStatusCode();
+
+        using var started = await client.PostAsJsonAsync($"/api/renriza/ResourceDowntimes/{code}/start", new { ReasonId = code, PersonnelId = code });
+
+        Assert.True(started.IsSuccessStatusCode, await started.Content.ReadAsStringAsync());
+        Assert.Equal("Breakdown", (await WebHost.JsonAsync(started)).GetProperty("ReasonInfo").GetString());
+    }
+
+    [Fact]
     public async Task QcOrderIsCreatedReadChangedAndDeleted()
     {
         var client = await host.ManagerAsync();

@@ -90,6 +90,20 @@ public class WorkOrderPositionsTests(OutboundFactory factory) : IClassFixture<Ou
     }
 
     [Fact]
+    public async Task Formulas_of_an_open_position_are_applied_and_those_of_a_missing_one_are_not_found()
+    {
+        using var scope = Scope(out var db, out _);
+        var formulas = scope.ServiceProvider.GetRequiredService<IWorkOrderPositionFormulasRepository>();
+        await using var tx = await db.Database.BeginTransactionAsync();
+        db.WorkOrdersPositions.Add(Position(1, null));
+        await db.SaveChangesAsync();
+
+        Assert.Equal("Applied", (await formulas.RecalculateAsync(DocEntry, 1)).Status);
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => formulas.RecalculateAsync(DocEntry, 99));
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => formulas.GetVariablesAsync(DocEntry, 99));
+    }
+
+    [Fact]
     public async Task The_structure_of_a_collective_order_is_neither_rebuilt_nor_merged_here_and_the_reason_comes_back()
     {
         using var scope = Scope(out var db, out var positions);

@@ -39,7 +39,7 @@ public class QcOrderLinesController : BaseODataController
     public async Task<ActionResult> UpdateByKey(
         [FromQuery] string chargeId,
         [FromQuery] int documentNumber,
-        [FromQuery] string nodeId,
+        [FromQuery] string? nodeId,
         [FromQuery] int positionId,
         [FromBody] QcOrderLineUpdateDto changes)
     {

@@ -5,7 +5,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceDowntimes
     /// </summary>
     public record StartInterruptionRequest(
         string ReasonId,
-        string ReasonInfo,
+        string? ReasonInfo,
         string PersonnelId,
         int? PlannedInternalNumber = default,
         bool? ForceNew = default,

@@ -74,7 +74,7 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceDowntimes
     /// <summary>Body del endpoint POST /ResourceDowntimes/{keyResourceCode}/start.</summary>
     public record StartInterruptionRequest(
         string ReasonId,
-        string ReasonInfo,
+        string? ReasonInfo,
         string PersonnelId,
         int? PlannedInternalNumber = null,
         bool? ForceNew = null);

@@ -10,5 +10,5 @@ namespace ValdaVex.Controllers.RENRIZA.ResourceDowntimes
     /// Carries the data for stopping a resource interruption; InternalNumber is optional and
     /// defaults to null when the client omits it.
     /// </summary>
-    public record StopInterruptionRequest(string PersonnelEndId, string ReasonInfo, int? InternalNumber = null);
+    public record StopInterruptionRequest(string PersonnelEndId, string? ReasonInfo, int? InternalNumber = null);
 }

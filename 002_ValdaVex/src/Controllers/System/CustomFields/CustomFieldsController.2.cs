@@ -247,10 +247,13 @@ public class CustomFieldsController : BaseODataController
         if (!authzResult.Succeeded)
             return Forbid();
 
+        var sapSessionId = BeasBusiness.Data.CustomFieldEntityRegistry.ServiceLayerResourceFor(entityName) != null
+            ? GetSapSessionId() : null;
         var result = await projectionService.SaveRecordValuesAsync(
             entityName,
             request.Key,
-            request.Values);
+            request.Values,
+            sapSessionId);
         return new JsonResult(result, RenrizaJsonOptions.PascalCase);
     }
 

@@ -107,7 +107,7 @@ namespace BeasBusiness.Services.Implementations.Entities.WorkOrders.WorkOrderPos
             bool? closed = await this.beasContext.WorkOrdersPositions
                 .AsNoTracking()
                 .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
-                .Select(x => x.Closed)
+                .Select(x => (bool?)x.Closed)
                 .FirstOrDefaultAsync(ct);
 
             if (closed == null)

@@ -109,7 +109,7 @@ public class WorkOrderPositionFormulasService : IWorkOrderPositionFormulasReposi
         // stored false.
         bool? closed = await beasContext.WorkOrdersPositions.AsNoTracking()
             .Where(x => x.DocEntry == docEntry && x.LineNumber == lineNumber)
-            .Select(x => x.Closed)
+            .Select(x => (bool?)x.Closed)
             .FirstOrDefaultAsync(ct);
 
         if (closed == null)
