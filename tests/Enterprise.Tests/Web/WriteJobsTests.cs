@@ -73,13 +73,7 @@ public class WriteJobsTests(WebHost host)
     {
         var client = await host.ManagerAsync();
         var code = "D" + Guid.NewGuid().ToString("N")[..7].ToUpperInvariant();
-        using (var scope = host.Services.CreateScope())
-        {
-            scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(WebHost.Company);
-            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
-            db.Personnel.Add(new BeasBusiness.Models.Personnel.PersonnelDB { PersId = code, Name1 = "Worker", Name2 = "", Name3 = "", KststId = "", PersgrpId = "", Shift1Id = "", StdRglId = "", Aktiv = 1 });
-            await db.SaveChangesAsync();
-        }
+        await AddWorkerAsync(host.Services, code);
         (await client.PostAsJsonAsync("/api/renriza/Resources", new { Code = code, Description = "resource" })).EnsureSuccessStatusCode();
         (await client.PostAsJsonAsync("/api/renriza/InterruptionReasons", new { ReasonId = code, Description = "Breakdown", Active = true })).EnsureSuccessStatusCode();
 
@@ -134,6 +128,16 @@ public class WriteJobsTests(WebHost host)
         foreach (var field in typeof(WarehouseDB).GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite))
             field.SetValue(warehouse, field.GetValue(warehouse) ?? "");
         db.Warehouses.Add(warehouse);
+        await db.SaveChangesAsync();
+    }
+
+    /// <summary>A worker of the company (no controller writes one), its text fields blank.</summary>
+    internal static async Task AddWorkerAsync(IServiceProvider services, string code)
+    {
+        using var scope = services.CreateScope();
+        scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(WebHost.Company);
+        var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
+        db.Personnel.Add(new BeasBusiness.Models.Personnel.PersonnelDB { PersId = code, Name1 = "Worker", Name2 = "", Name3 = "", KststId = "", PersgrpId = "", Shift1Id = "", StdRglId = "", Aktiv = 1 });
         await db.SaveChangesAsync();
     }
 
@@ -257,13 +261,7 @@ public class EngineWriteJobsTests
         await using var host = new StandInHost();
         using var client = await host.SignedInAsync();
         var code = "T" + Guid.NewGuid().ToString("N")[..7].ToUpperInvariant();
-        using (var scope = host.Services.CreateScope())
-        {
-            scope.ServiceProvider.GetRequiredService<TenantProvider>().SetTenantOverride(WebHost.Company);
-            var db = scope.ServiceProvider.GetRequiredService<BeasDbContext>();
-            db.Personnel.Add(new BeasBusiness.Models.Personnel.PersonnelDB { PersId = code, Name1 = "Worker", Name2 = "", Name3 = "", KststId = "", PersgrpId = "", Shift1Id = "", StdRglId = "", Aktiv = 1 });
-            await db.SaveChangesAsync();
-        }
+        await WriteJobsTests.AddWorkerAsync(host.Services, code);
         (await client.PostAsJsonAsync("/api/renriza/Items", new { ItemCode = code, ItemName = "made" })).EnsureSuccessStatusCode();
         (await client.PostAsJsonAsync("/api/renriza/Resources", new { Code = code, Description = "resource" })).EnsureSuccessStatusCode();
         (await client.PostAsJsonAsync("/api/renriza/Operations", new { Code = code, Description = "op", ResourceId = code })).EnsureSuccessStatusCode();
